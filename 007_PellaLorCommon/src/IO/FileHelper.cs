@@ -1,0 +1,190 @@
+using System;
+using System.IO;
+using System.Text;
+using Microsoft.Win32.SafeHandles;
+using PellaLor.Common.Interop.C;
+using PellaLor.Common.Interop.Win32;
+using System.Runtime.InteropServices;
+
+namespace PellaLor.Common.IO
+{
+    public static class FileHelper
+    {
+        #region CreateFileStream - File-save (with a safer version)
+
+        /// <summary>
+        /// A non-empty path goes through native CreateFile, with FileMode, FileAccess and FileShare
+        /// mapped to Win32 values. Combined FileShare flags outside the listed cases map to 0,
+        /// meaning no sharing.
+        /// </summary>
+        public static FileStream CreateFileStream(string path, FileMode mode, FileAccess access, FileShare share, int bufferSize)
+        {
+            if (!string.IsNullOrEmpty(path))
+            {
+                uint dwCreationDisposition = 0;
+                FileMode mode2 = mode;
+                switch (mode2)
+                {
+                    case FileMode.Open:
+                        // Win32 creation dispositions used here: 1 CREATE_NEW, 2 CREATE_ALWAYS, 3
+                        // OPEN_EXISTING, 4 OPEN_ALWAYS, 5 TRUNCATE_EXISTING. Append uses
+                        // OPEN_ALWAYS and then seeks to the end.
+                        dwCreationDisposition = 3;
+                        break;
+
+                    case FileMode.OpenOrCreate:
+                        dwCreationDisposition = 4;
+                        break;
+
+                    case FileMode.Append:
+                        dwCreationDisposition = 4;
+                        break;
+
+                    case FileMode.Create:
+                        dwCreationDisposition = 2;
+                        break;
+
+                    case FileMode.Truncate:
+                        dwCreationDisposition = 5;
+                        break;
+
+                    case FileMode.CreateNew:
+                        dwCreationDisposition = 1;
+                        break;
+                }
+                uint dwDesiredAccess = 0;
+                FileAccess access2 = access;
+                switch (access2)
+                {
+                    case FileAccess.Read:
+                        // GENERIC_READ is 0x80000000, GENERIC_WRITE is 0x40000000, and ReadWrite
+                        // is both bits combined.
+                        dwDesiredAccess = 2147483648;
+                        break;
+                
+                    case FileAccess.Write:
+                        dwDesiredAccess = 1073741824;
+                        break;
+                
+                    case FileAccess.ReadWrite:
+                        dwDesiredAccess = 3221225472;
+                        break;
+                }
+                uint dwShareMode = 0;
+                FileShare share2 = share;
+                switch (share2)
+                {
+                    case FileShare.Delete:
+                        dwShareMode = 4;
+                        break;
+                
+                    case FileShare.Read:
+                        dwShareMode = 1;
+                        break;
+                
+                    case FileShare.Write:
+                        dwShareMode = 2;
+                        break;
+                
+                    case FileShare.ReadWrite:
+                        dwShareMode = 3;
+                        break;
+                }
+                SafeFileHandle safeHandle = Win32Kernel.CreateFile(path, dwDesiredAccess, dwShareMode, IntPtr.Zero, dwCreationDisposition, 0, IntPtr.Zero);
+                if (safeHandle.IsInvalid)
+                {
+                    int hr = Marshal.GetLastWin32Error();
+                    // Turns the Win32 error code into a managed exception.
+                    Marshal.ThrowExceptionForHR(hr);
+                }
+                
+                var fs = new FileStream(safeHandle, access, bufferSize);
+                
+                if (mode == FileMode.Append)
+                {
+                    fs.Seek(0L, SeekOrigin.End);
+                }
+                return fs;
+            }
+            else
+            {
+                // A null or empty path is handed to FileStream, which throws for it.
+                return new FileStream(path, mode, access, share, bufferSize);
+            }
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Tries the native delete first and falls back to File.Delete. All errors are swallowed,
+        /// including for a missing file.
+        /// </summary>
+        public static void FileDelete(string path)
+        {
+            { try { if (Win32Kernel.DeleteFile(path) != 0) { return; } } catch { } }
+            { try { File.Delete(path); } catch { } }
+        }
+
+        public static bool FileExists(string path)
+        {
+            bool result = !string.IsNullOrEmpty(path);
+            if (result)
+            {
+                try
+                {
+                    result = File.Exists(path);
+                }
+                catch (Exception)
+                {
+                    result = false;
+                }
+            }
+            return result;
+        }
+
+        public static bool FileSave(string path, string data, bool obfuscate, Encoding encoding)
+		{
+            return FileSave(path, encoding.GetBytes(data), obfuscate);
+        }
+
+        public static bool FileSave(string path, byte[] data, bool obfuscate)
+        {
+            return FileSave(path, data, data.Length, obfuscate);
+        }
+
+        public static bool FileSave(string path, byte[] data, int length, bool obfuscate)
+        {
+            bool result = true;
+            FileStream fileStream = null;
+            try
+            {
+                if (obfuscate)
+                {
+                    Obfuscator.Obfuscate(data, 0, length);
+                }
+				
+				// size = 128 * 1024
+                fileStream = FileHelper.CreateFileStream(path, FileMode.Create, FileAccess.Write, FileShare.Write, Math.Max(1, Math.Min(131072, length)));
+				
+                fileStream.Write(data, 0, length);
+            }
+            catch (Exception)
+            {
+                result = false;
+            }
+            finally
+            {
+                if (fileStream != null)
+                {
+                    // Flush is inside finally, so an error while flushing propagates out of the
+                    // method instead of producing false.
+                    fileStream.Flush();
+                    fileStream.Close();
+                    fileStream.Dispose();
+                    fileStream = null;
+                }
+            }
+            return result;
+        }
+    }
+}

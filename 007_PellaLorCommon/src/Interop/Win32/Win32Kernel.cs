@@ -1,0 +1,167 @@
+using System;
+using System.Runtime.InteropServices;
+using Microsoft.Win32.SafeHandles;
+using System.Runtime.ConstrainedExecution;
+using System.Security;
+using PellaLor.Common.Windows;
+
+#pragma warning disable 1591
+
+namespace PellaLor.Common.Interop.Win32
+{
+    public static class Win32Kernel
+    {
+        [DllImport("kernel32.dll", SetLastError = true)]
+        [SuppressUnmanagedCodeSecurity]
+        internal static extern SafeFileHandle CreateFile(string lpFileName, uint dwDesiredAccess, uint dwShareMode, IntPtr lpSecurityAttributes, uint dwCreationDisposition, uint dwFlagsAndAttributes, IntPtr hTemplateFile);
+
+        [DllImport("kernel32.dll", EntryPoint = "DeleteFileW", ExactSpelling = true)]
+        [SuppressUnmanagedCodeSecurity]
+        internal static extern int DeleteFile([MarshalAs(UnmanagedType.LPWStr)] string filename);
+
+        [DllImport("kernel32.dll", ExactSpelling = true)]
+        [SuppressUnmanagedCodeSecurity]
+        internal static extern IntPtr GetCurrentProcess();
+
+        [DllImport("kernel32.dll", ExactSpelling = true, CharSet = CharSet.Unicode, SetLastError = true)]
+        internal static extern int CloseHandle([In] IntPtr handle);
+
+        delegate int IsWow64ProcessDelegate([In] IntPtr handle, out bool wow64Process);
+
+        [DllImport("kernel32.dll", ExactSpelling = true, CharSet = CharSet.Ansi)]
+        static extern IntPtr GetProcAddress([In] IntPtr hModule, [In, MarshalAs(UnmanagedType.LPStr)] string procName);
+
+        [DllImport("kernel32.dll", ExactSpelling = true, CharSet = CharSet.Unicode, ThrowOnUnmappableChar = true)]
+        static extern IntPtr GetModuleHandleW([In, MarshalAs(UnmanagedType.LPWStr)] string moduleName);
+
+        struct ProcedureInfo
+        {
+            internal readonly string DllName;
+            internal readonly string ProcedureName;
+
+            internal ProcedureInfo(string dllName, string procedureName)
+            {
+                DllName         = dllName;
+                ProcedureName   = procedureName;
+            }
+        }
+
+        /// <summary>
+        /// Resolved at run time, so this is null where kernel32 does not export IsWow64Process.
+        /// </summary>
+        static readonly IsWow64ProcessDelegate _isWow64ProcessDelegate  = GetProcedureDelegate<IsWow64ProcessDelegate>("kernel32.dll", "IsWow64Process");
+
+        private static TDELEGATE GetProcedureDelegate<TDELEGATE>(ProcedureInfo[] procedureInfoList) where TDELEGATE : class
+        {
+            TDELEGATE result = null;
+
+            // The loop stops at the first entry that resolves. The assignment runs before the
+            // increment, so each entry is tried once and null is returned if none resolve.
+            for (int index = 0 ; index != procedureInfoList.Length && result == null ; result = GetProcedureDelegate<TDELEGATE>(procedureInfoList[index]), ++ index)
+            {
+                ;
+            }
+
+            return result;
+        }
+
+        private static TDELEGATE GetProcedureDelegate<TDELEGATE>(ProcedureInfo procedureInfo) where TDELEGATE : class
+        {
+            return GetProcedureDelegate<TDELEGATE>(procedureInfo.DllName, procedureInfo.ProcedureName);
+        }
+
+        /// <summary>
+        /// Uses GetModuleHandleW, so the DLL must already be loaded in the process. It is never
+        /// loaded here, and null is returned otherwise.
+        /// </summary>
+        public static TDELEGATE GetProcedureDelegate<TDELEGATE>(string dll, string procedureName) where TDELEGATE : class
+        {
+            IntPtr moduleHandle = GetModuleHandleW(dll);
+
+            if (moduleHandle != IntPtr.Zero)
+            {
+                IntPtr procAddress = GetProcAddress(moduleHandle, procedureName);
+
+                if (procAddress != IntPtr.Zero)
+                {
+                    return Marshal.GetDelegateForFunctionPointer(procAddress, typeof (TDELEGATE)) as TDELEGATE;
+                }
+            }
+
+            return null;
+        }
+
+        // SC_HANDLE OpenSCManager(LPCTSTR lpMachineName, LPCTSTR lpDatabaseName, DWORD dwDesiredAccess);
+        [DllImport("advapi32.dll", CharSet = CharSet.Unicode, ExactSpelling = true)]
+        internal static extern IntPtr OpenSCManagerW(
+          [In, MarshalAs(UnmanagedType.LPWStr)]   string lpMachineName,
+          [In, MarshalAs(UnmanagedType.LPWStr)]   string lpDatabaseName,
+          [In]                                    int    dwDesiredAccess);
+
+        // SC_HANDLE OpenService(SC_HANDLE hSCManager, LPTSTR lpServiceName, DWORD dwDesiredAccess);
+        [DllImport("advapi32.dll", CharSet = CharSet.Unicode, ExactSpelling = true)]
+        internal static extern IntPtr OpenServiceW(
+          [In]                                    IntPtr hSCManager,
+          [In, MarshalAs(UnmanagedType.LPWStr)]   string lpServiceName,
+          [In, MarshalAs(UnmanagedType.U4)]       int    dwDesiredAccess);
+
+
+        delegate int EmptyWorkingSetDelegate([In] IntPtr hProcess);
+
+        /// <summary>
+        /// Tries psapi.dll first, then kernel32.dll, so either export location is accepted.
+        /// </summary>
+        static readonly EmptyWorkingSetDelegate _emptyWorkingSetDelegate
+        = GetProcedureDelegate<EmptyWorkingSetDelegate>
+        (
+            new[]
+            {
+                new ProcedureInfo("psapi.dll", "EmptyWorkingSet"),
+                new ProcedureInfo("kernel32.dll", "EmptyWorkingSet"),
+            }
+        );
+
+        #region SERVICE_STATUS_PROCESS
+
+        /// <summary>
+        /// The field order and the nine 32-bit fields must match the native SERVICE_STATUS_PROCESS
+        /// layout for QueryServiceStatusEx.
+        /// </summary>
+        public struct SERVICE_STATUS_PROCESS
+        {
+            public int serviceType;         // DWORD
+            public int currentState;        // DWORD
+            public int controlsAccepted;    // DWORD
+            public int win32ExitCode;       // DWORD
+            public int serviceSpecificExitCode; // DWORD
+            public int checkPoint;          // DWORD
+            public int waitHint;            // DWORD
+            public int processID;           // DWORD
+            public int serviceFlags;        // DWORD
+        }
+
+        #endregion
+
+        #region QueryServiceStatusEx
+
+        /// <summary>
+        /// The caller supplies an unmanaged buffer of bufferSize bytes; bytesNeeded reports the
+        /// size required.
+        /// </summary>
+        [DllImport("advapi32.dll", ExactSpelling = true, SetLastError = true)]
+        public static extern int QueryServiceStatusEx(
+            [In] IntPtr serviceHandle,
+            [In] int infoLevel,
+            [In] IntPtr buffer,
+            [In] int bufferSize,
+            out int bytesNeeded
+            );
+
+        #endregion
+
+        [DllImport("advapi32.dll", ExactSpelling = true)]
+        public static extern int CloseServiceHandle(
+            [In] IntPtr hSCObject
+            );
+    }
+}

@@ -1,0 +1,215 @@
+using System;
+using System.Diagnostics;
+using PellaLor.Common.Platform.Process.Win32;
+
+namespace PellaLor.Common.Platform.Process
+{
+	public static class ProcessHelper
+	{
+		/// <summary>
+		/// Polls every 100 ms; a non-null delegate returning true ends waiting while the process
+		/// still runs.
+		/// </summary>
+		public static void WaitForProcessExit( System.Diagnostics.Process process, Func<Boolean> shouldStopMonitoringDelegate )
+		{
+			Boolean keepMonitoring = true;
+			while( keepMonitoring )
+			{
+				keepMonitoring = !process.WaitForExit( 100 );
+				if( null != shouldStopMonitoringDelegate )
+				{
+					if( keepMonitoring )
+					{
+						if( shouldStopMonitoringDelegate() )
+						{
+							return;
+						}
+					}
+				}
+			}
+		}
+
+		public static int LaunchProcess( string path, string args, Boolean waitForExit )
+		{
+			return LaunchProcess( path, args, waitForExit, ProcessWindowStyle.Minimized );
+		}
+
+		public static Int32 LaunchProcess( String path, String args, bool waitForExit, ProcessWindowStyle windowStyle )
+		{
+			return LaunchProcess( path, args, waitForExit, windowStyle, null );
+		}
+
+		public static Int32 LaunchProcess( String path, String args, bool waitForExit, ProcessWindowStyle windowStyle, Func<Boolean> shouldStopMonitoringForExitDelegate )
+		{
+			Int32 exitCode = 0;
+			using( System.Diagnostics.Process process = new System.Diagnostics.Process() )
+			{
+				ProcessStartInfo startInfo = new ProcessStartInfo();
+				startInfo.FileName = path;
+				startInfo.Arguments = args;
+				startInfo.CreateNoWindow = true;
+				startInfo.UseShellExecute = false;
+				startInfo.WindowStyle = windowStyle;
+				process.EnableRaisingEvents = false;
+				process.StartInfo = startInfo;
+				process.Start();
+				if( waitForExit )
+				{
+					WaitForProcessExit( process, shouldStopMonitoringForExitDelegate );
+					// The delegate is queried again, so if it now reports stop, the exit code
+					// stays 0 even if the process has exited.
+					if( null == shouldStopMonitoringForExitDelegate || ( !shouldStopMonitoringForExitDelegate() ) )
+					{
+						exitCode = process.ExitCode;
+					}
+				}
+				startInfo = null;
+			}
+			return exitCode;
+		}
+
+		/// <summary>
+		/// Returns true only when the id can no longer be resolved after the kill attempt.
+		/// </summary>
+		public static Boolean KillProcess( int processID )
+		{
+			using( var killer = new ProcessHelperNative() )
+			{
+				killer.KillProcess( processID );
+			}
+
+			{
+				System.Diagnostics.Process someProcess = null;
+				try
+				{
+					// If this throws an exception, the process has ben killed
+					someProcess = System.Diagnostics.Process.GetProcessById( processID );
+					// If this doesn't throw exception the process hasn't been killed properly
+					return false;
+				}
+				catch
+				{
+					// The process has been killed
+					return true;
+				}
+				finally
+				{
+					if( null != someProcess )
+					{
+						someProcess.Dispose();
+						someProcess = null;
+					}
+				}
+			}
+		}
+
+		public static Boolean KillProcess( String processName )
+		{
+			int attempts = 60;
+
+			ProcessHelperNative helper = null;
+
+			try
+			{
+				helper = new ProcessHelperNative();
+
+				// Repeats while a process of that name is found and killed, up to 60 times one
+				// second apart, since several instances may run.
+				while( helper.KillProcess( processName ) && ( 0 != ( --attempts ) ) )
+				{
+					System.Threading.Thread.Sleep( 1000 );
+				}
+
+				return ( !helper.ProcessExist( processName ) );
+			}
+			catch( Exception ) { }
+			finally
+			{
+				if( null != helper )
+				{
+					helper.Dispose();
+					helper = null;
+				}
+			}
+
+			return false;
+		}
+
+		public static Boolean WaitForProcessExit( int processID, Boolean forceExit )
+		{
+			Int32 watchdog = 60;
+			if( 0 < processID )
+			{
+				ProcessHelperNative helper = null;
+
+				try
+				{
+					// First wait until the process is done by itself
+					while( ( 0 != ( --watchdog ) ) && ( null != System.Diagnostics.Process.GetProcessById( processID ) ) )
+					{
+						System.Threading.Thread.Sleep( 1000 );
+					}
+
+					// After up to 59 seconds of waiting, repeated kill attempts follow, also
+					// capped at 59.
+					if( forceExit )
+					{
+						helper = new ProcessHelperNative();
+						watchdog = 60;
+						// Now the process should be finished. Just wait until the process exits and then kill it if necessary
+						while( helper.KillProcess( processID ) && ( 0 != ( --watchdog ) ) )
+						{
+							System.Threading.Thread.Sleep( 1000 );
+						}
+					}
+				}
+				catch( ArgumentException )
+				{
+					// If this method is called with an already finished process, an ArgumentException is thrown
+					return true;
+				}
+				catch( Exception )
+				{
+					// any unexpected kind of exception 
+					// -> sleep for 60 seconds if someone wants to correct it.
+					System.Threading.Thread.Sleep( 60000 );
+					// Every exit path returns true, so the result does not say whether the process
+					// actually ended.
+					return true;
+				}
+				finally
+				{
+					if( null != helper )
+					{
+						helper.Dispose();
+						helper = null;
+					}
+				}
+			}
+			return true;
+		}
+
+		public static Boolean SelfDelete( string fullpath )
+		{
+			ProcessHelperNative helper = null;
+
+			try
+			{
+				helper = new ProcessHelperNative();
+				return helper.SelfDelete( fullpath );
+			}
+			catch
+			{
+			}
+			finally
+			{
+				if( null != helper )
+				{
+					helper.Dispose();
+					helper = null;
+				}
+			}
+			return false;
+		}
+	}
+}

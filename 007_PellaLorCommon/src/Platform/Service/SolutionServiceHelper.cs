@@ -1,0 +1,25 @@
+using PellaLor.Common.Platform.Process;
+
+namespace PellaLor.Common.Platform.Service
+{
+    /// <summary>
+    /// Helper class for working with the PellaLor SMTP serive
+    /// </summary>
+    public static class SolutionServiceHelper
+    {
+        #region Methods
+        /// <summary>
+        /// Restarts the PellaLor SMTP service
+        /// </summary>
+        /// <returns>bool - true if succeeded</returns>
+        public static bool RestartPellaLorService()
+        {
+            // The pid is read before the restart so the old process can be awaited during the
+            // stop. If it is int.MinValue (not found), that wait is skipped.
+            int processId = ServiceHelper.GetServicePid(WhitelabelConfiguration.SolutionServiceName);
+            return ServiceHelper.RestartService(
+                WhitelabelConfiguration.SolutionServiceName, processId);
+        }
+        #endregion
+    }
+}

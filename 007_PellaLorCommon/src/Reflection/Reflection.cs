@@ -1,0 +1,7 @@
+using System.Runtime.Remoting.Messaging;
+
+namespace PellaLor.Common.Reflection
+{
+	//useful delegates
+	public delegate R RetvalNoParamDelegate<R>();
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Empty internal class; it declares no members.
+/// </summary>
+internal class ILLicenseModule
+{
+}

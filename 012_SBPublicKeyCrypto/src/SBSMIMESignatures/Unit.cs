@@ -1,0 +1,7 @@
+namespace SBSMIMESignatures
+{
+	public partial class Unit : __Global
+	{
+
+	}
+}

@@ -1,0 +1,3 @@
+namespace PellaLor.MailGateway.Net.Routing
+{
+}

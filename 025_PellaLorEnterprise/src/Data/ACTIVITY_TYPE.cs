@@ -1,0 +1,38 @@
+using System;
+
+namespace PellaLor.Enterprise.Data
+{
+}
+
+namespace PellaLor.Enterprise.Diagnostics
+{
+	/// <summary>
+	/// Summary for ACTIVITY_TYPE.
+	/// </summary>
+	[FlagsAttribute]
+	public enum ACTIVITY_TYPE : uint
+	{ 
+		/// <summary>
+		/// Each value is 1 shifted left by n, for example 0x1 &lt;&lt; 3 is 8. Bit 0 (value 1) is
+		/// never used, so 0 is the only value with no bits set.
+		/// </summary>
+		adUnspecified                   =  0x0,
+		adStartup					    =  0x1 << 1,
+		adShutdown					    =  0x1 << 2,
+		adMessageProcessed			    =  0x1 << 3,
+		adMessageBlocked				=  0x1 << 4,
+		adMessageIgnored				=  0x1 << 5,
+		adMessageUserUnBlocked			=  0x1 << 6,
+		adMessageUserBlocked            =  0x1 << 7,
+		adRescanStart					=  0x1 << 8,
+		adRescanStop					=  0x1 << 9,
+        /// <summary>
+        /// The value is 1024 (bit 10) and matches adAutoDelete in EXCEPTION_LOG_TYPE.
+        /// </summary>
+        adAutoDelete                    =  0x1 << 10,
+		adDisabled						=  0x1 << 11,
+		adNotificationEmail             =  0x1 << 12,
+		adMessageDeleted				=  0x1 << 13,
+		adMessageUserConfiguration      =  0x1 << 14,
+    }
+}

@@ -1,0 +1,22 @@
+namespace PellaLor.Enterprise.Data
+{
+}
+
+namespace PellaLor.Enterprise.Diagnostics
+{
+	/// <summary>
+	/// Summary for EXCEPTION_LOG_LEVEL.
+	/// </summary>
+	public enum EXCEPTION_LOG_LEVEL : int
+	{ 
+        /// <summary>
+        /// These values are ordered levels, not flags, so they are compared by size: a larger value
+        /// means more severe.
+        /// </summary>
+        Any         = 0x0,
+		Verbose     = 0x1,
+		Medium      = 0x2,
+		Important   = 0x3,
+		Fatal       = 0x4,
+	}
+}

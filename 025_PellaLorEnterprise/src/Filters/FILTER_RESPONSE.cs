@@ -1,0 +1,52 @@
+namespace PellaLor.Enterprise.Filters
+{
+	/// <summary>
+	/// Defines the bitmap values for result of the filtering process of a message
+	/// </summary>
+	public enum FILTER_RESPONSE : short
+	{
+		/// <summary>indicates that a filter is not runned on some specific message, but other filters might have
+		    /// information to match on the messsage
+		    /// </summary>
+		    adUnknown			 = -1,
+		/// <summary>Indicates that the result of a filter process is not sure, the filter did scan this message but
+		    /// could not concider it spam. This is different from not knowing, since a filter has been involved.
+		    /// <seealso cref="IFilter"></seealso>
+		    /// </summary>
+		    adUnspecified		 = 0,
+		/// <summary>Indicates that the result of a filter process concidered this message spam, but our pretrained policy
+		    /// tells the filtering system to ignore it, so just save it for later-stage filtering to inspect
+		    /// </summary>
+		    adIgnore			 = 2,
+		/// <summary>Indicates that the result of a filter process concidered this message spam and recomend that we block
+		    /// this message, but not delete it, so just tag it as spam.
+		    /// <seealso cref="IFilter"></seealso>
+		    /// </summary>
+		    adBlock			     = 4,
+		/// <summary>Indicates that the result of a filter process concidered this message spam, and recomend that our
+		    /// pretrained policy tells the filtering system to delete it, so just tag it as spam
+		    /// <seealso cref="IFilter"></seealso>
+		    /// </summary>
+		    adDelete			 = 8,
+		/// <summary>Indicates that a user has explicitly clarified that the system should not filter this message based
+		    /// on his preferences
+		    /// <seealso cref="IFilter"></seealso>
+		    /// </summary>
+		    adUserUnspecified   = 16,
+		/// <summary>Indicates that a user has explicitly clarified that the system should ignore this message based
+		    /// on his preferences
+		    /// <seealso cref="IFilter"></seealso>
+		    /// </summary>
+		    adUserIgnore		 = 32,
+		/// <summary>Indicates that a user has explicitly clarified that the system should block this message based
+		    /// on his preferences
+		    /// <seealso cref="IFilter"></seealso>
+		    /// </summary>
+		    adUserBlock		 = 64,
+		/// <summary>Indicates that a user has explicitly clarified that the system should delete this message based
+		    /// on his preferences
+		    /// <seealso cref="IFilter"></seealso>
+		    /// </summary>
+		    adUserDelete		 = 128
+	}
+}

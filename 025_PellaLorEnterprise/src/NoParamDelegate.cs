@@ -1,0 +1,7 @@
+namespace PellaLor.Enterprise
+{
+	/// <summary>
+	/// Summary for NoParamDelegate.
+	/// </summary>
+	public delegate void NoParamDelegate();
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace PellaLor.Enterprise
+{
+	/// <summary>
+	/// Summary for TriState.
+	/// </summary>
+	[Serializable()]
+	public enum TriState : sbyte
+	{
+		/// <summary>
+		/// sbyte -1 is the third state, so default(TriState) is False, not Unknown.
+		/// </summary>
+		Unknown = -1,
+		False   =  0,
+		True    =  1
+	}
+}

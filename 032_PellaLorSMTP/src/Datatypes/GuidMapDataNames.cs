@@ -1,0 +1,6 @@
+namespace PellaLor.SMTP.Datatypes
+{
+	internal class GuidMapDataNames
+	{
+	}
+}

@@ -1,0 +1,8 @@
+internal class ILLicenseModule
+{
+	#region Methods
+	public ILLicenseModule()
+	{
+	}
+	#endregion
+}

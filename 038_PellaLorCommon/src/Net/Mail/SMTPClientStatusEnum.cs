@@ -1,0 +1,36 @@
+using System;
+
+namespace PellaLor.Common.Net.Mail
+{
+	/// <summary>
+	/// The status of the SMTP client
+	/// </summary>
+	[Flags]
+	public enum SMTPClientStatusEnum : byte
+	{
+		/// <summary>
+		/// Not sent yet
+		/// </summary>
+		NotSend = 1,
+		/// <summary>
+		/// Successfull send
+		/// </summary>
+		Successfull = 2,
+		/// <summary>
+		/// No Reciepient to send the email to
+		/// </summary>
+		NoReciepient = 4,
+		/// <summary>
+		/// Sending failed, but retry is possible later (connection refused, timeout et.c.
+		/// </summary>
+		Retry = 8,
+		/// <summary>
+		/// Unknown error
+		/// </summary>
+		UnknownError = 16,
+		/// <summary>
+		/// Sending the email failed and retries is not possible (The server permanently refused the email)
+		/// </summary>
+		DoNotRetry = 0x20
+	}
+}

@@ -1,0 +1,25 @@
+namespace PellaLor.Common.Plugin.v1.Client.Filter
+{
+	/// <summary>
+	/// The different result when asking the plug-in to cache the result of a filtering
+	/// </summary>
+	public enum MailFilterCacheFilterResultEnum : byte
+	{
+		/// <summary>
+		/// The plug-in requires no caching 
+		/// </summary>
+		NoCaching = 0x00,
+
+		/// <summary>
+		/// The plug-in requires that the filtering result to be cached for the 
+		/// whole policy sender 
+		/// </summary>
+		CacheForPolicy = 0x01,
+
+		/// <summary>
+		/// The plug-in requires that the filtering result to be cached for all
+		/// pellalor users
+		/// </summary>
+		CacheGlobally	= 0x02
+	}
+}

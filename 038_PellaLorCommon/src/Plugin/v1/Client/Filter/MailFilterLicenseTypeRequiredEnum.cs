@@ -1,0 +1,28 @@
+using System;
+
+namespace PellaLor.Common.Plugin.v1.Client.Filter
+{
+	/// <summary>
+	/// The different kind of license type that the pellalor license
+	/// has to provide in order for the plug-in to be visible for the
+	/// pellalor client
+	/// </summary>
+	[Flags]
+	public enum MailFilterLicenseTypeRequiredEnum : int
+	{
+		/// <summary>
+		/// No license type required
+		/// </summary>
+		None = 0x01,
+
+		/// <summary>
+		/// AntiSpam license type is required
+		/// </summary>
+		AntiSpam = 0x02,
+
+		/// <summary>
+		/// AntiVirus license type is required
+		/// </summary>
+		AntiVirus = 0x04
+	}
+}

@@ -1,0 +1,21 @@
+#region Imports
+
+using System;
+
+#endregion
+
+namespace PellaLor.Common.Plugin.v1.Client.Filter
+{
+    /// <summary>
+    /// Each member is its own bit, so values combine with bitwise OR and are tested by mask.
+    /// </summary>
+    [Flags]
+    public enum MailFilterProcessingResultTypeEnum : int
+    {
+        None = 0x01,
+        Block = 0x02,
+        Ignore = 0x04,
+        Whitelist = 0x08,
+        Blacklist = 0x10
+    }
+}

@@ -1,0 +1,18 @@
+namespace PellaLor.Common.Plugin.v1.Client.Filter
+{
+	/// <summary>
+	/// Different kind of settings types fot the mail plug-in
+	/// </summary>
+	public enum MailFilterSettingsTypeEnum : int
+	{
+		/// <summary>
+		/// Settings created from user level
+		/// </summary>
+		UserSettings = 0x01,
+		
+		/// <summary>
+		/// Settings created from global level
+		/// </summary>
+		GlobalSettings = 0x02
+	}
+}

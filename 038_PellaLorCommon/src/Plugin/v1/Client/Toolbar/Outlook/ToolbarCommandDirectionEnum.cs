@@ -1,0 +1,18 @@
+namespace PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook
+{
+	/// <summary>
+	/// Enumeration describes available toolbar communication directions
+	/// </summary>
+	public enum ToolbarCommandDirectionEnum : byte
+	{
+		/// <summary>
+		/// Communication direction from plugin service to toolbar
+		/// </summary>
+		ServerToToolbar = 0x01,
+
+		/// <summary>
+		/// Communication direction from toolbar to plugin service
+		/// </summary>
+		ToolbarToServer = 0x02,
+	}
+}

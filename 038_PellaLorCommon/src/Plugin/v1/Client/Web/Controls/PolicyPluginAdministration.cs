@@ -1,0 +1,61 @@
+using System.Web.UI;
+using PellaLor.Common.Resources.Text;
+
+namespace PellaLor.Common.Plugin.v1.Client.Web.Controls
+{
+    public abstract class PolicyPluginAdministration<TSETTINGS> : CustomPluginAdministration<TSETTINGS> where TSETTINGS : class, ISettings
+    {
+        protected PolicyPluginAdministration() : base() { }
+
+        protected PolicyPluginAdministration(TSETTINGS settings) 
+            : base(settings) 
+        {
+        }
+
+        /// <summary>
+        /// Index 0, 1 and 2 select the inbound, outbound and internal entries of phrase 201; any
+        /// other direction falls back to index 0.
+        /// </summary>
+        public virtual string MailDirectionModuleFullName
+        {
+            get
+            {
+                int IDX = 0;
+                switch (MailDirection)
+                {
+                    case MailDirectionEnum.Inbound:
+                        IDX = 0;
+                        break;
+                    case MailDirectionEnum.Outbound:
+                        IDX = 1;
+                        break;
+                    case MailDirectionEnum.InternalMail:
+                        IDX = 2;
+                        break;
+                }
+
+                return ModuleFullName + " (" + CommonPhrases.GetMultipleEntryText(LanguageID, 201)[IDX] + ")";
+            }
+        }
+
+        /// <summary>
+        /// With no stored value the panel treats mail as inbound.
+        /// </summary>
+        public MailDirectionEnum MailDirection
+        {
+            get
+            {
+                object mailDirectionObject = ViewState["MailDirection"];
+
+                if (mailDirectionObject == null)
+                    return MailDirectionEnum.Inbound;
+
+                return (MailDirectionEnum)mailDirectionObject;
+            }
+            set
+            {
+                ViewState["MailDirection"] = value;
+            }
+        }
+    }
+}

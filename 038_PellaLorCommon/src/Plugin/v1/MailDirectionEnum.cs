@@ -1,0 +1,29 @@
+namespace PellaLor.Common.Plugin.v1
+{
+    /// <summary>
+    /// No member is 0, so an uninitialized field of this type matches no named direction.
+    /// </summary>
+    public enum MailDirectionEnum : byte
+    {
+        Inbound = 0x01,
+        Outbound = 0x02,
+        /// <summary>
+        /// An mail which has been intercepted by the exchange rescan service.
+        /// </summary>
+        ExchangeRescanServiceMail = 0x03,
+        /// <summary>
+        /// An mail which has been intercepted by the exchange rescan service or is being an interal email.
+        /// </summary>
+        InternalMail = 0x04,
+        /// <summary>
+        /// A special case when Outlook Client Plugin moves emails in the Exchange Folder PellaLor.
+        /// These mails becomes InternalMail again when the mail is restored by the toolbar, but at restore, they isn't being processed.
+        /// </summary>
+        ToolbarMail = 0x05,
+
+        /// <summary>
+        /// This is a separate value, not a bit combination: 1|2|4 would be 7.
+        /// </summary>
+        InboundOrOutboundOrInternalMail = 0x06
+    }
+}

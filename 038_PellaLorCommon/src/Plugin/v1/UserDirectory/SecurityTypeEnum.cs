@@ -1,0 +1,38 @@
+using System;
+
+namespace PellaLor.Common.Plugin.v1.UserDirectory
+{
+	/// <summary>
+	/// Enumeration describbes used when checking security requests
+	/// </summary>
+	[Flags]
+	public enum SecurityTypeEnum : byte
+	{
+		/// <summary>
+		/// Invalid security type
+		/// </summary>
+		Unknown = 0x01,
+
+		/// <summary>
+		/// Used when non interactive users require access to services
+		/// </summary>
+		NonInteractiveUser = 0x02,
+
+		/// <summary>
+		/// Used when access required when logged in under pellalor user context
+		/// </summary>
+		User = 0x04,
+		
+		/// <summary>
+		/// Used when access required when logged in under pellalor usergroup administrator
+		/// context
+		/// </summary>
+		UsergroupAdministrator = 0x08,
+		
+		/// <summary>
+		/// Used when access required when logged in under pellalor solution administration
+		/// context
+		/// </summary>
+		SolutionAdministration = 0x10
+	}
+}

@@ -1,0 +1,51 @@
+using System;
+
+namespace PellaLor.Common.UserDirectory
+{
+  /// <summary>
+  /// AnyFilteringEnabled = FilterEnabled | AntivirusEnabled = 6. Test it with (state &amp;
+  /// AnyFilteringEnabled) != 0, since either bit counts.
+  /// </summary>
+  [Flags]
+  public enum UserStateEnum : byte
+  {
+    FilterDisabled = 0,
+    ToolbarEnabled = 1,
+    FilterEnabled = 2,
+    AntivirusEnabled = 4,
+    AnyFilteringEnabled = FilterEnabled | AntivirusEnabled
+  }
+
+  public enum UserTypeEnum : byte
+  {
+    Unspecified = 0,       // unspecified user type
+    User = 1,              // normal user
+    DistributionGroup = 2, // distribution group
+    PublicFolder = 3,      // public folder
+    SecurityGroup = 4,     // security group
+    DeletedUser = 5,       // deleted user
+    Contact = 6,           // contact
+    MergeOthersToThisUser = 7, // merge others to this user
+    UserToBeMerged = 8,    // the user will be merged into
+                           // another user
+    MergedUser = 9,        // merged user
+    DisabledUser = 10,     // disabled user,
+    RoomMailbox = 11,
+
+    EquipmentMailbox = 12,
+
+    LinkedMailbox = 13,
+
+    SharedMailbox = 14
+  }
+
+  /// <summary>
+  /// MaxAvailableType must track the last UserTypeEnum member; adding a type after SharedMailbox
+  /// (14) requires updating it.
+  /// </summary>
+  public enum UserTypeInfoEnum
+  {
+    MinAvailableType = (int)UserTypeEnum.Unspecified, 
+    MaxAvailableType = (int)UserTypeEnum.SharedMailbox,
+  }
+}

@@ -1,0 +1,55 @@
+namespace PellaLor.Common.Core.Mail
+{
+	using System;
+	using Net.Mail;
+	using Net.Mail.Mime;
+	using Datatypes;
+	using Diagnostics;
+	using Datastructures;
+	
+	/// <summary>
+	/// Factory that wraps a message in a new CoreMail, whether it arrives as raw EML bytes, an
+	/// ASCII buffer or a parsed MIME root entity. Each call returns a fresh instance.
+	/// </summary>
+	public sealed class CoreMailInstantiator : IMailInstantiator<CoreMail>
+	{
+        #region IMailInstantiator Members
+
+        public CoreMail Create(byte[] eml)
+        {
+            CoreMail tmpMessageMail = new CoreMail(eml);
+            return tmpMessageMail;
+        }
+
+        public CoreMail Create(IASCIIStringBuffer eml)
+        {
+            CoreMail tmpMessageMail = new CoreMail(eml);
+            return tmpMessageMail;
+        }
+
+        public CoreMail Create(Entity rootEntity)
+        {
+            CoreMail tmpMessageMail = new CoreMail(rootEntity);
+            return tmpMessageMail;
+        }
+
+        /// <summary>
+        /// Disposal is left to the singleton machinery on unload. Dispose below has nothing to
+        /// release.
+        /// </summary>
+        public SingletonDisposeStrategyEnum DisposeStrategy
+        {
+            get { return SingletonDisposeStrategyEnum.AutomaticOnUnload; }
+        }
+
+        #endregion
+
+        #region IDisposable Members
+
+        public void Dispose()
+        {
+        }
+
+        #endregion
+    }
+}

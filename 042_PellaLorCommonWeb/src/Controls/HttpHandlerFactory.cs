@@ -1,0 +1,43 @@
+using System;
+using System.Web;
+using PellaLor.Common.Plugin.v1.Client.Web.HttpHandler;
+using PellaLor.Common.Security;
+using PellaLor.Common.Web.Controls.Menu;
+
+namespace PellaLor.Common.Web.Controls
+{
+	public class HttpHandlerFactory : DynamicHttpHandlerFactory
+	{
+		public HttpHandlerFactory()
+		{
+		}
+
+		public override IHttpHandler GetHandler(HttpContext context, String requestType, String url, String pathTranslated)
+		{
+			DecryptedNameValueCollection queryParams = Cryptography.DecryptUrl(context.Request.QueryString);
+
+			IHttpHandler handler = null;
+			switch (queryParams["sfh"])
+			{
+				case "MenuHttpHandler":
+					throw new ArgumentException("Must initialize MenuHttpHandler with IMenuDefinitionTextSection in constructor");
+				case "MenuDraw":
+					handler = GetGenericHandler<MenuImageStreamer>();
+					break;
+				case "ExImageButton":
+					handler = GetGenericHandler<ExImageButtonHttpHandler>();
+					break;
+				case "ExTinyMCEImage":
+					handler = GetGenericHandler<ExTinyMCEImageStreamerHttpHandler>();
+					break;
+				case ExFileUploadHandler.HANDLER_NAME:
+					handler = GetGenericHandler<ExFileUploadHandler>();
+					break;
+				default:
+					handler = base.GetHandler(context, requestType, url, pathTranslated);
+					break;
+			}
+			return handler;
+		}
+	}
+}

@@ -1,0 +1,18 @@
+using System;
+using PellaLor.Common.Datatypes;
+using PellaLor.Common.Resources;
+
+
+namespace PellaLor.Common.Web.Controls.WebServices
+{
+	/// <summary>
+	/// Flags that can be combined, e.g. 0x03 means secured and IP restricted together.
+	/// </summary>
+	[Flags]
+    public enum WebServiceSecurityTypeEnum : byte
+	{
+		None = 0x00,
+		SecuredAccess	= 0x01,
+		IPRestrictedAccess = 0x02
+    }
+}

@@ -1,0 +1,12 @@
+namespace PellaLor.Common.Web.WebServices
+{
+	/// <summary>
+	/// A web service exposes a name and a description.
+	/// </summary>
+	public interface IWebService
+	{
+		string Name { get; }
+
+		string Description { get; }
+	}
+}

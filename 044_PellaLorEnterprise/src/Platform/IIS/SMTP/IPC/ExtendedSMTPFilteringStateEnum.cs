@@ -1,0 +1,22 @@
+using System;
+
+namespace PellaLor.Enterprise.Platform.IIS.SMTP.IPC
+{
+    /// <summary>
+    /// Flags enum held in a byte. All eight bits are used, so adding another flag would need a
+    /// wider type.
+    /// </summary>
+    [Flags]
+    public enum ExtendedSMTPFilteringStateEnum : byte
+    {
+        Unknown = 0,
+        HoneyPot = 1,
+        CatchAll = 2,
+        IntelligentRouting = 4,
+        GreyList = 8,
+        RevokeHoneypottedEmail = 16,
+        DoNotHoneypot = 32,
+        SuppressNDR = 64,
+        WildcardAddress = 128
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+
+namespace PellaLor.Enterprise.Plugin.v1.Client.Service.NotificationManager
+{
+    /// <summary>
+    /// Flags in a byte, so notification types can be combined. Nothing means no notifications at
+    /// all.
+    /// </summary>
+    [Flags]
+    public enum NotificationTypeEnum : byte
+    {
+        Nothing = 0,
+        DailyStatistics = 1,
+        WeeklyStatistics = 2,
+        MonthlyStatistics = 4,
+        UpdateAvailable = 8,
+        ImportantInformation = 16,
+        LatestNews = 32,
+        QuarantinedEmailCount = 64,
+        SystemDiagnostics = 128
+    }
+}

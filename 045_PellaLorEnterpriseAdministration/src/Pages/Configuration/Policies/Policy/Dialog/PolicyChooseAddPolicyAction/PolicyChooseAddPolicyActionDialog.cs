@@ -1,0 +1,35 @@
+using PellaLor.Enterprise.Administration.Dialogs;
+using PellaLor.Enterprise.Administration.Resources.Text;
+
+namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies.Policy.Dialog.PolicyChooseAddPolicyAction
+{
+	public sealed class PolicyChooseAddPolicyActionDialog : EnterpriseDialogHandler
+	{
+		public PolicyChooseAddPolicyActionDialog()
+			: base("policychooseaddpolicyaction")
+		{
+		}
+
+		/// <summary>
+		/// As with the add-filter dialog, this only chooses an action. It sets no
+		/// RequiredSecurityType, so the base class default applies.
+		/// </summary>
+		protected override string InitializeFooterTemplate(int languageID)
+		{
+			return
+				"<div class='modal-footer'>" +
+					"<button type='button' class='btn btn-primary site-btn-save' data-dismiss='modal'>" + Common.Resources.Text.CommonPhrases.GetText(languageID, 3) + "</button>" +
+					"<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + Common.Resources.Text.CommonPhrases.GetText(languageID, 1) + "</button>" +
+					"</div>";
+		}
+
+		protected override string InitializeTitleTemplate(int languageID)
+		{
+			return EnterprisePoliciesTextResources.GetText(languageID, 11);
+		}
+		public override bool RequiresAuthentication
+		{
+			get { return true; }
+		}
+	}
+}

@@ -1,0 +1,15 @@
+namespace PellaLor.Enterprise.Administration.WebMethods.SystemNotifications.JSON
+{
+    /// <summary>
+    /// These numbers are sent to the client as NotificationType.
+    /// </summary>
+    public enum NotificationTypeEnum
+    {
+        Alert = 1,
+        Success = 2,
+        Error = 3,
+        Warning = 4,
+        Information = 5,
+        Confirm = 6
+    }
+}

@@ -1,0 +1,18 @@
+namespace PellaLor.Enterprise.Collections.Specialized
+{
+    /// <summary>
+    /// Typed enumerator contract over IMessageInfo items.
+    /// </summary>
+    public interface IIMessageInfoEnumerator
+    {
+        PellaLor.Enterprise.Collections.IMessageInfo Current
+        {
+            get;
+        }
+
+        bool MoveNext();
+
+        void Reset();
+
+    }
+}

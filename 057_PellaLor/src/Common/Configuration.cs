@@ -1,0 +1,494 @@
+using System;
+using System.Collections;
+using System.Collections.Specialized;
+using System.Data;
+using System.Security.Authentication;
+using System.Net.Sockets;
+
+using Microsoft.Win32;
+
+using PellaLor.Common.IO.Compression;
+using PellaLor.Common.Datatypes;
+using PellaLor.Common.Platform;
+
+using PellaLor.Common.Data;
+
+namespace PellaLor.Common
+{
+	/// <summary>
+	/// Get access the input parameters of the application.
+	/// Registry data is read through a local cache where one
+	/// has been loaded, otherwise directly from the Registry.
+	/// </summary>
+	static public class Configuration
+	{
+		#region Statics
+		#region Constructor
+		// App paths
+		static private string mLogPath				= null;
+		static private string mInstallationPath		= null;
+		static private string mApplicationRootPath	= null;
+		static private string mAssemblyPath			= null;
+		static private string mWorkPath				= null;
+		static private string mDownloadPath			= null;
+
+
+		// property variables
+		static private bool mShutdownFlag			= false;
+
+		// webserver locations
+		static private NameValueCollection mAppSettings;
+		static readonly private string mWebResourcesPath;
+		static private string mPhysicalResourcesPath;
+		static private string mPhysicalEmailTemplateResourcesPath;
+
+		/// <summary>
+		/// Any exception is swallowed, so fields not set before it keep their defaults, and
+		/// InstallationData may stay null.
+		/// </summary>
+		static Configuration()
+		{
+			try
+			{
+				//Initialize our configuration file system
+				bool isReadonly = System.Web.HttpContext.Current != null; //if null, then we are not in a web server
+				_installationData = new ConfigurationSection(WhitelabelConfiguration.RegistryRootPath + @"Installation", isReadonly, false);
+
+				mWebResourcesPath = "/Resources/SFSMTP/" + WhitelabelConfiguration.PartnerID + "/";
+
+				_supportsIPv4 = Socket.SupportsIPv4;
+				_supportsIPv6 = Socket.OSSupportsIPv6;
+				// When the registry value is missing or cannot be converted, TLS 1.0, 1.1 and 1.2
+				// are enabled.
+				SslProtocolsSupported = (SslProtocols) InstallationData.GetInt32("SslProtocolsSupported", (int) (SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12));
+				Supports_SIO_LOOPBACK_FAST_PATH = InstallationData.GetBoolean("Supports_SIO_LOOPBACK_FAST_PATH", false);
+				// The stored integer is cut to a byte before the cast, so only its low 8 bits
+				// select the compression type.
+				_ipcTcpCompressionType = (CompressionTypeEnum) (byte) InstallationData.GetInt32("IpcTcpCompressionType", 6);
+				// Stays true when the OS version cannot be read; major 5 with a minor version
+				// other than 0 or 1 also stays true.
+				_antivirusEngineAvailable = true; // assume it is available
+				OSInfoEx.OSVERSIONINFOEX osInfo;
+				if (OSInfoEx.GetOSVersionInfo(out osInfo))
+				{
+					if (osInfo.dwMajorVersion > 5)
+					{
+						_antivirusEngineAvailable = true;
+					}
+					else if (osInfo.dwMajorVersion == 5)
+					{
+						if (osInfo.dwMinorVersion == 0)
+						{
+							_antivirusEngineAvailable = false; //WIN2000
+						}
+						if (osInfo.dwMinorVersion == 1)
+						{
+							// On major 5 minor 1 it is available only from service pack 3.
+							_antivirusEngineAvailable = osInfo.wServicePackMajor >= 3; // WinXP SP3 or later
+						}
+					}
+					else
+					{
+						_antivirusEngineAvailable = false; // win95 and similiar, so not available either
+					}
+				}
+			}
+			catch
+			{
+				//do nothing
+			}
+		}
+		#endregion
+		#region Members
+		/// <summary>
+		/// Get the LOGPATH value. It indicates where the swap files go.
+		/// </summary>
+		static public string LogPath
+		{
+			get
+			{
+				return mLogPath;
+			}
+			set
+			{
+				mLogPath = value;
+			}
+		}
+
+		/// <summary>
+		/// Get or set the PellaLor directory where it is installed.
+		/// </summary>
+		static public string InstallationPath
+		{
+			get 
+			{
+				return mInstallationPath;
+			}
+			set 
+			{
+				mInstallationPath = value;
+			}
+		}
+
+		static public String ApplicationRootPath
+		{
+			get { return mApplicationRootPath; }
+			set { mApplicationRootPath = value; }
+		}
+
+		static public String AssemblyPath
+		{
+			get 
+			{
+				if (String.IsNullOrEmpty(mAssemblyPath))
+				{
+					mAssemblyPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
+					mAssemblyPath = new System.IO.FileInfo(mAssemblyPath).DirectoryName;
+				}
+				return mAssemblyPath;
+			}
+			set 
+			{
+				mAssemblyPath = value;
+			}
+		}
+
+		/// <summary>
+		/// Gets or sets the work path.
+		/// </summary>
+		static public string WorkPath
+		{
+			get { return mWorkPath; }
+			set { mWorkPath = value; }
+		}
+
+		/// <summary>
+		/// Gets or sets the download path.
+		/// </summary>
+		static public string DownloadPath
+		{
+			get { return mDownloadPath; }
+			set { mDownloadPath = value; }
+		}
+
+		/// <summary>
+		/// Get or set shutdown flag, false otherwise.
+		/// </summary>
+		static public bool ShutdownFlag
+		{
+			get 
+			{
+				return mShutdownFlag;
+			}
+			set 
+			{
+				mShutdownFlag = value;
+			}
+		}
+
+		static public NameValueCollection AppSettings
+		{
+			get { return mAppSettings; }
+			set { mAppSettings = value; }
+		}
+
+		static public string WebResourcesPath
+		{
+			get { return mWebResourcesPath; }
+		}
+
+		static public string PhysicalResourcesPath
+		{
+			get { return mPhysicalResourcesPath; }
+			set { mPhysicalResourcesPath = value; }
+		}
+
+		static public string PhysicalEmailTemplateResourcesPath
+		{
+			get { return mPhysicalEmailTemplateResourcesPath; }
+			set { mPhysicalEmailTemplateResourcesPath = value; }
+		}
+
+		// license values
+
+		static private bool mLicenseSystemBlockInstallation = false;
+
+		static public bool LicenseSystemBlockInstallation
+		{
+			get { return mLicenseSystemBlockInstallation; }
+			set { mLicenseSystemBlockInstallation = value; }
+		}
+
+		// status registry values
+		static private bool mDatabaseConversionRunning = false;
+
+		static public bool DatabaseConversionRunning
+		{
+			get { return mDatabaseConversionRunning; }
+			set { mDatabaseConversionRunning = value; }
+		}
+
+		static private readonly bool _supportsIPv4;
+		static public bool SupportsIPv4
+		{
+			get { return _supportsIPv4; }
+		}
+
+		static private readonly bool _supportsIPv6;
+		static public bool SupportsIPv6
+		{
+			get { return _supportsIPv6; }
+		}
+
+		// Read once at startup and not saved back to the registry
+		static public readonly SslProtocols SslProtocolsSupported;
+
+		// Read once at startup and not saved back to the registry
+		static public readonly bool Supports_SIO_LOOPBACK_FAST_PATH;
+
+		static private CompressionTypeEnum _ipcTcpCompressionType;
+		static public CompressionTypeEnum IpcTcpCompressionType
+		{
+			get { return _ipcTcpCompressionType; }
+		}
+
+		// This is used as a flag
+		static private TriState _fakeOutTheUserToThinkWeDontUseAnyMemory = TriState.Unknown;
+		static public bool FakeOutTheUserToThinkWeDontUseAnyMemory
+		{
+			get 
+			{
+				try
+				{
+					// Runs once: the flag is True only while the loop runs and False afterwards,
+					// and it stays True if setting the latency mode throws.
+					if (_fakeOutTheUserToThinkWeDontUseAnyMemory == TriState.Unknown)
+					{
+						// does not exist, do it now
+
+						_fakeOutTheUserToThinkWeDontUseAnyMemory = TriState.True;
+						// Switches the whole process to batch GC latency, not only this thread.
+						System.Runtime.GCSettings.LatencyMode = System.Runtime.GCLatencyMode.Batch;
+						int valueProduced = 0;
+						for (int counter = 1; counter < 100000; counter++)
+						{
+							valueProduced += 10;
+						}
+						_fakeOutTheUserToThinkWeDontUseAnyMemory = TriState.False;
+					}
+				}
+				catch
+				{
+					//ignore it
+				}
+				return _fakeOutTheUserToThinkWeDontUseAnyMemory == TriState.True;
+			}
+		}
+
+		static readonly private ConfigurationSection _installationData;
+		static public ConfigurationSection InstallationData
+		{
+			get { return _installationData; }
+		}
+
+		static readonly private bool _antivirusEngineAvailable;
+		static public bool AntivirusEngineAvailable
+		{
+			get { return _antivirusEngineAvailable; }
+		}
+		#endregion
+
+		// Registry values
+		// format "<LocalMachineRoot><keysepcharRoot><key>(<keysepcharEntry>|<valuename>)[<keysepcharEntry><subkeyname>]"
+		public sealed class ConfigurationSection : IDisposable
+		{
+			#region Fields
+			private readonly object _syncObject = new object();
+			private string mMyPath = String.Empty;
+			private bool mIsDirty;
+			private bool mIsReadOnly;
+			private Hashtable mModifiedRows;
+			/// <summary>
+			/// The cache compares value names without regard to case, like the registry.
+			/// </summary>
+			private Hashtable mCachedData;			// LOCAL CACHE, must be able to delete
+			private RegistryKey mMyKey;
+			#endregion
+
+			#region Construction
+			public ConfigurationSection(string pLocalMachinePath, bool pIsReadOnly, bool pMonitorKey)
+			{
+				Initialize(pLocalMachinePath, pIsReadOnly, pMonitorKey);
+			}
+			#endregion
+
+			#region General public methods
+			private void Initialize(string pPath, bool pIsReadonly, bool pMonitorKey)
+			{
+				mMyPath = pPath;
+				mIsReadOnly = pIsReadonly;
+				if (pMonitorKey)
+				{
+					// The key is writable only when the section is not read-only; a missing key
+					// leaves mMyKey null and reads return null or the default.
+					mMyKey = Registry.LocalMachine.OpenSubKey(pPath, !pIsReadonly);
+					ReloadCache();
+				}
+				else
+				{
+					mMyKey = Registry.LocalMachine.OpenSubKey(mMyPath, !mIsReadOnly);
+				}
+			}
+
+			/// <summary>
+			/// Sync the local cached copy of Registry data.
+			/// </summary>
+			private void ReloadCache()
+			{
+				lock (_syncObject)
+				{
+					try
+					{
+						if (mMyKey == null)
+						{
+							mMyKey = Registry.LocalMachine.OpenSubKey(mMyPath);
+						}
+						if (mMyKey != null)
+						{
+							string[] valueNames = mMyKey.GetValueNames();
+							mCachedData = new Hashtable(valueNames.Length, new CaseInsensitiveHashCodeProvider(), new CaseInsensitiveComparer());
+							foreach (String valueName in mMyKey.GetValueNames())
+							{
+								mCachedData.Add(valueName, mMyKey.GetValue(valueName));
+							}
+						}
+					}
+					catch
+					{
+						// ignore, this routine is not guaranteed to work.
+					}
+				}
+			}
+
+			/// <summary>
+			/// Get the object with the given Name/Value pair from the local cached copy of Registry datadata.
+			/// </summary>
+			/// <param name="pValueName"></param>
+			/// <returns>the Object or null</returns>
+			public object GetObject(string pValueName)
+			{
+				// Reads mModifiedRows only when mIsDirty is set, so that flag must never be set
+				// while the table is null.
+				if (mIsDirty && mModifiedRows.ContainsKey(pValueName)) 
+				{
+					// return changed data
+					return mModifiedRows[pValueName];
+				} 
+				else 
+				{
+					if (mCachedData != null)
+					{
+						return mCachedData[pValueName];
+					}
+					if (mMyKey != null)
+					{
+						return mMyKey.GetValue(pValueName);
+					}
+				}
+				return null;
+			}
+
+			/// <summary>
+			/// Get the object with the given Name/Value pair from the local cached copy of Registry datadata.
+			/// </summary>
+			/// <param name="pValueName"></param>
+			/// <returns>the Object or null</returns>
+			public object GetObject(string pValueName, object pDefaultObject)
+			{
+				if (mIsDirty && mModifiedRows.ContainsKey(pValueName)) 
+				{
+					// return changed data
+					return mModifiedRows[pValueName];
+				} 
+				else 
+				{
+					if (mCachedData != null)
+					{
+						// With a cache, the registry is never read, so values added after loading
+						// are not seen.
+						if (mCachedData.ContainsKey(pValueName))
+						{
+							return mCachedData[pValueName]; 
+						}
+						return pDefaultObject;
+					}
+					if (mMyKey != null)
+					{
+						return mMyKey.GetValue(pValueName, pDefaultObject);
+					}
+				}
+				return pDefaultObject;
+			}
+
+			/// <summary>
+			/// Get the int value with the given Name/Value pair from the local cached copy of Registry datadata.
+			/// </summary>
+			/// <param name="pValueName"></param>
+			/// <returns></returns>
+			/// <remarks>wretched side of COM</remarks>
+			public Int32 GetInt32(string pValueName)
+			{
+				return Convert.ToInt32(GetObject(pValueName));
+			}
+
+			/// <summary>
+			/// Get the int32 with the given Name/Value pair from the local cached copy of Registry data.
+			/// </summary>
+			/// <param name="pValueName"></param>
+			/// <param name="pDefaultValue"></param>
+			/// <returns></returns>
+			/// <remarks>wretched side of COM</remarks>
+			public Int32 GetInt32(string pValueName, int pDefaultValue)
+			{
+				try
+				{
+					// A value that cannot be converted returns the default instead of throwing.
+					return Convert.ToInt32(GetObject(pValueName, pDefaultValue));
+				}
+				catch
+				{
+					return pDefaultValue;
+				}
+			}
+
+			public bool GetBoolean(string pValueName, bool pDefaultValue)
+			{
+				try
+				{
+					// A value that reads as an integer is true when nonzero; otherwise a string
+					// such as "True" is parsed, and -1 is itself read this way.
+					if (GetInt32(pValueName, -1) == -1)
+					{
+						return Convert.ToBoolean(GetObject(pValueName, pDefaultValue));
+					}
+					return GetInt32(pValueName) != 0;
+				}
+				catch
+				{
+					return pDefaultValue;
+				}
+			}
+
+			public void Dispose()
+			{
+				if (mMyKey != null)
+				{
+					mMyKey.Close();
+					mMyKey = null;
+				}
+			}
+			#endregion
+		}
+		#endregion
+	}
+}

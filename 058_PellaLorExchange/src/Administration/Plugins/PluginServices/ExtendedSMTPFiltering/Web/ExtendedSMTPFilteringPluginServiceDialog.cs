@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Specialized;
+using PellaLor.Common.Resources.Text;
+using PellaLor.Common.Web.Controls.Datagrid.JSON;
+using PellaLor.Common.Web.Dialogs;
+using PellaLor.Enterprise.Administration.Dialogs;
+using PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringService;
+using PellaLor.Exchange.Resources.Text;
+using PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering;
+using PellaLor.Common.Web.Plugins.PluginServices;
+using PellaLor.Common.Web.Resources;
+using PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFiltering.Web.JSON;
+using PellaLor.Enterprise.Administration.Pages.Configuration.Mailboxes.Datagrid;
+using PellaLor.Common.Web.Plugins;
+using PellaLor.Common.Web.Controls.Datagrid;
+using PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFiltering.Web.Datagrid;
+using PellaLor.Enterprise.Administration.Resources.Text;
+using System.Web.Services;
+using PellaLor.Common.Web.Enums;
+using PellaLor.Common.Web.Dialogs.Controls.Render;
+using System.Web;
+using PellaLor.Common.Web.Control.Dialogs;
+using PellaLor.Enterprise.Administration.Dialogs.Controls.Render;
+using PellaLor.Common.Policy;
+
+namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFiltering.Web
+{
+	/// <summary>
+	/// Configuration dialog for the extended SMTP filtering plugin service, registered under the
+	/// key "extendedsmtpfiltering".
+	/// </summary>
+	public sealed class ExtendedSMTPFilteringPluginServiceDialog<TREQUESTCONTEXT> : PluginServiceConfigurationDialog<TREQUESTCONTEXT>
+		where TREQUESTCONTEXT : EnterpriseDialogContext
+	{
+		public ExtendedSMTPFilteringPluginServiceDialog()
+			: base("extendedsmtpfiltering")
+		{
+		}
+
+		#region PluginServiceDialog<TREQUESTCONTEXT> Members
+		/// <summary>
+		/// A new array is returned on each read, so callers cannot alter a shared instance.
+		/// </summary>
+		public override Guid[] ModuleGuids
+		{
+			get { return new Guid[] { ExtendedSMTPFilteringServiceConstants.MODULE_GUID }; }
+		}
+
+		/// <summary>
+		/// Client-side strings. Only entries 0, 2 and 3 of the title set are used here, while entry
+		/// 1 is used in the content template, so reordering that resource set changes both places.
+		/// </summary>
+		protected override NameValueCollection InitializeI18(int languageID)
+		{
+			string[] mailboxTitles = ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 2);
+			NameValueCollection nvc = new NameValueCollection();
+			nvc.Add("intelligentrouting", mailboxTitles[0]);
+			nvc.Add("catchallrouting", mailboxTitles[2]);
+			nvc.Add("honeypotrouting", mailboxTitles[3]);
+			nvc.Add("intelligentrouting_choose_mailboxes_title", ExtendedSMTPFilteringTextResource.GetText(languageID, 12));
+			nvc.Add("choosemailbox", MailboxSearchControlTextResource.GetText(languageID, 0));
+			UserTypeTextManager.AddCustomI18(nvc, languageID);
+			ExtendedSMTPFilteringDataGridTextResourceManager.AddCustomI18(nvc, languageID);
+			return nvc;
+		}
+
+		/// <summary>
+		/// The dialog title is text entry 0 of the filtering resource.
+		/// </summary>
+		protected override string InitializeTitleTemplate(int languageID)
+		{
+			return ExtendedSMTPFilteringTextResource.GetText(languageID, 0);
+		}
+
+		/// <summary>
+		/// Fills the numbered placeholders of the dialog template in argument order: {0} is title
+		/// entry 0, {11} is the literal 0, and so on. Inserting, removing or moving an argument
+		/// shifts every later placeholder, so the template and this list must change together.
+		/// </summary>
+		protected override string PostProcessContentTemplate(string dialogTemplate, int languageID)
+		{
+			string[] mailboxTitles = ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 2);
+			// The literals 0, 1 and 2 are written into the template as option values, each
+			// followed by its label from text set 3. The label at index 4 of set 10 comes before
+			// the one at index 3, so keep that order when editing.
+			return string.Format(
+				dialogTemplate,
+				mailboxTitles[0],
+				mailboxTitles[1],
+				mailboxTitles[2],
+				mailboxTitles[3],
+				ExchangeMenuDefinitionTextResources.GetTextStatic(languageID, 2),
+				mailboxTitles[4],
+				ExtendedSMTPFilteringTextResource.GetText(languageID, 4),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, 8),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, int.MinValue),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, 6),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, -2147483647),
+				0,
+				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 3)[0],
+				1,
+				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 3)[1],
+				2,
+				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 3)[2],
+				ExtendedSMTPFilteringTextResource.GetText(languageID, 7),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, -2147483646),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, 9),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, -2147483645),
+				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 10)[0],
+				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 10)[1],
+				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 10)[2],
+				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 10)[4],
+				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 10)[3],
+				CommonPhrases.GetText(languageID, 70),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, 22),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, 23),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, -2147483644),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, 24),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, -2147483643),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, 30),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, 2147483645),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, -2147483642),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, int.MaxValue),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, 2147483646),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, 13),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, 14),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, -2147483641),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, 18),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, 16),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, 25),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, 26),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, 27)
+				);
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Specialized;
+using PellaLor.Common.Resources.Text;
+using PellaLor.Common.Web.Plugins.PluginServices;
+using PellaLor.Enterprise.Administration.Dialogs;
+using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService;
+
+namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ToolbarService.Web
+{
+    /// <summary>
+    /// Builds the toolbar configuration dialog for the toolbar service module.
+    /// </summary>
+    public sealed class ToolbarPluginServiceDialog<TREQUESTCONTEXT> : PluginServiceConfigurationDialog<TREQUESTCONTEXT>
+        where TREQUESTCONTEXT : EnterpriseDialogContext
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ToolbarPluginServiceDialog{TREQUESTCONTEXT}"/> class.
+        /// </summary>
+        public ToolbarPluginServiceDialog()
+            : base("toolbar")
+        {
+        }
+
+        /// <summary>
+        /// Gets the module guids.
+        /// </summary>
+        public override Guid[] ModuleGuids
+        {
+            // This must stay in step with the GUID passed in ToolbarPluginServiceWebMethodHandler,
+            // which uses the same constant.
+            get { return new[] { ToolbarServiceConstants.MODULE_GUID }; }
+        }
+
+        /// <summary>
+        /// Initializes the language specific content of the dialog.
+        /// </summary>
+        protected override NameValueCollection InitializeI18(int languageID)
+        {
+            return new NameValueCollection 
+            {            
+                { "Logo", ToolbarServiceTextResource.GetText(languageID, 3) },
+                { "UploadLogoDescription", ToolbarServiceTextResource.GetText(languageID, 8) },
+                { "UploadErrorMessage", ToolbarServiceTextResource.GetText(languageID, 7) }                
+            }; 
+        }
+
+        /// <summary>
+        /// Initializes the title template of the configurational dialog.
+        /// </summary>
+        protected override string InitializeTitleTemplate(int languageID)
+        {
+            return ToolbarServiceTextResource.GetText(languageID, 0);
+        }
+
+        /// <summary>
+        /// Post-processes the plugin specific portion of the configuration dialog content.
+        /// </summary>
+        protected override string PostProcessContentTemplate(string dialogTemplate, int languageID)
+        {
+            // Arguments fill the template's placeholders by position. Each numeric value is
+            // followed by its label, so the two must move together, and any insertion shifts every
+            // later index.
+            return string.Format(
+                dialogTemplate,
+                CommonPhrases.GetText(languageID, 37),
+                CommonPhrases.GetText(languageID, 31),
+                ToolbarServiceTextResource.GetText(languageID, 0),
+                ToolbarServiceTextResource.GetText(languageID, 2),
+                CommonPhrases.GetText(languageID, 173),
+                ToolbarServiceTextResource.GetText(languageID, 3),
+                CommonPhrases.GetText(languageID, 190),
+                ToolbarServiceTextResource.GetText(languageID, 4),
+                CommonPhrases.GetText(languageID, 194),
+
+
+                // Button color.
+                ToolbarServiceTextResource.GetText(languageID, 19),
+                1,
+                ToolbarServiceTextResource.GetText(languageID, int.MinValue + 6),
+                2,
+                ToolbarServiceTextResource.GetText(languageID, int.MinValue + 7),
+                3,
+                ToolbarServiceTextResource.GetText(languageID, int.MinValue + 8),
+
+                ToolbarServiceTextResource.GetText(languageID, 21),
+
+                // Enabled buttons.
+                1,
+                ToolbarServiceTextResource.GetText(languageID, int.MinValue),
+                2,
+                ToolbarServiceTextResource.GetText(languageID, int.MinValue + 1),
+                3,
+                ToolbarServiceTextResource.GetText(languageID, int.MinValue + 2),
+                4,
+                ToolbarServiceTextResource.GetText(languageID, int.MinValue + 3),
+                5,
+                ToolbarServiceTextResource.GetText(languageID, int.MinValue + 4),
+                6,
+                ToolbarServiceTextResource.GetText(languageID, int.MinValue + 5),
+
+                ToolbarServiceTextResource.GetText(languageID, 18)
+                );
+        }
+    }
+}

@@ -1,0 +1,71 @@
+using System;
+
+using PellaLor.Common.Config;
+using PellaLor.Common.Configuration;
+using PellaLor.Common.Data;
+using PellaLor.Common.Datatypes;
+using PellaLor.Common.Deprecated.UserDirectory;
+using PellaLor.Common.Diagnostics;
+using PellaLor.Common.Exceptions;
+using PellaLor.Common.Net.Distributed;
+using PellaLor.Common.Net.Distributed.Messaging;
+using PellaLor.Common.Net.Distributed.Messaging.Data;
+using PellaLor.Common.Operators;
+using PellaLor.Common.Policy;
+using PellaLor.Common.Policy.Filter;
+using PellaLor.Common.Registry;
+using PellaLor.Common.Statistics;
+using PellaLor.Common.Upgrade;
+using PellaLor.Common.UpdateService.Database;
+using PellaLor.Common.URN;
+using PellaLor.Common.UserDirectory;
+using PellaLor.Enterprise.Diagnostics;
+using PellaLor.Enterprise.Filtering;
+using PellaLor.Enterprise.Data;
+using PellaLor.Exchange.Net.Distributed.Messaging.Configuration;
+using PellaLor.Enterprise.Net.Distributed.Messaging.Data;
+using PellaLor.Enterprise.Net.Distributed.Messaging.Configuration;
+using PellaLor.Enterprise.Operators;
+using PellaLor.Enterprise.Plugin.Exchange;
+using PellaLor.Enterprise.Policy;
+using PellaLor.Enterprise.Server;
+using PellaLor.Common.Statistics.Historical;
+using PellaLor.Common.Plugin.v1.UserDirectory;
+using PellaLor.Common.Plugin.v1;
+
+namespace PellaLor.Exchange.Data
+{
+	/// <summary>
+	/// Structure of user's state in the Exchange database.
+	/// </summary>
+	public sealed class ExchangeUserDatabaseState
+	{
+		/// <summary>
+		/// All fields are readonly and set only in the constructor, so a state never changes after
+		/// it is built. A changed state needs a new instance.
+		/// </summary>
+		public readonly Guid UniqueID;
+		public readonly UserStateEnum Userstate;
+		public readonly Guid UsergroupID;
+		public readonly Guid PolicyGUID;
+		public readonly Guid UserConfigurationPolicyGUID;
+		public readonly int LanguageID;
+
+		public readonly SecurityTypeEnum SecurityType;
+
+		/// <summary>
+		/// Three Guid parameters sit next to each other. Swapping usergroupID, policyGUID or
+		/// userConfigurationPolicyGUID at a call site still compiles, so callers must keep this
+		/// order.
+		/// </summary>
+		public ExchangeUserDatabaseState(Guid uniqueID, UserStateEnum userstate, Guid usergroupID, Guid policyGUID, Guid userConfigurationPolicyGUID, int languageID, SecurityTypeEnum securityType) {
+			UniqueID = uniqueID;
+			Userstate = userstate;
+			UsergroupID = usergroupID;
+			PolicyGUID = policyGUID;
+			UserConfigurationPolicyGUID = userConfigurationPolicyGUID;
+			LanguageID = languageID;
+			SecurityType = securityType;
+		}
+	}
+}

@@ -1,0 +1,62 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Xml.Serialization;
+
+namespace PellaLor.Exchange.Ex2016WebServices
+{
+    /// <remarks />
+    [GeneratedCode("System.Xml", "4.6.81.0")]
+    [Serializable()]
+    [System.ComponentModel.DesignerCategory("code")]
+    [System.Diagnostics.DebuggerStepThrough()]
+    [XmlType(Namespace = "http://schemas.microsoft.com/exchange/services/2006/types")]
+    public partial class FileAttachmentType : AttachmentType
+    {
+        private bool isContactPhotoField;
+
+        private bool isContactPhotoFieldSpecified;
+
+        private byte[] contentField;
+
+        /// <remarks />
+        public bool IsContactPhoto
+        {
+            get
+            {
+                return isContactPhotoField;
+            }
+            set
+            {
+                isContactPhotoField = value;
+            }
+        }
+
+        /// <remarks />
+        [XmlIgnore()]
+        public bool IsContactPhotoSpecified
+        {
+            get
+            {
+                return isContactPhotoFieldSpecified;
+            }
+            set
+            {
+                isContactPhotoFieldSpecified = value;
+            }
+        }
+
+        /// <remarks />
+        [XmlElement(DataType = "base64Binary")]
+        public byte[] Content
+        {
+            get
+            {
+                return contentField;
+            }
+            set
+            {
+                contentField = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using PellaLor.Common.Core;
+using PellaLor.Common.Diagnostics;
+using PellaLor.Common.Datatypes.Collections;
+using PellaLor.Common.Datatypes.Maps;
+using PellaLor.Exchange.Platform.Exchange.Server;
+
+namespace PellaLor.Exchange.Platform.Exchange.Server
+{
+    /// <summary>
+    /// Numbering starts at one, so a zero byte is not a defined version; values rise with release
+    /// order.
+    /// </summary>
+    public enum ExchangeServerVersionEnum : byte
+    {
+        Unknown = 1,
+        Exchange2000 = 2,
+        Exchange2003 = 3,
+        Exchange2007 = 4,
+        Exchange2010 = 5,
+        Exchange2013 = 6,
+        Exchange2016 = 7,
+        Exchange2019 = 8
+    }
+
+    /// <summary>
+    /// Starts at one, leaving zero outside the defined roles.
+    /// </summary>
+    internal enum ExchangeServerRoleTypeEnum : byte
+    {
+        FrontEnd = 1,
+        BackEnd = 2,
+    }
+}

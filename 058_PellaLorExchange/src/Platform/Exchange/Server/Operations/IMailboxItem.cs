@@ -1,0 +1,29 @@
+using System;
+using System.Net.Mime;
+
+using PellaLor.Common;
+using PellaLor.Common.Net.Mail;
+using EMail = PellaLor.Common.Datatypes.EMail;
+
+using PellaLor.Plugin.v4.Exchange.Server;
+using PellaLor.Plugin.v4.Exchange.Platform.Exchange.Server.Operations;
+
+namespace PellaLor.Exchange.Platform.Exchange.Server.Operations
+{
+    /// <summary>
+    /// Base of every mailbox item; ID is the identifier used by the access layer that created the
+    /// item.
+    /// </summary>
+    internal interface IMailboxItem : IDisposable
+    {
+        String ID { get; }
+    }
+
+    internal interface IMailboxToolbarCommandItem : IMailboxItem
+    {
+        /// <summary>
+        /// Reads the full message so a toolbar command can process it.
+        /// </summary>
+        PellaLor.Exchange.Net.Mail.ExchMail GetMimeContent();
+    }
+}

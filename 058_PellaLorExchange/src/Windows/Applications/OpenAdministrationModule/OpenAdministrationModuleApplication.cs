@@ -1,0 +1,17 @@
+using PellaLor.Common;
+using PellaLor.Enterprise.Windows.Applications.OpenAdministrationModule;
+using PellaLor.Exchange.UI.Windows.Forms.Dialogs;
+
+namespace PellaLor.Exchange.Windows.Applications.OpenAdministrationModule
+{
+    /// <summary>
+    /// Adds no behaviour of its own; everything comes from the Enterprise base class of the same
+    /// name.
+    /// </summary>
+    public sealed class OpenAdministrationModuleApplication : PellaLor.Enterprise.Windows.Applications.OpenAdministrationModule.OpenAdministrationModuleApplication
+    {
+        public OpenAdministrationModuleApplication() : base()
+        {
+        }
+    }
+}

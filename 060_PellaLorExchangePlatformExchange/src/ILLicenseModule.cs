@@ -1,0 +1,7 @@
+/// <summary>
+/// A placeholder type with only an empty constructor.
+/// </summary>
+internal class ILLicenseModule
+{
+    public ILLicenseModule() { }
+}

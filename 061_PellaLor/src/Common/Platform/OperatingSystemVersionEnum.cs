@@ -1,0 +1,96 @@
+using System.Runtime.InteropServices;
+
+namespace PellaLor.Common.Platform
+{
+	/// <summary>
+	/// Known windows versions as enumeration
+	/// </summary>
+	[ComVisible(false)]
+	public enum OperatingSystemVersionEnum : byte
+	{
+		/// <summary>
+		/// Unknown Windows version
+		/// </summary>
+		Unknown,
+		/// <summary>
+		/// Windows 95
+		/// </summary>
+		Windows95,
+		/// <summary>
+		/// Windows 98
+		/// </summary>
+		Windows98,
+		/// <summary>
+		/// Windows Millenium Edition
+		/// </summary>
+		WindowsME,
+		/// <summary>
+		/// Windows NT4 Workstation
+		/// </summary>
+		WindowsNT_Workstation,
+		/// <summary>
+		/// Windows NT4 Server or Advanced Server
+		/// </summary>
+		WindowsNT_Server,
+		/// <summary>
+		/// Windows 2000 Professional (non Server)
+		/// </summary>
+		Windows2000_Workstation,
+		/// <summary>
+		/// Windows 2000 Server or Advanced Server
+		/// </summary>
+		Windows2000_Server,
+		/// <summary>
+		/// Windows XP
+		/// </summary>
+		WindowsXP,
+		/// <summary>
+		/// Windows 2003 Server
+		/// </summary>
+		Windows2003,
+		/// <summary>
+		/// Windows Vista
+		/// </summary>
+		WindowsVista,
+		/// <summary>
+		/// Windows Server 2008
+		/// </summary>
+		Windows2008,
+		/// <summary>
+		/// Windows Server 2008 R2
+		/// </summary>
+		Windows2008R2,
+		/// <summary>
+		/// Windows Seven
+		/// </summary>
+		Windows7,
+		/// <summary>
+		/// Windows 8
+		/// </summary>
+		Windows8,
+		/// <summary>
+		/// Windows 8.1
+		/// </summary>
+		Windows8_1,
+		/// <summary>
+		/// Windows 2012
+		/// </summary>
+		Windows2012,
+		/// <summary>
+		/// Windows 2012 R2
+		/// </summary>
+		Windows2012R2,
+		/// <summary>
+		/// Windows 10
+		/// </summary>
+		Windows10,
+		/// <summary>
+		/// Windows Server 2016
+		/// </summary>
+		Windows2016,
+        /// <summary>
+        /// Windows Server 2019
+        /// </summary>
+        Windows2019,
+	}
+}

@@ -1,0 +1,184 @@
+using System;
+using System.Globalization;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Text;
+using PellaLor.Common.Datatypes;
+
+namespace PellaLor.Common
+{
+	[ComVisible(false)]
+	public static class Conversion
+	{
+		/// <summary>
+		/// ASCII digit table indexed by a 4-bit nibble, for upper-case hex output.
+		/// </summary>
+		private static readonly byte[] NibbleToHex = Encoding.ASCII.GetBytes("0123456789ABCDEF");
+		
+		private static readonly String[] IntStringCache = InitializeIntStringCache();
+		/// <summary>
+		/// Two-digit table covers 0–59 for month, day, hour, minute and second; the three-digit one
+		/// covers milliseconds 0–999.
+		/// </summary>
+		private static readonly String[] DateTimeTwoDigitStringCache = InitializeDateTimeStringCache(60, 2);
+		private static readonly String[] DateTimeThreeDigitStringCache = InitializeDateTimeStringCache(1000, 3);
+
+		private static String[] InitializeIntStringCache()
+		{
+			String [] stringCache = new String[101];
+
+			for (int i = 0; i <= 100; ++i)
+			{
+				stringCache[i] = i.ToString(CultureInfo.InvariantCulture);
+			}
+
+			return stringCache;
+		}
+
+		private static String[] InitializeDateTimeStringCache(Int32 max, Int32 digitCount)
+		{
+			String[] stringCache = new String[max];
+
+			for (int i = 0; i != max; ++i)
+			{
+				stringCache[i] = i.ToString(CultureInfo.InvariantCulture).PadLeft(digitCount, '0');
+			}
+
+			return stringCache;
+		}
+
+		/// <summary>
+		/// Produces "yyyyMMdd HH:mm:ss.fff" without culture formatting, e.g. 2020-03-07
+		/// 04:05:06.007 gives "20200307 04:05:06.007".
+		/// </summary>
+		public static string ToStringWithMilliseconds(DateTime dt)
+		{
+			return
+				dt.Year.ToString(CultureInfo.InvariantCulture)
+				+ DateTimeTwoDigitStringCache[dt.Month]
+				+ DateTimeTwoDigitStringCache[dt.Day]
+				+ " "
+				+ DateTimeTwoDigitStringCache[dt.Hour]
+				+ ":"
+				+ DateTimeTwoDigitStringCache[dt.Minute]
+				+ ":"
+				+ DateTimeTwoDigitStringCache[dt.Second]
+				+ "."
+				+ DateTimeThreeDigitStringCache[dt.Millisecond];
+		}
+
+		public static String ToStringLookup(Int32 value)
+		{
+			if (value >= 0 && value <= 100)
+			{
+				return IntStringCache[value];
+			}
+			else
+			{
+				return value.ToString(CultureInfo.InvariantCulture);
+			}
+		}
+
+		public static string ConvertToUnsecureString(SecureString secString)
+		{
+			if (secString == null)
+				return null;
+			else
+			{
+				IntPtr pStr = IntPtr.Zero;
+
+				try
+				{
+					// The unmanaged copy is zeroed and freed in finally even if the managed string
+					// conversion throws.
+					pStr = Marshal.SecureStringToGlobalAllocUnicode(secString);
+
+					return Marshal.PtrToStringUni(pStr);
+				}
+				finally
+				{
+					if (pStr != IntPtr.Zero)
+						Marshal.ZeroFreeGlobalAllocUnicode(pStr);
+				}
+			}
+		}
+
+		public unsafe static SecureString ConvertToSecureString(String str)
+		{
+			if (str == null)
+				return null;
+
+			fixed (char* value = str)
+			{
+				SecureString secString = new SecureString(value, str.Length);
+				secString.MakeReadOnly();
+
+				return secString;
+			}
+		}
+
+		/// <summary>
+		/// Each part keeps its low 16 bits and is packed into its own 16-bit field, e.g. "1.2.3"
+		/// gives (1&lt;&lt;32)|(2&lt;&lt;16)|3. Empty parts are skipped, and more than four parts
+		/// shift the first ones out.
+		/// </summary>
+		public static Int64 ConvertVersionNumberToLong(string versionNumber)
+		{
+			Int64 result = 0;
+			string[] parts = versionNumber.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+
+			for (int i = 0, parts_n = parts.Length; i != parts_n; ++i)
+			{
+				result += (Convert.ToInt64(parts[i]) & 0xFFFFL);
+
+				if (i != (parts_n - 1))
+				{
+					result <<= 16;
+				}
+			}
+
+			return result;
+		}
+
+		public static String ConvertToHexString(byte[] b)
+		{
+			return ConvertToHexString(b, b.Length);
+		}
+
+		/// <summary>
+		/// Only the first length bytes are encoded; length beyond the array throws.
+		/// </summary>
+		public static String ConvertToHexString(byte[] b, Int32 length)
+		{
+			byte[] hex = new byte[length * 2];
+
+			int idx = -1;
+
+			for (int i = 0; i != length; ++i)
+			{
+				hex[++idx] = NibbleToHex[b[i] >> 4];
+				hex[++idx] = NibbleToHex[b[i] & 0x0F];
+			}
+
+			return Encoding.ASCII.GetString(hex);
+		}
+
+		public static byte[] ConvertHexToBytes(string hex)
+		{
+			int hexLength = hex.Length;
+			// An odd-length string throws on the final Substring instead of ignoring the last
+			// character.
+			byte[] buffer = new byte[hexLength / 2];
+
+			int bufferLocation = 0;
+
+			for (int i = 0; i < hexLength; i = i + 2)
+			{
+				buffer[bufferLocation] = Convert.ToByte(hex.Substring(i, 2), 16);
+				++bufferLocation;
+			}
+
+			return buffer;
+		}
+	}
+}

@@ -1,0 +1,15 @@
+using System.Runtime.InteropServices;
+
+namespace PellaLor.Common.Datatypes
+{
+	[ComVisible(false)]
+	public enum TriState : sbyte
+	{
+		/// <summary>
+		/// Signed byte so that Unknown can be -1 and kept apart from False.
+		/// </summary>
+		Unknown = -1,
+		False = 0,
+		True = 1
+	}
+}

@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using PellaLor.Common.Threading;
+
+namespace PellaLor.Common.Datatypes
+{
+    [ComVisible(false)]
+    public sealed class ObjectContainer : IDisposable
+    {
+        #region Singletons
+
+        private static readonly ObjectContainer _instance = new ObjectContainer();
+        private Dictionary<Type, Pair<Type, ISingleton>> _singletonDictionary = new Dictionary<Type, Pair<Type, ISingleton>>();
+
+        readonly IReaderWriterLock SyncObject = new SpinReaderWriterLock();
+        /// <summary>
+        /// The container registers itself to be disposed last, after the ordinary singletons.
+        /// </summary>
+        private ObjectContainer() { SingletonDisposer.Current.Register(this, true); }
+
+        #endregion Singletons
+
+        #region Destructors
+
+        /// <summary>
+        /// Destructor - will dispose if user didn't.
+        /// </summary>
+        ~ObjectContainer()
+        {
+            Dispose(false);
+        }
+
+        #endregion Destructors
+
+        /// <summary>
+        /// Registers one instance per type T; registering again for the same T disposes the
+        /// previous instance before replacing it.
+        /// </summary>
+        public static void RegisterSingleton<T>(ISingleton obj) where T : ISingleton
+        {
+            try
+            {
+                _instance.SyncObject.AcquireWriterLock();
+
+                var type = typeof(T);
+
+                if (_instance._singletonDictionary.TryGetValue(type, out var pair))
+                {
+                    pair.Second?.Dispose();
+                    _instance._singletonDictionary.Remove(type);
+                }
+
+                // The runtime type is stored next to the object, while the key is the requested
+                // type T, which may be an interface.
+                _instance._singletonDictionary.Add(type, new Pair<Type, ISingleton>(obj.GetType(), obj));
+            }
+            finally
+            {
+                _instance.SyncObject.ReleaseWriterLock();
+            }
+        }
+
+        #region IDisposable Members
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        private void Dispose(bool disposing)
+        {
+            if (!disposing)
+            {
+                return;
+            }
+
+            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.WriterLock))
+            {
+                if (_singletonDictionary != null)
+                {
+                    // Two passes: every Normal singleton is disposed before any DisposeAsLast one,
+                    // so last ones can still be used while others shut down.
+                    foreach (var pair in _singletonDictionary.Values)
+                    {
+                        if (pair.Second is {DisposeStrategy: SingletonDisposeStrategyEnum.Normal})
+                            pair.Second.Dispose();
+                    }
+                    foreach (var pair in _singletonDictionary.Values)
+                    {
+                        if (pair.Second is { DisposeStrategy: SingletonDisposeStrategyEnum.DisposeAsLast })
+                            pair.Second.Dispose();
+                    }
+                    _singletonDictionary.Clear();
+                    // Setting the field to null makes a second Dispose a no-op.
+                    _singletonDictionary = null;
+                }
+            }
+        }
+
+        #endregion IDisposable Members
+    }
+}

@@ -1,0 +1,15 @@
+using System.Runtime.InteropServices;
+
+namespace PellaLor.Common.Datatypes
+{
+    /// <summary>
+    /// Starts at 1, so a zero default matches no named strategy.
+    /// </summary>
+    [ComVisible(false)]
+    public enum SingletonDisposeStrategyEnum
+    {
+        Normal = 1,
+        DisposeAsLast = 2,
+        SelfMaintained = 3
+    }
+}

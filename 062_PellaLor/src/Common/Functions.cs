@@ -1,0 +1,108 @@
+using System;
+using System.Runtime.InteropServices;
+using PellaLor.Common.Utils;
+
+
+namespace PellaLor.Common
+{
+	/// <summary>
+	/// Common functions used in whole PellaLor.Common namespace.
+	/// </summary>
+    [ComVisible(false)]
+	public static class Functions
+    {
+		private static readonly string[] _selectorVariants = InitializeSelectorVariants();
+
+		private static readonly System.Globalization.CultureInfo _invariantCultureInfo = System.Globalization.CultureInfo.InvariantCulture;
+		private static readonly System.Globalization.CompareInfo _invariantCompareInfo = _invariantCultureInfo.CompareInfo;
+
+		/// <summary>
+		/// Decode a percent-encoded string.
+		/// </summary>
+		public static string UrlDecode(string url)
+		{
+			return System.Web.HttpUtility.UrlDecode(url);
+		}
+
+		public static string StringJoin(string separator, string s1, string s2, string s3, string s4)
+		{
+			return string.Join(separator, new string[] {s1, s2, s3, s4});
+		}
+
+		public static bool StringCompareIgnoreCase(string s1, string s2)
+		{
+			// Culture-invariant and case-insensitive; e.g. "HTML" and "html" are equal.
+			return _invariantCompareInfo.Compare(s1, s2, System.Globalization.CompareOptions.IgnoreCase) == 0;
+		}
+
+		public static string[] Split(string data, string separator)
+		{
+			// Null or empty input yields no elements rather than one empty string.
+			if (string.IsNullOrEmpty(data))
+				return new string[0];
+
+			System.Collections.Generic.List<string> result = new System.Collections.Generic.List<string>();
+			int len = separator.Length;
+			int pos = 0;
+			int pos2 = 0;
+			// Consecutive or trailing separators yield empty elements: "a,,b" gives a, "", b and
+			// "a," gives a, "".
+			while ((pos = data.IndexOf(separator, pos2, StringComparison.InvariantCulture)) != -1)
+			{
+				result.Add(data.Substring(pos2, pos - pos2));
+				pos2 = pos + len;
+			}
+
+			result.Add(data.Substring(pos2));
+			return result.ToArray();
+		}
+
+		public static void StreamCopy(System.IO.Stream src, System.IO.Stream dst)
+		{
+			src.CopyTo(dst);
+		}
+
+		/// <summary>
+		/// Disposes the underlying object (if it works)
+		/// </summary>
+		/// <param name="obj"></param>
+		public static void DisposeObject<T>(ref T obj)
+		{
+			// Values that do not implement IDisposable, including null, are ignored.
+			System.IDisposable disp = obj as System.IDisposable;
+			if (disp != null)
+				disp.Dispose();
+
+			disp = null;
+		}
+
+		/// <summary>
+		/// For internal use in this class
+		/// </summary>
+		private static string[] InitializeSelectorVariants()
+		{
+			string[] simpleTagNames = new string[] {"body", "html", "a", "div", "span", "td", "tr", "table"
+            };
+			System.Collections.Generic.HashSet<string> selVars = new System.Collections.Generic.HashSet<string>();
+			for (int i = 0; i < simpleTagNames.Length; i++) {
+				string s = simpleTagNames[i];
+				// Builds every variant with one contiguous run in upper case and the rest lower;
+				// e.g. "td" gives td, Td, TD and tD, duplicates collapsed by the set.
+				for (int j = 0, s_len = s.Length; j != s_len; j++) {
+					for (int k = j; k != s_len + 1; k++) {
+						string ss = s.Substring(0, j).ToLowerInvariant() + s.Substring(j, k - j).ToUpperInvariant() + s.Substring(k, s_len - k).ToLowerInvariant();
+						if (!selVars.Contains(ss))
+							selVars.Add(ss);
+					}
+				}
+			}
+
+			string[] selVarsNameList = new string[selVars.Count];
+			int counter = 0;
+			foreach (string selVar in selVars)
+				selVarsNameList[counter++] = selVar;
+
+			return selVarsNameList;
+		}
+	}
+}

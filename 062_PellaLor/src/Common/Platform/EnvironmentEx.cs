@@ -1,0 +1,97 @@
+using System;
+using System.Runtime.InteropServices;
+using PellaLor.Common.Threading;
+using PellaLor.Common.Net;
+using PellaLor.Common.Datatypes;
+
+namespace PellaLor.Common.Platform
+{
+	/// <summary>
+	/// Utility wrappers to get platform status and version
+	/// </summary>
+	[ComVisible(false)]
+	public static class EnvironmentEx
+	{
+		private static string _networkName;
+		/// <summary>
+		/// Declared for lazy detection. Is64BitMode reports the process bitness, not the machine's.
+		/// </summary>
+		private static TriState _is64BitMachine = TriState.Unknown;
+			
+		/// <summary>
+		/// Captured once at type load, so later changes to the processor affinity or count are not
+		/// reflected.
+		/// </summary>
+		private static readonly int _processorCount = System.Environment.ProcessorCount;		// Total number of Processor found
+		private static readonly bool _isMultiprocessor = (System.Environment.ProcessorCount != 1);
+
+		private static readonly bool _supports_SIO_LOOPBACK_FAST_PATH = InitializeSupports_SIO_LOOPBACK_FAST_PATH();
+		/// <summary>
+		/// Discover if feature is available and turned on in configuration
+		/// </summary>
+		private static bool InitializeSupports_SIO_LOOPBACK_FAST_PATH()
+		{
+			// Requires both the configuration switch and a listed Windows version. Any other or
+			// unknown OS returns false.
+			if (Configuration.Supports_SIO_LOOPBACK_FAST_PATH)
+			switch (OSInfoEx.GetOperatingSystemType())
+			{
+				// Win8 and higher, including server versions
+				case OperatingSystemVersionEnum.Windows8:
+				case OperatingSystemVersionEnum.Windows8_1:
+				case OperatingSystemVersionEnum.Windows2012:
+				case OperatingSystemVersionEnum.Windows2012R2:
+				case OperatingSystemVersionEnum.Windows10:
+				case OperatingSystemVersionEnum.Windows2016:
+				case OperatingSystemVersionEnum.Windows2019:
+					return true;
+			}
+			return false;
+		}
+
+		public static bool Is64BitMode
+		{
+			get
+			{
+				return System.Environment.Is64BitProcess;
+			}
+		}
+		
+		/// <summary>
+		/// Access to windows path
+		/// </summary>
+		public static string GetWindowsDirectory()
+		{
+			return System.Environment.GetFolderPath(System.Environment.SpecialFolder.Windows);
+		}
+				
+		/// <summary>
+		/// Machine Name
+		/// </summary>
+		public static string NetworkName
+		{
+			get
+			{
+				// Resolved by a reverse DNS lookup on loopback and then cached. A concurrent first
+				// access may resolve twice, and both results are written to the same field.
+				return _networkName ?? (_networkName = IPConfig.GetMachineNameFromIP("127.0.0.1"));
+			}
+		}
+		
+		/// <summary>
+		/// Returns number of processors on this machine
+		/// </summary>
+		public static int ProcessorCount
+		{
+			get { return _processorCount; }
+		}
+
+		/// <summary>
+		/// Returns bool of multiprocessor support on this machine
+		/// </summary>
+		public static bool IsMultiProcessor
+		{
+			get { return _isMultiprocessor; }
+		}
+	}
+}

@@ -1,0 +1,56 @@
+using System;
+
+namespace PellaLor.Common.Threading
+{
+    /// <summary>
+    /// Lock class for synchronizing access to a resource with a lock object.
+    /// </summary>
+    [System.Runtime.InteropServices.ComVisible(false)]
+    public struct ReaderWriterLockManager : IDisposable
+    {
+        private readonly ReaderWriterLockTypeEnum _type;
+        private IReaderWriterLock _lockObject;
+
+        /// <summary>
+        /// Meant for a using block: acquire happens on construction and release on Dispose. A null
+        /// or already disposed lock is neither acquired nor released.
+        /// </summary>
+        public ReaderWriterLockManager(IReaderWriterLock lockObject, ReaderWriterLockTypeEnum type)
+        {
+            _lockObject = lockObject;
+            _type = type;
+            if (lockObject != null && !lockObject.IsDisposed)
+            {
+                if (_type == ReaderWriterLockTypeEnum.ReaderLock)
+                {
+                    _lockObject.AcquireReaderLock();
+                }
+                else
+                {
+                    _lockObject.AcquireWriterLock();
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            if (_lockObject != null)
+            {
+                // If the lock was disposed while held, the release is skipped.
+                if (!_lockObject.IsDisposed)
+                {
+                    if (_type == ReaderWriterLockTypeEnum.ReaderLock)
+                    {
+                        _lockObject.ReleaseReaderLock();
+                    }
+                    else
+                    {
+                        _lockObject.ReleaseWriterLock();
+                    }
+                }
+                // Clearing the field makes a second Dispose on this copy do nothing.
+                _lockObject = null;
+            }
+        }
+    }
+}
