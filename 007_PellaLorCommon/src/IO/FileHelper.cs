@@ -125,6 +125,38 @@ namespace PellaLor.Common.IO
             { try { File.Delete(path); } catch { } }
         }
 
+        /// <summary>
+        /// FileCopy.
+        /// </summary>
+        /// <param name="srcPath">Source path.</param>
+        /// <param name="dstPath">Destination path.</param>
+        /// <returns>Returns true if the file was successfully copied otherwise false.</returns>
+        public static bool FileCopy(string srcPath, string dstPath)
+        {
+            // This overload overwrites an existing destination.
+            return FileCopy(srcPath, dstPath, true);
+        }
+
+        /// <summary>
+        /// Makes a copy of a file, optionally the destination file will be overwritten
+        /// if it already exists. A missing source or any copy error gives false.
+        /// </summary>
+        public static bool FileCopy(string srcPath, string dstPath, bool overwrite)
+        {
+            try
+            {
+                if (File.Exists(srcPath))
+                {
+                    File.Copy(srcPath, dstPath, overwrite);
+                    return true;
+                }
+            }
+            catch (Exception)
+            {
+            }
+            return false;
+        }
+
         public static bool FileExists(string path)
         {
             bool result = !string.IsNullOrEmpty(path);

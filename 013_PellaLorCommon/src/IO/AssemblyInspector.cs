@@ -470,6 +470,11 @@ namespace PellaLor.Common.IO
 
         #region Public
 
+        public AssemblyInspector(string pSearchPath, Type pSearchType)
+            : this(new string[] { pSearchPath }, new Type[] { pSearchType })
+        {
+        }
+
         public AssemblyInspector(string[] pSearchPath, Type[] pSearchType)
             : this(pSearchPath, "*.dll", pSearchType)
         {

@@ -45,6 +45,29 @@ namespace PellaLor.Common.IO
         }
         #endregion
 
+        #region SafeGetAssembly
+        /// <summary>
+        /// As GetAssembly, but gives null instead of throwing. A call with null only makes sure
+        /// the static constructor has hooked the resolver for the current domain.
+        /// </summary>
+        public static Assembly SafeGetAssembly(string assemblyPath)
+        {
+            if (string.IsNullOrEmpty(assemblyPath))
+            {
+                return null;
+            }
+
+            try
+            {
+                return GetAssembly(assemblyPath, true);
+            }
+            catch
+            {
+                return null;
+            }
+        }
+        #endregion
+
         #endregion
 
         #region Private Methods

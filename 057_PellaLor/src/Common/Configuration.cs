@@ -4,6 +4,8 @@ using System.Collections.Specialized;
 using System.Data;
 using System.Security.Authentication;
 using System.Net.Sockets;
+using System.IO;
+using System.Xml;
 
 using Microsoft.Win32;
 
@@ -107,7 +109,7 @@ namespace PellaLor.Common
 		{
 			get
 			{
-				return mLogPath;
+				return mLogPath ?? (mLogPath = Path.Combine(InstallationPath, @"Logs"));
 			}
 			set
 			{
@@ -122,7 +124,8 @@ namespace PellaLor.Common
 		{
 			get 
 			{
-				return mInstallationPath;
+				// Unless set, the folder above the application root: bin\..\..
+				return mInstallationPath ?? (mInstallationPath = Directory.GetParent(ApplicationRootPath).FullName);
 			}
 			set 
 			{
@@ -132,7 +135,7 @@ namespace PellaLor.Common
 
 		static public String ApplicationRootPath
 		{
-			get { return mApplicationRootPath; }
+			get { return mApplicationRootPath ?? (mApplicationRootPath = Directory.GetParent(AssemblyPath).FullName); }
 			set { mApplicationRootPath = value; }
 		}
 
@@ -158,7 +161,7 @@ namespace PellaLor.Common
 		/// </summary>
 		static public string WorkPath
 		{
-			get { return mWorkPath; }
+			get { return mWorkPath ?? (mWorkPath = Path.Combine(InstallationPath, "Work")); }
 			set { mWorkPath = value; }
 		}
 
@@ -188,8 +191,118 @@ namespace PellaLor.Common
 
 		static public NameValueCollection AppSettings
 		{
-			get { return mAppSettings; }
+			get { return mAppSettings ?? System.Configuration.ConfigurationManager.AppSettings; }
 			set { mAppSettings = value; }
+		}
+
+		/// <summary>
+		/// Load file into dependency properties at a later date... Currently designed to support a single config file, which is alright for the time being as certain assemblies will contain their own file
+		/// and windows services does not reload the config file when the file is changed.
+		/// </summary>
+		/// <param name="fullPath">Full path to the configuration file to load into memory</param>
+		static public void SetAppSettingsFile(string fullPath)
+		{
+			// Replaced before loading, so a missing or broken file leaves an empty collection and
+			// not the previous one.
+			mAppSettings = new NameValueCollection();
+
+			try
+			{
+				XmlDocument xmlDoc = new XmlDocument();
+				xmlDoc.Load(fullPath);
+
+				foreach (XmlNode xmlNode in xmlDoc.SelectNodes("/configuration/appSettings/add"))
+				{
+					mAppSettings.Add(xmlNode.Attributes["key"].Value, xmlNode.Attributes["value"].Value);
+				}
+			}
+			catch
+			{
+			}
+		}
+
+		static public bool IsRunningAsWebApplication
+		{
+			get { return System.Web.HttpContext.Current != null; }
+		}
+
+		static public string ConfigurationPath
+		{
+			get { return Path.Combine(InstallationPath, @"db\Configuration"); }
+		}
+
+		static public string ResourcesPath
+		{
+			get
+			{
+				// Trailing backslash is kept so callers can append file names directly.
+				return mPhysicalResourcesPath ?? (mPhysicalResourcesPath = Path.Combine(ApplicationRootPath, @"Resources\SFEXSRV\" + PartnerID + @"\"));
+			}
+		}
+
+		static public int PartnerID
+		{
+			get { return InstallationData.GetInt32("PartnerID", WhitelabelConfiguration.PartnerID); }
+		}
+
+		static public PellaLor.Common.Platform.IPC.IPCTypeEnum IpcType
+		{
+			get { return PellaLor.Common.Platform.IPC.IPCTypeEnum.Default; }
+		}
+
+		static public int IpcTcpPortNumber
+		{
+			get
+			{
+				// Web processes take the port from web.config appSettings, other processes from the registry.
+				if (IsRunningAsWebApplication)
+				{
+					string setting = System.Configuration.ConfigurationManager.AppSettings["IpcTcpPort"];
+					return string.IsNullOrEmpty(setting) ? WhitelabelConfiguration.EngineIPCPort : Convert.ToInt32(setting);
+				}
+
+				return InstallationData.GetInt32("IpcTcpPort", WhitelabelConfiguration.EngineIPCPort);
+			}
+		}
+
+		static public string IpcTcpServerAddress
+		{
+			get
+			{
+				if (IsRunningAsWebApplication)
+				{
+					string setting = System.Configuration.ConfigurationManager.AppSettings["IpcTcpAddress"];
+					return string.IsNullOrEmpty(setting) ? "127.0.0.1" : setting;
+				}
+
+				return InstallationData.GetString("IpcTcpAddress", WhitelabelConfiguration.EngineIPCAddress);
+			}
+		}
+
+		static public void WriteWebConfigAppSettingsValue(string webConfigPath, string name, string value)
+		{
+			XmlDocument xmlDoc = new XmlDocument();
+			xmlDoc.XmlResolver = null;
+			xmlDoc.Load(webConfigPath);
+
+			XmlNode appSettings = xmlDoc.SelectSingleNode("/configuration/appSettings");
+			if (appSettings == null)
+				return;
+
+			XmlElement setting = (XmlElement) appSettings.SelectSingleNode("add[@key='" + name + "']");
+			if (setting == null)
+			{
+				setting = xmlDoc.CreateElement("add");
+				setting.SetAttribute("key", name);
+				setting.SetAttribute("value", value);
+				appSettings.AppendChild(setting);
+			}
+			else if (setting.Attributes["value"] != null)
+			{
+				setting.SetAttribute("value", value);
+			}
+
+			xmlDoc.Save(webConfigPath);
 		}
 
 		static public string WebResourcesPath
@@ -454,6 +567,18 @@ namespace PellaLor.Common
 				{
 					// A value that cannot be converted returns the default instead of throwing.
 					return Convert.ToInt32(GetObject(pValueName, pDefaultValue));
+				}
+				catch
+				{
+					return pDefaultValue;
+				}
+			}
+
+			public string GetString(string pValueName, string pDefaultValue)
+			{
+				try
+				{
+					return GetObject(pValueName, pDefaultValue).ToString();
 				}
 				catch
 				{

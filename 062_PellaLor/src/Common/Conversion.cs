@@ -140,6 +140,15 @@ namespace PellaLor.Common
 			return result;
 		}
 
+		/// <summary>
+		/// Bytes are taken in machine order, so on little-endian 0x12345678 gives "78563412".
+		/// </summary>
+		public static String ConvertToHexString(UInt32 ui)
+		{
+			byte[] b = BitConverter.GetBytes(ui);
+			return ConvertToHexString(b, b.Length);
+		}
+
 		public static String ConvertToHexString(byte[] b)
 		{
 			return ConvertToHexString(b, b.Length);
@@ -161,6 +170,23 @@ namespace PellaLor.Common
 			}
 
 			return Encoding.ASCII.GetString(hex);
+		}
+
+		/// <summary>
+		/// Each character is taken as one ASCII byte, so characters outside ASCII become '?'. "Hi"
+		/// gives "4869".
+		/// </summary>
+		public static String ConvertStringToHexString(String str)
+		{
+			return ConvertToHexString(Encoding.ASCII.GetBytes(str));
+		}
+
+		/// <summary>
+		/// Reverses ConvertStringToHexString.
+		/// </summary>
+		public static String ConvertHexToString(String hex)
+		{
+			return Encoding.ASCII.GetString(ConvertHexToBytes(hex));
 		}
 
 		public static byte[] ConvertHexToBytes(string hex)

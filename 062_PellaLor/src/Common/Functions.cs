@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using PellaLor.Common.Utils;
 
 
 namespace PellaLor.Common
@@ -55,6 +54,31 @@ namespace PellaLor.Common
 
 			result.Add(data.Substring(pos2));
 			return result.ToArray();
+		}
+
+		/// <summary>
+		/// True when the two byte arrays have the same length and content.
+		/// </summary>
+		public static bool BlockCompare(byte[] block1, byte[] block2)
+		{
+			return block1.Length == block2.Length && BlockCompare(block1, 0, block1.Length, block2, 0);
+		}
+
+		/// <summary>
+		/// True when length bytes of block1 from offset1 equal those of block2 from offset2.
+		/// </summary>
+		public static bool BlockCompare(byte[] block1, int offset1, int length, byte[] block2, int offset2)
+		{
+			if (offset1 + length > block1.Length || offset2 + length > block2.Length)
+				return false;
+
+			for (int i = 0; i < length; i++)
+			{
+				if (block1[offset1 + i] != block2[offset2 + i])
+					return false;
+			}
+
+			return true;
 		}
 
 		public static void StreamCopy(System.IO.Stream src, System.IO.Stream dst)

@@ -165,6 +165,7 @@ namespace PellaLor.Common
         #endregion
 
         #region Service definitions
+        _defaultMaxSMTPMessageSize = GetConfigurationValue("DefaultMaxSMTPMessageSize", 209715200, section);
         _exchangeTransportMonitorServiceName = GetConfigurationValue("ExchangeTransportMonitorServiceName", "SFEXTRMON", section);
         _exchangeTransportMonitorServiceDisplayName = GetConfigurationValue("ExchangeTransportMonitorServiceDisplayName", "PellaLor Exchange Module Transport Monitor", section);
         _exchangeTransportMonitorServiceDescription = GetConfigurationValue("ExchangeTransportMonitorServiceDescription", "Monitors Exchange Transport version updates", section);
@@ -270,6 +271,11 @@ namespace PellaLor.Common
     /// <summary>  
     /// Gets 5
     /// </summary>   
+    /// <summary>
+    /// Default value for maximum size of SMTP message communicated by the client
+    /// as part of the extended SMTP handshake protocol (200 MiB unless the partner file says otherwise)
+    /// </summary>
+    public static readonly int _defaultMaxSMTPMessageSize;
     public static readonly int PartnerID;                                                   // 5, 
 
     /// <summary>

@@ -142,6 +142,42 @@ namespace PellaLor.Common.Interop.Win32
 
         #endregion
 
+        #region Service manager access rights, information levels and error codes
+
+        /// <summary>
+        /// Access rights to the service control manager (dwDesiredAccess of OpenSCManagerW)
+        /// </summary>
+        public static class SCM_ACCESSRights
+        {
+            public const int SC_MANAGER_CONNECT = 0x0001;
+        }
+
+        /// <summary>
+        /// Access rights to a service (dwDesiredAccess of OpenServiceW)
+        /// </summary>
+        public static class SERVICE_ACCESSRights
+        {
+            public const int SERVICE_QUERY_STATUS = 0x0004;
+        }
+
+        /// <summary>
+        /// Information levels of QueryServiceStatusEx
+        /// </summary>
+        public enum InformationLevels
+        {
+            SC_STATUS_PROCESS_INFO = 0
+        }
+
+        /// <summary>
+        /// System error codes returned by GetLastError
+        /// </summary>
+        public enum SystemErrorCodes
+        {
+            ERROR_INSUFFICIENT_BUFFER = 122
+        }
+
+        #endregion
+
         #region QueryServiceStatusEx
 
         /// <summary>

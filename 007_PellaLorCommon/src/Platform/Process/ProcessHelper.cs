@@ -7,6 +7,15 @@ namespace PellaLor.Common.Platform.Process
 	public static class ProcessHelper
 	{
 		/// <summary>
+		/// Waits the for process exit.
+		/// </summary>
+		/// <param name="process">The process.</param>
+		public static void WaitForProcessExit( System.Diagnostics.Process process )
+		{
+			WaitForProcessExit( process, null );
+		}
+
+		/// <summary>
 		/// Polls every 100 ms; a non-null delegate returning true ends waiting while the process
 		/// still runs.
 		/// </summary>
@@ -115,12 +124,15 @@ namespace PellaLor.Common.Platform.Process
 
 				// Repeats while a process of that name is found and killed, up to 60 times one
 				// second apart, since several instances may run.
+				// Only a process that was found and killed counts; a name that no process has fails.
+				bool killed = false;
 				while( helper.KillProcess( processName ) && ( 0 != ( --attempts ) ) )
 				{
+					killed = true;
 					System.Threading.Thread.Sleep( 1000 );
 				}
 
-				return ( !helper.ProcessExist( processName ) );
+				return ( killed && !helper.ProcessExist( processName ) );
 			}
 			catch( Exception ) { }
 			finally

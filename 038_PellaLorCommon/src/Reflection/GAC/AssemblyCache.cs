@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using PellaLor.Common.Miscellaneous;
 
 namespace PellaLor.Common.Reflection.GAC
 {

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 namespace PellaLor.Common.Datatypes
 {
     /// <summary>
-    /// Immutable two-value tuple that can also act as its own equality comparer; an optional
+    /// Two-value tuple that can also act as its own equality comparer; an optional
     /// delegate replaces the default hash.
     /// </summary>
     [Serializable]
@@ -21,6 +21,10 @@ namespace PellaLor.Common.Datatypes
         /// DeserializeObjectData.
         /// </summary>
         internal Pair() { }
+        /// <summary>
+        /// Only the first value is known yet; Second stays at its default until it is set.
+        /// </summary>
+        public Pair(F first) : this(first, default(S)) { }
         public Pair(F first, S second, Func<Pair<F, S>, int> hashCodeFunc = null)
         {
             _first = first;
@@ -45,9 +49,20 @@ namespace PellaLor.Common.Datatypes
         }
         #endregion Overrides
 
-        public F First => _first;
+        /// <summary>
+        /// Settable through IPair as well; a pair must not change while it is a dictionary key.
+        /// </summary>
+        public F First
+        {
+            get { return _first; }
+            set { _first = value; }
+        }
 
-        public S Second => _second;
+        public S Second
+        {
+            get { return _second; }
+            set { _second = value; }
+        }
 
         public bool Equals(IPair<F, S> x, IPair<F, S> y)
         {

@@ -60,6 +60,15 @@ namespace PellaLor.Common.Diagnostics
             _loggingEnabled = false;
         }
         static ActivityLog() { }
+
+        /// <summary>
+        /// Reapplies the current settings through SetSettings, so a derived log that reads them
+        /// from its configuration in GetSettings starts with the stored values.
+        /// </summary>
+        protected void LoadSettings()
+        {
+            SetSettings(GetSettings());
+        }
         #endregion
 
         #region Public factory / facade accessor / mutator methods
@@ -74,6 +83,15 @@ namespace PellaLor.Common.Diagnostics
                     throw new InvalidOperationException();
                 return _instance;
             }
+        }
+
+        /// <summary>
+        /// False while no activity log exists or logging is off, so callers can skip building
+        /// the message.
+        /// </summary>
+        public static bool Enabled
+        {
+            get { return (_instance != null && _instance._loggingEnabled); }
         }
 
         public static void LogActivityEvent(ActivityTypeEnum activity, ActivityStatusEnum status, string message)

@@ -41,6 +41,34 @@ namespace PellaLor.Common.Diagnostics
         private static readonly ActivityTypeEnum DEFAULT_ACTIVITYLOG_ACTIVITIES = ActivityTypeEnum.MessageProcessed | ActivityTypeEnum.MessageBlocked | ActivityTypeEnum.MessageIgnored;
         #endregion Constants
 
+        #region Configuration file
+        /// <summary>
+        /// Reads the values stored under LogSettings/ActivityLog; missing values keep the current
+        /// ones.
+        /// </summary>
+        public void LoadConfigurationSection()
+        {
+            DiagnosticsLogConfigurationSection.Load("ActivityLog", section =>
+            {
+                Enabled = section.GetBoolean("Enabled", Enabled);
+                Activities = (ActivityTypeEnum)section.GetUInt32("Activities", (uint)Activities);
+                AutoDelete = section.GetBoolean("AutoDelete", AutoDelete);
+                RetentionDays = section.GetInt32("RetentionDays", RetentionDays);
+            });
+        }
+
+        public void SaveConfigurationSection()
+        {
+            DiagnosticsLogConfigurationSection.Save("ActivityLog", section =>
+            {
+                section.SetValue("Enabled", Enabled);
+                section.SetValue("Activities", (uint)Activities);
+                section.SetValue("AutoDelete", AutoDelete);
+                section.SetValue("RetentionDays", RetentionDays);
+            });
+        }
+        #endregion
+
         #region Serialization Callbacks Implementation
         // Implementation of IFastSerializableObject
         public override void SerializeObjectDataCallback(SerializationWriter writer)

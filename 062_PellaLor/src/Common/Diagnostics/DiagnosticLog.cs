@@ -119,6 +119,11 @@ namespace PellaLor.Common.Diagnostics
 			catch {}
 		}
 
+		protected void PublishToEventLog(string message, string eventSource, EventLogEntryType entryType)
+		{
+			PublishToEventLog(message, eventSource, entryType, 0, 0);
+		}
+
 		#region IPluginConfigurable Members
 
 		public abstract ISettings GetSettings();

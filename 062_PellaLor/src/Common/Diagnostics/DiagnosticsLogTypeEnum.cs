@@ -65,6 +65,14 @@ namespace PellaLor.Common.Diagnostics
 		}
 
 		/// <summary>
+		/// Removes the flags of b from a
+		/// </summary>
+		public static DiagnosticsLogTypeEnum operator -(DiagnosticsLogTypeEnum a, DiagnosticsLogTypeEnum b)
+		{
+			return ResolveType(a.Value & ~b.Value);
+		}
+
+		/// <summary>
 		/// Resolves the correct type from the underlying value
 		/// </summary>
 		protected static DiagnosticsLogTypeEnum ResolveType(uint a)

@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.Reflection;
 
 using PellaLor.Common.Data;
-using PellaLor.Common.Utils;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.IO;
 
@@ -136,6 +135,14 @@ namespace PellaLor.Common.Diagnostics
 		public static void Publish(Exception pException, ExceptionLevelEnum logLevel, bool includeExtededCallstack)
 		{
 			Instance.PublishInternal(pException, logLevel, null, Assembly.GetCallingAssembly().GetName().Name, includeExtededCallstack);
+		}
+
+		/// <summary>
+		/// The additional values are written below the exception, one key=value line each.
+		/// </summary>
+		public static void Publish(Exception pException, ExceptionLevelEnum logLevel, NameValueCollection additionalInfo)
+		{
+			Instance.PublishInternal(pException, logLevel, additionalInfo, Assembly.GetCallingAssembly().GetName().Name, true);
 		}
 
 		private void PublishInternal(Exception pException, ExceptionLevelEnum logLevel, NameValueCollection additionalInfo, string callingAssembly, bool includeExtendedCallstack)

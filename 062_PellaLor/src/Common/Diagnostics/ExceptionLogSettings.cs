@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 
-using PellaLor.Common.Utils;
 
 using PellaLor.Common.Data;
 using PellaLor.Common.IO.Serialization;
@@ -30,6 +29,34 @@ namespace PellaLor.Common.Diagnostics
         private ExceptionLogSettings(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
+        }
+
+        /// <summary>
+        /// Reads the values stored under LogSettings/ExceptionLog; missing values keep the current
+        /// ones.
+        /// </summary>
+        public void LoadConfigurationSection()
+        {
+            DiagnosticsLogConfigurationSection.Load("ExceptionLog", section =>
+            {
+                Enabled = section.GetBoolean("Enabled", Enabled);
+                LogType = (DiagnosticsLogTypeEnum)section.GetUInt32("LogType", (uint)LogType);
+                LogLevel = (ExceptionLevelEnum)section.GetUInt32("LogLevel", (uint)LogLevel);
+                AutoDelete = section.GetBoolean("AutoDelete", AutoDelete);
+                RetentionDays = section.GetInt32("RetentionDays", RetentionDays);
+            });
+        }
+
+        public void SaveConfigurationSection()
+        {
+            DiagnosticsLogConfigurationSection.Save("ExceptionLog", section =>
+            {
+                section.SetValue("Enabled", Enabled);
+                section.SetValue("LogType", (uint)LogType);
+                section.SetValue("LogLevel", (uint)LogLevel);
+                section.SetValue("AutoDelete", AutoDelete);
+                section.SetValue("RetentionDays", RetentionDays);
+            });
         }
 
         /// <summary>

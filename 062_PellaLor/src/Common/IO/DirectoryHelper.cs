@@ -59,6 +59,33 @@ namespace PellaLor.Common.IO
 		}
 
 		/// <summary>
+		/// Moves a directory with all its contents to a new path.
+		/// </summary>
+		/// <param name="path">The directory path.</param>
+		/// <param name="destinationPath">The new directory path; it must not exist yet.</param>
+		/// <returns>If the directory was moved, or there was none to move, the return value is true otherwise it is false.</returns>
+		public static bool DirectoryMoveTo(string path, string destinationPath)
+		{
+			try
+			{
+				var dirInfo = new DirectoryInfo(path);
+
+				if (dirInfo.Exists)
+				{
+					dirInfo.MoveTo(destinationPath);
+				}
+
+				return true;
+			}
+			catch
+			{
+				// ignored
+			}
+
+			return false;
+		}
+
+		/// <summary>
 		/// Deletes a diectory and all its subdirectories and files.
 		/// </summary>
 		/// <param name="path">The directory path.</param>

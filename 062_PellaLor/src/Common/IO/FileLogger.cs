@@ -44,6 +44,15 @@ namespace PellaLor.Common.IO
 		/// </summary>
 		/// <param name="logPath">Log path.</param>
 		/// <param name="filePrefix">File prefix that will be inserted between the log path and the datetime (yyyymmdd).</param>
+		public FileLogger(string logPath, string filePrefix) : this(logPath, filePrefix, "log", int.MinValue)
+		{
+		}
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="FileLogger"/> class.
+		/// </summary>
+		/// <param name="logPath">Log path.</param>
+		/// <param name="filePrefix">File prefix that will be inserted between the log path and the datetime (yyyymmdd).</param>
 		/// <param name="filePostfix">File postfix that will be appended after the datetime (yyyymmdd).</param>
 		/// <param name="retentionDays">Retention days to keep files.</param>
 		public FileLogger(string logPath, string filePrefix, string filePostfix, int retentionDays)

@@ -14,6 +14,49 @@ namespace PellaLor.Common.Reflection
             del.BeginInvoke(EndInvoke, del);
         }
 
+        /// <summary>
+        /// As FireAndForget(Action), with the argument handed to del on the pool thread.
+        /// </summary>
+        public static void FireAndForget<T1>(Action<T1> del, T1 arg1)
+        {
+            del.BeginInvoke(arg1, EndInvoke<T1>, del);
+        }
+
+        public static void FireAndForget<T1, T2>(Action<T1, T2> del, T1 arg1, T2 arg2)
+        {
+            del.BeginInvoke(arg1, arg2, EndInvoke<T1, T2>, del);
+        }
+
+        private static void EndInvoke<T1>(IAsyncResult ar)
+        {
+            var del = ar.AsyncState as Action<T1>;
+            if (del != null)
+            {
+                try
+                {
+                    del.EndInvoke(ar);
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+
+        private static void EndInvoke<T1, T2>(IAsyncResult ar)
+        {
+            var del = ar.AsyncState as Action<T1, T2>;
+            if (del != null)
+            {
+                try
+                {
+                    del.EndInvoke(ar);
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+
         private static void EndInvoke(IAsyncResult ar)
         {
             var del = ar.AsyncState as Action;

@@ -31,6 +31,19 @@ namespace PellaLor.Common.Threading
             System.Threading.Monitor.Enter(SyncObject);
         }
 
+        /// <summary>
+        /// Waits at most millisecondsTimeout (-1 waits forever) for the monitor; a true result
+        /// must be matched by ReleaseReaderLock on the same thread.
+        /// </summary>
+        public bool TryAcquireReaderLock(int millisecondsTimeout)
+        {
+            return System.Threading.Monitor.TryEnter(SyncObject, millisecondsTimeout);
+        }
+
+        public bool TryAcquireWriterLock(int millisecondsTimeout)
+        {
+            return System.Threading.Monitor.TryEnter(SyncObject, millisecondsTimeout);
+        }
 
 
         public void ReleaseReaderLock()

@@ -68,6 +68,24 @@ namespace PellaLor.Common.Threading
             }
         }
 
+        /// <summary>
+        /// Index 0 holds the reader-lock count of this thread for the lock.
+        /// </summary>
+        internal uint ReaderLockCount
+        {
+            get { return _lockCounter[0]; }
+        }
+
+        internal void IncrementReaderLockCount()
+        {
+            _lockCounter[0]++;
+        }
+
+        internal void DecrementReaderLockCount()
+        {
+            _lockCounter[0]--;
+        }
+
         internal uint WriterLockCount
         {
             get { return _lockCounter[1]; }

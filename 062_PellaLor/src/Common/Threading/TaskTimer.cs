@@ -83,6 +83,73 @@ namespace PellaLor.Common.Threading
   }
 
   /// <summary>
+  /// A TaskItem whose callback takes one argument, given when the item is made.
+  /// </summary>
+  [ComVisible(false)]
+  public sealed class TaskItem<T1> : TaskItemBase
+  {
+    private T1 _arg1;
+    private Action<T1> _callback;
+
+    /// <summary>Constructor</summary>
+    public TaskItem(DateTime executeTime, Action<T1> callback, T1 arg1)
+      : base(executeTime)
+    {
+      _callback = callback;
+      _arg1 = arg1;
+    }
+
+    internal override void InvokeCallback()
+    {
+      AsynchroniousInvoke.FireAndForget(_callback, _arg1);
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+      if (disposing)
+      {
+        _callback = null;
+        _arg1 = default(T1);
+      }
+    }
+  }
+
+  /// <summary>
+  /// A TaskItem whose callback takes two arguments, given when the item is made.
+  /// </summary>
+  [ComVisible(false)]
+  public sealed class TaskItem<T1, T2> : TaskItemBase
+  {
+    private T1 _arg1;
+    private T2 _arg2;
+    private Action<T1, T2> _callback;
+
+    /// <summary>Constructor</summary>
+    public TaskItem(DateTime executeTime, Action<T1, T2> callback, T1 arg1, T2 arg2)
+      : base(executeTime)
+    {
+      _callback = callback;
+      _arg1 = arg1;
+      _arg2 = arg2;
+    }
+
+    internal override void InvokeCallback()
+    {
+      AsynchroniousInvoke.FireAndForget(_callback, _arg1, _arg2);
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+      if (disposing)
+      {
+        _callback = null;
+        _arg1 = default(T1);
+        _arg2 = default(T2);
+      }
+    }
+  }
+
+  /// <summary>
   /// A base-class of higher resolution than any other Timer series within this framework. It is designed to respect the
   /// calendar settings of the Windows system with respect to timers which are to be invoked after the system has been in
   /// suspended/hibernated states for extended periods of time.
@@ -246,6 +313,16 @@ namespace PellaLor.Common.Threading
     }
 
     /// <summary>
+    /// Add a TaskItem-instance with one argument to the TaskTimer-Singleton
+    /// Convenience overload
+    /// </summary>
+    /// <param name="task">The TaskItem to add</param>
+    public void AddTaskItem<T1>(TaskItem<T1> task)
+    {
+      AddTaskItem((TaskItemBase)task);
+    }
+
+    /// <summary>
     /// Remove a TaskItemBase-instance from the TaskTimer-Singleton
     /// It is the caller responsibility to dispose the TaskItem-instance afterwards, if needed
     /// </summary>
@@ -277,6 +354,21 @@ namespace PellaLor.Common.Threading
       {
         // The task is disposed after it has been removed from the list, so the worker cannot pick
         // up a disposed item.
+        task.Dispose();
+        task = null;
+      }
+    }
+
+    /// <summary>
+    /// Remove a TaskItem-instance with two arguments from the TaskTimer-Singleton
+    /// </summary>
+    /// <param name="task">Referenced value set to null when it is disposed</param>
+    /// <param name="disposeTask">Should the TaskItemBase-instance be disposed if removed</param>
+    public void RemoveTaskItem<T1, T2>(ref TaskItem<T1, T2> task, bool disposeTask)
+    {
+      RemoveTaskItem(task);
+      if (disposeTask)
+      {
         task.Dispose();
         task = null;
       }

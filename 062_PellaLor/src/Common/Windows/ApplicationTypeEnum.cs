@@ -23,6 +23,12 @@ namespace PellaLor.Common.Windows
 		/// <summary>
 		/// Windows Forms アプリケーション
 		/// </summary>
-		WindowsFormsApplication = 1 << 2
+		WindowsFormsApplication = 1 << 2,
+
+		/// <summary>
+		/// Windows Forms components need a single-threaded apartment, so the launcher runs such an
+		/// application on an STA thread.
+		/// </summary>
+		WindowsUIComponentRequired = WindowsFormsApplication
 	}
 }

@@ -54,5 +54,110 @@ namespace PellaLor.Common.IO.Serialization
         {
             return EOF ? defaultValue : _reader.ReadDictionary<K, V>();
         }
+
+        public bool ReadBoolean(bool defaultValue)
+        {
+            return EOF ? defaultValue : _reader.ReadBoolean();
+        }
+
+        public byte ReadByte()
+        {
+            return _reader.ReadByte();
+        }
+
+        public byte ReadByte(byte defaultValue)
+        {
+            return EOF ? defaultValue : _reader.ReadByte();
+        }
+
+        public int ReadInt32()
+        {
+            return _reader.ReadInt32();
+        }
+
+        [CLSCompliant(false)]
+        public uint ReadUInt32()
+        {
+            return _reader.ReadUInt32();
+        }
+
+        [CLSCompliant(false)]
+        public uint ReadUInt32(uint defaultValue)
+        {
+            return EOF ? defaultValue : _reader.ReadUInt32();
+        }
+
+        [CLSCompliant(false)]
+        public ulong ReadUInt64(ulong defaultValue)
+        {
+            return EOF ? defaultValue : _reader.ReadUInt64();
+        }
+
+        public double ReadDouble(double defaultValue)
+        {
+            return EOF ? defaultValue : _reader.ReadDouble();
+        }
+
+        public string ReadString(string defaultValue)
+        {
+            return EOF ? defaultValue : _reader.ReadString();
+        }
+
+        public Guid ReadGuid()
+        {
+            return _reader.ReadGuid();
+        }
+
+        public Guid ReadGuid(Guid defaultValue)
+        {
+            return EOF ? defaultValue : _reader.ReadGuid();
+        }
+
+        public byte[] ReadByteArray(byte[] defaultValue)
+        {
+            return EOF ? defaultValue : _reader.ReadByteArray();
+        }
+
+        /// <summary>
+        /// Reads count bytes written without their length; there is no default, as for ReadString().
+        /// </summary>
+        public byte[] ReadBytesDirect(int count)
+        {
+            return _reader.ReadBytesDirect(count);
+        }
+
+        public string[] ReadStringArray(string[] defaultValue)
+        {
+            return EOF ? defaultValue : _reader.ReadStringArray();
+        }
+
+        public int[] ReadInt32Array(int[] defaultValue)
+        {
+            return EOF ? defaultValue : _reader.ReadInt32Array();
+        }
+
+        [CLSCompliant(false)]
+        public uint[] ReadUInt32Array(uint[] defaultValue)
+        {
+            return EOF ? defaultValue : _reader.ReadUInt32Array();
+        }
+
+        public Array ReadTypedArray()
+        {
+            return _reader.ReadTypedArray();
+        }
+
+        public object ReadObject()
+        {
+            return _reader.ReadObject();
+        }
+
+        /// <summary>
+        /// Reads an object and casts it to T, so a value of another type throws InvalidCastException.
+        /// </summary>
+        public T ReadObject<T>()
+        {
+            return (T)_reader.ReadObject();
+        }
     }
 }

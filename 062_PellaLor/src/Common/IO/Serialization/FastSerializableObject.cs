@@ -36,6 +36,15 @@ namespace PellaLor.Common.IO.Serialization
 		}
 
 		/// <summary>
+		/// Constructor that fills the new instance from a reader through DeserializeObjectData.
+		/// </summary>
+		/// <param name="reader">Reader positioned at the data that SerializeObjectData wrote.</param>
+		protected FastSerializableObject(SerializationReader reader)
+		{
+			DeserializeObjectData(reader);
+		}
+
+		/// <summary>
 		/// Constructor fro Formatter serialization support.
 		/// </summary>
 		/// <param name="info">Serialization Information</param>

@@ -7,6 +7,7 @@ namespace PellaLor.Common.Platform.Service
 
   using Microsoft.Win32;
 
+  using PellaLor.Common.Interop.Win32;
   using PellaLor.Common.Platform.Process;
 
   /// <summary>
@@ -440,6 +441,68 @@ namespace PellaLor.Common.Platform.Service
         // Any failure, including a missing service, is reported as Stopped, so callers cannot tell
         // a missing service from a stopped one.
         return ServiceControllerStatus.Stopped;
+      }
+    }
+
+    /// <summary>
+    /// Gets the service main processes PID.
+    /// </summary>
+    /// <param name="serviceName">Name of the service.</param>
+    /// <returns>The PID of the main thread, if one is found.
+    /// <see cref="Int32.MinValue"/> if no PID is present.</returns>
+    public static int GetServicePid(string serviceName)
+    {
+      // All three handles start at zero so the finally block frees only what was actually
+      // acquired.
+      IntPtr scm = IntPtr.Zero;
+      IntPtr service = IntPtr.Zero;
+      IntPtr info = IntPtr.Zero;
+
+      try
+      {
+        scm = Win32Kernel.OpenSCManagerW(null, null, Win32Kernel.SCM_ACCESSRights.SC_MANAGER_CONNECT);
+
+        service = Win32Kernel.OpenServiceW(scm, serviceName, Win32Kernel.SERVICE_ACCESSRights.SERVICE_QUERY_STATUS);
+
+        if (service == IntPtr.Zero)
+          return int.MinValue;
+
+        int length = 0, needed;
+        // The first call passes a null buffer of length zero only to learn the needed
+        // size. After ERROR_INSUFFICIENT_BUFFER it retries with a buffer of exactly that
+        // size.
+        while (Win32Kernel.QueryServiceStatusEx(service, (int)Win32Kernel.InformationLevels.SC_STATUS_PROCESS_INFO, info, length, out needed) == 0)
+        {
+          int e = Marshal.GetLastWin32Error();
+          if (e != (int)Win32Kernel.SystemErrorCodes.ERROR_INSUFFICIENT_BUFFER)
+            return int.MinValue;
+
+          // If a second pass were needed, this allocation would replace the previous
+          // pointer.
+          info = Marshal.AllocHGlobal(needed);
+          length = needed;
+        }
+
+        // A stopped service reports process id 0, which is returned as 0, not as
+        // int.MinValue.
+        return ((Win32Kernel.SERVICE_STATUS_PROCESS)Marshal.PtrToStructure(info, typeof(Win32Kernel.SERVICE_STATUS_PROCESS))).processID;
+      }
+      catch (Exception)
+      {
+        return int.MinValue;
+      }
+      finally
+      {
+        // Freed in reverse order of acquisition: the buffer, then the service handle, then
+        // the manager handle.
+        if (info != IntPtr.Zero)
+          Marshal.FreeHGlobal(info);
+
+        if (service != IntPtr.Zero)
+          Win32Kernel.CloseServiceHandle(service);
+
+        if (scm != IntPtr.Zero)
+          Win32Kernel.CloseServiceHandle(scm);
       }
     }
   }

@@ -190,7 +190,15 @@ namespace PellaLor.Common.Resources.Text
             public enum TextResourceTypeEnum
             {
                 AssemblyResource = 0,
-                FileResource = 1
+                FileResource = 1,
+                /// <summary>
+                /// The product bootstrappers register their folders under these names: common and
+                /// product texts (Base), and a product's own per-partner folder (Direct, Server).
+                /// All are folders under the installation path, read as file resources.
+                /// </summary>
+                Base = FileResource,
+                Direct = FileResource,
+                Server = FileResource
             }
 
             public readonly TextResourceTypeEnum Type;

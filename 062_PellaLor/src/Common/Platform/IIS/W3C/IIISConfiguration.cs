@@ -10,6 +10,11 @@ namespace PellaLor.Common.Platform.IIS.W3C
 	[ComVisible(false)]
     public interface IIISConfiguration : Webserver.IWebserverConfiguration
     {
+        /// <summary>
+        /// Only IIS 7 and later have pipeline modes; older versions report Classic.
+        /// </summary>
+        IISManagedPipelineModeEnum GetAppPoolMode(string applicationPoolName);
+
         string GetAppPoolName(string websiteName);
 
         bool Is32BitAppOnWin64(string applicationPoolName);

@@ -1,0 +1,17 @@
+#!/usr/bin/env bash
+# Installs what a fresh Debian machine lacks, builds the solution into bin/ and runs the tests.
+set -euo pipefail
+cd "$(dirname "$0")"
+
+missing=()
+for package in mono-devel mono-4.0-service xvfb gcc; do
+  dpkg -s "$package" >/dev/null 2>&1 || missing+=("$package")
+done
+if [ ${#missing[@]} -gt 0 ]; then
+  apt-get update
+  DEBIAN_FRONTEND=noninteractive apt-get install -y "${missing[@]}"
+fi
+
+dotnet build PellaLor.sln -c Release -nologo -v:q
+export MONO_IOMAP=all
+mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe bin/PellaLor.Tests.dll -noshadow

@@ -1,0 +1,164 @@
+/*
+ * Stand-in for the Windows system libraries kernel32.dll, Psapi.dll and user32.dll under Mono on
+ * Linux: only the process functions that the product's process helpers call (CFindKillProcess,
+ * Win32Kernel.CloseHandle), done with /proc and kill(2). Linux has no windows, so EnumWindows
+ * finds none. Mono maps the DLL names onto this library through bin/PellaLor.Common.dll.config.
+ * A process handle is the process id.
+ */
+#include <dirent.h>
+#include <signal.h>
+#include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <time.h>
+#include <unistd.h>
+
+#define WAIT_OBJECT_0 0
+#define WAIT_TIMEOUT 0x102
+
+typedef int (*EnumWindowsProc)(intptr_t hwnd, int32_t lparam);
+
+/* The state letter of /proc/<pid>/stat, or 0 when the process is gone. */
+static char process_state(uint32_t pid)
+{
+    char path[64], buffer[512];
+    snprintf(path, sizeof path, "/proc/%u/stat", pid);
+    FILE *file = fopen(path, "r");
+    if (!file)
+        return 0;
+    size_t length = fread(buffer, 1, sizeof buffer - 1, file);
+    fclose(file);
+    buffer[length] = 0;
+    char *end = strrchr(buffer, ')');
+    return end && end[1] == ' ' ? end[2] : 0;
+}
+
+static int alive(uint32_t pid)
+{
+    char state = process_state(pid);
+    return state != 0 && state != 'Z' && state != 'X';
+}
+
+int32_t EnumProcesses(uint32_t *ids, uint32_t size, uint32_t *needed)
+{
+    DIR *proc = opendir("/proc");
+    uint32_t count = 0;
+    struct dirent *entry;
+    if (!proc)
+        return 0;
+    /* Index 0 stands for the idle process, as on Windows. */
+    if (size >= sizeof(uint32_t))
+        ids[count++] = 0;
+    while ((entry = readdir(proc)) != NULL && (count + 1) * sizeof(uint32_t) <= size)
+    {
+        char *end;
+        unsigned long pid = strtoul(entry->d_name, &end, 10);
+        if (*end == 0 && pid > 0)
+            ids[count++] = (uint32_t)pid;
+    }
+    closedir(proc);
+    *needed = count * sizeof(uint32_t);
+    return 1;
+}
+
+intptr_t OpenProcess(uint32_t access, int32_t inherit, uint32_t pid)
+{
+    return alive(pid) ? (intptr_t)pid : 0;
+}
+
+int32_t CloseHandle(intptr_t handle)
+{
+    return 1;
+}
+
+/* A process has one module, its program. */
+int32_t EnumProcessModules(intptr_t process, intptr_t *modules, uint32_t size, uint32_t *needed)
+{
+    if (size >= sizeof(intptr_t))
+        modules[0] = process;
+    *needed = sizeof(intptr_t);
+    return 1;
+}
+
+/* The program's name from /proc/<pid>/comm, as UTF-16. */
+int32_t GetModuleBaseNameW(intptr_t process, intptr_t module, uint16_t *name, int32_t size)
+{
+    char path[64], comm[64] = "";
+    snprintf(path, sizeof path, "/proc/%u/comm", (uint32_t)process);
+    FILE *file = fopen(path, "r");
+    if (!file || size <= 0)
+        return 0;
+    if (!fgets(comm, sizeof comm, file))
+        comm[0] = 0;
+    fclose(file);
+    int32_t length = 0;
+    while (comm[length] && comm[length] != '\n' && length < size - 1)
+    {
+        name[length] = (unsigned char)comm[length];
+        length++;
+    }
+    name[length] = 0;
+    return length;
+}
+
+/* No Windows module is loaded, so no procedure can be looked up. */
+intptr_t GetModuleHandleW(const uint16_t *name)
+{
+    return 0;
+}
+
+intptr_t GetProcAddress(intptr_t module, const char *name)
+{
+    return 0;
+}
+
+int32_t EnumWindows(EnumWindowsProc callback, int32_t lparam)
+{
+    return 1;
+}
+
+int32_t GetWindowLongW(intptr_t hwnd, int32_t index)
+{
+    return 0;
+}
+
+uint32_t GetWindowThreadProcessId(intptr_t hwnd, uint32_t *pid)
+{
+    *pid = 0;
+    return 0;
+}
+
+int32_t SendMessageTimeoutW(intptr_t hwnd, int32_t message, int32_t wparam, int32_t lparam, int32_t flags, int32_t timeout, uintptr_t *result)
+{
+    *result = 0;
+    return 0;
+}
+
+int32_t PostMessageW(intptr_t hwnd, int32_t message, int32_t wparam, int32_t lparam)
+{
+    return 0;
+}
+
+int32_t WaitForSingleObject(intptr_t process, uint32_t milliseconds)
+{
+    struct timespec pause = { 0, 10 * 1000 * 1000 };
+    for (uint32_t waited = 0; alive((uint32_t)process); waited += 10)
+    {
+        if (waited >= milliseconds)
+            return WAIT_TIMEOUT;
+        nanosleep(&pause, NULL);
+    }
+    return WAIT_OBJECT_0;
+}
+
+/* Kills the process and gives its parent up to a second to reap it. */
+int32_t TerminateProcess(intptr_t process, int32_t exitCode)
+{
+    struct timespec pause = { 0, 10 * 1000 * 1000 };
+    if (kill((pid_t)process, SIGKILL) != 0)
+        return 0;
+    for (int waited = 0; process_state((uint32_t)process) != 0 && waited < 1000; waited += 10)
+        nanosleep(&pause, NULL);
+    return 1;
+}

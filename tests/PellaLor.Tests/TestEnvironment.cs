@@ -1,0 +1,54 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+namespace PellaLor.Tests
+{
+	/// <summary>
+	/// Tests that write the console or the process exit code run one at a time.
+	/// </summary>
+	[CollectionDefinition("Console", DisableParallelization = true)]
+	public sealed class ConsoleCollection
+	{
+	}
+
+	internal static class TestEnvironment
+	{
+		/// <summary>The bin folder that every project builds into.</summary>
+		public static readonly string BinPath = Path.GetDirectoryName(typeof(TestEnvironment).Assembly.Location);
+
+		/// <summary>Runs the action and returns what it wrote to the console.</summary>
+		public static string CaptureConsole(Action action)
+		{
+			TextWriter original = Console.Out;
+			StringWriter writer = new StringWriter();
+			Console.SetOut(writer);
+			try
+			{
+				action();
+			}
+			finally
+			{
+				Console.SetOut(original);
+			}
+			return writer.ToString();
+		}
+
+		/// <summary>Runs a program of bin/ under Mono and returns its exit code and output.</summary>
+		public static int RunProgram(string program, string arguments, out string output)
+		{
+			ProcessStartInfo startInfo = new ProcessStartInfo("mono", "\"" + Path.Combine(BinPath, program) + "\" " + arguments);
+			startInfo.UseShellExecute = false;
+			startInfo.RedirectStandardOutput = true;
+			startInfo.WorkingDirectory = BinPath;
+			using (Process process = Process.Start(startInfo))
+			{
+				output = process.StandardOutput.ReadToEnd();
+				process.WaitForExit();
+				return process.ExitCode;
+			}
+		}
+	}
+}
