@@ -55,6 +55,17 @@ namespace PellaLor.Tests.Launcher
 		}
 
 		[Fact]
+		public void StartApplicationRunsTheToolOfThatNameWithItsLanguageAndParameters()
+		{
+			Environment.ExitCode = 0;
+			NConsoler.Run(typeof(ServiceManager), new[] { "StartApplicationEx", "Echo", typeof(ServiceManagerTests).Assembly.Location, "/-isWindowApp", "/languageID:1031", "/parameters:a", "/parameters:b" });
+
+			Assert.Equal("1031:a,b", Applications.Echo.EchoApplication.Received);
+			Assert.Equal(7, Environment.ExitCode);
+			Environment.ExitCode = 0;
+		}
+
+		[Fact]
 		public void LaunchOfAnAssemblyWithoutAServiceFails()
 		{
 			string assembly = Path.Combine(TestEnvironment.BinPath, "PellaLor.Common.dll");
@@ -62,5 +73,36 @@ namespace PellaLor.Tests.Launcher
 			Exception error = Assert.Throws<Exception>(() => NConsoler.Run(typeof(ServiceManager), new[] { "Launch", assembly }));
 			Assert.Equal("Could not locate service entry point in " + assembly, error.Message);
 		}
+	}
+}
+
+namespace PellaLor.Tests.Launcher.Applications.Echo
+{
+	/// <summary>A console tool that the launcher finds by its application name, Echo.</summary>
+	public class EchoApplication : PellaLor.Common.Windows.IApplicationEntryPoint
+	{
+		public static string Received;
+
+		public PellaLor.Common.Windows.ApplicationTypeEnum ApplicationType
+		{
+			get { return PellaLor.Common.Windows.ApplicationTypeEnum.ConsoleApplication; }
+		}
+
+		public int LanguageID { get; set; }
+
+		public string ApplicationName
+		{
+			get { return "Echo"; }
+		}
+
+		public int Execute(string[] args)
+		{
+			Received = LanguageID + ":" + string.Join(",", args);
+			return 7;
+		}
+
+		public bool Started { get; set; }
+
+		public bool ShowSplashScreen { get; set; }
 	}
 }
