@@ -7,9 +7,9 @@ using Xunit;
 namespace PellaLor.Tests
 {
 	/// <summary>
-	/// Tests that write the console or the process exit code run one at a time.
+	/// Tests that change the console, the exit code or the static configuration of the process run one at a time.
 	/// </summary>
-	[CollectionDefinition("Console", DisableParallelization = true)]
+	[CollectionDefinition("Process state", DisableParallelization = true)]
 	public sealed class ConsoleCollection
 	{
 	}

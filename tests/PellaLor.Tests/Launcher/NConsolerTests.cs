@@ -4,7 +4,7 @@ using Xunit;
 
 namespace PellaLor.Tests.Launcher
 {
-	[Collection("Console")]
+	[Collection("Process state")]
 	public class NConsolerTests
 	{
 		public static class Verbs

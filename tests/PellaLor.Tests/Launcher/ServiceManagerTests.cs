@@ -7,7 +7,7 @@ using Xunit;
 
 namespace PellaLor.Tests.Launcher
 {
-	[Collection("Console")]
+	[Collection("Process state")]
 	public class ServiceManagerTests
 	{
 		[Fact]

@@ -485,6 +485,24 @@ namespace PellaLor.Common.IO.Serialization.JSON
 			result = null;
 			CultureInfo invariant = CultureInfo.InvariantCulture;
 
+			// A class enumeration (ExEnum) is read as its value and turned into the class by the
+			// conversion operator it declares.
+			Type valueType = JsonWriter.GetExEnumValueType(type);
+			if (valueType != null)
+			{
+				object value;
+				TryParseScalar(scalar, isString, valueType, out value);
+				foreach (MethodInfo conversion in type.GetMethods(BindingFlags.Public | BindingFlags.Static))
+				{
+					if ((conversion.Name == "op_Implicit" || conversion.Name == "op_Explicit") && conversion.ReturnType == type && conversion.GetParameters()[0].ParameterType == valueType)
+					{
+						result = conversion.Invoke(null, new object[] { value });
+						return true;
+					}
+				}
+				throw new JsonDeserializationException(string.Format("{0} has no conversion from {1}.", type.FullName, valueType.Name));
+			}
+
 			if (type.IsEnum)
 			{
 				long integer;

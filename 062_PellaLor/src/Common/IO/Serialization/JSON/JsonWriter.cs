@@ -609,12 +609,34 @@ namespace PellaLor.Common.IO.Serialization.JSON
 		}
 
 		/// <summary>
+		/// The value type T when the type is a class enumeration derived from ExEnum&lt;T&gt;, else null.
+		/// </summary>
+		internal static Type GetExEnumValueType(Type type)
+		{
+			for (Type baseType = type; baseType != null; baseType = baseType.BaseType)
+			{
+				if (baseType.IsGenericType && baseType.GetGenericTypeDefinition() == typeof(ExEnum<>))
+				{
+					return baseType.GetGenericArguments()[0];
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
 		/// Formats numbers, booleans and enumerations as JSON text. Returns true with a null
 		/// text for the values that are written as strings.
 		/// </summary>
 		private static bool TryFormatScalar(object value, Type type, out string text)
 		{
 			text = null;
+
+			// A class enumeration (ExEnum) is written as its value.
+			Type valueType = GetExEnumValueType(type);
+			if (valueType != null)
+			{
+				return TryFormatScalar(type.GetProperty("Value").GetValue(value, null), valueType, out text);
+			}
 
 			if (type.IsEnum)
 			{
