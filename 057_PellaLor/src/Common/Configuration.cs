@@ -341,6 +341,36 @@ namespace PellaLor.Common
 			set { mDatabaseConversionRunning = value; }
 		}
 
+		// cryptography flags: installation values that Cryptography clears once it has acted on them
+
+		/// <summary>
+		/// Set when the machine's RSA key pair is to be exported into the "PK" section of the
+		/// configuration file (so another installation can import it).
+		/// </summary>
+		static public bool ExportRSAParams
+		{
+			get { return InstallationData != null && InstallationData.GetBoolean("ExportRSAParams", false); }
+			set { SetInstallationFlag("ExportRSAParams", value); }
+		}
+
+		/// <summary>
+		/// Set when the machine's RSA key pair is to be imported from the "PK" section of the
+		/// configuration file.
+		/// </summary>
+		static public bool ImportRSAParams
+		{
+			get { return InstallationData != null && InstallationData.GetBoolean("ImportRSAParams", false); }
+			set { SetInstallationFlag("ImportRSAParams", value); }
+		}
+
+		static private void SetInstallationFlag(string valueName, bool value)
+		{
+			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(WhitelabelConfiguration.RegistryRootPath + @"Installation"))
+			{
+				key.SetValue(valueName, value ? 1 : 0, RegistryValueKind.DWord);
+			}
+		}
+
 		static private readonly bool _supportsIPv4;
 		static public bool SupportsIPv4
 		{

@@ -195,6 +195,93 @@ namespace PellaLor.Common.Interop.Win32
 
         #endregion
 
+        #region TimeZoneInformation
+
+        /// <summary>
+        /// The native SYSTEMTIME. In a time zone rule a Year of 0 makes the date recurring: Day is then
+        /// the week of the month (1 to 4, 5 for the last) of DayOfWeek (0 for Sunday).
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
+        public struct SystemTime
+        {
+            public ushort Year;
+            public ushort Month;
+            public ushort DayOfWeek;
+            public ushort Day;
+            public ushort Hour;
+            public ushort Minute;
+            public ushort Second;
+            public ushort Milliseconds;
+        }
+
+        /// <summary>
+        /// The native TIME_ZONE_INFORMATION. A bias is the minutes added to local time to reach UTC.
+        /// GetBytes and SetBytes use the 44-byte layout of a zone's "Tzi" registry value (REG_TZI_FORMAT):
+        /// bias, standard bias and daylight bias as 32-bit integers, then the standard and daylight dates.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        public struct TimeZoneInformation
+        {
+            public int bias;
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+            public string standardName;
+            public SystemTime standardDate;
+            public int standardBias;
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+            public string daylightName;
+            public SystemTime daylightDate;
+            public int daylightBias;
+
+            public byte[] GetBytes()
+            {
+                byte[] bytes = new byte[44];
+                Buffer.BlockCopy(BitConverter.GetBytes(bias), 0, bytes, 0, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(standardBias), 0, bytes, 4, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(daylightBias), 0, bytes, 8, 4);
+                SetSystemTimeBytes(standardDate, bytes, 12);
+                SetSystemTimeBytes(daylightDate, bytes, 28);
+                return bytes;
+            }
+
+            public void SetBytes(byte[] bytes)
+            {
+                if (bytes == null || bytes.Length < 44)
+                {
+                    throw new ArgumentException("The time zone information must be 44 bytes long.", "bytes");
+                }
+                bias = BitConverter.ToInt32(bytes, 0);
+                standardBias = BitConverter.ToInt32(bytes, 4);
+                daylightBias = BitConverter.ToInt32(bytes, 8);
+                standardDate = GetSystemTime(bytes, 12);
+                daylightDate = GetSystemTime(bytes, 28);
+            }
+
+            static void SetSystemTimeBytes(SystemTime time, byte[] bytes, int offset)
+            {
+                ushort[] fields = { time.Year, time.Month, time.DayOfWeek, time.Day, time.Hour, time.Minute, time.Second, time.Milliseconds };
+                for (int i = 0; i < fields.Length; i++)
+                {
+                    Buffer.BlockCopy(BitConverter.GetBytes(fields[i]), 0, bytes, offset + i * 2, 2);
+                }
+            }
+
+            static SystemTime GetSystemTime(byte[] bytes, int offset)
+            {
+                SystemTime time = new SystemTime();
+                time.Year = BitConverter.ToUInt16(bytes, offset);
+                time.Month = BitConverter.ToUInt16(bytes, offset + 2);
+                time.DayOfWeek = BitConverter.ToUInt16(bytes, offset + 4);
+                time.Day = BitConverter.ToUInt16(bytes, offset + 6);
+                time.Hour = BitConverter.ToUInt16(bytes, offset + 8);
+                time.Minute = BitConverter.ToUInt16(bytes, offset + 10);
+                time.Second = BitConverter.ToUInt16(bytes, offset + 12);
+                time.Milliseconds = BitConverter.ToUInt16(bytes, offset + 14);
+                return time;
+            }
+        }
+
+        #endregion
+
         [DllImport("advapi32.dll", ExactSpelling = true)]
         public static extern int CloseServiceHandle(
             [In] IntPtr hSCObject
