@@ -34,6 +34,43 @@ namespace PellaLor.Common
 			return _invariantCompareInfo.Compare(s1, s2, System.Globalization.CompareOptions.IgnoreCase) == 0;
 		}
 
+		public static bool StringStartsWith(string s, string value, bool ignoreCase)
+		{
+			return s.StartsWith(value, ignoreCase ? StringComparison.InvariantCultureIgnoreCase : StringComparison.Ordinal);
+		}
+
+		/// <summary>
+		/// Replaces every First of the pairs by its Second in one pass, so a replacement is not
+		/// replaced again; where several Firsts match at one place, the first pair given wins.
+		/// </summary>
+		public static string Replace(string data, params PellaLor.Common.Datatypes.IPair<string, string>[] pairs)
+		{
+			System.Text.StringBuilder result = new System.Text.StringBuilder(data.Length);
+			int i = 0;
+			while (i < data.Length)
+			{
+				PellaLor.Common.Datatypes.IPair<string, string> match = null;
+				foreach (PellaLor.Common.Datatypes.IPair<string, string> pair in pairs)
+				{
+					if (!string.IsNullOrEmpty(pair.First) && string.CompareOrdinal(data, i, pair.First, 0, pair.First.Length) == 0)
+					{
+						match = pair;
+						break;
+					}
+				}
+				if (match != null)
+				{
+					result.Append(match.Second);
+					i += match.First.Length;
+				}
+				else
+				{
+					result.Append(data[i++]);
+				}
+			}
+			return result.ToString();
+		}
+
 		public static string[] Split(string data, string separator)
 		{
 			// Null or empty input yields no elements rather than one empty string.

@@ -195,6 +195,20 @@ namespace PellaLor.Common.Interop.Win32
 
         #endregion
 
+        #region LogonUser
+
+        public const int LOGON32_LOGON_NETWORK = 3;
+        public const int LOGON32_PROVIDER_DEFAULT = 0;
+
+        /// <summary>
+        /// Logs a user on to the local computer; returns 1 on success, and the token in userHandle
+        /// (to be closed with CloseHandle)
+        /// </summary>
+        [DllImport("advapi32.dll", ExactSpelling = true, CharSet = CharSet.Unicode, SetLastError = true)]
+        public static extern int LogonUserW(string username, string domain, string password, int logonType, int logonProvider, ref IntPtr userHandle);
+
+        #endregion
+
         #region TimeZoneInformation
 
         /// <summary>

@@ -5,7 +5,6 @@ namespace PellaLor.Common.UserDirectory.LDAP
     using System.DirectoryServices;
     using System.Text;
 
-    using PellaLor.Common.Base;
     using PellaLor.Common.Datatypes;
     using PellaLor.Common.Diagnostics;
     using PellaLor.Common.Interop.Win32;

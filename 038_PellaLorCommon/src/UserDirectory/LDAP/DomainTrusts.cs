@@ -1,0 +1,81 @@
+namespace PellaLor.Common.UserDirectory.LDAP
+{
+    using System;
+    using System.Runtime.InteropServices;
+
+    /// <summary>
+    /// The domains that the domain of this computer trusts, as Windows lists them
+    /// (DsEnumerateDomainTrusts of netapi32.dll); where that function is missing, the constructor throws
+    /// </summary>
+    public sealed class DomainTrusts : IDisposable
+    {
+        private const uint DS_DOMAIN_IN_FOREST = 0x0001;
+        private const uint DS_DOMAIN_DIRECT_OUTBOUND = 0x0002;
+        private const uint DS_DOMAIN_DIRECT_INBOUND = 0x0020;
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct DS_DOMAIN_TRUSTS
+        {
+            [MarshalAs(UnmanagedType.LPWStr)]
+            public string NetbiosDomainName;
+            [MarshalAs(UnmanagedType.LPWStr)]
+            public string DnsDomainName;
+            public uint Flags;
+            public uint ParentIndex;
+            public uint TrustType;
+            public uint TrustAttributes;
+            public IntPtr DomainSid;
+            public Guid DomainGuid;
+        }
+
+        [DllImport("netapi32.dll", CharSet = CharSet.Unicode, ExactSpelling = true)]
+        private static extern int DsEnumerateDomainTrustsW(string serverName, uint flags, out IntPtr domains, out uint domainCount);
+
+        [DllImport("netapi32.dll", ExactSpelling = true)]
+        private static extern int NetApiBufferFree(IntPtr buffer);
+
+        private IntPtr _buffer;
+        private readonly DS_DOMAIN_TRUSTS[] _trusts;
+
+        public DomainTrusts()
+        {
+            uint count;
+            int result = DsEnumerateDomainTrustsW(null, DS_DOMAIN_IN_FOREST | DS_DOMAIN_DIRECT_OUTBOUND | DS_DOMAIN_DIRECT_INBOUND, out _buffer, out count);
+            if (result != 0)
+            {
+                throw new System.ComponentModel.Win32Exception(result);
+            }
+
+            _trusts = new DS_DOMAIN_TRUSTS[count];
+            int size = Marshal.SizeOf(typeof(DS_DOMAIN_TRUSTS));
+            for (int i = 0; i != _trusts.Length; i++)
+            {
+                _trusts[i] = (DS_DOMAIN_TRUSTS)Marshal.PtrToStructure(new IntPtr(_buffer.ToInt64() + i * size), typeof(DS_DOMAIN_TRUSTS));
+            }
+        }
+
+        public uint Count
+        {
+            get { return (uint)_trusts.Length; }
+        }
+
+        public string DnsDomainName(int index)
+        {
+            return _trusts[index].DnsDomainName;
+        }
+
+        public string NetbiosDomainName(int index)
+        {
+            return _trusts[index].NetbiosDomainName;
+        }
+
+        public void Dispose()
+        {
+            if (_buffer != IntPtr.Zero)
+            {
+                NetApiBufferFree(_buffer);
+                _buffer = IntPtr.Zero;
+            }
+        }
+    }
+}
