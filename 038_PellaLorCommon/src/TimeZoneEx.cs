@@ -47,7 +47,8 @@ namespace PellaLor.Common
         /// dictionary never has to grow.
         /// </summary>
         const int TIMEZONE_COUNT = 94;
-        static readonly Dictionary<string, TimeZoneTypeEnum> TimeZoneMap = new Dictionary<string, TimeZoneTypeEnum>(TIMEZONE_COUNT);
+        // Registry key names compare without regard to case (Mono's registry lists them in lower case).
+        static readonly Dictionary<string, TimeZoneTypeEnum> TimeZoneMap = new Dictionary<string, TimeZoneTypeEnum>(TIMEZONE_COUNT, StringComparer.OrdinalIgnoreCase);
 
 #region Windows Time zone mapping (http://msdn.microsoft.com/en-us/library/ms912391.aspx)
         static TimeZoneEx()
