@@ -470,6 +470,14 @@ namespace PellaLor.Common.IO
 
         #region Public
 
+        /// <summary>
+        /// Used by PerformSearch to create the searcher in the isolated AppDomain; the caller sets
+        /// its search paths and types afterwards.
+        /// </summary>
+        public AssemblyInspector()
+        {
+        }
+
         public AssemblyInspector(string pSearchPath, Type pSearchType)
             : this(new string[] { pSearchPath }, new Type[] { pSearchType })
         {

@@ -28,5 +28,13 @@ namespace PellaLor.Common
     protected ByteEnum(SerializationInfo info, StreamingContext context) : base(info, context)
     {
     }
+
+    /// <summary>
+    /// The bits that both values share, e.g. to test a key type against one of its flags.
+    /// </summary>
+    public static byte operator &(ByteEnum a, ByteEnum b)
+    {
+      return (byte)(a.Value & b.Value);
+    }
   }
 }

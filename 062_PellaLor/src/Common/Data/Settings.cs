@@ -88,6 +88,13 @@ namespace PellaLor.Common.Data
 
         protected Settings() { }
 
+        /// <summary>
+        /// Creates the settings from what SerializeObjectData wrote to the reader.
+        /// </summary>
+        protected Settings(SerializationReader reader)
+            : base(reader)
+        { }
+
         protected Settings(SerializationInfo info, StreamingContext context)
             : base(info, context)
         { }
