@@ -6,7 +6,6 @@ using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.License;
 using PellaLor.Common.Net.Distributed;
-using PellaLor.Common.Net.Distributed.Messaging;
 using PellaLor.Common.Plugin.v1;
 
 namespace PellaLor.Common.Data

@@ -33,6 +33,7 @@ namespace PellaLor.Common
 		static private string mAssemblyPath			= null;
 		static private string mWorkPath				= null;
 		static private string mDownloadPath			= null;
+		static private string mDefaultDatabasePath	= null;
 
 
 		// property variables
@@ -224,6 +225,15 @@ namespace PellaLor.Common
 		static public bool IsRunningAsWebApplication
 		{
 			get { return System.Web.HttpContext.Current != null; }
+		}
+
+		/// <summary>
+		/// Gets or sets the folder of the SQLite database files (db/SQLite under the installation path).
+		/// </summary>
+		static public string DefaultDatabasePath
+		{
+			get { return mDefaultDatabasePath ?? (mDefaultDatabasePath = Path.Combine(Path.Combine(InstallationPath, "db"), "SQLite")); }
+			set { mDefaultDatabasePath = value; }
 		}
 
 		static public string ConfigurationPath

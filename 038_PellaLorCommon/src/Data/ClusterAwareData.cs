@@ -1,0 +1,44 @@
+using System;
+
+namespace PellaLor.Common.Data
+{
+    /// <summary>
+    /// Data that is stored for all servers of a cluster, together with the key of the cluster
+    /// aware object it belongs to: storing it records a change of that key, so the other servers
+    /// reload the object.
+    /// </summary>
+    /// <typeparam name="T">The type of the data.</typeparam>
+    [Serializable]
+    public class ClusterAwareData<T>
+    {
+        private readonly T _data;
+        private readonly string _clusterObjectKey;
+
+        /// <summary>
+        /// Creates the data of the cluster aware object with the given key.
+        /// </summary>
+        /// <param name="data">The data.</param>
+        /// <param name="clusterObjectKey">The key of the cluster aware object the data belongs to.</param>
+        public ClusterAwareData(T data, string clusterObjectKey)
+        {
+            _data = data;
+            _clusterObjectKey = clusterObjectKey;
+        }
+
+        /// <summary>
+        /// The data.
+        /// </summary>
+        public T Data
+        {
+            get { return _data; }
+        }
+
+        /// <summary>
+        /// The key of the cluster aware object the data belongs to.
+        /// </summary>
+        public string ClusterObjectKey
+        {
+            get { return _clusterObjectKey; }
+        }
+    }
+}

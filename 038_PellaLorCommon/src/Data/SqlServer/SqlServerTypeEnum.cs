@@ -1,0 +1,20 @@
+namespace PellaLor.Common.Data.SqlServer
+{
+    /// <summary>
+    /// The kind of SQL Server a data provider works with. The SqlServer* wrappers hand their work
+    /// on to System.Data.SqlClient for SqlServer; the providers choose the statements and column
+    /// types that differ for MSDE.
+    /// </summary>
+    public enum SqlServerTypeEnum
+    {
+        /// <summary>
+        /// Microsoft SQL Server.
+        /// </summary>
+        SqlServer = 0,
+
+        /// <summary>
+        /// The Microsoft Data Engine (the desktop edition of SQL Server 2000).
+        /// </summary>
+        MSDE = 1
+    }
+}
