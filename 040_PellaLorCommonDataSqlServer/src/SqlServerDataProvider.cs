@@ -108,7 +108,7 @@ namespace PellaLor.Common.Data.SqlServer
             Boolean success = true;
 
             using (ReaderWriterLockManager syncManager = new ReaderWriterLockManager(this.SyncObject,
-                                                                                     ReaderWriterLockTypeEnum.Reader))
+                                                                                     ReaderWriterLockTypeEnum.ReaderLock))
             {
                 //Open the source connection
                 using (SqlServerConnection sourceCon = CreateConnection())

@@ -34,6 +34,7 @@ namespace PellaLor.Common
 		static private string mWorkPath				= null;
 		static private string mDownloadPath			= null;
 		static private string mDefaultDatabasePath	= null;
+		static private PellaLor.Common.Data.DatabaseTypeEnum mDatabaseType = PellaLor.Common.Data.DatabaseTypeEnum.SQLite;
 
 
 		// property variables
@@ -234,6 +235,15 @@ namespace PellaLor.Common
 		{
 			get { return mDefaultDatabasePath ?? (mDefaultDatabasePath = Path.Combine(Path.Combine(InstallationPath, "db"), "SQLite")); }
 			set { mDefaultDatabasePath = value; }
+		}
+
+		/// <summary>
+		/// Gets or sets the database system the data providers use (SQLite unless changed).
+		/// </summary>
+		static public PellaLor.Common.Data.DatabaseTypeEnum DatabaseType
+		{
+			get { return mDatabaseType; }
+			set { mDatabaseType = value; }
 		}
 
 		static public string ConfigurationPath
