@@ -1,5 +1,3 @@
-using System;
-
 namespace PellaLor.Common.Data
 {
     /// <summary>
@@ -8,7 +6,6 @@ namespace PellaLor.Common.Data
     /// reload the object.
     /// </summary>
     /// <typeparam name="T">The type of the data.</typeparam>
-    [Serializable]
     public class ClusterAwareData<T>
     {
         private readonly T _data;

@@ -73,8 +73,7 @@ namespace PellaLor.Common.Data.SQLite
         }
 
         /// <summary>
-        /// Reads a 64-bit integer column as unsigned: the bits are kept, so values stored from
-        /// UInt64 numbers above Int64.MaxValue read back unchanged.
+        /// Reads a 64-bit integer column as unsigned, keeping its bits.
         /// </summary>
         public ulong GetUInt64(int ordinal)
         {
