@@ -33,6 +33,8 @@ namespace PellaLor.Common
 		static private string mAssemblyPath			= null;
 		static private string mWorkPath				= null;
 		static private string mDownloadPath			= null;
+		static private string mDefaultDatabasePath	= null;
+		static private PellaLor.Common.Data.DatabaseTypeEnum mDatabaseType = PellaLor.Common.Data.DatabaseTypeEnum.SQLite;
 
 
 		// property variables
@@ -224,6 +226,24 @@ namespace PellaLor.Common
 		static public bool IsRunningAsWebApplication
 		{
 			get { return System.Web.HttpContext.Current != null; }
+		}
+
+		/// <summary>
+		/// Gets or sets the folder of the SQLite database files (db/SQLite under the installation path).
+		/// </summary>
+		static public string DefaultDatabasePath
+		{
+			get { return mDefaultDatabasePath ?? (mDefaultDatabasePath = Path.Combine(Path.Combine(InstallationPath, "db"), "SQLite")); }
+			set { mDefaultDatabasePath = value; }
+		}
+
+		/// <summary>
+		/// Gets or sets the database system the data providers use (SQLite unless changed).
+		/// </summary>
+		static public PellaLor.Common.Data.DatabaseTypeEnum DatabaseType
+		{
+			get { return mDatabaseType; }
+			set { mDatabaseType = value; }
 		}
 
 		static public string ConfigurationPath
