@@ -181,6 +181,14 @@ namespace PellaLor.Common.IO
 
             return handle.Unwrap();
         }
+
+        /// <summary>
+        /// Creates an instance of the given type with the public constructor that fits the parameters.
+        /// </summary>
+        public static object CreateInstance(Type type, params object[] contructorParameters)
+        {
+            return Activator.CreateInstance(type, contructorParameters);
+        }
         #endregion
 
         #region PerformSearch

@@ -101,6 +101,35 @@ namespace PellaLor.Common
 		}
 
 		/// <summary>
+		/// A new GUID as text; with braces "{...}" when requested, else the plain "D" form.
+		/// </summary>
+		public static string GenerateGUID(bool withBraces)
+		{
+			return Guid.NewGuid().ToString(withBraces ? "B" : "D");
+		}
+
+		/// <summary>
+		/// True when value occurs in text; ignoreCase compares culture-invariant.
+		/// </summary>
+		public static bool StringContains(string text, string value, bool ignoreCase)
+		{
+			return _invariantCompareInfo.IndexOf(text, value, ignoreCase ? System.Globalization.CompareOptions.IgnoreCase : System.Globalization.CompareOptions.Ordinal) != -1;
+		}
+
+		/// <summary>
+		/// Replaces every First of the pairs by its Second, one pair after the other in the given order.
+		/// </summary>
+		public static string Replace(string text, params PellaLor.Common.Datatypes.IPair<string, string>[] replacements)
+		{
+			System.Text.StringBuilder builder = new System.Text.StringBuilder(text);
+			foreach (PellaLor.Common.Datatypes.IPair<string, string> replacement in replacements)
+			{
+				builder.Replace(replacement.First, replacement.Second);
+			}
+			return builder.ToString();
+		}
+
+		/// <summary>
 		/// For internal use in this class
 		/// </summary>
 		private static string[] InitializeSelectorVariants()

@@ -61,6 +61,31 @@ namespace PellaLor.Common.Datatypes
             }
         }
 
+        /// <summary>
+        /// Finds the instance registered for T; false, with the default of T, when none is.
+        /// </summary>
+        public static bool TryResolveSingleton<T>(out T obj) where T : ISingleton
+        {
+            try
+            {
+                _instance.SyncObject.AcquireReaderLock();
+
+                if (_instance._singletonDictionary != null
+                    && _instance._singletonDictionary.TryGetValue(typeof(T), out var pair))
+                {
+                    obj = (T)pair.Second;
+                    return true;
+                }
+            }
+            finally
+            {
+                _instance.SyncObject.ReleaseReaderLock();
+            }
+
+            obj = default(T);
+            return false;
+        }
+
         #region IDisposable Members
 
         public void Dispose()

@@ -13,7 +13,7 @@ namespace PellaLor.Common.Net.Mail
 	/// This class contains static methods that relates to the concept of Mail, mainly focusing on safe SMTP protocol handling
 	/// </summary>
 	[ComVisible(false)]
-	public static class MailStrategy
+	public static partial class MailStrategy
 	{
 		[ComVisible(false)]
 		public enum CreateMailSignatureAlgorithmTypeEnum

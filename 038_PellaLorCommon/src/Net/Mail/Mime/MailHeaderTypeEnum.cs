@@ -1,0 +1,43 @@
+namespace PellaLor.Common.Net.Mail.Mime
+{
+    /// <summary>
+    /// The mail headers the mail model knows by name (RFC 5322 and MIME). A header name maps to
+    /// the member whose name it equals with '-' read as '_', ignoring case ("Content-Type" is
+    /// CONTENT_TYPE); any other name is UNKNOWN.
+    /// </summary>
+    public enum MailHeaderTypeEnum : byte
+    {
+        FROM = 0,
+        SENDER = 1,
+        REPLY_TO = 2,
+        DATE = 3,
+        TO = 4,
+        CC = 5,
+        BCC = 6,
+        MESSAGE_ID = 7,
+        IN_REPLY_TO = 8,
+        REFERENCES = 9,
+        SUBJECT = 10,
+        COMMENTS = 11,
+        KEYWORDS = 12,
+        RESENT_DATE = 13,
+        RESENT_FROM = 14,
+        RESENT_SENDER = 15,
+        RESENT_TO = 16,
+        RESENT_CC = 17,
+        RESENT_BCC = 18,
+        RESENT_MESSAGE_ID = 19,
+        RETURN_PATH = 20,
+        RECEIVED = 21,
+        MIME_VERSION = 22,
+        CONTENT_TYPE = 23,
+        CONTENT_TRANSFER_ENCODING = 24,
+        CONTENT_DISPOSITION = 25,
+        CONTENT_ID = 26,
+
+        /// <summary>
+        /// Every header whose name is not one of the above.
+        /// </summary>
+        UNKNOWN = 255
+    }
+}
