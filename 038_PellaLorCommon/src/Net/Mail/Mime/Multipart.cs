@@ -163,9 +163,9 @@ namespace PellaLor.Common.Net.Mail.Mime
         }
 
         /// <summary>
-        /// Splits the body (text from start to end) at the delimiter lines: a line that starts
-        /// with "--" and the boundary, followed by "--" (the closing one), white space or the line
-        /// break. Each part is parsed as an entity of its own.
+        /// Splits the body (text from start to end) at the delimiter lines: a line of "--" and
+        /// the boundary, "--" after it on the closing one, then nothing but spaces or tabs. Each
+        /// part is parsed as an entity of its own.
         /// </summary>
         internal void ParseParts(string text, int start, int end)
         {
@@ -212,10 +212,21 @@ namespace PellaLor.Common.Net.Mail.Mime
             while (position < end && (position = text.IndexOf(delimiter, position, end - position, StringComparison.Ordinal)) != -1)
             {
                 int after = position + delimiter.Length;
-                if ((position == start || text[position - 1] == '\n')
-                    && (after >= end || text[after] == '-' || text[after] == '\r' || text[after] == '\n' || text[after] == ' ' || text[after] == '\t'))
+                if (position == start || text[position - 1] == '\n')
                 {
-                    return position;
+                    int lineEnd = after;
+                    if (lineEnd + 1 < end && text[lineEnd] == '-' && text[lineEnd + 1] == '-')
+                    {
+                        lineEnd += 2;
+                    }
+                    while (lineEnd < end && (text[lineEnd] == ' ' || text[lineEnd] == '\t'))
+                    {
+                        lineEnd++;
+                    }
+                    if (lineEnd >= end || text[lineEnd] == '\r' || text[lineEnd] == '\n')
+                    {
+                        return position;
+                    }
                 }
                 position = after;
             }
