@@ -193,6 +193,25 @@ namespace PellaLor.Common.Net.Mail
         }
 
         /// <summary>
+        /// Gets the mail headers of the given header type, in list order.
+        /// </summary>
+        /// <param name="type">Mail header type.</param>
+        /// <returns>The headers of that type; empty if there is none.</returns>
+        public System.Collections.ObjectModel.ReadOnlyCollection<MailHeaderItem> GetMailHeaderByType(MailHeaderTypeEnum type)
+        {
+            return this.FindAll(item => item.MailHeaderType == type).AsReadOnly();
+        }
+        /// <summary>
+        /// Gets the mail headers with the given name, case-insensitive, in list order.
+        /// </summary>
+        /// <param name="headerName">Header name.</param>
+        /// <returns>The headers of that name; empty if there is none.</returns>
+        public System.Collections.ObjectModel.ReadOnlyCollection<MailHeaderItem> GetMailHeaderByName(string headerName)
+        {
+            return this.FindAll(item => String.Compare(item.Name, headerName, true, GC.CurrentCulture) == 0).AsReadOnly();
+        }
+
+        /// <summary>
         /// Removes all header of the given mail header type.
         /// </summary>
         /// <param name="headerType">Header type of the headers to remove.</param>

@@ -93,6 +93,75 @@ namespace PellaLor.Common.Net.Mail
 			}
 		}
 
+		/// <summary>
+		/// An address split at its last '@' into mailbox (local part) and domain.
+		/// </summary>
+		[Serializable]
+		public sealed class EmailAddressData : IEquatable<EmailAddressData>
+		{
+			/// <summary>
+			/// The "no address" value, e.g. the null sender or text without '@'.
+			/// </summary>
+			public static readonly EmailAddressData Empty = new EmailAddressData(String.Empty, String.Empty);
+
+			private readonly string _mailbox;
+			private readonly string _domain;
+
+			internal EmailAddressData(string mailbox, string domain)
+			{
+				_mailbox = mailbox;
+				_domain = domain;
+			}
+
+			public string Mailbox
+			{
+				get { return _mailbox; }
+			}
+
+			public string Domain
+			{
+				get { return _domain; }
+			}
+
+			public string EmailAddress
+			{
+				get { return _mailbox.Length == 0 && _domain.Length == 0 ? String.Empty : _mailbox + "@" + _domain; }
+			}
+
+			/// <summary>
+			/// Addresses are equal ignoring case.
+			/// </summary>
+			public bool Equals(EmailAddressData other)
+			{
+				return !object.ReferenceEquals(other, null) && String.Equals(EmailAddress, other.EmailAddress, StringComparison.OrdinalIgnoreCase);
+			}
+
+			public override bool Equals(object obj)
+			{
+				return Equals(obj as EmailAddressData);
+			}
+
+			public override int GetHashCode()
+			{
+				return StringComparer.OrdinalIgnoreCase.GetHashCode(EmailAddress);
+			}
+
+			public static bool operator ==(EmailAddressData left, EmailAddressData right)
+			{
+				return object.ReferenceEquals(left, null) ? object.ReferenceEquals(right, null) : left.Equals(right);
+			}
+
+			public static bool operator !=(EmailAddressData left, EmailAddressData right)
+			{
+				return !(left == right);
+			}
+
+			public override string ToString()
+			{
+				return EmailAddress;
+			}
+		}
+
 		private static readonly Regex _encodedWordRegEx = new Regex(@"=\?([^?\s]+)\?([bBqQ])\?([^?\s]*)\?=(?:[ \t]+(?==\?[^?\s]+\?[bBqQ]\?[^?\s]*\?=))?", RegexOptions.Compiled);
 
 		#region MIME
@@ -294,6 +363,53 @@ namespace PellaLor.Common.Net.Mail
 				address = address.Substring(open + 1, close - open - 1);
 			}
 			return address.Trim();
+		}
+
+		/// <summary>
+		/// The address in the angle brackets of the SMTP protocol: "a@b" and "Name &lt;a@b&gt;"
+		/// give "&lt;a@b&gt;"; null for null.
+		/// </summary>
+		public static string ConvertToSMTPAddress(string address)
+		{
+			address = ConvertToEmailAddress(address);
+			return address == null ? null : "<" + address + ">";
+		}
+
+		/// <summary>
+		/// Splits a bare address at its last '@'; Empty when there is no mailbox or no domain.
+		/// </summary>
+		public static EmailAddressData SplitEmailAddress(string emailAddress)
+		{
+			int at = emailAddress == null ? -1 : emailAddress.LastIndexOf('@');
+			if (at <= 0 || at == emailAddress.Length - 1)
+			{
+				return EmailAddressData.Empty;
+			}
+			return new EmailAddressData(emailAddress.Substring(0, at), emailAddress.Substring(at + 1));
+		}
+
+		/// <summary>
+		/// True for a well-formed address such as "first.last@example.org".
+		/// </summary>
+		public static bool ValidateEmail(string emailAddress)
+		{
+			return emailAddress != null && _fullemailValidatorRegEx.IsMatch(emailAddress);
+		}
+
+		/// <summary>
+		/// True for a domain name of at least two labels, e.g. "example.org".
+		/// </summary>
+		public static bool ValidateDomain(string domain)
+		{
+			return domain != null && _domainValidatorRegEx.IsMatch(domain);
+		}
+
+		/// <summary>
+		/// Like ValidateDomain, with '*' and '?' allowed as wildcards; "*" alone is valid.
+		/// </summary>
+		public static bool ValidateWildcardDomain(string domain)
+		{
+			return domain != null && _wildcarddomainValidatorRegEx.IsMatch(domain);
 		}
 
 		#endregion
