@@ -174,5 +174,58 @@ namespace PellaLor.Tests.Mail
 				Assert.Throws<IllegalMailStateException>(() => mail.MailDirection);
 			}
 		}
+			[Fact]
+		public void BodiesSetOnTheFactorysTemplateAreWrittenInTheirPartsEncoding()
+		{
+			using (IPluginMail mail = new MailFactory().CreateMultipartMail())
+			{
+				mail.TextBody = "plain";
+				mail.HtmlBody = "<b>Grüße</b>";
+				string written = Encoding.ASCII.GetString(mail.GetMailBytes());
+				Assert.Contains("quoted-printable\r\n\r\n<b>Gr=FC=DFe</b>\r\n--", written);
+				using (PluginMail again = new PluginMail(mail.GetMailBytes()))
+				{
+					Assert.Equal("plain", again.TextBody);
+					Assert.Equal("<b>Grüße</b>", again.HtmlBody);
+				}
+			}
+		}
+
+		private static void WriteTnefAttribute(BinaryWriter writer, byte level, uint id, byte[] data)
+		{
+			writer.Write(level);
+			writer.Write(id);
+			writer.Write(data.Length);
+			writer.Write(data);
+			writer.Write((ushort)data.Sum(b => b));
+		}
+
+		[Fact]
+		public void AWinmailDatPartGivesSubjectBodyAndFilesOfItsTnefStream()
+		{
+			MemoryStream tnef = new MemoryStream();
+			using (BinaryWriter writer = new BinaryWriter(tnef))
+			{
+				writer.Write(0x223E9F78u);
+				writer.Write((ushort)1);
+				WriteTnefAttribute(writer, 1, 0x00018004, Encoding.ASCII.GetBytes("From Outlook\0"));
+				WriteTnefAttribute(writer, 1, 0x0002800C, Encoding.ASCII.GetBytes("Body text"));
+				WriteTnefAttribute(writer, 2, 0x00069002, new byte[14]);
+				WriteTnefAttribute(writer, 2, 0x00018010, Encoding.ASCII.GetBytes("report.xls\0"));
+				WriteTnefAttribute(writer, 2, 0x0006800F, AttachmentBytes);
+			}
+			string eml =
+				"Content-Type: multipart/mixed; boundary=\"b\"\r\n\r\n"
+				+ "--b\r\nContent-Type: application/ms-tnef; name=\"winmail.dat\"\r\nContent-Transfer-Encoding: base64\r\n\r\n"
+				+ Convert.ToBase64String(tnef.ToArray(), Base64FormattingOptions.InsertLineBreaks) + "\r\n--b--\r\n";
+			using (PluginMail mail = new PluginMail(Encoding.ASCII.GetBytes(eml)))
+			{
+				Assert.Equal("From Outlook", mail.Subject);
+				Assert.Equal("Body text", mail.TextBody);
+				Assert.Equal(1, mail.AttachmentCount);
+				Assert.Equal("report.xls", mail.GetAttachment(0).Name);
+				Assert.Equal(AttachmentBytes, ReadAll(mail.GetAttachment(0)));
+			}
+		}
 	}
 }

@@ -179,10 +179,15 @@ namespace PellaLor.Common.Net.Mail.Mime
         }
 
         /// <summary>
-        /// Replaces the body by a new one that the entity owns, and marks it modified.
+        /// Replaces the body by a new one that the entity owns, and marks it modified. A part
+        /// that had no empty line after its headers (an empty part of a template) gets one.
         /// </summary>
         protected void SetBody(IASCIIStringBuffer body)
         {
+            if (_separator.Length == 0)
+            {
+                _separator = DEFAULT_LINE_BREAK;
+            }
             if (_body != null)
             {
                 _body.Dispose();
