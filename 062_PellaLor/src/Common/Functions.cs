@@ -138,6 +138,22 @@ namespace PellaLor.Common
 		}
 
 		/// <summary>
+		/// A new GUID as text; with braces "{...}" when requested, else the plain "D" form.
+		/// </summary>
+		public static string GenerateGUID(bool withBraces)
+		{
+			return Guid.NewGuid().ToString(withBraces ? "B" : "D");
+		}
+
+		/// <summary>
+		/// True when value occurs in text; ignoreCase compares culture-invariant.
+		/// </summary>
+		public static bool StringContains(string text, string value, bool ignoreCase)
+		{
+			return _invariantCompareInfo.IndexOf(text, value, ignoreCase ? System.Globalization.CompareOptions.IgnoreCase : System.Globalization.CompareOptions.Ordinal) != -1;
+		}
+
+		/// <summary>
 		/// For internal use in this class
 		/// </summary>
 		private static string[] InitializeSelectorVariants()
