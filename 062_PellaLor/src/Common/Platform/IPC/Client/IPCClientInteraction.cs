@@ -204,7 +204,7 @@ namespace PellaLor.Common.Platform.IPC.Client
                     IPCTypeEnum ipcType = Configuration.IpcType;
                     if (ipcType == IPCTypeEnum.Default)
                     {
-                        _channel = HookObject_TCP(this.IpcTcpComressionType);
+                        _channel = HookObject_TCP(this.IpcTcpComressionType, this._channelConfiguration.ChannelName);
                     }
 
                     // The channel is registered without security.
@@ -414,26 +414,32 @@ namespace PellaLor.Common.Platform.IPC.Client
             }
         }
 
-        private static IChannel HookObject_TCP(CompressionTypeEnum compressionType)
+        private static IChannel HookObject_TCP(CompressionTypeEnum compressionType, string channelName)
         {
             IChannel channel;
+            // The channel is registered under the configuration's channel name, the name that
+            // HookObject and ReleaseObject look it up by.
             // With no compression a plain TCP channel is used; port 0 lets the system pick a free
             // port.
             if (compressionType == CompressionTypeEnum.None)
             {
-                channel = new TcpChannel(0);
+                IDictionary channelProps = new Hashtable();
+                channelProps.Add("name", channelName);
+                channelProps.Add("port", 0);
+                channel = new TcpChannel(channelProps, null, null);
             }
             else
             {
                 IDictionary props = new Hashtable();
                 props.Add("CompressionType", compressionType);
 
-                BinaryClientFormatterSinkProvider binaryClientFormatterSinkProvider = new BinaryClientFormatterSinkProvider(props, null);
+                // The formatter gets no properties: Mono's refuses the ones it does not know.
+                BinaryClientFormatterSinkProvider binaryClientFormatterSinkProvider = new BinaryClientFormatterSinkProvider();
                 // Compression sits after the binary formatter, so messages are serialised first
                 // and then compressed.
                 binaryClientFormatterSinkProvider.Next = new CompressionClientSinkProvider(props, null);
 
-                channel = new TcpClientChannel(string.Empty, binaryClientFormatterSinkProvider);
+                channel = new TcpClientChannel(channelName, binaryClientFormatterSinkProvider);
             }
 
             return channel;

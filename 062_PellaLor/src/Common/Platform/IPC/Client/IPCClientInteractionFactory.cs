@@ -100,6 +100,17 @@ namespace PellaLor.Common.Platform.IPC.Client
         }
 
         /// <summary>
+        /// Get the current connection to the agent, at the address, port and compression of the configuration
+        /// </summary>
+        public static W Current
+        {
+            get
+            {
+                return GetCurrent(null, null, null, false);
+            }
+        }
+
+        /// <summary>
         /// Get the current connection to the agent
         /// </summary>
         public static W GetCurrent(GetIpcTcpCompressionTypeDelegate getCompressionTypeDelegate, GetIpcTcpServerAddressDelegate getServerAddress, GetIpcTcpPortNumberDelegate getServerPort)

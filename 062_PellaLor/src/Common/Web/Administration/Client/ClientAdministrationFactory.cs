@@ -33,6 +33,14 @@ namespace PellaLor.Common.Web.Administration.Client
     protected abstract TAdminInteraction RecreateInteractionObjectInternal();
 
     /// <summary>
+    /// Constructor performing initialization
+    /// </summary>
+    protected ClientAdministrationFactory()
+      : this(true)
+    {
+    }
+
+    /// <summary>
     /// Constructor
     /// </summary>
     protected ClientAdministrationFactory(bool performInitialization)
