@@ -206,5 +206,25 @@ namespace PellaLor.Common
 
 			return buffer;
 		}
+
+		/// <summary>
+		/// The time as a UTC file time (100-nanosecond ticks since 1601), the form the databases
+		/// and transaction files store; a time before 1601, such as DateTime.MinValue, gives 0.
+		/// </summary>
+		public static long ToFileTimeUtc(DateTime time)
+		{
+			DateTime utc = time.ToUniversalTime();
+			return utc.Ticks < FileTimeOriginTicks ? 0 : utc.ToFileTimeUtc();
+		}
+
+		/// <summary>
+		/// The UTC time of a file time written by ToFileTimeUtc.
+		/// </summary>
+		public static DateTime FromFileTimeUtc(this long fileTime)
+		{
+			return DateTime.FromFileTimeUtc(fileTime);
+		}
+
+		private static readonly long FileTimeOriginTicks = new DateTime(1601, 1, 1, 0, 0, 0, DateTimeKind.Utc).Ticks;
 	}
 }

@@ -28,10 +28,18 @@ namespace PellaLor.Common
 			return string.Join(separator, new string[] {s1, s2, s3, s4});
 		}
 
-		public static bool StringCompareIgnoreCase(string s1, string s2)
+		public static bool StringCompareIgnoreCase(this string s1, string s2)
 		{
 			// Culture-invariant and case-insensitive; e.g. "HTML" and "html" are equal.
 			return _invariantCompareInfo.Compare(s1, s2, System.Globalization.CompareOptions.IgnoreCase) == 0;
+		}
+
+		/// <summary>
+		/// True when value is null.
+		/// </summary>
+		public static bool IsNull<T>(this T value)
+		{
+			return value == null;
 		}
 
 		public static bool StringStartsWith(string s, string value, bool ignoreCase)

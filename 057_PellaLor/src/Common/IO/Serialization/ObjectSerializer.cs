@@ -43,6 +43,14 @@ namespace PellaLor.Common.IO.Serialization
         }
 
         /// <summary>
+        /// Serializes an object to binary format, in a buffer whose Length is the serialized length.
+        /// </summary>
+        public static PellaLor.Common.Datatypes.IASCIIStringBuffer SerializeObject(object data)
+        {
+            return new PellaLor.Common.Datatypes.ASCIIStringBuffer(SerializeObjectToBytes(data));
+        }
+
+        /// <summary>
         /// Serializes object data to the given SerializationWriter class instance.
         /// The object can be deserialized by the object itself properly, or by using ObjectSerializer.DeserializeObject().
         /// </summary>
