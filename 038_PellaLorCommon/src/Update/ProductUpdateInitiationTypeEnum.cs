@@ -1,0 +1,17 @@
+namespace PellaLor.Common.Update
+{
+	/// <summary>
+	/// How a product's updates are started.
+	/// </summary>
+	public enum ProductUpdateInitiationTypeEnum
+	{
+		/// <summary>Updates are neither checked nor installed.</summary>
+		Off = 0,
+		/// <summary>Updates are installed only when the administrator starts them.</summary>
+		Manual = 1,
+		/// <summary>Updates are installed at the scheduled time.</summary>
+		Automatic = 2,
+		/// <summary>The name the Enterprise line uses for <see cref="Automatic"/>.</summary>
+		Auto = Automatic
+	}
+}
