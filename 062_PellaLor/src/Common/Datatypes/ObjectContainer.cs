@@ -86,6 +86,93 @@ namespace PellaLor.Common.Datatypes
             return false;
         }
 
+        /// <summary>
+        /// Finds the instance registered for T; the default of T when none is.
+        /// </summary>
+        public static T ResolveSingleton<T>() where T : ISingleton
+        {
+            return ResolveSingleton<T>(false);
+        }
+
+        /// <summary>
+        /// Finds the instance registered for T. With <paramref name="includeDerivedTypes"/> set,
+        /// an instance registered under another type is found too when its runtime type is T or
+        /// derives from T (a provider registered under its generic base and resolved as itself,
+        /// a data manager registered as its product's class and resolved as DataManager). The
+        /// default of T when none is found.
+        /// </summary>
+        public static T ResolveSingleton<T>(bool includeDerivedTypes) where T : ISingleton
+        {
+            try
+            {
+                _instance.SyncObject.AcquireReaderLock();
+
+                if (_instance._singletonDictionary == null)
+                    return default(T);
+
+                if (_instance._singletonDictionary.TryGetValue(typeof(T), out var pair))
+                    return (T)pair.Second;
+
+                if (includeDerivedTypes)
+                {
+                    foreach (var candidate in _instance._singletonDictionary.Values)
+                    {
+                        if (typeof(T).IsAssignableFrom(candidate.First))
+                            return (T)candidate.Second;
+                    }
+                }
+            }
+            finally
+            {
+                _instance.SyncObject.ReleaseReaderLock();
+            }
+
+            return default(T);
+        }
+
+        /// <summary>
+        /// Tells whether an instance is registered for T itself.
+        /// </summary>
+        public static bool IsSingletonRegistered<T>() where T : ISingleton
+        {
+            try
+            {
+                _instance.SyncObject.AcquireReaderLock();
+
+                return _instance._singletonDictionary != null
+                    && _instance._singletonDictionary.ContainsKey(typeof(T));
+            }
+            finally
+            {
+                _instance.SyncObject.ReleaseReaderLock();
+            }
+        }
+
+        /// <summary>
+        /// Takes the instance registered for T out of the container without disposing it, so the
+        /// caller can register it again later; the default of T when none is registered.
+        /// </summary>
+        public static T RemoveSingleton<T>() where T : ISingleton
+        {
+            try
+            {
+                _instance.SyncObject.AcquireWriterLock();
+
+                if (_instance._singletonDictionary != null
+                    && _instance._singletonDictionary.TryGetValue(typeof(T), out var pair))
+                {
+                    _instance._singletonDictionary.Remove(typeof(T));
+                    return (T)pair.Second;
+                }
+            }
+            finally
+            {
+                _instance.SyncObject.ReleaseWriterLock();
+            }
+
+            return default(T);
+        }
+
         #region IDisposable Members
 
         public void Dispose()

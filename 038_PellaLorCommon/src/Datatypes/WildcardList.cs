@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+
+namespace PellaLor.Common.Datatypes
+{
+    /// <summary>
+    /// A list of names (domains) in which an entry may hold the wildcards '*' (any run of
+    /// characters) and '?' (one character); "*" alone stands for every name. Names are compared
+    /// without regard to case.
+    /// </summary>
+    [Serializable]
+    public class WildcardList : List<string>
+    {
+        #region Constructors
+
+        public WildcardList()
+        {
+        }
+
+        public WildcardList(int capacity)
+            : base(capacity)
+        {
+        }
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Tells whether an entry holds a wildcard.
+        /// </summary>
+        /// <param name="value">The entry.</param>
+        /// <returns>True if the entry holds '*' or '?'.</returns>
+        public static bool HasWildCard(string value)
+        {
+            return value != null && value.IndexOfAny(new char[] { '*', '?' }) != -1;
+        }
+
+        /// <summary>
+        /// Tells whether an entry of the list matches the name, wildcards included.
+        /// </summary>
+        /// <param name="value">The name.</param>
+        /// <returns>True if an entry matches the name.</returns>
+        public new bool Contains(string value)
+        {
+            return Contains(value, true);
+        }
+
+        /// <summary>
+        /// Tells whether an entry of the list matches the name.
+        /// </summary>
+        /// <param name="value">The name.</param>
+        /// <param name="useWildcards">True to let the wildcards of the entries match; false to
+        /// find only an entry that is the name itself.</param>
+        /// <returns>True if an entry matches the name.</returns>
+        public bool Contains(string value, bool useWildcards)
+        {
+            if (value == null)
+                return false;
+
+            foreach (string entry in this)
+            {
+                if (entry == null)
+                    continue;
+
+                if (string.Equals(entry, value, StringComparison.OrdinalIgnoreCase))
+                    return true;
+
+                if (useWildcards && HasWildCard(entry)
+                    && Regex.IsMatch(value, "^" + Regex.Escape(entry).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant))
+                    return true;
+            }
+            return false;
+        }
+
+        #endregion
+    }
+}
