@@ -20,7 +20,6 @@ using PellaLor.Common.Threading;
 using PellaLor.Common.Net.Distributed.Messaging.ClusterCommands;
 using System.Collections;
 using System.IO;
-using PellaLor.Common.Configuration;
 using PellaLor.Common.Platform.Webserver;
 
 namespace PellaLor.Common.UserDirectory
