@@ -1,3 +1,5 @@
+using PellaLor.Common.Net.Distributed;
+
 namespace PellaLor.Common.Data
 {
     /// <summary>
@@ -23,6 +25,17 @@ namespace PellaLor.Common.Data
         }
 
         /// <summary>
+        /// Creates the data of the given cluster aware object: the data belongs to the first of
+        /// the keys the object announces its changes under.
+        /// </summary>
+        /// <param name="data">The data.</param>
+        /// <param name="clusterAwareObject">The cluster aware object the data belongs to.</param>
+        public ClusterAwareData(T data, IClusterAwareObject clusterAwareObject)
+            : this(data, GetClusterObjectKey(clusterAwareObject))
+        {
+        }
+
+        /// <summary>
         /// The data.
         /// </summary>
         public T Data
@@ -36,6 +49,16 @@ namespace PellaLor.Common.Data
         public string ClusterObjectKey
         {
             get { return _clusterObjectKey; }
+        }
+
+        /// <summary>
+        /// The first key of the cluster aware object, or null when it announces none.
+        /// </summary>
+        private static string GetClusterObjectKey(IClusterAwareObject clusterAwareObject)
+        {
+            string[] keys = clusterAwareObject.ClusterObjectKeys;
+
+            return keys != null && keys.Length != 0 ? keys[0] : null;
         }
     }
 }
