@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PellaLor.Common.Exceptions;
-using PellaLor.Common.IO.FileSystem;
 using PellaLor.Common.Net.Distributed.Messaging.Commands;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Plugin.v1.Client.Filter;

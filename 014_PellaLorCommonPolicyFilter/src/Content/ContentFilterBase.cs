@@ -3,15 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 
-using PellaLor.Common.Configuration;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Algorithms.WuManber;
 using PellaLor.Common.IO.Serialization;
-using PellaLor.Common.IO.Serialization.Json;
 using PellaLor.Common.Net.Mail;
-using PellaLor.Common.Net.Transaction;
 using PellaLor.Common.Plugin.v1;
-using PellaLor.Common.Plugin.v1.Client.Configuration;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Web;
 
@@ -114,7 +110,7 @@ namespace PellaLor.Common.Policy.Filter.Content
 								switch (this._settings.ExtensionsAllowed)
 								{
 									case ContentFilterSettings.ExtensionTypeEnum.Forbidden:
-										if (attachmentAllowed || this._settings.ExtensionsForbiddenHeuristicsLevel != Heuristics.Level0 && this._magicNumberValidator.DetermineExtension(attachment, out extension))
+										if (attachmentAllowed || this._settings.ExtensionsForbiddenHeuristicsLevel != ContentFilterSettings.HeuristicsLevelEnum.Off && this._magicNumberValidator.DetermineExtension(attachment, out extension))
 										{
 											// The separator quotes the extension, e.g. Unwanted
 											// attachment "exe" found.
@@ -125,7 +121,7 @@ namespace PellaLor.Common.Policy.Filter.Content
 										}
 										break;
 									case ContentFilterSettings.ExtensionTypeEnum.Allowed:
-										if (attachmentAllowed && this._settings.ExtensionsAllowedHeuristicsLevel != Heuristics.Level0)
+										if (attachmentAllowed && this._settings.ExtensionsAllowedHeuristicsLevel != ContentFilterSettings.HeuristicsLevelEnum.Off)
 										{
 											attachmentAllowed = this._magicNumberValidator.ValidateExtension(attachment, extension);
 										}

@@ -1,12 +1,9 @@
 using System;
 using System.Runtime.Serialization;
 
-using PellaLor.Common.Configuration;
 using PellaLor.Common.Plugin.v1;
-using PellaLor.Common.Plugin.v1.Client.Configuration;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.IO.Serialization;
-using PellaLor.Common.IO.Serialization.Json;
 
 namespace PellaLor.Common.Policy.Filter.Content
 {

@@ -1,7 +1,5 @@
 using System;
-using PellaLor.Common.Collections;
 using PellaLor.Common.Plugin.v1.Client.Filter;
-using PellaLor.Common.Os.Environment;
 using PellaLor.Common.Parser.Spart.Scanners;
 using PellaLor.Common.Parser;
 using PellaLor.Common.Policy.Filter.Sender;
@@ -9,8 +7,6 @@ using PellaLor.Common.Policy.Filter.IPAddress.Datatypes;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.IO.Serialization.JSON;
 using PellaLor.Common.Data;
-using PellaLor.Common.IO.Serialization.JSON.Parsers;
-using PellaLor.Common.Collections.Generic;
 
 namespace PellaLor.Common.Policy.Filter.Sender
 {

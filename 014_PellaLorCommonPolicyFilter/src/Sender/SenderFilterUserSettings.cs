@@ -11,7 +11,6 @@ namespace PellaLor.Common.Policy.Filter.Sender {
     using PellaLor.Common.Net.Mail;
     using PellaLor.Common.Plugin.v1.Client.Filter;
     using PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook;
-    using PellaLor.Common.Plugin.v1.Module;
     using PellaLor.Common.Plugin.v1.UserDirectory;
     using PellaLor.Common.Policy.Filter.Sender.Toolbar.Outlook;
 

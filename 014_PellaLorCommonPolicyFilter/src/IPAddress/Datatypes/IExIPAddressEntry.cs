@@ -8,6 +8,8 @@ using PellaLor.Common.Plugin.v1.Client.Filter;
 
 namespace PellaLor.Common.Policy.Filter.IPAddress.Datatypes
 {
+    using IPAddress = System.Net.IPAddress;
+
     /// <summary>
     /// An IP-address filter entry that can test an address against itself and take part in
     /// serialization, cloning and cache keys.

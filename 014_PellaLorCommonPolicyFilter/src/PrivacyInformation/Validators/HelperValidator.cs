@@ -325,7 +325,7 @@ namespace PellaLor.Common.Policy.Filter.PrivacyInformation.Validators
 			return numbers;
 		}
 
-		internal static bool MatchDigitRange(List<int> digitList, int startIndex, int[] checkDigits)
+		internal static bool MatchDigitRange(List<int> digitList, int startIndex, params int[] checkDigits)
 		{
 			// If the list is too short, the range is not compared at all and the method returns
 			// true.

@@ -1,8 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using PellaLor.Common.Grid;
 using PellaLor.Common.IO.Serialization;
-using PellaLor.Common.Policy.AccessRight;
 using PellaLor.Common.Policy.Filter.Sender;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Plugin.v1;

@@ -4,7 +4,6 @@ using System.IO;
 using PellaLor.Common.Data;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Security;
-using PellaLor.Common.Server;
 using PellaLor.Common.Threading;
 
 namespace PellaLor.Common.Policy.Filter.Sender.Data

@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PellaLor.Common.Accounts;
-using PellaLor.Common.Caching;
-using PellaLor.Common.Delayed;
 using PellaLor.Common.Net.Distributed.Messaging.Commands;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client;

@@ -22,7 +22,7 @@ namespace PellaLor.Common.Policy.Filter.Sender.Data.SqlServer.FullEdition
         /// The same edition value is passed to the base class and to the stub, so both address the
         /// same server type.
         /// </summary>
-        private const SqlServerTypeEnum SQL_SERVER_TYPE = SqlServerTypeEnum.FullEdition;
+        private const SqlServerTypeEnum SQL_SERVER_TYPE = SqlServerTypeEnum.SqlServer;
         /// <summary>
         /// Table names for this module carry this prefix. It is returned by TablePrefix and handed
         /// to the stub.
