@@ -86,7 +86,7 @@ namespace PellaLor.Common.Policy.Filter.Content
 		/// </summary>
 		private MailFilterResponseEnum _FilterBlacklistAttachments(IMailFilterTransaction transaction)
 		{
-			if (this._settings.BlacklistAttachmentEnabled == LogicalOperatorEnum.False && (this._filterAttachment || this._filterInline))
+			if (this._settings.BlacklistAttachmentEnabled == ContentFilterSettings.FilterTypeEnum.Enabled && (this._filterAttachment || this._filterInline))
 			{
 				IMail mail = transaction.Mail;
 				int attachmentCount = mail.AttachmentCount;
@@ -215,7 +215,7 @@ namespace PellaLor.Common.Policy.Filter.Content
 
 			// The TriState records a missing text body, so HasTextBody is asked only once per
 			// message.
-			if (context.CurrentMailHasTextBody == TriState.NotSet)
+			if (context.CurrentMailHasTextBody == TriState.Unknown)
 			{
 				if (mail.HasTextBody)
 				{
@@ -309,7 +309,7 @@ namespace PellaLor.Common.Policy.Filter.Content
 											}
 
 											WhitelistAttachmentContentEntry currentWhitelistEntry = this._settings.WhitelistAttachmentList[wlIteration];
-											if (Functions.ByteArrayCompare(attachmentByteArray, currentWhitelistEntry.MD5))
+											if (Functions.BlockCompare(attachmentByteArray, currentWhitelistEntry.MD5))
 											{
 												transaction.FilterResult.Reason = Functions.StringJoin("\"", "Whitelisted attachment ", currentWhitelistEntry.AttachmentFilename, " found");
 												transaction.FilterResult.Result = MailFilterResponseEnum.Allow;
@@ -388,8 +388,8 @@ namespace PellaLor.Common.Policy.Filter.Content
 				this._settings = settings;
 
 				// part 1
-				this._filterInline = (this._settings.AttachmentFilteringType & ContentFilterSettings.AttachmentFilterTypeEnum.Inline) == ContentFilterSettings.AttachmentFilterTypeEnum.Inline;
-				this._filterAttachment = (this._settings.AttachmentFilteringType & ContentFilterSettings.AttachmentFilterTypeEnum.Attachment) == ContentFilterSettings.AttachmentFilterTypeEnum.Attachment;
+				this._filterInline = (this._settings.AttachmentFilteringType & ContentFilterSettings.AttachmentFilteringTypeEnum.Inline) == ContentFilterSettings.AttachmentFilteringTypeEnum.Inline;
+				this._filterAttachment = (this._settings.AttachmentFilteringType & ContentFilterSettings.AttachmentFilteringTypeEnum.Attachment) == ContentFilterSettings.AttachmentFilteringTypeEnum.Attachment;
 				this._whitelistAttachmentCount = this._settings.WhitelistAttachmentList.Count;
 				// Active only when whitelisting is enabled and there is at least one entry.
 				this._filterWhitelistAttachments = this._whitelistAttachmentCount != 0 && settings.WhitelistAttachmentEnabled;
@@ -463,14 +463,14 @@ namespace PellaLor.Common.Policy.Filter.Content
 				}
 
 				// part 4
-				this._filterEnabled = this._wmWhitelistSearcher != null || this._wmBlacklistSearcher != null || this._filterWhitelistAttachments || this._settings.BlacklistAttachmentEnabled == LogicalOperatorEnum.False && (this._filterInline || this._filterAttachment);
+				this._filterEnabled = this._wmWhitelistSearcher != null || this._wmBlacklistSearcher != null || this._filterWhitelistAttachments || this._settings.BlacklistAttachmentEnabled == ContentFilterSettings.FilterTypeEnum.Enabled && (this._filterInline || this._filterAttachment);
 
 				// part 5
-				this._fileExtensionValidator = settings.BlacklistAttachmentEnabled == LogicalOperatorEnum.False && (this._filterAttachment || this._filterInline) ? new ContentFilterFileExtensionValidator(this._settings) : null;
+				this._fileExtensionValidator = settings.BlacklistAttachmentEnabled == ContentFilterSettings.FilterTypeEnum.Enabled && (this._filterAttachment || this._filterInline) ? new ContentFilterFileExtensionValidator(this._settings) : null;
 				// Both validators exist only under the same condition that
 				// _FilterBlacklistAttachments checks before using them, so they are never null
 				// there. _filterEnabled above is false unless at least one check is active.
-				this._magicNumberValidator = settings.BlacklistAttachmentEnabled == LogicalOperatorEnum.False && (this._filterAttachment || this._filterInline) ? new ContentFilterMagicNumberValidator(this._settings) : null;
+				this._magicNumberValidator = settings.BlacklistAttachmentEnabled == ContentFilterSettings.FilterTypeEnum.Enabled && (this._filterAttachment || this._filterInline) ? new ContentFilterMagicNumberValidator(this._settings) : null;
 			}
 		}
 
@@ -506,7 +506,7 @@ namespace PellaLor.Common.Policy.Filter.Content
 				this.CurrentMailSubject = null;
 				this.CurrentMailHtmlBody = null;
 				this.CurrentMailTextBody = null;
-				this.CurrentMailHasTextBody = TriState.NotSet;
+				this.CurrentMailHasTextBody = TriState.Unknown;
 				this.CurrentMailSanitizedHtmlBody = null;
 			}
 		}

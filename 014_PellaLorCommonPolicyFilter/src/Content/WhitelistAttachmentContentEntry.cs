@@ -173,7 +173,7 @@ namespace PellaLor.Common.Policy.Filter.Content
 			if (ReferenceEquals(this, obj)) return true;
 			if (obj is WhitelistAttachmentContentEntry)
 			{
-				if (Functions.ByteArrayCompare(this._attachmentMD5, ((WhitelistAttachmentContentEntry) obj).MD5)) return true;
+				if (Functions.BlockCompare(this._attachmentMD5, ((WhitelistAttachmentContentEntry) obj).MD5)) return true;
 			}
 			return false;
 		}

@@ -10,6 +10,7 @@ using PellaLor.Common.Policy.Filter.PrivacyInformation.Validators;
 using PellaLor.Common.Parser.Spart;
 using PellaLor.Common.Policy.Filter.Fenvonix;
 using PellaLor.Common.Net.Mail;
+using PellaLor.Common.Net.Mail.Mime;
 using NMimeKit = PellaLor.Common.Net.Mail.Mime;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Core.Mail;
@@ -83,7 +84,7 @@ namespace PellaLor.Common.Policy.Filter.PrivacyInformation
 
                     // The title is always taken in UK English, so the header and the reason are
                     // the same whatever the user's language.
-                    String informationValidatorTitle = detectedValidator.GetTitle(CommonLanguageIDs.English_UnitedKingdom);
+                    String informationValidatorTitle = detectedValidator.GetTitle((int)Resources.Text.TextResource.LCIDEnum.English_United_Kingdom);
 
                     transaction.FilterResult.MailHeaders.Add(new NMimeKit.MailHeaderItem("X-PellaLor-PrivacyInformation-Filter", informationValidatorTitle + "(" + privacyInfoType + ")"));
                     transaction.FilterResult.Reason = "Private [" + informationValidatorTitle + "] (" + privacyInfoType + ") information found";
@@ -184,11 +185,11 @@ namespace PellaLor.Common.Policy.Filter.PrivacyInformation
 
         public override String GetModuleDescription(Int32 languageID)
         {
-            return PrivacyInformationFilterTextResource.GetText(languageID, PrivacyInformationFilterTextResource.ResourceIndexEnum.PrivacyInformationFilterDescription);
+            return PrivacyInformationFilterTextResource.GetText(languageID, PrivacyInformationFilterTextResource.TextIDModuleDescription);
         }
         public override String GetModuleFullName(Int32 languageID)
         {
-            return PrivacyInformationFilterTextResource.GetText(languageID, PrivacyInformationFilterTextResource.ResourceIndexEnum.PrivacyInformationFilterName);
+            return PrivacyInformationFilterTextResource.GetText(languageID, PrivacyInformationFilterTextResource.TextIDModuleFullName);
         }
 
         #endregion
@@ -209,10 +210,10 @@ namespace PellaLor.Common.Policy.Filter.PrivacyInformation
             {
                 ISolutionEmailFormatter solutionEmailFormatter = ObjectContainer.ResolveSingleton<ISolutionEmailFormatter>(true);
 
-                String htmlBody = String.Format(PrivacyInformationFilterTextResource.GetText(user.LanguageID, PrivacyInformationFilterTextResource.ResourceIndexEnum.PrivacyInformationFilterReplacedEmailHtmlBody), "<br/><br/><b>" + filterResultReason + "</b>");
+                String htmlBody = String.Format(PrivacyInformationFilterTextResource.GetText(user.LanguageID, PrivacyInformationFilterTextResource.TextIDReplaceWithSafeContentBody), "<br/><br/><b>" + filterResultReason + "</b>");
                 // Uses the HTML resource text for the plain body too, with CRLF line breaks in
                 // place of the br tags.
-                String plainTextBody = String.Format(PrivacyInformationFilterTextResource.GetText(user.LanguageID, PrivacyInformationFilterTextResource.ResourceIndexEnum.PrivacyInformationFilterReplacedEmailHtmlBody), "\r\n\r\n" + filterResultReason);
+                String plainTextBody = String.Format(PrivacyInformationFilterTextResource.GetText(user.LanguageID, PrivacyInformationFilterTextResource.TextIDReplaceWithSafeContentBody), "\r\n\r\n" + filterResultReason);
 
                 solutionEmail = solutionEmailFormatter.CreateSolutionEmail(htmlBody, true, null);
                 solutionEmail.TextBody = plainTextBody;
@@ -233,13 +234,13 @@ namespace PellaLor.Common.Policy.Filter.PrivacyInformation
                 {
                     switch (mailHeaderItem.MailHeaderType)
                     {
-                        case MailHeaderTypeEnum.Bcc:
-                        case MailHeaderTypeEnum.Cc:
-                        case MailHeaderTypeEnum.ErrorsTo:
-                        case MailHeaderTypeEnum.From:
-                        case MailHeaderTypeEnum.ReplyTo:
-                        case MailHeaderTypeEnum.Sender:
-                        case MailHeaderTypeEnum.To:
+                        case MailHeaderTypeEnum.BCC:
+                        case MailHeaderTypeEnum.CC:
+                        case MailHeaderTypeEnum.ERRORS_TO:
+                        case MailHeaderTypeEnum.FROM:
+                        case MailHeaderTypeEnum.REPLY_TO:
+                        case MailHeaderTypeEnum.SENDER:
+                        case MailHeaderTypeEnum.TO:
                             {
                                 continue;
                             }

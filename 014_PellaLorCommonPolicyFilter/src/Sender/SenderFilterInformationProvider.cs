@@ -77,12 +77,12 @@ namespace PellaLor.Common.Policy.Filter.Sender
 
         public override string GetMailFilterTitle(int languageID)
         {
-            return SenderFilterTextResource.GetText(languageID, (int)SenderFilterTextResourceEnum.Title);
+            return SenderFilterTextResource.GetText(languageID, SenderFilterTextResource.TextIDModuleFullName);
         }
 
         public override string GetMailFilterDescription(int languageID)
         {
-            return SenderFilterTextResource.GetText(languageID, (int)SenderFilterTextResourceEnum.Description);
+            return SenderFilterTextResource.GetText(languageID, SenderFilterTextResource.TextIDModuleDescription);
         }
 
         public override MailFilterProcessingResultTypeEnum ProcessingResultTypes

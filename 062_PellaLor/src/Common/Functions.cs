@@ -162,6 +162,134 @@ namespace PellaLor.Common
 		}
 
 		/// <summary>
+		/// The three strings joined by the separator.
+		/// </summary>
+		public static string StringJoin(string separator, string s1, string s2, string s3)
+		{
+			return string.Join(separator, new string[] {s1, s2, s3});
+		}
+
+		/// <summary>
+		/// The GUID as text in the "D" form (no braces), the form the databases store it in.
+		/// </summary>
+		public static string GuidToString(Guid guid)
+		{
+			return guid.ToString("D");
+		}
+
+		/// <summary>
+		/// True when the arrays are both null, or have the same length and equal items in order.
+		/// </summary>
+		public static bool ArrayCompare<T>(T[] array1, T[] array2)
+		{
+			if (array1 == null || array2 == null)
+				return array1 == array2;
+			if (array1.Length != array2.Length)
+				return false;
+
+			System.Collections.Generic.EqualityComparer<T> comparer = System.Collections.Generic.EqualityComparer<T>.Default;
+			for (int i = 0; i < array1.Length; i++)
+			{
+				if (!comparer.Equals(array1[i], array2[i]))
+					return false;
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// Returns true if any pattern matches; an empty array gives false.
+		/// </summary>
+		public static bool WildcardMatch(string[] patterns, string s, bool caseSensitive)
+		{
+			foreach (string pattern in patterns)
+			{
+				if (WildcardMatch(pattern, s, caseSensitive))
+					return true;
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// '*' matches any run of characters, including none, and '?' matches exactly one. Case
+		/// folding uses ToLower with the current culture.
+		/// </summary>
+		public static bool WildcardMatch(string pattern, string s, bool caseSensitive)
+		{
+			char[] wildCards = new char[] {'*', '?'};
+
+			if (!caseSensitive)
+			{
+				pattern = pattern.ToLower();
+				s = s.ToLower();
+			}
+
+			// Without wildcards this is a plain equality test.
+			if (pattern.IndexOfAny(wildCards) == -1)
+				return s == pattern;
+
+			int sIndex = 0, patternIndex = 0;
+
+			// Match the start of the pattern with no wildcards
+			for (; sIndex < s.Length && patternIndex < pattern.Length && pattern[patternIndex] != '*'; sIndex++, patternIndex++)
+				if (pattern[patternIndex] != s[sIndex] && pattern[patternIndex] != '?')
+					return false;
+
+			// Check to make sure we didn't match everything before the for loop exited.
+			if (patternIndex == pattern.Length)
+				return s.Length == pattern.Length;
+
+			int back2StarPatternIndex = 0;
+			int back2StarSourceIndex = 0;
+			while (sIndex < s.Length)
+			{
+				if (patternIndex < pattern.Length && pattern[patternIndex] == '*')
+				{
+					if (patternIndex++ >= pattern.Length)
+						return true;
+
+					// keep track of back to star incase the back to star match fails
+					back2StarPatternIndex = patternIndex;
+					back2StarSourceIndex = sIndex + 1;
+					continue;
+				}
+				else if (patternIndex >= pattern.Length || (pattern[patternIndex] != s[sIndex] && pattern[patternIndex] != '?'))
+				{
+					// On a mismatch, restart the pattern just after the last '*' and let the star
+					// absorb one more source character.
+					patternIndex = back2StarPatternIndex;
+					sIndex = back2StarSourceIndex++;
+					continue;
+				}
+				patternIndex++;
+				sIndex++;
+			}
+
+			// Characters of the pattern left after the source ended match only if they are all '*'.
+			while (patternIndex < pattern.Length && pattern[patternIndex] == '*')
+			{
+				patternIndex++;
+			}
+
+			return patternIndex >= pattern.Length;
+		}
+
+		/// <summary>
+		/// The text that an HTML document shows, for searching it: script and style blocks and
+		/// comments are dropped, tags become spaces (block tags line breaks), entities are decoded.
+		/// </summary>
+		public static string SanitizeHtmlString(string html)
+		{
+			if (string.IsNullOrEmpty(html))
+				return html;
+
+			const System.Text.RegularExpressions.RegexOptions options = System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline;
+			string text = System.Text.RegularExpressions.Regex.Replace(html, @"<!--.*?-->|<(script|style)\b[^>]*>.*?</\1\s*>", " ", options);
+			text = System.Text.RegularExpressions.Regex.Replace(text, @"<(br|p|div|tr|li|h[1-6])\b[^>]*>|</(p|div|tr|li|h[1-6])\s*>", "\n", options);
+			text = System.Text.RegularExpressions.Regex.Replace(text, @"<[^>]*>", " ", options);
+			return System.Web.HttpUtility.HtmlDecode(text);
+		}
+
+		/// <summary>
 		/// For internal use in this class
 		/// </summary>
 		private static string[] InitializeSelectorVariants()

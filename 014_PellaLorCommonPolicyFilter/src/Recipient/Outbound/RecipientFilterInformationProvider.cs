@@ -102,7 +102,7 @@ namespace PellaLor.Common.Policy.Filter.Recipient.Outbound
         {
             // The title comes from the sender filter resources, so the recipient filter shares its
             // text table with the sender filter.
-            return SenderFilterTextResource.GetText(languageID, (int)SenderFilterTextEnum.RecipientFilterTitle);
+            return SenderFilterTextResource.GetText(languageID, SenderFilterTextResource.TextIDRecipientModuleFullName);
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace PellaLor.Common.Policy.Filter.Recipient.Outbound
         public override string GetMailFilterDescription(int languageID)
         {
             // Same resource table as the title; only the enum entry differs.
-            return SenderFilterTextResource.GetText(languageID, (int)SenderFilterTextEnum.RecipientFilterDescription);
+            return SenderFilterTextResource.GetText(languageID, SenderFilterTextResource.TextIDRecipientModuleDescription);
         }
 
         #endregion

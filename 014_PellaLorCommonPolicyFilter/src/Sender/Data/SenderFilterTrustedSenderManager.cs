@@ -71,7 +71,7 @@ namespace PellaLor.Common.Policy.Filter.Sender.Data
                 // get database: multi-thread safe
                 if (_instance == null)
                 {
-                    using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.Write))
+                    using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.WriterLock))
                     {
                         // re-check
                         if (_instance == null)
@@ -91,7 +91,7 @@ namespace PellaLor.Common.Policy.Filter.Sender.Data
 
         public void Register(Guid policyGuid, int retentionDays)
         {
-            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.Write))
+            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.WriterLock))
             {
                 // Dictionary.Add throws if the policy is already registered, so UnRegister must
                 // come first.
@@ -101,7 +101,7 @@ namespace PellaLor.Common.Policy.Filter.Sender.Data
 
         public void UnRegister(Guid policyGuid)
         {
-            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.Write))
+            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.WriterLock))
             {
                 _policyRetentionMap.Remove(policyGuid);
             }
@@ -122,7 +122,7 @@ namespace PellaLor.Common.Policy.Filter.Sender.Data
 
         public SingletonDisposeStrategyEnum DisposeStrategy
         {
-            get { return SingletonDisposeStrategyEnum.DisposeOnPluginChange; }
+            get { return SingletonDisposeStrategyEnum.SelfMaintained; }
         }
 
         #region public method: AddTrustedSender
@@ -131,7 +131,7 @@ namespace PellaLor.Common.Policy.Filter.Sender.Data
         {
             // Data calls take only the read lock; concurrent writers are left to the database
             // provider, and the write lock guards only creation and the retention map.
-            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.ReadOnly))
+            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.ReaderLock))
             {
                 _database.AddTrustedSender(policyGuid, uniqueUserID, recipientEmailAddress);
             }
@@ -146,7 +146,7 @@ namespace PellaLor.Common.Policy.Filter.Sender.Data
         /// </summary>
         public void ClearTrustedSenderList(Guid policyGuid)
         {
-            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.ReadOnly))
+            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.ReaderLock))
             {
                 _database.ClearTrustedSenderList(policyGuid);
             }
@@ -156,7 +156,7 @@ namespace PellaLor.Common.Policy.Filter.Sender.Data
 
         public void CleanUp(Guid policyGuid, int retentionDays)
         {
-            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.ReadOnly))
+            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.ReaderLock))
             {
                 _database.CleanUp(policyGuid, retentionDays);
             }
@@ -164,7 +164,7 @@ namespace PellaLor.Common.Policy.Filter.Sender.Data
 
         public void DeleteUsers(Guid[] uniqueUserIDList)
         {
-            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.ReadOnly))
+            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.ReaderLock))
             {
                 _database.DeleteUsers(uniqueUserIDList);
             }
@@ -178,7 +178,7 @@ namespace PellaLor.Common.Policy.Filter.Sender.Data
         public bool IsSenderTrusted(Guid receivingUniqueUserID, string senderEmailAddress)
         {
             bool result;
-            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.ReadOnly))
+            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.ReaderLock))
             {
                 result = _database.IsSenderTrusted(receivingUniqueUserID, senderEmailAddress);
             }
@@ -195,7 +195,7 @@ namespace PellaLor.Common.Policy.Filter.Sender.Data
         {
             Stop();
 
-            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.ReadOnly))
+            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.ReaderLock))
             {
                 // The read lock blocks Register and UnRegister during the walk, so the map cannot
                 // change mid-enumeration.

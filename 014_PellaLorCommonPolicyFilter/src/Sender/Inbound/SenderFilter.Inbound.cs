@@ -269,14 +269,14 @@ namespace PellaLor.Common.Policy.Filter.Sender.Inbound
             {
                 // The licence check is cached in a static field, so it runs once per process and
                 // is shared by every instance of this class.
-                if (_allowWhitelistOutboundEmailAddressesOption == TriState.ValueUnknown)
+                if (_allowWhitelistOutboundEmailAddressesOption == TriState.Unknown)
                 {
                     _allowWhitelistOutboundEmailAddressesOption =
                         TrustedSenderFilterInformationProvider.IsTrustedSenderSupportedBySolution ?
-                        TriState.ValueTrue : TriState.ValueFalse;
+                        TriState.True : TriState.False;
                 }
 
-                if (_allowWhitelistOutboundEmailAddressesOption == TriState.ValueTrue)
+                if (_allowWhitelistOutboundEmailAddressesOption == TriState.True)
                 {
                     // Turning the option off releases this policy's registration with the shared
                     // manager.
@@ -325,15 +325,15 @@ namespace PellaLor.Common.Policy.Filter.Sender.Inbound
         {
             // The same lazy licence check as in LoadSettingsCallback, because settings may be
             // requested before any have been loaded.
-            if (_allowWhitelistOutboundEmailAddressesOption == TriState.ValueUnknown)
+            if (_allowWhitelistOutboundEmailAddressesOption == TriState.Unknown)
             {
                 _allowWhitelistOutboundEmailAddressesOption =
                     TrustedSenderFilterInformationProvider.IsTrustedSenderSupportedBySolution ?
-                    TriState.ValueTrue : TriState.ValueFalse;
+                    TriState.True : TriState.False;
             }
 
             (settings as SenderFilterSettings).AllowWhitelistOutboundEmailAddressesOption =
-                _allowWhitelistOutboundEmailAddressesOption == TriState.ValueTrue ? true : false;
+                _allowWhitelistOutboundEmailAddressesOption == TriState.True ? true : false;
             return settings;
         }
 
@@ -463,7 +463,7 @@ namespace PellaLor.Common.Policy.Filter.Sender.Inbound
         /// in the internal filter class.
         /// </summary>
         private static TriState _allowWhitelistOutboundEmailAddressesOption =
-            TriState.ValueUnknown;
+            TriState.Unknown;
 
         private SenderFilterTrustedSenderManager _trustedSenderManager = null;
         private bool _trustedSenderFilterAvailable = false;

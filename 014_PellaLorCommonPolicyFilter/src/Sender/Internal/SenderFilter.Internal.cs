@@ -142,16 +142,16 @@ namespace PellaLor.Common.Policy.Filter.Sender.Internal
             {
                 // This static cache belongs to this class alone, so the licence is checked
                 // separately from the inbound filter.
-                if (_allowWhitelistOutboundEmailAddressesOption == TriState.ValueUnknown)
+                if (_allowWhitelistOutboundEmailAddressesOption == TriState.Unknown)
                 {
                     _allowWhitelistOutboundEmailAddressesOption =
                         TrustedSenderFilterInformationProvider.IsTrustedSenderSupportedBySolution ?
-                        TriState.ValueTrue : TriState.ValueFalse;
+                        TriState.True : TriState.False;
                 }
 
                 // Only the option flag is set. No trusted sender manager is ever started for
                 // internal mail.
-                if (_allowWhitelistOutboundEmailAddressesOption == TriState.ValueTrue)
+                if (_allowWhitelistOutboundEmailAddressesOption == TriState.True)
                 {
                     settings.AllowWhitelistOutboundEmailAddressesOption = true;
                 }
@@ -175,15 +175,15 @@ namespace PellaLor.Common.Policy.Filter.Sender.Internal
         {
             // Settings may be requested before any load, so the licence check is repeated lazily
             // here as well.
-            if (_allowWhitelistOutboundEmailAddressesOption == TriState.ValueUnknown)
+            if (_allowWhitelistOutboundEmailAddressesOption == TriState.Unknown)
             {
                 _allowWhitelistOutboundEmailAddressesOption =
                     TrustedSenderFilterInformationProvider.IsTrustedSenderSupportedBySolution ?
-                    TriState.ValueTrue : TriState.ValueFalse;
+                    TriState.True : TriState.False;
             }
 
             (settings as SenderFilterSettings).AllowWhitelistOutboundEmailAddressesOption =
-                _allowWhitelistOutboundEmailAddressesOption == TriState.ValueTrue ? true : false;
+                _allowWhitelistOutboundEmailAddressesOption == TriState.True ? true : false;
             return settings;
         }
 
@@ -210,9 +210,9 @@ namespace PellaLor.Common.Policy.Filter.Sender.Internal
         internal static readonly Guid MODULE_GUID = new Guid("{FE9755F3-9364-47EC-A1F4-F2CDFCDDDE2C}");
 
         private static readonly SenderFilterInformationProvider _informationProvider =
-            new SenderFilterInformationProvider(MailDirectionEnum.InternalCom, MODULE_GUID);
+            new SenderFilterInformationProvider(MailDirectionEnum.Internal, MODULE_GUID);
 
         private static TriState _allowWhitelistOutboundEmailAddressesOption =
-            TriState.ValueUnknown;
+            TriState.Unknown;
     }
 }

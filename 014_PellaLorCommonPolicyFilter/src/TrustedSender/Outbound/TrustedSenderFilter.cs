@@ -6,6 +6,7 @@ using PellaLor.Common.Policy.Filter.Sender;
 using PellaLor.Common.Policy.Filter.Sender.Inbound;
 using PellaLor.Common.Threading;
 using PellaLor.Common.Datatypes;
+using PellaLor.Common.Net.Distributed.Messaging.Commands;
 
 namespace PellaLor.Common.Policy.Filter.TrustedSender.Outbound
 {

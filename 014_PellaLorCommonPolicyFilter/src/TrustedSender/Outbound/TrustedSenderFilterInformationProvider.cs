@@ -1,6 +1,7 @@
 using System;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Policy.Filter.Sender;
+using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Resources.Text;

@@ -311,7 +311,7 @@ namespace PellaLor.Common.Policy.Filter.Sender.Data.SQLite
                 if (ExceptionLog.Enabled) {
                     errorData = new NameValueCollection(2);
                     errorData.Add("policyGuid", Functions.GuidToString(policyGuid));
-                    errorData.Add("retentionDays", retentionDays.ToStringLookup());
+                    errorData.Add("retentionDays", Conversion.ToStringLookup(retentionDays));
                     ExceptionLog.Publish(ex, ExceptionLevelEnum.Exception, errorData);
                 }
             }
@@ -455,7 +455,7 @@ namespace PellaLor.Common.Policy.Filter.Sender.Data.SQLite
         {
             // Removal is skipped during shutdown or when no timer exists.
             if (_compactingTask != null && TaskTimer.Current != null && !Configuration.ShutdownFlag) {
-                TaskTimer.Current.RemoveTaskItem(ref _compactingTask);
+                TaskTimer.Current.RemoveTaskItem(ref _compactingTask, true);
             }
         }
 

@@ -34,6 +34,7 @@ namespace PellaLor.Common.Net.Mail.Mime
         CONTENT_TRANSFER_ENCODING = 24,
         CONTENT_DISPOSITION = 25,
         CONTENT_ID = 26,
+        ERRORS_TO = 27,
 
         /// <summary>
         /// Every header whose name is not one of the above.

@@ -85,7 +85,7 @@ namespace PellaLor.Common.Policy.Filter.Sender.Data.SqlServer.FullEdition
             get
             {
                 // This identifies the source type when data is converted to or from this provider.
-                return DatabaseTypeEnum.MSSQL_FULL;
+                return DatabaseTypeEnum.SQLServer;
             }
         }
 
@@ -254,7 +254,7 @@ namespace PellaLor.Common.Policy.Filter.Sender.Data.SqlServer.FullEdition
                 if (ExceptionLog.Enabled) {
                     NameValueCollection errorData = new NameValueCollection(2);
                     errorData.Add("policyGuid", Functions.GuidToString(policyGuid));
-                    errorData.Add("retentionDays", retentionDays.ToStringLookup());
+                    errorData.Add("retentionDays", Conversion.ToStringLookup(retentionDays));
                     ExceptionLog.Publish(ex, ExceptionLevelEnum.Exception, errorData);
                 }
             }

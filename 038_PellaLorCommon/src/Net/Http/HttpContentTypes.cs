@@ -1,0 +1,47 @@
+using System;
+
+namespace PellaLor.Common.Net.Http
+{
+	/// <summary>
+	/// What the content (MIME) types of HTTP and mail parts say about their content.
+	/// </summary>
+	public static class HttpContentTypes
+	{
+		/// <summary>
+		/// True for a content type that a browser shows itself (text, images other than icons
+		/// of executables, PDF), so a file of that type can be opened in the page rather than
+		/// only downloaded. Parameters after ';' are ignored; case does not matter.
+		/// </summary>
+		public static bool IsDisplayableMimeType(string mimeType)
+		{
+			if (string.IsNullOrEmpty(mimeType))
+			{
+				return false;
+			}
+
+			string type = mimeType;
+			int parameterIndex = type.IndexOf(';');
+			if (parameterIndex != -1)
+			{
+				type = type.Substring(0, parameterIndex);
+			}
+			type = type.Trim().ToLowerInvariant();
+
+			if (type.StartsWith("text/", StringComparison.Ordinal))
+			{
+				return true;
+			}
+			switch (type)
+			{
+				case "image/gif":
+				case "image/jpeg":
+				case "image/pjpeg":
+				case "image/png":
+				case "image/bmp":
+				case "application/pdf":
+					return true;
+			}
+			return false;
+		}
+	}
+}
