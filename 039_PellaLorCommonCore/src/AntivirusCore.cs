@@ -172,7 +172,7 @@ namespace PellaLor.Common.Core
             {
                 try
                 {
-                    using (ReaderWriterLockManager lockManager = new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.Writer))
+                    using (ReaderWriterLockManager lockManager = new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.WriterLock))
                     {
                         if (_instance == null)
                         {
@@ -528,7 +528,7 @@ namespace PellaLor.Common.Core
 
         protected override void DisposeReference(bool disposing)
         {
-            using (ReaderWriterLockManager lockManager = new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.Writer))
+            using (ReaderWriterLockManager lockManager = new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.WriterLock))
             {
                 if (!_disposed)
                 {

@@ -10,9 +10,7 @@ namespace PellaLor.Common.Core
     using System.Runtime.CompilerServices;
     using Datatypes;
     using Mail;
-    using Datastructures;
     using Diagnostics;
-    using Mail.Attachment;
     using Threading;
 
     /// <summary>
@@ -118,7 +116,7 @@ namespace PellaLor.Common.Core
         #region private method LoadSettings
         void LoadSettings()
         {
-            using (ReaderWriterLockManager syncLock = new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.Writer))
+            using (ReaderWriterLockManager syncLock = new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.WriterLock))
             {
                 // Without a ConfigurationFile app setting, the defaults are kept.
                 if (!string.IsNullOrEmpty(Configuration.AppSettings["ConfigurationFile"]))
@@ -150,7 +148,7 @@ namespace PellaLor.Common.Core
                     // instead.
                     if (_instance == null)
                     {
-                        using (ReaderWriterLockManager lockManager = new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.Writer))
+                        using (ReaderWriterLockManager lockManager = new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.WriterLock))
                         {
                             if (_instance == null)
                             {
@@ -373,7 +371,7 @@ namespace PellaLor.Common.Core
         /// </summary>
         protected override void DisposeReference(bool disposing)
         {
-            using (ReaderWriterLockManager syncLock = new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.Writer))
+            using (ReaderWriterLockManager syncLock = new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.WriterLock))
             {
                 if (!_disposed)
                 {

@@ -32,8 +32,10 @@ namespace PellaLor.Common.Core.Antivirus
 			{
 				// When accessed by a 64 bit process the antivirus will be a COM server
 				// because the antivirus engine is only a 32 bit .dll
-				// This server provides COM access to the 32 bit engine
-				return EnvironmentEx.Is64BitMode;
+				// This server provides COM access to the 32 bit engine.
+				// Elsewhere than on Windows (Mono) there is no COM, and the engine library is built for
+				// the process, so it is loaded in process.
+				return EnvironmentEx.Is64BitMode && Environment.OSVersion.Platform == PlatformID.Win32NT;
 			}
 		}
 
@@ -165,7 +167,7 @@ namespace PellaLor.Common.Core.Antivirus
 
 		protected override void DisposeReference(bool disposing)
 		{
-			using(ReaderWriterLockManager manager = new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.Writer))
+			using(ReaderWriterLockManager manager = new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.WriterLock))
 			{
 				if(! _disposed)
 				{

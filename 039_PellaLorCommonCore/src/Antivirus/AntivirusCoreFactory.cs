@@ -59,7 +59,7 @@ namespace PellaLor.Common.Core.Antivirus
                 // Outprocess mode can be forced by registry-setting. The antivirus process 
                 // communicates with COM to be able to run the engine outside of mailguard.
 
-                if (EnvironmentEx.Is64BitMode)
+                if (AntivirusCore.IsUsingCOMServer)
                 {
                     // If we're running on a 64 bit platform then we are forced to run the antivirus engine
                     // in outprocess mode; otherwise We'll get a ""Bad Image Format" exception"

@@ -3,7 +3,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
-using PellaLor.Common.Configuration;
 using PellaLor.Common.Core.Update;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
@@ -591,7 +590,7 @@ namespace PellaLor.Common.Core.Antivirus
         protected override void DisposeReference(bool disposing)
         {
             AntivirusCore.AVE_Engine_error_t error;
-            using (ReaderWriterLockManager manager = new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.Writer))
+            using (ReaderWriterLockManager manager = new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.WriterLock))
             {
                 if (!_disposed)
                 {

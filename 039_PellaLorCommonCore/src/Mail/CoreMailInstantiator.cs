@@ -5,7 +5,6 @@ namespace PellaLor.Common.Core.Mail
 	using Net.Mail.Mime;
 	using Datatypes;
 	using Diagnostics;
-	using Datastructures;
 	
 	/// <summary>
 	/// Factory that wraps a message in a new CoreMail, whether it arrives as raw EML bytes, an
@@ -39,7 +38,7 @@ namespace PellaLor.Common.Core.Mail
         /// </summary>
         public SingletonDisposeStrategyEnum DisposeStrategy
         {
-            get { return SingletonDisposeStrategyEnum.AutomaticOnUnload; }
+            get { return SingletonDisposeStrategyEnum.Normal; }
         }
 
         #endregion

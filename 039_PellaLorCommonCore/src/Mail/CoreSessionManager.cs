@@ -33,7 +33,7 @@ namespace PellaLor.Common.Core.Mail {
 		/// Undefined means no creation has been tried yet. True means _handle owns a native
 		/// session. False means creation failed; later reads return 0 without retrying.
 		/// </summary>
-		TriState _handleValid = TriState.Undefined;
+		TriState _handleValid = TriState.Unknown;
 		#endregion
 
 
@@ -109,7 +109,7 @@ namespace PellaLor.Common.Core.Mail {
 		public uint ScanningEngineHandle {
 			get {
 				switch (_handleValid) {
-					case TriState.Undefined:
+					case TriState.Unknown:
 
 						IASCIIStringBuffer eml = _eml;
 
@@ -141,7 +141,7 @@ namespace PellaLor.Common.Core.Mail {
 
 					_sessionHandler.ReleaseHandle( _handle );
 					_handle = _INVALID_HANDLE;
-					_handleValid = TriState.Undefined;
+					_handleValid = TriState.Unknown;
 					break;
 			}
 		}

@@ -110,7 +110,7 @@ namespace PellaLor.Common.Core.Update
 			{
                 // Later checks land 10 to 30 minutes from now, for example 10:00 UTC plus 17 gives
                 // 10:17.
-                return DateTime.UtcNow.AddMinutes(new RandomNumber().Next(10, 30));
+                return DateTime.UtcNow.AddMinutes(GlobalRandomNumber.Next(10, 30));
 			}
             return DateTime.UtcNow.AddMinutes(1);
 		}

@@ -459,6 +459,120 @@ namespace PellaLor.Common
 		{
 			get { return _antivirusEngineAvailable; }
 		}
+
+		/// <summary>
+		/// How the antivirus engine is switched on or off. The flags are kept in the registry value
+		/// AntivirusEngineEnabled of the installation key; without it the engine is Enabled.
+		/// </summary>
+		[Flags]
+		public enum AntivirusEngineEnabledEnum : int
+		{
+			Enabled					= 1 << 0,
+			Disabled				= 1 << 1,
+			Default					= 1 << 2,
+			EnabledByUser			= 1 << 3,
+			EnabledByMasterService	= 1 << 4,
+			DeactivateExternal		= 1 << 5,
+			Forced					= 1 << 6
+		}
+
+		/// <summary>
+		/// Whether the antivirus engine is forced to run out of process (through its COM server).
+		/// Kept in the registry value AntivirusEngineForceOutOfProcess; without it the engine runs in process.
+		/// </summary>
+		[Flags]
+		public enum AntivirusEngineOutOfProcessEnum : int
+		{
+			Disabled				= 0,
+			Enabled					= 1 << 0,
+			EnabledOnWin9x			= 1 << 1,
+			Default					= 1 << 2,
+			EnabledByUser			= 1 << 3,
+			EnabledByMasterService	= 1 << 4,
+			External				= 1 << 5
+		}
+
+		static public AntivirusEngineEnabledEnum AntivirusEngineEnabled
+		{
+			get { return (AntivirusEngineEnabledEnum) Convert.ToInt32(GetInstallationValue("AntivirusEngineEnabled", (int) AntivirusEngineEnabledEnum.Enabled)); }
+			set { SetInstallationValue("AntivirusEngineEnabled", (int) value, RegistryValueKind.DWord); }
+		}
+
+		static public AntivirusEngineOutOfProcessEnum AntivirusEngineForceOutOfProcess
+		{
+			get { return (AntivirusEngineOutOfProcessEnum) Convert.ToInt32(GetInstallationValue("AntivirusEngineForceOutOfProcess", (int) AntivirusEngineOutOfProcessEnum.Disabled)); }
+			set { SetInstallationValue("AntivirusEngineForceOutOfProcess", (int) value, RegistryValueKind.DWord); }
+		}
+
+		static private string mAntivirusDefinitionPath = null;
+		/// <summary>
+		/// Gets or sets the folder of the antivirus definition files (Antivirus under the installation path).
+		/// </summary>
+		static public string AntivirusDefinitionPath
+		{
+			get { return mAntivirusDefinitionPath ?? (mAntivirusDefinitionPath = Path.Combine(InstallationPath, "Antivirus")); }
+			set { mAntivirusDefinitionPath = value; }
+		}
+
+		/// <summary>
+		/// The date the antivirus definitions in use were applied, DateTime.MinValue before the first one.
+		/// </summary>
+		static public DateTime AntivirusDefinitionDate
+		{
+			get { return new DateTime(Convert.ToInt64(GetInstallationValue("AntivirusDefinitionDate", DateTime.MinValue.Ticks))); }
+			set { SetInstallationValue("AntivirusDefinitionDate", value.Ticks, RegistryValueKind.QWord); }
+		}
+
+		/// <summary>
+		/// The version of the antivirus definitions last applied, which the update request names as last seen.
+		/// </summary>
+		static public string AntivirusVersion
+		{
+			get { return Convert.ToString(GetInstallationValue("AntivirusVersion", "0.0.0.0")); }
+		}
+
+		/// <summary>
+		/// Whether the antivirus definitions are updated on their timer (on unless switched off).
+		/// </summary>
+		static public bool AntivirusUpdateEnabled
+		{
+			get { return Convert.ToInt32(GetInstallationValue("AntivirusUpdateEnabled", 1)) != 0; }
+			set { SetInstallationFlag("AntivirusUpdateEnabled", value); }
+		}
+
+		/// <summary>
+		/// Whether the antivirus filter also scans each attachment on its own (off unless switched on).
+		/// </summary>
+		static public bool ExtendedAntivirusFiltering
+		{
+			get { return Convert.ToInt32(GetInstallationValue("ExtendedAntivirusFiltering", 0)) != 0; }
+		}
+
+		/// <summary>
+		/// Reads a value of the installation key as it is now (the key may be written after start).
+		/// </summary>
+		static private object GetInstallationValue(string valueName, object defaultValue)
+		{
+			try
+			{
+				using (RegistryKey key = Registry.LocalMachine.OpenSubKey(WhitelabelConfiguration.RegistryRootPath + @"Installation"))
+				{
+					return (key == null ? null : key.GetValue(valueName)) ?? defaultValue;
+				}
+			}
+			catch
+			{
+				return defaultValue;
+			}
+		}
+
+		static private void SetInstallationValue(string valueName, object value, RegistryValueKind valueKind)
+		{
+			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(WhitelabelConfiguration.RegistryRootPath + @"Installation"))
+			{
+				key.SetValue(valueName, value, valueKind);
+			}
+		}
 		#endregion
 
 		// Registry values

@@ -93,5 +93,27 @@ namespace PellaLor.Common.Platform
 		{
 			get { return _isMultiprocessor; }
 		}
+
+		/// <summary>
+		/// The id of the running process
+		/// </summary>
+		public static int ProcessID
+		{
+			get
+			{
+				using (System.Diagnostics.Process process = System.Diagnostics.Process.GetCurrentProcess())
+				{
+					return process.Id;
+				}
+			}
+		}
+
+		/// <summary>
+		/// The temporary folder of the platform (of the user the process runs as)
+		/// </summary>
+		public static string GetPlatformTemporaryDirectory()
+		{
+			return System.IO.Path.GetTempPath();
+		}
 	}
 }
