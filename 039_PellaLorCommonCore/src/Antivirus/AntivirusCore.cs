@@ -136,7 +136,9 @@ namespace PellaLor.Common.Core.Antivirus
             SyncObject.AcquireWriterLock();
 			try
 			{
-                if(_instance == null)
+                // An instance whose last reference was released has shut its engine down, so a
+                // new one is created in its place.
+                if(_instance == null || _instance.ReferenceCount == 0)
                 {
                     TANTIVIRUSFACTORY factory = new TANTIVIRUSFACTORY();
                     _instance = factory.Create(context);
