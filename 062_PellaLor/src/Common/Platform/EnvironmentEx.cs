@@ -79,6 +79,20 @@ namespace PellaLor.Common.Platform
 		}
 		
 		/// <summary>
+		/// Gets the ID of the current process.
+		/// </summary>
+		public static int ProcessID
+		{
+			get
+			{
+				using (System.Diagnostics.Process process = System.Diagnostics.Process.GetCurrentProcess())
+				{
+					return process.Id;
+				}
+			}
+		}
+
+		/// <summary>
 		/// Returns number of processors on this machine
 		/// </summary>
 		public static int ProcessorCount
@@ -92,20 +106,6 @@ namespace PellaLor.Common.Platform
 		public static bool IsMultiProcessor
 		{
 			get { return _isMultiprocessor; }
-		}
-
-		/// <summary>
-		/// The id of the running process
-		/// </summary>
-		public static int ProcessID
-		{
-			get
-			{
-				using (System.Diagnostics.Process process = System.Diagnostics.Process.GetCurrentProcess())
-				{
-					return process.Id;
-				}
-			}
 		}
 
 		/// <summary>
