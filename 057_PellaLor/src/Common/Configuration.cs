@@ -141,6 +141,15 @@ namespace PellaLor.Common
 			set { mApplicationRootPath = value; }
 		}
 
+		/// <summary>
+		/// The folders the plug-in host searches for plug-ins: the folder of the product's assemblies
+		/// (its built-in plug-ins) and its Plugins folder.
+		/// </summary>
+		static public String[] PluginPaths
+		{
+			get { return new String[] { AssemblyPath, Path.Combine(AssemblyPath, "Plugins") }; }
+		}
+
 		static public String AssemblyPath
 		{
 			get 

@@ -23,7 +23,77 @@ namespace PellaLor.Common.Plugin.v1
 		/// <summary>
 		/// Function is invoked, and is only meant to be invoked on the server
 		/// </summary>
-		ServerOnly = 0x03
+		ServerOnly = 0x03,
+
+		/// <summary>
+		/// Function is invoked on the local plug-in instance only, and is not passed on to other servers
+		/// </summary>
+		LocalOnly = 0x04,
+
+		/// <summary>
+		/// Function is invoked later, on a queue of the plug-in host, so the caller does not wait for it
+		/// </summary>
+		DelayedQueued = 0x05,
+
+		/// <summary>
+		/// Function is invoked from the administration (GUI)
+		/// </summary>
+		FromGUI = 0x06,
+
+		/// <summary>
+		/// Function reads the plug-in state: it is invoked under the plug-in's reader lock
+		/// </summary>
+		SingleInstanceRead = 0x07,
+
+		/// <summary>
+		/// Function changes the plug-in state: it is invoked under the plug-in's writer lock
+		/// </summary>
+		SingleInstanceWrite = 0x08,
+
+		/// <summary>
+		/// Function is invoked without the plug-in's lock; it guards itself
+		/// </summary>
+		MultiInstanceUnSafe = 0x09,
+
+		/// <summary>
+		/// Function may be invoked by any client
+		/// </summary>
+		AnyClient = 0x0A,
+
+		/// <summary>
+		/// Function is invoked by the scheduler
+		/// </summary>
+		Scheduler = 0x0B,
+
+		/// <summary>
+		/// Function is invoked by a manager of the host
+		/// </summary>
+		Manager = 0x0C,
+
+		/// <summary>
+		/// Function is invoked by the host on the service
+		/// </summary>
+		HostToService = 0x0D,
+
+		/// <summary>
+		/// Function is invoked only from inside the service
+		/// </summary>
+		InternalToServiceOnly = 0x0E,
+
+		/// <summary>
+		/// Function is invoked from inside the service and by clients
+		/// </summary>
+		DualInternalAndClient = 0x0F,
+
+		/// <summary>
+		/// Function is invoked by a client on the service
+		/// </summary>
+		ClientToService = 0x10,
+
+		/// <summary>
+		/// Function is invoked for the users of one usergroup
+		/// </summary>
+		BoundUsergroup = 0x11
 	}
 
 

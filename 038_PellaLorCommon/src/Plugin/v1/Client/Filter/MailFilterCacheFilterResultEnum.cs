@@ -20,6 +20,31 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 		/// The plug-in requires that the filtering result to be cached for all
 		/// pellalor users
 		/// </summary>
-		CacheGlobally	= 0x02
+		CacheGlobally	= 0x02,
+
+		// The names the plug-ins and engines use for the same choices.
+
+		No = NoCaching,
+		NONE = NoCaching,
+		DoNotCache = NoCaching,
+		DoNotCacheResult = NoCaching,
+		DontCacheFilterResult = NoCaching,
+		NeverCache = NoCaching,
+		NotCached = NoCaching,
+		DO_NOT_CACHE = NoCaching,
+		FilterResultNotCachedLocally = NoCaching,
+		MustBeProcessed = NoCaching,
+		InternalCommunication = NoCaching,
+
+		Yes = CacheForPolicy,
+		CacheResult = CacheForPolicy,
+		CacheFilterResult = CacheForPolicy,
+		ResultIsCacheable = CacheForPolicy,
+		FilterResultAllowed = CacheForPolicy,
+		PositiveOrNegative = CacheForPolicy,
+		Whitelisted = CacheForPolicy,
+		Allow = CacheForPolicy,
+
+		CacheAllResult = CacheGlobally
 	}
 }

@@ -23,6 +23,11 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 		/// <summary>
 		/// AntiVirus license type is required
 		/// </summary>
-		AntiVirus = 0x04
+		AntiVirus = 0x04,
+
+		/// <summary>
+		/// Any filter licence: anti-spam or anti-virus.
+		/// </summary>
+		AnyFilter = AntiSpam | AntiVirus
 	}
 }

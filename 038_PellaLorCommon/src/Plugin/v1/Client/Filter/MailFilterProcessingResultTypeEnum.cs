@@ -16,6 +16,9 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         Block = 0x02,
         Ignore = 0x04,
         Whitelist = 0x08,
-        Blacklist = 0x10
+        Blacklist = 0x10,
+        Allow = 0x20,
+        CriticalBlock = 0x40,
+        Error = 0x80
     }
 }

@@ -42,6 +42,99 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 		/// <summary>
 		/// The plug-in analyzis of the email failed
 		/// </summary>
-		Failed = 0x06
+		Failed = 0x06,
+		/// <summary>
+		/// The plug-in accepts the mail and no further filter needs to look at it
+		/// (whitelisted sender, address or content)
+		/// </summary>
+		Whitelist = 0x07,
+		/// <summary>
+		/// The plug-in greylists the sender: the mail is refused for now and accepted when the
+		/// sender retries after the greylisting time
+		/// </summary>
+		Greylist = 0x08,
+		/// <summary>
+		/// The plug-in ignores the mail but mail processing continues; the mail is handled like
+		/// a blocked one when the policy actions are chosen
+		/// </summary>
+		IgnoreContinueMailProcessing = 0x09,
+		/// <summary>
+		/// The mail comes from a trusted sender (a recipient of earlier mails of the user)
+		/// </summary>
+		IsFromTrusted = 0x0A,
+		/// <summary>
+		/// The mail is held in quarantine
+		/// </summary>
+		Quarantine = 0x0B,
+		/// <summary>
+		/// The plug-in changed the mail (e.g. removed an infected attachment) and lets it pass
+		/// </summary>
+		EmailManipulated = 0x0C,
+
+		// The names the plug-ins and engines use for the same responses.
+
+		Accept = Ignore,
+		Accepted = Ignore,
+		ACCEPTED = Ignore,
+		AcceptMail = Ignore,
+		Allow = Ignore,
+		Pass = Ignore,
+		Ok = Ignore,
+		Continue = Ignore,
+		FilterNext = Ignore,
+		NotFiltered = Ignore,
+		NoAction = Ignore,
+		IsFalsePositive = Ignore,
+		CleanMail = Ignore,
+		ValidMail = Ignore,
+		DeliverEmail = Ignore,
+		Negative = Ignore,
+		PassOnAsNegative = Ignore,
+		PassOnAsNeutral = Ignore,
+		Undecided = Ignore,
+		Ignored = Ignore,
+		Safe = Ignore,
+
+		Reject = Block,
+		Rejected = Block,
+		REJECTED = Block,
+		RejectedPermanently = Block,
+		Deny = Block,
+		Blocked = Block,
+		IsSpam = Block,
+		Spam = Block,
+		SpamMail = Block,
+		Unwanted = Block,
+		Positive = Block,
+		PassOnAsPositive = Block,
+		FilterBadMail = Block,
+		CriticalBlock = Block,
+		PendingRejected = Block,
+
+		DeleteEmail = Delete,
+		DELETED = Delete,
+		IsVirus = Delete,
+		SilentDiscard = Delete,
+		DiscardWithSuccessfulDelivery = Delete,
+		CompleteSilentSpam = Delete,
+
+		RetryFilter = Retry,
+		RejectedTemporary = Retry,
+		Pending = Retry,
+
+		UNKNOWN_ERROR = Unknown,
+
+		WhitelistAccepted = Whitelist,
+		Whitelisted = Whitelist,
+		IsWhitelist = Whitelist,
+		IsFromWhiteList = Whitelist,
+		Bypass = Whitelist,
+		STOP_PROCESSING = Whitelist,
+
+		Greylisted = Greylist,
+
+		QUARANTINED = Quarantine,
+
+		PassWithModification = EmailManipulated
 	}
 }

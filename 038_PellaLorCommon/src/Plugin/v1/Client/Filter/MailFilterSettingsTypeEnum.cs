@@ -13,6 +13,11 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 		/// <summary>
 		/// Settings created from global level
 		/// </summary>
-		GlobalSettings = 0x02
+		GlobalSettings = 0x02,
+
+		User = UserSettings,
+		USER_SETTINGS = UserSettings,
+		Global = GlobalSettings,
+		SERVER_SETTINGS = GlobalSettings
 	}
 }

@@ -1,0 +1,151 @@
+#region Imports
+
+using System;
+using System.Runtime.Serialization;
+using PellaLor.Common.IO.Serialization;
+
+#endregion
+
+namespace PellaLor.Common.Plugin.v1.Client.Filter
+{
+    /// <summary>
+    /// Base of the information providers of the mail filters. A provider is bound to the mail
+    /// direction and GUID of one filter module, and serializes both, so the administration can
+    /// receive it over IPC.
+    /// </summary>
+    [Serializable]
+    public abstract class MailFilterInformationProviderBase : FastSerializableObject, IMailFilterInformationProvider
+    {
+        #region Private member variables
+
+        private MailDirectionEnum _mailDirection;
+
+        private Guid _filterGuid;
+
+        #endregion
+
+        #region Construction
+
+        protected MailFilterInformationProviderBase()
+        {
+        }
+
+        protected MailFilterInformationProviderBase(MailDirectionEnum mailDirection, Guid filterGuid)
+        {
+            _mailDirection = mailDirection;
+            _filterGuid = filterGuid;
+        }
+
+        protected MailFilterInformationProviderBase(MailDirectionEnum mailDirection, string filterGuid)
+            : this(mailDirection, new Guid(filterGuid))
+        {
+        }
+
+        protected MailFilterInformationProviderBase(SerializationReader reader)
+            : base(reader)
+        {
+        }
+
+        protected MailFilterInformationProviderBase(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+
+        #endregion
+
+        #region Serialization
+
+        public override void SerializeObjectData(SerializationWriter writer)
+        {
+            writer.Write((byte)_mailDirection);
+            writer.Write(_filterGuid);
+        }
+
+        public override void DeserializeObjectData(SerializationReader reader)
+        {
+            _mailDirection = (MailDirectionEnum)reader.ReadByte();
+            _filterGuid = reader.ReadGuid();
+        }
+
+        #endregion
+
+        #region IMailFilterInformationProvider members
+
+        /// <summary>
+        /// The mail direction the filter works in.
+        /// </summary>
+        public MailDirectionEnum MailDirection
+        {
+            get { return _mailDirection; }
+        }
+
+        /// <summary>
+        /// The module GUID of the filter.
+        /// </summary>
+        public Guid FilterGuid
+        {
+            get { return _filterGuid; }
+        }
+
+        /// <summary>
+        /// The default position of the filter among the mail filters of a policy (ascending).
+        /// </summary>
+        public abstract int DefaultFilterOrder { get; }
+
+        /// <summary>
+        /// Every kind of result the filter may produce.
+        /// </summary>
+        public virtual MailFilterProcessingResultTypeEnum ProcessingResultTypes
+        {
+            get { return MailFilterProcessingResultTypeEnum.Allow | MailFilterProcessingResultTypeEnum.Block; }
+        }
+
+        public abstract string GetMailFilterTitle(int languageID);
+
+        public abstract string GetMailFilterDescription(int languageID);
+
+        /// <summary>
+        /// Creates the settings a new filter of this kind starts with.
+        /// </summary>
+        public abstract IMailFilterSettings CreateDefaultGlobalSettings();
+
+        /// <summary>
+        /// Creates the per-user settings a user starts with, or null when the filter has none.
+        /// </summary>
+        public virtual IMailFilterUserSettings CreateDefaultUserSettings()
+        {
+            return null;
+        }
+
+        #endregion
+
+        #region Administration
+
+        /// <summary>
+        /// True when users set their own settings of this filter.
+        /// </summary>
+        public virtual bool IsUserFilter
+        {
+            get { return false; }
+        }
+
+        /// <summary>
+        /// True when the filter has an administration page.
+        /// </summary>
+        public virtual bool HasAdmin
+        {
+            get { return true; }
+        }
+
+        /// <summary>
+        /// The type of the Outlook toolbar administration of the user settings, or null when there
+        /// is none.
+        /// </summary>
+        public virtual Type OutlookToolbarSettingsAdministration
+        {
+            get { return null; }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,43 @@
+namespace PellaLor.Common.Policy.PolicyAction
+{
+  /// <summary>
+  /// What applying a policy action did to the mail.
+  /// </summary>
+  public enum PolicyActionApplyActionResultEnum : byte
+  {
+    /// <summary>
+    /// No action was applied (or none is known); the mail goes on.
+    /// </summary>
+    NothingDone = 0x00,
+
+    /// <summary>
+    /// The action was applied; the mail goes on to the next action and is delivered.
+    /// </summary>
+    MainActionApplied = 0x01,
+
+    /// <summary>
+    /// The action was applied and the mail is held back: the other actions of the current
+    /// policy action list are not applied and the mail is not delivered.
+    /// </summary>
+    MainActionAppliedStopCurrentPolicyCollection = 0x02,
+
+    /// <summary>
+    /// The action deleted the mail: it is not delivered.
+    /// </summary>
+    DELETE_EMAIL = 0x03,
+
+    /// <summary>
+    /// The action put the mail in quarantine: it is not delivered.
+    /// </summary>
+    Quarantined = 0x04,
+
+    // The names the engines use for the same results.
+
+    NoResult = NothingDone,
+    IgnoreMessage = NothingDone,
+    Success = MainActionApplied,
+    HOLD_EMAIL_MESSAGE = MainActionAppliedStopCurrentPolicyCollection,
+    Deleted = DELETE_EMAIL,
+    DeleteMessage = DELETE_EMAIL
+  }
+}

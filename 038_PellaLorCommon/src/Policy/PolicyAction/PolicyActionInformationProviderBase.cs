@@ -1,0 +1,146 @@
+using System;
+using System.Runtime.Serialization;
+using PellaLor.Common.IO.Serialization;
+using PellaLor.Common.Plugin.v1;
+
+namespace PellaLor.Common.Policy.PolicyAction
+{
+  /// <summary>
+  /// Base of the information providers of the policy actions. A provider is bound to the mail
+  /// direction and GUID of one action module, and serializes both, so the administration can
+  /// receive it over IPC.
+  /// </summary>
+  [Serializable]
+  public abstract class PolicyActionInformationProviderBase : FastSerializableObject
+  {
+    #region Private member variables
+
+    private MailDirectionEnum _mailDirection;
+
+    private Guid _policyActionGuid;
+
+    #endregion
+
+    #region Constructors
+
+    /// <summary>
+    /// Initializes a new empty instance of the <see cref="PolicyActionInformationProviderBase"/> class.
+    /// </summary>
+    protected PolicyActionInformationProviderBase()
+    {
+    }
+
+    /// <summary>
+    /// Initializes a new instance of the <see cref="PolicyActionInformationProviderBase"/> class.
+    /// </summary>
+    /// <param name="mailDirection">The mail direction the policy action is supported in.</param>
+    /// <param name="policyActionGuid">The GUID of the policy action.</param>
+    protected PolicyActionInformationProviderBase(MailDirectionEnum mailDirection, Guid policyActionGuid)
+    {
+      _mailDirection = mailDirection;
+      _policyActionGuid = policyActionGuid;
+    }
+
+    /// <summary>
+    /// Initializes a new instance of the <see cref="PolicyActionInformationProviderBase"/> class.
+    /// </summary>
+    /// <param name="mailDirection">The mail direction the policy action is supported in.</param>
+    /// <param name="policyActionGuid">The GUID of the policy action, as a string.</param>
+    protected PolicyActionInformationProviderBase(MailDirectionEnum mailDirection, string policyActionGuid)
+      : this(mailDirection, new Guid(policyActionGuid))
+    {
+    }
+
+    protected PolicyActionInformationProviderBase(SerializationReader reader)
+      : base(reader)
+    {
+    }
+
+    protected PolicyActionInformationProviderBase(SerializationInfo info, StreamingContext context)
+      : base(info, context)
+    {
+    }
+
+    #endregion
+
+    #region Serialization
+
+    public override void SerializeObjectData(SerializationWriter writer)
+    {
+      writer.Write((byte)_mailDirection);
+      writer.Write(_policyActionGuid);
+    }
+
+    public override void DeserializeObjectData(SerializationReader reader)
+    {
+      _mailDirection = (MailDirectionEnum)reader.ReadByte();
+      _policyActionGuid = reader.ReadGuid();
+    }
+
+    #endregion
+
+    #region Properties
+
+    /// <summary>
+    /// The mail direction the policy action works in.
+    /// </summary>
+    public MailDirectionEnum MailDirection
+    {
+      get { return _mailDirection; }
+    }
+
+    /// <summary>
+    /// The module GUID of the policy action.
+    /// </summary>
+    public Guid PolicyActionGuid
+    {
+      get { return _policyActionGuid; }
+    }
+
+    /// <summary>
+    /// The order this policy action takes by default when it is added to a policy.
+    /// </summary>
+    public abstract int DefaultPolicyActionOrder { get; }
+
+    /// <summary>
+    /// The module GUIDs of the actions that cannot stand in one set together with this one.
+    /// </summary>
+    public virtual Guid[] MutuallyExclusivePolicyActionGuids
+    {
+      get { return new Guid[0]; }
+    }
+
+    /// <summary>
+    /// True when the product the action is loaded into supports it.
+    /// </summary>
+    public virtual bool SupportedBySolution
+    {
+      get { return true; }
+    }
+
+    #endregion
+
+    #region Methods
+
+    public abstract string GetPolicyActionTitle(int languageID);
+
+    public abstract string GetPolicyActionDescription(int languageID);
+
+    /// <summary>
+    /// Creates the default settings for the policy action.
+    /// </summary>
+    /// <param name="policyActionType">The type of policy action to create the default settings for.</param>
+    /// <returns>Default settings for the policy action or <see langword="null"/> if the module does not support settings.</returns>
+    public abstract IPolicyActionSettings CreateDefaultSettings(PolicyActionTypeEnum policyActionType);
+
+    /// <summary>
+    /// True when the action may stand in the given set of a policy.
+    /// </summary>
+    public virtual bool SupportsPolicyActionType(PolicyActionTypeEnum policyActionType)
+    {
+      return true;
+    }
+
+    #endregion
+  }
+}

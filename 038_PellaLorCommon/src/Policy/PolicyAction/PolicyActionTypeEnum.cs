@@ -1,0 +1,41 @@
+namespace PellaLor.Common.Policy.PolicyAction
+{
+  /// <summary>
+  /// The set of policy actions of a policy an action belongs to: the actions applied to accepted
+  /// mail, to blocked mail, to mail that is only classified, or to mail for which blocking is
+  /// recommended.
+  /// </summary>
+  public enum PolicyActionTypeEnum : byte
+  {
+    /// <summary>
+    /// Actions applied to mail the filters accepted.
+    /// </summary>
+    Accept = 0x01,
+
+    /// <summary>
+    /// Actions applied to mail the filters blocked.
+    /// </summary>
+    Block = 0x02,
+
+    /// <summary>
+    /// Actions that only classify the mail (e.g. a header), whatever the verdict.
+    /// </summary>
+    Classify = 0x03,
+
+    /// <summary>
+    /// Actions applied to mail the filters recommend to block.
+    /// </summary>
+    Recommend = 0x04,
+
+    // The names the engines use for the same sets.
+
+    Ham = Accept,
+    AcceptAction = Accept,
+    INCOMING_MAIL_SPAM = Accept,
+    ProcessedOrBypassedAction = Accept,
+
+    Spam = Block,
+    BlockAction = Block,
+    OUTGOING_MAIL_SPAM = Block
+  }
+}
