@@ -107,6 +107,8 @@ namespace PellaLor.Common.Plugin.v1.Server
         {
             AssemblyInspector inspector = new AssemblyInspector(_pluginPaths, "*.dll",
                 new Type[] { typeof(IMailFilter), typeof(IPolicyAction), typeof(IPluginService) }, false);
+            // Plug-ins are plain objects of this domain, no remoting objects.
+            inspector.RequiresMarshalByRef = false;
             inspector.PerformSearch();
 
             List<KeyValuePair<Guid, PluginInformation>> found = new List<KeyValuePair<Guid, PluginInformation>>();
@@ -143,7 +145,8 @@ namespace PellaLor.Common.Plugin.v1.Server
             {
                 if (_plugins.ContainsKey(pair.Key))
                 {
-                    ExceptionLog.Publish("PluginManager: " + pair.Value.PluginType.FullName + " has the module GUID " +
+                    if (ExceptionLog.Enabled)
+                        ExceptionLog.Publish("PluginManager: " + pair.Value.PluginType.FullName + " has the module GUID " +
                                          pair.Key.ToString("B") + " of " + _plugins[pair.Key].PluginType.FullName + " and is not used",
                                          ExceptionLevelEnum.Medium);
                     continue;
@@ -246,7 +249,8 @@ namespace PellaLor.Common.Plugin.v1.Server
             }
             catch (Exception ex)
             {
-                ExceptionLog.Publish("PluginManager: " + type.FullName + " cannot be loaded: " + ex.Message, ExceptionLevelEnum.Medium);
+                if (ExceptionLog.Enabled)
+                    ExceptionLog.Publish("PluginManager: " + type.FullName + " cannot be loaded: " + ex.Message, ExceptionLevelEnum.Medium);
                 return null;
             }
             finally
