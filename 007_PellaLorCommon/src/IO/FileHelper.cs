@@ -218,5 +218,22 @@ namespace PellaLor.Common.IO
             }
             return result;
         }
+
+        /// <summary>
+        /// Creates the folder of a file when it is missing: the path without the file name at its
+        /// end, e.g. "/data/db/quarantine.dat" and "quarantine.dat" give "/data/db/".
+        /// </summary>
+        /// <param name="filePath">The full path of the file.</param>
+        /// <param name="fileName">The name of the file at the end of the path.</param>
+        public static void EnsureFileDirectoryExists(string filePath, string fileName)
+        {
+            string directory = filePath.EndsWith(fileName, StringComparison.OrdinalIgnoreCase)
+                ? filePath.Substring(0, filePath.Length - fileName.Length)
+                : Path.GetDirectoryName(filePath);
+            if (directory.Length != 0 && !Directory.Exists(directory))
+            {
+                Directory.CreateDirectory(directory);
+            }
+        }
     }
 }

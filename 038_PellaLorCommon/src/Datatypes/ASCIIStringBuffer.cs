@@ -76,9 +76,18 @@ namespace PellaLor.Common.Datatypes
 
         #region IASCIIStringBuffer Members
 
+        /// <summary>
+        /// The number of bytes in use; setting it after bytes were written straight into
+        /// InternalBuffer takes them in (the buffer grows to hold the length).
+        /// </summary>
         public int Length
         {
             get { return _length; }
+            set
+            {
+                EnsureCapacity(value);
+                _length = value;
+            }
         }
 
         public byte[] InternalBuffer

@@ -14,7 +14,7 @@ namespace PellaLor.Common.Datatypes
         /// <summary>
         /// Number of bytes in use.
         /// </summary>
-        int Length { get; }
+        int Length { get; set; }
 
         /// <summary>
         /// The backing array; only the first Length bytes are in use.

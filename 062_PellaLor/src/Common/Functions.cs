@@ -162,6 +162,15 @@ namespace PellaLor.Common
 		}
 
 		/// <summary>
+		/// The text HTML-encoded for display in a browser page; null stays null. Encoding is not
+		/// undone first, so text given twice is encoded twice.
+		/// </summary>
+		public static string EnsureTextFormattingForBrowserDisplay(string text)
+		{
+			return text == null ? null : System.Web.HttpUtility.HtmlEncode(text);
+		}
+
+		/// <summary>
 		/// For internal use in this class
 		/// </summary>
 		private static string[] InitializeSelectorVariants()

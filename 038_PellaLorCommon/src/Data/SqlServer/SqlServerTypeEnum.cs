@@ -15,6 +15,11 @@ namespace PellaLor.Common.Data.SqlServer
         /// <summary>
         /// The Microsoft Data Engine (the desktop edition of SQL Server 2000).
         /// </summary>
-        MSDE = 1
+        MSDE = 1,
+
+        /// <summary>
+        /// The full edition of Microsoft SQL Server, as the full-edition providers name it.
+        /// </summary>
+        FullEdition = SqlServer
     }
 }

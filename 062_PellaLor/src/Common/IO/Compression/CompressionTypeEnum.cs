@@ -16,6 +16,13 @@ namespace PellaLor.Common.IO.Compression
         CAB = 0x04,
         Smaz = 0x05,
         LZ4 = 0x06,
-        TAR = 0x07
+        TAR = 0x07,
+        /// <summary>
+        /// Deflate in a zlib frame (DeflaterOutputStream/InflaterInputStream); the quarantine
+        /// action writes it as Deflate and its service reads it back as DeflateCompression.
+        /// </summary>
+        Deflate = 0x08,
+        DeflateCompression = Deflate,
+        GZip = 0x09
     }
 }

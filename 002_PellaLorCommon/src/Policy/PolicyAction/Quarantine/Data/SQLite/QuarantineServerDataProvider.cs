@@ -9,8 +9,10 @@ using System.Threading;
 using PellaLor.Common;
 using PellaLor.Common.Data;
 using PellaLor.Common.Data.SQLite;
+using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.IO;
+using PellaLor.Common.IO.Compression;
 
 namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Data.SQLite
 {
@@ -397,7 +399,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Data.SQLite
                         // The Guid without dashes is only hex digits, which makes it a valid part
                         // of a table name. Each user has one GetQuarantinedEmailList table.
                         string key = uniqueUserID.ToString().Replace("-", String.Empty);
-                        command.CommandText = StringFormatter.Format(
+                        command.CommandText = StringFormatter.SharedInstance.Format(
                             "DROP TABLE IF EXISTS GetQuarantinedEmailList{0};",
                             key);
                         command.ExecuteNonQuery();
@@ -446,7 +448,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Data.SQLite
                         // lastSeenEntryID 20 and numberOfEntries 10 return entries 21 through 30.
                         // Int64.MinValue means the first page, so the bound becomes
                         // numberOfEntries; Int32.MaxValue removes the upper bound.
-                        command.CommandText = StringFormatter.Format(
+                        command.CommandText = StringFormatter.SharedInstance.Format(
                             "SELECT t.entryID,q.mailID,q.createtimeUTC,q.mailSubject,q.mailExtract,q.mailFrom,q.mailTo,q.notificationState"
                             + " FROM GetQuarantinedEmailList{0} t, QuarantinedEmailsEx q"
                             + " WHERE t.mailID=q.mailID AND t.entryID>{1}{2}"
@@ -459,7 +461,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Data.SQLite
                     {
                         // UNION merges rows of a mail that is present in both tables during
                         // conversion and removes duplicates, and ORDER BY keeps the page order.
-                        command.CommandText = StringFormatter.Format(
+                        command.CommandText = StringFormatter.SharedInstance.Format(
                             "SELECT t.entryID,q.mailID,q.createtimeUTC,q.mailSubject,q.mailExtract,q.mailFrom,q.mailTo,q.notificationState"
                             + " FROM GetQuarantinedEmailList{0} t, QuarantinedEmails q"
                             + " WHERE t.mailID=q.mailID AND t.entryID>{1}{2}"
@@ -507,6 +509,69 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Data.SQLite
 
             // return the list with entries or empty if failure.
             return list;
+        }
+
+        public void GetQuarantinedEmail(Guid uniqueMailID, out Guid uniqueUserID, out byte[] mailData, out CompressionTypeEnum compressionType, out int originalLength)
+        {
+            // An unknown mail leaves mailData null, which the callers test for.
+            uniqueUserID = Guid.Empty;
+            mailData = null;
+            compressionType = CompressionTypeEnum.None;
+            originalLength = 0;
+
+            if (!IsValidated)
+            {
+                ValidateDatabase();
+            }
+
+            try
+            {
+                AcquireWriterLock();
+                using (SQLiteConnectionEx dbConnection = CreateConnection())
+                using (IDbCommand command = dbConnection.CreateCommand())
+                {
+                    command.CommandText =
+                        "SELECT q.uniqueUserID,d.mailDataLength,d.mailData,q.compressionType,q.originalLength"
+                        + " FROM QuarantinedEmailsEx q, QuarantinedEmailData d"
+                        + " WHERE q.mailID=@mailID AND d.mailID=q.mailID;";
+                    if (_thrConvert != null)
+                    {
+                        // During conversion the mail may still sit in the old table, which holds
+                        // its content itself.
+                        command.CommandText =
+                            "SELECT uniqueUserID,mailDataLength,mailData,compressionType,originalLength"
+                            + " FROM QuarantinedEmails WHERE mailID=@mailID UNION ALL "
+                            + command.CommandText;
+                    }
+                    SQLiteParameter parameter = new SQLiteParameter("@mailID", DbType.String);
+                    parameter.Value = uniqueMailID.ToString();
+                    command.Parameters.Add(parameter);
+
+                    using (SQLiteDataReaderEx reader = new SQLiteDataReaderEx(command.ExecuteReader()))
+                    {
+                        if (reader.Read())
+                        {
+                            uniqueUserID = new Guid(reader.GetString(0));
+                            mailData = new byte[reader.GetInt32(1)];
+                            reader.GetBytes(2, 0, mailData, 0, mailData.Length);
+                            compressionType = (CompressionTypeEnum)reader.GetInt32(3);
+                            originalLength = reader.GetInt32(4);
+                        }
+                    }
+                }
+            }
+            catch (Exception exc)
+            {
+                mailData = null;
+                if (ExceptionLog.Enabled)
+                {
+                    ExceptionLog.Publish(exc);
+                }
+            }
+            finally
+            {
+                ReleaseWriterLock();
+            }
         }
 
         public List<Guid> GetQuarantinedEmailIdList(Guid uniqueUserID)
@@ -663,7 +728,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Data.SQLite
                                     // entryID INTEGER PRIMARY KEY assigned from NULL gives numbers
                                     // 1, 2, 3 in insert order, newest mail first. Paging relies on
                                     // this numbering.
-                                    command.CommandText = StringFormatter.Format(
+                                    command.CommandText = StringFormatter.SharedInstance.Format(
                                         "DROP TABLE IF EXISTS GetQuarantinedEmailList{2};"
                                         + "CREATE TABLE GetQuarantinedEmailList{2} (entryID INTEGER PRIMARY KEY,mailID TEXT);"
                                         + "INSERT INTO GetQuarantinedEmailList{2} SELECT NULL,mailID FROM QuarantinedEmailsEx"
@@ -677,7 +742,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Data.SQLite
                                     // Rows from both layouts are collected in a temp table first,
                                     // so that a single ORDER BY numbers all of them by creation
                                     // time.
-                                    command.CommandText = StringFormatter.Format(
+                                    command.CommandText = StringFormatter.SharedInstance.Format(
                                         "DROP TABLE IF EXISTS GetQuarantinedEmailList{2};"
                                         +"CREATE TEMP TABLE GetQuarantinedEmailList{2}_TMP (mailID TEXT,createtimeUTC INTEGER);"
                                         + "CREATE TABLE GetQuarantinedEmailList{2} (entryID INTEGER PRIMARY KEY,mailID TEXT);"
@@ -895,14 +960,14 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Data.SQLite
                             // Marks every mail in the list that the prepare step built for this
                             // user, so PrepareGetQuarantinedEmailList must have run on the same
                             // database before this.
-                            command.CommandText = StringFormatter.Format(
+                            command.CommandText = StringFormatter.SharedInstance.Format(
                             "UPDATE QuarantinedEmailsEx SET notificationState={0} WHERE mailID IN (SELECT mailID FROM GetQuarantinedEmailList{1});",
                             (byte)notificationState,
                             uniqueUserID.ToString().Replace("-", String.Empty));
                         }
                         else
                         {
-                            command.CommandText = StringFormatter.Format(
+                            command.CommandText = StringFormatter.SharedInstance.Format(
                             "UPDATE QuarantinedEmailsEx SET notificationState={0} WHERE mailID IN (SELECT mailID FROM GetQuarantinedEmailList{1});"
                             + "UPDATE QuarantinedEmails SET notificationState={0} WHERE mailID IN (SELECT mailID FROM GetQuarantinedEmailList{1});",
                             (byte)notificationState,

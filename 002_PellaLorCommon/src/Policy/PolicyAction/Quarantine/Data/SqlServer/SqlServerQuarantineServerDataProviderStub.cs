@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using PellaLor.Common;
 using PellaLor.Common.Data.SqlServer;
+using PellaLor.Common.IO.Compression;
 using PellaLor.Common.Threading;
 
 namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Data.SqlServer
@@ -112,6 +113,39 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Data.SqlServer
 			}
 
 			return emailList;
+		}
+
+		/// <summary>
+		/// Reads the content of one quarantined mail with its owner; an unknown mail leaves
+		/// mailData null.
+		/// </summary>
+		public void GetQuarantinedEmail(Guid uniqueMailId, out Guid uniqueUserId, out byte[] mailData,
+		                                out CompressionTypeEnum compressionType, out int originalLength, SqlServerConnection connection)
+		{
+			uniqueUserId = Guid.Empty;
+			mailData = null;
+			compressionType = CompressionTypeEnum.None;
+			originalLength = 0;
+
+			using (SqlServerCommand cmd = new SqlServerCommand(connection))
+			{
+				cmd.CommandText = "SELECT q.uniqueUserID,d.mailDataLength,d.mailData,q.compressionType,q.originalLength FROM [" +
+				                  _tablePrefix + "QuarantinedEmailsEx] q, [" + _tablePrefix +
+				                  "QuarantinedEmailData] d WHERE q.mailID=@mailID AND d.mailID=q.mailID;";
+				cmd.Parameters.Add(new SqlServerParameter("@mailID", SqlDbType.UniqueIdentifier, connection) {Value = uniqueMailId});
+
+				using (SqlServerDataReader reader = cmd.ExecuteReader() as SqlServerDataReader)
+				{
+					if (reader != null && reader.Read())
+					{
+						uniqueUserId = reader.GetGuid(0);
+						mailData = new byte[reader.GetInt32(1)];
+						reader.GetBytes(2, 0, mailData, 0, mailData.Length);
+						compressionType = (CompressionTypeEnum) reader.GetByte(3);
+						originalLength = reader.GetInt32(4);
+					}
+				}
+			}
 		}
 
 		public List<Guid> GetQuarantinedEmailIdList(Guid uniqueUserId, SqlServerConnection connection)

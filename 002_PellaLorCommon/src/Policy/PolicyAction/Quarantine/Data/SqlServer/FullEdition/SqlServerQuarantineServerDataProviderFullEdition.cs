@@ -11,6 +11,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Data.SqlServer.FullEdit
 	using PellaLor.Common.Data;
 	using PellaLor.Common.Data.SqlServer;
 	using PellaLor.Common.Diagnostics;
+	using PellaLor.Common.IO.Compression;
 	using PellaLor.Common.Security;
 
 	internal class SqlServerQuarantineServerDataProviderFullEdition : BasicDataProvider, IQuarantineServerDataProvider
@@ -561,6 +562,46 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Data.SqlServer.FullEdit
 			}
 
 			return emailList;
+		}
+
+		/// <seealso cref="IQuarantineServerDataProvider.GetQuarantinedEmail"/>
+		public void GetQuarantinedEmail(Guid uniqueMailID, out Guid uniqueUserID, out byte[] mailData,
+			out CompressionTypeEnum compressionType, out int originalLength)
+		{
+			if (!this.IsValidated)
+			{
+				/* If the database has not been validated yet then tries to validate it now. */
+				this.ValidateDatabase();
+			}
+
+			uniqueUserID = Guid.Empty;
+			mailData = null;
+			compressionType = CompressionTypeEnum.None;
+			originalLength = 0;
+
+			using (SqlServerConnection dbConnection = this.CreateConnection())
+			{
+				try
+				{
+					_dataProviderStub.GetQuarantinedEmail(uniqueMailID, out uniqueUserID, out mailData,
+						out compressionType, out originalLength, dbConnection);
+				}
+				catch (Exception ex)
+				{
+					mailData = null;
+					if (ExceptionLog.Enabled)
+					{
+						NameValueCollection customFields = new NameValueCollection();
+						customFields.Add("UniqueMailId", Functions.GuidToString(uniqueMailID));
+
+						ExceptionLog.Publish(ex, ExceptionLevelEnum.Error, customFields);
+					}
+				}
+				finally
+				{
+					dbConnection.Close();
+				}
+			}
 		}
 
 		/// <seealso cref="IQuarantineServerDataProvider.GetQuarantinedEmailIdList"/>
