@@ -220,6 +220,43 @@ namespace PellaLor.Common.IO
         }
 
         /// <summary>
+        /// Reads a file that FileSave wrote: its bytes, deobfuscated when obfuscate is set. False
+        /// (and null data) when the file cannot be read.
+        /// </summary>
+        public static bool FileLoad(string path, out byte[] data, bool obfuscate)
+        {
+            try
+            {
+                data = File.ReadAllBytes(path);
+                if (obfuscate)
+                {
+                    Obfuscator.DeObfuscate(data, 0, data.Length);
+                }
+                return true;
+            }
+            catch (Exception)
+            {
+                data = null;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Reads a text file that FileSave wrote, decoded with the encoding.
+        /// </summary>
+        public static bool FileLoad(string path, out string data, bool obfuscate, Encoding encoding)
+        {
+            byte[] bytes;
+            if (FileLoad(path, out bytes, obfuscate))
+            {
+                data = encoding.GetString(bytes);
+                return true;
+            }
+            data = null;
+            return false;
+        }
+
+        /// <summary>
         /// Creates the folder of a file when it is missing: the path without the file name at its
         /// end, e.g. "/data/db/quarantine.dat" and "quarantine.dat" give "/data/db/".
         /// </summary>

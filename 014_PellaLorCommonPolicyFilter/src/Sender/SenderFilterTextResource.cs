@@ -76,6 +76,33 @@ namespace PellaLor.Common.Policy.Filter.Sender
         internal const int TextIDTrustedSenderAboutDescriptionModern = int.MinValue | 2;
         #endregion
 
+        #region Outlook administration text IDs
+        /// <summary>
+        /// The names the Outlook toolbar administration uses for the text IDs above.
+        /// </summary>
+        internal static class IDs
+        {
+            internal const int MODULE_NAME = TextIDModuleFullName;
+            internal const int MODULE_DESCRIPTION_SHORT = TextIDModuleDescription;
+            internal const int MODULE_DESCRIPTION = TextIDOutlookHelpDescription;
+            internal const int LIST_WHITELIST = TextIDWhitelist;
+            internal const int LIST_BLACKLIST = TextIDBlacklist;
+            internal const int ADDRESS_LIST = TextIDEmailAddresses;
+            internal const int DOMAIN_LIST = TextIDDomains;
+            internal const int LABEL_NEW_EMAIL_ADDRESS = TextIDAddNewEmail;
+            internal const int LABEL_NEW_DOMAIN = TextIDAddNewDomain;
+            internal const int EMAIL_ADDRESS_ENTRY_EXISTS_BLACKLIST = TextIDEmailAddressExistsInBlacklistEmails;
+            internal const int EMAIL_ADDRESS_ENTRY_EXISTS_WHITELIST = TextIDEmailAddressExistsInWhitelistEmails;
+            internal const int DOMAIN_ENTRY_EXISTS_BLACKLIST = TextIDDomainExistsInBlacklistDomain;
+            internal const int DOMAIN_ENTRY_EXISTS_WHITELIST = TextIDDomainExistsInWhitelistDomain;
+            internal const int ADDRESS_ADD_ERROR = TextIDInvalidEmailAddress;
+            internal const int DOMAIN_ADD_ERROR = TextIDInvalidDomain;
+            internal const int EMAIL_ADDRESS_VALIDATION_ERROR = TextIDThisIsNotAValidEmailDoYouWishToAddTheEmailToTheListAnyway;
+            internal const int DOMAIN_VALIDATION_ERROR = TextIDThisIsNotAValidDomainDoYouWishToAddTheDomainToTheListAnyway;
+            internal const int WHITELIST_EMAILADDRESS_ON_UNBLOCK = TextIDWhitelistEmailAddressOnUnblock;
+        }
+        #endregion
+
         #region TEXT
         /// <summary>
         /// English fallback texts, one per ID in the same order. The entry for

@@ -7,7 +7,6 @@ namespace PellaLor.Common.Policy.Filter.Sender.Toolbar.Outlook {
     using PellaLor.Common.Windows.Controls;
     using PellaLor.Common.Net.Mail;
     using System.Web;
-    using PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook.Controls;
     using PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook;
     using PellaLor.Common.Resources.Text;
     using System.Text;

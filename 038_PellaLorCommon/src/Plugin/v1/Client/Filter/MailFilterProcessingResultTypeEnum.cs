@@ -19,6 +19,19 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         Blacklist = 0x10,
         Allow = 0x20,
         CriticalBlock = 0x40,
-        Error = 0x80
+        Error = 0x80,
+
+        // The names the filters of 014 use for the same result types.
+        Accepted = Allow,
+        Allowed = Allow,
+        NeverBlock = Allow,
+        Denied = Block,
+        Rejected = Block,
+        Deleted = Block,
+        Email = Block,
+        Disinfected = Ignore,
+        NoResult = None,
+        Unknown = None,
+        TrustedSender = Whitelist
     }
 }

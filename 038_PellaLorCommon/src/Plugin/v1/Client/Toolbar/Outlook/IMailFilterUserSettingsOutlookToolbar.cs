@@ -58,7 +58,14 @@ namespace PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook
         /// <summary>
         /// Analyze Outlook emails
         /// </summary>
-        AnalyzeEmails = 0x0B
+        AnalyzeEmails = 0x0B,
+
+        // The names the sender filter's toolbar buttons use for the same commands.
+        BlockSenderButton = BlacklistEmailAddress,
+        BlockDomainButton = BlacklistDomain,
+        TrustSenderButton = WhitelistEmailAddress,
+        TrustDomainButton = WhitelistDomain,
+        Unblock = UnblockEmail
     }
 
     /// <summary>
