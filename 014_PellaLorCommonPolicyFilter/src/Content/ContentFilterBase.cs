@@ -153,9 +153,9 @@ namespace PellaLor.Common.Policy.Filter.Content
 				// "phrase no. 1". The index counts searcher entries, and each phrase can
 				// contribute two of them.
 				transaction.FilterResult.Reason = Functions.StringJoin(" ", "Whitelisted content phrase no.", Conversion.ToStringLookup(foundPatternIndex + 1), "found");
-				transaction.FilterResult.Result = MailFilterResponseEnum.Allow;
+				transaction.FilterResult.Result = MailFilterResponseEnum.Whitelist;
 
-				return MailFilterResponseEnum.Allow;
+				return MailFilterResponseEnum.Whitelist;
 			}
 			else
 			{
@@ -312,7 +312,7 @@ namespace PellaLor.Common.Policy.Filter.Content
 											if (Functions.BlockCompare(attachmentByteArray, currentWhitelistEntry.MD5))
 											{
 												transaction.FilterResult.Reason = Functions.StringJoin("\"", "Whitelisted attachment ", currentWhitelistEntry.AttachmentFilename, " found");
-												transaction.FilterResult.Result = MailFilterResponseEnum.Allow;
+												transaction.FilterResult.Result = MailFilterResponseEnum.Whitelist;
 
 												return transaction.FilterResult.Result;
 											}
@@ -357,7 +357,7 @@ namespace PellaLor.Common.Policy.Filter.Content
 
 			if (this._filterEnabled)
 			{
-				if (this._FilterWhitelistAttachments(transaction) != MailFilterResponseEnum.Allow)
+				if (this._FilterWhitelistAttachments(transaction) != MailFilterResponseEnum.Whitelist)
 				{
 					// One context per message, shared by the whitelist and blacklist phrase
 					// searches.
@@ -365,7 +365,7 @@ namespace PellaLor.Common.Policy.Filter.Content
 
 					// Short-circuit order: attachment types are checked only if no whitelist
 					// phrase matched, and blacklist phrases only if no attachment was denied.
-					if (this._FilterWhitelistContent(context, transaction) != MailFilterResponseEnum.Allow && this._FilterBlacklistAttachments(transaction) != MailFilterResponseEnum.Deny)
+					if (this._FilterWhitelistContent(context, transaction) != MailFilterResponseEnum.Whitelist && this._FilterBlacklistAttachments(transaction) != MailFilterResponseEnum.Deny)
 					{
 						this._FilterBlacklistContent(context, transaction);
 					}

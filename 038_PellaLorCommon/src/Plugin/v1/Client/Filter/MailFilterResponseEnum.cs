@@ -88,8 +88,6 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 		CleanMail = Ignore,
 		ValidMail = Ignore,
 		DeliverEmail = Ignore,
-		Negative = Ignore,
-		PassOnAsNegative = Ignore,
 		PassOnAsNeutral = Ignore,
 		Undecided = Ignore,
 		Ignored = Ignore,
@@ -105,8 +103,6 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 		Spam = Block,
 		SpamMail = Block,
 		Unwanted = Block,
-		Positive = Block,
-		PassOnAsPositive = Block,
 		FilterBadMail = Block,
 		CriticalBlock = Block,
 		PendingRejected = Block,
@@ -122,6 +118,12 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 		RejectedTemporary = Retry,
 		Pending = Retry,
 
+		// The sender and privacy information filters: a positive result is a good mail, a negative one a
+		// caught mail; passed on as positive is a whitelisted sender.
+		Positive = Ignore,
+		Negative = Block,
+		PassOnAsPositive = Whitelist,
+		PassOnAsNegative = Block,
 		UNKNOWN_ERROR = Unknown,
 
 		WhitelistAccepted = Whitelist,

@@ -1,0 +1,182 @@
+using System;
+using PellaLor.Common.Datatypes;
+using PellaLor.Common.IO.Serialization;
+using PellaLor.Common.Platform;
+using PellaLor.Common.Plugin.v1;
+using PellaLor.Common.Plugin.v1.Client.Filter;
+using PellaLor.Common.Policy.Filter.AddressCount;
+using PellaLor.Common.Policy.Filter.Content;
+using PellaLor.Common.Policy.Filter.IPAddress;
+using PellaLor.Common.Policy.Filter.IPAddress.Datatypes;
+using Xunit;
+
+using AddressCountFilter = PellaLor.Common.Policy.Filter.AddressCount.Outbound.AddressCountFilter;
+using ContentFilter = PellaLor.Common.Policy.Filter.Content.Inbound.ContentFilter;
+using IPAddressFilter = PellaLor.Common.Policy.Filter.IPAddress.Inbound.IPAddressFilter;
+
+namespace PellaLor.Tests.Filters
+{
+	/// <summary>
+	/// The jobs of the sender, IP address, address count, content and privacy information filters:
+	/// each filter gets its settings as the host loads them (SetSettings) and a mail through
+	/// FilterMessage, the entry the engine calls.
+	/// </summary>
+	[Collection("Process state")]
+	public class PolicyFilterJobTests
+	{
+		/// <summary>
+		/// The product host the test runs the filters in; the IP address filter is allowed on a
+		/// server host (ESKD) only.
+		/// </summary>
+		internal sealed class TestHostTypeResolver : ProductHostTypeResolver
+		{
+			public override ProductHostTypeEnum ProductHostType
+			{
+				get { return ProductHostTypeEnum.ESKD; }
+			}
+
+			protected override void Dispose(bool disposing)
+			{
+			}
+		}
+
+		internal static void RegisterServerHost()
+		{
+			ProductHostTypeResolver resolver;
+			if (!ObjectContainer.TryResolveSingleton<ProductHostTypeResolver>(out resolver))
+			{
+				ObjectContainer.RegisterSingleton<ProductHostTypeResolver>(new TestHostTypeResolver());
+			}
+		}
+
+		/// <summary>
+		/// The settings as the host stores and loads them (written and read back).
+		/// </summary>
+		internal static T Stored<T>(T settings)
+		{
+			using (SerializationWriter writer = new SerializationWriter(256))
+			{
+				writer.WriteObject(settings);
+				using (SerializationReader reader = new SerializationReader(writer.ToArray()))
+				{
+					return (T)reader.ReadObject();
+				}
+			}
+		}
+
+		internal static IPAddressFilter IPAddressFilterBlocking(string blacklistEntry, string whitelistEntry = null)
+		{
+			RegisterServerHost();
+			IPAddressFilterSettings settings = new IPAddressFilterSettings();
+			settings.GlobalBlackList = ExIPAddressEntryParser.Parse(blacklistEntry);
+			if (whitelistEntry != null)
+			{
+				settings.GlobalWhiteList = ExIPAddressEntryParser.Parse(whitelistEntry);
+			}
+			IPAddressFilter filter = new IPAddressFilter();
+			filter.SetSettings(Stored(settings));
+			return filter;
+		}
+
+		internal static ContentFilter ContentFilterBlocking(string phrase)
+		{
+			ContentFilterSettings settings = new ContentFilterSettings();
+			settings.BlacklistPhraseList.Add(new PhraseContentEntry(phrase));
+			settings.BlacklistAttachmentEnabled = ContentFilterSettings.FilterTypeEnum.Enabled;
+			ContentFilter filter = new ContentFilter();
+			filter.SetSettings(Stored(settings));
+			return filter;
+		}
+
+		internal static string MailWithAttachment(string fileName, string contentType, byte[] content)
+		{
+			return "From: <anna@example.org>\r\nTo: <bob@example.net>\r\nSubject: the files\r\nMessage-ID: <2@example.org>\r\n"
+				+ "MIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=\"b1\"\r\n\r\n"
+				+ "--b1\r\nContent-Type: text/plain; charset=us-ascii\r\n\r\nHere they are.\r\n"
+				+ "--b1\r\nContent-Type: " + contentType + "; name=\"" + fileName + "\"\r\nContent-Transfer-Encoding: base64\r\n"
+				+ "Content-Disposition: attachment; filename=\"" + fileName + "\"\r\n\r\n"
+				+ Convert.ToBase64String(content) + "\r\n--b1--\r\n";
+		}
+
+		internal static readonly byte[] EXECUTABLE = { 0x4D, 0x5A, 0x90, 0x00, 0x03, 0x00, 0x00, 0x00, 0x04, 0x00, 0x00, 0x00, 0xFF, 0xFF, 0x00, 0x00, 0xB8, 0x00 };
+
+		[Fact]
+		public void AMailFromABlockedIPAddressIsRejected()
+		{
+			using (IPAddressFilter filter = IPAddressFilterBlocking("192.0.2.0 - 192.0.2.255"))
+			using (FilterMailTransaction transaction = new FilterMailTransaction(
+				FilterMailTransaction.TextMail("anna@example.org", "<bob@example.net>", "Hello", "Hi Bob"), senderIP: "192.0.2.77"))
+			{
+				filter.FilterMessage(transaction);
+
+				Assert.Equal(MailFilterResponseEnum.Reject, transaction.FilterResult.Result);
+				Assert.Equal(100u, transaction.FilterResult.Score);
+				Assert.Contains("192.0.2.77 blacklisted", transaction.FilterResult.Reason);
+			}
+		}
+
+		[Fact]
+		public void AMailWithTooManyRecipientsIsBlocked()
+		{
+			AddressCountFilterSettings settings = new AddressCountFilterSettings();
+			settings.MailToThresholdCount = 2;
+			using (AddressCountFilter filter = new AddressCountFilter())
+			using (FilterMailTransaction transaction = new FilterMailTransaction(
+				FilterMailTransaction.TextMail("anna@example.org", "<bob@example.net>, <carl@example.net>, <dora@example.net>", "Party", "All of you"),
+				direction: MailDirectionEnum.Outbound))
+			{
+				filter.SetSettings(Stored(settings));
+				filter.FilterMessage(transaction);
+
+				Assert.Equal(MailFilterResponseEnum.Block, transaction.FilterResult.Result);
+				Assert.Equal("TO field address count of 3 exceed threshold of 2", transaction.FilterResult.Reason);
+			}
+		}
+
+		[Fact]
+		public void AMailWithABlockedPhraseIsDenied()
+		{
+			using (ContentFilter filter = ContentFilterBlocking("cheap pills"))
+			using (FilterMailTransaction transaction = new FilterMailTransaction(
+				FilterMailTransaction.TextMail("anna@example.org", "<bob@example.net>", "Offer", "Buy cheap pills today.")))
+			{
+				filter.FilterMessage(transaction);
+
+				Assert.Equal(MailFilterResponseEnum.Deny, transaction.FilterResult.Result);
+				Assert.Equal("Blacklisted content phrase no. 1 found", transaction.FilterResult.Reason);
+			}
+		}
+
+		[Fact]
+		public void AMailWithABlockedAttachmentTypeIsDenied()
+		{
+			using (ContentFilter filter = ContentFilterBlocking("cheap pills"))
+			using (FilterMailTransaction transaction = new FilterMailTransaction(MailWithAttachment("setup.exe", "application/octet-stream", EXECUTABLE)))
+			{
+				filter.FilterMessage(transaction);
+
+				Assert.Equal(MailFilterResponseEnum.Deny, transaction.FilterResult.Result);
+				Assert.Equal("Unwanted attachment \"exe\" found", transaction.FilterResult.Reason);
+			}
+		}
+
+		[Fact]
+		public void ACleanMailPassesTheFilters()
+		{
+			using (IPAddressFilter ipFilter = IPAddressFilterBlocking("192.0.2.0 - 192.0.2.255"))
+			using (ContentFilter contentFilter = ContentFilterBlocking("cheap pills"))
+			using (AddressCountFilter addressCountFilter = new AddressCountFilter())
+			using (FilterMailTransaction transaction = new FilterMailTransaction(
+				MailWithAttachment("minutes.pdf", "application/pdf", new byte[] { 0x25, 0x50, 0x44, 0x46, 0x2D, 0x31, 0x2E, 0x34 }), senderIP: "198.51.100.20"))
+			{
+				ipFilter.FilterMessage(transaction);
+				Assert.Equal(MailFilterResponseEnum.Accept, transaction.FilterResult.Result);
+				contentFilter.FilterMessage(transaction);
+				Assert.Equal(MailFilterResponseEnum.Pass, transaction.FilterResult.Result);
+				addressCountFilter.FilterMessage(transaction);
+				Assert.Equal(MailFilterResponseEnum.Allow, transaction.FilterResult.Result);
+				Assert.Equal(0u, transaction.FilterResult.Score);
+			}
+		}
+	}
+}
