@@ -24,6 +24,20 @@ namespace PellaLor.Common.Plugin.v1
         /// <summary>
         /// This is a separate value, not a bit combination: 1|2|4 would be 7.
         /// </summary>
-        InboundOrOutboundOrInternalMail = 0x06
+        InboundOrOutboundOrInternalMail = 0x06,
+
+        // The same directions under the names their callers use.
+        Incoming = Inbound,
+        Incomming = Inbound,
+        RecievedExternally = Inbound,
+        Outgoing = Outbound,
+        SentToExternal = Outbound,
+        Internal = InternalMail,
+        InternalCom = InternalMail,
+        InternalOutbound = InternalMail,
+        /// <summary>
+        /// The third direction of the statistics (phrase 201: "Inbound, Outbound, Internal").
+        /// </summary>
+        Web = InternalMail
     }
 }

@@ -115,6 +115,21 @@ namespace PellaLor.Common.Plugin.v1
 		/// <summary>
 		/// Distribute settings only. Settings belongs to plugin and already are stored in it's resources
 		/// </summary>
-		DistributeOnly
+		DistributeOnly,
+
+		// The same announcements under the names their callers use.
+		Local = StoreOnly,
+		ApplyOnly = StoreOnly,
+		Configuration = StoreOnly,
+		SetOnInstance = StoreOnly,
+		LocalAndDistribute = StoreAndDistribute,
+		ApplyAndDistribute = StoreAndDistribute,
+		ConfigurationAndDistribute = StoreAndDistribute,
+		Both = StoreAndDistribute,
+		SetOnBoth = StoreAndDistribute,
+		Cluster = StoreAndDistribute,
+		Remote = DistributeOnly,
+		Distribute = DistributeOnly,
+		SetOnDistributedClients = DistributeOnly
 	}
 }

@@ -35,6 +35,46 @@ namespace PellaLor.Common.Plugin.v1.Server
 		/// <summary>
 		/// Failed delivery will not triger non delivery report with Solution
 		/// </summary>
-		SuppressNDRIfFailed = 0x10
+		SuppressNDRIfFailed = 0x10,
+
+		/// <summary>
+		/// Outbound delivery: route the recipient domains by DNS (MX) auto discovery.
+		/// </summary>
+		ForceDpsAutoDiscovery = 0x20,
+
+		/// <summary>
+		/// Outbound delivery: do not route by DNS auto discovery, even if it was asked for.
+		/// </summary>
+		DoNotAttemptAsMailExchanger = 0x40,
+
+		/// <summary>
+		/// Outbound delivery: route by the DNS auto discovery of the representative domain.
+		/// </summary>
+		OnlyAttemptAsMailExchanger = 0x80,
+
+		// The same options under the names their callers use. Inbound: the mail enters the
+		// solution as received mail and is scanned; Outbound: the mail is queued for delivery out
+		// without a scan. Mails that plug-ins and services send themselves (notifications,
+		// forwards, reports) go out; mails a connector fetches for a mailbox come in.
+		Inbound = EnqueueForDeliveryWithScan,
+		ProcessIncomingMail = Inbound,
+		PluginServiceHigh = Inbound,
+		Outbound = EnqueueForDeliveryWithoutScan,
+		ProcessOutgoingMail = Outbound,
+		SendMail = Outbound,
+		Asynchronous = Outbound,
+		Async = Outbound,
+		AsyncExceptionLogging = Outbound,
+		Active = Outbound,
+		None = Outbound,
+		Queued = Outbound,
+		SupportForm = Outbound,
+		SupportContact = Outbound,
+		TestUserReport = Outbound,
+		AdministrationSendUserTestEmail = Outbound,
+		SendPermanentNDRTransaction = Outbound | NoRetryOnFailure | SuppressNDRIfFailed,
+		Synchronous = Outbound | DirectDelivery,
+		Direct = Outbound | DirectDelivery,
+		UseDnsForRouting = ForceDpsAutoDiscovery
 	}
 }
