@@ -37,6 +37,7 @@ namespace PellaLor.Common.Plugin.v1.Server
             public bool HasAdministrationModule;
             public int Order;
             public MailFilterProcessingResultTypeEnum ProcessingResultTypes;
+            public MailFilterLicenseTypeRequiredEnum LicenseTypeRequired;
         }
 
         #endregion
@@ -215,6 +216,7 @@ namespace PellaLor.Common.Plugin.v1.Server
                     MailFilterInformationProviderBase informationProvider = mailFilter.InformationProvider;
                     information.Order = informationProvider != null ? informationProvider.DefaultFilterOrder : mailFilter.PluginOrder;
                     information.ProcessingResultTypes = informationProvider != null ? informationProvider.ProcessingResultTypes : 0;
+                    information.LicenseTypeRequired = informationProvider != null ? informationProvider.LicenseTypeRequired : MailFilterLicenseTypeRequiredEnum.None;
                 }
                 else if (policyAction != null)
                 {
@@ -353,6 +355,22 @@ namespace PellaLor.Common.Plugin.v1.Server
             foreach (KeyValuePair<Guid, PluginInformation> pair in _plugins)
             {
                 if (pair.Value.Type == PluginTypeEnum.MailFilter && (pair.Value.ProcessingResultTypes & processingResultType) != 0)
+                {
+                    result.Add(pair.Key);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// The module GUIDs of the mail filters that need any of the given licence types.
+        /// </summary>
+        public HashSet<Guid> GetPluginGuidsByLicenseTypeRequired(MailFilterLicenseTypeRequiredEnum licenseTypeRequired)
+        {
+            HashSet<Guid> result = new HashSet<Guid>();
+            foreach (KeyValuePair<Guid, PluginInformation> pair in _plugins)
+            {
+                if (pair.Value.Type == PluginTypeEnum.MailFilter && (pair.Value.LicenseTypeRequired & licenseTypeRequired) != 0)
                 {
                     result.Add(pair.Key);
                 }

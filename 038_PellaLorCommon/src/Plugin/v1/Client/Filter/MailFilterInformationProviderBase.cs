@@ -100,6 +100,15 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
             get { return MailFilterProcessingResultTypeEnum.Allow | MailFilterProcessingResultTypeEnum.Block; }
         }
 
+        /// <summary>
+        /// The licence type the solution's licence must provide for the filter (e.g. AntiVirus);
+        /// None when the filter needs no particular type.
+        /// </summary>
+        public virtual MailFilterLicenseTypeRequiredEnum LicenseTypeRequired
+        {
+            get { return MailFilterLicenseTypeRequiredEnum.None; }
+        }
+
         public abstract string GetMailFilterTitle(int languageID);
 
         public abstract string GetMailFilterDescription(int languageID);

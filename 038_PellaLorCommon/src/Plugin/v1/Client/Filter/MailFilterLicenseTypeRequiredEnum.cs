@@ -28,6 +28,13 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 		/// <summary>
 		/// Any filter licence: anti-spam or anti-virus.
 		/// </summary>
-		AnyFilter = AntiSpam | AntiVirus
+		AnyFilter = AntiSpam | AntiVirus,
+
+		// The same types under the names their callers use.
+		Normal = None,
+		LicenseTypeEnum_GlobalLicense = None,
+		Spam = AntiSpam,
+		Antivirus = AntiVirus,
+		ClienServerVirusCheck = AntiVirus
 	}
 }
