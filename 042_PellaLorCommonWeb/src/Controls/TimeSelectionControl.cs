@@ -214,7 +214,9 @@ namespace PellaLor.Common.Web.Controls
         /// </summary>
         public enum ViewTypeEnum : byte
         {
-            WeekView = 0
+            WeekView = 0,
+            /// <summary>The name the update manager of 044 uses for <see cref="WeekView"/>.</summary>
+            Daily = WeekView
         }
         #endregion // Types
     }

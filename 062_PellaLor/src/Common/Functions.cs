@@ -48,6 +48,14 @@ namespace PellaLor.Common
 		}
 
 		/// <summary>
+		/// Whether s ends with value; ignoreCase compares in the invariant culture, else ordinally.
+		/// </summary>
+		public static bool StringEndsWith(string s, string value, bool ignoreCase)
+		{
+			return s.EndsWith(value, ignoreCase ? StringComparison.InvariantCultureIgnoreCase : StringComparison.Ordinal);
+		}
+
+		/// <summary>
 		/// Replaces every First of the pairs by its Second in one pass, so a replacement is not
 		/// replaced again; where several Firsts match at one place, the first pair given wins.
 		/// </summary>

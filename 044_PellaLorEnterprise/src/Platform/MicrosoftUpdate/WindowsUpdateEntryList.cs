@@ -4,14 +4,11 @@ using System.Collections.Generic;
 
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.Serialization;
 using PellaLor.Common.Data;
 using PellaLor.Common.Threading;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.IO.Serialization;
-using PellaLor.Common.IO.Serialization.BinarySurrogate;
 using PellaLor.Common.IO.Serialization.JSON;
-using PellaLor.Enterprise.Configuration;
 using PellaLor.Enterprise.Platform.MicrosoftUpdate.Process;
 
 namespace PellaLor.Enterprise.Platform.MicrosoftUpdate

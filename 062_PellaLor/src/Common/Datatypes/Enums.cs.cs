@@ -10,6 +10,10 @@ namespace PellaLor.Common.Datatypes
 		/// </summary>
 		Unknown = -1,
 		False = 0,
-		True = 1
+		True = 1,
+		/// <summary>
+		/// The name the Windows Update list of 044 gives <see cref="Unknown"/>.
+		/// </summary>
+		Unassigned = Unknown
 	}
 }

@@ -10,6 +10,8 @@ namespace PellaLor.Common.Datatypes
     {
         Normal = 1,
         DisposeAsLast = 2,
-        SelfMaintained = 3
+        SelfMaintained = 3,
+        /// <summary>The name the Windows Update pieces of 044 give <see cref="Normal"/>.</summary>
+        Default = Normal
     }
 }

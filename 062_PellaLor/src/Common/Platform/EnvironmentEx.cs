@@ -79,6 +79,20 @@ namespace PellaLor.Common.Platform
 		}
 		
 		/// <summary>
+		/// Gets the ID of the current process.
+		/// </summary>
+		public static int ProcessID
+		{
+			get
+			{
+				using (System.Diagnostics.Process process = System.Diagnostics.Process.GetCurrentProcess())
+				{
+					return process.Id;
+				}
+			}
+		}
+
+		/// <summary>
 		/// Returns number of processors on this machine
 		/// </summary>
 		public static int ProcessorCount

@@ -18,5 +18,10 @@ namespace PellaLor.Common.Threading
 		/// ライタ ロック
 		/// </summary>
 		WriterLock = 1 << 1,
+
+		/// <summary>
+		/// The name the update manager of 044 gives the reader lock.
+		/// </summary>
+		Lock = ReaderLock,
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using PellaLor.Common.ExceptionHandling;
 using PellaLor.Common.Platform.IPC.Server;
 
 namespace PellaLor.Enterprise.Platform.MicrosoftUpdate.Process
