@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 
 namespace PellaLor.Common.Update.Communication
 {
@@ -30,11 +29,12 @@ namespace PellaLor.Common.Update.Communication
 
 		#region constructor
 		/// <summary>
-		/// Reads the update server's address from the application settings.
+		/// Reads the update server's address from the application settings of the product
+		/// (<see cref="PellaLor.Common.Configuration.AppSettings"/>, by default the program's).
 		/// </summary>
 		protected ProductUpdateRequestBuilder()
 		{
-			string url = ConfigurationManager.AppSettings[UPDATE_SERVER_URL_SETTING];
+			string url = PellaLor.Common.Configuration.AppSettings[UPDATE_SERVER_URL_SETTING];
 			_updateServerUrl = string.IsNullOrEmpty(url) ? DEFAULT_UPDATE_SERVER_URL : url;
 		}
 		#endregion
