@@ -3,11 +3,9 @@ using System.Runtime;
 using System.Runtime.Serialization;
 
 using PellaLor.Common.Data;
-using PellaLor.Common.ExtensionMethods;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.IO.Serialization.JSON;
 using PellaLor.Common.Plugin.v1;
-using PellaLor.Common.Plugin.v1.Logging;
 using PellaLor.Common.Plugin.v1.Client.Service;
 
 namespace PellaLor.Enterprise.Plugin.v1.Client.Service.NotificationManager
