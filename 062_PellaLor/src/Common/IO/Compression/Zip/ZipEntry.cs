@@ -1,0 +1,13 @@
+namespace PellaLor.Common.IO.Compression.Zip
+{
+	/// <summary>
+	/// An entry (a file) of a zip archive, named by its path in the archive.
+	/// </summary>
+	public class ZipEntry : ICSharpCode.SharpZipLib.Zip.ZipEntry
+	{
+		public ZipEntry(string name)
+			: base(name)
+		{
+		}
+	}
+}
