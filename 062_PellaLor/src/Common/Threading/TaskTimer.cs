@@ -280,6 +280,59 @@ namespace PellaLor.Common.Threading
     }
 
     /// <summary>
+    /// How often a scheduled task recurs; the task is added again for its next time after each run.
+    /// </summary>
+    public enum RecurrenceEnum
+    {
+      Daily,
+      Weekly,
+      Monthly
+    }
+
+    /// <summary>
+    /// The next time (local), later than now, at the given hour and minute of a day: today's when
+    /// it is still to come, else tomorrow's.
+    /// </summary>
+    public static DateTime CalculateExecutionTime(RecurrenceEnum recurrence, int hour, int minute)
+    {
+      DateTime now = DateTime.Now;
+      DateTime executionTime = now.Date.AddHours(hour).AddMinutes(minute);
+      return executionTime > now ? executionTime : executionTime.AddDays(1);
+    }
+
+    /// <summary>
+    /// The next time (local), later than now, at the given time of the given day of the month:
+    /// this month's when it is still to come, else next month's. A day past the end of a month
+    /// falls on its last day.
+    /// </summary>
+    public static DateTime CalculateExecutionTime(RecurrenceEnum recurrence, int dayOfMonth, int hour, int minute, int second)
+    {
+      DateTime now = DateTime.Now;
+      DateTime month = new DateTime(now.Year, now.Month, 1);
+      DateTime executionTime = DayOfMonth(month, dayOfMonth).AddHours(hour).AddMinutes(minute).AddSeconds(second);
+      if (executionTime <= now)
+      {
+        executionTime = DayOfMonth(month.AddMonths(1), dayOfMonth).AddHours(hour).AddMinutes(minute).AddSeconds(second);
+      }
+      return executionTime;
+    }
+
+    /// <summary>
+    /// The next time (local), later than now, at the given time of the given day of the week.
+    /// </summary>
+    public static DateTime CalculateExecutionTime(DayOfWeek dayOfWeek, int hour, int minute, int second, RecurrenceEnum recurrence)
+    {
+      DateTime now = DateTime.Now;
+      DateTime executionTime = now.Date.AddDays(((int)dayOfWeek - (int)now.DayOfWeek + 7) % 7).AddHours(hour).AddMinutes(minute).AddSeconds(second);
+      return executionTime > now ? executionTime : executionTime.AddDays(7);
+    }
+
+    private static DateTime DayOfMonth(DateTime month, int dayOfMonth)
+    {
+      return month.AddDays(Math.Min(Math.Max(dayOfMonth, 1), DateTime.DaysInMonth(month.Year, month.Month)) - 1);
+    }
+
+    /// <summary>
     /// Add a TaskItemBase-instance to the TaskTimer-Singleton
     /// It is the callers responsibility to dispose the TaskItemBase-instance
     /// </summary>

@@ -27,7 +27,6 @@ using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Enterprise.Platform.MicrosoftUpdate;
 using PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor;
 using PellaLor.Enterprise.Plugin.v1.Client.Service.NotificationManager.Resources.Text;
-using PellaLor.Enterprise.Plugin.v4;
 using PellaLor.Enterprise.Resources.Text;
 using PellaLor.Enterprise.UserDirectory;
 
