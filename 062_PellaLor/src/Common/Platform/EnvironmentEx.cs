@@ -107,5 +107,13 @@ namespace PellaLor.Common.Platform
 		{
 			get { return _isMultiprocessor; }
 		}
+
+		/// <summary>
+		/// The temporary folder of the platform (of the user the process runs as)
+		/// </summary>
+		public static string GetPlatformTemporaryDirectory()
+		{
+			return System.IO.Path.GetTempPath();
+		}
 	}
 }
