@@ -17,7 +17,7 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
 	/// after reading.
 	/// </summary>
 	[Serializable]
-    public class FenvonixFilterSettings : Settings, IMailFilterSettings
+    public class FenvonixFilterSettings : PellaLor.Common.Settings, IMailFilterSettings
 	{
         #region Constructors: Public, Protected
 
