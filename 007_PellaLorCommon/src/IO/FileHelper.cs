@@ -174,29 +174,6 @@ namespace PellaLor.Common.IO
             return result;
         }
 
-        /// <summary>
-        /// Reads a text file as FileSave writes it (obfuscated or not, in the given encoding);
-        /// false, with null data, when the file cannot be read.
-        /// </summary>
-        public static bool FileLoad(string path, out string data, bool obfuscate, Encoding encoding)
-        {
-            data = null;
-            try
-            {
-                byte[] bytes = File.ReadAllBytes(path);
-                if (obfuscate)
-                {
-                    Obfuscator.DeObfuscate(bytes);
-                }
-                data = encoding.GetString(bytes);
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-        }
-
         public static bool FileSave(string path, string data, bool obfuscate, Encoding encoding)
 		{
             return FileSave(path, encoding.GetBytes(data), obfuscate);

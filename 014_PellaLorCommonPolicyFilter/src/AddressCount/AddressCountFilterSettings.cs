@@ -12,7 +12,7 @@ namespace PellaLor.Common.Policy.Filter.AddressCount
     /// match across serialize, deserialize and the cache key.
     /// </summary>
     [Serializable]
-    public sealed class AddressCountFilterSettings : PellaLor.Common.Settings, IMailFilterSettings
+    public sealed class AddressCountFilterSettings : PellaLor.Common.Data.Settings, IMailFilterSettings
     {
         //-------------------------------------------------------------------------
         private const uint VERSION = 1;

@@ -11,7 +11,7 @@ namespace PellaLor.Common.Policy.Filter.Bayesian
     /// Shared Bayesian settings; holds the filter threshold.
     /// </summary>
     [Serializable]
-    public abstract class BayesianFilterSettingsBase : PellaLor.Common.Settings, IMailFilterSettings
+    public abstract class BayesianFilterSettingsBase : PellaLor.Common.Data.Settings, IMailFilterSettings
     {
         //-------------------------------------------------------------------------
         private const uint BASE_VERSION = 1;

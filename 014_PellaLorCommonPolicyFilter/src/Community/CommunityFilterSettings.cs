@@ -11,7 +11,7 @@ using PellaLor.Common.Data;
 namespace PellaLor.Common.Policy.Filter.Community
 {
 	[Serializable]
-	public class CommunityFilterSettings : PellaLor.Common.Settings, IMailFilterSettings, IRunOnceActor, IMailFilterProcessingResultCacheKeyBuilderParticipant, IJSONSerializableObject
+	public class CommunityFilterSettings : PellaLor.Common.Data.Settings, IMailFilterSettings, IRunOnceActor, IMailFilterProcessingResultCacheKeyBuilderParticipant, IJSONSerializableObject
 	{
 		// ----- Constants --------------
 		protected const uint VERSION = 4;

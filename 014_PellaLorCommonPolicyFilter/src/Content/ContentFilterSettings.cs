@@ -10,7 +10,7 @@ using PellaLor.Common.Plugin.v1.Client.Filter;
 namespace PellaLor.Common.Policy.Filter.Content
 {
     [Serializable]
-    public sealed class ContentFilterSettings : PellaLor.Common.Settings, IMailFilterSettings
+    public sealed class ContentFilterSettings : PellaLor.Common.Data.Settings, IMailFilterSettings
     {
         /// <summary>
         /// This is the version number written with the binary form. It must equal the newest branch

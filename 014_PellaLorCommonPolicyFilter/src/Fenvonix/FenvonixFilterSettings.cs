@@ -17,7 +17,7 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
 	/// after reading.
 	/// </summary>
 	[Serializable]
-    public class FenvonixFilterSettings : PellaLor.Common.Settings, IMailFilterSettings
+    public class FenvonixFilterSettings : PellaLor.Common.Data.Settings, IMailFilterSettings
 	{
         #region Constructors: Public, Protected
 

@@ -13,7 +13,7 @@ using global::PellaLor.Common.IO.Serialization.JSON;
 
 namespace PellaLor.Common.Policy.Filter.PrivacyInformation {
 [Serializable]
-public sealed class PrivacyInformationFilterSettings : PellaLor.Common.Settings, IMailFilterSettings {
+public sealed class PrivacyInformationFilterSettings : PellaLor.Common.Data.Settings, IMailFilterSettings {
 	/// <summary>
 	/// Bump this when the binary layout changes, and add a matching branch to
 	/// DeserializeObjectDataCallback.

@@ -11,7 +11,7 @@ namespace PellaLor.Common.Policy.Filter.SPF
 	/// Handles settings for sender policy framework filter.
 	/// </summary>
 	[Serializable]
-	public sealed class SenderPolicyFrameworkFilterSettings : PellaLor.Common.Settings, IMailFilterSettings, IMailFilterProcessingResultCacheKeyBuilderParticipant
+	public sealed class SenderPolicyFrameworkFilterSettings : PellaLor.Common.Data.Settings, IMailFilterSettings, IMailFilterProcessingResultCacheKeyBuilderParticipant
 	{
 		#region COMMON
 

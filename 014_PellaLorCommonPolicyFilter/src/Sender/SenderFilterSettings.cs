@@ -16,7 +16,7 @@ namespace PellaLor.Common.Policy.Filter.Sender
     /// serialization.
     /// </summary>
     [Serializable]
-    public sealed class SenderFilterSettings : PellaLor.Common.Settings, IMailFilterSettings, IMailFilterProcessingResultCacheKeyBuilderParticipant, IJSONSerializableObject, ICloneable<IMailFilterSettings>
+    public sealed class SenderFilterSettings : PellaLor.Common.Data.Settings, IMailFilterSettings, IMailFilterProcessingResultCacheKeyBuilderParticipant, IJSONSerializableObject, ICloneable<IMailFilterSettings>
     {
         #region Fields 
         private const int DEFAULT_TRUSTSENDER_DAYS = 10;

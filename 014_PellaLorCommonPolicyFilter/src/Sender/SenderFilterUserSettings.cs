@@ -15,7 +15,7 @@ namespace PellaLor.Common.Policy.Filter.Sender {
     using PellaLor.Common.Policy.Filter.Sender.Toolbar.Outlook;
 
     [Serializable]
-    public sealed class SenderFilterUserSettings : PellaLor.Common.Settings, IMailFilterUserSettingsOutlookToolbar {
+    public sealed class SenderFilterUserSettings : PellaLor.Common.Data.Settings, IMailFilterUserSettingsOutlookToolbar {
         #region Constants (private)
         private const UInt32 VERSION = 2;
         private const string SEMv4_SENDERFILTER_GUID = "{4881EB23-2C55-44f8-AE1D-40BFE93693E1}";

@@ -11,7 +11,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Delete
 	/// Empty settings: nothing is serialised, and validation always passes.
 	/// </summary>
 	[Serializable]
-	public sealed class DeletePolicyActionSettings : PellaLor.Common.Settings, IPolicyActionSettings, IAutomateSerialization
+	public sealed class DeletePolicyActionSettings : PellaLor.Common.Data.Settings, IPolicyActionSettings, IAutomateSerialization
 	{
 		#region Constructors
 

@@ -12,7 +12,7 @@ namespace PellaLor.Common.Policy.PolicyAction.DumpToFile
 	/// directory exists.
 	/// </summary>
 	[Serializable]
-	public sealed class DumpToFileStorePolicyActionSettings : PellaLor.Common.Settings, IPolicyActionSettings, IAutomateSerialization
+	public sealed class DumpToFileStorePolicyActionSettings : PellaLor.Common.Data.Settings, IPolicyActionSettings, IAutomateSerialization
 	{
 		public string DumpPath = string.Empty;
 

@@ -15,7 +15,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Prefix
   /// Policy action settings for the Prefix Subject policy action.
   /// </summary>
   [Serializable]
-  public sealed class PrefixSubjectPolicyActionSettings: PellaLor.Common.Settings, IPolicyActionSettings
+  public sealed class PrefixSubjectPolicyActionSettings: PellaLor.Common.Data.Settings, IPolicyActionSettings
   {
     #region Instance members
 

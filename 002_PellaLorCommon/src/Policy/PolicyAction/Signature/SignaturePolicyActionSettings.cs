@@ -14,7 +14,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Signature
     /// The settings for a <c>SignaturePolicyActionBase</c> instance.
     /// </summary>
     [Serializable]
-    public sealed class SignaturePolicyActionSettings : PellaLor.Common.Settings, IPolicyActionSettings
+    public sealed class SignaturePolicyActionSettings : PellaLor.Common.Data.Settings, IPolicyActionSettings
     {
         #region Types
 
