@@ -1,4 +1,5 @@
 using System;
+using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Parser.Spart.Scanners;
 using PellaLor.Common.Parser;
@@ -16,7 +17,7 @@ namespace PellaLor.Common.Policy.Filter.Sender
     /// serialization.
     /// </summary>
     [Serializable]
-    public sealed class SenderFilterSettings : PellaLor.Common.Data.Settings, IMailFilterSettings, IMailFilterProcessingResultCacheKeyBuilderParticipant, IJSONSerializableObject, ICloneable<IMailFilterSettings>
+    public sealed class SenderFilterSettings : PellaLor.Common.Data.Settings, IMailFilterSettings, IMailFilterProcessingResultCacheKeyBuilderParticipant, IJSONSerializableObject, ICloneable<IMailFilterSettings>, IAutomateSerialization
     {
         #region Fields 
         private const int DEFAULT_TRUSTSENDER_DAYS = 10;
