@@ -214,7 +214,17 @@ namespace PellaLor.Common.Web.Controls
         /// </summary>
         public enum ViewTypeEnum : byte
         {
-            WeekView = 0
+            WeekView = 0,
+
+            /// <summary>
+            /// The hours were chosen one by one in the grid of the week.
+            /// </summary>
+            Advanced = 1,
+
+            /// <summary>
+            /// The hours are in the time of the server.
+            /// </summary>
+            SystemTime = 2
         }
         #endregion // Types
     }

@@ -28,6 +28,11 @@ namespace PellaLor.Common
 			return string.Join(separator, new string[] {s1, s2, s3, s4});
 		}
 
+		public static string StringJoin(string separator, string s1, string s2, string s3, string s4, string s5, string s6, string s7)
+		{
+			return string.Join(separator, new string[] {s1, s2, s3, s4, s5, s6, s7});
+		}
+
 		public static bool StringCompareIgnoreCase(this string s1, string s2)
 		{
 			// Culture-invariant and case-insensitive; e.g. "HTML" and "html" are equal.
@@ -159,6 +164,14 @@ namespace PellaLor.Common
 		public static bool StringContains(string text, string value, bool ignoreCase)
 		{
 			return _invariantCompareInfo.IndexOf(text, value, ignoreCase ? System.Globalization.CompareOptions.IgnoreCase : System.Globalization.CompareOptions.Ordinal) != -1;
+		}
+
+		/// <summary>
+		/// The text HTML-encoded for a mail body or a page (&lt;, &gt;, &amp;, quotes); null stays null.
+		/// </summary>
+		public static string HtmlEncode(string text)
+		{
+			return text == null ? null : System.Web.HttpUtility.HtmlEncode(text);
 		}
 
 		/// <summary>

@@ -220,6 +220,19 @@ namespace PellaLor.Common.Net.Mail
         #region CreateNonDeliveryMail()
 
         /// <summary>
+        /// Create a non-delivery mail that return mail to sender, with the original mail attached.
+        /// </summary>
+        /// <param name="originalMail">Original mail.</param>
+        /// <param name="toAddress">Recipient address.</param>
+        /// <param name="errorMessage">The error message to be included.</param>
+        /// <param name="failedEmailAddresses">Array of failed email addresses.</param>
+        /// <returns>Non-Delivery report mail.</returns>
+        public IPluginMail CreateNonDeliveryMail(IPluginMail originalMail, string toAddress, string errorMessage, string[] failedEmailAddresses)
+        {
+            return this.CreateNonDeliveryMail(originalMail, toAddress, errorMessage, failedEmailAddresses, true);
+        }
+
+        /// <summary>
         /// Create a non-delivery mail that return mail to sender.
         /// </summary>
         /// <param name="originalMail">Original mail.</param>

@@ -91,6 +91,20 @@ namespace PellaLor.Common.Net.Mail
 			{
 				return EncodeToHeaderValue();
 			}
+
+			/// <summary>
+			/// The mailbox for a reader (a quarantine list): "Name &lt;a@b&gt;" with the display
+			/// name as it is, not encoded, when includeDisplayName is true and there is one, else
+			/// the address alone.
+			/// </summary>
+			public string ToString(bool includeDisplayName)
+			{
+				if (!includeDisplayName || String.IsNullOrEmpty(_displayName))
+				{
+					return _emailAddress;
+				}
+				return _displayName + " <" + _emailAddress + ">";
+			}
 		}
 
 		/// <summary>
@@ -222,7 +236,7 @@ namespace PellaLor.Common.Net.Mail
 		/// Decodes the encoded words of a header value (RFC 2047: =?charset?B|Q?text?=); white
 		/// space between two encoded words goes. A word in an unknown charset stays as it is.
 		/// </summary>
-		public static string DecodeHeaderValue(string value)
+		public static string DecodeHeaderValue(this string value)
 		{
 			if (value == null || value.IndexOf("=?", StringComparison.Ordinal) == -1)
 			{

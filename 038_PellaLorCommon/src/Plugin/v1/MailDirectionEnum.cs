@@ -24,6 +24,10 @@ namespace PellaLor.Common.Plugin.v1
         /// <summary>
         /// This is a separate value, not a bit combination: 1|2|4 would be 7.
         /// </summary>
-        InboundOrOutboundOrInternalMail = 0x06
+        InboundOrOutboundOrInternalMail = 0x06,
+
+        // The same directions under the names the directional policy actions use.
+        Internal = InternalMail,
+        InternalOutbound = InternalMail
     }
 }

@@ -90,6 +90,14 @@ namespace PellaLor.Common.Policy.PolicyAction
     }
 
     /// <summary>
+    /// The mail direction the policy action works in (the name the actions use for MailDirection).
+    /// </summary>
+    public MailDirectionEnum SupportedMailDirection
+    {
+      get { return _mailDirection; }
+    }
+
+    /// <summary>
     /// The module GUID of the policy action.
     /// </summary>
     public Guid PolicyActionGuid

@@ -18,5 +18,10 @@ namespace PellaLor.Common.Threading
 		/// ライタ ロック
 		/// </summary>
 		WriterLock = 1 << 1,
+
+		// The same locks under the names the policy actions use.
+		SharedReaderLock = ReaderLock,
+		ExclusiveWriterLock = WriterLock,
+		WriterExclusiveLock = WriterLock,
 	}
 }

@@ -6,15 +6,12 @@ using System.Web.UI;
 
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.IO.Serialization;
-using PellaLor.Common.IO.Serialization.Binary;
-using PellaLor.Common.IO.Serialization.XML;
 using PellaLor.Common.IO.Serialization.JSON;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Plugin.v1.Server;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Data;
-using PellaLor.Common.Log;
 
 namespace PellaLor.Common.Policy.PolicyAction.Forward
 {

@@ -5,8 +5,6 @@ using System.Web.UI;
 using PellaLor.Common.Threading;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.IO.Serialization;
-using PellaLor.Common.IO.Serialization.Binary;
-using PellaLor.Common.IO.Serialization.XML;
 using PellaLor.Common.IO.Serialization.JSON;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.UserDirectory;
@@ -14,9 +12,6 @@ using PellaLor.Common.Plugin.v1.Server;
 using PellaLor.Common.Data;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Net.Mail.Mime;
-using PellaLor.Common.Net.Mime;
-using PellaLor.Common.Log;
-using PellaLor.Common.Tasks;
 
 namespace PellaLor.Common.Policy.PolicyAction.Prefix
 {

@@ -3,8 +3,6 @@ using System.Runtime.Serialization;
 
 using PellaLor.Common.Data;
 using PellaLor.Common.IO.Serialization;
-using PellaLor.Common.IO.Serialization.Binary;
-using PellaLor.Common.IO.Serialization.XML;
 using PellaLor.Common.IO.Serialization.JSON;
 using PellaLor.Common.Plugin.v1;
 

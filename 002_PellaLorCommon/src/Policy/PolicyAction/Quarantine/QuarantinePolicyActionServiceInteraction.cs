@@ -13,38 +13,43 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine
     /// </summary>
     internal sealed class QuarantinePolicyActionServiceInteraction : IQuarantineManagerInteraction
     {
+        /// <summary>
+        /// The module GUID of QuarantinePolicyActionService (its MODULE_GUID).
+        /// </summary>
+        private static readonly Guid SERVICE_MODULE_GUID = new Guid(PluginServiceModuleGuidConstants.QuarantinePolicyActionServiceModuleGuid);
+
         public QuarantinedEmailContent GetQuarantinedEmailContent(string mailID, Guid uniqueUserID, MailDirectionEnum mailDirection)
         {
             // Queries pass true as the last argument and cast the result with "as", so a result of
             // another type comes back as null rather than throwing.
-            return ObjectContainer.ResolveSingleton<IPluginHost>(true).PluginMethodInvocation(PellaLor.Common.Policy.PolicyAction.Quarantine.Service.QuarantinePolicyActionService.MODULE_GUID, "GetQuarantinedEmailContent", new object[] { mailID, uniqueUserID, mailDirection }, true) as QuarantinedEmailContent;
+            return ObjectContainer.ResolveSingleton<IPluginHost>(true).PluginMethodInvocation(SERVICE_MODULE_GUID, "GetQuarantinedEmailContent", new object[] { mailID, uniqueUserID, mailDirection }, true) as QuarantinedEmailContent;
         }
 
         public QuarantinedEmailInfoList GetQuarantinedEmailList(Guid uniqueUserID, MailDirectionEnum mailDirection)
         {
-            return ObjectContainer.ResolveSingleton<IPluginHost>(true).PluginMethodInvocation(PellaLor.Common.Policy.PolicyAction.Quarantine.Service.QuarantinePolicyActionService.MODULE_GUID, "GetQuarantinedEmailList", new object[] { uniqueUserID, mailDirection }, true) as QuarantinedEmailInfoList;
+            return ObjectContainer.ResolveSingleton<IPluginHost>(true).PluginMethodInvocation(SERVICE_MODULE_GUID, "GetQuarantinedEmailList", new object[] { uniqueUserID, mailDirection }, true) as QuarantinedEmailInfoList;
         }
 
 
         public void DeleteQuarantinedEmails(IEnumerable<string> mailIDs, Guid uniqueUserID, MailDirectionEnum mailDirection)
         {
             // Commands pass false as the last argument and ignore any result.
-            ObjectContainer.ResolveSingleton<IPluginHost>(true).PluginMethodInvocation(PellaLor.Common.Policy.PolicyAction.Quarantine.Service.QuarantinePolicyActionService.MODULE_GUID, "DeleteQuarantinedEmails", new object[] { mailIDs, uniqueUserID, mailDirection }, false);
+            ObjectContainer.ResolveSingleton<IPluginHost>(true).PluginMethodInvocation(SERVICE_MODULE_GUID, "DeleteQuarantinedEmails", new object[] { mailIDs, uniqueUserID, mailDirection }, false);
         }
 
         public void UnlockQuarantinedEmails(IEnumerable<string> mailIDs, Guid uniqueUserID, MailDirectionEnum mailDirection)
         {
-            ObjectContainer.ResolveSingleton<IPluginHost>(true).PluginMethodInvocation(PellaLor.Common.Policy.PolicyAction.Quarantine.Service.QuarantinePolicyActionService.MODULE_GUID, "UnlockQuarantinedEmails", new object[] { mailIDs, uniqueUserID, mailDirection }, false);
+            ObjectContainer.ResolveSingleton<IPluginHost>(true).PluginMethodInvocation(SERVICE_MODULE_GUID, "UnlockQuarantinedEmails", new object[] { mailIDs, uniqueUserID, mailDirection }, false);
         }
 
         public void EmptyQuarantine(Guid uniqueUserID, MailDirectionEnum mailDirection)
         {
-            ObjectContainer.ResolveSingleton<IPluginHost>(true).PluginMethodInvocation(PellaLor.Common.Policy.PolicyAction.Quarantine.Service.QuarantinePolicyActionService.MODULE_GUID, "EmptyQuarantine", new object[] { uniqueUserID, mailDirection }, false);
+            ObjectContainer.ResolveSingleton<IPluginHost>(true).PluginMethodInvocation(SERVICE_MODULE_GUID, "EmptyQuarantine", new object[] { uniqueUserID, mailDirection }, false);
         }
 
         public Byte[] GetQuarantinedEmailData(string mailID, Guid uniqueUserID, MailDirectionEnum mailDirection)
         {
-            return ObjectContainer.ResolveSingleton<IPluginHost>(true).PluginMethodInvocation(PellaLor.Common.Policy.PolicyAction.Quarantine.Service.QuarantinePolicyActionService.MODULE_GUID, "GetQuarantinedEmailData", new object[] { mailID, uniqueUserID, mailDirection }, true) as byte[];
+            return ObjectContainer.ResolveSingleton<IPluginHost>(true).PluginMethodInvocation(SERVICE_MODULE_GUID, "GetQuarantinedEmailData", new object[] { mailID, uniqueUserID, mailDirection }, true) as byte[];
         }
     }
 }

@@ -39,7 +39,7 @@ namespace PellaLor.Common.Policy.PolicyAction.SendNDR
         /// Initializes a new instance of the SendNDRPolicyAction class
         /// </summary>
         public SendNDRPolicyAction()
-            : base()
+            : base(new SendNDRPolicyActionInformationProvider(MailDirectionEnum.InboundOrOutboundOrInternalMail, SW_MODULE_GUID))
         {
         }
 
@@ -47,7 +47,7 @@ namespace PellaLor.Common.Policy.PolicyAction.SendNDR
         /// Loads the plug-in settings from stream
         /// </summary>
         /// <param name="settings">Plug-in settings instance</param>
-        protected override void LoadSettingsCallback(ISettings settings)
+        protected override void LoadSettingsCallback(IPolicyActionSettings settings)
         {
             // A settings object of another type becomes null and leaves the current settings in
             // place.
@@ -68,17 +68,25 @@ namespace PellaLor.Common.Policy.PolicyAction.SendNDR
         }
 
         /// <summary>
+        /// The suggested order among the actions of a set, as the information provider reports it
+        /// </summary>
+        internal static int DefaultActionOrder
+        {
+            get { return DEFAULT_ACTION_ORDER; }
+        }
+
+        /// <summary>
         /// Create default settings for plug-in
         /// </summary>
         /// <returns>A default settings instance</returns>
-        protected override ISettings CreateDefaultSettings()
+        internal static IPolicyActionSettings CreateDefaultSettings(PolicyActionTypeEnum policyActionType)
         {
             SendNDRPolicyActionSettings result = new SendNDRPolicyActionSettings();
 
             // The default report text depends on the action type; %reason% is replaced when the
             // report is built.
             result.ErrorMessage = (
-                this.PolicyActionType == PolicyActionTypeEnum.Accept ?
+                policyActionType == PolicyActionTypeEnum.Accept ?
                 "E-mail accepted (%reason%)" :
                 "E-mail blocked (%reason%)");
 
@@ -107,7 +115,7 @@ namespace PellaLor.Common.Policy.PolicyAction.SendNDR
         /// <param name="user">Owner of the mail transaction</param>
         /// <param name="transaction">Mail transaction</param>
         /// <returns>Type of result, if the action did not work it should return an exceptional result</returns>
-        protected override PolicyActionApplyActionResultEnum ApplyActionCallback(IPluginUser user, IMailTransaction transaction)
+        protected override PolicyActionApplyActionResult ApplyActionCallback(IPluginUser user, IMailTransaction transaction)
         {
             // emailaddress collection empty?
             if (transaction.Mail.SenderEmailAddressCollection.Count != 0)
@@ -146,15 +154,15 @@ namespace PellaLor.Common.Policy.PolicyAction.SendNDR
 
             // Returns success even when there is no sender or no report could be built; nothing is
             // sent in those cases.
-            return PolicyActionApplyActionResultEnum.Success;
+            return PolicyActionApplyActionResult.DEFAULT_VALUE_ACTION_APPLIED;
         }
 
         /// <summary>
-        /// Plugin administration user interface component
+        /// The action is set up in the administration (SendNDRPolicyActionAdministration)
         /// </summary>
-        public override Type PluginAdmin
+        public override bool PluginAdmin
         {
-            get { return typeof(SendNDRPolicyActionAdministration); }
+            get { return true; }
         }
 
         /// <summary>
@@ -184,6 +192,14 @@ namespace PellaLor.Common.Policy.PolicyAction.SendNDR
         /// Gets a value indicating the GUID of the e-mail filter
         /// </summary>
         public override Guid ModuleGUID
+        {
+            get { return _moduleGuid; }
+        }
+
+        /// <summary>
+        /// The action stands alone in its policy plug-in group
+        /// </summary>
+        public override Guid PolicyPluginGroupGuid
         {
             get { return _moduleGuid; }
         }

@@ -30,6 +30,15 @@ namespace PellaLor.Common.Policy.PolicyAction.Signature
 		/// default branch with it would throw.
 		/// </summary>
 		internal const int TextIDSignatureDescription = int.MinValue;
+
+		/// <summary>
+		/// The text IDs under the names the action and its information provider use.
+		/// </summary>
+		internal static class TextIDEnum
+		{
+			internal const int FullName = TextIDModuleFullName;
+			internal const int Description = TextIDModuleDescription;
+		}
 		#endregion // Internal constants
 
 		#region Internal static methods

@@ -18,6 +18,10 @@ namespace PellaLor.Common.Net.Mail.Mime
         IN_REPLY_TO = 8,
         REFERENCES = 9,
         SUBJECT = 10,
+        /// <summary>
+        /// The name the prefix-subject action uses for SUBJECT.
+        /// </summary>
+        Subject = SUBJECT,
         COMMENTS = 11,
         KEYWORDS = 12,
         RESENT_DATE = 13,

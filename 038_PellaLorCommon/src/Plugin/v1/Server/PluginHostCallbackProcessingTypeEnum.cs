@@ -35,6 +35,26 @@ namespace PellaLor.Common.Plugin.v1.Server
 		/// <summary>
 		/// Failed delivery will not triger non delivery report with Solution
 		/// </summary>
-		SuppressNDRIfFailed = 0x10
+		SuppressNDRIfFailed = 0x10,
+
+		/// <summary>
+		/// The call returns once the host has sent the email.
+		/// </summary>
+		Synchronous = 0x20,
+
+		/// <summary>
+		/// The email is handed to the host, which sends it in the background.
+		/// </summary>
+		Asynchronous = 0x40,
+
+		/// <summary>
+		/// Asynchronous sending whose failures the host logs instead of throwing them back.
+		/// </summary>
+		AsyncExceptionLogging = Asynchronous | 0x80,
+
+		/// <summary>
+		/// The email is sent by the host's active delivery (the outbound queue), with retries.
+		/// </summary>
+		Active = EnqueueForDeliveryWithoutScan
 	}
 }

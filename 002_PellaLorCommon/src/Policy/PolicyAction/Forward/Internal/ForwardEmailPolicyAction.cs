@@ -2,7 +2,6 @@ using System;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Net.Mail;
-using PellaLor.Common.Log;
 
 namespace PellaLor.Common.Policy.PolicyAction.Forward.Internal
 {

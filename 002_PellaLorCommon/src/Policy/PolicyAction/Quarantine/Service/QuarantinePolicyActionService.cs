@@ -10,7 +10,6 @@ using System.Text;
 using System.Threading;
 using System.Web;
 using PellaLor.Common;
-using PellaLor.Common.Configuration;
 using PellaLor.Common.Data;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.IO.Compression;
@@ -18,11 +17,9 @@ using PellaLor.Common.IO.Compression.LZ4;
 using PellaLor.Common.IO.Compression.Zip.Compression.Streams;
 using PellaLor.Common.Net.Distributed.Messaging.Commands;
 using PellaLor.Common.Net.Mail;
-using PellaLor.Common.Net.Mail.MailStrategy;
 using PellaLor.Common.Net.Mail.Mime;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Service;
-using PellaLor.Common.Plugin.v1.Client.Web.Controls;
 using PellaLor.Common.Plugin.v1.Server;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Policy;
@@ -479,9 +476,14 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
         /// <summary>
         /// Merges the quarantined email list for multiple users into one.
         /// </summary>
-        /// <param name="uniqueUserIDs">The unique user ids of the users to merge into one.</param>
-        protected override void UserMergeCallback(List<Guid> uniqueUserIDs)
+        /// <param name="targetUniqueUserID">The unique user id of the user the others are merged into.</param>
+        /// <param name="sourceUniqueUserIDs">The unique user ids of the users to merge into it.</param>
+        protected override void UserMergeCallback(Guid targetUniqueUserID, Guid[] sourceUniqueUserIDs)
         {
+            // The data provider takes the target user first, then the users merged into it.
+            List<Guid> uniqueUserIDs = new List<Guid>(sourceUniqueUserIDs.Length + 1);
+            uniqueUserIDs.Add(targetUniqueUserID);
+            uniqueUserIDs.AddRange(sourceUniqueUserIDs);
             _dataProvider.MergeQuarantineEmailList(uniqueUserIDs);
         }
 

@@ -80,6 +80,7 @@ namespace PellaLor.Common.Resources.Text
             Chinese_Peoples_Republic_of_China = 0x804,
             German_Switzerland = 0x807,
             English_United_Kingdom = 0x809,
+            LCID_ENGB = English_United_Kingdom,
             Spanish_Mexico = 0x80A,
             French_Belgium = 0x80C,
             Italian_Switzerland = 0x810,
