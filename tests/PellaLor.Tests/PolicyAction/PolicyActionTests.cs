@@ -1,0 +1,299 @@
+using System;
+using System.IO;
+using System.Text;
+using PellaLor.Common;
+using PellaLor.Common.Data;
+using PellaLor.Common.Datatypes;
+using PellaLor.Common.IO.Compression;
+using PellaLor.Common.Net.Distributed.Messaging.Commands;
+using PellaLor.Common.Net.Mail;
+using PellaLor.Common.Plugin.v1;
+using PellaLor.Common.Plugin.v1.Client.Filter;
+using PellaLor.Common.Policy.PolicyAction;
+using PellaLor.Common.Policy.PolicyAction.AddHeader;
+using PellaLor.Common.Policy.PolicyAction.BlockedDelivery;
+using PellaLor.Common.Policy.PolicyAction.DumpToFile;
+using PellaLor.Common.Policy.PolicyAction.Forward;
+using PellaLor.Common.Policy.PolicyAction.Prefix;
+using PellaLor.Common.Policy.PolicyAction.Quarantine;
+using PellaLor.Common.Policy.PolicyAction.Quarantine.Data;
+using PellaLor.Common.Policy.PolicyAction.SendNDR;
+using PellaLor.Common.Threading;
+using Xunit;
+
+namespace PellaLor.Tests.PolicyAction
+{
+	/// <summary>
+	/// Each policy action of 002 applied as the engine applies it: created by its module class, its settings loaded with
+	/// SetSettings, bound to a policy set and applied to a mail transaction (one action through ApplyAction, several through
+	/// PolicyActionList.ApplyPolicyActions) with a plug-in host that records what the actions send.
+	/// </summary>
+	[Collection("Process state")]
+	public class PolicyActionTests : IDisposable
+	{
+		private readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+		private readonly string _originalDatabasePath = Configuration.DefaultDatabasePath;
+		private readonly RecordingPluginHost _host = new RecordingPluginHost();
+		private readonly TestUser _user;
+
+		public PolicyActionTests()
+		{
+			Directory.CreateDirectory(_folder);
+			Configuration.DefaultDatabasePath = Path.Combine(_folder, "db");
+			_user = new TestUser("bob@example.org", _host.Usergroup.UsergroupID);
+		}
+
+		public void Dispose()
+		{
+			Configuration.DefaultDatabasePath = _originalDatabasePath;
+			Directory.Delete(_folder, true);
+		}
+
+		private static PluginMail Mail(string subject = "Cheap watches")
+		{
+			return new PluginMail(Encoding.ASCII.GetBytes(
+				"From: \"Anna\" <anna@example.net>\r\n"
+				+ "To: bob@example.org\r\n"
+				+ "Subject: " + subject + "\r\n"
+				+ "Message-ID: <1@example.net>\r\n"
+				+ "MIME-Version: 1.0\r\n"
+				+ "Content-Type: text/plain; charset=us-ascii\r\n"
+				+ "\r\n"
+				+ "Buy now.\r\n"));
+		}
+
+		private static TestTransaction Blocked(PluginMail mail)
+		{
+			TestTransaction transaction = new TestTransaction(mail, MailFilterResponseEnum.Block, "Sender is blocked", "bob@example.org");
+			mail.SenderEmailAddressCollection.Add("anna@example.net");
+			return transaction;
+		}
+
+		private T Action<T>(IPolicyActionSettings settings) where T : IPolicyAction, new()
+		{
+			T action = new T();
+			action.PluginHost = _host;
+			action.SetSettings(settings);
+			((PellaLor.Common.Policy.PolicyAction.PolicyAction)(object)action).InitializePolicyAction(_user.PolicyGUID, PolicyActionTypeEnum.Block, Guid.Empty);
+			return action;
+		}
+
+		[Fact]
+		public void AddHeaderWritesTheConfiguredHeaderWithTheReason()
+		{
+			AddHeaderPolicyActionSettings settings = new AddHeaderPolicyActionSettings();
+			settings.HeaderName = "X-Spam-Verdict";
+			settings.HeaderValue = "blocked: %reason%";
+			using (TestTransaction transaction = Blocked(Mail()))
+			{
+				PolicyActionApplyActionResult result = Action<PellaLor.Common.Policy.PolicyAction.AddHeader.Inbound.AddHeaderPolicyAction>(settings).ApplyAction(_user, transaction);
+
+				Assert.Equal(PolicyActionApplyActionResultEnum.MainActionApplied, result.Result);
+				string headers = transaction.Mail.AllHeaders.GetAsText();
+				Assert.Contains("X-Spam-Verdict: blocked: Sender is blocked", headers);
+				Assert.Contains("X-PellaLor-Direction: Inbound", headers);
+			}
+		}
+
+		[Fact]
+		public void PrefixPutsThePrefixBeforeTheSubject()
+		{
+			PrefixSubjectPolicyActionSettings settings = new PrefixSubjectPolicyActionSettings();
+			settings.Prefix = "[SPAM]";
+			using (TestTransaction transaction = Blocked(Mail()))
+			{
+				Action<PellaLor.Common.Policy.PolicyAction.Prefix.Inbound.PrefixSubjectPolicyAction>(settings).ApplyAction(_user, transaction);
+
+				Assert.Equal("[SPAM] Cheap watches", transaction.Mail.Subject);
+			}
+		}
+
+		[Fact]
+		public void QuarantineStoresTheMailInTheSQLiteStoreWhereItIsReadBack()
+		{
+			IQuarantineServerDataProvider store = DataProviderInfo.GetDatabaseProvider<IQuarantineServerDataProvider>(Path.Combine(TestEnvironment.BinPath, "Plugins"), false);
+			// what the quarantine service does with the mails the actions distribute (the service waits for the engine)
+			EventHandler storeEmail = (sender, e) => store.QuarantineEmail((QuarantinedEmail)((ObjectEventArgs)e).Result);
+			using (store)
+			using (TestTransaction transaction = Blocked(Mail()))
+			{
+				QuarantinePolicyActionBase action = Action<PellaLor.Common.Policy.PolicyAction.Quarantine.Inbound.QuarantinePolicyAction>(new QuarantinePolicyActionSettings());
+				DistributedEventPool.Current.Subscribe(QuarantinePolicyActionBase.EVENTTAG_POLICY_ACTION_STORE_QUARANTINED_EMAIL, storeEmail, false);
+				try
+				{
+					PolicyActionApplyActionResult result = new PolicyActionList { action }.ApplyPolicyActions(_user, transaction, null);
+					Assert.True(result.StopsDelivery);
+				}
+				finally
+				{
+					DistributedEventPool.Current.Unsubscribe(QuarantinePolicyActionBase.EVENTTAG_POLICY_ACTION_STORE_QUARANTINED_EMAIL, storeEmail);
+				}
+
+				Guid mailID = Assert.Single(store.GetQuarantinedEmailIdList(_user.UniqueID));
+				Guid owner;
+				byte[] data;
+				CompressionTypeEnum compressionType;
+				int originalLength;
+				store.GetQuarantinedEmail(mailID, out owner, out data, out compressionType, out originalLength);
+				Assert.Equal(_user.UniqueID, owner);
+				Assert.Equal(CompressionTypeEnum.Deflate, compressionType);
+				byte[] eml;
+				Assert.True(CompressorFactory.GetCompressor(compressionType).DecompressBuffer(data, out eml));
+				using (PluginMail quarantined = new PluginMail(eml))
+				{
+					Assert.Equal("Cheap watches", quarantined.Subject);
+					Assert.Equal("Buy now.", quarantined.TextBody.Trim());
+				}
+			}
+		}
+
+		[Fact]
+		public void DeleteDeletesTheMail()
+		{
+			using (TestTransaction transaction = Blocked(Mail()))
+			{
+				PolicyActionApplyActionResult result = Action<PellaLor.Common.Policy.PolicyAction.Delete.Inbound.DeletePolicyAction>(null).ApplyAction(_user, transaction);
+
+				Assert.Equal(PolicyActionApplyActionResultEnum.DELETE_EMAIL, result.Result);
+				Assert.True(result.StopsDelivery);
+			}
+		}
+
+		[Fact]
+		public void ForwardHandsACopyToTheHostForTheConfiguredRecipient()
+		{
+			ForwardEmailPolicyActionSettings settings = new ForwardEmailPolicyActionSettings();
+			settings.Receipients = new[] { " review@example.org ", "" };
+			using (TestTransaction transaction = Blocked(Mail()))
+			{
+				Action<PellaLor.Common.Policy.PolicyAction.Forward.Inbound.ForwardEmailPolicyAction>(settings).ApplyAction(_user, transaction);
+
+				RecordingPluginHost.SentMail sent = Assert.Single(_host.Sent);
+				Assert.Equal(new[] { "review@example.org" }, sent.To);
+				Assert.Equal("<postmaster@example.org>", sent.From);
+				Assert.Equal("Cheap watches", sent.Subject);
+				Assert.Contains("Resent-From: <bob@example.org>", sent.Headers);
+			}
+		}
+
+		[Fact]
+		public void DumpToFileWritesTheMailIntoTheFolder()
+		{
+			DumpToFileStorePolicyActionSettings settings = new DumpToFileStorePolicyActionSettings();
+			settings.DumpPath = _folder;
+			using (TestTransaction transaction = Blocked(Mail()))
+			{
+				Action<PellaLor.Common.Policy.PolicyAction.DumpToFile.Inbound.DumpToFileStorePolicyAction>(settings).ApplyAction(_user, transaction);
+
+				string file = Assert.Single(Directory.GetFiles(_folder, "*.eml"));
+				using (PluginMail dumped = new PluginMail(File.ReadAllBytes(file)))
+				{
+					Assert.Equal("Cheap watches", dumped.Subject);
+				}
+			}
+		}
+
+		[Fact]
+		public void BlockedDeliveryHoldsTheMailAndLeavesTheSendersNotificationForAfterTheActions()
+		{
+			using (TestTransaction transaction = Blocked(Mail()))
+			{
+				PolicyActionApplyActionResult result = Action<PellaLor.Common.Policy.PolicyAction.BlockedDelivery.Outbound.BlockedDeliveryPolicyAction>(null).ApplyAction(_user, transaction);
+
+				Assert.Equal(PolicyActionApplyActionResultEnum.MainActionAppliedStopCurrentPolicyCollection, result.Result);
+				Assert.True(result.StopsDelivery);
+				Assert.IsType<BlockDeliveryPolicyActionPostProcessingEmailManipulationHandler>(result.PostProcessingEmailManipulationHandler);
+				Assert.Empty(_host.Sent);
+			}
+		}
+
+		[Fact]
+		public void SendNDRSendsANonDeliveryReportToTheSender()
+		{
+			if (!ObjectContainer.IsSingletonRegistered<MailFactory>())
+			{
+				ObjectContainer.RegisterSingleton<MailFactory>(new MailFactory());
+			}
+			using (TestTransaction transaction = Blocked(Mail()))
+			{
+				Action<SendNDRPolicyAction>(null).ApplyAction(_user, transaction);
+
+				RecordingPluginHost.SentMail sent = Assert.Single(_host.Sent);
+				Assert.Equal("<>", sent.From);
+				Assert.Equal(new[] { "anna@example.net" }, sent.To);
+				Assert.Equal("Undelivered Mail Returned to Sender", sent.Subject);
+				Assert.Contains("E-mail blocked (Sender is blocked)", sent.TextBody);
+				Assert.Contains("bob@example.org", sent.TextBody);
+			}
+		}
+
+		[Fact]
+		public void SignatureIsAddedToTheTextOfTheMail()
+		{
+			using (TestTransaction transaction = Blocked(Mail()))
+			{
+				PolicyActionApplyActionResult result = Action<PellaLor.Common.Policy.PolicyAction.Signature.Outbound.SignaturePolicyAction>(null).ApplyAction(_user, transaction);
+
+				Assert.Equal(PolicyActionApplyActionResultEnum.MainActionApplied, result.Result);
+				// the default signature names the product (and its anti-spam/anti-virus parts where the engines are there)
+				Assert.Contains("This e-mail has been scanned by PellaLor Mail Gateway", transaction.Mail.TextBody);
+				Assert.StartsWith("Buy now.", transaction.Mail.TextBody);
+			}
+		}
+
+		[Fact]
+		public void ABlockedDeliveryThatDeletesEndsTheListAndOneThatDoesNotLetsTheNextActionsRun()
+		{
+			AddHeaderPolicyActionSettings header = new AddHeaderPolicyActionSettings();
+			header.HeaderName = "X-After-Block";
+			foreach (bool deleteEmail in new[] { true, false })
+			{
+				BlockedDeliveryPolicyActionSettings block = new BlockedDeliveryPolicyActionSettings();
+				block.DeleteEmail = deleteEmail;
+				using (TestTransaction transaction = Blocked(Mail()))
+				{
+					// the list orders the actions: blocked delivery (999) before the header (2000)
+					PolicyActionList actions = new PolicyActionList
+					{
+						Action<PellaLor.Common.Policy.PolicyAction.AddHeader.Outbound.AddHeaderPolicyAction>(header),
+						Action<PellaLor.Common.Policy.PolicyAction.BlockedDelivery.Outbound.BlockedDeliveryPolicyAction>(block)
+					};
+
+					PolicyActionApplyActionResult result = actions.ApplyPolicyActions(_user, transaction, null);
+
+					Assert.Equal(deleteEmail, result.StopsDelivery);
+					Assert.Equal(!deleteEmail, transaction.Mail.AllHeaders.Contains("X-After-Block"));
+				}
+			}
+		}
+
+		[Fact]
+		public void ForwardLeavesAcceptedMailAlone()
+		{
+			ForwardEmailPolicyActionSettings settings = new ForwardEmailPolicyActionSettings();
+			settings.Receipients = new[] { "review@example.org" };
+			using (TestTransaction transaction = new TestTransaction(Mail(), MailFilterResponseEnum.Accept, null, "bob@example.org"))
+			{
+				Action<PellaLor.Common.Policy.PolicyAction.Forward.Inbound.ForwardEmailPolicyAction>(settings).ApplyAction(_user, transaction);
+
+				Assert.Empty(_host.Sent);
+			}
+		}
+
+		[Fact]
+		public void DumpToAFolderThatWentAwayFailsWithTheModuleOfTheAction()
+		{
+			string folder = Path.Combine(_folder, "dump");
+			Directory.CreateDirectory(folder);
+			DumpToFileStorePolicyActionSettings settings = new DumpToFileStorePolicyActionSettings();
+			settings.DumpPath = folder;
+			IPolicyAction action = Action<PellaLor.Common.Policy.PolicyAction.DumpToFile.Inbound.DumpToFileStorePolicyAction>(settings);
+			Directory.Delete(folder);
+			using (TestTransaction transaction = Blocked(Mail()))
+			{
+				PolicyActionException exception = Assert.Throws<PolicyActionException>(() => action.ApplyAction(_user, transaction));
+				Assert.Equal(action.ModuleGUID, exception.ModuleGUID);
+			}
+		}
+	}
+}
