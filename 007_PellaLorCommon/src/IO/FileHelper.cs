@@ -218,5 +218,22 @@ namespace PellaLor.Common.IO
             }
             return result;
         }
+
+        /// <summary>
+        /// Creates the folder of a file (such as a database file) when it is missing; the file
+        /// itself is not created.
+        /// </summary>
+        /// <param name="filePath">The full path of the file.</param>
+        /// <param name="fileName">The file name at the end of the path.</param>
+        public static void EnsureFileDirectoryExists(string filePath, string fileName)
+        {
+            string directory = filePath.EndsWith(fileName, StringComparison.OrdinalIgnoreCase)
+                ? filePath.Substring(0, filePath.Length - fileName.Length)
+                : Path.GetDirectoryName(filePath);
+            if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
+            {
+                Directory.CreateDirectory(directory);
+            }
+        }
     }
 }

@@ -374,6 +374,21 @@ namespace PellaLor.Common.Threading
       }
     }
 
+    /// <summary>
+    /// The next time (local) that falls on the given day of the week at the given hour and
+    /// minute, later than now; a weekly task is added for this time again after each run.
+    /// </summary>
+    public static DateTime CalculateExecutionTime(DayOfWeek dayOfWeek, int hour, int minute)
+    {
+      DateTime now = DateTime.Now;
+      DateTime executionTime = now.Date.AddDays(((int) dayOfWeek - (int) now.DayOfWeek + 7) % 7).AddHours(hour).AddMinutes(minute);
+      if (executionTime <= now)
+      {
+        executionTime = executionTime.AddDays(7);
+      }
+      return executionTime;
+    }
+
     [SuppressMessage("Microsoft.Performance", "CA1821:RemoveEmptyFinalizers", Justification = "Need it anyway")]
     [SuppressMessage("Microsoft.Usage", "CA1816:CallGCSuppressFinalizeCorrectly", Justification = "No need for calling GC here")]
     [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Justification = "Harmless if exception")]

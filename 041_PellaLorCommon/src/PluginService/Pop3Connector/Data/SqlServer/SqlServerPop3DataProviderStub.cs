@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using PellaLor.Common.Data.SqlServer;
-using PellaLor.Common.Plugins.DataProvider;
 using PellaLor.Common.Threading;
 using PellaLor.Common.PluginService.Pop3Connector.Data.Schemas;
 
