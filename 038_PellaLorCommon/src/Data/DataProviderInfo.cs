@@ -50,6 +50,8 @@ namespace PellaLor.Common.Data
             where T : class
         {
             AssemblyInspector inspector = new AssemblyInspector(new string[] { path }, "*.dll", new Type[] { typeof(T) }, useIsolatedAppDomain);
+            // The provider is created in this application domain, so it need not be a MarshalByRefObject.
+            inspector.RequiresMarshalByRef = false;
             inspector.PerformSearch();
 
             foreach (AssemblyInspector.AssemblyInformation assemblyInformation in inspector.FoundAssemblies)

@@ -87,9 +87,9 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Data
 
         private static IPop3DataProvider CreatePop3DataProvider()
         {
-            // The provider implementation is located through the Plugins folder under
-            // Configuration.AssemblyPath.
-            return DataProviderInfo.GetDatabaseProvider<IPop3DataProvider>(Path.Combine(Configuration.AssemblyPath, "Plugins"), false);
+            // The provider implementation is located in Configuration.AssemblyPath, the folder
+            // of PellaLor.Common.dll that the connector builds into.
+            return DataProviderInfo.GetDatabaseProvider<IPop3DataProvider>(Configuration.AssemblyPath, false);
         }
 
 		#endregion Manager provider handling
