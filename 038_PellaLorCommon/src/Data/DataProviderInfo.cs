@@ -50,7 +50,7 @@ namespace PellaLor.Common.Data
             where T : class
         {
             AssemblyInspector inspector = new AssemblyInspector(new string[] { path }, "*.dll", new Type[] { typeof(T) }, useIsolatedAppDomain);
-            // The provider is created in this application domain, so it need not be a MarshalByRefObject.
+            // The data providers are plain objects, not MarshalByRefObjects.
             inspector.RequiresMarshalByRef = false;
             inspector.PerformSearch();
 
