@@ -61,6 +61,12 @@ namespace PellaLor.Common.Datatypes
         /// </summary>
         public int Count => _enqueuedCount;
 
+        /// <summary>
+        /// The number of items the worker threads are processing now; with Count zero as well,
+        /// the queue is idle.
+        /// </summary>
+        public int CurrentlyProcessingCount => _currentlyItemProcessingCount;
+
         public virtual void StopQueue()
         {
             try

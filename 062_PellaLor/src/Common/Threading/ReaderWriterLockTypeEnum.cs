@@ -18,5 +18,15 @@ namespace PellaLor.Common.Threading
 		/// ライタ ロック
 		/// </summary>
 		WriterLock = 1 << 1,
+
+		/// <summary>
+		/// Another name of ReaderLock, used by part of the callers.
+		/// </summary>
+		Reader = ReaderLock,
+
+		/// <summary>
+		/// Another name of WriterLock, used by part of the callers.
+		/// </summary>
+		Writer = WriterLock,
 	}
 }

@@ -35,6 +35,12 @@ namespace PellaLor.Common.Plugin.v1.Server
 		/// <summary>
 		/// Failed delivery will not triger non delivery report with Solution
 		/// </summary>
-		SuppressNDRIfFailed = 0x10
+		SuppressNDRIfFailed = 0x10,
+
+		/// <summary>
+		/// The email comes from a plug-in service (such as the POP3 connector, which delivers
+		/// collected mails) and is enqueued for local delivery with scan, at high priority
+		/// </summary>
+		PluginServiceHigh = 0x20
 	}
 }

@@ -404,13 +404,13 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Service
 
 		public override string GetModuleDescription(int languageID)
 		{
-			return Pop3TextResource.GetText(languageID, Pop3TextConstants.PLUGINSERVICE_DESCRIPTION);
+			return Pop3TextResource.GetText(languageID, Pop3TextResource.LabelDescription);
 		}
 
 
 		public override string GetModuleFullName(int languageID)
 		{
-			return Pop3TextResource.GetText(languageID, Pop3TextConstants.PLUGINSERVICE_TITLE);
+			return Pop3TextResource.GetText(languageID, Pop3TextResource.LabelHeader);
 		}
 
 
@@ -585,13 +585,13 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Service
 
 		public override string GetPluginServiceTitle(int languageID)
 		{
-			return Pop3TextResource.GetText(languageID, Pop3TextConstants.PLUGINSERVICE_TITLE);
+			return Pop3TextResource.GetText(languageID, Pop3TextResource.LabelHeader);
 		}
 
 
 		public override string GetPluginServiceDescription(int languageID)
 		{
-			return Pop3TextResource.GetText(languageID, Pop3TextConstants.PLUGINSERVICE_DESCRIPTION);
+			return Pop3TextResource.GetText(languageID, Pop3TextResource.LabelDescription);
 		}
 	}
 }

@@ -126,6 +126,17 @@ namespace PellaLor.Common.IO.Serialization
 		{
 			private readonly List<VersionDeserializationBinderInformation> _list = new List<VersionDeserializationBinderInformation>();
 
+			/// <summary>
+			/// Adds a rule after the rules already there.
+			/// </summary>
+			public void Add(VersionDeserializationBinderInformation information)
+			{
+				lock (_list)
+				{
+					_list.Add(information);
+				}
+			}
+
 			#region IEnumerable<VersionDeserializationBinderInformation> Members
 
 			/// <summary>

@@ -15,5 +15,17 @@ namespace PellaLor.Common.IO.Serialization
         /// to one named type.
         /// </summary>
         public static readonly string ANYTYPE = "ANYGIVENTYPEINASSEMBLY";
+
+        /// <summary>
+        /// A rule: objects of the type (or ANYTYPE) in an assembly whose name matches the search
+        /// expression bind to the replacement type, in the assembly name with the match replaced.
+        /// </summary>
+        public VersionDeserializationBinderInformation(string typename, string replacementTypename, string assemblyVersionSearchString, string assemblyVersionReplaceString)
+        {
+            Typename = typename;
+            ReplacementTypename = replacementTypename;
+            AssemblyVersionSearchString = assemblyVersionSearchString;
+            AssemblyVersionReplaceString = assemblyVersionReplaceString;
+        }
     }
 }
