@@ -19,6 +19,11 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         Blacklist = 0x10,
         Allow = 0x20,
         CriticalBlock = 0x40,
-        Error = 0x80
+        Error = 0x80,
+
+        /// <summary>
+        /// The filter delays mail of unknown senders (greylisting).
+        /// </summary>
+        Greylisting = 0x100
     }
 }

@@ -1,7 +1,6 @@
 using System;
 
 using PellaLor.Common;
-using PellaLor.Common.Tracing;
 using PellaLor.Common.Algorithms.GreyListing.Service.Data;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
