@@ -35,6 +35,24 @@ namespace PellaLor.Common.Threading
         }
 
         /// <summary>
+        /// Creates a new Mutex instance with the given access rules.
+        /// </summary>
+        public Mutex(string name, System.Security.AccessControl.MutexSecurity mutexSecurity)
+        {
+            this._name = name;
+            // As above: _owner is true only if this call created the named mutex.
+            this._mutex = new System.Threading.Mutex(true, name, out this._owner, mutexSecurity);
+        }
+
+        /// <summary>
+        /// Determines whether this instance owns the mutex.
+        /// </summary>
+        public bool IsOwner
+        {
+            get { return this._owner; }
+        }
+
+        /// <summary>
         /// Releases the mutex object on finalization.
         /// </summary>
         ~Mutex()

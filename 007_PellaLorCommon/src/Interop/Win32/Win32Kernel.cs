@@ -11,6 +11,16 @@ namespace PellaLor.Common.Interop.Win32
 {
     public static class Win32Kernel
     {
+        /// <summary>
+        /// The well-known security identifiers of Windows (WELL_KNOWN_SID_TYPE), by their Win32 values.
+        /// </summary>
+        public enum WELL_KNOWN_SID_TYPE
+        {
+            WinNetworkServiceSid = 24,
+            WinBuiltinAdministratorsSid = 26,
+            ConsoleLogon = 81
+        }
+
         [DllImport("kernel32.dll", SetLastError = true)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern SafeFileHandle CreateFile(string lpFileName, uint dwDesiredAccess, uint dwShareMode, IntPtr lpSecurityAttributes, uint dwCreationDisposition, uint dwFlagsAndAttributes, IntPtr hTemplateFile);

@@ -109,6 +109,29 @@ namespace PellaLor.Common.Platform
 		}
 
 		/// <summary>
+		/// The account name (domain and user or group) of a well-known security identifier;
+		/// false where the system cannot name it (such as on a platform without Windows accounts).
+		/// </summary>
+		public static bool GetWellKnownUserName(PellaLor.Common.Interop.Win32.Win32Kernel.WELL_KNOWN_SID_TYPE sidType, out string domainName, out string userName)
+		{
+			domainName = null;
+			userName = null;
+			try
+			{
+				System.Security.Principal.SecurityIdentifier sid = new System.Security.Principal.SecurityIdentifier((System.Security.Principal.WellKnownSidType) sidType, null);
+				string account = ((System.Security.Principal.NTAccount) sid.Translate(typeof(System.Security.Principal.NTAccount))).Value;
+				int separator = account.IndexOf('\\');
+				domainName = separator != -1 ? account.Substring(0, separator) : string.Empty;
+				userName = account.Substring(separator + 1);
+				return true;
+			}
+			catch (Exception)
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
 		/// The temporary folder of the platform (of the user the process runs as)
 		/// </summary>
 		public static string GetPlatformTemporaryDirectory()
