@@ -60,5 +60,24 @@ namespace PellaLor.Tests.Pop3Greylist
 			// another recipient is another triplet
 			Assert.Equal(GreyListingResultEnum.MailDelayed, table.PerformLingerCheck(Sender, from, "carol@local.example", 5));
 		}
+
+		[Fact]
+		public void ADeliveringSenderVouchesForItsDomainAndABlockedMailIsDelayedAgain()
+		{
+			IGreyListingDataProvider table = GreyListingDataManager.Current;
+			string[] bob = { "bob@local.example" };
+
+			Assert.Equal(GreyListingResultEnum.MailDelayed, table.PerformLingerCheck(Sender, "alice@sender.example", bob, 5, GreyListingLingerCheckStateEnum.Pending));
+			AgeTriplets(6);
+			Assert.Equal(GreyListingResultEnum.MailBoxInGreylistingTable, table.PerformLingerCheck(Sender, "alice@sender.example", bob, 5, GreyListingLingerCheckStateEnum.Send));
+
+			// another sender of the domain, from the same address, passes at once; from another address it does not
+			Assert.Equal(GreyListingResultEnum.DomainInGreylistingTable, table.PerformLingerCheck(Sender, "dave@sender.example", bob, 5));
+			Assert.Equal(GreyListingResultEnum.MailDelayed, table.PerformLingerCheck(IPAddress.Parse("192.0.2.99"), "erin@sender.example", bob, 5));
+
+			// a mail of the triplet blocked by another filter takes it out of the table
+			table.LingerCheckUpdateBlockedEmail(Sender, "alice@sender.example", bob);
+			Assert.Equal(GreyListingResultEnum.MailDelayed, table.PerformLingerCheck(Sender, "alice@sender.example", bob, 5));
+		}
 	}
 }
