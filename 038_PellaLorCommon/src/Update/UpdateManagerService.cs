@@ -22,7 +22,7 @@ namespace PellaLor.Common.Update
 	/// the plug-in host with <see cref="MODULE_GUID"/>: GetSettings, SetSettings, CheckForUpdate,
 	/// InitiateUpdate and GetUpdateManagerState.
 	/// </summary>
-	public abstract partial class UpdateManagerService : PluginService
+	public abstract partial class UpdateManagerService : Plugin.v1.Client.Service.PluginService
 	{
 		#region constants
 		private const string SW_MODULE_GUID = "{1AB7B890-2F96-42A7-A56A-8C8BBC7D5E34}";
