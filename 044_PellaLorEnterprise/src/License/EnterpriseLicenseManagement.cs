@@ -4,8 +4,6 @@ namespace PellaLor.Enterprise.License
     using PellaLor.Common;
     using PellaLor.Common.Datatypes;
     using PellaLor.Common.License;
-    using PellaLor.Common.Updater.Model;
-    using PellaLor.Common.UserDirectory;
     using PellaLor.Common.Plugin.v1.Client.Filter;
 
     internal abstract class EnterpriseLicenseManagement : LicenseManagement

@@ -265,6 +265,17 @@ namespace PellaLor.Common
 			get { return InstallationData.GetInt32("PartnerID", WhitelabelConfiguration.PartnerID); }
 		}
 
+		static private string _lastLoginUserID;
+		/// <summary>
+		/// The user ID that the last licence login gave: the value set in this process, else the
+		/// one kept in the installation data.
+		/// </summary>
+		static public string LastLoginUserID
+		{
+			get { return _lastLoginUserID ?? (InstallationData == null ? null : InstallationData.GetString("LastLoginUserID", null)); }
+			set { _lastLoginUserID = value; }
+		}
+
 		static public PellaLor.Common.Platform.IPC.IPCTypeEnum IpcType
 		{
 			get { return PellaLor.Common.Platform.IPC.IPCTypeEnum.Default; }

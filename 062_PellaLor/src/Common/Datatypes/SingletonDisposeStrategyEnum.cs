@@ -10,6 +10,12 @@ namespace PellaLor.Common.Datatypes
     {
         Normal = 1,
         DisposeAsLast = 2,
-        SelfMaintained = 3
+        SelfMaintained = 3,
+
+        // Other names that the engine's singletons give the same strategies: disposed by the
+        // singleton disposer among the ordinary ones, or after them.
+        SmartSingletonDisposer = Normal,
+        Last = DisposeAsLast,
+        LastReferenceBeforeReferenceCounterDispose = DisposeAsLast
     }
 }

@@ -48,6 +48,14 @@ namespace PellaLor.Common.Datatypes
         #endregion Destructors
 
         /// <summary>
+        /// Registers an object that is disposed among the ordinary ones.
+        /// </summary>
+        public void Register(IDisposable singleton)
+        {
+            Register(singleton, false);
+        }
+
+        /// <summary>
         /// The same object may be registered more than once, and it will then be disposed once per
         /// registration.
         /// </summary>
