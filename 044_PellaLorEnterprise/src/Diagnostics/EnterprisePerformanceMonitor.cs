@@ -6,7 +6,6 @@ using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Net;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.Server;
-using PellaLor.Enterprise.Data.HostTypeResolver;
 using PellaLor.Enterprise.Net.Distributed;
 
 namespace PellaLor.Enterprise.Diagnostics
