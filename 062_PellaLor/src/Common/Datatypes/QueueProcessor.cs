@@ -198,6 +198,27 @@ namespace PellaLor.Common.Datatypes
         {
             Enqueue(item, true);
         }
+
+        /// <summary>
+        /// Adds an item without waking a worker thread; it is taken at the next wake-up (the next
+        /// Enqueue or InitializeQueue).
+        /// </summary>
+        public virtual void EnqueueWithoutPulse(T item)
+        {
+            Enqueue(item, false);
+        }
+
+        /// <summary>
+        /// Removes every item that waits in the queue.
+        /// </summary>
+        public virtual void ClearQueue()
+        {
+            lock (SyncObject)
+            {
+                _enqueued.Clear();
+                _enqueuedCount = 0;
+            }
+        }
         #endregion Public Methods
 
         #region IDisposable Members
