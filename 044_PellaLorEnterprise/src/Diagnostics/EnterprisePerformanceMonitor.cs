@@ -6,7 +6,6 @@ using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Net;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.Server;
-using PellaLor.Enterprise.Net.Distributed;
 
 namespace PellaLor.Enterprise.Diagnostics
 {
@@ -94,7 +93,7 @@ namespace PellaLor.Enterprise.Diagnostics
             get
             {
                 // Nanoseconds to seconds: 2,500,000,000 ns gives 2.5.
-                return this._stopWatch.Duration(TimeTypeEnum.Nanoseconds) / 1000000000.0;
+                return this._stopWatch.Duration(StopWatch.DurationTypeEnum.Nanoseconds) / 1000000000.0;
             }
         }
         

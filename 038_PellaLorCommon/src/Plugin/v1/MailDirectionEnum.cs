@@ -6,6 +6,10 @@ namespace PellaLor.Common.Plugin.v1
     public enum MailDirectionEnum : byte
     {
         Inbound = 0x01,
+        /// <summary>
+        /// The name the engine's mail processing uses for Inbound.
+        /// </summary>
+        Incoming = Inbound,
         Outbound = 0x02,
         /// <summary>
         /// An mail which has been intercepted by the exchange rescan service.
@@ -24,6 +28,11 @@ namespace PellaLor.Common.Plugin.v1
         /// <summary>
         /// This is a separate value, not a bit combination: 1|2|4 would be 7.
         /// </summary>
-        InboundOrOutboundOrInternalMail = 0x06
+        InboundOrOutboundOrInternalMail = 0x06,
+
+        /// <summary>
+        /// The name the Internal filters use for InternalMail.
+        /// </summary>
+        Internal = InternalMail
     }
 }

@@ -39,11 +39,22 @@ namespace PellaLor.Common.Datatypes
         /// </summary>
         public static void RegisterSingleton<T>(ISingleton obj) where T : ISingleton
         {
+            RegisterSingleton(typeof(T), obj);
+        }
+
+        /// <summary>
+        /// Registers the instance under its own runtime type.
+        /// </summary>
+        public static void RegisterSingleton(ISingleton obj)
+        {
+            RegisterSingleton(obj.GetType(), obj);
+        }
+
+        private static void RegisterSingleton(Type type, ISingleton obj)
+        {
             try
             {
                 _instance.SyncObject.AcquireWriterLock();
-
-                var type = typeof(T);
 
                 if (_instance._singletonDictionary.TryGetValue(type, out var pair))
                 {

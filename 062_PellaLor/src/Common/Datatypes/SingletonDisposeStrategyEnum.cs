@@ -15,6 +15,8 @@ namespace PellaLor.Common.Datatypes
         // Other names that the engine's singletons give the same strategies: disposed by the
         // singleton disposer among the ordinary ones, or after them.
         SmartSingletonDisposer = Normal,
+        OnExit = Normal,
+        DISPOSE_IF_SINGLETON_CONTAINS_IT = Normal,
         Last = DisposeAsLast,
         LastReferenceBeforeReferenceCounterDispose = DisposeAsLast
     }

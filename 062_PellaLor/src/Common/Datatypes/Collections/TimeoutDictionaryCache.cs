@@ -83,6 +83,63 @@ namespace PellaLor.Common.Datatypes.Collections
         }
 
         /// <summary>
+        /// Sets the value of the key, replacing (and disposing) a value the key had, with a new
+        /// lifetime from now, and makes sure the timeout check is scheduled.
+        /// </summary>
+        public void Substitute(TKey key, TValue value)
+        {
+            this[key] = value;
+            Start();
+        }
+
+        /// <summary>
+        /// Gets whether a key matches the condition.
+        /// </summary>
+        public bool ContainsKey(Predicate<TKey> match)
+        {
+            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.ReaderLock))
+            {
+                foreach (TKey key in _dictionary.Keys)
+                {
+                    if (match(key))
+                        return true;
+                }
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// Removes the key, disposing its value.
+        /// </summary>
+        public bool Remove(TKey key)
+        {
+            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.WriterLock))
+            {
+                Pair<long, TValue> pair;
+                if (!_dictionary.TryGetValue(key, out pair))
+                    return false;
+
+                if (_isValueDisposable)
+                    DisposeValue(pair);
+                return _dictionary.Remove(key);
+            }
+        }
+
+        /// <summary>
+        /// Removes every entry, disposing the values.
+        /// </summary>
+        public void Clear()
+        {
+            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.WriterLock))
+            {
+                if (_isValueDisposable)
+                    DisposeValues();
+                _dictionary.Clear();
+            }
+        }
+
+        /// <summary>
         /// The timeout check is only rescheduled while entries remain, so an empty cache stops
         /// sweeping.
         /// </summary>

@@ -80,6 +80,15 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         }
 
         /// <summary>
+        /// The mail direction the filter works in, under the name the filters, the policy actions
+        /// and the engine use.
+        /// </summary>
+        public MailDirectionEnum SupportedMailDirection
+        {
+            get { return _mailDirection; }
+        }
+
+        /// <summary>
         /// The module GUID of the filter.
         /// </summary>
         public Guid FilterGuid
