@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using PellaLor.Common.Core.Mail;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.License;
-using PellaLor.Common.License.LicenseManagement;
+using static PellaLor.Common.License.LicenseManagement;
 
 namespace PellaLor.Common.Core
 {

@@ -57,6 +57,16 @@ namespace PellaLor.Common.License
 
 		#endregion
 
+		#region Types
+
+		/// <summary>
+		/// Gives the scanning engine's (community) login of the installation or of a user: the
+		/// account ID and its secret; false when there is none.
+		/// </summary>
+		public delegate bool EnsureCoreLoginDelegate(Guid uniqueUserID, CoreLoginTypeEnum type, out ulong accountID, out string secretPassword);
+
+		#endregion
+
 		#region Fields
 
 		/// <summary>
@@ -64,7 +74,7 @@ namespace PellaLor.Common.License
 		/// </summary>
 		protected LicenseDataList _licenseDataList;
 
-		private readonly object _syncObject = new object();
+		private readonly IReaderWriterLock _syncObject = new SpinReaderWriterLock();
 		private System.Threading.Timer _loginTimer;
 
 		#endregion
@@ -82,7 +92,7 @@ namespace PellaLor.Common.License
 		/// <summary>
 		/// The object that guards the licence data.
 		/// </summary>
-		protected object SyncObject
+		protected IReaderWriterLock SyncObject
 		{
 			get { return _syncObject; }
 		}
@@ -159,7 +169,7 @@ namespace PellaLor.Common.License
 		/// </summary>
 		public virtual LicenseDataList GetLicenseData()
 		{
-			lock (_syncObject)
+			using (new ReaderWriterLockManager(_syncObject, ReaderWriterLockTypeEnum.WriterLock))
 			{
 				if (_licenseDataList == null)
 				{
@@ -197,7 +207,7 @@ namespace PellaLor.Common.License
 		/// </summary>
 		public virtual void Start()
 		{
-			lock (_syncObject)
+			using (new ReaderWriterLockManager(_syncObject, ReaderWriterLockTypeEnum.WriterLock))
 			{
 				if (_loginTimer == null)
 				{
@@ -211,7 +221,7 @@ namespace PellaLor.Common.License
 		/// </summary>
 		public virtual void Stop()
 		{
-			lock (_syncObject)
+			using (new ReaderWriterLockManager(_syncObject, ReaderWriterLockTypeEnum.WriterLock))
 			{
 				if (_loginTimer != null)
 				{
@@ -256,7 +266,7 @@ namespace PellaLor.Common.License
 		{
 			string eventTag;
 
-			lock (_syncObject)
+			using (new ReaderWriterLockManager(_syncObject, ReaderWriterLockTypeEnum.WriterLock))
 			{
 				if (_licenseDataList == null)
 					_licenseDataList = LoadLicenseDataList();
@@ -438,6 +448,31 @@ namespace PellaLor.Common.License
 
 		#endregion
 
+		#region Scanning engine login
+
+		/// <summary>
+		/// Gives the scanning engine's login of the installation (<see cref="Guid.Empty"/>) or of a
+		/// user: the account ID that the licence server gave, as the product's database keeps it,
+		/// with the login key of the licence data as its secret. False, with account 0, when the
+		/// database keeps none.
+		/// </summary>
+		public bool EnsureCoreLoginID(Guid uniqueUserID, CoreLoginTypeEnum type, out ulong accountID, out string secretPassword)
+		{
+			DateTime lastUsed;
+			if (DataManager.Current.GetCoreLoginID(uniqueUserID, type, out accountID, out lastUsed) && accountID != 0)
+			{
+				LicenseDataList licenseDataList = GetLicenseData();
+				secretPassword = (licenseDataList != null && licenseDataList.Count != 0) ? licenseDataList[0].LoginKey : null;
+				return secretPassword != null;
+			}
+
+			accountID = 0;
+			secretPassword = null;
+			return false;
+		}
+
+		#endregion
+
 		#region IClusterAwareObject Members
 
 		public bool IsClusterMaster
@@ -455,7 +490,7 @@ namespace PellaLor.Common.License
 		/// </summary>
 		public void OnClusterObjectUpdateCallback(string clusterObjectKey)
 		{
-			lock (_syncObject)
+			using (new ReaderWriterLockManager(_syncObject, ReaderWriterLockTypeEnum.WriterLock))
 			{
 				_licenseDataList = LoadLicenseDataList();
 			}

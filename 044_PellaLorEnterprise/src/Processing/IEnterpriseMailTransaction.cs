@@ -1,7 +1,6 @@
 using System.Net;
 
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.Log;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Policy;

@@ -6,10 +6,6 @@ namespace PellaLor.Common.Plugin.v1
     public enum MailDirectionEnum : byte
     {
         Inbound = 0x01,
-        /// <summary>
-        /// The name the engine's mail processing uses for Inbound.
-        /// </summary>
-        Incoming = Inbound,
         Outbound = 0x02,
         /// <summary>
         /// An mail which has been intercepted by the exchange rescan service.
@@ -30,9 +26,18 @@ namespace PellaLor.Common.Plugin.v1
         /// </summary>
         InboundOrOutboundOrInternalMail = 0x06,
 
+        // The same directions under the names their callers use.
+        Incoming = Inbound,
+        Incomming = Inbound,
+        RecievedExternally = Inbound,
+        Outgoing = Outbound,
+        SentToExternal = Outbound,
+        Internal = InternalMail,
+        InternalCom = InternalMail,
+        InternalOutbound = InternalMail,
         /// <summary>
-        /// The name the Internal filters use for InternalMail.
+        /// The third direction of the statistics (phrase 201: "Inbound, Outbound, Internal").
         /// </summary>
-        Internal = InternalMail
+        Web = InternalMail
     }
 }

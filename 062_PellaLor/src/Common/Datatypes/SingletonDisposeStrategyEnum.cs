@@ -17,6 +17,7 @@ namespace PellaLor.Common.Datatypes
         SmartSingletonDisposer = Normal,
         OnExit = Normal,
         DISPOSE_IF_SINGLETON_CONTAINS_IT = Normal,
+        DonNotDisposeInstance = SelfMaintained,
         Last = DisposeAsLast,
         LastReferenceBeforeReferenceCounterDispose = DisposeAsLast
     }

@@ -18,5 +18,11 @@ namespace PellaLor.Common.Threading
 		/// ライタ ロック
 		/// </summary>
 		WriterLock = 1 << 1,
+
+		// Other names that callers give the same locks. An upgradeable read is taken as the
+		// writer lock, which the recursive locks let its holder take again inside.
+		WriteLock = WriterLock,
+		UpgradeableReadLock = WriterLock,
+		MonitorReader = ReaderLock,
 	}
 }

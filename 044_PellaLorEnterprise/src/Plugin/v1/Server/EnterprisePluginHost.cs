@@ -4,7 +4,6 @@ using System.IO;
 using PellaLor.Common.Data;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Exceptions;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Service;

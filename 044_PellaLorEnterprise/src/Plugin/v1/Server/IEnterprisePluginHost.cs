@@ -6,7 +6,6 @@ using PellaLor.Common.Datatypes;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Server;
 using PellaLor.Common.Plugin.v1.UserDirectory;
-using PellaLor.Common.Protocol;
 
 namespace PellaLor.Enterprise.Plugin.v1.Server
 {
