@@ -61,6 +61,11 @@ namespace PellaLor.Common.Datatypes
         /// </summary>
         public int Count => _enqueuedCount;
 
+        /// <summary>
+        /// The number of worker threads of the queue.
+        /// </summary>
+        protected byte ThreadCount => _threadCount;
+
         public virtual void StopQueue()
         {
             try
