@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using PellaLor.Common;
-using PellaLor.Common.Configuration;
 using PellaLor.Common.Data;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.IO;
