@@ -19,6 +19,8 @@ namespace PellaLor.Common.Datatypes
         DISPOSE_IF_SINGLETON_CONTAINS_IT = Normal,
         DonNotDisposeInstance = SelfMaintained,
         Last = DisposeAsLast,
-        LastReferenceBeforeReferenceCounterDispose = DisposeAsLast
+        LastReferenceBeforeReferenceCounterDispose = DisposeAsLast,
+        /// <summary>The name the Windows Update pieces of 044 give <see cref="Normal"/>.</summary>
+        Default = Normal
     }
 }

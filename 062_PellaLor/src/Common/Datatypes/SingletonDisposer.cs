@@ -48,7 +48,7 @@ namespace PellaLor.Common.Datatypes
         #endregion Destructors
 
         /// <summary>
-        /// Registers an object that is disposed among the ordinary ones.
+        /// Registers a singleton that is disposed with the others, not last.
         /// </summary>
         public void Register(IDisposable singleton)
         {

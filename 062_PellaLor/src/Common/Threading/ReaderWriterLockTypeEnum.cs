@@ -24,5 +24,9 @@ namespace PellaLor.Common.Threading
 		WriteLock = WriterLock,
 		UpgradeableReadLock = WriterLock,
 		MonitorReader = ReaderLock,
+		/// <summary>
+		/// The name the update manager of 044 gives the reader lock.
+		/// </summary>
+		Lock = ReaderLock,
 	}
 }
