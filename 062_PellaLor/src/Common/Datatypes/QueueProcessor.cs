@@ -67,6 +67,11 @@ namespace PellaLor.Common.Datatypes
         /// </summary>
         public int CurrentlyProcessingCount => _currentlyItemProcessingCount;
 
+        /// <summary>
+        /// The number of worker threads of the queue.
+        /// </summary>
+        protected byte ThreadCount => _threadCount;
+
         public virtual void StopQueue()
         {
             try
@@ -203,6 +208,27 @@ namespace PellaLor.Common.Datatypes
         public virtual void Enqueue(T item)
         {
             Enqueue(item, true);
+        }
+
+        /// <summary>
+        /// Adds an item without waking a worker thread; it is taken at the next wake-up (the next
+        /// Enqueue or InitializeQueue).
+        /// </summary>
+        public virtual void EnqueueWithoutPulse(T item)
+        {
+            Enqueue(item, false);
+        }
+
+        /// <summary>
+        /// Removes every item that waits in the queue.
+        /// </summary>
+        public virtual void ClearQueue()
+        {
+            lock (SyncObject)
+            {
+                _enqueued.Clear();
+                _enqueuedCount = 0;
+            }
         }
         #endregion Public Methods
 

@@ -11,6 +11,15 @@ namespace PellaLor.Common.Datatypes
         Normal = 1,
         DisposeAsLast = 2,
         SelfMaintained = 3,
+
+        // Other names that the engine's singletons give the same strategies: disposed by the
+        // singleton disposer among the ordinary ones, or after them.
+        SmartSingletonDisposer = Normal,
+        OnExit = Normal,
+        DISPOSE_IF_SINGLETON_CONTAINS_IT = Normal,
+        DonNotDisposeInstance = SelfMaintained,
+        Last = DisposeAsLast,
+        LastReferenceBeforeReferenceCounterDispose = DisposeAsLast,
         /// <summary>The name the Windows Update pieces of 044 give <see cref="Normal"/>.</summary>
         Default = Normal
     }

@@ -19,6 +19,11 @@ namespace PellaLor.Common.Threading
 		/// </summary>
 		WriterLock = 1 << 1,
 
+		// Other names that callers give the same locks. An upgradeable read is taken as the
+		// writer lock, which the recursive locks let its holder take again inside.
+		WriteLock = WriterLock,
+		UpgradeableReadLock = WriterLock,
+		MonitorReader = ReaderLock,
 		/// <summary>
 		/// The name the update manager of 044 gives the reader lock.
 		/// </summary>
