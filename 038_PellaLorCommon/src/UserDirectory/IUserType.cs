@@ -13,7 +13,9 @@ namespace PellaLor.Common.UserDirectory
     ToolbarEnabled = 1,
     FilterEnabled = 2,
     AntivirusEnabled = 4,
-    AnyFilteringEnabled = FilterEnabled | AntivirusEnabled
+    AnyFilteringEnabled = FilterEnabled | AntivirusEnabled,
+    // the state of a new enterprise user before any filtering flag is set
+    Open = FilterDisabled
   }
 
   public enum UserTypeEnum : byte

@@ -1,26 +1,18 @@
 using System;
 
 using PellaLor.Common;
-using PellaLor.Common.Collections;
-using PellaLor.Common.Configuration;
-using PellaLor.Common.Configuration.Internet;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.IO;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Net.Http;
-using PellaLor.Common.Net.Tcp;
-using PellaLor.Common.Net.Udp;
 using PellaLor.Common.Platform;
 using PellaLor.Common.Platform.Webserver;
 using PellaLor.Common.Reflection;
-using PellaLor.Common.RemoteConnect;
 using PellaLor.Common.Resources;
 using PellaLor.Common.Security;
-using PellaLor.Common.Text;
 using PellaLor.Common.Threading;
 
-using PellaLor.Common.Platform.IIS.Datatypes;
 using PellaLor.Common.Platform.IIS;
 
 namespace PellaLor.Enterprise.Administration

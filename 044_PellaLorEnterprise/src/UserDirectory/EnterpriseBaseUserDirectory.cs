@@ -10,7 +10,6 @@ using PellaLor.Common.Data;
 using PellaLor.Common.Threading;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.UserDirectory;
-using PellaLor.Common.Plugin.v1.MailInterceptor.ScriptedFilter;
 using PellaLor.Common.Net.Distributed.Messaging.Commands;
 using PellaLor.Enterprise.Data;
 namespace PellaLor.Enterprise.UserDirectory

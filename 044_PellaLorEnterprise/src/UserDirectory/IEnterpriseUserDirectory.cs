@@ -1,7 +1,6 @@
 using System;
 
 using PellaLor.Common;
-using PellaLor.Common.Cache;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Threading;

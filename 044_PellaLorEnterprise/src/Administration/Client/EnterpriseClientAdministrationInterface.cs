@@ -14,7 +14,6 @@ using PellaLor.Common.Reflection;
 using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Data.Statistics;
-using PellaLor.Enterprise.DataProcessing;
 using PellaLor.Enterprise.Plugin.v1.Client.Service.NotificationManager;
 using PellaLor.Enterprise.Platform.MicrosoftUpdate;
 using PellaLor.Enterprise.UserDirectory;

@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 
 using PellaLor.Common;
-using PellaLor.Common.Collections;
 using PellaLor.Common.Data;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.IO.Compression;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Plugin.v1.Client.Filter;
-using PellaLor.Common.Security.Cryptography;
 using PellaLor.Common.Platform;
 
 using PellaLor.Enterprise.Platform.IIS.SMTP;

@@ -1,9 +1,7 @@
 using System;
 using System.Windows.Forms.DataVisualization.Charting;
 
-using PellaLor.Common.Collections;
 using PellaLor.Common.IO.Serialization;
-using PellaLor.Common.Text;
 using PellaLor.Enterprise.Platform.IIS.SMTP.IPC;
 
 namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data

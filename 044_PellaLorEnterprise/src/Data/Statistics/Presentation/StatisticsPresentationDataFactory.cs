@@ -11,8 +11,6 @@ using System.Drawing.Drawing2D;
 
 using PellaLor.Common;
 using PellaLor.Common.IO;
-using PellaLor.Common.Parser.Css;
-using PellaLor.Common.Drawing;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Policy.Settings;
 using PellaLor.Common.UserDirectory;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using PellaLor.Common.Web.Controls;
 using PellaLor.Enterprise.Resources.Text;
 
 namespace PellaLor.Enterprise.Data.Statistics.Visualization

@@ -7,7 +7,6 @@ using System.Web.Caching;
 using PellaLor.Common;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.UserDirectory;
-using PellaLor.Common.Web.Controls;
 
 namespace PellaLor.Enterprise.Data.Statistics.Visualization
 {

@@ -7,7 +7,6 @@ using System.IO;
 
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.Web.Controls;
 using PellaLor.Enterprise.Resources.Text;
 
 

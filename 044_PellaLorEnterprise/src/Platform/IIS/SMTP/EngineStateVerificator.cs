@@ -1,12 +1,8 @@
 using System;
 using System.Text;
-using PellaLor.Common.Extension;
 using PellaLor.Common.Reflection;
-using PellaLor.Common.ExceptionHandling;
-using PellaLor.Common.Resx;
 using PellaLor.Enterprise.Platform.IIS.SMTP.IPC;
 using PellaLor.Enterprise.Platform.IIS.SMTP.IPC.Client;
-using PellaLor.Common.IO.File.Log;
 using PellaLor.Common.Platform.IPC.Client;
 using PellaLor.Common.Threading;
 

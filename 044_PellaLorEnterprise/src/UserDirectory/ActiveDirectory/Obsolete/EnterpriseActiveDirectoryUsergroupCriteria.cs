@@ -84,6 +84,54 @@ namespace PellaLor.Enterprise.UserDirectory.ActiveDirectory.Obsolete
 		}
 		#endregion
 
+		#region IJSONWritableObjectWithSurrogate/IJSONReadableObjectWithSurrogate Members
+		private const string LDAPCriteriaNamesAttributeName = "ldapCriteriaNames";
+		private const string LDAPCriteriaPathsAttributeName = "ldapCriteriaPaths";
+		private const string GroupCriteriaNamesAttributeName = "groupCriteriaNames";
+		private const string GroupCriteriaIDsAttributeName = "groupCriteriaIDs";
+
+		/// <summary>
+		/// Each list of pairs is written as two lists of the same length: the firsts and the seconds.
+		/// </summary>
+		public void JsonSerialize(JsonWriter writer)
+		{
+			writer.Serialize
+			(
+				writer.CreateAttributeSerializer(LDAPCriteriaNamesAttributeName, _ldapCriteriaList.ConvertAll(p => p.First), true),
+				writer.CreateAttributeSerializer(LDAPCriteriaPathsAttributeName, _ldapCriteriaList.ConvertAll(p => p.Second), true),
+				writer.CreateAttributeSerializer(GroupCriteriaNamesAttributeName, _groupCriteriaList.ConvertAll(p => p.First), true),
+				writer.CreateAttributeSerializer(GroupCriteriaIDsAttributeName, _groupCriteriaList.ConvertAll(p => p.Second.ToString("D")), true)
+			);
+		}
+
+		/// <summary>
+		/// Missing attributes give empty lists; the pairs are joined again by position.
+		/// </summary>
+		public void JsonDeserialize(JsonReader reader)
+		{
+			List<string> ldapNames = null, ldapPaths = null, groupNames = null, groupIDs = null;
+			reader.Deserialize
+			(
+				reader.CreateAttributeDeserializer<string>(LDAPCriteriaNamesAttributeName, v => ldapNames = v, new List<string>(), true),
+				reader.CreateAttributeDeserializer<string>(LDAPCriteriaPathsAttributeName, v => ldapPaths = v, new List<string>(), true),
+				reader.CreateAttributeDeserializer<string>(GroupCriteriaNamesAttributeName, v => groupNames = v, new List<string>(), true),
+				reader.CreateAttributeDeserializer<string>(GroupCriteriaIDsAttributeName, v => groupIDs = v, new List<string>(), true)
+			);
+
+			_ldapCriteriaList = new List<IPair<string, string>>(ldapNames.Count);
+			for(int i = 0; i != ldapNames.Count && i != ldapPaths.Count; i++)
+			{
+				_ldapCriteriaList.Add(new Pair<string, string>(ldapNames[i], ldapPaths[i]));
+			}
+
+			_groupCriteriaList = new List<IPair<string, Guid>>(groupNames.Count);
+			for(int i = 0; i != groupNames.Count && i != groupIDs.Count; i++)
+			{
+				_groupCriteriaList.Add(new Pair<string, Guid>(groupNames[i], new Guid(groupIDs[i])));
+			}
+		}
+		#endregion
+
 		#region IUsergroupCriteria Members
 		public bool Evaluate(object value)
 		{

@@ -23,6 +23,19 @@ namespace PellaLor.Common.IO.Compression
         /// </summary>
         Deflate = 0x08,
         DeflateCompression = Deflate,
-        GZip = 0x09
+        GZip = 0x09,
+        /// <summary>
+        /// QuickLZ, the honeypot store's choice for its mails. No QuickLZ codec is at hand: its
+        /// compressor fails, and the store keeps the mail uncompressed (NoCompression).
+        /// </summary>
+        QuickLZ = 0x0A,
+        /// <summary>
+        /// No compression, as the honeypot store names it.
+        /// </summary>
+        NoCompression = None,
+        /// <summary>
+        /// The middle way between speed and size, as the extended SMTP filtering names its default: Deflate.
+        /// </summary>
+        Medium = Deflate
     }
 }

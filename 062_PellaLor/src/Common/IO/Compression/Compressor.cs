@@ -28,6 +28,7 @@ namespace PellaLor.Common.IO.Compression
                 case CompressionTypeEnum.None:
                 case CompressionTypeEnum.Deflate:
                 case CompressionTypeEnum.GZip:
+                case CompressionTypeEnum.QuickLZ:
                     _compressionType = compressionType;
                     break;
                 default:
@@ -98,6 +99,9 @@ namespace PellaLor.Common.IO.Compression
                     return new DeflaterOutputStream(outStream, new Deflater(9));
                 case CompressionTypeEnum.GZip:
                     return new GZipStream(outStream, CompressionMode.Compress);
+                case CompressionTypeEnum.QuickLZ:
+                    // no QuickLZ codec: CompressBuffer answers false and the caller keeps the data uncompressed
+                    throw new NotSupportedException("No QuickLZ codec");
                 default:
                     return outStream;
             }
@@ -114,6 +118,8 @@ namespace PellaLor.Common.IO.Compression
                     return new InflaterInputStream(inStream);
                 case CompressionTypeEnum.GZip:
                     return new GZipStream(inStream, CompressionMode.Decompress);
+                case CompressionTypeEnum.QuickLZ:
+                    throw new NotSupportedException("No QuickLZ codec");
                 default:
                     return inStream;
             }

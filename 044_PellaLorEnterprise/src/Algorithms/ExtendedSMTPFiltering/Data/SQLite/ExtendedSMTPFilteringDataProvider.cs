@@ -19,7 +19,6 @@ using PellaLor.Common.IO;
 using PellaLor.Common.Security;
 using PellaLor.Common.IO.Compression;
 
-using PellaLor.Enterprise.BL.Net.SMTP;
 using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Enterprise.Platform.IIS.SMTP;
 using PellaLor.Enterprise.Platform.IIS.SMTP.IPC;

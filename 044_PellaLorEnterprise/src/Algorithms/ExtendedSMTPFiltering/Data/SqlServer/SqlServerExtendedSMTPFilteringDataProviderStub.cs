@@ -13,7 +13,6 @@ using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.IO;
 using PellaLor.Common.Plugin.v1.Client.Filter;
-using PellaLor.Enterprise.Algorithms.SPAMFilter.ExtendedSMTPFiltering.Data;
 using PellaLor.Enterprise.Platform.IIS.SMTP;
 using PellaLor.Enterprise.Platform.IIS.SMTP.IPC;
 using PellaLor.Enterprise.Platform.IIS.SMTP.Datatypes;

@@ -1,4 +1,3 @@
-using PellaLor.Common.Web.Presentation.JSON;
 using PellaLor.Common.IO.Serialization.JSON;
 
 namespace PellaLor.Enterprise.Data.Statistics.Presentation.JSON

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics.CodeAnalysis;
-using PellaLor.Common.Configuration;
 using PellaLor.Common.Data.SqlServer;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;

@@ -14,7 +14,6 @@ using PellaLor.Common.Plugin.v1.Client.Filter;
 
 using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Data.Statistics;
-using PellaLor.Enterprise.ProcessingPlugin.Statistic;
 
 namespace PellaLor.Enterprise.Net.Distributed.Messaging.Data.SqlServer
 {

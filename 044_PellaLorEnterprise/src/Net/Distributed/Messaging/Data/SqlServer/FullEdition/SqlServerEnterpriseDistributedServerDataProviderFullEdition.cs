@@ -9,8 +9,6 @@ using PellaLor.Common;
 using PellaLor.Common.Data;
 using PellaLor.Common.Data.SqlServer;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Net.Transport;
-using PellaLor.Common.Net.Transport.Expectation;
 using PellaLor.Common.Net.Distributed.Messaging;
 using PellaLor.Common.Security;
 using PellaLor.Common.Threading;
