@@ -16,6 +16,11 @@ namespace PellaLor.Common.Datatypes
         // singleton disposer among the ordinary ones, or after them.
         SmartSingletonDisposer = Normal,
         Last = DisposeAsLast,
-        LastReferenceBeforeReferenceCounterDispose = DisposeAsLast
+        LastReferenceBeforeReferenceCounterDispose = DisposeAsLast,
+        // and the names of the enterprise singletons (user directory providers, extended SMTP filtering data):
+        // disposed by the singleton disposer among the ordinary ones
+        NormalDispose = Normal,
+        Dispose = Normal,
+        Throw = Normal
     }
 }

@@ -145,6 +145,14 @@ namespace PellaLor.Common.Diagnostics
 			Instance.PublishInternal(pException, logLevel, additionalInfo, Assembly.GetCallingAssembly().GetName().Name, true);
 		}
 
+		/// <summary>
+		/// Publishes the exception at any level with the additional information (the SQL a data provider ran …).
+		/// </summary>
+		public static void Publish(Exception pException, NameValueCollection additionalInfo)
+		{
+			Instance.PublishInternal(pException, ExceptionLevelEnum.Any, additionalInfo, Assembly.GetCallingAssembly().GetName().Name, true);
+		}
+
 		private void PublishInternal(Exception pException, ExceptionLevelEnum logLevel, NameValueCollection additionalInfo, string callingAssembly, bool includeExtendedCallstack)
 		{
 			// A configured level of Fatal skips this filter entirely. Otherwise items are dropped

@@ -21,7 +21,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data
         where TUserType : PellaLor.Enterprise.UserDirectory.IEnterpriseUser
         where TEventSinkExtendedSMTPFilteringReportEmailData : class, IEventSinkExtendedSMTPFilteringReportEmailData<TMailDataType>, new()
         where TDataManager : ExtendedSMTPFilteringDataManager<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData, TDataManager, TDataProvider>, new()
-        where TDataProvider : IExtendedSMTPFilteringDataProvider<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData>
+        where TDataProvider : class, IExtendedSMTPFilteringDataProvider<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData>
     {
         private static volatile TDataManager _instance = default(TDataManager);
 

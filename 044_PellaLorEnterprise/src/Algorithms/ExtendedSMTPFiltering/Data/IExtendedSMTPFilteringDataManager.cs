@@ -1,3 +1,4 @@
+using PellaLor.Common.Datatypes;
 using PellaLor.Enterprise.Platform.IIS.SMTP.Datatypes;
 using PellaLor.Enterprise.UserDirectory;
 
@@ -8,7 +9,8 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data
     /// data manager singleton hands it out: the provider's calls, serialized over one lock.
     /// </summary>
     public interface IExtendedSMTPFilteringDataManager<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData> :
-        IExtendedSMTPFilteringDataProvider<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData>
+        IExtendedSMTPFilteringDataProvider<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData>,
+        ISingleton
         where TUserType : IEnterpriseUser
         where TEventSinkExtendedSMTPFilteringReportEmailData : class, IEventSinkExtendedSMTPFilteringReportEmailData<TMailDataType>, new()
     {

@@ -29,6 +29,25 @@ namespace PellaLor.Common.Net.Mail
 		/// </summary>
 		public static readonly CreateMailSignatureAlgorithmTypeEnum DEFAULT_MAIL_SIGNATURE_ALGORITHM = (EnvironmentEx.Is64BitMode ? CreateMailSignatureAlgorithmTypeEnum.MurMurHash3 : CreateMailSignatureAlgorithmTypeEnum.MD5);
 
+		/// <summary>
+		/// The signature of the mail held in eml, as Mail.CreateMailSignature makes it; null when
+		/// the bytes are no mail.
+		/// </summary>
+		public static byte[] CreateMailSignature(byte[] eml, CreateMailSignatureAlgorithmTypeEnum signatureType)
+		{
+			try
+			{
+				using (Mail mail = new Mail(eml))
+				{
+					return mail.CreateMailSignature(signatureType);
+				}
+			}
+			catch (Exception)
+			{
+				return null;
+			}
+		}
+
 		private static readonly CultureInfo _defaultMailHeaderCulture;
 		private static readonly string[] DATETIME_FORMATS;
 

@@ -18,7 +18,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data.SqlServer
         where TUserType : IEnterpriseUser
         where TEventSinkExtendedSMTPFilteringReportEmailData : class, IEventSinkExtendedSMTPFilteringReportEmailData<TMailDataType>, new()
         where TDataManager : ExtendedSMTPFilteringDataManager<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData, TDataManager, TDataProvider>, new()
-        where TDataProvider : IExtendedSMTPFilteringDataProvider<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData>
+        where TDataProvider : class, IExtendedSMTPFilteringDataProvider<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData>
     {
         /// <summary>
         /// The parameter here is named dtTimeoutUTC, while the provider interface calls the same

@@ -27,7 +27,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data.SqlServer
 		where TUserType : Enterprise.UserDirectory.IEnterpriseUser
 		where TEventSinkExtendedSMTPFilteringReportEmailData : class, IEventSinkExtendedSMTPFilteringReportEmailData<TMailDataType>, new()
 		where TDataManager : ExtendedSMTPFilteringDataManager<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData, TDataManager, TDataProvider>, new()
-		where TDataProvider : IExtendedSMTPFilteringDataProvider<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData>
+		where TDataProvider : class, IExtendedSMTPFilteringDataProvider<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData>
 	{
 		private readonly SqlServerTypeEnum _sqlServerType;
 		private readonly IReaderWriterLock _syncObject;

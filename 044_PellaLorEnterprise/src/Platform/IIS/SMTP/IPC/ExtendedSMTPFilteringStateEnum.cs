@@ -17,6 +17,10 @@ namespace PellaLor.Enterprise.Platform.IIS.SMTP.IPC
         RevokeHoneypottedEmail = 16,
         DoNotHoneypot = 32,
         SuppressNDR = 64,
-        WildcardAddress = 128
+        WildcardAddress = 128,
+        /// <summary>
+        /// No state reported yet (the report data before the event sink sets one).
+        /// </summary>
+        NOT_AVAILABLE = Unknown
     }
 }

@@ -28,7 +28,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data.SqlServer.Fu
 		where TUserType : IEnterpriseUser
 		where TEventSinkExtendedSMTPFilteringReportEmailData: class, IEventSinkExtendedSMTPFilteringReportEmailData<TMailDataType>, new () 
 		where TDataManager : ExtendedSMTPFilteringDataManager<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData, TDataManager, TDataProvider>, new ()
-		where TDataProvider : IExtendedSMTPFilteringDataProvider<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData>
+		where TDataProvider : class, IExtendedSMTPFilteringDataProvider<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData>
 
 	{
 		private const SqlServerTypeEnum SQL_SERVER_TYPE = SqlServerTypeEnum.GeneralSQLServer;
