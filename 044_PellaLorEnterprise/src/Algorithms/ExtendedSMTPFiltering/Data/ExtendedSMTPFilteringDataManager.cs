@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 
 using PellaLor.Common;
-using PellaLor.Common.Collections;
 using PellaLor.Common.Data;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.IO.Compression;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Plugin.v1.Client.Filter;
-using PellaLor.Common.Security.Cryptography;
 using PellaLor.Common.Platform;
 
 using PellaLor.Enterprise.Platform.IIS.SMTP;
@@ -23,7 +21,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data
         where TUserType : PellaLor.Enterprise.UserDirectory.IEnterpriseUser
         where TEventSinkExtendedSMTPFilteringReportEmailData : class, IEventSinkExtendedSMTPFilteringReportEmailData<TMailDataType>, new()
         where TDataManager : ExtendedSMTPFilteringDataManager<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData, TDataManager, TDataProvider>, new()
-        where TDataProvider : IExtendedSMTPFilteringDataProvider<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData>
+        where TDataProvider : class, IExtendedSMTPFilteringDataProvider<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData>
     {
         private static volatile TDataManager _instance = default(TDataManager);
 
