@@ -224,7 +224,10 @@ namespace PellaLor.Common.Web.Controls
             /// <summary>
             /// The hours are in the time of the server.
             /// </summary>
-            SystemTime = 2
+            SystemTime = 2,
+
+            /// <summary>The name the update manager of 044 uses for <see cref="WeekView"/>.</summary>
+            Daily = WeekView
         }
         #endregion // Types
     }

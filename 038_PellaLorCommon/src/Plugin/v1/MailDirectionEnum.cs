@@ -26,8 +26,18 @@ namespace PellaLor.Common.Plugin.v1
         /// </summary>
         InboundOrOutboundOrInternalMail = 0x06,
 
-        // The same directions under the names the directional policy actions use.
+        // The same directions under the names their callers use.
+        Incoming = Inbound,
+        Incomming = Inbound,
+        RecievedExternally = Inbound,
+        Outgoing = Outbound,
+        SentToExternal = Outbound,
         Internal = InternalMail,
-        InternalOutbound = InternalMail
+        InternalCom = InternalMail,
+        InternalOutbound = InternalMail,
+        /// <summary>
+        /// The third direction of the statistics (phrase 201: "Inbound, Outbound, Internal").
+        /// </summary>
+        Web = InternalMail
     }
 }

@@ -15,7 +15,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine
     /// about it (a 7 by 24 grid, [day, hour], day 0 is Monday, in the time zone of the usergroup).
     /// </summary>
     [Serializable]
-    public sealed class QuarantinePolicyActionSettings : Settings, IPolicyActionSettings, IAutomateSerialization
+    public sealed class QuarantinePolicyActionSettings : PellaLor.Common.Data.Settings, IPolicyActionSettings, IAutomateSerialization
     {
         #region Constants
 

@@ -11,7 +11,7 @@ namespace PellaLor.Common.Policy.PolicyAction.SendNDR
 	/// The text of the non-delivery report; %reason% in it stands for the reason the e-mail was caught.
 	/// </summary>
 	[Serializable]
-	public sealed class SendNDRPolicyActionSettings : Settings, IPolicyActionSettings, IAutomateSerialization
+	public sealed class SendNDRPolicyActionSettings : Data.Settings, IPolicyActionSettings, IAutomateSerialization
 	{
 		public string ErrorMessage = string.Empty;
 

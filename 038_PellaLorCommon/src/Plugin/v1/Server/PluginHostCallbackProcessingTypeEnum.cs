@@ -38,23 +38,43 @@ namespace PellaLor.Common.Plugin.v1.Server
 		SuppressNDRIfFailed = 0x10,
 
 		/// <summary>
-		/// The call returns once the host has sent the email.
+		/// Outbound delivery: route the recipient domains by DNS (MX) auto discovery.
 		/// </summary>
-		Synchronous = 0x20,
+		ForceDpsAutoDiscovery = 0x20,
 
 		/// <summary>
-		/// The email is handed to the host, which sends it in the background.
+		/// Outbound delivery: do not route by DNS auto discovery, even if it was asked for.
 		/// </summary>
-		Asynchronous = 0x40,
+		DoNotAttemptAsMailExchanger = 0x40,
 
 		/// <summary>
-		/// Asynchronous sending whose failures the host logs instead of throwing them back.
+		/// Outbound delivery: route by the DNS auto discovery of the representative domain.
 		/// </summary>
-		AsyncExceptionLogging = Asynchronous | 0x80,
+		OnlyAttemptAsMailExchanger = 0x80,
 
-		/// <summary>
-		/// The email is sent by the host's active delivery (the outbound queue), with retries.
-		/// </summary>
-		Active = EnqueueForDeliveryWithoutScan
+		// The same options under the names their callers use. Inbound: the mail enters the
+		// solution as received mail and is scanned; Outbound: the mail is queued for delivery out
+		// without a scan. Mails that plug-ins and services send themselves (notifications,
+		// forwards, reports) go out; mails a connector fetches for a mailbox come in.
+		Inbound = EnqueueForDeliveryWithScan,
+		ProcessIncomingMail = Inbound,
+		PluginServiceHigh = Inbound,
+		Outbound = EnqueueForDeliveryWithoutScan,
+		ProcessOutgoingMail = Outbound,
+		SendMail = Outbound,
+		Asynchronous = Outbound,
+		Async = Outbound,
+		AsyncExceptionLogging = Outbound,
+		Active = Outbound,
+		None = Outbound,
+		Queued = Outbound,
+		SupportForm = Outbound,
+		SupportContact = Outbound,
+		TestUserReport = Outbound,
+		AdministrationSendUserTestEmail = Outbound,
+		SendPermanentNDRTransaction = Outbound | NoRetryOnFailure | SuppressNDRIfFailed,
+		Synchronous = Outbound | DirectDelivery,
+		Direct = Outbound | DirectDelivery,
+		UseDnsForRouting = ForceDpsAutoDiscovery
 	}
 }

@@ -80,6 +80,15 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         }
 
         /// <summary>
+        /// The mail direction the filter works in, under the name the filters, the policy actions
+        /// and the engine use.
+        /// </summary>
+        public MailDirectionEnum SupportedMailDirection
+        {
+            get { return _mailDirection; }
+        }
+
+        /// <summary>
         /// The module GUID of the filter.
         /// </summary>
         public Guid FilterGuid
@@ -98,6 +107,15 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         public virtual MailFilterProcessingResultTypeEnum ProcessingResultTypes
         {
             get { return MailFilterProcessingResultTypeEnum.Allow | MailFilterProcessingResultTypeEnum.Block; }
+        }
+
+        /// <summary>
+        /// The licence type the solution's licence must provide for the filter (e.g. AntiVirus);
+        /// None when the filter needs no particular type.
+        /// </summary>
+        public virtual MailFilterLicenseTypeRequiredEnum LicenseTypeRequired
+        {
+            get { return MailFilterLicenseTypeRequiredEnum.None; }
         }
 
         public abstract string GetMailFilterTitle(int languageID);
