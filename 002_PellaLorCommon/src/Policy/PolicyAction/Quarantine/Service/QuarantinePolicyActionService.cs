@@ -37,7 +37,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
     /// <summary>
     /// Provides the policy action plugin service for Quarantine
     /// </summary>
-    public sealed class QuarantinePolicyActionService: PluginService, IQuarantineManagerInteraction
+    public sealed class QuarantinePolicyActionService: Plugin.v1.Client.Service.PluginService, IQuarantineManagerInteraction
     {
         #region GuidPolicyActionTypeEnumPair
 
