@@ -21,6 +21,14 @@ namespace PellaLor.Common.License
     }
 
     /// <summary>
+    /// The address of the page with the key, in the language.
+    /// </summary>
+    public static string GetUrl(string pageKey, PellaLor.Common.Resources.Text.TextResource.LCIDEnum language)
+    {
+      return GetUrl(pageKey, (int)language, null);
+    }
+
+    /// <summary>
     /// The address of the page with the key, in the language, about the product.
     /// </summary>
     public static string GetUrl(string pageKey, int languageID, string product)

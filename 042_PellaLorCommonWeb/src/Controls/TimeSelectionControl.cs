@@ -215,6 +215,17 @@ namespace PellaLor.Common.Web.Controls
         public enum ViewTypeEnum : byte
         {
             WeekView = 0,
+
+            /// <summary>
+            /// The hours were chosen one by one in the grid of the week.
+            /// </summary>
+            Advanced = 1,
+
+            /// <summary>
+            /// The hours are in the time of the server.
+            /// </summary>
+            SystemTime = 2,
+
             /// <summary>The name the update manager of 044 uses for <see cref="WeekView"/>.</summary>
             Daily = WeekView
         }
