@@ -8,11 +8,13 @@ using PellaLor.Common.Policy.Filter.AddressCount;
 using PellaLor.Common.Policy.Filter.Content;
 using PellaLor.Common.Policy.Filter.IPAddress;
 using PellaLor.Common.Policy.Filter.IPAddress.Datatypes;
+using PellaLor.Common.Policy.Filter.PrivacyInformation;
 using Xunit;
 
 using AddressCountFilter = PellaLor.Common.Policy.Filter.AddressCount.Outbound.AddressCountFilter;
 using ContentFilter = PellaLor.Common.Policy.Filter.Content.Inbound.ContentFilter;
 using IPAddressFilter = PellaLor.Common.Policy.Filter.IPAddress.Inbound.IPAddressFilter;
+using PrivacyInformationFilter = PellaLor.Common.Policy.Filter.PrivacyInformation.Outbound.PrivacyInformationFilter;
 
 namespace PellaLor.Tests.Filters
 {
@@ -25,14 +27,18 @@ namespace PellaLor.Tests.Filters
 	public class PolicyFilterJobTests
 	{
 		/// <summary>
-		/// The product host the test runs the filters in; the IP address filter is allowed on a
-		/// server host (ESKD) only.
+		/// The product host the test runs the filters in. The filters decide once per process whether
+		/// the host allows them, so each test names the host its filters need before it first uses
+		/// them: the IP address filter runs on a server host (ESKD), trusted senders on a hosted
+		/// server.
 		/// </summary>
 		internal sealed class TestHostTypeResolver : ProductHostTypeResolver
 		{
+			internal static ProductHostTypeEnum HostType = ProductHostTypeEnum.ESKD;
+
 			public override ProductHostTypeEnum ProductHostType
 			{
-				get { return ProductHostTypeEnum.ESKD; }
+				get { return HostType; }
 			}
 
 			protected override void Dispose(bool disposing)
@@ -40,8 +46,9 @@ namespace PellaLor.Tests.Filters
 			}
 		}
 
-		internal static void RegisterServerHost()
+		internal static void RunOnHost(ProductHostTypeEnum hostType)
 		{
+			TestHostTypeResolver.HostType = hostType;
 			ProductHostTypeResolver resolver;
 			if (!ObjectContainer.TryResolveSingleton<ProductHostTypeResolver>(out resolver))
 			{
@@ -66,7 +73,7 @@ namespace PellaLor.Tests.Filters
 
 		internal static IPAddressFilter IPAddressFilterBlocking(string blacklistEntry, string whitelistEntry = null)
 		{
-			RegisterServerHost();
+			RunOnHost(ProductHostTypeEnum.ESKD);
 			IPAddressFilterSettings settings = new IPAddressFilterSettings();
 			settings.GlobalBlackList = ExIPAddressEntryParser.Parse(blacklistEntry);
 			if (whitelistEntry != null)
@@ -176,6 +183,54 @@ namespace PellaLor.Tests.Filters
 				addressCountFilter.FilterMessage(transaction);
 				Assert.Equal(MailFilterResponseEnum.Allow, transaction.FilterResult.Result);
 				Assert.Equal(0u, transaction.FilterResult.Score);
+			}
+		}
+
+		/// <summary>The Visa card scheme and the United States social security numbers of the privacy filter.</summary>
+		internal static readonly Guid VISA_VALIDATOR = new Guid("{3C234F08-DBEA-4B54-A793-381EC7EA16B4}");
+		internal static readonly Guid US_SSN_VALIDATOR = new Guid("{0F0F3369-2EDE-430F-906C-0FA92C760E43}");
+
+		internal static PrivacyInformationFilter PrivacyFilterLookingFor(Guid creditCardValidator, Guid socialSecurityNumberValidator)
+		{
+			PrivacyInformationFilterSettings settings = new PrivacyInformationFilterSettings();
+			settings.CreditcardValidatorGuidList.Add(creditCardValidator);
+			settings.SocialSecurityNumberValidatorGuidList.Add(socialSecurityNumberValidator);
+			settings.CleanType = PrivacyInformationFilterSettings.CleanTypeEnum.DeleteEmail;
+			PrivacyInformationFilter filter = new PrivacyInformationFilter();
+			filter.SetSettings(Stored(settings));
+			return filter;
+		}
+
+		internal static MailFilterResponseEnum FilterOutbound(PrivacyInformationFilter filter, string body, out string reason)
+		{
+			using (FilterMailTransaction transaction = new FilterMailTransaction(
+				FilterMailTransaction.TextMail("anna@example.org", "<bob@example.net>", "Details", body), direction: MailDirectionEnum.Outbound))
+			{
+				filter.FilterMessage(transaction);
+				reason = transaction.FilterResult.Reason;
+				return transaction.FilterResult.Result;
+			}
+		}
+
+		[Fact]
+		public void AMailCarryingACreditCardNumberIsCaught()
+		{
+			using (PrivacyInformationFilter filter = PrivacyFilterLookingFor(VISA_VALIDATOR, US_SSN_VALIDATOR))
+			{
+				string reason;
+				Assert.Equal(MailFilterResponseEnum.Block, FilterOutbound(filter, "Please charge 4111 1111 1111 1111, thanks.", out reason));
+				Assert.Equal("Private [Visa] (Credit card) information found", reason);
+			}
+		}
+
+		[Fact]
+		public void AMailCarryingANationalIDNumberIsCaught()
+		{
+			using (PrivacyInformationFilter filter = PrivacyFilterLookingFor(VISA_VALIDATOR, US_SSN_VALIDATOR))
+			{
+				string reason;
+				Assert.Equal(MailFilterResponseEnum.Block, FilterOutbound(filter, "My social security number is 123-45-6789.", out reason));
+				Assert.Contains("(Social Security Number) information found", reason);
 			}
 		}
 	}
