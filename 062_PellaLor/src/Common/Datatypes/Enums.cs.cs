@@ -10,6 +10,11 @@ namespace PellaLor.Common.Datatypes
 		/// </summary>
 		Unknown = -1,
 		False = 0,
-		True = 1
+		True = 1,
+		/// <summary>
+		/// Other names of Unknown that callers use: not decided yet, or not available.
+		/// </summary>
+		Undefined = Unknown,
+		NA = Unknown
 	}
 }
