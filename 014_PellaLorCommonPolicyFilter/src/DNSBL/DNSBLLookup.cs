@@ -2,6 +2,7 @@ using System.Net;
 using System.Globalization;
 using System.Net.Sockets;
 using System.Text;
+using PellaLor.Common.Net.DNS;
 
 namespace PellaLor.Common.Policy.Filter.DNSBL
 {
@@ -39,9 +40,12 @@ namespace PellaLor.Common.Policy.Filter.DNSBL
                     try
                     {
                         string fqdn = builder + dnsblServers[i];
-                        // Success counts as a listing. Only SocketException, which includes not
-                        // found, is taken as not listed. Other exceptions propagate.
-                        Dns.GetHostEntry(fqdn);
+                        // An address record counts as a listing. Not found, and a failed query,
+                        // are taken as not listed. Other exceptions propagate.
+                        if (!HasAddressRecord(new Resolver().Query(fqdn, QType.A)))
+                        {
+                            continue;
+                        }
                         server = dnsblServers[i];
                     }
                     catch (SocketException)
@@ -54,6 +58,21 @@ namespace PellaLor.Common.Policy.Filter.DNSBL
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// The answer holds an IPv4 address, the way a blocklist says that it lists a sender.
+        /// </summary>
+        private static bool HasAddressRecord(Response response)
+        {
+            foreach (AnswerRR answer in response.Answers)
+            {
+                if (answer.RECORD is RecordA)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
     }
 }
