@@ -1,6 +1,4 @@
 using PellaLor.Common.Algorithms.Bayesian;
-using PellaLor.Common.IO.FileSystem;
-using PellaLor.Common.IO.File;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Plugin.v1;

@@ -3,7 +3,6 @@ using sw_common=PellaLor.Common;
 using sw_common_resources_text=PellaLor.Common.Resources.Text;
 using sw_common_plugin=PellaLor.Common.Plugin.v1;
 using sw_common_plugin_client_filter=PellaLor.Common.Plugin.v1.Client.Filter;
-using sw_common_utilities=PellaLor.Common.Utilities;
 using sw_common_datatypes=PellaLor.Common.Datatypes;
 using sw_common_platform=PellaLor.Common.Platform;
 

@@ -12,10 +12,7 @@ using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Net.Mail.Mime;
 using PellaLor.Common.Resources;
 using PellaLor.Common.Resources.Text;
-using PellaLor.Common.Sorting;
-using PellaLor.Common.Uid;
 using PellaLor.Common.Threading;
-using PellaLor.Common.IO.Logging;
 namespace PellaLor.Common.Policy.Filter.Community
 {
 	/// <summary>

@@ -5,7 +5,6 @@ using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.IO.Serialization.JSON;
-using PellaLor.Common.Sorting;
 using PellaLor.Common.Data;
 
 namespace PellaLor.Common.Policy.Filter.Community

@@ -8,7 +8,6 @@ using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.IO.Serialization.JSON;
-using PellaLor.Common.Sorting;
 
 namespace PellaLor.Common.Policy.Filter.Community
 {

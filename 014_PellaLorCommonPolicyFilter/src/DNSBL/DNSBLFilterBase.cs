@@ -91,7 +91,7 @@ namespace PellaLor.Common.Policy.Filter.DNSBL
 					string blacklistName = null;
 					Pair<string, DateTime> itemResult;
 
-					using (ReaderWriterLockManager manager = new ReaderWriterLockManager(this.CacheSyncObject, ReaderWriterLockTypeEnum.RLock))
+					using (ReaderWriterLockManager manager = new ReaderWriterLockManager(this.CacheSyncObject, ReaderWriterLockTypeEnum.ReaderLock))
 					{
 						if (this._dnsblCache.TryGetValue(originatingIPAddress, out itemResult))
 						{
@@ -124,7 +124,7 @@ namespace PellaLor.Common.Policy.Filter.DNSBL
 						blacklistName = DNSBLLookup.Lookup(originatingIPAddress, this._settings.DNSBLServers);
 						if (!string.IsNullOrEmpty(blacklistName))
 						{
-							using (ReaderWriterLockManager lockManager = new ReaderWriterLockManager(this.CacheSyncObject, ReaderWriterLockTypeEnum.WLock))
+							using (ReaderWriterLockManager lockManager = new ReaderWriterLockManager(this.CacheSyncObject, ReaderWriterLockTypeEnum.WriterLock))
 							{
 								// Remove before Add, because another thread may have cached the
 								// same IP between the read and the write lock, and Add throws on a
@@ -158,7 +158,7 @@ namespace PellaLor.Common.Policy.Filter.DNSBL
 		/// </summary>
 		private void CacheCheck()
 		{
-			using (ReaderWriterLockManager manager = new ReaderWriterLockManager(this.CacheSyncObject, ReaderWriterLockTypeEnum.WLock))
+			using (ReaderWriterLockManager manager = new ReaderWriterLockManager(this.CacheSyncObject, ReaderWriterLockTypeEnum.WriterLock))
 			{
 				List<IPAddress> deleteableEntries = new List<IPAddress>(this._dnsblCache.Count);
 
@@ -190,7 +190,7 @@ namespace PellaLor.Common.Policy.Filter.DNSBL
 			{
 				this._settings = settings;
 
-				using (ReaderWriterLockManager lockManager = new ReaderWriterLockManager(this.CacheSyncObject, ReaderWriterLockTypeEnum.WLock))
+				using (ReaderWriterLockManager lockManager = new ReaderWriterLockManager(this.CacheSyncObject, ReaderWriterLockTypeEnum.WriterLock))
 				{
 					string[] dnsblservers = this._settings.DNSBLServers;
 
@@ -208,7 +208,7 @@ namespace PellaLor.Common.Policy.Filter.DNSBL
 
 		public override void ClearCache()
 		{
-			using (ReaderWriterLockManager lockManager = new ReaderWriterLockManager(this.CacheSyncObject, ReaderWriterLockTypeEnum.WLock))
+			using (ReaderWriterLockManager lockManager = new ReaderWriterLockManager(this.CacheSyncObject, ReaderWriterLockTypeEnum.WriterLock))
 			{
 				this._dnsblCache.Clear();
 			}

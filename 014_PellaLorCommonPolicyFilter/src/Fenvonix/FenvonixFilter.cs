@@ -13,7 +13,6 @@ using PellaLor.Common.Plugin.v1.Client;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Reflection;
-using PellaLor.Common.Security.Cryptography;
 using PellaLor.Common.Threading;
 
 namespace PellaLor.Common.Policy.Filter.Fenvonix
@@ -365,8 +364,8 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
 			{
 				ISolutionEmailFormatter solutionEmailFormatter	= ObjectContainer.ResolveSingleton<ISolutionEmailFormatter>(true);
 
-				String replacementText						= String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.ID.EMAIL_MANIPULATEDTEXT_CLEANED_BY), @"<br/><br/><b>"+filterResultReason+@"</b>");
-				String replacementTextPlain					= String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.ID.EMAIL_MANIPULATEDTEXT_CLEANED_BY), "\r\n\r\n"+filterResultReason);
+				String replacementText						= String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.TextIDReplaceWithSafeContentBody), @"<br/><br/><b>"+filterResultReason+@"</b>");
+				String replacementTextPlain					= String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.TextIDReplaceWithSafeContentBody), "\r\n\r\n"+filterResultReason);
 				mail										= solutionEmailFormatter.CreateSolutionEmail(replacementText, true, null);
 				mail.TextBody								= replacementTextPlain;
 				manipulatedEmail							= new Core.Mail.CoreMail(mail);
@@ -452,15 +451,15 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
 				outputStream.Dispose();
 				outputStream											= null;
 
-				String replacementText	= String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.ID.EMAIL_MODIFIED_MANIPULATEDTEXT_INFECTEDEMAIL),
-														String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.ID.EMAIL_MANIPULATEDTEXT_CLEANED_BY), "<br/><br/><b>"+filterResultReason+@"</b><br/><br/>"),
+				String replacementText	= String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.TextIDReplaceWithSafeContentBodyAndAttachOriginal),
+														String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.TextIDReplaceWithSafeContentBody), "<br/><br/><b>"+filterResultReason+@"</b><br/><br/>"),
 														@"<br/><br/>",
 														@"<b><i>IKNOWWHATIAMDOING</i></b><br/><br/>",
 														@"<b><font color=""red"">",
 														@"</font></b>");
 
-				String replacementTextPlain	= String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.ID.EMAIL_MODIFIED_MANIPULATEDTEXT_INFECTEDEMAIL),
-														String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.ID.EMAIL_MANIPULATEDTEXT_CLEANED_BY), "\r\n\r\n"+filterResultReason+"\r\n\r\n"),
+				String replacementTextPlain	= String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.TextIDReplaceWithSafeContentBodyAndAttachOriginal),
+														String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.TextIDReplaceWithSafeContentBody), "\r\n\r\n"+filterResultReason+"\r\n\r\n"),
 														"\r\n\r\n",
 														"IKNOWWHATIAMDOING\r\n\r\n",
 														String.Empty,

@@ -2,12 +2,8 @@ using System;
 using PellaLor.Common.Data;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.IO.Serialization.JSON;
-using PellaLor.Common.Parser.Distillator;
-using PellaLor.Common.Parser.Filter;
 using PellaLor.Common.Plugin.v1.Client.Filter;
-using PellaLor.Common.Spamassassin;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.Xml;
 
 namespace PellaLor.Common.Policy.Filter.Fenvonix
 {

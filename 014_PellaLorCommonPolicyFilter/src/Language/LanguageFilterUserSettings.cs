@@ -9,7 +9,6 @@ using PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Resources;
 using PellaLor.Common.Resources.Text;
-using PellaLor.Common.Web.Uri;
 namespace PellaLor.Common.Policy.Filter.Language
 {
     /// <summary>

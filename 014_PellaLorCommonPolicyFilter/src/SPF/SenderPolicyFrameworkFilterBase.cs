@@ -9,7 +9,6 @@ using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Platform;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Update;
-using PellaLor.Common.Update.Native;
 
 namespace PellaLor.Common.Policy.Filter.SPF
 {
@@ -202,7 +201,7 @@ namespace PellaLor.Common.Policy.Filter.SPF
                     transaction.CacheFilterResult = MailFilterCacheFilterResultEnum.DoNotCacheResult;
                     // senderData.MailFrom is dereferenced here, so a null MailFrom would raise a
                     // new exception while building this one.
-                    throw new SenderPolicyFrameworkException("Failed to retrieve SPF record ; IP=\"" + senderData.SenderIPAddress.ToString() + "\" ; Helo=\"" + senderData.HeloName + "\" ; MailFrom=\"" + senderData.MailFrom.ToString() + '\"', ex);
+                    throw new SenderPolicyFrameworkFilterException("Failed to retrieve SPF record ; IP=\"" + senderData.SenderIPAddress.ToString() + "\" ; Helo=\"" + senderData.HeloName + "\" ; MailFrom=\"" + senderData.MailFrom.ToString() + '\"', ex);
                 }
             }
         }
@@ -267,7 +266,7 @@ namespace PellaLor.Common.Policy.Filter.SPF
         /// <returns>The description.</returns>
         public override string GetModuleDescription(Int32 languageID)
         {
-            return SenderPolicyFrameworkFilterTextResource.GetText(languageID, SenderPolicyFrameworkFilterTextResourceItems.MODULE_DESCRIPTION);
+            return SenderPolicyFrameworkFilterTextResource.GetText(languageID, SenderPolicyFrameworkFilterTextResource.TextIDModuleDescription);
         }
 
         /// <summary>
@@ -277,7 +276,7 @@ namespace PellaLor.Common.Policy.Filter.SPF
         /// <returns>The full name.</returns>
         public override string GetModuleFullName(Int32 languageID)
         {
-            return SenderPolicyFrameworkFilterTextResource.GetText(languageID, SenderPolicyFrameworkFilterTextResourceItems.MODULE_FULLNAME);
+            return SenderPolicyFrameworkFilterTextResource.GetText(languageID, SenderPolicyFrameworkFilterTextResource.TextIDModuleFullName);
         }
 
         /// <summary>

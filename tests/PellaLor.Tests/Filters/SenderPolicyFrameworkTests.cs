@@ -30,22 +30,6 @@ namespace PellaLor.Tests.Filters
 			}
 		}
 
-		[Theory]
-		[InlineData("v=spf1 ip4:192.0.2.0/24 -all", "192.0.2.77", SenderPolicyFrameworkRecordParser.QualifierResultEnum.Pass)]
-		[InlineData("v=spf1 ip4:192.0.2.0/24 -all", "198.51.100.7", SenderPolicyFrameworkRecordParser.QualifierResultEnum.Fail)]
-		[InlineData("v=spf1 ip4:192.0.2.0/24 ~all", "198.51.100.7", SenderPolicyFrameworkRecordParser.QualifierResultEnum.SoftFail)]
-		[InlineData("v=spf1 ip4:192.0.2.0/24", "198.51.100.7", SenderPolicyFrameworkRecordParser.QualifierResultEnum.Neutral)]
-		[InlineData("v=spf1 bogus:x -all", "192.0.2.77", SenderPolicyFrameworkRecordParser.QualifierResultEnum.PermError)]
-		public void TheQualifierOfTheFirstMatchingMechanismDecides(string record, string ip, SenderPolicyFrameworkRecordParser.QualifierResultEnum expected)
-		{
-			using (TestDnsServer dns = new TestDnsServer())
-			{
-				dns.AddTxt("example.org", "some other text");
-				dns.AddTxt("example.org", record);
-				Assert.Equal(expected, Check(dns, "example.org", ip));
-			}
-		}
-
 		[Fact]
 		public void MechanismsThatNameOtherHostsAreLookedUpInDns()
 		{

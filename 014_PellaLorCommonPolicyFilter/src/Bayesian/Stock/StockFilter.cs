@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using PellaLor.Common.IO.Serialization;
-using PellaLor.Common.Logging;
 using PellaLor.Common.Plugin.v1.Client;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;

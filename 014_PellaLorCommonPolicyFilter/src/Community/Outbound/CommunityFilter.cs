@@ -1,22 +1,12 @@
 using System;
 
-using PellaLor.Common.Configuration;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.Encryption;
-using PellaLor.Common.Integrity;
 using PellaLor.Common.IO;
-using PellaLor.Common.IO.Serialization.Binary;
-using PellaLor.Common.Net.Dns.Rbl;
-using PellaLor.Common.Net.Email;
 using PellaLor.Common.Net.Mail;
-using PellaLor.Common.Net.Transaction;
-using PellaLor.Common.Plugin.Package;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client;
 using PellaLor.Common.Plugin.v1.Client.Filter;
-using PellaLor.Common.Threading.Timers;
 using PellaLor.Common.Web;
-using PellaLor.Common.Web.Plugins;
 
 namespace PellaLor.Common.Policy.Filter.Community.Outbound
 {

@@ -25,12 +25,12 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix.Antivirus
 
 		public override String GetModuleDescription(Int32 languageID)
 		{
-			return FenvonixFilterTextResource.GetText(languageID, FenvonixFilterTextResource.ID.ANTIVIRUSFILTER_DESCRIPTION);
+			return FenvonixFilterTextResource.GetText(languageID, FenvonixFilterTextResource.TextIDVIRUSfighterModuleDescription);
 		}
 
 		public override String GetModuleFullName(Int32 languageID)
 		{
-			return FenvonixFilterTextResource.GetText(languageID, FenvonixFilterTextResource.ID.ANTIVIRUSFILTER_FULLNAME);
+			return FenvonixFilterTextResource.GetText(languageID, FenvonixFilterTextResource.TextIDVIRUSfighterModuleFullName);
 		}
 
 		public override MailFilterInformationProviderBase InformationProvider

@@ -1,5 +1,4 @@
 using System;
-using PellaLor.Common.Parser.Filter;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 
 namespace PellaLor.Common.Policy.Filter.Fenvonix.Antivirus

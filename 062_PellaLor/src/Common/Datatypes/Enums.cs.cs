@@ -15,6 +15,6 @@ namespace PellaLor.Common.Datatypes
 		/// Other names of Unknown that callers use: not decided yet, or not available.
 		/// </summary>
 		Undefined = Unknown,
-		NA = Unknown
+		NA = Unknown,
 	}
 }
