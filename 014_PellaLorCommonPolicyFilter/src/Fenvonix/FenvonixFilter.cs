@@ -122,7 +122,7 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
 				}
 			}
 			
-			if (_antivirusCore.GetScanHandle(_settings.ScanSpyware, _settings.ScanVirus, _settings.ScanType, _settings.HeuristicLevel, out createdHandle))
+			if (_antivirusCore.GetScanHandle(_settings.ScanSpyware, _settings.ScanVirus, (AntivirusCore.AVE_Scan_type_t)_settings.ScanType, (AntivirusCore.AVE_Heu_level_t)_settings.HeuristicLevel, out createdHandle))
 			{
 				_hasCreatedScanHandle = true;
 				return createdHandle;
@@ -220,7 +220,7 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
 			transaction.CacheFilterResult = MailFilterCacheFilterResultEnum.CacheResult;
 			transaction.FilterResult.Result = MailFilterResponseEnum.DeliverEmail;
 
-			if (_settings.DetectionType != FenvonixFilterSettings.DetectionTypeEnum.DisableDetection)
+			if (_settings.DetectionType != FenvonixFilterSettings.DetectionTypeEnum.None)
 			{
 				if (_pluginAllowed == false)
 				{
@@ -380,12 +380,12 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
 				{
 					switch (mailHeader.MailHeaderType)
 					{
-						case MailHeaderTypeEnum.MIMEVersion:
-						case MailHeaderTypeEnum.MessageID:
-						case MailHeaderTypeEnum.ContentType:
-						case MailHeaderTypeEnum.ContentTransferEncoding:
-						case MailHeaderTypeEnum.ContentDisposition:
-						case MailHeaderTypeEnum.ContentID:
+						case MailHeaderTypeEnum.MIME_VERSION:
+						case MailHeaderTypeEnum.MESSAGE_ID:
+						case MailHeaderTypeEnum.CONTENT_TYPE:
+						case MailHeaderTypeEnum.CONTENT_TRANSFER_ENCODING:
+						case MailHeaderTypeEnum.CONTENT_DISPOSITION:
+						case MailHeaderTypeEnum.CONTENT_ID:
 							// Do not add this header
 							break;
 						default:
@@ -477,12 +477,12 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
 				{
 					switch (mailHeader.MailHeaderType)
 					{
-						case MailHeaderTypeEnum.MIMEVersion:
-						case MailHeaderTypeEnum.MessageID:
-						case MailHeaderTypeEnum.ContentType:
-						case MailHeaderTypeEnum.ContentTransferEncoding:
-						case MailHeaderTypeEnum.ContentDisposition:
-						case MailHeaderTypeEnum.ContentID:
+						case MailHeaderTypeEnum.MIME_VERSION:
+						case MailHeaderTypeEnum.MESSAGE_ID:
+						case MailHeaderTypeEnum.CONTENT_TYPE:
+						case MailHeaderTypeEnum.CONTENT_TRANSFER_ENCODING:
+						case MailHeaderTypeEnum.CONTENT_DISPOSITION:
+						case MailHeaderTypeEnum.CONTENT_ID:
 							// Do not add this header
 							break;
 						default:
