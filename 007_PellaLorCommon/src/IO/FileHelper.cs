@@ -174,6 +174,29 @@ namespace PellaLor.Common.IO
             return result;
         }
 
+        /// <summary>
+        /// Reads a text file as FileSave writes it (obfuscated or not, in the given encoding);
+        /// false, with null data, when the file cannot be read.
+        /// </summary>
+        public static bool FileLoad(string path, out string data, bool obfuscate, Encoding encoding)
+        {
+            data = null;
+            try
+            {
+                byte[] bytes = File.ReadAllBytes(path);
+                if (obfuscate)
+                {
+                    Obfuscator.DeObfuscate(bytes);
+                }
+                data = encoding.GetString(bytes);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
         public static bool FileSave(string path, string data, bool obfuscate, Encoding encoding)
 		{
             return FileSave(path, encoding.GetBytes(data), obfuscate);
@@ -217,6 +240,43 @@ namespace PellaLor.Common.IO
                 }
             }
             return result;
+        }
+
+        /// <summary>
+        /// Reads a file that FileSave wrote: its bytes, deobfuscated when obfuscate is set. False
+        /// (and null data) when the file cannot be read.
+        /// </summary>
+        public static bool FileLoad(string path, out byte[] data, bool obfuscate)
+        {
+            try
+            {
+                data = File.ReadAllBytes(path);
+                if (obfuscate)
+                {
+                    Obfuscator.DeObfuscate(data, 0, data.Length);
+                }
+                return true;
+            }
+            catch (Exception)
+            {
+                data = null;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Reads a text file that FileSave wrote, decoded with the encoding.
+        /// </summary>
+        public static bool FileLoad(string path, out string data, bool obfuscate, Encoding encoding)
+        {
+            byte[] bytes;
+            if (FileLoad(path, out bytes, obfuscate))
+            {
+                data = encoding.GetString(bytes);
+                return true;
+            }
+            data = null;
+            return false;
         }
 
         /// <summary>

@@ -12,9 +12,13 @@ namespace PellaLor.Common.Datatypes
 		False = 0,
 		True = 1,
 		/// <summary>
+		/// The name the Windows Update list of 044 gives <see cref="Unknown"/>.
+		/// </summary>
+		Unassigned = Unknown,
+		/// <summary>
 		/// Other names of Unknown that callers use: not decided yet, or not available.
 		/// </summary>
 		Undefined = Unknown,
-		NA = Unknown,
+		NA = Unknown
 	}
 }
