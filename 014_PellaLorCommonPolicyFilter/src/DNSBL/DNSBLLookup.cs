@@ -16,7 +16,7 @@ namespace PellaLor.Common.Policy.Filter.DNSBL
         /// Returns the first server under which the query name resolves, or null when none do or no
         /// address bytes are available.
         /// </summary>
-        internal static string Lookup(IPAddress senderIP, string[] dnsblServers)
+        internal static string Lookup(System.Net.IPAddress senderIP, string[] dnsblServers)
         {
             StringBuilder builder = new StringBuilder(128);
 

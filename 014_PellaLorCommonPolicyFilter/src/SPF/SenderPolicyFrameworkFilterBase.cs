@@ -116,7 +116,7 @@ namespace PellaLor.Common.Policy.Filter.SPF
             // Without sender data or a usable sender IP there is nothing to check; the result is
             // not cached so a later pass can try again.
             if (senderData == null ||
-              senderData.SenderIPAddress.Equals(IPAddress.None))
+              senderData.SenderIPAddress.Equals(System.Net.IPAddress.None))
             {
                 transaction.CacheFilterResult = MailFilterCacheFilterResultEnum.DoNotCacheResult;
                 return;

@@ -1,0 +1,314 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Text;
+using PellaLor.Common;
+using PellaLor.Common.Datatypes;
+using PellaLor.Common.IO.Serialization.JSON;
+using PellaLor.Common.Net.Mail.Mime;
+using PellaLor.Common.Platform;
+using PellaLor.Common.Plugin.v1.Client.Filter;
+using PellaLor.Common.Policy.Filter.Bayesian.Stock;
+using PellaLor.Common.Policy.Filter.CapsLock;
+using PellaLor.Common.Policy.Filter.CombinedSpamScore;
+using PellaLor.Common.Policy.Filter.DNSBL;
+using PellaLor.Common.Policy.Filter.SPF;
+using Xunit;
+
+namespace PellaLor.Tests.Filters
+{
+	/// <summary>
+	/// The spam filters of 014 on mails the tests write, as the engine calls them: settings loaded,
+	/// the filter bound to a policy, then FilterMessage. DNS goes to a server on 127.0.0.1, the
+	/// Bayesian database is one the test writes into the installation folder.
+	/// </summary>
+	[Collection("Process state")]
+	public class SpamFilterTests : IDisposable
+	{
+		/// <summary>The product host the filters ask about; DNSBL and SPF run under IIS, the combined score in a Windows service.</summary>
+		private sealed class HostTypeResolver : ProductHostTypeResolver
+		{
+			private readonly ProductHostTypeEnum _hostType;
+
+			public HostTypeResolver(ProductHostTypeEnum hostType)
+			{
+				_hostType = hostType;
+			}
+
+			public override ProductHostTypeEnum ProductHostType
+			{
+				get { return _hostType; }
+			}
+
+			protected override void Dispose(bool disposing)
+			{
+			}
+		}
+
+		private readonly string _installation = Path.Combine(Path.GetTempPath(), "filters-" + Guid.NewGuid().ToString("N"));
+		private readonly TestDnsServer _dns = new TestDnsServer();
+
+		public SpamFilterTests()
+		{
+			Directory.CreateDirectory(_installation);
+			Configuration.InstallationPath = _installation;
+			Configuration.AppSettings = new NameValueCollection { { "DnsServers", _dns.Address } };
+		}
+
+		public void Dispose()
+		{
+			Configuration.AppSettings = null;
+			Configuration.InstallationPath = null;
+			_dns.Dispose();
+			Directory.Delete(_installation, true);
+		}
+
+		private static void Host(ProductHostTypeEnum hostType)
+		{
+			ObjectContainer.RegisterSingleton<ProductHostTypeResolver>(new HostTypeResolver(hostType));
+		}
+
+		/// <summary>The filter with its settings, bound to a policy as the plug-in host does.</summary>
+		private static TFILTER Filter<TFILTER>(IMailFilterSettings settings) where TFILTER : MailFilter, new()
+		{
+			TFILTER filter = new TFILTER();
+			if (settings != null)
+			{
+				filter.SetSettings(settings);
+			}
+			filter.InitializeMailFilter(Guid.NewGuid());
+			return filter;
+		}
+
+		private static IMailFilterResult Run(MailFilter filter, FilterTransaction transaction)
+		{
+			filter.FilterMessage(transaction);
+			return transaction.FilterResult;
+		}
+
+		private static DNSBLFilterSettings Blocklists(params string[] zones)
+		{
+			DNSBLFilterSettings settings = new DNSBLFilterSettings();
+			settings.JsonDeserialize(new JsonReader("{\"Enabled\":true,\"Servers\":[" + string.Join(",", zones.Select(zone => "\"" + zone + "\"")) + "]}"));
+			return settings;
+		}
+
+		private static string Header(IMailFilterResult result, string name)
+		{
+			MailHeaderItem header = result.MailHeaders.FirstOrDefault(item => item.Name == name);
+			return header == null ? null : header.Value;
+		}
+
+		[Fact]
+		public void AMailFromAnAddressOnADnsBlocklistIsSpam()
+		{
+			_dns.AddA("10.2.0.192.bl.example.org", "127.0.0.2");
+			Host(ProductHostTypeEnum.IIS);
+			using (MailFilter filter = Filter<PellaLor.Common.Policy.Filter.DNSBL.Inbound.DNSBLFilter>(Blocklists("bl.example.org", "other.example.net")))
+			{
+				using (FilterTransaction listed = new FilterTransaction("Offer", "Buy now.", senderIP: "192.0.2.10"))
+				{
+					IMailFilterResult result = Run(filter, listed);
+					Assert.Equal(MailFilterResponseEnum.SpamMail, result.Result);
+					Assert.Equal(100u, result.Score);
+					Assert.Contains("192.0.2.10 listed on bl.example.org", result.Reason);
+				}
+				using (FilterTransaction unlisted = new FilterTransaction("Offer", "Buy now.", senderIP: "192.0.2.11"))
+				{
+					Assert.Equal(MailFilterResponseEnum.ValidMail, Run(filter, unlisted).Result);
+				}
+			}
+		}
+
+		[Fact]
+		public void TheBlocklistsAreAskedForTheReversedAddressAndOnlyListingsAreRemembered()
+		{
+			_dns.AddA("10.2.0.192.bl.example.org", "127.0.0.2");
+			Host(ProductHostTypeEnum.IIS);
+			using (MailFilter filter = Filter<PellaLor.Common.Policy.Filter.DNSBL.Inbound.DNSBLFilter>(Blocklists("bl.example.org")))
+			{
+				for (int i = 0; i != 2; i++)
+				{
+					using (FilterTransaction listed = new FilterTransaction("Offer", "Buy now.", senderIP: "192.0.2.10"))
+					using (FilterTransaction unlisted = new FilterTransaction("Offer", "Buy now.", senderIP: "198.51.100.7"))
+					{
+						Run(filter, listed);
+						Run(filter, unlisted);
+					}
+				}
+			}
+			Assert.Equal(new[] { "10.2.0.192.bl.example.org", "7.100.51.198.bl.example.org", "7.100.51.198.bl.example.org" }, _dns.Queries);
+		}
+
+		[Fact]
+		public void AMailFromAnAddressThatTheSendersSpfRecordRefusesIsSpam()
+		{
+			_dns.AddTxt("example.org", "v=spf1 ip4:192.0.2.0/24 -all");
+			Host(ProductHostTypeEnum.IIS);
+			using (MailFilter filter = Filter<PellaLor.Common.Policy.Filter.SPF.Inbound.SenderPolicyFrameworkFilter>(null))
+			using (FilterTransaction transaction = new FilterTransaction("Invoice", "See attached.", senderIP: "198.51.100.7", mailFrom: "billing@example.org"))
+			{
+				IMailFilterResult result = Run(filter, transaction);
+				Assert.Equal(MailFilterResponseEnum.SpamMail, result.Result);
+				Assert.Equal(100u, result.Score);
+				Assert.Equal("Fail", Header(result, "X-PellaLor-SPF"));
+			}
+		}
+
+		[Theory]
+		[InlineData("v=spf1 ip4:192.0.2.0/24 ~all", "198.51.100.7", "SoftFail (incremental spam score: 35)", 35u)]
+		[InlineData("v=spf1 ip4:192.0.2.0/24 -all", "192.0.2.77", "Pass", 0u)]
+		[InlineData("v=spf1 ip4:192.0.2.0/24 ?all", "198.51.100.7", "Neutral", 0u)]
+		[InlineData(null, "198.51.100.7", "None", 0u)]
+		public void OnlyAHardSpfFailIsSpamASoftFailAddsToTheScore(string record, string ip, string header, uint score)
+		{
+			if (record != null)
+			{
+				_dns.AddTxt("example.org", record);
+			}
+			Host(ProductHostTypeEnum.IIS);
+			using (MailFilter filter = Filter<PellaLor.Common.Policy.Filter.SPF.Inbound.SenderPolicyFrameworkFilter>(null))
+			using (FilterTransaction transaction = new FilterTransaction("Invoice", "See attached.", senderIP: ip, mailFrom: "billing@example.org"))
+			{
+				IMailFilterResult result = Run(filter, transaction);
+				Assert.Equal(MailFilterResponseEnum.CleanMail, result.Result);
+				Assert.Equal(score, result.Score);
+				Assert.Equal(header, Header(result, "X-PellaLor-SPF"));
+			}
+		}
+
+		/// <summary>
+		/// The stock filter's database (Stock.bin in db\Bayesian of the installation): tokens of
+		/// 50 spam and 50 ham mails, counted by the part they were found in.
+		/// </summary>
+		private void WriteStockDatabase()
+		{
+			Dictionary<string, int[]> tokens = new Dictionary<string, int[]>();
+			foreach (string word in new[] { "stock", "shares", "ticker", "breakout", "investors", "soaring", "penny", "symbol", "profit", "explode" })
+			{
+				tokens["PLAIN*" + word] = new[] { 40, 0 };
+			}
+			tokens["Subject*stock"] = new[] { 45, 0 };
+			tokens["Subject*alert"] = new[] { 30, 1 };
+			foreach (string word in new[] { "meeting", "agenda", "tomorrow", "minutes", "room" })
+			{
+				tokens["PLAIN*" + word] = new[] { 0, 30 };
+			}
+			tokens["Subject*meeting"] = new[] { 1, 35 };
+
+			string folder = Path.Combine(Path.Combine(_installation, "db"), "Bayesian");
+			Directory.CreateDirectory(folder);
+			using (BinaryWriter writer = new BinaryWriter(File.Create(Path.Combine(folder, "Stock.bin")), Encoding.UTF8))
+			{
+				writer.Write(1);
+				writer.Write(50);
+				writer.Write(50);
+				writer.Write(tokens.Count);
+				foreach (KeyValuePair<string, int[]> token in tokens)
+				{
+					writer.Write(token.Key);
+					writer.Write(token.Value[0]);
+					writer.Write(token.Value[1]);
+				}
+			}
+		}
+
+		[Fact]
+		public void AStockPumpMailIsBlockedByTheBayesianClassifier()
+		{
+			WriteStockDatabase();
+			using (MailFilter filter = Filter<PellaLor.Common.Policy.Filter.Bayesian.Stock.Inbound.StockFilter>(null))
+			{
+				using (FilterTransaction pump = new FilterTransaction("stock alert", "This penny stock is soaring: investors see the breakout, the ticker symbol will explode, buy shares for profit."))
+				{
+					IMailFilterResult result = Run(filter, pump);
+					Assert.Equal(MailFilterResponseEnum.Block, result.Result);
+					Assert.StartsWith("Propability=", Header(result, "X-PellaLor-Stock"));
+				}
+				using (FilterTransaction meeting = new FilterTransaction("meeting", "The agenda for the meeting tomorrow is attached; minutes follow, same room."))
+				{
+					Assert.Equal(MailFilterResponseEnum.Allow, Run(filter, meeting).Result);
+				}
+			}
+		}
+
+		[Fact]
+		public void AMailWrittenInCapitalLettersIsUnwanted()
+		{
+			using (MailFilter filter = Filter<PellaLor.Common.Policy.Filter.CapsLock.Inbound.CapsLockFilter>(null))
+			using (FilterTransaction transaction = new FilterTransaction("Hello", "BUY THIS AMAZING PRODUCT NOW, it is cheap"))
+			{
+				IMailFilterResult result = Run(filter, transaction);
+				Assert.Equal(MailFilterResponseEnum.Unwanted, result.Result);
+				Assert.Equal("Found 5 words in caps in Plain body out of a total of 8 = 62.50%", result.Reason);
+			}
+		}
+
+		[Theory]
+		[InlineData("WE ARE here for you", true)]       // 2 of 5 words: 40 %, the default threshold
+		[InlineData("WE are here for you", false)]      // 20 %
+		[InlineData("WE ARE HERE FOR", false)]          // fewer than the 5 words the filter needs
+		[InlineData("I am A person at home", false)]    // one-letter words are no shouting
+		public void TheCapsThresholdCountsWordsInCapitalsAgainstAllWords(string body, bool unwanted)
+		{
+			using (MailFilter filter = Filter<PellaLor.Common.Policy.Filter.CapsLock.Inbound.CapsLockFilter>(null))
+			using (FilterTransaction transaction = new FilterTransaction("Hello", body))
+			{
+				Assert.Equal(unwanted ? MailFilterResponseEnum.Unwanted : MailFilterResponseEnum.Accepted, Run(filter, transaction).Result);
+			}
+		}
+
+		[Fact]
+		public void AMailWhoseCombinedSpamScoreReachesTheThresholdIsUnwanted()
+		{
+			Host(ProductHostTypeEnum.Win32Service);
+			using (MailFilter filter = Filter<PellaLor.Common.Policy.Filter.CombinedSpamScore.Inbound.CombinedSpamScoreFilter>(null))
+			{
+				using (FilterTransaction scored = new FilterTransaction("Offer", "Buy now.", spamScore: 70))
+				{
+					IMailFilterResult result = Run(filter, scored);
+					Assert.Equal(MailFilterResponseEnum.Unwanted, result.Result);
+					Assert.Equal("Combined spam score=70", result.Reason);
+				}
+				using (FilterTransaction below = new FilterTransaction("Offer", "Buy now.", spamScore: 69))
+				{
+					Assert.Equal(MailFilterResponseEnum.Accepted, Run(filter, below).Result);
+				}
+			}
+		}
+
+		[Fact]
+		public void ACleanMailPassesEverySpamFilter()
+		{
+			_dns.AddA("10.2.0.192.bl.example.org", "127.0.0.2");
+			_dns.AddTxt("example.org", "v=spf1 ip4:203.0.113.0/24 -all");
+			WriteStockDatabase();
+			Host(ProductHostTypeEnum.IIS);
+			List<MailFilter> filters = new List<MailFilter>
+			{
+				Filter<PellaLor.Common.Policy.Filter.DNSBL.Inbound.DNSBLFilter>(Blocklists("bl.example.org")),
+				Filter<PellaLor.Common.Policy.Filter.SPF.Inbound.SenderPolicyFrameworkFilter>(null),
+				Filter<PellaLor.Common.Policy.Filter.Bayesian.Stock.Inbound.StockFilter>(null),
+				Filter<PellaLor.Common.Policy.Filter.CapsLock.Inbound.CapsLockFilter>(null),
+			};
+			try
+			{
+				foreach (MailFilter filter in filters)
+				{
+					using (FilterTransaction transaction = new FilterTransaction("meeting", "The agenda for the meeting tomorrow is attached.", senderIP: "203.0.113.9", mailFrom: "anna@example.org"))
+					{
+						IMailFilterResult result = Run(filter, transaction);
+						Assert.Equal(MailFilterResponseEnum.Accepted, result.Result);
+						Assert.Equal(0u, result.Score);
+					}
+				}
+			}
+			finally
+			{
+				filters.ForEach(filter => filter.Dispose());
+			}
+		}
+	}
+}
