@@ -19,9 +19,24 @@ namespace PellaLor.Common.Threading
 		/// </summary>
 		WriterLock = 1 << 1,
 
+		// Other names that callers give the same locks. An upgradeable read is taken as the
+		// writer lock, which the recursive locks let its holder take again inside.
+		WriteLock = WriterLock,
+		UpgradeableReadLock = WriterLock,
+		MonitorReader = ReaderLock,
 		/// <summary>
 		/// The name the update manager of 044 gives the reader lock.
 		/// </summary>
 		Lock = ReaderLock,
+
+		/// <summary>
+		/// Another name of ReaderLock, used by part of the callers.
+		/// </summary>
+		Reader = ReaderLock,
+
+		/// <summary>
+		/// Another name of WriterLock, used by part of the callers.
+		/// </summary>
+		Writer = WriterLock,
 	}
 }

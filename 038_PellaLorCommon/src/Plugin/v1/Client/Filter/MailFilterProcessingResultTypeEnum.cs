@@ -32,6 +32,10 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         Disinfected = Ignore,
         NoResult = None,
         Unknown = None,
-        TrustedSender = Whitelist
+        TrustedSender = Whitelist,
+        /// <summary>
+        /// The filter delays mail of unknown senders (greylisting).
+        /// </summary>
+        Greylisting = 0x100
     }
 }

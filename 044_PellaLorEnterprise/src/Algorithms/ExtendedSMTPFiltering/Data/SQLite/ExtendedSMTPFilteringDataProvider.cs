@@ -19,7 +19,6 @@ using PellaLor.Common.IO;
 using PellaLor.Common.Security;
 using PellaLor.Common.IO.Compression;
 
-using PellaLor.Enterprise.BL.Net.SMTP;
 using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Enterprise.Platform.IIS.SMTP;
 using PellaLor.Enterprise.Platform.IIS.SMTP.IPC;
@@ -39,7 +38,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data.SQLite
         where TUserType : IEnterpriseUser
         where TEventSinkExtendedSMTPFilteringReportEmailData : class, IEventSinkExtendedSMTPFilteringReportEmailData<TMailDataType>, new()
         where TDataManager : ExtendedSMTPFilteringDataManager<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData, TDataManager, TDataProvider>, new()
-        where TDataProvider : IExtendedSMTPFilteringDataProvider<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData>
+        where TDataProvider : class, IExtendedSMTPFilteringDataProvider<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData>
     {
         const string DATABASE_FILENAME = "esmtp.dat";
 

@@ -13,7 +13,6 @@ using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.IO;
 using PellaLor.Common.Plugin.v1.Client.Filter;
-using PellaLor.Enterprise.Algorithms.SPAMFilter.ExtendedSMTPFiltering.Data;
 using PellaLor.Enterprise.Platform.IIS.SMTP;
 using PellaLor.Enterprise.Platform.IIS.SMTP.IPC;
 using PellaLor.Enterprise.Platform.IIS.SMTP.Datatypes;
@@ -28,7 +27,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data.SqlServer
 		where TUserType : Enterprise.UserDirectory.IEnterpriseUser
 		where TEventSinkExtendedSMTPFilteringReportEmailData : class, IEventSinkExtendedSMTPFilteringReportEmailData<TMailDataType>, new()
 		where TDataManager : ExtendedSMTPFilteringDataManager<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData, TDataManager, TDataProvider>, new()
-		where TDataProvider : IExtendedSMTPFilteringDataProvider<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData>
+		where TDataProvider : class, IExtendedSMTPFilteringDataProvider<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData>
 	{
 		private readonly SqlServerTypeEnum _sqlServerType;
 		private readonly IReaderWriterLock _syncObject;
