@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Net;
 using System.Text;
+using PellaLor.Common.Core.Mail;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Datatypes.Collections;
 using PellaLor.Common.Net.Mail;
@@ -23,11 +24,17 @@ namespace PellaLor.Tests.Filters
 		private readonly MailFilterSenderData _senderData;
 		private readonly uint _spamScore;
 
+		/// <summary>A plain text mail.</summary>
 		public FilterTransaction(string subject, string body, string senderIP = "192.0.2.10", string mailFrom = "anna@example.org", uint spamScore = 0)
+			: this("From: <" + mailFrom + ">\r\nTo: <bob@example.net>\r\nSubject: " + subject + "\r\n"
+				+ "MIME-Version: 1.0\r\nContent-Type: text/plain; charset=us-ascii\r\n\r\n" + body + "\r\n", senderIP, mailFrom, spamScore)
 		{
-			_mail = new MailFactory().CreateMail(Encoding.ASCII.GetBytes(
-				"From: <" + mailFrom + ">\r\nTo: <bob@example.net>\r\nSubject: " + subject + "\r\nMessage-ID: <1@example.org>\r\n"
-				+ "MIME-Version: 1.0\r\nContent-Type: text/plain; charset=us-ascii\r\n\r\n" + body + "\r\n"));
+		}
+
+		/// <summary>The mail of the given header and body lines, read as the engine reads mails for the filters.</summary>
+		public FilterTransaction(string eml, string senderIP, string mailFrom, uint spamScore)
+		{
+			_mail = new CoreMailInstantiator().Create(Encoding.ASCII.GetBytes("Message-ID: <" + Guid.NewGuid().ToString("N") + "@example.org>\r\n" + eml));
 			_mail.SenderIPAddress = IPAddress.Parse(senderIP);
 			_senderData = new MailFilterSenderData(_mail.SenderIPAddress, "mail.example.org", mailFrom);
 			_spamScore = spamScore;

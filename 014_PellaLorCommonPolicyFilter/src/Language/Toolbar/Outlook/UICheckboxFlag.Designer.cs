@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
-using PellaLor.Common.Plugin.v1.Client.Configuration;
 using PellaLor.Common.Resources;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook.Controls;

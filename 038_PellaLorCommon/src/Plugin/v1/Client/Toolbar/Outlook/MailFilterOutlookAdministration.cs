@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
-using System.Windows.Forms;
-using PellaLor.Common.Resources.Text;
+using PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook.Controls;
 
 namespace PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook
 {
@@ -11,37 +10,14 @@ namespace PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook
     /// names). It holds the settings being edited, whether the user changed them, and the toolbar
     /// environment whose language the control shows its texts in.
     /// </summary>
-    public abstract class MailFilterOutlookAdministration : UserControl, IMailFilterUserSettingsOutlookAdministration
+    public abstract class MailFilterOutlookAdministration : BasePluginOutlookAdministration, IMailFilterUserSettingsOutlookAdministration
     {
         private IMailFilterUserSettingsOutlookToolbar _filterSettings;
-        private OutlookToolbarEnvironment _toolbarEnvironment;
         private bool _dataChanged;
 
         protected MailFilterOutlookAdministration(IMailFilterUserSettingsOutlookToolbar settings)
         {
             _filterSettings = settings;
-            this.ToolbarEnvironment = new OutlookToolbarEnvironment((int)TextResource.LCIDEnum.English_United_Kingdom);
-        }
-
-        /// <summary>
-        /// The environment of the toolbar that shows the control; the control follows its language.
-        /// </summary>
-        public OutlookToolbarEnvironment ToolbarEnvironment
-        {
-            get { return _toolbarEnvironment; }
-            set
-            {
-                if (value == null)
-                {
-                    throw new ArgumentNullException("value");
-                }
-                if (_toolbarEnvironment != null)
-                {
-                    _toolbarEnvironment.LanguageIDChanged -= this.ToolbarEnvironmentLanguageIDChanged;
-                }
-                _toolbarEnvironment = value;
-                _toolbarEnvironment.LanguageIDChanged += this.ToolbarEnvironmentLanguageIDChanged;
-            }
         }
 
         /// <summary>
@@ -66,27 +42,13 @@ namespace PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook
 
         public abstract string ModuleDescription { get; }
 
-        public abstract Size OutlookAdministrationPreferredSize { get; }
-
         /// <summary>
-        /// Called when the toolbar's language changed: the control shows its texts in the new one.
+        /// The size the toolbar gives the administration; the size it was designed with unless the
+        /// filter asks for another.
         /// </summary>
-        protected virtual void OnLanguageIDChanged(int newLanguageID)
+        public virtual Size OutlookAdministrationPreferredSize
         {
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && _toolbarEnvironment != null)
-            {
-                _toolbarEnvironment.LanguageIDChanged -= this.ToolbarEnvironmentLanguageIDChanged;
-            }
-            base.Dispose(disposing);
-        }
-
-        private void ToolbarEnvironmentLanguageIDChanged(object sender, EventArgs e)
-        {
-            this.OnLanguageIDChanged(_toolbarEnvironment.LanguageID);
+            get { return this.Size; }
         }
     }
 }
