@@ -52,7 +52,7 @@ namespace PellaLor.Tests.Filters
 		public MailDirectionEnum MailDirection { get { return MailDirectionEnum.Inbound; } }
 		public long TransactionID { get { return 1; } }
 		public IMailFilterUserSettings MailFilterUserSettings { get { return null; } }
-		public MailFilterSettingsTypeEnum[] MailFilterSettingsOrder { get { return new MailFilterSettingsTypeEnum[0]; } }
+		public MailFilterSettingsTypeEnum[] MailFilterSettingsOrder { get { return new[] { MailFilterSettingsTypeEnum.Global }; } }
 		public MailFilterSenderData SenderData { get { return _senderData; } }
 
 		public void ReleasedToPool()
