@@ -19,6 +19,10 @@ namespace PellaLor.Common.Threading
 		/// </summary>
 		WriterLock = 1 << 1,
 
+		// The same locks under the names the policy actions use.
+		SharedReaderLock = ReaderLock,
+		ExclusiveWriterLock = WriterLock,
+		WriterExclusiveLock = WriterLock,
 		// Other names that callers give the same locks. An upgradeable read is taken as the
 		// writer lock, which the recursive locks let its holder take again inside.
 		WriteLock = WriterLock,
