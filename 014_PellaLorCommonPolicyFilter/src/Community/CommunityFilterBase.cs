@@ -4,6 +4,7 @@ using PellaLor.Common.Core.Mail;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Datatypes.Collections;
 using PellaLor.Common.Core;
+using PellaLor.Common.Net.Distributed.Messaging.Commands;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Policy.Filter.Community.Inbound;
 using PellaLor.Common.Plugin.v1;

@@ -80,14 +80,14 @@ namespace PellaLor.Common.Policy.Filter.Community
             // languageID picks the language.
             return CommunityFilterTextResource.GetText(
                 languageID,
-                CommunityFilterTextResource.FilterTitle);
+                CommunityFilterTextResource.TextIDModuleFullName);
         }
 
         public override string GetMailFilterDescription(int languageID)
         {
             return CommunityFilterTextResource.GetText(
                 languageID,
-                CommunityFilterTextResource.FilterDescription);
+                CommunityFilterTextResource.TextIDModuleDescription);
         }
     }
 }

@@ -552,6 +552,24 @@ namespace PellaLor.Common
 		}
 
 		/// <summary>
+		/// Whether a mail that a user blocks is reported to the community spam servers (on unless
+		/// switched off).
+		/// </summary>
+		static public bool ReportEmailsToCommunity
+		{
+			get { return Convert.ToInt32(GetInstallationValue("ReportEmailsToCommunity", 1)) != 0; }
+		}
+
+		/// <summary>
+		/// Whether a mail that a user unblocks is revoked at the community spam servers (on unless
+		/// switched off).
+		/// </summary>
+		static public bool RevokeEmailsToCommunity
+		{
+			get { return Convert.ToInt32(GetInstallationValue("RevokeEmailsToCommunity", 1)) != 0; }
+		}
+
+		/// <summary>
 		/// Whether the antivirus definitions are updated on their timer (on unless switched off).
 		/// </summary>
 		static public bool AntivirusUpdateEnabled

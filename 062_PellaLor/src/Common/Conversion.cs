@@ -67,6 +67,14 @@ namespace PellaLor.Common
 				+ DateTimeThreeDigitStringCache[dt.Millisecond];
 		}
 
+		/// <summary>
+		/// The text of an unsigned value, from the cache for 0 to 100.
+		/// </summary>
+		public static String ToStringLookup(UInt32 value)
+		{
+			return value <= 100 ? IntStringCache[value] : value.ToString(CultureInfo.InvariantCulture);
+		}
+
 		public static String ToStringLookup(Int32 value)
 		{
 			if (value >= 0 && value <= 100)

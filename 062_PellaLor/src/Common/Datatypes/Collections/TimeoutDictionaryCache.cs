@@ -93,6 +93,36 @@ namespace PellaLor.Common.Datatypes.Collections
         }
 
         /// <summary>
+        /// Adds a key that the cache does not hold yet, with a lifetime from now, and makes sure the
+        /// timeout check is scheduled; a key it holds throws ArgumentException.
+        /// </summary>
+        public void Add(TKey key, TValue value)
+        {
+            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.WriterLock))
+            {
+                _dictionary.Add(key, new Pair<long, TValue>(NewTimeout.ToFileTimeUtc(), value));
+            }
+            Start();
+        }
+
+        /// <summary>
+        /// Starts the lifetime of the key's entry anew from now; false when the cache does not hold
+        /// the key.
+        /// </summary>
+        public bool Revive(TKey key)
+        {
+            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.WriterLock))
+            {
+                Pair<long, TValue> pair;
+                if (!_dictionary.TryGetValue(key, out pair))
+                    return false;
+
+                _dictionary[key] = new Pair<long, TValue>(NewTimeout.ToFileTimeUtc(), pair.Second);
+                return true;
+            }
+        }
+
+        /// <summary>
         /// Gets whether a key matches the condition.
         /// </summary>
         public bool ContainsKey(Predicate<TKey> match)
