@@ -3,7 +3,11 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.IO.Serialization.JSON;
@@ -11,10 +15,12 @@ using PellaLor.Common.Net.Mail.Mime;
 using PellaLor.Common.Platform;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Policy.Filter.Bayesian.Stock;
+using PellaLor.Common.Policy.Filter.Bayesian.Stock.Update;
 using PellaLor.Common.Policy.Filter.CapsLock;
 using PellaLor.Common.Policy.Filter.CombinedSpamScore;
 using PellaLor.Common.Policy.Filter.DNSBL;
 using PellaLor.Common.Policy.Filter.SPF;
+using PellaLor.Common.Update;
 using Xunit;
 
 namespace PellaLor.Tests.Filters
@@ -180,10 +186,10 @@ namespace PellaLor.Tests.Filters
 		}
 
 		/// <summary>
-		/// The stock filter's database (Stock.bin in db\Bayesian of the installation): tokens of
-		/// 50 spam and 50 ham mails, counted by the part they were found in.
+		/// A database of the stock filter (Stock.bin): tokens of 50 spam and 50 ham mails, counted
+		/// by the part they were found in.
 		/// </summary>
-		private void WriteStockDatabase()
+		private static byte[] StockDatabase()
 		{
 			Dictionary<string, int[]> tokens = new Dictionary<string, int[]>();
 			foreach (string word in new[] { "stock", "shares", "ticker", "breakout", "investors", "soaring", "penny", "symbol", "profit", "explode" })
@@ -198,9 +204,8 @@ namespace PellaLor.Tests.Filters
 			}
 			tokens["Subject*meeting"] = new[] { 1, 35 };
 
-			string folder = Path.Combine(Path.Combine(_installation, "db"), "Bayesian");
-			Directory.CreateDirectory(folder);
-			using (BinaryWriter writer = new BinaryWriter(File.Create(Path.Combine(folder, "Stock.bin")), Encoding.UTF8))
+			MemoryStream data = new MemoryStream();
+			using (BinaryWriter writer = new BinaryWriter(data, Encoding.UTF8))
 			{
 				writer.Write(1);
 				writer.Write(50);
@@ -213,6 +218,15 @@ namespace PellaLor.Tests.Filters
 					writer.Write(token.Value[1]);
 				}
 			}
+			return data.ToArray();
+		}
+
+		/// <summary>The stock database in db\Bayesian of the installation, where the update module puts it.</summary>
+		private void WriteStockDatabase()
+		{
+			string folder = Path.Combine(Path.Combine(_installation, "db"), "Bayesian");
+			Directory.CreateDirectory(folder);
+			File.WriteAllBytes(Path.Combine(folder, "Stock.bin"), StockDatabase());
 		}
 
 		[Fact]
@@ -231,6 +245,79 @@ namespace PellaLor.Tests.Filters
 				{
 					Assert.Equal(MailFilterResponseEnum.Allow, Run(filter, meeting).Result);
 				}
+			}
+		}
+
+		[Fact]
+		public void TheStockDatabaseIsUpdatedFromTheUpdateServer()
+		{
+			byte[] database = StockDatabase();
+			string md5;
+			using (MD5 hash = MD5.Create())
+			{
+				md5 = BitConverter.ToString(hash.ComputeHash(database)).Replace("-", "").ToLowerInvariant();
+			}
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			string server = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+			probe.Stop();
+
+			using (HttpListener listener = new HttpListener())
+			{
+				listener.Prefixes.Add(server);
+				listener.Start();
+				Thread thread = new Thread(() =>
+				{
+					for (int i = 0; i != 3; i++)
+					{
+						HttpListenerContext context;
+						try { context = listener.GetContext(); }
+						catch (HttpListenerException) { return; }
+						byte[] body = context.Request.Url.AbsolutePath == "/files/Stock.bin" ? database
+							: Encoding.UTF8.GetBytes("<ProductUpdate baseUrl=\"" + server + "files/\"><File name=\"Stock.bin\" lsn=\"7\" md5=\"" + md5 + "\" /></ProductUpdate>");
+						context.Response.OutputStream.Write(body, 0, body.Length);
+						context.Response.Close();
+					}
+				}) { IsBackground = true };
+				thread.Start();
+				try
+				{
+					// The steps of the update manager for one module.
+					ProductUpdateSetting setting = new StockFilterBayesianClassifierUpdateSettings();
+					Assert.Equal(0, setting.LastSeenNumber);
+					ProductUpdateEngine engine = setting.CreateProductUpdateEngine();
+					engine.Initialize(setting.BuildToolkitUpdateProductName(), setting.LastSeenNumber);
+					engine.UpdateServerUrl = server + "update";
+					engine.DownloadPath = Path.Combine(_installation, "download");
+
+					bool updateAvailable, success;
+					string description;
+					Assert.True(engine.GetUpdateInformation(0, true, "", out updateAvailable, out description));
+					Assert.True(updateAvailable);
+					engine.PrepareCallback(engine.FileList, out success);
+					Assert.True(success);
+					engine.CreateUpdateScriptCallback(new UpdateScriptBuilder(), engine.FileList, out success);
+					Assert.True(success);
+					Assert.Equal(7, setting.LastSeenNumber);
+
+					// Asked again, the server has nothing newer.
+					engine = setting.CreateProductUpdateEngine();
+					engine.Initialize(setting.BuildToolkitUpdateProductName(), setting.LastSeenNumber);
+					engine.UpdateServerUrl = server + "update";
+					Assert.True(engine.GetUpdateInformation(0, true, "", out updateAvailable, out description));
+					Assert.False(updateAvailable);
+				}
+				finally
+				{
+					listener.Stop();
+					thread.Join(5000);
+				}
+			}
+
+			using (MailFilter filter = Filter<PellaLor.Common.Policy.Filter.Bayesian.Stock.Inbound.StockFilter>(null))
+			using (FilterTransaction pump = new FilterTransaction("stock alert", "This penny stock is soaring: investors see the breakout, the ticker symbol will explode, buy shares for profit."))
+			{
+				Assert.Equal(MailFilterResponseEnum.Block, Run(filter, pump).Result);
 			}
 		}
 

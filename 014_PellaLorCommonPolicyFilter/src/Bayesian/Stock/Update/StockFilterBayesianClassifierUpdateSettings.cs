@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using sw_common_config=PellaLor.Common.Config;
 
 using PellaLor.Common.Algorithms.Bayesian.Update;
 using PellaLor.Common.Update;
