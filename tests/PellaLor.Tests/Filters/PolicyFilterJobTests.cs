@@ -9,12 +9,14 @@ using PellaLor.Common.Policy.Filter.Content;
 using PellaLor.Common.Policy.Filter.IPAddress;
 using PellaLor.Common.Policy.Filter.IPAddress.Datatypes;
 using PellaLor.Common.Policy.Filter.PrivacyInformation;
+using PellaLor.Common.Policy.Filter.Sender;
 using Xunit;
 
 using AddressCountFilter = PellaLor.Common.Policy.Filter.AddressCount.Outbound.AddressCountFilter;
 using ContentFilter = PellaLor.Common.Policy.Filter.Content.Inbound.ContentFilter;
 using IPAddressFilter = PellaLor.Common.Policy.Filter.IPAddress.Inbound.IPAddressFilter;
 using PrivacyInformationFilter = PellaLor.Common.Policy.Filter.PrivacyInformation.Outbound.PrivacyInformationFilter;
+using InternalSenderFilter = PellaLor.Common.Policy.Filter.Sender.Internal.SenderFilter;
 
 namespace PellaLor.Tests.Filters
 {
@@ -209,6 +211,27 @@ namespace PellaLor.Tests.Filters
 				filter.FilterMessage(transaction);
 				reason = transaction.FilterResult.Reason;
 				return transaction.FilterResult.Result;
+			}
+		}
+
+		[Fact]
+		public void AMailFromABlockedSenderIsBlocked()
+		{
+			RunOnHost(ProductHostTypeEnum.HostedServer);
+			SenderFilterSettings settings = new SenderFilterSettings();
+			settings.GlobalBlackListDomains = new[] { "bad.example" };
+			settings.WhitelistOutboundEmailAddresses = false;
+			using (InternalSenderFilter filter = new InternalSenderFilter())
+			using (FilterMailTransaction transaction = new FilterMailTransaction(
+				FilterMailTransaction.TextMail("offers@bad.example", "<bob@example.net>", "Win", "You won"),
+				mailFrom: "offers@bad.example", direction: MailDirectionEnum.Internal))
+			{
+				filter.SetSettings(Stored(settings));
+				filter.FilterMessage(transaction);
+
+				Assert.Equal(MailFilterResponseEnum.Block, transaction.FilterResult.Result);
+				Assert.Equal(100u, transaction.FilterResult.Score);
+				Assert.Equal("Blacklisted: GlobalBlackListDomainFound <bad.example>", transaction.FilterResult.Reason);
 			}
 		}
 
