@@ -12,7 +12,7 @@ namespace PellaLor.Enterprise.Policy.Filter.Greylisting.Inbound
     /// Inbound greylisting filter; identifies itself to the base class and the dialog through one
     /// fixed module GUID.
     /// </summary>
-    public sealed class GreylistingFilter : GreylistingFilterBase
+    public sealed class GreylistingFilter : GreylistingFilterBase, ISmtpMailFilter
     {
         private static readonly Guid MODULE_GUID = new Guid(SW_MODULE_GUID);
         private static readonly GreylistingFilterInformationProvider _informationProvider =
