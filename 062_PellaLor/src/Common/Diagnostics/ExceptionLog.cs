@@ -107,6 +107,14 @@ namespace PellaLor.Common.Diagnostics
 	
 
 
+		/// <summary>
+		/// Publishes a message at the level an exception is published at by default.
+		/// </summary>
+		public static void Publish(string message)
+		{
+			Publish(new Exception(message));
+		}
+
 		public static void Publish(string message, ExceptionLevelEnum logLevel)
 		{
 			Publish(message, logLevel, true);
