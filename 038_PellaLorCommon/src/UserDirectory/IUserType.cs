@@ -15,7 +15,11 @@ namespace PellaLor.Common.UserDirectory
     AntivirusEnabled = 4,
     AnyFilteringEnabled = FilterEnabled | AntivirusEnabled,
     // the state of a new enterprise user before any filtering flag is set
-    Open = FilterDisabled
+    Open = FilterDisabled,
+    // the names the Enterprise line gives the filtering flags: a user whose mails are filtered
+    // (Active) or scanned for viruses (Monitoring) is enabled for filtering
+    Active = FilterEnabled,
+    Monitoring = AntivirusEnabled
   }
 
   public enum UserTypeEnum : byte
@@ -38,16 +42,18 @@ namespace PellaLor.Common.UserDirectory
 
     LinkedMailbox = 13,
 
-    SharedMailbox = 14
+    SharedMailbox = 14,
+
+    MonitorUser = 15       // the account that monitors the mail flow, not a user to report on
   }
 
   /// <summary>
-  /// MaxAvailableType must track the last UserTypeEnum member; adding a type after SharedMailbox
-  /// (14) requires updating it.
+  /// MaxAvailableType must track the last UserTypeEnum member; adding a type after MonitorUser
+  /// (15) requires updating it.
   /// </summary>
   public enum UserTypeInfoEnum
   {
     MinAvailableType = (int)UserTypeEnum.Unspecified, 
-    MaxAvailableType = (int)UserTypeEnum.SharedMailbox,
+    MaxAvailableType = (int)UserTypeEnum.MonitorUser,
   }
 }

@@ -274,6 +274,32 @@ namespace PellaLor.Common
 			get { return InstallationData.GetInt32("PartnerID", WhitelabelConfiguration.PartnerID); }
 		}
 
+		static private string _companyName;
+		static private string _companyContact;
+		static private string _companyEmail;
+		/// <summary>
+		/// The company the product is registered to, its contact person and e-mail address (the
+		/// usergroup directory sets them from the licensed usergroup): the values set in this
+		/// process, else the ones kept in the installation data.
+		/// </summary>
+		static public string CompanyName
+		{
+			get { return _companyName ?? (InstallationData == null ? null : InstallationData.GetString("CompanyName", null)); }
+			set { _companyName = value; }
+		}
+
+		static public string CompanyContact
+		{
+			get { return _companyContact ?? (InstallationData == null ? null : InstallationData.GetString("CompanyContact", null)); }
+			set { _companyContact = value; }
+		}
+
+		static public string CompanyEmail
+		{
+			get { return _companyEmail ?? (InstallationData == null ? null : InstallationData.GetString("CompanyEmail", null)); }
+			set { _companyEmail = value; }
+		}
+
 		static private string _lastLoginUserID;
 		/// <summary>
 		/// The user ID that the last licence login gave: the value set in this process, else the

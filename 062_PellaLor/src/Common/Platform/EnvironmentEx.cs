@@ -79,6 +79,14 @@ namespace PellaLor.Common.Platform
 		}
 		
 		/// <summary>
+		/// Gets the name of this machine.
+		/// </summary>
+		public static string MachineName
+		{
+			get { return System.Environment.MachineName; }
+		}
+
+		/// <summary>
 		/// Gets the ID of the current process.
 		/// </summary>
 		public static int ProcessID

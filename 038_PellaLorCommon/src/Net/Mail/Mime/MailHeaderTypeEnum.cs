@@ -12,6 +12,8 @@ namespace PellaLor.Common.Net.Mail.Mime
         REPLY_TO = 2,
         DATE = 3,
         TO = 4,
+        /// <summary>The name the notification manager of 044 gives <see cref="TO"/>.</summary>
+        To = TO,
         CC = 5,
         BCC = 6,
         MESSAGE_ID = 7,

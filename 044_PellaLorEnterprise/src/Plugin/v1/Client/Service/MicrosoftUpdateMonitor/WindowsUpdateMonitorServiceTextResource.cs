@@ -1,0 +1,69 @@
+using System;
+using PellaLor.Common.Resources.Text;
+using PellaLor.Enterprise.Resources.Text;
+
+namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor
+{
+	/// <summary>
+	/// Contains the texts of the Windows Update monitoring that the notification mails show.
+	/// </summary>
+	public sealed class WindowsUpdateMonitorServiceTextResource : IEnterpriseTextSection
+	{
+		#region Private Constants (1)
+
+		/// <summary>
+		/// Names the section that holds translated text.
+		/// </summary>
+		private const string TEXT_SECTION = "WindowsUpdateMonitorService";
+
+		#endregion Private Constants
+
+		#region Internal Constants (2)
+
+		internal const int TextIDWindowsUpdate = 11;
+		internal const int TextIDTheFollowingUpdatesAreAvailable = 15;
+
+		#endregion Internal Constants
+
+		#region Public Static Methods (1)
+
+		/// <summary>
+		/// Gets the specific text according to language selected.
+		/// </summary>
+		/// <param name="languageID">The language ID.</param>
+		/// <param name="textID">The text ID.</param>
+		/// <returns>Returns the specific text according to language selected.</returns>
+		public static string GetText(int languageID, int textID)
+		{
+			string text;
+			switch (textID)
+			{
+				case TextIDWindowsUpdate:
+					text = "Windows Update";
+					break;
+				case TextIDTheFollowingUpdatesAreAvailable:
+					text = "The following updates are available";
+					break;
+				default:
+					throw new ArgumentOutOfRangeException("textID");
+			}
+
+			// The English text is the fallback when the language has no entry for this ID.
+			return TextResource.GetText(languageID, TEXT_SECTION, textID, text);
+		}
+
+		#endregion Public Static Methods
+
+		#region Public Constructors (1)
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="WindowsUpdateMonitorServiceTextResource"/> class.
+		/// </summary>
+		public WindowsUpdateMonitorServiceTextResource()
+		{
+			;
+		}
+
+		#endregion Public Constructors
+	}
+}
