@@ -49,6 +49,22 @@ namespace PellaLor.Common.Platform
 			return false;
 		}
 
+		/// <summary>
+		/// Gets whether the machine's operating system is 64-bit, whatever the bitness of this
+		/// process; detected once.
+		/// </summary>
+		public static bool Is64BitMachine
+		{
+			get
+			{
+				if (_is64BitMachine == TriState.Unknown)
+				{
+					_is64BitMachine = System.Environment.Is64BitOperatingSystem ? TriState.True : TriState.False;
+				}
+				return _is64BitMachine == TriState.True;
+			}
+		}
+
 		public static bool Is64BitMode
 		{
 			get
