@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using PellaLor.Common;
+using PellaLor.Common.Plugin.v1.Client.Service;
+using PellaLor.Common.Plugin.v1.Server;
+using PellaLor.Common.Update;
+using PellaLor.Enterprise.Plugin.v1.Client.Service.UpdateManager;
+using Xunit;
+
+namespace PellaLor.Tests.NotifyUpdate
+{
+	/// <summary>
+	/// An updatable module of this test assembly: the update manager finds its setting in the
+	/// plug-in paths (the bin folder) as it finds the product's and the filters'.
+	/// </summary>
+	public sealed class TestModuleUpdateSetting : ProductUpdateSetting
+	{
+		public static readonly Guid MODULE_GUID = new Guid("{3C1F0E2A-8B7D-4E55-9A61-0D2B4C6E8F10}");
+
+		private sealed class Engine : ProductUpdateEngine
+		{
+		}
+
+		public override ProductUpdateTypeEnum UpdateType
+		{
+			get { return ProductUpdateTypeEnum.WinMSI; }
+		}
+
+		public override Guid ModuleGUID
+		{
+			get { return MODULE_GUID; }
+		}
+
+		public override long ProductVersionNumber
+		{
+			get { return Conversion.ConvertVersionNumberToLong("5.0.7.6"); }
+		}
+
+		public override ProductUpdateEngine CreateProductUpdateEngine()
+		{
+			return new Engine();
+		}
+
+		public override string GetModuleFullName(int languageID)
+		{
+			return "Test module";
+		}
+
+		public override string GetModuleDescription(int languageID)
+		{
+			return "An updatable module of the tests";
+		}
+	}
+
+	/// <summary>
+	/// The update manager of 044 as the plug-in service manager creates and starts it, against an
+	/// update server on 127.0.0.1 (the app setting ProductUpdateServerUrl points at it) that
+	/// answers in the plain XML form of the update core: it offers a newer MSI of the module.
+	/// </summary>
+	[Collection("Process state")]
+	public class UpdateManagerTests : IDisposable
+	{
+		private static readonly Guid PRODUCT_GUID = TestModuleUpdateSetting.MODULE_GUID;
+
+		private readonly HttpListener _listener = new HttpListener();
+		private readonly List<string> _requests = new List<string>();
+		private readonly PluginServiceManager _serviceManager;
+
+		public UpdateManagerTests()
+		{
+			TcpListener portFinder = new TcpListener(IPAddress.Loopback, 0);
+			portFinder.Start();
+			string server = "http://127.0.0.1:" + ((IPEndPoint)portFinder.LocalEndpoint).Port + "/";
+			portFinder.Stop();
+
+			// the module is at 5.0.7.6; the server offers 5.0.8.0
+			string response = "<ProductUpdate baseUrl=\"" + server + "files/\"><File name=\"setup.msi\" lsn=\""
+				+ Conversion.ConvertVersionNumberToLong("5.0.8.0") + "\" md5=\"00000000000000000000000000000000\" /></ProductUpdate>";
+			_listener.Prefixes.Add(server);
+			_listener.Start();
+			new Thread(() =>
+			{
+				while (true)
+				{
+					HttpListenerContext context;
+					try { context = _listener.GetContext(); }
+					catch (Exception) { return; }
+					lock (_requests) { _requests.Add(context.Request.Url.PathAndQuery); }
+					byte[] body = Encoding.UTF8.GetBytes(response);
+					context.Response.OutputStream.Write(body, 0, body.Length);
+					context.Response.Close();
+				}
+			}) { IsBackground = true }.Start();
+
+			Configuration.AppSettings = new NameValueCollection { { "ProductUpdateServerUrl", server + "update" } };
+			_serviceManager = new PluginServiceManager(true, new PluginManager(Configuration.PluginPaths));
+			_serviceManager.StartPluginService(UpdateManagerService.MODULE_GUID);
+		}
+
+		public void Dispose()
+		{
+			_serviceManager.Dispose();
+			_listener.Close();
+			Configuration.AppSettings = null;
+		}
+
+		private IPluginService UpdateManager
+		{
+			get { return _serviceManager.GetPluginService(UpdateManagerService.MODULE_GUID); }
+		}
+
+		[Fact]
+		public void TheUpdateManagerStartedAsAPluginServiceReportsTheUpdateOfTheUpdateServer()
+		{
+			Assert.IsType<EnterpriseUpdateManagerService>(UpdateManager);
+			Assert.True(UpdateManager.IsStarted);
+
+			object[] result = (object[])UpdateManager.PluginMethodInvocation("CheckForUpdate", new object[] { PRODUCT_GUID, 0 }, true);
+
+			Assert.Equal(true, result[0]);
+			Assert.Equal("setup.msi", result[1]);
+			// the module asks under its GUID, from the version it has
+			Assert.Contains("product=" + PRODUCT_GUID.ToString("D").ToUpperInvariant() + "&lsn=" + Conversion.ConvertVersionNumberToLong("5.0.7.6"), _requests[0]);
+		}
+
+		[Fact]
+		public void AModuleWhoseUpdatesAreOffIsNotChecked()
+		{
+			UpdateManagerService.UpdateSettings settings = (UpdateManagerService.UpdateSettings)UpdateManager.PluginMethodInvocation("GetSettings", null, true);
+			settings.GetUpdateSetting(PRODUCT_GUID).InitiationType = ProductUpdateInitiationTypeEnum.Off;
+			UpdateManager.PluginMethodInvocation("SetSettings", new object[] { settings }, false);
+
+			object[] result = (object[])UpdateManager.PluginMethodInvocation("CheckForUpdate", new object[] { PRODUCT_GUID, 0 }, true);
+
+			Assert.Equal(false, result[0]);
+			Assert.Empty(_requests);
+		}
+	}
+}
