@@ -4,6 +4,7 @@ using PellaLor.Common.Core.Mail;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Datatypes.Collections;
 using PellaLor.Common.Core;
+using PellaLor.Common.Net.Distributed.Messaging.Commands;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Policy.Filter.Community.Inbound;
 using PellaLor.Common.Plugin.v1;
@@ -12,10 +13,7 @@ using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Net.Mail.Mime;
 using PellaLor.Common.Resources;
 using PellaLor.Common.Resources.Text;
-using PellaLor.Common.Sorting;
-using PellaLor.Common.Uid;
 using PellaLor.Common.Threading;
-using PellaLor.Common.IO.Logging;
 namespace PellaLor.Common.Policy.Filter.Community
 {
 	/// <summary>

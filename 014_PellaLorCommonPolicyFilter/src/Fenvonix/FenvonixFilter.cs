@@ -13,7 +13,6 @@ using PellaLor.Common.Plugin.v1.Client;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Reflection;
-using PellaLor.Common.Security.Cryptography;
 using PellaLor.Common.Threading;
 
 namespace PellaLor.Common.Policy.Filter.Fenvonix
@@ -123,7 +122,7 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
 				}
 			}
 			
-			if (_antivirusCore.GetScanHandle(_settings.ScanSpyware, _settings.ScanVirus, _settings.ScanType, _settings.HeuristicLevel, out createdHandle))
+			if (_antivirusCore.GetScanHandle(_settings.ScanSpyware, _settings.ScanVirus, (AntivirusCore.AVE_Scan_type_t)_settings.ScanType, (AntivirusCore.AVE_Heu_level_t)_settings.HeuristicLevel, out createdHandle))
 			{
 				_hasCreatedScanHandle = true;
 				return createdHandle;
@@ -221,7 +220,7 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
 			transaction.CacheFilterResult = MailFilterCacheFilterResultEnum.CacheResult;
 			transaction.FilterResult.Result = MailFilterResponseEnum.DeliverEmail;
 
-			if (_settings.DetectionType != FenvonixFilterSettings.DetectionTypeEnum.DisableDetection)
+			if (_settings.DetectionType != FenvonixFilterSettings.DetectionTypeEnum.None)
 			{
 				if (_pluginAllowed == false)
 				{
@@ -365,8 +364,8 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
 			{
 				ISolutionEmailFormatter solutionEmailFormatter	= ObjectContainer.ResolveSingleton<ISolutionEmailFormatter>(true);
 
-				String replacementText						= String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.ID.EMAIL_MANIPULATEDTEXT_CLEANED_BY), @"<br/><br/><b>"+filterResultReason+@"</b>");
-				String replacementTextPlain					= String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.ID.EMAIL_MANIPULATEDTEXT_CLEANED_BY), "\r\n\r\n"+filterResultReason);
+				String replacementText						= String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.TextIDReplaceWithSafeContentBody), @"<br/><br/><b>"+filterResultReason+@"</b>");
+				String replacementTextPlain					= String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.TextIDReplaceWithSafeContentBody), "\r\n\r\n"+filterResultReason);
 				mail										= solutionEmailFormatter.CreateSolutionEmail(replacementText, true, null);
 				mail.TextBody								= replacementTextPlain;
 				manipulatedEmail							= new Core.Mail.CoreMail(mail);
@@ -381,12 +380,12 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
 				{
 					switch (mailHeader.MailHeaderType)
 					{
-						case MailHeaderTypeEnum.MIMEVersion:
-						case MailHeaderTypeEnum.MessageID:
-						case MailHeaderTypeEnum.ContentType:
-						case MailHeaderTypeEnum.ContentTransferEncoding:
-						case MailHeaderTypeEnum.ContentDisposition:
-						case MailHeaderTypeEnum.ContentID:
+						case MailHeaderTypeEnum.MIME_VERSION:
+						case MailHeaderTypeEnum.MESSAGE_ID:
+						case MailHeaderTypeEnum.CONTENT_TYPE:
+						case MailHeaderTypeEnum.CONTENT_TRANSFER_ENCODING:
+						case MailHeaderTypeEnum.CONTENT_DISPOSITION:
+						case MailHeaderTypeEnum.CONTENT_ID:
 							// Do not add this header
 							break;
 						default:
@@ -452,15 +451,15 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
 				outputStream.Dispose();
 				outputStream											= null;
 
-				String replacementText	= String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.ID.EMAIL_MODIFIED_MANIPULATEDTEXT_INFECTEDEMAIL),
-														String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.ID.EMAIL_MANIPULATEDTEXT_CLEANED_BY), "<br/><br/><b>"+filterResultReason+@"</b><br/><br/>"),
+				String replacementText	= String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.TextIDReplaceWithSafeContentBodyAndAttachOriginal),
+														String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.TextIDReplaceWithSafeContentBody), "<br/><br/><b>"+filterResultReason+@"</b><br/><br/>"),
 														@"<br/><br/>",
 														@"<b><i>IKNOWWHATIAMDOING</i></b><br/><br/>",
 														@"<b><font color=""red"">",
 														@"</font></b>");
 
-				String replacementTextPlain	= String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.ID.EMAIL_MODIFIED_MANIPULATEDTEXT_INFECTEDEMAIL),
-														String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.ID.EMAIL_MANIPULATEDTEXT_CLEANED_BY), "\r\n\r\n"+filterResultReason+"\r\n\r\n"),
+				String replacementTextPlain	= String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.TextIDReplaceWithSafeContentBodyAndAttachOriginal),
+														String.Format(FenvonixFilterTextResource.GetText(user.LanguageID, FenvonixFilterTextResource.TextIDReplaceWithSafeContentBody), "\r\n\r\n"+filterResultReason+"\r\n\r\n"),
 														"\r\n\r\n",
 														"IKNOWWHATIAMDOING\r\n\r\n",
 														String.Empty,
@@ -478,12 +477,12 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
 				{
 					switch (mailHeader.MailHeaderType)
 					{
-						case MailHeaderTypeEnum.MIMEVersion:
-						case MailHeaderTypeEnum.MessageID:
-						case MailHeaderTypeEnum.ContentType:
-						case MailHeaderTypeEnum.ContentTransferEncoding:
-						case MailHeaderTypeEnum.ContentDisposition:
-						case MailHeaderTypeEnum.ContentID:
+						case MailHeaderTypeEnum.MIME_VERSION:
+						case MailHeaderTypeEnum.MESSAGE_ID:
+						case MailHeaderTypeEnum.CONTENT_TYPE:
+						case MailHeaderTypeEnum.CONTENT_TRANSFER_ENCODING:
+						case MailHeaderTypeEnum.CONTENT_DISPOSITION:
+						case MailHeaderTypeEnum.CONTENT_ID:
 							// Do not add this header
 							break;
 						default:
