@@ -126,6 +126,44 @@ namespace PellaLor.Common
 		}
 
 		/// <summary>
+		/// Writes a whole number with the digit grouping of the language's culture (LCID), e.g.
+		/// 8,755,724 in English and 8.755.724 in German; an unknown language takes the invariant
+		/// culture.
+		/// </summary>
+		public static string ConvertToCultureNumberFormat(long value, int languageID)
+		{
+			return value.ToString("N0", GetLanguageCulture(languageID));
+		}
+
+		/// <summary>
+		/// Writes a number with two decimals in the format of the language's culture.
+		/// </summary>
+		public static string ConvertToCultureNumberFormat(double value, int languageID)
+		{
+			return ConvertToCultureNumberFormat(value, 2, languageID);
+		}
+
+		/// <summary>
+		/// Writes a number with the given count of decimals in the format of the language's culture.
+		/// </summary>
+		public static string ConvertToCultureNumberFormat(double value, int decimals, int languageID)
+		{
+			return value.ToString("N" + decimals.ToString(CultureInfo.InvariantCulture), GetLanguageCulture(languageID));
+		}
+
+		private static CultureInfo GetLanguageCulture(int languageID)
+		{
+			try
+			{
+				return CultureInfo.GetCultureInfo(languageID);
+			}
+			catch (ArgumentException)
+			{
+				return CultureInfo.InvariantCulture;
+			}
+		}
+
+		/// <summary>
 		/// Each part keeps its low 16 bits and is packed into its own 16-bit field, e.g. "1.2.3"
 		/// gives (1&lt;&lt;32)|(2&lt;&lt;16)|3. Empty parts are skipped, and more than four parts
 		/// shift the first ones out.
