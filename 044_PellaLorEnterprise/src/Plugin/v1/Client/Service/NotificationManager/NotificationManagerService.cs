@@ -247,6 +247,18 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.NotificationManager {
 			}
 		}
 
+		/// <summary>
+		/// 	<para>
+		/// 		Gets the key of the cluster data of the <see cref="NotificationManagerService{TUserDirectory,TUserType}"/>
+		/// 		(its notification list): the module GUID in "N" format.
+		/// 	</para>
+		/// </summary>
+		public override string[] ClusterObjectKeys {
+			get {
+				return new string[] { MODULE_GUID.ToString("N") };
+			}
+		}
+
 		protected IReaderWriterLock SyncObject {
 			get {
 				return _readerWriterLock;
