@@ -13,7 +13,11 @@ namespace PellaLor.Common.UserDirectory
     ToolbarEnabled = 1,
     FilterEnabled = 2,
     AntivirusEnabled = 4,
-    AnyFilteringEnabled = FilterEnabled | AntivirusEnabled
+    AnyFilteringEnabled = FilterEnabled | AntivirusEnabled,
+    /// <summary>
+    /// The name the engine's mail processing gives the spam filtering of a user.
+    /// </summary>
+    MailFilteringActive = FilterEnabled
   }
 
   public enum UserTypeEnum : byte

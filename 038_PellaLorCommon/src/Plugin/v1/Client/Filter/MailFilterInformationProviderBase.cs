@@ -3,6 +3,7 @@
 using System;
 using System.Runtime.Serialization;
 using PellaLor.Common.IO.Serialization;
+using PellaLor.Common.UserDirectory;
 
 #endregion
 
@@ -116,6 +117,19 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         public virtual MailFilterLicenseTypeRequiredEnum LicenseTypeRequired
         {
             get { return MailFilterLicenseTypeRequiredEnum.None; }
+        }
+
+        /// <summary>
+        /// Whether the filter filters the mail of the user: an antivirus filter when the user's
+        /// virus filtering is on, any other filter when the user's spam filtering is on.
+        /// </summary>
+        public virtual bool ShouldFilterEmail(ISolutionUser user)
+        {
+            UserStateEnum required = (LicenseTypeRequired & MailFilterLicenseTypeRequiredEnum.AntiVirus) == MailFilterLicenseTypeRequiredEnum.AntiVirus
+                ? UserStateEnum.AntivirusEnabled
+                : UserStateEnum.FilterEnabled;
+
+            return (user.UserState & required) == required;
         }
 
         public abstract string GetMailFilterTitle(int languageID);
