@@ -17,7 +17,9 @@ namespace PellaLor.Common.UserDirectory
     /// <summary>
     /// The name the engine's mail processing gives the spam filtering of a user.
     /// </summary>
-    MailFilteringActive = FilterEnabled
+    MailFilteringActive = FilterEnabled,
+    // the state of a new enterprise user before any filtering flag is set
+    Open = FilterDisabled
   }
 
   public enum UserTypeEnum : byte

@@ -62,6 +62,12 @@ namespace PellaLor.Common.Datatypes
         public int Count => _enqueuedCount;
 
         /// <summary>
+        /// The number of items the worker threads are processing now; with Count zero as well,
+        /// the queue is idle.
+        /// </summary>
+        public int CurrentlyProcessingCount => _currentlyItemProcessingCount;
+
+        /// <summary>
         /// The number of worker threads of the queue.
         /// </summary>
         protected byte ThreadCount => _threadCount;

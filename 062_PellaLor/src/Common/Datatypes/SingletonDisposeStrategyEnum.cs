@@ -21,6 +21,11 @@ namespace PellaLor.Common.Datatypes
         Last = DisposeAsLast,
         LastReferenceBeforeReferenceCounterDispose = DisposeAsLast,
         /// <summary>The name the Windows Update pieces of 044 give <see cref="Normal"/>.</summary>
-        Default = Normal
+        Default = Normal,
+        // and the names of the enterprise singletons (user directory providers, extended SMTP filtering data):
+        // disposed by the singleton disposer among the ordinary ones
+        NormalDispose = Normal,
+        Dispose = Normal,
+        Throw = Normal
     }
 }

@@ -28,5 +28,15 @@ namespace PellaLor.Common.Threading
 		/// The name the update manager of 044 gives the reader lock.
 		/// </summary>
 		Lock = ReaderLock,
+
+		/// <summary>
+		/// Another name of ReaderLock, used by part of the callers.
+		/// </summary>
+		Reader = ReaderLock,
+
+		/// <summary>
+		/// Another name of WriterLock, used by part of the callers.
+		/// </summary>
+		Writer = WriterLock,
 	}
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics.CodeAnalysis;
-using PellaLor.Common.Configuration;
 using PellaLor.Common.Data.SqlServer;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
@@ -29,7 +28,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data.SqlServer.Fu
 		where TUserType : IEnterpriseUser
 		where TEventSinkExtendedSMTPFilteringReportEmailData: class, IEventSinkExtendedSMTPFilteringReportEmailData<TMailDataType>, new () 
 		where TDataManager : ExtendedSMTPFilteringDataManager<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData, TDataManager, TDataProvider>, new ()
-		where TDataProvider : IExtendedSMTPFilteringDataProvider<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData>
+		where TDataProvider : class, IExtendedSMTPFilteringDataProvider<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData>
 
 	{
 		private const SqlServerTypeEnum SQL_SERVER_TYPE = SqlServerTypeEnum.GeneralSQLServer;
