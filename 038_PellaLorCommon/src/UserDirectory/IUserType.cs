@@ -14,6 +14,10 @@ namespace PellaLor.Common.UserDirectory
     FilterEnabled = 2,
     AntivirusEnabled = 4,
     AnyFilteringEnabled = FilterEnabled | AntivirusEnabled,
+    /// <summary>
+    /// The name the engine's mail processing gives the spam filtering of a user.
+    /// </summary>
+    MailFilteringActive = FilterEnabled,
     // the state of a new enterprise user before any filtering flag is set
     Open = FilterDisabled,
     // the names the Enterprise line gives the filtering flags: a user whose mails are filtered
