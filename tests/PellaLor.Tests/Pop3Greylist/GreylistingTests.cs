@@ -4,11 +4,22 @@ using System.IO;
 using System.Net;
 using PellaLor.Common;
 using PellaLor.Common.Algorithms.GreyListing.Service.Data;
-using PellaLor.Common.Net.Mail;
+using PellaLor.Common.Plugin.v1.Client.Filter;
+using PellaLor.Common.Plugin.v1.UserDirectory;
+using PellaLor.Common.Policy;
+using PellaLor.Common.Policy.Settings;
+using PellaLor.Enterprise.Policy.Filter.Greylisting;
+using PellaLor.Enterprise.Policy.Filter.Greylisting.Inbound;
+using PellaLor.Tests.Filters;
 using Xunit;
 
 namespace PellaLor.Tests.Pop3Greylist
 {
+	/// <summary>
+	/// Greylisting: the triplets (sender IP address, sender, recipient) kept in SQLite, and the
+	/// greylisting filter of a policy asked, as the engine asks it while the SMTP session names a
+	/// recipient, whether to delay the mail.
+	/// </summary>
 	[Collection("Process state")]
 	public class GreylistingTests : IDisposable
 	{
@@ -30,7 +41,7 @@ namespace PellaLor.Tests.Pop3Greylist
 			Directory.Delete(_folder, true);
 		}
 
-		/// <summary>Moves the first sight of the sender's triplets back in time, as if the delay had passed.</summary>
+		/// <summary>Moves the first sight of the triplets back in time, as if the delay had passed.</summary>
 		private void AgeTriplets(int minutes)
 		{
 			using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(Configuration.DefaultDatabasePath, "greylisting.dat") + ";Version=3;"))
@@ -46,19 +57,47 @@ namespace PellaLor.Tests.Pop3Greylist
 		}
 
 		[Fact]
-		public void TheFirstAttemptOfATripletIsDelayedAndARetryAfterTheDelayPasses()
+		public void TheFilterDelaysTheFirstAttemptOfATripletAndPassesARetryAfterTheDelay()
 		{
-			IGreyListingDataProvider table = GreyListingDataManager.Current;
-			MailStrategy.EmailAddressData from = MailStrategy.SplitEmailAddress("alice@sender.example");
+			using (TestDataManager dataManager = new TestDataManager())
+			using (GreylistingFilter filter = new GreylistingFilter())
+			{
+				PolicySettings policy = new PolicySettings(Guid.NewGuid(), PluginUsergroupConstants.DEFAULT_USERGROUPID, "Default", true);
+				PolicySettingsListEx policies = new PolicySettingsListEx();
+				policies.Policies.Add(policy);
+				PolicyManager.Current.SetPolicyList(policies);
+				try
+				{
+					GreylistingFilterSettings settings = new GreylistingFilterSettings();
+					settings.AcceptSenderMinutes = 5;
+					settings.AcceptSenderMinutesOfficeHours = 5;
+					settings.PerformSPFLookup = false;
+					filter.SetSettings(PolicyFilterJobTests.Stored(settings));
+					filter.InitializeMailFilter(policy.PolicyGuid);
 
-			Assert.Equal(GreyListingResultEnum.MailDelayed, table.PerformLingerCheck(Sender, from, "bob@local.example", 5));
-			Assert.Equal(GreyListingResultEnum.MailDelayed, table.PerformLingerCheck(Sender, from, "bob@local.example", 5));
-			AgeTriplets(6);
-			Assert.Equal(GreyListingResultEnum.MailBoxInGreylistingTable, table.PerformLingerCheck(Sender, from, "bob@local.example", 5));
-			// known from now on
-			Assert.Equal(GreyListingResultEnum.MailBoxInGreylistingTable, table.PerformLingerCheck(Sender, from, "BOB@local.example", 5));
-			// another recipient is another triplet
-			Assert.Equal(GreyListingResultEnum.MailDelayed, table.PerformLingerCheck(Sender, from, "carol@local.example", 5));
+					IPluginUser bob = new RecordingPluginHost.TestUser(Guid.NewGuid(), "bob@local.example");
+					MailFilterSenderData alice = new MailFilterSenderData(Sender, "mail.sender.example", "alice@sender.example");
+
+					Assert.Equal(MailFilterResponseEnum.Greylisted, filter.ShouldGreylist(bob, null, alice));
+					Assert.Equal(MailFilterResponseEnum.Greylisted, filter.ShouldGreylist(bob, null, alice));
+					AgeTriplets(6);
+					Assert.Equal(MailFilterResponseEnum.Ok, filter.ShouldGreylist(bob, null, alice));
+					// known from then on, also to the engines that ask through the event of the policy
+					Assert.Equal(GreyListingResultEnum.MailBoxInGreylistingTable, GreylistingFilter.ShouldGreylistInternal(policy.PolicyGuid, "bob@local.example", alice));
+					// another recipient is another triplet
+					Assert.Equal(MailFilterResponseEnum.Greylisted, filter.ShouldGreylist(new RecordingPluginHost.TestUser(Guid.NewGuid(), "carol@local.example"), null, alice));
+
+					// a mail that an earlier filter whitelisted is not greylisted
+					Assert.False(filter.ShouldProcessMessage(MailFilterResponseEnum.Whitelisted));
+					Assert.True(filter.ShouldProcessMessage(MailFilterResponseEnum.Accepted));
+
+					filter.UninitializeMailFilter();
+				}
+				finally
+				{
+					PolicyManager.Current.Dispose();
+				}
+			}
 		}
 
 		[Fact]

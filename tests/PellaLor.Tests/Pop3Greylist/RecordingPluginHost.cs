@@ -128,7 +128,7 @@ namespace PellaLor.Tests.Pop3Greylist
 			throw new NotSupportedException();
 		}
 
-		private sealed class TestUser : IPluginUser
+		internal sealed class TestUser : IPluginUser
 		{
 			private readonly Guid _uniqueID;
 			private readonly string _address;
