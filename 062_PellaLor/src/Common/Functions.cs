@@ -178,6 +178,14 @@ namespace PellaLor.Common
 		}
 
 		/// <summary>
+		/// The values as text, joined with the separator.
+		/// </summary>
+		public static string StringJoin<T>(string separator, params T[] values)
+		{
+			return string.Join(separator, values);
+		}
+
+		/// <summary>
 		/// The GUID as text in the "D" form (no braces), the form the databases store it in.
 		/// </summary>
 		public static string GuidToString(Guid guid)
