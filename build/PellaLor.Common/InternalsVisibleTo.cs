@@ -1,2 +1,2 @@
-// The tests derive the editions' concrete classes from internal bases of PellaLor.Common (the honeypot data provider).
+// The test project reaches the engine's internal base classes (044) to join them as the editions do.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Tests")]

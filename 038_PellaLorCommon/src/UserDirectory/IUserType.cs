@@ -15,7 +15,10 @@ namespace PellaLor.Common.UserDirectory
     AntivirusEnabled = 4,
     AnyFilteringEnabled = FilterEnabled | AntivirusEnabled,
     // the state of a new enterprise user before any filtering flag is set
-    Open = FilterDisabled
+    Open = FilterDisabled,
+    // the names the enterprise user directories give the filtering flags
+    FilterModuleOn = FilterEnabled,
+    AntivirusModuleOn = AntivirusEnabled
   }
 
   public enum UserTypeEnum : byte
@@ -38,7 +41,15 @@ namespace PellaLor.Common.UserDirectory
 
     LinkedMailbox = 13,
 
-    SharedMailbox = 14
+    SharedMailbox = 14,
+
+    // the names the enterprise database user directory gives the entries of an updated user list:
+    // a removed entry, an entry whose SMTP addresses merge into another user, the user the merge
+    // results in, and that user once the directory has taken the merge
+    Empty = DeletedUser,
+    SMTPEmailOnly = UserToBeMerged,
+    MergeResult = MergeOthersToThisUser,
+    MergeResultConfirmed = MergedUser
   }
 
   /// <summary>

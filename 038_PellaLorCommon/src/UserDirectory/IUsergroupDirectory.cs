@@ -14,7 +14,7 @@ namespace PellaLor.Common.UserDirectory
   /// isn't deleted.
   /// </para>
   /// </summary>
-  public interface IUsergroupDirectory : IClusterAwareObject
+  public interface IUsergroupDirectory : IClusterAwareObject, IDisposable
   {
     /// <summary>
     /// Returns the synchronization object. This

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using System.Threading;
 using System.Xml.Serialization;
 using System.DirectoryServices;
 
@@ -10,6 +9,7 @@ using PellaLor.Common.Data;
 using PellaLor.Common.Threading;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.UserDirectory;
+using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Net.Distributed.Messaging.Commands;
 using PellaLor.Enterprise.Data;
 namespace PellaLor.Enterprise.UserDirectory
@@ -176,10 +176,10 @@ namespace PellaLor.Enterprise.UserDirectory
 
                     // A user is counted only when every bit of the flag is set, and the two flags
                     // are tested independently, so one user can raise both counters.
-                    if ((user.UserState & (int)UserStateEnum.FilterModuleOn) == (int)UserStateEnum.FilterModuleOn)
+                    if (((int)user.UserState & (int)UserStateEnum.FilterModuleOn) == (int)UserStateEnum.FilterModuleOn)
                         filterEnabled++;
 
-                    if ((user.UserState & (int)UserStateEnum.AntivirusModuleOn) == (int)UserStateEnum.AntivirusModuleOn)
+                    if (((int)user.UserState & (int)UserStateEnum.AntivirusModuleOn) == (int)UserStateEnum.AntivirusModuleOn)
                         antivirusEnabled++;
                 }
             }
@@ -243,9 +243,9 @@ namespace PellaLor.Enterprise.UserDirectory
                 PluginUserList curList = AllUsers;
                 using (ClusterAwareDataList<Guid> list = new ClusterAwareDataList<Guid>(curList.Count, USERLIST_CLUSTEROBJECTKEY))
                 {
-                    // The foreach casts each entry to EnterpriseBaseUser and throws on any other
+                    // The foreach casts each entry to EnterpriseUser and throws on any other
                     // type.
-                    foreach (EnterpriseBaseUser user in curList)
+                    foreach (EnterpriseUser user in curList)
                     {
                         list.Add(user.UniqueID);
                     }

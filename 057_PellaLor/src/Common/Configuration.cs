@@ -319,6 +319,28 @@ namespace PellaLor.Common
 			}
 		}
 
+		/// <summary>
+		/// The value of the appSettings entry of the web.config with the given key; null when the
+		/// file has no appSettings element or no such entry.
+		/// </summary>
+		static public string ReadWebConfigAppSettingsValue(string webConfigPath, string name)
+		{
+			XmlDocument xmlDoc = new XmlDocument();
+			xmlDoc.XmlResolver = null;
+			xmlDoc.Load(webConfigPath);
+
+			foreach (XmlNode setting in xmlDoc.SelectNodes("/configuration/appSettings/add"))
+			{
+				XmlAttribute key = setting.Attributes["key"];
+				if (key != null && key.Value == name)
+				{
+					XmlAttribute value = setting.Attributes["value"];
+					return value == null ? null : value.Value;
+				}
+			}
+			return null;
+		}
+
 		static public void WriteWebConfigAppSettingsValue(string webConfigPath, string name, string value)
 		{
 			XmlDocument xmlDoc = new XmlDocument();

@@ -23,6 +23,18 @@ namespace PellaLor.Common.Security
         }
 
         /// <summary>
+        /// The SHA-256 digest of the UTF-8 text as a hex string (64 characters), as the database
+        /// user directories keep passwords.
+        /// </summary>
+        public static string SHA256Hash(string data)
+        {
+            using (HashAlgorithm algorithm = new SHA256Managed())
+            {
+                return HashData(data, Encoding.UTF8, algorithm);
+            }
+        }
+
+        /// <summary>
         /// Throws on null data.
         /// </summary>
         private static string HashData(string data, Encoding encoding, HashAlgorithm algorithm)

@@ -42,5 +42,10 @@ namespace PellaLor.Common.Threading
 		/// Another name of WriterLock, used by part of the callers.
 		/// </summary>
 		Writer = WriterLock,
+
+		/// <summary>
+		/// The name the user directories of 044 give the upgradeable read (taken as the writer lock).
+		/// </summary>
+		UpgradeableReaderLock = WriterLock,
 	}
 }

@@ -1,6 +1,6 @@
 using System;
 
-namespace PellaLor.Common.Net.Distributed.Messaging.Commands
+namespace PellaLor.Common
 {
     /// <summary>
     /// Arguments of an event that asks the subscribers something: they read <see cref="ObjectEventArgs.Result"/>
