@@ -14,6 +14,11 @@ namespace PellaLor.Common.Datatypes
 		/// <summary>
 		/// The name the Windows Update list of 044 gives <see cref="Unknown"/>.
 		/// </summary>
-		Unassigned = Unknown
+		Unassigned = Unknown,
+		/// <summary>
+		/// Other names of Unknown that callers use: not decided yet, or not available.
+		/// </summary>
+		Undefined = Unknown,
+		NA = Unknown
 	}
 }
