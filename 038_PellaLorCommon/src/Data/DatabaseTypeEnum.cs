@@ -13,6 +13,11 @@ namespace PellaLor.Common.Data
         /// <summary>
         /// A Microsoft SQL Server database.
         /// </summary>
-        SQLServer = 1
+        SQLServer = 1,
+
+        /// <summary>
+        /// The SQL Server database of the extended SMTP filtering (honeypot) data, as its SQL Server provider names it.
+        /// </summary>
+        ESMTPServer = SQLServer
     }
 }

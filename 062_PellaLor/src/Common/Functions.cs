@@ -40,6 +40,14 @@ namespace PellaLor.Common
 		}
 
 		/// <summary>
+		/// True when a value read from a database is missing: null or DBNull.
+		/// </summary>
+		public static bool IsDbNull(object value)
+		{
+			return value == null || value is DBNull;
+		}
+
+		/// <summary>
 		/// True when value is null.
 		/// </summary>
 		public static bool IsNull<T>(this T value)

@@ -20,6 +20,16 @@ namespace PellaLor.Common.Data.SqlServer
         /// <summary>
         /// The full edition of Microsoft SQL Server, as the full-edition providers name it.
         /// </summary>
-        FullEdition = SqlServer
+        FullEdition = SqlServer,
+
+        /// <summary>
+        /// Any edition of Microsoft SQL Server, as the extended SMTP filtering provider names it.
+        /// </summary>
+        GeneralSQLServer = SqlServer,
+
+        /// <summary>
+        /// Microsoft SQL Server, as the extended SMTP filtering provider's stub names it.
+        /// </summary>
+        MSSQL = SqlServer
     }
 }

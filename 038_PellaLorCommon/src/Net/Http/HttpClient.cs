@@ -99,6 +99,14 @@ namespace PellaLor.Common.Net.Http
 		}
 
 		/// <summary>
+		/// The name the statistics and keep-alive callers give <see cref="DownloadFile(string, out Stream)"/>.
+		/// </summary>
+		public bool Get(string url, out Stream stream)
+		{
+			return DownloadFile(url, out stream);
+		}
+
+		/// <summary>
 		/// Downloads an address as UTF-8 text.
 		/// </summary>
 		public bool DownloadString(string url, out string content)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics.CodeAnalysis;
+using PellaLor.Common.Data;
 using PellaLor.Common.Data.SqlServer;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
