@@ -269,6 +269,15 @@ namespace PellaLor.Common
 			}
 		}
 
+		/// <summary>
+		/// The folder of the product's font files (the Open Sans web fonts the statistics images are drawn with), beside the
+		/// web resources under <see cref="ResourcesPath"/>.
+		/// </summary>
+		static public string FontResourcesPath
+		{
+			get { return Path.Combine(ResourcesPath, @"web\fonts"); }
+		}
+
 		static public int PartnerID
 		{
 			get { return InstallationData.GetInt32("PartnerID", WhitelabelConfiguration.PartnerID); }

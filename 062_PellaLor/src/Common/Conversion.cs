@@ -149,6 +149,25 @@ namespace PellaLor.Common
 		}
 
 		/// <summary>
+		/// The whole number with the group separators of the language (a Windows LCID, as the
+		/// text resources take it), e.g. 7895000 gives "7,895,000" in English and "7.895.000" in
+		/// German; an unknown language formats invariantly.
+		/// </summary>
+		public static String ConvertToCultureNumberFormat(long value, int languageID)
+		{
+			CultureInfo culture;
+			try
+			{
+				culture = CultureInfo.GetCultureInfo(languageID);
+			}
+			catch (ArgumentException)
+			{
+				culture = CultureInfo.InvariantCulture;
+			}
+			return value.ToString("N0", culture);
+		}
+
+		/// <summary>
 		/// Bytes are taken in machine order, so on little-endian 0x12345678 gives "78563412".
 		/// </summary>
 		public static String ConvertToHexString(UInt32 ui)

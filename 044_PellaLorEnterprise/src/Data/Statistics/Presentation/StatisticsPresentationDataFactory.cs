@@ -12,6 +12,8 @@ using System.Drawing.Drawing2D;
 using PellaLor.Common;
 using PellaLor.Common.IO;
 using PellaLor.Common.IO.Serialization;
+using PellaLor.Common.Drawing;
+using PellaLor.Common.Parser.Css;
 using PellaLor.Common.Policy.Settings;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Plugin.v1.UserDirectory;
@@ -782,7 +784,7 @@ namespace PellaLor.Enterprise.Data.Statistics.Presentation
                     community,
                     total,
                     new PeriodStatisticsConcatenated(main, antivirus, antivirusPassed, spam, spamPassed),
-                    mailFilterSortOrder != null ? periodStatisticsList.GroupByFilters(null).SortFilterStatistics(mailFilterSortOrder) : null,
+                    mailFilterSortOrder != null ? periodStatisticsList.GroupByFilters().SortFilterStatistics(mailFilterSortOrder) : null,
                     new PeriodStatisticsAdditionalInfo(usergroup.StatisticalMoneyRatio, usergroup.StatisticalCurrencySymbol, 7000, GRAPH_CONTENTYTPE)
                 );
 
