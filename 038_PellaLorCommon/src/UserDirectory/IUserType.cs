@@ -49,7 +49,10 @@ namespace PellaLor.Common.UserDirectory
     Empty = DeletedUser,
     SMTPEmailOnly = UserToBeMerged,
     MergeResult = MergeOthersToThisUser,
-    MergeResultConfirmed = MergedUser
+    MergeResultConfirmed = MergedUser,
+
+    // every user type: the only entry of the user types of an Active Directory usergroup criteria that takes them all
+    All = 0xFF
   }
 
   /// <summary>

@@ -149,6 +149,27 @@ namespace PellaLor.Common
 		}
 
 		/// <summary>
+		/// The items converted one by one, in order, into a new list.
+		/// </summary>
+		public static System.Collections.Generic.List<TTo> ConvertToList<TFrom, TTo>(System.Collections.Generic.IEnumerable<TFrom> items, Func<TFrom, TTo> convert)
+		{
+			System.Collections.Generic.List<TTo> result = new System.Collections.Generic.List<TTo>();
+			foreach (TFrom item in items)
+			{
+				result.Add(convert(item));
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// The items converted one by one, in order, into a new array.
+		/// </summary>
+		public static TTo[] ConvertToArray<TFrom, TTo>(System.Collections.Generic.IEnumerable<TFrom> items, Func<TFrom, TTo> convert)
+		{
+			return ConvertToList(items, convert).ToArray();
+		}
+
+		/// <summary>
 		/// The whole number with the group separators of the language (a Windows LCID, as the
 		/// text resources take it), e.g. 7895000 gives "7,895,000" in English and "7.895.000" in
 		/// German; an unknown language formats invariantly.

@@ -40,6 +40,27 @@ namespace PellaLor.Common
 		}
 
 		/// <summary>
+		/// The first position in s at which any of the values occurs (ordinal, or ignoring case),
+		/// with the index and the length of the value found there; -1 (and length 0) when none occurs.
+		/// </summary>
+		public static int StringIndexOfAny(string s, string[] values, bool ignoreCase, out int index, out int length)
+		{
+			StringComparison comparison = ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+			index = -1;
+			length = 0;
+			for (int i = 0; i < values.Length; i++)
+			{
+				int found = s.IndexOf(values[i], comparison);
+				if (found != -1 && (index == -1 || found < index || found == index && values[i].Length > length))
+				{
+					index = found;
+					length = values[i].Length;
+				}
+			}
+			return index;
+		}
+
+		/// <summary>
 		/// True when a value read from a database is missing: null or DBNull.
 		/// </summary>
 		public static bool IsDbNull(object value)

@@ -9,11 +9,13 @@ namespace PellaLor.Common.UserDirectory.LDAP
     {
         private readonly string _name;
         private readonly string _distinguishedName;
+        private readonly System.Guid _objectGuid;
 
         public ActiveDirectoryGroupObject(SearchResult result)
         {
             _name = ResultPropertyHelper.GetString(result.Properties, "name");
             _distinguishedName = ResultPropertyHelper.GetString(result.Properties, "distinguishedName");
+            _objectGuid = ResultPropertyHelper.GetObjectGuid(result.Properties, "objectGUID");
         }
 
         /// <summary>
@@ -36,6 +38,15 @@ namespace PellaLor.Common.UserDirectory.LDAP
         public string DistinguishedName
         {
             get { return _distinguishedName; }
+        }
+
+        /// <summary>
+        /// The objectGUID of the group found by a search; Guid.Empty for a group named only by its
+        /// distinguished name
+        /// </summary>
+        public System.Guid ObjectGuid
+        {
+            get { return _objectGuid; }
         }
     }
 }

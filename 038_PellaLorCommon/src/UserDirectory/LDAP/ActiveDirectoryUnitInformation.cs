@@ -37,5 +37,13 @@ namespace PellaLor.Common.UserDirectory.LDAP
         {
             get { return _objectClasses; }
         }
+
+        /// <summary>
+        /// A copy with its own array of object classes
+        /// </summary>
+        public ActiveDirectoryUnitInformation Clone()
+        {
+            return new ActiveDirectoryUnitInformation(_adsPath, _name, _objectClasses == null ? null : (string[])_objectClasses.Clone());
+        }
     }
 }
