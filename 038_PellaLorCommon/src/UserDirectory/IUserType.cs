@@ -23,7 +23,10 @@ namespace PellaLor.Common.UserDirectory
     // the names the Enterprise line gives the filtering flags: a user whose mails are filtered
     // (Active) or scanned for viruses (Monitoring) is enabled for filtering
     Active = FilterEnabled,
-    Monitoring = AntivirusEnabled
+    Monitoring = AntivirusEnabled,
+    // the names the enterprise user directories give the filtering flags
+    FilterModuleOn = FilterEnabled,
+    AntivirusModuleOn = AntivirusEnabled
   }
 
   public enum UserTypeEnum : byte
@@ -48,7 +51,17 @@ namespace PellaLor.Common.UserDirectory
 
     SharedMailbox = 14,
 
-    MonitorUser = 15       // the account that monitors the mail flow, not a user to report on
+    MonitorUser = 15,      // the account that monitors the mail flow, not a user to report on
+    // the names the enterprise database user directory gives the entries of an updated user list:
+    // a removed entry, an entry whose SMTP addresses merge into another user, the user the merge
+    // results in, and that user once the directory has taken the merge
+    Empty = DeletedUser,
+    SMTPEmailOnly = UserToBeMerged,
+    MergeResult = MergeOthersToThisUser,
+    MergeResultConfirmed = MergedUser,
+
+    // every user type: the only entry of the user types of an Active Directory usergroup criteria that takes them all
+    All = 0xFF
   }
 
   /// <summary>
