@@ -269,6 +269,15 @@ namespace PellaLor.Common
 			}
 		}
 
+		/// <summary>
+		/// The folder of the product's font files (the Open Sans web fonts the statistics images are drawn with), beside the
+		/// web resources under <see cref="ResourcesPath"/>.
+		/// </summary>
+		static public string FontResourcesPath
+		{
+			get { return Path.Combine(ResourcesPath, @"web\fonts"); }
+		}
+
 		static public int PartnerID
 		{
 			get { return InstallationData.GetInt32("PartnerID", WhitelabelConfiguration.PartnerID); }
@@ -343,6 +352,28 @@ namespace PellaLor.Common
 
 				return InstallationData.GetString("IpcTcpAddress", WhitelabelConfiguration.EngineIPCAddress);
 			}
+		}
+
+		/// <summary>
+		/// The value of the appSettings entry of the web.config with the given key; null when the
+		/// file has no appSettings element or no such entry.
+		/// </summary>
+		static public string ReadWebConfigAppSettingsValue(string webConfigPath, string name)
+		{
+			XmlDocument xmlDoc = new XmlDocument();
+			xmlDoc.XmlResolver = null;
+			xmlDoc.Load(webConfigPath);
+
+			foreach (XmlNode setting in xmlDoc.SelectNodes("/configuration/appSettings/add"))
+			{
+				XmlAttribute key = setting.Attributes["key"];
+				if (key != null && key.Value == name)
+				{
+					XmlAttribute value = setting.Attributes["value"];
+					return value == null ? null : value.Value;
+				}
+			}
+			return null;
 		}
 
 		static public void WriteWebConfigAppSettingsValue(string webConfigPath, string name, string value)

@@ -187,6 +187,27 @@ namespace PellaLor.Common
 		}
 
 		/// <summary>
+		/// The items converted one by one, in order, into a new list.
+		/// </summary>
+		public static System.Collections.Generic.List<TTo> ConvertToList<TFrom, TTo>(System.Collections.Generic.IEnumerable<TFrom> items, Func<TFrom, TTo> convert)
+		{
+			System.Collections.Generic.List<TTo> result = new System.Collections.Generic.List<TTo>();
+			foreach (TFrom item in items)
+			{
+				result.Add(convert(item));
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// The items converted one by one, in order, into a new array.
+		/// </summary>
+		public static TTo[] ConvertToArray<TFrom, TTo>(System.Collections.Generic.IEnumerable<TFrom> items, Func<TFrom, TTo> convert)
+		{
+			return ConvertToList(items, convert).ToArray();
+		}
+
+		/// <summary>
 		/// Bytes are taken in machine order, so on little-endian 0x12345678 gives "78563412".
 		/// </summary>
 		public static String ConvertToHexString(UInt32 ui)
