@@ -343,6 +343,7 @@ namespace PellaLor.Enterprise.Processing
 								case MailFilterResponseEnum.IsWhitelist:
 									return false;
 								case MailFilterResponseEnum.IsSpam:
+								case MailFilterResponseEnum.Greylisted:
 									return true;
 								default:
 									
