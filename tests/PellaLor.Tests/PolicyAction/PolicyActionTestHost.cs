@@ -9,6 +9,7 @@ using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Net.Mail.Mime;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
+using PellaLor.Common.Plugin.v1.Client.Service;
 using PellaLor.Common.Plugin.v1.Server;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Policy;
@@ -36,6 +37,11 @@ namespace PellaLor.Tests.PolicyAction
 
 		public readonly TestUsergroup Usergroup = new TestUsergroup();
 
+		public readonly PluginUserList Users = new PluginUserList();
+
+		/// <summary>The plug-in services the host hands plug-in method calls to, as the engine's host does.</summary>
+		public PluginServiceManager Services;
+
 		public override bool HasValidLicense
 		{
 			get { return true; }
@@ -54,12 +60,12 @@ namespace PellaLor.Tests.PolicyAction
 
 		public override PluginUserList GetUserList()
 		{
-			return new PluginUserList();
+			return Users;
 		}
 
 		public override PluginUserList GetUserList(Guid usergroupID)
 		{
-			return new PluginUserList();
+			return Users.GetUsergroupUsers(usergroupID);
 		}
 
 		public override IPluginUser GetUser(Guid uniqueUserID)
@@ -131,7 +137,12 @@ namespace PellaLor.Tests.PolicyAction
 
 		public override object PluginMethodInvocation(Guid moduleGUID, string methodName, object[] parameters, bool returnValueExpected)
 		{
-			throw new MissingMethodException(moduleGUID.ToString(), methodName);
+			IPluginService service = Services == null ? null : Services.GetPluginService(moduleGUID);
+			if (service == null)
+			{
+				throw new MissingMethodException(moduleGUID.ToString(), methodName);
+			}
+			return service.PluginMethodInvocation(methodName, parameters, returnValueExpected);
 		}
 	}
 

@@ -2,13 +2,12 @@ using System;
 using System.IO;
 using System.Text;
 using PellaLor.Common;
-using PellaLor.Common.Data;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.IO.Compression;
-using PellaLor.Common.Net.Distributed.Messaging.Commands;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
+using PellaLor.Common.Plugin.v1.Client.Service;
+using PellaLor.Common.Plugin.v1.Server;
 using PellaLor.Common.Policy.PolicyAction;
 using PellaLor.Common.Policy.PolicyAction.AddHeader;
 using PellaLor.Common.Policy.PolicyAction.BlockedDelivery;
@@ -16,9 +15,8 @@ using PellaLor.Common.Policy.PolicyAction.DumpToFile;
 using PellaLor.Common.Policy.PolicyAction.Forward;
 using PellaLor.Common.Policy.PolicyAction.Prefix;
 using PellaLor.Common.Policy.PolicyAction.Quarantine;
-using PellaLor.Common.Policy.PolicyAction.Quarantine.Data;
+using PellaLor.Common.Policy.PolicyAction.Quarantine.Service;
 using PellaLor.Common.Policy.PolicyAction.SendNDR;
-using PellaLor.Common.Threading;
 using Xunit;
 
 namespace PellaLor.Tests.PolicyAction
@@ -108,42 +106,104 @@ namespace PellaLor.Tests.PolicyAction
 			}
 		}
 
-		[Fact]
-		public void QuarantineStoresTheMailInTheSQLiteStoreWhereItIsReadBack()
+		/// <summary>
+		/// The quarantine plug-in service as the plug-in service manager creates and starts it, reached by the host's plug-in
+		/// method calls (the host must be registered before the plug-in manager creates the service).
+		/// </summary>
+		private PluginServiceManager StartQuarantineService()
 		{
-			IQuarantineServerDataProvider store = DataProviderInfo.GetDatabaseProvider<IQuarantineServerDataProvider>(Path.Combine(TestEnvironment.BinPath, "Plugins"), false);
-			// what the quarantine service does with the mails the actions distribute (the service waits for the engine)
-			EventHandler storeEmail = (sender, e) => store.QuarantineEmail((QuarantinedEmail)((ObjectEventArgs)e).Result);
-			using (store)
-			using (TestTransaction transaction = Blocked(Mail()))
+			_host.Users.Add(_user);
+			ObjectContainer.RegisterSingleton<IPluginHost>(_host);
+			_host.Services = new PluginServiceManager(true, new PluginManager(Configuration.PluginPaths));
+			_host.Services.StartPluginService(QuarantinePolicyActionService.MODULE_GUID);
+			return _host.Services;
+		}
+
+		private void StopQuarantineService()
+		{
+			_host.Services.Dispose();
+			ObjectContainer.RemoveSingleton<IPluginHost>();
+		}
+
+		[Fact]
+		public void QuarantineStoresTheMailThroughTheQuarantineServiceWhereItIsReadBack()
+		{
+			StartQuarantineService();
+			try
 			{
 				QuarantinePolicyActionBase action = Action<PellaLor.Common.Policy.PolicyAction.Quarantine.Inbound.QuarantinePolicyAction>(new QuarantinePolicyActionSettings());
-				DistributedEventPool.Current.Subscribe(QuarantinePolicyActionBase.EVENTTAG_POLICY_ACTION_STORE_QUARANTINED_EMAIL, storeEmail, false);
-				try
+				using (TestTransaction transaction = Blocked(Mail()))
 				{
 					PolicyActionApplyActionResult result = new PolicyActionList { action }.ApplyPolicyActions(_user, transaction, null);
 					Assert.True(result.StopsDelivery);
 				}
-				finally
-				{
-					DistributedEventPool.Current.Unsubscribe(QuarantinePolicyActionBase.EVENTTAG_POLICY_ACTION_STORE_QUARANTINED_EMAIL, storeEmail);
-				}
 
-				Guid mailID = Assert.Single(store.GetQuarantinedEmailIdList(_user.UniqueID));
-				Guid owner;
-				byte[] data;
-				CompressionTypeEnum compressionType;
-				int originalLength;
-				store.GetQuarantinedEmail(mailID, out owner, out data, out compressionType, out originalLength);
-				Assert.Equal(_user.UniqueID, owner);
-				Assert.Equal(CompressionTypeEnum.Deflate, compressionType);
-				byte[] eml;
-				Assert.True(CompressorFactory.GetCompressor(compressionType).DecompressBuffer(data, out eml));
-				using (PluginMail quarantined = new PluginMail(eml))
+				IQuarantineManagerInteraction quarantine = action.GetQuarantineManager();
+				QuarantinedEmailInfo info = Assert.Single(quarantine.GetQuarantinedEmailList(_user.UniqueID, MailDirectionEnum.Inbound));
+				Assert.Equal("Cheap watches", info.Subject);
+				QuarantinedEmailContent content = quarantine.GetQuarantinedEmailContent(info.MailID, _user.UniqueID, MailDirectionEnum.Inbound);
+				Assert.Equal("Buy now.", content.PlainBody);
+				Assert.Contains("Message-ID: <1@example.net>", content.Header);
+				using (PluginMail quarantined = new PluginMail(quarantine.GetQuarantinedEmailData(info.MailID, _user.UniqueID, MailDirectionEnum.Inbound)))
 				{
 					Assert.Equal("Cheap watches", quarantined.Subject);
-					Assert.Equal("Buy now.", quarantined.TextBody.Trim());
 				}
+			}
+			finally
+			{
+				StopQuarantineService();
+			}
+		}
+
+		[Fact]
+		public void AReleasedMailGoesToItsUserAndLeavesTheQuarantine()
+		{
+			StartQuarantineService();
+			try
+			{
+				QuarantinePolicyActionBase action = Action<PellaLor.Common.Policy.PolicyAction.Quarantine.Inbound.QuarantinePolicyAction>(new QuarantinePolicyActionSettings());
+				using (TestTransaction transaction = Blocked(Mail()))
+				{
+					action.ApplyAction(_user, transaction);
+				}
+				IQuarantineManagerInteraction quarantine = action.GetQuarantineManager();
+				string mailID = Assert.Single(quarantine.GetQuarantinedEmailList(_user.UniqueID, MailDirectionEnum.Inbound)).MailID;
+
+				quarantine.UnlockQuarantinedEmails(new[] { mailID }, _user.UniqueID, MailDirectionEnum.Inbound);
+
+				RecordingPluginHost.SentMail sent = Assert.Single(_host.Sent);
+				Assert.Equal(new[] { "bob@example.org" }, sent.To);
+				Assert.Equal("Cheap watches", sent.Subject);
+				Assert.Contains("X-PellaLor-Quarantine: Released from quarantine", sent.Headers);
+				Assert.Empty(quarantine.GetQuarantinedEmailList(_user.UniqueID, MailDirectionEnum.Inbound));
+			}
+			finally
+			{
+				StopQuarantineService();
+			}
+		}
+
+		[Fact]
+		public void TheQuarantineSettingsOfTheUsersPolicyDecideWhetherTheUserMayUnlock()
+		{
+			QuarantinePolicyActionSettings settings = new QuarantinePolicyActionSettings();
+			settings.AllowUserUnlockEmails = false;
+			// the action is in its policy before the service starts: the service's start asks the actions for their settings
+			Action<PellaLor.Common.Policy.PolicyAction.Quarantine.Inbound.QuarantinePolicyAction>(settings);
+			TestUser other = new TestUser("carol@example.org", _host.Usergroup.UsergroupID);
+			_host.Users.Add(other);
+			StartQuarantineService();
+			try
+			{
+				IPluginService service = _host.Services.GetPluginService(QuarantinePolicyActionService.MODULE_GUID);
+
+				Assert.Equal(false, service.PluginMethodInvocation("IsUserAllowedToUnblock", new object[] { _user.UniqueID }, true));
+				// a user of a policy without quarantine settings may
+				Assert.Equal(true, service.PluginMethodInvocation("IsUserAllowedToUnblock", new object[] { other.UniqueID }, true));
+			}
+			finally
+			{
+				StopQuarantineService();
 			}
 		}
 

@@ -66,6 +66,22 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
         }
 
         /// <summary>
+        /// Returns the users whose policy is the given policy.
+        /// </summary>
+        public PluginUserList GetPolicyUsers(Guid policyGUID)
+        {
+            PluginUserList result = new PluginUserList();
+            foreach (IPluginUser user in this)
+            {
+                if (user != null && user.PolicyGUID == policyGUID)
+                {
+                    result.Add(user);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
         /// Returns a new list holding a clone of every user, so changes to the copies do not reach
         /// the users of this list.
         /// </summary>

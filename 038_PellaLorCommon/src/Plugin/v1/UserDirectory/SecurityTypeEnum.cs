@@ -33,6 +33,16 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		/// Used when access required when logged in under pellalor solution administration
 		/// context
 		/// </summary>
-		SolutionAdministration = 0x10
+		SolutionAdministration = 0x10,
+
+		/// <summary>
+		/// Used for a mailbox whose user does not log in (no administration access)
+		/// </summary>
+		Anonymous = 0x20,
+
+		/// <summary>
+		/// Used for a user that is not allowed to log in to the administration
+		/// </summary>
+		NonLoginUser = 0x40
 	}
 }

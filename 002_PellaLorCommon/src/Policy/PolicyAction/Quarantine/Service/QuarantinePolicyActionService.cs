@@ -944,7 +944,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
                 foreach (GuidPolicyActionTypeEnumPair policyAction in _policyActionSettings.Keys)
                 {
                     QuarantinePolicyActionSettings settings = _policyActionSettings[policyAction];
-                    IPolicy policy = Policy.PolicyManager.Current.GetPolicy(policyAction.PolicyGUID);
+                    IPolicy policy = PolicyManager.Current.GetPolicy(policyAction.PolicyGUID);
                     if (policy != null && policy.UsergroupID != PluginUsergroupConstants.GLOBAL_USERGROUPID)
                     {
                         TimeZoneTypeEnum timeZoneType;
@@ -1127,7 +1127,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
                                         senderEmail = MailStrategy.ConvertToEmailAddress(listMailbox[0].EmailAddress);
                                     }
 
-                                    byte[] unlockCode = new byte[2 + 16 + 32];
+                                    byte[] unlockCode = new byte[16 + 16 + 32];
 
                                     Buffer.BlockCopy(metaInfo.MailID.ToByteArray(), 0, unlockCode, 0, 16);
                                     Buffer.BlockCopy(metaInfo.UniqueUserID.ToByteArray(), 0, unlockCode, 16, 16);
@@ -1395,6 +1395,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
             base.Dispose(disposing);
         }
         #endregion
+        [PluginMethodInvokeType(PluginInvokeTypeEnum.LocalOnly)]
         public byte[] GetQuarantinedEmailData(string mailID, Guid uniqueUserID, MailDirectionEnum mailDirection)
         {
             var mid = new Guid(mailID);
@@ -1435,6 +1436,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
             return null;
         }
 
+        [PluginMethodInvokeType(PluginInvokeTypeEnum.LocalOnly)]
         public QuarantinedEmailContent GetQuarantinedEmailContent(string mailID, Guid uniqueUserID, MailDirectionEnum mailDirection)
         {
             var mid = new Guid(mailID);
@@ -1442,6 +1444,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
             return new QuarantinedEmailContent(mid.ToString("N"), contents[MAILCONTENT_HTMLBODY_INDEX], contents[MAILCONTENT_PLAINBODY_INDEX], contents[MAILCONTENT_HEADER_INDEX]);
         }
 
+        [PluginMethodInvokeType(PluginInvokeTypeEnum.LocalOnly)]
         public QuarantinedEmailInfoList GetQuarantinedEmailList(Guid uniqueUserID, MailDirectionEnum mailDirection)
         {
             var legacyList = GetQuarantinedEmailList_Legacy(uniqueUserID);
@@ -1454,6 +1457,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
             return result;
         }
 
+        [PluginMethodInvokeType(PluginInvokeTypeEnum.LocalOnly)]
         public void DeleteQuarantinedEmails(IEnumerable<string> mailIDs, Guid uniqueUserID, MailDirectionEnum mailDirection)
         {
             if (mailIDs != null)
@@ -1467,6 +1471,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
             }
         }
 
+        [PluginMethodInvokeType(PluginInvokeTypeEnum.LocalOnly)]
         public void UnlockQuarantinedEmails(IEnumerable<string> mailIDs, Guid uniqueUserID, MailDirectionEnum mailDirection)
         {
             if (mailIDs != null)
@@ -1480,6 +1485,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
             }
         }
 
+        [PluginMethodInvokeType(PluginInvokeTypeEnum.LocalOnly)]
         public void EmptyQuarantine(Guid uniqueUserID, MailDirectionEnum mailDirection)
         {
             EmptyQuarantine(uniqueUserID);
