@@ -83,6 +83,9 @@ namespace PellaLor.Common.License
 
 		protected LicenseManagement()
 		{
+			SolutionEventPool.Current.Publish(EVENTTAG_LOGIN_SUCCESSFULL);
+			SolutionEventPool.Current.Publish(EVENTTAG_LOGIN_PERMANENTFAILURE);
+			SolutionEventPool.Current.Publish(EVENTTAG_LOGIN_VALIDATIONERROR);
 		}
 
 		#endregion
@@ -259,8 +262,9 @@ namespace PellaLor.Common.License
 		/// Logs in at the licence server for the edition's product codes. An answer replaces the
 		/// licence data, which is validated, stored and announced as LICENSELOGINSUCCESSFULL; an
 		/// answer that refuses the login is announced as LICENSELOGINPERMANENTFAILURE. When no
-		/// server answers, the error count grows, the licence data in force is validated as it is
-		/// and LICENSELOGINVALIDATIONERROR is announced.
+		/// server answers, the error count grows and the licence data in force is validated as it
+		/// is: LICENSELOGINVALIDATIONERROR is announced while it holds a licence that is not
+		/// disabled, LICENSELOGINPERMANENTFAILURE when it holds none.
 		/// </summary>
 		public virtual void Login()
 		{
@@ -291,7 +295,9 @@ namespace PellaLor.Common.License
 					if (_licenseDataList == null)
 						_licenseDataList = CreateEmptyLicenseData();
 					ValidateProductKeys(_licenseDataList);
-					eventTag = EVENTTAG_LOGIN_VALIDATIONERROR;
+					// The licence data in force stays; without any licence that is not disabled,
+					// the login has failed for good.
+					eventTag = HoldsEnabledLicense(_licenseDataList) ? EVENTTAG_LOGIN_VALIDATIONERROR : EVENTTAG_LOGIN_PERMANENTFAILURE;
 				}
 				else
 				{
@@ -329,7 +335,18 @@ namespace PellaLor.Common.License
 			if (ActivityLog.Enabled)
 				ActivityLog.LogActivityEvent(ActivityTypeEnum.Startup, eventTag == EVENTTAG_LOGIN_SUCCESSFULL ? ActivityStatusEnum.Successfull : ActivityStatusEnum.Error, "License :: " + eventTag);
 
-			SolutionEventPool.Current.Publish(eventTag);
+			SolutionEventPool.Current.FireEvent(eventTag, this);
+		}
+
+		private static bool HoldsEnabledLicense(LicenseDataList licenseDataList)
+		{
+			foreach (LicenseData licenseData in licenseDataList)
+			{
+				if (!licenseData.IsDisabled)
+					return true;
+			}
+
+			return false;
 		}
 
 		/// <summary>

@@ -28,7 +28,7 @@ namespace PellaLor.Common.Policy
 		/// </summary>
 		public static readonly MailFilterSettingsTypeEnum[] DEFAULT_MAILFILTER_SETTINGS_ORDER = new MailFilterSettingsTypeEnum[] { MailFilterSettingsTypeEnum.UserSettings, MailFilterSettingsTypeEnum.GlobalSettings };
 
-		private const string CONFIGURATION_KEY = "Global\\Settings";
+		private const string CONFIGURATION_KEY = "Configuration\\Policy";
 		private const string CONFIGURATION_NAME = "Policies";
 		private const string DEFAULT_POLICY_NAME = "Default";
 

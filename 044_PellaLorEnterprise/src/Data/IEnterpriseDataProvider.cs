@@ -16,7 +16,7 @@ namespace PellaLor.Enterprise.Data
     /// Internal provider for users, logs and toolbar statistics, built on the base data and
     /// statistics providers.
     /// </summary>
-    internal interface IEnterpriseDataProvider : IDataProvider, IStatisticsProvider
+    internal interface IEnterpriseDataProvider : IDataProvider, IStatisticsProvider, IRunOnceActor, IDisposable
     {
         List<Guid> GetAllUserUniqueIDs();
 

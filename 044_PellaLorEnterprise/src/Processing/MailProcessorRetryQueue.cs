@@ -309,8 +309,10 @@ namespace PellaLor.Enterprise.Processing
         {
           TaskTimer.Current.RemoveTaskItem(ref _pulseTaskItem, true);
         }
-        base.StopQueue();
       }
+      // The worker threads leave only after they take SyncObject again, so the base waits for
+      // them outside the lock.
+      base.StopQueue();
     }
 
     /// <summary>

@@ -127,7 +127,9 @@ namespace PellaLor.Enterprise.Processing
     /// </summary>
     private void Dispose(bool disposing)
     {
-      if (disposing)
+      // The cache is disposed by its mail processor and again by the object container, where it
+      // is registered, when that replaces or releases it; the second call finds nothing left.
+      if (disposing && _processingResultCache != null)
       {
         _processingResultCache.Dispose();
         _processingResultCache = null;

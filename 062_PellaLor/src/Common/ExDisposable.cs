@@ -52,6 +52,14 @@ namespace PellaLor.Common
 		/// <summary>
         /// A method for the programmer to call when the instance is no longer needed
         /// </summary>
+		/// <summary>
+		/// Whether the object has been disposed.
+		/// </summary>
+		protected bool IsDisposed
+		{
+			get { return _isDisposed; }
+		}
+
 		public virtual void Dispose()
 		{
 			if  ( !_isDisposed )

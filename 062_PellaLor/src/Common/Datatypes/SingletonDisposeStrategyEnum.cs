@@ -16,6 +16,7 @@ namespace PellaLor.Common.Datatypes
         // singleton disposer among the ordinary ones, or after them.
         SmartSingletonDisposer = Normal,
         OnExit = Normal,
+        OnAppEnd = Normal,
         DISPOSE_IF_SINGLETON_CONTAINS_IT = Normal,
         DonNotDisposeInstance = SelfMaintained,
         Last = DisposeAsLast,

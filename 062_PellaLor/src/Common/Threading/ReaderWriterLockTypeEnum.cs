@@ -28,6 +28,7 @@ namespace PellaLor.Common.Threading
 		WriteLock = WriterLock,
 		UpgradeableReadLock = WriterLock,
 		MonitorReader = ReaderLock,
+		ReaderWriterLock = WriterLock,
 		/// <summary>
 		/// The name the update manager of 044 gives the reader lock.
 		/// </summary>

@@ -1,0 +1,2 @@
+// The test project reaches the engine's internal base classes (044) to join them as the editions do.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Tests")]

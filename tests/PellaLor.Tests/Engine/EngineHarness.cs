@@ -1,0 +1,471 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text;
+using PellaLor.Common;
+using PellaLor.Common.Core;
+using PellaLor.Common.Core.Mail;
+using PellaLor.Common.Data;
+using PellaLor.Common.Datatypes;
+using PellaLor.Common.Diagnostics;
+using PellaLor.Common.License;
+using PellaLor.Common.Net.Distributed;
+using PellaLor.Common.Plugin.v1;
+using PellaLor.Common.Plugin.v1.Client.Filter;
+using PellaLor.Common.Plugin.v1.Server;
+using PellaLor.Common.Plugin.v1.UserDirectory;
+using PellaLor.Common.Policy;
+using PellaLor.Common.Policy.PolicyAction;
+using PellaLor.Common.Policy.Settings;
+using PellaLor.Common.Threading;
+using PellaLor.Common.UserDirectory;
+using PellaLor.Enterprise.Diagnostics;
+using PellaLor.Enterprise.License;
+using PellaLor.Enterprise.Processing;
+using PellaLor.Enterprise.UserDirectory;
+
+namespace PellaLor.Tests.Engine
+{
+	/// <summary>
+	/// The engine's bases (044) joined as an edition joins them (017 MailGatewayEngine,
+	/// MailGatewayMailProcessor, MailGatewayBootstrapper), with the least code that lets a mail be
+	/// processed: a data manager over the SQLite data provider in a temporary folder, a licence
+	/// management whose licence data the test stores, the performance monitor, the scanning engine
+	/// login, the plug-in manager over bin and bin/Plugins, the policies set through the policy
+	/// manager, and a mail processor that runs a mail of one recipient through the recipient's policy.
+	/// </summary>
+	/// <remarks>
+	/// Use it in a test of the "Process state" collection:
+	/// <code>
+	/// using (EngineHarness harness = new EngineHarness())
+	/// {
+	///     harness.StoreLicense(EngineHarness.ValidLicense());     // licence data the test sets
+	///     harness.Login();                                        // the licence login of the engine
+	///     PolicySettings policy = harness.NewDefaultPolicy();     // the default policy of the user
+	///     policy.GetMailFilterSettings(MailDirectionEnum.Outbound).Add(
+	///         new PolicyMailFilterSettings(filterGuid, MailFilterLicenseTypeRequiredEnum.AntiSpam, filterSettings));
+	///     policy.GetBlockActionsSettings(MailDirectionEnum.Outbound).Add(
+	///         new PolicyActionSettings(actionGuid, PolicyActionTypeEnum.Block, actionSettings));
+	///     harness.SetPolicy(policy);
+	///     EngineHarness.Result result = harness.Process(EngineHarness.CreateMail(...), "user@example.test", "to@example.test", MailDirectionEnum.Outbound);
+	/// }
+	/// </code>
+	/// </remarks>
+	internal sealed class EngineHarness : IDisposable
+	{
+		#region Edition classes
+
+		/// <summary>The product code of the harness's licence.</summary>
+		public const string PRODUCT_CODE = "HARNESS";
+
+		/// <summary>The key type of the harness's licence (editions number theirs 2, 4, 8 …).</summary>
+		public static readonly LicenseKeyTypeEnum LicenseKeyType = (LicenseKeyTypeEnum)(byte)2;
+
+		/// <summary>The data manager of the edition, over the SQLite data provider of the framework.</summary>
+		private sealed class HarnessDataManager : DataManager
+		{
+			private sealed class Provider : PellaLor.Enterprise.Data.SQLite.DataProvider
+			{
+				public Provider(string fileName)
+					: base("harness")
+				{
+					DatabaseFileName = fileName;
+				}
+
+				public override string DatabaseFileName { get; set; }
+
+				public override bool IsSupportedBySolution
+				{
+					get { return true; }
+				}
+
+				public override string DatabaseLogicalName
+				{
+					get { return "Harness"; }
+				}
+			}
+
+			private readonly Provider _provider;
+
+			public HarnessDataManager()
+			{
+				_provider = new Provider("harness.dat");
+				_provider.ValidateDatabase();
+			}
+
+			public override bool ValidateDatabase() { return _provider.ValidateDatabase(); }
+			public override T[] GetMultipleConfigurationValues<T>(string key, string[] names, T defaultValue) { return _provider.GetMultipleConfigurationValues(key, names, defaultValue); }
+			public override object GetConfigurationValue(string key, string name) { return _provider.GetConfigurationValue(key, name); }
+			public override string GetSolutionSetting(string name) { return _provider.GetSolutionSetting(name); }
+			public override void SetSolutionSetting(string name, string value) { _provider.SetSolutionSetting(name, value); }
+			public override void SetConfigurationValue(string key, string name, object value) { _provider.SetConfigurationValue(key, name, value); }
+			public override void SetConfigurationValue<T>(string key, string name, ClusterAwareData<T> data) { _provider.SetConfigurationValue(key, name, data); }
+			public override void DeleteConfigurationValue(string key, string name) { _provider.DeleteConfigurationValue(key, name); }
+			public override void DeleteConfigurationValue(string key, string name, string clusterObjectKey) { _provider.DeleteConfigurationValue(key, name, clusterObjectKey); }
+			public override void DeleteConfigurationKey(string key) { _provider.DeleteConfigurationKey(key); }
+			public override void DeleteConfigurationKey(string key, string clusterObjectKey) { _provider.DeleteConfigurationKey(key, clusterObjectKey); }
+			public override string ProviderAdmin { get { return _provider.ProviderAdmin; } }
+			public override void Compact() { _provider.Compact(); }
+			public override bool IsDistributed { get { return false; } }
+			public override bool GetCoreLoginID(Guid uniqueID, CoreLoginTypeEnum type, out ulong accountID, out DateTime lastUsed) { return _provider.GetCoreLoginID(uniqueID, type, out accountID, out lastUsed); }
+			public override void SetCoreLoginID(Guid uniqueID, CoreLoginTypeEnum type, ulong accountID) { _provider.SetCoreLoginID(uniqueID, type, accountID); }
+			public override void DeleteAllCoreLoginID() { _provider.DeleteAllCoreLoginID(); }
+			public override ISettings GetSettings() { return _provider.GetSettings(); }
+			public override void SetSettings(ISettings settings) { _provider.SetSettings(settings); }
+			public override bool GetIsClusterMaster() { return _provider.GetIsClusterMaster(); }
+			public override void SetIsClusterMaster() { _provider.SetIsClusterMaster(); }
+			public override List<string> GetClusterAwareObjectUpdateKeys(IEnumerable<string> clusterAwareObjectKeyList, out bool isMaster) { return _provider.GetClusterAwareObjectUpdateKeys(clusterAwareObjectKeyList, out isMaster); }
+			public override void SetClusterAwareUpdateKey<T>(ClusterAwareData<T> clusterAwareData) { _provider.SetClusterAwareUpdateKey(clusterAwareData); }
+			public override void SetClusterAwareUpdateKey(string clusterObjectKey) { _provider.SetClusterAwareUpdateKey(clusterObjectKey); }
+
+			protected override void DisposeReference(bool disposing)
+			{
+				base.DisposeReference(disposing);
+				_provider.Dispose();
+			}
+		}
+
+		/// <summary>
+		/// The licence management of the edition: its licence data is stored under ("License",
+		/// name) of the data manager, as the editions store it; a licence whose keys of the
+		/// harness's type are not valid is disabled.
+		/// </summary>
+		private sealed class HarnessLicenseManagement : EnterpriseLicenseManagement
+		{
+			private uint _errorCount;
+			private byte _successCount;
+
+			protected override void SaveLicenseDataList(string name)
+			{
+				DataManager.Current.SetConfigurationValue(LICENSE_CONFIGURATION_KEY, name, new ClusterAwareData<LicenseDataList>(_licenseDataList, this));
+			}
+
+			protected override void DisableAllUsers() { }
+			protected override LicenseDataList CreateEmptyLicenseData() { return new LicenseDataList(); }
+			protected override string[] GetLoginProductCodes() { return new string[] { PRODUCT_CODE }; }
+
+			protected override void ValidateProductKeys(LicenseDataList licenseDataList)
+			{
+				foreach (LicenseData licenseData in licenseDataList)
+				{
+					LicenseDataList single = new LicenseDataList();
+					single.Add(licenseData);
+					LicenseKeyCheckStateEnum state;
+					uint mailboxes;
+					single.HasValidLicense(LicenseKeyType, out state, out mailboxes);
+					licenseData.IsDisabled = (state & LicenseKeyCheckStateEnum.ValidKey) != LicenseKeyCheckStateEnum.ValidKey;
+				}
+			}
+
+			protected override uint GetLoginSystemErrorCount() { return _errorCount; }
+			protected override void SetLoginSystemErrorCount(uint errorCount) { _errorCount = errorCount; }
+			protected override void DeleteLoginSystemErrorCount() { _errorCount = 0; }
+			protected override void SetLoginSystemSuccessCount(byte successCount) { _successCount = successCount; }
+			protected override byte GetLoginSystemSuccessCount() { return _successCount; }
+
+			protected override bool ParseGetProfileResult(string productCode, System.Xml.XmlDocument xmlDoc, out List<LicenseData.ProductKeyData> productKeyList)
+			{
+				productKeyList = null;
+				return false;
+			}
+
+			protected override void OnProductKeyAdded() { }
+			protected override LicenseKeyTypeEnum ConvertProductCodeToLicenseKeyType(string productCode) { return LicenseKeyType; }
+			protected override string ConvertLicenseKeyTypeToProductCode(LicenseKeyTypeEnum type) { return PRODUCT_CODE; }
+			public override void AddNewUsergroup(Guid usergroupID) { }
+			public override void LoginNewUsergroup(Guid usergroupID, Guid mailboxID) { }
+			public override void SendDeletedByUserEmail(Guid usergroupID, Guid mailboxID) { }
+			public override void RemoveUsergroup(Guid usergroupID) { }
+			public override bool UsergroupInList(Guid usergroupID) { return true; }
+		}
+
+		/// <summary>The scanning engine logins of the edition (the engine's and its users').</summary>
+		private sealed class HarnessCoreLoginTypeEnum : CoreLoginTypeEnum
+		{
+			public static readonly CoreLoginTypeEnum Engine = new HarnessCoreLoginTypeEnum(4, "Harness Server");
+			public static readonly CoreLoginTypeEnum User = new HarnessCoreLoginTypeEnum(5, "Harness User");
+
+			private HarnessCoreLoginTypeEnum(byte value, string description)
+				: base(value, description)
+			{
+			}
+		}
+
+		private sealed class HarnessLicenseManagementProvider : EnterpriseLicenseManagementProvider
+		{
+			protected override EnterpriseLicenseManagement CreateInstance()
+			{
+				return new HarnessLicenseManagement();
+			}
+		}
+
+		private sealed class HarnessPerformanceMonitor : EnterprisePerformanceMonitor
+		{
+			protected override PerformanceCounterContainer CreatePerformanceCounterContainer(List<IPair<Guid, string>> filterInfo)
+			{
+				return new PerformanceCounterContainer(filterInfo);
+			}
+		}
+
+		/// <summary>The user directory the processor is typed by; the processing does not call it.</summary>
+		public interface IHarnessUserDirectory : IEnterpriseUserDirectory<HarnessUser>
+		{
+		}
+
+		/// <summary>A user of the edition's user directory.</summary>
+		public sealed class HarnessUser : IEnterpriseUser
+		{
+			public HarnessUser(string smtpAddress)
+			{
+				UniqueID = Guid.NewGuid();
+				Username = smtpAddress;
+				Name = smtpAddress;
+				PrimarySMTPAddress = smtpAddress;
+				UsergroupID = PluginUsergroupConstants.DEFAULT_USERGROUPID;
+				UserState = UserStateEnum.FilterEnabled | UserStateEnum.AntivirusEnabled;
+				SecurityType = SecurityTypeEnum.User;
+				LanguageID = 2057;
+			}
+
+			public Guid UniqueID { get; private set; }
+			public string Name { get; private set; }
+			public string Username { get; private set; }
+			public string PrimarySMTPAddress { get; private set; }
+			public string[] SecondarySMTPAddresses { get { return new string[0]; } }
+			public UserTypeEnum UserType { get { return UserTypeEnum.User; } }
+			public UserStateEnum UserState { get; set; }
+			public SecurityTypeEnum SecurityType { get; set; }
+			public Guid PolicyGUID { get; set; }
+			public Guid UserConfigurationPolicyGUID { get; set; }
+			public int LanguageID { get; set; }
+			public Guid UsergroupID { get; set; }
+			public SolutionUserUpdateTypeEnum UpdateType { get { return SolutionUserUpdateTypeEnum.None; } }
+			public void SetUpdateFlag() { }
+			public void SetDeleteFlag() { }
+			public void SaveToStore() { }
+			public void SaveToStore(bool reloadUserCache) { }
+			public void DeleteFromStore() { }
+			public bool Equals(IPluginUser other) { return other != null && other.UniqueID == UniqueID; }
+			public IPluginUser Clone() { return (IPluginUser)MemberwiseClone(); }
+		}
+
+		/// <summary>The transaction of one mail for one recipient.</summary>
+		private sealed class HarnessMailTransaction : EnterpriseMailTransaction
+		{
+			public HarnessMailTransaction(ICoreMail mail, byte[] mailSignature, string mailFrom, string mailTo, IPAddress senderIPAddress, MailDirectionEnum mailDirection, long transactionID)
+				: base(mail, false, mailSignature, mailFrom, mailTo, senderIPAddress, mailDirection, transactionID, new MailFilterSenderData(senderIPAddress, "harness.example.test", mailFrom))
+			{
+			}
+		}
+
+		/// <summary>
+		/// The mail processor of the edition: as 017's, a mail for a user is only filtered while
+		/// processing is allowed (the licence login allows it), and is run through the user's
+		/// policy, whose verdict's actions change the mail afterwards.
+		/// </summary>
+		private sealed class HarnessMailProcessor : EnterpriseMailProcessor<IHarnessUserDirectory, HarnessUser, ICoreMail>
+		{
+			private long _transactionID;
+
+			public HarnessMailProcessor()
+				: base(Guid.NewGuid())
+			{
+			}
+
+			protected override IHarnessUserDirectory UserDirectory
+			{
+				get { return null; }
+			}
+
+			protected override MailFilterUserSettingsMap GetMailFilterUserSettingsMap(ISolutionUser user)
+			{
+				return new MailFilterUserSettingsMap();
+			}
+
+			protected override ICoreMail HoneypotGetCoreMail(ICoreMail mailData)
+			{
+				return mailData;
+			}
+
+			public Result Process(ICoreMail mail, HarnessUser user, string mailFrom, string mailTo, MailDirectionEnum mailDirection)
+			{
+				Result result = new Result();
+				if (!ProcessingAllowed)
+				{
+					return result;
+				}
+
+				InitializeMail(mail);
+				PolicyActionPostProcessingEmailManipulationManager postProcessing = new PolicyActionPostProcessingEmailManipulationManager();
+				using (HarnessMailTransaction transaction = new HarnessMailTransaction(mail, CreateMailIdentifier(mail), mailFrom, mailTo, IPAddress.Loopback, mailDirection, ++_transactionID))
+				{
+					MailFilterResponseEnum response;
+					PolicyActionApplyActionResult actionResult;
+					bool forward;
+					ProcessMail(transaction, user, GetMailFilterUserSettingsMap(user), postProcessing, null, out response, out actionResult, out forward);
+					bool deleteMail;
+					postProcessing.Apply(out deleteMail);
+
+					result.Processed = true;
+					result.Response = response;
+					result.ActionResult = actionResult.Result;
+					result.Forward = forward && !deleteMail;
+					result.Reason = transaction.FilterResult == null ? null : transaction.FilterResult.Reason;
+					result.ReasonFilterGuid = transaction.FilterResult == null ? Guid.Empty : transaction.FilterResult.ReasonFilterGUID;
+					result.Mail = transaction.Mail;
+					transaction.Mail.AddReference();
+				}
+
+				return result;
+			}
+		}
+
+		#endregion
+
+		/// <summary>What the processing of a mail gave.</summary>
+		public sealed class Result
+		{
+			/// <summary>Whether the mail was run through the policy (false: processing not allowed).</summary>
+			public bool Processed;
+			public MailFilterResponseEnum Response;
+			public PolicyActionApplyActionResultEnum ActionResult;
+			public bool Forward;
+			public string Reason;
+			public Guid ReasonFilterGuid;
+			/// <summary>The mail after the processing (changed by the actions).</summary>
+			public IPluginMail Mail;
+		}
+
+		private readonly string _folder = Path.Combine(Path.GetTempPath(), "engine-" + Guid.NewGuid().ToString("N"));
+		private readonly string _originalDatabasePath = Configuration.DefaultDatabasePath;
+		private readonly HarnessDataManager _dataManager;
+		private readonly HarnessMailProcessor _processor;
+		private readonly EventHandler _onLoginSuccessfull;
+		private readonly EventHandler _onLoginPermanentFailure;
+
+		/// <summary>
+		/// Sets the edition up as its bootstrapper and engine do (017 MailGatewayBootstrapper,
+		/// MailGatewayEngine): data manager, licence management, scanning engine login,
+		/// performance monitor, mail processor, and the licence login events that allow or stop
+		/// the processing.
+		/// </summary>
+		public EngineHarness()
+		{
+			Configuration.DefaultDatabasePath = Path.Combine(_folder, "db");
+			_dataManager = new HarnessDataManager();
+
+			ObjectContainer.RegisterSingleton<EnterpriseLicenseManagementProvider>(new HarnessLicenseManagementProvider());
+			ObjectContainer.RegisterSingleton<CommunityLoginIDProvider>(new CommunityLoginIDProvider(LicenseManagement.EnsureCoreLoginID, HarnessCoreLoginTypeEnum.Engine, HarnessCoreLoginTypeEnum.User));
+			ObjectContainer.RegisterSingleton<EnterprisePerformanceMonitor>(new HarnessPerformanceMonitor());
+			ObjectContainer.ResolveSingleton<EnterprisePerformanceMonitor>(true).Initialize();
+
+			_processor = new HarnessMailProcessor();
+
+			_onLoginSuccessfull = delegate { _processor.ProcessingAllowed = true; };
+			_onLoginPermanentFailure = delegate { _processor.ProcessingAllowed = false; };
+			SolutionEventPool.Current.Subscribe("LICENSELOGINSUCCESSFULL", _onLoginSuccessfull);
+			SolutionEventPool.Current.Subscribe("LICENSELOGINPERMANENTFAILURE", _onLoginPermanentFailure);
+		}
+
+		/// <summary>The licence management of the edition.</summary>
+		public EnterpriseLicenseManagement LicenseManagement
+		{
+			get { return ObjectContainer.ResolveSingleton<EnterpriseLicenseManagementProvider>(true).Current; }
+		}
+
+		/// <summary>Whether the mail processor processes mail (the engine's licence gate).</summary>
+		public bool ProcessingAllowed
+		{
+			get { return _processor.ProcessingAllowed; }
+		}
+
+		/// <summary>
+		/// The engine's licence check (EnterpriseEngine.HasValidLicense): the first licence entry
+		/// must not be disabled.
+		/// </summary>
+		public bool HasValidLicense
+		{
+			get
+			{
+				List<LicenseData> licenseData = LicenseManagement.GetLicenseData();
+				return licenseData != null && licenseData.Count != 0 && !licenseData[0].IsDisabled;
+			}
+		}
+
+		/// <summary>A licence of the harness's product with a key valid from yesterday for a year.</summary>
+		public static LicenseDataList ValidLicense()
+		{
+			LicenseData data = new LicenseData();
+			data.ProductCode = PRODUCT_CODE;
+			data.ProductKeys.Add(new LicenseData.ProductKeyData(LicenseKeyType, "AAAAAAAA-BBBB-CCCC-DDDDDDDDD", 50, DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(365)));
+			LicenseDataList list = new LicenseDataList();
+			list.Add(data);
+			return list;
+		}
+
+		/// <summary>Stores licence data as the edition's licence management keeps it.</summary>
+		public void StoreLicense(LicenseDataList licenseDataList)
+		{
+			DataManager.Current.SetConfigurationValue("License", "LicenseDataList", licenseDataList);
+		}
+
+		/// <summary>The engine's licence login (no licence server is set, so none answers).</summary>
+		public void Login()
+		{
+			LicenseManagement.Login();
+		}
+
+		/// <summary>A new default policy of the default usergroup, with no filters or actions yet.</summary>
+		public PolicySettings NewDefaultPolicy()
+		{
+			return new PolicySettings(Guid.NewGuid(), PluginUsergroupConstants.DEFAULT_USERGROUPID, "Default", true);
+		}
+
+		/// <summary>Makes the policy the only policy, through the policy manager (stored and built).</summary>
+		public void SetPolicy(PolicySettings policy)
+		{
+			PolicySettingsListEx list = new PolicySettingsListEx();
+			list.Policies.Add(policy);
+			PolicyManager.Current.SetPolicyList(list);
+		}
+
+		/// <summary>Makes a mail of the given header lines and body.</summary>
+		public static CoreMail CreateMail(string from, string[] to, string subject, string body)
+		{
+			string eml = "From: " + from + "\r\n" +
+			             "To: " + string.Join(", ", to) + "\r\n" +
+			             "Subject: " + subject + "\r\n" +
+			             "Message-ID: <" + Guid.NewGuid().ToString("N") + "@harness.example.test>\r\n" +
+			             "Date: " + DateTime.UtcNow.ToString("r") + "\r\n" +
+			             "MIME-Version: 1.0\r\n" +
+			             "Content-Type: text/plain; charset=us-ascii\r\n\r\n" +
+			             body + "\r\n";
+			return new CoreMailInstantiator().Create(Encoding.ASCII.GetBytes(eml));
+		}
+
+		/// <summary>Runs the mail for one recipient (the user) through the user's policy.</summary>
+		public Result Process(ICoreMail mail, HarnessUser user, string mailFrom, string mailTo, MailDirectionEnum mailDirection)
+		{
+			return _processor.Process(mail, user, mailFrom, mailTo, mailDirection);
+		}
+
+		public void Dispose()
+		{
+			SolutionEventPool.Current.Unsubscribe("LICENSELOGINSUCCESSFULL", _onLoginSuccessfull);
+			SolutionEventPool.Current.Unsubscribe("LICENSELOGINPERMANENTFAILURE", _onLoginPermanentFailure);
+			_processor.Dispose();
+			PolicyManager.Current.Dispose();
+			LicenseManagement.Stop();
+			_dataManager.Dispose();
+			Configuration.DefaultDatabasePath = _originalDatabasePath;
+			try
+			{
+				Directory.Delete(_folder, true);
+			}
+			catch (IOException)
+			{
+			}
+		}
+	}
+}
