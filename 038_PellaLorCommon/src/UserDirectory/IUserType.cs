@@ -19,7 +19,14 @@ namespace PellaLor.Common.UserDirectory
     /// </summary>
     MailFilteringActive = FilterEnabled,
     // the state of a new enterprise user before any filtering flag is set
-    Open = FilterDisabled
+    Open = FilterDisabled,
+    // the names the Enterprise line gives the filtering flags: a user whose mails are filtered
+    // (Active) or scanned for viruses (Monitoring) is enabled for filtering
+    Active = FilterEnabled,
+    Monitoring = AntivirusEnabled,
+    // the names the enterprise user directories give the filtering flags
+    FilterModuleOn = FilterEnabled,
+    AntivirusModuleOn = AntivirusEnabled
   }
 
   public enum UserTypeEnum : byte
@@ -42,16 +49,28 @@ namespace PellaLor.Common.UserDirectory
 
     LinkedMailbox = 13,
 
-    SharedMailbox = 14
+    SharedMailbox = 14,
+
+    MonitorUser = 15,      // the account that monitors the mail flow, not a user to report on
+    // the names the enterprise database user directory gives the entries of an updated user list:
+    // a removed entry, an entry whose SMTP addresses merge into another user, the user the merge
+    // results in, and that user once the directory has taken the merge
+    Empty = DeletedUser,
+    SMTPEmailOnly = UserToBeMerged,
+    MergeResult = MergeOthersToThisUser,
+    MergeResultConfirmed = MergedUser,
+
+    // every user type: the only entry of the user types of an Active Directory usergroup criteria that takes them all
+    All = 0xFF
   }
 
   /// <summary>
-  /// MaxAvailableType must track the last UserTypeEnum member; adding a type after SharedMailbox
-  /// (14) requires updating it.
+  /// MaxAvailableType must track the last UserTypeEnum member; adding a type after MonitorUser
+  /// (15) requires updating it.
   /// </summary>
   public enum UserTypeInfoEnum
   {
     MinAvailableType = (int)UserTypeEnum.Unspecified, 
-    MaxAvailableType = (int)UserTypeEnum.SharedMailbox,
+    MaxAvailableType = (int)UserTypeEnum.MonitorUser,
   }
 }

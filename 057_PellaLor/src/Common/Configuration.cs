@@ -269,9 +269,44 @@ namespace PellaLor.Common
 			}
 		}
 
+		/// <summary>
+		/// The folder of the product's font files (the Open Sans web fonts the statistics images are drawn with), beside the
+		/// web resources under <see cref="ResourcesPath"/>.
+		/// </summary>
+		static public string FontResourcesPath
+		{
+			get { return Path.Combine(ResourcesPath, @"web\fonts"); }
+		}
+
 		static public int PartnerID
 		{
 			get { return InstallationData.GetInt32("PartnerID", WhitelabelConfiguration.PartnerID); }
+		}
+
+		static private string _companyName;
+		static private string _companyContact;
+		static private string _companyEmail;
+		/// <summary>
+		/// The company the product is registered to, its contact person and e-mail address (the
+		/// usergroup directory sets them from the licensed usergroup): the values set in this
+		/// process, else the ones kept in the installation data.
+		/// </summary>
+		static public string CompanyName
+		{
+			get { return _companyName ?? (InstallationData == null ? null : InstallationData.GetString("CompanyName", null)); }
+			set { _companyName = value; }
+		}
+
+		static public string CompanyContact
+		{
+			get { return _companyContact ?? (InstallationData == null ? null : InstallationData.GetString("CompanyContact", null)); }
+			set { _companyContact = value; }
+		}
+
+		static public string CompanyEmail
+		{
+			get { return _companyEmail ?? (InstallationData == null ? null : InstallationData.GetString("CompanyEmail", null)); }
+			set { _companyEmail = value; }
 		}
 
 		static private string _lastLoginUserID;
@@ -317,6 +352,28 @@ namespace PellaLor.Common
 
 				return InstallationData.GetString("IpcTcpAddress", WhitelabelConfiguration.EngineIPCAddress);
 			}
+		}
+
+		/// <summary>
+		/// The value of the appSettings entry of the web.config with the given key; null when the
+		/// file has no appSettings element or no such entry.
+		/// </summary>
+		static public string ReadWebConfigAppSettingsValue(string webConfigPath, string name)
+		{
+			XmlDocument xmlDoc = new XmlDocument();
+			xmlDoc.XmlResolver = null;
+			xmlDoc.Load(webConfigPath);
+
+			foreach (XmlNode setting in xmlDoc.SelectNodes("/configuration/appSettings/add"))
+			{
+				XmlAttribute key = setting.Attributes["key"];
+				if (key != null && key.Value == name)
+				{
+					XmlAttribute value = setting.Attributes["value"];
+					return value == null ? null : value.Value;
+				}
+			}
+			return null;
 		}
 
 		static public void WriteWebConfigAppSettingsValue(string webConfigPath, string name, string value)
@@ -549,6 +606,24 @@ namespace PellaLor.Common
 		static public string AntivirusVersion
 		{
 			get { return Convert.ToString(GetInstallationValue("AntivirusVersion", "0.0.0.0")); }
+		}
+
+		/// <summary>
+		/// Whether a mail that a user blocks is reported to the community spam servers (on unless
+		/// switched off).
+		/// </summary>
+		static public bool ReportEmailsToCommunity
+		{
+			get { return Convert.ToInt32(GetInstallationValue("ReportEmailsToCommunity", 1)) != 0; }
+		}
+
+		/// <summary>
+		/// Whether a mail that a user unblocks is revoked at the community spam servers (on unless
+		/// switched off).
+		/// </summary>
+		static public bool RevokeEmailsToCommunity
+		{
+			get { return Convert.ToInt32(GetInstallationValue("RevokeEmailsToCommunity", 1)) != 0; }
 		}
 
 		/// <summary>
