@@ -2,10 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Datatypes.Collections;
 using PellaLor.Common.IO.Serialization;
+using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Net.Mail.Mime;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
@@ -31,6 +33,7 @@ namespace PellaLor.Tests.PolicyAction
 			public string Subject;
 			public string Headers;
 			public string TextBody;
+			public string HtmlBody;
 		}
 
 		public readonly List<SentMail> Sent = new List<SentMail>();
@@ -87,7 +90,8 @@ namespace PellaLor.Tests.PolicyAction
 				To = to,
 				Subject = mail.Subject,
 				Headers = mail.AllHeaders.GetAsText(),
-				TextBody = mail.TextBody
+				TextBody = mail.TextBody,
+				HtmlBody = mail.HtmlBody
 			});
 			return true;
 		}
@@ -143,6 +147,33 @@ namespace PellaLor.Tests.PolicyAction
 				throw new MissingMethodException(moduleGUID.ToString(), methodName);
 			}
 			return service.PluginMethodInvocation(methodName, parameters, returnValueExpected);
+		}
+	}
+
+	/// <summary>
+	/// The mail formatter the engine registers (its own waits for the product's font resources): a plain HTML mail.
+	/// </summary>
+	internal sealed class TestSolutionEmailFormatter : ISolutionEmailFormatter
+	{
+		public SingletonDisposeStrategyEnum DisposeStrategy { get { return default(SingletonDisposeStrategyEnum); } }
+		public ISolutionEmailStyleInformation StyleInformation { get { throw new NotSupportedException(); } }
+
+		public IPluginMail CreateSolutionEmail(string html, bool embedContentInTable = false, string title = null)
+		{
+			return new PluginMail(Encoding.UTF8.GetBytes("MIME-Version: 1.0\r\nContent-Type: text/html; charset=utf-8\r\n\r\n" + html + "\r\n"));
+		}
+
+		public string AddTransparentGifAttachment(IPluginMail mail) { throw new NotSupportedException(); }
+		public void FormatSolutionHtmlBody(IPluginMail mail, IASCIIStringBuffer html, bool embedContentInTable = false) { throw new NotSupportedException(); }
+		public void FormatSolutionHtmlBody(IPluginMail mail, StringBuilder html, bool embedContentInTable = false) { throw new NotSupportedException(); }
+		public void FormatSolutionHtmlBody(IPluginMail mail, string html, bool embedContentInTable = false) { throw new NotSupportedException(); }
+		public IPluginMail CreateSolutionEmail(bool embedContentInTable = false, string title = null) { throw new NotSupportedException(); }
+		public IPluginMail CreateSolutionEmail(StringBuilder html, bool embedContentInTable = false, string title = null) { throw new NotSupportedException(); }
+		public IPluginMail CreateSolutionEmail<TMAIL>(StringBuilder html, bool embedContentInTable = false, string title = null) where TMAIL : PluginMail { throw new NotSupportedException(); }
+		public IPluginMail CreateSolutionEmail<TMAIL>(string html = null, bool embedContentInTable = false, string title = null) where TMAIL : PluginMail { throw new NotSupportedException(); }
+
+		public void Dispose()
+		{
 		}
 	}
 

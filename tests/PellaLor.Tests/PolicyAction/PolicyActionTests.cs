@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
@@ -7,6 +8,7 @@ using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.Client.Service;
+using PellaLor.Common.Plugin.v1.Client.Web.Controls;
 using PellaLor.Common.Plugin.v1.Server;
 using PellaLor.Common.Policy.PolicyAction;
 using PellaLor.Common.Policy.PolicyAction.AddHeader;
@@ -204,6 +206,47 @@ namespace PellaLor.Tests.PolicyAction
 			finally
 			{
 				StopQuarantineService();
+			}
+		}
+
+		[Fact]
+		public void TheQuarantineReportListsTheNewMailsOfThePolicysUsersWithTheirReleaseLinks()
+		{
+			ObjectContainer.RegisterSingleton<ISolutionEmailFormatter>(new TestSolutionEmailFormatter());
+			QuarantinePolicyActionSettings settings = new QuarantinePolicyActionSettings();
+			settings.ShowAdminLinkInNotificationEmails = true;
+			QuarantinePolicyActionBase action = Action<PellaLor.Common.Policy.PolicyAction.Quarantine.Inbound.QuarantinePolicyAction>(settings);
+			StartQuarantineService();
+			try
+			{
+				using (TestTransaction transaction = Blocked(Mail()))
+				{
+					action.ApplyAction(_user, transaction);
+				}
+				string mailID = Assert.Single(action.GetQuarantineManager().GetQuarantinedEmailList(_user.UniqueID, MailDirectionEnum.Inbound)).MailID;
+
+				action.SendQuarantineMessage();
+
+				RecordingPluginHost.SentMail report = Assert.Single(_host.Sent);
+				Assert.Equal(new[] { "bob@example.org" }, report.To);
+				Assert.Equal("Quarantine report", report.Subject);
+				// the link into the administration, which the policy's settings show
+				Assert.Contains("http://127.0.0.1:8080/" + LoginAssistant.AssistLoginOfUser(_user.UniqueID), report.HtmlBody);
+				Assert.Contains("Cheap watches", report.HtmlBody);
+				// the release link carries the mail's and the user's IDs
+				string data = report.HtmlBody.Substring(report.HtmlBody.IndexOf("/QU/?d=", StringComparison.Ordinal) + 7);
+				byte[] unlockCode = Convert.FromBase64String(Uri.UnescapeDataString(data.Substring(0, data.IndexOf('"'))));
+				Assert.Equal(new Guid(mailID), new Guid(unlockCode.Take(16).ToArray()));
+				Assert.Equal(_user.UniqueID, new Guid(unlockCode.Skip(16).Take(16).ToArray()));
+
+				// a mail already reported is not reported again
+				action.SendQuarantineMessage();
+				Assert.Single(_host.Sent);
+			}
+			finally
+			{
+				StopQuarantineService();
+				ObjectContainer.RemoveSingleton<ISolutionEmailFormatter>();
 			}
 		}
 
