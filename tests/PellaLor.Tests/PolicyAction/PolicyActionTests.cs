@@ -26,7 +26,8 @@ namespace PellaLor.Tests.PolicyAction
 	/// <summary>
 	/// Each policy action of 002 applied as the engine applies it: created by its module class, its settings loaded with
 	/// SetSettings, bound to a policy set and applied to a mail transaction (one action through ApplyAction, several through
-	/// PolicyActionList.ApplyPolicyActions) with a plug-in host that records what the actions send.
+	/// PolicyActionList.ApplyPolicyActions) with a plug-in host that records what the actions send. The quarantine's mails
+	/// go to the quarantine plug-in service, which the host's plug-in method calls reach.
 	/// </summary>
 	[Collection("Process state")]
 	public class PolicyActionTests : IDisposable
@@ -112,13 +113,12 @@ namespace PellaLor.Tests.PolicyAction
 		/// The quarantine plug-in service as the plug-in service manager creates and starts it, reached by the host's plug-in
 		/// method calls (the host must be registered before the plug-in manager creates the service).
 		/// </summary>
-		private PluginServiceManager StartQuarantineService()
+		private void StartQuarantineService()
 		{
 			_host.Users.Add(_user);
 			ObjectContainer.RegisterSingleton<IPluginHost>(_host);
 			_host.Services = new PluginServiceManager(true, new PluginManager(Configuration.PluginPaths));
 			_host.Services.StartPluginService(QuarantinePolicyActionService.MODULE_GUID);
-			return _host.Services;
 		}
 
 		private void StopQuarantineService()
