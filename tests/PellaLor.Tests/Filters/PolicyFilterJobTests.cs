@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Platform;
@@ -17,6 +18,8 @@ using ContentFilter = PellaLor.Common.Policy.Filter.Content.Inbound.ContentFilte
 using IPAddressFilter = PellaLor.Common.Policy.Filter.IPAddress.Inbound.IPAddressFilter;
 using PrivacyInformationFilter = PellaLor.Common.Policy.Filter.PrivacyInformation.Outbound.PrivacyInformationFilter;
 using InternalSenderFilter = PellaLor.Common.Policy.Filter.Sender.Internal.SenderFilter;
+using SenderFilter = PellaLor.Common.Policy.Filter.Sender.Inbound.SenderFilter;
+using TrustedSenderFilter = PellaLor.Common.Policy.Filter.TrustedSender.Outbound.TrustedSenderFilter;
 
 namespace PellaLor.Tests.Filters
 {
@@ -36,11 +39,16 @@ namespace PellaLor.Tests.Filters
 		/// </summary>
 		internal sealed class TestHostTypeResolver : ProductHostTypeResolver
 		{
-			internal static ProductHostTypeEnum HostType = ProductHostTypeEnum.ESKD;
+			private readonly ProductHostTypeEnum _hostType;
+
+			public TestHostTypeResolver(ProductHostTypeEnum hostType)
+			{
+				_hostType = hostType;
+			}
 
 			public override ProductHostTypeEnum ProductHostType
 			{
-				get { return HostType; }
+				get { return _hostType; }
 			}
 
 			protected override void Dispose(bool disposing)
@@ -48,14 +56,23 @@ namespace PellaLor.Tests.Filters
 			}
 		}
 
+		/// <summary>
+		/// Starts the filters on the host as a new process of that product would: the host's resolver
+		/// registered, and the answers the filters keep once per process about the host (the plug-in
+		/// hosts of other tests may have asked them under another host) not yet asked.
+		/// </summary>
 		internal static void RunOnHost(ProductHostTypeEnum hostType)
 		{
-			TestHostTypeResolver.HostType = hostType;
-			ProductHostTypeResolver resolver;
-			if (!ObjectContainer.TryResolveSingleton<ProductHostTypeResolver>(out resolver))
-			{
-				ObjectContainer.RegisterSingleton<ProductHostTypeResolver>(new TestHostTypeResolver());
-			}
+			ObjectContainer.RegisterSingleton<ProductHostTypeResolver>(new TestHostTypeResolver(hostType));
+			ForgetHostAnswer(typeof(IPAddressFilterBase), "_pluginAllowed");
+			ForgetHostAnswer(typeof(TrustedSenderFilter), "_pluginAllowed");
+			ForgetHostAnswer(typeof(SenderFilter), "_allowWhitelistOutboundEmailAddressesOption");
+			ForgetHostAnswer(typeof(InternalSenderFilter), "_allowWhitelistOutboundEmailAddressesOption");
+		}
+
+		private static void ForgetHostAnswer(Type filterType, string field)
+		{
+			filterType.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, TriState.Unknown);
 		}
 
 		/// <summary>

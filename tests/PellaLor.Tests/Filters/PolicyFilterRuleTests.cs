@@ -1,18 +1,24 @@
 using System;
+using System.IO;
 using System.Net;
+using PellaLor.Common;
+using PellaLor.Common.Platform;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Policy.Filter.IPAddress.Datatypes;
+using PellaLor.Common.Policy.Filter.Sender;
 using Xunit;
 
 using ContentFilter = PellaLor.Common.Policy.Filter.Content.Inbound.ContentFilter;
 using PrivacyInformationFilter = PellaLor.Common.Policy.Filter.PrivacyInformation.Outbound.PrivacyInformationFilter;
+using SenderFilter = PellaLor.Common.Policy.Filter.Sender.Inbound.SenderFilter;
+using TrustedSenderFilter = PellaLor.Common.Policy.Filter.TrustedSender.Outbound.TrustedSenderFilter;
 
 namespace PellaLor.Tests.Filters
 {
 	/// <summary>
-	/// The rules the filter jobs rest on: the card checksum, address ranges, whole-word phrases and
-	/// attachment types recognised by their content.
+	/// The rules the filter jobs rest on: the card checksum, address ranges, whole-word phrases,
+	/// attachment types recognised by their content, and trusted senders learned from outbound mail.
 	/// </summary>
 	[Collection("Process state")]
 	public class PolicyFilterRuleTests
@@ -73,6 +79,65 @@ namespace PellaLor.Tests.Filters
 				// The content is recognised as a program: the first executable type of the list names it.
 				Assert.Equal(MailFilterResponseEnum.Deny, transaction.FilterResult.Result);
 				Assert.Equal("Unwanted attachment \"com\" found", transaction.FilterResult.Reason);
+			}
+		}
+
+		[Fact]
+		public void ARecipientOfOutboundMailBecomesATrustedSender()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "pellalor-trusted-" + Guid.NewGuid().ToString("N"));
+			string originalDatabasePath = Configuration.DefaultDatabasePath;
+			Configuration.DefaultDatabasePath = folder;
+			Directory.CreateDirectory(folder);
+			PolicyFilterJobTests.RunOnHost(ProductHostTypeEnum.HostedServer);
+			Guid policy = Guid.NewGuid();
+			TestPluginUser bob = new TestPluginUser(Guid.NewGuid(), "bob@example.net");
+			string fromCarol = FilterMailTransaction.TextMail("carol@partner.example", "<bob@example.net>", "Re: offer", "Thanks, Bob");
+			try
+			{
+				using (SenderFilter senderFilter = new SenderFilter())
+				using (TrustedSenderFilter trustedSenderFilter = new TrustedSenderFilter())
+				{
+					senderFilter.InitializeMailFilter(policy);
+					trustedSenderFilter.InitializeMailFilter(policy);
+					SenderFilterSettings settings = PolicyFilterJobTests.Stored(new SenderFilterSettings());
+					senderFilter.SetSettings(settings);
+					trustedSenderFilter.SetSettings(settings);
+
+					using (FilterMailTransaction before = new FilterMailTransaction(fromCarol, mailFrom: "carol@partner.example", user: bob))
+					{
+						senderFilter.FilterMessage(before);
+						Assert.Equal(MailFilterResponseEnum.PassOnAsNeutral, before.FilterResult.Result);
+					}
+
+					using (FilterMailTransaction outbound = new FilterMailTransaction(
+						FilterMailTransaction.TextMail("bob@example.net", "<carol@partner.example>", "Offer", "Hello Carol"),
+						mailFrom: "bob@example.net", mailTo: new[] { "carol@partner.example" }, user: bob, direction: MailDirectionEnum.Outbound))
+					{
+						trustedSenderFilter.FilterMessage(outbound);
+					}
+
+					using (FilterMailTransaction after = new FilterMailTransaction(fromCarol, mailFrom: "carol@partner.example", user: bob))
+					{
+						senderFilter.FilterMessage(after);
+						Assert.Equal(MailFilterResponseEnum.Whitelisted, after.FilterResult.Result);
+						Assert.Equal("Whitelisted: Trusted sender <carol@partner.example>", after.FilterResult.Reason);
+					}
+
+					trustedSenderFilter.UninitializeMailFilter();
+					senderFilter.UninitializeMailFilter();
+				}
+			}
+			finally
+			{
+				Configuration.DefaultDatabasePath = originalDatabasePath;
+				try
+				{
+					Directory.Delete(folder, true);
+				}
+				catch (IOException)
+				{
+				}
 			}
 		}
 	}
