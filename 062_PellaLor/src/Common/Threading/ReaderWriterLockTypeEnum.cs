@@ -28,6 +28,7 @@ namespace PellaLor.Common.Threading
 		WriteLock = WriterLock,
 		UpgradeableReadLock = WriterLock,
 		MonitorReader = ReaderLock,
+		ReaderWriterLock = WriterLock,
 		/// <summary>
 		/// The name the update manager of 044 gives the reader lock.
 		/// </summary>
@@ -42,5 +43,10 @@ namespace PellaLor.Common.Threading
 		/// Another name of WriterLock, used by part of the callers.
 		/// </summary>
 		Writer = WriterLock,
+
+		/// <summary>
+		/// The name the user directories of 044 give the upgradeable read (taken as the writer lock).
+		/// </summary>
+		UpgradeableReaderLock = WriterLock,
 	}
 }
