@@ -6,7 +6,6 @@ using PellaLor.Common.Policy.Filter.Sender;
 using PellaLor.Common.Policy.Filter.Sender.Inbound;
 using PellaLor.Common.Threading;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.Net.Distributed.Messaging.Commands;
 
 namespace PellaLor.Common.Policy.Filter.TrustedSender.Outbound
 {
@@ -90,7 +89,7 @@ namespace PellaLor.Common.Policy.Filter.TrustedSender.Outbound
         /// </summary>
         private void IsTrustedSenderFilterAvailable(object sender, EventArgs e)
         {
-            Net.Distributed.Messaging.Commands.FeedbackObjectEventArgs feedbackObjectEventArgs = e as Net.Distributed.Messaging.Commands.FeedbackObjectEventArgs;
+            FeedbackObjectEventArgs feedbackObjectEventArgs = e as FeedbackObjectEventArgs;
 
             // Assumes the event args are FeedbackObjectEventArgs; any other type leaves the cast
             // null and throws here.
