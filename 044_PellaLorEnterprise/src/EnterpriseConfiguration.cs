@@ -36,6 +36,7 @@ namespace PellaLor.Enterprise
             ProcessDiagnosticsServiceInstalled = 8,
         }
         private const UserDirectoryTypeEnum DEFAULT_USERDIRECTORYTYPE = UserDirectoryTypeEnum.DatabaseDirectory;
+        private static Configuration.ConfigurationSection InstallationData => Configuration.InstallationData;
         private static bool InitializeIsCluster()
         {
             // Cluster mode needs both the installation flag and one of the two listed database

@@ -272,5 +272,21 @@ namespace PellaLor.Common.IO
                 Directory.CreateDirectory(directory);
             }
         }
+
+        /// <summary>
+        /// The file version of a file (its version resource), or an empty string when the file is
+        /// missing or has none.
+        /// </summary>
+        public static string FileVersion(string path)
+        {
+            try
+            {
+                return System.Diagnostics.FileVersionInfo.GetVersionInfo(path).FileVersion ?? string.Empty;
+            }
+            catch (Exception)
+            {
+                return string.Empty;
+            }
+        }
     }
 }

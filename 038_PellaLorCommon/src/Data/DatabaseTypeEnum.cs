@@ -18,6 +18,16 @@ namespace PellaLor.Common.Data
         /// <summary>
         /// The SQL Server database of the extended SMTP filtering (honeypot) data, as its SQL Server provider names it.
         /// </summary>
-        ESMTPServer = SQLServer
+        ESMTPServer = SQLServer,
+
+        /// <summary>
+        /// The Microsoft SQL Server (2005 and later) database of an installation, as the enterprise configuration names it.
+        /// </summary>
+        MicrosoftSQLServer2005 = SQLServer,
+
+        /// <summary>
+        /// A Microsoft SQL Server (2005 and later) database attached from a single file of the installation.
+        /// </summary>
+        MicrosoftSQLServer2005_SingleFile = 2
     }
 }

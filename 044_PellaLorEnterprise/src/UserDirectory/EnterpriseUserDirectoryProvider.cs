@@ -8,7 +8,7 @@ namespace PellaLor.Enterprise.UserDirectory
 {
 	internal abstract class EnterpriseUserDirectoryProvider<TUserDirectory, TUserType> :
 		ClusterAwareObject, 
-		IObjectProvider<TUserDirectory>
+		IObjectProvider<TUserDirectory>, ISingleton
 		where TUserDirectory : IEnterpriseUserDirectory<TUserType>
 		where TUserType : IEnterpriseUser
 	{

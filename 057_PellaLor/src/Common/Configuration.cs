@@ -863,6 +863,84 @@ namespace PellaLor.Common
 				}
 			}
 
+			/// <summary>
+			/// The object to lock while a value is read and written back as one step.
+			/// </summary>
+			public object SyncObject
+			{
+				get { return _syncObject; }
+			}
+
+			/// <summary>
+			/// Stages a value of any type; nothing reaches the registry until AcceptChanges.
+			/// </summary>
+			public void SetObject(string pValueName, object pValue)
+			{
+				if (mIsReadOnly)
+				{
+					throw new InvalidOperationException("Configuration Section is ReadOnly");
+				}
+				if (!mIsDirty)
+				{
+					//Initialize hashtable, if this is the first save call made for this key
+					mModifiedRows = new Hashtable(new CaseInsensitiveHashCodeProvider(), new CaseInsensitiveComparer());
+					mIsDirty = true;
+				}
+				mModifiedRows[pValueName] = pValue;
+			}
+
+			public void SetInt32(string pValueName, int pValue)
+			{
+				SetObject(pValueName, pValue);
+			}
+
+			public void SetBoolean(string pValueName, bool pValue)
+			{
+				SetObject(pValueName, pValue);
+			}
+
+			public void SetString(string pValueName, string pValue)
+			{
+				SetObject(pValueName, pValue);
+			}
+
+			/// <summary>
+			/// Commits the staged values to the registry (the key is created if it is missing; a
+			/// null value deletes the registry value). The staged values stay, so later reads
+			/// return them.
+			/// </summary>
+			public void AcceptChanges()
+			{
+				lock (_syncObject)
+				{
+					if (mIsDirty && mModifiedRows != null)
+					{
+						if (mMyKey == null)
+						{
+							mMyKey = Registry.LocalMachine.CreateSubKey(mMyPath);
+						}
+						try
+						{
+							foreach (object valueName in mModifiedRows.Keys)
+							{
+								if (mModifiedRows[valueName] == null)
+								{
+									mMyKey.DeleteValue(valueName.ToString(), false);
+								}
+								else
+								{
+									mMyKey.SetValue(valueName.ToString(), mModifiedRows[valueName]);
+								}
+							}
+						}
+						catch
+						{
+							// as the registry sections of 047: a value that cannot be written stays staged only
+						}
+					}
+				}
+			}
+
 			public void Dispose()
 			{
 				if (mMyKey != null)

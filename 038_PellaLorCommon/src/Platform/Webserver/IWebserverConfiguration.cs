@@ -6,20 +6,6 @@ namespace PellaLor.Common.Platform.Webserver
 	public interface IWebserverConfiguration
 	{
 		/// <summary>
-		/// Initializes the Solution Website in the webserver threw installer project using <i>VirtualDir.exe</i>
-		/// 
-		/// </summary>
-		/// <returns>Installation status</returns>
-		/// <remarks>
-		/// First checks can solution web be installed in IIS checking out IIS availability
-		/// <example>
-		/// if (WebserverConfiguration.IsWebserverWithNETFrameworkAvailable)
-		///		WebserverConfiguration.InstallSolutionWebsite();
-		/// </example>
-		/// </remarks>
-		bool InstallSolutionWebsite();
-
-		/// <summary>
 		/// Removes the Solution Website from the webserver threw installer projectusing <i>VirtualDir.exe</i>
 		/// </summary>
 		/// <returns>Deinstallation status</returns>

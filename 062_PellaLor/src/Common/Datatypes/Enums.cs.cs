@@ -19,6 +19,10 @@ namespace PellaLor.Common.Datatypes
 		/// Other names of Unknown that callers use: not decided yet, or not available.
 		/// </summary>
 		Undefined = Unknown,
-		NA = Unknown
+		NA = Unknown,
+		/// <summary>
+		/// The name the cluster object manager of 044 and the content filter give <see cref="Unknown"/>: not read yet.
+		/// </summary>
+		Unset = Unknown
 	}
 }

@@ -27,6 +27,8 @@ namespace PellaLor.Common.Datatypes
         // disposed by the singleton disposer among the ordinary ones
         NormalDispose = Normal,
         Dispose = Normal,
-        Throw = Normal
+        Throw = Normal,
+        // and the cluster object manager of 044: disposed by the singleton disposer at run time, among the ordinary ones
+        RuntimeSingletonDisposer = Normal
     }
 }

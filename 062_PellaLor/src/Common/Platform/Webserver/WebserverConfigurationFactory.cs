@@ -72,6 +72,15 @@ namespace PellaLor.Common.Platform.Webserver
 	    }
 
 	    /// <summary>
+	    /// Returns the configuration of the solution's own web server, the administration module's
+	    /// service that the whitelabel configuration names (WebserverServiceName).
+	    /// </summary>
+	    public IWebserverConfiguration GetWebserverConfiguration()
+	    {
+	        return GetWebserverConfiguration(WebserverTypeEnum.PellaLor);
+	    }
+
+	    /// <summary>
 	    /// Returns a configuration for the requested web server kind. Every other enum value
 	    /// throws.
 	    /// </summary>
