@@ -6,6 +6,7 @@ using System.Text;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Plugin.v1.Client.Filter;
+using PellaLor.Enterprise.Platform.IIS.SMTP.IPC;
 using PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data;
 using PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data.SQLite;
 using PellaLor.Enterprise.Platform.IIS.SMTP.Datatypes;
@@ -122,6 +123,26 @@ namespace PellaLor.Tests.Enterprise
 			Assert.True(manager.ShouldGreylist("due@example.org", sender, -1));
 			Assert.False(manager.ShouldGreylist("due@example.org", new MailFilterSenderData(IPAddress.Parse("192.0.2.7"), "mail.example.net", "sender@example.NET"), -1));
 			Assert.True(manager.ShouldGreylist("due@example.org", sender, -1));
+		}
+
+		[Fact]
+		public void RoutedMailsAreCountedPerRouteTypeAndSummedPerDayForARedirectAddress()
+		{
+			TestHoneypotDataManager manager = _store.Manager;
+			manager.LogRoutedEmail("typo@example.org", "routing-target@example.org", ExtendedSMTPFilteringStateEnum.IntelligentRouting);
+			manager.LogRoutedEmail("typo@example.org", "routing-target@example.org", ExtendedSMTPFilteringStateEnum.IntelligentRouting);
+			manager.LogRoutedEmail("typo@example.org", "routing-target@example.org", ExtendedSMTPFilteringStateEnum.CatchAll);
+			manager.LogRoutedEmail("other@example.org", "elsewhere@example.org", ExtendedSMTPFilteringStateEnum.WildcardAddress);
+
+			ExtendedSMTPFilteringStatisticList<IEnterpriseUser> statistics = manager.GetRoutedEmailStatistics(DateTime.Today.AddDays(-1), DateTime.Today.AddDays(1), "routing-target@example.org");
+
+			ExtendedSMTPFilteringStatisticsEntry entry = Assert.IsType<ExtendedSMTPFilteringStatisticsEntry>(Assert.Single(statistics));
+			Assert.Equal("typo@example.org", entry.OriginalRecipientAddress);
+			Assert.Equal(2UL, entry.IntelligentRoutingCount);
+			Assert.Equal(1UL, entry.CatchAllCount);
+			Assert.Equal(0UL, entry.WildcardAddressCount);
+			Assert.Equal(DateTime.Today.ToUniversalTime(), entry.CreateTimeUTC);
+			Assert.Empty(manager.GetRoutedEmailStatistics(DateTime.Today.AddDays(1), DateTime.MaxValue, "routing-target@example.org"));
 		}
 
 		[Fact]
