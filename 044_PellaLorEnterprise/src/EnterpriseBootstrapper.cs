@@ -14,7 +14,6 @@ using PellaLor.Enterprise.Net.Distributed;
 using PellaLor.Enterprise.Plugin.v1.Server;
 using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Enterprise.Platform.MicrosoftUpdate;
-using PellaLor.Enterprise.Setup;
 using PellaLor.Enterprise.Policy.Filter.Greylisting;
 using PellaLor.Enterprise.UserDirectory.ActiveDirectory.Obsolete;
 

@@ -22,6 +22,8 @@ using PellaLor.Common.Threading;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Enterprise.License;
+using PellaLor.Enterprise.Net.Distributed.Messaging;
+using PellaLor.Enterprise.Plugin.v1.Server;
 using PellaLor.Enterprise.Processing;
 using PellaLor.Enterprise.UserDirectory;
 
@@ -321,6 +323,56 @@ namespace PellaLor.Tests.Engine
 			}
 		}
 
+		/// <summary>The distributed manager of a single server (no cluster): this engine is the server.</summary>
+		private sealed class HarnessDistributedManager : IEnterpriseDistributedManager
+		{
+			private readonly Guid _distributedClientID = Guid.NewGuid();
+
+			public void Initialize() { }
+			public Guid DistributedClientID { get { return _distributedClientID; } }
+			public TriState IsServer { get { return TriState.True; } }
+			public void Start() { }
+			public void Stop() { }
+			public SingletonDisposeStrategyEnum DisposeStrategy { get { return SingletonDisposeStrategyEnum.Normal; } }
+			public void Dispose() { }
+		}
+
+		/// <summary>
+		/// The plug-in host of the edition (as 017's MailGatewayPluginHost): its licence check is the
+		/// engine's, and a mail that a plug-in (the POP3 connector …) hands to it is processed by the
+		/// engine for each recipient.
+		/// </summary>
+		private sealed class HarnessPluginHost : EnterprisePluginHost<IHarnessUserDirectory, HarnessUser>
+		{
+			private readonly EngineHarness _harness;
+
+			public HarnessPluginHost(EngineHarness harness)
+			{
+				_harness = harness;
+			}
+
+			public override bool HasValidLicense
+			{
+				get { return _harness.HasValidLicense; }
+			}
+
+			protected override bool ProcessMailInternal(PluginHostCallbackProcessingTypeEnum processType, string fromEmailAddress, string[] toEmailAddresses, IPluginMail mail, object sender)
+			{
+				foreach (string toEmailAddress in toEmailAddresses)
+				{
+					using (CoreMail coreMail = new CoreMailInstantiator().Create(mail.GetMailBytes()))
+					{
+						Result result = _harness.Process(coreMail, new HarnessUser(toEmailAddress), fromEmailAddress, toEmailAddress, MailDirectionEnum.Inbound);
+						lock (_harness.HandedResults)
+						{
+							_harness.HandedResults.Add(result);
+						}
+					}
+				}
+				return true;
+			}
+		}
+
 		#endregion
 
 		/// <summary>What the processing of a mail gave.</summary>
@@ -343,6 +395,10 @@ namespace PellaLor.Tests.Engine
 		private readonly HarnessMailProcessor _processor;
 		private readonly EventHandler _onLoginSuccessfull;
 		private readonly EventHandler _onLoginPermanentFailure;
+		private readonly HarnessPluginHost _pluginHost;
+
+		/// <summary>What the processing of the mails that plug-ins handed to the host gave.</summary>
+		public readonly List<Result> HandedResults = new List<Result>();
 
 		/// <summary>
 		/// Sets the edition up as its bootstrapper and engine do (017 MailGatewayBootstrapper,
@@ -361,6 +417,11 @@ namespace PellaLor.Tests.Engine
 			ObjectContainer.ResolveSingleton<EnterprisePerformanceMonitor>(true).Initialize();
 
 			_processor = new HarnessMailProcessor();
+
+			// the plug-in host, registered as the edition's engine registers it, on a single server
+			ObjectContainer.RegisterSingleton<IEnterpriseDistributedManager>(new HarnessDistributedManager());
+			_pluginHost = new HarnessPluginHost(this);
+			ObjectContainer.RegisterSingleton<IPluginHost>(_pluginHost);
 
 			_onLoginSuccessfull = delegate { _processor.ProcessingAllowed = true; };
 			_onLoginPermanentFailure = delegate { _processor.ProcessingAllowed = false; };
@@ -444,6 +505,24 @@ namespace PellaLor.Tests.Engine
 			return new CoreMailInstantiator().Create(Encoding.ASCII.GetBytes(eml));
 		}
 
+		/// <summary>The plug-in services of the plug-in paths, as the host's service manager holds them.</summary>
+		public IPluginServiceManager PluginServiceManager
+		{
+			get { return _pluginHost.PluginServiceManager; }
+		}
+
+		/// <summary>Starts the plug-in services, as the edition's engine does when its service starts.</summary>
+		public void StartServices()
+		{
+			_pluginHost.PluginServiceManager.Start();
+		}
+
+		/// <summary>Stops the plug-in services, as the edition's engine does when its service stops.</summary>
+		public void StopServices()
+		{
+			_pluginHost.PluginServiceManager.Stop();
+		}
+
 		/// <summary>Runs the mail for one recipient (the user) through the user's policy.</summary>
 		public Result Process(ICoreMail mail, HarnessUser user, string mailFrom, string mailTo, MailDirectionEnum mailDirection)
 		{
@@ -454,6 +533,9 @@ namespace PellaLor.Tests.Engine
 		{
 			SolutionEventPool.Current.Unsubscribe("LICENSELOGINSUCCESSFULL", _onLoginSuccessfull);
 			SolutionEventPool.Current.Unsubscribe("LICENSELOGINPERMANENTFAILURE", _onLoginPermanentFailure);
+			((IDisposable)_pluginHost.PluginServiceManager).Dispose();
+			ObjectContainer.RemoveSingleton<IPluginHost>();
+			ObjectContainer.RemoveSingleton<IEnterpriseDistributedManager>();
 			_processor.Dispose();
 			PolicyManager.Current.Dispose();
 			LicenseManagement.Stop();

@@ -3,6 +3,10 @@ using PellaLor.Common.Core.Mail;
 using PellaLor.Common.License;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
+using PellaLor.Common.Plugin.v1.Client.Service;
+using PellaLor.Common.PluginService.Pop3Connector.Service;
+using PellaLor.Common.Update;
+using PellaLor.Enterprise.Plugin.v1.Client.Service.UpdateManager;
 using PellaLor.Common.Policy.Filter.AddressCount;
 using PellaLor.Common.Policy.Settings;
 using Xunit;
@@ -12,13 +16,16 @@ namespace PellaLor.Tests.Engine
 	/// <summary>
 	/// Mail processed by the engine's mail processor (044 EnterpriseMailProcessor) as an edition
 	/// joins it (see <see cref="EngineHarness"/>): the policy's filters run and the licence gate stays
-	/// in force.
+	/// in force; the plug-in host starts and stops the plug-in services with the engine.
 	/// </summary>
 	[Collection("Process state")]
 	public class EngineTests
 	{
 		/// <summary>The outbound address count filter of 014, found by the plug-in manager in bin/Plugins.</summary>
 		private static readonly Guid OUTBOUND_ADDRESS_COUNT_FILTER = new Guid("{937EE118-526A-48BD-B40F-99609D8FDA9B}");
+
+		/// <summary>The POP3 connector of 041, a plug-in service of PellaLor.Common.dll.</summary>
+		private static readonly Guid POP3_CONNECTOR = new Guid("{55B64F00-6020-4180-8598-835922DF4F21}");
 
 		private static PolicySettings AddressCountPolicy(EngineHarness harness, int maximumRecipients)
 		{
@@ -81,6 +88,29 @@ namespace PellaLor.Tests.Engine
 					EngineHarness.Result result = harness.Process(mail, new EngineHarness.HarnessUser("sender@example.test"), "sender@example.test", "a@example.org", MailDirectionEnum.Outbound);
 					Assert.False(result.Processed);
 				}
+			}
+		}
+	
+
+		[Fact]
+		public void TheHostStartsThePluginServicesOfThePluginPathsWithTheEngineAndStopsThem()
+		{
+			using (EngineHarness harness = new EngineHarness())
+			{
+				harness.StoreLicense(EngineHarness.ValidLicense());
+				harness.Login();
+
+				harness.StartServices();
+				IPluginService updateManager = harness.PluginServiceManager.GetPluginService(UpdateManagerService.MODULE_GUID);
+				IPluginService pop3Connector = harness.PluginServiceManager.GetPluginService(POP3_CONNECTOR);
+				Assert.IsType<EnterpriseUpdateManagerService>(updateManager);
+				Assert.IsType<Pop3ConnectorService>(pop3Connector);
+				Assert.True(updateManager.IsStarted);
+				Assert.True(pop3Connector.IsStarted);
+
+				harness.StopServices();
+				Assert.False(updateManager.IsStarted);
+				Assert.False(pop3Connector.IsStarted);
 			}
 		}
 	}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using PellaLor.Common;
 using PellaLor.Common.Data;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
