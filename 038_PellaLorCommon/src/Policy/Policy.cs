@@ -64,6 +64,10 @@ namespace PellaLor.Common.Policy
 
                     if (filterSettings.Settings != null)
                         filter.SetSettings(filterSettings.Settings);
+                    // bound to the policy before its first mail (MailFilter.InitializeMailFilter)
+                    MailFilter mailFilter = filter as MailFilter;
+                    if (mailFilter != null)
+                        mailFilter.InitializeMailFilter(settings.PolicyGuid);
                     filters.Add(filter);
                 }
                 _filters[index] = filters;
@@ -168,6 +172,22 @@ namespace PellaLor.Common.Policy
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// Unbinds the filters from the policy when the policy leaves the policy manager.
+        /// </summary>
+        internal void UninitializeMailFilters()
+        {
+            foreach (List<IMailFilter> filters in _filters)
+            {
+                foreach (IMailFilter filter in filters)
+                {
+                    MailFilter mailFilter = filter as MailFilter;
+                    if (mailFilter != null)
+                        mailFilter.UninitializeMailFilter();
+                }
+            }
         }
 
         /// <summary>

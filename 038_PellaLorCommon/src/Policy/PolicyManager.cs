@@ -160,8 +160,25 @@ namespace PellaLor.Common.Policy
 				}
 			}
 
+			UninitializePolicies();
 			_policyList = list;
 			_policies = policies;
+		}
+
+		/// <summary>
+		/// Unbinds the filters of the policies that leave the manager.
+		/// </summary>
+		private void UninitializePolicies()
+		{
+			if (_policies == null)
+				return;
+
+			foreach (IPolicy policy in _policies.Values)
+			{
+				Policy builtPolicy = policy as Policy;
+				if (builtPolicy != null)
+					builtPolicy.UninitializeMailFilters();
+			}
 		}
 
 		#endregion
@@ -260,6 +277,7 @@ namespace PellaLor.Common.Policy
 		{
 			using (new ReaderWriterLockManager(_syncRoot, ReaderWriterLockTypeEnum.WriterLock))
 			{
+				UninitializePolicies();
 				_policies = null;
 				_policyList = null;
 			}

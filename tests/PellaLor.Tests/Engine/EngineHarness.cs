@@ -290,7 +290,7 @@ namespace PellaLor.Tests.Engine
 				return mailData;
 			}
 
-			public Result Process(ICoreMail mail, HarnessUser user, string mailFrom, string mailTo, MailDirectionEnum mailDirection)
+			public Result Process(ICoreMail mail, HarnessUser user, string mailFrom, string mailTo, MailDirectionEnum mailDirection, IPAddress senderIPAddress)
 			{
 				Result result = new Result();
 				if (!ProcessingAllowed)
@@ -299,8 +299,9 @@ namespace PellaLor.Tests.Engine
 				}
 
 				InitializeMail(mail);
+				mail.SenderIPAddress = senderIPAddress; // as 017's InboundTransactionData gives the mail its client's address
 				PolicyActionPostProcessingEmailManipulationManager postProcessing = new PolicyActionPostProcessingEmailManipulationManager();
-				using (HarnessMailTransaction transaction = new HarnessMailTransaction(mail, CreateMailIdentifier(mail), mailFrom, mailTo, IPAddress.Loopback, mailDirection, ++_transactionID))
+				using (HarnessMailTransaction transaction = new HarnessMailTransaction(mail, CreateMailIdentifier(mail), mailFrom, mailTo, senderIPAddress, mailDirection, ++_transactionID))
 				{
 					MailFilterResponseEnum response;
 					PolicyActionApplyActionResult actionResult;
@@ -483,12 +484,15 @@ namespace PellaLor.Tests.Engine
 			return new PolicySettings(Guid.NewGuid(), PluginUsergroupConstants.DEFAULT_USERGROUPID, "Default", true);
 		}
 
-		/// <summary>Makes the policy the only policy, through the policy manager (stored and built).</summary>
+		/// <summary>Makes the policy the only policy, through the policy manager (stored, then loaded from the store).</summary>
 		public void SetPolicy(PolicySettings policy)
 		{
 			PolicySettingsListEx list = new PolicySettingsListEx();
 			list.Policies.Add(policy);
 			PolicyManager.Current.SetPolicyList(list);
+			// the engine runs the policies as it loads them from the store: the filters get their
+			// settings as stored (as the administration's settings reach the engine), not the objects
+			PolicyManager.Current.Dispose();
 		}
 
 		/// <summary>Makes a mail of the given header lines and body.</summary>
@@ -523,10 +527,10 @@ namespace PellaLor.Tests.Engine
 			_pluginHost.PluginServiceManager.Stop();
 		}
 
-		/// <summary>Runs the mail for one recipient (the user) through the user's policy.</summary>
-		public Result Process(ICoreMail mail, HarnessUser user, string mailFrom, string mailTo, MailDirectionEnum mailDirection)
+		/// <summary>Runs the mail for one recipient (the user) through the user's policy; the mail comes from the sender address (default 127.0.0.1).</summary>
+		public Result Process(ICoreMail mail, HarnessUser user, string mailFrom, string mailTo, MailDirectionEnum mailDirection, IPAddress senderIPAddress = null)
 		{
-			return _processor.Process(mail, user, mailFrom, mailTo, mailDirection);
+			return _processor.Process(mail, user, mailFrom, mailTo, mailDirection, senderIPAddress ?? IPAddress.Loopback);
 		}
 
 		public void Dispose()

@@ -2,16 +2,23 @@ using System;
 using System.IO;
 using System.Text;
 using PellaLor.Common;
+using PellaLor.Common.Platform;
+using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
+using PellaLor.Common.Policy.Filter.Fenvonix;
 using PellaLor.Common.Policy.Filter.Fenvonix.Antivirus;
 using PellaLor.Common.Policy.Filter.Language;
+using PellaLor.Tests.Engine;
 using Xunit;
+
+using AntivirusFilter = PellaLor.Common.Policy.Filter.Fenvonix.Antivirus.Inbound.AntivirusFilter;
+using LanguageFilter = PellaLor.Common.Policy.Filter.Language.Inbound.LanguageFilter;
 
 namespace PellaLor.Tests.Filters
 {
 	/// <summary>
 	/// The filters over the native engines of 039 (their stand-ins in stubs/): the antivirus filter
-	/// and the language filter, on mails the tests write, as the engine calls them.
+	/// and the language filter, on mails the tests write, through the engine's processing of a mail (<see cref="FilterEngine"/>).
 	/// </summary>
 	[Collection("Process state")]
 	public class AntivirusAndLanguageFilterTests : IDisposable
@@ -33,38 +40,23 @@ namespace PellaLor.Tests.Filters
 			Directory.Delete(_definitions, true);
 		}
 
-		private static FilterTransaction MailWithAttachment(string name, byte[] content)
-		{
-			return new FilterTransaction(
-				"From: <anna@example.org>\r\nTo: <bob@example.net>\r\nSubject: Files\r\nMIME-Version: 1.0\r\n"
-				+ "Content-Type: multipart/mixed; boundary=\"part\"\r\n\r\n--part\r\nContent-Type: text/plain; charset=us-ascii\r\n\r\nSee the attached file.\r\n"
-				+ "--part\r\nContent-Type: application/octet-stream; name=\"" + name + "\"\r\nContent-Transfer-Encoding: base64\r\n"
-				+ "Content-Disposition: attachment; filename=\"" + name + "\"\r\n\r\n"
-				+ Convert.ToBase64String(content, Base64FormattingOptions.InsertLineBreaks) + "\r\n--part--\r\n",
-				"192.0.2.10", "anna@example.org", 0);
-		}
-
 		[Fact]
 		public void AMailCarryingTheEicarTestFileIsCaughtByTheAntivirusFilter()
 		{
-			using (MailFilter filter = new PellaLor.Common.Policy.Filter.Fenvonix.Antivirus.Inbound.AntivirusFilter())
+			// a mail with a virus is deleted: the engine ends the processing at a virus verdict
+			AntivirusFilterSettings settings = new AntivirusFilterSettings();
+			settings.CleanTypeInbound = FenvonixFilterSettings.CleanTypeEnum.DeleteEmail;
+			using (FilterEngine engine = new FilterEngine(ProductHostTypeEnum.ESKD))
 			{
-				Assert.True(filter.PluginAllowed);
-				filter.SetSettings(new AntivirusFilterSettings());
-				filter.InitializeMailFilter(Guid.NewGuid());
+				engine.SetPolicy(MailDirectionEnum.Inbound, FilterEngine.Filter(AntivirusFilter.MODULE_GUID, settings));
 
-				using (FilterTransaction infected = MailWithAttachment("eicar.com", Encoding.ASCII.GetBytes(Eicar)))
-				{
-					filter.FilterMessage(infected);
-					Assert.Equal(MailFilterResponseEnum.EmailManipulated, infected.FilterResult.Result);
-					Assert.Equal("Mail infected with malware (EICAR-Test-File)", infected.FilterResult.Reason);
-					Assert.NotNull(infected.FilterResult.EmailManipulationHandler);
-				}
-				using (FilterTransaction clean = MailWithAttachment("notes.txt", Encoding.ASCII.GetBytes("Meeting notes, nothing else.")))
-				{
-					filter.FilterMessage(clean);
-					Assert.Equal(MailFilterResponseEnum.DeliverEmail, clean.FilterResult.Result);
-				}
+				EngineHarness.Result infected = engine.Process(FilterEngine.MailWithAttachment("eicar.com", "application/octet-stream", Encoding.ASCII.GetBytes(Eicar)));
+				Assert.Equal(MailFilterResponseEnum.IsVirus, infected.Response);
+				Assert.False(infected.Forward);
+
+				EngineHarness.Result clean = engine.Process(FilterEngine.MailWithAttachment("notes.txt", "application/octet-stream", Encoding.ASCII.GetBytes("Meeting notes, nothing else.")));
+				Assert.Equal(MailFilterResponseEnum.IsFalsePositive, clean.Response);
+				Assert.True(clean.Forward);
 			}
 		}
 
@@ -74,23 +66,18 @@ namespace PellaLor.Tests.Filters
 			LanguageFilterSettings settings = new LanguageFilterSettings();
 			settings.FilterState = 1; // don't receive mails in the listed languages
 			settings.LanguageIDs = new uint[] { 1031 };
-
-			using (MailFilter filter = new PellaLor.Common.Policy.Filter.Language.Inbound.LanguageFilter())
+			using (FilterEngine engine = new FilterEngine(ProductHostTypeEnum.ESKD))
 			{
-				filter.SetSettings(settings);
-				filter.InitializeMailFilter(Guid.NewGuid());
+				engine.SetPolicy(MailDirectionEnum.Inbound, FilterEngine.Filter(LanguageFilter.MODULE_GUID, settings));
 
-				using (FilterTransaction german = new FilterTransaction("Rechnung", "Sehr geehrte Damen und Herren, ich habe die Rechnung nicht erhalten. Ist das ein Fehler von Ihnen oder von der Bank? Wir warten auf eine Antwort."))
-				{
-					filter.FilterMessage(german);
-					Assert.Equal(MailFilterResponseEnum.CriticalBlock, german.FilterResult.Result);
-					Assert.Equal("Language Not Accepted (1031): GlobalConfiguration", german.FilterResult.Reason);
-				}
-				using (FilterTransaction english = new FilterTransaction("Invoice", "Dear Sir, I have not received the invoice. Is this a mistake of yours or of the bank? We are waiting for an answer from you."))
-				{
-					filter.FilterMessage(english);
-					Assert.Equal(MailFilterResponseEnum.Allow, english.FilterResult.Result);
-				}
+				EngineHarness.Result german = engine.Process(FilterEngine.TextMail("Rechnung", "Sehr geehrte Damen und Herren, ich habe die Rechnung nicht erhalten. Ist das ein Fehler von Ihnen oder von der Bank? Wir warten auf eine Antwort."));
+				Assert.Equal(MailFilterResponseEnum.CriticalBlock, german.Response);
+				Assert.Equal(LanguageFilter.MODULE_GUID, german.ReasonFilterGuid);
+				Assert.Equal("Language Not Accepted (1031): GlobalConfiguration", german.Reason);
+
+				EngineHarness.Result english = engine.Process(FilterEngine.TextMail("Invoice", "Dear Sir, I have not received the invoice. Is this a mistake of yours or of the bank? We are waiting for an answer from you."));
+				Assert.Equal(MailFilterResponseEnum.Allow, english.Response);
+				Assert.True(english.Forward);
 			}
 		}
 	}

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using PellaLor.Common;
+using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Platform;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
@@ -23,14 +24,39 @@ namespace PellaLor.Tests.Filters
 	[Collection("Process state")]
 	public class PolicyFilterRuleTests
 	{
+		/// <summary>
+		/// The settings as the host stores and loads them (written and read back).
+		/// </summary>
+		internal static T Stored<T>(T settings)
+		{
+			using (SerializationWriter writer = new SerializationWriter(256))
+			{
+				writer.WriteObject(settings);
+				using (SerializationReader reader = new SerializationReader(writer.ToArray()))
+				{
+					return (T)reader.ReadObject();
+				}
+			}
+		}
+
+		private static ContentFilter ContentFilterBlocking(string phrase)
+		{
+			ContentFilter filter = new ContentFilter();
+			filter.SetSettings(Stored(PolicyFilterJobTests.ContentBlocking(phrase)));
+			return filter;
+		}
+
 		[Fact]
 		public void ALuhnCheckLetsACardNumberWithAWrongCheckDigitPass()
 		{
-			using (PrivacyInformationFilter filter = PolicyFilterJobTests.PrivacyFilterLookingFor(PolicyFilterJobTests.VISA_VALIDATOR, PolicyFilterJobTests.US_SSN_VALIDATOR))
+			using (PrivacyInformationFilter filter = new PrivacyInformationFilter())
+			using (FilterMailTransaction transaction = new FilterMailTransaction(
+				FilterMailTransaction.TextMail("anna@example.org", "<bob@example.net>", "Details", "Please charge 4111 1111 1111 1112, thanks."), direction: MailDirectionEnum.Outbound))
 			{
-				string reason;
-				Assert.Equal(MailFilterResponseEnum.Positive, PolicyFilterJobTests.FilterOutbound(filter, "Please charge 4111 1111 1111 1112, thanks.", out reason));
-				Assert.Null(reason);
+				filter.SetSettings(Stored(PolicyFilterJobTests.PrivacyLookingForCardsAndSSNs()));
+				filter.FilterMessage(transaction);
+				Assert.Equal(MailFilterResponseEnum.Positive, transaction.FilterResult.Result);
+				Assert.Null(transaction.FilterResult.Reason);
 			}
 		}
 
@@ -50,7 +76,7 @@ namespace PellaLor.Tests.Filters
 		[Fact]
 		public void APhraseIsFoundOnlyAsAWholeWord()
 		{
-			using (ContentFilter filter = PolicyFilterJobTests.ContentFilterBlocking("cat"))
+			using (ContentFilter filter = ContentFilterBlocking("cat"))
 			{
 				using (FilterMailTransaction transaction = new FilterMailTransaction(
 					FilterMailTransaction.TextMail("anna@example.org", "<bob@example.net>", "Code", "Please concatenate the files.")))
@@ -70,9 +96,9 @@ namespace PellaLor.Tests.Filters
 		[Fact]
 		public void AnExecutableUnderAnInnocentNameIsFoundByItsContent()
 		{
-			using (ContentFilter filter = PolicyFilterJobTests.ContentFilterBlocking("cheap pills"))
+			using (ContentFilter filter = ContentFilterBlocking("cheap pills"))
 			using (FilterMailTransaction transaction = new FilterMailTransaction(
-				PolicyFilterJobTests.MailWithAttachment("report.txt", "text/plain", PolicyFilterJobTests.EXECUTABLE)))
+				FilterEngine.MailWithAttachment("report.txt", "text/plain", PolicyFilterJobTests.EXECUTABLE)))
 			{
 				filter.FilterMessage(transaction);
 
@@ -89,7 +115,7 @@ namespace PellaLor.Tests.Filters
 			string originalDatabasePath = Configuration.DefaultDatabasePath;
 			Configuration.DefaultDatabasePath = folder;
 			Directory.CreateDirectory(folder);
-			PolicyFilterJobTests.RunOnHost(ProductHostTypeEnum.HostedServer);
+			FilterEngine.RunOnHost(ProductHostTypeEnum.HostedServer);
 			Guid policy = Guid.NewGuid();
 			TestPluginUser bob = new TestPluginUser(Guid.NewGuid(), "bob@example.net");
 			string fromCarol = FilterMailTransaction.TextMail("carol@partner.example", "<bob@example.net>", "Re: offer", "Thanks, Bob");
@@ -100,7 +126,7 @@ namespace PellaLor.Tests.Filters
 				{
 					senderFilter.InitializeMailFilter(policy);
 					trustedSenderFilter.InitializeMailFilter(policy);
-					SenderFilterSettings settings = PolicyFilterJobTests.Stored(new SenderFilterSettings());
+					SenderFilterSettings settings = Stored(new SenderFilterSettings());
 					senderFilter.SetSettings(settings);
 					trustedSenderFilter.SetSettings(settings);
 

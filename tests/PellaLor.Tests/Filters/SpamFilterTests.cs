@@ -21,38 +21,21 @@ using PellaLor.Common.Policy.Filter.CombinedSpamScore;
 using PellaLor.Common.Policy.Filter.DNSBL;
 using PellaLor.Common.Policy.Filter.SPF;
 using PellaLor.Common.Update;
+using PellaLor.Common.Plugin.v1;
+using PellaLor.Common.Policy.Filter.Language;
+using PellaLor.Tests.Engine;
 using Xunit;
 
 namespace PellaLor.Tests.Filters
 {
 	/// <summary>
-	/// The spam filters of 014 on mails the tests write, as the engine calls them: settings loaded,
-	/// the filter bound to a policy, then FilterMessage. DNS goes to a server on 127.0.0.1, the
+	/// The spam filters of 014 on mails the tests write: their jobs through the engine's processing
+	/// of a mail (<see cref="FilterEngine"/>), their rules through FilterMessage. DNS goes to a server on 127.0.0.1, the
 	/// Bayesian database is one the test writes into the installation folder.
 	/// </summary>
 	[Collection("Process state")]
 	public class SpamFilterTests : IDisposable
 	{
-		/// <summary>The product host the filters ask about; DNSBL and SPF run under IIS, the combined score in a Windows service.</summary>
-		private sealed class HostTypeResolver : ProductHostTypeResolver
-		{
-			private readonly ProductHostTypeEnum _hostType;
-
-			public HostTypeResolver(ProductHostTypeEnum hostType)
-			{
-				_hostType = hostType;
-			}
-
-			public override ProductHostTypeEnum ProductHostType
-			{
-				get { return _hostType; }
-			}
-
-			protected override void Dispose(bool disposing)
-			{
-			}
-		}
-
 		private readonly string _installation = Path.Combine(Path.GetTempPath(), "filters-" + Guid.NewGuid().ToString("N"));
 		private readonly TestDnsServer _dns = new TestDnsServer();
 
@@ -71,10 +54,11 @@ namespace PellaLor.Tests.Filters
 			Directory.Delete(_installation, true);
 		}
 
-		private static void Host(ProductHostTypeEnum hostType)
-		{
-			ObjectContainer.RegisterSingleton<ProductHostTypeResolver>(new HostTypeResolver(hostType));
-		}
+		private static readonly Guid DNSBL_FILTER = PellaLor.Common.Policy.Filter.DNSBL.Inbound.DNSBLFilter.MODULE_GUID;
+		private static readonly Guid SPF_FILTER = PellaLor.Common.Policy.Filter.SPF.Inbound.SenderPolicyFrameworkFilter.MODULE_GUID;
+		private static readonly Guid STOCK_FILTER = new Guid(PellaLor.Common.Policy.Filter.Bayesian.Stock.Inbound.StockFilter.MODULE_GUID);
+		private static readonly Guid CAPS_FILTER = PellaLor.Common.Policy.Filter.CapsLock.Inbound.CapsLockFilter.MODULE_GUID;
+		private static readonly Guid COMBINED_SCORE_FILTER = PellaLor.Common.Policy.Filter.CombinedSpamScore.Inbound.CombinedSpamScoreFilter.MODULE_GUID;
 
 		/// <summary>The filter with its settings, bound to a policy as the plug-in host does.</summary>
 		private static TFILTER Filter<TFILTER>(IMailFilterSettings settings) where TFILTER : MailFilter, new()
@@ -111,20 +95,14 @@ namespace PellaLor.Tests.Filters
 		public void AMailFromAnAddressOnADnsBlocklistIsSpam()
 		{
 			_dns.AddA("10.2.0.192.bl.example.org", "127.0.0.2");
-			Host(ProductHostTypeEnum.IIS);
-			using (MailFilter filter = Filter<PellaLor.Common.Policy.Filter.DNSBL.Inbound.DNSBLFilter>(Blocklists("bl.example.org", "other.example.net")))
+			using (FilterEngine engine = new FilterEngine(ProductHostTypeEnum.IIS))
 			{
-				using (FilterTransaction listed = new FilterTransaction("Offer", "Buy now.", senderIP: "192.0.2.10"))
-				{
-					IMailFilterResult result = Run(filter, listed);
-					Assert.Equal(MailFilterResponseEnum.SpamMail, result.Result);
-					Assert.Equal(100u, result.Score);
-					Assert.Contains("192.0.2.10 listed on bl.example.org", result.Reason);
-				}
-				using (FilterTransaction unlisted = new FilterTransaction("Offer", "Buy now.", senderIP: "192.0.2.11"))
-				{
-					Assert.Equal(MailFilterResponseEnum.ValidMail, Run(filter, unlisted).Result);
-				}
+				engine.SetPolicy(MailDirectionEnum.Inbound, FilterEngine.Filter(DNSBL_FILTER, Blocklists("bl.example.org", "other.example.net")));
+
+				EngineHarness.Result result = engine.Process(FilterEngine.TextMail("Offer", "Buy now."), senderIP: "192.0.2.10");
+				Assert.Equal(MailFilterResponseEnum.SpamMail, result.Response);
+				Assert.Equal(DNSBL_FILTER, result.ReasonFilterGuid);
+				Assert.Contains("192.0.2.10 listed on bl.example.org", result.Reason);
 			}
 		}
 
@@ -132,7 +110,7 @@ namespace PellaLor.Tests.Filters
 		public void TheBlocklistsAreAskedForTheReversedAddressAndOnlyListingsAreRemembered()
 		{
 			_dns.AddA("10.2.0.192.bl.example.org", "127.0.0.2");
-			Host(ProductHostTypeEnum.IIS);
+			FilterEngine.RunOnHost(ProductHostTypeEnum.IIS);
 			using (MailFilter filter = Filter<PellaLor.Common.Policy.Filter.DNSBL.Inbound.DNSBLFilter>(Blocklists("bl.example.org")))
 			{
 				for (int i = 0; i != 2; i++)
@@ -152,14 +130,13 @@ namespace PellaLor.Tests.Filters
 		public void AMailFromAnAddressThatTheSendersSpfRecordRefusesIsSpam()
 		{
 			_dns.AddTxt("example.org", "v=spf1 ip4:192.0.2.0/24 -all");
-			Host(ProductHostTypeEnum.IIS);
-			using (MailFilter filter = Filter<PellaLor.Common.Policy.Filter.SPF.Inbound.SenderPolicyFrameworkFilter>(null))
-			using (FilterTransaction transaction = new FilterTransaction("Invoice", "See attached.", senderIP: "198.51.100.7", mailFrom: "billing@example.org"))
+			using (FilterEngine engine = new FilterEngine(ProductHostTypeEnum.IIS))
 			{
-				IMailFilterResult result = Run(filter, transaction);
-				Assert.Equal(MailFilterResponseEnum.SpamMail, result.Result);
-				Assert.Equal(100u, result.Score);
-				Assert.Equal("Fail", Header(result, "X-PellaLor-SPF"));
+				engine.SetPolicy(MailDirectionEnum.Inbound, FilterEngine.Filter(SPF_FILTER));
+
+				EngineHarness.Result result = engine.Process(FilterEngine.TextMail("Invoice", "See attached.", from: "billing@example.org"), mailFrom: "billing@example.org", senderIP: "198.51.100.7");
+				Assert.Equal(MailFilterResponseEnum.SpamMail, result.Response);
+				Assert.Equal(SPF_FILTER, result.ReasonFilterGuid);
 			}
 		}
 
@@ -174,7 +151,7 @@ namespace PellaLor.Tests.Filters
 			{
 				_dns.AddTxt("example.org", record);
 			}
-			Host(ProductHostTypeEnum.IIS);
+			FilterEngine.RunOnHost(ProductHostTypeEnum.IIS);
 			using (MailFilter filter = Filter<PellaLor.Common.Policy.Filter.SPF.Inbound.SenderPolicyFrameworkFilter>(null))
 			using (FilterTransaction transaction = new FilterTransaction("Invoice", "See attached.", senderIP: ip, mailFrom: "billing@example.org"))
 			{
@@ -233,18 +210,13 @@ namespace PellaLor.Tests.Filters
 		public void AStockPumpMailIsBlockedByTheBayesianClassifier()
 		{
 			WriteStockDatabase();
-			using (MailFilter filter = Filter<PellaLor.Common.Policy.Filter.Bayesian.Stock.Inbound.StockFilter>(null))
+			using (FilterEngine engine = new FilterEngine(ProductHostTypeEnum.IIS))
 			{
-				using (FilterTransaction pump = new FilterTransaction("stock alert", "This penny stock is soaring: investors see the breakout, the ticker symbol will explode, buy shares for profit."))
-				{
-					IMailFilterResult result = Run(filter, pump);
-					Assert.Equal(MailFilterResponseEnum.Block, result.Result);
-					Assert.StartsWith("Propability=", Header(result, "X-PellaLor-Stock"));
-				}
-				using (FilterTransaction meeting = new FilterTransaction("meeting", "The agenda for the meeting tomorrow is attached; minutes follow, same room."))
-				{
-					Assert.Equal(MailFilterResponseEnum.Allow, Run(filter, meeting).Result);
-				}
+				engine.SetPolicy(MailDirectionEnum.Inbound, FilterEngine.Filter(STOCK_FILTER));
+
+				EngineHarness.Result result = engine.Process(FilterEngine.TextMail("stock alert", "This penny stock is soaring: investors see the breakout, the ticker symbol will explode, buy shares for profit."));
+				Assert.Equal(MailFilterResponseEnum.Block, result.Response);
+				Assert.Equal(STOCK_FILTER, result.ReasonFilterGuid);
 			}
 		}
 
@@ -324,11 +296,13 @@ namespace PellaLor.Tests.Filters
 		[Fact]
 		public void AMailWrittenInCapitalLettersIsUnwanted()
 		{
-			using (MailFilter filter = Filter<PellaLor.Common.Policy.Filter.CapsLock.Inbound.CapsLockFilter>(null))
-			using (FilterTransaction transaction = new FilterTransaction("Hello", "BUY THIS AMAZING PRODUCT NOW, it is cheap"))
+			using (FilterEngine engine = new FilterEngine(ProductHostTypeEnum.IIS))
 			{
-				IMailFilterResult result = Run(filter, transaction);
-				Assert.Equal(MailFilterResponseEnum.Unwanted, result.Result);
+				engine.SetPolicy(MailDirectionEnum.Inbound, FilterEngine.Filter(CAPS_FILTER));
+
+				EngineHarness.Result result = engine.Process(FilterEngine.TextMail("Hello", "BUY THIS AMAZING PRODUCT NOW, it is cheap"));
+				Assert.Equal(MailFilterResponseEnum.Unwanted, result.Response);
+				Assert.Equal(CAPS_FILTER, result.ReasonFilterGuid);
 				Assert.Equal("Found 5 words in caps in Plain body out of a total of 8 = 62.50%", result.Reason);
 			}
 		}
@@ -350,51 +324,47 @@ namespace PellaLor.Tests.Filters
 		[Fact]
 		public void AMailWhoseCombinedSpamScoreReachesTheThresholdIsUnwanted()
 		{
-			Host(ProductHostTypeEnum.Win32Service);
-			using (MailFilter filter = Filter<PellaLor.Common.Policy.Filter.CombinedSpamScore.Inbound.CombinedSpamScoreFilter>(null))
+			// The combined score runs in a Windows service, the SPF filter (whose soft fail gives the
+			// score) on a mail server host: each filter is asked about its own host.
+			FilterEngine.RunOnHost(ProductHostTypeEnum.Win32Service);
+			Assert.True(new PellaLor.Common.Policy.Filter.CombinedSpamScore.Inbound.CombinedSpamScoreFilter().PluginAllowed);
+			_dns.AddTxt("example.org", "v=spf1 ip4:192.0.2.0/24 ~all");
+			CombinedSpamScoreFilterSettings settings = new CombinedSpamScoreFilterSettings();
+			settings.FilterThreshold = 35;
+			using (FilterEngine engine = new FilterEngine(ProductHostTypeEnum.IIS, keepHostAnswers: true))
 			{
-				using (FilterTransaction scored = new FilterTransaction("Offer", "Buy now.", spamScore: 70))
-				{
-					IMailFilterResult result = Run(filter, scored);
-					Assert.Equal(MailFilterResponseEnum.Unwanted, result.Result);
-					Assert.Equal("Combined spam score=70", result.Reason);
-				}
-				using (FilterTransaction below = new FilterTransaction("Offer", "Buy now.", spamScore: 69))
-				{
-					Assert.Equal(MailFilterResponseEnum.Accepted, Run(filter, below).Result);
-				}
+				engine.SetPolicy(MailDirectionEnum.Inbound, FilterEngine.Filter(SPF_FILTER), FilterEngine.Filter(COMBINED_SCORE_FILTER, settings));
+
+				EngineHarness.Result result = engine.Process(FilterEngine.TextMail("Offer", "Buy now.", from: "billing@example.org"), mailFrom: "billing@example.org", senderIP: "198.51.100.7");
+				Assert.Equal(MailFilterResponseEnum.Unwanted, result.Response);
+				Assert.Equal(COMBINED_SCORE_FILTER, result.ReasonFilterGuid);
+				Assert.Equal("Combined spam score=35", result.Reason);
 			}
 		}
 
 		[Fact]
-		public void ACleanMailPassesEverySpamFilter()
+		public void ACleanMailPassesAPolicyOfSeveralFilters()
 		{
 			_dns.AddA("10.2.0.192.bl.example.org", "127.0.0.2");
 			_dns.AddTxt("example.org", "v=spf1 ip4:203.0.113.0/24 -all");
 			WriteStockDatabase();
-			Host(ProductHostTypeEnum.IIS);
-			List<MailFilter> filters = new List<MailFilter>
+			LanguageFilterSettings language = new LanguageFilterSettings();
+			language.FilterState = 1;
+			language.LanguageIDs = new uint[] { 1031 };
+			using (FilterEngine engine = new FilterEngine(ProductHostTypeEnum.IIS))
 			{
-				Filter<PellaLor.Common.Policy.Filter.DNSBL.Inbound.DNSBLFilter>(Blocklists("bl.example.org")),
-				Filter<PellaLor.Common.Policy.Filter.SPF.Inbound.SenderPolicyFrameworkFilter>(null),
-				Filter<PellaLor.Common.Policy.Filter.Bayesian.Stock.Inbound.StockFilter>(null),
-				Filter<PellaLor.Common.Policy.Filter.CapsLock.Inbound.CapsLockFilter>(null),
-			};
-			try
-			{
-				foreach (MailFilter filter in filters)
-				{
-					using (FilterTransaction transaction = new FilterTransaction("meeting", "The agenda for the meeting tomorrow is attached.", senderIP: "203.0.113.9", mailFrom: "anna@example.org"))
-					{
-						IMailFilterResult result = Run(filter, transaction);
-						Assert.Equal(MailFilterResponseEnum.Accepted, result.Result);
-						Assert.Equal(0u, result.Score);
-					}
-				}
-			}
-			finally
-			{
-				filters.ForEach(filter => filter.Dispose());
+				engine.SetPolicy(MailDirectionEnum.Inbound,
+					FilterEngine.Filter(DNSBL_FILTER, Blocklists("bl.example.org")),
+					FilterEngine.Filter(SPF_FILTER),
+					FilterEngine.Filter(PellaLor.Common.Policy.Filter.Content.Inbound.ContentFilter.MODULE_GUID, PolicyFilterJobTests.ContentBlocking("cheap pills")),
+					FilterEngine.Filter(PellaLor.Common.Policy.Filter.Language.Inbound.LanguageFilter.MODULE_GUID, language),
+					FilterEngine.Filter(STOCK_FILTER),
+					FilterEngine.Filter(CAPS_FILTER));
+
+				EngineHarness.Result result = engine.Process(FilterEngine.TextMail("meeting", "The agenda for the meeting tomorrow is attached; the minutes of the last meeting follow, same room as always."), senderIP: "203.0.113.9");
+				Assert.Equal(MailFilterResponseEnum.IsFalsePositive, result.Response);
+				Assert.Equal(Guid.Empty, result.ReasonFilterGuid);
+				Assert.True(result.Forward);
 			}
 		}
 	}

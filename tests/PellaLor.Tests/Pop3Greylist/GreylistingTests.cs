@@ -72,7 +72,7 @@ namespace PellaLor.Tests.Pop3Greylist
 					settings.AcceptSenderMinutes = 5;
 					settings.AcceptSenderMinutesOfficeHours = 5;
 					settings.PerformSPFLookup = false;
-					filter.SetSettings(PolicyFilterJobTests.Stored(settings));
+					filter.SetSettings(PolicyFilterRuleTests.Stored(settings));
 					filter.InitializeMailFilter(policy.PolicyGuid);
 
 					IPluginUser bob = new RecordingPluginHost.TestUser(Guid.NewGuid(), "bob@local.example");
