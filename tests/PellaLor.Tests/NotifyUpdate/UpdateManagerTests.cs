@@ -15,57 +15,14 @@ using Xunit;
 namespace PellaLor.Tests.NotifyUpdate
 {
 	/// <summary>
-	/// An updatable module of this test assembly: the update manager finds its setting in the
-	/// plug-in paths (the bin folder) as it finds the product's and the filters'.
-	/// </summary>
-	public sealed class TestModuleUpdateSetting : ProductUpdateSetting
-	{
-		public static readonly Guid MODULE_GUID = new Guid("{3C1F0E2A-8B7D-4E55-9A61-0D2B4C6E8F10}");
-
-		private sealed class Engine : ProductUpdateEngine
-		{
-		}
-
-		public override ProductUpdateTypeEnum UpdateType
-		{
-			get { return ProductUpdateTypeEnum.WinMSI; }
-		}
-
-		public override Guid ModuleGUID
-		{
-			get { return MODULE_GUID; }
-		}
-
-		public override long ProductVersionNumber
-		{
-			get { return Conversion.ConvertVersionNumberToLong("5.0.7.6"); }
-		}
-
-		public override ProductUpdateEngine CreateProductUpdateEngine()
-		{
-			return new Engine();
-		}
-
-		public override string GetModuleFullName(int languageID)
-		{
-			return "Test module";
-		}
-
-		public override string GetModuleDescription(int languageID)
-		{
-			return "An updatable module of the tests";
-		}
-	}
-
-	/// <summary>
 	/// The update manager of 044 as the plug-in service manager creates and starts it, against an
 	/// update server on 127.0.0.1 (the app setting ProductUpdateServerUrl points at it) that
-	/// answers in the plain XML form of the update core: it offers a newer MSI of the module.
+	/// answers in the plain XML form of the update core: it offers a newer MSI of the product.
 	/// </summary>
 	[Collection("Process state")]
 	public class UpdateManagerTests : IDisposable
 	{
-		private static readonly Guid PRODUCT_GUID = TestModuleUpdateSetting.MODULE_GUID;
+		private static readonly Guid PRODUCT_GUID = new Guid(WhitelabelConfiguration.ProductUpdateGuid);
 
 		private readonly HttpListener _listener = new HttpListener();
 		private readonly List<string> _requests = new List<string>();
@@ -78,7 +35,7 @@ namespace PellaLor.Tests.NotifyUpdate
 			string server = "http://127.0.0.1:" + ((IPEndPoint)portFinder.LocalEndpoint).Port + "/";
 			portFinder.Stop();
 
-			// the module is at 5.0.7.6; the server offers 5.0.8.0
+			// the product is at 5.0.7.6; the server offers 5.0.8.0
 			string response = "<ProductUpdate baseUrl=\"" + server + "files/\"><File name=\"setup.msi\" lsn=\""
 				+ Conversion.ConvertVersionNumberToLong("5.0.8.0") + "\" md5=\"00000000000000000000000000000000\" /></ProductUpdate>";
 			_listener.Prefixes.Add(server);
@@ -115,7 +72,7 @@ namespace PellaLor.Tests.NotifyUpdate
 		}
 
 		[Fact]
-		public void TheUpdateManagerStartedAsAPluginServiceReportsTheUpdateOfTheUpdateServer()
+		public void TheUpdateManagerStartedAsAPluginServiceReportsTheProductUpdateOfTheUpdateServer()
 		{
 			Assert.IsType<EnterpriseUpdateManagerService>(UpdateManager);
 			Assert.True(UpdateManager.IsStarted);
@@ -124,7 +81,7 @@ namespace PellaLor.Tests.NotifyUpdate
 
 			Assert.Equal(true, result[0]);
 			Assert.Equal("setup.msi", result[1]);
-			// the module asks under its GUID, from the version it has
+			// the product asks under its update GUID, from the version it has
 			Assert.Contains("product=" + PRODUCT_GUID.ToString("D").ToUpperInvariant() + "&lsn=" + Conversion.ConvertVersionNumberToLong("5.0.7.6"), _requests[0]);
 		}
 
