@@ -179,6 +179,18 @@ namespace PellaLor.Common.IO
             return FileSave(path, encoding.GetBytes(data), obfuscate);
         }
 
+        /// <summary>
+        /// Saves the rest of the stream (from its current position) as the file.
+        /// </summary>
+        public static bool FileSave(string path, Stream data, bool obfuscate)
+        {
+            using (MemoryStream memoryStream = new MemoryStream())
+            {
+                data.CopyTo(memoryStream);
+                return FileSave(path, memoryStream.ToArray(), obfuscate);
+            }
+        }
+
         public static bool FileSave(string path, byte[] data, bool obfuscate)
         {
             return FileSave(path, data, data.Length, obfuscate);

@@ -309,6 +309,22 @@ namespace PellaLor.Common
 			set { _companyEmail = value; }
 		}
 
+		/// <summary>
+		/// The ID the installer gave this installation, kept in the installation data; null when none is.
+		/// </summary>
+		static public string InstallationID
+		{
+			get { return InstallationData == null ? null : InstallationData.GetString("InstallationID", null); }
+		}
+
+		/// <summary>
+		/// The folder of the solution's icon font (siteicons.*), among the solution's resources.
+		/// </summary>
+		static public string SolutionFontIconResourcesPath
+		{
+			get { return Path.Combine(PhysicalResourcesPath, "fonts"); }
+		}
+
 		static private string _lastLoginUserID;
 		/// <summary>
 		/// The user ID that the last licence login gave: the value set in this process, else the
@@ -567,6 +583,64 @@ namespace PellaLor.Common
 			EnabledByUser			= 1 << 3,
 			EnabledByMasterService	= 1 << 4,
 			External				= 1 << 5
+		}
+
+		/// <summary>
+		/// Whether mails are sent with explicit TLS (STARTTLS). The flags are kept in the registry value
+		/// UseExplicitTLS of the installation key; without it explicit TLS is used (Yes).
+		/// </summary>
+		[Flags]
+		public enum UseExplicitTLSEnum : int
+		{
+			Enabled						= 1 << 0,
+			Yes							= Enabled,
+			EnabledByMasterService		= 1 << 4,
+			DisableServerSideExternal	= 1 << 5,
+			ZPAEnabled					= 1 << 6,
+			ITEnabled					= 1 << 7,
+			ScanTestEnabled				= 1 << 8
+		}
+
+		/// <summary>
+		/// Whether mails are sent with implicit TLS (a TLS connection from the start). The flags are kept in the
+		/// registry value UseImplicitTLS of the installation key; without it implicit TLS is used (Yes).
+		/// </summary>
+		[Flags]
+		public enum UseImplicitTLSEnum : int
+		{
+			Yes							= 1 << 0,
+			EnabledByMasterService		= 1 << 4,
+			DisableServerSideExternal	= 1 << 5
+		}
+
+		/// <summary>
+		/// Whether the ClamAV engine is used beside the antivirus engine: never, always, or as the product
+		/// decides (Default). Kept in the registry value ClamAVEngineEnabled of the installation key.
+		/// </summary>
+		[Flags]
+		public enum UseClamAVEnum : int
+		{
+			Default		= 0,
+			Never		= 1 << 0,
+			Always		= 1 << 1
+		}
+
+		static public UseExplicitTLSEnum UseExplicitTLS
+		{
+			get { return (UseExplicitTLSEnum) Convert.ToInt32(GetInstallationValue("UseExplicitTLS", (int) UseExplicitTLSEnum.Yes)); }
+			set { SetInstallationValue("UseExplicitTLS", (int) value, RegistryValueKind.DWord); }
+		}
+
+		static public UseImplicitTLSEnum UseImplicitTLS
+		{
+			get { return (UseImplicitTLSEnum) Convert.ToInt32(GetInstallationValue("UseImplicitTLS", (int) UseImplicitTLSEnum.Yes)); }
+			set { SetInstallationValue("UseImplicitTLS", (int) value, RegistryValueKind.DWord); }
+		}
+
+		static public UseClamAVEnum ClamAVEngineEnabled
+		{
+			get { return (UseClamAVEnum) Convert.ToInt32(GetInstallationValue("ClamAVEngineEnabled", (int) UseClamAVEnum.Default)); }
+			set { SetInstallationValue("ClamAVEngineEnabled", (int) value, RegistryValueKind.DWord); }
 		}
 
 		static public AntivirusEngineEnabledEnum AntivirusEngineEnabled

@@ -48,6 +48,15 @@ namespace PellaLor.Common
 		}
 
 		/// <summary>
+		/// The number that a hexadecimal text gives (digits 0-9, a-f, A-F, without a 0x prefix),
+		/// e.g. "e630" gives 58928.
+		/// </summary>
+		public static int ConvertHexToInt32(string hex)
+		{
+			return Convert.ToInt32(hex, 16);
+		}
+
+		/// <summary>
 		/// Produces "yyyyMMdd HH:mm:ss.fff" without culture formatting, e.g. 2020-03-07
 		/// 04:05:06.007 gives "20200307 04:05:06.007".
 		/// </summary>

@@ -384,5 +384,46 @@ namespace PellaLor.Common
 
 			return selVarsNameList;
 		}
+	
+
+		/// <summary>
+		/// Whether two streams hold the same bytes from their current positions to their ends.
+		/// </summary>
+		public static bool StreamCompare(System.IO.Stream stream1, System.IO.Stream stream2)
+		{
+			byte[] buffer1 = new byte[4096];
+			byte[] buffer2 = new byte[4096];
+			while (true)
+			{
+				int count1 = ReadFully(stream1, buffer1);
+				int count2 = ReadFully(stream2, buffer2);
+				if (count1 != count2)
+				{
+					return false;
+				}
+				for (int i = 0; i != count1; i++)
+				{
+					if (buffer1[i] != buffer2[i])
+					{
+						return false;
+					}
+				}
+				if (count1 == 0)
+				{
+					return true;
+				}
+			}
+		}
+
+		private static int ReadFully(System.IO.Stream stream, byte[] buffer)
+		{
+			int count = 0;
+			int read;
+			while (count != buffer.Length && (read = stream.Read(buffer, count, buffer.Length - count)) != 0)
+			{
+				count += read;
+			}
+			return count;
+		}
 	}
 }

@@ -131,6 +131,15 @@ namespace PellaLor.Common.Interop.Win32
             }
         );
 
+        /// <summary>
+        /// Removes as many pages as possible from the working set of the process; false where the
+        /// system exports no EmptyWorkingSet (as on other platforms than Windows) or the call fails.
+        /// </summary>
+        public static bool EmptyWorkingSet(IntPtr hProcess)
+        {
+            return _emptyWorkingSetDelegate != null && _emptyWorkingSetDelegate(hProcess) != 0;
+        }
+
         #region SERVICE_STATUS_PROCESS
 
         /// <summary>

@@ -2,7 +2,6 @@ using System;
 
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.Common;
 using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Administration;
 

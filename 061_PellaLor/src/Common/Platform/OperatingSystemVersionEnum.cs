@@ -92,5 +92,9 @@ namespace PellaLor.Common.Platform
         /// Windows Server 2019
         /// </summary>
         Windows2019,
+		/// <summary>
+		/// The name the global master service settings of 044 give Windows 2000 (Professional)
+		/// </summary>
+		Windows2000 = Windows2000_Workstation,
 	}
 }

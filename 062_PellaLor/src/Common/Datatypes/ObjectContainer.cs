@@ -43,6 +43,15 @@ namespace PellaLor.Common.Datatypes
         }
 
         /// <summary>
+        /// Registers, for type T, a new instance of the given type (created through its
+        /// constructor without parameters, which may be non-public).
+        /// </summary>
+        public static void RegisterSingleton<T>(Type type) where T : ISingleton
+        {
+            RegisterSingleton(typeof(T), (ISingleton)Activator.CreateInstance(type, true));
+        }
+
+        /// <summary>
         /// Registers the instance under its own runtime type.
         /// </summary>
         public static void RegisterSingleton(ISingleton obj)

@@ -29,6 +29,8 @@ namespace PellaLor.Common.Datatypes
         Dispose = Normal,
         Throw = Normal,
         // and the cluster object manager of 044: disposed by the singleton disposer at run time, among the ordinary ones
-        RuntimeSingletonDisposer = Normal
+        RuntimeSingletonDisposer = Normal,
+        // and the video guides of 044, whose list is loaded when first asked for: disposed among the ordinary ones
+        LazyDestroy = Normal
     }
 }

@@ -103,6 +103,51 @@ namespace PellaLor.Common.Platform
 		}
 
 		/// <summary>
+		/// The IP address of this machine (the first address its name resolves to), as text.
+		/// </summary>
+		public static string IPAddress
+		{
+			get { return IPConfig.GetIPFromDomainNameAsString(MachineName); }
+		}
+
+		/// <summary>
+		/// The product's name and version, as the whitelabel configuration names them.
+		/// </summary>
+		public static string ProductName
+		{
+			get { return WhitelabelConfiguration.ProductName; }
+		}
+
+		public static string ProductVersion
+		{
+			get { return WhitelabelConfiguration.ProductVersionNumber; }
+		}
+
+		/// <summary>
+		/// The version of the solution framework (this assembly).
+		/// </summary>
+		public static string SolutionFrameworkVersion
+		{
+			get { return typeof(EnvironmentEx).Assembly.GetName().Version.ToString(); }
+		}
+
+		/// <summary>
+		/// The name and version of the operating system.
+		/// </summary>
+		public static string PlatformName
+		{
+			get { return System.Environment.OSVersion.VersionString; }
+		}
+
+		/// <summary>
+		/// The version of the .NET runtime the product runs on.
+		/// </summary>
+		public static string ProductFrameworkVersion
+		{
+			get { return System.Environment.Version.ToString(); }
+		}
+
+		/// <summary>
 		/// Gets the ID of the current process.
 		/// </summary>
 		public static int ProcessID

@@ -26,6 +26,8 @@ namespace PellaLor.Common.Resources
         Woff2 = 2,
         Woff = 3,
         Ttf = 4,
-        Svg = 5   
+        Svg = 5,
+        /// <summary>The name the enterprise mail formatter gives the web open font format.</summary>
+        WEBOFF_WOFF = Woff
     }
 }

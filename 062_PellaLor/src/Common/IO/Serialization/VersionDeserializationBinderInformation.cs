@@ -27,5 +27,15 @@ namespace PellaLor.Common.IO.Serialization
             AssemblyVersionSearchString = assemblyVersionSearchString;
             AssemblyVersionReplaceString = assemblyVersionReplaceString;
         }
+
+        /// <summary>
+        /// A rule that binds objects of the type, in an assembly whose name matches the search
+        /// expression ("Name, Version=…"), to the replacement type in its assembly as it is loaded now.
+        /// </summary>
+        public VersionDeserializationBinderInformation(string typename, string assemblyVersionSearchString, System.Type replacementType)
+            : this(typename, replacementType.FullName, assemblyVersionSearchString,
+                   replacementType.Assembly.GetName().Name + ", Version=" + replacementType.Assembly.GetName().Version.ToString(4))
+        {
+        }
     }
 }
