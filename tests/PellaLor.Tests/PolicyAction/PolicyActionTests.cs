@@ -1,14 +1,15 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using PellaLor.Common;
-using PellaLor.Common.Data;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.IO.Compression;
-using PellaLor.Common.Net.Distributed.Messaging.Commands;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
+using PellaLor.Common.Plugin.v1.Client.Service;
+using PellaLor.Common.Plugin.v1.Client.Web.Controls;
+using PellaLor.Common.Plugin.v1.Server;
 using PellaLor.Common.Policy.PolicyAction;
 using PellaLor.Common.Policy.PolicyAction.AddHeader;
 using PellaLor.Common.Policy.PolicyAction.BlockedDelivery;
@@ -16,9 +17,8 @@ using PellaLor.Common.Policy.PolicyAction.DumpToFile;
 using PellaLor.Common.Policy.PolicyAction.Forward;
 using PellaLor.Common.Policy.PolicyAction.Prefix;
 using PellaLor.Common.Policy.PolicyAction.Quarantine;
-using PellaLor.Common.Policy.PolicyAction.Quarantine.Data;
+using PellaLor.Common.Policy.PolicyAction.Quarantine.Service;
 using PellaLor.Common.Policy.PolicyAction.SendNDR;
-using PellaLor.Common.Threading;
 using Xunit;
 
 namespace PellaLor.Tests.PolicyAction
@@ -26,7 +26,8 @@ namespace PellaLor.Tests.PolicyAction
 	/// <summary>
 	/// Each policy action of 002 applied as the engine applies it: created by its module class, its settings loaded with
 	/// SetSettings, bound to a policy set and applied to a mail transaction (one action through ApplyAction, several through
-	/// PolicyActionList.ApplyPolicyActions) with a plug-in host that records what the actions send.
+	/// PolicyActionList.ApplyPolicyActions) with a plug-in host that records what the actions send. The quarantine's mails
+	/// go to the quarantine plug-in service, which the host's plug-in method calls reach.
 	/// </summary>
 	[Collection("Process state")]
 	public class PolicyActionTests : IDisposable
@@ -108,42 +109,144 @@ namespace PellaLor.Tests.PolicyAction
 			}
 		}
 
-		[Fact]
-		public void QuarantineStoresTheMailInTheSQLiteStoreWhereItIsReadBack()
+		/// <summary>
+		/// The quarantine plug-in service as the plug-in service manager creates and starts it, reached by the host's plug-in
+		/// method calls (the host must be registered before the plug-in manager creates the service).
+		/// </summary>
+		private void StartQuarantineService()
 		{
-			IQuarantineServerDataProvider store = DataProviderInfo.GetDatabaseProvider<IQuarantineServerDataProvider>(Path.Combine(TestEnvironment.BinPath, "Plugins"), false);
-			// what the quarantine service does with the mails the actions distribute (the service waits for the engine)
-			EventHandler storeEmail = (sender, e) => store.QuarantineEmail((QuarantinedEmail)((ObjectEventArgs)e).Result);
-			using (store)
-			using (TestTransaction transaction = Blocked(Mail()))
+			_host.Users.Add(_user);
+			ObjectContainer.RegisterSingleton<IPluginHost>(_host);
+			_host.Services = new PluginServiceManager(true, new PluginManager(Configuration.PluginPaths));
+			_host.Services.StartPluginService(QuarantinePolicyActionService.MODULE_GUID);
+		}
+
+		private void StopQuarantineService()
+		{
+			_host.Services.Dispose();
+			ObjectContainer.RemoveSingleton<IPluginHost>();
+		}
+
+		[Fact]
+		public void QuarantineStoresTheMailThroughTheQuarantineServiceWhereItIsReadBack()
+		{
+			StartQuarantineService();
+			try
 			{
 				QuarantinePolicyActionBase action = Action<PellaLor.Common.Policy.PolicyAction.Quarantine.Inbound.QuarantinePolicyAction>(new QuarantinePolicyActionSettings());
-				DistributedEventPool.Current.Subscribe(QuarantinePolicyActionBase.EVENTTAG_POLICY_ACTION_STORE_QUARANTINED_EMAIL, storeEmail, false);
-				try
+				using (TestTransaction transaction = Blocked(Mail()))
 				{
 					PolicyActionApplyActionResult result = new PolicyActionList { action }.ApplyPolicyActions(_user, transaction, null);
 					Assert.True(result.StopsDelivery);
 				}
-				finally
-				{
-					DistributedEventPool.Current.Unsubscribe(QuarantinePolicyActionBase.EVENTTAG_POLICY_ACTION_STORE_QUARANTINED_EMAIL, storeEmail);
-				}
 
-				Guid mailID = Assert.Single(store.GetQuarantinedEmailIdList(_user.UniqueID));
-				Guid owner;
-				byte[] data;
-				CompressionTypeEnum compressionType;
-				int originalLength;
-				store.GetQuarantinedEmail(mailID, out owner, out data, out compressionType, out originalLength);
-				Assert.Equal(_user.UniqueID, owner);
-				Assert.Equal(CompressionTypeEnum.Deflate, compressionType);
-				byte[] eml;
-				Assert.True(CompressorFactory.GetCompressor(compressionType).DecompressBuffer(data, out eml));
-				using (PluginMail quarantined = new PluginMail(eml))
+				IQuarantineManagerInteraction quarantine = action.GetQuarantineManager();
+				QuarantinedEmailInfo info = Assert.Single(quarantine.GetQuarantinedEmailList(_user.UniqueID, MailDirectionEnum.Inbound));
+				Assert.Equal("Cheap watches", info.Subject);
+				QuarantinedEmailContent content = quarantine.GetQuarantinedEmailContent(info.MailID, _user.UniqueID, MailDirectionEnum.Inbound);
+				Assert.Equal("Buy now.", content.PlainBody);
+				Assert.Contains("Message-ID: <1@example.net>", content.Header);
+				using (PluginMail quarantined = new PluginMail(quarantine.GetQuarantinedEmailData(info.MailID, _user.UniqueID, MailDirectionEnum.Inbound)))
 				{
 					Assert.Equal("Cheap watches", quarantined.Subject);
-					Assert.Equal("Buy now.", quarantined.TextBody.Trim());
 				}
+			}
+			finally
+			{
+				StopQuarantineService();
+			}
+		}
+
+		[Fact]
+		public void AReleasedMailGoesToItsUserAndLeavesTheQuarantine()
+		{
+			StartQuarantineService();
+			try
+			{
+				QuarantinePolicyActionBase action = Action<PellaLor.Common.Policy.PolicyAction.Quarantine.Inbound.QuarantinePolicyAction>(new QuarantinePolicyActionSettings());
+				using (TestTransaction transaction = Blocked(Mail()))
+				{
+					action.ApplyAction(_user, transaction);
+				}
+				IQuarantineManagerInteraction quarantine = action.GetQuarantineManager();
+				string mailID = Assert.Single(quarantine.GetQuarantinedEmailList(_user.UniqueID, MailDirectionEnum.Inbound)).MailID;
+
+				quarantine.UnlockQuarantinedEmails(new[] { mailID }, _user.UniqueID, MailDirectionEnum.Inbound);
+
+				RecordingPluginHost.SentMail sent = Assert.Single(_host.Sent);
+				Assert.Equal(new[] { "bob@example.org" }, sent.To);
+				Assert.Equal("Cheap watches", sent.Subject);
+				Assert.Contains("X-PellaLor-Quarantine: Released from quarantine", sent.Headers);
+				Assert.Empty(quarantine.GetQuarantinedEmailList(_user.UniqueID, MailDirectionEnum.Inbound));
+			}
+			finally
+			{
+				StopQuarantineService();
+			}
+		}
+
+		[Fact]
+		public void TheQuarantineSettingsOfTheUsersPolicyDecideWhetherTheUserMayUnlock()
+		{
+			QuarantinePolicyActionSettings settings = new QuarantinePolicyActionSettings();
+			settings.AllowUserUnlockEmails = false;
+			// the action is in its policy before the service starts: the service's start asks the actions for their settings
+			Action<PellaLor.Common.Policy.PolicyAction.Quarantine.Inbound.QuarantinePolicyAction>(settings);
+			TestUser other = new TestUser("carol@example.org", _host.Usergroup.UsergroupID);
+			_host.Users.Add(other);
+			StartQuarantineService();
+			try
+			{
+				IPluginService service = _host.Services.GetPluginService(QuarantinePolicyActionService.MODULE_GUID);
+
+				Assert.Equal(false, service.PluginMethodInvocation("IsUserAllowedToUnblock", new object[] { _user.UniqueID }, true));
+				// a user of a policy without quarantine settings may
+				Assert.Equal(true, service.PluginMethodInvocation("IsUserAllowedToUnblock", new object[] { other.UniqueID }, true));
+			}
+			finally
+			{
+				StopQuarantineService();
+			}
+		}
+
+		[Fact]
+		public void TheQuarantineReportListsTheNewMailsOfThePolicysUsersWithTheirReleaseLinks()
+		{
+			ObjectContainer.RegisterSingleton<ISolutionEmailFormatter>(new TestSolutionEmailFormatter());
+			QuarantinePolicyActionSettings settings = new QuarantinePolicyActionSettings();
+			settings.ShowAdminLinkInNotificationEmails = true;
+			QuarantinePolicyActionBase action = Action<PellaLor.Common.Policy.PolicyAction.Quarantine.Inbound.QuarantinePolicyAction>(settings);
+			StartQuarantineService();
+			try
+			{
+				using (TestTransaction transaction = Blocked(Mail()))
+				{
+					action.ApplyAction(_user, transaction);
+				}
+				string mailID = Assert.Single(action.GetQuarantineManager().GetQuarantinedEmailList(_user.UniqueID, MailDirectionEnum.Inbound)).MailID;
+
+				action.SendQuarantineMessage();
+
+				RecordingPluginHost.SentMail report = Assert.Single(_host.Sent);
+				Assert.Equal(new[] { "bob@example.org" }, report.To);
+				Assert.Equal("Quarantine report", report.Subject);
+				// the link into the administration, which the policy's settings show
+				Assert.Contains("http://127.0.0.1:8080/" + LoginAssistant.AssistLoginOfUser(_user.UniqueID), report.HtmlBody);
+				Assert.Contains("Cheap watches", report.HtmlBody);
+				// the release link carries the mail's and the user's IDs
+				string data = report.HtmlBody.Substring(report.HtmlBody.IndexOf("/QU/?d=", StringComparison.Ordinal) + 7);
+				byte[] unlockCode = Convert.FromBase64String(Uri.UnescapeDataString(data.Substring(0, data.IndexOf('"'))));
+				Assert.Equal(new Guid(mailID), new Guid(unlockCode.Take(16).ToArray()));
+				Assert.Equal(_user.UniqueID, new Guid(unlockCode.Skip(16).Take(16).ToArray()));
+
+				// a mail already reported is not reported again
+				action.SendQuarantineMessage();
+				Assert.Single(_host.Sent);
+			}
+			finally
+			{
+				StopQuarantineService();
+				ObjectContainer.RemoveSingleton<ISolutionEmailFormatter>();
 			}
 		}
 
