@@ -9,20 +9,21 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using PellaLor.Common;
-using PellaLor.Common.Datatypes;
 using PellaLor.Common.IO.Serialization.JSON;
 using PellaLor.Common.Net.Mail.Mime;
 using PellaLor.Common.Platform;
+using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
+using PellaLor.Common.Plugin.v1.UserDirectory;
+using PellaLor.Common.Policy;
 using PellaLor.Common.Policy.Filter.Bayesian.Stock;
 using PellaLor.Common.Policy.Filter.Bayesian.Stock.Update;
 using PellaLor.Common.Policy.Filter.CapsLock;
 using PellaLor.Common.Policy.Filter.CombinedSpamScore;
 using PellaLor.Common.Policy.Filter.DNSBL;
+using PellaLor.Common.Policy.Filter.Language;
 using PellaLor.Common.Policy.Filter.SPF;
 using PellaLor.Common.Update;
-using PellaLor.Common.Plugin.v1;
-using PellaLor.Common.Policy.Filter.Language;
 using PellaLor.Tests.Engine;
 using Xunit;
 
@@ -361,6 +362,8 @@ namespace PellaLor.Tests.Filters
 					FilterEngine.Filter(STOCK_FILTER),
 					FilterEngine.Filter(CAPS_FILTER));
 
+				// every filter of the policy is allowed on the host and runs
+				Assert.Equal(6, PolicyManager.Current.GetDefaultPolicy(PluginUsergroupConstants.DEFAULT_USERGROUPID).GetFilters(MailDirectionEnum.Inbound).Count);
 				EngineHarness.Result result = engine.Process(FilterEngine.TextMail("meeting", "The agenda for the meeting tomorrow is attached; the minutes of the last meeting follow, same room as always."), senderIP: "203.0.113.9");
 				Assert.Equal(MailFilterResponseEnum.IsFalsePositive, result.Response);
 				Assert.Equal(Guid.Empty, result.ReasonFilterGuid);
