@@ -602,6 +602,12 @@ namespace PellaLor.Enterprise.Processing
 									transaction.FilterResult = mailFilterResult;
 								}
 							}
+							else if (mailFilterResult.Result == MailFilterResponseEnum.EmailManipulated && transaction.FilterResult == null)
+							{
+								// A filter that changed the mail (the antivirus cleaning it) hands on its result
+								// until a filter decides, so its manipulation is applied after the loop.
+								transaction.FilterResult = mailFilterResult;
+							}
 						}
 
 						// Release the mail filter results instance

@@ -61,6 +61,20 @@ namespace PellaLor.Tests.Filters
 		}
 
 		[Fact]
+		public void AnInfectedMailToBeCleanedCarriesTheAntivirusResultToTheCleaning()
+		{
+			// the inbound default: the mail's content is replaced (a result that does not decide,
+			// whose cleaning the engine applies after the filters)
+			using (FilterEngine engine = new FilterEngine(ProductHostTypeEnum.ESKD))
+			{
+				engine.SetPolicy(MailDirectionEnum.Inbound, FilterEngine.Filter(AntivirusFilter.MODULE_GUID, new AntivirusFilterSettings()));
+
+				EngineHarness.Result infected = engine.Process(FilterEngine.MailWithAttachment("eicar.com", "application/octet-stream", Encoding.ASCII.GetBytes(Eicar)));
+				Assert.Equal("Mail infected with malware (EICAR-Test-File)", infected.Reason);
+			}
+		}
+
+		[Fact]
 		public void AMailInABlockedLanguageIsCaughtByTheLanguageFilter()
 		{
 			LanguageFilterSettings settings = new LanguageFilterSettings();
