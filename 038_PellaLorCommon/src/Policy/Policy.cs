@@ -68,14 +68,14 @@ namespace PellaLor.Common.Policy
                 }
                 _filters[index] = filters;
 
-                _acceptActions[index] = CreatePolicyActions(pluginManager, settings.GetAcceptActionsSettings(mailDirection));
-                _blockActions[index] = CreatePolicyActions(pluginManager, settings.GetBlockActionsSettings(mailDirection));
+                _acceptActions[index] = CreatePolicyActions(pluginManager, settings.PolicyGuid, PolicyActionTypeEnum.Accept, Guid.Empty, settings.GetAcceptActionsSettings(mailDirection));
+                _blockActions[index] = CreatePolicyActions(pluginManager, settings.PolicyGuid, PolicyActionTypeEnum.Block, Guid.Empty, settings.GetBlockActionsSettings(mailDirection));
 
                 List<PolicyActionRangeList> ranges = new List<PolicyActionRangeList>();
                 List<Guid> rangeFilters = new List<Guid>();
                 foreach (PolicyActionListRangeSettings rangeSettings in settings.GetAdvancedBlockActionRangeSettings(mailDirection))
                 {
-                    ranges.Add(new PolicyActionRangeList(rangeSettings.RangeGuid, rangeSettings.RangeMin, rangeSettings.RangeMax, CreatePolicyActions(pluginManager, rangeSettings.PolicyActionSettings)));
+                    ranges.Add(new PolicyActionRangeList(rangeSettings.RangeGuid, rangeSettings.RangeMin, rangeSettings.RangeMax, CreatePolicyActions(pluginManager, settings.PolicyGuid, PolicyActionTypeEnum.Block, rangeSettings.RangeGuid, rangeSettings.PolicyActionSettings)));
                     rangeFilters.Add(rangeSettings.MailFilterGuid);
                 }
                 _advancedBlockActions[index] = ranges;
@@ -83,7 +83,7 @@ namespace PellaLor.Common.Policy
             }
         }
 
-        private static PolicyActionList CreatePolicyActions(IPluginManager pluginManager, List<PolicyActionSettings> actionSettings)
+        private static PolicyActionList CreatePolicyActions(IPluginManager pluginManager, Guid policyGuid, PolicyActionTypeEnum policyActionType, Guid rangeGuid, List<PolicyActionSettings> actionSettings)
         {
             PolicyActionList policyActions = new PolicyActionList();
             foreach (PolicyActionSettings settings in actionSettings)
@@ -92,8 +92,11 @@ namespace PellaLor.Common.Policy
                 if (policyAction == null)
                     continue;
 
-                if (settings.Settings != null)
-                    policyAction.SetSettings(settings.Settings);
+                // bound to its policy, set and range before its settings (null: its defaults for the set) are loaded
+                PolicyAction.PolicyAction boundAction = policyAction as PolicyAction.PolicyAction;
+                if (boundAction != null)
+                    boundAction.InitializePolicyAction(policyGuid, policyActionType, rangeGuid);
+                policyAction.SetSettings(settings.Settings);
                 policyActions.Add(policyAction);
             }
 

@@ -215,6 +215,23 @@ namespace PellaLor.Tests.Engine
 		{
 		}
 
+		/// <summary>The default usergroup of the edition, whose system address sends the product's own mails.</summary>
+		private sealed class HarnessUsergroup : IPluginUsergroup
+		{
+			public const string SYSTEM_FROM_ADDRESS = "postmaster@harness.example.test";
+
+			public Guid UsergroupID { get { return PluginUsergroupConstants.DEFAULT_USERGROUPID; } }
+			public string Name { get { return "Default"; } }
+			public int DefaultLanguageID { get { return 2057; } }
+			public string AdministrationModuleAddress { get { return "http://127.0.0.1"; } }
+			public int AdministrationModulePort { get { return 8080; } }
+			public string SystemFromAddress { get { return SYSTEM_FROM_ADDRESS; } }
+			public TimeZoneTypeEnum TimeZoneType { get { return default(TimeZoneTypeEnum); } }
+		}
+
+		/// <summary>The address the harness's usergroup sends the product's own mails from.</summary>
+		public const string SYSTEM_FROM_ADDRESS = HarnessUsergroup.SYSTEM_FROM_ADDRESS;
+
 		/// <summary>A user of the edition's user directory.</summary>
 		public sealed class HarnessUser : IEnterpriseUser
 		{
@@ -292,7 +309,7 @@ namespace PellaLor.Tests.Engine
 
 			public Result Process(ICoreMail mail, HarnessUser user, string mailFrom, string mailTo, MailDirectionEnum mailDirection)
 			{
-				Result result = new Result();
+				Result result = new Result { MailFrom = mailFrom, MailTo = mailTo };
 				if (!ProcessingAllowed)
 				{
 					return result;
@@ -356,6 +373,17 @@ namespace PellaLor.Tests.Engine
 				get { return _harness.HasValidLicense; }
 			}
 
+			/// <summary>The usergroups of the edition's usergroup directory: the harness's one usergroup.</summary>
+			public override IPluginUsergroupList UsergroupList
+			{
+				get
+				{
+					PluginUsergroupList usergroupList = new PluginUsergroupList();
+					usergroupList.AddInternal(new HarnessUsergroup());
+					return usergroupList;
+				}
+			}
+
 			protected override bool ProcessMailInternal(PluginHostCallbackProcessingTypeEnum processType, string fromEmailAddress, string[] toEmailAddresses, IPluginMail mail, object sender)
 			{
 				foreach (string toEmailAddress in toEmailAddresses)
@@ -380,6 +408,9 @@ namespace PellaLor.Tests.Engine
 		{
 			/// <summary>Whether the mail was run through the policy (false: processing not allowed).</summary>
 			public bool Processed;
+			/// <summary>The envelope of the mail: its sender and its one recipient.</summary>
+			public string MailFrom;
+			public string MailTo;
 			public MailFilterResponseEnum Response;
 			public PolicyActionApplyActionResultEnum ActionResult;
 			public bool Forward;

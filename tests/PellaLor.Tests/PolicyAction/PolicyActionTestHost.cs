@@ -20,19 +20,17 @@ using PellaLor.Common.UserDirectory;
 namespace PellaLor.Tests.PolicyAction
 {
 	/// <summary>
-	/// What the engine hands a policy action (until the engine's own harness is in the build): a plug-in host over one
-	/// usergroup that records the mails the actions give it to send, and a mail transaction with the filters' verdict.
+	/// What the rule tests hand a policy action they apply directly (the jobs run through the engine's harness): a plug-in
+	/// host over one usergroup that records the mails the actions give it to send, and a mail transaction with the filters'
+	/// verdict.
 	/// </summary>
 	internal sealed class RecordingPluginHost : PluginHost
 	{
 		internal sealed class SentMail
 		{
-			public PluginHostCallbackProcessingTypeEnum ProcessType;
-			public string From;
 			public string[] To;
 			public string Subject;
 			public string Headers;
-			public string TextBody;
 			public string HtmlBody;
 		}
 
@@ -85,12 +83,9 @@ namespace PellaLor.Tests.PolicyAction
 		{
 			Sent.Add(new SentMail
 			{
-				ProcessType = processType,
-				From = from,
 				To = to,
 				Subject = mail.Subject,
 				Headers = mail.AllHeaders.GetAsText(),
-				TextBody = mail.TextBody,
 				HtmlBody = mail.HtmlBody
 			});
 			return true;
@@ -168,7 +163,7 @@ namespace PellaLor.Tests.PolicyAction
 		public void FormatSolutionHtmlBody(IPluginMail mail, StringBuilder html, bool embedContentInTable = false) { throw new NotSupportedException(); }
 		public void FormatSolutionHtmlBody(IPluginMail mail, string html, bool embedContentInTable = false) { throw new NotSupportedException(); }
 		public IPluginMail CreateSolutionEmail(bool embedContentInTable = false, string title = null) { throw new NotSupportedException(); }
-		public IPluginMail CreateSolutionEmail(StringBuilder html, bool embedContentInTable = false, string title = null) { throw new NotSupportedException(); }
+		public IPluginMail CreateSolutionEmail(StringBuilder html, bool embedContentInTable = false, string title = null) { return CreateSolutionEmail(html.ToString(), embedContentInTable, title); }
 		public IPluginMail CreateSolutionEmail<TMAIL>(StringBuilder html, bool embedContentInTable = false, string title = null) where TMAIL : PluginMail { throw new NotSupportedException(); }
 		public IPluginMail CreateSolutionEmail<TMAIL>(string html = null, bool embedContentInTable = false, string title = null) where TMAIL : PluginMail { throw new NotSupportedException(); }
 

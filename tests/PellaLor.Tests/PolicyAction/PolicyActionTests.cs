@@ -15,17 +15,16 @@ using PellaLor.Common.Policy.PolicyAction.AddHeader;
 using PellaLor.Common.Policy.PolicyAction.BlockedDelivery;
 using PellaLor.Common.Policy.PolicyAction.DumpToFile;
 using PellaLor.Common.Policy.PolicyAction.Forward;
-using PellaLor.Common.Policy.PolicyAction.Prefix;
 using PellaLor.Common.Policy.PolicyAction.Quarantine;
 using PellaLor.Common.Policy.PolicyAction.Quarantine.Service;
-using PellaLor.Common.Policy.PolicyAction.SendNDR;
 using Xunit;
 
 namespace PellaLor.Tests.PolicyAction
 {
 	/// <summary>
-	/// Each policy action of 002 applied as the engine applies it: created by its module class, its settings loaded with
-	/// SetSettings, bound to a policy set and applied to a mail transaction (one action through ApplyAction, several through
+	/// The rules the jobs of the policy actions of 002 rest on (the jobs themselves run through the engine:
+	/// <see cref="PolicyActionJobTests"/>): an action created by its module class, its settings loaded with SetSettings,
+	/// bound to a policy set and applied to a mail transaction (one action through ApplyAction, several through
 	/// PolicyActionList.ApplyPolicyActions) with a plug-in host that records what the actions send. The quarantine's mails
 	/// go to the quarantine plug-in service, which the host's plug-in method calls reach.
 	/// </summary>
@@ -79,36 +78,6 @@ namespace PellaLor.Tests.PolicyAction
 			return action;
 		}
 
-		[Fact]
-		public void AddHeaderWritesTheConfiguredHeaderWithTheReason()
-		{
-			AddHeaderPolicyActionSettings settings = new AddHeaderPolicyActionSettings();
-			settings.HeaderName = "X-Spam-Verdict";
-			settings.HeaderValue = "blocked: %reason%";
-			using (TestTransaction transaction = Blocked(Mail()))
-			{
-				PolicyActionApplyActionResult result = Action<PellaLor.Common.Policy.PolicyAction.AddHeader.Inbound.AddHeaderPolicyAction>(settings).ApplyAction(_user, transaction);
-
-				Assert.Equal(PolicyActionApplyActionResultEnum.MainActionApplied, result.Result);
-				string headers = transaction.Mail.AllHeaders.GetAsText();
-				Assert.Contains("X-Spam-Verdict: blocked: Sender is blocked", headers);
-				Assert.Contains("X-PellaLor-Direction: Inbound", headers);
-			}
-		}
-
-		[Fact]
-		public void PrefixPutsThePrefixBeforeTheSubject()
-		{
-			PrefixSubjectPolicyActionSettings settings = new PrefixSubjectPolicyActionSettings();
-			settings.Prefix = "[SPAM]";
-			using (TestTransaction transaction = Blocked(Mail()))
-			{
-				Action<PellaLor.Common.Policy.PolicyAction.Prefix.Inbound.PrefixSubjectPolicyAction>(settings).ApplyAction(_user, transaction);
-
-				Assert.Equal("[SPAM] Cheap watches", transaction.Mail.Subject);
-			}
-		}
-
 		/// <summary>
 		/// The quarantine plug-in service as the plug-in service manager creates and starts it, reached by the host's plug-in
 		/// method calls (the host must be registered before the plug-in manager creates the service).
@@ -125,36 +94,6 @@ namespace PellaLor.Tests.PolicyAction
 		{
 			_host.Services.Dispose();
 			ObjectContainer.RemoveSingleton<IPluginHost>();
-		}
-
-		[Fact]
-		public void QuarantineStoresTheMailThroughTheQuarantineServiceWhereItIsReadBack()
-		{
-			StartQuarantineService();
-			try
-			{
-				QuarantinePolicyActionBase action = Action<PellaLor.Common.Policy.PolicyAction.Quarantine.Inbound.QuarantinePolicyAction>(new QuarantinePolicyActionSettings());
-				using (TestTransaction transaction = Blocked(Mail()))
-				{
-					PolicyActionApplyActionResult result = new PolicyActionList { action }.ApplyPolicyActions(_user, transaction, null);
-					Assert.True(result.StopsDelivery);
-				}
-
-				IQuarantineManagerInteraction quarantine = action.GetQuarantineManager();
-				QuarantinedEmailInfo info = Assert.Single(quarantine.GetQuarantinedEmailList(_user.UniqueID, MailDirectionEnum.Inbound));
-				Assert.Equal("Cheap watches", info.Subject);
-				QuarantinedEmailContent content = quarantine.GetQuarantinedEmailContent(info.MailID, _user.UniqueID, MailDirectionEnum.Inbound);
-				Assert.Equal("Buy now.", content.PlainBody);
-				Assert.Contains("Message-ID: <1@example.net>", content.Header);
-				using (PluginMail quarantined = new PluginMail(quarantine.GetQuarantinedEmailData(info.MailID, _user.UniqueID, MailDirectionEnum.Inbound)))
-				{
-					Assert.Equal("Cheap watches", quarantined.Subject);
-				}
-			}
-			finally
-			{
-				StopQuarantineService();
-			}
 		}
 
 		[Fact]
@@ -247,100 +186,6 @@ namespace PellaLor.Tests.PolicyAction
 			{
 				StopQuarantineService();
 				ObjectContainer.RemoveSingleton<ISolutionEmailFormatter>();
-			}
-		}
-
-		[Fact]
-		public void DeleteDeletesTheMail()
-		{
-			using (TestTransaction transaction = Blocked(Mail()))
-			{
-				PolicyActionApplyActionResult result = Action<PellaLor.Common.Policy.PolicyAction.Delete.Inbound.DeletePolicyAction>(null).ApplyAction(_user, transaction);
-
-				Assert.Equal(PolicyActionApplyActionResultEnum.DELETE_EMAIL, result.Result);
-				Assert.True(result.StopsDelivery);
-			}
-		}
-
-		[Fact]
-		public void ForwardHandsACopyToTheHostForTheConfiguredRecipient()
-		{
-			ForwardEmailPolicyActionSettings settings = new ForwardEmailPolicyActionSettings();
-			settings.Receipients = new[] { " review@example.org ", "" };
-			using (TestTransaction transaction = Blocked(Mail()))
-			{
-				Action<PellaLor.Common.Policy.PolicyAction.Forward.Inbound.ForwardEmailPolicyAction>(settings).ApplyAction(_user, transaction);
-
-				RecordingPluginHost.SentMail sent = Assert.Single(_host.Sent);
-				Assert.Equal(new[] { "review@example.org" }, sent.To);
-				Assert.Equal("<postmaster@example.org>", sent.From);
-				Assert.Equal("Cheap watches", sent.Subject);
-				Assert.Contains("Resent-From: <bob@example.org>", sent.Headers);
-			}
-		}
-
-		[Fact]
-		public void DumpToFileWritesTheMailIntoTheFolder()
-		{
-			DumpToFileStorePolicyActionSettings settings = new DumpToFileStorePolicyActionSettings();
-			settings.DumpPath = _folder;
-			using (TestTransaction transaction = Blocked(Mail()))
-			{
-				Action<PellaLor.Common.Policy.PolicyAction.DumpToFile.Inbound.DumpToFileStorePolicyAction>(settings).ApplyAction(_user, transaction);
-
-				string file = Assert.Single(Directory.GetFiles(_folder, "*.eml"));
-				using (PluginMail dumped = new PluginMail(File.ReadAllBytes(file)))
-				{
-					Assert.Equal("Cheap watches", dumped.Subject);
-				}
-			}
-		}
-
-		[Fact]
-		public void BlockedDeliveryHoldsTheMailAndLeavesTheSendersNotificationForAfterTheActions()
-		{
-			using (TestTransaction transaction = Blocked(Mail()))
-			{
-				PolicyActionApplyActionResult result = Action<PellaLor.Common.Policy.PolicyAction.BlockedDelivery.Outbound.BlockedDeliveryPolicyAction>(null).ApplyAction(_user, transaction);
-
-				Assert.Equal(PolicyActionApplyActionResultEnum.MainActionAppliedStopCurrentPolicyCollection, result.Result);
-				Assert.True(result.StopsDelivery);
-				Assert.IsType<BlockDeliveryPolicyActionPostProcessingEmailManipulationHandler>(result.PostProcessingEmailManipulationHandler);
-				Assert.Empty(_host.Sent);
-			}
-		}
-
-		[Fact]
-		public void SendNDRSendsANonDeliveryReportToTheSender()
-		{
-			if (!ObjectContainer.IsSingletonRegistered<MailFactory>())
-			{
-				ObjectContainer.RegisterSingleton<MailFactory>(new MailFactory());
-			}
-			using (TestTransaction transaction = Blocked(Mail()))
-			{
-				Action<SendNDRPolicyAction>(null).ApplyAction(_user, transaction);
-
-				RecordingPluginHost.SentMail sent = Assert.Single(_host.Sent);
-				Assert.Equal("<>", sent.From);
-				Assert.Equal(new[] { "anna@example.net" }, sent.To);
-				Assert.Equal("Undelivered Mail Returned to Sender", sent.Subject);
-				Assert.Contains("E-mail blocked (Sender is blocked)", sent.TextBody);
-				Assert.Contains("bob@example.org", sent.TextBody);
-			}
-		}
-
-		[Fact]
-		public void SignatureIsAddedToTheTextOfTheMail()
-		{
-			using (TestTransaction transaction = Blocked(Mail()))
-			{
-				PolicyActionApplyActionResult result = Action<PellaLor.Common.Policy.PolicyAction.Signature.Outbound.SignaturePolicyAction>(null).ApplyAction(_user, transaction);
-
-				Assert.Equal(PolicyActionApplyActionResultEnum.MainActionApplied, result.Result);
-				// the default signature names the product (and its anti-spam/anti-virus parts where the engines are there)
-				Assert.Contains("This e-mail has been scanned by PellaLor Mail Gateway", transaction.Mail.TextBody);
-				Assert.StartsWith("Buy now.", transaction.Mail.TextBody);
 			}
 		}
 

@@ -81,8 +81,7 @@ namespace PellaLor.Common.Policy.PolicyAction
       get
       {
         return _result == PolicyActionApplyActionResultEnum.MainActionAppliedStopCurrentPolicyCollection ||
-               _result == PolicyActionApplyActionResultEnum.DELETE_EMAIL ||
-               _result == PolicyActionApplyActionResultEnum.Quarantined;
+               _result == PolicyActionApplyActionResultEnum.DELETE_EMAIL;
       }
     }
 

@@ -26,17 +26,14 @@ namespace PellaLor.Common.Policy.PolicyAction
     /// </summary>
     DELETE_EMAIL = 0x03,
 
-    /// <summary>
-    /// The action put the mail in quarantine: it is not delivered.
-    /// </summary>
-    Quarantined = 0x04,
-
-    // The names the engines use for the same results.
+    // The names the engines use for the same results (the enterprise mail processor names the
+    // held mail as MailProcessor's HOLD_EMAIL_MESSAGE: Quarantined).
 
     NoResult = NothingDone,
     IgnoreMessage = NothingDone,
     Success = MainActionApplied,
     HOLD_EMAIL_MESSAGE = MainActionAppliedStopCurrentPolicyCollection,
+    Quarantined = MainActionAppliedStopCurrentPolicyCollection,
     Deleted = DELETE_EMAIL,
     DeleteMessage = DELETE_EMAIL
   }
