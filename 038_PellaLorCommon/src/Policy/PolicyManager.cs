@@ -141,6 +141,9 @@ namespace PellaLor.Common.Policy
 				list.Policies.Add(new PolicySettings(Guid.NewGuid(), PluginUsergroupConstants.DEFAULT_USERGROUPID, DEFAULT_POLICY_NAME, true));
 			}
 
+			// a plug-in that asks for a policy while the policies are built (the quarantine service
+			// when its action loads its settings) finds none yet, instead of building them again
+			_policies = new Dictionary<Guid, IPolicy>();
 			BuildPolicies(list);
 		}
 

@@ -13,7 +13,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Forward
   /// Policy action settings for the Forward policy action.
   /// </summary>
   [Serializable]
-  public sealed class ForwardEmailPolicyActionSettings: PellaLor.Common.Data.Settings, IPolicyActionSettings
+  public sealed class ForwardEmailPolicyActionSettings: PellaLor.Common.Data.Settings, IPolicyActionSettings, IAutomateSerialization
   {
     #region Constants
 

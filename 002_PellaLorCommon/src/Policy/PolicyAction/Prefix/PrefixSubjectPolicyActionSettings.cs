@@ -13,7 +13,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Prefix
   /// Policy action settings for the Prefix Subject policy action.
   /// </summary>
   [Serializable]
-  public sealed class PrefixSubjectPolicyActionSettings: PellaLor.Common.Data.Settings, IPolicyActionSettings
+  public sealed class PrefixSubjectPolicyActionSettings: PellaLor.Common.Data.Settings, IPolicyActionSettings, IAutomateSerialization
   {
     #region Instance members
 
