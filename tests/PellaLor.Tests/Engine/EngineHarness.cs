@@ -34,8 +34,10 @@ namespace PellaLor.Tests.Engine
 	/// MailGatewayMailProcessor, MailGatewayBootstrapper), with the least code that lets a mail be
 	/// processed: a data manager over the SQLite data provider in a temporary folder, a licence
 	/// management whose licence data the test stores, the performance monitor, the scanning engine
-	/// login, the plug-in manager over bin and bin/Plugins, the policies set through the policy
-	/// manager, and a mail processor that runs a mail of one recipient through the recipient's policy.
+	/// login, the plug-in host (044 EnterprisePluginHost) whose service manager starts the plug-in
+	/// services of bin and bin/Plugins with the engine (stopped when the licence login fails for
+	/// good), the policies set through the policy manager, and a mail processor that runs a mail of one recipient through the recipient's
+	/// policy.
 	/// </summary>
 	/// <remarks>
 	/// Use it in a test of the "Process state" collection:
@@ -423,8 +425,18 @@ namespace PellaLor.Tests.Engine
 			_pluginHost = new HarnessPluginHost(this);
 			ObjectContainer.RegisterSingleton<IPluginHost>(_pluginHost);
 
-			_onLoginSuccessfull = delegate { _processor.ProcessingAllowed = true; };
-			_onLoginPermanentFailure = delegate { _processor.ProcessingAllowed = false; };
+			// as 017's engine: the licence login allows the processing and starts the plug-in services,
+			// its permanent failure stops both
+			_onLoginSuccessfull = delegate
+			{
+				_processor.ProcessingAllowed = true;
+				_pluginHost.PluginServiceManager.Start();
+			};
+			_onLoginPermanentFailure = delegate
+			{
+				_processor.ProcessingAllowed = false;
+				_pluginHost.PluginServiceManager.Stop();
+			};
 			SolutionEventPool.Current.Subscribe("LICENSELOGINSUCCESSFULL", _onLoginSuccessfull);
 			SolutionEventPool.Current.Subscribe("LICENSELOGINPERMANENTFAILURE", _onLoginPermanentFailure);
 		}
@@ -511,7 +523,11 @@ namespace PellaLor.Tests.Engine
 			get { return _pluginHost.PluginServiceManager; }
 		}
 
-		/// <summary>Starts the plug-in services, as the edition's engine does when its service starts.</summary>
+		/// <summary>
+		/// Starts the plug-in services, as the edition's engine does when its service starts
+		/// (017 MailGatewayEngine.StartServiceCallback); the licence login that follows stops them
+		/// again when it fails for good.
+		/// </summary>
 		public void StartServices()
 		{
 			_pluginHost.PluginServiceManager.Start();

@@ -69,7 +69,7 @@ namespace PellaLor.Tests.Engine
 		}
 
 		[Fact]
-		public void WithoutAValidLicenceTheEngineRefusesToProcessMail()
+		public void WithoutAValidLicenceTheEngineRefusesToProcessMailAndStopsThePluginServices()
 		{
 			using (EngineHarness harness = new EngineHarness())
 			{
@@ -77,10 +77,12 @@ namespace PellaLor.Tests.Engine
 				LicenseDataList expired = EngineHarness.ValidLicense();
 				expired[0].ProductKeys[0] = new LicenseData.ProductKeyData(EngineHarness.LicenseKeyType, "AAAAAAAA-BBBB-CCCC-DDDDDDDDD", 50, DateTime.UtcNow.AddDays(-400), DateTime.UtcNow.AddDays(-35));
 				harness.StoreLicense(expired);
+				harness.StartServices();
 				harness.Login();
 
 				Assert.False(harness.HasValidLicense);
 				Assert.False(harness.ProcessingAllowed);
+				Assert.False(harness.PluginServiceManager.GetPluginService(POP3_CONNECTOR).IsStarted);
 
 				harness.SetPolicy(AddressCountPolicy(harness, 0));
 				using (CoreMail mail = EngineHarness.CreateMail("sender@example.test", new[] { "a@example.org" }, "Hello", "refused"))
@@ -90,17 +92,16 @@ namespace PellaLor.Tests.Engine
 				}
 			}
 		}
-	
 
 		[Fact]
-		public void TheHostStartsThePluginServicesOfThePluginPathsWithTheEngineAndStopsThem()
+		public void TheEngineStartsThePluginServicesOfThePluginPathsThroughItsHostAndStopsThem()
 		{
 			using (EngineHarness harness = new EngineHarness())
 			{
 				harness.StoreLicense(EngineHarness.ValidLicense());
+				harness.StartServices();
 				harness.Login();
 
-				harness.StartServices();
 				IPluginService updateManager = harness.PluginServiceManager.GetPluginService(UpdateManagerService.MODULE_GUID);
 				IPluginService pop3Connector = harness.PluginServiceManager.GetPluginService(POP3_CONNECTOR);
 				Assert.IsType<EnterpriseUpdateManagerService>(updateManager);
