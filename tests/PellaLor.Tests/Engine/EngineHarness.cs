@@ -254,6 +254,20 @@ namespace PellaLor.Tests.Engine
 			public IPluginUser Clone() { return (IPluginUser)MemberwiseClone(); }
 		}
 
+		/// <summary>The default usergroup of the edition, whose system address sends the mails of plug-ins.</summary>
+		public sealed class HarnessUsergroup : IPluginUsergroup
+		{
+			public const string SYSTEM_FROM_ADDRESS = "postmaster@harness.example.test";
+
+			public Guid UsergroupID { get { return PluginUsergroupConstants.DEFAULT_USERGROUPID; } }
+			public string Name { get { return "Default"; } }
+			public int DefaultLanguageID { get { return 2057; } }
+			public string AdministrationModuleAddress { get { return "127.0.0.1"; } }
+			public int AdministrationModulePort { get { return 0; } }
+			public string SystemFromAddress { get { return SYSTEM_FROM_ADDRESS; } }
+			public TimeZoneTypeEnum TimeZoneType { get { return default(TimeZoneTypeEnum); } }
+		}
+
 		/// <summary>The transaction of one mail for one recipient.</summary>
 		private sealed class HarnessMailTransaction : EnterpriseMailTransaction
 		{
@@ -358,13 +372,38 @@ namespace PellaLor.Tests.Engine
 				get { return _harness.HasValidLicense; }
 			}
 
+			/// <summary>The users of the edition's user directory: the harness's users.</summary>
+			public override PluginUserList GetUserList(Guid usergroupID)
+			{
+				lock (_harness.Users)
+				{
+					return _harness.Users.GetUsergroupUsers(usergroupID);
+				}
+			}
+
+			/// <summary>The usergroups of the edition: the default usergroup.</summary>
+			public override IPluginUsergroupList UsergroupList
+			{
+				get
+				{
+					PluginUsergroupList usergroups = new PluginUsergroupList();
+					usergroups.AddInternal(new HarnessUsergroup());
+					return usergroups;
+				}
+			}
+
 			protected override bool ProcessMailInternal(PluginHostCallbackProcessingTypeEnum processType, string fromEmailAddress, string[] toEmailAddresses, IPluginMail mail, object sender)
 			{
 				foreach (string toEmailAddress in toEmailAddresses)
 				{
+					HarnessUser user;
+					lock (_harness.Users)
+					{
+						user = _harness.Users.Find(u => u.PrimarySMTPAddress == toEmailAddress) as HarnessUser ?? new HarnessUser(toEmailAddress);
+					}
 					using (CoreMail coreMail = new CoreMailInstantiator().Create(mail.GetMailBytes()))
 					{
-						Result result = _harness.Process(coreMail, new HarnessUser(toEmailAddress), fromEmailAddress, toEmailAddress, MailDirectionEnum.Inbound);
+						Result result = _harness.Process(coreMail, user, fromEmailAddress, toEmailAddress, MailDirectionEnum.Inbound);
 						lock (_harness.HandedResults)
 						{
 							_harness.HandedResults.Add(result);
@@ -398,6 +437,9 @@ namespace PellaLor.Tests.Engine
 		private readonly EventHandler _onLoginSuccessfull;
 		private readonly EventHandler _onLoginPermanentFailure;
 		private readonly HarnessPluginHost _pluginHost;
+
+		/// <summary>The users of the edition's user directory, as plug-ins (the POP3 connector …) find them through the host.</summary>
+		public readonly PluginUserList Users = new PluginUserList();
 
 		/// <summary>What the processing of the mails that plug-ins handed to the host gave.</summary>
 		public readonly List<Result> HandedResults = new List<Result>();

@@ -1,10 +1,17 @@
 using System;
+using System.Diagnostics;
+using System.Text;
+using System.Threading;
 using PellaLor.Common.Core.Mail;
 using PellaLor.Common.License;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.Client.Service;
+using PellaLor.Common.PluginService.Pop3Connector.Data.Schemas;
 using PellaLor.Common.PluginService.Pop3Connector.Service;
+using PellaLor.Common.Plugin.v1.UserDirectory;
+using PellaLor.Tests.Pop3Greylist;
+using Pop3DataManager = PellaLor.Common.PluginService.Pop3Connector.Data.DataManager;
 using PellaLor.Common.Update;
 using PellaLor.Enterprise.Plugin.v1.Client.Service.UpdateManager;
 using PellaLor.Common.Policy.Filter.AddressCount;
@@ -112,6 +119,46 @@ namespace PellaLor.Tests.Engine
 				harness.StopServices();
 				Assert.False(updateManager.IsStarted);
 				Assert.False(pop3Connector.IsStarted);
+			}
+		}
+
+		[Fact]
+		public void ThePop3ConnectorStartedWithTheEngineFetchesAMailboxOnThisMachineIntoTheEngine()
+		{
+			using (EngineHarness harness = new EngineHarness())
+			using (TestPop3Server server = new TestPop3Server("bob", "secret"))
+			{
+				Pop3DataManager.Current.Dispose();
+				harness.StoreLicense(EngineHarness.ValidLicense());
+				harness.StartServices();
+				harness.Login();
+				harness.SetPolicy(harness.NewDefaultPolicy());
+
+				EngineHarness.HarnessUser bob = new EngineHarness.HarnessUser("bob@local.example");
+				harness.Users.Add(bob);
+				server.AddMessage("uid-1", "From: alice@sender.example\r\nTo: bob@remote.example\r\nSubject: fetched\r\n\r\nHello\r\n");
+
+				// the mailbox, as the administration sets it through the connector's plug-in method
+				UserList mailboxes = new UserList();
+				mailboxes.User.AddUserRow(Guid.NewGuid(), "127.0.0.1", (ushort)server.Port, "bob", "secret", false, true, 15, DateTime.MinValue,
+					false, 0, bob.UniqueID, PluginUsergroupConstants.DEFAULT_USERGROUPID);
+				IPluginService pop3Connector = harness.PluginServiceManager.GetPluginService(POP3_CONNECTOR);
+				pop3Connector.PluginMethodInvocation("SetUserList", new object[] { mailboxes }, false);
+				pop3Connector.PluginMethodInvocation("ForceRetrieveAll", new object[0], false);
+
+				Stopwatch stopwatch = Stopwatch.StartNew();
+				while (harness.HandedResults.Count == 0 && stopwatch.Elapsed < TimeSpan.FromSeconds(30))
+				{
+					Thread.Sleep(50);
+				}
+
+				EngineHarness.Result result = Assert.Single(harness.HandedResults);
+				Assert.True(result.Processed);
+				Assert.True(result.Forward);
+				string eml = Encoding.ASCII.GetString(result.Mail.GetMailBytes());
+				Assert.Contains("Subject: fetched", eml);
+				Assert.Contains("X-Original-From: alice@sender.example", eml);
+				Pop3DataManager.Current.Dispose();
 			}
 		}
 	}
