@@ -55,7 +55,7 @@ namespace PellaLor.Enterprise.UserDirectory.DatabaseDirectory
             {
                 using (ReaderWriterLockManager rwlock = new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.WriterLock))
                 {
-                    Guid[] uids = (EnterpriseDataManager.Current).GetAllUserUniqueIDs();
+                    List<Guid> uids = (EnterpriseDataManager.Current).GetAllUserUniqueIDs();
                     foreach (Guid id in uids)
                     {
                         if ((id != Guid.Empty) && (!_users.ContainsKey(id)))
