@@ -36,8 +36,8 @@ namespace PellaLor.Tests.Engine
 	/// management whose licence data the test stores, the performance monitor, the scanning engine
 	/// login, the plug-in host (044 EnterprisePluginHost) whose service manager starts the plug-in
 	/// services of bin and bin/Plugins with the engine (stopped when the licence login fails for
-	/// good), the policies set through the policy manager, and a mail processor that runs a mail of one recipient through the recipient's
-	/// policy.
+	/// good) and hands the mails of plug-ins to the engine, the policies set through the policy
+	/// manager, and a mail processor that runs a mail of one recipient through the recipient's policy.
 	/// </summary>
 	/// <remarks>
 	/// Use it in a test of the "Process state" collection:
@@ -52,7 +52,10 @@ namespace PellaLor.Tests.Engine
 	///     policy.GetBlockActionsSettings(MailDirectionEnum.Outbound).Add(
 	///         new PolicyActionSettings(actionGuid, PolicyActionTypeEnum.Block, actionSettings));
 	///     harness.SetPolicy(policy);
-	///     EngineHarness.Result result = harness.Process(EngineHarness.CreateMail(...), "user@example.test", "to@example.test", MailDirectionEnum.Outbound);
+	///     EngineHarness.Result result = harness.Process(EngineHarness.CreateMail(...), new EngineHarness.HarnessUser("user@example.test"),
+	///         "user@example.test", "to@example.test", MailDirectionEnum.Outbound);
+	///     // plug-in services: harness.StartServices(), harness.PluginServiceManager.GetPluginService(guid);
+	///     // mails that a service hands to the host (for the users in harness.Users) end in harness.HandedResults
 	/// }
 	/// </code>
 	/// </remarks>
