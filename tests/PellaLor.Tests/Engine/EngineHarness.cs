@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -20,8 +21,11 @@ using PellaLor.Common.Policy.PolicyAction;
 using PellaLor.Common.Policy.Settings;
 using PellaLor.Common.Threading;
 using PellaLor.Common.UserDirectory;
+using PellaLor.Enterprise;
+using PellaLor.Enterprise.Administration;
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Enterprise.License;
+using PellaLor.Enterprise.Net.Distributed;
 using PellaLor.Enterprise.Net.Distributed.Messaging;
 using PellaLor.Enterprise.Plugin.v1.Server;
 using PellaLor.Enterprise.Processing;
@@ -54,7 +58,7 @@ namespace PellaLor.Tests.Engine
 	///     harness.SetPolicy(policy);
 	///     EngineHarness.Result result = harness.Process(EngineHarness.CreateMail(...), new EngineHarness.HarnessUser("user@example.test"),
 	///         "user@example.test", "to@example.test", MailDirectionEnum.Outbound);
-	///     // plug-in services: harness.StartServices(), harness.PluginServiceManager.GetPluginService(guid);
+	///     // plug-in services: harness.StartEngine(), harness.PluginServiceManager.GetPluginService(guid);
 	///     // mails that a service hands to the host (for the users in harness.Users) end in harness.HandedResults
 	/// }
 	/// </code>
@@ -417,6 +421,61 @@ namespace PellaLor.Tests.Engine
 			}
 		}
 
+		/// <summary>
+		/// The engine of the edition (as 017's MailGatewayEngine): its service start starts the plug-in
+		/// services through the host, its stop stops them. Its Initialize is not run: it binds the engine
+		/// to the process for good (licence, restart and cache events it never leaves, the disposal of
+		/// the process's singletons with the engine), so the harness subscribes to the licence events
+		/// itself and stops the engine when it is disposed.
+		/// </summary>
+		private sealed class HarnessEngine : EnterpriseEngine<IHarnessUserDirectory, HarnessUser, HarnessPluginHost, HarnessMailProcessor, ICoreMail>
+		{
+			private readonly HarnessPluginHost _pluginHost;
+			private readonly HarnessMailProcessor _mailProcessor;
+
+			public HarnessEngine(HarnessPluginHost pluginHost, HarnessMailProcessor mailProcessor)
+			{
+				_pluginHost = pluginHost;
+				_mailProcessor = mailProcessor;
+			}
+
+			internal override HarnessPluginHost PluginHost
+			{
+				get { return _pluginHost; }
+			}
+
+			internal override HarnessMailProcessor MailProcessor
+			{
+				get { return _mailProcessor; }
+			}
+
+			protected override void StartServiceCallback()
+			{
+				if (!IsRunning)
+				{
+					IsRunning = true;
+					PluginHost.PluginServiceManager.Start();
+				}
+			}
+
+			protected override void StopServiceCallback()
+			{
+				if (IsRunning)
+				{
+					PluginHost.PluginServiceManager.Stop();
+					IsRunning = false;
+				}
+			}
+
+			protected override EnterpriseEngineSettings CreateDefaultSettings() { return new EnterpriseEngineSettings(); }
+			protected override void InitializeCallback() { }
+			// the licence events reach the harness's own handlers (see the class comment)
+			protected override void OnLoginSuccessfullCallback() { }
+			protected override void OnLoginPermanentFailureCallback() { }
+			protected override void OnLoginLicenseValidationErrorCallback() { }
+			protected override void DisposeCallback(bool disposing) { }
+		}
+
 		#endregion
 
 		/// <summary>What the processing of a mail gave.</summary>
@@ -440,6 +499,8 @@ namespace PellaLor.Tests.Engine
 		private readonly EventHandler _onLoginSuccessfull;
 		private readonly EventHandler _onLoginPermanentFailure;
 		private readonly HarnessPluginHost _pluginHost;
+		private readonly HarnessEngine _engine;
+		private readonly NameValueCollection _originalAppSettings = Configuration.AppSettings;
 
 		/// <summary>The users of the edition's user directory, as plug-ins (the POP3 connector …) find them through the host.</summary>
 		public readonly PluginUserList Users = new PluginUserList();
@@ -470,6 +531,16 @@ namespace PellaLor.Tests.Engine
 			_pluginHost = new HarnessPluginHost(this);
 			ObjectContainer.RegisterSingleton<IPluginHost>(_pluginHost);
 
+			// the engine, with the singletons its start and stop use, registered as the bootstrapper of
+			// 044 registers them; the installation's configuration file is named in a temporary folder
+			NameValueCollection appSettings = new NameValueCollection(_originalAppSettings);
+			appSettings["ConfigurationFile"] = Path.Combine(_folder, "harness.config");
+			Configuration.AppSettings = appSettings;
+			ObjectContainer.RegisterSingleton<IClusterAwareObjectManager>(new EnterpriseClusterAwareObjectManager(false));
+			ObjectContainer.RegisterSingleton<EnterpriseKeepAlive>(new EnterpriseKeepAlive());
+			ObjectContainer.RegisterSingleton<IGlobalMasterServiceSettingsManager>(new EnterpriseGlobalMasterServiceSettingsManager());
+			_engine = new HarnessEngine(_pluginHost, _processor);
+
 			// as 017's engine: the licence login allows the processing and starts the plug-in services,
 			// its permanent failure stops both
 			_onLoginSuccessfull = delegate
@@ -498,17 +569,10 @@ namespace PellaLor.Tests.Engine
 			get { return _processor.ProcessingAllowed; }
 		}
 
-		/// <summary>
-		/// The engine's licence check (EnterpriseEngine.HasValidLicense): the first licence entry
-		/// must not be disabled.
-		/// </summary>
+		/// <summary>The engine's licence check (EnterpriseEngine.HasValidLicense), which the plug-in host asks.</summary>
 		public bool HasValidLicense
 		{
-			get
-			{
-				List<LicenseData> licenseData = LicenseManagement.GetLicenseData();
-				return licenseData != null && licenseData.Count != 0 && !licenseData[0].IsDisabled;
-			}
+			get { return _engine.HasValidLicense; }
 		}
 
 		/// <summary>A licence of the harness's product with a key valid from yesterday for a year.</summary>
@@ -569,19 +633,18 @@ namespace PellaLor.Tests.Engine
 		}
 
 		/// <summary>
-		/// Starts the plug-in services, as the edition's engine does when its service starts
-		/// (017 MailGatewayEngine.StartServiceCallback); the licence login that follows stops them
-		/// again when it fails for good.
+		/// Starts the engine (EnterpriseEngine.Start), whose service start starts the plug-in services
+		/// through the host; the licence login that follows stops them again when it fails for good.
 		/// </summary>
-		public void StartServices()
+		public void StartEngine()
 		{
-			_pluginHost.PluginServiceManager.Start();
+			_engine.Start();
 		}
 
-		/// <summary>Stops the plug-in services, as the edition's engine does when its service stops.</summary>
-		public void StopServices()
+		/// <summary>Stops the engine (EnterpriseEngine.Stop) and with it the plug-in services.</summary>
+		public void StopEngine()
 		{
-			_pluginHost.PluginServiceManager.Stop();
+			_engine.Stop();
 		}
 
 		/// <summary>Runs the mail for one recipient (the user) through the user's policy.</summary>
@@ -594,7 +657,12 @@ namespace PellaLor.Tests.Engine
 		{
 			SolutionEventPool.Current.Unsubscribe("LICENSELOGINSUCCESSFULL", _onLoginSuccessfull);
 			SolutionEventPool.Current.Unsubscribe("LICENSELOGINPERMANENTFAILURE", _onLoginPermanentFailure);
+			_engine.Stop();
 			((IDisposable)_pluginHost.PluginServiceManager).Dispose();
+			ObjectContainer.RemoveSingleton<IGlobalMasterServiceSettingsManager>();
+			ObjectContainer.RemoveSingleton<EnterpriseKeepAlive>().Dispose();
+			ObjectContainer.RemoveSingleton<IClusterAwareObjectManager>();
+			Configuration.AppSettings = _originalAppSettings;
 			ObjectContainer.RemoveSingleton<IPluginHost>();
 			ObjectContainer.RemoveSingleton<IEnterpriseDistributedManager>();
 			_processor.Dispose();

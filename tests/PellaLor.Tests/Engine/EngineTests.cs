@@ -23,7 +23,8 @@ namespace PellaLor.Tests.Engine
 	/// <summary>
 	/// Mail processed by the engine's mail processor (044 EnterpriseMailProcessor) as an edition
 	/// joins it (see <see cref="EngineHarness"/>): the policy's filters run and the licence gate stays
-	/// in force; the plug-in host starts and stops the plug-in services with the engine.
+	/// in force; the engine (044 EnterpriseEngine) starts and stops the plug-in services through its
+	/// plug-in host, and the POP3 connector hands the mails of a mailbox to the engine.
 	/// </summary>
 	[Collection("Process state")]
 	public class EngineTests
@@ -84,7 +85,7 @@ namespace PellaLor.Tests.Engine
 				LicenseDataList expired = EngineHarness.ValidLicense();
 				expired[0].ProductKeys[0] = new LicenseData.ProductKeyData(EngineHarness.LicenseKeyType, "AAAAAAAA-BBBB-CCCC-DDDDDDDDD", 50, DateTime.UtcNow.AddDays(-400), DateTime.UtcNow.AddDays(-35));
 				harness.StoreLicense(expired);
-				harness.StartServices();
+				harness.StartEngine();
 				harness.Login();
 
 				Assert.False(harness.HasValidLicense);
@@ -106,7 +107,7 @@ namespace PellaLor.Tests.Engine
 			using (EngineHarness harness = new EngineHarness())
 			{
 				harness.StoreLicense(EngineHarness.ValidLicense());
-				harness.StartServices();
+				harness.StartEngine();
 				harness.Login();
 
 				IPluginService updateManager = harness.PluginServiceManager.GetPluginService(UpdateManagerService.MODULE_GUID);
@@ -116,7 +117,7 @@ namespace PellaLor.Tests.Engine
 				Assert.True(updateManager.IsStarted);
 				Assert.True(pop3Connector.IsStarted);
 
-				harness.StopServices();
+				harness.StopEngine();
 				Assert.False(updateManager.IsStarted);
 				Assert.False(pop3Connector.IsStarted);
 			}
@@ -130,7 +131,7 @@ namespace PellaLor.Tests.Engine
 			{
 				Pop3DataManager.Current.Dispose();
 				harness.StoreLicense(EngineHarness.ValidLicense());
-				harness.StartServices();
+				harness.StartEngine();
 				harness.Login();
 				harness.SetPolicy(harness.NewDefaultPolicy());
 
