@@ -422,6 +422,47 @@ namespace PellaLor.Tests.Engine
 		}
 
 		/// <summary>
+		/// The bootstrapper of the edition (as 017's MailGatewayBootstrapper): the enterprise part of 044
+		/// registers the cluster object manager, the mail instantiators, the master settings manager and
+		/// the Windows Update list; the edition adds its own singletons. The harness's edition has no
+		/// user directory provider, administration, host type resolver or video guides.
+		/// </summary>
+		private sealed class HarnessBootstrapper : EnterpriseBootstrapper<IHarnessUserDirectory, HarnessUser>
+		{
+			protected override void RegisterDistributedServerManagerSingleton()
+			{
+				ObjectContainer.RegisterSingleton<IEnterpriseDistributedManager>(new HarnessDistributedManager());
+			}
+
+			protected override void RegisterEnterpriseLicenseManagementFactorySingleton()
+			{
+				ObjectContainer.RegisterSingleton<EnterpriseLicenseManagementProvider>(new HarnessLicenseManagementProvider());
+			}
+
+			protected override void RegisterEnterprisePerformanceMonitorSingleton()
+			{
+				ObjectContainer.RegisterSingleton<EnterprisePerformanceMonitor>(typeof(HarnessPerformanceMonitor));
+			}
+
+			protected override void RegisterEnterpriseKeepAliveSingleton()
+			{
+				ObjectContainer.RegisterSingleton<EnterpriseKeepAlive>(CreateEnterpriseKeepAliveSingletonInstance());
+			}
+
+			protected override void RegisterEnterpriseCoreLoginIDProviderSingleton()
+			{
+				LicenseManagement.EnsureCoreLoginDelegate ensureCoreLoginDelegate = ObjectContainer.ResolveSingleton<EnterpriseLicenseManagementProvider>().Current.EnsureCoreLoginID;
+				ObjectContainer.RegisterSingleton<CommunityLoginIDProvider>(new CommunityLoginIDProvider(ensureCoreLoginDelegate, HarnessCoreLoginTypeEnum.Engine, HarnessCoreLoginTypeEnum.User));
+			}
+
+			protected override void RegisterEnterpriseUserDirectoryProviderSingleton() { }
+			protected override void RegisterEnterpriseAdministrationSingleton() { }
+			protected override void RegisterProductHostTypeResolverSingleton() { }
+			protected override void RegisterEnterpriseVideoGuideInfoManagerSingleton() { }
+			protected override void RunProductSpecificBootstrapper() { }
+		}
+
+		/// <summary>
 		/// The engine of the edition (as 017's MailGatewayEngine): its service start starts the plug-in
 		/// services through the host, its stop stops them. Its Initialize is not run: it binds the engine
 		/// to the process for good (licence, restart and cache events it never leaves, the disposal of
@@ -510,35 +551,26 @@ namespace PellaLor.Tests.Engine
 
 		/// <summary>
 		/// Sets the edition up as its bootstrapper and engine do (017 MailGatewayBootstrapper,
-		/// MailGatewayEngine): data manager, licence management, scanning engine login,
-		/// performance monitor, mail processor, and the licence login events that allow or stop
-		/// the processing.
+		/// MailGatewayEngine): data manager, the bootstrapper's singletons (licence management,
+		/// scanning engine login, performance monitor, distributed manager, keep-alive …), mail
+		/// processor, plug-in host, engine, and the licence login events that allow or stop the
+		/// processing and the plug-in services.
 		/// </summary>
 		public EngineHarness()
 		{
 			Configuration.DefaultDatabasePath = Path.Combine(_folder, "db");
 			_dataManager = new HarnessDataManager();
 
-			ObjectContainer.RegisterSingleton<EnterpriseLicenseManagementProvider>(new HarnessLicenseManagementProvider());
-			ObjectContainer.RegisterSingleton<CommunityLoginIDProvider>(new CommunityLoginIDProvider(LicenseManagement.EnsureCoreLoginID, HarnessCoreLoginTypeEnum.Engine, HarnessCoreLoginTypeEnum.User));
-			ObjectContainer.RegisterSingleton<EnterprisePerformanceMonitor>(new HarnessPerformanceMonitor());
-			ObjectContainer.ResolveSingleton<EnterprisePerformanceMonitor>(true).Initialize();
-
-			_processor = new HarnessMailProcessor();
-
-			// the plug-in host, registered as the edition's engine registers it, on a single server
-			ObjectContainer.RegisterSingleton<IEnterpriseDistributedManager>(new HarnessDistributedManager());
-			_pluginHost = new HarnessPluginHost(this);
-			ObjectContainer.RegisterSingleton<IPluginHost>(_pluginHost);
-
-			// the engine, with the singletons its start and stop use, registered as the bootstrapper of
-			// 044 registers them; the installation's configuration file is named in a temporary folder
+			// the installation's configuration file, which the engine's start reads, is named in the temporary folder
 			NameValueCollection appSettings = new NameValueCollection(_originalAppSettings);
 			appSettings["ConfigurationFile"] = Path.Combine(_folder, "harness.config");
 			Configuration.AppSettings = appSettings;
-			ObjectContainer.RegisterSingleton<IClusterAwareObjectManager>(new EnterpriseClusterAwareObjectManager(false));
-			ObjectContainer.RegisterSingleton<EnterpriseKeepAlive>(new EnterpriseKeepAlive());
-			ObjectContainer.RegisterSingleton<IGlobalMasterServiceSettingsManager>(new EnterpriseGlobalMasterServiceSettingsManager());
+			new HarnessBootstrapper().RunBootstrapper();
+			ObjectContainer.ResolveSingleton<EnterprisePerformanceMonitor>(true).Initialize();
+
+			_processor = new HarnessMailProcessor();
+			_pluginHost = new HarnessPluginHost(this);
+			ObjectContainer.RegisterSingleton<IPluginHost>(_pluginHost);
 			_engine = new HarnessEngine(_pluginHost, _processor);
 
 			// as 017's engine: the licence login allows the processing and starts the plug-in services,
