@@ -58,7 +58,7 @@ namespace PellaLor.Tests.Engine
 	///     harness.SetPolicy(policy);
 	///     EngineHarness.Result result = harness.Process(EngineHarness.CreateMail(...), new EngineHarness.HarnessUser("user@example.test"),
 	///         "user@example.test", "to@example.test", MailDirectionEnum.Outbound);
-	///     // plug-in services: harness.StartEngine(), harness.PluginServiceManager.GetPluginService(guid);
+	///     // plug-in services: harness.StartServices(), harness.PluginServiceManager.GetPluginService(guid);
 	///     // mails that a service hands to the host (for the users in harness.Users) end in harness.HandedResults
 	/// }
 	/// </code>
@@ -224,6 +224,23 @@ namespace PellaLor.Tests.Engine
 		{
 		}
 
+		/// <summary>The default usergroup of the edition, whose system address sends the product's own mails.</summary>
+		private sealed class HarnessUsergroup : IPluginUsergroup
+		{
+			public const string SYSTEM_FROM_ADDRESS = "postmaster@harness.example.test";
+
+			public Guid UsergroupID { get { return PluginUsergroupConstants.DEFAULT_USERGROUPID; } }
+			public string Name { get { return "Default"; } }
+			public int DefaultLanguageID { get { return 2057; } }
+			public string AdministrationModuleAddress { get { return "http://127.0.0.1"; } }
+			public int AdministrationModulePort { get { return 8080; } }
+			public string SystemFromAddress { get { return SYSTEM_FROM_ADDRESS; } }
+			public TimeZoneTypeEnum TimeZoneType { get { return default(TimeZoneTypeEnum); } }
+		}
+
+		/// <summary>The address the harness's usergroup sends the product's own mails from.</summary>
+		public const string SYSTEM_FROM_ADDRESS = HarnessUsergroup.SYSTEM_FROM_ADDRESS;
+
 		/// <summary>A user of the edition's user directory.</summary>
 		public sealed class HarnessUser : IEnterpriseUser
 		{
@@ -259,20 +276,6 @@ namespace PellaLor.Tests.Engine
 			public void DeleteFromStore() { }
 			public bool Equals(IPluginUser other) { return other != null && other.UniqueID == UniqueID; }
 			public IPluginUser Clone() { return (IPluginUser)MemberwiseClone(); }
-		}
-
-		/// <summary>The default usergroup of the edition, whose system address sends the mails of plug-ins.</summary>
-		public sealed class HarnessUsergroup : IPluginUsergroup
-		{
-			public const string SYSTEM_FROM_ADDRESS = "postmaster@harness.example.test";
-
-			public Guid UsergroupID { get { return PluginUsergroupConstants.DEFAULT_USERGROUPID; } }
-			public string Name { get { return "Default"; } }
-			public int DefaultLanguageID { get { return 2057; } }
-			public string AdministrationModuleAddress { get { return "127.0.0.1"; } }
-			public int AdministrationModulePort { get { return 0; } }
-			public string SystemFromAddress { get { return SYSTEM_FROM_ADDRESS; } }
-			public TimeZoneTypeEnum TimeZoneType { get { return default(TimeZoneTypeEnum); } }
 		}
 
 		/// <summary>The transaction of one mail for one recipient.</summary>
@@ -315,7 +318,7 @@ namespace PellaLor.Tests.Engine
 
 			public Result Process(ICoreMail mail, HarnessUser user, string mailFrom, string mailTo, MailDirectionEnum mailDirection)
 			{
-				Result result = new Result();
+				Result result = new Result { MailFrom = mailFrom, MailTo = mailTo };
 				if (!ProcessingAllowed)
 				{
 					return result;
@@ -388,7 +391,7 @@ namespace PellaLor.Tests.Engine
 				}
 			}
 
-			/// <summary>The usergroups of the edition: the default usergroup.</summary>
+			/// <summary>The usergroups of the edition's usergroup directory: the harness's one usergroup.</summary>
 			public override IPluginUsergroupList UsergroupList
 			{
 				get
@@ -524,6 +527,9 @@ namespace PellaLor.Tests.Engine
 		{
 			/// <summary>Whether the mail was run through the policy (false: processing not allowed).</summary>
 			public bool Processed;
+			/// <summary>The envelope of the mail: its sender and its one recipient.</summary>
+			public string MailFrom;
+			public string MailTo;
 			public MailFilterResponseEnum Response;
 			public PolicyActionApplyActionResultEnum ActionResult;
 			public bool Forward;
@@ -668,13 +674,13 @@ namespace PellaLor.Tests.Engine
 		/// Starts the engine (EnterpriseEngine.Start), whose service start starts the plug-in services
 		/// through the host; the licence login that follows stops them again when it fails for good.
 		/// </summary>
-		public void StartEngine()
+		public void StartServices()
 		{
 			_engine.Start();
 		}
 
 		/// <summary>Stops the engine (EnterpriseEngine.Stop) and with it the plug-in services.</summary>
-		public void StopEngine()
+		public void StopServices()
 		{
 			_engine.Stop();
 		}

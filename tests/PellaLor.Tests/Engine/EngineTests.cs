@@ -85,7 +85,7 @@ namespace PellaLor.Tests.Engine
 				LicenseDataList expired = EngineHarness.ValidLicense();
 				expired[0].ProductKeys[0] = new LicenseData.ProductKeyData(EngineHarness.LicenseKeyType, "AAAAAAAA-BBBB-CCCC-DDDDDDDDD", 50, DateTime.UtcNow.AddDays(-400), DateTime.UtcNow.AddDays(-35));
 				harness.StoreLicense(expired);
-				harness.StartEngine();
+				harness.StartServices();
 				harness.Login();
 
 				Assert.False(harness.HasValidLicense);
@@ -107,7 +107,7 @@ namespace PellaLor.Tests.Engine
 			using (EngineHarness harness = new EngineHarness())
 			{
 				harness.StoreLicense(EngineHarness.ValidLicense());
-				harness.StartEngine();
+				harness.StartServices();
 				harness.Login();
 
 				IPluginService updateManager = harness.PluginServiceManager.GetPluginService(UpdateManagerService.MODULE_GUID);
@@ -117,7 +117,7 @@ namespace PellaLor.Tests.Engine
 				Assert.True(updateManager.IsStarted);
 				Assert.True(pop3Connector.IsStarted);
 
-				harness.StopEngine();
+				harness.StopServices();
 				Assert.False(updateManager.IsStarted);
 				Assert.False(pop3Connector.IsStarted);
 			}
@@ -131,7 +131,7 @@ namespace PellaLor.Tests.Engine
 			{
 				Pop3DataManager.Current.Dispose();
 				harness.StoreLicense(EngineHarness.ValidLicense());
-				harness.StartEngine();
+				harness.StartServices();
 				harness.Login();
 				harness.SetPolicy(harness.NewDefaultPolicy());
 
