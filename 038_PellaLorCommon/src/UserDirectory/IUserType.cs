@@ -61,7 +61,17 @@ namespace PellaLor.Common.UserDirectory
     MergeResultConfirmed = MergedUser,
 
     // every user type: the only entry of the user types of an Active Directory usergroup criteria that takes them all
-    All = 0xFF
+    All = 0xFF,
+
+    // the names the Active Directory user directory gives the types it reads from an object's classes: no known
+    // type, an enabled or disabled user, a universal distribution group, room, equipment and linked resource mailboxes
+    None = Unspecified,
+    ActiveDirectoryUser = User,
+    DisabledActiveDirectoryUser = DisabledUser,
+    UniversalDistributionGroup = DistributionGroup,
+    Room = RoomMailbox,
+    Equipment = EquipmentMailbox,
+    UnknownResource = LinkedMailbox
   }
 
   /// <summary>

@@ -826,7 +826,14 @@ namespace PellaLor.Common.UserDirectory.LDAP
             ValidateAgainstActiveDirectoryWithDomain = 1,
             ValidateAgainstWinAPI = 2,
             ValidateBySearchAndThenValidateAgainstActiveDirectory = 3,
-            ValidateBySearchAndThenValidateAgainstActiveDirectoryWithDomain = 4 // Will also make a Domain\User attempt
+            ValidateBySearchAndThenValidateAgainstActiveDirectoryWithDomain = 4, // Will also make a Domain\User attempt
+
+            // The names the Active Directory user directory gives the logon methods it tries: a bind with the name as given,
+            // a Windows (NTLM) logon, a bind within the user's domain, and a search by user principal name before the bind.
+            Direct = ValidateAgainstActiveDirectory,
+            NTLM = ValidateAgainstWinAPI,
+            Kerberos = ValidateAgainstActiveDirectoryWithDomain,
+            UserPrincipalName = ValidateBySearchAndThenValidateAgainstActiveDirectory
         }
 
         public static bool DoesUserExists(string logonName, ActiveDirectoryContextInformation contextInfo)

@@ -21,6 +21,87 @@ namespace PellaLor.Common.UserDirectory.LDAP
         }
 
         /// <summary>
+        /// The value at the index of the property as a string, or null
+        /// </summary>
+        public static string GetString(ResultPropertyCollection properties, string name, int index)
+        {
+            if (properties != null && properties.Contains(name) && properties[name].Count > index && properties[name][index] != null)
+            {
+                return properties[name][index].ToString();
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The number of values of the property; 0 when it is missing
+        /// </summary>
+        public static int GetCount(ResultPropertyCollection properties, string name)
+        {
+            return properties != null && properties.Contains(name) ? properties[name].Count : 0;
+        }
+
+        /// <summary>
+        /// The first value of a binary property such as objectSid, or null
+        /// </summary>
+        public static byte[] GetBytes(ResultPropertyCollection properties, string name)
+        {
+            if (properties != null && properties.Contains(name) && properties[name].Count > 0)
+            {
+                return properties[name][0] as byte[];
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The first value of the property as a 32-bit number (e.g. userAccountControl), or 0
+        /// </summary>
+        public static int GetInt32(ResultPropertyCollection properties, string name)
+        {
+            return (int)GetInt64(properties, name);
+        }
+
+        /// <summary>
+        /// The first value of the property as a 64-bit number (e.g. groupType), or 0
+        /// </summary>
+        public static long GetInt64(ResultPropertyCollection properties, string name)
+        {
+            ulong value;
+            return TryGetUInt64(properties, name, out value) ? unchecked((long)value) : 0;
+        }
+
+        /// <summary>
+        /// The first value of the property as an unsigned 64-bit number (e.g. msExchRecipientTypeDetails); false when the
+        /// property is missing or holds no number
+        /// </summary>
+        public static bool TryGetUInt64(ResultPropertyCollection properties, string name, out ulong value)
+        {
+            value = 0;
+            if (properties != null && properties.Contains(name) && properties[name].Count > 0 && properties[name][0] != null)
+            {
+                object raw = properties[name][0];
+                try
+                {
+                    if (raw is string)
+                    {
+                        long parsed;
+                        if (long.TryParse((string)raw, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out parsed))
+                        {
+                            value = unchecked((ulong)parsed);
+                            return true;
+                        }
+                        return ulong.TryParse((string)raw, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out value);
+                    }
+                    value = unchecked((ulong)Convert.ToInt64(raw, System.Globalization.CultureInfo.InvariantCulture));
+                    return true;
+                }
+                catch (FormatException) { }
+                catch (InvalidCastException) { }
+                catch (OverflowException) { }
+            }
+            return false;
+        }
+
+        /// <summary>
         /// All values of the property as strings; empty when the property is missing
         /// </summary>
         public static string[] GetStringArray(ResultPropertyCollection properties, string name)

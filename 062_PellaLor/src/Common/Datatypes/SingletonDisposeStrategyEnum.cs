@@ -31,6 +31,8 @@ namespace PellaLor.Common.Datatypes
         // and the cluster object manager of 044: disposed by the singleton disposer at run time, among the ordinary ones
         RuntimeSingletonDisposer = Normal,
         // and the video guides of 044, whose list is loaded when first asked for: disposed among the ordinary ones
-        LazyDestroy = Normal
+        LazyDestroy = Normal,
+        // and the Active Directory settings provider of 044: disposed by the singleton disposer among the ordinary ones
+        ExplicitDispose = Normal
     }
 }
