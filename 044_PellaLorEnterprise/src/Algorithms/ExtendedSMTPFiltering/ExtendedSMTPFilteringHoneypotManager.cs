@@ -10,6 +10,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
     using PellaLor.Enterprise.Platform.IIS.SMTP.Datatypes;
     using PellaLor.Enterprise.Processing;
     using PellaLor.Enterprise.UserDirectory;
+    using eExtendedSMTPFilteringReportState = PellaLor.Enterprise.Platform.IIS.SMTP.IPC.ExtendedSMTPFilteringStateEnum;
 
     internal abstract class ExtendedSMTPFilteringHoneypotManager<TUserDirectory, TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData, TDataManager, TDataProvider> : ReferenceCounter
         where TUserDirectory : IEnterpriseUserDirectory<TUserType>

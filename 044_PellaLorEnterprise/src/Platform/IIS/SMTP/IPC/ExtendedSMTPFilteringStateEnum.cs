@@ -21,6 +21,9 @@ namespace PellaLor.Enterprise.Platform.IIS.SMTP.IPC
         /// <summary>
         /// No state reported yet (the report data before the event sink sets one).
         /// </summary>
-        NOT_AVAILABLE = Unknown
+        NOT_AVAILABLE = Unknown,
+        // the report states the honeypot manager reads: a mail to report to the honeypot, and one whose report is withdrawn
+        HoneypotResendRequest = HoneyPot,
+        IsTerminate_AND_HoneypotResendRequest = HoneyPot | RevokeHoneypottedEmail
     }
 }
