@@ -1,10 +1,17 @@
 using System;
+using System.Diagnostics;
+using System.Text;
+using System.Threading;
 using PellaLor.Common.Core.Mail;
 using PellaLor.Common.License;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.Client.Service;
+using PellaLor.Common.PluginService.Pop3Connector.Data.Schemas;
 using PellaLor.Common.PluginService.Pop3Connector.Service;
+using PellaLor.Common.Plugin.v1.UserDirectory;
+using PellaLor.Tests.Pop3Greylist;
+using Pop3DataManager = PellaLor.Common.PluginService.Pop3Connector.Data.DataManager;
 using PellaLor.Common.Update;
 using PellaLor.Enterprise.Plugin.v1.Client.Service.UpdateManager;
 using PellaLor.Common.Policy.Filter.AddressCount;
@@ -16,7 +23,8 @@ namespace PellaLor.Tests.Engine
 	/// <summary>
 	/// Mail processed by the engine's mail processor (044 EnterpriseMailProcessor) as an edition
 	/// joins it (see <see cref="EngineHarness"/>): the policy's filters run and the licence gate stays
-	/// in force; the plug-in host starts and stops the plug-in services with the engine.
+	/// in force; the engine (044 EnterpriseEngine) starts and stops the plug-in services through its
+	/// plug-in host, and the POP3 connector hands the mails of a mailbox to the engine.
 	/// </summary>
 	[Collection("Process state")]
 	public class EngineTests
@@ -69,7 +77,7 @@ namespace PellaLor.Tests.Engine
 		}
 
 		[Fact]
-		public void WithoutAValidLicenceTheEngineRefusesToProcessMail()
+		public void WithoutAValidLicenceTheEngineRefusesToProcessMailAndStopsThePluginServices()
 		{
 			using (EngineHarness harness = new EngineHarness())
 			{
@@ -77,10 +85,12 @@ namespace PellaLor.Tests.Engine
 				LicenseDataList expired = EngineHarness.ValidLicense();
 				expired[0].ProductKeys[0] = new LicenseData.ProductKeyData(EngineHarness.LicenseKeyType, "AAAAAAAA-BBBB-CCCC-DDDDDDDDD", 50, DateTime.UtcNow.AddDays(-400), DateTime.UtcNow.AddDays(-35));
 				harness.StoreLicense(expired);
+				harness.StartServices();
 				harness.Login();
 
 				Assert.False(harness.HasValidLicense);
 				Assert.False(harness.ProcessingAllowed);
+				Assert.False(harness.PluginServiceManager.GetPluginService(POP3_CONNECTOR).IsStarted);
 
 				harness.SetPolicy(AddressCountPolicy(harness, 0));
 				using (CoreMail mail = EngineHarness.CreateMail("sender@example.test", new[] { "a@example.org" }, "Hello", "refused"))
@@ -90,17 +100,16 @@ namespace PellaLor.Tests.Engine
 				}
 			}
 		}
-	
 
 		[Fact]
-		public void TheHostStartsThePluginServicesOfThePluginPathsWithTheEngineAndStopsThem()
+		public void TheEngineStartsThePluginServicesOfThePluginPathsThroughItsHostAndStopsThem()
 		{
 			using (EngineHarness harness = new EngineHarness())
 			{
 				harness.StoreLicense(EngineHarness.ValidLicense());
+				harness.StartServices();
 				harness.Login();
 
-				harness.StartServices();
 				IPluginService updateManager = harness.PluginServiceManager.GetPluginService(UpdateManagerService.MODULE_GUID);
 				IPluginService pop3Connector = harness.PluginServiceManager.GetPluginService(POP3_CONNECTOR);
 				Assert.IsType<EnterpriseUpdateManagerService>(updateManager);
@@ -111,6 +120,46 @@ namespace PellaLor.Tests.Engine
 				harness.StopServices();
 				Assert.False(updateManager.IsStarted);
 				Assert.False(pop3Connector.IsStarted);
+			}
+		}
+
+		[Fact]
+		public void ThePop3ConnectorStartedWithTheEngineFetchesAMailboxOnThisMachineIntoTheEngine()
+		{
+			using (EngineHarness harness = new EngineHarness())
+			using (TestPop3Server server = new TestPop3Server("bob", "secret"))
+			{
+				Pop3DataManager.Current.Dispose();
+				harness.StoreLicense(EngineHarness.ValidLicense());
+				harness.StartServices();
+				harness.Login();
+				harness.SetPolicy(harness.NewDefaultPolicy());
+
+				EngineHarness.HarnessUser bob = new EngineHarness.HarnessUser("bob@local.example");
+				harness.Users.Add(bob);
+				server.AddMessage("uid-1", "From: alice@sender.example\r\nTo: bob@remote.example\r\nSubject: fetched\r\n\r\nHello\r\n");
+
+				// the mailbox, as the administration sets it through the connector's plug-in method
+				UserList mailboxes = new UserList();
+				mailboxes.User.AddUserRow(Guid.NewGuid(), "127.0.0.1", (ushort)server.Port, "bob", "secret", false, true, 15, DateTime.MinValue,
+					false, 0, bob.UniqueID, PluginUsergroupConstants.DEFAULT_USERGROUPID);
+				IPluginService pop3Connector = harness.PluginServiceManager.GetPluginService(POP3_CONNECTOR);
+				pop3Connector.PluginMethodInvocation("SetUserList", new object[] { mailboxes }, false);
+				pop3Connector.PluginMethodInvocation("ForceRetrieveAll", new object[0], false);
+
+				Stopwatch stopwatch = Stopwatch.StartNew();
+				while (harness.HandedResults.Count == 0 && stopwatch.Elapsed < TimeSpan.FromSeconds(30))
+				{
+					Thread.Sleep(50);
+				}
+
+				EngineHarness.Result result = Assert.Single(harness.HandedResults);
+				Assert.True(result.Processed);
+				Assert.True(result.Forward);
+				string eml = Encoding.ASCII.GetString(result.Mail.GetMailBytes());
+				Assert.Contains("Subject: fetched", eml);
+				Assert.Contains("X-Original-From: alice@sender.example", eml);
+				Pop3DataManager.Current.Dispose();
 			}
 		}
 	}

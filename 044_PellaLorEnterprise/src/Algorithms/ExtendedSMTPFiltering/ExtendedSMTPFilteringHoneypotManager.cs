@@ -10,6 +10,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
     using PellaLor.Enterprise.Platform.IIS.SMTP.Datatypes;
     using PellaLor.Enterprise.Processing;
     using PellaLor.Enterprise.UserDirectory;
+    using eExtendedSMTPFilteringReportState = PellaLor.Enterprise.Platform.IIS.SMTP.IPC.ExtendedSMTPFilteringStateEnum;
 
     internal abstract class ExtendedSMTPFilteringHoneypotManager<TUserDirectory, TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData, TDataManager, TDataProvider> : ReferenceCounter
         where TUserDirectory : IEnterpriseUserDirectory<TUserType>
@@ -17,7 +18,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
         where TMailDataType : class
         where TEventSinkExtendedSMTPFilteringReportEmailData : class, IEventSinkExtendedSMTPFilteringReportEmailData<TMailDataType>, new()
         where TDataManager : ExtendedSMTPFilteringDataManager<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData, TDataManager, TDataProvider>, new()
-        where TDataProvider : IExtendedSMTPFilteringDataProvider<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData>
+        where TDataProvider : class, IExtendedSMTPFilteringDataProvider<TUserType, TMailDataType, TEventSinkExtendedSMTPFilteringReportEmailData>
     {
         /// <summary>
         /// Default score threshold. Mail scoring 70 or more is never stored as a candidate and is
