@@ -156,6 +156,8 @@ namespace PellaLor.Enterprise
             ObjectContainer.RegisterSingleton<IMailInstantiator<PluginMail>>(typeof(PluginMailInstantiator));
             ObjectContainer.RegisterSingleton<IMailInstantiator<CoreMail>>(typeof(CoreMailInstantiator));
             ObjectContainer.RegisterSingleton<ISolutionEmailFormatter>(typeof(EnterpriseSolutionEmailFormatter));
+            // the factory the formatter creates the engine's mails by (it resolves it from the container)
+            ObjectContainer.RegisterSingleton<MailFactory>(typeof(MailFactory));
         }
 
         /// <summary>

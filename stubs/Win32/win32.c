@@ -2,16 +2,18 @@
  * Stand-in for the Windows system libraries kernel32.dll, Psapi.dll and user32.dll under Mono on
  * Linux: only the process functions that the product's process helpers call (CFindKillProcess,
  * Win32Kernel.CloseHandle), done with /proc and kill(2). Linux has no windows, so EnumWindows
- * finds none. Mono maps the DLL names onto this library through bin/PellaLor.Common.dll.config.
+ * finds none; GetVersionEx reports the running kernel's version (uname). Mono maps the DLL names onto this library through bin/PellaLor.Common.dll.config.
  * A process handle is the process id.
  */
 #include <dirent.h>
+#include <stddef.h>
 #include <signal.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <time.h>
+#include <sys/utsname.h>
 #include <unistd.h>
 
 #define WAIT_OBJECT_0 0
@@ -160,5 +162,33 @@ int32_t TerminateProcess(intptr_t process, int32_t exitCode)
         return 0;
     for (int waited = 0; process_state((uint32_t)process) != 0 && waited < 1000; waited += 10)
         nanosleep(&pause, NULL);
+    return 1;
+}
+
+/* OSVERSIONINFOEXW as OSInfoEx declares it (sequential, Unicode). */
+typedef struct
+{
+    int32_t dwOSVersionInfoSize, dwMajorVersion, dwMinorVersion, dwBuildNumber, dwPlatformId;
+    uint16_t szCSDVersion[128];
+    int16_t wServicePackMajor, wServicePackMinor, wSuiteMask;
+    uint8_t wProductType, wReserved;
+} OSVERSIONINFOEXW;
+
+#define VER_PLATFORM_WIN32_NT 2
+
+/* The version of the running kernel from uname: release "major.minor.build…", the NT platform,
+   no service pack; the caller's size field says how much of the structure it holds. */
+int32_t GetVersionEx(OSVERSIONINFOEXW *info)
+{
+    struct utsname name;
+    if (!info || uname(&name) != 0)
+        return 0;
+    int32_t size = info->dwOSVersionInfoSize;
+    if (size < (int32_t)offsetof(OSVERSIONINFOEXW, wServicePackMajor))
+        return 0;
+    memset(info, 0, size < (int32_t)sizeof *info ? (size_t)size : sizeof *info);
+    info->dwOSVersionInfoSize = size;
+    sscanf(name.release, "%d.%d.%d", &info->dwMajorVersion, &info->dwMinorVersion, &info->dwBuildNumber);
+    info->dwPlatformId = VER_PLATFORM_WIN32_NT;
     return 1;
 }

@@ -10,6 +10,7 @@ using PellaLor.Common.Data;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.License;
+using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Net.Distributed;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
@@ -20,6 +21,7 @@ using PellaLor.Common.Policy.PolicyAction;
 using PellaLor.Common.Policy.Settings;
 using PellaLor.Common.Threading;
 using PellaLor.Common.UserDirectory;
+using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Enterprise.License;
 using PellaLor.Enterprise.Net.Distributed.Messaging;
@@ -64,10 +66,15 @@ namespace PellaLor.Tests.Engine
 		/// <summary>The key type of the harness's licence (editions number theirs 2, 4, 8 …).</summary>
 		public static readonly LicenseKeyTypeEnum LicenseKeyType = (LicenseKeyTypeEnum)(byte)2;
 
-		/// <summary>The data manager of the edition, over the SQLite data provider of the framework.</summary>
-		private sealed class HarnessDataManager : DataManager
+		/// <summary>
+		/// The data manager of the edition (an EnterpriseDataManager, as 017's MailGatewayDataManager),
+		/// over the SQLite data provider of the framework: it keeps the configuration values, the
+		/// cluster update keys and the core logins; the edition's users, statistics and log are not
+		/// kept in its database.
+		/// </summary>
+		private sealed class HarnessDataManager : EnterpriseDataManager
 		{
-			private sealed class Provider : PellaLor.Enterprise.Data.SQLite.DataProvider
+			private sealed class Provider : PellaLor.Enterprise.Data.SQLite.DataProvider, IEnterpriseDataProvider
 			{
 				public Provider(string fileName)
 					: base("harness")
@@ -86,45 +93,37 @@ namespace PellaLor.Tests.Engine
 				{
 					get { return "Harness"; }
 				}
-			}
 
-			private readonly Provider _provider;
+				private static NotSupportedException NotKept()
+				{
+					return new NotSupportedException("The harness's database keeps no users, statistics or log.");
+				}
+
+				public List<Guid> GetAllUserUniqueIDs() { throw NotKept(); }
+				public UserStateEnum GetUserStateByUniqueID(Guid uniqueID) { throw NotKept(); }
+				public bool GetDatabaseUserByUniqueID<TDatabaseUserType>(Guid uniqueID, out TDatabaseUserType user) where TDatabaseUserType : PellaLor.Enterprise.UserDirectory.DatabaseDirectory.IEnterpriseDatabaseUser { throw NotKept(); }
+				public void SetUserInformation<TUserType>(ClusterAwareData<TUserType> user) where TUserType : IEnterpriseUser { throw NotKept(); }
+				public void SetUserInformation<TUserType>(ClusterAwareData<TUserType> user, bool reloadUserCache) where TUserType : IEnterpriseUser { throw NotKept(); }
+				public void SetUserInformation<TUserType>(ClusterAwareDataList<TUserType> clusterAwareUserList, bool reloadUserCache) where TUserType : IEnterpriseUser { throw NotKept(); }
+				public void UpdateDatabaseUserList<TUserType>(ClusterAwareDataList<TUserType> userList, bool reloadUserCache) where TUserType : IEnterpriseUser { throw NotKept(); }
+				public void DeleteUser(ClusterAwareData<Guid> uniqueID) { throw NotKept(); }
+				public void DeleteUser(ClusterAwareData<Guid> uniqueID, bool reloadUserCache) { throw NotKept(); }
+				public void DeleteUsers(ClusterAwareDataList<Guid> uniqueIDList, bool reloadUserCache) { throw NotKept(); }
+				public void ReloadUserCache() { throw NotKept(); }
+				public void AddLogMessage(DatabaseLogTypeEnum type, DatabaseLogLevelEnum level, string message, Guid userID) { throw NotKept(); }
+				public void ClearLogMessages(DatabaseLogTypeEnum type, DatabaseLogLevelEnum level) { throw NotKept(); }
+				public void GetToolbarUserStatistics<TUserType>(TUserType user, PellaLor.Enterprise.Data.ToolbarUserStatisticsContainer statisticsContainer, MailDirectionEnum mailDirection) where TUserType : IEnterpriseUser { throw NotKept(); }
+				public void IncrementStatistics(PellaLor.Enterprise.Data.IStatisticsContainer statContainer) { throw NotKept(); }
+				public void IncrementStatistics(PellaLor.Enterprise.Data.IStatisticsContainer[] statContainer) { throw NotKept(); }
+				public PellaLor.Enterprise.Data.Statistics.PeriodStatisticsList GetPeriodStatistics(DateTime startDate, DateTime endDate, Guid usergroupID, Guid policyGUID, Guid uniqueID, MailDirectionEnum mailDirection) { throw NotKept(); }
+				public PellaLor.Enterprise.Data.Statistics.TopMailboxesStatisticsList GetTopMailboxStatistics(DateTime startDate, DateTime endDate, Guid policyGuid, Guid usergroupID, MailDirectionEnum mailDirection, ulong numberOfEntries) { throw NotKept(); }
+				public bool PerformRunOnceAction(int runOnceNumber, object data) { return false; }
+			}
 
 			public HarnessDataManager()
 			{
-				_provider = new Provider("harness.dat");
-				_provider.ValidateDatabase();
-			}
-
-			public override bool ValidateDatabase() { return _provider.ValidateDatabase(); }
-			public override T[] GetMultipleConfigurationValues<T>(string key, string[] names, T defaultValue) { return _provider.GetMultipleConfigurationValues(key, names, defaultValue); }
-			public override object GetConfigurationValue(string key, string name) { return _provider.GetConfigurationValue(key, name); }
-			public override string GetSolutionSetting(string name) { return _provider.GetSolutionSetting(name); }
-			public override void SetSolutionSetting(string name, string value) { _provider.SetSolutionSetting(name, value); }
-			public override void SetConfigurationValue(string key, string name, object value) { _provider.SetConfigurationValue(key, name, value); }
-			public override void SetConfigurationValue<T>(string key, string name, ClusterAwareData<T> data) { _provider.SetConfigurationValue(key, name, data); }
-			public override void DeleteConfigurationValue(string key, string name) { _provider.DeleteConfigurationValue(key, name); }
-			public override void DeleteConfigurationValue(string key, string name, string clusterObjectKey) { _provider.DeleteConfigurationValue(key, name, clusterObjectKey); }
-			public override void DeleteConfigurationKey(string key) { _provider.DeleteConfigurationKey(key); }
-			public override void DeleteConfigurationKey(string key, string clusterObjectKey) { _provider.DeleteConfigurationKey(key, clusterObjectKey); }
-			public override string ProviderAdmin { get { return _provider.ProviderAdmin; } }
-			public override void Compact() { _provider.Compact(); }
-			public override bool IsDistributed { get { return false; } }
-			public override bool GetCoreLoginID(Guid uniqueID, CoreLoginTypeEnum type, out ulong accountID, out DateTime lastUsed) { return _provider.GetCoreLoginID(uniqueID, type, out accountID, out lastUsed); }
-			public override void SetCoreLoginID(Guid uniqueID, CoreLoginTypeEnum type, ulong accountID) { _provider.SetCoreLoginID(uniqueID, type, accountID); }
-			public override void DeleteAllCoreLoginID() { _provider.DeleteAllCoreLoginID(); }
-			public override ISettings GetSettings() { return _provider.GetSettings(); }
-			public override void SetSettings(ISettings settings) { _provider.SetSettings(settings); }
-			public override bool GetIsClusterMaster() { return _provider.GetIsClusterMaster(); }
-			public override void SetIsClusterMaster() { _provider.SetIsClusterMaster(); }
-			public override List<string> GetClusterAwareObjectUpdateKeys(IEnumerable<string> clusterAwareObjectKeyList, out bool isMaster) { return _provider.GetClusterAwareObjectUpdateKeys(clusterAwareObjectKeyList, out isMaster); }
-			public override void SetClusterAwareUpdateKey<T>(ClusterAwareData<T> clusterAwareData) { _provider.SetClusterAwareUpdateKey(clusterAwareData); }
-			public override void SetClusterAwareUpdateKey(string clusterObjectKey) { _provider.SetClusterAwareUpdateKey(clusterObjectKey); }
-
-			protected override void DisposeReference(bool disposing)
-			{
-				base.DisposeReference(disposing);
-				_provider.Dispose();
+				CurrentProvider = new Provider("harness.dat");
+				CurrentProvider.ValidateDatabase();
 			}
 		}
 
@@ -418,6 +417,12 @@ namespace PellaLor.Tests.Engine
 
 			_processor = new HarnessMailProcessor();
 
+			// the mail factory and the formatter of the engine's mails (as EnterpriseBootstrapper registers them) and the
+			// usergroups of the edition (as 017's engine registers its usergroup directory)
+			ObjectContainer.RegisterSingleton<MailFactory>(typeof(MailFactory));
+			ObjectContainer.RegisterSingleton<ISolutionEmailFormatter>(typeof(EnterpriseSolutionEmailFormatter));
+			ObjectContainer.RegisterSingleton<IUsergroupDirectoryProvider>(new HarnessUsergroupDirectoryProvider());
+
 			// the plug-in host, registered as the edition's engine registers it, on a single server
 			ObjectContainer.RegisterSingleton<IEnterpriseDistributedManager>(new HarnessDistributedManager());
 			_pluginHost = new HarnessPluginHost(this);
@@ -536,9 +541,14 @@ namespace PellaLor.Tests.Engine
 			((IDisposable)_pluginHost.PluginServiceManager).Dispose();
 			ObjectContainer.RemoveSingleton<IPluginHost>();
 			ObjectContainer.RemoveSingleton<IEnterpriseDistributedManager>();
+			ObjectContainer.RemoveSingleton<IUsergroupDirectoryProvider>().Dispose();
+			ObjectContainer.RemoveSingleton<ISolutionEmailFormatter>();
+			ObjectContainer.RemoveSingleton<MailFactory>();
 			_processor.Dispose();
 			PolicyManager.Current.Dispose();
 			LicenseManagement.Stop();
+			// the data manager registered itself as a singleton: a later one would dispose it again
+			ObjectContainer.RemoveSingleton<HarnessDataManager>();
 			_dataManager.Dispose();
 			Configuration.DefaultDatabasePath = _originalDatabasePath;
 			try

@@ -592,7 +592,8 @@ namespace PellaLor.Enterprise.Plugin.v1.Server
 
                 // The logo is attached as a related MIME part. The returned reference is the value
                 // the img tag uses to point at that embedded part.
-                string embeddedHeaderLogoUriReference = result.AddRelatedBodyPart(_styleInformation.HeaderLogoData, "headerlogo.jpg", "image/jpeg");
+                // Without logo data (no custom logo file, and the icon could not be drawn) the mail goes without the logo.
+                string embeddedHeaderLogoUriReference = (_styleInformation.HeaderLogoData == null) ? null : result.AddRelatedBodyPart(_styleInformation.HeaderLogoData, "headerlogo.jpg", "image/jpeg");
 
                 StringBuilder htmlBuilder = new StringBuilder();
                 // The colours are written both as legacy bgcolor/width attributes and as inline
@@ -611,9 +612,13 @@ namespace PellaLor.Enterprise.Plugin.v1.Server
                     .Append(_styleInformation.HexHeaderFontColor)
                     .Append(";\"><tr><td valign=\"middle\" style=\"vertical-align:middle;background-color:")
                     .Append(_styleInformation.HexHeaderBackgroundColor)
-                    .Append(";\" width=\"1\">&nbsp;<img src=\"")
-                    .Append(embeddedHeaderLogoUriReference)
-                    .Append("\" align=\"middle\"/>");
+                    .Append(";\" width=\"1\">&nbsp;");
+                if (embeddedHeaderLogoUriReference != null)
+                {
+                    htmlBuilder.Append("<img src=\"")
+                        .Append(embeddedHeaderLogoUriReference)
+                        .Append("\" align=\"middle\"/>");
+                }
 
 
                 // The product name is shown beside the generated icon only. A custom logo is

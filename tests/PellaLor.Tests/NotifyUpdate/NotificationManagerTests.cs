@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using PellaLor.Common;
+using PellaLor.Common.Datatypes;
+using PellaLor.Common.Platform;
+using PellaLor.Common.Plugin.v1;
+using PellaLor.Common.Plugin.v1.UserDirectory;
+using PellaLor.Common.Plugin.v1.Server;
+using PellaLor.Enterprise.Plugin.v1.Client.Service.NotificationManager;
+using PellaLor.Tests.Engine;
+using Xunit;
+
+namespace PellaLor.Tests.NotifyUpdate
+{
+	/// <summary>
+	/// The notification manager of the harness's edition (as 017's MailGatewayNotificationManagerService),
+	/// a plug-in service of the plug-in paths (this assembly in bin).
+	/// </summary>
+	internal sealed class HarnessNotificationManagerService : NotificationManagerService<EngineHarness.IHarnessUserDirectory, EngineHarness.HarnessUser>
+	{
+		protected override MailDirectionEnum[] SupportedMailDirections
+		{
+			get { return new MailDirectionEnum[] { MailDirectionEnum.Inbound, MailDirectionEnum.Outbound }; }
+		}
+	}
+
+	/// <summary>
+	/// The notification manager of 044, started by the engine's plug-in host with the other plug-in
+	/// services: at its daily send time it asks the update manager (through the host) for the updates
+	/// of the update server on 127.0.0.1, and sends the update notification, formatted by the engine's
+	/// mail formatter, through the host to the administrators in its notification list; an
+	/// administrator of another notification type gets none.
+	/// </summary>
+	[Collection("Process state")]
+	public class NotificationManagerTests : IDisposable
+	{
+		private static readonly Guid MODULE_GUID = HarnessNotificationManagerService.MODULE_GUID;
+
+		private readonly HttpListener _listener = new HttpListener();
+
+		public NotificationManagerTests()
+		{
+			TcpListener portFinder = new TcpListener(IPAddress.Loopback, 0);
+			portFinder.Start();
+			string server = "http://127.0.0.1:" + ((IPEndPoint)portFinder.LocalEndpoint).Port + "/";
+			portFinder.Stop();
+
+			// every module is at an older version than the 99.0.0.0 the server offers
+			string response = "<ProductUpdate baseUrl=\"" + server + "files/\"><File name=\"setup.msi\" lsn=\""
+				+ Conversion.ConvertVersionNumberToLong("99.0.0.0") + "\" md5=\"00000000000000000000000000000000\" /></ProductUpdate>";
+			_listener.Prefixes.Add(server);
+			_listener.Start();
+			new Thread(() =>
+			{
+				while (true)
+				{
+					HttpListenerContext context;
+					try { context = _listener.GetContext(); }
+					catch (Exception) { return; }
+					byte[] body = Encoding.UTF8.GetBytes(response);
+					context.Response.OutputStream.Write(body, 0, body.Length);
+					context.Response.Close();
+				}
+			}) { IsBackground = true }.Start();
+
+			Configuration.AppSettings = new NameValueCollection { { "ProductUpdateServerUrl", server + "update" } };
+		}
+
+		public void Dispose()
+		{
+			_listener.Close();
+			Configuration.AppSettings = null;
+		}
+
+		[Fact]
+		public void AtItsSendTimeTheNotificationManagerMailsTheAvailableUpdatesToTheAdministratorsOfTheUpdateNotification()
+		{
+			using (EngineHarness harness = new EngineHarness())
+			{
+				harness.StoreLicense(EngineHarness.ValidLicense());
+				harness.Login();
+				harness.SetPolicy(harness.NewDefaultPolicy());
+
+				// the send time (settings the administration sets) is the next minute; the notification list
+				// (through the host, as the editions' run-once sets it) has an administrator of the update
+				// notification and one of the important information only
+				DateTime sendTime = DateTime.Now.AddMinutes(1);
+				NotificationManagerSettings settings = new NotificationManagerSettings();
+				settings.SendHour = sendTime.Hour;
+				settings.SendMinute = sendTime.Minute;
+				harness.PluginServiceManager.SetPluginServiceSettings(MODULE_GUID, settings);
+				NotificationList list = new NotificationList();
+				list.Add(new NotificationEntry(Guid.NewGuid(), "admin@example.org", NotificationTypeEnum.UpdateAvailable, PluginUsergroupConstants.DEFAULT_USERGROUPID));
+				list.Add(new NotificationEntry(Guid.NewGuid(), "other@example.org", NotificationTypeEnum.ImportantInformation, PluginUsergroupConstants.DEFAULT_USERGROUPID));
+				ObjectContainer.ResolveSingleton<IPluginHost>(true).PluginMethodInvocation(MODULE_GUID, "SetNotificationList", new object[] { list }, false);
+
+				harness.StartServices();
+				Assert.IsType<HarnessNotificationManagerService>(harness.PluginServiceManager.GetPluginService(MODULE_GUID));
+
+				DateTime deadline = DateTime.UtcNow.AddSeconds(90);
+				while (DateTime.UtcNow < deadline && harness.HandedResults.Count == 0)
+				{
+					Thread.Sleep(250);
+				}
+				// the other administrator's entry is of another type: no mail follows for it
+				Thread.Sleep(2000);
+
+				EngineHarness.Result result = Assert.Single(harness.HandedResults);
+				string mail = Encoding.UTF8.GetString(result.Mail.GetMailBytes());
+				Assert.Contains("Update Notification :: " + EnvironmentEx.MachineName, result.Mail.Subject);
+				Assert.Contains("admin@example.org", mail);
+				Assert.Contains("postmaster@harness.example.test", mail);
+				Assert.Contains("X-Mailer: " + WhitelabelConfiguration.ProductName, mail);
+				Assert.Contains("setup.msi", mail);
+			}
+		}
+	}
+}
