@@ -141,6 +141,9 @@ namespace PellaLor.Common.Policy
 				list.Policies.Add(new PolicySettings(Guid.NewGuid(), PluginUsergroupConstants.DEFAULT_USERGROUPID, DEFAULT_POLICY_NAME, true));
 			}
 
+			// a plug-in that asks for a policy while the policies are built (the quarantine service
+			// when its action loads its settings) finds none yet, instead of building them again
+			_policies = new Dictionary<Guid, IPolicy>();
 			BuildPolicies(list);
 		}
 
@@ -160,8 +163,25 @@ namespace PellaLor.Common.Policy
 				}
 			}
 
+			UninitializePolicies();
 			_policyList = list;
 			_policies = policies;
+		}
+
+		/// <summary>
+		/// Unbinds the filters of the policies that leave the manager.
+		/// </summary>
+		private void UninitializePolicies()
+		{
+			if (_policies == null)
+				return;
+
+			foreach (IPolicy policy in _policies.Values)
+			{
+				Policy builtPolicy = policy as Policy;
+				if (builtPolicy != null)
+					builtPolicy.UninitializeMailFilters();
+			}
 		}
 
 		#endregion
@@ -260,6 +280,7 @@ namespace PellaLor.Common.Policy
 		{
 			using (new ReaderWriterLockManager(_syncRoot, ReaderWriterLockTypeEnum.WriterLock))
 			{
+				UninitializePolicies();
 				_policies = null;
 				_policyList = null;
 			}

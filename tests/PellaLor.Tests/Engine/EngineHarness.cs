@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -21,9 +22,12 @@ using PellaLor.Common.Policy.PolicyAction;
 using PellaLor.Common.Policy.Settings;
 using PellaLor.Common.Threading;
 using PellaLor.Common.UserDirectory;
+using PellaLor.Enterprise;
+using PellaLor.Enterprise.Administration;
 using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Enterprise.License;
+using PellaLor.Enterprise.Net.Distributed;
 using PellaLor.Enterprise.Net.Distributed.Messaging;
 using PellaLor.Enterprise.Plugin.v1.Server;
 using PellaLor.Enterprise.Processing;
@@ -36,7 +40,9 @@ namespace PellaLor.Tests.Engine
 	/// MailGatewayMailProcessor, MailGatewayBootstrapper), with the least code that lets a mail be
 	/// processed: a data manager over the SQLite data provider in a temporary folder, a licence
 	/// management whose licence data the test stores, the performance monitor, the scanning engine
-	/// login, the plug-in manager over bin and bin/Plugins, the policies set through the policy
+	/// login, the plug-in host (044 EnterprisePluginHost) whose service manager starts the plug-in
+	/// services of bin and bin/Plugins with the engine (stopped when the licence login fails for
+	/// good) and hands the mails of plug-ins to the engine, the policies set through the policy
 	/// manager, and a mail processor that runs a mail of one recipient through the recipient's policy.
 	/// </summary>
 	/// <remarks>
@@ -52,7 +58,10 @@ namespace PellaLor.Tests.Engine
 	///     policy.GetBlockActionsSettings(MailDirectionEnum.Outbound).Add(
 	///         new PolicyActionSettings(actionGuid, PolicyActionTypeEnum.Block, actionSettings));
 	///     harness.SetPolicy(policy);
-	///     EngineHarness.Result result = harness.Process(EngineHarness.CreateMail(...), "user@example.test", "to@example.test", MailDirectionEnum.Outbound);
+	///     EngineHarness.Result result = harness.Process(EngineHarness.CreateMail(...), new EngineHarness.HarnessUser("user@example.test"),
+	///         "user@example.test", "to@example.test", MailDirectionEnum.Outbound);
+	///     // plug-in services: harness.StartServices(), harness.PluginServiceManager.GetPluginService(guid);
+	///     // mails that a service hands to the host (for the users in harness.Users) end in harness.HandedResults
 	/// }
 	/// </code>
 	/// </remarks>
@@ -214,6 +223,23 @@ namespace PellaLor.Tests.Engine
 		{
 		}
 
+		/// <summary>The default usergroup of the edition, whose system address sends the product's own mails.</summary>
+		private sealed class HarnessUsergroup : IPluginUsergroup
+		{
+			public const string SYSTEM_FROM_ADDRESS = "postmaster@harness.example.test";
+
+			public Guid UsergroupID { get { return PluginUsergroupConstants.DEFAULT_USERGROUPID; } }
+			public string Name { get { return "Default"; } }
+			public int DefaultLanguageID { get { return 2057; } }
+			public string AdministrationModuleAddress { get { return "http://127.0.0.1"; } }
+			public int AdministrationModulePort { get { return 8080; } }
+			public string SystemFromAddress { get { return SYSTEM_FROM_ADDRESS; } }
+			public TimeZoneTypeEnum TimeZoneType { get { return default(TimeZoneTypeEnum); } }
+		}
+
+		/// <summary>The address the harness's usergroup sends the product's own mails from.</summary>
+		public const string SYSTEM_FROM_ADDRESS = HarnessUsergroup.SYSTEM_FROM_ADDRESS;
+
 		/// <summary>A user of the edition's user directory.</summary>
 		public sealed class HarnessUser : IEnterpriseUser
 		{
@@ -289,17 +315,18 @@ namespace PellaLor.Tests.Engine
 				return mailData;
 			}
 
-			public Result Process(ICoreMail mail, HarnessUser user, string mailFrom, string mailTo, MailDirectionEnum mailDirection)
+			public Result Process(ICoreMail mail, HarnessUser user, string mailFrom, string mailTo, MailDirectionEnum mailDirection, IPAddress senderIPAddress)
 			{
-				Result result = new Result();
+				Result result = new Result { MailFrom = mailFrom, MailTo = mailTo };
 				if (!ProcessingAllowed)
 				{
 					return result;
 				}
 
 				InitializeMail(mail);
+				mail.SenderIPAddress = senderIPAddress; // as 017's InboundTransactionData gives the mail its client's address
 				PolicyActionPostProcessingEmailManipulationManager postProcessing = new PolicyActionPostProcessingEmailManipulationManager();
-				using (HarnessMailTransaction transaction = new HarnessMailTransaction(mail, CreateMailIdentifier(mail), mailFrom, mailTo, IPAddress.Loopback, mailDirection, ++_transactionID))
+				using (HarnessMailTransaction transaction = new HarnessMailTransaction(mail, CreateMailIdentifier(mail), mailFrom, mailTo, senderIPAddress, mailDirection, ++_transactionID))
 				{
 					MailFilterResponseEnum response;
 					PolicyActionApplyActionResult actionResult;
@@ -355,13 +382,38 @@ namespace PellaLor.Tests.Engine
 				get { return _harness.HasValidLicense; }
 			}
 
+			/// <summary>The users of the edition's user directory: the harness's users.</summary>
+			public override PluginUserList GetUserList(Guid usergroupID)
+			{
+				lock (_harness.Users)
+				{
+					return _harness.Users.GetUsergroupUsers(usergroupID);
+				}
+			}
+
+			/// <summary>The usergroups of the edition's usergroup directory: the harness's one usergroup.</summary>
+			public override IPluginUsergroupList UsergroupList
+			{
+				get
+				{
+					PluginUsergroupList usergroups = new PluginUsergroupList();
+					usergroups.AddInternal(new HarnessUsergroup());
+					return usergroups;
+				}
+			}
+
 			protected override bool ProcessMailInternal(PluginHostCallbackProcessingTypeEnum processType, string fromEmailAddress, string[] toEmailAddresses, IPluginMail mail, object sender)
 			{
 				foreach (string toEmailAddress in toEmailAddresses)
 				{
+					HarnessUser user;
+					lock (_harness.Users)
+					{
+						user = _harness.Users.Find(u => u.PrimarySMTPAddress == toEmailAddress) as HarnessUser ?? new HarnessUser(toEmailAddress);
+					}
 					using (CoreMail coreMail = new CoreMailInstantiator().Create(mail.GetMailBytes()))
 					{
-						Result result = _harness.Process(coreMail, new HarnessUser(toEmailAddress), fromEmailAddress, toEmailAddress, MailDirectionEnum.Inbound);
+						Result result = _harness.Process(coreMail, user, fromEmailAddress, toEmailAddress, MailDirectionEnum.Inbound);
 						lock (_harness.HandedResults)
 						{
 							_harness.HandedResults.Add(result);
@@ -372,6 +424,102 @@ namespace PellaLor.Tests.Engine
 			}
 		}
 
+		/// <summary>
+		/// The bootstrapper of the edition (as 017's MailGatewayBootstrapper): the enterprise part of 044
+		/// registers the cluster object manager, the mail instantiators, the master settings manager and
+		/// the Windows Update list; the edition adds its own singletons. The harness's edition has no
+		/// user directory provider, administration, host type resolver or video guides.
+		/// </summary>
+		private sealed class HarnessBootstrapper : EnterpriseBootstrapper<IHarnessUserDirectory, HarnessUser>
+		{
+			protected override void RegisterDistributedServerManagerSingleton()
+			{
+				ObjectContainer.RegisterSingleton<IEnterpriseDistributedManager>(new HarnessDistributedManager());
+			}
+
+			protected override void RegisterEnterpriseLicenseManagementFactorySingleton()
+			{
+				ObjectContainer.RegisterSingleton<EnterpriseLicenseManagementProvider>(new HarnessLicenseManagementProvider());
+			}
+
+			protected override void RegisterEnterprisePerformanceMonitorSingleton()
+			{
+				ObjectContainer.RegisterSingleton<EnterprisePerformanceMonitor>(typeof(HarnessPerformanceMonitor));
+			}
+
+			protected override void RegisterEnterpriseKeepAliveSingleton()
+			{
+				ObjectContainer.RegisterSingleton<EnterpriseKeepAlive>(CreateEnterpriseKeepAliveSingletonInstance());
+			}
+
+			protected override void RegisterEnterpriseCoreLoginIDProviderSingleton()
+			{
+				LicenseManagement.EnsureCoreLoginDelegate ensureCoreLoginDelegate = ObjectContainer.ResolveSingleton<EnterpriseLicenseManagementProvider>().Current.EnsureCoreLoginID;
+				ObjectContainer.RegisterSingleton<CommunityLoginIDProvider>(new CommunityLoginIDProvider(ensureCoreLoginDelegate, HarnessCoreLoginTypeEnum.Engine, HarnessCoreLoginTypeEnum.User));
+			}
+
+			protected override void RegisterEnterpriseUserDirectoryProviderSingleton() { }
+			protected override void RegisterEnterpriseAdministrationSingleton() { }
+			protected override void RegisterProductHostTypeResolverSingleton() { }
+			protected override void RegisterEnterpriseVideoGuideInfoManagerSingleton() { }
+			protected override void RunProductSpecificBootstrapper() { }
+		}
+
+		/// <summary>
+		/// The engine of the edition (as 017's MailGatewayEngine): its service start starts the plug-in
+		/// services through the host, its stop stops them. Its Initialize is not run: it binds the engine
+		/// to the process for good (licence, restart and cache events it never leaves, the disposal of
+		/// the process's singletons with the engine), so the harness subscribes to the licence events
+		/// itself and stops the engine when it is disposed.
+		/// </summary>
+		private sealed class HarnessEngine : EnterpriseEngine<IHarnessUserDirectory, HarnessUser, HarnessPluginHost, HarnessMailProcessor, ICoreMail>
+		{
+			private readonly HarnessPluginHost _pluginHost;
+			private readonly HarnessMailProcessor _mailProcessor;
+
+			public HarnessEngine(HarnessPluginHost pluginHost, HarnessMailProcessor mailProcessor)
+			{
+				_pluginHost = pluginHost;
+				_mailProcessor = mailProcessor;
+			}
+
+			internal override HarnessPluginHost PluginHost
+			{
+				get { return _pluginHost; }
+			}
+
+			internal override HarnessMailProcessor MailProcessor
+			{
+				get { return _mailProcessor; }
+			}
+
+			protected override void StartServiceCallback()
+			{
+				if (!IsRunning)
+				{
+					IsRunning = true;
+					PluginHost.PluginServiceManager.Start();
+				}
+			}
+
+			protected override void StopServiceCallback()
+			{
+				if (IsRunning)
+				{
+					PluginHost.PluginServiceManager.Stop();
+					IsRunning = false;
+				}
+			}
+
+			protected override EnterpriseEngineSettings CreateDefaultSettings() { return new EnterpriseEngineSettings(); }
+			protected override void InitializeCallback() { }
+			// the licence events reach the harness's own handlers (see the class comment)
+			protected override void OnLoginSuccessfullCallback() { }
+			protected override void OnLoginPermanentFailureCallback() { }
+			protected override void OnLoginLicenseValidationErrorCallback() { }
+			protected override void DisposeCallback(bool disposing) { }
+		}
+
 		#endregion
 
 		/// <summary>What the processing of a mail gave.</summary>
@@ -379,6 +527,9 @@ namespace PellaLor.Tests.Engine
 		{
 			/// <summary>Whether the mail was run through the policy (false: processing not allowed).</summary>
 			public bool Processed;
+			/// <summary>The envelope of the mail: its sender and its one recipient.</summary>
+			public string MailFrom;
+			public string MailTo;
 			public MailFilterResponseEnum Response;
 			public PolicyActionApplyActionResultEnum ActionResult;
 			public bool Forward;
@@ -395,41 +546,55 @@ namespace PellaLor.Tests.Engine
 		private readonly EventHandler _onLoginSuccessfull;
 		private readonly EventHandler _onLoginPermanentFailure;
 		private readonly HarnessPluginHost _pluginHost;
+		private readonly HarnessEngine _engine;
+		private readonly NameValueCollection _originalAppSettings = Configuration.AppSettings;
+
+		/// <summary>The users of the edition's user directory, as plug-ins (the POP3 connector …) find them through the host.</summary>
+		public readonly PluginUserList Users = new PluginUserList();
 
 		/// <summary>What the processing of the mails that plug-ins handed to the host gave.</summary>
 		public readonly List<Result> HandedResults = new List<Result>();
 
 		/// <summary>
 		/// Sets the edition up as its bootstrapper and engine do (017 MailGatewayBootstrapper,
-		/// MailGatewayEngine): data manager, licence management, scanning engine login,
-		/// performance monitor, mail processor, and the licence login events that allow or stop
-		/// the processing.
+		/// MailGatewayEngine): data manager, the bootstrapper's singletons (licence management,
+		/// scanning engine login, performance monitor, distributed manager, keep-alive …), mail
+		/// processor, plug-in host, engine, and the licence login events that allow or stop the
+		/// processing and the plug-in services.
 		/// </summary>
 		public EngineHarness()
 		{
 			Configuration.DefaultDatabasePath = Path.Combine(_folder, "db");
 			_dataManager = new HarnessDataManager();
 
-			ObjectContainer.RegisterSingleton<EnterpriseLicenseManagementProvider>(new HarnessLicenseManagementProvider());
-			ObjectContainer.RegisterSingleton<CommunityLoginIDProvider>(new CommunityLoginIDProvider(LicenseManagement.EnsureCoreLoginID, HarnessCoreLoginTypeEnum.Engine, HarnessCoreLoginTypeEnum.User));
-			ObjectContainer.RegisterSingleton<EnterprisePerformanceMonitor>(new HarnessPerformanceMonitor());
+			// the installation's configuration file, which the engine's start reads, is named in the temporary folder
+			NameValueCollection appSettings = new NameValueCollection(_originalAppSettings);
+			appSettings["ConfigurationFile"] = Path.Combine(_folder, "harness.config");
+			Configuration.AppSettings = appSettings;
+			new HarnessBootstrapper().RunBootstrapper();
 			ObjectContainer.ResolveSingleton<EnterprisePerformanceMonitor>(true).Initialize();
 
 			_processor = new HarnessMailProcessor();
 
-			// the mail factory and the formatter of the engine's mails (as EnterpriseBootstrapper registers them) and the
-			// usergroups of the edition (as 017's engine registers its usergroup directory)
-			ObjectContainer.RegisterSingleton<MailFactory>(typeof(MailFactory));
-			ObjectContainer.RegisterSingleton<ISolutionEmailFormatter>(typeof(EnterpriseSolutionEmailFormatter));
+			// the usergroups of the edition, as 017's engine registers its usergroup directory
 			ObjectContainer.RegisterSingleton<IUsergroupDirectoryProvider>(new HarnessUsergroupDirectoryProvider());
 
-			// the plug-in host, registered as the edition's engine registers it, on a single server
-			ObjectContainer.RegisterSingleton<IEnterpriseDistributedManager>(new HarnessDistributedManager());
 			_pluginHost = new HarnessPluginHost(this);
 			ObjectContainer.RegisterSingleton<IPluginHost>(_pluginHost);
+			_engine = new HarnessEngine(_pluginHost, _processor);
 
-			_onLoginSuccessfull = delegate { _processor.ProcessingAllowed = true; };
-			_onLoginPermanentFailure = delegate { _processor.ProcessingAllowed = false; };
+			// as 017's engine: the licence login allows the processing and starts the plug-in services,
+			// its permanent failure stops both
+			_onLoginSuccessfull = delegate
+			{
+				_processor.ProcessingAllowed = true;
+				_pluginHost.PluginServiceManager.Start();
+			};
+			_onLoginPermanentFailure = delegate
+			{
+				_processor.ProcessingAllowed = false;
+				_pluginHost.PluginServiceManager.Stop();
+			};
 			SolutionEventPool.Current.Subscribe("LICENSELOGINSUCCESSFULL", _onLoginSuccessfull);
 			SolutionEventPool.Current.Subscribe("LICENSELOGINPERMANENTFAILURE", _onLoginPermanentFailure);
 		}
@@ -446,17 +611,10 @@ namespace PellaLor.Tests.Engine
 			get { return _processor.ProcessingAllowed; }
 		}
 
-		/// <summary>
-		/// The engine's licence check (EnterpriseEngine.HasValidLicense): the first licence entry
-		/// must not be disabled.
-		/// </summary>
+		/// <summary>The engine's licence check (EnterpriseEngine.HasValidLicense), which the plug-in host asks.</summary>
 		public bool HasValidLicense
 		{
-			get
-			{
-				List<LicenseData> licenseData = LicenseManagement.GetLicenseData();
-				return licenseData != null && licenseData.Count != 0 && !licenseData[0].IsDisabled;
-			}
+			get { return _engine.HasValidLicense; }
 		}
 
 		/// <summary>A licence of the harness's product with a key valid from yesterday for a year.</summary>
@@ -488,12 +646,15 @@ namespace PellaLor.Tests.Engine
 			return new PolicySettings(Guid.NewGuid(), PluginUsergroupConstants.DEFAULT_USERGROUPID, "Default", true);
 		}
 
-		/// <summary>Makes the policy the only policy, through the policy manager (stored and built).</summary>
+		/// <summary>Makes the policy the only policy, through the policy manager (stored, then loaded from the store).</summary>
 		public void SetPolicy(PolicySettings policy)
 		{
 			PolicySettingsListEx list = new PolicySettingsListEx();
 			list.Policies.Add(policy);
 			PolicyManager.Current.SetPolicyList(list);
+			// the engine runs the policies as it loads them from the store: the filters get their
+			// settings as stored (as the administration's settings reach the engine), not the objects
+			PolicyManager.Current.Dispose();
 		}
 
 		/// <summary>Makes a mail of the given header lines and body.</summary>
@@ -516,34 +677,40 @@ namespace PellaLor.Tests.Engine
 			get { return _pluginHost.PluginServiceManager; }
 		}
 
-		/// <summary>Starts the plug-in services, as the edition's engine does when its service starts.</summary>
+		/// <summary>
+		/// Starts the engine (EnterpriseEngine.Start), whose service start starts the plug-in services
+		/// through the host; the licence login that follows stops them again when it fails for good.
+		/// </summary>
 		public void StartServices()
 		{
-			_pluginHost.PluginServiceManager.Start();
+			_engine.Start();
 		}
 
-		/// <summary>Stops the plug-in services, as the edition's engine does when its service stops.</summary>
+		/// <summary>Stops the engine (EnterpriseEngine.Stop) and with it the plug-in services.</summary>
 		public void StopServices()
 		{
-			_pluginHost.PluginServiceManager.Stop();
+			_engine.Stop();
 		}
 
-		/// <summary>Runs the mail for one recipient (the user) through the user's policy.</summary>
-		public Result Process(ICoreMail mail, HarnessUser user, string mailFrom, string mailTo, MailDirectionEnum mailDirection)
+		/// <summary>Runs the mail for one recipient (the user) through the user's policy; the mail comes from the sender address (default 127.0.0.1).</summary>
+		public Result Process(ICoreMail mail, HarnessUser user, string mailFrom, string mailTo, MailDirectionEnum mailDirection, IPAddress senderIPAddress = null)
 		{
-			return _processor.Process(mail, user, mailFrom, mailTo, mailDirection);
+			return _processor.Process(mail, user, mailFrom, mailTo, mailDirection, senderIPAddress ?? IPAddress.Loopback);
 		}
 
 		public void Dispose()
 		{
 			SolutionEventPool.Current.Unsubscribe("LICENSELOGINSUCCESSFULL", _onLoginSuccessfull);
 			SolutionEventPool.Current.Unsubscribe("LICENSELOGINPERMANENTFAILURE", _onLoginPermanentFailure);
+			_engine.Stop();
 			((IDisposable)_pluginHost.PluginServiceManager).Dispose();
+			ObjectContainer.RemoveSingleton<IGlobalMasterServiceSettingsManager>();
+			ObjectContainer.RemoveSingleton<EnterpriseKeepAlive>().Dispose();
+			ObjectContainer.RemoveSingleton<IClusterAwareObjectManager>();
+			Configuration.AppSettings = _originalAppSettings;
 			ObjectContainer.RemoveSingleton<IPluginHost>();
 			ObjectContainer.RemoveSingleton<IEnterpriseDistributedManager>();
 			ObjectContainer.RemoveSingleton<IUsergroupDirectoryProvider>().Dispose();
-			ObjectContainer.RemoveSingleton<ISolutionEmailFormatter>();
-			ObjectContainer.RemoveSingleton<MailFactory>();
 			_processor.Dispose();
 			PolicyManager.Current.Dispose();
 			LicenseManagement.Stop();

@@ -22,11 +22,11 @@ namespace PellaLor.Tests.Engine
 		protected override IUsergroupDirectory CreateUsergroupDirectoryInstance()
 		{
 			HarnessUsergroupDirectory directory = new HarnessUsergroupDirectory();
-			HarnessUsergroup usergroup = new HarnessUsergroup();
+			HarnessDirectoryUsergroup usergroup = new HarnessDirectoryUsergroup();
 			usergroup.UsergroupID = PluginUsergroupConstants.DEFAULT_USERGROUPID;
 			usergroup.Name = "Default";
 			usergroup.DefaultLanguageID = 2057;
-			usergroup.SystemFromAddress = "postmaster@harness.example.test";
+			usergroup.SystemFromAddress = EngineHarness.SYSTEM_FROM_ADDRESS;
 			directory.Add(usergroup);
 			return directory;
 		}
@@ -44,7 +44,7 @@ namespace PellaLor.Tests.Engine
 		{
 			if (usergroup.UsergroupID == Guid.Empty)
 			{
-				((HarnessUsergroup)usergroup).UsergroupID = Guid.NewGuid();
+				((HarnessDirectoryUsergroup)usergroup).UsergroupID = Guid.NewGuid();
 			}
 			_usergroups.Items.Add(usergroup);
 			return usergroup.UsergroupID;
@@ -85,7 +85,7 @@ namespace PellaLor.Tests.Engine
 		IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 	}
 
-	internal sealed class HarnessUsergroup : Settings, IUsergroup
+	internal sealed class HarnessDirectoryUsergroup : Settings, IUsergroup
 	{
 		public Guid UsergroupID { get; set; }
 		public string Name { get; set; }

@@ -82,10 +82,6 @@ namespace PellaLor.Tests.NotifyUpdate
 		{
 			using (EngineHarness harness = new EngineHarness())
 			{
-				harness.StoreLicense(EngineHarness.ValidLicense());
-				harness.Login();
-				harness.SetPolicy(harness.NewDefaultPolicy());
-
 				// the send time (settings the administration sets) is the next minute; the notification list
 				// (through the host, as the editions' run-once sets it) has an administrator of the update
 				// notification and one of the important information only
@@ -99,8 +95,13 @@ namespace PellaLor.Tests.NotifyUpdate
 				list.Add(new NotificationEntry(Guid.NewGuid(), "other@example.org", NotificationTypeEnum.ImportantInformation, PluginUsergroupConstants.DEFAULT_USERGROUPID));
 				ObjectContainer.ResolveSingleton<IPluginHost>(true).PluginMethodInvocation(MODULE_GUID, "SetNotificationList", new object[] { list }, false);
 
+				// the engine starts, and with the licence the test sets its plug-in services run
+				harness.StoreLicense(EngineHarness.ValidLicense());
+				harness.SetPolicy(harness.NewDefaultPolicy());
 				harness.StartServices();
+				harness.Login();
 				Assert.IsType<HarnessNotificationManagerService>(harness.PluginServiceManager.GetPluginService(MODULE_GUID));
+				Assert.True(harness.PluginServiceManager.GetPluginService(MODULE_GUID).IsStarted);
 
 				DateTime deadline = DateTime.UtcNow.AddSeconds(90);
 				while (DateTime.UtcNow < deadline && harness.HandedResults.Count == 0)
@@ -114,7 +115,7 @@ namespace PellaLor.Tests.NotifyUpdate
 				string mail = Encoding.UTF8.GetString(result.Mail.GetMailBytes());
 				Assert.Contains("Update Notification :: " + EnvironmentEx.MachineName, result.Mail.Subject);
 				Assert.Contains("admin@example.org", mail);
-				Assert.Contains("postmaster@harness.example.test", mail);
+				Assert.Contains(EngineHarness.SYSTEM_FROM_ADDRESS, mail);
 				Assert.Contains("X-Mailer: " + WhitelabelConfiguration.ProductName, mail);
 				Assert.Contains("setup.msi", mail);
 			}
