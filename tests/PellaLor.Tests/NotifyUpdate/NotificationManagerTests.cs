@@ -85,6 +85,11 @@ namespace PellaLor.Tests.NotifyUpdate
 				// the send time (settings the administration sets) is the next minute; the notification list
 				// (through the host, as the editions' run-once sets it) has an administrator of the update
 				// notification and one of the important information only
+				// (set well before that minute begins: the services take the time when they start)
+				if (DateTime.Now.Second >= 55)
+				{
+					Thread.Sleep(TimeSpan.FromSeconds(61 - DateTime.Now.Second));
+				}
 				DateTime sendTime = DateTime.Now.AddMinutes(1);
 				NotificationManagerSettings settings = new NotificationManagerSettings();
 				settings.SendHour = sendTime.Hour;
