@@ -159,8 +159,8 @@ namespace PellaLor.Common.Webserver
                 // When SecurityType is absent the file default is IPRestricted, while a new
                 // instance starts with PublicAccess, so an unloaded facade and a loaded empty
                 // section differ.
-                _securityGenericAccessType = (SecurityGenericAccessTypeEnum)cfs.GetByte("SecurityType", (byte)SecurityGenericAccessTypeEnum.IPRestricted);
-                _securityIPAccessType = (SecurityIPAccessTypeEnum)cfs.GetByte("AccessRestrictionType", (byte)SecurityIPAccessTypeEnum.RemoteAdministrationAllowed);
+                _securityGenericAccessType = (SecurityGenericAccessTypeEnum)cfs.GetByte("SecurityType", (byte)SecurityGenericAccessTypeEnum.OnlyLocalAllowed);
+                _securityIPAccessType = (SecurityIPAccessTypeEnum)cfs.GetByte("AccessRestrictionType", (byte)SecurityIPAccessTypeEnum.DefaultGrantedAccess);
 
                 // The list is cleared first so repeated loads replace the addresses instead of
                 // appending duplicates.

@@ -75,7 +75,7 @@ namespace PellaLor.Common.Webserver
           // idle.
           if (!Configuration.CustomWebServerConfig)
           {
-            IWebserverConfiguration webserverConfiguration = WebserverConfigurationFactory.Current.GetWebserverConfiguration(WebserverTypeEnum.Microsoft_ASPN);
+            IWebserverConfiguration webserverConfiguration = WebserverConfigurationFactory.Current.GetWebserverConfiguration(WebserverTypeEnum.PellaLor);
 
             string networkInterface = webserverConfiguration.GetSolutionWebsiteNetworkInterface();
 

@@ -1,2 +1,4 @@
 // The test project reaches the engine's internal base classes (044) to join them as the editions do.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Tests")]
+// The web server service assembly (035) reaches internal classes of PellaLor.Common.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("SFW3C")]

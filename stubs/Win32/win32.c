@@ -1,9 +1,10 @@
 /*
- * Stand-in for the Windows system libraries kernel32.dll, Psapi.dll and user32.dll under Mono on
+ * Stand-in for the Windows system libraries kernel32.dll, Psapi.dll, user32.dll and Iphlpapi.dll under Mono on
  * Linux: only the process functions that the product's process helpers call (CFindKillProcess,
  * Win32Kernel.CloseHandle), done with /proc and kill(2). Linux has no windows, so EnumWindows
  * finds none; GetVersionEx reports the running kernel's version (uname). Mono maps the DLL names onto this library through bin/PellaLor.Common.dll.config.
- * A process handle is the process id.
+ * A process handle is the process id. GetNetworkParams (Iphlpapi.dll, IPConfig) reports the host
+ * name (gethostname), the domain and the DNS servers of /etc/resolv.conf.
  */
 #include <dirent.h>
 #include <stddef.h>
@@ -191,4 +192,83 @@ int32_t GetVersionEx(OSVERSIONINFOEXW *info)
     sscanf(name.release, "%d.%d.%d", &info->dwMajorVersion, &info->dwMinorVersion, &info->dwBuildNumber);
     info->dwPlatformId = VER_PLATFORM_WIN32_NT;
     return 1;
+}
+
+/* Iphlpapi.dll GetNetworkParams: the FIXED_INFO of Windows, DNS servers chained behind it in the
+ * caller's buffer. */
+#define MAX_HOSTNAME_LEN 128
+#define MAX_DOMAIN_NAME_LEN 128
+#define MAX_SCOPE_ID_LEN 256
+#define MAX_DNS_SERVERS 8
+#define ERROR_BUFFER_OVERFLOW 111
+
+typedef struct { char String[16]; } IP_ADDRESS_STRING;
+
+typedef struct IP_ADDR_STRING
+{
+    struct IP_ADDR_STRING *Next;
+    IP_ADDRESS_STRING IpAddress;
+    IP_ADDRESS_STRING IpMask;
+    uint32_t Context;
+} IP_ADDR_STRING;
+
+typedef struct
+{
+    char HostName[MAX_HOSTNAME_LEN + 4];
+    char DomainName[MAX_DOMAIN_NAME_LEN + 4];
+    IP_ADDR_STRING *CurrentDnsServer;
+    IP_ADDR_STRING DnsServerList;
+    uint32_t NodeType;
+    char ScopeId[MAX_SCOPE_ID_LEN + 4];
+    uint32_t EnableRouting;
+    uint32_t EnableProxy;
+    uint32_t EnableDns;
+} FIXED_INFO;
+
+int GetNetworkParams(FIXED_INFO *info, uint32_t *length)
+{
+    char servers[MAX_DNS_SERVERS][16], domain[MAX_DOMAIN_NAME_LEN + 4] = "", line[512], value[256];
+    int count = 0;
+    FILE *file = fopen("/etc/resolv.conf", "r");
+    if (file)
+    {
+        while (fgets(line, sizeof line, file))
+        {
+            if (sscanf(line, "nameserver %255s", value) == 1 && strchr(value, ':') == NULL && count < MAX_DNS_SERVERS)
+            {
+                snprintf(servers[count++], 16, "%s", value);
+            }
+            else if ((sscanf(line, "domain %255s", value) == 1 || (domain[0] == 0 && sscanf(line, "search %255s", value) == 1)))
+            {
+                snprintf(domain, sizeof domain, "%s", value);
+            }
+        }
+        fclose(file);
+    }
+
+    uint32_t needed = sizeof(FIXED_INFO) + (count > 1 ? count - 1 : 0) * sizeof(IP_ADDR_STRING);
+    if (info == NULL || *length < needed)
+    {
+        *length = needed;
+        return ERROR_BUFFER_OVERFLOW;
+    }
+
+    memset(info, 0, needed);
+    gethostname(info->HostName, MAX_HOSTNAME_LEN);
+    snprintf(info->DomainName, sizeof info->DomainName, "%s", domain);
+    info->EnableDns = 1;
+    IP_ADDR_STRING *more = (IP_ADDR_STRING *)(info + 1);
+    IP_ADDR_STRING *entry = &info->DnsServerList;
+    for (int i = 0; i < count; i++)
+    {
+        if (i > 0)
+        {
+            entry->Next = &more[i - 1];
+            entry = entry->Next;
+        }
+        snprintf(entry->IpAddress.String, 16, "%s", servers[i]);
+        snprintf(entry->IpMask.String, 16, "%s", "255.255.255.255");
+    }
+    info->CurrentDnsServer = &info->DnsServerList;
+    return 0;
 }

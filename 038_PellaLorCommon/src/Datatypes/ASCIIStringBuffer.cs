@@ -224,7 +224,7 @@ namespace PellaLor.Common.Datatypes
             }
         }
 
-        private int IndexOf(byte[] value, int startIndex, int count, bool ignoreCase)
+        public int IndexOf(byte[] value, int startIndex, int count, bool ignoreCase)
         {
             int last = Math.Min(startIndex + count, _length) - value.Length;
             for (int i = startIndex; i <= last; i++)

@@ -62,6 +62,32 @@ namespace PellaLor.Common.Datatypes
             _position += count;
         }
 
+        /// <summary>
+        /// Reads the next line from the position, with its line end (so an empty line reads as
+        /// "\r\n"); null at the end of the buffer.
+        /// </summary>
+        public string ReadLine()
+        {
+            int length = _buffer.Length;
+            int start = (int)_position;
+            if (start >= length)
+            {
+                return null;
+            }
+            byte[] data = _buffer.InternalBuffer;
+            int end = start;
+            while (end < length && data[end] != (byte)'\n')
+            {
+                ++end;
+            }
+            if (end < length)
+            {
+                ++end;
+            }
+            _position = end;
+            return System.Text.Encoding.ASCII.GetString(data, start, end - start);
+        }
+
         public override long Seek(long offset, SeekOrigin origin)
         {
             switch (origin)

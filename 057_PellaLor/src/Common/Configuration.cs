@@ -200,6 +200,19 @@ namespace PellaLor.Common
 			}
 		}
 
+		/// <summary>
+		/// True when the application settings name a web server of the customer's own
+		/// (CustomWebServerConfig), so the product's web server stays idle.
+		/// </summary>
+		static public bool CustomWebServerConfig
+		{
+			get
+			{
+				bool custom;
+				return bool.TryParse(AppSettings["CustomWebServerConfig"], out custom) && custom;
+			}
+		}
+
 		static public NameValueCollection AppSettings
 		{
 			get { return mAppSettings ?? System.Configuration.ConfigurationManager.AppSettings; }

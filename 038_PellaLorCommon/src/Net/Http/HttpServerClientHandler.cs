@@ -427,9 +427,9 @@ string myMRSD				= System.IO.Path.GetFullPath(
 	_server.PhysicalDirectory.Length == 0 ? "." : _server.PhysicalDirectory).TrimEnd('\\', '/');
 string myCRPDC				= System.IO.Path.GetFullPath(
 	System.IO.Path.Combine(_server.PhysicalDirectory,
-	_currentRequest.Page.Remove(0, 1).Replace('/', '\\'))).TrimEnd('\\', '/');
+	_currentRequest.Page.Remove(0, 1).Replace('/', System.IO.Path.DirectorySeparatorChar))).TrimEnd('\\', '/');
 				if(!String.Equals(myCRPDC, myMRSD, StringComparison.OrdinalIgnoreCase)
-					&& !myCRPDC.StartsWith(myMRSD + "\\", StringComparison.OrdinalIgnoreCase))
+					&& !myCRPDC.StartsWith(myMRSD + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
 				{
 					throw new HttpException(HttpErrorCodeEnum.Not_Found);
 				}

@@ -452,5 +452,13 @@ namespace PellaLor.Common.Net.Mail
 		}
 
 		#endregion
+	
+		/// <summary>
+		/// CR and LF end a line
+		/// </summary>
+		public static bool IsEndOfLineMarker(char chr)
+		{
+			return chr == '\r' || chr == '\n';
+		}
 	}
 }

@@ -5,7 +5,6 @@ namespace PellaLor.Common.Webserver.Net.Http.AspNet
   using PellaLor.Common.Net;
   using PellaLor.Common.Net.Http;
   using PellaLor.Common.Net.Http.AspNet;
-  using PellaLor.Common.Net.Http.HttpServer;
   using PellaLor.Common.Net.Sockets;
   using PellaLor.Common.Platform.Webserver;
   using System;
@@ -88,11 +87,11 @@ namespace PellaLor.Common.Webserver.Net.Http.AspNet
     /// </summary>
     private bool CheckAccessAllowed(Socket sockToClient)
     {
-      TriState allowed = TriState.Unspecified;
+      TriState allowed = TriState.Unknown;
 
       IPAddress clientIP = ((IPEndPoint)sockToClient.RemoteEndPoint).Address;
 
-      if (_w3cConfig.SecurityGenericAccessType == SecurityGenericAccessTypeE.OnlyLocalNetwork)
+      if (_w3cConfig.SecurityGenericAccessType == SecurityGenericAccessTypeEnum.OnlyLocalAllowed)
       {
         allowed = TriState.False;
 
@@ -114,7 +113,7 @@ namespace PellaLor.Common.Webserver.Net.Http.AspNet
         {
           if (clientIP.Equals(ipAddress))
           {
-            allowed = _w3cConfig.SecurityIPAccessType == SecurityIPAccessTypeE.GrantAccess ? TriState.True : TriState.False;
+            allowed = _w3cConfig.SecurityIPAccessType == SecurityIPAccessTypeEnum.DefaultGrantedAccess ? TriState.True : TriState.False;
             break;
           }
         }

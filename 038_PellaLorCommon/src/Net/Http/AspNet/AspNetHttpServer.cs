@@ -1,0 +1,33 @@
+using System.IO;
+using System.Net;
+
+namespace PellaLor.Common.Net.Http.AspNet
+{
+	/// <summary>
+	/// HTTP server that serves a web application: static files itself, everything else through
+	/// ASP.NET
+	/// </summary>
+	public class AspNetHttpServer : HttpServer
+	{
+		/// <summary>
+		/// Serves the given application at the given address and port
+		/// </summary>
+		public AspNetHttpServer(AspNetHttpApplicationConfiguration httpApplicationConfiguration, IPAddress address, int port)
+			: base(address, port, httpApplicationConfiguration.PhysicalDirectory)
+		{
+			this.AddRequestHandler(new StaticHttpRequestHandler(httpApplicationConfiguration));
+			this.AddRequestHandler(new AspNetRequestHandler(httpApplicationConfiguration));
+		}
+
+		/// <summary>
+		/// The product's web site: the Web folder of the installation at the root of the server
+		/// </summary>
+		public static AspNetHttpApplicationConfiguration DefaultHttpApplicationConfiguration
+		{
+			get
+			{
+				return new AspNetHttpApplicationConfiguration("/", Path.Combine(Configuration.InstallationPath, "Web"));
+			}
+		}
+	}
+}

@@ -1,0 +1,70 @@
+using System;
+using System.Web.Hosting;
+using PellaLor.Common.Datatypes;
+
+namespace PellaLor.Common.Net.Http.AspNet
+{
+	/// <summary>
+	/// Hands requests to ASP.NET: the web application runs in its own application domain, created
+	/// through System.Web's hosting API on the first request and again after ASP.NET unloaded it
+	/// </summary>
+	public sealed class AspNetRequestHandler : IHttpServerRequestHandler, IDisposable
+	{
+		private readonly AspNetHttpApplicationConfiguration _httpApplicationConfiguration;
+		private readonly object _hostLock = new object();
+		private AspNetApplicationHost _host;
+
+		public AspNetRequestHandler(AspNetHttpApplicationConfiguration httpApplicationConfiguration)
+		{
+			_httpApplicationConfiguration = httpApplicationConfiguration;
+		}
+
+		public bool CanProcessRequest(IRequestData request)
+		{
+			return _httpApplicationConfiguration.ContainsPage(request.Page);
+		}
+
+		private AspNetApplicationHost GetHost(bool renew)
+		{
+			lock (_hostLock)
+			{
+				if (_host == null || renew)
+				{
+					_host = (AspNetApplicationHost)ApplicationHost.CreateApplicationHost(typeof(AspNetApplicationHost),
+						_httpApplicationConfiguration.VirtualDirectory, _httpApplicationConfiguration.PhysicalDirectory);
+				}
+				return _host;
+			}
+		}
+
+		public void ProcessRequest(IRequestData request, out IASCIIStringBuffer output, out HttpErrorCodeEnum errorCode)
+		{
+			AspNetWorkerResponse response;
+			try
+			{
+				response = GetHost(false).ProcessRequest(request, _httpApplicationConfiguration.GetRelativePath(request.Page));
+			}
+			catch (AppDomainUnloadedException)
+			{
+				// ASP.NET unloads its domain when the application's files change
+				response = GetHost(true).ProcessRequest(request, _httpApplicationConfiguration.GetRelativePath(request.Page));
+			}
+
+			using (response)
+			{
+				errorCode = response.StatusCode;
+				ASCIIStringBuffer body = response.Body;
+				output = HttpServer.OutputResponse(request.HttpVersion, response.StatusCode, response.StatusDescription,
+					response.Headers, body.InternalBuffer, 0, body.Length);
+			}
+		}
+
+		public void Dispose()
+		{
+			lock (_hostLock)
+			{
+				_host = null;
+			}
+		}
+	}
+}

@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Specialized;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using PellaLor.Common;
+using PellaLor.Common.Webserver.Platform.Service;
+using Xunit;
+
+namespace PellaLor.Tests.Webserver
+{
+	/// <summary>
+	/// The web server service (SFW3C.dll) serving a site of the test's own making on 127.0.0.1.
+	/// </summary>
+	[Collection("Process state")]
+	public class WebserverServiceTests : IDisposable
+	{
+		private readonly string _root = Path.Combine(Path.GetTempPath(), "webserver-" + Guid.NewGuid().ToString("N"));
+		private readonly int _port = FreePort();
+
+		public WebserverServiceTests()
+		{
+			string site = Path.Combine(_root, "Web");
+			Directory.CreateDirectory(Path.Combine(site, "bin"));
+			Directory.CreateDirectory(Path.Combine(_root, "db", "Configuration"));
+			// The site's own assemblies stand in its bin folder, as in any ASP.NET application.
+			File.Copy(Path.Combine(TestEnvironment.BinPath, "PellaLor.Common.dll"), Path.Combine(site, "bin", "PellaLor.Common.dll"));
+			File.WriteAllText(Path.Combine(site, "Hello.aspx"),
+				"<%@ Page Language=\"C#\" %><html><body>Sum <%= 6 * 7 %> for <%= Request.QueryString[\"name\"] %></body></html>");
+			File.WriteAllText(Path.Combine(site, "site.css"), "body { color: teal; }");
+			Configuration.InstallationPath = _root;
+		}
+
+		public void Dispose()
+		{
+			Configuration.ShutdownFlag = false;
+			Configuration.AppSettings = null;
+			Configuration.InstallationPath = null;
+			Configuration.LogPath = null;
+			try
+			{
+				Directory.Delete(_root, true);
+			}
+			catch (IOException)
+			{
+			}
+		}
+
+		private static int FreePort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		/// <summary>The shared configuration's Webserver section: 127.0.0.1, the free port, public access and the IP list.</summary>
+		private void WriteWebserverSection(int accessRestrictionType, string accessIPAddresses)
+		{
+			File.WriteAllText(Path.Combine(_root, "db", "Configuration", "SharedConfiguration.xml"),
+				"<?xml version=\"1.0\"?><Root><Webserver><NetworkInterface>127.0.0.1</NetworkInterface><Port>" + _port
+				+ "</Port><SecurityType>1</SecurityType><AccessRestrictionType>" + accessRestrictionType
+				+ "</AccessRestrictionType><AccessIPAddresses>" + accessIPAddresses + "</AccessIPAddresses></Webserver></Root>");
+		}
+
+		/// <summary>Sends a GET and returns the answer up to its Content-Length; null when the server closes the connection without one.</summary>
+		private string Get(string path)
+		{
+			using (TcpClient client = new TcpClient())
+			{
+				client.Connect(IPAddress.Loopback, _port);
+				client.ReceiveTimeout = 60000;
+				NetworkStream stream = client.GetStream();
+				byte[] request = Encoding.ASCII.GetBytes("GET " + path + " HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n");
+				stream.Write(request, 0, request.Length);
+				MemoryStream answer = new MemoryStream();
+				byte[] buffer = new byte[4096];
+				try
+				{
+					int read;
+					while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
+					{
+						answer.Write(buffer, 0, read);
+						string text = Encoding.UTF8.GetString(answer.ToArray());
+						int end = text.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+						Match length = Regex.Match(text, "Content-Length: (\\d+)");
+						if (end != -1 && length.Success && answer.Length >= end + 4 + int.Parse(length.Groups[1].Value))
+						{
+							break;
+						}
+					}
+				}
+				catch (IOException)
+				{
+				}
+				return answer.Length == 0 ? null : Encoding.UTF8.GetString(answer.ToArray());
+			}
+		}
+
+		private WebserverService StartService()
+		{
+			WebserverService service = new WebserverService();
+			service.StartApplication();
+			for (int attempt = 0; attempt != 100; attempt++)
+			{
+				try
+				{
+					using (TcpClient client = new TcpClient())
+					{
+						client.Connect(IPAddress.Loopback, _port);
+						return service;
+					}
+				}
+				catch (SocketException)
+				{
+					Thread.Sleep(100);
+				}
+			}
+			service.StopApplication();
+			throw new Exception("The web server does not listen on port " + _port);
+		}
+
+		[Fact]
+		public void TheServiceServesAnAspNetPageAndAStaticFile()
+		{
+			WriteWebserverSection(0, "");
+			WebserverService service = StartService();
+			try
+			{
+				string page = Get("/Hello.aspx?name=Ada");
+				Assert.StartsWith("HTTP/1.1 200", page);
+				Assert.Contains("Sum 42 for Ada", page);
+
+				string css = Get("/site.css");
+				Assert.StartsWith("HTTP/1.1 200", css);
+				Assert.Contains("Content-Type: text/css", css);
+				Assert.EndsWith("body { color: teal; }", css);
+
+				Assert.StartsWith("HTTP/1.1 404", Get("/missing.css"));
+			}
+			finally
+			{
+				service.StopApplication();
+			}
+		}
+
+		[Fact]
+		public void AnAddressTheAccessListDeniesIsRefused()
+		{
+			// AccessRestrictionType 1: the listed addresses are denied.
+			WriteWebserverSection(1, "127.0.0.1");
+			WebserverService service = StartService();
+			try
+			{
+				Assert.Null(Get("/site.css"));
+			}
+			finally
+			{
+				service.StopApplication();
+			}
+		}
+
+		[Fact]
+		public void AnAddressTheAccessListGrantsIsServed()
+		{
+			// AccessRestrictionType 0: the listed addresses are granted.
+			WriteWebserverSection(0, "10.1.2.3;127.0.0.1");
+			WebserverService service = StartService();
+			try
+			{
+				Assert.StartsWith("HTTP/1.1 200", Get("/site.css"));
+			}
+			finally
+			{
+				service.StopApplication();
+			}
+		}
+	}
+}
