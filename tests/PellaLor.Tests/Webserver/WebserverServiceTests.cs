@@ -141,6 +141,9 @@ namespace PellaLor.Tests.Webserver
 				Assert.EndsWith("body { color: teal; }", css);
 
 				Assert.StartsWith("HTTP/1.1 404", Get("/missing.css"));
+				// nothing outside the site's folder is served
+				File.WriteAllText(Path.Combine(_root, "outside.css"), "secret");
+				Assert.StartsWith("HTTP/1.1 404", Get("/../outside.css"));
 			}
 			finally
 			{
