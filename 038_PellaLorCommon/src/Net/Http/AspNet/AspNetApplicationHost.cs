@@ -23,6 +23,14 @@ namespace PellaLor.Common.Net.Http.AspNet
 		}
 
 		/// <summary>
+		/// Lets ASP.NET unload the web application's domain once its requests are done
+		/// </summary>
+		public void Shutdown()
+		{
+			HttpRuntime.UnloadAppDomain();
+		}
+
+		/// <summary>
 		/// The host lives as long as its domain
 		/// </summary>
 		public override object InitializeLifetimeService()

@@ -59,11 +59,24 @@ namespace PellaLor.Common.Net.Http.AspNet
 			}
 		}
 
+		/// <summary>
+		/// Unloads the web application when the server stops
+		/// </summary>
 		public void Dispose()
 		{
 			lock (_hostLock)
 			{
-				_host = null;
+				if (_host != null)
+				{
+					try
+					{
+						_host.Shutdown();
+					}
+					catch (AppDomainUnloadedException)
+					{
+					}
+					_host = null;
+				}
 			}
 		}
 	}
