@@ -5,8 +5,6 @@ using System.Web;
 using PellaLor.Common.Net.Http;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.UserDirectory;
-using PellaLor.Common.Web.Security.Cryptography;
-using PellaLor.Common.Web.Security.Cryptography.Asynchronous;
 
 namespace PellaLor.Common.Web {
 	public abstract class BaseRequestHandler<TREQUESTCONTEXT> where TREQUESTCONTEXT : RequestHandlerContext {

@@ -8,7 +8,6 @@ using System.Security.Principal;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using X509 = System.Security.Cryptography.X509Certificates;
-using PellaLor.Common.Logging;
 
 namespace PellaLor.Common.Web.Security
 {

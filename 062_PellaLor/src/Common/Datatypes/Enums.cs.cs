@@ -23,6 +23,11 @@ namespace PellaLor.Common.Datatypes
 		/// <summary>
 		/// The name the cluster object manager of 044 and the content filter give <see cref="Unknown"/>: not read yet.
 		/// </summary>
-		Unset = Unknown
+		Unset = Unknown,
+		/// <summary>
+		/// The name the client cookie data of 042 gives <see cref="Unknown"/>: neither the session nor the persistent
+		/// store is chosen, so both are looked at.
+		/// </summary>
+		UseDefault = Unknown
 	}
 }

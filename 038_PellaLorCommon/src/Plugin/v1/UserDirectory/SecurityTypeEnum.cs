@@ -43,6 +43,12 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		/// <summary>
 		/// Used for a user that is not allowed to log in to the administration
 		/// </summary>
-		NonLoginUser = 0x40
+		NonLoginUser = 0x40,
+
+		/// <summary>
+		/// The name the web framework of 042 and the administration sites give <see cref="UsergroupAdministrator"/>
+		/// (an administrator of their own usergroup): the security type a request handler requires by default
+		/// </summary>
+		Administrator = UsergroupAdministrator
 	}
 }

@@ -63,5 +63,14 @@ namespace PellaLor.Common.Net.Http
 				return false;
 			}
 		}
+
+		/// <summary>
+		/// conditions for the browser has a valid cached item of an ASP.NET request: its If-Modified-Since
+		/// and If-None-Match headers
+		/// </summary>
+		public static bool UseBrowserCachedResource(System.Web.HttpRequest request, string etag, int secondsInCache)
+		{
+			return UseBrowserCachedResource(request.Headers["If-Modified-Since"], request.Headers["If-None-Match"], etag, secondsInCache);
+		}
 	}
 }
