@@ -191,7 +191,46 @@ namespace PellaLor.Common.IO
         }
         #endregion
 
+        #region CreateGenericInstance
+        /// <summary>
+        /// Creates an instance of a generic type definition of an assembly file, closed with the given type argument.
+        /// Throws when the type is not a generic type definition of one parameter that the argument fits.
+        /// </summary>
+        public static object CreateGenericInstance<T>(string pFullyQualifiedTypeName, string pFilename, params object[] contructorParameters)
+        {
+            return CreateGenericInstance(pFullyQualifiedTypeName, pFilename, new[] { typeof(T) }, contructorParameters);
+        }
+
+        /// <summary>
+        /// Creates an instance of a generic type definition of an assembly file, closed with the two given type arguments.
+        /// </summary>
+        public static object CreateGenericInstance<T1, T2>(string pFullyQualifiedTypeName, string pFilename, params object[] contructorParameters)
+        {
+            return CreateGenericInstance(pFullyQualifiedTypeName, pFilename, new[] { typeof(T1), typeof(T2) }, contructorParameters);
+        }
+
+        private static object CreateGenericInstance(string pFullyQualifiedTypeName, string pFilename, Type[] typeArguments, object[] contructorParameters)
+        {
+            Assembly a = AssemblyLoader.GetAssembly(pFilename, true);
+            Type type = a.GetType(pFullyQualifiedTypeName, true);
+
+            return Activator.CreateInstance(type.MakeGenericType(typeArguments), contructorParameters);
+        }
+        #endregion
+
         #region PerformSearch
+        /// <summary>
+        /// Searches the paths for assemblies with types of the given kinds (which need not derive from
+        /// MarshalByRefObject) and returns what was found, an empty array when nothing was.
+        /// </summary>
+        public static AssemblyInformation[] PerformSearch(string[] searchPaths, Type[] searchTypes, string searchPattern, bool useIsolatedAppDomain)
+        {
+            AssemblyInspector inspector = new AssemblyInspector(searchPaths, searchPattern, searchTypes, useIsolatedAppDomain);
+            inspector.RequiresMarshalByRef = false;
+
+            return inspector.PerformSearch() > 0 ? inspector.FoundAssemblies : new AssemblyInformation[0];
+        }
+
         /// <summary>
         /// When isolation is on, types are inspected in a throwaway AppDomain that is unloaded
         /// afterwards, so loaded assemblies do not stay in the caller's domain.

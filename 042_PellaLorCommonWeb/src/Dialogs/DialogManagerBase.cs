@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
-using PellaLor.Common.IO.AssemblyInspector;
+using PellaLor.Common.IO;
+using static PellaLor.Common.IO.AssemblyInspector;
 using PellaLor.Common.Web.Plugins;
 using PellaLor.Common.Web.Plugins.Filters;
 

@@ -4,7 +4,7 @@ namespace PellaLor.Common.Plugin.v1
     /// The plug-in remoting that the administration reaches over IPC: the server side
     /// administration implements it, and the client side wraps the remote object in it.
     /// </summary>
-    public interface IPluginRemotingInteraction : IPluginRemoting
+    public interface IPluginRemotingInteraction : IPluginRemoting, PellaLor.Common.Platform.IPC.Client.IIPCClientInteractionObject
     {
     }
 }

@@ -8,7 +8,6 @@ using PellaLor.Common.IO;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Security;
 using PellaLor.Common.Web.Resources.Text;
-using PellaLor.Common.Datatypes.Enums;
 
 namespace PellaLor.Common.Web.Controls.WebServices {
     /// <summary>
@@ -292,7 +291,7 @@ namespace PellaLor.Common.Web.Controls.WebServices {
                     directories[i] = Path.Combine(_path, directories[i]);
                 }
 
-                AssemblyInspector inspector = new AssemblyInspector(directories, typeof(IWebService));
+                AssemblyInspector inspector = new AssemblyInspector(directories, new[] { typeof(IWebService) });
 
                 inspector.RequiresMarshalByRef = false;
 

@@ -13,6 +13,10 @@ namespace PellaLor.Common.Web.Controls.WebServices
 	{
 		None = 0x00,
 		SecuredAccess	= 0x01,
-		IPRestrictedAccess = 0x02
+		IPRestrictedAccess = 0x02,
+		/// <summary>
+		/// The name the security configuration facade gives <see cref="IPRestrictedAccess"/>.
+		/// </summary>
+		IP = IPRestrictedAccess
     }
 }

@@ -5,14 +5,6 @@ using PellaLor.Common.Web.Plugins.JSON;
 
 namespace PellaLor.Common.Web.Plugins.PolicyActions
 {
-	/// <summary>
-	/// Decides access for a policy plugin call. administrationAllowed is a second result returned
-	/// through the out parameter.
-	/// </summary>
-	public delegate bool PolicyAccessAllowedDelegate<TREQUESTCONTEXT>(TREQUESTCONTEXT handlerContext,
-			PolicyPluginMethodCallRequestData requestData, bool isUserFilter, out bool administrationAllowed)
-			where TREQUESTCONTEXT : RequestHandlerContext;
-
 	public abstract class PolicyActionWebMethodHandler<TREQUESTCONTEXT, TADMININTERACTION> : PolicyPluginWebMethodHandler<TREQUESTCONTEXT, TADMININTERACTION>
 			where TREQUESTCONTEXT: RequestHandlerContext
 			where TADMININTERACTION: IAdminInteraction

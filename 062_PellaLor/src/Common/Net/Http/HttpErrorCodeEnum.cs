@@ -140,5 +140,15 @@ namespace PellaLor.Common.Net.Http
 					default: return Internal_Server_Error;
 			}
 		}
+
+		/// <summary>
+		/// Sets this code as the status of the response of a web request.
+		/// </summary>
+		/// <param name="context">The context of the request.</param>
+		public void Assign(System.Web.HttpContext context)
+		{
+			context.Response.StatusCode = Value;
+			context.Response.StatusDescription = Description;
+		}
 	}
 }
