@@ -1,7 +1,6 @@
 using System;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using PellaLor.Enterprise.Tools;
 
 namespace PellaLor.Enterprise.Web.Controls
 {

@@ -1,5 +1,4 @@
 using PellaLor.Enterprise.Web.Mail;
-using PellaLor.Enterprise.Tools;
 
 namespace PellaLor.Enterprise.Web.Mail
 {

@@ -19,7 +19,9 @@ namespace PellaLor.Enterprise.Web.SEMConnect {
         public SEMConnection25() {
             // Url is a public property, so a value assigned after construction replaces this
             // default for every call made on this instance.
-            this.Url = "http://license-server.example/enterprise/connect/license6.asmx";
+            // The app setting LicenseServerUrl names the server; without it the placeholder stands.
+            string licenseServerUrl = PellaLor.Common.Configuration.AppSettings["LicenseServerUrl"];
+            this.Url = licenseServerUrl ?? "http://license-server.example/enterprise/connect/license6.asmx";
         }
         
         /// <summary>

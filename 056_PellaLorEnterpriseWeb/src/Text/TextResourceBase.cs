@@ -6,7 +6,7 @@ using System.Web.UI.WebControls;
 
 
 using PellaLor.Enterprise.Resources;
-using PellaLor.Enterprise.Tools;
+using PellaLor.Common.Resources;
 
 namespace PellaLor.Enterprise.Web.Text
 {

@@ -15,7 +15,7 @@ using System.Windows.Forms;
 
 #endregion
 
-namespace PellaLor.Enterprise.Web.Controls
+namespace PellaLor.Common.Web.Controls
 {
 	/// <summary>
 	/// Image button that posts back and raises Click, or links to HRef, or runs the OnClick script.
