@@ -10,7 +10,6 @@ using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Common.Web.Controls.WebServices;
 using PellaLor.Common.Web.Plugins;
 using PellaLor.Common.Web.Resources;
-using PellaLor.Common.Platform.Framework.Fault;
 
 namespace PellaLor.Common.Web.WebServices
 {

@@ -425,5 +425,20 @@ namespace PellaLor.Common
 			}
 			return count;
 		}
-	}
+
+		/// <summary>
+		/// Identifiers of fixed values that texts are looked up by.
+		/// </summary>
+		public static class IdAndValueFields
+		{
+			/// <summary>
+			/// The languages of the texts, by their LCID; English (2057, en-GB) is the language the web
+			/// administration falls back to.
+			/// </summary>
+			public enum Language
+			{
+				English = 2057
+			}
+		}
+    }
 }
