@@ -43,5 +43,22 @@ namespace PellaLor.Common.Net.Http
 			}
 			return false;
 		}
+
+		/// <summary>
+		/// True when a content type (of a request, say "application/json; charset=utf-8") is the given
+		/// type. Parameters after ';' are ignored; case does not matter.
+		/// </summary>
+		public static bool IsContentType(string contentType, string type)
+		{
+			if (string.IsNullOrEmpty(contentType))
+			{
+				return false;
+			}
+
+			int parameterIndex = contentType.IndexOf(';');
+			string mediaType = parameterIndex != -1 ? contentType.Substring(0, parameterIndex) : contentType;
+
+			return string.Equals(mediaType.Trim(), type, StringComparison.OrdinalIgnoreCase);
+		}
 	}
 }

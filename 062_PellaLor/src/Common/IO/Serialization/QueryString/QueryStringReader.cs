@@ -44,6 +44,12 @@ namespace PellaLor.Common.IO.Serialization.QueryString
 			return Guid.TryParse(ReadString(name, null), out value) ? value : defaultValue;
 		}
 
+		public int ReadInt32(string name, int defaultValue)
+		{
+			int value;
+			return Int32.TryParse(ReadString(name, null), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : defaultValue;
+		}
+
 		public byte ReadByte(string name, byte defaultValue)
 		{
 			byte value;
