@@ -83,6 +83,32 @@ namespace PellaLor.Common.Web.Controls
 			}
 		}
 
+		/// <summary>
+		/// OnClick under the name the PellaLor.Common.Web callers use.
+		/// </summary>
+		public string OnClickScript
+		{
+			get { return OnClick; }
+			set { OnClick = value; }
+		}
+
+		/// <summary>
+		/// HRef under the name the PellaLor.Common.Web callers use.
+		/// </summary>
+		public string Href
+		{
+			get { return HRef; }
+			set { HRef = value; }
+		}
+
+		/// <summary>
+		/// The script that posts the button back with its command argument, as its postback link does.
+		/// </summary>
+		public string PostBackEventReference
+		{
+			get { return Page.GetPostBackEventReference(this, ViewStateCommandArgument); }
+		}
+
 		public string Text
 		{
 			get { return _text; }
