@@ -1,8 +1,10 @@
+using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Security.Permissions;
 
 using PellaLor.Common.Platform.IPC.Client;
 using PellaLor.Common.Plugin.v1;
+using PellaLor.Common.Plugin.v1.UserDirectory;
 
 namespace PellaLor.Common.Web.Administration.Client 
 {
@@ -24,12 +26,35 @@ namespace PellaLor.Common.Web.Administration.Client
 		{
 			get
 			{
-				// No remote members are exposed yet, so this property only gives later members a
-				// typed access point.
+				// The typed access point of the plug-in remoting calls below.
 				return IPCClientInteractionRemoteObject;
 			}
 		}
 		#endregion
+
+		#endregion
+
+		#region Interface IPluginRemotingInteraction
+
+		public object PluginMethodInvocation(Guid moduleGUID, string methodName, object[] parameters, bool returnValueExpected)
+		{
+			return StrongIPCClientInteractionRemoteObject.PluginMethodInvocation(moduleGUID, methodName, parameters, returnValueExpected);
+		}
+
+		public object PolicyPluginMethodInvocation(Guid policyGUID, Guid moduleGUID, MailDirectionEnum mailDirection, string methodName, object[] parameters)
+		{
+			return StrongIPCClientInteractionRemoteObject.PolicyPluginMethodInvocation(policyGUID, moduleGUID, mailDirection, methodName, parameters);
+		}
+
+		public PluginUserList GetPluginUserList(Guid usergroupID)
+		{
+			return StrongIPCClientInteractionRemoteObject.GetPluginUserList(usergroupID);
+		}
+
+		public IPluginUsergroupList GetPluginUsergroupList()
+		{
+			return StrongIPCClientInteractionRemoteObject.GetPluginUsergroupList();
+		}
 
 		#endregion
 	}
