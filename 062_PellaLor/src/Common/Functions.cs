@@ -440,5 +440,5 @@ namespace PellaLor.Common
 				English = 2057
 			}
 		}
-    }
+	}
 }
