@@ -10,6 +10,7 @@ using PellaLor.Common.Net.Rss;
 using PellaLor.Common.Platform.IPC.Client;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Service;
+using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Reflection;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Update;
@@ -522,6 +523,58 @@ namespace PellaLor.Common.Web.Administration.Client
                 ((IQuarantineManagerInteraction) StrongIPCClientInteractionRemoteObject).GetQuarantinedEmailData,
                 mailID, uniqueUserID, mailDirection
                 );
+        }
+
+        /// <summary>
+        /// Calls a plug-in module's method by name on the service.
+        /// </summary>
+        /// <param name="moduleGUID">The module to call.</param>
+        /// <param name="methodName">The name of the method.</param>
+        /// <param name="parameters">The parameters of the method.</param>
+        /// <param name="returnValueExpected">True if the method returns a value.</param>
+        /// <returns>The method's return value.</returns>
+        public object PluginMethodInvocation(Guid moduleGUID, string methodName, object[] parameters, bool returnValueExpected)
+        {
+            return RemoteInvoke<Guid, string, object[], bool, object>(
+                StrongIPCClientInteractionRemoteObject.PluginMethodInvocation,
+                moduleGUID, methodName, parameters, returnValueExpected
+                );
+        }
+
+        /// <summary>
+        /// Calls a method by name of a plug-in module of a policy on the service.
+        /// </summary>
+        /// <param name="policyGUID">The policy of the module.</param>
+        /// <param name="moduleGUID">The module to call.</param>
+        /// <param name="mailDirection">The mail direction of the policy.</param>
+        /// <param name="methodName">The name of the method.</param>
+        /// <param name="parameters">The parameters of the method.</param>
+        /// <returns>The method's return value.</returns>
+        public object PolicyPluginMethodInvocation(Guid policyGUID, Guid moduleGUID, MailDirectionEnum mailDirection, string methodName, object[] parameters)
+        {
+            return RemoteInvoke<Guid, Guid, MailDirectionEnum, string, object[], object>(
+                StrongIPCClientInteractionRemoteObject.PolicyPluginMethodInvocation,
+                policyGUID, moduleGUID, mailDirection, methodName, parameters
+                );
+        }
+
+        /// <summary>
+        /// Gets the plug-in users of a usergroup.
+        /// </summary>
+        /// <param name="usergroupID">The usergroup.</param>
+        /// <returns>The users of the usergroup.</returns>
+        public PluginUserList GetPluginUserList(Guid usergroupID)
+        {
+            return RemoteInvoke<Guid, PluginUserList>(StrongIPCClientInteractionRemoteObject.GetPluginUserList, usergroupID);
+        }
+
+        /// <summary>
+        /// Gets the plug-in usergroups.
+        /// </summary>
+        /// <returns>The usergroups.</returns>
+        public IPluginUsergroupList GetPluginUsergroupList()
+        {
+            return RemoteInvoke<IPluginUsergroupList>(StrongIPCClientInteractionRemoteObject.GetPluginUsergroupList);
         }
     }
 }

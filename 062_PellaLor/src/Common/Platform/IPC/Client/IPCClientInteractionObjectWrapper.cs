@@ -11,6 +11,9 @@ namespace PellaLor.Common.Platform.IPC.Client
     public class IPCClientInteractionObjectWrapper<TInteraction>
         where TInteraction : IIPCClientInteractionObject
     {
+        // Remote calls wait at most 120000 ms, i.e. 2 minutes.
+        private const int RemoteInvokeWaitTime = 120000;
+
         private TInteraction _wrappedObject;
 
         /// <summary>
@@ -32,12 +35,131 @@ namespace PellaLor.Common.Platform.IPC.Client
             }
         }
 
+        protected TRETVAL RemoteInvoke<TRETVAL>
+            (Func<TRETVAL> del)
+        {
+            return SynchroniousInvoke.Invoke<TRETVAL>(del, RemoteInvokeWaitTime);
+        }
+
+        protected TRETVAL RemoteInvoke<PARAM1, TRETVAL>
+            (Func<PARAM1, TRETVAL> del, PARAM1 p1)
+        {
+            return SynchroniousInvoke.Invoke<PARAM1, TRETVAL>(del, p1, RemoteInvokeWaitTime);
+        }
+
+        protected TRETVAL RemoteInvoke<PARAM1, PARAM2, TRETVAL>
+            (Func<PARAM1, PARAM2, TRETVAL> del, PARAM1 p1, PARAM2 p2)
+        {
+            return SynchroniousInvoke.Invoke<PARAM1, PARAM2, TRETVAL>(del, p1, p2, RemoteInvokeWaitTime);
+        }
+
+        protected TRETVAL RemoteInvoke<PARAM1, PARAM2, PARAM3, TRETVAL>
+            (Func<PARAM1, PARAM2, PARAM3, TRETVAL> del, PARAM1 p1, PARAM2 p2, PARAM3 p3)
+        {
+            return SynchroniousInvoke.Invoke<PARAM1, PARAM2, PARAM3, TRETVAL>(del, p1, p2, p3, RemoteInvokeWaitTime);
+        }
+
         protected TRETVAL RemoteInvoke<PARAM1, PARAM2, PARAM3, PARAM4, TRETVAL>
             (Func<PARAM1, PARAM2, PARAM3, PARAM4, TRETVAL> del
             , PARAM1 p1, PARAM2 p2, PARAM3 p3, PARAM4 p4)
         {
-            // Remote calls wait at most 120000 ms, i.e. 2 minutes.
-            return SynchroniousInvoke.Invoke<PARAM1, PARAM2, PARAM3, PARAM4, TRETVAL>(del, p1, p2, p3, p4, 120000);
+            return SynchroniousInvoke.Invoke<PARAM1, PARAM2, PARAM3, PARAM4, TRETVAL>(del, p1, p2, p3, p4, RemoteInvokeWaitTime);
+        }
+
+        protected TRETVAL RemoteInvoke<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5, TRETVAL>
+            (Func<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5, TRETVAL> del, PARAM1 p1, PARAM2 p2, PARAM3 p3, PARAM4 p4, PARAM5 p5)
+        {
+            return SynchroniousInvoke.Invoke<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5, TRETVAL>(del, p1, p2, p3, p4, p5, RemoteInvokeWaitTime);
+        }
+
+        protected TRETVAL RemoteInvoke<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5, PARAM6, TRETVAL>
+            (Func<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5, PARAM6, TRETVAL> del, PARAM1 p1, PARAM2 p2, PARAM3 p3, PARAM4 p4, PARAM5 p5, PARAM6 p6)
+        {
+            return SynchroniousInvoke.Invoke<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5, PARAM6, TRETVAL>(del, p1, p2, p3, p4, p5, p6, RemoteInvokeWaitTime);
+        }
+
+        protected void RemoteInvoke
+            (Action del)
+        {
+            SynchroniousInvoke.Invoke(del, RemoteInvokeWaitTime);
+        }
+
+        protected void RemoteInvoke<PARAM1>
+            (Action<PARAM1> del, PARAM1 p1)
+        {
+            SynchroniousInvoke.Invoke<PARAM1>(del, p1, RemoteInvokeWaitTime);
+        }
+
+        protected void RemoteInvoke<PARAM1, PARAM2>
+            (Action<PARAM1, PARAM2> del, PARAM1 p1, PARAM2 p2)
+        {
+            SynchroniousInvoke.Invoke<PARAM1, PARAM2>(del, p1, p2, RemoteInvokeWaitTime);
+        }
+
+        protected void RemoteInvoke<PARAM1, PARAM2, PARAM3>
+            (Action<PARAM1, PARAM2, PARAM3> del, PARAM1 p1, PARAM2 p2, PARAM3 p3)
+        {
+            SynchroniousInvoke.Invoke<PARAM1, PARAM2, PARAM3>(del, p1, p2, p3, RemoteInvokeWaitTime);
+        }
+
+        protected void RemoteInvoke<PARAM1, PARAM2, PARAM3, PARAM4>
+            (Action<PARAM1, PARAM2, PARAM3, PARAM4> del, PARAM1 p1, PARAM2 p2, PARAM3 p3, PARAM4 p4)
+        {
+            SynchroniousInvoke.Invoke<PARAM1, PARAM2, PARAM3, PARAM4>(del, p1, p2, p3, p4, RemoteInvokeWaitTime);
+        }
+
+        protected void RemoteInvoke<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5>
+            (Action<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5> del, PARAM1 p1, PARAM2 p2, PARAM3 p3, PARAM4 p4, PARAM5 p5)
+        {
+            SynchroniousInvoke.Invoke<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5>(del, p1, p2, p3, p4, p5, RemoteInvokeWaitTime);
+        }
+
+        protected void RemoteInvoke<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5, PARAM6>
+            (Action<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5, PARAM6> del, PARAM1 p1, PARAM2 p2, PARAM3 p3, PARAM4 p4, PARAM5 p5, PARAM6 p6)
+        {
+            SynchroniousInvoke.Invoke<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5, PARAM6>(del, p1, p2, p3, p4, p5, p6, RemoteInvokeWaitTime);
+        }
+
+        protected TRETVAL RemoteInvokeRetvalWithOutParam<PARAM1, PARAM2, PARAM3, TRETVAL>
+            (FuncWithOutParam<PARAM1, PARAM2, PARAM3, TRETVAL> del, PARAM1 p1, PARAM2 p2, out PARAM3 p3)
+        {
+            return SynchroniousInvoke.Invoke<PARAM1, PARAM2, PARAM3, TRETVAL>(del, p1, p2, out p3, RemoteInvokeWaitTime);
+        }
+
+        protected TRETVAL RemoteInvokeRetvalWithOutParam<PARAM1, PARAM2, PARAM3, TRETVAL>
+            (FuncWithOutParam2<PARAM1, PARAM2, PARAM3, TRETVAL> del, PARAM1 p1, out PARAM2 p2, out PARAM3 p3)
+        {
+            return SynchroniousInvoke.Invoke<PARAM1, PARAM2, PARAM3, TRETVAL>(del, p1, out p2, out p3, RemoteInvokeWaitTime);
+        }
+
+        protected TRETVAL RemoteInvokeRetvalWithOutParam<PARAM1, PARAM2, PARAM3, PARAM4, TRETVAL>
+            (FuncWithOutParam<PARAM1, PARAM2, PARAM3, PARAM4, TRETVAL> del, PARAM1 p1, PARAM2 p2, PARAM3 p3, out PARAM4 p4)
+        {
+            return SynchroniousInvoke.Invoke<PARAM1, PARAM2, PARAM3, PARAM4, TRETVAL>(del, p1, p2, p3, out p4, RemoteInvokeWaitTime);
+        }
+
+        protected TRETVAL RemoteInvokeRetvalWithOutParam<PARAM1, PARAM2, PARAM3, PARAM4, TRETVAL>
+            (FuncWithOutParam2<PARAM1, PARAM2, PARAM3, PARAM4, TRETVAL> del, PARAM1 p1, PARAM2 p2, out PARAM3 p3, out PARAM4 p4)
+        {
+            return SynchroniousInvoke.Invoke<PARAM1, PARAM2, PARAM3, PARAM4, TRETVAL>(del, p1, p2, out p3, out p4, RemoteInvokeWaitTime);
+        }
+
+        protected TRETVAL RemoteInvokeRetvalWithOutParam<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5, TRETVAL>
+            (FuncWithOutParam<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5, TRETVAL> del, PARAM1 p1, PARAM2 p2, PARAM3 p3, PARAM4 p4, out PARAM5 p5)
+        {
+            return SynchroniousInvoke.Invoke<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5, TRETVAL>(del, p1, p2, p3, p4, out p5, RemoteInvokeWaitTime);
+        }
+
+        protected TRETVAL RemoteInvokeRetvalWithOutParam<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5, TRETVAL>
+            (FuncWithOutParam2<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5, TRETVAL> del, PARAM1 p1, PARAM2 p2, PARAM3 p3, out PARAM4 p4, out PARAM5 p5)
+        {
+            return SynchroniousInvoke.Invoke<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5, TRETVAL>(del, p1, p2, p3, out p4, out p5, RemoteInvokeWaitTime);
+        }
+
+        protected void RemoteInvokeVoidWithOutParam<PARAM1, PARAM2, PARAM3, PARAM4>
+            (ActionWithOutParam<PARAM1, PARAM2, PARAM3, PARAM4> del, PARAM1 p1, PARAM2 p2, out PARAM3 p3, out PARAM4 p4)
+        {
+            SynchroniousInvoke.Invoke<PARAM1, PARAM2, PARAM3, PARAM4>(del, p1, p2, out p3, out p4, RemoteInvokeWaitTime);
         }
     }
 }
