@@ -20,8 +20,49 @@ namespace PellaLor.Common.Net.Rss
 		/// <returns>True when the feed was downloaded and read.</returns>
 		public bool GetLatestNews(out IRssItemList itemList, out string rssFeedUri)
 		{
-			itemList = null;
 			rssFeedUri = WhitelabelConfiguration.LatestNewsRSSUrl;
+			return Download(rssFeedUri, out itemList);
+		}
+
+		/// <summary>
+		/// Downloads and reads the news feed in a language: the feed's "l" query value (the
+		/// language of the feed, "l=en" in the configured address) becomes the two-letter ISO 639-1
+		/// code of the language; an unknown language keeps the configured address.
+		/// </summary>
+		/// <param name="languageID">The LCID of the language.</param>
+		/// <param name="itemList">The items of the feed; null when it cannot be had.</param>
+		/// <param name="rssFeedUri">The address of the feed.</param>
+		/// <returns>True when the feed was downloaded and read.</returns>
+		public bool GetLatestNews(int languageID, out IRssItemList itemList, out string rssFeedUri)
+		{
+			rssFeedUri = GetLanguageFeedUri(WhitelabelConfiguration.LatestNewsRSSUrl, languageID);
+			return Download(rssFeedUri, out itemList);
+		}
+
+		/// <summary>
+		/// Sets the "l" query value of the feed address to the language's ISO 639-1 code.
+		/// </summary>
+		private static string GetLanguageFeedUri(string rssFeedUri, int languageID)
+		{
+			string language;
+			try
+			{
+				language = new CultureInfo(languageID).TwoLetterISOLanguageName;
+			}
+			catch (ArgumentException)
+			{
+				return rssFeedUri;
+			}
+
+			return System.Text.RegularExpressions.Regex.Replace(rssFeedUri, @"([?&]l=)[^&]*", "${1}" + language);
+		}
+
+		/// <summary>
+		/// Downloads and reads the feed at the address.
+		/// </summary>
+		private static bool Download(string rssFeedUri, out IRssItemList itemList)
+		{
+			itemList = null;
 
 			try
 			{
