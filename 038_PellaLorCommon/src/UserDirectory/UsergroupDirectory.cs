@@ -8,16 +8,12 @@ using PellaLor.Common.Net.Distributed;
 using PellaLor.Common.Net.Distributed.Messaging;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Server;
-using PellaLor.Common.IO.SessionManagement;
 using PellaLor.Common.Data;
-using PellaLor.Common.Services.LogSystem;
-using PellaLor.Common.Services.NotificationSystem;
 
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Net.Distributed.Messaging.Commands;
 using PellaLor.Common.Threading;
-using PellaLor.Common.Net.Distributed.Messaging.ClusterCommands;
 using System.Collections;
 using System.IO;
 using PellaLor.Common.Platform.Webserver;
@@ -350,10 +346,10 @@ namespace PellaLor.Common.UserDirectory
                     {
                         // Company and language settings of the global group are mirrored into the
                         // shared configuration.
-                        Configuration.Configuration.CompanyName = current.CompanyName;
-                        Configuration.Configuration.CompanyContact = current.CompanyContactFullName;
-                        Configuration.Configuration.CompanyEmail = current.CompanyContactEmail;
-                        Configuration.Configuration.DefaultLanguageID = current.DefaultLanguageID;
+                        Configuration.CompanyName = current.CompanyName;
+                        Configuration.CompanyContact = current.CompanyContactFullName;
+                        Configuration.CompanyEmail = current.CompanyContactEmail;
+                        Configuration.DefaultLanguageID = current.DefaultLanguageID;
 
                     }
                     OnUpdateUsergroupData();

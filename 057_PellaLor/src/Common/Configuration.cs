@@ -322,6 +322,17 @@ namespace PellaLor.Common
 			set { _companyEmail = value; }
 		}
 
+		static private int? _defaultLanguageID;
+		/// <summary>
+		/// The language (LCID) of the solution (the usergroup directory sets it from the global usergroup): the value
+		/// set in this process, else the one kept in the installation data, else English (1033).
+		/// </summary>
+		static public int DefaultLanguageID
+		{
+			get { return _defaultLanguageID ?? (InstallationData == null ? 1033 : InstallationData.GetInt32("DefaultLanguageID", 1033)); }
+			set { _defaultLanguageID = value; }
+		}
+
 		/// <summary>
 		/// The ID the installer gave this installation, kept in the installation data; null when none is.
 		/// </summary>
