@@ -12,9 +12,6 @@ using PellaLor.Common.Platform.IPC.Client;
 using PellaLor.Common.Plugin.v1.Client.Web.Controls;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Resources;
-using PellaLor.Common.Services.Functions.PageSecurity;
-using PellaLor.Common.Services.IPC.Client.License;
-using PellaLor.Common.Themes;
 
 using System.Web.UI.WebControls;
 using System.Configuration;

@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using PellaLor.Common.Plugin.v1.UserDirectory;
-using PellaLor.Common.Resources.SystemContext;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web.Controls.ViewState;
 using PellaLor.Common.Resources;

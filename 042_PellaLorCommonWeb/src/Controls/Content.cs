@@ -1,6 +1,5 @@
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using PellaLor.Common.Web.Context;
 namespace PellaLor.Common.Web.Controls {
     /// <summary>
     /// Class that acts as a container for a control or other html content.

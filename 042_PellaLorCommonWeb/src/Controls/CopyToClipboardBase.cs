@@ -45,7 +45,7 @@ namespace PellaLor.Common.Web.Controls
             // Keyed by a fixed identifier, so several copy controls on one page add the script
             // source only once.
             header.AddJavaScriptSource(
-                uniqueIdentifier: "ZeroClipboardJS",
+                key: "ZeroClipboardJS",
                 url: ResourceExtractionHttpHandler.BuildResourceUrl("PellaLor.Common.Resources.Web.Scripts.JavaScript.ZeroClipboard.ZeroClipboard.min.js", "text/javascript", ResourceInfo.ResourceAssembly));
 
             // The button stays hidden until the clipboard client reports ready, so it is never

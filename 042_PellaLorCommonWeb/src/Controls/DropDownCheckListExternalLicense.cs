@@ -1,5 +1,4 @@
 using PellaLor.Common.Resources;
-using PellaLor.Common.Resources.Properties;
 
 namespace PellaLor.Common.Web.Controls
 {

@@ -98,7 +98,7 @@ namespace PellaLor.Common.Web.Controls
 			JSONParameters p = new JSONParameters();
 			p.SerializeNullValues = false;
 
-			string jsonResponse = JSON.ToJSON(response, p);
+			string jsonResponse = PellaLor.Common.IO.Serialization.JSON.fastJSON.JSON.ToJSON(response, p);
 			context.Response.Write(jsonResponse);
 		}
 

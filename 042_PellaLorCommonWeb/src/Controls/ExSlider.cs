@@ -81,7 +81,7 @@ namespace PellaLor.Common.Web.Controls
         {
             get
             {
-                return (ExSliderOrientationEnum) GetInt32ViewState("orientation", (int)ExSliderOrientationEnum.Horizonal);
+                return (ExSliderOrientationEnum) GetInt32ViewState("orientation", (int)ExSliderOrientationEnum.Horizontal);
             }
             set
             {

@@ -7,7 +7,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 
-using PellaLor.Common.Configuration.WhitelabelConfig;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Resources.Text;
 

@@ -7,7 +7,6 @@ namespace PellaLor.Common.Web.Controls
     using System.Web.UI.HtmlControls;
     using System.Collections.Generic;
     using PellaLor.Common.Resources;
-    using PellaLor.Common.Resources.Properties;
     using PellaLor.Common.Plugin.v1.Client.Web.HttpHandler;
 
 

@@ -104,8 +104,8 @@ namespace PellaLor.Common.Web.Controls
             int languageID = ASPNetHelper.GetQueryStringValue(context, "langID", 2057);
 
             // Check if the browser have this resource cached (not expired)
-            var etag = ASPNetHelper.GenerateEtag(executingAssemblyNameAndVersionIncluded: false,
-                values: languageID.ToString(CultureInfo.InvariantCulture));
+            var etag = ASPNetHelper.GenerateEtag(false,
+                languageID.ToString(CultureInfo.InvariantCulture));
 
             if (HttpStrategy.UseBrowserCachedResource(context.Request, etag, DEFAULT_CACHE_EXPIRATION_SECONDS))
             {

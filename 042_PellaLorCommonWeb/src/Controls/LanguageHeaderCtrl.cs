@@ -4,7 +4,6 @@ using System.Web.UI;
 
 using PellaLor.Common.Resources;
 using PellaLor.Common.Resources.Text;
-using PellaLor.Common.Web.Controls.HyperLink;
 
 namespace PellaLor.Common.Web.Controls
 {

@@ -5,7 +5,6 @@ using System.Web.UI.WebControls;
 
 using PellaLor.Common.Plugin.v1.Client.Web.HttpHandler;
 using PellaLor.Common.Resources;
-using PellaLor.Common.Resources.Properties;
 using PellaLor.Common.Web.Scripts.JavaScript;
 
 using PellaLor.Common;

@@ -39,8 +39,8 @@ namespace PellaLor.Common.Web.Controls
         /// Header colours come from the white-label configuration when the instance is created; the
         /// setters below only change this instance.
         /// </summary>
-        private Color _headerBkgColor = D.Color.FromHex(WhitelabelConfiguration.ModalDialogBackgroundColor);
-        private Color _headerForegroundColor = D.Color.FromHex(WhitelabelConfiguration.ModalDialogForegroundColor);
+        private Color _headerBkgColor = D.ColorHelper.FromHex(WhitelabelConfiguration.ModalDialogBackgroundColor);
+        private Color _headerForegroundColor = D.ColorHelper.FromHex(WhitelabelConfiguration.ModalDialogForegroundColor);
 
         #endregion
 
@@ -303,7 +303,7 @@ namespace PellaLor.Common.Web.Controls
             // them; the size reaches the client only through GetModalDialogOpenScript. A null
             // Title renders as a non-breaking space so the header row keeps its height.
             this._litDivBegin_1.Text = string.Format("<div id=\"{0}Bkg\" class=\"modalBackground\" style=\"width:100%;height:100%;\"></div><div id=\"{0}\" class=\"modalWindow\" style=\"text-align:left;\"><table id=\"{0}MainTbl\" cellpadding=\"0\" cellspacing=\"0\" style=\"border-width:0px;\"><tr><td style=\"background-color:#{4};color:#{5};padding:0px 4px;\"><b>{3}</b></td><td style=\"background-color:#{4};color:#ffffff;\" align=\"right\" valign=\"top\">", this.ClientID, this.Width.ToString(), this.Height.ToString(), Title ?? "&nbsp;",
-                D.Color.ToHex(HeaderBackgroundColor),D.Color.ToHex(HeaderForegroundColor));
+                D.ColorHelper.ToHex(HeaderBackgroundColor),D.ColorHelper.ToHex(HeaderForegroundColor));
             this._litDivBegin_2.Text = "</td></tr><tr><td colspan=\"2\">";
 
             this._litDivEnd_1.Text = string.Format("</td></tr></table><table id=\"{0}BtmTbl\" cellpadding=\"0\" cellspacing=\"0\" style=\"position:absolute;bottom:0px;border-width:0px;\"><tr><td height=\"9\" style=\"background-image:url('/img/hdot.gif');\" colspan=\"2\"><img height=\"9\" src=\"/img/tdot.gif\" style=\"border-width:0px;\"/></td></tr><tr>", this.ClientID);

@@ -4,8 +4,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Web.Controls.Resources.Text;
-using PellaLor.Common.Text;
-using PellaLor.Common.Net.IP;
 using PellaLor.Common.Security;
 using PellaLor.Common.Net;
 using System.Web.UI.HtmlControls;

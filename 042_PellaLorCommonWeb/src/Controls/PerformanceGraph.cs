@@ -4,9 +4,7 @@ using System.Web;
 using System.Web.UI;
 using PellaLor.Common.Core;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.OpenSource;
 using PellaLor.Common.Resources.Text;
-using PellaLor.Common.Text;
 using PellaLor.Common.Plugin.v1.Client.Web.HttpHandler;
 
 namespace PellaLor.Common.Web.Controls
@@ -302,7 +300,7 @@ namespace PellaLor.Common.Web.Controls
 			string	classBody	=
 			"<script type=\"text/javascript\">\n" +
 			"<!--\n" +
-			"CreateNamespace('" + objNS + "',{_canvasID:'" + this.ClientID + "',_type:" + ((ExEnum<byte>)this.PerformanceCounterType).Value + ",_updateSpeed:" + (byte)this.UpdateSpeed + ",_graphColor:'#" + Drawing.Color.ToHex(this.GraphColor) + "',_backColor:'#" + Drawing.Color.ToHex(this.BackgroundColor) + "',_foreColor:'#" + Drawing.Color.ToHex(this.ForegroundColor) + "',_jsGfx:null,_canvasObj:null,_arrData:null,_shareDataWidth:null,_isBeingNotified:" + (this.IsBeingNotified ? "true" : "false") + "," +
+			"CreateNamespace('" + objNS + "',{_canvasID:'" + this.ClientID + "',_type:" + ((ExEnum<byte>)this.PerformanceCounterType).Value + ",_updateSpeed:" + (byte)this.UpdateSpeed + ",_graphColor:'#" + Drawing.ColorHelper.ToHex(this.GraphColor) + "',_backColor:'#" + Drawing.ColorHelper.ToHex(this.BackgroundColor) + "',_foreColor:'#" + Drawing.ColorHelper.ToHex(this.ForegroundColor) + "',_jsGfx:null,_canvasObj:null,_arrData:null,_shareDataWidth:null,_isBeingNotified:" + (this.IsBeingNotified ? "true" : "false") + "," +
 			"Initialize:function(){" +
 			((this.ViewState["ShareDataWith"] == null) ? "" : objNS+"._shareDataWidth='"+this.ViewState["ShareDataWith"]+"'.split(',');") +
 			objNS+".EnsureScript();},EnsureScript:function(){if(!PellaLor.Common.JavaScript.Controls.PerformanceCtrl._scriptLoaded) AddCodeDispatch(new CodeDispatchInformation('" + objNS + ".EnsureScript();',100)); else {this._canvasObj=jQuery('#'+" + objNS + "._canvasID);this._canvasObj.text('');this._canvasObj=this._canvasObj[0];this._jsGfx=new jsGraphics(this._canvasObj);this.UpdateCanvas(null);if(!this._isBeingNotified) this.RetrieveData();}},RetrieveData:function(){jQuery.get('PellaLor.axd?sfh=Ajax&func=performance&type='+this._type, function(data){" + objNS + ".UpdateCanvas(data);if(" + objNS + "._shareDataWidth!=null){for(var i=0;i<" + objNS + "._shareDataWidth.length;++i){var notifyNS='PellaLor.Common.JavaScript.Controls.PerformanceCtrl.'+" + objNS + "._shareDataWidth[i];eval(notifyNS+'.UpdateCanvas('+data+');');}}AddCodeDispatch(new CodeDispatchInformation('" + objNS + ".RetrieveData();',2000));});},UpdateCanvas:function(data){var n=parseInt(data,10);if(!isNaN(n)){var width=parseInt(this._canvasObj.style.width,10);var height=parseInt(this._canvasObj.style.height,10);if(this._arrData==null){var i,len;len=40;this._arrData=new Array();for(var i=0;i<len;++i){this._arrData[i]=0;}}" +

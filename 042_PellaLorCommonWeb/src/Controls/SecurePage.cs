@@ -5,11 +5,9 @@ namespace PellaLor.Common.Web.Controls
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
 
-	using PellaLor.Common.Resources.Properties;
 	using PellaLor.Common.Web.Controls.Administration;
 	using PellaLor.Common.Plugin.v1.UserDirectory;
 	using System.Security.Principal;
-	using PellaLor.Common.Plugin.v1.Client.Web.HttpModule;
 
 	/// <summary>
 	/// Base for pages that need a logged-in user; derived pages supply the admin interface, whether

@@ -5,7 +5,6 @@ using System.Web.UI.WebControls;
 
 using PellaLor.Common;
 using PellaLor.Common.Web.Controls;
-using PellaLor.Common.Plugin.v1.Client.Web.HttpModule;
 
 namespace PellaLor.Common.Web.Controls
 {

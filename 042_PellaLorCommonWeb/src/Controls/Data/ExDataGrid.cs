@@ -11,7 +11,6 @@ using PellaLor.Common.Datatypes;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Reflection;
 using PellaLor.Common.UserDirectory;
-using PellaLor.Common.Web.Controls.Data.DataSourcesTableObjects;
 namespace PellaLor.Common.Web.Controls.Data {
 
 #region DataGrid
@@ -21,7 +20,7 @@ namespace PellaLor.Common.Web.Controls.Data {
     /// Derived grids pass the default column states to the constructor
     /// and create their columns in CreateColumns.
     /// </summary>
-    public abstract class ExDataGrid : DataGrid {
+    public abstract class ExDataGrid : System.Web.UI.WebControls.DataGrid {
         #region Private Constants
 
         /// <summary>

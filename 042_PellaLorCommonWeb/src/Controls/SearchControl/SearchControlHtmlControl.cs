@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using PellaLor.Common.Web.Controls.JSON;
 using PellaLor.Common.Web.Controls.Resources.Text;
 
 namespace PellaLor.Common.Web.Controls.SearchControl {

@@ -49,6 +49,28 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		/// The name the web framework of 042 and the administration sites give <see cref="UsergroupAdministrator"/>
 		/// (an administrator of their own usergroup): the security type a request handler requires by default
 		/// </summary>
-		Administrator = UsergroupAdministrator
+		Administrator = UsergroupAdministrator,
+
+		/// <summary>
+		/// The name 042's web controls give <see cref="SolutionAdministration"/>: the owner of the solution, who may
+		/// administer everything
+		/// </summary>
+		Owner = SolutionAdministration,
+
+		/// <summary>
+		/// The name 042's web controls give <see cref="UsergroupAdministrator"/>: may administer
+		/// </summary>
+		Admin = UsergroupAdministrator,
+
+		/// <summary>
+		/// The name 042's web controls give <see cref="User"/> when the user may only look (not administer): the
+		/// narrowest level, their default
+		/// </summary>
+		Browse = User,
+
+		/// <summary>
+		/// The name 042's menu gives <see cref="User"/> (a user logged in without administration rights)
+		/// </summary>
+		RegularUser = User
 	}
 }
