@@ -71,6 +71,23 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		/// <summary>
 		/// The name 042's menu gives <see cref="User"/> (a user logged in without administration rights)
 		/// </summary>
-		RegularUser = User
+		RegularUser = User,
+
+		/// <summary>
+		/// What 042's message box and error dialogs require (the web method manager compares it with the user's
+		/// security type as a level): any user logged in, <see cref="User"/>
+		/// </summary>
+		Read = User,
+
+		/// <summary>
+		/// What 042's upload dialog requires: an administrator, <see cref="UsergroupAdministrator"/>
+		/// </summary>
+		Write = UsergroupAdministrator,
+
+		/// <summary>
+		/// What 042's plug-in configuration dialogs require: an administrator, <see cref="UsergroupAdministrator"/>
+		/// (the level every request handler requires by default)
+		/// </summary>
+		Delete = UsergroupAdministrator
 	}
 }
