@@ -28,6 +28,10 @@ namespace PellaLor.Common.Datatypes
 		/// The name the client cookie data of 042 gives <see cref="Unknown"/>: neither the session nor the persistent
 		/// store is chosen, so both are looked at.
 		/// </summary>
-		UseDefault = Unknown
+		UseDefault = Unknown,
+		/// <summary>
+		/// The name the search control of 042 gives <see cref="Unknown"/>: not set by the page, so the default applies.
+		/// </summary>
+		NotSet = Unknown
 	}
 }

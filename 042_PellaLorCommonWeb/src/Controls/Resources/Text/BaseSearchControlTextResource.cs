@@ -15,6 +15,16 @@ namespace PellaLor.Common.Web.Controls.Resources.Text
 		internal const int TextIDContains = 6;
 		internal const int TextIDEnterSearchCriteria = 7;
 
+		// The names the search control of 042's Controls gives the same texts (by the dialog item they fill).
+		internal const int D0_SearchInText = TextIDSearchInField;
+		internal const int D1_WhereText = TextIDWhereField;
+		internal const int D2_SearchForText = TextIDSearchFor;
+		internal const int D3_WhereFieldEqualsText = TextIDEquals;
+		internal const int D4_WhereFieldStartsWithText = TextIDStartsWidth;
+		internal const int D5_WhereFieldEndsWithText = TextIDEndsWidth;
+		internal const int D6_WhereFieldContainingText = TextIDContains;
+		internal const int D7_TxtSearchForText = TextIDEnterSearchCriteria;
+
 		/// <summary>
 		/// English fallback texts. The index must equal the TextID constant, so 0 to 7 are the only
 		/// valid IDs.
