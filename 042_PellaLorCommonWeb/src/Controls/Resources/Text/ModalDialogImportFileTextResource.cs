@@ -21,6 +21,17 @@ namespace PellaLor.Common.Web.Controls.Resources.Text
         internal const int TextIDSelectAFileToImport = 6;
         internal const int TextIDPleaseSelectAFileToImport = 7;
         internal const int TextIDFileIsEmptyFaildToImport = 8; 
+
+        // The names the import dialog of 042's Controls gives the same texts (by the part of the dialog they fill).
+        internal const int COMMON_BUTTON_IMPORT = TextIDImportFile;
+        internal const int IMPORT_SEPARATOR_HEADER = TextIDTypeOfSeparator;
+        internal const int IMPORT_SEPARATOR = TextIDSeparatorChoices;
+        internal const int IMPORT_OVERWRITE_HEADER = TextIDTypeOfImport;
+        internal const int IMPORT_OVERWRITE_OPTIONS = TextIDAppendToExistingList;
+        internal const int IMPORT_OVERWRITE_DESTRUCTIVE_OPTIONS = TextIDOverwriteExistingList;
+        internal const int IMPORT_LOCATION = TextIDSelectAFileToImport;
+        internal const int IMPORT_INDPUT_FAIL = TextIDPleaseSelectAFileToImport;
+        internal const int IMPORT_EMPTY_FILE = TextIDFileIsEmptyFaildToImport;
  
         internal static readonly string[] TEXT = new string[]
         {
