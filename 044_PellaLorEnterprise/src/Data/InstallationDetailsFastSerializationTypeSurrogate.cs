@@ -4,11 +4,7 @@ using PellaLor.Common.IO;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Policy.Settings;
 using PellaLor.Common.Policy.PolicyAction;
-using PellaLor.Common.Shared;
 using PellaLor.Common.Plugin.v1.Client.Filter;
-using PellaLor.Common.Plugin.v1.Client.Scanner;
-using PellaLor.Enterprise.Common.Data;
-using PellaLor.Common.Plugin.v1.Client.Gui;
 
 namespace PellaLor.Enterprise.Data
 {
