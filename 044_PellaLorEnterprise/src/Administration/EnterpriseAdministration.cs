@@ -21,8 +21,6 @@ using PellaLor.Common.Web.Administration.Server;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Platform.IPC.Client;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.Logging.Log4Net;
-using PellaLor.Common.Plugin.v1.Client.Service.Filter;
 
 namespace PellaLor.Enterprise.Administration
 {
@@ -275,6 +273,18 @@ namespace PellaLor.Enterprise.Administration
 		}
 
 		public abstract InstallationDetails GetInstallationDetails();
+
+		// The cluster members of IEnterpriseAdminInteraction, which each edition's administration implements
+		// over its own engine (as 032's SMTPServerAdministrationInterface does).
+		public abstract ISettings GetClusterConfiguration();
+
+		public abstract void SetClusterConfiguration(ISettings configuration);
+
+		public abstract bool AddCurrentInstanceAsClient(String serverAddress, Int32 serverPort);
+
+		public abstract void EvictInstanceFromGrid(Guid clientID);
+
+		public abstract void RestartGrid();
 		
 		public void ToggleAdvancedPolicyAction(Guid policyGuid, bool useAdvancedPolicyActionRanges, MailDirectionEnum mailDirection)
 		{

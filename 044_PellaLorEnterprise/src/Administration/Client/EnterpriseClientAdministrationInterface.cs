@@ -4,7 +4,6 @@ using PellaLor.Common.Diagnostics;
 using PellaLor.Common.IO;
 using PellaLor.Common.License;
 using PellaLor.Common.Plugin.v1;
-using PellaLor.Common.Plugin.v1.Application.ClusterConfiguration;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.Client.Service;
 using PellaLor.Common.Plugin.v1.UserDirectory;

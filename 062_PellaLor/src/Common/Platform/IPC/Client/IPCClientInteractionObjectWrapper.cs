@@ -78,6 +78,12 @@ namespace PellaLor.Common.Platform.IPC.Client
             return SynchroniousInvoke.Invoke<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5, PARAM6, TRETVAL>(del, p1, p2, p3, p4, p5, p6, RemoteInvokeWaitTime);
         }
 
+        protected TRETVAL RemoteInvoke<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5, PARAM6, PARAM7, TRETVAL>
+            (Func<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5, PARAM6, PARAM7, TRETVAL> del, PARAM1 p1, PARAM2 p2, PARAM3 p3, PARAM4 p4, PARAM5 p5, PARAM6 p6, PARAM7 p7)
+        {
+            return SynchroniousInvoke.Invoke<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5, PARAM6, PARAM7, TRETVAL>(del, p1, p2, p3, p4, p5, p6, p7, RemoteInvokeWaitTime);
+        }
+
         protected void RemoteInvoke
             (Action del)
         {
