@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
+using PellaLor.Common;
+using PellaLor.Common.Core.Antivirus;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Server;
+using PellaLor.Enterprise.UserDirectory;
 
 namespace PellaLor.Enterprise.Data
 {
@@ -95,6 +98,11 @@ namespace PellaLor.Enterprise.Data
 		private string _productVersion = String.Empty;
 		private string _platformName = String.Empty;
 		private string _frameworkVersion = String.Empty;
+		private UserDirectoryTypeEnum _userDirectoryType;
+		private bool _virusFighterAvailable;
+		private string _virusFighterVersion = String.Empty;
+		private string _virusFighterDefinitionVersion = String.Empty;
+		private DateTime _virusFighterDefinitionDate = DateTime.MinValue;
 
 		#endregion Private member variables
 
@@ -134,6 +142,12 @@ namespace PellaLor.Enterprise.Data
 			_productVersion = pluginHost.GetType().Assembly.GetName().Version.ToString();
 			_platformName = Environment.OSVersion.ToString();
 			_frameworkVersion = Environment.Version.ToString();
+			_userDirectoryType = EnterpriseConfiguration.UserDirectoryType;
+
+			// The antivirus core answers only when its engine is installed; otherwise the details stay empty.
+			_virusFighterAvailable = Configuration.AntivirusEngineAvailable;
+			if (_virusFighterAvailable)
+				AntivirusCore.GlobalGetAntivirusEngineInformation(out _virusFighterVersion, out _virusFighterDefinitionVersion, out _virusFighterDefinitionDate);
 		}
 
 		protected InstallationDetails(SerializationInfo info, StreamingContext context)
@@ -172,6 +186,11 @@ namespace PellaLor.Enterprise.Data
 			writer.Write(_productVersion);
 			writer.Write(_platformName);
 			writer.Write(_frameworkVersion);
+			writer.Write((byte)_userDirectoryType);
+			writer.Write(_virusFighterAvailable);
+			writer.Write(_virusFighterVersion ?? String.Empty);
+			writer.Write(_virusFighterDefinitionVersion ?? String.Empty);
+			writer.Write(_virusFighterDefinitionDate.Ticks);
 		}
 
 		public override void DeserializeObjectData(SerializationReader reader)
@@ -193,6 +212,11 @@ namespace PellaLor.Enterprise.Data
 			_productVersion = reader.ReadString();
 			_platformName = reader.ReadString();
 			_frameworkVersion = reader.ReadString();
+			_userDirectoryType = (UserDirectoryTypeEnum)reader.ReadByte();
+			_virusFighterAvailable = reader.ReadBoolean();
+			_virusFighterVersion = reader.ReadString();
+			_virusFighterDefinitionVersion = reader.ReadString();
+			_virusFighterDefinitionDate = new DateTime(reader.ReadInt64());
 		}
 
 		#endregion ISerializableObject Members
@@ -241,6 +265,16 @@ namespace PellaLor.Enterprise.Data
 		public string PlatformName { get { return _platformName; } }
 
 		public string FrameworkVersion { get { return _frameworkVersion; } }
+
+		public UserDirectoryTypeEnum UserDirectoryType { get { return _userDirectoryType; } }
+
+		public bool VIRUSfighterAvailable { get { return _virusFighterAvailable; } }
+
+		public string VIRUSfighterVersion { get { return _virusFighterVersion; } }
+
+		public string VIRUSfighterDefinitionVersion { get { return _virusFighterDefinitionVersion; } }
+
+		public DateTime VIRUSfighterDefinitionDate { get { return _virusFighterDefinitionDate; } }
 
 		#endregion Properties
 	}

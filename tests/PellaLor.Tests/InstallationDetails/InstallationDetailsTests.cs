@@ -70,6 +70,9 @@ namespace PellaLor.Tests.InstallationDetails
 				Assert.Equal(details.PolicyActions.Length, copy.PolicyActions.Length);
 				Assert.True(copy.IsLicensePro);
 				Assert.False(copy.IsLicenseDisabled);
+				Assert.Equal(details.UserDirectoryType, copy.UserDirectoryType);
+				Assert.Equal(details.VIRUSfighterAvailable, copy.VIRUSfighterAvailable);
+				Assert.Equal(details.VIRUSfighterVersion, copy.VIRUSfighterVersion);
 			}
 		}
 	}
