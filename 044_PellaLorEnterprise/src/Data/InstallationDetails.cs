@@ -5,7 +5,9 @@ using PellaLor.Common;
 using PellaLor.Common.Core.Antivirus;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Plugin.v1;
+using PellaLor.Common.Plugin.v1.Client.Service;
 using PellaLor.Common.Plugin.v1.Server;
+using PellaLor.Enterprise.Plugin.v1.Server;
 using PellaLor.Enterprise.UserDirectory;
 
 namespace PellaLor.Enterprise.Data
@@ -76,13 +78,30 @@ namespace PellaLor.Enterprise.Data
 			public PolicyActionInformation(SerializationReader reader) : base(reader) { }
 		}
 
-		/// <summary>A plug-in service of the installation.</summary>
+		/// <summary>A plug-in service of the installation, and whether its service manager has it running.</summary>
 		[Serializable]
 		public sealed class PluginServiceInformation : PluginInformationBase
 		{
-			public PluginServiceInformation(Guid pluginGuid, string name, bool hasAdministrationModule) : base(pluginGuid, name, hasAdministrationModule) { }
+			private bool _isStarted;
 
-			public PluginServiceInformation(SerializationReader reader) : base(reader) { }
+			public PluginServiceInformation(Guid pluginGuid, string name, bool hasAdministrationModule, bool isStarted)
+				: base(pluginGuid, name, hasAdministrationModule)
+			{
+				_isStarted = isStarted;
+			}
+
+			public PluginServiceInformation(SerializationReader reader) : base(reader)
+			{
+				_isStarted = reader.ReadBoolean();
+			}
+
+			public override void SerializeObjectData(SerializationWriter writer)
+			{
+				base.SerializeObjectData(writer);
+				writer.Write(_isStarted);
+			}
+
+			public bool IsStarted { get { return _isStarted; } }
 		}
 
 		#endregion Nested types
@@ -118,6 +137,8 @@ namespace PellaLor.Enterprise.Data
 				throw new ArgumentNullException("pluginHost");
 
 			PluginManager pluginManager = PluginManager.Current;
+			IEnterprisePluginHost enterprisePluginHost = pluginHost as IEnterprisePluginHost;
+			IPluginServiceManager pluginServiceManager = (enterprisePluginHost != null) ? enterprisePluginHost.PluginServiceManager : null;
 			foreach (Guid pluginGuid in pluginManager.PluginOrder)
 			{
 				string name = pluginManager.GetPluginName(pluginGuid, 0);
@@ -131,7 +152,8 @@ namespace PellaLor.Enterprise.Data
 						_policyActions.Add(new PolicyActionInformation(pluginGuid, name, hasAdministration));
 						break;
 					case PluginTypeEnum.PluginService:
-						_pluginServices.Add(new PluginServiceInformation(pluginGuid, name, hasAdministration));
+						IPluginService pluginService = (pluginServiceManager != null) ? pluginServiceManager.GetPluginService(pluginGuid) : null;
+						_pluginServices.Add(new PluginServiceInformation(pluginGuid, name, hasAdministration, (pluginService != null) && pluginService.IsStarted));
 						break;
 				}
 			}

@@ -50,6 +50,7 @@ namespace PellaLor.Tests.InstallationDetails
 		{
 			using (EngineHarness harness = new EngineHarness())
 			{
+				harness.StartServices();
 				PluginHost pluginHost = (PluginHost)ObjectContainer.ResolveSingleton<IPluginHost>(true);
 				HarnessInstallationDetails details = new HarnessInstallationDetails(pluginHost);
 
@@ -66,6 +67,7 @@ namespace PellaLor.Tests.InstallationDetails
 				Assert.Contains(copy.GetFilters(MailDirectionEnum.Outbound), f => f.PluginGuid == OUTBOUND_ADDRESS_COUNT_FILTER);
 				Assert.Empty(copy.GetFilters(MailDirectionEnum.Inbound));
 				Assert.NotNull(copy.GetPluginService(POP3_CONNECTOR));
+				Assert.Equal(details.GetPluginService(POP3_CONNECTOR).IsStarted, copy.GetPluginService(POP3_CONNECTOR).IsStarted);
 				Assert.NotEmpty(copy.PolicyActions);
 				Assert.Equal(details.PolicyActions.Length, copy.PolicyActions.Length);
 				Assert.True(copy.IsLicensePro);
