@@ -213,6 +213,19 @@ namespace PellaLor.Common
 			}
 		}
 
+		/// <summary>
+		/// True unless the application settings turn it off (UseHttpCacheMenu = false): the web administration's menu handler
+		/// keeps each built menu script per language and user type instead of building it for every request.
+		/// </summary>
+		static public bool UseHttpCacheMenu
+		{
+			get
+			{
+				bool use;
+				return !bool.TryParse(AppSettings["UseHttpCacheMenu"], out use) || use;
+			}
+		}
+
 		static public NameValueCollection AppSettings
 		{
 			get { return mAppSettings ?? System.Configuration.ConfigurationManager.AppSettings; }

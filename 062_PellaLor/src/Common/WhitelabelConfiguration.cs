@@ -210,6 +210,26 @@ namespace PellaLor.Common
         : colorString;
     }
 
+    /// <summary>
+    /// Whether the partner hides the sub menu of this ID from the administration menu (setting "HiddenSubMenuIDs", IDs separated by
+    /// ','; blanks around an ID and case do not count). Nothing is hidden by default.
+    /// </summary>
+    public static bool ShouldHideSubMenuID(string subMenuID)
+    {
+      if (subMenuID == null)
+      {
+        return false;
+      }
+      foreach (string hidden in _hiddenSubMenuIDs)
+      {
+        if (String.Equals(hidden.Trim(), subMenuID.Trim(), StringComparison.OrdinalIgnoreCase))
+        {
+          return true;
+        }
+      }
+      return false;
+    }
+
     private static string GetConfigurationValue(string name, string defaultValue, ConfigurationFileManager.ConfigurationFileSection section)
     {
       if (section != null)

@@ -32,6 +32,25 @@ namespace PellaLor.Common.Threading
             }
         }
 
+        /// <summary>
+        /// The same with a wait limit. The lock interface has no timed acquire, so only Timeout.Infinite (wait until
+        /// acquired) is accepted.
+        /// </summary>
+        /// <exception cref="ArgumentOutOfRangeException">millisecondsTimeout is not Timeout.Infinite.</exception>
+        public ReaderWriterLockManager(IReaderWriterLock lockObject, ReaderWriterLockTypeEnum type, int millisecondsTimeout)
+            : this(CheckInfinite(lockObject, millisecondsTimeout), type)
+        {
+        }
+
+        private static IReaderWriterLock CheckInfinite(IReaderWriterLock lockObject, int millisecondsTimeout)
+        {
+            if (millisecondsTimeout != System.Threading.Timeout.Infinite)
+            {
+                throw new ArgumentOutOfRangeException("millisecondsTimeout", millisecondsTimeout, "Only Timeout.Infinite is supported.");
+            }
+            return lockObject;
+        }
+
         public void Dispose()
         {
             if (_lockObject != null)

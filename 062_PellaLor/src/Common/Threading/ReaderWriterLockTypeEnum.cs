@@ -48,5 +48,12 @@ namespace PellaLor.Common.Threading
 		/// The name the user directories of 044 give the upgradeable read (taken as the writer lock).
 		/// </summary>
 		UpgradeableReaderLock = WriterLock,
+
+		/// <summary>
+		/// The names the web administration's menu gives the reader lock, the writer lock and the upgradeable read (taken as the writer lock).
+		/// </summary>
+		Read = ReaderLock,
+		Write = WriterLock,
+		UpgradableReaderLock = WriterLock,
 	}
 }

@@ -72,5 +72,14 @@ namespace PellaLor.Common.Net.Http
 		{
 			return UseBrowserCachedResource(request.Headers["If-Modified-Since"], request.Headers["If-None-Match"], etag, secondsInCache);
 		}
+
+		/// <summary>
+		/// conditions for the browser has a valid cached item of an ASP.NET request whose ETag alone tells its version: the
+		/// cached copy never expires (If-Modified-Since must be present, If-None-Match must equal the ETag)
+		/// </summary>
+		public static bool UseBrowserCachedResource(System.Web.HttpRequest request, string etag)
+		{
+			return UseBrowserCachedResource(request, etag, int.MinValue);
+		}
 	}
 }
