@@ -26,7 +26,11 @@ namespace PellaLor.Common.UserDirectory
     Monitoring = AntivirusEnabled,
     // the names the enterprise user directories give the filtering flags
     FilterModuleOn = FilterEnabled,
-    AntivirusModuleOn = AntivirusEnabled
+    AntivirusModuleOn = AntivirusEnabled,
+    // the names the web administration's user grids give the flags of the two products: mails of the user are
+    // filtered for spam by PellaLor (its sortable column "PellaLor") or scanned by VIRUSfighter (column "VIRUSfighter")
+    PellaLorProtected = FilterEnabled,
+    VIRUSfighterProtected = AntivirusEnabled
   }
 
   public enum UserTypeEnum : byte
