@@ -63,7 +63,8 @@ namespace PellaLor.Common.Web.Controls
 
 			context.Response.ContentType = "image/jpeg";
 			WriteButton(text, disabled, mouseOver, context.Response.OutputStream);
-			context.ApplicationInstance.CompleteRequest();
+			if (context.ApplicationInstance != null)
+				context.ApplicationInstance.CompleteRequest();
 		}
 
 		#endregion
