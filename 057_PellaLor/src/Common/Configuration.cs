@@ -545,6 +545,14 @@ namespace PellaLor.Common
 			get { return _ipcTcpCompressionType; }
 		}
 
+		/// <summary>
+		/// True when the IPC channel compresses (IpcTcpCompressionType is not None), the older administration client's setting.
+		/// </summary>
+		static public bool IpcTcpUseCompression
+		{
+			get { return _ipcTcpCompressionType != CompressionTypeEnum.None; }
+		}
+
 		// This is used as a flag
 		static private TriState _fakeOutTheUserToThinkWeDontUseAnyMemory = TriState.Unknown;
 		static public bool FakeOutTheUserToThinkWeDontUseAnyMemory

@@ -29,6 +29,18 @@ namespace PellaLor.Common.Web.Controls.Administration.Client
             }
         }
 
+        /// <summary>
+        /// The compression of the IPC channel, as the newer generation's configuration
+        /// (PellaLor.Common.Web.Administration.Client) reads it: both ends must agree on it.
+        /// </summary>
+        public PellaLor.Common.IO.Compression.CompressionTypeEnum CompressionType
+        {
+            get
+            {
+                return Configuration.IpcTcpCompressionType;
+            }
+        }
+
         public String RemotingApplicationName
         {
             get

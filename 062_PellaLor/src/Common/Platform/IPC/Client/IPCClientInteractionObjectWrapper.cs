@@ -35,6 +35,28 @@ namespace PellaLor.Common.Platform.IPC.Client
             }
         }
 
+        /// <summary>
+        /// The older generation's form: calls a method of the remote object through a delegate of its own signature with
+        /// the arguments in <paramref name="parameters"/> (null for none), waiting at most <paramref name="waitTimeMilliseconds"/>.
+        /// Out and ref arguments are written back into <paramref name="parameters"/>; an exception of the remote method is
+        /// thrown as itself.
+        /// </summary>
+        protected object RemoteInvoke(Delegate del, object[] parameters, int waitTimeMilliseconds)
+        {
+            return SynchroniousInvoke.Invoke<object>(() =>
+            {
+                try
+                {
+                    return del.DynamicInvoke(parameters);
+                }
+                catch (System.Reflection.TargetInvocationException e)
+                {
+                    System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException ?? e).Throw();
+                    throw;
+                }
+            }, waitTimeMilliseconds);
+        }
+
         protected TRETVAL RemoteInvoke<TRETVAL>
             (Func<TRETVAL> del)
         {
