@@ -535,6 +535,14 @@ namespace PellaLor.Common.IO
         {
         }
 
+        /// <summary>
+        /// Searches several folders for one type (the web-service security facade's search for IWebService).
+        /// </summary>
+        public AssemblyInspector(string[] pSearchPath, Type pSearchType)
+            : this(pSearchPath, new Type[] { pSearchType })
+        {
+        }
+
         public AssemblyInspector(string[] pSearchPath, string searchPattern, Type[] pSearchType)
             : this(pSearchPath, searchPattern, pSearchType, true)
         {

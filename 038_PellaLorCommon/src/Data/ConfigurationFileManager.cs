@@ -427,6 +427,40 @@ namespace PellaLor.Common.Data
             }
 
             /// <summary>
+            /// Gets a string from the configuration file; null when the setting is missing.
+            /// </summary>
+            public string GetString(string name)
+            {
+                return GetValue(name, null);
+            }
+
+            /// <summary>
+            /// Gets a bool that the configuration file must hold.
+            /// </summary>
+            /// <exception cref="System.Collections.Generic.KeyNotFoundException">The setting is missing.</exception>
+            public bool GetBoolean(string name)
+            {
+                return Convert.ToBoolean(GetRequiredValue(name));
+            }
+
+            /// <summary>
+            /// Gets an int that the configuration file must hold.
+            /// </summary>
+            /// <exception cref="System.Collections.Generic.KeyNotFoundException">The setting is missing.</exception>
+            public int GetInt32(string name)
+            {
+                return Convert.ToInt32(GetRequiredValue(name));
+            }
+
+            private string GetRequiredValue(string name)
+            {
+                string value = GetValue(name, null);
+                if (value == null)
+                    throw new System.Collections.Generic.KeyNotFoundException("The configuration setting '" + name + "' is missing.");
+                return value;
+            }
+
+            /// <summary>
             /// Gets a string from the configuration file.
             /// </summary>
             /// <param name="name">The name.</param>
