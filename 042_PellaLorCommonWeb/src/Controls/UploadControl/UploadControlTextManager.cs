@@ -22,7 +22,7 @@ namespace PellaLor.Common.Web.Controls.UploadControl
         /// </summary>
         protected override string PostProcessContentTemplate(string dialogTemplate, int languageID)
         {
-            return string.Format(dialogTemplate, Resources.Text.CommonPhrases.GetText(languageID, 205));
+            return string.Format(dialogTemplate, global::PellaLor.Common.Resources.Text.CommonPhrases.GetText(languageID, 205));
         }
 
         #endregion Methods
