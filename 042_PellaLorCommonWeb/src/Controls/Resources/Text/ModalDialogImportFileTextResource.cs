@@ -32,6 +32,15 @@ namespace PellaLor.Common.Web.Controls.Resources.Text
         internal const int IMPORT_LOCATION = TextIDSelectAFileToImport;
         internal const int IMPORT_INDPUT_FAIL = TextIDPleaseSelectAFileToImport;
         internal const int IMPORT_EMPTY_FILE = TextIDFileIsEmptyFaildToImport;
+
+        /// <summary>
+        /// The same numbers under the names the TinyMCE image upload dialog uses.
+        /// </summary>
+        internal static class EnumText
+        {
+            internal const int ImportFile = TextIDImportFile;
+            internal const int NoFileSelected = TextIDPleaseSelectAFileToImport;
+        }
  
         internal static readonly string[] TEXT = new string[]
         {
