@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -356,7 +355,7 @@ namespace PellaLor.Common.License
 		/// </summary>
 		protected virtual void GenerateLoginInformation(Guid usergroupID, out string url, out string body)
 		{
-			url = ConfigurationManager.AppSettings[LICENSE_SERVER_URL_SETTING];
+			url = Configuration.AppSettings[LICENSE_SERVER_URL_SETTING];
 			body = string.Empty;
 		}
 
@@ -365,7 +364,7 @@ namespace PellaLor.Common.License
 		/// </summary>
 		public virtual void GenerateUninstallFlagInformation(out string url)
 		{
-			url = ConfigurationManager.AppSettings[LICENSE_SERVER_URL_SETTING] + "?Login_Uninstall=1";
+			url = Configuration.AppSettings[LICENSE_SERVER_URL_SETTING] + "?Login_Uninstall=1";
 		}
 
 		/// <summary>
@@ -373,7 +372,7 @@ namespace PellaLor.Common.License
 		/// </summary>
 		protected virtual void GenerateUseProductKeyInformation(string productCode, string productKey, int languageLCID, out string url, out string body, Guid usergroupID)
 		{
-			url = ConfigurationManager.AppSettings[LICENSE_SERVER_URL_SETTING] + "?Login_Product=" + Uri.EscapeDataString(productCode) + "&Login_ProductKey=" + Uri.EscapeDataString(productKey);
+			url = Configuration.AppSettings[LICENSE_SERVER_URL_SETTING] + "?Login_Product=" + Uri.EscapeDataString(productCode) + "&Login_ProductKey=" + Uri.EscapeDataString(productKey);
 			body = string.Empty;
 		}
 
