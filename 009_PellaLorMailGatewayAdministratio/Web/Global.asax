@@ -1,0 +1,1 @@
+<%@ Application Inherits="PellaLor.MailGateway.Administration.Global" Language="C#" %>
