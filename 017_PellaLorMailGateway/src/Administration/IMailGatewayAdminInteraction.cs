@@ -1,11 +1,9 @@
 namespace PellaLor.MailGateway.Administration
 {
     using System;
-    using PellaLor.Common.Logging.Loaders.Sos4;
     using PellaLor.Common.Platform.IPC.Client;
     using PellaLor.Common.Plugin.v1;
     using PellaLor.Common.Plugin.v1.Client.Service;
-    using PellaLor.Common.Reporting;
     using PellaLor.Common.Security.Certificates;
     using PellaLor.Common.UserDirectory;
     using PellaLor.Common.Web.Administration;

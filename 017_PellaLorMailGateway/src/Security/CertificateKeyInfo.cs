@@ -163,7 +163,7 @@ namespace PellaLor.MailGateway.Security
                     if (!string.IsNullOrEmpty(_certificateSigningRequest))
                     {
                         Pkcs10CertificationRequest csr = SslCertificateManager.PemReadData<Pkcs10CertificationRequest>(_certificateSigningRequest);
-                        subject = csr.GetCertificationRequestInfo().subject;
+                        subject = csr.GetCertificationRequestInfo().Subject;
                     }
                     else
                     {

@@ -327,7 +327,7 @@ namespace PellaLor.MailGateway.Security
             {
                 if (X509Name.DefaultSymbols.ContainsKey(oid))
                 {
-                    ArrayList attributeList = subject.GetValues(oid);
+                    IList attributeList = subject.GetValueList(oid);
                     if (attributeList != null && attributeList.Count != 0)
                     {
                         string symbol = X509Name.DefaultSymbols[oid] as string;
@@ -499,7 +499,7 @@ namespace PellaLor.MailGateway.Security
             if (distinguishedName != null)
             {
                 X509Name x509Name = new X509Name(distinguishedName.Name);
-                foreach (string cn in x509Name.GetValues(X509Name.CN))
+                foreach (string cn in x509Name.GetValueList(X509Name.CN))
                 {
                     // We compare each CN because the certificate may be an internally signed certificate
                     // with a CN running like "*.*.com | Internal CA" but the Common could be "*.example.com" in this case.

@@ -13,6 +13,16 @@ namespace PellaLor.MailGateway.UserDirectory
         UseCatchAllMailbox = 1,
         RejectUnknownRecipients = 2,
         AutoDetectMailboxes = 3,
+        /// <summary>
+        /// The type a domain's JSON record without DomainType loads as; none of the types above
+        /// applies, so its unknown recipients get the unknown-recipient answer.
+        /// </summary>
+        DiscardTemporarily = 4,
+        /// <summary>
+        /// The names the domain pages of the web administration (009) give UseCatchAllMailbox and PassThrough.
+        /// </summary>
+        CatchAll = UseCatchAllMailbox,
+        PassThroughAll = PassThrough,
     }
 
     public interface IDomain :

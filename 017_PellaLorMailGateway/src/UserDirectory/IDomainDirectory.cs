@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Web;
-using PellaLor.Common.Extensions;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 
 namespace PellaLor.MailGateway.UserDirectory

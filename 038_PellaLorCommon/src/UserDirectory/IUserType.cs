@@ -30,7 +30,10 @@ namespace PellaLor.Common.UserDirectory
     // the names the web administration's user grids give the flags of the two products: mails of the user are
     // filtered for spam by PellaLor (its sortable column "PellaLor") or scanned by VIRUSfighter (column "VIRUSfighter")
     PellaLorProtected = FilterEnabled,
-    VIRUSfighterProtected = AntivirusEnabled
+    VIRUSfighterProtected = AntivirusEnabled,
+    // the names the MailGateway users of 017 give the state without filtering and the antivirus flag
+    Disabled = FilterDisabled,
+    AntiVirusEnabled = AntivirusEnabled
   }
 
   public enum UserTypeEnum : byte

@@ -296,6 +296,10 @@ namespace PellaLor.Common
     /// as part of the extended SMTP handshake protocol (200 MiB unless the partner file says otherwise)
     /// </summary>
     public static readonly int _defaultMaxSMTPMessageSize;
+    /// <summary>
+    /// Gets the default maximum SMTP message size (the name the SMTP connectors of 017 read).
+    /// </summary>
+    public static int DefaultMaxSMTPMessageSize { get { return _defaultMaxSMTPMessageSize; } }
     public static readonly int PartnerID;                                                   // 5, 
 
     /// <summary>

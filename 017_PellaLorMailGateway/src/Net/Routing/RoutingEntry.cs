@@ -24,7 +24,6 @@ using PellaLor.Common.Resources;
 using PellaLor.Common.Security.Mono.Math;
 using PellaLor.Common.Net;
 
-using PellaLor.MailGateway.Data;
 
 namespace PellaLor.MailGateway.Net.Routing
 {

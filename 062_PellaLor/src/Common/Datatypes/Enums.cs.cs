@@ -32,6 +32,10 @@ namespace PellaLor.Common.Datatypes
 		/// <summary>
 		/// The name the search control of 042 gives <see cref="Unknown"/>: not set by the page, so the default applies.
 		/// </summary>
-		NotSet = Unknown
+		NotSet = Unknown,
+		/// <summary>
+		/// The name the routing entries of 017 give <see cref="Unknown"/>: the JSON attribute was not read.
+		/// </summary>
+		TriStateNotSet = Unknown
 	}
 }

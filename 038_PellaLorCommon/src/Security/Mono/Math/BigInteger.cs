@@ -40,5 +40,15 @@ namespace PellaLor.Common.Security.Mono.Math
     {
       return bi1._value >= bi2._value;
     }
+
+    public static bool operator >(BigInteger bi1, BigInteger bi2)
+    {
+      return bi1._value > bi2._value;
+    }
+
+    public static bool operator <(BigInteger bi1, BigInteger bi2)
+    {
+      return bi1._value < bi2._value;
+    }
   }
 }
