@@ -7,6 +7,15 @@ namespace PellaLor.Common.Web
 	public static class TemplateHelper
 	{
 		/// <summary>
+		/// Reads App\Templates\&lt;templateName&gt;.html under the installation path: a template
+		/// of no kind of its own, such as the "masterpage" that the page manager puts every page into.
+		/// </summary>
+		public static string LoadTemplate(string templateName)
+		{
+			return File.ReadAllText(Path.Combine(Configuration.InstallationPath, @"App\Templates\" + templateName + ".html"));
+		}
+
+		/// <summary>
 		/// Reads App\Templates\&lt;folder&gt;\&lt;templateName&gt;.html under the installation
 		/// path. For example, Dialog "Login" reads App\Templates\Dialogs\Login.html. templateName
 		/// is inserted as given, with no checks.

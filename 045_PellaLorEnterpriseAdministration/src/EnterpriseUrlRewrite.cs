@@ -9,11 +9,11 @@ using PellaLor.Common.IO;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Plugins.UrlRewrite;
 using PellaLor.Enterprise.Administration.Controls;
-using PellaLor.Enterprise.Administration.Dialogs;
 using PellaLor.Enterprise.Administration.HttpModules;
 using PellaLor.Enterprise.Administration.HttpModules.Compress;
 using PellaLor.Enterprise.Administration.Pages;
 using PellaLor.Enterprise.Administration.WebMethods;
+using PellaLor.Enterprise.Administration.Dialogs;
 
 namespace PellaLor.Enterprise.Administration
 {

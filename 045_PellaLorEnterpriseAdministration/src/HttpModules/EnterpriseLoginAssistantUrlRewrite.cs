@@ -1,6 +1,5 @@
 using System;
 using PellaLor.Common;
-using PellaLor.Common.Plugin.v1.Client.Web.Controls.LoginAssistant;
 using PellaLor.Common.Web.Controls.ClientCookieData;
 using PellaLor.Common.Web.Plugins.UrlRewrite;
 using PellaLor.Enterprise.Administration.Controls;

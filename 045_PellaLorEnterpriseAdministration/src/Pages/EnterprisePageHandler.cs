@@ -9,6 +9,7 @@ namespace PellaLor.Enterprise.Administration.Pages {
     using PellaLor.Common.Web.Controls.ClientCookieData;
     using WhitelabelConfiguration = PellaLor.Common.WhitelabelConfiguration;
     using PellaLor.Common.IO.Serialization.JSON;
+    using PellaLor.Common.Net.Http;
 
     /// <summary>
     /// Provides the java script [i18n] accessor object.
@@ -24,7 +25,7 @@ namespace PellaLor.Enterprise.Administration.Pages {
         /// </summary>
         /// <param name="pageName"></param>
         protected EnterprisePageHandler(String pageName)
-            : base(pageName, TemplateTypeEnum.Template) {
+            : base(pageName, TemplateTypeEnum.Page) {
             // Script for every available language is built once per handler instance, at the same
             // index as its language in the available-language list.
             for (int i = 0, n = TextResource.AvailableLanguages.Length; i != n; i++) {
@@ -103,6 +104,14 @@ namespace PellaLor.Enterprise.Administration.Pages {
         protected void EmitDefaultTemplate(EnterprisePageHandlerContext handlerContext) {
             handlerContext.AppendHtml(GetHtmlTemplate(handlerContext));
             handlerContext.AppendCustomJavaScript(GetCustomJavaScript(handlerContext));
+        }
+
+        /// <summary>
+        /// Emits the default template and its custom java script; pages with more to say override this.
+        /// </summary>
+        protected override HttpErrorCodeEnum ProcessRequestCallback(EnterprisePageHandlerContext handlerContext) {
+            EmitDefaultTemplate(handlerContext);
+            return HttpErrorCodeEnum.OK;
         }
 
         /// <summary>

@@ -11,8 +11,6 @@ using PellaLor.Enterprise.Administration.Controls;
 using PellaLor.Enterprise.Administration.HttpModules;
 using PellaLor.Enterprise.Administration.Pages.Login.JSON;
 using PellaLor.Enterprise.Administration.WebMethods;
-using PellaLor.Enterprise.ClientInterface;
-using PellaLor.Enterprise.Common;
 using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.UserDirectory;
 using HttpVerbEnum = PellaLor.Common.Net.Http.HttpVerbEnum;

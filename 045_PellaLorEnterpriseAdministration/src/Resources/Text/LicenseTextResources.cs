@@ -1,5 +1,4 @@
 using System;
-using PellaLor.Enterprise.Common;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Enterprise.Resources.Text;
 

@@ -1,6 +1,6 @@
 using PellaLor.Common;
 using PellaLor.Common.License;
-using PellaLor.Common.License.LicenseData;
+using static PellaLor.Common.License.LicenseData;
 using System;
 using System.Collections.Generic;
 

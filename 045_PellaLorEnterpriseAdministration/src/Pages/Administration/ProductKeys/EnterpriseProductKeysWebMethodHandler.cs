@@ -1,7 +1,6 @@
 using System;
 using System.Web;
 using System.Collections.Generic;
-using PellaLor.Enterprise.Administration.Web.Site;
 using PellaLor.Enterprise.Administration.WebMethods;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.IO.Serialization.JSON;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using PellaLor.Common.Plugin.v1.UserDirectory;
-using PellaLor.Common.Update.UpdateManagerService;
 using PellaLor.Enterprise.Administration.Controls;
 using PellaLor.Enterprise.Administration.Pages.Administration.Update.JSON;
 using PellaLor.Enterprise.Administration.Resources.Text;

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Web.Security;
-using PellaLor.Common.Caching;
 using PellaLor.Common.IO.Serialization.JSON;
 using PellaLor.Common.Net.Http;
 using PellaLor.Common.Net.Mail;
@@ -11,20 +10,15 @@ using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Administration.Client;
-using PellaLor.Common.Web.Administration.Gateway;
-using PellaLor.Common.Web.Caching;
 using PellaLor.Common.Web.Controls.Datagrid.JSON;
 using PellaLor.Common.Web.Controls.JSON;
-using PellaLor.Common.Web.Interfaces.WebMethods;
 using PellaLor.Common.Policy.Settings;
 using PellaLor.Enterprise.Administration.Pages.Configuration.Policies.JSON;
 using PellaLor.Enterprise.Administration.Controls;
-using PellaLor.Common.Installation.Details;
 using PellaLor.Enterprise.Administration.Pages.Configuration.Mailboxes.JSON;
 using PellaLor.Enterprise.Administration.WebMethods;
 using PellaLor.Common.Web.Controls.Datagrid;
 using PellaLor.Enterprise.Administration.Resources.Text;
-using PellaLor.Common.Web.Enterprise;
 using PellaLor.Common.IO.Serialization.Web;
 using PellaLor.Common.Plugin.v1;
 

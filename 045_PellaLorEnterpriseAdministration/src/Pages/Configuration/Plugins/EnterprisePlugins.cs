@@ -14,9 +14,8 @@ using PellaLor.Enterprise.Administration.WebMethods;
 using PellaLor.Enterprise.Administration.WebMethods.Plugins;
 using PellaLor.Enterprise.Administration.WebMethods.Plugins.JSON;
 using PellaLor.Enterprise.Data;
-using PellaLor.Enterprise.ClientInterface.v1;
 
-using IPluginAdminInteraction = PellaLor.Enterprise.ClientInterface.v1.IEnterpriseAdminInteraction;
+using IPluginAdminInteraction = PellaLor.Enterprise.Administration.IEnterpriseAdminInteraction;
 
 namespace PellaLor.Enterprise.Administration.Pages.Configuration.Plugins
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Specialized;
-using PellaLor.Common.Diagnostics.Trace.Log;
 using PellaLor.Common.Net.Http;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web.Controls.FormValidation;

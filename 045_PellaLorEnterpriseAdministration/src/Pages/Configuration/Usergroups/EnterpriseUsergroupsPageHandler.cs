@@ -58,7 +58,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Usergroups
 
 
 
-		protected override Administration.WebMethods.Plugins.JSON.PluginDetailsData.PluginDetailsTypeEnum PluginDetailsTypes
+		protected override PellaLor.Enterprise.Administration.WebMethods.Plugins.JSON.PluginDetailsData.PluginDetailsTypeEnum PluginDetailsTypes
 		{
 			get
 			{

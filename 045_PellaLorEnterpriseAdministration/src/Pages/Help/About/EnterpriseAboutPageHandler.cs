@@ -3,7 +3,6 @@ using PellaLor.Common;
 using PellaLor.Common.License;
 using PellaLor.Common.Net.Http;
 using PellaLor.Common.Resources.Text;
-using PellaLor.Common.SourceCodeLicense;
 using System.Text;
 using PellaLor.Enterprise.Administration.Resources.Text;
 

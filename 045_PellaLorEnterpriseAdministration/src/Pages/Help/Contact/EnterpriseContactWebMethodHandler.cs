@@ -1,5 +1,4 @@
 using PellaLor.Common.Net.Http;
-using PellaLor.Common.Statistic.Log.ConnectionGroupPrefilter;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Administration;
 using PellaLor.Common.Web.Administration.Client;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using PellaLor.Common.IO.Serialization.JSON;
 using PellaLor.Common.License;
-using PellaLor.Common.License.LicenseData;
+using static PellaLor.Common.License.LicenseData;
 using PellaLor.Common.Web.Controls.Datagrid.JSON;
 
 namespace PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys.JSON

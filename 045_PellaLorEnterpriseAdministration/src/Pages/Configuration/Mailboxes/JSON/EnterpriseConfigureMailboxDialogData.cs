@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using PellaLor.Common.IO.Serialization.JSON;
-using PellaLor.Common.IO.Serialization.v1;
 using PellaLor.Common.Plugin.v1.UserDirectory;
-using PellaLor.Common.Plugin.v1.UserDirectory.Compatiblity;
 using PellaLor.Enterprise.Administration.Pages.Configuration.Policies.JSON;
 using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Enterprise.UserDirectory.ActiveDirectory;
-using PellaLor.Enterprise.UserDirectory.Anonymous;
 
 namespace PellaLor.Enterprise.Administration.Pages.Configuration.Mailboxes.JSON
 {

@@ -1,6 +1,6 @@
 using System;
 using PellaLor.Common.IO.Serialization.JSON;
-using PellaLor.Enterprise.Data.InstallationDetails;
+using static PellaLor.Enterprise.Data.InstallationDetails;
 
 namespace PellaLor.Enterprise.Administration.Pages.Configuration.Plugins.JSON
 {

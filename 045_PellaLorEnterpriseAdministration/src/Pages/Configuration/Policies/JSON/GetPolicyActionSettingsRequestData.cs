@@ -1,14 +1,9 @@
 using System;
-using PellaLor.Common.Diagnostics.Trace.Log;
 using PellaLor.Common.IO.Serialization.JSON;
 using PellaLor.Common.IO.Serialization.QueryString;
 using PellaLor.Common.IO.Serialization.Web;
-using PellaLor.Common.IO.Streams;
-using PellaLor.Common.Policy.Models;
 using PellaLor.Common.Policy.PolicyAction;
-using PellaLor.Common.Policy.SpamCondition;
 using PellaLor.Common.Resources.Text;
-using PellaLor.Common.Tools.JSON;
 using BackendPlugin = PellaLor.Common.Plugin.v1;
 
 namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies.JSON

@@ -1,12 +1,7 @@
 using System;
-using PellaLor.Common.Diagnostics.Trace.Log;
 using PellaLor.Common.IO.Serialization.JSON;
 using PellaLor.Common.IO.Serialization.Web;
-using PellaLor.Common.IO.Streams;
-using PellaLor.Common.Policy.Models;
 using PellaLor.Common.Policy.PolicyAction;
-using PellaLor.Common.Policy.SpamCondition;
-using PellaLor.Common.Tools.JSON;
 using BackendPlugin = PellaLor.Common.Plugin.v1;
 
 namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies.JSON

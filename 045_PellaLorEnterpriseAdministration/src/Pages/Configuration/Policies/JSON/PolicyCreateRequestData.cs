@@ -1,10 +1,5 @@
 using System;
-using PellaLor.Common.Diagnostics.Trace.Log;
 using PellaLor.Common.IO.Serialization.JSON;
-using PellaLor.Common.IO.Streams;
-using PellaLor.Common.Policy.Models;
-using PellaLor.Common.Policy.SpamCondition;
-using PellaLor.Common.Tools.JSON;
 
 namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies.JSON
 {

@@ -1,12 +1,7 @@
 using System;
-using PellaLor.Common.Diagnostics.Trace.Log;
 using PellaLor.Common.IO.Serialization.JSON;
 using PellaLor.Common.IO.Serialization.Web;
-using PellaLor.Common.IO.Streams;
-using PellaLor.Common.Policy.Models;
 using PellaLor.Common.Policy.Settings;
-using PellaLor.Common.Policy.SpamCondition;
-using PellaLor.Common.Tools.JSON;
 
 namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies.JSON
 {

@@ -1,9 +1,6 @@
-using PellaLor.Common.Configuration;
-using PellaLor.Common.Configuration.Library;
 using PellaLor.Common.IO.Serialization.JSON;
 using PellaLor.Common.Resources;
 using PellaLor.Common.Web.Administration;
-using PellaLor.Common.Collections.Atoms;
 using PellaLor.Common.Net.Http;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Enterprise.Administration.Controls;

@@ -1,10 +1,10 @@
 using System.Collections.Specialized;
 using PellaLor.Common.Plugin.v1.UserDirectory;
-using PellaLor.Enterprise.Administration.Dialogs;
 using PellaLor.Enterprise.Administration.Resources.Text;
 using PellaLor.Common.Web.Controls.FormValidation;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common;
+using PellaLor.Enterprise.Administration.Dialogs;
 
 namespace PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys.Dialog.AddProductKey
 {

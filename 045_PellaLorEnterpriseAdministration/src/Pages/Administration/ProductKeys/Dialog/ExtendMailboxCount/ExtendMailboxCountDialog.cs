@@ -1,9 +1,9 @@
 using System.Collections.Specialized;
-using PellaLor.Enterprise.Administration.Dialogs;
 using PellaLor.Enterprise.Administration.Resources.Text;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common;
+using PellaLor.Enterprise.Administration.Dialogs;
 
 namespace PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys.Dialog.ExtendMailboxCount
 {

@@ -4,8 +4,8 @@ using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Update;
 using PellaLor.Common.Web.Controls.TimeSelection;
-using PellaLor.Enterprise.Administration.Dialogs;
 using PellaLor.Enterprise.Administration.Resources.Text;
+using PellaLor.Enterprise.Administration.Dialogs;
 
 namespace PellaLor.Enterprise.Administration.Pages.Administration.Update.Dialog.ConfigureUpdate
 {

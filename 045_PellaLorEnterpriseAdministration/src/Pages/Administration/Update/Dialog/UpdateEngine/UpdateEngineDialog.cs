@@ -1,8 +1,8 @@
 using System.Collections.Specialized;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Resources.Text;
-using PellaLor.Enterprise.Administration.Dialogs;
 using PellaLor.Enterprise.Administration.Resources.Text;
+using PellaLor.Enterprise.Administration.Dialogs;
 
 namespace PellaLor.Enterprise.Administration.Pages.Administration.Update.Dialog.UpdateEngine
 {

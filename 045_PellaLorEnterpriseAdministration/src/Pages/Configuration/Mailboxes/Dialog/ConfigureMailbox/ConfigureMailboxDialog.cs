@@ -6,9 +6,8 @@ using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Controls.FormValidation;
-using PellaLor.Enterprise.Administration.Dialogs;
-using PellaLor.Enterprise.Administration.Dialogs.CloseAndLooseChanges;
 using PellaLor.Enterprise.Administration.Resources.Text;
+using PellaLor.Enterprise.Administration.Dialogs;
 
 namespace PellaLor.Enterprise.Administration.Pages.Configuration.Mailboxes.Dialog.ConfigureMailbox
 {

@@ -1,9 +1,9 @@
 using System.Collections.Specialized;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web.Plugins.PageControl.Quarantine;
-using PellaLor.Enterprise.Administration.Dialogs;
 using PellaLor.Enterprise.Administration.Pages.Configuration.Mailboxes.Datagrid;
 using PellaLor.Enterprise.Administration.Resources.Text;
+using PellaLor.Enterprise.Administration.Dialogs;
 
 namespace PellaLor.Enterprise.Administration.Pages.Configuration.Mailboxes.Dialog.MailboxQuarantine
 {

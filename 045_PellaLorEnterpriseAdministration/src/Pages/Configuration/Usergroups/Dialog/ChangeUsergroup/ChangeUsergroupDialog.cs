@@ -7,10 +7,9 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Usergroups.Dial
 	using PellaLor.Common.UserDirectory;
 	using PellaLor.Common.Web.Administration;
 	using PellaLor.Common.Web.Administration.Client;
-	using PellaLor.Common.Web.Controls.Dialog;
 	using PellaLor.Enterprise.Administration.Controls;
-	using PellaLor.Enterprise.Administration.Dialogs;
 	using PellaLor.Enterprise.Administration.Resources.Text;
+	using PellaLor.Enterprise.Administration.Dialogs;
 
 	/// <summary>
 	/// Change usergroup dialog

@@ -17,8 +17,8 @@ using PellaLor.Common.Web;
 using PellaLor.Enterprise.UserDirectory;
 
 using PellaLor.Enterprise.Administration.Controls;
-using PellaLor.Enterprise.Administration.Dialogs;
 using PellaLor.Enterprise.Administration.Pages.Configuration.Usergroups.Dialog;
+using PellaLor.Enterprise.Administration.Dialogs;
 
 namespace PellaLor.Enterprise.Administration.Pages.Configuration.Usergroups.Dialog.ConfigureUsergroup
 {

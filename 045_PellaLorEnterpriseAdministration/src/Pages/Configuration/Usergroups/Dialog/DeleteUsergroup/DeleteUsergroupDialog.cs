@@ -5,9 +5,9 @@ using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Enterprise.Administration.Resources.Text;
 
-using PellaLor.Enterprise.Administration.Dialogs;
 using PellaLor.Enterprise.Administration.Pages;
 using PellaLor.Enterprise.Administration.Pages.Configuration.Usergroups.Dialog;
+using PellaLor.Enterprise.Administration.Dialogs;
 
 namespace PellaLor.Enterprise.Administration.Pages.Configuration.Usergroups.Dialog.DeleteUsergroup
 {

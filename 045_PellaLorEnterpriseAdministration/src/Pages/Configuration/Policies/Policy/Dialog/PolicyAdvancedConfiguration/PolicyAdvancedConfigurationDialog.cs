@@ -1,6 +1,6 @@
 using PellaLor.Common.Plugin.v1.UserDirectory;
-using PellaLor.Enterprise.Administration.Dialogs;
 using PellaLor.Enterprise.Administration.Resources.Text;
+using PellaLor.Enterprise.Administration.Dialogs;
 
 namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies.Policy.Dialog.PolicyAdvancedConfiguration
 {
