@@ -31,17 +31,15 @@ namespace PellaLor.Tests.Webserver
 		public void TheLauncherRunsTheWebServerServiceUnderMonoService()
 		{
 			// An installation of its own: the programs in App/bin (the installation is bin/../..), the shared
-			// configuration in db/Configuration, the web site in Web.
+			// configuration in db/Configuration, the web site in App.
 			string programs = Path.Combine(_root, "App", "bin");
 			Directory.CreateDirectory(programs);
 			Directory.CreateDirectory(Path.Combine(_root, "db", "Configuration"));
-			Directory.CreateDirectory(Path.Combine(_root, "Web", "bin"));
 			foreach (string file in new[] { "PellaLor.Common.dll", "PellaLor.Common.dll.config", "libwin32.so", "SFService.exe", "SFService.exe.config", "SFW3C.dll", "SFW3C.dll.config" })
 			{
 				File.Copy(Path.Combine(TestEnvironment.BinPath, file), Path.Combine(programs, file));
 			}
-			File.Copy(Path.Combine(TestEnvironment.BinPath, "PellaLor.Common.dll"), Path.Combine(_root, "Web", "bin", "PellaLor.Common.dll"));
-			File.WriteAllText(Path.Combine(_root, "Web", "Hi.ashx"),
+			File.WriteAllText(Path.Combine(_root, "App", "Hi.ashx"),
 				"<%@ WebHandler Language=\"C#\" Class=\"Hi\" %>\npublic class Hi : System.Web.IHttpHandler { public bool IsReusable { get { return true; } } "
 				+ "public void ProcessRequest(System.Web.HttpContext context) { context.Response.Write(\"handled \" + (6 * 7)); } }");
 

@@ -23,7 +23,7 @@ namespace PellaLor.Tests.Webserver
 
 		public WebserverServiceTests()
 		{
-			string site = Path.Combine(_root, "Web");
+			string site = Path.Combine(_root, "App");
 			Directory.CreateDirectory(Path.Combine(site, "bin"));
 			Directory.CreateDirectory(Path.Combine(_root, "db", "Configuration"));
 			// The site's own assemblies stand in its bin folder, as in any ASP.NET application.

@@ -20,13 +20,14 @@ namespace PellaLor.Common.Net.Http.AspNet
 		}
 
 		/// <summary>
-		/// The product's web site: the Web folder of the installation at the root of the server
+		/// The product's web site: the App folder of the installation (the folder of the programs' bin, where the
+		/// site's web.config, templates and resources stand) at the root of the server
 		/// </summary>
 		public static AspNetHttpApplicationConfiguration DefaultHttpApplicationConfiguration
 		{
 			get
 			{
-				return new AspNetHttpApplicationConfiguration("/", Path.Combine(Configuration.InstallationPath, "Web"));
+				return new AspNetHttpApplicationConfiguration("/", Path.Combine(Configuration.InstallationPath, "App"));
 			}
 		}
 	}
