@@ -2,3 +2,5 @@
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Tests")]
 // The web server service assembly (035) reaches internal classes of PellaLor.Common.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("SFW3C")]
+// The Mail Gateway's data providers (063, Data\PellaLor.MailGateway.Data.dll) implement the gateway's internal IMailGatewayDataProvider.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.MailGateway.Data")]

@@ -2,24 +2,10 @@ using System;
 using PellaLor.Common.Data;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Net.DNS;
-using PellaLor.Common.Net.IP;
-using PellaLor.Common.Settings;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Enterprise.Net.Distributed.Messaging.Data;
 using PellaLor.Common.Threading;
-using PellaLor.Common.MessageStuffing;
-using PellaLor.Enterprise.Settings;
-using PellaLor.Enterprise.Settings.Web;
-using PellaLor.Enterprise.Statistics;
-using PellaLor.Enterprise.Statistics.History;
-using PellaLor.DistributedStorage.Crusher.Diagnostics;
-using PellaLor.Enterprise.Process;
-using PellaLor.Enterprise.Schedule;
-using PellaLor.Enterprise.LinkMapping;
-using PellaLor.MailGateway.Net.Distributed.Messaging.Data;
 using PellaLor.MailGateway.UserDirectory;
-using PellaLor.MailGateway.Schedule;
-using PellaLor.MailGateway.Incident;
 
 namespace PellaLor.MailGateway.Data
 {

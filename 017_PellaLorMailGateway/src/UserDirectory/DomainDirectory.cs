@@ -5,15 +5,11 @@ using System.Runtime.Serialization;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.IO.Serialization;
-using PellaLor.Common.Logging;
 using PellaLor.Common.Net.Distributed.Messaging.Commands;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.UserDirectory;
-using PellaLor.Common.Properties;
 using PellaLor.Common.Resources;
-using PellaLor.Common.StorageCore.v1;
 using PellaLor.Common.Threading;
-using PellaLor.Common.Validation;
 using PellaLor.Enterprise.UserDirectory;
 using PellaLor.MailGateway.Data;
 

@@ -10,7 +10,7 @@ namespace PellaLor.Common.Data
     /// licence core logins and the cluster state. DataManager hands its calls on to one.
     /// </summary>
     [CLSCompliant(false)]
-    public interface IDataProvider : IClusterAwareDatabaseObject
+    public interface IDataProvider : IClusterAwareDatabaseObject, IDisposable
     {
         bool ValidateDatabase();
 

@@ -56,22 +56,35 @@ namespace PellaLor.Common.Datatypes
         /// <returns>True if an entry matches the name.</returns>
         public bool Contains(string value, bool useWildcards)
         {
-            if (value == null)
-                return false;
+            return IndexOf(value, useWildcards) != -1;
+        }
 
-            foreach (string entry in this)
+        /// <summary>
+        /// Finds the first entry of the list that matches the name.
+        /// </summary>
+        /// <param name="value">The name.</param>
+        /// <param name="useWildcards">True to let the wildcards of the entries match; false to
+        /// find only an entry that is the name itself.</param>
+        /// <returns>The index of the entry, or -1 if none matches the name.</returns>
+        public int IndexOf(string value, bool useWildcards)
+        {
+            if (value == null)
+                return -1;
+
+            for (int index = 0; index != Count; index++)
             {
+                string entry = this[index];
                 if (entry == null)
                     continue;
 
                 if (string.Equals(entry, value, StringComparison.OrdinalIgnoreCase))
-                    return true;
+                    return index;
 
                 if (useWildcards && HasWildCard(entry)
                     && Regex.IsMatch(value, "^" + Regex.Escape(entry).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant))
-                    return true;
+                    return index;
             }
-            return false;
+            return -1;
         }
 
         #endregion

@@ -78,7 +78,10 @@ namespace PellaLor.Common.UserDirectory
     UniversalDistributionGroup = DistributionGroup,
     Room = RoomMailbox,
     Equipment = EquipmentMailbox,
-    UnknownResource = LinkedMailbox
+    UnknownResource = LinkedMailbox,
+
+    // the name the Mail Gateway's SQLite data provider (063) gives the type it holds before a user's row is read
+    Administrator = Unspecified
   }
 
   /// <summary>

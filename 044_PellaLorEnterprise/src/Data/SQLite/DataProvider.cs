@@ -13,6 +13,10 @@ using PellaLor.Common.Diagnostics;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.License;
 using PellaLor.Common.Plugin.v1;
+using PellaLor.Common.UserDirectory;
+using PellaLor.Enterprise.Diagnostics;
+using PellaLor.Enterprise.UserDirectory;
+using PellaLor.Enterprise.UserDirectory.DatabaseDirectory;
 
 namespace PellaLor.Enterprise.Data.SQLite
 {
@@ -377,6 +381,15 @@ namespace PellaLor.Enterprise.Data.SQLite
             }
         }
 
+        /// <summary>
+        /// Sets the update key of cluster aware data inside the caller's transaction (the
+        /// command's parameters are replaced).
+        /// </summary>
+        protected void SetClusterAwareUpdateKey<T>(ClusterAwareData<T> clusterAwareData, IDbCommand cmd)
+        {
+            SetClusterAwareUpdateKey(clusterAwareData.ClusterObjectKey, (SQLiteCommand)cmd);
+        }
+
         #endregion
 
         #region ISolution Members
@@ -723,6 +736,325 @@ namespace PellaLor.Enterprise.Data.SQLite
             {
                 ReleaseWriterLock();
             }
+        }
+
+        #endregion
+
+        #region Users, statistics and log
+
+        /// <summary>
+        /// Gets the unique IDs of all users of the Users table.
+        /// </summary>
+        public virtual List<Guid> GetAllUserUniqueIDs()
+        {
+            if (IsValidated == false)
+                ValidateDatabase();
+
+            List<Guid> uniqueIDs = new List<Guid>();
+            try
+            {
+                AcquireReaderLock();
+                using (SQLiteConnectionEx connection = CreateConnection())
+                using (SQLiteCommand cmd = connection.CreateCommand())
+                {
+                    cmd.CommandText = "SELECT uniqueID FROM Users;";
+                    using (SQLiteDataReaderEx reader = new SQLiteDataReaderEx(cmd.ExecuteReader()))
+                    {
+                        while (reader.Read())
+                            uniqueIDs.Add(new Guid(reader.GetString(0)));
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                if (ExceptionLog.Enabled)
+                    ExceptionLog.Publish(ex);
+            }
+            finally
+            {
+                ReleaseReaderLock();
+            }
+            return uniqueIDs;
+        }
+
+        /// <summary>
+        /// Gets the state of a user; Disabled when the user is not stored.
+        /// </summary>
+        public virtual UserStateEnum GetUserStateByUniqueID(Guid uniqueID)
+        {
+            if (IsValidated == false)
+                ValidateDatabase();
+
+            UserStateEnum userState = UserStateEnum.Disabled;
+            try
+            {
+                AcquireReaderLock();
+                using (SQLiteConnectionEx connection = CreateConnection())
+                using (SQLiteCommand cmd = connection.CreateCommand())
+                {
+                    cmd.CommandText = "SELECT userState FROM Users WHERE uniqueID=@uniqueID;";
+                    cmd.Parameters.Add(new SQLiteParameter("@uniqueID", DbType.String)).Value = Functions.GuidToString(uniqueID);
+                    object value = cmd.ExecuteScalar();
+                    if (!IsDbNull(value))
+                        userState = (UserStateEnum)Convert.ToByte(value);
+                }
+            }
+            catch (Exception ex)
+            {
+                if (ExceptionLog.Enabled)
+                    ExceptionLog.Publish(ex);
+            }
+            finally
+            {
+                ReleaseReaderLock();
+            }
+            return userState;
+        }
+
+        /// <summary>
+        /// Gets a database user; each edition's provider builds its own user type from the Users
+        /// and EmailAddresses rows.
+        /// </summary>
+        public virtual bool GetDatabaseUserByUniqueID<TDatabaseUserType>(Guid uniqueID, out TDatabaseUserType user)
+            where TDatabaseUserType : IEnterpriseDatabaseUser
+        {
+            throw new NotSupportedException("The edition's data provider builds its database users.");
+        }
+
+        public void SetUserInformation<TUserType>(ClusterAwareData<TUserType> user) where TUserType : IEnterpriseUser
+        {
+            SetUserInformation(user, true);
+        }
+
+        public void SetUserInformation<TUserType>(ClusterAwareData<TUserType> user, bool reloadUserCache) where TUserType : IEnterpriseUser
+        {
+            ClusterAwareDataList<TUserType> userList = new ClusterAwareDataList<TUserType>(1, user.ClusterObjectKey);
+            userList.Add(user);
+            SetUserInformation(userList, reloadUserCache);
+        }
+
+        /// <summary>
+        /// Inserts or replaces the users (a row of Users, the primary address as typeID 1 and the
+        /// other addresses as typeID 2 of EmailAddresses; the password of a database user), and
+        /// sets the list's cluster update key in the same transaction.
+        /// </summary>
+        public virtual void SetUserInformation<TUserType>(ClusterAwareDataList<TUserType> clusterAwareUserList, bool reloadUserCache) where TUserType : IEnterpriseUser
+        {
+            if (IsValidated == false)
+                ValidateDatabase();
+
+            try
+            {
+                AcquireWriterLock();
+                using (SQLiteConnectionEx connection = CreateConnection())
+                using (SQLiteTransaction transaction = connection.BeginTransaction())
+                using (SQLiteCommand cmd = connection.CreateCommand())
+                {
+                    for (int index = 0; index != clusterAwareUserList.Count; index++)
+                    {
+                        TUserType user = clusterAwareUserList[index];
+                        IEnterpriseDatabaseUser databaseUser = user as IEnterpriseDatabaseUser;
+
+                        cmd.Parameters.Clear();
+                        cmd.Parameters.Add(new SQLiteParameter("@uniqueID", DbType.String)).Value = Functions.GuidToString(user.UniqueID);
+                        cmd.CommandText = "DELETE FROM Users WHERE uniqueID=@uniqueID; DELETE FROM EmailAddresses WHERE uniqueID=@uniqueID;";
+                        cmd.ExecuteNonQuery();
+
+                        cmd.Parameters.Add(new SQLiteParameter("@username", DbType.String)).Value = user.Username ?? string.Empty;
+                        cmd.Parameters.Add(new SQLiteParameter("@name", DbType.String)).Value = user.Name ?? string.Empty;
+                        cmd.Parameters.Add(new SQLiteParameter("@password", DbType.String)).Value = (databaseUser != null ? databaseUser.Password : null) ?? string.Empty;
+                        cmd.Parameters.Add(new SQLiteParameter("@userState", DbType.Byte)).Value = (byte)user.UserState;
+                        cmd.Parameters.Add(new SQLiteParameter("@userType", DbType.Byte)).Value = (byte)user.UserType;
+                        cmd.Parameters.Add(new SQLiteParameter("@usergroupID", DbType.String)).Value = Functions.GuidToString(user.UsergroupID);
+                        cmd.Parameters.Add(new SQLiteParameter("@policyGUID", DbType.String)).Value = Functions.GuidToString(user.PolicyGUID);
+                        cmd.Parameters.Add(new SQLiteParameter("@userConfigurationPolicyGUID", DbType.String)).Value = Functions.GuidToString(user.UserConfigurationPolicyGUID);
+                        cmd.Parameters.Add(new SQLiteParameter("@languageID", DbType.Int32)).Value = user.LanguageID;
+                        cmd.Parameters.Add(new SQLiteParameter("@securityType", DbType.Byte)).Value = (byte)user.SecurityType;
+                        cmd.CommandText = "INSERT INTO Users (uniqueID, username, name, password, userState, userType, usergroupID, policyGUID, userConfigurationPolicyGUID, languageID, securityType) " +
+                                          "VALUES (@uniqueID, @username, @name, @password, @userState, @userType, @usergroupID, @policyGUID, @userConfigurationPolicyGUID, @languageID, @securityType);";
+                        cmd.ExecuteNonQuery();
+
+                        cmd.CommandText = "INSERT INTO EmailAddresses (uniqueID, email, typeID) VALUES (@uniqueID, @email, @typeID);";
+                        SQLiteParameter email = cmd.Parameters.Add(new SQLiteParameter("@email", DbType.String));
+                        SQLiteParameter typeID = cmd.Parameters.Add(new SQLiteParameter("@typeID", DbType.Byte));
+                        email.Value = user.PrimarySMTPAddress;
+                        typeID.Value = (byte)1;
+                        cmd.ExecuteNonQuery();
+                        foreach (string address in user.SecondarySMTPAddresses ?? new string[0])
+                        {
+                            email.Value = address;
+                            typeID.Value = (byte)2;
+                            cmd.ExecuteNonQuery();
+                        }
+                    }
+
+                    SetClusterAwareUpdateKey(clusterAwareUserList.ClusterObjectKey, cmd);
+                    transaction.Commit();
+                }
+
+                if (reloadUserCache)
+                    ReloadUserCache();
+            }
+            catch (Exception ex)
+            {
+                if (ExceptionLog.Enabled)
+                    ExceptionLog.Publish(ex);
+            }
+            finally
+            {
+                ReleaseWriterLock();
+            }
+        }
+
+        public virtual void UpdateDatabaseUserList<TUserType>(ClusterAwareDataList<TUserType> userList, bool reloadUserCache) where TUserType : IEnterpriseUser
+        {
+            SetUserInformation(userList, reloadUserCache);
+        }
+
+        public void DeleteUser(ClusterAwareData<Guid> uniqueID)
+        {
+            DeleteUser(uniqueID, true);
+        }
+
+        public virtual void DeleteUser(ClusterAwareData<Guid> uniqueID, bool reloadUserCache)
+        {
+            ClusterAwareDataList<Guid> uniqueIDList = new ClusterAwareDataList<Guid>(1, uniqueID.ClusterObjectKey);
+            uniqueIDList.Add(uniqueID);
+            DeleteUsers(uniqueIDList, reloadUserCache);
+        }
+
+        /// <summary>
+        /// Deletes the users with their addresses and GUID map entries.
+        /// </summary>
+        public virtual void DeleteUsers(ClusterAwareDataList<Guid> uniqueIDList, bool reloadUserCache)
+        {
+            if (IsValidated == false)
+                ValidateDatabase();
+
+            try
+            {
+                AcquireWriterLock();
+                using (SQLiteConnectionEx connection = CreateConnection())
+                using (SQLiteTransaction transaction = connection.BeginTransaction())
+                using (SQLiteCommand cmd = connection.CreateCommand())
+                {
+                    cmd.CommandText = "DELETE FROM Users WHERE uniqueID=@uniqueID; DELETE FROM EmailAddresses WHERE uniqueID=@uniqueID;";
+                    SQLiteParameter param = cmd.Parameters.Add(new SQLiteParameter("@uniqueID", DbType.String));
+                    for (int index = 0; index != uniqueIDList.Count; index++)
+                    {
+                        param.Value = Functions.GuidToString(uniqueIDList[index]);
+                        cmd.ExecuteNonQuery();
+                    }
+                    DeleteGuidMapID(uniqueIDList, connection);
+                    transaction.Commit();
+                }
+
+                if (reloadUserCache)
+                    ReloadUserCache();
+            }
+            catch (Exception ex)
+            {
+                if (ExceptionLog.Enabled)
+                    ExceptionLog.Publish(ex);
+            }
+            finally
+            {
+                ReleaseWriterLock();
+            }
+        }
+
+        /// <summary>
+        /// The users are read from the database on each request; no cache is kept (as in the SQL
+        /// Server provider).
+        /// </summary>
+        public virtual void ReloadUserCache()
+        {
+        }
+
+        /// <summary>
+        /// Gets the number that stands for a GUID in the statistics tables, and maps it on its
+        /// first use.
+        /// </summary>
+        protected static long GetGuidMapId(Guid guid, SQLiteConnection connection)
+        {
+            using (SQLiteCommand cmd = connection.CreateCommand())
+            {
+                cmd.Parameters.Add(new SQLiteParameter("@guid", DbType.String)).Value = Functions.GuidToString(guid);
+                cmd.CommandText = "SELECT id FROM GuidMap WHERE guid=@guid;";
+                object id = cmd.ExecuteScalar();
+                if (IsDbNull(id))
+                {
+                    cmd.CommandText = "INSERT INTO GuidMap (guid) VALUES (@guid); SELECT last_insert_rowid();";
+                    id = cmd.ExecuteScalar();
+                }
+                return Convert.ToInt64(id);
+            }
+        }
+
+        /// <summary>
+        /// Removes the GUID map entries of the GUIDs.
+        /// </summary>
+        protected static void DeleteGuidMapID(ClusterAwareDataList<Guid> guidList, SQLiteConnection connection)
+        {
+            using (SQLiteCommand cmd = connection.CreateCommand())
+            {
+                cmd.CommandText = "DELETE FROM GuidMap WHERE guid=@guid;";
+                SQLiteParameter param = cmd.Parameters.Add(new SQLiteParameter("@guid", DbType.String));
+                for (int index = 0; index != guidList.Count; index++)
+                {
+                    param.Value = Functions.GuidToString(guidList[index]);
+                    cmd.ExecuteNonQuery();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Not written yet for SQLite: the statistics tables' counting, archiving and queries
+        /// (the SQL Server provider's ArchiveStatistics and stub).
+        /// </summary>
+        public void IncrementStatistics(IStatisticsContainer statContainer)
+        {
+            IncrementStatistics(new IStatisticsContainer[] { statContainer });
+        }
+
+        public void IncrementStatistics(IStatisticsContainer[] statContainer)
+        {
+            throw new NotSupportedException("The SQLite statistics are not written yet.");
+        }
+
+        public Statistics.PeriodStatisticsList GetPeriodStatistics(DateTime startDate, DateTime endDate, Guid usergroupID, Guid policyGUID, Guid uniqueID, MailDirectionEnum mailDirection)
+        {
+            throw new NotSupportedException("The SQLite statistics are not written yet.");
+        }
+
+        public Statistics.TopMailboxesStatisticsList GetTopMailboxStatistics(DateTime startDate, DateTime endDate, Guid policyGuid, Guid usergroupID, MailDirectionEnum mailDirection, ulong numberOfEntries)
+        {
+            throw new NotSupportedException("The SQLite statistics are not written yet.");
+        }
+
+        public void GetToolbarUserStatistics<TUserType>(TUserType user, ToolbarUserStatisticsContainer statisticsContainer, MailDirectionEnum mailDirection) where TUserType : IEnterpriseUser
+        {
+            throw new NotSupportedException("The SQLite statistics are not written yet.");
+        }
+
+        /// <summary>
+        /// The database keeps no log messages (as the SQL Server provider).
+        /// </summary>
+        public void AddLogMessage(DatabaseLogTypeEnum type, DatabaseLogLevelEnum level, string message, Guid userID)
+        {
+        }
+
+        public void ClearLogMessages(DatabaseLogTypeEnum type, DatabaseLogLevelEnum level)
+        {
+        }
+
+        /// <summary>
+        /// The run-once steps 26 and 27 have nothing to do in the database (as in the SQL Server
+        /// provider); the others are not known here.
+        /// </summary>
+        public virtual bool PerformRunOnceAction(int runOnceNumber, object data)
+        {
+            return runOnceNumber == 26 || runOnceNumber == 27;
         }
 
         #endregion

@@ -23,10 +23,11 @@ namespace PellaLor.Common.Datatypes
         LastReferenceBeforeReferenceCounterDispose = DisposeAsLast,
         /// <summary>The name the Windows Update pieces of 044 give <see cref="Normal"/>.</summary>
         Default = Normal,
-        // and the names of the enterprise singletons (user directory providers, extended SMTP filtering data):
-        // disposed by the singleton disposer among the ordinary ones
+        // and the names of the enterprise singletons (user directory providers, extended SMTP filtering data,
+        // the gateway's domain directory provider): disposed by the singleton disposer among the ordinary ones
         NormalDispose = Normal,
         Dispose = Normal,
+        NoReferences = Normal,
         Throw = Normal,
         // and the cluster object manager of 044: disposed by the singleton disposer at run time, among the ordinary ones
         RuntimeSingletonDisposer = Normal,

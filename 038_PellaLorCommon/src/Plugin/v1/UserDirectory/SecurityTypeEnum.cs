@@ -88,6 +88,12 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		/// What 042's plug-in configuration dialogs require: an administrator, <see cref="UsergroupAdministrator"/>
 		/// (the level every request handler requires by default)
 		/// </summary>
-		Delete = UsergroupAdministrator
+		Delete = UsergroupAdministrator,
+
+		/// <summary>
+		/// The name the Mail Gateway's SQLite data provider (063) gives the security type it holds before a user's
+		/// row is read: <see cref="Unknown"/>
+		/// </summary>
+		RemoteAuthentication = Unknown
 	}
 }
