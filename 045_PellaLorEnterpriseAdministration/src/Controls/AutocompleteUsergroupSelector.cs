@@ -60,13 +60,13 @@ namespace PellaLor.Enterprise.Administration.Controls {
 
       this._toolTip = new ExToolTip();
       this._toolTip.ID = "_toolTip";
-      this._toolTip.Title = EnterpriseUsergroupSelectorTextResources.GetText(this.LanguageID, (int)EnterpriseUsergroupSelectorTextResource.CommonUsergroupList);
-      this._toolTip.ToolTip = EnterpriseUsergroupSelectorTextResources.GetText(this.LanguageID, (int)EnterpriseUsergroupSelectorTextResource.CommonUsergroupListToolTip);
+      this._toolTip.Title = EnterpriseUsergroupSelectorTextResources.GetText(this.LanguageID, EnterpriseUsergroupSelectorTextResources.TextIDSelectUsergroup);
+      this._toolTip.ToolTip = EnterpriseUsergroupSelectorTextResources.GetText(this.LanguageID, EnterpriseUsergroupSelectorTextResources.TextIDToolTipDescription);
       this._toolTip.DelayMilliseconds = TOOLTIP_DELAY_MILLISECONDS;
 
-      this.Controls.Add(new LiteralControl("<table style=\"border-width:0px;padding:1px;\"><tr><td style=\"white-space:nowrap;\">" + EnterpriseUsergroupSelectorTextResources.GetText(this.LanguageID, (int)EnterpriseUsergroupSelectorTextResource.CommonUsergroupList) + ":&nbsp;"));
+      this.Controls.Add(new LiteralControl("<table style=\"border-width:0px;padding:1px;\"><tr><td style=\"white-space:nowrap;\">" + EnterpriseUsergroupSelectorTextResources.GetText(this.LanguageID, EnterpriseUsergroupSelectorTextResources.TextIDSelectUsergroup) + ":&nbsp;"));
       this.Controls.Add(this._searchBox);
-      this.Controls.Add(new LiteralControl("&nbsp;<img src=\"" + ASPNetHelper.GetSolutionWebImage("view_16x16.png") + "\" alt=\"" + EnterpriseUsergroupSelectorTextResources.GetText(this.LanguageID, (int)EnterpriseUsergroupSelectorTextResource.CommonUsergroupList) + "\" style=\"vertical-align:bottom;\" /></td></tr></table>"));
+      this.Controls.Add(new LiteralControl("&nbsp;<img src=\"" + ASPNetHelper.GetSolutionWebImage("view_16x16.png") + "\" alt=\"" + EnterpriseUsergroupSelectorTextResources.GetText(this.LanguageID, EnterpriseUsergroupSelectorTextResources.TextIDSelectUsergroup) + "\" style=\"vertical-align:bottom;\" /></td></tr></table>"));
       this.Controls.Add(this._hdnText);
       this.Controls.Add(this._toolTip);
 

@@ -104,7 +104,7 @@ namespace PellaLor.Enterprise.Administration.Controls {
           string usergroupName;
           // The global group is shown under a localized name rather than its stored one.
           if(usergroup.UsergroupID == PluginUsergroupConstants.GLOBAL_USERGROUPID) {
-            usergroupName = EnterpriseUsergroupSelectorTextResources.GetText(this.LanguageID, (int)EnterpriseUsergroupSelectorTextResource.CommonUsergroup);
+            usergroupName = EnterpriseUsergroupSelectorTextResources.GetText(this.LanguageID, EnterpriseUsergroupSelectorTextResources.TextIDAllUsergroups);
           } else {
             usergroupName = usergroup.Name;
           }

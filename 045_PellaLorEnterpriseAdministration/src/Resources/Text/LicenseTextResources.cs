@@ -60,6 +60,12 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
 		public const int TextIDPleaseEnterANumberBetween = 31;
 
 		/// <summary>
+		/// Lies outside TEXT; GetText hands it on to TextIDEnterTheProductKeyInTheFieldsBelow, the
+		/// prompt the add-product-key dialog shows below the product type.
+		/// </summary>
+		public const int TextIDAddProductKeyPrompt = int.MinValue;
+
+		/// <summary>
 		/// Placeholders such as |LINK|, |BR|, |ALLOWED| and |NUMBER| are kept as literal markers in
 		/// the array; GetText never substitutes them.
 		/// </summary>
@@ -115,6 +121,11 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
 		/// </summary>
 		public static string GetText(int languageID, int textID)
 		{
+		    if (textID == TextIDAddProductKeyPrompt)
+		    {
+		        textID = TextIDEnterTheProductKeyInTheFieldsBelow;
+		    }
+
 		    string ret = TextResource.GetText(languageID, TEXT_SECTION, textID, TEXT[textID]);
 
 		    // Only these two IDs are passed through String.Format, so a translation for them may

@@ -59,13 +59,13 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys
 			// the last one carries HTML links.
 			return string.Format(
 				 dialogTemplate,
-				 EnterpriseLicenseTextResources.GetText(languageID, 15),
+				 LicenseTextResources.GetText(languageID, 15),
 				 WhitelabelConfiguration.PartnerShortName,
 				 WhitelabelConfiguration.VIRUSfighterProductName,
-				 EnterpriseLicenseTextResources.GetText(languageID, 6),
-				 EnterpriseLicenseTextResources.GetText(languageID, 7),
-				 EnterpriseLicenseTextResources.GetText(languageID, 8),
-				 EnterpriseLicenseTextResources.GetText(languageID, 1),
+				 LicenseTextResources.GetText(languageID, 6),
+				 LicenseTextResources.GetText(languageID, 7),
+				 LicenseTextResources.GetText(languageID, 8),
+				 LicenseTextResources.GetText(languageID, 1),
 				 CommonPhrases.GetText(languageID, 171),
 				 GetProductKeyDescription(languageID));
 		}
@@ -74,7 +74,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys
 		{
 			// The resource text must contain placeholders {0} to {5}, which are filled as three
 			// opening and closing anchor pairs. The client binds to the anchors by their ids.
-			return string.Format(EnterpriseLicenseTextResources.GetText(languageID, 3),
+			return string.Format(LicenseTextResources.GetText(languageID, 3),
 									"<a href=\"#\" id=\"lnkBuySpam\">",
 									"</a>",
 									"<a href=\"#\" id=\"lnkBuyVirus\">",

@@ -25,9 +25,9 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys.Da
             i18.Add("dgproductkeys_validto", DataGridProductKeysTextResources.GetText(languageID, 5));
             i18.Add("dgproductkeys_expiresin", DataGridProductKeysTextResources.GetText(languageID, 6));
 			i18.Add("dgproductkeys_expiresindays", DataGridProductKeysTextResources.GetText(languageID, 10));
-			i18.Add("dgproductkeys_inuse", EnterpriseLicenseTextResources.GetText(languageID, 11));
-			i18.Add("dgproductkeys_reserved", EnterpriseLicenseTextResources.GetText(languageID, 12));
-			i18.Add("dgproductkeys_expired", EnterpriseLicenseTextResources.GetText(languageID, 13));
+			i18.Add("dgproductkeys_inuse", LicenseTextResources.GetText(languageID, 11));
+			i18.Add("dgproductkeys_reserved", LicenseTextResources.GetText(languageID, 12));
+			i18.Add("dgproductkeys_expired", LicenseTextResources.GetText(languageID, 13));
 		}
 	}
 }

@@ -33,10 +33,10 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys.Di
 			// FormatException.
 			return string.Format(
 				 dialogTemplate,
-				 EnterpriseLicenseTextResources.GetText(languageID, 22),
+				 LicenseTextResources.GetText(languageID, 22),
 				 WhitelabelConfiguration.PartnerShortName,
 				 WhitelabelConfiguration.VIRUSfighterProductName,
-				 EnterpriseLicenseTextResources.GetText(languageID, int.MinValue)
+				 LicenseTextResources.GetText(languageID, int.MinValue)
 				 );
 		}
 
@@ -49,7 +49,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys.Di
 		{
 			// The client script finds the confirm button by the id btnAddProductKey.
 			return "<div class='modal-footer'>" +
-                        "<button id='btnAddProductKey' type='button' class='btn btn-primary'>" + EnterpriseLicenseTextResources.GetText(languageID, 1) + "</button>" +
+                        "<button id='btnAddProductKey' type='button' class='btn btn-primary'>" + LicenseTextResources.GetText(languageID, 1) + "</button>" +
                         "<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, 1) + "</button>" +
                     "</div>";
 		}
@@ -64,7 +64,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys.Di
 			NameValueCollection i18 = new NameValueCollection();
 			// The text under "invalidproductkey" is shown by the client. The required-field
 			// validator texts are added next to the same collection.
-			i18["invalidproductkey"] = EnterpriseLicenseTextResources.GetText(languageID, 21);
+			i18["invalidproductkey"] = LicenseTextResources.GetText(languageID, 21);
 
 			FormValidationTextManager.AddCustomI18(
 				i18, languageID, FormValidationFieldValidatorTypeEnum.RequiredField);
@@ -79,7 +79,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys.Di
 		/// <returns>The title.</returns>
 		protected override string InitializeTitleTemplate(int languageID)
 		{
-			return EnterpriseLicenseTextResources.GetText(languageID, 1);
+			return LicenseTextResources.GetText(languageID, 1);
 		}
 
 		/// <summary>

@@ -29,8 +29,8 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys.Di
 		{
 			NameValueCollection i18 = new NameValueCollection();
 			// The client fills the {0} placeholder with the current mailbox count.
-			i18["currentvalue"] = EnterpriseLicenseTextResources.GetText(languageID, 26) + ": {0}";
-			i18["description"] = EnterpriseLicenseTextResources.GetText(languageID, 25);
+			i18["currentvalue"] = LicenseTextResources.GetText(languageID, 26) + ": {0}";
+			i18["description"] = LicenseTextResources.GetText(languageID, 25);
 			return i18;
 		}
 
@@ -44,8 +44,8 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys.Di
 			// The client script finds both buttons by their ids. The cancel button has no
 			// data-dismiss attribute, so closing the dialog is left to script.
 			return "<div class='modal-footer'>" +
-				"<button id='btnExtendMailboxCount' type='button' class='btn btn-default'>" + EnterpriseLicenseTextResources.GetText(languageID, 27) + "</button>" +
-				"<button id='btnExtendMailboxCountCancel' type='button' class='btn btn-primary site-btn-cancel site-btn-margin-left'>" + EnterpriseLicenseTextResources.GetText(languageID, 28) + "</button>" +
+				"<button id='btnExtendMailboxCount' type='button' class='btn btn-default'>" + LicenseTextResources.GetText(languageID, 27) + "</button>" +
+				"<button id='btnExtendMailboxCountCancel' type='button' class='btn btn-primary site-btn-cancel site-btn-margin-left'>" + LicenseTextResources.GetText(languageID, 28) + "</button>" +
 				"</div>";
 		}
 
@@ -60,10 +60,10 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys.Di
 			// layout as the add-key dialog.
 			return string.Format(
 				 dialogTemplate,
-				 EnterpriseLicenseTextResources.GetText(languageID, 22),
+				 LicenseTextResources.GetText(languageID, 22),
 				 WhitelabelConfiguration.PartnerShortName,
 				 WhitelabelConfiguration.VIRUSfighterProductName,
-				 EnterpriseLicenseTextResources.GetText(languageID, 26)
+				 LicenseTextResources.GetText(languageID, 26)
 				 );
 		}
 
@@ -74,7 +74,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys.Di
 		/// <returns>The title.</returns>
 		protected override string InitializeTitleTemplate(int languageID)
 		{
-			return EnterpriseLicenseTextResources.GetText(languageID, 24);
+			return LicenseTextResources.GetText(languageID, 24);
 		}
 
 		/// <summary>

@@ -24,7 +24,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies.Policy
 
 		protected override string InitializeTitleTemplate(int languageID)
 		{
-			return EnterpriseModalDialogConfigurePolicySettingsTextResources.GetText(languageID, 0);
+			return PellaLor.Enterprise.Administration.Controls.ModalDialog.LocalTextResource.GetText(languageID, 0);
 		}
 
 		/// <summary>
@@ -41,12 +41,12 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies.Policy
 					Common.Resources.Text.CommonPhrases.GetMultipleEntryText(languageID, 201)[1],
 					Common.Resources.Text.CommonPhrases.GetMultipleEntryText(languageID, 201)[2],
 					Common.Resources.Text.CommonPhrases.GetText(languageID, 31),
-					EnterpriseModalDialogConfigurePolicySettingsTextResources.GetText(languageID, 1),
-					EnterpriseModalDialogConfigurePolicySettingsTextResources.GetText(languageID, 9),
-					EnterpriseModalDialogConfigurePolicySettingsTextResources.GetText(languageID, 3),
-					EnterpriseModalDialogConfigurePolicySettingsTextResources.GetText(languageID, 2),
+					PellaLor.Enterprise.Administration.Controls.ModalDialog.LocalTextResource.GetText(languageID, 1),
+					PellaLor.Enterprise.Administration.Controls.ModalDialog.LocalTextResource.GetText(languageID, 9),
+					PellaLor.Enterprise.Administration.Controls.ModalDialog.LocalTextResource.GetText(languageID, 3),
+					PellaLor.Enterprise.Administration.Controls.ModalDialog.LocalTextResource.GetText(languageID, 2),
 					InitializeTitleTemplate(languageID),
-					EnterpriseModalDialogConfigurePolicySettingsTextResources.GetText(languageID, 8)
+					PellaLor.Enterprise.Administration.Controls.ModalDialog.LocalTextResource.GetText(languageID, 8)
 					);
 		}
 
