@@ -60,6 +60,7 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
         internal const int PasswordCannotBeEmpty = 66;
         internal const int EmailAddressInUse = 67;
         internal const int UserCannotBeAssignedToGlobalUsergroup = 68;
+        internal const int MakePrimaryEmailAddressButton = 72;
 
         /// <summary>
         /// Text ids of the usergroup pages; each is an index into TEXT.
@@ -302,7 +303,10 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
 		"No usergroup selected",
 
 	/* 71 - Resources.EMMENTUsergroup */
-		"Usergroup"
+		"Usergroup",
+
+	/* 72 - MakePrimaryEmailAddressButton */
+		"Make primary"
         };
     }
 }
