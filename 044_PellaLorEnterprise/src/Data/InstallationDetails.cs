@@ -122,6 +122,7 @@ namespace PellaLor.Enterprise.Data
 		private string _virusFighterVersion = String.Empty;
 		private string _virusFighterDefinitionVersion = String.Empty;
 		private DateTime _virusFighterDefinitionDate = DateTime.MinValue;
+		private string _toolkitUserID = String.Empty;
 
 		#endregion Private member variables
 
@@ -165,6 +166,8 @@ namespace PellaLor.Enterprise.Data
 			_platformName = Environment.OSVersion.ToString();
 			_frameworkVersion = Environment.Version.ToString();
 			_userDirectoryType = EnterpriseConfiguration.UserDirectoryType;
+			// the user ID of the licence login, as the crash reports name the installation
+			_toolkitUserID = Configuration.LastLoginUserID ?? String.Empty;
 
 			// The antivirus core answers only when its engine is installed; otherwise the details stay empty.
 			_virusFighterAvailable = Configuration.AntivirusEngineAvailable;
@@ -213,6 +216,7 @@ namespace PellaLor.Enterprise.Data
 			writer.Write(_virusFighterVersion ?? String.Empty);
 			writer.Write(_virusFighterDefinitionVersion ?? String.Empty);
 			writer.Write(_virusFighterDefinitionDate.Ticks);
+			writer.Write(_toolkitUserID);
 		}
 
 		public override void DeserializeObjectData(SerializationReader reader)
@@ -239,6 +243,7 @@ namespace PellaLor.Enterprise.Data
 			_virusFighterVersion = reader.ReadString();
 			_virusFighterDefinitionVersion = reader.ReadString();
 			_virusFighterDefinitionDate = new DateTime(reader.ReadInt64());
+			_toolkitUserID = reader.ReadString();
 		}
 
 		#endregion ISerializableObject Members
@@ -297,6 +302,11 @@ namespace PellaLor.Enterprise.Data
 		public string VIRUSfighterDefinitionVersion { get { return _virusFighterDefinitionVersion; } }
 
 		public DateTime VIRUSfighterDefinitionDate { get { return _virusFighterDefinitionDate; } }
+
+		/// <summary>
+		/// The user ID of the installation's licence login (Configuration.LastLoginUserID); empty before the first.
+		/// </summary>
+		public string ToolkitUserID { get { return _toolkitUserID; } }
 
 		#endregion Properties
 	}

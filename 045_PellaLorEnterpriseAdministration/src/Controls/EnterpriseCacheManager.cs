@@ -286,7 +286,7 @@ namespace PellaLor.Enterprise.Administration.Controls {
             ClearCacheKey (CACHEKEY_USERDIR_SETTINGS);
         }
 
-        public static IUsergroupList GetUsergroups (bool shallow) {
+        public static IUsergroupList GetUsergroups (bool shallow = true) {
             IUsergroupList usergroups = null;
 
             if (shallow) {
@@ -333,7 +333,7 @@ namespace PellaLor.Enterprise.Administration.Controls {
         /*/
          * UserList
         /*/
-        public static PluginUserList GetUserList (bool shallow) {
+        public static PluginUserList GetUserList (bool shallow = true) {
             VersionNumberedCacheEntry<PluginUserList> cacheEntry = GetVersionedUserList (shallow);
             if (cacheEntry == null)
                 return null;
@@ -369,7 +369,7 @@ namespace PellaLor.Enterprise.Administration.Controls {
         /// The service is always updated. The cached list is only dropped when clearCache is true,
         /// so callers that skip it keep serving the old list.
         /// </summary>
-        public static void SetUserList (PluginUserList list, bool clearCache) {
+        public static void SetUserList (PluginUserList list, bool clearCache = true) {
             ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current.SetUserList (list);
 
             if (clearCache)
@@ -448,7 +448,7 @@ namespace PellaLor.Enterprise.Administration.Controls {
         /*/
          * InstallationDetails
         /*/
-        public static InstallationDetails GetInstallationDetails (bool shallow) {
+        public static InstallationDetails GetInstallationDetails (bool shallow = true) {
             object installationDetailsCache;
 
             if (shallow) {
@@ -485,7 +485,7 @@ namespace PellaLor.Enterprise.Administration.Controls {
             }); 
         }
 
-        public static PolicySettingsListEx GetPolicyList (bool shallow) {
+        public static PolicySettingsListEx GetPolicyList (bool shallow = true) {
             object policyListCache;
 
             if (shallow) {

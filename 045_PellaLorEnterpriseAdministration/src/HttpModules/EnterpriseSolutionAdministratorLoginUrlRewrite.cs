@@ -52,7 +52,7 @@ namespace PellaLor.Enterprise.Administration.HttpModules {
                             EnterpriseLoginWebMethodHandler.PerformLogin(clientDataManager, EnterpriseSecurityManager.SOLUTION_ADMINISTRATOR_GUID, SecurityTypeEnum.EnterpriseAdministrator, PluginUsergroupConstants.GLOBAL_USERGROUPID, defaultlcid, "Solution Administrator", context);
                             var c = context.Request.QueryString["p"];
                             if (!String.IsNullOrEmpty(c)) {
-                                return "?param=" + parameters;
+                                return "?param=" + c;
                             }
                         }
                     } 

@@ -36,6 +36,11 @@ namespace PellaLor.Common.Datatypes
 		/// <summary>
 		/// The name the routing entries of 017 give <see cref="Unknown"/>: the JSON attribute was not read.
 		/// </summary>
-		TriStateNotSet = Unknown
+		TriStateNotSet = Unknown,
+		/// <summary>
+		/// The name the request context of 045 gives <see cref="Unknown"/> when it reads the client cookie data:
+		/// neither store is chosen, so both are looked at (as <see cref="UseDefault"/>).
+		/// </summary>
+		NotSpecified = Unknown
 	}
 }

@@ -88,6 +88,62 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		/// What 042's plug-in configuration dialogs require: an administrator, <see cref="UsergroupAdministrator"/>
 		/// (the level every request handler requires by default)
 		/// </summary>
-		Delete = UsergroupAdministrator
+		Delete = UsergroupAdministrator,
+
+		/// <summary>
+		/// The names 045's administration console gives <see cref="SolutionAdministration"/>: the administrator of the
+		/// whole solution, not bound to a usergroup (the "Solution Administrator" login, the global usergroup's
+		/// administrator, who may start and stop services and change every usergroup)
+		/// </summary>
+		SolutionAdministrator = SolutionAdministration,
+		UsergroupIndependentAdmin = SolutionAdministration,
+		GlobalAdministrator = SolutionAdministration,
+		MasterAdministrator = SolutionAdministration,
+		EnterpriseAdministrator = SolutionAdministration,
+		SuperAdministrator = SolutionAdministration,
+		SystemAdministrator = SolutionAdministration,
+		Super = SolutionAdministration,
+		Root = SolutionAdministration,
+		DealerAdmin = SolutionAdministration,
+
+		/// <summary>
+		/// What 045's usergroup pages and dialogs require: the administrator who configures usergroups,
+		/// <see cref="SolutionAdministration"/> (the usergroup web methods admit no other)
+		/// </summary>
+		ST_UsergroupConfiguration = SolutionAdministration,
+
+		/// <summary>
+		/// The names 045's administration console gives <see cref="UsergroupAdministrator"/>: the administrator of
+		/// their own usergroup
+		/// </summary>
+		NormalAdmin = UsergroupAdministrator,
+		GroupAdmin = UsergroupAdministrator,
+		UsergroupAdministration = UsergroupAdministrator,
+		REGULAR_ADMINISTRATOR = UsergroupAdministrator,
+
+		/// <summary>
+		/// What 045's logging, product key and update pages and dialogs require: an administrator,
+		/// <see cref="UsergroupAdministrator"/>
+		/// </summary>
+		AdministratorIDBasedManageLogging_MC = UsergroupAdministrator,
+		AdministratorIDBasedManageSettings_MC = UsergroupAdministrator,
+
+		/// <summary>
+		/// What 045's policy dialogs require to change a policy: an administrator, <see cref="UsergroupAdministrator"/>
+		/// (as <see cref="Write"/>)
+		/// </summary>
+		Modify = UsergroupAdministrator,
+
+		/// <summary>
+		/// What 045's policy range dialog requires to be looked at: any user logged in, <see cref="User"/> (as
+		/// <see cref="Read"/>)
+		/// </summary>
+		View = User,
+
+		/// <summary>
+		/// An operator: limited to their own usergroup like its administrator, yet a security type of its own
+		/// (045's usergroup web methods name both)
+		/// </summary>
+		Operator = 0x80
 	}
 }

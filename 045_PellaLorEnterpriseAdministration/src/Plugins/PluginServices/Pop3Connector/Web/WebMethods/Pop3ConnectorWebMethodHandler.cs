@@ -25,6 +25,10 @@ namespace PellaLor.Enterprise.Administration.Plugins.PluginServices.Pop3Connecto
             return handlerContext.UsergroupAdministrationAllowed;
         }
 
+        protected override Boolean IsSolutionAdministrator(TREQUESTCONTEXT handlerContext) {
+            return handlerContext.UserSecurityType == SecurityTypeEnum.SolutionAdministrator;
+        }
+
         /// <summary>
         /// Looks the mailbox up in the cached user list. What an unknown ID returns depends on
         /// GetUser.
