@@ -232,6 +232,14 @@ namespace PellaLor.Common.IO
         }
 
         /// <summary>
+        /// Searches the paths for assemblies with types of the given kind.
+        /// </summary>
+        public static AssemblyInformation[] PerformSearch(string[] searchPaths, Type searchType, string searchPattern, bool useIsolatedAppDomain)
+        {
+            return PerformSearch(searchPaths, new Type[] { searchType }, searchPattern, useIsolatedAppDomain);
+        }
+
+        /// <summary>
         /// When isolation is on, types are inspected in a throwaway AppDomain that is unloaded
         /// afterwards, so loaded assemblies do not stay in the caller's domain.
         /// </summary>
