@@ -1,6 +1,5 @@
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.Net.License;
 using PellaLor.Enterprise.Administration.Bootstrapping;
 using PellaLor.MailGateway.Administration.Pages.Administration.ProductKeys;
 

@@ -8,7 +8,6 @@ using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Common.Web.Controls.WebServices;
 using PellaLor.Enterprise.Administration;
 using PellaLor.Enterprise.Administration.Controls;
-using PellaLor.MailGateway.Common.Plugin;
 using PellaLor.MailGateway.Net.Routing;
 using PellaLor.MailGateway.UserDirectory;
 

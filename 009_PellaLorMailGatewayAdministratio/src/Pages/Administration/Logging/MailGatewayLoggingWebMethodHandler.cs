@@ -1,12 +1,5 @@
 namespace PellaLor.MailGateway.Administration.Pages.Administration.Logging
 {
-    using PellaLor.Common.Diagnostics.Client.v1.Log;
-    using PellaLor.Common.Diagnostics.Client.v1.Log.Destination;
-    using PellaLor.Common.Exceptions;
-    using PellaLor.Common.Exceptions.Web;
-    using PellaLor.Common.Exceptions.Web.DAL.DAT;
-    using PellaLor.Common.Session.Administration;
-    using PellaLor.Common.Web.DatabaseAccess.DAT;
     using PellaLor.Enterprise.Administration.Pages.Administration.Logging;
     using PellaLor.Enterprise.Diagnostics;
     using PellaLor.MailGateway.Diagnostics;

@@ -7,7 +7,6 @@ using PellaLor.Common.Datatypes;
 using PellaLor.Common.Net;
 using PellaLor.Common.Net.Http;
 using PellaLor.Common.Security.Certificates;
-using PellaLor.Common.Security.Cryptography;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Administration.Client;
@@ -23,7 +22,6 @@ using PellaLor.MailGateway.Administration.Resources.Text;
 using PellaLor.MailGateway.Net.Routing;
 using PellaLor.MailGateway.Security;
 using PellaLor.MailGateway.Administration.Pages.Administration.Routings.JSON;
-using PellaLor.MailGateway.Administration.Utility;
 
 
 namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings {

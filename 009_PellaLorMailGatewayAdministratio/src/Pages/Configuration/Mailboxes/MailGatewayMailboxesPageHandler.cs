@@ -4,7 +4,6 @@ using PellaLor.Common;
 using PellaLor.Common.Net.Http;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web;
-using PellaLor.Common.Web.Application;
 using PellaLor.Enterprise;
 using PellaLor.Enterprise.Administration.Controls;
 using PellaLor.Enterprise.Administration.Pages;

@@ -4,7 +4,6 @@ using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Controls.FormValidation;
-using PellaLor.Common.Web.I18;
 using PellaLor.Enterprise.Administration.Dialogs;
 using PellaLor.MailGateway.Administration.Resources.Text;
 
