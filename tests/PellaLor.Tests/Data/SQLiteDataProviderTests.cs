@@ -3,9 +3,15 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
 using System.IO;
+using System.Linq;
 using PellaLor.Common;
 using PellaLor.Common.Data;
+using PellaLor.Common.Datatypes;
 using PellaLor.Common.License;
+using PellaLor.Common.Plugin.v1;
+using PellaLor.Common.Plugin.v1.Client.Filter;
+using PellaLor.Enterprise.Data;
+using PellaLor.Enterprise.Data.Statistics;
 using Xunit;
 
 namespace PellaLor.Tests.Data
@@ -48,6 +54,31 @@ namespace PellaLor.Tests.Data
 				: base(value, description)
 			{
 			}
+		}
+
+		private static readonly Guid SenderFilter = new Guid("{22222222-0000-0000-0000-000000000001}");
+		private static readonly Guid ContentFilter = new Guid("{22222222-0000-0000-0000-000000000002}");
+
+		/// <summary>
+		/// An inbound mail as the mail processor counts it: both filters looked at it, and the
+		/// content filter decided with the verdict unless that is IsFalsePositive.
+		/// </summary>
+		private static IStatisticsContainer Mail(Guid user, DateTime time, MailFilterResponseEnum verdict)
+		{
+			List<IPair<Guid, MailFilterResponseEnum>> responses = new List<IPair<Guid, MailFilterResponseEnum>>
+			{
+				new Pair<Guid, MailFilterResponseEnum>(SenderFilter, MailFilterResponseEnum.IsFalsePositive),
+				new Pair<Guid, MailFilterResponseEnum>(ContentFilter, MailFilterResponseEnum.IsFalsePositive)
+			};
+			if (verdict != MailFilterResponseEnum.IsFalsePositive)
+				responses.Add(new Pair<Guid, MailFilterResponseEnum>(ContentFilter, verdict));
+			return new StatisticsContainer(user, responses, MailDirectionEnum.Inbound, Guid.Empty, Guid.Empty, Guid.Empty, time);
+		}
+
+		private static PeriodStatistics AllTheTime(TestDataProvider provider)
+		{
+			return PeriodStatisticsList.CreateTotalStatistics(provider.GetPeriodStatistics(DateTime.MinValue, DateTime.MaxValue, Guid.Empty, Guid.Empty, Guid.Empty, MailDirectionEnum.Inbound),
+				DateTime.MinValue, Guid.Empty, MailDirectionEnum.Inbound, MailFilterLicenseTypeRequiredEnum.Normal);
 		}
 
 		private readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
@@ -191,6 +222,64 @@ namespace PellaLor.Tests.Data
 				DateTime lastUsed;
 				Assert.True(destination.GetCoreLoginID(installation, LoginType.Server, out accountID, out lastUsed));
 				Assert.Equal(99UL, accountID);
+			}
+		}
+
+		[Fact]
+		public void ProcessedMailsAreCountedAndReadBackByPeriodAndAsTopMailboxes()
+		{
+			Guid alice = Guid.NewGuid();
+			Guid bob = Guid.NewGuid();
+			DateTime nine = DateTime.Today.AddHours(9);
+			List<IStatisticsContainer> mails = new List<IStatisticsContainer>
+			{
+				Mail(alice, nine.AddMinutes(5), MailFilterResponseEnum.IsSpam),
+				Mail(bob, nine.AddMinutes(10), MailFilterResponseEnum.IsWhitelist),
+				Mail(alice, nine.AddMinutes(20), MailFilterResponseEnum.IsFalsePositive),
+				Mail(alice, nine.AddHours(2), MailFilterResponseEnum.IsSpam)
+			};
+			// as StatisticsManager hands them on: sorted, in one batch
+			mails.Sort();
+			using (TestDataProvider provider = new TestDataProvider("server1", "statistics.dat"))
+			{
+				provider.IncrementStatistics(mails.ToArray());
+
+				// a period of one day: a row per filter and hour
+				PeriodStatisticsList day = provider.GetPeriodStatistics(DateTime.Today, DateTime.Today.AddHours(23), Guid.Empty, Guid.Empty, Guid.Empty, MailDirectionEnum.Inbound);
+				Assert.Equal(4, day.Count);
+				PeriodStatistics contentAtNine = day.Single(p => p.FilterGUID == ContentFilter && p.TimeStamp == nine.ToUniversalTime());
+				Assert.Equal(new long[] { 3, 1, 1 }, new[] { contentAtNine.Processed, contentAtNine.Blocked, contentAtNine.Ignored });
+				Assert.Empty(provider.GetPeriodStatistics(DateTime.Today, DateTime.Today.AddHours(23), Guid.Empty, Guid.Empty, Guid.Empty, MailDirectionEnum.Outbound));
+
+				// the totals count each mail once, though two filters looked at it
+				PeriodStatistics total = AllTheTime(provider);
+				Assert.Equal(new long[] { 4, 2, 1 }, new[] { total.Processed, total.Blocked, total.Ignored });
+
+				TopMailboxesStatistics top = Assert.Single(provider.GetTopMailboxStatistics(DateTime.Today, DateTime.Today.AddDays(1), Guid.Empty, Guid.Empty, MailDirectionEnum.Inbound, 1));
+				Assert.Equal(alice, top.ProcessingUniqueID);
+				Assert.Equal(3UL, top.ProcessingTotal);
+				Assert.Equal(alice, top.BlockingUniqueID);
+				Assert.Equal(2UL, top.BlockingTotal);
+				Assert.Equal(bob, top.IgnoringUniqueID);
+				Assert.Equal("[UNKNOWNDBUSER]", top.IgnoringUsername);
+			}
+		}
+
+		[Fact]
+		public void DaysMoreThan32DaysAgoAreFoldedIntoTheTotalsAndLeaveThePeriods()
+		{
+			Guid alice = Guid.NewGuid();
+			DateTime old = DateTime.Today.AddDays(-40);
+			using (TestDataProvider provider = new TestDataProvider("server1", "archive.dat"))
+			{
+				provider.IncrementStatistics(new[] { Mail(alice, old.AddHours(9), MailFilterResponseEnum.IsSpam), Mail(alice, old.AddDays(1).AddHours(9), MailFilterResponseEnum.IsSpam),
+				                                     Mail(alice, DateTime.Today.AddHours(9), MailFilterResponseEnum.IsFalsePositive) });
+				// the first period query of a day archives; another test may have run it today
+				DataStatisticsContainer.ArchivedTimeStamp = DateTime.MinValue;
+
+				Assert.Empty(provider.GetPeriodStatistics(old, old.AddHours(23), Guid.Empty, Guid.Empty, Guid.Empty, MailDirectionEnum.Inbound));
+				PeriodStatistics total = AllTheTime(provider);
+				Assert.Equal(new long[] { 3, 2 }, new[] { total.Processed, total.Blocked });
 			}
 		}
 	}

@@ -13,7 +13,9 @@ using PellaLor.Common.Diagnostics;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.License;
 using PellaLor.Common.Plugin.v1;
+using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.UserDirectory;
+using PellaLor.Enterprise.Data.Statistics;
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Enterprise.UserDirectory.DatabaseDirectory;
@@ -22,9 +24,9 @@ namespace PellaLor.Enterprise.Data.SQLite
 {
     /// <summary>
     /// A parent class of the SQLite data providers of the products: the key/value configuration
-    /// store, the solution settings, the licence core logins and the cluster state, kept in a
-    /// SQLite file in the default database folder. The SQLite counterpart of
-    /// PellaLor.Common.Data.SqlServer.SqlServerDataProvider.
+    /// store, the solution settings, the licence core logins, the cluster state, the users and the
+    /// statistics of the processed mails, kept in a SQLite file in the default database folder.
+    /// The SQLite counterpart of PellaLor.Common.Data.SqlServer.SqlServerDataProvider.
     /// </summary>
     public abstract class DataProvider : BasicDataProvider, IClusterAwareDatabaseObject
     {
@@ -1009,32 +1011,297 @@ namespace PellaLor.Enterprise.Data.SQLite
         }
 
         /// <summary>
-        /// Not written yet for SQLite: the statistics tables' counting, archiving and queries
-        /// (the SQL Server provider's ArchiveStatistics and stub).
+        /// Adds the counts of a processed mail to the hourly rows of Statistics and UserStatistics.
         /// </summary>
         public void IncrementStatistics(IStatisticsContainer statContainer)
         {
             IncrementStatistics(new IStatisticsContainer[] { statContainer });
         }
 
+        /// <summary>
+        /// Adds the counts of the processed mails to the hourly rows of Statistics and
+        /// UserStatistics in one transaction, as the SQL Server provider does: a row per day, hour,
+        /// filter, user group, policy, processing server and direction (and user). Each filter
+        /// that looked at a mail counts it as processed (its IsFalsePositive response); the filter
+        /// that decided counts it as blocked (IsSpam, IgnoreContinueMailProcessing) or ignored
+        /// (IsWhitelist), as the mail processor's performance counters do. Neighbouring containers
+        /// with the same keys (StatisticsManager sorts them) are added up and written once.
+        /// </summary>
         public void IncrementStatistics(IStatisticsContainer[] statContainer)
         {
-            throw new NotSupportedException("The SQLite statistics are not written yet.");
+            if (statContainer == null || statContainer.Length == 0)
+                return;
+            if (IsValidated == false)
+                ValidateDatabase();
+
+            try
+            {
+                AcquireWriterLock();
+                using (SQLiteConnectionEx connection = CreateConnection())
+                using (SQLiteTransaction transaction = connection.BeginTransaction())
+                using (SQLiteCommand cmd = connection.CreateCommand())
+                {
+                    Dictionary<Guid, long> guidMapIDs = new Dictionary<Guid, long>();
+                    // processed, blocked and ignored of each filter
+                    Dictionary<Guid, long[]> counters = new Dictionary<Guid, long[]>();
+                    for (int index = 0; index != statContainer.Length; index++)
+                    {
+                        IStatisticsContainer current = statContainer[index];
+                        foreach (IPair<Guid, MailFilterResponseEnum> response in current.FilterResponses)
+                        {
+                            long[] filterCounters;
+                            if (!counters.TryGetValue(response.First, out filterCounters))
+                                counters.Add(response.First, filterCounters = new long[3]);
+                            switch (response.Second)
+                            {
+                                case MailFilterResponseEnum.IsFalsePositive:
+                                    filterCounters[0]++;
+                                    break;
+                                case MailFilterResponseEnum.IsSpam:
+                                case MailFilterResponseEnum.IgnoreContinueMailProcessing:
+                                    filterCounters[1]++;
+                                    break;
+                                case MailFilterResponseEnum.IsWhitelist:
+                                    filterCounters[2]++;
+                                    break;
+                            }
+                        }
+                        if (index + 1 != statContainer.Length && current.CompareTo(statContainer[index + 1]) == 0)
+                            continue;
+
+                        cmd.Parameters.Clear();
+                        cmd.Parameters.Add(new SQLiteParameter("@createTime", DbType.Int64)).Value = Conversion.ToFileTimeUtc(current.CreateTimestamp.Date);
+                        cmd.Parameters.Add(new SQLiteParameter("@hour", DbType.Int32)).Value = current.CreateTimestamp.Hour;
+                        cmd.Parameters.Add(new SQLiteParameter("@uniqueID", DbType.Int64)).Value = GetGuidMapId(current.UniqueUserID, connection, guidMapIDs);
+                        cmd.Parameters.Add(new SQLiteParameter("@usergroupID", DbType.Int64)).Value = GetGuidMapId(current.UsergroupID, connection, guidMapIDs);
+                        cmd.Parameters.Add(new SQLiteParameter("@policyGUID", DbType.Int64)).Value = GetGuidMapId(current.PolicyGUID, connection, guidMapIDs);
+                        cmd.Parameters.Add(new SQLiteParameter("@processingServerID", DbType.Int64)).Value = GetGuidMapId(current.ProcessingServerID, connection, guidMapIDs);
+                        cmd.Parameters.Add(new SQLiteParameter("@mailDirection", DbType.Int32)).Value = MailDirectionEnumIndexMapper.GetIndex(current.MailDirection);
+                        SQLiteParameter filterGUID = cmd.Parameters.Add(new SQLiteParameter("@filterGUID", DbType.Int64));
+                        SQLiteParameter processed = cmd.Parameters.Add(new SQLiteParameter("@processed", DbType.Int64));
+                        SQLiteParameter blocked = cmd.Parameters.Add(new SQLiteParameter("@blocked", DbType.Int64));
+                        SQLiteParameter ignored = cmd.Parameters.Add(new SQLiteParameter("@ignored", DbType.Int64));
+                        foreach (KeyValuePair<Guid, long[]> filter in counters)
+                        {
+                            filterGUID.Value = GetGuidMapId(filter.Key, connection, guidMapIDs);
+                            processed.Value = filter.Value[0];
+                            blocked.Value = filter.Value[1];
+                            ignored.Value = filter.Value[2];
+                            foreach (string table in new string[] { "Statistics", "UserStatistics" })
+                            {
+                                string userColumn = table == "UserStatistics" ? "uniqueID" : null;
+                                cmd.CommandText = "UPDATE " + table + " SET processed=processed+@processed, blocked=blocked+@blocked, ignored=ignored+@ignored " +
+                                                  "WHERE createTime=@createTime AND hour=@hour AND filterGUID=@filterGUID AND usergroupID=@usergroupID AND policyGUID=@policyGUID " +
+                                                  "AND processingServerID=@processingServerID AND mailDirection=@mailDirection" + (userColumn == null ? ";" : " AND uniqueID=@uniqueID;");
+                                if (cmd.ExecuteNonQuery() == 0)
+                                {
+                                    cmd.CommandText = "INSERT INTO " + table + " (createTime, hour, filterGUID, usergroupID, policyGUID, processingServerID, mailDirection, processed, blocked, ignored" + (userColumn == null ? ") " : ", uniqueID) ") +
+                                                      "VALUES (@createTime, @hour, @filterGUID, @usergroupID, @policyGUID, @processingServerID, @mailDirection, @processed, @blocked, @ignored" + (userColumn == null ? ");" : ", @uniqueID);");
+                                    cmd.ExecuteNonQuery();
+                                }
+                            }
+                        }
+                        counters.Clear();
+                    }
+                    transaction.Commit();
+                }
+            }
+            catch (Exception ex)
+            {
+                if (ExceptionLog.Enabled)
+                    ExceptionLog.Publish(ex);
+            }
+            finally
+            {
+                ReleaseWriterLock();
+            }
         }
 
+        /// <summary>
+        /// Gets the counts of the period, from the hour of startDate to the hour of endDate
+        /// (DateTime.MinValue and MaxValue leave that side open), of the user group, policy and
+        /// user (Guid.Empty: all; a user's counts come from UserStatistics) in the direction
+        /// (InboundOrOutboundOrInternalMail: all), as the SQL Server provider gives them: a row
+        /// per filter and policy for each day, or each hour when the period is one day
+        /// (endDate 23 hours after startDate). All the time of all users gives two total rows of
+        /// no filter (Guid.Empty) instead: the days before today and today. The first query of
+        /// each day archives the statistics first.
+        /// </summary>
         public Statistics.PeriodStatisticsList GetPeriodStatistics(DateTime startDate, DateTime endDate, Guid usergroupID, Guid policyGUID, Guid uniqueID, MailDirectionEnum mailDirection)
         {
-            throw new NotSupportedException("The SQLite statistics are not written yet.");
+            if (IsValidated == false)
+                ValidateDatabase();
+
+            if (DataStatisticsContainer.ArchivedTimeStamp != DateTime.Today)
+            {
+                ArchiveStatistics();
+                DataStatisticsContainer.ArchivedTimeStamp = DateTime.Today;
+            }
+
+            PeriodStatisticsList statistics = new PeriodStatisticsList();
+            try
+            {
+                AcquireReaderLock();
+                using (SQLiteConnectionEx connection = CreateConnection())
+                using (SQLiteCommand cmd = connection.CreateCommand())
+                {
+                    if (startDate == DateTime.MinValue && endDate == DateTime.MaxValue && uniqueID == Guid.Empty)
+                    {
+                        statistics.Add(GetTotalStatistics(cmd, DateTime.MinValue, DateTime.Today.AddSeconds(-1), usergroupID, policyGUID, uniqueID, mailDirection,
+                                                          DateTime.Today.AddSeconds(-1).ToUniversalTime()));
+                        statistics.Add(GetTotalStatistics(cmd, DateTime.Today, endDate, usergroupID, policyGUID, uniqueID, mailDirection,
+                                                          new DateTime(endDate.Year, endDate.Month, endDate.Day).ToUniversalTime()));
+                    }
+                    else
+                    {
+                        bool isFullPeriod = endDate == startDate.AddHours(23);
+                        cmd.CommandText = "SELECT s.licenseType, s.createTime, " + (isFullPeriod ? "s.hour" : "0") + ", gmFilter.guid, gmPolicy.guid, " +
+                                          "SUM(s.processed), SUM(s.blocked), SUM(s.ignored), SUM(s.whitelisted), SUM(s.blacklisted), SUM(s.userBlocked), SUM(s.userUnBlocked), SUM(s.userWhitelisted), SUM(s.userBlacklisted) " +
+                                          "FROM " + (uniqueID == Guid.Empty ? "Statistics" : "UserStatistics") + " AS s " +
+                                          "JOIN GuidMap AS gmFilter ON s.filterGUID=gmFilter.id JOIN GuidMap AS gmPolicy ON s.policyGUID=gmPolicy.id" +
+                                          GetStatisticsCondition(cmd, startDate, endDate, usergroupID, policyGUID, uniqueID, mailDirection) +
+                                          " GROUP BY s.licenseType, s.createTime, gmFilter.guid, gmPolicy.guid" + (isFullPeriod ? ", s.hour ORDER BY s.createTime, s.hour;" : " ORDER BY s.createTime;");
+                        using (SQLiteDataReaderEx reader = new SQLiteDataReaderEx(cmd.ExecuteReader()))
+                        {
+                            while (reader.Read())
+                            {
+                                statistics.Add(new PeriodStatistics(reader.GetInt64(1).FromFileTimeUtc().AddHours(reader.GetInt32(2)),
+                                                                    reader.GetInt64(5), reader.GetInt64(6), reader.GetInt64(7), reader.GetInt64(8), reader.GetInt64(9),
+                                                                    reader.GetInt64(10), reader.GetInt64(11), reader.GetInt64(12), reader.GetInt64(13),
+                                                                    new Guid(reader.GetString(3)), new Guid(reader.GetString(4)), usergroupID, mailDirection,
+                                                                    (MailFilterLicenseTypeRequiredEnum)reader.GetInt32(0)));
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                if (ExceptionLog.Enabled)
+                    ExceptionLog.Publish(ex, ExceptionLevelEnum.Error);
+            }
+            finally
+            {
+                ReleaseReaderLock();
+            }
+            return statistics;
         }
 
+        /// <summary>
+        /// Gets the users with the most processed, blocked and ignored mails of the days from
+        /// startDate to endDate in the direction, of the user group unless it is Guid.Empty (and of
+        /// every policy), as the SQL Server provider does: a user's figure is that of the filter
+        /// that counted the most, users unknown to Users are named [UNKNOWNDBUSER], and entry n
+        /// holds the n-th of each of the three lists. ulong.MaxValue entries means all.
+        /// </summary>
         public Statistics.TopMailboxesStatisticsList GetTopMailboxStatistics(DateTime startDate, DateTime endDate, Guid policyGuid, Guid usergroupID, MailDirectionEnum mailDirection, ulong numberOfEntries)
         {
-            throw new NotSupportedException("The SQLite statistics are not written yet.");
+            if (IsValidated == false)
+                ValidateDatabase();
+
+            TopMailboxesStatisticsList mailboxes = new TopMailboxesStatisticsList();
+            try
+            {
+                AcquireReaderLock();
+                using (SQLiteConnectionEx connection = CreateConnection())
+                using (SQLiteCommand cmd = connection.CreateCommand())
+                {
+                    cmd.Parameters.Add(new SQLiteParameter("@mailDirection", DbType.Int32)).Value = MailDirectionEnumIndexMapper.GetIndex(mailDirection);
+                    cmd.Parameters.Add(new SQLiteParameter("@startTime", DbType.Int64)).Value = Conversion.ToFileTimeUtc(startDate);
+                    cmd.Parameters.Add(new SQLiteParameter("@endTime", DbType.Int64)).Value = Conversion.ToFileTimeUtc(endDate);
+                    cmd.Parameters.Add(new SQLiteParameter("@usergroupID", DbType.String)).Value = Functions.GuidToString(usergroupID);
+                    // LIMIT -1 is no limit
+                    cmd.Parameters.Add(new SQLiteParameter("@limit", DbType.Int64)).Value = numberOfEntries == ulong.MaxValue ? -1L : (long)Math.Min(numberOfEntries, long.MaxValue);
+
+                    string[] columns = new string[] { "processed", "blocked", "ignored" };
+                    for (int column = 0; column != columns.Length; column++)
+                    {
+                        cmd.CommandText = "SELECT uniqueID, username, MAX(total) AS total FROM " +
+                                          "(SELECT gmUniqueID.guid AS uniqueID, IFNULL(u.username, '[UNKNOWNDBUSER]') AS username, SUM(s." + columns[column] + ") AS total " +
+                                          "FROM UserStatistics AS s JOIN GuidMap AS gmUniqueID ON s.uniqueID=gmUniqueID.id LEFT JOIN Users AS u ON gmUniqueID.guid=u.uniqueID " +
+                                          "WHERE s.mailDirection=@mailDirection AND s.createTime>=@startTime AND s.createTime<=@endTime" +
+                                          (usergroupID != Guid.Empty ? " AND s.usergroupID=(SELECT id FROM GuidMap WHERE guid=@usergroupID)" : string.Empty) +
+                                          " GROUP BY gmUniqueID.guid, u.username, s.filterGUID) " +
+                                          "GROUP BY uniqueID, username ORDER BY total DESC LIMIT @limit;";
+                        using (SQLiteDataReaderEx reader = new SQLiteDataReaderEx(cmd.ExecuteReader()))
+                        {
+                            for (int index = 0; reader.Read(); index++)
+                            {
+                                if (index == mailboxes.Count)
+                                    mailboxes.Add(new TopMailboxesStatistics(Guid.Empty, string.Empty, 0, Guid.Empty, string.Empty, 0, Guid.Empty, string.Empty, 0));
+                                TopMailboxesStatistics mailbox = mailboxes[index];
+                                Guid mailboxID = new Guid(reader.GetString(0));
+                                string username = reader.GetString(1);
+                                ulong total = reader.GetUInt64(2);
+                                switch (column)
+                                {
+                                    case 0:
+                                        mailbox.ProcessingUniqueID = mailboxID;
+                                        mailbox.ProcessingUsername = username;
+                                        mailbox.ProcessingTotal = total;
+                                        break;
+                                    case 1:
+                                        mailbox.BlockingUniqueID = mailboxID;
+                                        mailbox.BlockingUsername = username;
+                                        mailbox.BlockingTotal = total;
+                                        break;
+                                    default:
+                                        mailbox.IgnoringUniqueID = mailboxID;
+                                        mailbox.IgnoringUsername = username;
+                                        mailbox.IgnoringTotal = total;
+                                        break;
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                if (ExceptionLog.Enabled)
+                    ExceptionLog.Publish(ex, ExceptionLevelEnum.Error);
+            }
+            finally
+            {
+                ReleaseReaderLock();
+            }
+            return mailboxes;
         }
 
+        /// <summary>
+        /// Fills the toolbar's counts of all the time in the direction: the totals of all users
+        /// and those of the user.
+        /// </summary>
         public void GetToolbarUserStatistics<TUserType>(TUserType user, ToolbarUserStatisticsContainer statisticsContainer, MailDirectionEnum mailDirection) where TUserType : IEnterpriseUser
         {
-            throw new NotSupportedException("The SQLite statistics are not written yet.");
+            if (IsValidated == false)
+                ValidateDatabase();
+
+            try
+            {
+                AcquireReaderLock();
+                using (SQLiteConnectionEx connection = CreateConnection())
+                using (SQLiteCommand cmd = connection.CreateCommand())
+                {
+                    PeriodStatistics global = GetTotalStatistics(cmd, DateTime.MinValue, DateTime.MaxValue, Guid.Empty, Guid.Empty, Guid.Empty, mailDirection, DateTime.MinValue);
+                    PeriodStatistics own = GetTotalStatistics(cmd, DateTime.MinValue, DateTime.MaxValue, Guid.Empty, Guid.Empty, user.UniqueID, mailDirection, DateTime.MinValue);
+                    statisticsContainer.GlobalProcessed = (ulong)global.Processed;
+                    statisticsContainer.GlobalBlocked = (ulong)global.Blocked;
+                    statisticsContainer.GlobalIgnored = (ulong)global.Ignored;
+                    statisticsContainer.UserProcessed = (ulong)own.Processed;
+                    statisticsContainer.UserBlocked = (ulong)own.Blocked;
+                    statisticsContainer.UserIgnored = (ulong)own.Ignored;
+                }
+            }
+            catch (Exception ex)
+            {
+                if (ExceptionLog.Enabled)
+                    ExceptionLog.Publish(ex);
+            }
+            finally
+            {
+                ReleaseReaderLock();
+            }
         }
 
         /// <summary>
@@ -1076,6 +1343,133 @@ namespace PellaLor.Enterprise.Data.SQLite
         #endregion
 
         #region Inner workings
+
+        /// <summary>
+        /// Gets the GuidMap number of a GUID, looked up once per call of IncrementStatistics.
+        /// </summary>
+        private static long GetGuidMapId(Guid guid, SQLiteConnection connection, Dictionary<Guid, long> guidMapIDs)
+        {
+            long id;
+            if (!guidMapIDs.TryGetValue(guid, out id))
+                guidMapIDs.Add(guid, id = GetGuidMapId(guid, connection));
+            return id;
+        }
+
+        /// <summary>
+        /// Sets the command's parameters and gives the WHERE clause of the statistics rows s of the
+        /// hours from startDate to endDate (DateTime.MinValue and MaxValue leave that side open),
+        /// of the user group, policy and user unless they are Guid.Empty, and of the direction
+        /// unless it is InboundOrOutboundOrInternalMail.
+        /// </summary>
+        private static string GetStatisticsCondition(SQLiteCommand cmd, DateTime startDate, DateTime endDate, Guid usergroupID, Guid policyGUID, Guid uniqueID, MailDirectionEnum mailDirection)
+        {
+            cmd.Parameters.Clear();
+            List<string> conditions = new List<string>();
+            if (startDate != DateTime.MinValue)
+            {
+                conditions.Add("((s.createTime=@startDay AND s.hour>=@startHour) OR s.createTime>@startDay)");
+                cmd.Parameters.Add(new SQLiteParameter("@startDay", DbType.Int64)).Value = Conversion.ToFileTimeUtc(new DateTime(startDate.Year, startDate.Month, startDate.Day));
+                cmd.Parameters.Add(new SQLiteParameter("@startHour", DbType.Int32)).Value = startDate.Hour;
+            }
+            if (endDate != DateTime.MaxValue)
+            {
+                conditions.Add("((s.createTime=@endDay AND s.hour<=@endHour) OR s.createTime<@endDay)");
+                cmd.Parameters.Add(new SQLiteParameter("@endDay", DbType.Int64)).Value = Conversion.ToFileTimeUtc(new DateTime(endDate.Year, endDate.Month, endDate.Day));
+                cmd.Parameters.Add(new SQLiteParameter("@endHour", DbType.Int32)).Value = endDate.Hour;
+            }
+            if (usergroupID != Guid.Empty)
+            {
+                conditions.Add("s.usergroupID=(SELECT id FROM GuidMap WHERE guid=@usergroupID)");
+                cmd.Parameters.Add(new SQLiteParameter("@usergroupID", DbType.String)).Value = Functions.GuidToString(usergroupID);
+            }
+            if (policyGUID != Guid.Empty)
+            {
+                conditions.Add("s.policyGUID=(SELECT id FROM GuidMap WHERE guid=@policyGUID)");
+                cmd.Parameters.Add(new SQLiteParameter("@policyGUID", DbType.String)).Value = Functions.GuidToString(policyGUID);
+            }
+            if (uniqueID != Guid.Empty)
+            {
+                conditions.Add("s.uniqueID=(SELECT id FROM GuidMap WHERE guid=@uniqueID)");
+                cmd.Parameters.Add(new SQLiteParameter("@uniqueID", DbType.String)).Value = Functions.GuidToString(uniqueID);
+            }
+            if (mailDirection != MailDirectionEnum.InboundOrOutboundOrInternalMail)
+            {
+                conditions.Add("s.mailDirection=@mailDirection");
+                cmd.Parameters.Add(new SQLiteParameter("@mailDirection", DbType.Int32)).Value = MailDirectionEnumIndexMapper.GetIndex(mailDirection);
+            }
+            return conditions.Count == 0 ? string.Empty : " WHERE " + string.Join(" AND ", conditions.ToArray());
+        }
+
+        /// <summary>
+        /// Gets the totals of the rows that GetStatisticsCondition selects (of UserStatistics when
+        /// a user is given) as a row of no filter and no policy: processed is the highest count of
+        /// a filter and policy, for each mail passes the first filter; the other counts are the
+        /// sums of all filters.
+        /// </summary>
+        private static PeriodStatistics GetTotalStatistics(SQLiteCommand cmd, DateTime startDate, DateTime endDate, Guid usergroupID, Guid policyGUID, Guid uniqueID, MailDirectionEnum mailDirection, DateTime timeStamp)
+        {
+            cmd.CommandText = "SELECT IFNULL(MAX(processed), 0), IFNULL(SUM(blocked), 0), IFNULL(SUM(ignored), 0), IFNULL(SUM(whitelisted), 0), IFNULL(SUM(blacklisted), 0), " +
+                              "IFNULL(SUM(userBlocked), 0), IFNULL(SUM(userUnBlocked), 0), IFNULL(SUM(userWhitelisted), 0), IFNULL(SUM(userBlacklisted), 0) FROM " +
+                              "(SELECT SUM(s.processed) AS processed, SUM(s.blocked) AS blocked, SUM(s.ignored) AS ignored, SUM(s.whitelisted) AS whitelisted, SUM(s.blacklisted) AS blacklisted, " +
+                              "SUM(s.userBlocked) AS userBlocked, SUM(s.userUnBlocked) AS userUnBlocked, SUM(s.userWhitelisted) AS userWhitelisted, SUM(s.userBlacklisted) AS userBlacklisted " +
+                              "FROM " + (uniqueID == Guid.Empty ? "Statistics" : "UserStatistics") + " AS s" +
+                              GetStatisticsCondition(cmd, startDate, endDate, usergroupID, policyGUID, uniqueID, mailDirection) +
+                              " GROUP BY s.filterGUID, s.policyGUID);";
+            using (SQLiteDataReaderEx reader = new SQLiteDataReaderEx(cmd.ExecuteReader()))
+            {
+                reader.Read();
+                return new PeriodStatistics(timeStamp, reader.GetInt64(0), reader.GetInt64(1), reader.GetInt64(2), reader.GetInt64(3), reader.GetInt64(4),
+                                            reader.GetInt64(5), reader.GetInt64(6), reader.GetInt64(7), reader.GetInt64(8),
+                                            Guid.Empty, Guid.Empty, usergroupID, mailDirection, MailFilterLicenseTypeRequiredEnum.Normal);
+            }
+        }
+
+        /// <summary>
+        /// Folds the statistics rows of the days more than 32 days ago into one row per filter,
+        /// user group, policy, processing server, direction and licence type (and user), of day 0
+        /// and hour 0, as the SQL Server provider does: the totals keep counting them, the periods
+        /// no longer show them.
+        /// </summary>
+        private void ArchiveStatistics()
+        {
+            try
+            {
+                AcquireWriterLock();
+                using (SQLiteConnectionEx connection = CreateConnection())
+                using (SQLiteTransaction transaction = connection.BeginTransaction())
+                using (SQLiteCommand cmd = connection.CreateCommand())
+                {
+                    cmd.Parameters.Add(new SQLiteParameter("@archiveTime", DbType.Int64)).Value = Conversion.ToFileTimeUtc(DateTime.Today.AddDays(-32));
+                    const string counters = "processed, blocked, ignored, userBlocked, userUnBlocked, whitelisted, blacklisted, userWhitelisted, userBlacklisted";
+                    const string sums = "SUM(processed), SUM(blocked), SUM(ignored), SUM(userBlocked), SUM(userUnBlocked), SUM(whitelisted), SUM(blacklisted), SUM(userWhitelisted), SUM(userBlacklisted)";
+                    foreach (string table in new string[] { "Statistics", "UserStatistics" })
+                    {
+                        string keys = (table == "UserStatistics" ? "uniqueID, " : string.Empty) + "filterGUID, usergroupID, policyGUID, processingServerID, mailDirection, licenseType";
+                        foreach (string statement in new string[]
+                                                     {
+                                                         "CREATE TEMP TABLE ArchivedStatistics AS SELECT " + keys + ", " + sums + " FROM " + table + " WHERE createTime<@archiveTime GROUP BY " + keys + ";",
+                                                         "DELETE FROM " + table + " WHERE createTime<@archiveTime;",
+                                                         "INSERT INTO " + table + " (createTime, hour, " + keys + ", " + counters + ") SELECT 0, 0, * FROM ArchivedStatistics;",
+                                                         "DROP TABLE ArchivedStatistics;"
+                                                     })
+                        {
+                            cmd.CommandText = statement;
+                            cmd.ExecuteNonQuery();
+                        }
+                    }
+                    transaction.Commit();
+                }
+            }
+            catch (Exception ex)
+            {
+                if (ExceptionLog.Enabled)
+                    ExceptionLog.Publish(ex);
+            }
+            finally
+            {
+                ReleaseWriterLock();
+            }
+        }
 
         /// <summary>
         /// The existing pair is deleted first, so the insert replaces the value.
