@@ -84,8 +84,12 @@ namespace PellaLor.Enterprise.Administration.HttpModules.Compress
         public override void Close()
         {
             // Closing the deflater stream writes the remaining compressed data. Writes after this
-            // point are not expected.
-            m_stream.Close();
+            // point are not expected. A response with no body got no Content-Encoding header, so it
+            // stays empty.
+            if (!HasWrittenHeaders)
+                base.Close();
+            else
+                m_stream.Close();
         }
 
         /// <summary>

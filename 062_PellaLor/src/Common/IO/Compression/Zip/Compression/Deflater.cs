@@ -11,6 +11,7 @@ namespace PellaLor.Common.IO.Compression.Zip.Compression
 	public sealed class Deflater
 	{
 		readonly int level;
+		readonly bool noZlibHeader;
 
 		/// <summary>
 		/// Creates a new deflater with the given compression level.
@@ -18,12 +19,33 @@ namespace PellaLor.Common.IO.Compression.Zip.Compression
 		/// <param name="level">
 		/// 0 (no compression) to 9 (best compression), or -1 for the default
 		/// </param>
-		public Deflater(int level)
+		public Deflater(int level) : this(level, false)
+		{
+		}
+
+		/// <summary>
+		/// Creates a new deflater with the given compression level.
+		/// </summary>
+		/// <param name="level">
+		/// 0 (no compression) to 9 (best compression), or -1 for the default
+		/// </param>
+		/// <param name="noZlibHeader">
+		/// true to write the bare deflate data (RFC 1951), without the zlib header and checksum
+		/// </param>
+		public Deflater(int level, bool noZlibHeader)
 		{
 			if (level < -1 || level > 9) {
 				throw new ArgumentOutOfRangeException("level");
 			}
 			this.level = level;
+			this.noZlibHeader = noZlibHeader;
+		}
+
+		/// <summary>
+		/// Whether the bare deflate data is written, without the zlib header and checksum.
+		/// </summary>
+		internal bool NoZlibHeader {
+			get { return noZlibHeader; }
 		}
 
 		/// <summary>

@@ -7,7 +7,8 @@ namespace PellaLor.Common.IO.Compression.Zip.Compression.Streams
 {
 	/// <summary>
 	/// A stream that compresses what is written to it into the zlib format (RFC 1950): a two byte
-	/// header, the deflate data, and the Adler32 checksum of the data. <see cref="Finish"/> ends the
+	/// header, the deflate data, and the Adler32 checksum of the data (the bare deflate data when
+	/// the deflater has no zlib header). <see cref="Finish"/> ends the
 	/// data without closing the stream underneath; Close ends it and closes that stream too.
 	/// </summary>
 	[System.Runtime.InteropServices.ComVisible(false)]
@@ -41,6 +42,10 @@ namespace PellaLor.Common.IO.Compression.Zip.Compression.Streams
 				return;
 			}
 			headerWritten = true;
+			if (deflater.NoZlibHeader) {
+				deflateStream = new DeflateStream(baseOutputStream, deflater.CompressionLevel, true);
+				return;
+			}
 
 			// CMF: deflate with a 32K window; FLG: the level, and a check making CMF * 256 + FLG a
 			// multiple of 31.
@@ -65,6 +70,10 @@ namespace PellaLor.Common.IO.Compression.Zip.Compression.Streams
 			// Disposing the DeflateStream writes the last block; the stream underneath stays open.
 			deflateStream.Dispose();
 			deflateStream = null;
+			if (deflater.NoZlibHeader) {
+				baseOutputStream.Flush();
+				return;
+			}
 
 			uint checksum = (uint)adler.Value;
 			baseOutputStream.WriteByte((byte)(checksum >> 24));
