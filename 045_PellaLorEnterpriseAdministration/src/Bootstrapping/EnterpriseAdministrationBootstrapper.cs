@@ -34,7 +34,7 @@ namespace PellaLor.Enterprise.Administration.Bootstrapping
             using (Bootstrapper bootstrap = new Bootstrapper())
             {
                 bootstrap.AddBoostrapper(new SolutionBootstrapper());
-                bootstrap.AddBoostrapper(new SerializationBoostrapper(Configuration.AssemblyPath));
+                bootstrap.AddBoostrapper(new SerializationBoostrapper(PellaLor.Common.Configuration.AssemblyPath));
                 bootstrap.AddBoostrapper(new TTEXTRESOURCEBOOTSTRAPPER());
                 bootstrap.AddBoostrapper(new EnterpriseCacheManagerBoostrapper());
                 bootstrap.AddBoostrapper(new EnterprisePluginBootstrapper());
