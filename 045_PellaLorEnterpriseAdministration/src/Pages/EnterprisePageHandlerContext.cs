@@ -25,9 +25,9 @@ namespace PellaLor.Enterprise.Administration.Pages
 
 		public void AppendCustomJavaScript(string customJavaScript)
 		{
-			// This replaces any earlier script instead of appending, so only the last call takes
-			// effect.
-			this._customJavaScript = customJavaScript;
+			// Scripts are written in the order they were appended (the page's data, then the news
+			// ticker check of the page manager).
+			this._customJavaScript = this._customJavaScript == null ? customJavaScript : this._customJavaScript + customJavaScript;
 		}
 
 		public void AppendHtml(string html)

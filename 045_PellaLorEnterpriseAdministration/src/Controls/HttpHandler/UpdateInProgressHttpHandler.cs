@@ -5,6 +5,7 @@ using PellaLor.Common.Update;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Administration;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Resources;
 using PellaLor.Enterprise.Administration.Resources.Text;

@@ -35,6 +35,17 @@ namespace PellaLor.Enterprise.Administration.Pages.Overview.LatestNews
       return string.Format(dialogTemplate, EnterpriseLatestNewsTextResources.GetText(languageID, 0)); // Latest news
     }
 
+    /// <summary>
+    /// Appends to a page the script that tells the client to check the latest news for its ticker
+    /// (the "latestnews" web method): only for a signed-in user, and only when a news feed is
+    /// configured, as the latest news page itself shows the feed only then.
+    /// </summary>
+    internal static void AppendNewsTickerJSCheckScript(EnterprisePageHandlerContext pageContext)
+    {
+      if (pageContext.IsAuthenticated && !string.IsNullOrEmpty(WhitelabelConfiguration.LatestNewsRSSUrl))
+        pageContext.AppendCustomJavaScript("<script type=\"text/javascript\">if(window._sfdata)_sfdata.checkNewsTicker=true;</script>");
+    }
+
     protected override HttpErrorCodeEnum ProcessRequestCallback(EnterprisePageHandlerContext handlerContext)
     {
       handlerContext.AppendHtml(GetHtmlTemplate(handlerContext));
