@@ -240,6 +240,19 @@ namespace PellaLor.Common.IO
         }
 
         /// <summary>
+        /// The full names of the types of a loaded assembly that are of the given kinds; with
+        /// requiresMarshalByRef set, only those that derive from MarshalByRefObject.
+        /// </summary>
+        public static string[] PerformSearch(Assembly assembly, Type[] searchTypes, bool requiresMarshalByRef)
+        {
+            AssemblyInspector inspector = new AssemblyInspector();
+            inspector.SearchTypes = searchTypes;
+            inspector.RequiresMarshalByRef = requiresMarshalByRef;
+
+            return inspector.FindValidTypes(assembly);
+        }
+
+        /// <summary>
         /// When isolation is on, types are inspected in a throwaway AppDomain that is unloaded
         /// afterwards, so loaded assemblies do not stay in the caller's domain.
         /// </summary>

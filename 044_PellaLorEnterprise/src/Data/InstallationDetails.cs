@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Runtime.Serialization;
 using PellaLor.Common;
 using PellaLor.Common.Core.Antivirus;
@@ -8,6 +9,14 @@ using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Service;
 using PellaLor.Common.Plugin.v1.Server;
 using PellaLor.Enterprise.Plugin.v1.Server;
+using PellaLor.Common.Datatypes;
+using PellaLor.Common.Data;
+using PellaLor.Common.IO;
+using PellaLor.Common.Platform;
+using PellaLor.Common.Plugin.v1.Client.Filter;
+using PellaLor.Common.Policy.PolicyAction;
+using PellaLor.Common.Policy.Settings;
+using PellaLor.Enterprise.Data.Help;
 using PellaLor.Enterprise.UserDirectory;
 
 namespace PellaLor.Enterprise.Data
@@ -23,83 +32,34 @@ namespace PellaLor.Enterprise.Data
 		#region Nested types
 
 		/// <summary>
-		/// One plug-in found by the plug-in manager.
+		/// A plug-in service of the installation: its information provider, and whether the host's
+		/// service manager has it running.
 		/// </summary>
 		[Serializable]
-		public abstract class PluginInformationBase
+		public sealed class PluginServiceInformation
 		{
-			private Guid _pluginGuid;
-			private string _name;
-			private bool _hasAdministrationModule;
-
-			protected PluginInformationBase(Guid pluginGuid, string name, bool hasAdministrationModule)
-			{
-				_pluginGuid = pluginGuid;
-				_name = name ?? String.Empty;
-				_hasAdministrationModule = hasAdministrationModule;
-			}
-
-			protected PluginInformationBase(SerializationReader reader)
-			{
-				_pluginGuid = new Guid(reader.ReadString());
-				_name = reader.ReadString();
-				_hasAdministrationModule = reader.ReadBoolean();
-			}
-
-			public virtual void SerializeObjectData(SerializationWriter writer)
-			{
-				writer.Write(_pluginGuid.ToString());
-				writer.Write(_name);
-				writer.Write(_hasAdministrationModule);
-			}
-
-			public Guid PluginGuid { get { return _pluginGuid; } }
-
-			public string Name { get { return _name; } }
-
-			public bool HasAdministrationModule { get { return _hasAdministrationModule; } }
-		}
-
-		/// <summary>A mail filter of the installation.</summary>
-		[Serializable]
-		public sealed class FilterInformation : PluginInformationBase
-		{
-			public FilterInformation(Guid pluginGuid, string name, bool hasAdministrationModule) : base(pluginGuid, name, hasAdministrationModule) { }
-
-			public FilterInformation(SerializationReader reader) : base(reader) { }
-		}
-
-		/// <summary>A policy action of the installation.</summary>
-		[Serializable]
-		public sealed class PolicyActionInformation : PluginInformationBase
-		{
-			public PolicyActionInformation(Guid pluginGuid, string name, bool hasAdministrationModule) : base(pluginGuid, name, hasAdministrationModule) { }
-
-			public PolicyActionInformation(SerializationReader reader) : base(reader) { }
-		}
-
-		/// <summary>A plug-in service of the installation, and whether its service manager has it running.</summary>
-		[Serializable]
-		public sealed class PluginServiceInformation : PluginInformationBase
-		{
+			private PluginServiceInformationProviderBase _informationProvider;
 			private bool _isStarted;
 
-			public PluginServiceInformation(Guid pluginGuid, string name, bool hasAdministrationModule, bool isStarted)
-				: base(pluginGuid, name, hasAdministrationModule)
+			public PluginServiceInformation(PluginServiceInformationProviderBase informationProvider, bool isStarted)
 			{
+				_informationProvider = informationProvider;
 				_isStarted = isStarted;
 			}
 
-			public PluginServiceInformation(SerializationReader reader) : base(reader)
+			public PluginServiceInformation(SerializationReader reader)
 			{
+				_informationProvider = reader.ReadObject() as PluginServiceInformationProviderBase;
 				_isStarted = reader.ReadBoolean();
 			}
 
-			public override void SerializeObjectData(SerializationWriter writer)
+			public void SerializeObjectData(SerializationWriter writer)
 			{
-				base.SerializeObjectData(writer);
+				writer.WriteObject(_informationProvider);
 				writer.Write(_isStarted);
 			}
+
+			public PluginServiceInformationProviderBase InformationProvider { get { return _informationProvider; } }
 
 			public bool IsStarted { get { return _isStarted; } }
 		}
@@ -108,8 +68,8 @@ namespace PellaLor.Enterprise.Data
 
 		#region Private member variables
 
-		private List<FilterInformation> _filters = new List<FilterInformation>();
-		private List<PolicyActionInformation> _policyActions = new List<PolicyActionInformation>();
+		private MailDirectionSettingsCollection<MailFilterInformationProviderBase> _filterInformation = new MailDirectionSettingsCollection<MailFilterInformationProviderBase>();
+		private MailDirectionSettingsCollection<PolicyActionInformationProviderBase> _policyActionInformation = new MailDirectionSettingsCollection<PolicyActionInformationProviderBase>();
 		private List<PluginServiceInformation> _pluginServices = new List<PluginServiceInformation>();
 		private MailDirectionEnum[] _supportedMailDirections = new MailDirectionEnum[0];
 		private bool _isLicenseDisabled;
@@ -123,6 +83,11 @@ namespace PellaLor.Enterprise.Data
 		private string _virusFighterDefinitionVersion = String.Empty;
 		private DateTime _virusFighterDefinitionDate = DateTime.MinValue;
 		private string _toolkitUserID = String.Empty;
+		private string _installationID = String.Empty;
+		private string _coreVersion = String.Empty;
+		private bool _is64Bit;
+		private EnterpriseLoginTypeEnum _loginType;
+		private EnterpriseVideoGuideList _videoGuideList = new EnterpriseVideoGuideList();
 
 		#endregion Private member variables
 
@@ -140,26 +105,49 @@ namespace PellaLor.Enterprise.Data
 			PluginManager pluginManager = PluginManager.Current;
 			IEnterprisePluginHost enterprisePluginHost = pluginHost as IEnterprisePluginHost;
 			IPluginServiceManager pluginServiceManager = (enterprisePluginHost != null) ? enterprisePluginHost.PluginServiceManager : null;
+			SetSupportedMailDirections(out _supportedMailDirections);
+
+			// Each plug-in hands in its information provider, which travels to the administration.
 			foreach (Guid pluginGuid in pluginManager.PluginOrder)
 			{
-				string name = pluginManager.GetPluginName(pluginGuid, 0);
-				bool hasAdministration = pluginManager.HasPluginAdministrationModule(pluginGuid);
 				switch (pluginManager.GetPluginType(pluginGuid))
 				{
 					case PluginTypeEnum.MailFilter:
-						_filters.Add(new FilterInformation(pluginGuid, name, hasAdministration));
+						IMailFilter mailFilter = pluginManager.NewMailFilterInstance(pluginGuid);
+						if (mailFilter != null)
+						{
+							MailFilterInformationProviderBase filterInformation = mailFilter.InformationProvider;
+							if (filterInformation != null)
+								AddForMailDirection(_filterInformation, filterInformation.MailDirection, filterInformation);
+							pluginManager.ReleaseInstanceOf(mailFilter);
+						}
 						break;
 					case PluginTypeEnum.PolicyAction:
-						_policyActions.Add(new PolicyActionInformation(pluginGuid, name, hasAdministration));
+						IPolicyAction policyAction = pluginManager.NewPolicyActionInstance(pluginGuid);
+						if (policyAction != null)
+						{
+							PolicyActionInformationProviderBase policyActionInformation = policyAction.InformationProvider;
+							if (policyActionInformation != null)
+								AddForMailDirection(_policyActionInformation, policyActionInformation.MailDirection, policyActionInformation);
+							pluginManager.ReleaseInstanceOf(policyAction);
+						}
 						break;
 					case PluginTypeEnum.PluginService:
+						// The running instance when the service manager has one, else a new one for its provider.
 						IPluginService pluginService = (pluginServiceManager != null) ? pluginServiceManager.GetPluginService(pluginGuid) : null;
-						_pluginServices.Add(new PluginServiceInformation(pluginGuid, name, hasAdministration, (pluginService != null) && pluginService.IsStarted));
+						if (pluginService != null)
+						{
+							_pluginServices.Add(new PluginServiceInformation(pluginService.InformationProvider, pluginService.IsStarted));
+						}
+						else if ((pluginService = pluginManager.NewPluginServiceInstance(pluginGuid)) != null)
+						{
+							_pluginServices.Add(new PluginServiceInformation(pluginService.InformationProvider, false));
+							pluginManager.ReleaseInstanceOf(pluginService);
+						}
 						break;
 				}
 			}
 
-			SetSupportedMailDirections(out _supportedMailDirections);
 			SetLicenseDetails(out _isLicenseDisabled, out _isLicensePro);
 
 			_productVersion = pluginHost.GetType().Assembly.GetName().Version.ToString();
@@ -168,6 +156,15 @@ namespace PellaLor.Enterprise.Data
 			_userDirectoryType = EnterpriseConfiguration.UserDirectoryType;
 			// the user ID of the licence login, as the crash reports name the installation
 			_toolkitUserID = Configuration.LastLoginUserID ?? String.Empty;
+			_installationID = Configuration.InstallationID ?? String.Empty;
+			_coreVersion = EnterpriseConfiguration.CoreVersion ?? String.Empty;
+			_is64Bit = EnvironmentEx.Is64BitMode;
+			_loginType = ReadLoginType();
+
+			// The video guides of the partner, as the product's video guide manager read them from the master settings.
+			EnterpriseVideoGuideInfoManager videoGuideInfoManager = ObjectContainer.ResolveSingleton<EnterpriseVideoGuideInfoManager>(true);
+			if (videoGuideInfoManager != null && videoGuideInfoManager.List != null)
+				_videoGuideList.AddRange(videoGuideInfoManager.List);
 
 			// The antivirus core answers only when its engine is installed; otherwise the details stay empty.
 			_virusFighterAvailable = Configuration.AntivirusEngineAvailable;
@@ -190,16 +187,50 @@ namespace PellaLor.Enterprise.Data
 
 		#endregion Required overrides
 
+		#region Private methods
+
+		/// <summary>
+		/// Adds the provider to the list of its mail direction when the product supports that direction;
+		/// a provider of every direction to the list of each supported direction.
+		/// </summary>
+		private void AddForMailDirection<T>(MailDirectionSettingsCollection<T> collection, MailDirectionEnum mailDirection, T item)
+			where T : class
+		{
+			foreach (MailDirectionEnum supportedMailDirection in _supportedMailDirections)
+			{
+				// Directions that share a list (internal mail and its kinds) hold the provider once.
+				if ((mailDirection == MailDirectionEnum.InboundOrOutboundOrInternalMail || mailDirection == supportedMailDirection)
+					&& !collection[supportedMailDirection].Contains(item))
+					collection[supportedMailDirection].Add(item);
+			}
+		}
+
+		/// <summary>
+		/// The login type the products keep in the UserDirectory section of the configuration file (LoginType).
+		/// </summary>
+		private static EnterpriseLoginTypeEnum ReadLoginType()
+		{
+			string fileName = Path.Combine(Configuration.ConfigurationPath, Configuration.AppSettings["ConfigurationFile"]);
+			if (FileHelper.FileExists(fileName))
+			{
+				using (ConfigurationFileManager configurationFile = new ConfigurationFileManager(fileName))
+				{
+					ConfigurationFileManager.ConfigurationFileSection section;
+					if (configurationFile.TryGetFirstSection("UserDirectory", out section))
+						return (EnterpriseLoginTypeEnum)section.GetByte("LoginType", (byte)EnterpriseLoginTypeEnum.Unknown);
+				}
+			}
+			return EnterpriseLoginTypeEnum.Unknown;
+		}
+
+		#endregion Private methods
+
 		#region ISerializableObject Members
 
 		public override void SerializeObjectData(SerializationWriter writer)
 		{
-			writer.Write(_filters.Count);
-			foreach (FilterInformation filter in _filters)
-				filter.SerializeObjectData(writer);
-			writer.Write(_policyActions.Count);
-			foreach (PolicyActionInformation action in _policyActions)
-				action.SerializeObjectData(writer);
+			_filterInformation.SerializeObjectData(writer);
+			_policyActionInformation.SerializeObjectData(writer);
 			writer.Write(_pluginServices.Count);
 			foreach (PluginServiceInformation service in _pluginServices)
 				service.SerializeObjectData(writer);
@@ -217,16 +248,19 @@ namespace PellaLor.Enterprise.Data
 			writer.Write(_virusFighterDefinitionVersion ?? String.Empty);
 			writer.Write(_virusFighterDefinitionDate.Ticks);
 			writer.Write(_toolkitUserID);
+			writer.Write(_installationID);
+			writer.Write(_coreVersion);
+			writer.Write(_is64Bit);
+			writer.Write((byte)_loginType);
+			_videoGuideList.SerializeObjectData(writer);
 		}
 
 		public override void DeserializeObjectData(SerializationReader reader)
 		{
-			_filters = new List<FilterInformation>();
-			for (int i = reader.ReadInt32(); i > 0; --i)
-				_filters.Add(new FilterInformation(reader));
-			_policyActions = new List<PolicyActionInformation>();
-			for (int i = reader.ReadInt32(); i > 0; --i)
-				_policyActions.Add(new PolicyActionInformation(reader));
+			_filterInformation = new MailDirectionSettingsCollection<MailFilterInformationProviderBase>();
+			_filterInformation.DeserializeObjectData(reader);
+			_policyActionInformation = new MailDirectionSettingsCollection<PolicyActionInformationProviderBase>();
+			_policyActionInformation.DeserializeObjectData(reader);
 			_pluginServices = new List<PluginServiceInformation>();
 			for (int i = reader.ReadInt32(); i > 0; --i)
 				_pluginServices.Add(new PluginServiceInformation(reader));
@@ -244,42 +278,72 @@ namespace PellaLor.Enterprise.Data
 			_virusFighterDefinitionVersion = reader.ReadString();
 			_virusFighterDefinitionDate = new DateTime(reader.ReadInt64());
 			_toolkitUserID = reader.ReadString();
+			_installationID = reader.ReadString();
+			_coreVersion = reader.ReadString();
+			_is64Bit = reader.ReadBoolean();
+			_loginType = (EnterpriseLoginTypeEnum)reader.ReadByte();
+			_videoGuideList = new EnterpriseVideoGuideList();
+			_videoGuideList.DeserializeObjectData(reader);
 		}
 
 		#endregion ISerializableObject Members
 
 		#region Public methods
 
-		public FilterInformation GetFilter(Guid filterGuid)
+		/// <summary>
+		/// The information provider of the filter with the module GUID, in whichever mail direction it works; null when none is installed.
+		/// </summary>
+		public MailFilterInformationProviderBase GetFilter(Guid filterGuid)
 		{
-			return _filters.Find(delegate(FilterInformation f) { return f.PluginGuid == filterGuid; });
+			foreach (MailDirectionEnum mailDirection in MailDirectionEnumIndexMapper.GetMailDirectionEnumerator())
+			{
+				MailFilterInformationProviderBase filter = _filterInformation[mailDirection].Find(delegate(MailFilterInformationProviderBase f) { return f.FilterGuid == filterGuid; });
+				if (filter != null)
+					return filter;
+			}
+			return null;
 		}
 
 		/// <summary>
-		/// The filters of the installation when the product supports the given mail direction; none otherwise.
+		/// The information providers of the filters of the mail direction; none when the product does not support it.
 		/// </summary>
-		public FilterInformation[] GetFilters(MailDirectionEnum mailDirection)
+		public List<MailFilterInformationProviderBase> GetFilters(MailDirectionEnum mailDirection)
 		{
-			return (Array.IndexOf(_supportedMailDirections, mailDirection) >= 0) ? _filters.ToArray() : new FilterInformation[0];
+			return _filterInformation[mailDirection];
 		}
 
-		public PolicyActionInformation GetPolicyAction(Guid policyActionGuid)
+		/// <summary>
+		/// The information provider of the policy action with the module GUID; null when none is installed.
+		/// </summary>
+		public PolicyActionInformationProviderBase GetPolicyAction(Guid policyActionGuid)
 		{
-			return _policyActions.Find(delegate(PolicyActionInformation a) { return a.PluginGuid == policyActionGuid; });
+			foreach (MailDirectionEnum mailDirection in MailDirectionEnumIndexMapper.GetMailDirectionEnumerator())
+			{
+				PolicyActionInformationProviderBase policyAction = _policyActionInformation[mailDirection].Find(delegate(PolicyActionInformationProviderBase a) { return a.PolicyActionGuid == policyActionGuid; });
+				if (policyAction != null)
+					return policyAction;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// The information providers of the policy actions of the mail direction; none when the product does not support it.
+		/// </summary>
+		public List<PolicyActionInformationProviderBase> GetPolicyActions(MailDirectionEnum mailDirection)
+		{
+			return _policyActionInformation[mailDirection];
 		}
 
 		public PluginServiceInformation GetPluginService(Guid pluginServiceGuid)
 		{
-			return _pluginServices.Find(delegate(PluginServiceInformation s) { return s.PluginGuid == pluginServiceGuid; });
+			return _pluginServices.Find(delegate(PluginServiceInformation s) { return s.InformationProvider != null && s.InformationProvider.PluginServiceGuid == pluginServiceGuid; });
 		}
 
 		#endregion Public methods
 
 		#region Properties
 
-		public PluginServiceInformation[] PluginServices { get { return _pluginServices.ToArray(); } }
-
-		public PolicyActionInformation[] PolicyActions { get { return _policyActions.ToArray(); } }
+		public List<PluginServiceInformation> PluginServices { get { return _pluginServices; } }
 
 		public MailDirectionEnum[] SupportedMailDirections { get { return _supportedMailDirections; } }
 
@@ -307,6 +371,28 @@ namespace PellaLor.Enterprise.Data
 		/// The user ID of the installation's licence login (Configuration.LastLoginUserID); empty before the first.
 		/// </summary>
 		public string ToolkitUserID { get { return _toolkitUserID; } }
+
+		public string InstallationID { get { return _installationID; } }
+
+		/// <summary>
+		/// The file version of the scanning core (EnterpriseConfiguration.CoreVersion).
+		/// </summary>
+		public string CoreVersion { get { return _coreVersion; } }
+
+		/// <summary>
+		/// Whether the engine runs as a 64 bit process.
+		/// </summary>
+		public bool Is64Bit { get { return _is64Bit; } }
+
+		/// <summary>
+		/// How users log in to the administration (LoginType of the configuration file's UserDirectory section).
+		/// </summary>
+		public EnterpriseLoginTypeEnum LoginType { get { return _loginType; } }
+
+		/// <summary>
+		/// The video guides of the partner (EnterpriseVideoGuideInfoManager.List when the engine read them).
+		/// </summary>
+		public EnterpriseVideoGuideList VideoGuideList { get { return _videoGuideList; } }
 
 		#endregion Properties
 	}

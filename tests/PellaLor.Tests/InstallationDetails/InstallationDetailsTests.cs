@@ -64,12 +64,12 @@ namespace PellaLor.Tests.InstallationDetails
 				}
 
 				Assert.NotNull(copy.GetFilter(OUTBOUND_ADDRESS_COUNT_FILTER));
-				Assert.Contains(copy.GetFilters(MailDirectionEnum.Outbound), f => f.PluginGuid == OUTBOUND_ADDRESS_COUNT_FILTER);
+				Assert.Contains(copy.GetFilters(MailDirectionEnum.Outbound), f => f.FilterGuid == OUTBOUND_ADDRESS_COUNT_FILTER);
 				Assert.Empty(copy.GetFilters(MailDirectionEnum.Inbound));
 				Assert.NotNull(copy.GetPluginService(POP3_CONNECTOR));
 				Assert.Equal(details.GetPluginService(POP3_CONNECTOR).IsStarted, copy.GetPluginService(POP3_CONNECTOR).IsStarted);
-				Assert.NotEmpty(copy.PolicyActions);
-				Assert.Equal(details.PolicyActions.Length, copy.PolicyActions.Length);
+				Assert.NotEmpty(copy.GetPolicyActions(MailDirectionEnum.Outbound));
+				Assert.Equal(details.GetPolicyActions(MailDirectionEnum.Outbound).Count, copy.GetPolicyActions(MailDirectionEnum.Outbound).Count);
 				Assert.True(copy.IsLicensePro);
 				Assert.False(copy.IsLicenseDisabled);
 				Assert.Equal(details.UserDirectoryType, copy.UserDirectoryType);

@@ -82,6 +82,88 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
         }
 
         /// <summary>
+        /// Returns the users with the given unique IDs, in the order of this list.
+        /// </summary>
+        public PluginUserList GetUniqueIDUsers(IEnumerable<Guid> uniqueUserIDs)
+        {
+            HashSet<Guid> ids = new HashSet<Guid>(uniqueUserIDs);
+            PluginUserList result = new PluginUserList();
+            foreach (IPluginUser user in this)
+            {
+                if (user != null && ids.Contains(user.UniqueID))
+                {
+                    result.Add(user);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Returns the users of this list but those with the given unique IDs.
+        /// </summary>
+        public PluginUserList Exclude(IEnumerable<Guid> uniqueUserIDs)
+        {
+            HashSet<Guid> ids = new HashSet<Guid>(uniqueUserIDs);
+            PluginUserList result = new PluginUserList();
+            foreach (IPluginUser user in this)
+            {
+                if (user != null && !ids.Contains(user.UniqueID))
+                {
+                    result.Add(user);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Returns the user that has the e-mail address as its primary or one of its secondary
+        /// addresses (case-insensitive), or null when no user of the list has it.
+        /// </summary>
+        public IPluginUser GetUserByEmailAddress(string emailAddress)
+        {
+            if (String.IsNullOrEmpty(emailAddress))
+            {
+                return null;
+            }
+
+            foreach (IPluginUser user in this)
+            {
+                if (user != null && PluginUserSearchHelper.HasEmailAddress(user, emailAddress))
+                {
+                    return user;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Returns the users whose field (the index of the search control's field,
+        /// PluginUserSearchHelper.ConvertSearchFieldIndex) matches the search term in the way
+        /// of whereType (PluginUserSearchHelper.WhereFieldEnum: equals, starts with, ends with, contains).
+        /// </summary>
+        public PluginUserList PerformSearch(int searchFieldIndex, int whereType, string searchTerm, bool ignoreCase)
+        {
+            PluginUserSearchHelper.SearchFieldTypeEnum searchField = PluginUserSearchHelper.ConvertSearchFieldIndex(searchFieldIndex);
+            PluginUserList result = new PluginUserList();
+            foreach (IPluginUser user in this)
+            {
+                if (user != null && PluginUserSearchHelper.IsMatch(user, searchField, (PluginUserSearchHelper.WhereFieldEnum)whereType, searchTerm, ignoreCase))
+                {
+                    result.Add(user);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// The search of the search controls, which name the kind of match by a byte; the matches as an array.
+        /// </summary>
+        public IPluginUser[] PerformSearch(int searchFieldIndex, byte whereType, string searchTerm, bool ignoreCase)
+        {
+            return PerformSearch(searchFieldIndex, (int)whereType, searchTerm, ignoreCase).ToArray();
+        }
+
+        /// <summary>
         /// Returns a new list holding a clone of every user, so changes to the copies do not reach
         /// the users of this list.
         /// </summary>

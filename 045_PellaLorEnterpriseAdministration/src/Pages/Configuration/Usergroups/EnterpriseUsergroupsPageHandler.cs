@@ -76,7 +76,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Usergroups
 			try
 			{
 				base.InitializeCustomJavaScriptVariables(languageID, emitter);
-				PellaLor.Common.UserDirectory.UserTypeEnum[] userTypes = Controls.EnterpriseCacheManager.GetInstallationDetails(true).AvailableUserTypes;
+				PellaLor.Common.UserDirectory.UserTypeEnum[] userTypes = Controls.EnterpriseTypeProvider.AvailableUserTypes;
 				// The enum values are emitted as plain ints so that the client script can compare
 				// them numerically.
 				emitter.EmitJavaScriptVariable<List<int>>("availableUserTypes", PellaLor.Common.Conversion.ConvertToList<UserTypeEnum, int>(userTypes, delegate(UserTypeEnum userType) { return (int)userType; }));

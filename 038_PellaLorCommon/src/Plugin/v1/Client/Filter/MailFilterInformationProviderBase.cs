@@ -162,6 +162,15 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         }
 
         /// <summary>
+        /// True when the administration sets the filter's settings in the policies: the filter has
+        /// global settings.
+        /// </summary>
+        public virtual bool IsGlobalFilter
+        {
+            get { return CreateDefaultGlobalSettings() != null; }
+        }
+
+        /// <summary>
         /// True when the filter has an administration page.
         /// </summary>
         public virtual bool HasAdmin

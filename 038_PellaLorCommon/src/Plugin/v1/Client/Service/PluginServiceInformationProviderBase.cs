@@ -3,6 +3,7 @@
 using System;
 using System.Runtime.Serialization;
 using PellaLor.Common.IO.Serialization;
+using PellaLor.Common.Plugin.v1.UserDirectory;
 
 #endregion
 
@@ -88,6 +89,15 @@ namespace PellaLor.Common.Plugin.v1.Client.Service
         public virtual bool HasAdmin
         {
             get { return false; }
+        }
+
+        /// <summary>
+        /// The security types to which the administration shows the service (the default of the
+        /// plug-ins' PluginVisibleTo: the solution administration).
+        /// </summary>
+        public virtual SecurityTypeEnum VisibleTo
+        {
+            get { return SecurityTypeEnum.SolutionAdministration; }
         }
 
         #endregion
