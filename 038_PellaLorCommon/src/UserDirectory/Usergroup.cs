@@ -244,6 +244,30 @@ namespace PellaLor.Common.UserDirectory
 
     #region Public methods
     /// <summary>
+    /// A new usergroup (no ID, no name, domains or criteria yet) that starts with the defaults of
+    /// the template, e.g. the global usergroup, as the create form shows it
+    /// </summary>
+    /// <param name="template">The usergroup whose defaults are taken</param>
+    public static Usergroup CreateFromTemplate(IUsergroup template)
+    {
+      Usergroup usergroup = new Usergroup();
+      usergroup._defaultLanguageID = template.DefaultLanguageID;
+      usergroup._statisticalMoneyRatio = template.StatisticalMoneyRatio;
+      usergroup._statisticalCurrencySymbol = template.StatisticalCurrencySymbol;
+      usergroup._administrationModuleAddress = template.AdministrationModuleAddress;
+      usergroup._administrationModulePort = template.AdministrationModulePort;
+      usergroup._systemFromAddress = template.SystemFromAddress;
+      usergroup._companyName = template.CompanyName;
+      usergroup._companyContactFullName = template.CompanyContactFullName;
+      usergroup._companyContactEmail = template.CompanyContactEmail;
+      usergroup._pluginsAllowed = (Guid[])template.PluginsAllowed.Clone();
+      usergroup._defaultUserState = template.DefaultUserState;
+      usergroup._enableNewPluginsAutomatically = template.EnableNewPluginsAutomatically;
+      usergroup._timeZoneType = template.TimeZoneType;
+      return usergroup;
+    }
+
+    /// <summary>
     /// Sets the ID of the usergroup (only the usergroup directory assigns IDs)
     /// </summary>
     /// <param name="usergroupID">The ID</param>

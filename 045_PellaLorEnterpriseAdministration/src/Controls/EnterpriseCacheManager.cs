@@ -17,6 +17,7 @@ using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Common.Net.Distributed.Messaging;
 
 using PellaLor.Enterprise.Data;
+using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Enterprise.Data.Statistics;
 using PellaLor.Enterprise.Platform.MicrosoftUpdate;
 using PellaLor.Enterprise.Plugin.v1.Client.Service.NotificationManager;
@@ -284,6 +285,26 @@ namespace PellaLor.Enterprise.Administration.Controls {
 
         public static void ClearUserDirectorySettings () {
             ClearCacheKey (CACHEKEY_USERDIR_SETTINGS);
+        }
+
+        public static IEnterpriseUserDirectorySettings GetUserDirectorySettings (bool shallow = true) {
+            IEnterpriseUserDirectorySettings settings = null;
+
+            if (shallow) {
+                settings = HttpContext.Current.Cache [CACHEKEY_USERDIR_SETTINGS] as IEnterpriseUserDirectorySettings;
+
+                if (settings != null)
+                    return settings;
+            }
+
+            settings = ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current.GetUserDirectorySettings ();
+
+            if (settings != null) {
+                ClearUserDirectorySettings ();
+                HttpContext.Current.Cache.Add (CACHEKEY_USERDIR_SETTINGS, settings, null, Cache.NoAbsoluteExpiration, new TimeSpan (1, 0, 0), CacheItemPriority.Normal, null);
+            }
+
+            return settings;
         }
 
         public static IUsergroupList GetUsergroups (bool shallow = true) {

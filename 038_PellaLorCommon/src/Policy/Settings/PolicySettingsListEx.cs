@@ -55,6 +55,14 @@ namespace PellaLor.Common.Policy.Settings
     }
 
     /// <summary>
+    /// The default policy of the usergroup; null when it has none.
+    /// </summary>
+    public PolicySettings GetDefaultPolicy(Guid usergroupID)
+    {
+      return GetUsergroupPolicies(usergroupID).Find(delegate(PolicySettings p) { return p.IsDefault; });
+    }
+
+    /// <summary>
     /// All policies in a new list; with excludeGlobalUsergroup, those of the global usergroup
     /// are left out, so only the policies of real usergroups remain.
     /// </summary>
