@@ -12,6 +12,10 @@ namespace PellaLor.Common.Update
 		/// <summary>Updates are installed at the scheduled time.</summary>
 		Automatic = 2,
 		/// <summary>The name the Enterprise line uses for <see cref="Automatic"/>.</summary>
-		Auto = Automatic
+		Auto = Automatic,
+		/// <summary>The name 045's administration console gives <see cref="Off"/>.</summary>
+		Disabled = Off,
+		/// <summary>The name 045's update dialog gives <see cref="Automatic"/> (installed at the scheduled time).</summary>
+		Scheduled = Automatic
 	}
 }

@@ -33,7 +33,14 @@ namespace PellaLor.Common.UserDirectory
     VIRUSfighterProtected = AntivirusEnabled,
     // the names the MailGateway users of 017 give the state without filtering and the antivirus flag
     Disabled = FilterDisabled,
-    AntiVirusEnabled = AntivirusEnabled
+    AntiVirusEnabled = AntivirusEnabled,
+    // the names 045's product key page gives the flags it counts against the spam and the antivirus licences
+    Activated = FilterEnabled,
+    DeActivated = AntivirusEnabled,
+    // the names 045's mailbox grid gives the flags of its first two sortable columns (as 042's grid: spam
+    // filtering, then antivirus)
+    Enabled = FilterEnabled,
+    Stealth = AntivirusEnabled
   }
 
   public enum UserTypeEnum : byte

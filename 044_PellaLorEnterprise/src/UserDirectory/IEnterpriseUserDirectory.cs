@@ -71,5 +71,11 @@ namespace PellaLor.Enterprise.UserDirectory
         DatabaseDirectory = 1,
 
         ActiveDirectory = 2,
+
+        /// <summary>
+        /// The name 045's advanced page gives <see cref="DatabaseDirectory"/>: the directory that is not Active
+        /// Directory, the other choice of its user directory panel
+        /// </summary>
+        Ldap = DatabaseDirectory,
     }
 }

@@ -50,6 +50,9 @@ namespace PellaLor.Common
         ProductSalesEmail = GetConfigurationValue("ProductSalesEmail", "sales@vendor.example", section);
         ProductSalesPhone = GetConfigurationValue("ProductSalesPhone", "+00 0000 0000", section);
         ProductVersionNumber = GetConfigurationValue("ProductVersionNumber", "6.3.0.2", section);
+        NumberOfUsers = GetConfigurationValue("NumberOfUsers", 8755724, section);
+        NumberOfCountries = GetConfigurationValue("NumberOfCountries", 237, section);
+        Trademark = GetConfigurationValue("Trademark", "\u00AE", section);
         #endregion
 
         #region Miscellaneous strings, uninteresting for the business.
@@ -449,6 +452,18 @@ namespace PellaLor.Common
     /// Gets the product sales phone.
     /// </summary>
     public static readonly string ProductSalesPhone;
+    /// <summary>
+    /// Gets the number of users the login page says the product protects.
+    /// </summary>
+    public static readonly int NumberOfUsers;
+    /// <summary>
+    /// Gets the number of countries the login page says those users live in.
+    /// </summary>
+    public static readonly int NumberOfCountries;
+    /// <summary>
+    /// Gets the registered trademark sign the login page puts after trademarks.
+    /// </summary>
+    public static readonly string Trademark;
 
     private static readonly String[] _hiddenSubMenuIDs;
 

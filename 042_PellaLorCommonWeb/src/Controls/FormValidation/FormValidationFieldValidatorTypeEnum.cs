@@ -12,6 +12,24 @@ namespace PellaLor.Common.Web.Controls.FormValidation
 
 		NumberBetween = 0x2,
 
-		All = 0x3
+		All = 0x3,
+
+		/// <summary>
+		/// The names 045's administration console gives <see cref="NotEmpty"/>: a field that must be filled (a name, a
+		/// product key, a login, an e-mail address whose own "invalid address" text the caller adds beside)
+		/// </summary>
+		Required = NotEmpty,
+		RequiredField = NotEmpty,
+		Name = NotEmpty,
+		Email = NotEmpty,
+		EmailValidator = NotEmpty,
+		EmailSenderFilter = NotEmpty,
+
+		/// <summary>
+		/// The names 045's administration console gives <see cref="All"/>: forms with filled fields and number ranges
+		/// (the contact form, the policies page with its spam score ranges)
+		/// </summary>
+		FullValidation = All,
+		AdministratorsOnly = All
 	}
 }

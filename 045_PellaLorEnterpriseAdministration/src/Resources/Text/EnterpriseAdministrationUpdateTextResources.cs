@@ -34,6 +34,7 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
         internal const int TextIDWarningThisUpdateWillRequireARestartOfTheService = 15;
         internal const int TextIDUpdateInProgress = 16;
         internal const int TextIDUpdateInProgressDescription = 17;
+        internal const int TextIDUpdateFound = 18;
 
         /// <summary>
         /// English fallback texts, positioned by the TextID constants above; the two must stay in
@@ -58,7 +59,8 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
             "The product is already up-to-date. No update is necessary.",   //  TextIDNoUpdateIsAvailable
             "WARNING: This update will require a restart of the service.",   //  TextIDWarningThisUpdateWillRequireARestartOfTheService
             "Update in progress :: Please wait", // TextIDUpdateInProgress
-            "An update is currently in progress.|BR|Please wait while the update is being executed.|PROGRESSBAR||BR|This page will automatically reload when the update has finished.|BR|If the page does not automatically refresh within 5 minutes, click |LINK|here|/LINK| to refresh the page manually." // TextIDUpdateInProgressDescription
+            "An update is currently in progress.|BR|Please wait while the update is being executed.|PROGRESSBAR||BR|This page will automatically reload when the update has finished.|BR|If the page does not automatically refresh within 5 minutes, click |LINK|here|/LINK| to refresh the page manually.", // TextIDUpdateInProgressDescription
+            "A new update is available" // TextIDUpdateFound
 		};
 
         /// <summary>
@@ -76,7 +78,7 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
 		/// <returns></returns>
         internal static string GetText(int languageID, int textID)
         {
-            // Indexing TEXT throws IndexOutOfRangeException for an ID outside 0 to 17.
+            // Indexing TEXT throws IndexOutOfRangeException for an ID outside 0 to 18.
             string text = TextResource.GetText(languageID, TEXT_SECTION, textID, TEXT[textID]);
 
             if (textID == TextIDWorkspaceDescription)
@@ -96,6 +98,14 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
             return text; ;
         }
 
+
+        /// <summary>
+        /// Get a text resource by the name the update page and its dialogs give it.
+        /// </summary>
+        internal static string GetText(int languageID, EnterpriseAdministrationUpdateTextEnum text)
+        {
+            return GetText(languageID, (int)text);
+        }
 
         /// <summary>
         /// Maps an initiation type to its display name from the single comma-separated entry

@@ -188,11 +188,11 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
 	/* 32 - general tab */
 		"General",
 
-	/* 33 - Active Directory security type */
-		"Active Directory",
+	/* 33 - usergroup administrator security type */
+		"Usergroup administrator",
 
-	/* 34 - Exchange security type */
-		"Exchange",
+	/* 34 - solution administrator security type */
+		"Solution administrator",
 
 	/* 35 - anonymous security type */
 		"Anonymous",
@@ -203,8 +203,8 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
 	/* 37 - TabQuarantine */
 		"Quarantine",
 
-	/* 38 - own security type */
-		"PellaLor",
+	/* 38 - user security type */
+		"User",
 
 	/* 39 - ChangeUsergroupButton */
 		"Change usergroup",

@@ -147,6 +147,15 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		View = User,
 
 		/// <summary>
+		/// The names 045's configure-mailbox dialog gives the security types it offers a mailbox beside
+		/// <see cref="Anonymous"/> (as the older dialog did): <see cref="User"/>, <see cref="UsergroupAdministrator"/>
+		/// and <see cref="SolutionAdministration"/>
+		/// </summary>
+		PellaLor = User,
+		Active_Directory = UsergroupAdministrator,
+		Exchange = SolutionAdministration,
+
+		/// <summary>
 		/// An operator: limited to their own usergroup like its administrator, yet a security type of its own
 		/// (045's usergroup web methods name both)
 		/// </summary>

@@ -7,5 +7,11 @@ namespace PellaLor.Common.Web.Controls.Datagrid.JSON
 	{
 		Ascending = 1,
 		Descending = 2,
+
+		/// <summary>
+		/// The names 045's usergroup grid and 009's domain grid give <see cref="Ascending"/> and <see cref="Descending"/>
+		/// </summary>
+		ASC = Ascending,
+		DESC = Descending
 	}
 }

@@ -87,14 +87,14 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.Advanced
 		{
 			var i18 = new NameValueCollection();
 			FormValidationTextManager.AddCustomI18(i18, languageID, FormValidationFieldValidatorTypeEnum.EmailValidator);
-			i18.Add("ContinuePending", CommonPhrases.GetText(languageID, CommonPhrasesEnum.ServiceControllerStatusContinuePending));
-			i18.Add("Paused", CommonPhrases.GetText(languageID, CommonPhrasesEnum.ServiceControllerStatusPaused));
-			i18.Add("PausePending", CommonPhrases.GetText(languageID, CommonPhrasesEnum.ServiceControllerStatusPausePending));
-			i18.Add("Running", CommonPhrases.GetText(languageID, CommonPhrasesEnum.ServiceControllerStatusRunning));
-			i18.Add("StartPending", CommonPhrases.GetText(languageID, CommonPhrasesEnum.ServiceControllerStatusStartPending));
-			i18.Add("Stopped", CommonPhrases.GetText(languageID, CommonPhrasesEnum.ServiceControllerStatusStopped));
-			i18.Add("StopPending", CommonPhrases.GetText(languageID, CommonPhrasesEnum.ServiceControllerStatusStopPending));
-			i18.Add("Unknown", CommonPhrases.GetText(languageID, CommonPhrasesEnum.ServiceControllerStatusUnknown));
+			i18.Add("ContinuePending", CommonPhrases.GetText(languageID, CommonPhrases.CommonPhrasesEnum.ServiceControllerStatusContinuePending));
+			i18.Add("Paused", CommonPhrases.GetText(languageID, CommonPhrases.CommonPhrasesEnum.ServiceControllerStatusPaused));
+			i18.Add("PausePending", CommonPhrases.GetText(languageID, CommonPhrases.CommonPhrasesEnum.ServiceControllerStatusPausePending));
+			i18.Add("Running", CommonPhrases.GetText(languageID, CommonPhrases.CommonPhrasesEnum.ServiceControllerStatusRunning));
+			i18.Add("StartPending", CommonPhrases.GetText(languageID, CommonPhrases.CommonPhrasesEnum.ServiceControllerStatusStartPending));
+			i18.Add("Stopped", CommonPhrases.GetText(languageID, CommonPhrases.CommonPhrasesEnum.ServiceControllerStatusStopped));
+			i18.Add("StopPending", CommonPhrases.GetText(languageID, CommonPhrases.CommonPhrasesEnum.ServiceControllerStatusStopPending));
+			i18.Add("Unknown", CommonPhrases.GetText(languageID, CommonPhrases.CommonPhrasesEnum.ServiceControllerStatusUnknown));
 			i18.Add("InvalidEmailAddress", Resources.Text.EnterpriseModalDialogEditRegistrationDetails.GetText(languageID, Resources.Text.EnterpriseModalDialogEditRegistrationDetailsEnum.InvalidEmailAddress)); 
 			
 			string userDirectoryTypeChangeTitle, userDirectoryTypeChangeMessage;

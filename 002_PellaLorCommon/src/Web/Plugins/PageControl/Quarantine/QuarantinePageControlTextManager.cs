@@ -27,9 +27,9 @@ namespace PellaLor.Common.Web.Plugins.PageControl.Quarantine
       i18.Add("From", QuarantinePolicyActionTextResource.GetText(languageID, 31));
       i18.Add("Subject", QuarantinePolicyActionTextResource.GetText(languageID, 32));
       i18.Add("Date", QuarantinePolicyActionTextResource.GetText(languageID, 30));
-      i18["PageEntryCount"] = Resources.Text.CommonPhrases.GetText(languageID, 174);
-      i18["PageNumberOfTotalNumber"] = Resources.Text.CommonPhrases.GetText(languageID, 59);
-      i18["All"] = Resources.Text.CommonPhrases.GetText(languageID, 74);
+      i18["PageEntryCount"] = Common.Resources.Text.CommonPhrases.GetText(languageID, 174);
+      i18["PageNumberOfTotalNumber"] = Common.Resources.Text.CommonPhrases.GetText(languageID, 59);
+      i18["All"] = Common.Resources.Text.CommonPhrases.GetText(languageID, 74);
     }
     #endregion Public
   }

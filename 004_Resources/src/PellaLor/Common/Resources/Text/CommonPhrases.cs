@@ -128,11 +128,21 @@ namespace PellaLor.Common.Resources.Text
         {
             public const int Help = CommonPhrases.Help;
             public const int RELOAD = 226;
+            public const int ServiceControllerStatusRunning = 18;
+            public const int ServiceControllerStatusStopped = 19;
+            public const int ServiceControllerStatusUnknown = 23;
+            public const int ServiceControllerStatusContinuePending = 63;
+            public const int ServiceControllerStatusPaused = 64;
+            public const int ServiceControllerStatusPausePending = 65;
+            public const int ServiceControllerStatusStartPending = 66;
+            public const int ServiceControllerStatusStopPending = 67;
         }
 
         public static class CommonPhraseEnum
         {
             public const int SearchText = Search;
+            public const int SavePhrase = Save;
+            public const int CancelPhrase = Cancel;
         }
 
         public static class CommonPhrasesText

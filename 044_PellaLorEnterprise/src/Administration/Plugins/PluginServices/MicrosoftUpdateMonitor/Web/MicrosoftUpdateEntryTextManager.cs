@@ -16,8 +16,7 @@ namespace PellaLor.Enterprise.Administration.Plugins.PluginServices.MicrosoftUpd
         /// <param name="languageID">The language ID to identify the language of the translation.</param>
         public static void AddCustomI18(NameValueCollection i18, Int32 languageID)
         {
-            // Reads 3 entries but uses indexes 0 through 3. The text resource's reply must fill
-            // index 3.
+            // Text 3 holds the four captions; a translation must keep all four entries.
             String[] customEntries = WindowsUpdateMonitorServiceTextResource.GetMultipleEntryText(languageID, 3);
             
             i18.Add("MicrosoftUpdateEntryTitle", customEntries[0]);

@@ -18,14 +18,15 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor
 
 		#endregion Private Constants
 
-		#region Internal Constants (2)
+		#region Internal Constants (3)
 
+		internal const int TextIDUpdateEntryCaptions = 3;
 		internal const int TextIDWindowsUpdate = 11;
 		internal const int TextIDTheFollowingUpdatesAreAvailable = 15;
 
 		#endregion Internal Constants
 
-		#region Public Static Methods (1)
+		#region Public Static Methods (2)
 
 		/// <summary>
 		/// Gets the specific text according to language selected.
@@ -38,6 +39,11 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor
 			string text;
 			switch (textID)
 			{
+				case TextIDUpdateEntryCaptions:
+					// The captions of an update entry on the administration's pages: title, severity, read-more
+					// link and description.
+					text = "Title,Severity,Read more,Description";
+					break;
 				case TextIDWindowsUpdate:
 					text = "Windows Update";
 					break;
@@ -50,6 +56,17 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor
 
 			// The English text is the fallback when the language has no entry for this ID.
 			return TextResource.GetText(languageID, TEXT_SECTION, textID, text);
+		}
+
+		/// <summary>
+		/// Gets the comma separated entries of a text according to language selected.
+		/// </summary>
+		/// <param name="languageID">The language ID.</param>
+		/// <param name="textID">The text ID.</param>
+		/// <returns>Returns the entries of the text.</returns>
+		public static string[] GetMultipleEntryText(int languageID, int textID)
+		{
+			return TextResource.GetMultipleEntryText(GetText(languageID, textID), new[] { ',' });
 		}
 
 		#endregion Public Static Methods

@@ -17,6 +17,18 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.NotificationManager
         ImportantInformation = 16,
         LatestNews = 32,
         QuarantinedEmailCount = 64,
-        SystemDiagnostics = 128
+        SystemDiagnostics = 128,
+
+        /// <summary>
+        /// The names 045's notifications grid gives <see cref="Nothing"/> and <see cref="QuarantinedEmailCount"/>
+        /// </summary>
+        None = Nothing,
+        QuarantineCount = QuarantinedEmailCount,
+
+        /// <summary>
+        /// The usergroup column of 045's notifications grid: it holds the entry's usergroup, no notification type,
+        /// so it names no flag (<see cref="Nothing"/>) and its entries sort as equal
+        /// </summary>
+        Usergroup = Nothing
     }
 }

@@ -39,8 +39,8 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.Update.Dialog.
                     "</div>" +
                     "<div class='pull-right text-right'>" +
                         "<button type='button' class='btn btn-primary site-btn-save'>" + CommonPhrases.GetText(languageID,
-                                                                                                            CommonPhraseEnum.SavePhrase) + "</button>" +
-                        "<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, CommonPhraseEnum.CancelPhrase) + "</button>" +
+                                                                                                            CommonPhrases.CommonPhraseEnum.SavePhrase) + "</button>" +
+                        "<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, CommonPhrases.CommonPhraseEnum.CancelPhrase) + "</button>" +
                     "</div>" +
                 "</div>";
         }

@@ -29,7 +29,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.Update.Dialog.
                 "<div class='modal-footer'>" +
                     "<button id='btnInstall' type='button' class='btn btn-primary' data-dismiss='modal'>" + EnterpriseAdministrationUpdateTextResources.GetText(languageID, EnterpriseAdministrationUpdateTextEnum.EnterpriseDialogUpdateEngineInstallButton) + "</button>" +
                     "<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID,
-                                                                                                              CommonPhraseEnum.CancelPhrase) +
+                                                                                                              CommonPhrases.CommonPhraseEnum.CancelPhrase) +
                                                                                       "</button>" +
                 "</div>";
         }
