@@ -38,6 +38,15 @@ namespace PellaLor.Common.Plugin.v1
         /// <summary>
         /// The third direction of the statistics (phrase 201: "Inbound, Outbound, Internal").
         /// </summary>
-        Web = InternalMail
+        Web = InternalMail,
+        /// <summary>
+        /// The name 045's plug-in details give the internal direction among the supported ones.
+        /// </summary>
+        InternalSpam = InternalMail,
+        /// <summary>
+        /// The name 045's solution web methods give the direction of statistics read for every
+        /// direction at once (<see cref="InboundOrOutboundOrInternalMail"/>).
+        /// </summary>
+        Unassigned = InboundOrOutboundOrInternalMail
     }
 }

@@ -99,6 +99,17 @@ namespace PellaLor.Enterprise.Resources.Text
     public const int TextIDNumberOfBlockedEmailsOverTime = 76;
 
     /// <summary>
+    /// The names 045's mailbox chart grid gives the column captions above.
+    /// </summary>
+    public const int TextIDWord_Processed = TextIDProcessed;
+    public const int TextIDWord_Blocked = TextIDBlocked;
+    public const int TextIDWord_Ignored = TextIDIgnored;
+    public const int TextIDWord_Ratio = TextIDRatio;
+    public const int TextIDCaption_TimeSaved = TextIDTimeSaved;
+    public const int TextIDCaption_MoneySaved = TextIDMoneySaved;
+    public const int TextIDWord_PleaseNote = TextIDNonSpam;
+
+    /// <summary>
     /// These entries hold ';'-separated lists of names, which GetText splits for the static feature
     /// IDs. They stay private because callers use the individual IDs instead.
     /// </summary>

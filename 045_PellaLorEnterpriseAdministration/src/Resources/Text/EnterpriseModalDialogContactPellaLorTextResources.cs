@@ -20,7 +20,9 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
             "Subject",
             "Send me a copy of the e-mail",
             "Enter the subject",
-            "Send"
+            "Send",
+            "Issue type",
+            "Message"
         };
 
         /// <summary>
@@ -47,8 +49,23 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
         
         internal const Int32 TextIDSendMessage = 8;
 
+        internal const Int32 TextIDIssueType = 9;
+
+        internal const Int32 TextIDMessage = 10;
+
         /// <summary>
-        /// textID must be 0 to 8. TEXT[textID] is evaluated before the lookup, so any other value
+        /// The names the contact dialog gives the texts of its fields and its send button.
+        /// </summary>
+        internal const Int32 Resource_IssueType = TextIDIssueType;
+        internal const Int32 Resource_YourMail = TextIDFrom;
+        internal const Int32 Resource_ReceiverMail = TextIDTo;
+        internal const Int32 Resource_Subject = TextIDSubject;
+        internal const Int32 Resource_Body = TextIDMessage;
+        internal const Int32 Resource_SendCopy = TextIDSendCopy;
+        internal const Int32 Resource_Send = TextIDSendMessage;
+
+        /// <summary>
+        /// textID must be 0 to 10. TEXT[textID] is evaluated before the lookup, so any other value
         /// throws IndexOutOfRangeException even when a translation exists.
         /// </summary>
         internal static String GetText(Int32 languageID, Int32 textID)

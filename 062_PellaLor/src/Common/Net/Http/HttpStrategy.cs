@@ -65,6 +65,16 @@ namespace PellaLor.Common.Net.Http
 		}
 
 		/// <summary>
+		/// Gets the time of the If-Modified-Since header of an ASP.NET request; DateTime.MinValue when it is missing or
+		/// cannot be read.
+		/// </summary>
+		public static DateTime GetIfModifiedSince(System.Web.HttpRequest request)
+		{
+			string ifModifiedSince = request.Headers["If-Modified-Since"];
+			return String.IsNullOrEmpty(ifModifiedSince) ? DateTime.MinValue : MailStrategy.ConvertMailDateTimeToDateTime(ifModifiedSince);
+		}
+
+		/// <summary>
 		/// conditions for the browser has a valid cached item of an ASP.NET request: its If-Modified-Since
 		/// and If-None-Match headers
 		/// </summary>

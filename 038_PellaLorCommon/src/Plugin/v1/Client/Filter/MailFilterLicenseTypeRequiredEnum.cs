@@ -35,6 +35,11 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 		LicenseTypeEnum_GlobalLicense = None,
 		Spam = AntiSpam,
 		Antivirus = AntiVirus,
-		ClienServerVirusCheck = AntiVirus
+		ClienServerVirusCheck = AntiVirus,
+		/// <summary>
+		/// The name 045's statistics web methods give the licence type of the total rows (044's
+		/// statistics factory calls it <see cref="Normal"/>).
+		/// </summary>
+		Standard = None
 	}
 }
