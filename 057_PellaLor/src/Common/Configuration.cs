@@ -304,6 +304,14 @@ namespace PellaLor.Common
 			get { return Path.Combine(ResourcesPath, @"web\fonts"); }
 		}
 
+		/// <summary>
+		/// The path of a font file of the given variant and file format in <see cref="FontResourcesPath"/>.
+		/// </summary>
+		static public string GetFontPath(PellaLor.Common.Resources.FontTypeEnum fontType, PellaLor.Common.Resources.FontContentTypeEnum fontContentType)
+		{
+			return Path.Combine(FontResourcesPath, PellaLor.Common.Resources.ResourcePathDefinitions.GetFontPath(fontType, fontContentType));
+		}
+
 		static public int PartnerID
 		{
 			get { return InstallationData.GetInt32("PartnerID", WhitelabelConfiguration.PartnerID); }

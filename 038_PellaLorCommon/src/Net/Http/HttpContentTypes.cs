@@ -45,6 +45,28 @@ namespace PellaLor.Common.Net.Http
 		}
 
 		/// <summary>
+		/// The content type of a web font file of the given format.
+		/// </summary>
+		public static string GetFontContentType(PellaLor.Common.Resources.FontContentTypeEnum fontContentType)
+		{
+			switch (fontContentType)
+			{
+				case PellaLor.Common.Resources.FontContentTypeEnum.Eot:
+					return "application/vnd.ms-fontobject";
+				case PellaLor.Common.Resources.FontContentTypeEnum.Woff2:
+					return "font/woff2";
+				case PellaLor.Common.Resources.FontContentTypeEnum.Woff:
+					return "font/woff";
+				case PellaLor.Common.Resources.FontContentTypeEnum.Ttf:
+					return "font/ttf";
+				case PellaLor.Common.Resources.FontContentTypeEnum.Svg:
+					return "image/svg+xml";
+				default:
+					return "application/octet-stream";
+			}
+		}
+
+		/// <summary>
 		/// True when a content type (of a request, say "application/json; charset=utf-8") is the given
 		/// type. Parameters after ';' are ignored; case does not matter.
 		/// </summary>

@@ -14,7 +14,9 @@ namespace PellaLor.Common.Resources
         Regular = 7,
         ExtraBoldItalic = 8,
         SemiBold = 9,
-        SemiBoldItalic = 10
+        SemiBoldItalic = 10,
+        /// <summary>No variant: what a font request that names none asks for.</summary>
+        Unknown = 0
     }
 
     /// <summary>

@@ -112,7 +112,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies
 				CommonPhrases.GetText(languageID, 467),
 				Resources.Text.EnterprisePoliciesTextResources.GetText(languageID, 1),
 				Resources.Text.EnterprisePoliciesTextResources.GetText(languageID, 17),
-				PellaLor.Enterprise.Administration.Controls.ModalDialog.LocalTextResource.GetText(languageID, 0),
+				Resources.Text.EnterpriseModalDialogConfigurePolicySettingsTextResources.GetText(languageID, 0),
 				Resources.Text.EnterprisePoliciesTextResources.GetText(languageID, 4),
 				Resources.Text.EnterprisePoliciesTextResources.GetText(languageID, 5),
 				Resources.Text.EnterprisePoliciesTextResources.GetText(languageID, 6),

@@ -1,6 +1,6 @@
 using PellaLor.Common.Plugin.v1.UserDirectory;
-using PellaLor.Enterprise.Administration.Resources.Text;
 using PellaLor.Enterprise.Administration.Dialogs;
+using PellaLor.Enterprise.Administration.Resources.Text;
 
 namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies.Policy.Dialog.PolicyAdvancedConfiguration
 {
@@ -24,7 +24,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies.Policy
 
 		protected override string InitializeTitleTemplate(int languageID)
 		{
-			return PellaLor.Enterprise.Administration.Controls.ModalDialog.LocalTextResource.GetText(languageID, 0);
+			return EnterpriseModalDialogConfigurePolicySettingsTextResources.GetText(languageID, 0);
 		}
 
 		/// <summary>
@@ -41,12 +41,12 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies.Policy
 					Common.Resources.Text.CommonPhrases.GetMultipleEntryText(languageID, 201)[1],
 					Common.Resources.Text.CommonPhrases.GetMultipleEntryText(languageID, 201)[2],
 					Common.Resources.Text.CommonPhrases.GetText(languageID, 31),
-					PellaLor.Enterprise.Administration.Controls.ModalDialog.LocalTextResource.GetText(languageID, 1),
-					PellaLor.Enterprise.Administration.Controls.ModalDialog.LocalTextResource.GetText(languageID, 9),
-					PellaLor.Enterprise.Administration.Controls.ModalDialog.LocalTextResource.GetText(languageID, 3),
-					PellaLor.Enterprise.Administration.Controls.ModalDialog.LocalTextResource.GetText(languageID, 2),
+					EnterpriseModalDialogConfigurePolicySettingsTextResources.GetText(languageID, 1),
+					EnterpriseModalDialogConfigurePolicySettingsTextResources.GetText(languageID, 9),
+					EnterpriseModalDialogConfigurePolicySettingsTextResources.GetText(languageID, 3),
+					EnterpriseModalDialogConfigurePolicySettingsTextResources.GetText(languageID, 2),
 					InitializeTitleTemplate(languageID),
-					PellaLor.Enterprise.Administration.Controls.ModalDialog.LocalTextResource.GetText(languageID, 8)
+					EnterpriseModalDialogConfigurePolicySettingsTextResources.GetText(languageID, 8)
 					);
 		}
 
