@@ -1,4 +1,5 @@
 using System;
+using PellaLor.Common.IO.Serialization.JSON;
 
 namespace PellaLor.Common.Update
 {
@@ -9,7 +10,7 @@ namespace PellaLor.Common.Update
 	/// <see cref="UpdateManagerService.UpdateSettings"/>.
 	/// </summary>
 	[Serializable]
-	public abstract class ProductUpdateSetting
+	public abstract class ProductUpdateSetting : IJSONSerializableObject
 	{
 		#region constants
 		private const int DAYS_IN_A_WEEK = 7;
@@ -122,6 +123,39 @@ namespace PellaLor.Common.Update
 
 		/// <summary>Gets the description of the module in the given language.</summary>
 		public abstract string GetModuleDescription(int languageID);
+
+		/// <summary>
+		/// True when the initiation type is one the update manager knows.
+		/// </summary>
+		public bool Validate()
+		{
+			return Enum.IsDefined(typeof(ProductUpdateInitiationTypeEnum), _initiationType);
+		}
+		#endregion
+
+		#region IJSONSerializableObject members
+		/// <summary>
+		/// Writes the module's GUID, how its updates are started and its update hours (as the update
+		/// settings write them).
+		/// </summary>
+		public void JsonSerialize(JsonWriter writer)
+		{
+			writer.Serialize(
+				writer.CreateAttributeSerializer("ModuleGUID", ModuleGUID, true),
+				writer.CreateAttributeSerializer("InitiationType", (int)_initiationType, true),
+				writer.CreateAttributeSerializer("UpdateTime", UpdateManagerService.UpdateSettings.FormatUpdateTime(_updateTime), true));
+		}
+
+		/// <summary>
+		/// Reads how the module's updates are started and its update hours; what the JSON leaves
+		/// out stays as it is.
+		/// </summary>
+		public void JsonDeserialize(JsonReader reader)
+		{
+			reader.Deserialize(
+				reader.CreateAttributeDeserializer("InitiationType", delegate(int v) { _initiationType = (ProductUpdateInitiationTypeEnum)v; }, (int)_initiationType, true),
+				reader.CreateAttributeDeserializer("UpdateTime", delegate(string v) { if (v != null) _updateTime = UpdateManagerService.UpdateSettings.ParseUpdateTime(v); }, null, true));
+		}
 		#endregion
 	}
 }

@@ -178,7 +178,7 @@ namespace PellaLor.Common.Update
 			/// <summary>
 			/// Writes the week of hour flags as 168 characters '0'/'1', day by day from Monday.
 			/// </summary>
-			private static string FormatUpdateTime(bool[,] updateTime)
+			internal static string FormatUpdateTime(bool[,] updateTime)
 			{
 				char[] flags = new char[updateTime.GetLength(0) * updateTime.GetLength(1)];
 				int offset = 0;
@@ -192,7 +192,7 @@ namespace PellaLor.Common.Update
 				return new string(flags);
 			}
 
-			private static bool[,] ParseUpdateTime(string flags)
+			internal static bool[,] ParseUpdateTime(string flags)
 			{
 				bool[,] updateTime = new bool[7, 24];
 				for (int i = 0; flags != null && i < flags.Length && i < 7 * 24; ++i)
