@@ -10,5 +10,10 @@ namespace PellaLor.Enterprise.UserDirectory
         UsergroupAndUsername = 0x2,
         DomainAndUsername = 0x3,
         EmailAddress = 0x4,
+
+        /// <summary>
+        /// The name 045's login gives <see cref="Username"/>: the login with user name and password alone
+        /// </summary>
+        UsernameAndPassword = Username,
     }
 }

@@ -77,5 +77,14 @@ namespace PellaLor.Enterprise.UserDirectory
         /// Directory, the other choice of its user directory panel
         /// </summary>
         Ldap = DatabaseDirectory,
+
+        /// <summary>
+        /// The names 045's console gives <see cref="DatabaseDirectory"/>: the product's own directory (the workgroup
+        /// choice beside Active Directory, the single directory whose mailboxes may be deleted, the internal directory
+        /// whose passwords can be reset)
+        /// </summary>
+        Workgroup = DatabaseDirectory,
+        SingleLDAP = DatabaseDirectory,
+        Internal = DatabaseDirectory,
     }
 }

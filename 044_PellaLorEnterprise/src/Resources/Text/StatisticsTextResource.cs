@@ -110,6 +110,38 @@ namespace PellaLor.Enterprise.Resources.Text
     public const int TextIDWord_PleaseNote = TextIDNonSpam;
 
     /// <summary>
+    /// The names 045's statistics page gives the texts above, and the captions of its panels, period buttons and
+    /// tables (77 to 83).
+    /// </summary>
+    public const int TextIDDialog_Statistics = TextIDStatisticsFromStartDateToEndDate;
+    public const int TextIDHeader_StatisticsTotal = TextIDTotalStatistics;
+    public const int TextIDHeader_StatisticsGlobal = TextIDGlobalStatistics;
+    public const int TextIDWord_Year = TextIDNumberYears;
+    public const int TextIDWord_Month = TextIDNumberMonths;
+    public const int TextIDWord_Day = TextIDNumberDays;
+    public const int TextIDWord_Hour = TextIDNumberHours;
+    public const int TextIDWord_Minute = TextIDNumberMinutes;
+    public const int TextIDWord_Second = TextIDNumberSeconds;
+    public const int TextIDWord_Last24 = TextIDLast24Hours;
+    public const int TextIDWord_LastWeek = TextIDLastWeek;
+    public const int TextIDWord_LastMonth = TextIDLastMonth;
+    public const int TextIDTrending_SpamRatio = TextIDSpamRatio;
+    public const int TextIDTableGraphSpamRatio = TextIDSpamRatio;
+    public const int TextIDSetToday = TextIDToday;
+    public const int TextIDSetLastWeek = TextIDLastWeek;
+    public const int TextIDSetLastMonth = TextIDLastMonth;
+    public const int TextIDSetLast24 = TextIDLast24Hours;
+    public const int TextIDTableGraphMailboxTable = TextIDMailboxDetails;
+    public const int TextIDTableGraphMailboxTableHelp = TextIDMailboxDetailsToolTipDescription;
+    public const int TextIDPanel_Day = 77;
+    public const int TextIDPanel_Year = 78;
+    public const int TextIDColumn_Total = 79;
+    public const int TextIDSetMax = 80;
+    public const int TextIDExportTable = 81;
+    public const int TextIDSetHelpVideo = 82;
+    public const int TextIDTableGraphMailboxExport = 83;
+
+    /// <summary>
     /// These entries hold ';'-separated lists of names, which GetText splits for the static feature
     /// IDs. They stay private because callers use the individual IDs instead.
     /// </summary>
@@ -311,7 +343,21 @@ namespace PellaLor.Enterprise.Resources.Text
                                                            // = 75
                                                            "Time saved (estimated)",
                                                            // = 76
-                                                           "Number of blocked e-mails over time"
+                                                           "Number of blocked e-mails over time",
+                                                           // = 77
+                                                           "Day",
+                                                           // = 78
+                                                           "Year",
+                                                           // = 79
+                                                           "Total",
+                                                           // = 80
+                                                           "Max",
+                                                           // = 81
+                                                           "Export table",
+                                                           // = 82
+                                                           "Help video",
+                                                           // = 83
+                                                           "Export mailboxes"
                                                          };
 
 
@@ -320,7 +366,7 @@ namespace PellaLor.Enterprise.Resources.Text
     /// </summary>
     public static string GetText(int languageID, int textID)
     {
-      // Any ID not handled by the switch is used directly as a TEXT index. A value outside 0 to 76
+      // Any ID not handled by the switch is used directly as a TEXT index. A value outside 0 to 83
       // throws IndexOutOfRangeException.
       switch (textID)
       {

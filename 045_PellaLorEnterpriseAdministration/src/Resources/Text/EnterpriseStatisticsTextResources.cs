@@ -50,11 +50,16 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
 /* TextIDShowTop10 */
 		internal const int TextIDShowTop10 = 9;
 
+/* The period buttons of the statistics page (after the description entries) */
+		internal const int TextIDButtonYesterday = 22;
+		internal const int TextIDButtonMonth = 23;
+		internal const int TextIDButtonToday = 24;
+
 #endregion TEXT Ids
 
         /// <summary>
-        /// Only ids 0 to 9 have constants; TEXT holds further description entries after
-        /// TextIDShowTop10 that are reachable only by passing their raw index.
+        /// Ids 0 to 9 and the period buttons (22 to 24) have constants; TEXT holds further description entries
+        /// between them that are reachable only by passing their raw index.
         /// </summary>
         internal static string GetText(int languageID, int textID)
         {
@@ -132,7 +137,16 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
 		    "Those people that wish to receive e-mail notifications, either enter their e-mail address in the field or click the |CHOOSE_EXISTING_USER| to select an already known mailbox e-mail address.",
 
 	/* TextIDStatisticsNotificationTypeDescription */
-		    "When one or more e-mail addresses has been added to the system, you can choose which type of notifications each recipient should receive."
+		    "When one or more e-mail addresses has been added to the system, you can choose which type of notifications each recipient should receive.",
+
+	/* TextIDButtonYesterday */
+		    "Yesterday",
+
+	/* TextIDButtonMonth */
+		    "Month",
+
+	/* TextIDButtonToday */
+		    "Today"
         };
 
 

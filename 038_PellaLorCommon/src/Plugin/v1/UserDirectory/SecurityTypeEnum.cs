@@ -159,6 +159,15 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		/// An operator: limited to their own usergroup like its administrator, yet a security type of its own
 		/// (045's usergroup web methods name both)
 		/// </summary>
-		Operator = 0x80
+		Operator = 0x80,
+
+		/// <summary>
+		/// The names of 045's mailbox listing, which keeps them apart from <see cref="NormalAdmin"/>: a normal user
+		/// (<see cref="User"/>), the usergroup's operator (<see cref="Operator"/>) and a remotely authenticated user
+		/// (<see cref="RemoteAuthentication"/>)
+		/// </summary>
+		Normal = User,
+		UsergroupAdmin = Operator,
+		Remote = RemoteAuthentication
 	}
 }
