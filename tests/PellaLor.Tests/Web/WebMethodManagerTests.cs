@@ -11,18 +11,19 @@ using PellaLor.Common.Web.Administration;
 using PellaLor.Common.Web.Controls.ClientCookieData;
 using PellaLor.Common.Web.Plugins.JSON;
 using PellaLor.Common.Web.WebMethods;
+using PellaLor.Enterprise.Administration.WebMethods;
 using Xunit;
 
 namespace PellaLor.Tests.Web
 {
-	/// <summary>A site's request context: the web method is named by the requested page, the user by the test.</summary>
-	public sealed class TestRequestHandlerContext : RequestHandlerContext
+	/// <summary>A site's request context, the console's web method context (/wm/name), with the user named by the test.</summary>
+	public sealed class TestRequestHandlerContext : EnterpriseWebMethodContext
 	{
 		private readonly ClientCookieDataManager _cookieData;
 		private readonly SecurityTypeEnum _userSecurityType;
 
 		public TestRequestHandlerContext(HttpContext context, SecurityTypeEnum userSecurityType)
-			: base(Path.GetFileNameWithoutExtension(context.Request.FilePath).ToLowerInvariant(), context)
+			: base(context)
 		{
 			_cookieData = new ClientCookieDataManager(context);
 			_userSecurityType = userSecurityType;
@@ -163,20 +164,20 @@ namespace PellaLor.Tests.Web
 			string body;
 
 			// the administrator reaches the handler by its name, in any case
-			Assert.True(Request(new TestWebMethodManager(SecurityTypeEnum.Administrator), "settings.aspx", LoggedIn(), out response, out body));
+			Assert.True(Request(new TestWebMethodManager(SecurityTypeEnum.Administrator), "wm/settings", LoggedIn(), out response, out body));
 			Assert.Equal(200, response.StatusCode);
 			Assert.Contains("settings", body);
 
 			// a user below the handler's security type gets a JSON error, as does a request without login
-			Assert.True(Request(new TestWebMethodManager(SecurityTypeEnum.User), "settings.aspx", LoggedIn(), out response, out body));
+			Assert.True(Request(new TestWebMethodManager(SecurityTypeEnum.User), "wm/settings", LoggedIn(), out response, out body));
 			Assert.Equal(401, response.StatusCode);
 			Assert.Equal("application/json", response.ContentType);
 			Assert.DoesNotContain("\"settings\"", body);
-			Assert.True(Request(new TestWebMethodManager(SecurityTypeEnum.Administrator), "settings.aspx", null, out response, out body));
+			Assert.True(Request(new TestWebMethodManager(SecurityTypeEnum.Administrator), "wm/settings", null, out response, out body));
 			Assert.Equal(401, response.StatusCode);
 
 			// a name no handler serves is left to the site
-			Assert.False(Request(new TestWebMethodManager(SecurityTypeEnum.Administrator), "unknown.aspx", LoggedIn(), out response, out body));
+			Assert.False(Request(new TestWebMethodManager(SecurityTypeEnum.Administrator), "wm/unknown", LoggedIn(), out response, out body));
 		}
 
 		[Fact]
