@@ -18,10 +18,13 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor
 
 		#endregion Private Constants
 
-		#region Internal Constants (3)
+		#region Internal Constants (6)
 
 		internal const int TextIDUpdateEntryCaptions = 3;
 		internal const int TextIDWindowsUpdate = 11;
+		internal const int TextIDNoUpdateEntriesPresent = 12;
+		internal const int TextIDUpdatesAreAvailableNotification = 13;
+		internal const int TextIDDiagnosticsHeader = 14;
 		internal const int TextIDTheFollowingUpdatesAreAvailable = 15;
 
 		#endregion Internal Constants
@@ -46,6 +49,18 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor
 					break;
 				case TextIDWindowsUpdate:
 					text = "Windows Update";
+					break;
+				case TextIDNoUpdateEntriesPresent:
+					// The diagnostics page when the server misses no update.
+					text = "No missing updates were found";
+					break;
+				case TextIDUpdatesAreAvailableNotification:
+					// The system notification of the administration when updates are missing.
+					text = "Windows updates are available for the server";
+					break;
+				case TextIDDiagnosticsHeader:
+					// The diagnostics page's header of the update entries.
+					text = "Windows Update status";
 					break;
 				case TextIDTheFollowingUpdatesAreAvailable:
 					text = "The following updates are available";
