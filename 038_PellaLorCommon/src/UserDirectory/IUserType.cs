@@ -40,7 +40,10 @@ namespace PellaLor.Common.UserDirectory
     // the names 045's mailbox grid gives the flags of its first two sortable columns (as 042's grid: spam
     // filtering, then antivirus)
     Enabled = FilterEnabled,
-    Stealth = AntivirusEnabled
+    Stealth = AntivirusEnabled,
+    // the name 009's MailGateway licence helper gives the flag it counts against the gateway licence: the user's
+    // mails are analyzed (filtered for spam)
+    AnalyzeRequired = FilterEnabled
   }
 
   public enum UserTypeEnum : byte

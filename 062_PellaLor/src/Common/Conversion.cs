@@ -210,8 +210,9 @@ namespace PellaLor.Common
 
 		/// <summary>
 		/// The items converted one by one, in order, into a new array.
+		/// Callable on the items too (policyList.ConvertToArray(settings => new PolicyData(settings))).
 		/// </summary>
-		public static TTo[] ConvertToArray<TFrom, TTo>(System.Collections.Generic.IEnumerable<TFrom> items, Func<TFrom, TTo> convert)
+		public static TTo[] ConvertToArray<TFrom, TTo>(this System.Collections.Generic.IEnumerable<TFrom> items, Func<TFrom, TTo> convert)
 		{
 			return ConvertToList(items, convert).ToArray();
 		}

@@ -69,7 +69,16 @@ namespace PellaLor.MailGateway.Administration.Resources.Text
             /* 52 */ "Are you sure you want to change the user directory type?|BR|WARNING: All existing user data will be lost.",
             /* 53 */ "Local time zone",
             /* 54 */ "Select time zone",
-            /* 55 */ "Save time zone"};
+            /* 55 */ "Save time zone",
+            /* 56 */ "Administration service",
+            /* 57 */ "Framework version",
+            /* 58 */ "Framework",
+            /* 59 */ "Account registered",
+            /* 60 */ "Type",
+            /* 61 */ "Reset",
+            /* 62 */ "Refresh user directory",
+            /* 63 */ "Service running",
+            /* 64 */ "Antivirus status"};
 
         /// <summary>
         /// Section key passed to TextResource.GetText. Together with textID and languageID, it
@@ -358,7 +367,60 @@ namespace PellaLor.MailGateway.Administration.Resources.Text
         internal const int TextIDSaveTimeZone = 55;
 
         /// <summary>
-        /// textID must be within 0 to 55. TEXT[textID] is evaluated as the fallback before the
+        /// Text used for 'Administration service'
+        /// </summary>
+        internal const int TextIDAdministrationService = 56;
+
+        /// <summary>
+        /// Text used for 'Framework version'
+        /// </summary>
+        internal const int TextIDFrameworkVersion = 57;
+
+        /// <summary>
+        /// Text used for 'Framework'
+        /// </summary>
+        internal const int TextIDFramework = 58;
+
+        /// <summary>
+        /// Text used for 'Account registered'
+        /// </summary>
+        internal const int TextIDAccountRegistered = 59;
+
+        /// <summary>
+        /// Text used for 'Type'
+        /// </summary>
+        internal const int TextIDType = 60;
+
+        /// <summary>
+        /// Text used for 'Reset'
+        /// </summary>
+        internal const int TextIDReset = 61;
+
+        /// <summary>
+        /// Text used for 'Refresh user directory'
+        /// </summary>
+        internal const int TextIDRefreshUserDirectory = 62;
+
+        /// <summary>
+        /// Text used for 'Service running'
+        /// </summary>
+        internal const int TextIDServiceRunning = 63;
+
+        /// <summary>
+        /// Text used for 'Antivirus status'
+        /// </summary>
+        internal const int TextIDAntivirusStatus = 64;
+
+        /// <summary>
+        /// Get a text by the name the advanced page gives it.
+        /// </summary>
+        internal static string GetText(int languageID, MailGatewayAdministrationAdvancedElement element)
+        {
+            return GetText(languageID, (int)element);
+        }
+
+        /// <summary>
+        /// textID must be within 0 to 64. TEXT[textID] is evaluated as the fallback before the
         /// lookup, so any other value throws IndexOutOfRangeException.
         /// </summary>
         internal static string GetText(int languageID, int textID)

@@ -36,6 +36,15 @@ namespace PellaLor.MailGateway.Administration.Resources.Text
 		internal const int TextIDNoOutboundConnectorForDomain = 3;
 		internal const int TextIDInboundConnectorFailure = 4;
 		internal const int TextIDOutboundConnectorFailure = 5;
+
+		/// <summary>
+		/// The names the system notifications give the connector notices.
+		/// </summary>
+		internal const int TextIDNoInboundConnectorsHaveBeenConfigured = TextIDNoInboundConnectorsConfigured;
+		internal const int TextIDSomeInboundConnectorsAreMalfunctioning = TextIDInboundConnectorFailure;
+		internal const int TextIDNoOutboundConnectorsHaveBeenConfigured = TextIDNoOutboundConnectorsConfigured;
+		internal const int TextIDSomeOutboundConnectorsAreMalfunctioning = TextIDOutboundConnectorFailure;
+		internal const int TextIDDomainsHaveNoOutboundConnectorInformations = TextIDNoOutboundConnectorForDomain;
 		
 		#region Constructor
 		

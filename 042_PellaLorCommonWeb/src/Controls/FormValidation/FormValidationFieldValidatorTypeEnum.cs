@@ -26,10 +26,26 @@ namespace PellaLor.Common.Web.Controls.FormValidation
 		EmailSenderFilter = NotEmpty,
 
 		/// <summary>
+		/// The names 009's MailGateway site gives <see cref="NotEmpty"/>: the e-mail address of the forgot and reset
+		/// password dialogs, the Linger filter's settings, the catch-all mailbox select of the domain dialog and the
+		/// fields of the certificate signing request and certificate export dialogs
+		/// </summary>
+		EmailAddress = NotEmpty,
+		Mandatory = NotEmpty,
+		SelectControl = NotEmpty,
+		ImmediatelyAttentionDependentOnValidation = NotEmpty,
+
+		/// <summary>
 		/// The names 045's administration console gives <see cref="All"/>: forms with filled fields and number ranges
 		/// (the contact form, the policies page with its spam score ranges)
 		/// </summary>
 		FullValidation = All,
-		AdministratorsOnly = All
+		AdministratorsOnly = All,
+
+		/// <summary>
+		/// The name 009's MailGateway site gives <see cref="All"/>: the connector dialogs, with filled fields and
+		/// number ranges (port, maximum message size)
+		/// </summary>
+		InvalidImmediately = All
 	}
 }

@@ -24,6 +24,23 @@ namespace PellaLor.MailGateway.Policy.Filter.Linger
         internal const int TextIDOfficeHoursLingerTime = 8;
         internal const int TextIDNonOfficeHoursLingerTime = 9;
         internal const int TextIDValidValuesAre0OrAnyPositiveIntegerValue = 10;
+        internal const int TextIDActions = 11;
+        internal const int TextIDLog = 12;
+        internal const int TextIDLogWithCustomText = 13;
+        internal const int TextIDEmailsHeldBackForRescan = 14;
+
+        /// <summary>
+        /// The names 009's Linger filter dialog gives its texts: the actions heading and the
+        /// tooltips of its two log buttons, the linger time heading, the tooltips of the minutes
+        /// and the office days, and the statistics of the e-mails the filter held back.
+        /// </summary>
+        internal const int DialogHeadingActions = TextIDActions;
+        internal const int DialogBottonTooltipLogCustom = TextIDLogWithCustomText;
+        internal const int DialogBottonTooltipLog = TextIDLog;
+        internal const int DialogHeadingTime = TextIDAcceptSenderLingerTime;
+        internal const int DialogTooltipTime = TextIDValidValuesAre0OrAnyPositiveIntegerValue;
+        internal const int DialogTooltipDay = TextIDOfficeHours;
+        internal const int StatisticsHogLinger = TextIDEmailsHeldBackForRescan;
         /// <summary>
         /// int.MinValue is a marker rather than an index into TEXT. It is answered by composing
         /// other texts and never reaches the TEXT lookup.
@@ -46,7 +63,7 @@ namespace PellaLor.MailGateway.Policy.Filter.Linger
                 return String.Concat(GetText(languageID,TextIDLingerAbout_1), "<br/><br/>", GetText(languageID,TextIDLingerAbout_2), "<br/><br/><b>", GetText(languageID,TextIDAcceptSenderLingerTime), "</b><br/>", GetText(languageID,TextIDAcceptSenderLingerTimeDescription));
             }
 
-            // TEXT[textID] is the fallback text, so textID must lie between 0 and 10. Any other
+            // TEXT[textID] is the fallback text, so textID must lie between 0 and 14. Any other
             // value throws before the lookup happens.
             string text = TextResource.GetText(languageID, TEXT_SECTION, textID, (string)TEXT[textID]);
 
@@ -87,7 +104,11 @@ namespace PellaLor.MailGateway.Policy.Filter.Linger
             "Office hours",
             "Office hours linger time",
             "Non-office hours linger time",
-            "Valid values are 0 or any positive integer value"
+            "Valid values are 0 or any positive integer value",
+            "Actions",
+            "Log",
+            "Log with a custom text",
+            "E-mails held back for rescan"
         };
     }
 }

@@ -137,6 +137,31 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
         }
 
         /// <summary>
+        /// Returns a new list of the primary and secondary SMTP addresses of every user of this
+        /// list, in the order of the users.
+        /// </summary>
+        public List<string> GetAllSMTPAddresses()
+        {
+            List<string> result = new List<string>();
+            foreach (IPluginUser user in this)
+            {
+                if (user == null)
+                {
+                    continue;
+                }
+                if (!String.IsNullOrEmpty(user.PrimarySMTPAddress))
+                {
+                    result.Add(user.PrimarySMTPAddress);
+                }
+                if (user.SecondarySMTPAddresses != null)
+                {
+                    result.AddRange(user.SecondarySMTPAddresses);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
         /// Returns the users whose field (the index of the search control's field,
         /// PluginUserSearchHelper.ConvertSearchFieldIndex) matches the search term in the way
         /// of whereType (PluginUserSearchHelper.WhereFieldEnum: equals, starts with, ends with, contains).

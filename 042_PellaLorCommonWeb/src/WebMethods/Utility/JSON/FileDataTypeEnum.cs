@@ -26,5 +26,11 @@ namespace PellaLor.Common.Web.WebMethods.Utility.JSON
 		/// No fixed data type. PellaLor solution doen't know the data type, the client application must know how to handle.
 		/// </summary>
 		Custom = 4,
+
+		/// <summary>
+		/// The name 009's MailGateway site gives <see cref="Binary"/>: an uploaded certificate or signed certificate
+		/// file, read as it is.
+		/// </summary>
+		File = Binary,
 	}
 }

@@ -1,0 +1,11 @@
+namespace PellaLor.Common.Resources.Text
+{
+    /// <summary>
+    /// Phrase numbers of <see cref="CommonPhrases"/> under the names 009's MailGateway advanced page gives them.
+    /// </summary>
+    public static class CommonPhrasesElement
+    {
+        public const int Email = CommonPhrases.MESSAGE_COMPANYEMAILADDRESS;
+        public const int User = CommonPhrases.USERNAME;
+    }
+}
