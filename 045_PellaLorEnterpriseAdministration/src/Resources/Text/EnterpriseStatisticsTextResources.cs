@@ -51,14 +51,14 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
 		internal const int TextIDShowTop10 = 9;
 
 /* The period buttons of the statistics page (after the description entries) */
-		internal const int TextIDButtonYesterday = 22;
-		internal const int TextIDButtonMonth = 23;
-		internal const int TextIDButtonToday = 24;
+		internal const int TextIDButtonYesterday = 21;
+		internal const int TextIDButtonMonth = 22;
+		internal const int TextIDButtonToday = 23;
 
 #endregion TEXT Ids
 
         /// <summary>
-        /// Ids 0 to 9 and the period buttons (22 to 24) have constants; TEXT holds further description entries
+        /// Ids 0 to 9 and the period buttons (21 to 23) have constants; TEXT holds further description entries
         /// between them that are reachable only by passing their raw index.
         /// </summary>
         internal static string GetText(int languageID, int textID)
