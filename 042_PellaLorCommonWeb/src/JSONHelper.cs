@@ -4,11 +4,12 @@ using PellaLor.Common.IO.Serialization.JSON;
 namespace PellaLor.Common.Web
 {
     /// <summary>
-    /// Reads and writes JSON through the request's input stream and output stream.
+    /// Reads and writes JSON through the request's input stream and output stream; the Mail
+    /// Gateway's site (009) calls the context's forms (context.OutputJSON(obj), context.FromJSON&lt;T&gt;()).
     /// </summary>
     public static class JSONHelper
     {
-        public static HttpErrorCodeEnum OutputJSON<TDATA>(RequestHandlerContext handlerContext, TDATA obj)
+        public static HttpErrorCodeEnum OutputJSON<TDATA>(this RequestHandlerContext handlerContext, TDATA obj)
         {
             // Writes directly to the response stream, using the language of the request.
             JSONSerializerConfiguration.Serialize(obj, handlerContext.Response.OutputStream, true, handlerContext.LanguageID);
@@ -21,7 +22,7 @@ namespace PellaLor.Common.Web
             return HttpErrorCodeEnum.OK;
         }
 
-        public static TDATA FromJSON<TDATA>(RequestHandlerContext handlerContext) where TDATA : new()
+        public static TDATA FromJSON<TDATA>(this RequestHandlerContext handlerContext) where TDATA : new()
         {
             // Reads the whole request body as JSON into a new TDATA.
             return JSONSerializerConfiguration.Deserialize<TDATA>(handlerContext.Request.InputStream, true);

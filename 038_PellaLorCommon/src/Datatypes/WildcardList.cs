@@ -87,6 +87,26 @@ namespace PellaLor.Common.Datatypes
             return -1;
         }
 
+        /// <summary>
+        /// Orders two lists entry by entry (ordinal, so letter case counts), a list that is the start of the other
+        /// first: the domains column of the Mail Gateway's connector grid (009) sorts by it.
+        /// </summary>
+        /// <param name="other">The other list; null comes first.</param>
+        /// <returns>Less than zero, zero or more than zero as this list comes before, with or after the other.</returns>
+        public int CompareTo(WildcardList other)
+        {
+            if (other == null)
+                return 1;
+
+            for (int index = 0, count = Math.Min(Count, other.Count); index != count; index++)
+            {
+                int result = string.CompareOrdinal(this[index], other[index]);
+                if (result != 0)
+                    return result;
+            }
+            return Count.CompareTo(other.Count);
+        }
+
         #endregion
     }
 }

@@ -40,7 +40,10 @@ namespace PellaLor.Common.UserDirectory
     // the names 045's mailbox grid gives the flags of its first two sortable columns (as 042's grid: spam
     // filtering, then antivirus)
     Enabled = FilterEnabled,
-    Stealth = AntivirusEnabled
+    Stealth = AntivirusEnabled,
+    // the name the Mail Gateway's licence helper (009) gives the spam filtering flag that it counts against the gateway
+    // key (the antivirus flag against the antivirus key)
+    AnalyzeRequired = FilterEnabled
   }
 
   public enum UserTypeEnum : byte
@@ -88,7 +91,13 @@ namespace PellaLor.Common.UserDirectory
     UnknownResource = LinkedMailbox,
 
     // the name the Mail Gateway's SQLite data provider (063) gives the type it holds before a user's row is read
-    Administrator = Unspecified
+    Administrator = Unspecified,
+
+    // the names the Mail Gateway's site (009) gives a new or imported mailbox (a normal user) and, when it merges
+    // mailboxes, the user the others merge into and the users merged into it (as the database user directory takes them)
+    Default = User,
+    Primary = MergeOthersToThisUser,
+    Alias = UserToBeMerged
   }
 
   /// <summary>

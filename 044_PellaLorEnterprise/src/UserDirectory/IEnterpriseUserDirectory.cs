@@ -86,5 +86,12 @@ namespace PellaLor.Enterprise.UserDirectory
         Workgroup = DatabaseDirectory,
         SingleLDAP = DatabaseDirectory,
         Internal = DatabaseDirectory,
+
+        /// <summary>
+        /// The names the Mail Gateway's site (009) gives <see cref="DatabaseDirectory"/>: the product's own directory,
+        /// whose mailboxes may be imported and merged and whose passwords can be reset
+        /// </summary>
+        Database = DatabaseDirectory,
+        InternalDatabase = DatabaseDirectory,
     }
 }

@@ -19,5 +19,19 @@ namespace PellaLor.MailGateway.Net.Routing
         /// </summary>
         Enabled = All,
         FailiureDetected = Error,
+        /// <summary>
+        /// The names the connectors of the web administration (009) give Unknown (an address whose
+        /// routing was never checked), Ok (the check reached it: routed) and Error (the connection
+        /// test failed, which RoutingManager.CheckRouting counts as unreachable: unrouted).
+        /// </summary>
+        NotChecked = Unknown,
+        Routed = Ok,
+        Unrouted = Error,
+        Unreachable = Error,
+        /// <summary>
+        /// A bad address: 009's connector grid ranks it before Unreachable in one switch, so it
+        /// cannot share Error's value. No check of 017 sets it.
+        /// </summary>
+        Bad = 3,
     }
 }

@@ -67,16 +67,16 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.ProductKeys
                 // antivirus key when antivirus is enabled; with no users the count stays 0.
                 foreach (IPluginUser user in (List<IPluginUser>)EnterpriseCacheManager.GetUserList(true).GetUsergroupUsers(usergroupID))
                 {
-                    if (type == MailGatewayLicenseKeyTypeEnum.SMTPGatewayServer && (user.UserState & PellaLor.Common.Plugin.v1.UserDirectory.UserStateEnum.AnalyzeRequired)
-                            == PellaLor.Common.Plugin.v1.UserDirectory.UserStateEnum.AnalyzeRequired)
+                    if (type == MailGatewayLicenseKeyTypeEnum.SMTPGatewayServer && (user.UserState & PellaLor.Common.UserDirectory.UserStateEnum.AnalyzeRequired)
+                            == PellaLor.Common.UserDirectory.UserStateEnum.AnalyzeRequired)
                     {
                         numberOfUsers++;
                         // A user matching the gateway check needs no antivirus check in this pass,
                         // since the loop is handling only one key type.
                         continue;
                     }
-                    if (type == MailGatewayLicenseKeyTypeEnum.VIRUSfighterServer && (user.UserState & PellaLor.Common.Plugin.v1.UserDirectory.UserStateEnum.AntiVirusEnabled)
-                            == PellaLor.Common.Plugin.v1.UserDirectory.UserStateEnum.AntiVirusEnabled)
+                    if (type == MailGatewayLicenseKeyTypeEnum.VIRUSfighterServer && (user.UserState & PellaLor.Common.UserDirectory.UserStateEnum.AntiVirusEnabled)
+                            == PellaLor.Common.UserDirectory.UserStateEnum.AntiVirusEnabled)
                     {
                         numberOfUsers++;
                     }

@@ -168,6 +168,38 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		/// </summary>
 		Normal = User,
 		UsergroupAdmin = Operator,
-		Remote = RemoteAuthentication
+		Remote = RemoteAuthentication,
+
+		/// <summary>
+		/// The names the Mail Gateway's site (009) gives <see cref="SolutionAdministration"/>: the administrator of the
+		/// gateway and its connectors (the connector notifications go to the solution administrator alone; the connector
+		/// web methods let only this type create, edit and check any connector, and admit no lower level)
+		/// </summary>
+		MailGateway = SolutionAdministration,
+		DomainAdmin = SolutionAdministration,
+
+		/// <summary>
+		/// The name 009's mailbox import and merge give <see cref="UsergroupAdministrator"/>: the administrator of their
+		/// own usergroup, kept apart from <see cref="GlobalAdministrator"/>
+		/// </summary>
+		LocalAdministrator = UsergroupAdministrator,
+
+		/// <summary>
+		/// The name 009's domain and connector web methods give a type limited to its own usergroup, which the domain
+		/// web methods keep apart from <see cref="Administrator"/>: <see cref="Operator"/>
+		/// </summary>
+		Usergroup = Operator,
+
+		/// <summary>
+		/// What 009's connector and certificate dialogs require: any user logged in, <see cref="User"/> (as
+		/// <see cref="Read"/>)
+		/// </summary>
+		Any = User,
+
+		/// <summary>
+		/// What 009's forgot and reset password dialogs name, which need no login: the security type before a logon,
+		/// <see cref="Unknown"/>
+		/// </summary>
+		Logon = Unknown
 	}
 }

@@ -10,6 +10,12 @@ namespace PellaLor.Enterprise.Administration.WebMethods.SystemNotifications.JSON
         Error = 3,
         Warning = 4,
         Information = 5,
-        Confirm = 6
+        Confirm = 6,
+
+        /// <summary>
+        /// The name the Mail Gateway's site (009) gives Alert, the gravest type (missing or failing
+        /// connectors, as a blocked installation), kept apart from Error.
+        /// </summary>
+        Critical = Alert
     }
 }

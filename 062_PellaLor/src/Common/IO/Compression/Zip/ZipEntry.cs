@@ -9,5 +9,13 @@ namespace PellaLor.Common.IO.Compression.Zip
 			: base(name)
 		{
 		}
+
+		/// <summary>
+		/// A copy of an entry that the package's reader found.
+		/// </summary>
+		internal ZipEntry(ICSharpCode.SharpZipLib.Zip.ZipEntry entry)
+			: base(entry)
+		{
+		}
 	}
 }
