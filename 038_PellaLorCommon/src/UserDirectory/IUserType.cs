@@ -91,7 +91,13 @@ namespace PellaLor.Common.UserDirectory
     UnknownResource = LinkedMailbox,
 
     // the name the Mail Gateway's SQLite data provider (063) gives the type it holds before a user's row is read
-    Administrator = Unspecified
+    Administrator = Unspecified,
+
+    // the names the Mail Gateway's site (009) gives a new or imported mailbox (a normal user) and, when it merges
+    // mailboxes, the user the others merge into and the users merged into it (as the database user directory takes them)
+    Default = User,
+    Primary = MergeOthersToThisUser,
+    Alias = UserToBeMerged
   }
 
   /// <summary>
