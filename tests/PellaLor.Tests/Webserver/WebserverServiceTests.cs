@@ -151,6 +151,63 @@ namespace PellaLor.Tests.Webserver
 			}
 		}
 
+		/// <summary>
+		/// Installs the MailGateway site as the build lays it out: bin/App (web.config, Global.asax, templates, the site's
+		/// resources) is the installation's App folder, and the programs of bin are its bin folder.
+		/// </summary>
+		private void InstallMailGatewaySite()
+		{
+			string site = Path.Combine(_root, "App");
+			string source = Path.Combine(TestEnvironment.BinPath, "App");
+			foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+			{
+				string target = Path.Combine(site, file.Substring(source.Length + 1));
+				Directory.CreateDirectory(Path.GetDirectoryName(target));
+				File.Copy(file, target, true);
+			}
+			foreach (string file in Directory.GetFiles(TestEnvironment.BinPath))
+			{
+				string name = Path.GetFileName(file);
+				if (!name.StartsWith("PellaLor.Tests.", StringComparison.Ordinal) && !name.StartsWith("xunit.", StringComparison.Ordinal))
+				{
+					File.Copy(file, Path.Combine(site, "bin", name), true);
+				}
+			}
+		}
+
+		[Fact]
+		public void TheMailGatewaySiteServesItsLoginPageStyleSheetAndAWebMethodsJson()
+		{
+			InstallMailGatewaySite();
+			WriteWebserverSection(0, "");
+			WebserverService service = StartService();
+			try
+			{
+				// The login page: the master page and the login template, filled by the console's login page handler.
+				string login = Get("/login");
+				Assert.StartsWith("HTTP/1.1 200", login);
+				Assert.Contains("Content-Type: text/html", login);
+				Assert.Contains("forgotPasswordDiv", login);
+				Assert.Contains("5.0.7.6", login);
+
+				// The site's style sheet, streamed by the resources web method.
+				string css = Get("/wm/css");
+				Assert.StartsWith("HTTP/1.1 200", css);
+				Assert.Contains("Content-Type: text/css", css);
+				Assert.EndsWith(File.ReadAllText(Path.Combine(_root, "App", "Resources", "SFEXSRV", "5", "web", "scripts", "css", "site.latest.css")), css);
+
+				// The login's web method: with no remembered user it answers what the login form shows, as JSON.
+				string remember = Get("/wm/remember");
+				Assert.StartsWith("HTTP/1.1 200", remember);
+				Assert.Contains("json", remember);
+				Assert.EndsWith("}", remember.TrimEnd());
+			}
+			finally
+			{
+				service.StopApplication();
+			}
+		}
+
 		[Fact]
 		public void AnAddressTheAccessListDeniesIsRefused()
 		{
