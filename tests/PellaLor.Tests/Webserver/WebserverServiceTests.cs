@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -189,6 +190,21 @@ namespace PellaLor.Tests.Webserver
 				Assert.Contains("Content-Type: text/html", login);
 				Assert.Contains("forgotPasswordDiv", login);
 				Assert.Contains("5.0.7.6", login);
+
+				// A page that needs a signed-in user sends the browser to the login page.
+				string home = Get("/home");
+				Assert.StartsWith("HTTP/1.1 302", home);
+				Assert.Contains("Location: /login", home);
+
+				// A browser that accepts deflate gets the page compressed.
+				HttpWebRequest compressed = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + _port + "/login");
+				compressed.Headers["Accept-Encoding"] = "deflate";
+				using (HttpWebResponse response = (HttpWebResponse)compressed.GetResponse())
+				using (StreamReader reader = new StreamReader(new DeflateStream(response.GetResponseStream(), CompressionMode.Decompress)))
+				{
+					Assert.Equal("deflate", response.Headers["Content-Encoding"]);
+					Assert.Contains("forgotPasswordDiv", reader.ReadToEnd());
+				}
 
 				// The site's style sheet, streamed by the resources web method.
 				string css = Get("/wm/css");
