@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using PellaLor.Enterprise.Web;
-using PellaLor.Enterprise.Web.Managers;
 using PellaLor.Enterprise.Web.Text;
 using PellaLor.Enterprise.Web.Controls;
 

@@ -9,7 +9,6 @@ using System.Web.Caching;
 using System.Drawing.Imaging;
 using System.Text;
 
-using PellaLor.Enterprise.Tools.Security;
 using PellaLor.Enterprise.Web.Controls;
 
 namespace PellaLor.Enterprise.Administration.Controls

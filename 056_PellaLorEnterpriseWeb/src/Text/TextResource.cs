@@ -21,7 +21,7 @@ namespace PellaLor.Enterprise.Web.Text
             cnt.Content = TextResourceBase.GetText(langID, section, id, text);
         }
 
-        public static void GetText(ref Controls.ExImageButton btn, int langID, string section, int id, string text)
+        public static void GetText(ref PellaLor.Common.Web.Controls.ExImageButton btn, int langID, string section, int id, string text)
         {
             btn.Text = TextResourceBase.GetText(langID, section, id, text);
         }
@@ -63,7 +63,7 @@ namespace PellaLor.Enterprise.Web.Text
             GetText(ref cnt, langID, section, id, text[id]);
         }
 
-        public static void GetText(ref Controls.ExImageButton btn, int langID, string section, int id, ref string[] text)
+        public static void GetText(ref PellaLor.Common.Web.Controls.ExImageButton btn, int langID, string section, int id, ref string[] text)
         {
             GetText(ref btn, langID, section, id, text[id]);
         }
