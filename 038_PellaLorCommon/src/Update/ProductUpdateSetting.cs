@@ -10,7 +10,7 @@ namespace PellaLor.Common.Update
 	/// <see cref="UpdateManagerService.UpdateSettings"/>.
 	/// </summary>
 	[Serializable]
-	public abstract class ProductUpdateSetting : IJSONSerializableObject
+	public abstract class ProductUpdateSetting : IJSONSerializableObject, IDisposable
 	{
 		#region constants
 		private const int DAYS_IN_A_WEEK = 7;
@@ -123,6 +123,13 @@ namespace PellaLor.Common.Update
 
 		/// <summary>Gets the description of the module in the given language.</summary>
 		public abstract string GetModuleDescription(int languageID);
+
+		/// <summary>
+		/// The setting holds nothing to release; 045's update dialog disposes the copy it has shown.
+		/// </summary>
+		public void Dispose()
+		{
+		}
 
 		/// <summary>
 		/// True when the initiation type is one the update manager knows.

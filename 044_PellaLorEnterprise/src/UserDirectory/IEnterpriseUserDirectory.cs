@@ -73,6 +73,11 @@ namespace PellaLor.Enterprise.UserDirectory
         ActiveDirectory = 2,
 
         /// <summary>
+        /// The name 045's legacy dialogs give <see cref="ActiveDirectory"/>
+        /// </summary>
+        Active_Directory = ActiveDirectory,
+
+        /// <summary>
         /// The name 045's advanced page gives <see cref="DatabaseDirectory"/>: the directory that is not Active
         /// Directory, the other choice of its user directory panel
         /// </summary>

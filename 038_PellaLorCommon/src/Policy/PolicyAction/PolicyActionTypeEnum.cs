@@ -36,6 +36,9 @@ namespace PellaLor.Common.Policy.PolicyAction
 
     Spam = Block,
     BlockAction = Block,
-    OUTGOING_MAIL_SPAM = Block
+    OUTGOING_MAIL_SPAM = Block,
+
+    // The name 045's legacy range dialog gives the block actions, whose advanced ranges it creates.
+    AdvancedBlockList = Block
   }
 }

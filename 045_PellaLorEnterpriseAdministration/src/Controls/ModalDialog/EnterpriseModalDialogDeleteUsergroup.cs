@@ -3,7 +3,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using PellaLor.Common;
 using PellaLor.Common.Plugin.v1.UserDirectory;
-using PellaLor.Common.Remoting.v1;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Threading;
 using PellaLor.Common.UserDirectory;
@@ -11,6 +10,7 @@ using PellaLor.Common.Web;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Administration;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Enterprise.Resources.Text;
 using PellaLor.Enterprise.UserDirectory;
 

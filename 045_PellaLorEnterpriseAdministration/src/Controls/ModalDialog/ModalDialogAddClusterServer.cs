@@ -9,17 +9,9 @@ using PellaLor.Enterprise;
 using PellaLor.Enterprise.Resources.Text;
 using PellaLor.Enterprise.Administration.Controls;
 using PellaLor.Common;
-using PellaLor.Common.PathHandling;
 using PellaLor.Common.Resources.Text;
-using PellaLor.Common.SecurityObjective;
-using PellaLor.Common.Web.Constants;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Administration;
-using PellaLor.Common.Web.Controls.GridCtrl;
-using PellaLor.Common.Web.Controls.SecurityObjective;
-using PellaLor.Common.Web.Pages;
-using PellaLor.Common.Web.Pages.SecurityObjective;
-using PellaLor.Common.Web.Utilities;
 
 #endregion
 namespace PellaLor.Enterprise.Administration.Controls.ModalDialog

@@ -6,11 +6,11 @@ using PellaLor.Enterprise.Administration.Resources.Text;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web.Controls.Administration;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Enterprise.Administration.Controls;
 using PellaLor.Common.UserDirectory;
-using PellaLor.Common.DirectoryService;
-using PellaLor.Common.DirectoryService.Authorization;
 using PellaLor.Common;
+using SupportContactTypeEnum = PellaLor.Common.Web.Administration.SupportContactTypeEnum;
 
 namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 {

@@ -13,9 +13,9 @@ using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Policy;
 using PellaLor.Common.Policy.Settings;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Enterprise.Resources.Text;
 using PellaLor.Enterprise.Administration.Controls;
-using PellaLor.Enterprise.Administration.Controls.Login;
 
 namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 {

@@ -11,9 +11,9 @@ using PellaLor.Common.Resources.Text;
 using PellaLor.Enterprise.Data;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Plugin.v1;
-using PellaLor.Common.Plugin.v1.Diagnostics;
 using PellaLor.Enterprise.Administration.Resources.Text;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client;
 
 namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 {

@@ -6,6 +6,7 @@ using System.Web.UI.WebControls;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Administration;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.UserDirectory;
 

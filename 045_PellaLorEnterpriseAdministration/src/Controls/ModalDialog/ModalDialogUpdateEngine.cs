@@ -2,6 +2,7 @@ using System;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Administration;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Common.Update;
 
 namespace PellaLor.Enterprise.Administration.Controls.ModalDialog

@@ -65,6 +65,22 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
         internal const Int32 Resource_Send = TextIDSendMessage;
 
         /// <summary>
+        /// The names the legacy contact dialog gives its header texts, field labels, watermarks and send button.
+        /// </summary>
+        internal static class IDs
+        {
+            internal const Int32 SalesHeaderText = TextIDContactPellaLorSales;
+            internal const Int32 SupportHeaderText = TextIDContactPellaLorSupport;
+            internal const Int32 From = TextIDFrom;
+            internal const Int32 FromHelp = TextIDInputYourEmailAddress;
+            internal const Int32 To = TextIDTo;
+            internal const Int32 Subject = TextIDSubject;
+            internal const Int32 SubjectHelp = TextIDEnterTheSubject;
+            internal const Int32 SendCopy = TextIDSendCopy;
+            internal const Int32 SendMessage = TextIDSendMessage;
+        }
+
+        /// <summary>
         /// textID must be 0 to 10. TEXT[textID] is evaluated before the lookup, so any other value
         /// throws IndexOutOfRangeException even when a translation exists.
         /// </summary>
