@@ -16,6 +16,10 @@ namespace PellaLor.Common.Update
 		/// <summary>The name 045's administration console gives <see cref="Off"/>.</summary>
 		Disabled = Off,
 		/// <summary>The name 045's update dialog gives <see cref="Automatic"/> (installed at the scheduled time).</summary>
-		Scheduled = Automatic
+		Scheduled = Automatic,
+		/// <summary>The name 045's update settings list gives <see cref="Automatic"/> (installed daily at the update time).</summary>
+		Daily = Automatic,
+		/// <summary>The name 045's update settings list gives <see cref="Off"/>.</summary>
+		Never = Off
 	}
 }

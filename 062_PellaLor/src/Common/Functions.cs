@@ -23,6 +23,14 @@ namespace PellaLor.Common
 			return System.Web.HttpUtility.UrlDecode(url);
 		}
 
+		/// <summary>
+		/// Percent-encode a string for a URL's query.
+		/// </summary>
+		public static string UrlEncode(string url)
+		{
+			return System.Web.HttpUtility.UrlEncode(url);
+		}
+
 		public static string StringJoin(string separator, string s1, string s2, string s3, string s4)
 		{
 			return string.Join(separator, new string[] {s1, s2, s3, s4});

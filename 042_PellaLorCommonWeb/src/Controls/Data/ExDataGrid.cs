@@ -1107,7 +1107,11 @@ namespace PellaLor.Common.Web.Controls.Data {
             /// Use HIDDEN instead of INVISIBLE; SetColumnState only changes visibility for ENABLED,
             /// DISABLED and HIDDEN.
             /// </summary>
-            INVISIBLE // don't use the invisible, use the HIDDEN
+            INVISIBLE, // don't use the invisible, use the HIDDEN
+            /// <summary>The name 045's grids give <see cref="HIDDEN"/>.</summary>
+            Hidden = HIDDEN,
+            /// <summary>The name 045's user group grid gives a column that is shown unless set <see cref="HIDDEN"/> (<see cref="ENABLED"/>).</summary>
+            Optional = ENABLED
         }
 
         #endregion

@@ -8,6 +8,7 @@ using System.Web.UI.HtmlControls;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Web.Controls.Data;
+using SortableColumn = PellaLor.Common.Web.Controls.Data.SortableColumn;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common;
 using PellaLor.Common.Resources.Text;

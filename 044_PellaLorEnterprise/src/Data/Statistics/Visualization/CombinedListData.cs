@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using PellaLor.Common.Web.Controls;
 using PellaLor.Enterprise.Resources.Text;
 
 namespace PellaLor.Enterprise.Data.Statistics.Visualization

@@ -6,6 +6,7 @@ using System.Runtime.Serialization;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.IO.Serialization;
+using PellaLor.Common.Web.Controls;
 
 namespace PellaLor.Enterprise.Data.Statistics.Visualization
 {

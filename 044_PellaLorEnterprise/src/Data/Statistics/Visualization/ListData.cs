@@ -7,6 +7,7 @@ using System.IO;
 
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
+using PellaLor.Common.Web.Controls;
 using PellaLor.Enterprise.Resources.Text;
 
 
