@@ -4,6 +4,7 @@ using System.Web;
 using System.Web.UI;
 using PellaLor.Common.Core;
 using PellaLor.Common.Diagnostics;
+using PellaLor.Common.Resources;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Plugin.v1.Client.Web.HttpHandler;
 

@@ -48,6 +48,11 @@ namespace PellaLor.Common.Diagnostics
 		/// </summary>
 		public static readonly PerformanceCounterTypeEnum FilterIgnored = new PerformanceCounterTypeEnum(6, "FilterIgnored");
 
+		/// <summary>
+		/// The processor use of the engine, which the administration's performance graph shows by default.
+		/// </summary>
+		public static readonly PerformanceCounterTypeEnum EngineCPU = new PerformanceCounterTypeEnum(7, "EngineCPU");
+
 		#endregion
 
 		#region Constructors
@@ -75,6 +80,7 @@ namespace PellaLor.Common.Diagnostics
 				case 4: return FilterCurrentlyProcessing;
 				case 5: return FilterBlocked;
 				case 6: return FilterIgnored;
+				case 7: return EngineCPU;
 				default: return new PerformanceCounterTypeEnum(value, "Resolved:" + value);
 			}
 		}

@@ -70,7 +70,7 @@ namespace PellaLor.Common.Web.Controls.Administration.Server
             try
             {
                 // Returns null if the license index cannot be read.
-                return SourceCodeLicenseIndex.Current.LicenseText;
+                return SourceCodeLicenseIndex.LicenseText;
             }
             catch (Exception exception)
             {
@@ -428,18 +428,15 @@ namespace PellaLor.Common.Web.Controls.Administration.Server
                 // The order of the result follows PluginManager.PluginOrder.
                 foreach (Guid pluginGUID in PluginManager.Current.PluginOrder)
                 {
-                    // Each plugin is instantiated only to read its admin part and name. The
-                    // instance is released on every pass, even when it is null or has no admin
-                    // part.
-                    IPlugin module = PluginManager.Current.NewInstanceOf(pluginGUID);
-                    if (module != null && module.PluginAdmin != null)
+                    // The plugin manager knows from its search whether a plugin has an admin part
+                    // (PluginAdmin), and reads its name from a new instance that it releases.
+                    if (PluginManager.Current.HasPluginAdministrationModule(pluginGUID))
                     {
                         // Only plugins that expose a PluginAdmin are listed. The name is requested
                         // with a fixed language ID, not the caller's language.
-                        pair = new Pair<string, Guid>(module.GetModuleFullName(2057), pluginGUID);
+                        pair = new Pair<string, Guid>(PluginManager.Current.GetPluginName(pluginGUID, 2057), pluginGUID);
                         result.Add(pair);
                     }
-                    PluginManager.Current.ReleaseInstanceOf(module);
                 }
                 pair = null;
                 return result;
