@@ -8,6 +8,7 @@ using PellaLor.Common;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web.Controls.Administration;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Common.Web.Controls.Ajax;
 
 namespace PellaLor.Enterprise.Administration.Controls.HttpModule
