@@ -3,27 +3,27 @@ using System.Runtime.Serialization;
 
 namespace PellaLor.Common.License
 {
-	/// <summary>
-	/// Determines the type of application that logs in to the licence system (its core login). Each
-	/// edition derives its own types from this class.
-	/// </summary>
-	[Serializable]
-	public class CoreLoginTypeEnum : ByteEnum
-	{
-		protected CoreLoginTypeEnum(byte value, string description)
-			: base(value, description)
-		{ }
+    /// <summary>
+    /// Determines the type of application that logs in to the licence system (its core login). Each
+    /// edition derives its own types from this class.
+    /// </summary>
+    [Serializable]
+    public class CoreLoginTypeEnum : ByteEnum
+    {
+        protected CoreLoginTypeEnum(byte value, string description)
+            : base(value, description)
+        { }
 
-		/// <summary>
-		/// Deserialization constructor
-		/// </summary>
-		protected CoreLoginTypeEnum(SerializationInfo info, StreamingContext context)
-			: base(info, context)
-		{ }
+        /// <summary>
+        /// Deserialization constructor
+        /// </summary>
+        protected CoreLoginTypeEnum(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        { }
 
-		public static explicit operator ushort(CoreLoginTypeEnum type)
-		{
-			return type.Value;
-		}
-	}
+        public static explicit operator ushort(CoreLoginTypeEnum type)
+        {
+            return type.Value;
+        }
+    }
 }

@@ -13,279 +13,279 @@ using PellaLor.Common.UserDirectory;
 
 namespace PellaLor.Common.Policy
 {
-	/// <summary>
-	/// Holds the policies of the installation: their settings (a <see cref="PolicySettingsListEx"/>,
-	/// kept in the product's database) and, built from them, the policies that the mail processing
-	/// runs each mail through. A user is processed by the policy that the user names, or else by the
-	/// default policy of the user's usergroup.
-	/// </summary>
-	public sealed class PolicyManager : ISingleton, IPluginGlobalMasterServiceSettingsParticipant
-	{
-		#region Constants
+    /// <summary>
+    /// Holds the policies of the installation: their settings (a <see cref="PolicySettingsListEx"/>,
+    /// kept in the product's database) and, built from them, the policies that the mail processing
+    /// runs each mail through. A user is processed by the policy that the user names, or else by the
+    /// default policy of the user's usergroup.
+    /// </summary>
+    public sealed class PolicyManager : ISingleton, IPluginGlobalMasterServiceSettingsParticipant
+    {
+        #region Constants
 
-		/// <summary>
-		/// The order in which a filter reads its settings: the user's own first, then the policy's.
-		/// </summary>
-		public static readonly MailFilterSettingsTypeEnum[] DEFAULT_MAILFILTER_SETTINGS_ORDER = new MailFilterSettingsTypeEnum[] { MailFilterSettingsTypeEnum.UserSettings, MailFilterSettingsTypeEnum.GlobalSettings };
+        /// <summary>
+        /// The order in which a filter reads its settings: the user's own first, then the policy's.
+        /// </summary>
+        public static readonly MailFilterSettingsTypeEnum[] DEFAULT_MAILFILTER_SETTINGS_ORDER = new MailFilterSettingsTypeEnum[] { MailFilterSettingsTypeEnum.UserSettings, MailFilterSettingsTypeEnum.GlobalSettings };
 
-		private const string CONFIGURATION_KEY = "Configuration\\Policy";
-		private const string CONFIGURATION_NAME = "Policies";
-		private const string DEFAULT_POLICY_NAME = "Default";
+        private const string CONFIGURATION_KEY = "Configuration\\Policy";
+        private const string CONFIGURATION_NAME = "Policies";
+        private const string DEFAULT_POLICY_NAME = "Default";
 
-		#endregion
+        #endregion
 
-		#region Fields
+        #region Fields
 
-		private static readonly object _instanceSyncObject = new object();
-		private static PolicyManager _instance;
+        private static readonly object _instanceSyncObject = new object();
+        private static PolicyManager _instance;
 
-		private readonly IReaderWriterLock _syncRoot = new SpinReaderWriterLock();
-		private PolicySettingsListEx _policyList;
-		private Dictionary<Guid, IPolicy> _policies;
+        private readonly IReaderWriterLock _syncRoot = new SpinReaderWriterLock();
+        private PolicySettingsListEx _policyList;
+        private Dictionary<Guid, IPolicy> _policies;
 
-		#endregion
+        #endregion
 
-		#region Construction
+        #region Construction
 
-		private PolicyManager()
-		{
-		}
+        private PolicyManager()
+        {
+        }
 
-		/// <summary>
-		/// The policy manager of the process, created on first use.
-		/// </summary>
-		public static PolicyManager Current
-		{
-			get
-			{
-				lock (_instanceSyncObject)
-				{
-					if (_instance == null)
-						_instance = new PolicyManager();
-					return _instance;
-				}
-			}
-		}
+        /// <summary>
+        /// The policy manager of the process, created on first use.
+        /// </summary>
+        public static PolicyManager Current
+        {
+            get
+            {
+                lock (_instanceSyncObject)
+                {
+                    if (_instance == null)
+                        _instance = new PolicyManager();
+                    return _instance;
+                }
+            }
+        }
 
-		#endregion
+        #endregion
 
-		#region Properties
+        #region Properties
 
-		/// <summary>
-		/// The lock that guards the policies.
-		/// </summary>
-		public IReaderWriterLock SyncRoot
-		{
-			get { return _syncRoot; }
-		}
+        /// <summary>
+        /// The lock that guards the policies.
+        /// </summary>
+        public IReaderWriterLock SyncRoot
+        {
+            get { return _syncRoot; }
+        }
 
-		#endregion
+        #endregion
 
-		#region Policy list
+        #region Policy list
 
-		/// <summary>
-		/// Gets the settings of all policies: the stored ones, or, when none are stored, a list with
-		/// one default policy (without filters or actions) for the default usergroup.
-		/// </summary>
-		public PolicySettingsListEx GetPolicyList()
-		{
-			using (new ReaderWriterLockManager(_syncRoot, ReaderWriterLockTypeEnum.WriterLock))
-			{
-				EnsureLoaded();
-				return _policyList;
-			}
-		}
+        /// <summary>
+        /// Gets the settings of all policies: the stored ones, or, when none are stored, a list with
+        /// one default policy (without filters or actions) for the default usergroup.
+        /// </summary>
+        public PolicySettingsListEx GetPolicyList()
+        {
+            using (new ReaderWriterLockManager(_syncRoot, ReaderWriterLockTypeEnum.WriterLock))
+            {
+                EnsureLoaded();
+                return _policyList;
+            }
+        }
 
-		/// <summary>
-		/// Stores the settings of all policies and builds the policies anew from them.
-		/// </summary>
-		public void SetPolicyList(PolicySettingsListEx list)
-		{
-			if (list == null)
-				throw new ArgumentNullException("list");
+        /// <summary>
+        /// Stores the settings of all policies and builds the policies anew from them.
+        /// </summary>
+        public void SetPolicyList(PolicySettingsListEx list)
+        {
+            if (list == null)
+                throw new ArgumentNullException("list");
 
-			using (new ReaderWriterLockManager(_syncRoot, ReaderWriterLockTypeEnum.WriterLock))
-			{
-				DataManager.Current.SetConfigurationValue(CONFIGURATION_KEY, CONFIGURATION_NAME, list);
-				BuildPolicies(list);
-			}
-		}
+            using (new ReaderWriterLockManager(_syncRoot, ReaderWriterLockTypeEnum.WriterLock))
+            {
+                DataManager.Current.SetConfigurationValue(CONFIGURATION_KEY, CONFIGURATION_NAME, list);
+                BuildPolicies(list);
+            }
+        }
 
-		/// <summary>
-		/// The policy settings as the engine's settings.
-		/// </summary>
-		public ISettings GetSettings()
-		{
-			return GetPolicyList();
-		}
+        /// <summary>
+        /// The policy settings as the engine's settings.
+        /// </summary>
+        public ISettings GetSettings()
+        {
+            return GetPolicyList();
+        }
 
-		/// <summary>
-		/// Sets the policy settings given as the engine's settings.
-		/// </summary>
-		public void SetSettings(ISettings settings)
-		{
-			PolicySettingsListEx list = settings as PolicySettingsListEx;
-			if (list != null)
-				SetPolicyList(list);
-		}
+        /// <summary>
+        /// Sets the policy settings given as the engine's settings.
+        /// </summary>
+        public void SetSettings(ISettings settings)
+        {
+            PolicySettingsListEx list = settings as PolicySettingsListEx;
+            if (list != null)
+                SetPolicyList(list);
+        }
 
-		private void EnsureLoaded()
-		{
-			if (_policies != null)
-				return;
+        private void EnsureLoaded()
+        {
+            if (_policies != null)
+                return;
 
-			PolicySettingsListEx list = DataManager.Current.GetConfigurationValue(CONFIGURATION_KEY, CONFIGURATION_NAME) as PolicySettingsListEx;
-			if (list == null)
-			{
-				list = new PolicySettingsListEx();
-				list.Policies.Add(new PolicySettings(Guid.NewGuid(), PluginUsergroupConstants.DEFAULT_USERGROUPID, DEFAULT_POLICY_NAME, true));
-			}
+            PolicySettingsListEx list = DataManager.Current.GetConfigurationValue(CONFIGURATION_KEY, CONFIGURATION_NAME) as PolicySettingsListEx;
+            if (list == null)
+            {
+                list = new PolicySettingsListEx();
+                list.Policies.Add(new PolicySettings(Guid.NewGuid(), PluginUsergroupConstants.DEFAULT_USERGROUPID, DEFAULT_POLICY_NAME, true));
+            }
 
-			// a plug-in that asks for a policy while the policies are built (the quarantine service
-			// when its action loads its settings) finds none yet, instead of building them again
-			_policies = new Dictionary<Guid, IPolicy>();
-			BuildPolicies(list);
-		}
+            // a plug-in that asks for a policy while the policies are built (the quarantine service
+            // when its action loads its settings) finds none yet, instead of building them again
+            _policies = new Dictionary<Guid, IPolicy>();
+            BuildPolicies(list);
+        }
 
-		private void BuildPolicies(PolicySettingsListEx list)
-		{
-			Dictionary<Guid, IPolicy> policies = new Dictionary<Guid, IPolicy>(list.Policies.Count);
-			foreach (PolicySettings settings in list.Policies)
-			{
-				try
-				{
-					policies[settings.PolicyGuid] = new Policy(settings);
-				}
-				catch (Exception ex)
-				{
-					if (ExceptionLog.Enabled)
-						ExceptionLog.Publish(new Exception("Policy \"" + settings.Name + "\" could not be built", ex));
-				}
-			}
+        private void BuildPolicies(PolicySettingsListEx list)
+        {
+            Dictionary<Guid, IPolicy> policies = new Dictionary<Guid, IPolicy>(list.Policies.Count);
+            foreach (PolicySettings settings in list.Policies)
+            {
+                try
+                {
+                    policies[settings.PolicyGuid] = new Policy(settings);
+                }
+                catch (Exception ex)
+                {
+                    if (ExceptionLog.Enabled)
+                        ExceptionLog.Publish(new Exception("Policy \"" + settings.Name + "\" could not be built", ex));
+                }
+            }
 
-			UninitializePolicies();
-			_policyList = list;
-			_policies = policies;
-		}
+            UninitializePolicies();
+            _policyList = list;
+            _policies = policies;
+        }
 
-		/// <summary>
-		/// Unbinds the filters of the policies that leave the manager.
-		/// </summary>
-		private void UninitializePolicies()
-		{
-			if (_policies == null)
-				return;
+        /// <summary>
+        /// Unbinds the filters of the policies that leave the manager.
+        /// </summary>
+        private void UninitializePolicies()
+        {
+            if (_policies == null)
+                return;
 
-			foreach (IPolicy policy in _policies.Values)
-			{
-				Policy builtPolicy = policy as Policy;
-				if (builtPolicy != null)
-					builtPolicy.UninitializeMailFilters();
-			}
-		}
+            foreach (IPolicy policy in _policies.Values)
+            {
+                Policy builtPolicy = policy as Policy;
+                if (builtPolicy != null)
+                    builtPolicy.UninitializeMailFilters();
+            }
+        }
 
-		#endregion
+        #endregion
 
-		#region Policies
+        #region Policies
 
-		/// <summary>
-		/// Gets the policy of the given GUID, or null.
-		/// </summary>
-		public IPolicy GetPolicy(Guid policyGuid)
-		{
-			using (new ReaderWriterLockManager(_syncRoot, ReaderWriterLockTypeEnum.WriterLock))
-			{
-				EnsureLoaded();
-				IPolicy policy;
-				return _policies.TryGetValue(policyGuid, out policy) ? policy : null;
-			}
-		}
+        /// <summary>
+        /// Gets the policy of the given GUID, or null.
+        /// </summary>
+        public IPolicy GetPolicy(Guid policyGuid)
+        {
+            using (new ReaderWriterLockManager(_syncRoot, ReaderWriterLockTypeEnum.WriterLock))
+            {
+                EnsureLoaded();
+                IPolicy policy;
+                return _policies.TryGetValue(policyGuid, out policy) ? policy : null;
+            }
+        }
 
-		/// <summary>
-		/// Gets the default policy of the usergroup; a usergroup without one falls back to the
-		/// default policy of the default usergroup, and then of the global usergroup. Null when there
-		/// is none.
-		/// </summary>
-		public IPolicy GetDefaultPolicy(Guid usergroupID)
-		{
-			using (new ReaderWriterLockManager(_syncRoot, ReaderWriterLockTypeEnum.WriterLock))
-			{
-				EnsureLoaded();
-				return FindDefaultPolicy(usergroupID) ?? FindDefaultPolicy(PluginUsergroupConstants.DEFAULT_USERGROUPID) ?? FindDefaultPolicy(PluginUsergroupConstants.GLOBAL_USERGROUPID);
-			}
-		}
+        /// <summary>
+        /// Gets the default policy of the usergroup; a usergroup without one falls back to the
+        /// default policy of the default usergroup, and then of the global usergroup. Null when there
+        /// is none.
+        /// </summary>
+        public IPolicy GetDefaultPolicy(Guid usergroupID)
+        {
+            using (new ReaderWriterLockManager(_syncRoot, ReaderWriterLockTypeEnum.WriterLock))
+            {
+                EnsureLoaded();
+                return FindDefaultPolicy(usergroupID) ?? FindDefaultPolicy(PluginUsergroupConstants.DEFAULT_USERGROUPID) ?? FindDefaultPolicy(PluginUsergroupConstants.GLOBAL_USERGROUPID);
+            }
+        }
 
-		private IPolicy FindDefaultPolicy(Guid usergroupID)
-		{
-			foreach (IPolicy policy in _policies.Values)
-			{
-				if (policy.IsDefault && policy.UsergroupID == usergroupID)
-					return policy;
-			}
+        private IPolicy FindDefaultPolicy(Guid usergroupID)
+        {
+            foreach (IPolicy policy in _policies.Values)
+            {
+                if (policy.IsDefault && policy.UsergroupID == usergroupID)
+                    return policy;
+            }
 
-			return null;
-		}
+            return null;
+        }
 
-		/// <summary>
-		/// Gets the policy that processes the user's mail: the policy the user names, or, if it does
-		/// not exist, the default policy of the user's usergroup.
-		/// </summary>
-		public bool TryGetUserPolicyOrDefaultPolicy(ISolutionUser user, out IPolicy policy)
-		{
-			policy = null;
-			if (user == null)
-				return false;
+        /// <summary>
+        /// Gets the policy that processes the user's mail: the policy the user names, or, if it does
+        /// not exist, the default policy of the user's usergroup.
+        /// </summary>
+        public bool TryGetUserPolicyOrDefaultPolicy(ISolutionUser user, out IPolicy policy)
+        {
+            policy = null;
+            if (user == null)
+                return false;
 
-			if (user.PolicyGUID != Guid.Empty)
-				policy = GetPolicy(user.PolicyGUID);
-			if (policy == null)
-				policy = GetDefaultPolicy(user.UsergroupID);
+            if (user.PolicyGUID != Guid.Empty)
+                policy = GetPolicy(user.PolicyGUID);
+            if (policy == null)
+                policy = GetDefaultPolicy(user.UsergroupID);
 
-			return policy != null;
-		}
+            return policy != null;
+        }
 
-		#endregion
+        #endregion
 
-		#region IPluginGlobalMasterServiceSettingsParticipant Members
+        #region IPluginGlobalMasterServiceSettingsParticipant Members
 
-		/// <summary>
-		/// Hands the master service settings on to every policy.
-		/// </summary>
-		public void OnGlobalMasterServiceSettingsSynchronizeCallback(XmlDocument doc)
-		{
-			List<IPolicy> policies;
-			using (new ReaderWriterLockManager(_syncRoot, ReaderWriterLockTypeEnum.WriterLock))
-			{
-				EnsureLoaded();
-				policies = new List<IPolicy>(_policies.Values);
-			}
+        /// <summary>
+        /// Hands the master service settings on to every policy.
+        /// </summary>
+        public void OnGlobalMasterServiceSettingsSynchronizeCallback(XmlDocument doc)
+        {
+            List<IPolicy> policies;
+            using (new ReaderWriterLockManager(_syncRoot, ReaderWriterLockTypeEnum.WriterLock))
+            {
+                EnsureLoaded();
+                policies = new List<IPolicy>(_policies.Values);
+            }
 
-			foreach (IPolicy policy in policies)
-				policy.OnGlobalMasterServiceSettingsSynchronizeCallback(doc);
-		}
+            foreach (IPolicy policy in policies)
+                policy.OnGlobalMasterServiceSettingsSynchronizeCallback(doc);
+        }
 
-		#endregion
+        #endregion
 
-		#region ISingleton Members
+        #region ISingleton Members
 
-		public SingletonDisposeStrategyEnum DisposeStrategy
-		{
-			get { return SingletonDisposeStrategyEnum.Normal; }
-		}
+        public SingletonDisposeStrategyEnum DisposeStrategy
+        {
+            get { return SingletonDisposeStrategyEnum.Normal; }
+        }
 
-		/// <summary>
-		/// Drops the policies, so the next use builds them again from the stored settings.
-		/// </summary>
-		public void Dispose()
-		{
-			using (new ReaderWriterLockManager(_syncRoot, ReaderWriterLockTypeEnum.WriterLock))
-			{
-				UninitializePolicies();
-				_policies = null;
-				_policyList = null;
-			}
-		}
+        /// <summary>
+        /// Drops the policies, so the next use builds them again from the stored settings.
+        /// </summary>
+        public void Dispose()
+        {
+            using (new ReaderWriterLockManager(_syncRoot, ReaderWriterLockTypeEnum.WriterLock))
+            {
+                UninitializePolicies();
+                _policies = null;
+                _policyList = null;
+            }
+        }
 
-		#endregion
-	}
+        #endregion
+    }
 }

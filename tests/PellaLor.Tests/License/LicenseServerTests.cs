@@ -4,6 +4,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Web.Services.Protocols;
 using PellaLor.Common;
+using PellaLor.Common.Data;
+using PellaLor.Common.License;
 using PellaLor.Enterprise.Web.SEMConnect;
 using PellaLor.Tests.Engine;
 using Xunit;
@@ -37,6 +39,11 @@ namespace PellaLor.Tests.License
 					harness.StoreLicense(EngineHarness.ValidLicense());
 					harness.Login();
 					Assert.False(harness.ProcessingAllowed);
+
+					// the refused login leaves the stored licence data as it was
+					LicenseDataList stored = (LicenseDataList)DataManager.Current.GetConfigurationValue("License", "LicenseDataList");
+					Assert.False(Assert.Single(stored).IsDisabled);
+					Assert.Equal("AAAAAAAA-BBBB-CCCC-DDDDDDDDD", Assert.Single(stored[0].ProductKeys).ProductKey);
 
 					using (SEMConnection25 connection = new SEMConnection25())
 					{
