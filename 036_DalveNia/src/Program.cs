@@ -46,6 +46,7 @@ namespace DalveNia
         {
             if (args.Length != 2)
             {
+                Console.WriteLine("Usage: DalveNia.exe <v3 database> <v4 database>");
                 Environment.Exit(-1);
             }
 
@@ -167,27 +168,7 @@ namespace DalveNia
                             com.pellalor.licensing.sem.SignInResultInfo signinInfo = p2C.SignIn(info);
                             if (signinInfo.Results.Verification == Hasish(info.Verification + info.Identity))
                             {
-                                List<ProductKey> productKeys = new List<ProductKey>();
-                                foreach (com.pellalor.licensing.sem.ProductKeyInfo productKeyInfo in signinInfo.ProductKeys)
-                                {
-                                    string[] parts = productKeyInfo.ProductKeyData.Split('|');
-                                    if (parts.Length == 7)
-                                    { // Non expired.
-                                        DateTime exp = DateTime.ParseExact(parts[6], "yyyyMMddHHmm", CultureInfo.CurrentCulture).ToLocalTime();
-                                        if (exp > DateTime.Now)
-                                        {
-                                            // Extract product.
-                                            if (productKeyInfo.ProductKeyData.Contains("|SFEXSRV"))
-                                            { // SFE only is supported by Server edition.
-                                                productKeys.Add(new ProductKey("SFEXSRV", productKeyInfo.ProductKey));
-                                            }
-                                            else if (productKeyInfo.ProductKeyData.Contains("|VFEXSRV"))
-                                            { // VFE only is supported by Server edition.
-                                                productKeys.Add(new ProductKey("VFEXSRV", productKeyInfo.ProductKey));
-                                            }
-                                        }
-                                    }
-                                }
+                                List<ProductKey> productKeys = GetProductKeys(signinInfo.ProductKeys);
                                 if (productKeys.Count != 0)
                                 {
                                     PreConnection.Set(ProviderInvariantName, sem4ConnectionString,
@@ -211,6 +192,36 @@ namespace DalveNia
                 Environment.Exit(-1);
             }
             Environment.Exit(0);
+        }
+
+        /// <summary>
+        /// The product keys of the licensing answer that v4 takes over: the non-expired keys of the
+        /// Server edition products.
+        /// </summary>
+        internal static List<ProductKey> GetProductKeys(com.pellalor.licensing.sem.ProductKeyInfo[] productKeyInfos)
+        {
+            List<ProductKey> productKeys = new List<ProductKey>();
+            foreach (com.pellalor.licensing.sem.ProductKeyInfo productKeyInfo in productKeyInfos)
+            {
+                string[] parts = productKeyInfo.ProductKeyData.Split('|');
+                if (parts.Length == 7)
+                { // Non expired.
+                    DateTime exp = DateTime.ParseExact(parts[6], "yyyyMMddHHmm", CultureInfo.CurrentCulture).ToLocalTime();
+                    if (exp > DateTime.Now)
+                    {
+                        // Extract product.
+                        if (productKeyInfo.ProductKeyData.Contains("|SFEXSRV"))
+                        { // SFE only is supported by Server edition.
+                            productKeys.Add(new ProductKey("SFEXSRV", productKeyInfo.ProductKey));
+                        }
+                        else if (productKeyInfo.ProductKeyData.Contains("|VFEXSRV"))
+                        { // VFE only is supported by Server edition.
+                            productKeys.Add(new ProductKey("VFEXSRV", productKeyInfo.ProductKey));
+                        }
+                    }
+                }
+            }
+            return productKeys;
         }
 
         /// <summary>

@@ -17,6 +17,13 @@ namespace DalveNia.Entities.Sem4
             _key = myReader.GetString(1);
         }
 
+        /// <summary>A product key of the licensing service, by its product name.</summary>
+        public ProductKey(string type, string key)
+        {
+            _type = type;
+            _key = key;
+        }
+
         public string Type { get { return _type; } }
 
         public string Key { get { return _key; } }

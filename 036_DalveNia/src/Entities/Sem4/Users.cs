@@ -6,6 +6,14 @@ namespace DalveNia.Entities.Sem4
     /// <summary>Structure of a row in the Users-table</summary>
     public class Users : DomainBase
     {
+        /// <summary>Default configuration. All users will belong to this UserGroup.</summary>
+        internal static readonly Guid DefaultUserGroupId = new Guid("{9A7C3EA4-4B1C-4a2a-AA37-0715B65FB8FE}");
+
+        /// <summary>No policy of the user's own: the user follows its group's policies.</summary>
+        private static readonly Guid DefaultPolicyGuid = Guid.Empty;
+
+        private static readonly Guid DefaultUserConfigurationPolicyGuid = Guid.Empty;
+
         /// <summary>
         /// Only username and state come from the reader; the group and both policy guids are
         /// defaults and UniqueId starts empty for later filling.
@@ -44,7 +52,7 @@ namespace DalveNia.Entities.Sem4
         public Guid PolicyGuid { get; private set; }
 
         /// <summary>Gets the Language ID.</summary>
-        public int LanguageId { get; private set; }
+        public int LanguageId { get; internal set; }
 
         /// <summary>Gets the UserConfigurationPolicyGuid.</summary>
         public Guid UserConfigurationPolicyGuid { get; private set; }
