@@ -2,8 +2,8 @@
 // names: it refuses every call. The licence login of the licence management (038
 // LicenseManagement: a GET of the address, also with the uninstall or product-key query) gets a
 // login answer that holds only a LoginError; a SOAP call of 056's SEMConnection25 (Register,
-// SignIn, AddProductKey …, told by its SOAPAction header) gets a SOAP fault. It never answers with
-// a licence.
+// SignIn, AddProductKey …, told by its SOAPAction header) or of 036's (DalveNia.exe's SignIn) gets
+// a SOAP fault. It never answers with a licence.
 using System;
 using System.IO;
 using System.Net;
