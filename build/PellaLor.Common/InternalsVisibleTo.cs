@@ -4,3 +4,5 @@
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("SFW3C")]
 // The Mail Gateway's data providers (063, Data\PellaLor.MailGateway.Data.dll) implement the gateway's internal IMailGatewayDataProvider.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.MailGateway.Data")]
+// The Windows Update Agent helper (057, bin/WUA/PellaLor.Enterprise.WUA.Process.exe) answers with 044's internal WUAProcessCommandEnum.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Enterprise.WUA.Process")]

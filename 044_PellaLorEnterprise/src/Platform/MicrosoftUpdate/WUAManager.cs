@@ -189,7 +189,7 @@ namespace PellaLor.Enterprise.Platform.MicrosoftUpdate
                     {
                         if (serviceManager != null)
                         {
-                            Marshal.ReleaseComObject(serviceManager);
+                            ReleaseComObject(serviceManager);
                             serviceManager = null;
                         }
                     }
@@ -237,7 +237,7 @@ namespace PellaLor.Enterprise.Platform.MicrosoftUpdate
                     {
                         if (serviceManager != null)
                         {
-                            Marshal.ReleaseComObject(serviceManager);
+                            ReleaseComObject(serviceManager);
                             serviceManager = null;
                         }
                     }
@@ -374,7 +374,7 @@ namespace PellaLor.Enterprise.Platform.MicrosoftUpdate
             {
                 // After this, a further FindUpdates call on the same instance creates a fresh
                 // session.
-                Marshal.ReleaseComObject(_uSession);
+                ReleaseComObject(_uSession);
                 _uSession = null;
             }
         }
@@ -392,15 +392,27 @@ namespace PellaLor.Enterprise.Platform.MicrosoftUpdate
             // Release COM objects
             if (_sResult != null)
             {
-                Marshal.ReleaseComObject(_sResult);
+                ReleaseComObject(_sResult);
                 _sResult = null;
             }
 
             // Release COM objects
             if (_uSearcher != null)
             {
-                Marshal.ReleaseComObject(_uSearcher);
+                ReleaseComObject(_uSearcher);
                 _uSearcher = null;
+            }
+        }
+
+        /// <summary>
+        /// Release an object of the agent. Where the agent is no COM server (Mono has no COM; the stand-in of
+        /// stubs/WUApiLib answers with plain objects) there is no COM reference to release.
+        /// </summary>
+        private static void ReleaseComObject(object agentObject)
+        {
+            if (Marshal.IsComObject(agentObject))
+            {
+                Marshal.ReleaseComObject(agentObject);
             }
         }
 
@@ -416,7 +428,7 @@ namespace PellaLor.Enterprise.Platform.MicrosoftUpdate
                 foreach (COMWUA.IUpdate update in _updateList)
                 {
                     // Release each update in the collection
-                    Marshal.ReleaseComObject(update);
+                    ReleaseComObject(update);
                 }
                 _updateList = null;
             }

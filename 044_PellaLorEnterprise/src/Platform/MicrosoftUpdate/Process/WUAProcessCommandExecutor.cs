@@ -62,7 +62,9 @@ namespace PellaLor.Enterprise.Platform.MicrosoftUpdate.Process
 			try
 			{
 				ProcessStartInfo start = new ProcessStartInfo();
-				start.FileName = Path.Combine(PellaLor.Common.Configuration.InstallationPath, "WUA\\PellaLor.Enterprise.WUA.Process.exe");
+				// The folder is joined apart: under Mono a backslash in the program's path is no separator, and the helper would
+				// look for its assemblies in the installation's folder.
+				start.FileName = Path.Combine(PellaLor.Common.Configuration.InstallationPath, "WUA", "PellaLor.Enterprise.WUA.Process.exe");
 				start.UseShellExecute = false;
 				start.CreateNoWindow = true;
 				start.WindowStyle = ProcessWindowStyle.Minimized;
