@@ -9,14 +9,14 @@ using PellaLor.Common.Update;
 
 namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor
 {
-    /// <summary>
-    /// Represents the settings of the Microsoft Update monitor service: whether it checks for missing Windows updates,
-    /// the hours of the week it checks at, and what the last check found of Microsoft Update (the administration asks
-    /// to turn it on while it is supported but off).
-    /// </summary>
-    [Serializable]
-    public sealed class WindowsUpdateMonitorServiceSettings : Settings, IPluginServiceSettings
-    {
+	/// <summary>
+	/// Represents the settings of the Microsoft Update monitor service: whether it checks for missing Windows updates,
+	/// the hours of the week it checks at, and what the last check found of Microsoft Update (the administration asks
+	/// to turn it on while it is supported but off).
+	/// </summary>
+	[Serializable]
+	public sealed class WindowsUpdateMonitorServiceSettings : Settings, IPluginServiceSettings
+	{
 		private const UInt32 VERSION = 1;
 
 		private const int DAYS_IN_A_WEEK = 7;
@@ -126,5 +126,5 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor
 		{
 			return true;
 		}
-    }
+	}
 }
