@@ -29,6 +29,56 @@ namespace PellaLor.Common.Windows
 		/// Windows Forms components need a single-threaded apartment, so the launcher runs such an
 		/// application on an STA thread.
 		/// </summary>
-		WindowsUIComponentRequired = WindowsFormsApplication
+		WindowsUIComponentRequired = WindowsFormsApplication,
+
+		// The names under which the tools of the parts give their kind: a form (or a tool that shows
+		// windows) is a Windows Forms application, a tool without windows a console application.
+
+		/// <summary>A console tool that shows a window (the antivirus definition updater).</summary>
+		CommandLineApplication = ConsoleApplication | WindowsFormsApplication,
+		/// <summary>A console tool that shows a window.</summary>
+		Mixed = ConsoleApplication | WindowsFormsApplication,
+		/// <summary>A console tool.</summary>
+		Console = ConsoleApplication,
+		/// <summary>A console tool.</summary>
+		Interactive = ConsoleApplication,
+		/// <summary>A console tool.</summary>
+		ManagementApplication = ConsoleApplication,
+		/// <summary>A windowed tool.</summary>
+		GUI = WindowsApplication | WindowsFormsApplication,
+		/// <summary>A windowed tool.</summary>
+		Gui = GUI,
+		/// <summary>A windowed tool.</summary>
+		GUIApplication = GUI,
+		/// <summary>A windowed tool.</summary>
+		Windows = GUI,
+		/// <summary>A windowed tool.</summary>
+		WindowsClientOnly = GUI,
+		/// <summary>A windowed tool (apartment threaded).</summary>
+		ApartmentThreaded = GUI,
+		/// <summary>A windowed tool (apartment threaded).</summary>
+		AT = GUI,
+		/// <summary>A windowed tool.</summary>
+		BuiltInTasks = GUI,
+		/// <summary>A windowed tool.</summary>
+		Utility = GUI,
+		/// <summary>A windowed tool.</summary>
+		Other = GUI,
+		/// <summary>A windowed tool.</summary>
+		Diagnostics = GUI,
+		/// <summary>A windowed tool.</summary>
+		SystemDiagnostics = GUI,
+		/// <summary>A windowed tool.</summary>
+		ConnectivityTest = GUI,
+		/// <summary>A windowed tool.</summary>
+		ConfigurationApplication = GUI,
+		/// <summary>A windowed tool.</summary>
+		WebserverConfiguration = GUI,
+		/// <summary>A windowed tool.</summary>
+		ContentEmailEditor = GUI,
+		/// <summary>A windowed tool.</summary>
+		EmailBrowser = GUI,
+		/// <summary>A windowed tool.</summary>
+		OpenAdministrationModule = GUI
 	}
 }
