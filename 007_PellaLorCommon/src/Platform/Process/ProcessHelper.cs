@@ -78,6 +78,27 @@ namespace PellaLor.Common.Platform.Process
 		}
 
 		/// <summary>
+		/// Opens the address in the user's default browser (through the desktop's opener of addresses).
+		/// Returns false when no browser could be started.
+		/// </summary>
+		public static Boolean LaunchBrowser( string url )
+		{
+			try
+			{
+				ProcessStartInfo startInfo = new ProcessStartInfo( url );
+				startInfo.UseShellExecute = true;
+				using( System.Diagnostics.Process.Start( startInfo ) )
+				{
+				}
+				return true;
+			}
+			catch( Exception )
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
 		/// Returns true only when the id can no longer be resolved after the kill attempt.
 		/// </summary>
 		public static Boolean KillProcess( int processID )

@@ -20,6 +20,15 @@ namespace PellaLor.Common.Platform.Service
             return ServiceHelper.RestartService(
                 WhitelabelConfiguration.SolutionServiceName, processId);
         }
+
+        /// <summary>
+        /// Whether the PellaLor service runs (a service that is not installed reads as not running)
+        /// </summary>
+        /// <returns>bool - true if it runs</returns>
+        public static bool IsPellaLorServiceRunning()
+        {
+            return ServiceHelper.IsServiceRunning(WhitelabelConfiguration.SolutionServiceName);
+        }
         #endregion
     }
 }

@@ -1,6 +1,5 @@
 using PellaLor.Common.Platform.Service;
 using PellaLor.Common.Windows;
-using PellaLor.Common.Windows.ColorTable;
 using PellaLor.Common;
 
 namespace PellaLor.Common.Core.Windows.Applications.AntivirusEnableStateModifier

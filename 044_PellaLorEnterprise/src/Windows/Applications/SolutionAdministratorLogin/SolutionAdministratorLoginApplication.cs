@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using PellaLor.Common;
 using PellaLor.Common.Platform.Webserver;
 using PellaLor.Common.Security;
+using PellaLor.Common.Security.Windows;
 using PellaLor.Enterprise.Windows.Applications.OpenAdministrationModule;
 
 namespace PellaLor.Enterprise.Windows.Applications.SolutionAdministratorLogin

@@ -2,6 +2,7 @@ using System.Reflection;
 using PellaLor.Common;
 using PellaLor.Common.Platform.Webserver;
 using PellaLor.Common.Web.Windows.Applications.SolutionWebsiteAvailabilityTest;
+using PellaLor.Enterprise.Windows.Applications.SystemDiagnostics.Web.Controls.HttpHandler;
 
 namespace PellaLor.Enterprise.Windows.Applications.WebsiteAvailabilityTest
 {
@@ -14,7 +15,7 @@ namespace PellaLor.Enterprise.Windows.Applications.WebsiteAvailabilityTest
 
 		protected override string AjaxMethodName
 		{
-			get { return "sysdiagtest"; }
+			get { return "wm/" + WebsiteSystemDiagnosticsTestHttpHandler.COMMAND_WEBSITE_SYSTEM_DIAGNOSTICS_TEST; }
 		}
 
 		protected override IWebserverConfiguration GetWebserverConfiguration()

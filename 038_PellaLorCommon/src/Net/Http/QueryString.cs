@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Specialized;
+using System.Text;
+using System.Web;
+
+namespace PellaLor.Common.Net.Http
+{
+	/// <summary>
+	/// An address with its query string parameters (the tools' requests to the solution website).
+	/// </summary>
+	public sealed class QueryString
+	{
+		#region members
+		private readonly string _address;
+		private readonly NameValueCollection _parameters;
+		#endregion
+
+		#region constructor
+		/// <summary>
+		/// Reads an address; the parameters after its "?" are decoded.
+		/// </summary>
+		public QueryString(string url)
+		{
+			int queryStart = url.IndexOf('?');
+			_address = queryStart == -1 ? url : url.Substring(0, queryStart);
+			_parameters = HttpUtility.ParseQueryString(queryStart == -1 ? String.Empty : url.Substring(queryStart + 1));
+		}
+		#endregion
+
+		#region properties
+		/// <summary>
+		/// Gets the address with its parameters, encoded ("http://host:port/path?name=value&amp;...").
+		/// </summary>
+		public string All
+		{
+			get
+			{
+				StringBuilder all = new StringBuilder(_address);
+				for (int i = 0; i != _parameters.Count; i++)
+				{
+					all.Append(i == 0 ? '?' : '&').Append(HttpUtility.UrlEncode(_parameters.GetKey(i))).Append('=').Append(HttpUtility.UrlEncode(_parameters[i]));
+				}
+				return all.ToString();
+			}
+		}
+		#endregion
+	}
+}
