@@ -59,9 +59,10 @@ namespace PellaLor.Enterprise.Windows.Applications.WindowsUpdateEnableStateModif
 		#region Private methods
 		private static void ManageWindowsUpdateEnableState(EnterpriseConfiguration.MicrosoftUpdateMonitorEnabledEnum state)
 		{
-			// A flag that is already present skips everything. For Default this depends on how
-			// CheckFlag treats its value.
-			if (!EnumHelper<Enum>.CheckFlag(EnterpriseConfiguration.MicrosoftUpdateMonitorEnabled, state))
+			// A flag that is already present skips everything, but Default: it is the Enabled bit,
+			// which stays set beside UserDisabled, so enabling goes on to take UserDisabled away.
+			if (!EnumHelper<Enum>.CheckFlag(EnterpriseConfiguration.MicrosoftUpdateMonitorEnabled, state) ||
+				state == EnterpriseConfiguration.MicrosoftUpdateMonitorEnabledEnum.Default)
 			{
 				bool restartService = false;
 				if (state == EnterpriseConfiguration.MicrosoftUpdateMonitorEnabledEnum.UserDisabled)
