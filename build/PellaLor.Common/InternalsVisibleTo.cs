@@ -4,3 +4,5 @@
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("SFW3C")]
 // The Mail Gateway's data providers (063, Data\PellaLor.MailGateway.Data.dll) implement the gateway's internal IMailGatewayDataProvider.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.MailGateway.Data")]
+// The tools of 043 (bin/PellaLor.Common.Windows.dll) use the internal texts of the connectivity test and the antivirus definition update of 039.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Common.Windows")]

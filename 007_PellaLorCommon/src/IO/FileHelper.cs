@@ -191,6 +191,14 @@ namespace PellaLor.Common.IO
             }
         }
 
+        /// <summary>
+        /// Saves the content of the buffer as the file.
+        /// </summary>
+        public static bool FileSave(string path, PellaLor.Common.Datatypes.IASCIIStringBuffer data, bool obfuscate)
+        {
+            return FileSave(path, data.InternalBuffer, data.Length, obfuscate);
+        }
+
         public static bool FileSave(string path, byte[] data, bool obfuscate)
         {
             return FileSave(path, data, data.Length, obfuscate);

@@ -28,6 +28,17 @@ namespace PellaLor.Common.Data
         /// <summary>
         /// A Microsoft SQL Server (2005 and later) database attached from a single file of the installation.
         /// </summary>
-        MicrosoftSQLServer2005_SingleFile = 2
+        MicrosoftSQLServer2005_SingleFile = 2,
+
+        /// <summary>
+        /// A Microsoft SQL Server Compact database file, which, like SQLite, needs no configuration (as the database
+        /// conversion names it).
+        /// </summary>
+        SQLServerCompact = 3,
+
+        /// <summary>
+        /// A further SQL Server database, configured like SQL Server (as the database conversion names it).
+        /// </summary>
+        WhatIf = 4
     }
 }

@@ -29,12 +29,21 @@ namespace PellaLor.Common.Windows.Controls
 		{
 			Normal = 0,
 			Warning = 2,
-			Error = 3
+			Error = 3,
+			// the names under which the connectivity test's report gives them
+			Default = Normal,
+			Result_Success = Normal,
+			Result_Warning = Warning
 		}
 		public enum ItemTextTypeEnum : byte
 		{
 			Header,
-			Message
+			Message,
+			// the names under which the reports of the diagnostics tools give them: a heading line, a line under it
+			Default = Header,
+			NewLine = Header,
+			Description = Message,
+			Tab = Message
 		}
 		public enum ItemCollapseStatusEnum : byte
 		{
@@ -522,6 +531,22 @@ namespace PellaLor.Common.Windows.Controls
 		public void AddText(ItemTextStatusEnum status, ItemTextTypeEnum type, string text)
 		{
 			AddText(text,status, type, null);
+		}
+
+		/// <summary>
+		/// Adds a line, or, when overwriteTitle is set, makes the text the item's title.
+		/// </summary>
+		public void AddText(ItemTextStatusEnum status, ItemTextTypeEnum type, string text, bool overwriteTitle)
+		{
+			if (overwriteTitle)
+			{
+				_title = text;
+				CalculateSize();
+			}
+			else
+			{
+				AddText(text, status, type, null);
+			}
 		}
 
 		public void AddText(string text, ItemTextStatusEnum status, ItemTextTypeEnum type, MethodInvoker linkClicked)

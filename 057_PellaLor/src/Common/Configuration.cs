@@ -150,6 +150,15 @@ namespace PellaLor.Common
 			get { return new String[] { AssemblyPath, Path.Combine(AssemblyPath, "Plugins") }; }
 		}
 
+		/// <summary>
+		/// The folders the database conversion searches for the databases of the product (IDatabaseObject): the plug-in
+		/// folders and the Data folder of the data providers.
+		/// </summary>
+		static public String[] DatabaseObjectPaths
+		{
+			get { return new String[] { AssemblyPath, Path.Combine(AssemblyPath, "Plugins"), Path.Combine(AssemblyPath, "Data") }; }
+		}
+
 		static public String AssemblyPath
 		{
 			get 

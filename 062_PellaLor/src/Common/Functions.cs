@@ -41,6 +41,23 @@ namespace PellaLor.Common
 			return string.Join(separator, new string[] {s1, s2, s3, s4, s5, s6, s7});
 		}
 
+		/// <summary>
+		/// True when both arrays hold the same bytes (or both are null).
+		/// </summary>
+		public static bool ByteArrayCompare(byte[] a1, byte[] a2)
+		{
+			if (a1 == null || a2 == null)
+				return a1 == a2;
+			if (a1.Length != a2.Length)
+				return false;
+			for (int i = 0; i < a1.Length; i++)
+			{
+				if (a1[i] != a2[i])
+					return false;
+			}
+			return true;
+		}
+
 		public static bool StringCompareIgnoreCase(this string s1, string s2)
 		{
 			// Culture-invariant and case-insensitive; e.g. "HTML" and "html" are equal.
@@ -214,7 +231,7 @@ namespace PellaLor.Common
 		/// <summary>
 		/// The text HTML-encoded for a mail body or a page (&lt;, &gt;, &amp;, quotes); null stays null.
 		/// </summary>
-		public static string HtmlEncode(string text)
+		public static string HtmlEncode(this string text)
 		{
 			return text == null ? null : System.Web.HttpUtility.HtmlEncode(text);
 		}

@@ -31,6 +31,14 @@ namespace PellaLor.Common.Net.Mail
 		/// <summary>
 		/// Sending the email failed and retries is not possible (The server permanently refused the email)
 		/// </summary>
-		DoNotRetry = 0x20
+		DoNotRetry = 0x20,
+		/// <summary>
+		/// Successfull send (as the mail senders of the tools name it)
+		/// </summary>
+		SendOk = Successfull,
+		/// <summary>
+		/// Successfull send (as the mail senders of the tools name it)
+		/// </summary>
+		OperationSucceed = Successfull
 	}
 }

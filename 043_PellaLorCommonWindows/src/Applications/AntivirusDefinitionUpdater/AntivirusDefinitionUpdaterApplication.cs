@@ -7,7 +7,6 @@ using System.Windows.Forms;
 
 using PellaLor.Common;
 using PellaLor.Common.Core.Antivirus;
-using PellaLor.Common.Core;
 using PellaLor.Common.Core.Update;
 using PellaLor.Common.IO;
 using PellaLor.Common.Platform.Service;

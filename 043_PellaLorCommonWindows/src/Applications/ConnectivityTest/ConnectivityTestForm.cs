@@ -123,7 +123,7 @@ namespace PellaLor.Common.Windows.Applications.ConnectivityTest
 					switch (type)
 					{
 						case UnitTestProgressTypeEnum.SubTestBegin:
-							reportPanelItem = new ReportPanelItem(ReportPanelItem.ItemTextTypeEnum.SubTest, header);
+							reportPanelItem = new ReportPanelItem(ReportPanelItem.ItemStatusEnum.Working, header);
 							if (reportPanelItem != null)
 							{
 								reportPanelItem.Status = ReportPanelItem.ItemStatusEnum.Working;

@@ -391,7 +391,7 @@ namespace PellaLor.Common.Windows.Applications.ContactMailSender
             bool sent = false;
             try
             {
-                bool secured = Configuration.UseExplicitTLS;
+                bool secured = (Configuration.UseExplicitTLS & Configuration.UseExplicitTLSEnum.Enabled) != 0;
 
                 IList<MXRecord> list = MXLookup.GetMXRecords(MailStrategy.SplitEmailAddress(mailTo).Domain);
                 foreach (MXRecord record in list)

@@ -10,7 +10,6 @@ using PellaLor.Common.IO;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Security;
 using PellaLor.Common.Windows.Controls;
-using PellaLor.Common.Windows.Appearance;
 using PellaLor.Common.Diagnostics;
 
 namespace PellaLor.Common.Windows.Applications.DatabaseConversion

@@ -4,9 +4,6 @@
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Management.LicenseManagement;
-using PellaLor.Common.Management.ProcessManagement;
-using PellaLor.Common.Platform.Windows;
 using PellaLor.Common.Windows.Applications.InstallAware.Diagnostics;
 
 #endregion

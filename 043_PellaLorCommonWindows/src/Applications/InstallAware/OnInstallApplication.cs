@@ -3,12 +3,7 @@
 using System;
 using PellaLor.Common.IO;
 using PellaLor.Common.Platform.NETFramework;
-using PellaLor.Common.Management.MainApplicationManagement;
-using PellaLor.Common.Management.ProcessManagement;
-using PellaLor.Common.Platform.Windows;
-using PellaLor.Common.Platform.Windows.OutlookManagement;
 using PellaLor.Common.Windows.Applications.InstallAware;
-using PellaLor.Common.PropertyGrid.TypeConverter;
 using PellaLor.Common;
 using Microsoft.Win32;
 using System.Security.Principal;

@@ -19,6 +19,7 @@ namespace PellaLor.Common.Datatypes
         OnAppEnd = Normal,
         DISPOSE_IF_SINGLETON_CONTAINS_IT = Normal,
         DonNotDisposeInstance = SelfMaintained,
+        NeverDispose = SelfMaintained,
         Last = DisposeAsLast,
         LastReferenceBeforeReferenceCounterDispose = DisposeAsLast,
         /// <summary>The name the Windows Update pieces of 044 give <see cref="Normal"/>.</summary>

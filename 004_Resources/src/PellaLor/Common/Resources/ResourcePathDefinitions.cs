@@ -31,6 +31,14 @@ namespace PellaLor.Common.Resources
 
         #endregion // Platform.Webserver
 
+        /// <summary>
+        /// The assembly that holds these resources (<see cref="ResourceInfo.ResourceAssembly"/>).
+        /// </summary>
+        public static System.Reflection.Assembly ResourceAssembly
+        {
+            get { return ResourceInfo.ResourceAssembly; }
+        }
+
         #region Methods
 
         /// <summary>

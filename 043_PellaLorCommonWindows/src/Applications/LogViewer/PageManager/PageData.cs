@@ -5,7 +5,6 @@ namespace PellaLor.Common.Windows.Applications.LogViewer.PageManager
     using System.Security.Cryptography;
     using System.Text;
     using System.Windows.Forms;
-    using PellaLor.Common.IO.Services;
 
     /// <summary>
     /// Holds one log file and the text box that shows its last 64 KB.

@@ -1,6 +1,8 @@
 using System.Runtime.InteropServices;
 using System;
 using System.IO;
+using System.Diagnostics;
+using Microsoft.Win32;
 
 namespace PellaLor.Common.Platform.NETFramework
 {
@@ -106,6 +108,89 @@ namespace PellaLor.Common.Platform.NETFramework
             }
 
             return frameworkPath;
+        }
+
+        /// <summary>
+        /// Gives the folder of the ASP.NET/.NET framework this program runs on, from the registry (it records the
+        /// ASP.NET version's key when it is missing); null when it cannot be found.
+        /// </summary>
+        public static string GetInstallPathAndConfigureAspNetIfNeeded()
+        {
+            RegistryKey upperKey = null;
+            RegistryKey key = null;
+            RegistryKey upperKey2 = null;
+            string installRoot = null;
+
+            try
+            {
+                FileVersionInfo v = FileVersionInfo.GetVersionInfo(typeof(System.Web.HttpRuntime).Module.FullyQualifiedName);
+                string version = string.Format("{0}.{1}.{2}.{3}",
+                    v.FileMajorPart, v.FileMinorPart, v.FileBuildPart, v.FilePrivatePart);
+
+                string versionKeyName = @"Software\Microsoft\ASP.NET\" + version;
+
+                if (!version.StartsWith("1.0."))
+                {
+                    // The ASP.NET registry key uses the version with its last part set to 0, e.g.
+                    // 2.0.50727.42 becomes 2.0.50727.0.
+                    versionKeyName = versionKeyName.Substring(0, versionKeyName.LastIndexOf('.') + 1) + "0";
+                }
+
+                key = Registry.LocalMachine.OpenSubKey(versionKeyName);
+                if (key != null)
+                {
+                    installRoot = Convert.ToString(key.GetValue("Path", ""));
+                }
+                else
+                {
+                    upperKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\ASP.NET");
+                    if (upperKey == null)
+                    {
+                        upperKey = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\ASP.NET");
+                        upperKey.SetValue("RootVer", version);
+                    }
+                }
+                if (installRoot == null || installRoot.Length == 0)
+                {
+                    // Folder name is "v" plus the first three parts, e.g. v2.0.50727.
+                    string dotnetversion = "v" + version.Substring(0, version.LastIndexOf('.'));
+                    upperKey2 = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\.NETFramework");
+                    // If the .NETFramework key is absent this throws; the empty catch then returns
+                    // whatever installRoot holds, possibly null.
+                    string baseInstallRoot = Convert.ToString(upperKey2.GetValue("InstallRoot", ""));
+                    if (baseInstallRoot.EndsWith(@"\"))
+                    {
+                        baseInstallRoot = baseInstallRoot.Substring(0, baseInstallRoot.Length - 1);
+                    }
+
+                    // Creates the missing version key and records Path and DllFullPath so later
+                    // ASP.NET configuration can find aspnet_isapi.dll.
+                    key = Registry.LocalMachine.CreateSubKey(versionKeyName);
+
+                    installRoot = baseInstallRoot + @"\" + dotnetversion;
+                    key.SetValue("Path", installRoot);
+                    key.SetValue("DllFullPath", installRoot + @"\" + "aspnet_isapi.dll");
+                }
+            }
+            catch
+            {
+            }
+            finally
+            {
+                if (key != null)
+                {
+                    key.Close();
+                }
+                if (upperKey != null)
+                {
+                    upperKey.Close();
+                }
+                if (upperKey2 != null)
+                {
+                    upperKey2.Close();
+                }
+            }
+            return installRoot;
         }
     }
 }
