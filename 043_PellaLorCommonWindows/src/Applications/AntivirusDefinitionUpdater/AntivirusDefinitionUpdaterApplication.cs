@@ -299,7 +299,9 @@ namespace PellaLor.Common.Windows.Applications.AntivirusDefinitionUpdater
                 {
                     Icon oldIcon = this._grpMain.Icon;
                     this._grpMain.Icon = new Icon(stream);
-                    oldIcon.Dispose();
+                    // the group box has no icon when the form's resources hold none
+                    if (oldIcon != null)
+                        oldIcon.Dispose();
                 }
             });
         }

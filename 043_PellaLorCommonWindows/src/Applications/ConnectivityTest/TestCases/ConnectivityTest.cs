@@ -123,7 +123,8 @@ namespace PellaLor.Common.Windows.Applications.ConnectivityTest.TestCases
                 httpClient = new HttpClient();
                 // Success needs both a true return and a non-empty body; an empty response counts
                 // as a failure.
-                if (httpClient.Get("http://login.vendor.example/loginsystem/Profile/?", out data)
+                // the licence server: the app setting LicenseServerUrl, else the vendor's
+                if (httpClient.Get(Configuration.AppSettings["LicenseServerUrl"] ?? "http://login.vendor.example/loginsystem/Profile/?", out data)
                     && data.Length != 0)
                 {
                     ReportProgress(UnitTestProgressTypeEnum.Succeeded, null, ConnectivityTestTextResources.GetText(_languageId, ConnectivityTestTextResources.TextIDConnectionSuccessfull), STEP_30, STEP_30);
@@ -168,7 +169,8 @@ namespace PellaLor.Common.Windows.Applications.ConnectivityTest.TestCases
                 httpClient = new HttpClient();
                 // An Update failure without an exception only adds CouldNotFixAll, so on its own
                 // it reports RepairFailed instead of FatalError.
-                if (httpClient.Get("http://update.vendor.example/Enterprise/Service.axd?Action=QueryUpdate", out data)
+                // the update server: the app setting ProductUpdateServerUrl, else the vendor's
+                if (httpClient.Get(Configuration.AppSettings["ProductUpdateServerUrl"] ?? "http://update.vendor.example/Enterprise/Service.axd?Action=QueryUpdate", out data)
                     && data.Length != 0)
                 {
                     ReportProgress(UnitTestProgressTypeEnum.Succeeded, null, ConnectivityTestTextResources.GetText(_languageId, ConnectivityTestTextResources.TextIDConnectionSuccessfull), STEP_60, STEP_60);
