@@ -7,26 +7,6 @@ namespace PellaLor.Common.Platform.Process
 	public static class ProcessHelper
 	{
 		/// <summary>
-		/// Opens the address in the user's default browser; false when no browser could be started.
-		/// </summary>
-		public static bool LaunchBrowser( string url )
-		{
-			try
-			{
-				ProcessStartInfo startInfo = new ProcessStartInfo( url );
-				startInfo.UseShellExecute = true;
-				using( System.Diagnostics.Process.Start( startInfo ) )
-				{
-				}
-				return true;
-			}
-			catch( Exception )
-			{
-				return false;
-			}
-		}
-
-		/// <summary>
 		/// Waits the for process exit.
 		/// </summary>
 		/// <param name="process">The process.</param>
@@ -95,6 +75,27 @@ namespace PellaLor.Common.Platform.Process
 				startInfo = null;
 			}
 			return exitCode;
+		}
+
+		/// <summary>
+		/// Opens the address in the user's default browser (through the desktop's opener of addresses).
+		/// Returns false when no browser could be started.
+		/// </summary>
+		public static Boolean LaunchBrowser( string url )
+		{
+			try
+			{
+				ProcessStartInfo startInfo = new ProcessStartInfo( url );
+				startInfo.UseShellExecute = true;
+				using( System.Diagnostics.Process.Start( startInfo ) )
+				{
+				}
+				return true;
+			}
+			catch( Exception )
+			{
+				return false;
+			}
 		}
 
 		/// <summary>

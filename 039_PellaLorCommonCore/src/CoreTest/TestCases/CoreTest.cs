@@ -7,6 +7,7 @@ using PellaLor.Common.Core.Antivirus;
 using PellaLor.Common.Core.Mail;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.IO;
+using PellaLor.Common.Interop.C;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Resources;
 using PellaLor.Common.Windows.TestCases;
@@ -280,7 +281,7 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
 
                     // The boolean result is not used. Whether scanning goes ahead depends only on
                     // the handle being non-zero.
-                    antivirus.GetScanHandle(false, true, AntivirusCore.AVE_Scan_type_t.AVE_Scan_type_normal, AntivirusCore.AVE_Heu_level_t.AVE_Heu_normal, out scanHandle);
+                    antivirus.GetScanHandle(false, true, Antivirus.AntivirusCore.AVE_Scan_type_t.AVE_Scan_type_normal, Antivirus.AntivirusCore.AVE_Heu_level_t.AVE_Heu_normal, out scanHandle);
                     if (scanHandle != IntPtr.Zero)
                     {
                         // Values 0 and 5 are TestMailResourceType.Clean and
