@@ -6,7 +6,8 @@ namespace PellaLor.Common.Windows.Controls
 
     /// <summary>
     /// A group box in the look of Outlook's option pages: its icon (or image) and text at the top, a line in LineColor
-    /// beside the text, and the grouped controls below; with IsTransparent it leaves its background to its parent.
+    /// beside the text, and the grouped controls below; with IsTransparent (and the transparent back colour that the
+    /// designers set with it) its parent's background shows through.
     /// </summary>
     public class OutlookGroupBox : Panel
     {
@@ -42,14 +43,6 @@ namespace PellaLor.Common.Windows.Controls
         public Image Image { get; set; }
         public Color LineColor { get; set; }
         public bool IsTransparent { get; set; }
-
-        protected override void OnPaintBackground(PaintEventArgs e)
-        {
-            if (!this.IsTransparent)
-            {
-                base.OnPaintBackground(e);
-            }
-        }
 
         protected override void OnPaint(PaintEventArgs e)
         {

@@ -60,7 +60,7 @@ namespace PellaLor.Common.Windows.Controls
         public StringAlignment CaptionTextAlignment { get; set; }
         public Color CaptionTextColor { get; set; }
         public bool IconVisible { get; set; }
-        public Image PanelIcon { get; set; }
+        public Icon PanelIcon { get; set; }
         public bool TextAntialias { get; set; }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -101,7 +101,7 @@ namespace PellaLor.Common.Windows.Controls
                 int textLeft = 4;
                 if (this.IconVisible && this.PanelIcon != null)
                 {
-                    g.DrawImage(this.PanelIcon, 4, (this.CaptionHeight - this.PanelIcon.Height) / 2);
+                    g.DrawIcon(this.PanelIcon, 4, (this.CaptionHeight - this.PanelIcon.Height) / 2);
                     textLeft += this.PanelIcon.Width + 4;
                 }
                 g.TextRenderingHint = this.TextAntialias ? System.Drawing.Text.TextRenderingHint.AntiAlias : System.Drawing.Text.TextRenderingHint.SystemDefault;

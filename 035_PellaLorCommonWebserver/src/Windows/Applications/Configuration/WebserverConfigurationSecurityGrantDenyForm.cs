@@ -168,7 +168,7 @@ namespace PellaLor.Common.Webserver.Windows.Applications.Configuration
 			// An address is only added if it is valid and not already listed. The input is cleared
 			// only on success, so rejected text stays for correction.
 			string ipToAdd = _txtIPAddress.IPAddress;
-			if ((Net.IPConfig.IsIPAddress(ipToAdd)) &&
+			if ((Common.Net.IPConfig.IsIPAddress(ipToAdd)) &&
 				!_lstIPAddresses.Items.Contains(ipToAdd))
 			{
 				_lstIPAddresses.Items.Add(ipToAdd);
