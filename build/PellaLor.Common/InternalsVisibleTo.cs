@@ -6,3 +6,6 @@
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.MailGateway.Data")]
 // The Windows Update Agent helper (057, bin/WUA/PellaLor.Enterprise.WUA.Process.exe) answers with 044's internal WUAProcessCommandEnum.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Enterprise.WUA.Process")]
+// The tools of 043 (bin/PellaLor.Common.Windows.dll) use the internal texts of the connectivity test and the antivirus definition update of 039.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Common.Windows")]
+

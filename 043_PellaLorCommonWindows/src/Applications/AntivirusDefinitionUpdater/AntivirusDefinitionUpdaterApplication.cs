@@ -7,7 +7,6 @@ using System.Windows.Forms;
 
 using PellaLor.Common;
 using PellaLor.Common.Core.Antivirus;
-using PellaLor.Common.Core;
 using PellaLor.Common.Core.Update;
 using PellaLor.Common.IO;
 using PellaLor.Common.Platform.Service;
@@ -300,7 +299,9 @@ namespace PellaLor.Common.Windows.Applications.AntivirusDefinitionUpdater
                 {
                     Icon oldIcon = this._grpMain.Icon;
                     this._grpMain.Icon = new Icon(stream);
-                    oldIcon.Dispose();
+                    // the group box has no icon when the form's resources hold none
+                    if (oldIcon != null)
+                        oldIcon.Dispose();
                 }
             });
         }
