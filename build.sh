@@ -4,7 +4,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 
 missing=()
-for package in mono-devel mono-4.0-service xvfb gcc; do
+for package in mono-devel mono-4.0-service xvfb xauth gcc; do
   dpkg -s "$package" >/dev/null 2>&1 || missing+=("$package")
 done
 if [ ${#missing[@]} -gt 0 ]; then
@@ -14,4 +14,5 @@ fi
 
 dotnet build PellaLor.sln -c Release -nologo -v:q
 export MONO_IOMAP=all
-mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe bin/PellaLor.Tests.dll -noshadow
+# the windowed tools' tests need an X display: the tests run on a virtual one of their own (Xvfb)
+xvfb-run -a mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe bin/PellaLor.Tests.dll -noshadow

@@ -19,7 +19,8 @@ namespace PellaLor.Common.IO
         /// </summary>
         public static FileStream CreateFileStream(string path, FileMode mode, FileAccess access, FileShare share, int bufferSize)
         {
-            if (!string.IsNullOrEmpty(path))
+            // Mono takes no handle of a file opened outside it, so off Windows the file is opened by FileStream itself.
+            if (!string.IsNullOrEmpty(path) && Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 uint dwCreationDisposition = 0;
                 FileMode mode2 = mode;
@@ -108,7 +109,7 @@ namespace PellaLor.Common.IO
             }
             else
             {
-                // A null or empty path is handed to FileStream, which throws for it.
+                // A null or empty path is handed to FileStream, which throws for it; off Windows every path is.
                 return new FileStream(path, mode, access, share, bufferSize);
             }
         }

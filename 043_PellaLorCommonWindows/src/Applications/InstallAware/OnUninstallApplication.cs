@@ -73,9 +73,9 @@ namespace PellaLor.Common.Windows.Applications.InstallAware
                         { }
                     }
 
-                    // Plug-in libraries are looked up only in the app\bin subfolder of the product
-                    // directory, for example C:\Product\app\bin.
-                    string libraryFolder = Path.Combine(productDirectory, @"app\bin");
+                    // Plug-in libraries are looked up only in the App/bin subfolder of the product
+                    // directory, for example C:\Product\App\bin.
+                    string libraryFolder = Path.Combine(Path.Combine(productDirectory, "App"), "bin");
                     if (DirectoryHelper.DirectoryExists(libraryFolder))
                     {
                         // Only types assignable to SolutionInstallAwareProcessor are gathered from
