@@ -4,7 +4,9 @@
  * Win32Kernel.CloseHandle), done with /proc and kill(2). Linux has no windows, so EnumWindows
  * finds none; GetVersionEx reports the running kernel's version (uname). Mono maps the DLL names onto this library through bin/PellaLor.Common.dll.config.
  * A process handle is the process id. GetNetworkParams (Iphlpapi.dll, IPConfig) reports the host
- * name (gethostname), the domain and the DNS servers of /etc/resolv.conf.
+ * name (gethostname), the domain and the DNS servers of /etc/resolv.conf. CreateProcess (with ResumeThread and
+ * SetThreadPriority) starts the self-deleting script of the update helper under the command interpreter stand-in
+ * (stubs/cmd) at %systemroot%/system32/CMD.exe.
  */
 #include <dirent.h>
 #include <stddef.h>
@@ -14,7 +16,9 @@
 #include <stdlib.h>
 #include <string.h>
 #include <time.h>
+#include <sys/resource.h>
 #include <sys/utsname.h>
+#include <sys/wait.h>
 #include <unistd.h>
 
 #define WAIT_OBJECT_0 0
@@ -164,6 +168,67 @@ int32_t TerminateProcess(intptr_t process, int32_t exitCode)
     for (int waited = 0; process_state((uint32_t)process) != 0 && waited < 1000; waited += 10)
         nanosleep(&pause, NULL);
     return 1;
+}
+
+typedef struct
+{
+    intptr_t hProcess, hThread;
+    int32_t dwProcessId, dwThreadId;
+} PROCESS_INFORMATION;
+
+#define CREATE_SUSPENDED 0x00000004
+#define THREAD_PRIORITY_IDLE -15
+
+/* Starts the command line under the command interpreter (CMD.exe /C, so a batch file runs as Windows runs it) in the
+   working directory ("\\" is the root). A suspended process stays stopped until ResumeThread; its thread handle is its
+   process id, as its process handle is. */
+int32_t CreateProcess(const char *application, const char *commandLine, void *processAttributes, void *threadAttributes,
+    int32_t inheritHandles, uint32_t flags, void *environment, const char *directory, void *startupInfo, PROCESS_INFORMATION *information)
+{
+    char interpreter[4096];
+    const char *root = getenv("systemroot");
+    snprintf(interpreter, sizeof interpreter, "%s/system32/CMD.exe", root ? root : "");
+    pid_t pid = fork();
+    if (pid < 0)
+        return 0;
+    if (pid == 0)
+    {
+        if (flags & CREATE_SUSPENDED)
+            raise(SIGSTOP);
+        if (directory && chdir(strcmp(directory, "\\") == 0 ? "/" : directory) != 0)
+            _exit(127);
+        execl(interpreter, "CMD.exe", "/C", commandLine, (char *)NULL);
+        _exit(127);
+    }
+    int status;
+    if (flags & CREATE_SUSPENDED)
+        waitpid(pid, &status, WUNTRACED);
+    information->hProcess = information->hThread = pid;
+    information->dwProcessId = information->dwThreadId = pid;
+    return 1;
+}
+
+uint32_t ResumeThread(intptr_t thread)
+{
+    return kill((pid_t)thread, SIGCONT) == 0 ? 1 : (uint32_t)-1;
+}
+
+/* The pseudo handles of Windows. */
+intptr_t GetCurrentProcess(void)
+{
+    return -1;
+}
+
+intptr_t GetCurrentThread(void)
+{
+    return -2;
+}
+
+/* A started process at idle priority gets the lowest (nice 19); raising this process's priority needs privileges, so
+   that is left as it is. */
+int32_t SetThreadPriority(intptr_t thread, int32_t priority)
+{
+    return thread <= 0 || priority != THREAD_PRIORITY_IDLE || setpriority(PRIO_PROCESS, (id_t)thread, 19) == 0;
 }
 
 /* OSVERSIONINFOEXW as OSInfoEx declares it (sequential, Unicode). */

@@ -149,9 +149,14 @@ namespace PellaLor.Common.Windows
         {
             if (type.IsArray)
             {
-                Array array = Array.CreateInstance(type.GetElementType(), texts.Count);
-                for (int i = 0; i < texts.Count; i++)
-                    array.SetValue(Convert(new List<string> { texts[i] }, type.GetElementType()), i);
+                // The values of an array come as /name:a+b+c (the update helper's /servicesToRestart:"A"+"B"), or with
+                // the switch repeated.
+                List<string> values = new List<string>();
+                foreach (string value in texts)
+                    values.AddRange(value.Split('+'));
+                Array array = Array.CreateInstance(type.GetElementType(), values.Count);
+                for (int i = 0; i < values.Count; i++)
+                    array.SetValue(Convert(new List<string> { values[i] }, type.GetElementType()), i);
                 return array;
             }
 

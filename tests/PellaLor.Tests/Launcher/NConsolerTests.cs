@@ -38,6 +38,10 @@ namespace PellaLor.Tests.Launcher
 
 			Run("Copy", "a.txt", "3", "/-overwrite", "/names:x", "/names:y");
 			Assert.Equal("a.txt|3|False|x,y", Verbs.Called);
+
+			// the update helper's /servicesToRestart:"A"+"B"
+			Run("Copy", "a.txt", "3", "/names:x+y");
+			Assert.Equal("a.txt|3|True|x,y", Verbs.Called);
 		}
 
 		[Fact]

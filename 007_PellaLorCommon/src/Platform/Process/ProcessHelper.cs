@@ -54,7 +54,9 @@ namespace PellaLor.Common.Platform.Process
 			using( System.Diagnostics.Process process = new System.Diagnostics.Process() )
 			{
 				ProcessStartInfo startInfo = new ProcessStartInfo();
-				startInfo.FileName = path;
+				// A Windows path (e.g. %systemroot%\system32\CMD.exe) names the same file under Mono, whose process
+				// start does not map backslashes as its file access does (MONO_IOMAP).
+				startInfo.FileName = path.Replace('\\', System.IO.Path.DirectorySeparatorChar);
 				startInfo.Arguments = args;
 				startInfo.CreateNoWindow = true;
 				startInfo.UseShellExecute = false;

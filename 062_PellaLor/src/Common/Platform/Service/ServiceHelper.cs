@@ -75,6 +75,10 @@ namespace PellaLor.Common.Platform.Service
     /// <remarks>Waits for the service to stop, and then start.</remarks>
     public static bool RestartService(string serviceName, int processID, TimeSpan wait)
     {
+      // Under mono-service (Linux) a service has no dependents.
+      if (MonoServiceHost.IsHost)
+        return MonoServiceHost.StopService(serviceName, wait) && MonoServiceHost.StartService(serviceName, wait);
+
       try
       {
         using (ServiceController ctrl = new ServiceController(serviceName))
@@ -157,6 +161,9 @@ namespace PellaLor.Common.Platform.Service
     /// <param name="wait">The wait.</param>
     public static bool StopService(string serviceName, int processID, TimeSpan wait)
     {
+      if (MonoServiceHost.IsHost)
+        return MonoServiceHost.StopService(serviceName, wait);
+
       try
       {
         using (ServiceController ctrl = new ServiceController(serviceName))
@@ -242,6 +249,9 @@ namespace PellaLor.Common.Platform.Service
     /// <param name="wait">The wait.</param>
     public static bool StartService(string serviceName, TimeSpan wait)
     {
+      if (MonoServiceHost.IsHost)
+        return MonoServiceHost.StartService(serviceName, wait);
+
       try
       {
         using (ServiceController ctrl = new ServiceController(serviceName))
@@ -389,6 +399,9 @@ namespace PellaLor.Common.Platform.Service
     /// </value>
     public static bool IsServiceInstalled(string serviceName)
     {
+      if (MonoServiceHost.IsHost)
+        return MonoServiceHost.IsServiceInstalled(serviceName);
+
       ServiceController ctrl = null;
 
       try
@@ -429,6 +442,9 @@ namespace PellaLor.Common.Platform.Service
     /// <param name="serviceName">Name of the service.</param>
     public static ServiceControllerStatus GetServiceStatus(string serviceName)
     {
+      if (MonoServiceHost.IsHost)
+        return MonoServiceHost.GetServicePid(serviceName) > 0 ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped;
+
       try
       {
         using (ServiceController ctrl = new ServiceController(serviceName))
@@ -452,6 +468,9 @@ namespace PellaLor.Common.Platform.Service
     /// <see cref="Int32.MinValue"/> if no PID is present.</returns>
     public static int GetServicePid(string serviceName)
     {
+      if (MonoServiceHost.IsHost)
+        return MonoServiceHost.GetServicePid(serviceName);
+
       // All three handles start at zero so the finally block frees only what was actually
       // acquired.
       IntPtr scm = IntPtr.Zero;

@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using PellaLor.Common;
 using PellaLor.Common.IO;
 using PellaLor.Common.Windows;
-using PellaLor.Common.Serialization;
 using PellaLor.Common.Platform;
 using PellaLor.Common.Platform.Process;
 using PellaLor.Common.Platform.Service;
