@@ -6,7 +6,8 @@
  * A process handle is the process id. GetNetworkParams (Iphlpapi.dll, IPConfig) reports the host
  * name (gethostname), the domain and the DNS servers of /etc/resolv.conf. CreateProcess (with ResumeThread and
  * SetThreadPriority) starts the self-deleting script of the update helper under the command interpreter stand-in
- * (stubs/cmd) at %systemroot%/system32/CMD.exe.
+ * (stubs/cmd) at %systemroot%/system32/CMD.exe. ole32.dll: the class objects that a local COM server (QuameZa.exe)
+ * registers are kept until revoked; Linux has no COM service control manager, so no client is handed them.
  */
 #include <dirent.h>
 #include <stddef.h>
@@ -335,5 +336,52 @@ int GetNetworkParams(FIXED_INFO *info, uint32_t *length)
         snprintf(entry->IpMask.String, 16, "%s", "255.255.255.255");
     }
     info->CurrentDnsServer = &info->DnsServerList;
+    return 0;
+}
+
+/* ole32.dll: the class object registrations of a local COM server, each holding a reference on its class factory. */
+#define MAX_CLASS_OBJECTS 16
+#define E_INVALIDARG ((int32_t)0x80070057)
+#define E_OUTOFMEMORY ((int32_t)0x8007000E)
+
+typedef struct Unknown
+{
+    struct
+    {
+        int32_t (*QueryInterface)(struct Unknown *self, const void *interfaceID, void **instance);
+        uint32_t (*AddRef)(struct Unknown *self);
+        uint32_t (*Release)(struct Unknown *self);
+    } *table;
+} Unknown;
+
+static Unknown *class_objects[MAX_CLASS_OBJECTS];
+
+int32_t CoRegisterClassObject(const void *classID, Unknown *classFactory, uint32_t context, uint32_t flags, uint32_t *cookie)
+{
+    for (uint32_t i = 0; i < MAX_CLASS_OBJECTS; i++)
+    {
+        if (!class_objects[i])
+        {
+            classFactory->table->AddRef(classFactory);
+            class_objects[i] = classFactory;
+            *cookie = i + 1;
+            return 0;
+        }
+    }
+    return E_OUTOFMEMORY;
+}
+
+/* The registered class objects are served at once (there are no suspended ones to resume). */
+int32_t CoResumeClassObjects(void)
+{
+    return 0;
+}
+
+int32_t CoRevokeClassObject(uint32_t cookie)
+{
+    if (cookie < 1 || cookie > MAX_CLASS_OBJECTS || !class_objects[cookie - 1])
+        return E_INVALIDARG;
+    class_objects[cookie - 1]->table->Release(class_objects[cookie - 1]);
+    class_objects[cookie - 1] = NULL;
     return 0;
 }

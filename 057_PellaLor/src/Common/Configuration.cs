@@ -619,7 +619,11 @@ namespace PellaLor.Common
 			EnabledByUser			= 1 << 3,
 			EnabledByMasterService	= 1 << 4,
 			DeactivateExternal		= 1 << 5,
-			Forced					= 1 << 6
+			Forced					= 1 << 6,
+			// how the antivirus COM server's object (039 AntivirusCOMCoreFactory) runs the engine
+			ComAntivirusEngineEnabled		= 1 << 7,
+			RpcAntivirusEngineEnabled		= 1 << 8,
+			InprocessAntivirusEngineEnabled	= 1 << 9
 		}
 
 		/// <summary>

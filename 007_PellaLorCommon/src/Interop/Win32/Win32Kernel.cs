@@ -319,5 +319,18 @@ namespace PellaLor.Common.Interop.Win32
         public static extern int CloseServiceHandle(
             [In] IntPtr hSCObject
             );
+
+        #region COM class objects (ole32), registered by a local COM server (COMServer.ExeCOMServer)
+
+        [DllImport("ole32.dll")]
+        internal static extern int CoRegisterClassObject(ref Guid classID, [MarshalAs(UnmanagedType.IUnknown)] object classFactory, uint classContext, uint flags, out uint cookie);
+
+        [DllImport("ole32.dll")]
+        internal static extern int CoResumeClassObjects();
+
+        [DllImport("ole32.dll")]
+        internal static extern int CoRevokeClassObject(uint cookie);
+
+        #endregion
     }
 }
