@@ -91,17 +91,7 @@ namespace PellaLor.Common.IO
                         dwShareMode = 3;
                         break;
                 }
-                SafeFileHandle safeHandle;
-                try
-                {
-                    safeHandle = Win32Kernel.CreateFile(path, dwDesiredAccess, dwShareMode, IntPtr.Zero, dwCreationDisposition, 0, IntPtr.Zero);
-                }
-                catch (EntryPointNotFoundException)
-                {
-                    // Where kernel32 has no CreateFile (Mono on Linux, whose file streams take no handle opened
-                    // outside them), the framework opens the file with the same mode, access and sharing.
-                    return new FileStream(path, mode, access, share, bufferSize);
-                }
+                SafeFileHandle safeHandle = Win32Kernel.CreateFile(path, dwDesiredAccess, dwShareMode, IntPtr.Zero, dwCreationDisposition, 0, IntPtr.Zero);
                 if (safeHandle.IsInvalid)
                 {
                     int hr = Marshal.GetLastWin32Error();
