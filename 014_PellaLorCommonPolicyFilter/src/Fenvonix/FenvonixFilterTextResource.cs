@@ -65,6 +65,26 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
         internal const int TextIDHowShouldMalwareBeHandledModernHeader = int.MinValue + 12;
         internal const int TextIDHowShouldMalwareBeHandledModernDescription = int.MinValue + 13;
 
+        /// <summary>
+        /// The names the antivirus filter's web dialog gives the texts above, among them the
+        /// multiple-entry lists it takes the labels of the heuristic levels and of the scan types
+        /// from (in the order of those lists).
+        /// </summary>
+        internal static class ResourceIndexEnum
+        {
+            internal const int Antivirus_ShortDescription = TextIDVIRUSfighterModuleFullName;
+            internal const int AntivirusUsageRecommendation = TextIDVIRUSfighterAboutDescription;
+            internal const int AntivirusCleanType = TextIDVIRUSfighterHowShouldMalwareBeHandledHeader;
+            internal const int Email_Manipulation = TextIDHeuristics;
+            internal const int InfectionHandling = TextIDTypeOfScan;
+            internal const int ScanMethod = TextIDScanTypeDescription;
+            internal const int HeuristicLevel = TextIDHeuristicsDescription;
+            internal const int SpywareScan = TextIDSPYWAREfighterModuleFullName;
+            internal const int CleanType_Options = TextIDCleanTypeList;
+            internal const int CleanType_ManipulatedEmail = TextIDHeuristicLevelList;
+            internal const int CleanType_InfectedEmail = TextIDScanTypeList;
+        }
+
         #endregion
 
         /// <summary>

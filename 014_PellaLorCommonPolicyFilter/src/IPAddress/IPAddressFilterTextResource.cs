@@ -37,6 +37,27 @@ namespace PellaLor.Common.Policy.Filter.IPAddress
         internal const int TextIDIPNumberFilterIsEnabled = 11;
         internal const int TextIDIPNumberFilterIsDisabled = 12;
         internal const int TextIDFilterStatus = 13;
+        internal const int TextIDAddressExamples = 14;
+        internal const int TextIDImportExportAddresses = 15;
+        internal const int TextIDSaveChanges = 16;
+        internal const int TextIDImportFromFile = 17;
+
+        /// <summary>
+        /// The names the IP-address filter's web dialog gives the texts above.
+        /// </summary>
+        internal enum IDsEnum : byte
+        {
+            EXCLUSIONIPS_TITLE = TextIDModuleFullName,
+            EXCLUSIONIPS_WHITELIST = TextIDWhitelist,
+            EXCLUSIONIPS_BLACKLIST = TextIDBlackList,
+            EXCLUSIONIPS_IPEXAMPLES = TextIDAddressExamples,
+            EXCLUSIONIPS_WHITELISTSTATUSERR = TextIDOneOrMoreAddressesAlreadyExistInTheWhiteListAndHasBeenDiscarded,
+            EXCLUSIONIPS_BLACKLISTSTATUSERR = TextIDOneOrMoreAddressesAlreadyExistInTheBlackListAndHasBeenDiscarded,
+            EXCLUSIONIPS_FILEIMPORTEXPORT = TextIDImportExportAddresses,
+            EXCLUSIONIPS_FILEIMPORTEXPORTSTATUS = TextIDNewAddressToAdd,
+            EXCLUSIONIPS_SAVECHANGES = TextIDSaveChanges,
+            EXCLUSIONIPS_FILEIMPORTMENU = TextIDImportFromFile
+        }
         #endregion
 
         #region TEXT
@@ -59,7 +80,11 @@ namespace PellaLor.Common.Policy.Filter.IPAddress
                 "|FILTERNAME| functions as a \"safety control\" for incoming e-mails. There are two aspects of the |FILTERNAME| that can be configured - the whitelist, and the blacklist.|STRONG|Whitelist|/STRONG|Add or remove addresses of senders to the list of accepted and trusted senders. Enter an IP-address, a server name or an IP-range (2 IP-addresses separated by a \'-\') in the \"New address to add\" field, and click the \"Add\" button. The address is now part of the whitelisted senders, thus accepted.|BR|It is also possible to import a list of addresses. Simply click the \"Import\" button which will cause the Import options to appear.|STRONG|Blacklists|/STRONG|Add or remove addresses of senders to the list of non-accepted senders. Enter an IP-address, a server name or an IP-range (2 IP-addresses separated by a \'-\') in the \"New address to add\" field, and click the \"Add\" button. The address is now part of the blacklisted senders, thus non-accepted.|BR|Remember to click the \"Save changes\" button, to ensure the settings become effective.", //TextIDAboutDescription
                 "IP-number filter is enabled", //TextIDIPNumberFilterIsEnabled
                 "IP-number filter is disabled", //TextIDIPNumberFilterIsDisabled
-                "Filter status" //TextIDFilterStatus
+                "Filter status", //TextIDFilterStatus
+                "192.168.0.1, mail.example.com or 192.168.0.1-192.168.0.255", //TextIDAddressExamples
+                "Import or export a list of addresses", //TextIDImportExportAddresses
+                "Save changes", //TextIDSaveChanges
+                "Import from a file" //TextIDImportFromFile
             };
         #endregion
 

@@ -22,6 +22,22 @@ namespace PellaLor.Common.Policy.Filter.Language
         internal const int TextIDDontReceiveEmailsWrittenInTheseLanguages = 3;
         internal const int TextIDFilterSettings = 4;
         internal const int TextIDAboutDescription = 5;
+        internal const int TextIDCommonLanguages = 6;
+        internal const int TextIDAllLanguages = 7;
+        internal const int TextIDSaveChanges = 8;
+        internal const int TextIDLanguages = 9;
+
+        /// <summary>
+        /// The names the language filter's web dialog gives the texts above.
+        /// </summary>
+        internal enum IDsEnum : byte
+        {
+            EXCLUSIONLANGUAGES_TITLE = TextIDModuleFullName,
+            EXCLUSIONLANGUAGES_CURATED_LIST = TextIDCommonLanguages,
+            EXCLUSIONLANGUAGES_ADVANCED_LIST = TextIDAllLanguages,
+            EXCLUSIONLANGUAGES_SAVECHANGES = TextIDSaveChanges,
+            EXCLUSIONLANGUAGES_LANGUAGE_LIST = TextIDLanguages
+        }
         #endregion
 
         #region TEXT
@@ -31,7 +47,11 @@ namespace PellaLor.Common.Policy.Filter.Language
                 "Only receive e-mails written in these languages", //TextIDOnlyReceiveEmailsWrittenInTheseLanguages
                 "Don't receive e-mails written in these languages", //TextIDDontReceiveEmailsWrittenInTheseLanguages
                 "Filter settings", //TextIDFilterSettings
-                "The |FILTERNAME| makes it possible to filter e-mails written in specific languages.|BR|Simply select the |FILTEROPTION_1| checkbox, and select the desired languages below.|BR|To receive all e-mails, regardles of it\'s language, select the |FILTEROPTION_2| checkbox, and leave all language checkboxes unmarked." //TextIDAboutDescription
+                "The |FILTERNAME| makes it possible to filter e-mails written in specific languages.|BR|Simply select the |FILTEROPTION_1| checkbox, and select the desired languages below.|BR|To receive all e-mails, regardles of it\'s language, select the |FILTEROPTION_2| checkbox, and leave all language checkboxes unmarked.", //TextIDAboutDescription
+                "Common languages", //TextIDCommonLanguages
+                "All languages", //TextIDAllLanguages
+                "Save changes", //TextIDSaveChanges
+                "Languages" //TextIDLanguages
             };
         #endregion
 

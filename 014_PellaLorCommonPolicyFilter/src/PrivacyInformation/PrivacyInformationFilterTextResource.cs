@@ -30,6 +30,11 @@ internal static class PrivacyInformationFilterTextResource {
 		/*11*/	"How should e-mails with private information be handled?",
 		/*12*/	"Configure what should be done with the e-mail if private information is found",
 		/*13*/	"Generic |MIN_LENGTH|-|MAX_LENGTH| cipher credit card",
+		/*14*/	"Help",
+		/*15*/	"Precision levels",
+		/*16*/	"Very high precision",
+		/*17*/	"Medium precision",
+		/*18*/	"Low precision",
 	};
 	#endregion
 	internal const int TextIDModuleFullName = 0;
@@ -46,6 +51,11 @@ internal static class PrivacyInformationFilterTextResource {
 	internal const int TextIDHowShouldEmailsWithPrivateInformationBeHandled = 11;
 	internal const int TextIDConfigureWhatShouldBeDoneWithTheEmailIfPrivateInformationIsFound = 12;
 	internal const int TextIDGenericMinMaxCipherCreditCard = 13;
+	internal const int TextIDHelp = 14;
+	internal const int TextIDPrecisionLevels = 15;
+	internal const int TextIDVeryHighPrecision = 16;
+	internal const int TextIDMediumPrecision = 17;
+	internal const int TextIDLowPrecision = 18;
 	
 	/// <summary>
 	/// IDs near Int32.MaxValue are synthetic: they never index TEXT directly and are served from

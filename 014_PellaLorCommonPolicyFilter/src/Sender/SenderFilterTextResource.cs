@@ -64,6 +64,13 @@ namespace PellaLor.Common.Policy.Filter.Sender
         internal const int TextIDRecipientModuleFullName = 43;
         internal const int TextIDRecipientModuleDescription = 44;
         internal const int TextIDTrustedSenderAboutDescription = 45;
+        internal const int TextIDEmailAddress = 46;
+        internal const int TextIDDomain = 47;
+        internal const int TextIDExample = 48;
+        internal const int TextIDExampleEmailAddress = 49;
+        internal const int TextIDExampleDomain = 50;
+        internal const int TextIDAdd = 51;
+        internal const int TextIDTrustedEmailAddressInformation = 52;
         #endregion
 
         #region "Replaced help text IDs"
@@ -157,7 +164,14 @@ namespace PellaLor.Common.Policy.Filter.Sender
                 
                 "PellaLor Recipient Filter", //TextIDRecipientModuleFullName
                 "Filters e-mails based on recipients and white- and blacklists.", // TextIDRecipientModuleDescription
-                "|TITLE||SOLUTIONNAME| is used to automatically trust recipients in outbound e-mails. This is used to make certain that replies to sent e-mails aren\'t marked as unwanted.|BR|The system will remember the recipients\' e-mail addresses in a so-called Trust List for a period of time after which they will be deleted again.|BR|In order to use this filter, the |SENDERFILTERNAME| must have been added to the |INBOUND| filter list." //TextIDTrustedSenderAboutDescription
+                "|TITLE||SOLUTIONNAME| is used to automatically trust recipients in outbound e-mails. This is used to make certain that replies to sent e-mails aren\'t marked as unwanted.|BR|The system will remember the recipients\' e-mail addresses in a so-called Trust List for a period of time after which they will be deleted again.|BR|In order to use this filter, the |SENDERFILTERNAME| must have been added to the |INBOUND| filter list.", //TextIDTrustedSenderAboutDescription
+                "E-mail address", //TextIDEmailAddress
+                "Domain", //TextIDDomain
+                "Example", //TextIDExample
+                "john.smith@example.com", //TextIDExampleEmailAddress
+                "example.com", //TextIDExampleDomain
+                "Add", //TextIDAdd
+                "E-mail addresses on the trust list are whitelisted like the recipients of outbound e-mails." //TextIDTrustedEmailAddressInformation
             };
         #endregion
 

@@ -8,7 +8,7 @@ namespace PellaLor.Common.Web.Controls
     /// Helpers for a weekly grid of hour flags. The grid is indexed [day, hour], is 7 by 24, and
     /// day 0 is Monday.
     /// </summary>
-    public static class TimeSelectionControl
+    public sealed partial class TimeSelectionControl : System.Web.UI.WebControls.CompositeControl
     {
         #region Constants
 
@@ -227,7 +227,13 @@ namespace PellaLor.Common.Web.Controls
             SystemTime = 2,
 
             /// <summary>The name the update manager of 044 uses for <see cref="WeekView"/>.</summary>
-            Daily = WeekView
+            Daily = WeekView,
+
+            /// <summary>The grid of the week as a large table of hours (044's greylisting office hours).</summary>
+            LargeTable = 3,
+
+            /// <summary>The grid of the week's days and their hours (044's Windows Update check times).</summary>
+            WeekdaysTimes = 4
         }
         #endregion // Types
     }

@@ -373,6 +373,51 @@ namespace PellaLor.Common
 		}
 
 		/// <summary>
+		/// The HTML of a mail made fit to show inside the page's element of the given ID: its scripts,
+		/// event attributes, frames and document frame (html, head, body, title and meta tags) are dropped,
+		/// each selector of its style sheets is put under that element (a selector of the document's own
+		/// elements - body, html, a, div, span, td, tr, table - in any case, "body" as the element itself),
+		/// and with replaceImageSources the source of each image is what imageSource gives for it, so that
+		/// nothing outside the mail is loaded. Null stays null.
+		/// </summary>
+		public static string PrepareHtmlForDisplay(string html, string containerID, Func<string, string> imageSource, bool replaceImageSources)
+		{
+			if (html == null)
+				return null;
+
+			const System.Text.RegularExpressions.RegexOptions options = System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline;
+			string result = System.Text.RegularExpressions.Regex.Replace(html, @"<(script|iframe|frameset|object|embed)\b[^>]*>.*?</\1\s*>|<(script|iframe|frame|object|embed)\b[^>]*/?>", string.Empty, options);
+			result = System.Text.RegularExpressions.Regex.Replace(result, @"</?(html|head|body|title|meta|base)\b[^>]*>", string.Empty, options);
+			result = System.Text.RegularExpressions.Regex.Replace(result, @"\s+on\w+\s*=\s*(""[^""]*""|'[^']*'|[^\s>]+)", string.Empty, options);
+
+			string scope = "#" + containerID;
+			result = System.Text.RegularExpressions.Regex.Replace(result, @"(<style\b[^>]*>)(.*?)(</style\s*>)", style =>
+				style.Groups[1].Value + System.Text.RegularExpressions.Regex.Replace(style.Groups[2].Value, @"([^{}]+)\{", rule =>
+				{
+					string[] selectors = rule.Groups[1].Value.Split(',');
+					for (int i = 0; i != selectors.Length; i++)
+					{
+						string selector = selectors[i].Trim();
+						string element = selector.Split(' ', '.', ':', '#', '[', '>')[0];
+						if (Array.IndexOf(_selectorVariants, element) != -1 && (element.Equals("body", StringComparison.OrdinalIgnoreCase) || element.Equals("html", StringComparison.OrdinalIgnoreCase)))
+							selector = scope + selector.Substring(element.Length);
+						else if (selector.Length != 0 && selector[0] != '@')
+							selector = scope + " " + selector;
+						selectors[i] = selector;
+					}
+					return string.Join(", ", selectors) + " {";
+				}) + style.Groups[3].Value, options);
+
+			if (replaceImageSources && imageSource != null)
+			{
+				result = System.Text.RegularExpressions.Regex.Replace(result, @"(<img\b[^>]*\bsrc\s*=\s*)(""[^""]*""|'[^']*'|[^\s>]+)", image =>
+					image.Groups[1].Value + "\"" + HtmlEncode(imageSource(image.Groups[2].Value.Trim('"', '\''))) + "\"", options);
+			}
+
+			return result;
+		}
+
+		/// <summary>
 		/// The text HTML-encoded for display in a browser page; null stays null. Encoding is not
 		/// undone first, so text given twice is encoded twice.
 		/// </summary>

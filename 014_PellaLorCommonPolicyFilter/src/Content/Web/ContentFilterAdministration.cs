@@ -7,14 +7,12 @@ using System.Web.UI.WebControls;
 using System.Web.Caching;
 
 using PellaLor.Common;
-using PellaLor.Common.v1;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Controls;
-using PellaLor.Common.Login.v1.Web;
 using PellaLor.Common.Plugin.v1.Client.Web;
 using PellaLor.Common.Plugin.v1.Client.Web.Controls;
 using PellaLor.Common.Plugin.v1.Client.Web.HttpHandler;

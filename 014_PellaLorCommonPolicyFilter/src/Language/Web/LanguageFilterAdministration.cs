@@ -6,7 +6,6 @@ using System.Web.UI.WebControls;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.Client.Web.Controls;
-using PellaLor.Common.Plugin.v1.Client.Web.Controls.Events;
 using PellaLor.Common.Resources;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web.Controls;

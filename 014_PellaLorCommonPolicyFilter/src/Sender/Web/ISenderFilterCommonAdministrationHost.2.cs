@@ -8,7 +8,7 @@ namespace PellaLor.Common.Policy.Filter.Sender.Web
 	/// Contract the shared sender-filter control uses to reach its hosting panel: settings, display
 	/// language and About text.
 	/// </summary>
-	internal interface ISenderFilterCommonAdministrationHost
+	internal interface ISenderFilterCommonAdministrationHost : ISenderFilterCommonAdministrationHost<ISettings>
 	{
 		/// <summary>
 		/// Expected to never return null; implementations fall back to default settings.

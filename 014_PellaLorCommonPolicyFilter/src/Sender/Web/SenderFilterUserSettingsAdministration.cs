@@ -8,7 +8,6 @@ using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.Client.Web.Controls;
-using PellaLor.Common.Plugin.v1.Client.Web.Controls.Events;
 using PellaLor.Common.Web.Controls;
 
 namespace PellaLor.Common.Policy.Filter.Sender.Web
@@ -21,7 +20,7 @@ namespace PellaLor.Common.Policy.Filter.Sender.Web
 	/// </summary>
 	public sealed class SenderFilterUserSettingsAdministration : MailFilterUserSettingsAdministration, ISenderFilterCommonAdministrationHost
 	{
-		private SenderFilterCommonAdministrationCtrl _ctrlCommon;
+		private SenderFilterCommonAdministrationCtrl<ISettings> _ctrlCommon;
 
 		public SenderFilterUserSettingsAdministration()
 			: base()
@@ -106,7 +105,7 @@ namespace PellaLor.Common.Policy.Filter.Sender.Web
 
 			// The four names are property names on SenderFilterUserSettings, passed with that
 			// type; renaming those properties requires changing these strings.
-			_ctrlCommon = new SenderFilterCommonAdministrationCtrl(
+			_ctrlCommon = new SenderFilterCommonAdministrationCtrl<ISettings>(
 				this,
 				typeof(SenderFilterUserSettings),
 				"UserWhiteListEmails",

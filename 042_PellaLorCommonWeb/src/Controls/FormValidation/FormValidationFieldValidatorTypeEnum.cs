@@ -46,6 +46,19 @@ namespace PellaLor.Common.Web.Controls.FormValidation
 		/// The name 009's MailGateway site gives <see cref="All"/>: the connector dialogs, with filled fields and
 		/// number ranges (port, maximum message size)
 		/// </summary>
-		InvalidImmediately = All
+		InvalidImmediately = All,
+
+		/// <summary>
+		/// The name the prefix policy action's dialog (002) gives <see cref="NotEmpty"/>: the prefix it adds must be filled
+		/// </summary>
+		CustomValidator = NotEmpty,
+
+		/// <summary>
+		/// The names the plug-ins' dialogs give <see cref="All"/>: filled fields and number ranges (the POP3 connector's
+		/// settings and mailbox of 041, the greylisting filter's minutes of 044)
+		/// </summary>
+		Pop3General = All,
+		Pop3DataContainer = All,
+		Remote = All
 	}
 }

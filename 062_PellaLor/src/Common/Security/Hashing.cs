@@ -35,6 +35,17 @@ namespace PellaLor.Common.Security
         }
 
         /// <summary>
+        /// The SHA-256 digest of the bytes as a hex string (64 characters).
+        /// </summary>
+        public static string SHA256Hash(byte[] data, int offset, int count)
+        {
+            using (HashAlgorithm algorithm = new SHA256Managed())
+            {
+                return HashData(data, offset, count, algorithm);
+            }
+        }
+
+        /// <summary>
         /// Throws on null data.
         /// </summary>
         private static string HashData(string data, Encoding encoding, HashAlgorithm algorithm)

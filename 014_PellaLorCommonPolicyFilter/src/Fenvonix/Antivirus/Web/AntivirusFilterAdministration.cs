@@ -1,10 +1,8 @@
 namespace PellaLor.Common.Policy.Filter.Fenvonix.Antivirus.Web 
 {
     using PellaLor.Common.Policy;
-    using PellaLor.Common.Policy.Web;
     using PellaLor.Common.Plugin.v1;
     using PellaLor.Common.Plugin.v1.Client.Filter;
-    using PellaLor.Common.Filter.Fenvonix;
 
     public sealed class AntivirusFilterAdministration : FenvonixFilterAdministration
     {

@@ -197,6 +197,12 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		Any = User,
 
 		/// <summary>
+		/// What the POP3 connector's mailbox dialog (041) requires: the administrator who may change a plug-in
+		/// service's settings, <see cref="UsergroupAdministrator"/> (as the plug-in dialogs' <see cref="Delete"/>)
+		/// </summary>
+		ServiceManager = UsergroupAdministrator,
+
+		/// <summary>
 		/// What 009's forgot and reset password dialogs name, which need no login: the security type before a logon,
 		/// <see cref="Unknown"/>
 		/// </summary>

@@ -12,6 +12,11 @@ namespace PellaLor.Common.Web.Controls.Datagrid.JSON
 		/// The names 045's usergroup grid and 009's domain grid give <see cref="Ascending"/> and <see cref="Descending"/>
 		/// </summary>
 		ASC = Ascending,
-		DESC = Descending
+		DESC = Descending,
+
+		/// <summary>
+		/// The name the quarantine page's grid (002) gives <see cref="Descending"/>
+		/// </summary>
+		desc = Descending
 	}
 }

@@ -4,7 +4,7 @@ using System.Web;
 using PellaLor.Common.IO;
 using PellaLor.Common.Net.Http;
 using PellaLor.Common.Plugin.v1.Client.Web.Controls;
-using PellaLor.Common.Policy.PolicyAction.Quarantine.Web.PageControl.QuarantineUnlock.Security;
+using PellaLor.Common.Policy.PolicyAction.Quarantine.Service.Security;
 using PellaLor.Common.Security;
 using PellaLor.Common.Web.Controls.ClientCookieData;
 using PellaLor.Common.Web.Plugins.UrlRewrite;

@@ -111,6 +111,14 @@ namespace PellaLor.Common.Resources.Text
         public const int OCTOBER = 250;
         public const int NOVEMBER = 251;
         public const int DECEMBER = 252;
+        public const int RemoveSelectedEntries = 469;
+        public const int Recipients = 470;
+        public const int EntryActionsInformation = 471;
+        public const int ChangesTakeEffectWhenSaved = 472;
+        public const int LearnMoreAboutGreylisting = 473;
+        public const int GreylistingRecipientsClarification = 474;
+        public const int HeaderName = 475;
+        public const int DeleteAreYouSure = 461;
 
         /// <summary>
         /// The phrase groups below name the same numbers as the constants above, under the names
@@ -513,7 +521,14 @@ namespace PellaLor.Common.Resources.Text
             { 465, "Download" },
             { 466, "Start rescan" },
             { 467, "Configure policy" },
-            { 468, "Configure policy action" }
+            { 468, "Configure policy action" },
+            { 469, "Remove the selected entries" },
+            { 470, "Recipients" },
+            { 471, "Point at an entry to see the actions you can take on it." },
+            { 472, "The changes take effect when they are saved." },
+            { 473, "Learn more about greylisting" },
+            { 474, "Mails to the recipients are delayed until their sender tries again." },
+            { 475, "Header name" }
         };
 
         /// <summary>

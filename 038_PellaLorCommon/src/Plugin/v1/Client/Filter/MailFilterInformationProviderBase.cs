@@ -179,6 +179,24 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         }
 
         /// <summary>
+        /// The type of the administration control (a MailFilterAdministration of the web administration)
+        /// of the filter's settings in a policy, or null when there is none.
+        /// </summary>
+        public virtual Type WebGlobalSettingsAdministration
+        {
+            get { return null; }
+        }
+
+        /// <summary>
+        /// The type of the administration control (a MailFilterUserSettingsAdministration) of a mailbox's
+        /// own settings of the filter, or null when there is none.
+        /// </summary>
+        public virtual Type WebUserSettingsAdministration
+        {
+            get { return null; }
+        }
+
+        /// <summary>
         /// The type of the Outlook toolbar administration of the user settings, or null when there
         /// is none.
         /// </summary>

@@ -75,6 +75,7 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Resources.Text
         internal const int DataGridHeaderLastRetrieval = 45;
         internal const int LabelRetrievalCommenced = 46;
         internal const int LabelUseSSL = 47;
+        internal const int LabelGeneralSettings = 48;
 
         #endregion
 
@@ -145,7 +146,8 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Resources.Text
 														"Never delete, Delete immediately, Delete after 1 day, Delete after 2 days, Delete after 5 days, Delete after 7 days, Delete after 14 days, Delete after 30 days",
                                                         "Last retrieval",
                                                         "Retrieval commenced",
-														"Use SSL"
+														"Use SSL",
+														"General settings"
 		                                         	};
 		#endregion		
 	}

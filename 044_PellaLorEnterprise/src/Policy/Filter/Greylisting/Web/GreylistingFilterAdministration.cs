@@ -38,7 +38,7 @@ namespace PellaLor.Enterprise.Policy.Filter.Greylisting.Web
 		public GreylistingFilterAdministration(IMailFilterSettings settings) : base(settings)
 		{}
 
-		protected override IMailFilterSettings CreateDefaultSettings()
+		protected override PellaLor.Common.Plugin.v1.ISettings CreateDefaultSettings()
 		{
 			return new GreylistingFilterSettings();
 		}
@@ -81,7 +81,7 @@ namespace PellaLor.Enterprise.Policy.Filter.Greylisting.Web
 			get { return ModuleFullName; }
 		}
 
-		public override IMailFilterSettings PluginSettings
+		public override PellaLor.Common.Plugin.v1.ISettings PluginSettings
 		{
 			get
 			{

@@ -1,6 +1,5 @@
 using System.Web;
 
-using PellaLor.Common.Web.Extensions.IIS;
 
 namespace PellaLor.Common.Web.Plugins.PageControl.Quarantine.JSON
 {

@@ -2,10 +2,9 @@ using System;
 
 using PellaLor.Common.Policy.PolicyAction.Quarantine.Service;
 using PellaLor.Common.Plugin.v1.Client.Service;
-using PellaLor.Common.Logging;
 using PellaLor.Common.Net.Http;
 using PellaLor.Common.IO.Serialization.JSON;
-using PellaLor.Common.Policy.PolicyAction.Quarantine.Web.PageControl.QuarantineUnlock.Security;
+using PellaLor.Common.Policy.PolicyAction.Quarantine.Service.Security;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Web.Plugins.PageControl.QuarantineUnlock.JSON;
 

@@ -4,7 +4,6 @@ using System.Web;
 
 using PellaLor.Common.Data;
 using PellaLor.Common.Resources.Text;
-using PellaLor.Common.Reporting;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Policy.PolicyAction.Forward;
 

@@ -30,5 +30,17 @@ namespace PellaLor.Common.Plugin.v1.Client.Web.Controls
         {
             return LOGIN_ASSISTANT_PAGE + "?" + UNIQUE_USER_ID_PARAMETER + "=" + uniqueUserID.ToString("D");
         }
+
+        /// <summary>
+        /// The address a plug-in's URL rewrite sends a link of a mail to when the page it leads to needs
+        /// the mailbox's user signed in: the login assistant's address for the user; the page the
+        /// link leads to reads what the rewrite remembered once the user is signed in.
+        /// </summary>
+        /// <param name="page">The page of the administration the link leads to (for one "QuarantineUnlock").</param>
+        /// <param name="uniqueUserID">The unique user ID of the user to log in.</param>
+        public static string AssistLoginOfUser(string page, Guid uniqueUserID)
+        {
+            return AssistLoginOfUser(uniqueUserID);
+        }
     }
 }

@@ -57,5 +57,30 @@ namespace PellaLor.Common.Plugin.v1.Client.Web.Controls
                 ViewState["MailDirection"] = value;
             }
         }
+
+        /// <summary>
+        /// The policy whose settings of the plug-in the panel shows (Guid.Empty until the page sets it).
+        /// </summary>
+        public System.Guid PolicyGUID
+        {
+            get
+            {
+                object policyGuidObject = ViewState["PolicyGUID"];
+                return policyGuidObject == null ? System.Guid.Empty : (System.Guid)policyGuidObject;
+            }
+            set
+            {
+                ViewState["PolicyGUID"] = value;
+            }
+        }
+
+        /// <summary>
+        /// Calls a method (one marked with PluginMethodInvokeTypeAttribute) of the plug-in of the policy and
+        /// mail direction in the service, through the page's administration interface.
+        /// </summary>
+        protected object PolicyPluginMethodInvocation(string methodName, params object[] parameters)
+        {
+            return ServerInteraction.RemotingHandle.PolicyPluginMethodInvocation(PolicyGUID, ModuleGUID, MailDirection, methodName, parameters);
+        }
     }
 }

@@ -13,13 +13,11 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using PellaLor.Common.PluginService.Pop3Connector.Resources.Text;
-using PellaLor.Common.PluginService.Pop3Connector.Resources.ImageList;
 using PellaLor.Common.PluginService.Pop3Connector.Web.Controls.ModalDialog;
 using PellaLor.Common.PluginService.Pop3Connector.Web.Controls;
 using PellaLor.Common.Web;
 using PellaLor.Common.PluginService.Pop3Connector;
 using PellaLor.Common.Resources.Text;
-using PellaLor.Common.Resources.ImageList;
 using PellaLor.Common.Plugin.v1;
 
 namespace PellaLor.Common.PluginService.Pop3Connector.Web.Controls.Administration

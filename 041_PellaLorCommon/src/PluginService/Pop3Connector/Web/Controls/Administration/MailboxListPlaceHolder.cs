@@ -6,6 +6,7 @@ using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Data;
+using DataPager = PellaLor.Common.Web.Controls.Data.DataPager;
 using PellaLor.Common.PluginService.Pop3Connector.Resources.Text;
 using PellaLor.Common.PluginService.Pop3Connector.Web.Controls.Data;
 

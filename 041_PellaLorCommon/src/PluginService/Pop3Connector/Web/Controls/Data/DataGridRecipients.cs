@@ -4,7 +4,6 @@ using System.Web.UI.WebControls;
 
 using PellaLor.Common.Web.Controls.Data;
 using PellaLor.Common.Plugin.v1.UserDirectory;
-using UDData = PellaLor.Common.Plugin.v1.UserDirectory.Data;
 using PellaLor.Common.PluginService.Pop3Connector.Resources.Text;
 
 namespace PellaLor.Common.PluginService.Pop3Connector.Web.Controls.Data

@@ -5,6 +5,7 @@ using PellaLor.Common.PluginService.Pop3Connector.Web.Controls.Data;
 using PellaLor.Common.PluginService.Pop3Connector.Resources.Text;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Data;
+using DataPager = PellaLor.Common.Web.Controls.Data.DataPager;
 
 namespace PellaLor.Common.PluginService.Pop3Connector.Web.Controls.ModalDialog
 {

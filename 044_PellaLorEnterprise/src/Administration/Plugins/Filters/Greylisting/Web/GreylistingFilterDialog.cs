@@ -65,7 +65,7 @@ namespace PellaLor.Enterprise.Administration.Plugins.Filters.Greylisting.Web
                     Policy.Filter.Greylisting.GreylistingFilterTextStringEnum.TripletLifeTemplate),
                 Policy.Filter.Greylisting.GreylistingFilterTextResource.GetText(languageID, 
                     Policy.Filter.Greylisting.GreylistingFilterTextStringEnum.WhiteListedTripletLifeTemplate),
-                base.InitializeTitleTemplate(languageID),
+                InitializeTitleTemplate(languageID),
                 Policy.Filter.Greylisting.GreylistingFilterTextResource.GetText(languageID, int.MinValue)
             );
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Specialized;
-using PellaLor.Common.Installation;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web.Controls.TimeSelection;
 using PellaLor.Common.Web.Plugins.PluginServices;

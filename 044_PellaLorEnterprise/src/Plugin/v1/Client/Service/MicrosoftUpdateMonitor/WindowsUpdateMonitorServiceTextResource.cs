@@ -42,6 +42,34 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor
 			string text;
 			switch (textID)
 			{
+				case (int)TextID.ModuleName:
+					text = "Microsoft Update Monitor";
+					break;
+				case (int)TextID.ModuleDescription:
+					text = "Monitors the server for missing Windows updates";
+					break;
+				case (int)TextID.MicrosoftUpdates:
+					text = "Microsoft updates";
+					break;
+				case (int)TextID.MonitoringEnabled:
+					text = "Monitoring enabled";
+					break;
+				case (int)TextID.CheckTimes:
+					text = "Check times";
+					break;
+				case (int)TextID.Description:
+					// The administration's description of the monitor's settings.
+					text = "At the chosen times the monitor checks whether Windows updates are missing on the server, and sends a notification when they are.";
+					break;
+				case (int)TextID.CheckNow:
+					text = "Check now";
+					break;
+				case (int)TextID.CheckStarted:
+					text = "The check for Windows updates has started";
+					break;
+				case (int)TextID.EnableMicrosoftUpdates:
+					text = "Microsoft Update is not enabled on the server. Do you want to enable it?";
+					break;
 				case TextIDUpdateEntryCaptions:
 					// The captions of an update entry on the administration's pages: title, severity, read-more
 					// link and description.

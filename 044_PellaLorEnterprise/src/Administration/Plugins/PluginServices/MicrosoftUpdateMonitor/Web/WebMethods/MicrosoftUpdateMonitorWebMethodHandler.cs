@@ -1,14 +1,10 @@
 using System;
-using PellaLor.Common.Log;
 using PellaLor.Common.Net.Http;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Administration;
 using PellaLor.Common.Web.Plugins.PluginServices;
-using PellaLor.Enterprise.Administration.Plugins.PluginServices.WebMethods;
-using PellaLor.Common.Installation;
-using PellaLor.Enterprise.Installation;
 using PellaLor.Enterprise.Platform.MicrosoftUpdate;
 using PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor;
 

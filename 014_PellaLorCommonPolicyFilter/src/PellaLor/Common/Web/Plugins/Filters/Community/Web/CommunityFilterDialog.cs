@@ -1,12 +1,7 @@
 using System;
 
-using PellaLor.Common.Encryption;
 using PellaLor.Common.Net.Mail;
-using PellaLor.Common.Net.Web;
 using PellaLor.Common.Plugin.v1;
-using PellaLor.Common.Services.AdminModule.Net;
-using PellaLor.Common.Statistics;
-using PellaLor.Common.Statistics.Log;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Plugins;
 

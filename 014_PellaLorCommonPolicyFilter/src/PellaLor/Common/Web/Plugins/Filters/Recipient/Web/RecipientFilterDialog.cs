@@ -1,9 +1,6 @@
 using System;
-using PellaLor.Common.Grid;
-using PellaLor.Common.Logger;
 using PellaLor.Common.Policy.Filter;
 using PellaLor.Common.Policy.Filter.Recipient.Outbound;
-using PellaLor.Common.Policy.Filter.WhiteBlackListEnums;
 using PellaLor.Common.Policy.Filter.Sender;
 using PellaLor.Common.Web.Controls.FormValidation;
 using PellaLor.Common.Web;

@@ -1,9 +1,6 @@
 using System.Collections.Specialized;
 using System.Web;
-using PellaLor.Common.Grid;
-using PellaLor.Common.Logger;
 using PellaLor.Common.Plugin.v1.Client.Filter;
-using PellaLor.Common.Policy.Filter.WhiteBlackListEnums;
 using PellaLor.Common.Policy.Filter.Sender;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web;

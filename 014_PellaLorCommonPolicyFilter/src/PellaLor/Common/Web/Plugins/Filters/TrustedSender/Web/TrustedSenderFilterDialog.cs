@@ -1,7 +1,6 @@
 using System;
 using PellaLor.Common.Platform;
 using PellaLor.Common.Policy.Filter.Sender;
-using PellaLor.Common.Policy.Filter.TrustedSender.Inbound;
 using PellaLor.Common.Policy.Filter.TrustedSender.Outbound;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web;

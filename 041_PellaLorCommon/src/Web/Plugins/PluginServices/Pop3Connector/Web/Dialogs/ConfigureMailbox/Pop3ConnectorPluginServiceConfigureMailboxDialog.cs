@@ -11,7 +11,6 @@ using PellaLor.Common.Web.Controls.FormValidation;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.PluginService.Pop3Connector.Resources;
 using PellaLor.Common.PluginService.Pop3Connector.Resources.Text;
-using PellaLor.Common.Web.Controls.PluginControls;
 
 #endregion
 

@@ -35,7 +35,7 @@ namespace PellaLor.Common.Web.Plugins.Filters.IPAddress.Web.WebMethods
             }
 
             // log:false keeps these rejected requests out of the log.
-            throw new JSONException("Invalid verb", HttpErrorCodeEnum.Method_Not_Allowed, log:false);
+            throw new JSONException("Invalid verb", HttpErrorCodeEnum.Method_Not_Allowed, false);
         }
 
         public override string[] SupportedWebMethodNames

@@ -1,11 +1,8 @@
 using System;
 using PellaLor.Common.Net.Http;
-using PellaLor.Common.Plugin.v1.JSON;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Administration;
 using PellaLor.Common.Web.Plugins.JSON;
-using PellaLor.Common.Web.Plugins.WebMethods;
-using PellaLor.Common.Policy.Filter.TrustedSender.Inbound;
 using PellaLor.Common.Policy.Filter.TrustedSender.Outbound;
 using PellaLor.Common;
 using PellaLor.Common.Diagnostics;
