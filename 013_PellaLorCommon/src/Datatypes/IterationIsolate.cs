@@ -21,6 +21,17 @@ namespace PellaLor.Common.Datatypes
         {
         }
 
+        /// <summary>
+        /// A source that is no generic enumerable (as a web control's item collection): each item is
+        /// cast to T when the snapshot is taken.
+        /// </summary>
+        public IterationIsolate(IEnumerable enumerable)
+        {
+            _enumerator = enumerable.GetEnumerator();
+
+            _enumeratorGeneric = null;
+        }
+
         public IterationIsolate(IEnumerator<T> enumerator)
         {
             _enumerator = null;

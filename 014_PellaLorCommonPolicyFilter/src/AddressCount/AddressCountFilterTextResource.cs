@@ -65,6 +65,21 @@ namespace PellaLor.Common.Policy.Filter.AddressCount
         internal const int TextIDFilterThresholdDescription = Int32.MinValue;
         internal const int TextIDAboutDescriptionModern = Int32.MinValue + 1;
 
+        /// <summary>
+        /// The names the filter's administration control gives the texts above.
+        /// </summary>
+        internal enum TextMessageEnum
+        {
+            ModuleFullName = TextIDModuleFullName,
+            ModuleDescription = TextIDModuleDescription,
+            ErrorValueEntered = TextIDPleaseEnterANumber,
+            ConfigurationIntroduction = TextIDHeaderDescription,
+            ConfigurationItemLabel = TextIDMaxNumberOfAddresses,
+            ConfigurationItemLabelExpandDistributionGroups = TextIDExpandAndIncludeDistributionGroups,
+            About = TextIDAboutDescription,
+            AboutExpandDistributionGroup = TextIDAboutExpandAndIncludeDistributionGroups
+        }
+
         internal static string GetText(int languageID, int textID)
         {
             string textValue;

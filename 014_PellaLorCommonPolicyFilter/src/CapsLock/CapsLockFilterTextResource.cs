@@ -70,6 +70,19 @@ namespace PellaLor.Common.Policy.Filter.CapsLock
 		///	expected to be added to the Configuration Page html.</remarks>
 		internal const int TextIDFilterThresholdDescription		= -2147483647;
 
+		/// <summary>
+		/// The names the filter's administration control gives the texts above.
+		/// </summary>
+		internal static class Phrase
+		{
+			internal const int TheCapsLockFilter = TextIDModuleFullName;
+			internal const int TheCapsLockFilterDetectsUnwantedCapsLockTextInInboundMail = TextIDModuleDescription;
+			internal const int TheCapsLockFilter_Description = TextIDFilterThresholdDescription;
+			internal const int MinimumWordCount = TextIDMinimumNumberOfWordsInEmail;
+			internal const int MinimumPercentage = TextIDPercentageOfCapitalizedWords;
+			internal const int TheCapsLockFilter_Help = TextIDAboutDescription;
+		}
+
 		#endregion
 		
 		#region Methods

@@ -33,6 +33,23 @@ namespace PellaLor.Common.Policy.Filter.CombinedSpamScore
 		/// TextIDFilterThreshold and both can be switch cases.
 		/// </summary>
 		internal const int TextIDFilterThresholdDescription = 0 - Int32.MaxValue;
+		/// <summary>
+		/// The names the filter's administration control gives the texts above.
+		/// </summary>
+		internal enum TextMessageEnum
+		{
+			ModuleFullName = TextIDModuleFullName,
+			ModuleDescription = TextIDModuleDescription,
+			FilterThresholdNone = TextIDDisabled,
+			FilterThresholdVeryLow = TextIDVeryLow,
+			FilterThresholdLow = TextIDLow,
+			FilterThresholdMedium = TextIDMedium,
+			FilterThresholdHigh = TextIDHigh,
+			FilterThresholdVeryHigh = TextIDVeryHigh,
+			FilterThreshold = TextFilterThresholdHeading,
+			FilterThresholdConfigurationIntroduction = TextIDFilterThresholdDescription,
+			About = TextIDAboutDescription
+		}
 		// ---- Texts ---------------------------------
 		private static readonly string[] TEXT = {
 			"PellaLor Combined Spam Score Filter",

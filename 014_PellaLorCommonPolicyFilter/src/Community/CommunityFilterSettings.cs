@@ -18,6 +18,19 @@ namespace PellaLor.Common.Policy.Filter.Community
 		internal const byte PROCESS_ALL_MAILS = 0;
 		internal const byte PROCESS_ONLY_MAILS_BELOW = 1;
 		internal const uint DEFAULT_MAX_MAIL_SIZE = 1000;
+		/// <summary>
+		/// The names the filter's administration control gives the mail size settings, the default
+		/// size and the thresholds of its choices (the custom score is any other).
+		/// </summary>
+		internal const byte ProcessAllMails = PROCESS_ALL_MAILS;
+		internal const byte ProcessOnlyMailsBelowSize = PROCESS_ONLY_MAILS_BELOW;
+		internal const uint Max_Size_Default = DEFAULT_MAX_MAIL_SIZE;
+		internal const byte Threshold_Disable = 0;
+		internal const byte Threshold_VeryLow = 90;
+		internal const byte Threshold_Low = 70;
+		internal const byte Threshold_Medium = DEFAULT_COMMUNITY_SCORE;
+		internal const byte Threshold_High = 30;
+		internal const byte Threshold_VeryHigh = 10;
 		internal const int DEFAULT_FILTER_ORDER = 3000;
 		internal const bool DEFAULT_RESCAN_ENABLED = true;
 		internal const byte DEFAULT_RESCAN_THRESHOLD = 10;

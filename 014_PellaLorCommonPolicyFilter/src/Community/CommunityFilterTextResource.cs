@@ -60,6 +60,24 @@ namespace PellaLor.Common.Policy.Filter.Community
         internal const int TextIDMailSize = - 2147483646;
         internal const int TextIDMailSizeDescription = - 2147483645;
 
+        /// <summary>
+        /// The names the filter's administration control gives the texts above.
+        /// </summary>
+        internal const int TextID_FullName = TextIDModuleFullName;
+        internal const int TextID_Description = TextIDModuleDescription;
+        internal const int TextID_Radio_Disable = TextIDDisabled;
+        internal const int TextID_Radio_VeryLow = TextIDVeryLow;
+        internal const int TextID_Radio_Low = TextIDLow;
+        internal const int TextID_Radio_Medium = TextIDMedium;
+        internal const int TextID_Radio_High = TextIDHigh;
+        internal const int TextID_Radio_VeryHigh = TextIDVeryHigh;
+        internal const int TextID_Radio_Custom = TextIDCustom;
+        internal const int TextID_Radio_ProcessAllMails = TextIDProcessAllMails;
+        internal const int TextID_Radio_ProcessOnlyMails = TextIDProcessOnlyBelow;
+        internal const int TextID_Section_FilterMailSize = TextIDMailSizeHeading;
+        internal const int TextID_Section_Spam = TextFilterThresholdHeading;
+        internal const int TextID_AboutText = TextIDAboutDescription;
+
         internal static string GetText(int languageID, int textID)
         {
             switch (textID)

@@ -41,6 +41,8 @@ namespace PellaLor.Common.Policy.Filter.Content
             None = 0,
             Attachment = 1 << 0,
             Inline = 1 << 1,
+            /// <summary>The name the filter's administration control gives <see cref="Attachment"/>.</summary>
+            Attachments = Attachment,
         }
         private const AttachmentFilteringTypeEnum DEFAULT_ATTACHMENTFILTERINGTYPE = AttachmentFilteringTypeEnum.Attachment;
 

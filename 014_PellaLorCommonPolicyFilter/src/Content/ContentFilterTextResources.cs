@@ -64,6 +64,7 @@ namespace PellaLor.Common.Policy.Filter.Content
         internal const int TextIDUploadAttachmentDescription = 32;
         internal const int TextIDUploadAttachmentFilesizeToBig = 33;
         internal const int TextIDAboutDescription = 34;
+        internal const int TextIDPleaseSelectAFile = 35;
 
         /// <summary>
         /// The IDs at int.MinValue and above have no TEXT entry. GetText and GetMultipleStrings
@@ -74,10 +75,57 @@ namespace PellaLor.Common.Policy.Filter.Content
         internal const int TextIDMaxUploadDescription = -2147483646;
 
         /// <summary>
+        /// The names the filter's administration control gives the texts above (by the numbers of an
+        /// earlier table of these texts).
+        /// </summary>
+        internal static class Entries
+        {
+            internal const int _001Content_Filter = TextIDModuleFullName;
+            internal const int _002Content_Filter_Description = TextIDModuleDescription;
+            internal const int _003Content_Filter_is_Enabled = TextIDFilterEnabled;
+            internal const int _004Content_Filter_is_Disabled = TextIDFilterDisabled;
+            internal const int _006Filtering_attachments = TextIDFilterStatus;
+            internal const int _007Filtering_type = TextIDExtensionsSettings;
+            internal const int _008Extensions_handled_by_this_filter = TextIDExtensionsList;
+            internal const int _009Type_a_new_extension_here = TextIDExtensionName;
+            internal const int _010Allowed_extensions = TextIDExtensionsAllowed;
+            internal const int _011Forbidden_extensions = TextIDExtensionsForbidden;
+            internal const int _011Illegal_use_of__what_you_can_use_this_for_ = TextIDErrorMsgExtensionCannotContainDot;
+            internal const int _012Phrase_List = TextIDPhraseList;
+            internal const int _013Phrase_Editor = TextIDCurrentPhrase;
+            internal const int _013The_extension_is_already_listed = TextIDErrorMsgListAlreadyContainsExtension;
+            internal const int _014Add_extension = TextIDNewExtesionName;
+            internal const int _016Illegal_text = TextIDBlacklistWarning;
+            internal const int _017Text_phrase = TextIDWhitelistPhrasesDescription;
+            internal const int _018Toolbar_tablist = TextIDTabTitles;
+            internal const int _019Toolbar_phrase_list_items = TextIDAddRemovePhrase;
+            internal const int _020Include_the_subject_of_the_email = TextIDIncludeSubjectInSearch;
+            internal const int _021Case_insensitive_compare = TextIDCaseInsensitiveSearch;
+            internal const int _022Filter_real_attachments = TextIDFilterAttachments;
+            internal const int _023Filter_inline_attachments = TextIDFilterInlineResources;
+            internal const int _024Specific_attachments = TextIDWhitelistResourceDescription;
+            internal const int _025Upload_new_resource = TextIDUploadNewResource;
+            internal const int _027The_resource_already_exists_in_the_list = TextIDThisResourceHasAlreadyBeenAdded;
+            internal const int _031Upload_resource = TextIDUploadAttachment;
+            internal const int _034Copyright = TextIDAboutDescription;
+            internal const int _221Attachment_0_not_viewable_Download_it_1 = TextIDResourceCannotBeDisplayed;
+        }
+
+        /// <summary>
+        /// The names the filter's upload dialog gives the texts above.
+        /// </summary>
+        internal static class Phrase
+        {
+            internal const int SelectAFile = TextIDPleaseSelectAFile;
+            internal const int SelectAResourceFileYouWantToInspect = TextIDUploadAttachmentDescription;
+            internal const int SelectedFileExceededTheMaximumUploadSize = TextIDUploadAttachmentFilesizeToBig;
+        }
+
+        /// <summary>
         /// The size is tied to the last ID, so each new text needs its ID to be the new last index
         /// and this bound moved to it.
         /// </summary>
-        internal static readonly string[] TEXT = new string[TextIDAboutDescription + 1]
+        internal static readonly string[] TEXT = new string[TextIDPleaseSelectAFile + 1]
         {
             "PellaLor Content Filter",
             "Filters e-mails based on content",
@@ -164,7 +212,8 @@ namespace PellaLor.Common.Policy.Filter.Content
                 "or phrase is included in an inbound e-mail then it will be blocked." +
                 "|WHITELISTATTACHMENTS_DESCRIPTION|" +
                 "|BLACKLISTATTACHMENTS| This feature enables you to control exactly which types of attachments that " +
-                "are considered safe or unsafe based upon their type."
+                "are considered safe or unsafe based upon their type.",
+            "Please select a file"
         };
 
         /// <summary>

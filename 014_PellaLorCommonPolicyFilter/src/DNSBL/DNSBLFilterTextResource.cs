@@ -16,6 +16,19 @@ namespace PellaLor.Common.Policy.Filter.DNSBL
         internal const int TextIDDNSBlacklistServers = 4;
         internal const int TextIDNewAddressToAdd = 5;
 
+        /// <summary>
+        /// The names the filter's administration control gives the texts above.
+        /// </summary>
+        internal enum Keys
+        {
+            ModuleFullName = TextIDModuleFullName,
+            ModuleDescription = TextIDModuleDescription,
+            DNSBLServersDescription = TextIDEnterAddressOfDNSBLServer,
+            DNSBLServersHeader = TextIDDNSBlacklistServers,
+            DNSBLServersSubHeader = TextIDNewAddressToAdd,
+            PluginAboutText = TextIDAboutDescription
+        }
+
         internal static readonly string[] TEXT = new string[TextIDNewAddressToAdd + 1]
         {
             "PellaLor DNSBL Filter",

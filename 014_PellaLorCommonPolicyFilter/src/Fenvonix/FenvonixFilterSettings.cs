@@ -264,6 +264,9 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
             None = 0,
             Virus = 1,
             Spyware = 2,
+            /// <summary>The names the filter's administration control gives <see cref="Virus"/> and <see cref="Spyware"/>.</summary>
+            Antivirus = Virus,
+            Anti_Spyware = Spyware,
         }
         public enum HeuristicLevelEnum : byte
         {

@@ -85,6 +85,16 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
             internal const int CleanType_InfectedEmail = TextIDScanTypeList;
         }
 
+        /// <summary>
+        /// The names the content filter's administration control gives the texts above, by their
+        /// number: the heuristics header and the list of the heuristic levels.
+        /// </summary>
+        internal static class Entries
+        {
+            internal const int _002Heuristics_level = TextIDHeuristicsHeader;
+            internal const int _005Heuristics_level = TextIDHeuristicLevelList;
+        }
+
         #endregion
 
         /// <summary>

@@ -58,6 +58,20 @@ namespace PellaLor.Common.Policy.Filter.IPAddress
             EXCLUSIONIPS_SAVECHANGES = TextIDSaveChanges,
             EXCLUSIONIPS_FILEIMPORTMENU = TextIDImportFromFile
         }
+
+        /// <summary>
+        /// The names the filter's administration control gives the texts above.
+        /// </summary>
+        internal const int IPAddressFilter_Fullname = TextIDModuleFullName;
+        internal const int IPAddressFilter_Moduledescription = TextIDModuleDescription;
+        internal const int IPAddressFilter_Label_AddWhiteListEntry_Hint = TextIDAddAddressOfSenderThatShouldBeWhitelisted;
+        internal const int IPAddressFilter_Label_AddBlackListEntry_Hint = TextIDAddAddressOfSenderThatShouldBeBlacklisted;
+        internal const int IPAddressFilter_ErrorMessage_AlreadyExistsInBlackList = TextIDOneOrMoreAddressesAlreadyExistInTheBlackListAndHasBeenDiscarded;
+        internal const int IPAddressFilter_ErrorMessage_AlreadyExistsInWhiteList = TextIDOneOrMoreAddressesAlreadyExistInTheWhiteListAndHasBeenDiscarded;
+        internal const int IPAddressFilter_Label_LabelWhiteList = TextIDWhitelist;
+        internal const int IPAddressFilter_Label_LabelBlackList = TextIDBlackList;
+        internal const int IPAddressFilter_Label_LabelIPAddress = TextIDIPAddress;
+        internal const int IPAddressFilter_Label_AddEntry = TextIDNewAddressToAdd;
         #endregion
 
         #region TEXT

@@ -69,6 +69,11 @@ namespace PellaLor.Common.Policy.Filter.Language
         /// </summary>
         internal const byte FILTER_STATE_ONLY_PROCESS_SELECTED_LANGUAGES = 0;
         internal const byte FILTER_STATE_DONT_PROCESS_SELECTED_LANGUAGES = 1;
+        /// <summary>
+        /// The names the filter's administration control gives the two filter states.
+        /// </summary>
+        internal const byte OnlyTheseLanguages = FILTER_STATE_ONLY_PROCESS_SELECTED_LANGUAGES;
+        internal const byte NotTheseLanguages = FILTER_STATE_DONT_PROCESS_SELECTED_LANGUAGES;
 
         /// <summary>
         /// Used only as the fallback when skipping the order field of version 2 streams; the value

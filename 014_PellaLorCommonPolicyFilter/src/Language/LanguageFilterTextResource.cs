@@ -38,6 +38,21 @@ namespace PellaLor.Common.Policy.Filter.Language
             EXCLUSIONLANGUAGES_SAVECHANGES = TextIDSaveChanges,
             EXCLUSIONLANGUAGES_LANGUAGE_LIST = TextIDLanguages
         }
+
+        /// <summary>
+        /// The names the language filter's administration controls give the texts above.
+        /// </summary>
+        internal const int TextID_FullName = TextIDModuleFullName;
+        internal const int TextID_Description = TextIDAboutDescription;
+        internal const int TextID_Section_Mode = TextIDFilterSettings;
+        internal const int TextID_Radio_OnlyTheseLanguages = TextIDOnlyReceiveEmailsWrittenInTheseLanguages;
+        internal const int TextID_Radio_NotTheseLanguages = TextIDDontReceiveEmailsWrittenInTheseLanguages;
+
+        internal static class Phrase
+        {
+            internal const int TheLanguageFilter = TextIDModuleFullName;
+            internal const int TheLanguageFilterDetectsUnwantedLanguageInIncomingMail = TextIDModuleDescription;
+        }
         #endregion
 
         #region TEXT

@@ -14,6 +14,16 @@ namespace PellaLor.Common.Policy.Filter.SPF
 		internal const int TextIDModuleDescription = 1;
 		internal const int TextIDAboutDescription = 2;
 
+		/// <summary>
+		/// The names the filter's administration control gives the texts above.
+		/// </summary>
+		internal enum Keys
+		{
+			ModuleFullName = TextIDModuleFullName,
+			ModuleDescription = TextIDModuleDescription,
+			AboutDescriptionText2 = TextIDAboutDescription
+		}
+
 		#endregion TEXTS
 
 		internal static string GetText(int languageID, int textID)

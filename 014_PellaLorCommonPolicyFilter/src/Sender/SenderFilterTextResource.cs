@@ -71,6 +71,52 @@ namespace PellaLor.Common.Policy.Filter.Sender
         internal const int TextIDExampleDomain = 50;
         internal const int TextIDAdd = 51;
         internal const int TextIDTrustedEmailAddressInformation = 52;
+
+        /// <summary>
+        /// The names the sender and recipient filters' administration controls give the texts above.
+        /// </summary>
+        internal enum TextIndex
+        {
+            FilterFullName = TextIDModuleFullName,
+            PluginModuleDescription = TextIDModuleDescription,
+            FilterWhiteList = TextIDWhitelist,
+            FilterBlackList = TextIDBlacklist,
+            WhitelistEmail = TextIDEmailAddress,
+            WhitelistEmailPlural = TextIDEmailAddresses,
+            WhitelistDomain = TextIDDomain,
+            WhitelistDomainPlural = TextIDDomains,
+            AddWhiteListEmail = TextIDAddNewEmail,
+            AddWhiteListDomain = TextIDAddNewDomain,
+            ConfirmAddingWhiteList = TextIDInvalidEmailAddress,
+            ConfirmAddingWhiteListDomain = TextIDInvalidDomain,
+            ConfirmAddingWhiteListEmailWarningText = TextIDThisIsNotAValidEmailDoYouWishToAddTheEmailToTheListAnyway,
+            ConfirmAddingWhiteListDomainWarningText = TextIDThisIsNotAValidDomainDoYouWishToAddTheDomainToTheListAnyway,
+            WhitelistEmailIsBlacklistedAlready = TextIDEmailAddressExistsInBlacklistEmails,
+            BlacklistEmailIsWhitelistedAlready = TextIDEmailAddressExistsInWhitelistEmails,
+            WhitelistDomainIsBlacklistedAlready = TextIDDomainExistsInBlacklistDomain,
+            BlacklistDomainIsWhitelistedAlready = TextIDDomainExistsInWhitelistDomain,
+            AboutDescription = TextIDAboutDescription,
+            TabTrustedSender = TextIDAutomaticWhitelist,
+            WhitelistOutboundEmailAddresses = TextIDAutomaticallyTrustOutboundRecipientEmailAddresses,
+            WhitelistOutboundEmailAddressesDays = TextIDNumberOfDaysToWhitelistSender,
+            WhitelistOutboundEmailAddressesDescription = TextIDAutomaticallyTrustOutboundRecipientDescription,
+            ClearTrustedSenderList = TextIDClearTrustList
+        }
+
+        /// <summary>
+        /// The names the trusted sender filter's administration control gives the texts above.
+        /// </summary>
+        internal static class Phrase
+        {
+            internal const int TheTrustedSenderFilter = TextIDTrustedSenderModuleFullName;
+            internal const int TheTrustedSenderFilterListsRecipientsOfYourOutboundMail = TextIDTrustedSenderModuleDescription;
+            internal const int TheTrustedSenderFilter_Help = TextIDTrustedSenderAboutDescription;
+            internal const int Trustedlist = TextIDAutomaticWhitelist;
+            internal const int YouCanChooseToAutoTrustRecipientsYouMailTo = TextIDAutomaticallyTrustOutboundRecipientDescriptionModern;
+            internal const int AutoWhitelistRecipients = TextIDAutomaticallyTrustOutboundRecipientEmailAddresses;
+            internal const int AutoWhitelistOutboundAddresses = TextIDNumberOfDaysToWhitelistSender;
+            internal const int ClearTheTrustedSenderList = TextIDClearTrustList;
+        }
         #endregion
 
         #region "Replaced help text IDs"

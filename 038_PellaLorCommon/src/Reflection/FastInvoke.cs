@@ -21,7 +21,7 @@ namespace PellaLor.Common.Reflection
     /// <summary>
     /// Returns the property of the given name, or null when there is none.
     /// </summary>
-    public static PropertyInfo GetPropertyInfo(Type type, string propertyName)
+    public static PropertyInfo GetPropertyInfo(this Type type, string propertyName)
     {
       return type.GetProperty(propertyName, AllMembers);
     }

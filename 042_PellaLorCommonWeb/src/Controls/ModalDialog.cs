@@ -227,6 +227,13 @@ namespace PellaLor.Common.Web.Controls
             NormalShow = 0,
             ShowAsDefault = 1,
             HideAsDefault = 2,
+
+            /// <summary>
+            /// The names the plug-ins' administration controls (014) give <see cref="HideAsDefault"/>: a message box
+            /// that stands ready, hidden, for the page's script to open
+            /// </summary>
+            ShowOnLoad = HideAsDefault,
+            OpenAndClose = HideAsDefault,
         }
 
 

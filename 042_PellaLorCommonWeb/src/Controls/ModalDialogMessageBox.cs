@@ -14,8 +14,15 @@ namespace PellaLor.Common.Web.Controls
         /// Button type is stored in ViewState as a byte enum; OkCancel is value 0 and is the
         /// default when nothing has been stored.
         /// </summary>
-        public enum ButtonTypeEnum : byte { OkCancel, YesNo, Ok, Cancel }
-        public enum MessageBoxTypeEnum : byte { Information, Warning, Error }
+        /// <summary>
+        /// OK is the name the plug-ins' administration controls give <see cref="ButtonTypeEnum.Ok"/>.
+        /// </summary>
+        public enum ButtonTypeEnum : byte { OkCancel, YesNo, Ok, Cancel, OK = Ok }
+        /// <summary>
+        /// The plug-ins' administration controls (014, 044) name a question to confirm <see cref="MessageBoxTypeEnum.Warning"/>
+        /// and a plain message <see cref="MessageBoxTypeEnum.Information"/>.
+        /// </summary>
+        public enum MessageBoxTypeEnum : byte { Information, Warning, Error, Question = Warning, Message = Information }
 
         #region const
 

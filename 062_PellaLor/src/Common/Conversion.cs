@@ -218,6 +218,17 @@ namespace PellaLor.Common
 		}
 
 		/// <summary>
+		/// The row and column in a two-dimensional array of the given number of columns of the
+		/// index into the same items laid out row by row in one dimension (index 30 of 24 columns is
+		/// row 1, column 6).
+		/// </summary>
+		public static void ConvertSZArrayIndexToMDAArrayIndex(int index, int columns, out int row, out int column)
+		{
+			row = index / columns;
+			column = index % columns;
+		}
+
+		/// <summary>
 		/// Bytes are taken in machine order, so on little-endian 0x12345678 gives "78563412".
 		/// </summary>
 		public static String ConvertToHexString(UInt32 ui)

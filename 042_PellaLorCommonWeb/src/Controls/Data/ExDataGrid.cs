@@ -1111,7 +1111,17 @@ namespace PellaLor.Common.Web.Controls.Data {
             /// <summary>The name 045's grids give <see cref="HIDDEN"/>.</summary>
             Hidden = HIDDEN,
             /// <summary>The name 045's user group grid gives a column that is shown unless set <see cref="HIDDEN"/> (<see cref="ENABLED"/>).</summary>
-            Optional = ENABLED
+            Optional = ENABLED,
+            /// <summary>The names the plug-ins' grids (002, 041) give <see cref="ENABLED"/> and <see cref="DISABLED"/>, a column shown
+            /// whose controls may be used or not.</summary>
+            Enabled = ENABLED,
+            Default = ENABLED,
+            Editable = ENABLED,
+            Disabled = DISABLED,
+            ReadOnly = DISABLED,
+            /// <summary>The names the POP3 connector's grids (041) give a column that the grid leaves out (<see cref="INVISIBLE"/>).</summary>
+            None = INVISIBLE,
+            NonExisting = INVISIBLE
         }
 
         #endregion

@@ -13,6 +13,16 @@ namespace PellaLor.Common.Policy.PolicyAction.Delete
 		internal const int TextIDModuleDescription = 1;
 		internal const int TextIDAdministrationDescription = 2;
 
+		/// <summary>
+		/// The names the action's administration control gives the texts above.
+		/// </summary>
+		internal static class Index
+		{
+			internal const int PolicyAction_DeleteActionName = TextIDModuleFullName;
+			internal const int PolicyAction_DeleteActionDescription = TextIDModuleDescription;
+			internal const int PolicyAction_Delete_PageDescription = TextIDAdministrationDescription;
+		}
+
 		internal const int TextIDDeleteHeader = int.MinValue;
 		internal const int TextIDDeleteDescription = TextIDDeleteHeader + 1;
 

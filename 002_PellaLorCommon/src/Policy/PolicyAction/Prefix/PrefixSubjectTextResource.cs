@@ -22,6 +22,19 @@ namespace PellaLor.Common.Policy.PolicyAction.Prefix
     internal const int TextIDPleaseEnterASubjectPrefix = 5;
 
     /// <summary>
+    /// The names the action's administration control gives the texts above.
+    /// </summary>
+    internal static class Index
+    {
+      internal const int PolicyAction_PrefixSubject_Name = TextIDModuleFullName;
+      internal const int PolicyAction_PrefixSubject_Description = TextIDModuleDescription;
+      internal const int PolicyAction_PrefixSubject_PageDescription = TextIDAdministrationDescription;
+      internal const int PolicyAction_PrefixSubject_PrefixText = TextIDPrefix;
+      internal const int PolicyAction_PrefixSubject_WaterMark = TextIDEnterASubjectPrefix;
+      internal const int PolicyAction_PrefixSubject_ErrorMsg = TextIDPleaseEnterASubjectPrefix;
+    }
+
+    /// <summary>
     /// Pseudo IDs, resolved by splitting the administration description at the first '|'.
     /// </summary>
     internal const int TextIDDescriptionHeader = Int32.MinValue;

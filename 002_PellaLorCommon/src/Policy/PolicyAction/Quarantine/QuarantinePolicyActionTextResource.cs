@@ -49,8 +49,47 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine
             { 43, "Empty content" },
             { 45, "Check all" },
             { 46, "Uncheck all" },
-            { 47, "The e-mail has been unlocked and sent to your mailbox" }
+            { 47, "The e-mail has been unlocked and sent to your mailbox" },
+            { 48, "Folder" },
+            { 49, "Shows the e-mails held in the quarantine of a mailbox" },
+            { 50, "Quarantined e-mails" },
+            { 51, "Send quarantine report now" },
+            { 52, "|BOLD|Quarantine|/BOLD|Blocked e-mails are stored in the quarantine of their recipients, who are told of them in quarantine reports.|BR|Quarantined e-mails older than the number of days below are deleted." },
+            { 53, "Number of days" },
+            { 54, "The number of days must be a whole number above 0" },
+            { 55, "Delete quarantined e-mails older than (days):" },
+            { 56, "Send quarantine reports at these times" }
         };
+
+        /// <summary>
+        /// The names the action's administration control gives the texts above.
+        /// </summary>
+        internal static class Index
+        {
+            internal const int PolicyAction_QuarantineActionName = ID.ModuleFullName;
+            internal const int PolicyAction_QuarantineActionDescription = ID.ModuleDescription;
+            internal const int RetentionLog_Row_SendMail = 51;
+            internal const int PolicyAction_Quarantine_PageDescription = 52;
+            internal const int PolicyAction_Quarantine_Watermark_RetentionDays = 53;
+            internal const int PolicyAction_Quarantine_RetentionDaysError = 54;
+            internal const int PolicyAction_Quarantine_lblDeleteMails_Message0 = 55;
+            internal const int PolicyAction_Quarantine_cbtnSendMail_Message = 56;
+        }
+
+        /// <summary>
+        /// The names the quarantine's page control gives the texts above.
+        /// </summary>
+        internal static class TextResources
+        {
+            internal const int QUARANTINE_PLUGINPAGECONTROL_MODULEFULLNAME = 39;
+            internal const int QUARANTINE_PLUGINPAGECONTROL_MODULEDESCRIPTION = 49;
+            internal const int QUARANTINE_PLUGINPAGECONTROL_QUARANTINELIST = 50;
+            internal const int QUARANTINE_PLUGINPAGECONTROL_EMPTYQUARANTINE = 36;
+            internal const int QUARANTINE_PLUGINPAGECONTROL_DELETESELECTED = 37;
+            internal const int QUARANTINE_PLUGINPAGECONTROL_UNLOCKSELECTED = 38;
+            internal const int QUARANTINE_PLUGINPAGECONTROL_SENDQUARANTINENOTIFICATIONLIST = 51;
+            internal const int QUARANTINE_PLUGINPAGECONTROL_UNLOCKEDINFO = 47;
+        }
 
         internal static string GetText(int languageID, int textID)
         {

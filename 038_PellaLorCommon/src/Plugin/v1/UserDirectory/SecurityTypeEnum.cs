@@ -203,6 +203,12 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		ServiceManager = UsergroupAdministrator,
 
 		/// <summary>
+		/// The name the POP3 connector's administration (041) gives the administrator of a usergroup's mailboxes,
+		/// <see cref="UsergroupAdministrator"/>
+		/// </summary>
+		MailAdmin = UsergroupAdministrator,
+
+		/// <summary>
 		/// What 009's forgot and reset password dialogs name, which need no login: the security type before a logon,
 		/// <see cref="Unknown"/>
 		/// </summary>

@@ -24,6 +24,21 @@ namespace PellaLor.Enterprise.Policy.Filter.Greylisting
         public const int TextIDGreylisting = 11;
 
         /// <summary>
+        /// The names the filter's administration control gives the texts above.
+        /// </summary>
+        internal const int PHRASE_Name = TextIDModuleFullName;
+        internal const int PHRASE_Description = TextIDModuleDescription;
+        internal const int PHRASE_TimeBasedFiltering = TextIDGreylisting;
+        internal const int PHRASE_TimeBasedFilteringDescription = TextIDGreylistingAbout_1;
+        internal const int PHRASE_About = TextIDGreylistingAbout_2;
+        internal const int PHRASE_DelaysTime = TextIDAcceptSenderGreylistingTime;
+        internal const int PHRASE_DelaysTimeDescription = TextIDAcceptSenderGreylistingTimeDescription;
+        internal const int PHRASE_DelaySenderofficeHours = TextIDOfficeHoursGreylistingTime;
+        internal const int PHRASE_DelaySenderoutOfficeHours = TextIDNonOfficeHoursGreylistingTime;
+        internal const int PHRASE_TimeBasedSettings = TextIDOfficeHours;
+        internal const int PHRASE_TimeSettingsError = TextIDValidValuesAre0OrAnyPositiveIntegerValue;
+
+        /// <summary>
         /// Pseudo-ID that is not a TEXT index; it assembles the help page from several texts.
         /// </summary>
         internal const int TextIDHelpDescription = int.MinValue;

@@ -6,11 +6,11 @@ using System.Web.UI.WebControls;
 using PellaLor.Common;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Web.Controls;
-using PellaLor.Common.Plugin.v1.Data;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Data;
+using DataPager = PellaLor.Common.Web.Controls.Data.DataPager;
 using PellaLor.Common.Policy.PolicyAction.Quarantine.Data;
 using PellaLor.Common.Policy.PolicyAction.Quarantine.Service.Web.Controls.Data;
 using PellaLor.Common.Policy.PolicyAction.Quarantine.Service.Web.Controls.ModalDialog;
@@ -161,7 +161,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
                         // Ok - not in Cache => get list from background server...
                         val = PluginMethodInvocation(
                             QuarantinePolicyActionService._moduleGuid,
-                            "GetQuarantinedEmailList",
+                            "GetQuarantinedEmailList_Legacy",
                             true,
                             new object[] { mailboxID })
                             as QuarantinedEmailList;
@@ -272,7 +272,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
                     // First: Refresh this control.
                     QuarantinedEmailList = PluginMethodInvocation(
                         QuarantinePolicyActionService._moduleGuid,
-                        "GetQuarantinedEmailList", true, new object[] { QuarantineUserID }) as QuarantinedEmailList;
+                        "GetQuarantinedEmailList_Legacy", true, new object[] { QuarantineUserID }) as QuarantinedEmailList;
 
                     string username = (string)ServerInteraction.GetUserName(QuarantineUserID, Plugin.v1.UserDirectory.PluginUsergroupConstants.GLOBAL_USERGROUPID);
                     if (username != null)
@@ -464,7 +464,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
                             // Refresh quarantine list
                             this.QuarantinedEmailList = PluginMethodInvocation(
                             QuarantinePolicyActionService._moduleGuid,
-                            "GetQuarantinedEmailList", true, new object[] { QuarantineUserID }) as QuarantinedEmailList;
+                            "GetQuarantinedEmailList_Legacy", true, new object[] { QuarantineUserID }) as QuarantinedEmailList;
                         }
                     }
                 }

@@ -103,6 +103,14 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
         /// </summary>
         internal static Guid MODULE_GUID = new Guid("{6D349EEB-3C6D-4700-AB92-54F59B219D2E}");
 
+        /// <summary>
+        /// The name the quarantine's page control gives <see cref="MODULE_GUID"/>.
+        /// </summary>
+        internal static Guid _moduleGuid
+        {
+            get { return MODULE_GUID; }
+        }
+
         private Dictionary<GuidPolicyActionTypeEnumPair, QuarantinePolicyActionSettings> _policyActionSettings;
 
         private IQuarantineServerDataProvider _dataProvider;

@@ -40,6 +40,20 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 		/// The name 045's statistics web methods give the licence type of the total rows (044's
 		/// statistics factory calls it <see cref="Normal"/>).
 		/// </summary>
-		Standard = None
+		Standard = None,
+
+		/// <summary>
+		/// The names the filters' administration controls (014, 044) give the licence type of their filter: the
+		/// spam filters need <see cref="AntiSpam"/>, the antivirus filter <see cref="AntiVirus"/>.
+		/// </summary>
+		SenderFilter = AntiSpam,
+		Security = AntiSpam,
+		Company = AntiSpam,
+		Advanced = AntiSpam,
+		Premium = AntiSpam,
+		CommunityPremiumLicense = AntiSpam,
+		RelatedToOutboundDomains = AntiSpam,
+		Extended = AntiSpam,
+		GlobalFilter = AntiVirus
 	}
 }

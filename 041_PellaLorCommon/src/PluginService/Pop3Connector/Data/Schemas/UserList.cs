@@ -61,6 +61,14 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Data.Schemas
 				return row;
 			}
 
+			/// <summary>
+			/// Removes the mailbox from the table.
+			/// </summary>
+			public void RemoveUserRow(UserRow row)
+			{
+				Rows.Remove(row);
+			}
+
 			protected override Type GetRowType()
 			{
 				return typeof(UserRow);

@@ -192,7 +192,7 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Web.Controls
     /// <returns>An ISettings object with default values </returns>
     protected override Common.Plugin.v1.ISettings CreateDefaultSettings()
     {
-      return new Data.Pop3ConnectorSettings();
+      return new Pop3Connector.Data.Pop3ConnectorSettings();
     }
 
 

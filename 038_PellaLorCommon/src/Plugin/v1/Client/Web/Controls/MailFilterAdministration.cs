@@ -1,4 +1,5 @@
 using PellaLor.Common.Plugin.v1.Client.Filter;
+using PellaLor.Common.Plugin.v1.Server;
 
 namespace PellaLor.Common.Plugin.v1.Client.Web.Controls
 {
@@ -14,6 +15,23 @@ namespace PellaLor.Common.Plugin.v1.Client.Web.Controls
         protected MailFilterAdministration(ISettings settings)
             : base(settings)
         {
+        }
+
+        /// <summary>
+        /// The full name of the filter of the module GUID the page gave the panel, as the plug-in
+        /// manager names it in the panel's language.
+        /// </summary>
+        public override string ModuleFullName
+        {
+            get { return PluginManager.Current.GetPluginName(ModuleGUID, LanguageID); }
+        }
+
+        /// <summary>
+        /// The short name of a filter whose panel gives it no short name of its own: its full name.
+        /// </summary>
+        protected string DefaultModuleShortName
+        {
+            get { return ModuleFullName; }
         }
 
         /// <summary>

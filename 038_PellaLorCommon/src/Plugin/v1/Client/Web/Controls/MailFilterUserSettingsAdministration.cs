@@ -1,4 +1,5 @@
 using System;
+using PellaLor.Common.Plugin.v1.Server;
 
 namespace PellaLor.Common.Plugin.v1.Client.Web.Controls
 {
@@ -14,6 +15,15 @@ namespace PellaLor.Common.Plugin.v1.Client.Web.Controls
         protected MailFilterUserSettingsAdministration(ISettings settings)
             : base(settings)
         {
+        }
+
+        /// <summary>
+        /// The full name of the filter of the module GUID the page gave the panel, as the plug-in
+        /// manager names it in the panel's language.
+        /// </summary>
+        public override string ModuleFullName
+        {
+            get { return PluginManager.Current.GetPluginName(ModuleGUID, LanguageID); }
         }
 
         /// <summary>

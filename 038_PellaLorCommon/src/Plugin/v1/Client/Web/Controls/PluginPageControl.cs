@@ -9,6 +9,25 @@ namespace PellaLor.Common.Plugin.v1.Client.Web.Controls
     /// </summary>
     public abstract class PluginPageControl : CustomPluginAdministration<ISettings>
     {
+        /// <summary>
+        /// The page of the administration that shows a plug-in's page control.
+        /// </summary>
+        public const string PLUGIN_PAGE_CONTAINER = "PluginPageContainer.aspx";
+
+        /// <summary>
+        /// The query string parameter that names the page control by its module GUID.
+        /// </summary>
+        public const string MODULE_GUID_PARAMETER = "pc";
+
+        /// <summary>
+        /// The address, relative to the administration's root, of the page that shows the page control;
+        /// its query string goes on with "&amp;", for one "PluginPageContainer.aspx?pc=e68c31cf8e564e5894644b397d69ba66".
+        /// </summary>
+        public static string GetPluginPageUrl(PluginPageControl pluginPageControl)
+        {
+            return PLUGIN_PAGE_CONTAINER + "?" + MODULE_GUID_PARAMETER + "=" + pluginPageControl.ModuleGUID.ToString("N");
+        }
+
         protected PluginPageControl() : base() { }
 
         /// <summary>

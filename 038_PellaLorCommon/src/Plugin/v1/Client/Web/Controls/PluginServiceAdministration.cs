@@ -1,3 +1,8 @@
+using System;
+using PellaLor.Common.Plugin.v1.Client.Service;
+using PellaLor.Common.Plugin.v1.UserDirectory;
+using PellaLor.Enterprise.Administration;
+
 namespace PellaLor.Common.Plugin.v1.Client.Web.Controls
 {
     /// <summary>
@@ -14,18 +19,58 @@ namespace PellaLor.Common.Plugin.v1.Client.Web.Controls
         }
 
         /// <summary>
-        /// The settings the page handed the panel (its defaults when it handed none), whatever the
-        /// panel's controls show now.
+        /// Whether the page shows the state of the service (running or stopped) beside the panel.
+        /// </summary>
+        public bool ServiceStatusVisible
+        {
+            get
+            {
+                object serviceStatusVisibleObject = ViewState["ServiceStatusVisible"];
+                return serviceStatusVisibleObject == null || (bool)serviceStatusVisibleObject;
+            }
+            set
+            {
+                ViewState["ServiceStatusVisible"] = value;
+            }
+        }
+
+        /// <summary>
+        /// The settings of the service in the engine.
         /// </summary>
         public ISettings GetSettings()
         {
-            return base.PluginSettings;
+            return ((IEnterpriseAdminInteraction)ServerInteraction.RemotingHandle).GetPluginServiceSettings(ModuleGUID);
+        }
+
+        /// <summary>
+        /// Stores the settings of the service in the engine, which hands them to the service.
+        /// </summary>
+        public void SetSettings(ISettings settings)
+        {
+            ((IEnterpriseAdminInteraction)ServerInteraction.RemotingHandle).SetPluginServiceSettings(ModuleGUID, (IPluginServiceSettings)settings);
+            base.PluginSettings = settings;
+        }
+
+        /// <summary>
+        /// The users of the panel's user group (of all user groups for the global one).
+        /// </summary>
+        public PluginUserList GetPluginUserList()
+        {
+            return ServerInteraction.GetPluginUserList(UsergroupID);
+        }
+
+        /// <summary>
+        /// The user name of a user of the panel's user group, or null when the user is none of them.
+        /// </summary>
+        public string GetUserName(Guid uniqueUserID)
+        {
+            return ServerInteraction.GetUserName(uniqueUserID, UsergroupID);
         }
 
         /// <summary>
         /// Calls a method (one marked with PluginMethodInvokeTypeAttribute) of the service in the engine.
         /// </summary>
-        protected object PluginMethodInvocation(string methodName, bool returnValueExpected, params object[] parameters)
+        public object PluginMethodInvocation(string methodName, bool returnValueExpected, params object[] parameters)
         {
             return ServerInteraction.RemotingHandle.PluginMethodInvocation(ModuleGUID, methodName, parameters, returnValueExpected);
         }

@@ -42,6 +42,15 @@ namespace PellaLor.Common.Plugin.v1.Client.Web.HttpHandler
                 + "&" + ASSEMBLY_PARAMETER + "=" + HttpUtility.UrlEncode(resourceAssembly.GetName().Name);
         }
 
+        /// <summary>
+        /// Returns the URL under which the handler streams the given embedded resource of the assembly that
+        /// holds the owner (a plug-in's administration control or its grid's template, and their images).
+        /// </summary>
+        public static string BuildResourceUrl(object owner, string resourceName, string contentType)
+        {
+            return BuildResourceUrl(resourceName, contentType, owner.GetType().Assembly);
+        }
+
         /// <inherit />
         public bool IsReusable
         {

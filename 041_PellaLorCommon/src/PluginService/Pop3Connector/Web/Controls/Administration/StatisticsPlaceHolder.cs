@@ -7,6 +7,7 @@ using System.Web.UI.WebControls;
 using System.Web.Caching;
 
 using PellaLor.Common.Plugin.v1.Client.Web.HttpHandler;
+using PellaLor.Common.Web.Controls;
 using PellaLor.Common.PluginService.Pop3Connector.Data;
 using PellaLor.Common.PluginService.Pop3Connector.Data.Schemas;
 
