@@ -4,6 +4,7 @@ using System.Runtime.Serialization;
 using PellaLor.Common.Parser.Spart.Scanners;
 using PellaLor.Common.Parser;
 using PellaLor.Common.IO.Serialization;
+using PellaLor.Common.IO.Serialization.JSON;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 
 namespace PellaLor.Common.Policy.Filter.IPAddress.Datatypes
@@ -18,7 +19,8 @@ namespace PellaLor.Common.Policy.Filter.IPAddress.Datatypes
         IFastSerializableObject, 
         ISerializable,
         IMailFilterProcessingResultCacheKeyBuilderParticipant,
-        ICloneable<IExIPAddressEntry>
+        ICloneable<IExIPAddressEntry>,
+        IJSONSerializableObject
     {
         bool CheckIPAddress(IPAddress ip);
         string ToString();

@@ -38,10 +38,25 @@ namespace PellaLor.Common.IO.Serialization.QueryString
 			return value ?? defaultValue;
 		}
 
+		/// <summary>
+		/// Reads a GUID given as text, or as the Base64 of its 16 bytes, the form the administration's
+		/// pages send it in (and RequestHandlerContext.GetRequestValue reads).
+		/// </summary>
 		public Guid ReadGuid(string name, Guid defaultValue)
 		{
 			Guid value;
-			return Guid.TryParse(ReadString(name, null), out value) ? value : defaultValue;
+			string text = ReadString(name, null);
+			if (Guid.TryParse(text, out value))
+				return value;
+			try
+			{
+				byte[] bytes = Convert.FromBase64String(text);
+				return bytes.Length == 16 ? new Guid(bytes) : defaultValue;
+			}
+			catch (Exception)
+			{
+				return defaultValue;
+			}
 		}
 
 		public int ReadInt32(string name, int defaultValue)
