@@ -48,6 +48,14 @@ namespace PellaLor.Common.Policy.Filter.AddressCount
         }
 
         //-------------------------------------------------------------------------
+        /// <summary>
+        /// The administration control of the filter's settings in a policy.
+        /// </summary>
+        public override Type WebGlobalSettingsAdministration
+        {
+            get { return typeof(PellaLor.Common.Policy.Filter.AddressCount.Web.AddressCountFilterAdministration); }
+        }
+
         public override int DefaultFilterOrder
         {
             // Position of this filter in the filter sequence when none is configured.

@@ -55,6 +55,14 @@ namespace PellaLor.Common.Policy.Filter.CapsLock
 		public override sw_common_plugin_client_filter.IMailFilterSettings CreateDefaultGlobalSettings()
 		{ return new CapsLockFilterSettings(); }
 
+		/// <summary>
+		/// The administration control of the filter's settings in a policy.
+		/// </summary>
+		public override Type WebGlobalSettingsAdministration
+		{
+			get { return typeof(PellaLor.Common.Policy.Filter.CapsLock.Web.CapsLockFilterAdministration); }
+		}
+
 		public override int DefaultFilterOrder
 		{
 			// The position this filter takes in the filter order unless it is configured

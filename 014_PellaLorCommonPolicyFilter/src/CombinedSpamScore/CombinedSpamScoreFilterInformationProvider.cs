@@ -37,6 +37,14 @@ namespace PellaLor.Common.Policy.Filter.CombinedSpamScore
             return new CombinedSpamScoreFilterSettings();
         }
 
+        /// <summary>
+        /// The administration control of the filter's settings in a policy.
+        /// </summary>
+        public override Type WebGlobalSettingsAdministration
+        {
+            get { return typeof(PellaLor.Common.Policy.Filter.CombinedSpamScore.Web.CombinedSpamScoreFilterAdministration); }
+        }
+
         public override int DefaultFilterOrder
         {
             get

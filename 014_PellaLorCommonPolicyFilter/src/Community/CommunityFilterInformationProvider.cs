@@ -65,6 +65,14 @@ namespace PellaLor.Common.Policy.Filter.Community
             return new CommunityFilterUserSettings();
         }
 
+        /// <summary>
+        /// The administration control of the filter's settings in a policy.
+        /// </summary>
+        public override Type WebGlobalSettingsAdministration
+        {
+            get { return typeof(PellaLor.Common.Policy.Filter.Community.Web.CommunityFilterAdministration); }
+        }
+
         public override int DefaultFilterOrder
         {
             // Fixed value, the same for every instance whatever mail direction or filter GUID it

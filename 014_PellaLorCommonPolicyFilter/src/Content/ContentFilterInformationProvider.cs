@@ -42,6 +42,14 @@ namespace PellaLor.Common.Policy.Filter.Content
 			return new ContentFilterSettings();
 		}
 
+		/// <summary>
+		/// The administration control of the filter's settings in a policy.
+		/// </summary>
+		public override Type WebGlobalSettingsAdministration
+		{
+			get { return typeof(PellaLor.Common.Policy.Filter.Content.Web.ContentFilterAdministration); }
+		}
+
 		public override int DefaultFilterOrder
 		{
 			get

@@ -37,6 +37,14 @@ namespace PellaLor.Common.Policy.Filter.DNSBL
 			return new DNSBLFilterSettings();
 		}
 
+		/// <summary>
+		/// The administration control of the filter's settings in a policy.
+		/// </summary>
+		public override Type WebGlobalSettingsAdministration
+		{
+			get { return typeof(PellaLor.Common.Policy.Filter.DNSBL.Web.DNSBLFilterAdministration); }
+		}
+
 		public override int DefaultFilterOrder
 		{
 			// Evaluates to 4500; filters are sorted by this value.

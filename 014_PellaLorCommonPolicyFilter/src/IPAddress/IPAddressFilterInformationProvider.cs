@@ -68,6 +68,14 @@ namespace PellaLor.Common.Policy.Filter.IPAddress
 
         #region MailFilterInformationProviderBase overrides
         /// <summary>
+        /// The administration control of the filter's settings in a policy.
+        /// </summary>
+        public override Type WebGlobalSettingsAdministration
+        {
+            get { return typeof(PellaLor.Common.Policy.Filter.IPAddress.Web.IPAddressFilterAdministration); }
+        }
+
+        /// <summary>
         /// Overrides <see cref="MailFilterInformationProviderBase.DefaultFilterOrder"/> 
         /// </summary>
         public override int DefaultFilterOrder

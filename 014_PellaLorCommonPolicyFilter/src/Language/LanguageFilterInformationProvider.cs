@@ -103,6 +103,22 @@ namespace PellaLor.Common.Policy.Filter.Language
 
         #region MailFilterInformationProvider overrides
         /// <summary>
+        /// The administration control of the filter's settings in a policy.
+        /// </summary>
+        public override Type WebGlobalSettingsAdministration
+        {
+            get { return typeof(PellaLor.Common.Policy.Filter.Language.Web.LanguageFilterAdministration); }
+        }
+
+        /// <summary>
+        /// The administration control of a mailbox's own languages.
+        /// </summary>
+        public override Type WebUserSettingsAdministration
+        {
+            get { return typeof(PellaLor.Common.Policy.Filter.Language.Web.LanguageFilterUserSettingsAdministration); }
+        }
+
+        /// <summary>
         /// Overrides <see cref="MailFilterInformationProvider.DefaultFilterOrder"/> 
         /// </summary>
         public override int DefaultFilterOrder

@@ -27,6 +27,14 @@ namespace PellaLor.Common.Policy.Filter.SPF
 		#endregion SERIALIZATION
 
 		/// <summary>
+		/// The administration control of the filter's settings in a policy.
+		/// </summary>
+		public override Type WebGlobalSettingsAdministration
+		{
+			get { return typeof(PellaLor.Common.Policy.Filter.SPF.Web.SenderPolicyFrameworkFilterAdministration); }
+		}
+
+		/// <summary>
 		/// Gets the default filter order.
 		/// </summary>
 		public override int DefaultFilterOrder

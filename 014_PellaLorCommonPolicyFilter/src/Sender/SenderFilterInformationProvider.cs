@@ -68,6 +68,22 @@ namespace PellaLor.Common.Policy.Filter.Sender
         }
 
 
+        /// <summary>
+        /// The administration control of the filter's settings in a policy.
+        /// </summary>
+        public override Type WebGlobalSettingsAdministration
+        {
+            get { return typeof(PellaLor.Common.Policy.Filter.Sender.Web.SenderFilterAdministration); }
+        }
+
+        /// <summary>
+        /// The administration control of a mailbox's own lists (the incoming filter's alone, as its user settings).
+        /// </summary>
+        public override Type WebUserSettingsAdministration
+        {
+            get { return SupportedMailDirection == MailDirectionEnum.Incoming ? typeof(PellaLor.Common.Policy.Filter.Sender.Web.SenderFilterUserSettingsAdministration) : null; }
+        }
+
         public override int DefaultFilterOrder
         {
             get { return 1000; }

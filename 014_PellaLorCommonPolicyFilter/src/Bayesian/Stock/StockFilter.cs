@@ -56,6 +56,14 @@ namespace PellaLor.Common.Policy.Filter.Bayesian.Stock
         }
 
         /// <summary>
+        /// The administration control of the filter's settings in a policy.
+        /// </summary>
+        public override Type WebGlobalSettingsAdministration
+        {
+            get { return typeof(PellaLor.Common.Policy.Filter.Bayesian.Stock.Web.StockFilterAdministration); }
+        }
+
+        /// <summary>
         /// Deviated.
         /// </summary>
         public override int DefaultFilterOrder

@@ -40,6 +40,14 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix.Antivirus
 			return new AntivirusFilterSettings();
 		}
 
+		/// <summary>
+		/// The administration control of the filter's settings in a policy.
+		/// </summary>
+		public override Type WebGlobalSettingsAdministration
+		{
+			get { return typeof(PellaLor.Common.Policy.Filter.Fenvonix.Antivirus.Web.AntivirusFilterAdministration); }
+		}
+
 		public override int DefaultFilterOrder
 		{
 			get { return FilterConstants.AntivirusFilterOrder; }

@@ -54,6 +54,22 @@ namespace PellaLor.Common.Policy.Filter.Recipient.Outbound
         #region Properties
 
         /// <summary>
+        /// The administration control of the filter's settings in a policy.
+        /// </summary>
+        public override Type WebGlobalSettingsAdministration
+        {
+            get { return typeof(PellaLor.Common.Policy.Filter.Recipient.Web.RecipientFilterAdministration); }
+        }
+
+        /// <summary>
+        /// The recipient filter has no mailbox's own lists.
+        /// </summary>
+        public override Type WebUserSettingsAdministration
+        {
+            get { return null; }
+        }
+
+        /// <summary>
         /// Gets the type of the toolbar settings administration of the filter; 
         /// the recipient filter has none.
         /// </summary>

@@ -56,6 +56,22 @@ namespace PellaLor.Common.Policy.Filter.TrustedSender.Outbound
         }
 
         /// <summary>
+        /// The administration control of the filter's settings in a policy.
+        /// </summary>
+        public override Type WebGlobalSettingsAdministration
+        {
+            get { return typeof(PellaLor.Common.Policy.Filter.TrustedSender.Web.TrustedSenderFilterAdministration); }
+        }
+
+        /// <summary>
+        /// The administration control of a mailbox's own lists (the incoming filter's alone, as its user settings).
+        /// </summary>
+        public override Type WebUserSettingsAdministration
+        {
+            get { return SupportedMailDirection == MailDirectionEnum.Incoming ? typeof(PellaLor.Common.Policy.Filter.Sender.Web.SenderFilterUserSettingsAdministration) : null; }
+        }
+
+        /// <summary>
         /// Deviated.
         /// </summary>
         public override int DefaultFilterOrder

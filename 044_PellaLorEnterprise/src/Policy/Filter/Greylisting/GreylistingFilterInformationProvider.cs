@@ -40,6 +40,14 @@ namespace PellaLor.Enterprise.Policy.Filter.Greylisting
             return new GreylistingFilterSettings();
         }
 
+        /// <summary>
+        /// The administration control of the filter's settings in a policy.
+        /// </summary>
+        public override Type WebGlobalSettingsAdministration
+        {
+            get { return typeof(PellaLor.Enterprise.Policy.Filter.Greylisting.Web.GreylistingFilterAdministration); }
+        }
+
         public override int DefaultFilterOrder
         {
             // A high default order places this filter after lower-ordered filters, so their
