@@ -2,10 +2,9 @@ using System;
 
 using PellaLor.Common.Policy.PolicyAction.Quarantine.Service;
 using PellaLor.Common.Plugin.v1.Client.Service;
-using PellaLor.Common.Logging;
 using PellaLor.Common.Net.Http;
 using PellaLor.Common.IO.Serialization.JSON;
-using PellaLor.Common.Policy.PolicyAction.Quarantine.Web.PageControl.QuarantineUnlock.Security;
+using PellaLor.Common.Policy.PolicyAction.Quarantine.Service.Security;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Web.Plugins.PageControl.QuarantineUnlock.JSON;
 
@@ -82,8 +81,19 @@ namespace PellaLor.Common.Web.Plugins.PageControl.QuarantineUnlock.WebMethods
 			//Check for logged in user
 			if (!String.IsNullOrEmpty(data.MailID) && !String.IsNullOrEmpty(data.UserID))
 			{
+				// Without the link's token only the signed-in user releases a mail, and only their own (an
+				// administrator acts for the user the request context names)
+				if (!handlerContext.IsAuthenticated)
+				{
+					throw new JSONException("Authentication required", HttpErrorCodeEnum.Unauthorized, false);
+				}
+
 				Guid mailId = new Guid(data.MailID);
 				Guid userId = new Guid(data.UserID);
+				if (userId != handlerContext.UniqueUserID)
+				{
+					throw new JSONException("Failed to validate userID", HttpErrorCodeEnum.Forbidden, false);
+				}
 
 				if (userId != Guid.Empty)
 				{
