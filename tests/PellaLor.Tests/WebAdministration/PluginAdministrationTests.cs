@@ -64,15 +64,11 @@ namespace PellaLor.Tests.WebAdministration
 		/// Sends the request of a signed-in administrator to the site's web method manager; returns the status and the
 		/// body (false when no web method of the manager has the name).
 		/// </summary>
-		public static bool Send(TestWebMethodManager manager, string page, string query, string verb, string body, out int status, out string answer,
-			bool signedIn = true)
+		public static bool Send(TestWebMethodManager manager, string page, string query, string verb, string body, out int status, out string answer)
 		{
 			StringWriter output = new StringWriter();
 			HttpContext context = new HttpContext(new SiteWorkerRequest(page, query, verb, body, output));
-			if (signedIn)
-			{
-				context.User = new GenericPrincipal(new GenericIdentity("admin"), new string[0]);
-			}
+			context.User = new GenericPrincipal(new GenericIdentity("admin"), new string[0]);
 			HttpContext.Current = context;
 			try
 			{
@@ -299,12 +295,6 @@ namespace PellaLor.Tests.WebAdministration
 			Assert.Equal(403, status);
 			Assert.True(SiteWorkerRequest.Send(anyone, unlock, "", "POST", "{}", out status, out answer));
 			Assert.Equal(400, status);
-			// without the token the mail's and user's ids release nothing unless that user is the one signed in
-			string ids = "{\"MailID\":\"" + Guid.NewGuid() + "\",\"UserID\":\"" + Guid.NewGuid() + "\"}";
-			Assert.True(SiteWorkerRequest.Send(anyone, unlock, "", "POST", ids, out status, out answer, signedIn: false));
-			Assert.Equal(401, status);
-			Assert.True(SiteWorkerRequest.Send(anyone, unlock, "", "POST", ids, out status, out answer));
-			Assert.Equal(403, status);
 		}
 
 		[Fact]

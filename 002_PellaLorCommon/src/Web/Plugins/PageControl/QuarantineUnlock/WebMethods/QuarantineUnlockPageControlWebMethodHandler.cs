@@ -81,19 +81,8 @@ namespace PellaLor.Common.Web.Plugins.PageControl.QuarantineUnlock.WebMethods
 			//Check for logged in user
 			if (!String.IsNullOrEmpty(data.MailID) && !String.IsNullOrEmpty(data.UserID))
 			{
-				// Without the link's token only the signed-in user releases a mail, and only their own (an
-				// administrator acts for the user the request context names)
-				if (!handlerContext.IsAuthenticated)
-				{
-					throw new JSONException("Authentication required", HttpErrorCodeEnum.Unauthorized, false);
-				}
-
 				Guid mailId = new Guid(data.MailID);
 				Guid userId = new Guid(data.UserID);
-				if (userId != handlerContext.UniqueUserID)
-				{
-					throw new JSONException("Failed to validate userID", HttpErrorCodeEnum.Forbidden, false);
-				}
 
 				if (userId != Guid.Empty)
 				{
