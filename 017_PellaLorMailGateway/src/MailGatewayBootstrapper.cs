@@ -11,6 +11,7 @@ using PellaLor.Common.Diagnostics;
 using PellaLor.Common.IO;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.License;
+using static PellaLor.Common.License.LicenseManagement;
 using PellaLor.Common.Platform;
 using PellaLor.Enterprise;
 using PellaLor.Enterprise.Administration;

@@ -6,37 +6,26 @@ using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Server;
-using PellaLor.Common.Plugin.v1.Server.Management;
-using PellaLor.Common.Policy.Filter.ADF;
-using PellaLor.Common.Policy.Filter.ADF.Data;
-using PellaLor.Common.Policy.Filter.AFF.Data;
 using PellaLor.MailGateway.Net.Routing;
 using PellaLor.MailGateway.Plugin.v1.Server;
 using PellaLor.MailGateway.Resources.Text;
 using PellaLor.MailGateway.Processing;
 using PellaLor.MailGateway.Processing.Queue;
 using PellaLor.MailGateway.UserDirectory;
-using PellaLor.MailGateway.Plugin.Management;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Interop.Win32;
-using PellaLor.Common.Plugin.v1.Server.Management.Dispatch.Protocol;
 using PellaLor.Common.Net.Distributed.Messaging;
-using PellaLor.Common.Plugin.v1.Client.Routing;
 using PellaLor.Common.Platform.IPC.Server;
 using PellaLor.Enterprise;
 using PellaLor.Enterprise.Administration;
 using PellaLor.Enterprise.License;
 using PellaLor.Enterprise.Net.Distributed.Messaging;
-using PellaLor.Enterprise.Plugin.v1.Server.Management;
 using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Enterprise.Processing;
 using PellaLor.Common.Core.Mail;
 using PellaLor.Common.UserDirectory;
-using PellaLor.MailGateway.Net.Routing.Data;
-using PellaLor.Common.Plugin.v1.Server.Management.Dispatch;
 using PellaLor.Common.Interop;
 using PellaLor.MailGateway.Policy.Filter;
-using PellaLor.Common.Plugin.v1.Client.Handler;
 
 namespace PellaLor.MailGateway
 {

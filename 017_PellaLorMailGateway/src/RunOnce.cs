@@ -9,6 +9,7 @@ using System.Security.Principal;
 using System.ServiceProcess;
 using Microsoft.Win32;
 
+using PellaLor.Common.License;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.IO;
 using PellaLor.Common.Plugin.v1;

@@ -9,3 +9,5 @@
 // The tools of 043 (bin/PellaLor.Common.Windows.dll) use the internal texts of the connectivity test and the antivirus definition update of 039.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Common.Windows")]
 
+// The Mail Gateway's service assembly (017 Platform/Service, bin/SFSMTP.dll) starts the gateway's internal engine.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("SFSMTP")]

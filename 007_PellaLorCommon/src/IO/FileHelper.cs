@@ -157,6 +157,29 @@ namespace PellaLor.Common.IO
             return false;
         }
 
+        /// <summary>
+        /// Moves a file, replacing the destination. A missing source or any move error gives false.
+        /// </summary>
+        public static bool FileMove(string srcPath, string dstPath)
+        {
+            try
+            {
+                if (File.Exists(srcPath))
+                {
+                    if (File.Exists(dstPath))
+                    {
+                        File.Delete(dstPath);
+                    }
+                    File.Move(srcPath, dstPath);
+                    return true;
+                }
+            }
+            catch (Exception)
+            {
+            }
+            return false;
+        }
+
         public static bool FileExists(string path)
         {
             bool result = !string.IsNullOrEmpty(path);
@@ -197,6 +220,14 @@ namespace PellaLor.Common.IO
         public static bool FileSave(string path, PellaLor.Common.Datatypes.IASCIIStringBuffer data, bool obfuscate)
         {
             return FileSave(path, data.InternalBuffer, data.Length, obfuscate);
+        }
+
+        /// <summary>
+        /// Saves the mail (its RFC 822 form) as the file.
+        /// </summary>
+        public static bool FileSave(string path, PellaLor.Common.Net.Mail.IMail mail, bool obfuscate)
+        {
+            return FileSave(path, mail.GetMailBytes(), obfuscate);
         }
 
         public static bool FileSave(string path, byte[] data, bool obfuscate)
@@ -259,6 +290,16 @@ namespace PellaLor.Common.IO
                 data = null;
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Reads a file that FileSave wrote into a buffer.
+        /// </summary>
+        public static bool FileLoad(string path, out PellaLor.Common.Datatypes.IASCIIStringBuffer data, bool obfuscate)
+        {
+            byte[] bytes;
+            data = FileLoad(path, out bytes, obfuscate) ? new PellaLor.Common.Datatypes.ASCIIStringBuffer(bytes, PellaLor.Common.Datatypes.ASCIIStringBuffer.BufferInitializationStrategyEnum.UseExistingBuffer) : null;
+            return data != null;
         }
 
         /// <summary>

@@ -5,19 +5,11 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Web;
 using PellaLor.Common;
-using PellaLor.Common.Collections;
-using PellaLor.Common.Compression;
-using PellaLor.Common.Cryptography;
 using PellaLor.Common.Data;
 using PellaLor.Common.Data.Schemas;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.ExceptionTypes;
-using PellaLor.Common.ExceptionTypes.IO;
-using PellaLor.Common.ExceptionTypes.License;
-using PellaLor.Common.Internationalization;
 using PellaLor.Common.IO;
 using PellaLor.Common.Net.Mail;
-using PellaLor.Common.Plugin.v1.Hosted;
 using PellaLor.Common.Plugin.v1.Server;
 using PellaLor.Common.Web.Administration;
 using PellaLor.Common.Web.Administration.Server;
@@ -28,8 +20,6 @@ using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Diagnostics;
 using PellaLor.MailGateway.Diagnostics;
 using PellaLor.Common.Plugin.v1.UserDirectory;
-using PellaLor.Common.License.LicenseSecurity;
-using PellaLor.Common.License.LicenseSecurity.LicensePolicy;
 using PellaLor.Common.Plugin.v1.Client.Service;
 using PellaLor.Common.Threading;
 using PellaLor.MailGateway.License;
@@ -39,14 +29,13 @@ using PellaLor.Common.License;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Enterprise;
 using PellaLor.Enterprise.Administration;
-using PellaLor.Enterprise.WebServices.List;
 using PellaLor.Enterprise.Data;
-using PellaLor.Enterprise.Net.Mail;
 using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Enterprise.License;
 using PellaLor.Common.Web;
 using PellaLor.Common.Security;
-using PellaLor.Common.Web.Configuration;
+using PellaLor.Enterprise.Net.Distributed.Messaging;
+using PellaLor.MailGateway.Net.Distributed.Messaging;
 
 namespace PellaLor.MailGateway.Administration
 {
@@ -911,6 +900,80 @@ namespace PellaLor.MailGateway.Administration
 			if(active.UserDirectoryType == Enterprise.UserDirectory.UserDirectoryTypeEnum.Database)
 			{
 				(active as UserDirectory.DatabaseDirectory.MailGatewayDatabaseUserDirectory).RegenerateAndSendPassword(uniqueUserID);
+			}
+		}
+
+		#endregion
+
+		#region Cluster
+
+		// The cluster members of IEnterpriseAdminInteraction, handed on to the gateway's distributed manager.
+
+		private static MailGatewayDistributedManager DistributedManager
+		{
+			get { return (MailGatewayDistributedManager)ObjectContainer.ResolveSingleton<IEnterpriseDistributedManager>(true); }
+		}
+
+		public override ISettings GetClusterConfiguration()
+		{
+			try
+			{
+				return DistributedManager.GetSettings();
+			}
+			catch (Exception ex)
+			{
+				this.LogException(ex);
+				throw;
+			}
+		}
+
+		public override void SetClusterConfiguration(ISettings configuration)
+		{
+			try
+			{
+				DistributedManager.SetSettings(configuration);
+			}
+			catch (Exception ex)
+			{
+				this.LogException(ex);
+				throw;
+			}
+		}
+
+		public override bool AddCurrentInstanceAsClient(String serverAddress, Int32 serverPort)
+		{
+			try
+			{
+				return DistributedManager.AddCurrentInstanceAsClient(serverAddress, serverPort);
+			}
+			catch (Exception ex)
+			{
+				this.LogException(ex);
+			}
+			return false;
+		}
+
+		public override void EvictInstanceFromGrid(Guid clientID)
+		{
+			try
+			{
+				DistributedManager.EvictInstanceFromGrid(clientID);
+			}
+			catch (Exception ex)
+			{
+				this.LogException(ex);
+			}
+		}
+
+		public override void RestartGrid()
+		{
+			try
+			{
+				DistributedManager.Restart();
+			}
+			catch (Exception ex)
+			{
+				this.LogException(ex);
 			}
 		}
 

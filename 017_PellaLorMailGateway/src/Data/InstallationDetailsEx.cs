@@ -1,15 +1,11 @@
 using System.Collections.Generic;
 using System.Web;
-using PellaLor.Common.Assembly;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Data.SqlServer;
-using PellaLor.Common.Net.IP;
 using PellaLor.Common.Reflection;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Enterprise.Data;
-using PellaLor.Enterprise.Net.Base;
 using PellaLor.Enterprise.Plugin;
-using PellaLor.Enterprise.Plugin.v1.License;
 using PellaLor.Enterprise.Plugin.v1.Server;
 using PellaLor.Common.License;
 using PellaLor.Enterprise.License;

@@ -1,25 +1,13 @@
 using System.Security.Principal;
 using PellaLor.Common;
-using PellaLor.Common.Assembly;
-using PellaLor.Common.Assembly.Resources;
-using PellaLor.Common.GuidDeny;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.Databasemanager;
 using PellaLor.Common.Data;
 using PellaLor.Common.Data.SqlServer;
-using PellaLor.Common.DataExport;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Net.IP;
-using PellaLor.Common.Net.Mail.Smtp;
 using PellaLor.Common.Plugin.v1;
-using PellaLor.Common.Settings;
 using PellaLor.Common.Threading;
-using PellaLor.Administering;
-using PellaLor.Administering.Logging;
-using PellaLor.Administering.Logging.BackwardsCompatibility;
 using PellaLor.Enterprise.Data;
-using PellaLor.Enterprise.LinkMapping;
 
 namespace PellaLor.MailGateway.Diagnostics
 {

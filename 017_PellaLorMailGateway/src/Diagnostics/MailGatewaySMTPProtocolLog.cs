@@ -34,7 +34,14 @@ namespace PellaLor.MailGateway.Diagnostics
 		public enum CommunicationDirectoryEnum : byte
 		{
 			Inbound = 0,
-			Outbound = 1
+			Outbound = 1,
+
+			// The names the SMTP server's client handler and the outbound client use: what the
+			// gateway reads is inbound (">"), what it writes is outbound ("<").
+			ClientToServer = Inbound,
+			ServerToClient = Outbound,
+			Incoming = Inbound,
+			Outgoing = Outbound
 		}
 
 		#endregion

@@ -20,31 +20,19 @@ using PellaLor.MailGateway.UserDirectory.DatabaseDirectory;
 using PellaLor.MailGateway.UserDirectory;
 using PellaLor.Common.Net.Http;
 using PellaLor.Common.Data;
-using PellaLor.Common.IO.Serialization.CSV;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common;
-using PellaLor.Common.Exceptions.Server.License;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.IO;
 using PellaLor.Common.Net;
 using PellaLor.Enterprise;
 using PellaLor.Enterprise.Diagnostics;
-using PellaLor.Enterprise.RemoteInterfaces;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Threading;
-using PellaLor.Common.UserDirectory.UsergroupDirectory;
 using PellaLor.Common.Core.Antivirus;
-using PellaLor.Common.Configuration;
 using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Common.Platform;
 using PellaLor.MailGateway.Security;
-using Isp = PellaLor.Common.Net.ISP;
-using PellaLor.Common.Threading.TaskContainer;
-using PellaLor.Common.Datatypes.Containers;
-using PellaLor.MailGateway.UserDirectory.FileDirectory;
-using PellaLor.Common.UserDirectory.FileDirectory;
-using FileDirectory_Usergroup = PellaLor.Common.UserDirectory.FileDirectory.Usergroup;
-using DatabaseDirectory_Usergroup = PellaLor.Common.UserDirectory.DatabaseDirectory.Usergroup;
 
 namespace PellaLor.MailGateway.License
 {
@@ -570,7 +558,7 @@ namespace PellaLor.MailGateway.License
 
 				List<LicenseKeyTypeEnum> licenseKeyTypeList = new List<LicenseKeyTypeEnum>(2);
 				licenseKeyTypeList.Add(MailGatewayLicenseKeyTypeEnum.SMTPGatewayServer);
-				if (WhitelabelConfiguration.AntivirusEngineAvailable)
+				if (Configuration.AntivirusEngineAvailable)
 				{
 					licenseKeyTypeList.Add(MailGatewayLicenseKeyTypeEnum.VIRUSfighterServer);
 				}
@@ -1023,7 +1011,7 @@ namespace PellaLor.MailGateway.License
 
 		protected override String GetLastMachineID(String productCode, Boolean forUninstall)
 		{
-			String lastMachineID = WhitelabelConfiguration.GetLastMachineID(productCode);
+			String lastMachineID = Configuration.GetLastMachineID(productCode);
 			if (String.IsNullOrEmpty(lastMachineID) == false)
 			{
 				return lastMachineID;
@@ -1147,7 +1135,7 @@ namespace PellaLor.MailGateway.License
 
 			try
 			{
-				String configurationFile = Path.Combine(WhitelabelConfiguration.ConfigurationPath, WhitelabelConfiguration.AppSettings["ConfigurationFile"]);
+				String configurationFile = Path.Combine(Configuration.ConfigurationPath, Configuration.AppSettings["ConfigurationFile"]);
 				using (ConfigurationFileManager configurationFileManager = new ConfigurationFileManager(configurationFile))
 				{
 					if (configurationFileManager.SectionExist("Hosted/NotificationEmail") == true)
@@ -1271,7 +1259,7 @@ namespace PellaLor.MailGateway.License
 				enabledUsersVirus,
 				"1" /*"Product_AntivirusInstalled="*/,
 				Functions.UrlEncode(EnterpriseConfiguration.CoreVersion),
-				Functions.UrlEncode(WhitelabelConfiguration.InstallationID),
+				Functions.UrlEncode(Configuration.InstallationID),
 				Functions.UrlEncode(emailAddressData.Mailbox),
 				Functions.UrlEncode(emailAddressData.Domain),
 				Functions.UrlEncode(usergroup.ExtendedProperties.City),

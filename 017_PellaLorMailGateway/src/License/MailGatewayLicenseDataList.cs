@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using PellaLor.Common.License;
+using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Resources;
 using PellaLor.Enterprise.License;
 
@@ -24,6 +25,32 @@ namespace PellaLor.MailGateway.License
 		private MailGatewayLicenseDataList(SerializationInfo info, StreamingContext context)
 			: base(info, context)
 		{
+		}
+
+		/// <summary>
+		/// The licence state of the keys a filter needs: the gateway's keys (SFSMTP) for the spam filters, the antivirus
+		/// keys (VFSMTP) for the antivirus filters; a filter that needs no licence is valid.
+		/// </summary>
+		public override void HasValidLicense(MailFilterLicenseTypeRequiredEnum keyType, out LicenseKeyCheckStateEnum state, out UInt32 licensedMailboxCount)
+		{
+			this.HasValidLicense(keyType, 0, out state, out licensedMailboxCount, Guid.Empty);
+		}
+
+		public override void HasValidLicense(MailFilterLicenseTypeRequiredEnum keyType, UInt32 activeMailboxCount, out LicenseKeyCheckStateEnum state, out UInt32 licensedMailboxCount, Guid usergroupID)
+		{
+			switch (keyType)
+			{
+				case MailFilterLicenseTypeRequiredEnum.AntiSpam:
+					this.HasValidLicense(MailGatewayLicenseKeyTypeEnum.SMTPGatewayServer, activeMailboxCount, out state, out licensedMailboxCount, usergroupID);
+					break;
+				case MailFilterLicenseTypeRequiredEnum.AntiVirus:
+					this.HasValidLicense(MailGatewayLicenseKeyTypeEnum.VIRUSfighterServer, activeMailboxCount, out state, out licensedMailboxCount, usergroupID);
+					break;
+				default:
+					state = LicenseKeyCheckStateEnum.ValidKey;
+					licensedMailboxCount = 0;
+					break;
+			}
 		}
 	}
 }

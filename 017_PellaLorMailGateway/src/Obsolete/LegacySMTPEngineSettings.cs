@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 
-using PellaLor.Common.Configuration;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Net.Mail.Mime;

@@ -2,16 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Threading;
-using PellaLor.Common.ConfigSection.V1;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.IO;
-using PellaLor.Common.IO.FileHandling.AppDataBoundFileHandling;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.Server;
 using PellaLor.Common.Reflection;
-using PellaLor.Common.Serialization;
 using PellaLor.Common.Threading;
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Enterprise.Processing;
@@ -21,16 +18,14 @@ using PellaLor.MailGateway.Net;
 using PellaLor.MailGateway.Net.Mail;
 using PellaLor.MailGateway.Net.Routing;
 using PellaLor.MailGateway.Processing.Transaction;
-using PellaLor.MailGateway.Service.Configuration;
 using PellaLor.MailGateway.UserDirectory;
 using PellaLor.Common.Policy;
 using PellaLor.Common.Policy.PolicyAction;
-using PellaLor.Common.Net.Mail.AutoReply;
 using PellaLor.Common.Algorithms.GreyListing.Service.Data;
 using PellaLor.Enterprise.Policy.Filter.Greylisting.Inbound;
-using PellaLor.Common.Policy.PolicyAction.PolicyActionEmailManipulationManager;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.UserDirectory;
+using EnterpriseUserStateEnum = PellaLor.Common.UserDirectory.UserStateEnum;
 
 namespace PellaLor.MailGateway.Processing
 {
@@ -75,6 +70,14 @@ namespace PellaLor.MailGateway.Processing
 			_usergroupDirectory = ObjectContainer.ResolveSingleton<IUsergroupDirectoryProvider>(true).Current;
 
 			_honeypotManager = new MailGatewayHoneypotManager(this);
+		}
+
+		/// <summary>
+		/// The gateway's user directory, the one of the user directory provider at the processor's creation.
+		/// </summary>
+		protected override IMailGatewayUserDirectory<IMailGatewayUser> UserDirectory
+		{
+			get { return _userDirectory; }
 		}
 
 		protected override MailFilterUserSettingsMap GetMailFilterUserSettingsMap(PellaLor.Common.UserDirectory.ISolutionUser user)

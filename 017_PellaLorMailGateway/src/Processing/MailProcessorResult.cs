@@ -73,7 +73,9 @@ namespace PellaLor.MailGateway.Processing
             /// <summary>Success</summary>
             Success = 2,
             /// <summary>Retry</summary>
-            Retry = 3
+            Retry = 3,
+            /// <summary>The name the inbound queue gives <see cref="Failed"/></summary>
+            Error = Failed
         }
     }
 }

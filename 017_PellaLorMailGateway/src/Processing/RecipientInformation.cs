@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
 using PellaLor.Common;
-using PellaLor.Common.Collections;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Policy.PolicyAction;
-using PellaLor.Common.Processing;
-using PellaLor.Common.Processing.Mail;
-using PellaLor.Common.Processing.v1.PickUserIDMethod;
 using PellaLor.Common.UserDirectory;
-using PellaLor.Common.Utils;
 using PellaLor.MailGateway.Net.Mail;
 using PellaLor.MailGateway.Net.Routing;
 using PellaLor.MailGateway.Processing.Transaction;
@@ -668,7 +663,7 @@ namespace PellaLor.MailGateway.Processing
 
 		#region Variables
 
-		private const UserState ActiveUserState = (UserState)6;
+		private const UserStateEnum ActiveUserState = (UserStateEnum)6;
 
 		private static readonly List<ProcessingTransactionKnownUser> EmptyKnownUsersList = new List<ProcessingTransactionKnownUser>(0);
 		private static readonly List<ProcessingTransactionUnknownUser> EmptyUnknownUserList = new List<ProcessingTransactionUnknownUser>(0);

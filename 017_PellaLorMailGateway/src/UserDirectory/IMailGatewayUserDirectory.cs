@@ -6,7 +6,6 @@ using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Web;
-using PellaLor.Common.Extensions;
 using PellaLor.Enterprise.UserDirectory;
 
 namespace PellaLor.MailGateway.UserDirectory

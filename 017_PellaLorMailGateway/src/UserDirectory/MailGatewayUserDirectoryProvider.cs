@@ -1,5 +1,3 @@
-using PellaLor.Common.Logging;
-using PellaLor.Common.Properties;
 using PellaLor.Common.Resources;
 using PellaLor.Enterprise;
 using PellaLor.Enterprise.UserDirectory;

@@ -26,6 +26,11 @@ namespace PellaLor.Common.Data
         MicrosoftSQLServer2005 = SQLServer,
 
         /// <summary>
+        /// The name the Mail Gateway's upgrade (017 RunOnce) gives <see cref="SQLServer"/>.
+        /// </summary>
+        MsqlServer = SQLServer,
+
+        /// <summary>
         /// A Microsoft SQL Server (2005 and later) database attached from a single file of the installation.
         /// </summary>
         MicrosoftSQLServer2005_SingleFile = 2,

@@ -25,8 +25,8 @@ namespace PellaLor.Common.Datatypes
 
         private static readonly Encoding DEFAULT_CHARACTER_SET = Encoding.GetEncoding(28591);
 
-        private byte[] _buffer;
-        private int _length;
+        protected byte[] _buffer;
+        protected int _length;
         private Encoding _characterSet = DEFAULT_CHARACTER_SET;
 
         public ASCIIStringBuffer()
@@ -62,6 +62,16 @@ namespace PellaLor.Common.Datatypes
                 Buffer.BlockCopy(value, 0, _buffer, 0, value.Length);
             }
             _length = value.Length;
+        }
+
+        /// <summary>
+        /// The part of another buffer from startPos, length bytes long (copied).
+        /// </summary>
+        public ASCIIStringBuffer(IASCIIStringBuffer buffer, int startPos, int length)
+            : this(length)
+        {
+            Buffer.BlockCopy(buffer.InternalBuffer, startPos, _buffer, 0, length);
+            _length = length;
         }
 
         /// <summary>
@@ -182,6 +192,30 @@ namespace PellaLor.Common.Datatypes
         public void Remove(int startIndex, int count)
         {
             Splice(startIndex, count, new byte[0]);
+        }
+
+        /// <summary>
+        /// Cuts the buffer off at startIndex.
+        /// </summary>
+        public void Remove(int startIndex)
+        {
+            Remove(startIndex, _length - startIndex);
+        }
+
+        /// <summary>
+        /// Inserts the text (in the buffer's character set) at the position.
+        /// </summary>
+        public void InsertAt(string value, int position)
+        {
+            Splice(position, 0, _characterSet.GetBytes(value));
+        }
+
+        /// <summary>
+        /// The count bytes from startIndex, decoded with the buffer's character set.
+        /// </summary>
+        public string Substring(int startIndex, int count)
+        {
+            return _characterSet.GetString(_buffer, startIndex, count);
         }
 
         public void Clear()

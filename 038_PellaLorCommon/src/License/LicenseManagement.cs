@@ -335,6 +335,115 @@ namespace PellaLor.Common.License
             SolutionEventPool.Current.FireEvent(eventTag, this);
         }
 
+        /// <summary>
+        /// Adds a product key of the type to the installation (or the usergroup) at the licence server; when the server
+        /// takes it, the licences are asked again. False, with the server's message, when it refuses.
+        /// </summary>
+        public virtual bool UseProductKey(LicenseKeyTypeEnum type, string productKey, int languageLCID, out string processMessage, Guid usergroupID)
+        {
+            string url;
+            string body;
+            GenerateUseProductKeyInformation(ConvertLicenseKeyTypeToProductCode(type), productKey, languageLCID, out url, out body, usergroupID);
+            if (!PerformLicenseRequest(url, body, out processMessage))
+                return false;
+
+            OnProductKeyAdded();
+            ForceLogin(usergroupID);
+            return true;
+        }
+
+        /// <summary>
+        /// Asks the licence server to convert the licence of the type to a new number of mailboxes; when it does, the
+        /// licences are asked again.
+        /// </summary>
+        public virtual bool ConvertLicense(LicenseKeyTypeEnum licenseKeyType, int newMailboxLicenseCount, int languageID, out string processMessage, Guid usergroupID)
+        {
+            string url = Configuration.AppSettings[LICENSE_SERVER_URL_SETTING] + "?Login_Product=" + Uri.EscapeDataString(ConvertLicenseKeyTypeToProductCode(licenseKeyType))
+                + "&Login_ConvertMailboxCount=" + newMailboxLicenseCount.ToString(System.Globalization.CultureInfo.InvariantCulture) + "&Login_Lang=" + languageID.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            if (!PerformLicenseRequest(url, null, out processMessage))
+                return false;
+
+            ForceLogin(usergroupID);
+            return true;
+        }
+
+        /// <summary>
+        /// Unblocks an installation that the licence system blocked, with the code its owner got: the licence server
+        /// checks the code; when it takes it, the block is lifted and the licences are asked again.
+        /// </summary>
+        public virtual bool UnblockForcefullyBlockedInstallation(string code)
+        {
+            string processMessage;
+            string url = Configuration.AppSettings[LICENSE_SERVER_URL_SETTING] + "?Login_UnblockCode=" + Uri.EscapeDataString(code ?? string.Empty);
+            if (!PerformLicenseRequest(url, null, out processMessage))
+                return false;
+
+            Configuration.LicenseSystemBlockInstallation = false;
+            Login();
+            return true;
+        }
+
+        /// <summary>
+        /// Sends a request of the licence system: true when the server answers without a LoginError, else false with the
+        /// server's message (or the failure).
+        /// </summary>
+        private static bool PerformLicenseRequest(string url, string body, out string processMessage)
+        {
+            XmlDocument xmlDoc;
+            try
+            {
+                xmlDoc = PerformRequest(url, body);
+            }
+            catch (Exception ex)
+            {
+                processMessage = ex.Message;
+                return false;
+            }
+
+            XmlNode error = xmlDoc == null ? null : xmlDoc.SelectSingleNode("/LoginSystem/LoginError");
+            if (xmlDoc == null || error != null)
+            {
+                processMessage = error != null ? error.InnerText : "License :: no answer from the licence server";
+                return false;
+            }
+
+            processMessage = string.Empty;
+            return true;
+        }
+
+        /// <summary>
+        /// Tells the engine that the login failed its validation (the event the engine subscribes to).
+        /// </summary>
+        protected void FireOnLoginLicenseValidationError()
+        {
+            SolutionEventPool.Current.FireEvent(EVENTTAG_LOGIN_VALIDATIONERROR, this);
+        }
+
+        /// <summary>
+        /// Ends a login that the edition made itself: a successful one saves the licence data under the name and tells
+        /// the engine; a failed one tells the engine that the validation failed.
+        /// </summary>
+        protected void ValidateLoginResult(bool loginSucceeded, string licenseDataListName)
+        {
+            if (loginSucceeded)
+            {
+                SaveLicenseDataList(licenseDataListName);
+                SolutionEventPool.Current.FireEvent(EVENTTAG_LOGIN_SUCCESSFULL, this);
+            }
+            else
+            {
+                FireOnLoginLicenseValidationError();
+            }
+        }
+
+        /// <summary>
+        /// The checksum that a machine ID carries when it is sent to the licence server.
+        /// </summary>
+        public static string CreateMachineIDChecksum(string machineID)
+        {
+            return PellaLor.Common.Security.Checksum.GenerateChecksum(machineID);
+        }
+
         private static bool HoldsEnabledLicense(LicenseDataList licenseDataList)
         {
             foreach (LicenseData licenseData in licenseDataList)
@@ -432,7 +541,7 @@ namespace PellaLor.Common.License
         /// Sends a request to the licence server and reads its XML answer. No address, or no answer,
         /// gives an exception.
         /// </summary>
-        private static XmlDocument PerformRequest(string url, string body)
+        protected static XmlDocument PerformRequest(string url, string body)
         {
             if (string.IsNullOrEmpty(url))
                 throw new InvalidOperationException("License :: no licence server is set (" + LICENSE_SERVER_URL_SETTING + ")");

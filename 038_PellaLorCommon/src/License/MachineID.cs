@@ -18,7 +18,20 @@ namespace PellaLor.Common.License
         /// </summary>
         public static string CreateMachineID()
         {
-            StringBuilder source = new StringBuilder(Environment.MachineName);
+            return CreateMachineID(new StringBuilder(Environment.MachineName));
+        }
+
+        /// <summary>
+        /// The machine ID as the installations of earlier versions made it, which took the type of the operating system
+        /// in as well (the upgrade of the Mail Gateway moves the licence logins over to it).
+        /// </summary>
+        public static string CreateLegacyMachineID(PellaLor.Common.Platform.OperatingSystemVersionEnum operatingSystem)
+        {
+            return CreateMachineID(new StringBuilder(Environment.MachineName).Append('|').Append(operatingSystem.ToString()));
+        }
+
+        private static string CreateMachineID(StringBuilder source)
+        {
             try
             {
                 foreach (NetworkInterface adapter in NetworkInterface.GetAllNetworkInterfaces())

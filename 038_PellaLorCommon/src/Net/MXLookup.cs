@@ -15,8 +15,16 @@ namespace PellaLor.Common.Net
         /// </summary>
         public static List<MXRecord> GetMXRecords(string domain)
         {
+            return GetMXRecords(domain, null);
+        }
+
+        /// <summary>
+        /// The same, asking the given DNS servers (the product's when null).
+        /// </summary>
+        public static List<MXRecord> GetMXRecords(string domain, IEnumerable<string> dnsServers)
+        {
             List<MXRecord> records = new List<MXRecord>();
-            Response response = new Resolver().Query(domain, QType.MX);
+            Response response = (dnsServers == null ? new Resolver() : new Resolver(dnsServers)).Query(domain, QType.MX);
             foreach (AnswerRR answer in response.Answers)
             {
                 RecordMX mx = answer.RECORD as RecordMX;

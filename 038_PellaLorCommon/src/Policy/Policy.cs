@@ -278,6 +278,212 @@ namespace PellaLor.Common.Policy
 
         #endregion
 
+        #region Editing (the administration and the upgrades)
+
+        // The filters and actions of the policy are what runs; an edit changes them, and UpdatePolicyInPolicyList writes
+        // them (their order and their settings) back into the policy's settings for the policy list to be saved.
+
+        /// <summary>
+        /// The settings a filter starts with: those of a new instance of it; null when the filter is not there.
+        /// </summary>
+        public IMailFilterSettings CreateDefaultMailFilterSettings(Guid mailFilterGUID)
+        {
+            IMailFilter filter = PluginManager.Current.NewMailFilterInstance(mailFilterGUID);
+            return filter == null ? null : filter.GetSettings();
+        }
+
+        /// <summary>
+        /// Adds the filter to the direction (its instance, bound to the policy), unless it is there already; null when the
+        /// filter is not there.
+        /// </summary>
+        public IMailFilter AddMailFilter(Guid mailFilterGUID, MailDirectionEnum mailDirection)
+        {
+            IMailFilter filter = GetMailFilter(mailFilterGUID, mailDirection);
+            if (filter != null)
+                return filter;
+
+            filter = PluginManager.Current.NewMailFilterInstance(mailFilterGUID);
+            if (filter == null)
+                return null;
+
+            MailFilter mailFilter = filter as MailFilter;
+            if (mailFilter != null)
+                mailFilter.InitializeMailFilter(PolicyGUID);
+            GetFilters(mailDirection).Add(filter);
+            return filter;
+        }
+
+        public void DeleteMailFilter(Guid mailFilterGUID, MailDirectionEnum mailDirection)
+        {
+            IMailFilter filter = GetMailFilter(mailFilterGUID, mailDirection);
+            if (filter == null)
+                return;
+
+            GetFilters(mailDirection).Remove(filter);
+            MailFilter mailFilter = filter as MailFilter;
+            if (mailFilter != null)
+                mailFilter.UninitializeMailFilter();
+        }
+
+        /// <summary>
+        /// The settings an action of the kind starts with: those of a new instance of it bound to the policy.
+        /// </summary>
+        public IPolicyActionSettings CreateDefaultPolicyActionSettings(Guid policyActionGUID, PolicyActionTypeEnum type)
+        {
+            IPolicyAction policyAction = NewPolicyAction(policyActionGUID, type, Guid.Empty);
+            return policyAction == null ? null : policyAction.GetSettings();
+        }
+
+        private IPolicyAction NewPolicyAction(Guid policyActionGUID, PolicyActionTypeEnum type, Guid rangeGuid)
+        {
+            IPolicyAction policyAction = PluginManager.Current.NewPolicyActionInstance(policyActionGUID);
+            PolicyAction.PolicyAction boundAction = policyAction as PolicyAction.PolicyAction;
+            if (boundAction != null)
+                boundAction.InitializePolicyAction(PolicyGUID, type, rangeGuid);
+            return policyAction;
+        }
+
+        /// <summary>
+        /// Adds the action to the accept or block actions of the direction, unless it is there already.
+        /// </summary>
+        public IPolicyAction AddPolicyAction(Guid policyActionGUID, PolicyActionTypeEnum type, MailDirectionEnum mailDirection)
+        {
+            IPolicyAction policyAction = GetPolicyAction(policyActionGUID, type, mailDirection);
+            if (policyAction != null)
+                return policyAction;
+
+            policyAction = NewPolicyAction(policyActionGUID, type, Guid.Empty);
+            if (policyAction != null)
+                (type == PolicyActionTypeEnum.Block ? GetBlockActions(mailDirection) : GetAcceptActions(mailDirection)).Add(policyAction);
+            return policyAction;
+        }
+
+        public void DeletePolicyAction(Guid policyActionGUID, PolicyActionTypeEnum type, MailDirectionEnum mailDirection)
+        {
+            IPolicyAction policyAction = GetPolicyAction(policyActionGUID, type, mailDirection);
+            if (policyAction != null)
+                (type == PolicyActionTypeEnum.Block ? GetBlockActions(mailDirection) : GetAcceptActions(mailDirection)).Remove(policyAction);
+        }
+
+        private PolicyActionRangeList GetAdvancedPolicyActionRange(Guid rangeGuid, MailDirectionEnum mailDirection)
+        {
+            return GetAdvancedBlockActions(mailDirection).Find(delegate(PolicyActionRangeList range) { return range.RangeGUID == rangeGuid; });
+        }
+
+        /// <summary>
+        /// Adds the action to the spam score range of the advanced block actions, unless it is there already; null when
+        /// there is no such range.
+        /// </summary>
+        public IPolicyAction AddAdvancedPolicyAction(Guid policyActionGUID, PolicyActionTypeEnum type, Guid rangeGuid, MailDirectionEnum mailDirection)
+        {
+            PolicyActionRangeList range = GetAdvancedPolicyActionRange(rangeGuid, mailDirection);
+            if (range == null)
+                return null;
+
+            IPolicyAction policyAction = GetAdvancedPolicyAction(policyActionGUID, type, rangeGuid, mailDirection);
+            if (policyAction != null)
+                return policyAction;
+
+            policyAction = NewPolicyAction(policyActionGUID, type, rangeGuid);
+            if (policyAction != null)
+                range.PolicyActionList.Add(policyAction);
+            return policyAction;
+        }
+
+        public void DeleteAdvancedPolicyAction(Guid policyActionGUID, PolicyActionTypeEnum type, Guid rangeGuid, MailDirectionEnum mailDirection)
+        {
+            IPolicyAction policyAction = GetAdvancedPolicyAction(policyActionGUID, type, rangeGuid, mailDirection);
+            if (policyAction != null)
+                GetAdvancedPolicyActionRange(rangeGuid, mailDirection).PolicyActionList.Remove(policyAction);
+        }
+
+        /// <summary>
+        /// Sets the score range (and the filter it applies to) of a spam score range of the advanced block actions.
+        /// </summary>
+        public void SetPolicyActionRangeSettings(Guid rangeGuid, PolicyActionTypeEnum type, PolicyActionListRangeSettings settings, MailDirectionEnum mailDirection)
+        {
+            int index = MailDirectionEnumIndexMapper.GetIndex(mailDirection);
+            List<PolicyActionRangeList> ranges = _advancedBlockActions[index];
+            int position = ranges.FindIndex(delegate(PolicyActionRangeList range) { return range.RangeGUID == rangeGuid; });
+            if (position == -1)
+                return;
+
+            ranges[position] = new PolicyActionRangeList(rangeGuid, settings.RangeMin, settings.RangeMax, ranges[position].PolicyActionList);
+            _advancedBlockActionFilters[index][position] = settings.MailFilterGuid;
+        }
+
+        public void DeletePolicyActionRange(Guid rangeGuid, PolicyActionTypeEnum type, MailDirectionEnum mailDirection)
+        {
+            int index = MailDirectionEnumIndexMapper.GetIndex(mailDirection);
+            int position = _advancedBlockActions[index].FindIndex(delegate(PolicyActionRangeList range) { return range.RangeGUID == rangeGuid; });
+            if (position == -1)
+                return;
+
+            _advancedBlockActions[index].RemoveAt(position);
+            _advancedBlockActionFilters[index].RemoveAt(position);
+        }
+
+        /// <summary>
+        /// Writes the filters and actions of the policy, in their order and with their settings, into its settings and
+        /// puts these into the list in place of the policy's entry (or adds them).
+        /// </summary>
+        public void UpdatePolicyInPolicyList(PolicySettingsListEx policyList)
+        {
+            foreach (MailDirectionEnum mailDirection in MailDirectionEnumIndexMapper.GetMailDirectionEnumerator())
+            {
+                int index = MailDirectionEnumIndexMapper.GetIndex(mailDirection);
+
+                List<PolicyMailFilterSettings> filterSettings = _settings.GetMailFilterSettings(mailDirection);
+                List<PolicyMailFilterSettings> oldFilterSettings = new List<PolicyMailFilterSettings>(filterSettings);
+                filterSettings.Clear();
+                foreach (IMailFilter filter in _filters[index])
+                {
+                    PolicyMailFilterSettings old = oldFilterSettings.Find(delegate(PolicyMailFilterSettings entry) { return entry.MailFilterGuid == filter.ModuleGUID; });
+                    filterSettings.Add(new PolicyMailFilterSettings(filter.ModuleGUID, old != null ? old.LicenseTypeRequired : GetLicenseTypeRequired(filter.ModuleGUID), filter.GetSettings()));
+                }
+
+                WriteActionSettings(_settings.GetAcceptActionsSettings(mailDirection), PolicyActionTypeEnum.Accept, _acceptActions[index]);
+                WriteActionSettings(_settings.GetBlockActionsSettings(mailDirection), PolicyActionTypeEnum.Block, _blockActions[index]);
+
+                List<PolicyActionListRangeSettings> rangeSettings = _settings.GetAdvancedBlockActionRangeSettings(mailDirection);
+                rangeSettings.Clear();
+                for (int i = 0; i != _advancedBlockActions[index].Count; i++)
+                {
+                    PolicyActionRangeList range = _advancedBlockActions[index][i];
+                    PolicyActionListRangeSettings settings = new PolicyActionListRangeSettings(range.RangeGUID, range.MinimumScore, range.MaximumScore, _advancedBlockActionFilters[index][i]);
+                    WriteActionSettings(settings.PolicyActionSettings, PolicyActionTypeEnum.Block, range.PolicyActionList);
+                    rangeSettings.Add(settings);
+                }
+            }
+
+            int position = policyList.Policies.FindIndex(delegate(PolicySettings entry) { return entry.PolicyGuid == PolicyGUID; });
+            if (position == -1)
+                policyList.Policies.Add(_settings);
+            else
+                policyList.Policies[position] = _settings;
+        }
+
+        private static void WriteActionSettings(List<PolicyActionSettings> actionSettings, PolicyActionTypeEnum type, PolicyActionList policyActions)
+        {
+            actionSettings.Clear();
+            foreach (IPolicyAction policyAction in policyActions)
+                actionSettings.Add(new PolicyActionSettings(policyAction.ModuleGUID, type, policyAction.GetSettings()));
+        }
+
+        private static MailFilterLicenseTypeRequiredEnum GetLicenseTypeRequired(Guid mailFilterGUID)
+        {
+            MailFilterLicenseTypeRequiredEnum result = 0;
+            foreach (MailFilterLicenseTypeRequiredEnum licenseType in Enum.GetValues(typeof(MailFilterLicenseTypeRequiredEnum)))
+            {
+                if (PluginManager.Current.GetPluginGuidsByLicenseTypeRequired(licenseType).Contains(mailFilterGUID))
+                    result |= licenseType;
+            }
+
+            return result == 0 ? MailFilterLicenseTypeRequiredEnum.None : result;
+        }
+
+        #endregion
+
         #region IPluginGlobalMasterServiceSettingsParticipant Members
 
         /// <summary>

@@ -246,6 +246,125 @@ namespace PellaLor.Common.Policy
 
         #endregion
 
+        #region Editing (the administration)
+
+        /// <summary>
+        /// Creates a policy of the usergroup (with the settings of another policy when one is named) and saves the list;
+        /// gives its GUID.
+        /// </summary>
+        public Guid CreateNewPolicy(string policyName, Guid usergroupID, Guid copySettingsFromPolicyGUID)
+        {
+            PolicySettingsListEx list = GetPolicyList();
+            PolicySettings policy = new PolicySettings(Guid.NewGuid(), usergroupID, policyName, false);
+            PolicySettings source = copySettingsFromPolicyGUID == Guid.Empty ? null : list.GetPolicy(copySettingsFromPolicyGUID);
+            if (source != null)
+            {
+                foreach (MailDirectionEnum mailDirection in MailDirectionEnumIndexMapper.GetMailDirectionEnumerator())
+                {
+                    foreach (PolicyMailFilterSettings filter in source.GetMailFilterSettings(mailDirection))
+                        policy.GetMailFilterSettings(mailDirection).Add(new PolicyMailFilterSettings(filter.MailFilterGuid, filter.LicenseTypeRequired, filter.Settings == null ? null : filter.Settings.Clone()));
+                    CopyActionSettings(source.GetAcceptActionsSettings(mailDirection), policy.GetAcceptActionsSettings(mailDirection));
+                    CopyActionSettings(source.GetBlockActionsSettings(mailDirection), policy.GetBlockActionsSettings(mailDirection));
+                    foreach (PolicyActionListRangeSettings range in source.GetAdvancedBlockActionRangeSettings(mailDirection))
+                    {
+                        PolicyActionListRangeSettings copy = new PolicyActionListRangeSettings(Guid.NewGuid(), range.RangeMin, range.RangeMax, range.MailFilterGuid);
+                        CopyActionSettings(range.PolicyActionSettings, copy.PolicyActionSettings);
+                        policy.GetAdvancedBlockActionRangeSettings(mailDirection).Add(copy);
+                    }
+                    policy.SetUseAdvancedBlockActionList(mailDirection, source.GetUseAdvancedBlockActionList(mailDirection));
+                }
+            }
+
+            list.Policies.Add(policy);
+            SetPolicyList(list);
+            return policy.PolicyGuid;
+        }
+
+        private static void CopyActionSettings(List<PolicyActionSettings> source, List<PolicyActionSettings> destination)
+        {
+            foreach (PolicyActionSettings action in source)
+                destination.Add(new PolicyActionSettings(action.PolicyActionGuid, action.PolicyActionType, action.Settings == null ? null : action.Settings.Clone()));
+        }
+
+        /// <summary>
+        /// Deletes a policy of the usergroup and saves the list: false for the usergroup's default policy, or a policy
+        /// that is not the usergroup's.
+        /// </summary>
+        public bool DeletePolicy(Guid policyGUID, Guid usergroupID)
+        {
+            PolicySettingsListEx list = GetPolicyList();
+            PolicySettings policy = list.GetPolicy(policyGUID);
+            if (policy == null || policy.IsDefault || policy.UsergroupID != usergroupID)
+                return false;
+
+            list.Policies.Remove(policy);
+            SetPolicyList(list);
+            return true;
+        }
+
+        /// <summary>
+        /// Turns the advanced block actions (by spam score range) of a direction of the policy on or off, and saves.
+        /// </summary>
+        public void ToggleAdvancedPolicyAction(Guid policyGuid, bool useAdvancedPolicyActionRanges, MailDirectionEnum mailDirection)
+        {
+            PolicySettingsListEx list = GetPolicyList();
+            PolicySettings policy = list.GetPolicy(policyGuid);
+            if (policy == null)
+                return;
+
+            policy.SetUseAdvancedBlockActionList(mailDirection, useAdvancedPolicyActionRanges);
+            SetPolicyList(list);
+        }
+
+        /// <summary>
+        /// Adds a spam score range to the advanced block actions of a direction of the policy, with the block actions of
+        /// the policy, or those of another range, or none, and saves; gives the range's GUID (Guid.Empty without the
+        /// policy).
+        /// </summary>
+        public Guid CreateNewAdvancedPolicyActionRange(Guid policyGuid, PolicyAction.PolicyActionTypeEnum policyActionType, MailDirectionEnum mailDirection, uint minSpamScore, uint maxSpamScore, bool copyStandardPolicies, Guid copyFromAdvancedPolicyActionRangeGuid)
+        {
+            PolicySettingsListEx list = GetPolicyList();
+            PolicySettings policy = list.GetPolicy(policyGuid);
+            if (policy == null)
+                return Guid.Empty;
+
+            PolicyActionListRangeSettings range = new PolicyActionListRangeSettings(Guid.NewGuid(), minSpamScore, maxSpamScore, Guid.Empty);
+            if (copyStandardPolicies)
+            {
+                CopyActionSettings(policy.GetBlockActionsSettings(mailDirection), range.PolicyActionSettings);
+            }
+            else if (copyFromAdvancedPolicyActionRangeGuid != Guid.Empty)
+            {
+                PolicyActionListRangeSettings source = PolicyActionListRangeSettings.GetPolicyActionRangeList(policy.GetAdvancedBlockActionRangeSettings(mailDirection), copyFromAdvancedPolicyActionRangeGuid);
+                if (source != null)
+                    CopyActionSettings(source.PolicyActionSettings, range.PolicyActionSettings);
+            }
+
+            policy.GetAdvancedBlockActionRangeSettings(mailDirection).Add(range);
+            SetPolicyList(list);
+            return range.RangeGuid;
+        }
+
+        /// <summary>
+        /// Calls a method of a filter or an action of a direction of the policy (the plug-in's administration asks its
+        /// instance there); null without the policy or the plug-in.
+        /// </summary>
+        public object PolicyPluginMethodInvocation(Guid policyGUID, Guid moduleGUID, MailDirectionEnum mailDirection, string methodName, object[] parameters)
+        {
+            Policy policy = GetPolicy(policyGUID) as Policy;
+            if (policy == null)
+                return null;
+
+            IMailFilter filter = policy.GetMailFilter(moduleGUID, mailDirection);
+            if (filter != null)
+                return filter.PluginMethodInvocation(methodName, parameters, true);
+
+            PolicyAction.IPolicyAction policyAction = policy.GetPolicyAction(moduleGUID, PolicyAction.PolicyActionTypeEnum.Accept, mailDirection) ?? policy.GetPolicyAction(moduleGUID, PolicyAction.PolicyActionTypeEnum.Block, mailDirection);
+            return policyAction == null ? null : policyAction.PluginMethodInvocation(methodName, parameters, true);
+        }
+
+        #endregion
+
         #region IPluginGlobalMasterServiceSettingsParticipant Members
 
         /// <summary>

@@ -36,6 +36,11 @@ namespace PellaLor.Common.Threading
         #region Distribution
 
         /// <summary>
+        /// The connection of this server to the grid's server; null while it runs alone.
+        /// </summary>
+        public PellaLor.Common.Net.Distributed.Messaging.Transport.DistributedClient DistributedClient { get; set; }
+
+        /// <summary>
         /// Fires the event of the command with its data on the members of the grid it names.
         /// </summary>
         /// <param name="command">The command to distribute.</param>

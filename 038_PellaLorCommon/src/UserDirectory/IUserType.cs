@@ -43,7 +43,31 @@ namespace PellaLor.Common.UserDirectory
     Stealth = AntivirusEnabled,
     // the name 009's MailGateway licence helper gives the flag it counts against the gateway licence: the user's
     // mails are analyzed (filtered for spam)
-    AnalyzeRequired = FilterEnabled
+    AnalyzeRequired = FilterEnabled,
+    // the names the Mail Gateway (017) gives the two filtering flags in its licence management, its hosted licence management
+    // and its Active Directory directory
+    Filtering = FilterEnabled,
+    Filter = FilterEnabled,
+    Antivirus = AntivirusEnabled,
+    Antiviren = AntivirusEnabled,
+    VirusCheck = AntivirusEnabled,
+    /// <summary>
+    /// The Mail Gateway's upgrade (017 RunOnce): the user's policy may have new block list entries, so the user must be
+    /// authenticated again (<see cref="ReAuthenticate"/>) before the entries apply. New meanings, their own bits.
+    /// </summary>
+    MayHaveNewBlockListEntries = 8,
+    ReAuthenticate = 16,
+    /// <summary>
+    /// The state the Mail Gateway's hosted trial (017) gives the users of a trial usergroup: a new meaning, its own bit.
+    /// </summary>
+    TrialException = 32,
+    /// <summary>
+    /// The Mail Gateway's mail processor (017, as EnterpriseUserStateEnum) processes a sender's mail by the sender's policy
+    /// when the sender's filtering (<see cref="FilterEnabled"/>) or learning from the sender's mail is on: learning is a
+    /// new meaning, its own bit.
+    /// </summary>
+    FilteringEnabled = FilterEnabled,
+    LearningEnabled = 64
   }
 
   public enum UserTypeEnum : byte
@@ -97,7 +121,14 @@ namespace PellaLor.Common.UserDirectory
     // mailboxes, the user the others merge into and the users merged into it (as the database user directory takes them)
     Default = User,
     Primary = MergeOthersToThisUser,
-    Alias = UserToBeMerged
+    Alias = UserToBeMerged,
+
+    // the names the Mail Gateway (017) gives a normal mailbox (its accept-recipient test, its hosted trial, its Active
+    // Directory directory), a mail group, and the users of a usergroup that its data checker removes
+    Normal = User,
+    NormalUser = User,
+    MailGroup = DistributionGroup,
+    Status = DeletedUser
   }
 
   /// <summary>

@@ -10,5 +10,10 @@ namespace PellaLor.Common.Web.Administration
 		Sales,
 
 		Support,
+
+		/// <summary>
+		/// The name the Mail Gateway's administration (017) gives <see cref="Support"/>.
+		/// </summary>
+		Technical = Support,
 	}
 }

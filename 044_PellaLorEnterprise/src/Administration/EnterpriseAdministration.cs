@@ -24,9 +24,11 @@ using PellaLor.Common.Datatypes;
 
 namespace PellaLor.Enterprise.Administration
 {
+    using Policy = PellaLor.Common.Policy.Policy;
+
 	public abstract class EnterpriseAdministration<TUserDirectory, TUser> 
 		: PellaLor.Common.Web.Administration.Server.ServerAdministrationInterface,
-		IEnterpriseAdminInteraction
+		IEnterpriseAdministration
 		where TUserDirectory : IEnterpriseUserDirectory<TUser>
 		where TUser : IEnterpriseUser
 	{
@@ -1048,7 +1050,7 @@ namespace PellaLor.Enterprise.Administration
 				PluginMethodInvocation(
 									NotificationManagerService<TUserDirectory, TUser>.MODULE_GUID,
 									"SetNotificationList",
-									new object[] {list});
+									new object[] {list}, false);
 			}
 			catch (Exception ex)
 			{

@@ -13,6 +13,10 @@ namespace PellaLor.Enterprise.Diagnostics
         Verbose = 0,
         Medium = 1,
         Important = 2,
-        Fatal = 3
+        Fatal = 3,
+        // the names the Mail Gateway's licence managements (017) give the level of an important information: an error
+        // (all users disabled by a licence violation) and a message of the licence server
+        Error = Fatal,
+        MajorStateInformations = Important
     }
 }

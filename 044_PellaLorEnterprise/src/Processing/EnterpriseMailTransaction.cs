@@ -18,7 +18,7 @@ namespace PellaLor.Enterprise.Processing
     /// Reference-counted state of one mail transaction; it holds references on the mail and the
     /// filter result and releases them on pooling or disposal.
     /// </summary>
-    internal abstract class EnterpriseMailTransaction : ReferenceCounter, IEnterpriseMailTransaction
+    internal abstract class EnterpriseMailTransaction : ReferenceCounter, IEnterpriseMailTransaction, IPoolableObject
     {
         #region members
 

@@ -15,5 +15,14 @@ namespace PellaLor.Enterprise.UserDirectory
         /// The name 045's login gives <see cref="Username"/>: the login with user name and password alone
         /// </summary>
         UsernameAndPassword = Username,
+        /// <summary>
+        /// The names the Mail Gateway (017) gives the login types: not read yet, one customer usergroup beside the
+        /// solution's (the user name alone), several (usergroup and user name), and the default that finds the usergroup
+        /// from the user's email address
+        /// </summary>
+        None = Unknown,
+        SingleTenant = Username,
+        MultiTenant = UsergroupAndUsername,
+        Autodiscover = EmailAddress,
     }
 }

@@ -91,6 +91,10 @@ namespace PellaLor.Enterprise.UserDirectory
         Workgroup = DatabaseDirectory,
         SingleLDAP = DatabaseDirectory,
         Internal = DatabaseDirectory,
+        /// <summary>
+        /// The name the Mail Gateway's mail processor (017) gives <see cref="DatabaseDirectory"/>: the product's own directory
+        /// </summary>
+        PellaLor = DatabaseDirectory,
 
         /// <summary>
         /// The names the Mail Gateway's site (009) gives <see cref="DatabaseDirectory"/>: the product's own directory,

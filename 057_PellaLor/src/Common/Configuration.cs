@@ -687,6 +687,53 @@ namespace PellaLor.Common
 			Always		= 1 << 1
 		}
 
+		/// <summary>
+		/// The machine ID of the last licence login of a product (kept for the uninstall, where the database may be gone),
+		/// in the installation key as LastMachineID_&lt;product code&gt;; null clears it.
+		/// </summary>
+		static public string GetLastMachineID(string productCode)
+		{
+			return GetInstallationValue("LastMachineID_" + productCode, null) as string;
+		}
+
+		static public void SetLastMachineID(string productCode, string lastMachineID)
+		{
+			if (lastMachineID != null)
+			{
+				SetInstallationValue("LastMachineID_" + productCode, lastMachineID, RegistryValueKind.String);
+			}
+			else
+			{
+				using (RegistryKey key = Registry.LocalMachine.CreateSubKey(WhitelabelConfiguration.RegistryRootPath + @"Installation"))
+				{
+					key.DeleteValue("LastMachineID_" + productCode, false);
+				}
+			}
+		}
+
+		/// <summary>
+		/// The number of threads and their priority that a processing queue starts with before its settings are read:
+		/// one thread per processor.
+		/// </summary>
+		static public int DefaultProcessingThreadCount
+		{
+			get { return Environment.ProcessorCount; }
+		}
+
+		static public System.Threading.ThreadPriority DefaultProcessingThreadPriority
+		{
+			get { return System.Threading.ThreadPriority.Normal; }
+		}
+
+		/// <summary>
+		/// The sections of the Mail Gateway's configuration file that its inbound queue reads: the SMTP server's inbound
+		/// section, which the SMTP server and the transactions read as SMTPServer/Inbound at the file's root (the root
+		/// section is the gateway's own, ".").
+		/// </summary>
+		public const string MAILGATEWAY_SECTION_NAME = ".";
+		public const string SMTPSERVER_SECTION_NAME = "SMTPServer";
+		public const string SMTPSERVER_INBOUND_SECTION_NAME = "Inbound";
+
 		static public UseExplicitTLSEnum UseExplicitTLS
 		{
 			get { return (UseExplicitTLSEnum) Convert.ToInt32(GetInstallationValue("UseExplicitTLS", (int) UseExplicitTLSEnum.Yes)); }

@@ -11,6 +11,24 @@ namespace PellaLor.Common
 	public static class Conversion
 	{
 		/// <summary>
+		/// Reads an ISO 8601 date or date and time (2024-05-31, 2024-05-31T12:00:00, with or without a zone) as the licence
+		/// server writes them; a value that cannot be read gives DateTime.MinValue when ignoreErrors is set.
+		/// </summary>
+		static public DateTime ConvertFromISODate(string value, bool ignoreErrors)
+		{
+			DateTime result;
+			if (DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out result))
+			{
+				return result;
+			}
+			if (ignoreErrors)
+			{
+				return DateTime.MinValue;
+			}
+			throw new FormatException("Not an ISO date: " + value);
+		}
+
+		/// <summary>
 		/// ASCII digit table indexed by a 4-bit nibble, for upper-case hex output.
 		/// </summary>
 		private static readonly byte[] NibbleToHex = Encoding.ASCII.GetBytes("0123456789ABCDEF");

@@ -12,6 +12,15 @@ namespace PellaLor.Common.Interop.Win32
     public static class Win32Kernel
     {
         /// <summary>
+        /// Makes sure that the code may call unmanaged code (the engine's native calls), before anything calls it: throws
+        /// a SecurityException when the permission is not granted.
+        /// </summary>
+        public static void EnsureUnmanagedCodePermission()
+        {
+            new System.Security.Permissions.SecurityPermission(System.Security.Permissions.SecurityPermissionFlag.UnmanagedCode).Demand();
+        }
+
+        /// <summary>
         /// The well-known security identifiers of Windows (WELL_KNOWN_SID_TYPE), by their Win32 values.
         /// </summary>
         public enum WELL_KNOWN_SID_TYPE

@@ -1,7 +1,6 @@
 using System.Xml;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.Plugin.v1.Client.Help;
 using PellaLor.Enterprise.Data.Help;
 using PellaLor.MailGateway.Data.Help;
 

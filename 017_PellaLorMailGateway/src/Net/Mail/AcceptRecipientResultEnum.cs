@@ -23,5 +23,10 @@ namespace PellaLor.MailGateway.Net.Mail
         HoneypotRevokeEmail = 32, // email should be discarded accordingly
         DictionaryAttackGuard = 64, // received mail to unknown domain with invalid recipients
         DoNotHoneypot = 128, // DAG Low setting overriding hp setting
+        // The names the accept-recipient test gives its answers for a domain with the honeypot on:
+        // while the mailbox is searched for, the mail is accepted and reported as greylisted and
+        // honeypotted; once the search is queued, as honeypotted.
+        AcceptAndBlock = SendAgainWhileWeSearchForTheMailbox | Honeypot,
+        HoneypotFound = Honeypot,
     }
 }

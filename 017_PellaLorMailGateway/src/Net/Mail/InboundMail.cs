@@ -3,7 +3,8 @@ namespace PellaLor.MailGateway.Net.Mail
 	using PellaLor.Common;
 	using PellaLor.Common.Datatypes;
 	using PellaLor.Common.Net.Mail;
-	using PellaLor.Common.Net.Mail.MailStrategy;
+	using static PellaLor.Common.Net.Mail.MailStrategy;
+	using PellaLor.Common.Core.Mail;
 	using PellaLor.Common.Plugin.v1;
 	using PellaLor.MailGateway.UserDirectory;
 	using PellaLor.MailGateway.UserDirectory.DatabaseDirectory;

@@ -4,7 +4,7 @@ namespace PellaLor.MailGateway.Net.Mail
 	using PellaLor.Common.Datatypes;
 	using PellaLor.Common.Diagnostics;
 	using PellaLor.Common.Net.Mail;
-	using PellaLor.Common.Net.Mail.MailStrategy;
+	using static PellaLor.Common.Net.Mail.MailStrategy;
 	using PellaLor.Common.Plugin.v1.UserDirectory;
 	using PellaLor.Common.Policy;
 	using PellaLor.Common.UserDirectory;

@@ -2,12 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 
-using PellaLor.Common.Configuration;
+using PellaLor.Common;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Net.Sockets;
 using PellaLor.Common.Net.Sockets.SSL;
 using PellaLor.Common.Threading;
+using static PellaLor.Common.Configuration;
 
 namespace PellaLor.MailGateway.Net.Mail
 {

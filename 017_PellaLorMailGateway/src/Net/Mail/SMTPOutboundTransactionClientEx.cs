@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 
-using PellaLor.Common.Configuration;
+using PellaLor.Common;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Net.Sockets.SSL;
 using PellaLor.Common.Threading;

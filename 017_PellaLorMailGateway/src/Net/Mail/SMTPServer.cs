@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using PellaLor.Common;
-using PellaLor.Common.Configuration;
 using PellaLor.Common.Data;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.IO;

@@ -8,7 +8,6 @@ using System.Threading;
 using System.Net.Sockets;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.Datatypes.Encoding;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Net.Sockets;

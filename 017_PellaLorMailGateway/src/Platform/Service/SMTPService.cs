@@ -10,7 +10,6 @@ using PellaLor.Common.Platform;
 using PellaLor.Common.Platform.Service;
 
 using PellaLor.MailGateway.Diagnostics;
-using PellaLor.MailGateway.Recovery;
 
 namespace PellaLor.MailGateway.Platform.Service
 {

@@ -7,7 +7,6 @@ using System.Reflection;
 using Microsoft.Win32;
 
 using PellaLor.Common;
-using PellaLor.Common.Configuration;
 using PellaLor.Common.Platform;
 using PellaLor.Common.Platform.Service;
 

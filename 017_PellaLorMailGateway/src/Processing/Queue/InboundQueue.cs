@@ -12,13 +12,15 @@ namespace PellaLor.MailGateway.Processing.Queue
     using PellaLor.Common.Diagnostics;
     using PellaLor.Common.IO;
     using PellaLor.Common.Net.Mail;
+    using PellaLor.Common.Net.Mail.Mime;
     using PellaLor.Common.Platform;
     using PellaLor.Common.Plugin.v1;
     using PellaLor.Common.Threading;
 
     using PellaLor.Enterprise.Diagnostics;
 
-    using PellaLor.MailGateway.Algorithms.ExtendedSMTPFiltering;
+    using PellaLor.Enterprise.Platform.IIS.SMTP.IPC;
+using PellaLor.MailGateway.Algorithms.ExtendedSMTPFiltering;
     using PellaLor.MailGateway.Diagnostics;
     using PellaLor.MailGateway.Net.Mail;
     using PellaLor.MailGateway.Processing.Transaction;
@@ -423,14 +425,14 @@ namespace PellaLor.MailGateway.Processing.Queue
             MailGatewayReportEmailData reportData = transaction.ReportEmailData;
 
             // Report if not a validation email and not a GuardAgainst_X email
-            if ((reportData.ReportState & MailGatewayHoneypotManager.ReportStateEnum.IsInbound) == MailGatewayHoneypotManager.ReportStateEnum.IsInbound &&
-               (reportData.ReportState & MailGatewayHoneypotManager.ReportStateEnum.IsValidationProcess) != MailGatewayHoneypotManager.ReportStateEnum.IsValidationProcess)
+            if ((reportData.ReportState & ExtendedSMTPFilteringStateEnum.IsInbound) == ExtendedSMTPFilteringStateEnum.IsInbound &&
+               (reportData.ReportState & ExtendedSMTPFilteringStateEnum.IsValidationProcess) != ExtendedSMTPFilteringStateEnum.IsValidationProcess)
             {
                 this._honeypotManager.ReportEmail(reportData);
             }
 
             // If guard-against-X then report as bounce
-            if ((reportData.ReportState & MailGatewayHoneypotManager.ReportStateEnum.IsGuardAgainstDictionaryAttacksBounce) == MailGatewayHoneypotManager.ReportStateEnum.IsGuardAgainstDictionaryAttacksBounce)
+            if ((reportData.ReportState & ExtendedSMTPFilteringStateEnum.IsGuardAgainstDictionaryAttacksBounce) == ExtendedSMTPFilteringStateEnum.IsGuardAgainstDictionaryAttacksBounce)
             {
                 // A dictionary-attack bounce is reported again here, even if the inbound report
                 // above already ran.
@@ -438,7 +440,7 @@ namespace PellaLor.MailGateway.Processing.Queue
             }
 
             // If sender should be greylisted
-            if ((reportData.ReportState & MailGatewayHoneypotManager.ReportStateEnum.ShouldBeGreylisted) == MailGatewayHoneypotManager.ReportStateEnum.ShouldBeGreylisted)
+            if ((reportData.ReportState & ExtendedSMTPFilteringStateEnum.ShouldBeGreylisted) == ExtendedSMTPFilteringStateEnum.ShouldBeGreylisted)
             {
                 // Greylisting returns before any non-delivery report is sent and before anything
                 // is stored.

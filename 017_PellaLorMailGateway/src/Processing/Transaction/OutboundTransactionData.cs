@@ -11,7 +11,6 @@ using PellaLor.Common.Net.Mail.Mime;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.UserDirectory;
-using PellaLor.Common.Plugin.v1.User;
 using PellaLor.Common.Policy.PolicyAction;
 using PellaLor.Common.Policy;
 using PellaLor.MailGateway.Net.Routing;

@@ -25,6 +25,10 @@ namespace PellaLor.MailGateway.Resources.Text
 		internal const int TextIDLoginName = 5;
 		internal const int TextIDLoginPassword = 6;
 		internal const int TextIDClickHereToResetYourPasswordAndEnterTheDetailsAbove = 7;
+		// the texts of the mail that the database directory sends when it resets a user's password: its body (the
+		// link to set a password of one's own between {0} and {1}) and its subject
+		internal const int NEW_PASSWORD_HAVE_BEEN_ASSIGNED = 8;
+		internal const int PASSWORD_HAS_BEEN_RESET = 9;
 
 		private static readonly String[] TEXT = {
 			"Manually user managed database directory of mailboxes.",
@@ -34,7 +38,9 @@ namespace PellaLor.MailGateway.Resources.Text
 			"Login information",
 			"Login name",
 			"Login password",
-			"|LINK|Click here to reset your password|/LINK| and enter the details above"
+			"|LINK|Click here to reset your password|/LINK| and enter the details above",
+			"A new password has been assigned to your login. {0}Click here{1} to choose a password of your own.",
+			"Your password has been reset"
 		};
 
 		#endregion

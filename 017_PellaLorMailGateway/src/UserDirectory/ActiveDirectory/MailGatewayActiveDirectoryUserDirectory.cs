@@ -5,8 +5,6 @@ using System.IO;
 using PellaLor.Common;
 using PellaLor.Common.Data;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Localization.Domain;
-using PellaLor.Common.Localization.Exceptions;
 using PellaLor.Common.Net.Distributed.Messaging.Commands;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.UserDirectory;
@@ -19,7 +17,6 @@ using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Enterprise.UserDirectory.ActiveDirectory;
 
 using PellaLor.MailGateway.Data;
-using PellaLor.MailGateway.Domain.Objects;
 
 using DateTime=System.DateTime;
 
@@ -318,6 +315,15 @@ namespace PellaLor.MailGateway.UserDirectory.ActiveDirectory
                     ExceptionLog.Publish("Exiting SetUserList due to userList is null", ExceptionLevelEnum.Debug);
                 }
             }
+        }
+
+        /// <summary>
+        /// Creates (or updates) the gateway user of a directory entry. To be joined from the older gateway's
+        /// SMTPActiveDirectoryUserDirectory.CreateUserFromActiveDirectoryUser (032) with the Active Directory job.
+        /// </summary>
+        protected override bool CreateUserFromActiveDirectoryUser(SearchResult searchResult, System.Collections.Generic.List<Guid> knownUserIDList, Guid updateUserListBasedOnCriteriaUsergroupID, bool includeUsersInOtherUsergroups, out IMailGatewayActiveDirectoryUser user, out CreateUserResultEnum createState)
+        {
+            throw new NotImplementedException();
         }
         #endregion //Protected
 

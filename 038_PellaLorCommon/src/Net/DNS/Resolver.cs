@@ -38,6 +38,23 @@ namespace PellaLor.Common.Net.DNS
         }
 
         /// <summary>
+        /// A resolver that asks the given DNS servers (IP addresses, port 53).
+        /// </summary>
+        public Resolver(IEnumerable<string> dnsServers)
+        {
+            List<IPEndPoint> servers = new List<IPEndPoint>();
+            foreach (string dnsServer in dnsServers)
+            {
+                IPAddress address;
+                if (IPAddress.TryParse(dnsServer.Trim(), out address))
+                {
+                    servers.Add(new IPEndPoint(address, DNS_PORT));
+                }
+            }
+            _dnsServers = servers.ToArray();
+        }
+
+        /// <summary>
         /// Asks for the records of the given type under the given name.
         /// </summary>
         public Response Query(string name, QType type)

@@ -107,6 +107,51 @@ namespace PellaLor.Common.Net.Http
 		}
 
 		/// <summary>
+		/// Posts the text (UTF-8, as a form) to the address and gives the answer in a new memory stream, positioned at its
+		/// start.
+		/// </summary>
+		public bool Post(string url, string data, out Stream stream)
+		{
+			stream = null;
+			if (_disposed)
+			{
+				throw new ObjectDisposedException("HttpClient");
+			}
+
+			try
+			{
+				byte[] postData = Encoding.UTF8.GetBytes(data);
+				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+				request.Method = "POST";
+				request.ContentType = "application/x-www-form-urlencoded";
+				request.ContentLength = postData.Length;
+				request.Timeout = _socketTimeout;
+				request.ReadWriteTimeout = _socketTimeout;
+				using (Stream requestStream = request.GetRequestStream())
+				{
+					requestStream.Write(postData, 0, postData.Length);
+				}
+				using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+				using (Stream body = response.GetResponseStream())
+				{
+					MemoryStream buffer = new MemoryStream();
+					body.CopyTo(buffer);
+					buffer.Position = 0;
+					stream = buffer;
+				}
+				return true;
+			}
+			catch (WebException)
+			{
+				return false;
+			}
+			catch (IOException)
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
 		/// Downloads an address as UTF-8 text.
 		/// </summary>
 		public bool DownloadString(string url, out string content)

@@ -364,7 +364,7 @@ namespace PellaLor.Common.Net.Mail
 		/// <summary>
 		/// The bare address of "&lt;a@b&gt;", "Name &lt;a@b&gt;" or " a@b ".
 		/// </summary>
-		public static string ConvertToEmailAddress(string address)
+		public static string ConvertToEmailAddress(this string address)
 		{
 			if (address == null)
 			{
@@ -392,7 +392,7 @@ namespace PellaLor.Common.Net.Mail
 		/// <summary>
 		/// Splits a bare address at its last '@'; Empty when there is no mailbox or no domain.
 		/// </summary>
-		public static EmailAddressData SplitEmailAddress(string emailAddress)
+		public static EmailAddressData SplitEmailAddress(this string emailAddress)
 		{
 			int at = emailAddress == null ? -1 : emailAddress.LastIndexOf('@');
 			if (at <= 0 || at == emailAddress.Length - 1)
@@ -434,7 +434,7 @@ namespace PellaLor.Common.Net.Mail
 		/// The RFC 5322 form of a date, e.g. "Tue, 01 Dec 2026 10:15:00 +0100"; a local or
 		/// unspecified time carries the local offset, a UTC time +0000.
 		/// </summary>
-		public static string ConvertDateTimeToMailDateTime(DateTime dateTime)
+		public static string ConvertDateTimeToMailDateTime(this DateTime dateTime)
 		{
 			TimeSpan offset = dateTime.Kind == DateTimeKind.Utc ? TimeSpan.Zero : TimeZoneInfo.Local.GetUtcOffset(dateTime);
 			return dateTime.ToString("ddd, dd MMM yyyy HH':'mm':'ss ", CultureInfo.InvariantCulture)
@@ -459,6 +459,61 @@ namespace PellaLor.Common.Net.Mail
 		public static bool IsEndOfLineMarker(char chr)
 		{
 			return chr == '\r' || chr == '\n';
+		}
+
+		public static bool IsEndOfLineMarker(byte chr)
+		{
+			return chr == (byte)'\r' || chr == (byte)'\n';
+		}
+
+		/// <summary>
+		/// Finds the first CR or LF at or after startPos. index is its position. markerCount is 1,
+		/// or 2 when the next byte is also CR or LF, so "\r\n", "\n\n" and "\r\r" each count as one
+		/// break. Returns false, with index and markerCount 0, when no marker lies before endPos.
+		/// (joined from the older mail strategy of 023)
+		/// </summary>
+		public static bool IndexOfNewLine(byte[] buffer, int startPos, int endPos, out int index, out byte markerCount)
+		{
+			index = 0;
+			markerCount = 0;
+
+			bool isPrevEndOfLineMarker = false;
+			bool isEol = false;
+
+			index = startPos;
+			while (index != endPos)
+			{
+				isEol = IsEndOfLineMarker(buffer[index]);
+				if (isPrevEndOfLineMarker && !isEol)
+				{
+					break;
+				}
+
+				if (isEol)
+				{
+					markerCount++;
+
+					if (isPrevEndOfLineMarker)
+					{
+						break;
+					}
+
+					isPrevEndOfLineMarker = true;
+				}
+				index++;
+			}
+
+			if (isPrevEndOfLineMarker)
+			{
+				index--;
+				return true;
+			}
+			else
+			{
+				index = 0;
+				markerCount = 0;
+				return false;
+			}
 		}
 	}
 }

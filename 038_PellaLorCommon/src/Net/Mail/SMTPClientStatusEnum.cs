@@ -39,6 +39,19 @@ namespace PellaLor.Common.Net.Mail
 		/// <summary>
 		/// Successfull send (as the mail senders of the tools name it)
 		/// </summary>
-		OperationSucceed = Successfull
+		OperationSucceed = Successfull,
+		/// <summary>
+		/// The names the gateway's outbound queue (017) gives the results of a delivery: the mail was taken
+		/// (<see cref="Successfull"/>), the transaction went through to its end and the refused recipients are listed
+		/// apart (FAILEDRECIPIENTS), the server refused the sender's authentication, the delivery failed before or in
+		/// the transaction (<see cref="UnknownError"/>), no recipient took the mail (<see cref="NotSend"/>), the
+		/// server closed the connection (<see cref="Retry"/>)
+		/// </summary>
+		OK = Successfull,
+		FAILEDRECIPIENTS = 0x40,
+		AUTHENTICATIONFAILURE = 0x80,
+		GENERALFAILURE = UnknownError,
+		SENDFAIL = NotSend,
+		ConnectionClosed = Retry
 	}
 }

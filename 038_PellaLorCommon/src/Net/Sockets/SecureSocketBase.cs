@@ -20,6 +20,11 @@ namespace PellaLor.Common.Net.Sockets
 		public delegate void OnSocketError(Exception ex);
 
 		/// <summary>
+		/// The peer sent nothing within the receive timeout
+		/// </summary>
+		public delegate void OnSocketTimeout();
+
+		/// <summary>
 		/// Data has been read; a length of -1 tells that the peer closed the connection
 		/// </summary>
 		public delegate void OnSocketDataRead(byte[] buffer, int offset, int length);
@@ -33,6 +38,7 @@ namespace PellaLor.Common.Net.Sockets
 		#region Events
 		public event OnSocketClose OnClose;
 		public event OnSocketError OnError;
+		public event OnSocketTimeout OnTimeout;
 		public event OnSocketDataRead OnDataRead;
 		public event OnSocketDataWritten OnDataWritten;
 		#endregion Events
@@ -53,6 +59,19 @@ namespace PellaLor.Common.Net.Sockets
 			if (handler != null)
 			{
 				handler(ex);
+			}
+		}
+
+		protected void RaiseTimeout()
+		{
+			OnSocketTimeout handler = OnTimeout;
+			if (handler != null)
+			{
+				handler();
+			}
+			else
+			{
+				RaiseError(new TimeoutException());
 			}
 		}
 
@@ -86,6 +105,7 @@ namespace PellaLor.Common.Net.Sockets
 		{
 			OnClose = null;
 			OnError = null;
+			OnTimeout = null;
 			OnDataRead = null;
 			OnDataWritten = null;
 		}

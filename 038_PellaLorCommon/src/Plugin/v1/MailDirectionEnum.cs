@@ -47,6 +47,13 @@ namespace PellaLor.Common.Plugin.v1
         /// The name 045's solution web methods give the direction of statistics read for every
         /// direction at once (<see cref="InboundOrOutboundOrInternalMail"/>).
         /// </summary>
-        Unassigned = InboundOrOutboundOrInternalMail
+        Unassigned = InboundOrOutboundOrInternalMail,
+        /// <summary>
+        /// The names the Mail Gateway (017) gives the direction of a domain's mail: local to the usergroup (internal),
+        /// relayed for no known user (outbound), and the plug-ins' choice of both directions.
+        /// </summary>
+        Local = InternalMail,
+        Relay = Outbound,
+        Bidirectional = InboundOrOutboundOrInternalMail
     }
 }

@@ -23,7 +23,12 @@ namespace PellaLor.Common.Plugin.v1
     public class PluginMail : Mail, IPluginMail
     {
         private Dictionary<Object, Object> _data;
-        private MailDirectionEnum _mailDirection;
+        protected MailDirectionEnum _mailDirection;
+        /// <summary>
+        /// The envelope senders (SMTP MAIL FROM) that the receiving side adds; without them the senders are those of
+        /// the From headers.
+        /// </summary>
+        protected List<String> _senderEmailAddressCollection = new List<String>();
         private IPAddress _senderIPAddress;
 
         protected PluginMail()
@@ -58,6 +63,7 @@ namespace PellaLor.Common.Plugin.v1
             {
                 _mailDirection = source._mailDirection;
                 _senderIPAddress = source._senderIPAddress;
+                _senderEmailAddressCollection.AddRange(source._senderEmailAddressCollection);
             }
         }
 
@@ -75,6 +81,10 @@ namespace PellaLor.Common.Plugin.v1
         {
             get
             {
+                if (_senderEmailAddressCollection.Count != 0)
+                {
+                    return new List<String>(_senderEmailAddressCollection);
+                }
                 List<String> result = new List<String>();
                 AllHeaders.FindHeader(MailHeaderTypeEnum.FROM, (header) =>
                 {
@@ -86,6 +96,16 @@ namespace PellaLor.Common.Plugin.v1
                 });
                 return result;
             }
+        }
+
+        public void AddSender(String senderEmailAddress)
+        {
+            _senderEmailAddressCollection.Add(senderEmailAddress);
+        }
+
+        public void AddSender(int index, String senderEmailAddress)
+        {
+            _senderEmailAddressCollection.Insert(index, senderEmailAddress);
         }
 
         public Dictionary<Object, Object> Data
@@ -136,6 +156,7 @@ namespace PellaLor.Common.Plugin.v1
             PluginMail pluginMail = (PluginMail)clone;
             pluginMail._mailDirection = _mailDirection;
             pluginMail._senderIPAddress = _senderIPAddress;
+            pluginMail._senderEmailAddressCollection.AddRange(_senderEmailAddressCollection);
         }
     }
 }

@@ -356,7 +356,9 @@ namespace PellaLor.Enterprise.UserDirectory.ActiveDirectory
 		{
 			None = 0,
 			Equals = 1,
-			EndsWith = 2
+			EndsWith = 2,
+			// the name the Mail Gateway's upgrade (017 RunOnce) gives EndsWith: a user under one of the units
+			UserInOneOf = EndsWith
 		}
 
 		const EvaluationTypeEnum DEFAULT_EVALUATION_TYPE = EvaluationTypeEnum.Equals;

@@ -70,7 +70,13 @@ namespace PellaLor.Common.Datatypes
         /// <summary>
         /// The number of worker threads of the queue.
         /// </summary>
-        protected byte ThreadCount => _threadCount;
+        protected byte ThreadCount { get => _threadCount; set => _threadCount = value; }
+
+        /// <summary>
+        /// The priority of the worker threads; the thread count and the priority that the settings give apply when the
+        /// queue is next initialized.
+        /// </summary>
+        protected ThreadPriority ThreadPriority { get => _priority; set => _priority = value; }
 
         public virtual void StopQueue()
         {

@@ -35,6 +35,11 @@ namespace PellaLor.Common.Datatypes
         // and the video guides of 044, whose list is loaded when first asked for: disposed among the ordinary ones
         LazyDestroy = Normal,
         // and the Active Directory settings provider of 044: disposed by the singleton disposer among the ordinary ones
-        ExplicitDispose = Normal
+        ExplicitDispose = Normal,
+        // and the Mail Gateway's distributed manager, SMTP client provider and routing manager (017): disposed among the
+        // ordinary ones
+        DisposeOnExit = Normal,
+        SelfRegisterOnSingletonConstruction = Normal,
+        OnAppDomainShutdown = Normal
     }
 }

@@ -294,6 +294,14 @@ namespace PellaLor.Common.Platform
     /// <summary>
     /// Gets the operating product type.
     /// </summary>
+    /// <summary>
+    /// The name and version of the operating system, as the system gives them.
+    /// </summary>
+    public static string GetOperatingSystemName()
+    {
+      return Environment.OSVersion.VersionString;
+    }
+
     public static string GetOperatingProductType()
     {
       OSVERSIONINFOEX osVersionInfo = OSVersionInfo;

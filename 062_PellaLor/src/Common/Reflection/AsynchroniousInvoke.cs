@@ -22,6 +22,11 @@ namespace PellaLor.Common.Reflection
             del.BeginInvoke(arg1, EndInvoke<T1>, del);
         }
 
+        public static void FireAndForget<T1, T2, T3>(Action<T1, T2, T3> del, T1 arg1, T2 arg2, T3 arg3)
+        {
+            FireAndForget(() => del(arg1, arg2, arg3));
+        }
+
         public static void FireAndForget<T1, T2>(Action<T1, T2> del, T1 arg1, T2 arg2)
         {
             del.BeginInvoke(arg1, arg2, EndInvoke<T1, T2>, del);

@@ -14,5 +14,13 @@ namespace PellaLor.Common.Security
         {
             return Hashing.MD5Hash(data);
         }
+
+        /// <summary>
+        /// The ID of this machine's hardware, as the licence server knows the installation by it.
+        /// </summary>
+        public static string GetHardwareID()
+        {
+            return PellaLor.Common.License.MachineID.CreateMachineID();
+        }
     }
 }

@@ -55,5 +55,10 @@ namespace PellaLor.Common.Threading
 		Read = ReaderLock,
 		Write = WriterLock,
 		UpgradableReaderLock = WriterLock,
+		/// <summary>
+		/// The names the Mail Gateway's SMTP client provider and database directory (017) give the upgradeable read (taken as the writer lock).
+		/// </summary>
+		UpgradableReader = WriterLock,
+		UpgradeableReader = WriterLock,
 	}
 }

@@ -1,5 +1,4 @@
 using PellaLor.Common.Data.Schemas;
-using PellaLor.Common.Internationalization;
 using PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data;
 using PellaLor.Common.UserDirectory;
 

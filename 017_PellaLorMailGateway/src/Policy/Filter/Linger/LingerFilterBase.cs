@@ -2,10 +2,8 @@ using System;
 
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Net.Mail;
-using PellaLor.Common.Net.Mail.Strategy;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
-using PellaLor.Common.Plugin.v1.Client.Filter.Linger;
 using PellaLor.Common.Algorithms.GreyListing.Service.Data;
 using PellaLor.Common.Policy;
 using PellaLor.Common.Net.Mail.Mime;

@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
-using PellaLor.Common.Plugin.v1.Client.Filter.Linger;
 
 namespace PellaLor.MailGateway.Policy.Filter.Linger
 {

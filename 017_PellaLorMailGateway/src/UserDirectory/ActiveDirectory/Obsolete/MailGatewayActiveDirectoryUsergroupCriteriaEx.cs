@@ -99,6 +99,22 @@ namespace PellaLor.MailGateway.UserDirectory.ActiveDirectory.Obsolete
         #endregion
         #endregion
 
+        #region JsonSerialize / JsonDeserialize
+        /// <summary>
+        ///     Not implemented, as in the older criteria (MailGatewayActiveDirectoryUsergroupCriteria): these obsolete
+        ///     criteria are only read back from the binary form.
+        /// </summary>
+        public void JsonSerialize(JsonWriter writer)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void JsonDeserialize(JsonReader reader)
+        {
+            throw new NotImplementedException();
+        }
+        #endregion
+
         #region IUsergroupCriteria Members
 
         public bool Evaluate(object value)

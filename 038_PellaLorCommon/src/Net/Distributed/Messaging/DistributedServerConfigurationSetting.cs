@@ -5,11 +5,11 @@ namespace PellaLor.Common.Net.Distributed.Messaging
 	/// <summary>
 	/// The settings of the distributed manager: the configuration of the servers of a grid, which
 	/// the administration reads and writes through GetClusterConfiguration/SetClusterConfiguration
-	/// and caches (EnterpriseCacheManager). The server configuration it carries
-	/// (DistributedServerConfigurationEx) comes with the typed DataSet it extends, which is defined
-	/// nowhere yet.
+	/// and caches (EnterpriseCacheManager), with the server configuration it carries
+	/// (DistributedServerConfigurationEx).
 	/// </summary>
 	public sealed class DistributedServerConfigurationSetting : Settings
 	{
+		public PellaLor.Common.Data.Schemas.DistributedServerConfigurationEx ServerConfiguration { get; set; }
 	}
 }

@@ -35,6 +35,7 @@ namespace PellaLor.Common.Net.Mail.Mime
         RESENT_MESSAGE_ID = 19,
         RETURN_PATH = 20,
         RECEIVED = 21,
+        Received = RECEIVED,
         MIME_VERSION = 22,
         CONTENT_TYPE = 23,
         CONTENT_TRANSFER_ENCODING = 24,

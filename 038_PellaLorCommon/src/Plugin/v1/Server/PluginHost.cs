@@ -219,6 +219,19 @@ namespace PellaLor.Common.Plugin.v1.Server
 
         public abstract Object PluginMethodInvocation(Guid moduleGUID, String methodName, Object[] parameters, Boolean returnValueExpected);
 
+        /// <summary>
+        /// The same call with its three parameters given one by one, as the Mail Gateway's licence management makes it.
+        /// </summary>
+        public Object PluginMethodInvocation(Guid moduleGUID, String methodName, Object firstParameter, Object secondParameter, Object thirdParameter, Boolean returnValueExpected)
+        {
+            return PluginMethodInvocation(moduleGUID, methodName, new Object[] { firstParameter, secondParameter, thirdParameter }, returnValueExpected);
+        }
+
+        /// <summary>
+        /// The filter settings of a user who has none of his own: every filter takes its defaults.
+        /// </summary>
+        public static readonly PellaLor.Common.Plugin.v1.Client.Filter.MailFilterUserSettingsMap EMPTY_MAILFILTERUSERSETTINGSMAP = new PellaLor.Common.Plugin.v1.Client.Filter.MailFilterUserSettingsMap();
+
         #endregion
 
         #region ISingleton and IDisposable members

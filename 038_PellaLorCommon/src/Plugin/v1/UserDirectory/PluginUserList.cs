@@ -140,6 +140,40 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
         /// Returns a new list of the primary and secondary SMTP addresses of every user of this
         /// list, in the order of the users.
         /// </summary>
+        /// <summary>
+        /// The SMTP addresses of every user but the one of the unique ID.
+        /// </summary>
+        public List<string> GetAllSMTPAddressesExceptUniqueID(Guid uniqueID)
+        {
+            PluginUserList others = new PluginUserList();
+            others.AddRange(FindAll(user => user != null && !user.UniqueID.Equals(uniqueID)));
+            return others.GetAllSMTPAddresses();
+        }
+
+        /// <summary>
+        /// Counts the users whose mails are filtered for spam and those whose mails are scanned for viruses.
+        /// </summary>
+        public void GetEnabledUsers(out uint enabledUsersSpam, out uint enabledUsersVirus)
+        {
+            enabledUsersSpam = 0;
+            enabledUsersVirus = 0;
+            foreach (IPluginUser user in this)
+            {
+                if (user == null)
+                {
+                    continue;
+                }
+                if ((user.UserState & PellaLor.Common.UserDirectory.UserStateEnum.FilterEnabled) != 0)
+                {
+                    enabledUsersSpam++;
+                }
+                if ((user.UserState & PellaLor.Common.UserDirectory.UserStateEnum.AntivirusEnabled) != 0)
+                {
+                    enabledUsersVirus++;
+                }
+            }
+        }
+
         public List<string> GetAllSMTPAddresses()
         {
             List<string> result = new List<string>();

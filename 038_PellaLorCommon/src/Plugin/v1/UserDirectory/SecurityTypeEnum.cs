@@ -200,6 +200,22 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		/// What 009's forgot and reset password dialogs name, which need no login: the security type before a logon,
 		/// <see cref="Unknown"/>
 		/// </summary>
-		Logon = Unknown
+		Logon = Unknown,
+
+		/// <summary>
+		/// The names the Mail Gateway's Active Directory directory (017) gives the levels it hands out by group membership:
+		/// a mailbox that does not log in (<see cref="Anonymous"/>), the default of a directory user who logs in to their
+		/// own settings (<see cref="User"/>) and the administrator of the solution (<see cref="SolutionAdministration"/>)
+		/// </summary>
+		Basic = Anonymous,
+		Advanced = User,
+		SolutionAdmin = SolutionAdministration,
+
+		/// <summary>
+		/// The names the Mail Gateway (017) gives a mailbox its accept-recipient test creates (a normal user, as 009's
+		/// new mailbox) and the administrator its hosted trial creates for the trial usergroup
+		/// </summary>
+		SMTPPOP3 = User,
+		SecondaryPlugin = UsergroupAdministrator
 	}
 }

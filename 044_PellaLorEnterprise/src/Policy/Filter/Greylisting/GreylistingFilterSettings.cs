@@ -18,7 +18,7 @@ namespace PellaLor.Enterprise.Policy.Filter.Greylisting
     /// against the mail exchangers its domain's SPF record allows.
     /// </summary>
     [Serializable]
-    public sealed class GreylistingFilterSettings : Settings, IMailFilterSettings
+    public class GreylistingFilterSettings : Settings, IMailFilterSettings
     {
         #region Constants
 
@@ -57,7 +57,7 @@ namespace PellaLor.Enterprise.Policy.Filter.Greylisting
         {
         }
 
-        private GreylistingFilterSettings(GreylistingFilterSettings clone) : this()
+        protected GreylistingFilterSettings(GreylistingFilterSettings clone) : this()
         {
             _acceptSenderMinutes = clone._acceptSenderMinutes;
             _acceptSenderMinutesOfficeHours = clone._acceptSenderMinutesOfficeHours;
@@ -65,7 +65,7 @@ namespace PellaLor.Enterprise.Policy.Filter.Greylisting
             _officeHours = (bool[,]) clone._officeHours.Clone();
         }
 
-        private GreylistingFilterSettings(SerializationInfo info, StreamingContext context) : base(info, context)
+        protected GreylistingFilterSettings(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }
 
@@ -214,7 +214,7 @@ namespace PellaLor.Enterprise.Policy.Filter.Greylisting
                 });
         }
 
-        public IMailFilterSettings Clone()
+        public virtual IMailFilterSettings Clone()
         {
             return new GreylistingFilterSettings(this);
         }

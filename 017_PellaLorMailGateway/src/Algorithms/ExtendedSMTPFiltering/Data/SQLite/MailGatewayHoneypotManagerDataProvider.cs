@@ -1,7 +1,5 @@
 using System.Data.SQLite;
 using PellaLor.Common.IO;
-using PellaLor.Common.Compression;
-using PellaLor.Common.Internationalization;
 using PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data.SQLite;
 using PellaLor.Common.UserDirectory;
 

@@ -1,6 +1,5 @@
 using System.Data.SqlClient;
 using PellaLor.Common.Data.SqlServer;
-using PellaLor.Common.Net.IP;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Threading;
 using PellaLor.Common.UserDirectory;

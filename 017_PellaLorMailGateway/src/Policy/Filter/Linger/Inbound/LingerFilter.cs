@@ -3,7 +3,6 @@ using System;
 using PellaLor.Common;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
-using PellaLor.Common.Plugin.v1.Client.Filter.Linger;
 
 namespace PellaLor.MailGateway.Policy.Filter.Linger.Inbound
 {

@@ -36,6 +36,17 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         /// <summary>
         /// The filter delays mail of unknown senders (greylisting).
         /// </summary>
-        Greylisting = 0x100
+        Greylisting = 0x100,
+        /// <summary>
+        /// The name the Mail Gateway's linger filter (017) gives <see cref="Greylisting"/>: it receives the sender and delays.
+        /// </summary>
+        ReceiveSender = Greylisting,
+        /// <summary>
+        /// Antivirus filters that apply the virus action of a filter run before them ('delegate' filters) and those that
+        /// must have run on every mail ('entry' filters), as 044's data provider plug-in information groups them: new
+        /// meanings, their own bits.
+        /// </summary>
+        FilterReferenceProcessed = 0x200,
+        EntryMustHaveFilterProcessed = 0x400
     }
 }

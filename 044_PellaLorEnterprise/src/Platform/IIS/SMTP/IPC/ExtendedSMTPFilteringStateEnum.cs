@@ -24,6 +24,18 @@ namespace PellaLor.Enterprise.Platform.IIS.SMTP.IPC
         NOT_AVAILABLE = Unknown,
         // the report states the honeypot manager reads: a mail to report to the honeypot, and one whose report is withdrawn
         HoneypotResendRequest = HoneyPot,
-        IsTerminate_AND_HoneypotResendRequest = HoneyPot | RevokeHoneypottedEmail
+        IsTerminate_AND_HoneypotResendRequest = HoneyPot | RevokeHoneypottedEmail,
+        // the names the Mail Gateway's SMTP client handler (017) gives the states it reports of a recipient: a honeypot,
+        // a greylisted one, an honeypotted mail the engine revokes, and one not to honeypot
+        SpamHoneypot = HoneyPot,
+        SpamGreylisting = GreyList,
+        SFEngineRejectedMail = RevokeHoneypottedEmail,
+        SpamDoNotHoneypot = DoNotHoneypot,
+        // and the names its inbound queue reads: a mail to report (honeypot), the mailbox validation of the intelligent
+        // routing (not reported), a dictionary attack guard bounce, and a sender to greylist
+        IsInbound = HoneyPot,
+        IsValidationProcess = IntelligentRouting,
+        IsGuardAgainstDictionaryAttacksBounce = WildcardAddress,
+        ShouldBeGreylisted = GreyList
     }
 }

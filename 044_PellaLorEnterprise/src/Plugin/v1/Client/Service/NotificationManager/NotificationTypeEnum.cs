@@ -29,6 +29,12 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.NotificationManager
         /// The usergroup column of 045's notifications grid: it holds the entry's usergroup, no notification type,
         /// so it names no flag (<see cref="Nothing"/>) and its entries sort as equal
         /// </summary>
-        Usergroup = Nothing
+        Usergroup = Nothing,
+
+        /// <summary>
+        /// The name the Mail Gateway's hosted trial (017) gives the notice it registers for the contact of a new trial
+        /// usergroup: the licence information of <see cref="ImportantInformation"/>.
+        /// </summary>
+        LicenseApproaching = ImportantInformation
     }
 }

@@ -4,7 +4,6 @@ using System.Text;
 using System.Net;
 
 using PellaLor.Common;
-using PellaLor.Common.Configuration;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.License;
@@ -20,7 +19,6 @@ using PellaLor.Common.UserDirectory;
 
 using PellaLor.Enterprise.License;
 using PellaLor.Enterprise.UserDirectory;
-using PellaLor.MailGateway.Plugin.v1.EventManager;
 using PellaLor.MailGateway.UserDirectory;
 
 namespace PellaLor.MailGateway.Plugin.v1.Client.Service.BRAVORO.UsergroupDataChecker
@@ -266,7 +264,7 @@ namespace PellaLor.MailGateway.Plugin.v1.Client.Service.BRAVORO.UsergroupDataChe
 
                 bool usergroupsDone = false;
 
-                foreach (IUsergroup usergroup in new IterationIsolate<IUsergroup>(base.PluginHost.UsergroupList))
+                foreach (IUsergroup usergroup in new IterationIsolate<IUsergroup>(System.Linq.Enumerable.Cast<IUsergroup>(base.PluginHost.UsergroupList)))
                 {
                   if (Configuration.ShutdownFlag) break;
 

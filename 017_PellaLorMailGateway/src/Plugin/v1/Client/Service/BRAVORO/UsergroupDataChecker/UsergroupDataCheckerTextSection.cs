@@ -49,6 +49,15 @@ namespace PellaLor.MailGateway.Plugin.v1.Client.Service.BRAVORO.UsergroupDataChe
 			"Notification addresses"
 		};
 
+		/// <summary>
+		/// The text ids under the names the service and its information provider use.
+		/// </summary>
+		internal static class TextType
+		{
+			internal const int ModuleFullname = TextIDModuleFullName;
+			internal const int ModuleDescription = TextIDModuleDescription;
+		}
+
 		#endregion
 
 		#region Static Methods

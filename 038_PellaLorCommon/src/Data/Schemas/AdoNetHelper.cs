@@ -1,0 +1,29 @@
+using System.Data;
+using System.IO;
+
+namespace PellaLor.Common.Data.Schemas
+{
+    /// <summary>
+    /// Serializes a typed DataSet as its XML with the schema, so it is read back into a DataSet of the same tables
+    /// </summary>
+    public static class AdoNetHelper
+    {
+        public static byte[] SerializeTypedDataSet(DataSet dataSet)
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+                dataSet.WriteXml(stream, XmlWriteMode.WriteSchema);
+                return stream.ToArray();
+            }
+        }
+
+        public static void DeserializeTypedDataSet(DataSet dataSet, byte[] data)
+        {
+            using (MemoryStream stream = new MemoryStream(data))
+            {
+                dataSet.Clear();
+                dataSet.ReadXml(stream, XmlReadMode.IgnoreSchema);
+            }
+        }
+    }
+}
