@@ -20,11 +20,15 @@ namespace PellaLor.Common.Net.Distributed
         protected ClusterAwareObject()
         {
             IClusterAwareObjectManager manager = ObjectContainer.ResolveSingleton<IClusterAwareObjectManager>(true);
-            if (manager != null)
+            // an object that keeps nothing in the cluster (its keys are null) registers for no key
+            if (manager != null && ClusterObjectKeys != null)
             {
                 foreach (string clusterObjectKey in ClusterObjectKeys)
                 {
-                    manager.RegisterClusterAwareObject(clusterObjectKey, this);
+                    // a key that the derived constructor sets only after this one (the user directories') is not
+                    // known yet here
+                    if (clusterObjectKey != null)
+                        manager.RegisterClusterAwareObject(clusterObjectKey, this);
                 }
             }
         }
