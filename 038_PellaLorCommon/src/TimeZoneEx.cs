@@ -473,7 +473,26 @@ namespace PellaLor.Common
                     }
                     else
                     {
-                        throw new KeyNotFoundException("Cannot find the windows registry key (Time Zone).");
+                        // Without the time zone database of the Windows registry (under Mono on Linux), the zones are
+                        // those of the system's own time zone database that it knows under the same names.
+                        List<TimeZoneEx> l = new List<TimeZoneEx>();
+                        foreach (KeyValuePair<string, TimeZoneTypeEnum> entry in TimeZoneMap)
+                        {
+                            if (FindSystemTimeZone(entry.Key) != null)
+                            {
+                                TimeZoneEx zoneEx = new TimeZoneEx();
+                                zoneEx._id = entry.Key;
+                                zoneEx._timeZoneType = entry.Value;
+                                zoneEx.SetValues();
+                                l.Add(zoneEx);
+                            }
+                        }
+                        if (l.Count == 0)
+                        {
+                            throw new KeyNotFoundException("Cannot find the windows registry key (Time Zone).");
+                        }
+                        Sort(l);
+                        AvailableTimeZones = new TimeZoneEx.TimeZoneExList(l);
                     }
                 }
                 finally
@@ -541,7 +560,9 @@ namespace PellaLor.Common
                 }
                 else
                 {
-                    throw new KeyNotFoundException("Cannot find the windows registry key (Time Zone).");
+                    // the system's own time zone database (no year rules of its own): the zone's main data
+                    Refresh();
+                    tzi = _tzi;
                 }
             }
             finally
@@ -740,7 +761,7 @@ namespace PellaLor.Common
                 }
                 else
                 {
-                    throw new KeyNotFoundException("Cannot find the windows registry key (Time Zone).");
+                    SetValuesFromSystemTimeZone();
                 }
             }
             finally
@@ -756,6 +777,68 @@ namespace PellaLor.Common
                     m = null;
                 }
             }
+        }
+
+        /// <summary>
+        /// The zone of the system's own time zone database of the same name, or null.
+        /// </summary>
+        static TimeZoneInfo FindSystemTimeZone(string id)
+        {
+            try
+            {
+                return TimeZoneInfo.FindSystemTimeZoneById(id);
+            }
+            catch (TimeZoneNotFoundException)
+            {
+                return null;
+            }
+            catch (InvalidTimeZoneException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The zone's data as the registry would hold it, from the system's own time zone database: its bias and, when
+        /// it has daylight saving this year, the rule of its start and end (month, week, day of the week and time).
+        /// Throws when the system does not know the zone either.
+        /// </summary>
+        void SetValuesFromSystemTimeZone()
+        {
+            TimeZoneInfo zone = FindSystemTimeZone(_id);
+            if (zone == null)
+            {
+                throw new KeyNotFoundException("Cannot find the windows registry key (Time Zone).");
+            }
+
+            _displayName = zone.DisplayName;
+            _tzi.standardName = zone.StandardName;
+            _tzi.daylightName = zone.DaylightName;
+            _tzi.bias = -(int)zone.BaseUtcOffset.TotalMinutes;
+            _tzi.standardBias = 0;
+            _tzi.daylightBias = 0;
+            _tzi.standardDate = new Win32Kernel.SystemTime();
+            _tzi.daylightDate = new Win32Kernel.SystemTime();
+            foreach (TimeZoneInfo.AdjustmentRule rule in zone.GetAdjustmentRules())
+            {
+                if (rule.DateStart.Year <= DateTime.Today.Year && rule.DateEnd.Year >= DateTime.Today.Year && rule.DaylightDelta != TimeSpan.Zero)
+                {
+                    _tzi.daylightBias = -(int)rule.DaylightDelta.TotalMinutes;
+                    _tzi.daylightDate = ToSystemTime(rule.DaylightTransitionStart);
+                    _tzi.standardDate = ToSystemTime(rule.DaylightTransitionEnd);
+                }
+            }
+        }
+
+        static Win32Kernel.SystemTime ToSystemTime(TimeZoneInfo.TransitionTime transition)
+        {
+            Win32Kernel.SystemTime time = new Win32Kernel.SystemTime();
+            time.Month = (ushort)transition.Month;
+            time.Day = (ushort)(transition.IsFixedDateRule ? transition.Day : transition.Week);
+            time.DayOfWeek = (ushort)transition.DayOfWeek;
+            time.Hour = (ushort)transition.TimeOfDay.Hour;
+            time.Minute = (ushort)transition.TimeOfDay.Minute;
+            return time;
         }
 
         /// <summary>

@@ -90,7 +90,16 @@ namespace PellaLor.Common.IO
                         dwShareMode = 3;
                         break;
                 }
-                SafeFileHandle safeHandle = Win32Kernel.CreateFile(path, dwDesiredAccess, dwShareMode, IntPtr.Zero, dwCreationDisposition, 0, IntPtr.Zero);
+                SafeFileHandle safeHandle;
+                try
+                {
+                    safeHandle = Win32Kernel.CreateFile(path, dwDesiredAccess, dwShareMode, IntPtr.Zero, dwCreationDisposition, 0, IntPtr.Zero);
+                }
+                catch (EntryPointNotFoundException)
+                {
+                    // Without the native function (Mono on Linux) the runtime's own file stream opens the file.
+                    return new FileStream(path, mode, access, share, bufferSize);
+                }
                 if (safeHandle.IsInvalid)
                 {
                     int hr = Marshal.GetLastWin32Error();
