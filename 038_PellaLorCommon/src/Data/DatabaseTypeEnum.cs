@@ -26,9 +26,11 @@ namespace PellaLor.Common.Data
         MicrosoftSQLServer2005 = SQLServer,
 
         /// <summary>
-        /// The name the Mail Gateway's upgrade (017 RunOnce) gives <see cref="SQLServer"/>.
+        /// The name the Mail Gateway's upgrade (017 RunOnce 10) gives the database type it sets for the installations of
+        /// the previous version, which had no such setting: their data is the SQLite data that the gateway's install
+        /// processor upgrades with the SQLite providers (<see cref="SQLite"/>).
         /// </summary>
-        MsqlServer = SQLServer,
+        MsqlServer = SQLite,
 
         /// <summary>
         /// A Microsoft SQL Server (2005 and later) database attached from a single file of the installation.

@@ -40,7 +40,7 @@ namespace PellaLor.Tests.MailGateway
 			CopyFolder(TestEnvironment.BinPath, programs);
 			Directory.CreateDirectory(Path.Combine(_root, "db", "Configuration"));
 			Directory.CreateDirectory(_received);
-			File.WriteAllText(Path.Combine(_root, "db", "Configuration", "SharedConfiguration.xml"), "<?xml version=\"1.0\"?><Root><LogSettings><ExceptionLog><Enabled>true</Enabled><LogType>8</LogType><LogLevel>0</LogLevel></ExceptionLog><ActivityLog><Enabled>true</Enabled><LogType>8</LogType></ActivityLog><MailGatewayInboundLog><Enabled>8</Enabled></MailGatewayInboundLog></LogSettings></Root>");
+			File.WriteAllText(Path.Combine(_root, "db", "Configuration", "SharedConfiguration.xml"), "<?xml version=\"1.0\"?><Root><LogSettings><ExceptionLog><Enabled>true</Enabled><LogType>8</LogType><LogLevel>0</LogLevel></ExceptionLog><ActivityLog><Enabled>true</Enabled><Activities>4294967295</Activities></ActivityLog><MailGatewayInboundLog><Enabled>8</Enabled></MailGatewayInboundLog><MailGatewayOutboundLog><Enabled>8</Enabled></MailGatewayOutboundLog><CoreLog><Enabled>true</Enabled></CoreLog></LogSettings></Root>");
 
 			// the gateway's settings in its database, as the administration saves them
 			string originalDatabasePath = Configuration.DefaultDatabasePath;
@@ -90,6 +90,36 @@ namespace PellaLor.Tests.MailGateway
 		[Fact]
 		public void AMailForTheLocalDomainIsHandedToTheOrganisationsServerAndOneForAForeignDomainIsRefused()
 		{
+			// the relay rule: a recipient of a domain that is not local is taken as a honeypot address (the answer a
+			// valid mailbox gets), and the mail is never relayed to it
+			string mail = SendMail("someone@foreign.test", "user@" + LocalDomain);
+
+			Assert.StartsWith("X-Envelope-From: someone@sender.test\r\nX-Envelope-To: user@" + LocalDomain + "\r\n", mail);
+			Assert.Contains("Subject: gateway test", mail);
+			Assert.Contains("Hello through the gateway.", mail);
+			Assert.DoesNotContain("foreign.test", mail);
+		}
+
+		[Fact]
+		public void TheProtocolAndActivityLogsAreWrittenWhereTheLogSettingsName()
+		{
+			SendMail("user@" + LocalDomain);
+
+			// the logs of the settings' LogSettings section, under the installation's Logs\SMTP (the gateway's log path)
+			string logs = Path.Combine(_root, "Logs", "SMTP");
+			string inbound = ReadLog(Path.Combine(logs, "SMTPInbound"), "RCPT TO:<user@" + LocalDomain + ">");
+			Assert.Contains("MAIL FROM:<someone@sender.test>", inbound);
+			string outbound = ReadLog(Path.Combine(logs, "SMTPOutbound"), "RCPT TO:<user@" + LocalDomain + ">");
+			Assert.Contains("MAIL FROM:<someone@sender.test>", outbound);
+			ReadLog(Path.Combine(logs, "ActivityLogs"), "Mail dequeued from outbound queue");
+		}
+
+		/// <summary>
+		/// Sends a mail from someone@sender.test to the recipients through the gateway and gives what the organisation's
+		/// server received.
+		/// </summary>
+		private string SendMail(params string[] recipients)
+		{
 			using (TcpClient client = Connect())
 			using (NetworkStream stream = client.GetStream())
 			{
@@ -97,36 +127,48 @@ namespace PellaLor.Tests.MailGateway
 				Assert.StartsWith("220", reader.ReadLine());
 				Assert.StartsWith("250", Command(stream, reader, "HELO sender.test"));
 				Assert.StartsWith("250", Command(stream, reader, "MAIL FROM:<someone@sender.test>"));
-				// the relay rule: a recipient of a domain that is not local is taken as a honeypot address (the answer a
-				// valid mailbox gets), and the mail is never relayed to it
-				Assert.StartsWith("250", Command(stream, reader, "RCPT TO:<someone@foreign.test>"));
-				Assert.StartsWith("250", Command(stream, reader, "RCPT TO:<user@" + LocalDomain + ">"));
+				foreach (string recipient in recipients)
+				{
+					Assert.StartsWith("250", Command(stream, reader, "RCPT TO:<" + recipient + ">"));
+				}
 				Assert.StartsWith("354", Command(stream, reader, "DATA"));
 				Assert.StartsWith("250", Command(stream, reader,
 					"From: someone@sender.test\r\nTo: user@" + LocalDomain + "\r\nSubject: gateway test\r\nMessage-ID: <gateway-test@sender.test>\r\n\r\nHello through the gateway.\r\n."));
 				Command(stream, reader, "QUIT");
 			}
 
-			string mail = null;
-			for (int attempt = 0; attempt != 300 && mail == null; attempt++)
+			for (int attempt = 0; attempt != 300; attempt++)
 			{
 				string[] files = Directory.GetFiles(_received);
+				Thread.Sleep(200);
 				if (files.Length != 0)
 				{
-					Thread.Sleep(200);
-					mail = File.ReadAllText(files[0]);
-				}
-				else
-				{
-					Thread.Sleep(200);
+					return File.ReadAllText(files[0]);
 				}
 			}
+			throw new InvalidOperationException("The organisation's server received no mail");
+		}
 
-			Assert.NotNull(mail);
-			Assert.Contains("Subject: gateway test", mail);
-			Assert.Contains("Hello through the gateway.", mail);
-			Assert.StartsWith("X-Envelope-From: someone@sender.test\r\nX-Envelope-To: user@" + LocalDomain + "\r\n", mail);
-			Assert.DoesNotContain("foreign.test", mail);
+		/// <summary>
+		/// The text of the log files in the folder once one of them holds the text (the logs write from their queues).
+		/// </summary>
+		private static string ReadLog(string folder, string text)
+		{
+			string content = string.Empty;
+			for (int attempt = 0; attempt != 100 && content.IndexOf(text, StringComparison.Ordinal) == -1; attempt++)
+			{
+				Thread.Sleep(100);
+				content = string.Empty;
+				foreach (string file in Directory.GetFiles(folder))
+				{
+					using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+					{
+						content += reader.ReadToEnd();
+					}
+				}
+			}
+			Assert.Contains(text, content);
+			return content;
 		}
 
 		private TcpClient Connect()

@@ -311,7 +311,7 @@ namespace PellaLor.Common.Net.Mail
                         SendCommand("STARTTLS", SMTPTransactionStateEnum.StartTlsCompleted);
                         break;
                     }
-                    SendCommand("MAIL FROM:<" + _mailFrom + ">", SMTPTransactionStateEnum.MailFromCompleted);
+                    SendCommand("MAIL FROM:<" + MailStrategy.ConvertToEmailAddress(_mailFrom) + ">", SMTPTransactionStateEnum.MailFromCompleted);
                     break;
 
                 case SMTPTransactionStateEnum.StartTlsCompleted:
