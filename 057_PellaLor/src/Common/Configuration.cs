@@ -947,7 +947,7 @@ namespace PellaLor.Common
 					}
 					if (mMyKey != null)
 					{
-						return mMyKey.GetValue(pValueName);
+						return ReadValue(pValueName, null);
 					}
 				}
 				return null;
@@ -979,7 +979,7 @@ namespace PellaLor.Common
 					}
 					if (mMyKey != null)
 					{
-						return mMyKey.GetValue(pValueName, pDefaultObject);
+						return ReadValue(pValueName, pDefaultObject);
 					}
 				}
 				return pDefaultObject;
@@ -991,6 +991,18 @@ namespace PellaLor.Common
 			/// <param name="pValueName"></param>
 			/// <returns></returns>
 			/// <remarks>wretched side of COM</remarks>
+			/// <summary>
+			/// Reads a value through a handle of its own: under Mono a key's handle loses its values when another handle
+			/// of the same key closes, as the setters of the installation values open and close it.
+			/// </summary>
+			private object ReadValue(string pValueName, object pDefaultObject)
+			{
+				using (RegistryKey key = Registry.LocalMachine.OpenSubKey(mMyPath))
+				{
+					return key == null ? pDefaultObject : key.GetValue(pValueName, pDefaultObject);
+				}
+			}
+
 			public Int32 GetInt32(string pValueName)
 			{
 				return Convert.ToInt32(GetObject(pValueName));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -33,16 +34,27 @@ namespace PellaLor.Tests.MailGateway
 		private Process _service;
 		private Process _receiver;
 
+		private const string Logs = "<LogSettings><ExceptionLog><Enabled>true</Enabled><LogType>8</LogType><LogLevel>0</LogLevel></ExceptionLog>"
+			+ "<ActivityLog><Enabled>true</Enabled><Activities>4294967295</Activities></ActivityLog><MailGatewayInboundLog><Enabled>8</Enabled></MailGatewayInboundLog>"
+			+ "<MailGatewayOutboundLog><Enabled>8</Enabled></MailGatewayOutboundLog></LogSettings>";
+
 		public MailGatewayServiceTests()
 		{
 			_received = Path.Combine(_root, "received");
-			string programs = Path.Combine(_root, "App", "bin");
-			CopyFolder(TestEnvironment.BinPath, programs);
+			CopyFolder(TestEnvironment.BinPath, Path.Combine(_root, "App", "bin"));
 			Directory.CreateDirectory(Path.Combine(_root, "db", "Configuration"));
 			Directory.CreateDirectory(_received);
-			File.WriteAllText(Path.Combine(_root, "db", "Configuration", "SharedConfiguration.xml"), "<?xml version=\"1.0\"?><Root><LogSettings><ExceptionLog><Enabled>true</Enabled><LogType>8</LogType><LogLevel>0</LogLevel></ExceptionLog><ActivityLog><Enabled>true</Enabled><Activities>4294967295</Activities></ActivityLog><MailGatewayInboundLog><Enabled>8</Enabled></MailGatewayInboundLog><MailGatewayOutboundLog><Enabled>8</Enabled></MailGatewayOutboundLog><CoreLog><Enabled>true</Enabled></CoreLog></LogSettings></Root>");
+		}
 
-			// the gateway's settings in its database, as the administration saves them
+		/// <summary>
+		/// Starts the organisation's server and the gateway with its settings in its database, as the administration saves
+		/// them: the inbound connector, the outbound connectors (port and domains) and the local domain; and the
+		/// configuration file's sections.
+		/// </summary>
+		private void StartGateway(string configurationSections, params KeyValuePair<int, string[]>[] outboundConnectors)
+		{
+			File.WriteAllText(Path.Combine(_root, "db", "Configuration", "SharedConfiguration.xml"), "<?xml version=\"1.0\"?><Root>" + Logs + configurationSections + "</Root>");
+
 			string originalDatabasePath = Configuration.DefaultDatabasePath;
 			Configuration.DefaultDatabasePath = Path.Combine(_root, "db", "SQLite");
 			MailGatewayDataManager dataManager = new MailGatewayDataManager();
@@ -54,12 +66,18 @@ namespace PellaLor.Tests.MailGateway
 				inbound.Type = RoutingTypeEnum.Inbound;
 				inbound.AddressList.Add(new RoutingEntry.RouteAddressInformation("127.0.0.1", _smtpPort, RoutingStateEnum.Unknown, false));
 				routings.Add(inbound);
-				RoutingEntry organisation = new RoutingEntry(Guid.NewGuid());
-				organisation.Name = "Organisation";
-				organisation.Type = RoutingTypeEnum.Outbound;
-				organisation.AddressList.Add(new RoutingEntry.RouteAddressInformation("127.0.0.1", _receiverPort, RoutingStateEnum.Unknown, false));
-				organisation.Domains.Add(LocalDomain);
-				routings.Add(organisation);
+				foreach (KeyValuePair<int, string[]> connector in outboundConnectors)
+				{
+					RoutingEntry outbound = new RoutingEntry(Guid.NewGuid());
+					outbound.Name = "Connector " + connector.Key;
+					outbound.Type = RoutingTypeEnum.Outbound;
+					outbound.AddressList.Add(new RoutingEntry.RouteAddressInformation("127.0.0.1", connector.Key, RoutingStateEnum.Unknown, false));
+					foreach (string domain in connector.Value)
+					{
+						outbound.Domains.Add(domain);
+					}
+					routings.Add(outbound);
+				}
 				dataManager.SetConfigurationValue("Routings", "RoutingList", routings);
 				new DomainDirectory().AddDomain(new Domain(Guid.NewGuid(), LocalDomain, DomainTypeEnum.PassThrough, Guid.Empty, DateTime.MinValue, false, false, false, Guid.Empty));
 			}
@@ -70,8 +88,20 @@ namespace PellaLor.Tests.MailGateway
 				Configuration.DefaultDatabasePath = originalDatabasePath;
 			}
 
+			// the installation's registry (Mono's store of its own for it): the engine's IPC port, one that is free here, so
+			// that the service does not share the machine's with another gateway
+			string installationKey = Path.Combine(_root, "registry", "LocalMachine", "software", "pellalor enterprise", "exchange", "installation");
+			Directory.CreateDirectory(installationKey);
+			File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + FreePort() + "</value></values>");
+
+			string programs = Path.Combine(_root, "App", "bin");
 			_receiver = Start("mono", "SmtpReceiver.exe " + _receiverPort + " \"" + _received + "\"", programs);
 			_service = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(_root, "service.lock") + "\" SFService.exe Launch SFSMTP.dll", programs);
+		}
+
+		private static KeyValuePair<int, string[]> Connector(int port, params string[] domains)
+		{
+			return new KeyValuePair<int, string[]>(port, domains);
 		}
 
 		public void Dispose()
@@ -90,6 +120,7 @@ namespace PellaLor.Tests.MailGateway
 		[Fact]
 		public void AMailForTheLocalDomainIsHandedToTheOrganisationsServerAndOneForAForeignDomainIsRefused()
 		{
+			StartGateway(string.Empty, Connector(_receiverPort, LocalDomain));
 			// the relay rule: a recipient of a domain that is not local is taken as a honeypot address (the answer a
 			// valid mailbox gets), and the mail is never relayed to it
 			string mail = SendMail("someone@foreign.test", "user@" + LocalDomain);
@@ -103,6 +134,7 @@ namespace PellaLor.Tests.MailGateway
 		[Fact]
 		public void TheProtocolAndActivityLogsAreWrittenWhereTheLogSettingsName()
 		{
+			StartGateway(string.Empty, Connector(_receiverPort, LocalDomain));
 			SendMail("user@" + LocalDomain);
 
 			// the logs of the settings' LogSettings section, under the installation's Logs\SMTP (the gateway's log path)
@@ -112,6 +144,23 @@ namespace PellaLor.Tests.MailGateway
 			string outbound = ReadLog(Path.Combine(logs, "SMTPOutbound"), "RCPT TO:<user@" + LocalDomain + ">");
 			Assert.Contains("MAIL FROM:<someone@sender.test>", outbound);
 			ReadLog(Path.Combine(logs, "ActivityLogs"), "Mail dequeued from outbound queue");
+		}
+
+		[Fact]
+		public void AMailThatCannotBeDeliveredIsRetriedAndPastItsLimitEndsInTheErrorQueueWithANonDeliveryReport()
+		{
+			// the organisation's server does not answer (nothing listens on its port); the sender's domain is routed to
+			// the SMTP receiver; one retry, at once
+			StartGateway("<SMTPServer><Outbound><RetryCount>1</RetryCount><RetryIntervalMinutes>0</RetryIntervalMinutes></Outbound></SMTPServer>",
+				Connector(FreePort(), LocalDomain), Connector(_receiverPort, "sender.test"));
+
+			string report = SendMail("user@" + LocalDomain);
+
+			Assert.StartsWith("X-Envelope-From: \r\nX-Envelope-To: someone@sender.test\r\n", report);
+			Assert.Contains("user@" + LocalDomain, report);
+			Assert.NotEmpty(Directory.GetFiles(Path.Combine(_root, "Work", "Queue", "Errors", "Outbound")));
+			string activity = ReadLog(Path.Combine(_root, "Logs", "SMTP", "ActivityLogs"), "moved to");
+			Assert.Contains("Could not process outbound enqueued email", activity);
 		}
 
 		/// <summary>
@@ -210,6 +259,7 @@ namespace PellaLor.Tests.MailGateway
 			startInfo.UseShellExecute = false;
 			startInfo.WorkingDirectory = folder;
 			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(folder, "..", "..", "registry");
 			return Process.Start(startInfo);
 		}
 
