@@ -20,7 +20,8 @@ namespace PellaLor.Tests.MailGateway
 	/// installation of its own whose database holds the gateway's settings (its inbound connector on a loopback port, the
 	/// routing connector of the local domain to the organisation's mail server, and that domain), as the administration
 	/// saves them. The organisation's mail server is the SMTP receiver stand-in (bin/SmtpReceiver.exe); the licence server
-	/// is none, so the engine's login fails and mails go through as the gateway sends them without processing.
+	/// of its settings is the stand-in (bin/LicenseServer.exe), which refuses, so the engine's login fails and mails go
+	/// through as the gateway sends them without processing.
 	/// </summary>
 	[Collection("Process state")]
 	public class MailGatewayServiceTests : IDisposable
@@ -31,8 +32,10 @@ namespace PellaLor.Tests.MailGateway
 		private readonly string _received;
 		private readonly int _smtpPort = FreePort();
 		private readonly int _receiverPort = FreePort();
+		private readonly int _licenseServerPort = FreePort();
 		private Process _service;
 		private Process _receiver;
+		private Process _licenseServer;
 
 		private const string Logs = "<LogSettings><ExceptionLog><Enabled>true</Enabled><LogType>8</LogType><LogLevel>0</LogLevel></ExceptionLog>"
 			+ "<ActivityLog><Enabled>true</Enabled><Activities>4294967295</Activities></ActivityLog><MailGatewayInboundLog><Enabled>8</Enabled></MailGatewayInboundLog>"
@@ -94,7 +97,12 @@ namespace PellaLor.Tests.MailGateway
 			Directory.CreateDirectory(installationKey);
 			File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + FreePort() + "</value></values>");
 
+			// the licence server of the gateway's settings: the stand-in, which refuses every login
 			string programs = Path.Combine(_root, "App", "bin");
+			string settings = Path.Combine(programs, "PellaLor.Common.dll.config");
+			File.WriteAllText(settings, File.ReadAllText(settings).Replace("</appSettings>",
+				"<add key=\"LicenseServerUrl\" value=\"http://127.0.0.1:" + _licenseServerPort + "/enterprise/connect/license6.asmx\" /></appSettings>"));
+			_licenseServer = Start("mono", "LicenseServer.exe " + _licenseServerPort, programs);
 			_receiver = Start("mono", "SmtpReceiver.exe " + _receiverPort + " \"" + _received + "\"", programs);
 			_service = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(_root, "service.lock") + "\" SFService.exe Launch SFSMTP.dll", programs);
 		}
@@ -108,6 +116,7 @@ namespace PellaLor.Tests.MailGateway
 		{
 			Stop(_service);
 			Stop(_receiver);
+			Stop(_licenseServer);
 			try
 			{
 				Directory.Delete(_root, true);
@@ -129,6 +138,9 @@ namespace PellaLor.Tests.MailGateway
 			Assert.Contains("Subject: gateway test", mail);
 			Assert.Contains("Hello through the gateway.", mail);
 			Assert.DoesNotContain("foreign.test", mail);
+			// the licence server refused the engine's login: the mail went through without the policy's filters
+			ReadLog(Path.Combine(_root, "Logs", "SMTP", "ActivityLogs"), "License :: LICENSELOGINPERMANENTFAILURE");
+			Assert.DoesNotContain("X-PellaLor", mail);
 		}
 
 		[Fact]
