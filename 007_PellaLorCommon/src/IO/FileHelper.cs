@@ -91,7 +91,16 @@ namespace PellaLor.Common.IO
                         dwShareMode = 3;
                         break;
                 }
-                SafeFileHandle safeHandle = Win32Kernel.CreateFile(path, dwDesiredAccess, dwShareMode, IntPtr.Zero, dwCreationDisposition, 0, IntPtr.Zero);
+                SafeFileHandle safeHandle;
+                try
+                {
+                    safeHandle = Win32Kernel.CreateFile(path, dwDesiredAccess, dwShareMode, IntPtr.Zero, dwCreationDisposition, 0, IntPtr.Zero);
+                }
+                catch (EntryPointNotFoundException)
+                {
+                    // Without the native function (Mono on Linux) the runtime's own file stream opens the file.
+                    return new FileStream(path, mode, access, share, bufferSize);
+                }
                 if (safeHandle.IsInvalid)
                 {
                     int hr = Marshal.GetLastWin32Error();
@@ -158,6 +167,29 @@ namespace PellaLor.Common.IO
             return false;
         }
 
+        /// <summary>
+        /// Moves a file, replacing the destination. A missing source or any move error gives false.
+        /// </summary>
+        public static bool FileMove(string srcPath, string dstPath)
+        {
+            try
+            {
+                if (File.Exists(srcPath))
+                {
+                    if (File.Exists(dstPath))
+                    {
+                        File.Delete(dstPath);
+                    }
+                    File.Move(srcPath, dstPath);
+                    return true;
+                }
+            }
+            catch (Exception)
+            {
+            }
+            return false;
+        }
+
         public static bool FileExists(string path)
         {
             bool result = !string.IsNullOrEmpty(path);
@@ -198,6 +230,14 @@ namespace PellaLor.Common.IO
         public static bool FileSave(string path, PellaLor.Common.Datatypes.IASCIIStringBuffer data, bool obfuscate)
         {
             return FileSave(path, data.InternalBuffer, data.Length, obfuscate);
+        }
+
+        /// <summary>
+        /// Saves the mail (its RFC 822 form) as the file.
+        /// </summary>
+        public static bool FileSave(string path, PellaLor.Common.Net.Mail.IMail mail, bool obfuscate)
+        {
+            return FileSave(path, mail.GetMailBytes(), obfuscate);
         }
 
         public static bool FileSave(string path, byte[] data, bool obfuscate)
@@ -260,6 +300,16 @@ namespace PellaLor.Common.IO
                 data = null;
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Reads a file that FileSave wrote into a buffer.
+        /// </summary>
+        public static bool FileLoad(string path, out PellaLor.Common.Datatypes.IASCIIStringBuffer data, bool obfuscate)
+        {
+            byte[] bytes;
+            data = FileLoad(path, out bytes, obfuscate) ? new PellaLor.Common.Datatypes.ASCIIStringBuffer(bytes, PellaLor.Common.Datatypes.ASCIIStringBuffer.BufferInitializationStrategyEnum.UseExistingBuffer) : null;
+            return data != null;
         }
 
         /// <summary>
