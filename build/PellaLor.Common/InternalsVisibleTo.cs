@@ -9,3 +9,5 @@
 // The tools of 043 (bin/PellaLor.Common.Windows.dll) use the internal texts of the connectivity test and the antivirus definition update of 039.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Common.Windows")]
 
+// The Exchange edition's data providers (059, Data\PellaLor.Exchange.Data.dll) derive from 005's internal SQL Server base, as 063's do.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Exchange.Data")]

@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.Common;
 using System.Text;
 using PellaLor.Common;
-using PellaLor.Common.Configuration;
 using PellaLor.Common.Data;
 using PellaLor.Common.Data.SqlServer;
 using PellaLor.Common.Datatypes;
@@ -14,6 +13,7 @@ using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Threading;
 using PellaLor.Enterprise.Data.Statistics;
+using PellaLor.Enterprise.UserDirectory;
 
 namespace PellaLor.Enterprise.Data.SqlServer
 {
@@ -443,6 +443,76 @@ namespace PellaLor.Enterprise.Data.SqlServer
         }
 
         /// <summary>
+        /// Fills the toolbar's counts of all the time in the direction: the totals of all users
+        /// (Statistics) and those of the user (UserStatistics), each the largest processed count
+        /// and the blocked and ignored sums of its filter and policy groups, as the cached totals
+        /// of GetPeriodStatistics.
+        /// </summary>
+        public void GetToolbarUserStatistics<TUserType>(TUserType user, ToolbarUserStatisticsContainer statisticsContainer, MailDirectionEnum mailDirection, SqlServerConnection connection)
+            where TUserType : IEnterpriseUser
+        {
+            try
+            {
+                using (IDbTransaction transaction = connection.BeginTransaction())
+                {
+                    using (var command = new SqlServerCommand(connection))
+                    {
+                        command.Transaction = transaction as DbTransaction;
+                        for (int i = 0; i != 2; i++)
+                        {
+                            bool global = i == 0;
+                            command.Parameters.Clear();
+                            var sqlCondition = new StringBuilder(64);
+                            if (!global)
+                            {
+                                var paramUnique = new SqlServerParameter("@uniqueID", SqlDbType.BigInt, connection);
+                                paramUnique.Value = GetGuidMapId(user.UniqueID, connection, transaction);
+                                command.Parameters.Add(paramUnique);
+                                sqlCondition.Append("uniqueID=@uniqueID");
+                            }
+                            if (mailDirection != MailDirectionEnum.Both)
+                            {
+                                var paramDirection = new SqlServerParameter("@mailDirection", SqlDbType.TinyInt, connection);
+                                paramDirection.Value = (byte)MailDirectionEnumIndexMapper.GetIndex(mailDirection);
+                                command.Parameters.Add(paramDirection);
+                                sqlCondition.Append((sqlCondition.Length > 0 ? " AND " : String.Empty) + "mailDirection=@mailDirection");
+                            }
+                            command.CommandText = "SELECT COALESCE(MAX(t.processed), 0), COALESCE(SUM(t.blocked), 0), COALESCE(SUM(t.ignored), 0) " +
+                                "FROM (SELECT SUM(processed) AS processed, SUM(blocked) AS blocked, SUM(ignored) AS ignored FROM " +
+                                (global ? "[" + _tablePrefix + "Statistics]" : "[" + _tablePrefix + "UserStatistics]") +
+                                (sqlCondition.Length > 0 ? " WHERE " + sqlCondition : String.Empty) +
+                                " GROUP BY filterGUID, policyGUID) t;";
+                            using (var dataReader = command.ExecuteReader() as SqlServerDataReader)
+                            {
+                                if (dataReader != null && dataReader.Read())
+                                {
+                                    if (global)
+                                    {
+                                        statisticsContainer.GlobalProcessed = (ulong)dataReader.GetInt64(0);
+                                        statisticsContainer.GlobalBlocked = (ulong)dataReader.GetInt64(1);
+                                        statisticsContainer.GlobalIgnored = (ulong)dataReader.GetInt64(2);
+                                    }
+                                    else
+                                    {
+                                        statisticsContainer.UserProcessed = (ulong)dataReader.GetInt64(0);
+                                        statisticsContainer.UserBlocked = (ulong)dataReader.GetInt64(1);
+                                        statisticsContainer.UserIgnored = (ulong)dataReader.GetInt64(2);
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    transaction.Commit();
+                }
+            }
+            catch (Exception ex)
+            {
+                if (ExceptionLog.Enabled)
+                    ExceptionLog.Publish(ex);
+            }
+        }
+
+        /// <summary>
         /// Adds the counters of a batch of containers to the hourly rows of Statistics and
         /// UserStatistics in one transaction. Consecutive containers with the same user, policy,
         /// server, group, timestamp and direction are merged into one write per filter. The
@@ -486,21 +556,22 @@ namespace PellaLor.Enterprise.Data.SqlServer
                                     countersContainer = new uint[3];
                                     statistics.Add(mapKey, countersContainer);
                                 }
-                                // FilterFound and FilterRefused count as processed, and
-                                // FilterUserBlocked and FilterWhiteListed count as blocked. Any
+                                // A passed mail (also with a change) counts as processed, a
+                                // whitelisted one as ignored, and a caught one (also one handled
+                                // as caught) as blocked, as the SQLite provider counts them. Any
                                 // other response still creates the entry but leaves its counters
                                 // at zero.
                                 switch (statItem.Second)
                                 {
-                                    case MailFilterResponseEnum.FilterFound:
-                                    case MailFilterResponseEnum.FilterRefused:
+                                    case MailFilterResponseEnum.IsFalsePositive:
+                                    case MailFilterResponseEnum.EmailManipulated:
                                         ++countersContainer[0];
                                         break;
-                                    case MailFilterResponseEnum.FilterIgnored:
+                                    case MailFilterResponseEnum.IsWhitelist:
                                         ++countersContainer[1];
                                         break;
-                                    case MailFilterResponseEnum.FilterUserBlocked:
-                                    case MailFilterResponseEnum.FilterWhiteListed:
+                                    case MailFilterResponseEnum.IsSpam:
+                                    case MailFilterResponseEnum.IgnoreContinueMailProcessing:
                                         ++countersContainer[2];
                                         break;
                                 }

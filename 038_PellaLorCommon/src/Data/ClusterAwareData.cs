@@ -52,6 +52,14 @@ namespace PellaLor.Common.Data
         }
 
         /// <summary>
+        /// The data, as the providers take it out of its cluster key.
+        /// </summary>
+        public static explicit operator T(ClusterAwareData<T> clusterAwareData)
+        {
+            return clusterAwareData.Data;
+        }
+
+        /// <summary>
         /// The first key of the cluster aware object, or null when it announces none.
         /// </summary>
         private static string GetClusterObjectKey(IClusterAwareObject clusterAwareObject)

@@ -21,6 +21,11 @@ namespace PellaLor.Common.Data
         ESMTPServer = SQLServer,
 
         /// <summary>
+        /// The SQL Server database of the Mail Gateway's domains and users, as its SQL Server provider names it.
+        /// </summary>
+        Mail = SQLServer,
+
+        /// <summary>
         /// The Microsoft SQL Server (2005 and later) database of an installation, as the enterprise configuration names it.
         /// </summary>
         MicrosoftSQLServer2005 = SQLServer,

@@ -61,7 +61,7 @@ namespace PellaLor.Common.Data
                 this.IntegratedSecurity = !"False".Equals(key.GetValue("IntegratedSecurity") as string, StringComparison.OrdinalIgnoreCase);
                 this.UserID = key.GetValue("UserID") as string;
                 string password = key.GetValue("Password") as string;
-                this.SetPassword(String.IsNullOrEmpty(password) ? string.Empty : PellaLor.Common.Security.Cryptography.SymmetricDecryptString(password, this.StoreKeyPath));
+                this.SetPassword(String.IsNullOrEmpty(password) ? string.Empty : PellaLor.Common.Security.Cryptography.SymmetricDecryptStringSF(password, this.StoreKeyPath));
                 return true;
             }
         }
@@ -77,7 +77,7 @@ namespace PellaLor.Common.Data
                 key.SetValue("Database", this.Database ?? string.Empty);
                 key.SetValue("IntegratedSecurity", this.IntegratedSecurity.ToString());
                 key.SetValue("UserID", this.UserID ?? string.Empty);
-                key.SetValue("Password", _password.Length == 0 ? string.Empty : PellaLor.Common.Security.Cryptography.SymmetricEncryptString(Conversion.ConvertToUnsecureString(_password), this.StoreKeyPath));
+                key.SetValue("Password", _password.Length == 0 ? string.Empty : PellaLor.Common.Security.Cryptography.SymmetricEncryptStringSF(Conversion.ConvertToUnsecureString(_password), this.StoreKeyPath));
             }
         }
 

@@ -43,7 +43,10 @@ namespace PellaLor.Common.UserDirectory
     Stealth = AntivirusEnabled,
     // the name 009's MailGateway licence helper gives the flag it counts against the gateway licence: the user's
     // mails are analyzed (filtered for spam)
-    AnalyzeRequired = FilterEnabled
+    AnalyzeRequired = FilterEnabled,
+    // the names the Mail Gateway's SQL Server provider gives the flags a user gets from the default filtering settings
+    EnableSpamFilter = FilterEnabled,
+    EnableVirusFilter = AntivirusEnabled
   }
 
   public enum UserTypeEnum : byte

@@ -13,6 +13,8 @@ using PellaLor.Common.UserDirectory;
 using PellaLor.Enterprise;
 using PellaLor.Enterprise.Data.SqlServer;
 using PellaLor.Enterprise.Plugin.v1.Client.Service.NotificationManager;
+using PellaLor.Enterprise.UserDirectory;
+using PellaLor.Enterprise.UserDirectory.DatabaseDirectory;
 using PellaLor.MailGateway.Diagnostics;
 using PellaLor.MailGateway.UserDirectory;
 using PellaLor.MailGateway.UserDirectory.DatabaseDirectory;
@@ -344,6 +346,88 @@ namespace PellaLor.MailGateway.Data.SqlServer
             }
             user = default(TDatabaseUserType);
             return false;
+        }
+
+        /// <summary>
+        /// Writes the users in the caller's transaction: each user's row and addresses are deleted
+        /// and inserted again (the primary address of the Mail class, the others of the Alias
+        /// class), so an unknown ID is simply added. The password is stored for database users.
+        /// </summary>
+        public void UpdateUserInformation<TUserType>(
+            ClusterAwareDataList<TUserType> userList,
+            bool reloadUserCache,
+            SqlServerConnection connection,
+            IDbTransaction transaction) where TUserType : IEnterpriseUser
+        {
+            using (SqlServerCommand cmd = new SqlServerCommand(connection))
+            {
+                cmd.Transaction = transaction as System.Data.Common.DbTransaction;
+                for (int i = 0, count = userList.Count; i != count; i++)
+                {
+                    TUserType user = userList[i];
+                    IEnterpriseDatabaseUser databaseUser = user as IEnterpriseDatabaseUser;
+
+                    cmd.Parameters.Clear();
+                    cmd.CommandText =
+                        "DELETE FROM [" + TablePrefix + "Users] WHERE uniqueID=@uniqueID;" +
+                        "DELETE FROM [" + TablePrefix + "EmailAddresses] WHERE uniqueID=@uniqueID;";
+                    SqlServerParameter param = new SqlServerParameter("@uniqueID", SqlDbType.UniqueIdentifier, connection);
+                    param.Value = user.UniqueID;
+                    cmd.Parameters.Add(param);
+                    cmd.ExecuteNonQuery();
+
+                    cmd.CommandText =
+                        "INSERT INTO [" + TablePrefix + "Users] (uniqueID, username, name, password, userState, userType, usergroupID, policyGUID, userConfigurationPolicyGUID, languageID, securityType) " +
+                        "VALUES (@uniqueID, @username, @name, @password, @userState, @userType, @usergroupID, @policyGUID, @userConfigurationPolicyGUID, @languageID, @securityType);";
+                    param = new SqlServerParameter("@username", SqlDbType.NVarChar, 256, connection);
+                    param.Value = user.Username ?? String.Empty;
+                    cmd.Parameters.Add(param);
+                    param = new SqlServerParameter("@name", SqlDbType.NVarChar, 256, connection);
+                    param.Value = user.Name ?? String.Empty;
+                    cmd.Parameters.Add(param);
+                    param = new SqlServerParameter("@password", SqlDbType.NVarChar, 256, connection);
+                    param.Value = (databaseUser != null ? databaseUser.Password : null) ?? String.Empty;
+                    cmd.Parameters.Add(param);
+                    param = new SqlServerParameter("@userState", SqlDbType.TinyInt, connection);
+                    param.Value = (byte)user.UserState;
+                    cmd.Parameters.Add(param);
+                    param = new SqlServerParameter("@userType", SqlDbType.TinyInt, connection);
+                    param.Value = (byte)user.UserType;
+                    cmd.Parameters.Add(param);
+                    param = new SqlServerParameter("@usergroupID", SqlDbType.UniqueIdentifier, connection);
+                    param.Value = user.UsergroupID;
+                    cmd.Parameters.Add(param);
+                    param = new SqlServerParameter("@policyGUID", SqlDbType.UniqueIdentifier, connection);
+                    param.Value = user.PolicyGUID;
+                    cmd.Parameters.Add(param);
+                    param = new SqlServerParameter("@userConfigurationPolicyGUID", SqlDbType.UniqueIdentifier, connection);
+                    param.Value = user.UserConfigurationPolicyGUID;
+                    cmd.Parameters.Add(param);
+                    param = new SqlServerParameter("@languageID", SqlDbType.Int, connection);
+                    param.Value = user.LanguageID;
+                    cmd.Parameters.Add(param);
+                    param = new SqlServerParameter("@securityType", SqlDbType.TinyInt, connection);
+                    param.Value = (byte)user.SecurityType;
+                    cmd.Parameters.Add(param);
+                    cmd.ExecuteNonQuery();
+
+                    cmd.CommandText =
+                        "INSERT INTO [" + TablePrefix + "EmailAddresses] (uniqueID, email, typeID) VALUES (@uniqueID, @email, @typeID);";
+                    SqlServerParameter email = new SqlServerParameter("@email", SqlDbType.NVarChar, 256, connection);
+                    SqlServerParameter typeID = new SqlServerParameter("@typeID", SqlDbType.TinyInt, connection);
+                    cmd.Parameters.Add(email);
+                    cmd.Parameters.Add(typeID);
+                    email.Value = user.PrimarySMTPAddress ?? String.Empty;
+                    typeID.Value = (byte)UserData.EmailClass.Mail;
+                    cmd.ExecuteNonQuery();
+                    foreach (string address in user.SecondarySMTPAddresses ?? new string[0])
+                    {
+                        email.Value = address;
+                        typeID.Value = (byte)UserData.EmailClass.Alias;
+                        cmd.ExecuteNonQuery();
+                    }
+                }
+            }
         }
 
         /// <summary>

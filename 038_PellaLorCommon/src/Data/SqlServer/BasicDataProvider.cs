@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using System.Data;
 using System.Data.Common;
 using System.Reflection;
+using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Threading;
 
@@ -48,6 +49,14 @@ namespace PellaLor.Common.Data.SqlServer
         public SqlServerTypeEnum SqlServerType
         {
             get { return _sqlServerType; }
+        }
+
+        /// <summary>
+        /// Formats the providers' statements culture-invariantly (the numbers they write into SQL).
+        /// </summary>
+        protected static StringFormatter StringFormatter
+        {
+            get { return StringFormatter.SharedInstance; }
         }
 
         /// <summary>

@@ -124,6 +124,14 @@ namespace PellaLor.Common.Data.SqlServer
             return new SqlServerDataReader(_sqlCommand.ExecuteReader(behavior));
         }
 
+        /// <summary>
+        /// Runs the statement and reads its rows with the reader of this layer.
+        /// </summary>
+        public new SqlServerDataReader ExecuteReader(CommandBehavior behavior)
+        {
+            return (SqlServerDataReader)ExecuteDbDataReader(behavior);
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing)

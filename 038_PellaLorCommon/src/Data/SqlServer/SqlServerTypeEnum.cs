@@ -30,6 +30,11 @@ namespace PellaLor.Common.Data.SqlServer
         /// <summary>
         /// Microsoft SQL Server, as the extended SMTP filtering provider's stub names it.
         /// </summary>
-        MSSQL = SqlServer
+        MSSQL = SqlServer,
+
+        /// <summary>
+        /// The SQL Server of the installation, as the Mail Gateway's SQL Server provider names it.
+        /// </summary>
+        LocalServer = SqlServer
     }
 }

@@ -47,6 +47,10 @@ namespace PellaLor.Common.Plugin.v1
         /// The name 045's solution web methods give the direction of statistics read for every
         /// direction at once (<see cref="InboundOrOutboundOrInternalMail"/>).
         /// </summary>
-        Unassigned = InboundOrOutboundOrInternalMail
+        Unassigned = InboundOrOutboundOrInternalMail,
+        /// <summary>
+        /// The name 005's SQL Server statistics give every direction at once.
+        /// </summary>
+        Both = InboundOrOutboundOrInternalMail
     }
 }
