@@ -7,6 +7,8 @@ missing=()
 for package in mono-devel mono-4.0-service xvfb gcc; do
   dpkg -s "$package" >/dev/null 2>&1 || missing+=("$package")
 done
+# the LDAP server (OpenLDAP) that the Active Directory user directory's tests start on a loopback port
+dpkg -s slapd >/dev/null 2>&1 || missing+=(slapd)
 if [ ${#missing[@]} -gt 0 ]; then
   apt-get update
   DEBIAN_FRONTEND=noninteractive apt-get install -y "${missing[@]}"
