@@ -11,3 +11,5 @@
 
 // The Exchange edition's data providers (059, Data\PellaLor.Exchange.Data.dll) derive from 005's internal SQL Server base, as 063's do.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Exchange.Data")]
+// The Mail Gateway's service assembly (017 Platform/Service, bin/SFSMTP.dll) starts the gateway's internal engine.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("SFSMTP")]

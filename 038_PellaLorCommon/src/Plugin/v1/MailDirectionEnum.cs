@@ -51,6 +51,13 @@ namespace PellaLor.Common.Plugin.v1
         /// <summary>
         /// The name 005's SQL Server statistics give every direction at once.
         /// </summary>
-        Both = InboundOrOutboundOrInternalMail
+        Both = InboundOrOutboundOrInternalMail,
+        /// <summary>
+        /// The names the Mail Gateway (017) gives the direction of a domain's mail: local to the usergroup (internal),
+        /// relayed for no known user (outbound), and the plug-ins' choice of both directions.
+        /// </summary>
+        Local = InternalMail,
+        Relay = Outbound,
+        Bidirectional = InboundOrOutboundOrInternalMail
     }
 }
