@@ -54,7 +54,7 @@ namespace PellaLor.Common.Data
         /// <summary>
         /// The data, as the providers take it out of its cluster key.
         /// </summary>
-        public static explicit operator T(ClusterAwareData<T> clusterAwareData)
+        public static implicit operator T(ClusterAwareData<T> clusterAwareData)
         {
             return clusterAwareData.Data;
         }

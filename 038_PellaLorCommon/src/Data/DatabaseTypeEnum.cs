@@ -26,6 +26,11 @@ namespace PellaLor.Common.Data
         Mail = SQLServer,
 
         /// <summary>
+        /// The SQL Server database of the Mail Gateway's cluster data, as its distributed server provider names it.
+        /// </summary>
+        MSSqlServer = SQLServer,
+
+        /// <summary>
         /// The Microsoft SQL Server (2005 and later) database of an installation, as the enterprise configuration names it.
         /// </summary>
         MicrosoftSQLServer2005 = SQLServer,

@@ -35,6 +35,11 @@ namespace PellaLor.Common.Data.SqlServer
         /// <summary>
         /// The SQL Server of the installation, as the Mail Gateway's SQL Server provider names it.
         /// </summary>
-        LocalServer = SqlServer
+        LocalServer = SqlServer,
+
+        /// <summary>
+        /// The full edition of Microsoft SQL Server, as the Mail Gateway's distributed server provider names it.
+        /// </summary>
+        Full = SqlServer
     }
 }

@@ -300,7 +300,9 @@ namespace PellaLor.Enterprise.Net.Distributed.Messaging.Data.SqlServer
                      case MailFilterResponseEnum.PassWithModification:
                         filterPolicyResponseStatistic[mailFilterResponse.First][0]++;
                         break;
-                     case MailFilterResponseEnum.Ignore:
+                     // Pass and Ignore are one response of the plug-ins: the whitelisted mails count as
+                     // ignored, as the other statistics count them
+                     case MailFilterResponseEnum.Whitelist:
                         filterPolicyResponseStatistic[mailFilterResponse.First][1]++;
                         break;
                      case MailFilterResponseEnum.Reject:
