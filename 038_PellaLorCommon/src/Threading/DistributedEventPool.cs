@@ -7,7 +7,8 @@ namespace PellaLor.Common.Threading
     /// <summary>
     /// Event pool of the servers of a grid: besides the events of this process (Publish, Subscribe,
     /// FireEvent as in <see cref="EventPool"/>), DistributeCommand fires an event on the members of
-    /// the grid the command names. A server that runs alone is its whole grid, so every command
+    /// the grid the command names: a member hands it to the grid's server through its
+    /// <see cref="DistributedClient"/>; a server that runs alone is its whole grid, so every command
     /// fires here; the subscribers receive the command's data as a <see cref="FeedbackObjectEventArgs"/>
     /// and may answer in its FeedbackResult.
     /// </summary>
@@ -51,6 +52,13 @@ namespace PellaLor.Common.Threading
             if (command == null)
             {
                 throw new ArgumentNullException("command");
+            }
+
+            // a member of a grid hands the command to the grid's server
+            PellaLor.Common.Net.Distributed.Messaging.Transport.DistributedClient client = this.DistributedClient;
+            if (client != null)
+            {
+                return client.SendCommand(command);
             }
 
             FeedbackObjectEventArgs args = new FeedbackObjectEventArgs(command.Data);

@@ -1,6 +1,7 @@
 using System.Data;
 using PellaLor.Common;
 using PellaLor.Common.Data;
+using PellaLor.Enterprise.Net.Distributed.Messaging.Data.SQLite;
 
 namespace PellaLor.MailGateway.Net.Distributed.Messaging.Data.SQLite
 {
