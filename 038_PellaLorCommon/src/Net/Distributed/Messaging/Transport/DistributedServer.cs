@@ -126,7 +126,9 @@ namespace PellaLor.Common.Net.Distributed.Messaging.Transport
                 DistributedEventPool.Current.FireEvent(command.EventTag, this, args);
                 if (resultExpected)
                 {
-                    Send(senderID, new object[] { _serverID, new DistributedEventCommand(command.EventTag, args.FeedbackResult, command.CommandType), true });
+                    // the answer is the command the subscribers gave back, or their result under the command's event
+                    DistributedEventCommand answer = args.FeedbackResult as DistributedEventCommand ?? new DistributedEventCommand(command.EventTag, args.FeedbackResult, command.CommandType);
+                    Send(senderID, new object[] { _serverID, answer, true });
                 }
             }
             if ((command.CommandType & CommandTypeEnum.ClientOnly) == CommandTypeEnum.ClientOnly)
