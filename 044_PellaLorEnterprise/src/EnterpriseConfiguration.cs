@@ -34,6 +34,10 @@ namespace PellaLor.Enterprise
             Default = UserDisabled,
             GlobalMasterServiceSettingsDisabled = 4,
             ProcessDiagnosticsServiceInstalled = 8,
+            /// <summary>
+            /// The name the Mail Gateway's install processor (017) gives <see cref="UserDisabled"/>.
+            /// </summary>
+            Disabled = UserDisabled,
         }
         private const UserDirectoryTypeEnum DEFAULT_USERDIRECTORYTYPE = UserDirectoryTypeEnum.DatabaseDirectory;
         private static Configuration.ConfigurationSection InstallationData => Configuration.InstallationData;

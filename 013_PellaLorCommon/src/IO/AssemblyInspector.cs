@@ -166,6 +166,17 @@ namespace PellaLor.Common.IO
         }
         #endregion
 
+        #region GetType
+        /// <summary>
+        /// Gets a type of an assembly file by its full name; null when the assembly holds no such type.
+        /// </summary>
+        public static Type GetType(string pFullyQualifiedTypeName, string pFilename)
+        {
+            Assembly a = AssemblyLoader.GetAssembly(pFilename, true);
+            return a == null ? null : a.GetType(pFullyQualifiedTypeName, false);
+        }
+        #endregion
+
         #region CreateInstance
         public static object CreateInstance(string pFullyQualifiedAssemblyName, string pFilename, params object[] contructorParameters)
         {

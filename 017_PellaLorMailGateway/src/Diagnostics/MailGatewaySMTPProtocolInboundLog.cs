@@ -131,7 +131,7 @@ namespace PellaLor.MailGateway.Diagnostics
 
 		#region Internal static members
 
-		internal static IDiagnosticLog CreateLogger()
+		internal static MailGatewaySMTPProtocolInboundLog CreateLogger()
 		{
 			return MailGatewaySMTPProtocolInboundLog._instance;
 		}

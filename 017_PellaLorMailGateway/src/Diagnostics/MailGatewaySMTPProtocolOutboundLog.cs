@@ -155,7 +155,7 @@ namespace PellaLor.MailGateway.Diagnostics
 
 		#region Internal static members
 
-		internal static IDiagnosticLog CreateLogger()
+		internal static MailGatewaySMTPProtocolOutboundLog CreateLogger()
 		{
 			return MailGatewaySMTPProtocolOutboundLog._instance;
 		}

@@ -408,6 +408,7 @@ namespace PellaLor.Common
 
 				return InstallationData.GetInt32("IpcTcpPort", WhitelabelConfiguration.EngineIPCPort);
 			}
+			set { SetInstallationValue("IpcTcpPort", value, RegistryValueKind.DWord); }
 		}
 
 		static public string IpcTcpServerAddress
@@ -628,7 +629,14 @@ namespace PellaLor.Common
 			EnabledByUser			= 1 << 3,
 			EnabledByMasterService	= 1 << 4,
 			DeactivateExternal		= 1 << 5,
-			Forced					= 1 << 6
+			Forced					= 1 << 6,
+			/// <summary>
+			/// How the antivirus COM server's core (039 AntivirusCOMCoreFactory) runs the engine: through the COM server,
+			/// RPC or in process. New meanings, their own bits.
+			/// </summary>
+			ComAntivirusEngineEnabled	= 1 << 7,
+			RpcAntivirusEngineEnabled	= 1 << 8,
+			InprocessAntivirusEngineEnabled	= 1 << 9
 		}
 
 		/// <summary>

@@ -25,6 +25,16 @@ namespace PellaLor.Common.Platform.Service
         /// Whether the PellaLor service runs (a service that is not installed reads as not running)
         /// </summary>
         /// <returns>bool - true if it runs</returns>
+        public static bool StartPellaLorService()
+        {
+            return ServiceHelper.StartService(WhitelabelConfiguration.SolutionServiceName);
+        }
+
+        public static bool StopPellaLorService()
+        {
+            return ServiceHelper.StopService(WhitelabelConfiguration.SolutionServiceName, ServiceHelper.GetServicePid(WhitelabelConfiguration.SolutionServiceName));
+        }
+
         public static bool IsPellaLorServiceRunning()
         {
             return ServiceHelper.IsServiceRunning(WhitelabelConfiguration.SolutionServiceName);

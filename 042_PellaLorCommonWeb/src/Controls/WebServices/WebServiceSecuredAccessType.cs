@@ -8,5 +8,9 @@ namespace PellaLor.Common.Web.Controls.WebServices
 		None,
 		Token,
 		PKI,
+		/// <summary>
+		/// The name the Mail Gateway's web service security tool (017) gives <see cref="PKI"/>.
+		/// </summary>
+		Pki = PKI,
     }
 }

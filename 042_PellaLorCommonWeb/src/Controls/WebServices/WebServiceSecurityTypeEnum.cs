@@ -17,6 +17,12 @@ namespace PellaLor.Common.Web.Controls.WebServices
 		/// <summary>
 		/// The name the security configuration facade gives <see cref="IPRestrictedAccess"/>.
 		/// </summary>
-		IP = IPRestrictedAccess
+		IP = IPRestrictedAccess,
+		/// <summary>
+		/// The names the Mail Gateway's web service security tool (017) gives the flags.
+		/// </summary>
+		SecurityType_None = None,
+		SecurityType_SecuredAccess = SecuredAccess,
+		SecurityType_IPAccess = IPRestrictedAccess
     }
 }

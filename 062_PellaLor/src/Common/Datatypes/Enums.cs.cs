@@ -41,6 +41,11 @@ namespace PellaLor.Common.Datatypes
 		/// The name the request context of 045 gives <see cref="Unknown"/> when it reads the client cookie data:
 		/// neither store is chosen, so both are looked at (as <see cref="UseDefault"/>).
 		/// </summary>
-		NotSpecified = Unknown
+		NotSpecified = Unknown,
+		/// <summary>
+		/// The name the queue decoder of 017 gives <see cref="Unknown"/>: neither kind of queue file is decided yet, so
+		/// both are searched.
+		/// </summary>
+		Both = Unknown
 	}
 }

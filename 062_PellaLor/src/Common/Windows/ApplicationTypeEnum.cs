@@ -79,6 +79,8 @@ namespace PellaLor.Common.Windows
 		/// <summary>A windowed tool.</summary>
 		EmailBrowser = GUI,
 		/// <summary>A windowed tool.</summary>
-		OpenAdministrationModule = GUI
+		OpenAdministrationModule = GUI,
+		/// <summary>A windowed tool (the web service security configuration of 017).</summary>
+		AT_WindowsApplication = GUI
 	}
 }

@@ -3,7 +3,6 @@ using System;
 using PellaLor.Common;
 using PellaLor.Common.Windows;
 using PellaLor.Common.Windows.Controls;
-using PellaLor.Common.Windows.Configuration;
 using PellaLor.Common.Windows.Applications.DatabaseConversion;
 
 namespace PellaLor.MailGateway.Windows.Applications.DatabaseConversionApplication

@@ -5,18 +5,12 @@ using System.Net.Sockets;
 using System.Configuration;
 using System.Reflection;
 
-using PellaLor.Common.Collections;
 using PellaLor.Common.IO;
 using PellaLor.Common.Net.Mail;
-using PellaLor.Common.Net.Protocol;
-using PellaLor.Common.Net.Protocol.SMTP;
 using PellaLor.Common.Threading;
 using PellaLor.Common.Windows;
 
-using PellaLor.MailGateway.HealthCheck;
-using PellaLor.MailGateway.Net.Protocol.SMTP;
 using PellaLor.MailGateway.Processing;
-using PellaLor.MailGateway.Processing.Queuing;
 using System.Drawing;
 
 

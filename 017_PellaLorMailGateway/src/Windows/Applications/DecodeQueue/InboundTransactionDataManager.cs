@@ -6,7 +6,6 @@ using PellaLor.Common.IO.Serialization.JSON;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 
-using PellaLor.MailGateway.Data.Transaction;
 
 namespace PellaLor.MailGateway.Windows.Applications.DecodeQueue
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using PellaLor.Common.IO;
 using PellaLor.Common.Net.Mail;
 
-using PellaLor.MailGateway.Data.Transaction;
 using PellaLor.MailGateway.Net.Routing;
 
 namespace PellaLor.MailGateway.Windows.Applications.DecodeQueue

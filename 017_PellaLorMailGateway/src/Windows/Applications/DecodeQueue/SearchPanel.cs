@@ -7,16 +7,12 @@ using System.Text;
 using System.Windows.Forms;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.IO.Serialization.BXmlFormatter;
 using PellaLor.Common.Net.Mail;
-using PellaLor.Common.Net.Regexes.v1;
-using PellaLor.Common.Net.Sockets.Smtp;
 using PellaLor.Common.Plugin.v1.Client.Filter;
-using PellaLor.Common.Threads;
 using PellaLor.MailGateway.Net.Routing;
 using PellaLor.MailGateway.Processing.Transaction;
-using PellaLor.MailGateway.Processing.Queue.InboundQueue;
-using PellaLor.MailGateway.Processing.Queue.OutboundQueue;
+using static PellaLor.MailGateway.Processing.Queue.InboundQueue;
+using static PellaLor.MailGateway.Processing.Queue.OutboundQueue;
 using PellaLor.Common.Platform.Service;
 
 namespace PellaLor.MailGateway.Windows.Applications.DecodeQueue

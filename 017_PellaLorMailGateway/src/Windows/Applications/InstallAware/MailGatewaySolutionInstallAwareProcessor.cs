@@ -20,9 +20,6 @@ using PellaLor.Common.Platform.Process;
 using PellaLor.Common.Reflection;
 using PellaLor.Common.Security;
 using PellaLor.Common.Windows.Applications.InstallAware;
-using PellaLor.Common.Windows.Security;
-using PellaLor.Common.Winstation;
-using PellaLor.Common.Winstation.Interop;
 
 using PellaLor.Enterprise;
 

@@ -6,7 +6,6 @@ namespace PellaLor.MailGateway.Windows.Applications.LogSettingsManipulator
     using PellaLor.Common;
     using PellaLor.Common.Datatypes;
     using PellaLor.Common.Diagnostics;
-    using PellaLor.Common.Licensing;
     using PellaLor.Enterprise.Windows.Applications;
     using PellaLor.MailGateway.Diagnostics;
 

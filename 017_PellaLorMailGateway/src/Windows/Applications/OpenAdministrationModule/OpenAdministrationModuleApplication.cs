@@ -4,12 +4,8 @@ namespace PellaLor.MailGateway.Windows.Applications.OpenAdministrationModule
     using System.Windows.Forms;
 
     using PellaLor.Common;
-    using PellaLor.Common.Licensing;
     using PellaLor.Common.Windows.Controls;
-    using PellaLor.Common.Windows.Messages;
-    using PellaLor.MailGateway.Licensing;
     using PellaLor.MailGateway.Windows.Applications.SolutionAdministratorLogin;
-    using PellaLor.MailGateway.Xml;
 
     /// <summary>
     /// Class OpenAdministrationModuleApplication.

@@ -6,12 +6,10 @@ namespace PellaLor.MailGateway.Windows.Applications.ServiceManager
 
     using PellaLor.Common;    
     using PellaLor.Common.Datatypes;
-    using PellaLor.Common.Licensing;
     using PellaLor.Common.Platform.Service;
     using PellaLor.Common.Platform.Webserver;
     using PellaLor.Common.Threading;
     using PellaLor.Common.Windows;    
-    using PellaLor.MailGateway.Xml;
     
     /// <summary>
     /// Summary description for ServiceManagerApplication.

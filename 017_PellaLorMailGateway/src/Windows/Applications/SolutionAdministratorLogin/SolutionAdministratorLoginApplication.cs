@@ -3,11 +3,7 @@ namespace PellaLor.MailGateway.Windows.Applications.SolutionAdministratorLogin
     using System.Windows.Forms;
 
     using PellaLor.Common;
-    using PellaLor.Common.Licensing;
     using PellaLor.Common.Windows.Controls;
-    using PellaLor.Common.Windows.Messages;
-    using PellaLor.MailGateway.Licensing;
-    using PellaLor.MailGateway.Xml;
 
     /// <summary>
     /// Class SolutionAdministratorLoginApplication.

@@ -1,11 +1,11 @@
 using System;
 
 using PellaLor.Common.Resources.Text;
-using PellaLor.SMTP.Resources.Text;
+using PellaLor.MailGateway.Resources.Text;
 
-namespace PellaLor.SMTP.Windows.Applications.WebServiceSecurityConfiguration
+namespace PellaLor.MailGateway.Windows.Applications.WebServiceSecurityConfiguration
 {
-    public sealed class WebServiceSecurityConfigurationTextSection : ISMTPTextSection
+    public sealed class WebServiceSecurityConfigurationTextSection : IMailGatewayTextSection
     {
         private const string TEXT_SECTION = "SMTPWebServiceSecurityConfigurationApplication";
         private static readonly string[] TEXT;
@@ -57,7 +57,7 @@ namespace PellaLor.SMTP.Windows.Applications.WebServiceSecurityConfiguration
 
             // Runs the text bootstrapper once, when this section's static constructor first runs,
             // after the array is filled.
-            SMTPTextResourceBootstrapper bootstrapper = new SMTPTextResourceBootstrapper();
+            MailGatewayTextResourceBootstrapper bootstrapper = new MailGatewayTextResourceBootstrapper();
             bootstrapper.RunBootstrapper();            
         }
 
