@@ -27,8 +27,14 @@ namespace PellaLor.Tests.WindowsTools
 		/// <summary>Starts the tool through the launcher and waits for its form to be shown; null when none is.</summary>
 		public static WindowedTool Start(string name, params string[] parameters)
 		{
+			return StartFrom(Assembly, name, parameters);
+		}
+
+		/// <summary>Starts the tool of another assembly of bin/ (an edition's tools) as <see cref="Start"/> does.</summary>
+		public static WindowedTool StartFrom(string assembly, string name, params string[] parameters)
+		{
 			List<Form> before = OpenForms();
-			List<string> arguments = new List<string> { "StartApplicationEx", name, Assembly, "/-isWindowApp" };
+			List<string> arguments = new List<string> { "StartApplicationEx", name, assembly, "/-isWindowApp" };
 			foreach (string parameter in parameters)
 			{
 				arguments.Add("/parameters:" + parameter);

@@ -1,0 +1,90 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Net;
+using System.Threading;
+using System.Windows.Forms;
+using PellaLor.Common;
+using PellaLor.Common.Datatypes;
+using PellaLor.MailGateway.Processing.Transaction;
+using PellaLor.Tests.WindowsTools;
+using Xunit;
+
+namespace PellaLor.Tests.MailGatewayTools
+{
+	/// <summary>
+	/// The Mail Gateway's windowed tools, started through the launcher from bin/SFSMTP.dll
+	/// (`SFService.exe StartApplication name SFSMTP.dll`) in this process, on the X display of the tests, for an
+	/// installation of the test's own (the tools read and write its configuration).
+	/// </summary>
+	[Collection("Process state")]
+	public class MailGatewayWindowedToolsTests : IDisposable
+	{
+		public static readonly string Assembly = Path.Combine(TestEnvironment.BinPath, "SFSMTP.dll");
+
+		private readonly string _root = Path.Combine(Path.GetTempPath(), "gatewaytools-" + Guid.NewGuid().ToString("N"));
+
+		public MailGatewayWindowedToolsTests()
+		{
+			Configuration.InstallationPath = _root;
+			Directory.CreateDirectory(Configuration.ConfigurationPath);
+		}
+
+		public void Dispose()
+		{
+			Configuration.InstallationPath = null;
+			Configuration.AppSettings = null;
+			Directory.Delete(_root, true);
+		}
+
+		[Theory]
+		[InlineData("ServiceManager")]
+		[InlineData("DecodeQueue")]
+		[InlineData("DatabaseConversionApplication")]
+		[InlineData("WebServiceSecurityConfiguration")]
+		public void TheLauncherShowsTheToolsWindow(string name)
+		{
+			using (WindowedTool tool = WindowedTool.StartFrom(Assembly, name))
+			{
+				Assert.NotNull(tool);
+				Assert.True(tool.OnForm(() => tool.Form.Visible));
+			}
+		}
+
+		[Fact]
+		public void DecodeQueueReadsAMailOfTheQueueAsTheGatewaysQueueWritesIt()
+		{
+			// the settings the gateway's programs read (its configuration file's name), as the tool loads them
+			Configuration.SetAppSettingsFile(Assembly + ".config");
+			string queue = Path.Combine(_root, "Queue");
+			Directory.CreateDirectory(queue);
+			using (InboundTransactionData transaction = new InboundTransactionData(new IPEndPoint(IPAddress.Loopback, 25)))
+			{
+				// as the gateway's SMTP server fills it: the client's HELO, MAIL FROM, RCPT TO and DATA
+				transaction.ClientName = "sender.test";
+				transaction.SenderData.HeloName = "sender.test";
+				transaction.AddMailFrom("someone@sender.test");
+				transaction.AddReceipient("user@local.test");
+				transaction.SetContent(new ASCIIStringBuffer("From: someone@sender.test\r\nTo: user@local.test\r\nSubject: queued\r\n\r\nWaiting in the queue.\r\n"));
+				Assert.True(TransactionDataProvider.StoreInboundTransactionData(transaction, queue));
+			}
+
+			using (WindowedTool tool = WindowedTool.StartFrom(Assembly, "DecodeQueue"))
+			{
+				tool.OnForm(() => tool.Control<TextBox>("_txtQueueDirectory").Text = queue);
+				tool.Click("_btnSearch");
+				DataGridView grid = tool.Control<DataGridView>("_dgTransactionView");
+				IList found = null;
+				for (int attempt = 0; attempt != 100 && found == null; attempt++)
+				{
+					Thread.Sleep(100);
+					found = tool.OnForm(() => grid.DataSource as IList);
+				}
+
+				Assert.NotNull(found);
+				object mail = Assert.Single(found);
+				Assert.Equal("<someone@sender.test>", mail.GetType().GetProperty("MailFrom").GetValue(mail, null));
+			}
+		}
+	}
+}
