@@ -87,6 +87,12 @@ namespace PellaLor.Common.Platform.Process
 			{
 				ProcessStartInfo startInfo = new ProcessStartInfo( url );
 				startInfo.UseShellExecute = true;
+				// Mono on Linux opens no address through the shell: the desktop's opener of addresses is run for it
+				if( Environment.OSVersion.Platform == PlatformID.Unix )
+				{
+					startInfo = new ProcessStartInfo( "xdg-open", "\"" + url + "\"" );
+					startInfo.UseShellExecute = false;
+				}
 				using( System.Diagnostics.Process.Start( startInfo ) )
 				{
 				}
