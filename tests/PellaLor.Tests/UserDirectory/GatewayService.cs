@@ -62,6 +62,11 @@ namespace PellaLor.Tests.UserDirectory
 				Configuration.DefaultDatabasePath = originalDatabasePath;
 			}
 
+			// the IPC port of the service, which its administration tool sets, is one of this run's
+			using (Process tool = Start("mono", "SFService.exe StartApplicationEx IpcTcpPortConfiguration SFSMTP.dll /-isWindowApp /parameters:" + FreePort(), programs))
+			{
+				tool.WaitForExit();
+			}
 			_receiver = Start("mono", "SmtpReceiver.exe " + receiverPort + " \"" + Received + "\"", programs);
 			_service = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(Root, "service.lock") + "\" SFService.exe Launch SFSMTP.dll", programs);
 		}
