@@ -73,6 +73,24 @@ namespace PellaLor.Tests.UserDirectory
 
 		public string Root { get; private set; }
 
+		/// <summary>Reads the installation's database as the administration does, while the service runs.</summary>
+		public T ReadDatabase<T>(Func<MailGatewayDataManager, T> read)
+		{
+			string originalDatabasePath = Configuration.DefaultDatabasePath;
+			Configuration.DefaultDatabasePath = Path.Combine(Root, "db", "SQLite");
+			MailGatewayDataManager dataManager = new MailGatewayDataManager();
+			try
+			{
+				return read(dataManager);
+			}
+			finally
+			{
+				ObjectContainer.RemoveSingleton<MailGatewayDataManager>();
+				dataManager.Dispose();
+				Configuration.DefaultDatabasePath = originalDatabasePath;
+			}
+		}
+
 		/// <summary>The folder the SMTP receiver stand-in writes each mail it accepts to.</summary>
 		public string Received { get; private set; }
 

@@ -1,13 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.DirectoryServices;
 using System.IO;
 
 using PellaLor.Common;
 using PellaLor.Common.Data;
+using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Net.Distributed.Messaging.Commands;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.UserDirectory;
+using PellaLor.Common.Policy;
 using PellaLor.Common.Threading;
 using PellaLor.Common.UserDirectory;
 
@@ -318,12 +321,116 @@ namespace PellaLor.MailGateway.UserDirectory.ActiveDirectory
         }
 
         /// <summary>
-        /// Creates (or updates) the gateway user of a directory entry. To be joined from the older gateway's
-        /// SMTPActiveDirectoryUserDirectory.CreateUserFromActiveDirectoryUser (032) with the Active Directory job.
+        /// The gateway user of a directory entry, as the older gateway's SMTPActiveDirectoryUserDirectory (032) makes it:
+        /// a user the database knows keeps its stored state, policy, language, security type and usergroup (its usergroup
+        /// is evaluated again from the criteria when it has none, or when the criteria of its usergroup are applied again,
+        /// or of another usergroup when includeUsersInOtherUsergroups is set); an unknown one becomes a user of the first
+        /// usergroup whose criteria take its path, with the usergroup's defaults and default policy, and the security type
+        /// its Active Directory groups give. Entries that are no mailbox, or that no usergroup takes, make no user; a known
+        /// user that no usergroup takes any more comes back as DeletedUser.
         /// </summary>
-        protected override bool CreateUserFromActiveDirectoryUser(SearchResult searchResult, System.Collections.Generic.List<Guid> knownUserIDList, Guid updateUserListBasedOnCriteriaUsergroupID, bool includeUsersInOtherUsergroups, out IMailGatewayActiveDirectoryUser user, out CreateUserResultEnum createState)
+        protected override bool CreateUserFromActiveDirectoryUser(SearchResult searchResult, List<Guid> knownUserIDList, Guid updateUserListBasedOnCriteriaUsergroupID, bool includeUsersInOtherUsergroups, out IMailGatewayActiveDirectoryUser user, out CreateUserResultEnum createState)
         {
-            throw new NotImplementedException();
+            user = null;
+            createState = CreateUserResultEnum.NoChange;
+
+            try
+            {
+                ResultPropertyCollection properties = searchResult.Properties;
+                UserTypeEnum userType;
+                Guid uniqueID;
+                string adsPath, username, name, primarySMTPAddress;
+
+                if (!CreateUserFromActiveDirectoryUser(properties, out userType, out uniqueID, out adsPath, out username, out name, out primarySMTPAddress) ||
+                    string.IsNullOrEmpty(username))
+                {
+                    return false;
+                }
+                if (string.IsNullOrEmpty(name))
+                {
+                    name = username;
+                }
+
+                List<string> secondarySMTPAddresses;
+                ExpandProxyAddresses(primarySMTPAddress, ResultPropertyHelper.GetStringArray(properties, "proxyAddresses"), out secondarySMTPAddresses);
+
+                Guid usergroupID;
+                UserStateEnum userState;
+                Guid policyGUID;
+                Guid userConfigurationPolicyGUID = Guid.Empty;
+                int languageID;
+                SecurityTypeEnum securityType;
+                MailGatewayUserDatabaseState storedUser;
+                bool newUser = false;
+
+                if (knownUserIDList.Contains(uniqueID) && MailGatewayDataManager.Current.GetUserDBStateByUniqueID(uniqueID, out storedUser) && storedUser != null)
+                {
+                    usergroupID = storedUser.UsergroupID;
+                    userState = storedUser.Userstate;
+                    policyGUID = storedUser.PolicyGUID;
+                    userConfigurationPolicyGUID = storedUser.UserConfigurationPolicyGUID;
+                    languageID = storedUser.LanguageID;
+                    securityType = storedUser.SecurityType;
+
+                    if (usergroupID == Guid.Empty ||
+                        (updateUserListBasedOnCriteriaUsergroupID != Guid.Empty && (usergroupID == updateUserListBasedOnCriteriaUsergroupID || includeUsersInOtherUsergroups)))
+                    {
+                        Guid evaluatedUsergroupID = DetermineUsergroupFromActiveDirectoryPath(adsPath, userType);
+
+                        if (evaluatedUsergroupID == Guid.Empty)
+                        {
+                            if (usergroupID == Guid.Empty || usergroupID == updateUserListBasedOnCriteriaUsergroupID)
+                            {
+                                createState = CreateUserResultEnum.DeletedUser;
+                            }
+                        }
+                        else if (evaluatedUsergroupID != usergroupID &&
+                            (usergroupID == updateUserListBasedOnCriteriaUsergroupID || evaluatedUsergroupID == updateUserListBasedOnCriteriaUsergroupID))
+                        {
+                            // the user moves to the usergroup its path now falls in, and takes its default policy
+                            usergroupID = evaluatedUsergroupID;
+                            policyGUID = PolicyManager.Current.GetDefaultPolicy(usergroupID).PolicyGUID;
+                            createState = CreateUserResultEnum.UpdatedUser;
+                        }
+                    }
+                }
+                else
+                {
+                    usergroupID = DetermineUsergroupFromActiveDirectoryPath(adsPath, userType);
+                    IUsergroup usergroup = usergroupID == Guid.Empty ? null : ObjectContainer.ResolveSingleton<IUsergroupDirectoryProvider>(true).Current.Usergroups.GetUsergroup(usergroupID);
+                    if (usergroup == null)
+                    {
+                        return false;
+                    }
+
+                    userState = usergroup.DefaultUserState;
+                    policyGUID = PolicyManager.Current.GetDefaultPolicy(usergroupID).PolicyGUID;
+                    languageID = usergroup.DefaultLanguageID;
+                    securityType = ((MailGatewayActiveDirectoryUserDirectorySettings)UserDirectorySettings).DefaultSecurityType;
+                    createState = CreateUserResultEnum.NewUser;
+                    newUser = true;
+                }
+
+                user = new MailGatewayActiveDirectoryUser(uniqueID, username, name, primarySMTPAddress, secondarySMTPAddresses.ToArray(),
+                    usergroupID, userState, userType, policyGUID, userConfigurationPolicyGUID, languageID, securityType, adsPath);
+
+                if (newUser)
+                {
+                    user.SecurityType = DetermineSecurityTypeFromUserGroupMembership(user, searchResult);
+                }
+            }
+            catch (Exception exception)
+            {
+                if (ExceptionLog.Enabled)
+                {
+                    ExceptionLog.Publish(exception, ExceptionLevelEnum.Error);
+                }
+
+                user = null;
+                createState = CreateUserResultEnum.NoChange;
+            }
+
+            return user != null;
         }
         #endregion //Protected
 

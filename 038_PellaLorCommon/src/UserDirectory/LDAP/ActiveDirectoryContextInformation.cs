@@ -11,6 +11,11 @@ namespace PellaLor.Common.UserDirectory.LDAP
         private readonly List<ActiveDirectoryUnitInformation> _trustedDomains = new List<ActiveDirectoryUnitInformation>();
 
         /// <summary>
+        /// The server the settings name (host or host:port), or empty for the domain's own; the searches bind to it
+        /// </summary>
+        public string Server { get; set; }
+
+        /// <summary>
         /// The distinguished name of the domain of the server, e.g. DC=example,DC=com
         /// </summary>
         public string DefaultNamingContext { get; set; }

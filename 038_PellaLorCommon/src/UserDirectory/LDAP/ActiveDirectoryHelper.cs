@@ -111,8 +111,10 @@ namespace PellaLor.Common.UserDirectory.LDAP
 
                 try
                 {
-                    directoryEntry = BuildDirectoryEntry("rootDSE", server, username, password, domain);
-                    object nativeObject = directoryEntry.NativeObject;
+                    // Mono's directory client reads the root DSE at the empty name (it takes "rootDSE" for a malformed DN)
+                    directoryEntry = BuildDirectoryEntry(Environment.OSVersion.Platform == PlatformID.Unix ? string.Empty : "rootDSE", server, username, password, domain);
+                    directoryEntry.RefreshCache(new string[] { "defaultNamingContext", "configurationNamingContext", "rootDomainNamingContext" });
+                    activeDirectoryInfo.Server = server;
 
                     activeDirectoryInfo.DefaultNamingContext = directoryEntry.Properties["defaultNamingContext"].Value.ToString().Trim();
                     activeDirectoryInfo.DefaultConfigurationContext = directoryEntry.Properties["configurationNamingContext"].Value.ToString().Trim();
@@ -127,7 +129,7 @@ namespace PellaLor.Common.UserDirectory.LDAP
 
                     if (autoDiscoverTrustedDomains)
                     {
-                        directoryEntry = new DirectoryEntry("LDAP://" + activeDirectoryInfo.RootNamingContext);
+                        directoryEntry = GetSearchRoot(activeDirectoryInfo, activeDirectoryInfo.RootNamingContext);
                         activeDirectoryInfo.TrustedDomains.Add(new ActiveDirectoryUnitInformation(activeDirectoryInfo.RootNamingContext.ToLowerInvariant(),
                             activeDirectoryInfo.RootNamingContext.Replace("DC=", string.Empty).Replace(",", "."), new string[] { "top", "domain", "domainDNS" }));
 
@@ -192,7 +194,16 @@ namespace PellaLor.Common.UserDirectory.LDAP
 
         public static DirectoryEntry GetDefaultSearchRoot(ActiveDirectoryContextInformation contextInfo)
         {
-            return new DirectoryEntry("LDAP://" + contextInfo.DefaultNamingContext);
+            return GetSearchRoot(contextInfo, contextInfo.DefaultNamingContext);
+        }
+
+        /// <summary>
+        /// The entry of the given path (a distinguished name) on the server the context was detected at: the server the
+        /// settings name, or the domain's own when they name none
+        /// </summary>
+        public static DirectoryEntry GetSearchRoot(ActiveDirectoryContextInformation contextInfo, string path)
+        {
+            return new DirectoryEntry(string.IsNullOrEmpty(contextInfo.Server) ? "LDAP://" + path : "LDAP://" + contextInfo.Server + "/" + path);
         }
         #endregion
 
@@ -229,7 +240,7 @@ namespace PellaLor.Common.UserDirectory.LDAP
 
                 foreach (ActiveDirectoryUnitInformation adUnitInfo in contextInfo.TrustedDomains)
                 {
-                    searchRoot = new DirectoryEntry("LDAP://" + adUnitInfo.AdsPath);
+                    searchRoot = GetSearchRoot(contextInfo, adUnitInfo.AdsPath);
 
                     searchResult = SearchSingleObject(searchRoot, LDAPQuery, properties);
 
@@ -388,7 +399,7 @@ namespace PellaLor.Common.UserDirectory.LDAP
 
                 foreach (ActiveDirectoryUnitInformation adUnitInfo in contextInfo.TrustedDomains)
                 {
-                    searchRoot = new DirectoryEntry("LDAP://" + adUnitInfo.AdsPath);
+                    searchRoot = GetSearchRoot(contextInfo, adUnitInfo.AdsPath);
                     searchResultList.AddRange(SearchObjects(searchRoot, LDAPQuery, properties));
                 }
 
@@ -1017,7 +1028,7 @@ namespace PellaLor.Common.UserDirectory.LDAP
             {
                 foreach (ActiveDirectoryUnitInformation adUnitInfo in contextInfo.TrustedDomains)
                 {
-                    searchRoot = new DirectoryEntry("LDAP://" + adUnitInfo.AdsPath);
+                    searchRoot = GetSearchRoot(contextInfo, adUnitInfo.AdsPath);
 
                     SearchResultCollection searchResult = SearchObjectsEx(searchRoot, LDAPQuery, properties, false, SearchScope.Subtree);
 

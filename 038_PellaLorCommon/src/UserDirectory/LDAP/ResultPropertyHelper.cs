@@ -47,7 +47,9 @@ namespace PellaLor.Common.UserDirectory.LDAP
         {
             if (properties != null && properties.Contains(name) && properties[name].Count > 0)
             {
-                return properties[name][0] as byte[];
+                // Mono's directory client hands every value as text, binary ones decoded as UTF-8
+                string text = properties[name][0] as string;
+                return text != null ? System.Text.Encoding.UTF8.GetBytes(text) : properties[name][0] as byte[];
             }
             return null;
         }
@@ -124,13 +126,10 @@ namespace PellaLor.Common.UserDirectory.LDAP
         /// </summary>
         public static Guid GetObjectGuid(ResultPropertyCollection properties, string name)
         {
-            if (properties != null && properties.Contains(name) && properties[name].Count > 0)
+            byte[] bytes = GetBytes(properties, name);
+            if (bytes != null && bytes.Length == 16)
             {
-                byte[] bytes = properties[name][0] as byte[];
-                if (bytes != null && bytes.Length == 16)
-                {
-                    return new Guid(bytes);
-                }
+                return new Guid(bytes);
             }
             return Guid.Empty;
         }
