@@ -3,101 +3,54 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
 using System.IO;
-using System.Reflection;
+
 using PellaLor.Common;
 using PellaLor.Common.Data;
 using PellaLor.Common.Data.SQLite;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.IO;
-using PellaLor.Common.License;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
+
 using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Data.Statistics;
 
 namespace PellaLor.Enterprise.Net.Distributed.Messaging.Data.SQLite
 {
     /// <summary>
-    /// The data the servers of a grid share, in a SQLite file of its own (db/Distributed/DatabaseFilename), as the
-    /// SQL Server provider keeps them for a grid on one database: the historical statistics of the processed mails
-    /// (a row per day, hour, user, filter, user group, policy, processing server and direction; a filter's passed mails
-    /// count as processed, its whitelisted ones as ignored and its caught ones as blocked) and the users deleted from
-    /// them. The editions' providers (017, 058) name the file.
+    /// The SQLite store of the data that the servers of a cluster share (the products' distributed server data provider,
+    /// found by EnterpriseDataManager in the assembly path): the historical statistics that the statistics pages read, a row
+    /// per day, hour, user, filter, user group, policy, processing server and direction, as the SQL Server store keeps
+    /// them. A product names its database file and logical name.
     /// </summary>
-    public abstract class DistributedServerDataProvider : BasicDataProvider, IDistributedServerDataProvider
+    internal abstract class DistributedServerDataProvider : BasicDataProvider, IDistributedServerDataProvider
     {
-        private static readonly Guid ModuleGuid = new Guid("{A87EC949-447F-4B10-8B51-D0AB2932355C}");
+        /// <summary>
+        /// The module GUID of the distributed server data provider.
+        /// </summary>
+        public static readonly Guid MODULE_GUID = new Guid("3f0e8a52-6c1b-4a57-9d0e-2b7a41c6e9d3");
 
         protected DistributedServerDataProvider()
         {
-            AddDatabaseResource("PellaLor.Enterprise.Net.Distributed.Messaging.Data.SQLite.Resources.DBStructure.xml",
-                                "PellaLor.Enterprise.Net.Distributed.Messaging.Data.SQLite.Resources.DBData.xml",
-                                Assembly.GetExecutingAssembly());
+            AddDatabaseResource("PellaLor.Enterprise.Net.Distributed.Messaging.Data.SQLite.Resources.DBStructure.xml", "PellaLor.Enterprise.Net.Distributed.Messaging.Data.SQLite.Resources.DBData.xml", typeof(DistributedServerDataProvider).Assembly);
+            string databaseSource = GetDatabaseSource;
+            DefaultConnectionString = string.Format("Data Source={0};" + DEFAULT_CONNECTION_PARAMETERS, databaseSource);
+            PellaLor.Common.IO.FileHelper.EnsureFileDirectoryExists(databaseSource, DatabaseFilename);
         }
 
-        #region Properties
+        public string GetDatabaseSource
+        {
+            get { return Path.Combine(Common.Configuration.DefaultDatabasePath, DatabaseFilename); }
+        }
 
-        /// <summary>
-        /// The file name of the database in db/Distributed.
-        /// </summary>
         public abstract string DatabaseFilename { get; }
 
-        public override string DefaultConnectionString
+        public override bool IsDistributed
         {
-            get
-            {
-                if (base.DefaultConnectionString == null)
-                {
-                    string folder = Path.Combine(Configuration.InstallationPath, Path.Combine("db", "Distributed"));
-                    DirectoryHelper.DirectoryEnsureExists(folder);
-                    base.DefaultConnectionString = string.Format("Data Source={0};" + DEFAULT_CONNECTION_PARAMETERS, Path.Combine(folder, DatabaseFilename));
-                }
-                return base.DefaultConnectionString;
-            }
-            set { base.DefaultConnectionString = value; }
+            get { return true; }
         }
 
-        #endregion
-
-        #region IClusterAwareObject Members
-
-        public bool IsClusterMaster
-        {
-            get { return false; }
-        }
-
-        public string[] ClusterObjectKeys
-        {
-            get { return null; }
-        }
-
-        public void OnClusterObjectUpdateCallback(string clusterObjectKey)
-        {
-        }
-
-        #endregion
-
-        #region IPluginModule Members
-
-        public Guid ModuleGUID
-        {
-            get { return ModuleGuid; }
-        }
-
-        public string GetModuleFullName(int languageID)
-        {
-            return "SQLite DataProvider";
-        }
-
-        public string GetModuleDescription(int languageID)
-        {
-            return "SQLite DataProvider";
-        }
-
-        #endregion
-
-        #region IHistoricalStatisticsProvider Members
+        #region IHistoricalStatisticsProvider
 
         public void IncrementHistoricalStatistics(IStatisticsContainer statContainer)
         {
@@ -105,15 +58,16 @@ namespace PellaLor.Enterprise.Net.Distributed.Messaging.Data.SQLite
         }
 
         /// <summary>
-        /// Adds the counts of the containers to the hourly rows in one transaction; neighbouring containers with the
-        /// same keys are added up and written once.
+        /// Adds the counts of the processed mails to their hourly rows in one transaction, as the statistics of the
+        /// products' data provider count them: each filter that looked at a mail counts it as processed, the filter that
+        /// decided as blocked or ignored. Neighbouring containers with the same keys are added up and written once.
         /// </summary>
         public void IncrementHistoricalStatistics(IStatisticsContainer[] statContainer)
         {
-            if (IsValidated == false)
-                ValidateDatabase();
             if (statContainer == null || statContainer.Length == 0)
                 return;
+            if (IsValidated == false)
+                ValidateDatabase();
 
             try
             {
@@ -122,7 +76,7 @@ namespace PellaLor.Enterprise.Net.Distributed.Messaging.Data.SQLite
                 using (SQLiteTransaction transaction = connection.BeginTransaction())
                 using (SQLiteCommand cmd = connection.CreateCommand())
                 {
-                    // processed, ignored and blocked of each filter
+                    // processed, blocked and ignored of each filter
                     Dictionary<Guid, long[]> counters = new Dictionary<Guid, long[]>();
                     for (int index = 0; index != statContainer.Length; index++)
                     {
@@ -134,15 +88,14 @@ namespace PellaLor.Enterprise.Net.Distributed.Messaging.Data.SQLite
                                 counters.Add(response.First, filterCounters = new long[3]);
                             switch (response.Second)
                             {
-                                case MailFilterResponseEnum.Pass:
-                                case MailFilterResponseEnum.PassWithModification:
+                                case MailFilterResponseEnum.IsFalsePositive:
                                     filterCounters[0]++;
                                     break;
-                                case MailFilterResponseEnum.Whitelist:
+                                case MailFilterResponseEnum.IsSpam:
+                                case MailFilterResponseEnum.IgnoreContinueMailProcessing:
                                     filterCounters[1]++;
                                     break;
-                                case MailFilterResponseEnum.Reject:
-                                case MailFilterResponseEnum.SilentDiscard:
+                                case MailFilterResponseEnum.IsWhitelist:
                                     filterCounters[2]++;
                                     break;
                             }
@@ -160,17 +113,17 @@ namespace PellaLor.Enterprise.Net.Distributed.Messaging.Data.SQLite
                         cmd.Parameters.Add(new SQLiteParameter("@mailDirection", DbType.Int32)).Value = MailDirectionEnumIndexMapper.GetIndex(current.MailDirection);
                         SQLiteParameter filterGuidID = cmd.Parameters.Add(new SQLiteParameter("@filterGuidID", DbType.Int64));
                         SQLiteParameter processed = cmd.Parameters.Add(new SQLiteParameter("@processed", DbType.Int64));
-                        SQLiteParameter ignored = cmd.Parameters.Add(new SQLiteParameter("@ignored", DbType.Int64));
                         SQLiteParameter blocked = cmd.Parameters.Add(new SQLiteParameter("@blocked", DbType.Int64));
+                        SQLiteParameter ignored = cmd.Parameters.Add(new SQLiteParameter("@ignored", DbType.Int64));
                         foreach (KeyValuePair<Guid, long[]> filter in counters)
                         {
                             filterGuidID.Value = GetGuidMapId(filter.Key, connection);
                             processed.Value = filter.Value[0];
-                            ignored.Value = filter.Value[1];
-                            blocked.Value = filter.Value[2];
+                            blocked.Value = filter.Value[1];
+                            ignored.Value = filter.Value[2];
                             cmd.CommandText = "UPDATE HistoricalStatistics SET processed=processed+@processed, blocked=blocked+@blocked, ignored=ignored+@ignored " +
                                               "WHERE createtime=@createtime AND hour=@hour AND uniqueGuidID=@uniqueGuidID AND filterGuidID=@filterGuidID AND usergroupID=@usergroupID " +
-                                              "AND processingServerGuidID=@processingServerGuidID AND policyGuidID=@policyGuidID AND mailDirection=@mailDirection;";
+                                              "AND policyGuidID=@policyGuidID AND processingServerGuidID=@processingServerGuidID AND mailDirection=@mailDirection;";
                             if (cmd.ExecuteNonQuery() == 0)
                             {
                                 cmd.CommandText = "INSERT INTO HistoricalStatistics (createtime, hour, uniqueGuidID, filterGuidID, processed, blocked, ignored, usergroupID, policyGuidID, processingServerGuidID, mailDirection) " +
@@ -186,7 +139,7 @@ namespace PellaLor.Enterprise.Net.Distributed.Messaging.Data.SQLite
             catch (Exception ex)
             {
                 if (ExceptionLog.Enabled)
-                    ExceptionLog.Publish(ex, ExceptionLevelEnum.Warning);
+                    ExceptionLog.Publish(ex);
             }
             finally
             {
@@ -195,9 +148,9 @@ namespace PellaLor.Enterprise.Net.Distributed.Messaging.Data.SQLite
         }
 
         /// <summary>
-        /// Gets the counts of the days from startDate to endDate (DateTime.MinValue and MaxValue leave that side open)
-        /// in the direction, of the user group, policy and user unless they are Guid.Empty: a row per day, filter and
-        /// policy, or per hour when the period is one day (endDate 23 hours after startDate).
+        /// Gets the counts of the period (DateTime.MinValue and MaxValue leave that side open), of the user group, policy
+        /// and user (Guid.Empty: all) in the direction (InboundOrOutboundOrInternalMail: all): a row per filter and policy
+        /// for each day, or each hour when the period is a day at most.
         /// </summary>
         public PeriodStatisticsList GetHistoricalPeriodStatistics(DateTime startDate, DateTime endDate, Guid usergroupID, Guid policyGUID, Guid uniqueID, MailDirectionEnum mailDirection)
         {
@@ -211,23 +164,12 @@ namespace PellaLor.Enterprise.Net.Distributed.Messaging.Data.SQLite
                 using (SQLiteConnectionEx connection = CreateConnection())
                 using (SQLiteCommand cmd = connection.CreateCommand())
                 {
-                    bool hourField = endDate == startDate.AddHours(23);
-                    cmd.CommandText = "SELECT s.licenseType, s.createtime, " + (hourField ? "s.hour" : "0") + ", gmFilter.guid, gmPolicy.guid, " +
+                    bool hourly = startDate != DateTime.MinValue && endDate != DateTime.MaxValue && endDate <= startDate.AddDays(1);
+                    cmd.CommandText = "SELECT s.licenseType, s.createtime, " + (hourly ? "s.hour" : "0") + ", gmFilter.guid, gmPolicy.guid, " +
                                       "SUM(s.processed), SUM(s.blocked), SUM(s.ignored), SUM(s.whitelisted), SUM(s.blacklisted), SUM(s.userBlocked), SUM(s.userUnBlocked), SUM(s.userWhitelisted), SUM(s.userBlacklisted) " +
-                                      "FROM HistoricalStatistics AS s JOIN GuidMap AS gmFilter ON s.filterGuidID=gmFilter.id JOIN GuidMap AS gmPolicy ON s.policyGuidID=gmPolicy.id " +
-                                      "WHERE s.mailDirection=@mailDirection" +
-                                      (startDate > DateTime.MinValue ? " AND s.createtime>=@startTime" : string.Empty) +
-                                      (endDate < DateTime.MaxValue ? " AND s.createtime<=@endTime" : string.Empty) +
-                                      (usergroupID != Guid.Empty ? " AND s.usergroupID=(SELECT id FROM GuidMap WHERE guid=@usergroupID)" : string.Empty) +
-                                      (uniqueID != Guid.Empty ? " AND s.uniqueGuidID=(SELECT id FROM GuidMap WHERE guid=@uniqueID)" : string.Empty) +
-                                      (policyGUID != Guid.Empty ? " AND s.policyGuidID=(SELECT id FROM GuidMap WHERE guid=@policyGUID)" : string.Empty) +
-                                      " GROUP BY s.licenseType, s.createtime, gmFilter.guid, gmPolicy.guid" + (hourField ? ", s.hour ORDER BY s.createtime, s.hour;" : " ORDER BY s.createtime;");
-                    cmd.Parameters.Add(new SQLiteParameter("@mailDirection", DbType.Int32)).Value = MailDirectionEnumIndexMapper.GetIndex(mailDirection);
-                    cmd.Parameters.Add(new SQLiteParameter("@startTime", DbType.Int64)).Value = startDate > DateTime.MinValue ? Conversion.ToFileTimeUtc(startDate) : 0L;
-                    cmd.Parameters.Add(new SQLiteParameter("@endTime", DbType.Int64)).Value = endDate < DateTime.MaxValue ? Conversion.ToFileTimeUtc(endDate) : 0L;
-                    cmd.Parameters.Add(new SQLiteParameter("@usergroupID", DbType.String)).Value = Functions.GuidToString(usergroupID);
-                    cmd.Parameters.Add(new SQLiteParameter("@uniqueID", DbType.String)).Value = Functions.GuidToString(uniqueID);
-                    cmd.Parameters.Add(new SQLiteParameter("@policyGUID", DbType.String)).Value = Functions.GuidToString(policyGUID);
+                                      "FROM HistoricalStatistics AS s JOIN GuidMap AS gmFilter ON s.filterGuidID=gmFilter.id JOIN GuidMap AS gmPolicy ON s.policyGuidID=gmPolicy.id" +
+                                      GetCondition(cmd, startDate, endDate, usergroupID, policyGUID, uniqueID, mailDirection) +
+                                      " GROUP BY s.licenseType, s.createtime, gmFilter.guid, gmPolicy.guid" + (hourly ? ", s.hour ORDER BY s.createtime, s.hour;" : " ORDER BY s.createtime;");
                     using (SQLiteDataReaderEx reader = new SQLiteDataReaderEx(cmd.ExecuteReader()))
                     {
                         while (reader.Read())
@@ -254,10 +196,10 @@ namespace PellaLor.Enterprise.Net.Distributed.Messaging.Data.SQLite
         }
 
         /// <summary>
-        /// Gets the users with the most processed, blocked and ignored mails of the days from startDate to endDate in
-        /// the direction, of the user group unless it is Guid.Empty: a user's processed figure is that of the filter
-        /// that counted the most, the blocked and ignored ones are the sums of the filters; entry n holds the n-th of each
-        /// of the three lists. ulong.MaxValue entries means all.
+        /// Gets the users with the most processed, blocked and ignored mails of the period in the direction, of the user
+        /// group and policy unless they are Guid.Empty: a user's figure is that of the filter that counted the most, entry n
+        /// holds the n-th of each of the three lists (the store knows no user names: the statistics pages name them).
+        /// ulong.MaxValue entries means all.
         /// </summary>
         public TopMailboxesStatisticsList GetHistoricalTopMailboxStatistics(DateTime startDate, DateTime endDate, Guid policyGuid, Guid usergroupID, MailDirectionEnum mailDirection, ulong numberOfEntries)
         {
@@ -271,23 +213,17 @@ namespace PellaLor.Enterprise.Net.Distributed.Messaging.Data.SQLite
                 using (SQLiteConnectionEx connection = CreateConnection())
                 using (SQLiteCommand cmd = connection.CreateCommand())
                 {
-                    cmd.Parameters.Add(new SQLiteParameter("@mailDirection", DbType.Int32)).Value = MailDirectionEnumIndexMapper.GetIndex(mailDirection);
-                    cmd.Parameters.Add(new SQLiteParameter("@startTime", DbType.Int64)).Value = Conversion.ToFileTimeUtc(startDate);
-                    cmd.Parameters.Add(new SQLiteParameter("@endTime", DbType.Int64)).Value = Conversion.ToFileTimeUtc(endDate);
-                    cmd.Parameters.Add(new SQLiteParameter("@usergroupID", DbType.String)).Value = Functions.GuidToString(usergroupID);
-                    // LIMIT -1 is no limit
-                    cmd.Parameters.Add(new SQLiteParameter("@limit", DbType.Int64)).Value = numberOfEntries == ulong.MaxValue ? -1L : (long)Math.Min(numberOfEntries, long.MaxValue);
-
                     string[] columns = new string[] { "processed", "blocked", "ignored" };
                     for (int column = 0; column != columns.Length; column++)
                     {
-                        cmd.CommandText = "SELECT uniqueID, " + (column == 0 ? "MAX" : "SUM") + "(total) AS total FROM " +
-                                          "(SELECT gmUser.guid AS uniqueID, SUM(s." + columns[column] + ") AS total " +
-                                          "FROM HistoricalStatistics AS s JOIN GuidMap AS gmUser ON s.uniqueGuidID=gmUser.id " +
-                                          "WHERE s.mailDirection=@mailDirection AND s.createtime>=@startTime AND s.createtime<=@endTime" +
-                                          (usergroupID != Guid.Empty ? " AND s.usergroupID=(SELECT id FROM GuidMap WHERE guid=@usergroupID)" : string.Empty) +
-                                          " GROUP BY gmUser.guid, s.filterGuidID) " +
+                        cmd.CommandText = "SELECT uniqueID, MAX(total) AS total FROM " +
+                                          "(SELECT gmUniqueID.guid AS uniqueID, SUM(s." + columns[column] + ") AS total " +
+                                          "FROM HistoricalStatistics AS s JOIN GuidMap AS gmUniqueID ON s.uniqueGuidID=gmUniqueID.id" +
+                                          GetCondition(cmd, startDate, endDate, usergroupID, policyGuid, Guid.Empty, mailDirection) +
+                                          " GROUP BY gmUniqueID.guid, s.filterGuidID) " +
                                           "GROUP BY uniqueID ORDER BY total DESC LIMIT @limit;";
+                        // LIMIT -1 is no limit
+                        cmd.Parameters.Add(new SQLiteParameter("@limit", DbType.Int64)).Value = numberOfEntries == ulong.MaxValue ? -1L : (long)Math.Min(numberOfEntries, long.MaxValue);
                         using (SQLiteDataReaderEx reader = new SQLiteDataReaderEx(cmd.ExecuteReader()))
                         {
                             for (int index = 0; reader.Read(); index++)
@@ -301,17 +237,14 @@ namespace PellaLor.Enterprise.Net.Distributed.Messaging.Data.SQLite
                                 {
                                     case 0:
                                         mailbox.ProcessingUniqueID = mailboxID;
-                                        mailbox.ProcessingUsername = "[UNKNOWNDBUSER]";
                                         mailbox.ProcessingTotal = total;
                                         break;
                                     case 1:
                                         mailbox.BlockingUniqueID = mailboxID;
-                                        mailbox.BlockingUsername = "[UNKNOWNDBUSER]";
                                         mailbox.BlockingTotal = total;
                                         break;
                                     default:
                                         mailbox.IgnoringUniqueID = mailboxID;
-                                        mailbox.IgnoringUsername = "[UNKNOWNDBUSER]";
                                         mailbox.IgnoringTotal = total;
                                         break;
                                 }
@@ -332,78 +265,51 @@ namespace PellaLor.Enterprise.Net.Distributed.Messaging.Data.SQLite
             return mailboxes;
         }
 
-        #endregion
-
-        #region IDistributedServerDataManager Members
-
-        public void DeleteUser(ClusterAwareData<Guid> uniqueID)
-        {
-            DeleteUser(uniqueID, false);
-        }
-
-        public void DeleteUser(ClusterAwareData<Guid> uniqueID, bool reloadUserCache)
-        {
-            ClusterAwareDataList<Guid> uniqueIDList = new ClusterAwareDataList<Guid>(1, uniqueID.ClusterObjectKey);
-            uniqueIDList.Add(uniqueID);
-            DeleteUsers(uniqueIDList, false);
-        }
-
         /// <summary>
-        /// Moves the statistics of the users to the empty user and removes their GUID map entries.
+        /// The WHERE clause (with its parameters, which replace those of the command) of the period, user group, policy,
+        /// user and direction.
         /// </summary>
-        public void DeleteUsers(ClusterAwareDataList<Guid> uniqueIDList, bool reloadUserCache)
+        private static string GetCondition(SQLiteCommand cmd, DateTime startDate, DateTime endDate, Guid usergroupID, Guid policyGUID, Guid uniqueID, MailDirectionEnum mailDirection)
         {
-            if (uniqueIDList.Count == 0)
-                return;
-            if (IsValidated == false)
-                ValidateDatabase();
-
-            try
+            cmd.Parameters.Clear();
+            List<string> conditions = new List<string>();
+            if (startDate != DateTime.MinValue)
             {
-                AcquireWriterLock();
-                using (SQLiteConnectionEx connection = CreateConnection())
-                using (SQLiteTransaction transaction = connection.BeginTransaction())
-                using (SQLiteCommand cmd = connection.CreateCommand())
-                {
-                    cmd.Parameters.Add(new SQLiteParameter("@emptyID", DbType.Int64)).Value = GetGuidMapId(Guid.Empty, connection);
-                    SQLiteParameter guid = cmd.Parameters.Add(new SQLiteParameter("@guid", DbType.String));
-                    cmd.CommandText = "UPDATE HistoricalStatistics SET uniqueGuidID=@emptyID WHERE uniqueGuidID=(SELECT id FROM GuidMap WHERE guid=@guid); " +
-                                      "DELETE FROM GuidMap WHERE guid=@guid;";
-                    for (int index = 0; index != uniqueIDList.Count; index++)
-                    {
-                        guid.Value = Functions.GuidToString(uniqueIDList[index]);
-                        cmd.ExecuteNonQuery();
-                    }
-                    transaction.Commit();
-                }
+                conditions.Add("((s.createtime=@startDay AND s.hour>=@startHour) OR s.createtime>@startDay)");
+                cmd.Parameters.Add(new SQLiteParameter("@startDay", DbType.Int64)).Value = Conversion.ToFileTimeUtc(startDate.Date);
+                cmd.Parameters.Add(new SQLiteParameter("@startHour", DbType.Int32)).Value = startDate.Hour;
             }
-            catch (Exception ex)
+            if (endDate != DateTime.MaxValue)
             {
-                if (ExceptionLog.Enabled)
-                    ExceptionLog.Publish(ex, ExceptionLevelEnum.Warning);
+                conditions.Add("((s.createtime=@endDay AND s.hour<=@endHour) OR s.createtime<@endDay)");
+                cmd.Parameters.Add(new SQLiteParameter("@endDay", DbType.Int64)).Value = Conversion.ToFileTimeUtc(endDate.Date);
+                cmd.Parameters.Add(new SQLiteParameter("@endHour", DbType.Int32)).Value = endDate.Hour;
             }
-            finally
+            if (usergroupID != Guid.Empty)
             {
-                ReleaseWriterLock();
+                conditions.Add("s.usergroupID=(SELECT id FROM GuidMap WHERE guid=@usergroupID)");
+                cmd.Parameters.Add(new SQLiteParameter("@usergroupID", DbType.String)).Value = Functions.GuidToString(usergroupID);
             }
+            if (policyGUID != Guid.Empty)
+            {
+                conditions.Add("s.policyGuidID=(SELECT id FROM GuidMap WHERE guid=@policyGUID)");
+                cmd.Parameters.Add(new SQLiteParameter("@policyGUID", DbType.String)).Value = Functions.GuidToString(policyGUID);
+            }
+            if (uniqueID != Guid.Empty)
+            {
+                conditions.Add("s.uniqueGuidID=(SELECT id FROM GuidMap WHERE guid=@uniqueID)");
+                cmd.Parameters.Add(new SQLiteParameter("@uniqueID", DbType.String)).Value = Functions.GuidToString(uniqueID);
+            }
+            if (mailDirection != MailDirectionEnum.InboundOrOutboundOrInternalMail)
+            {
+                conditions.Add("s.mailDirection=@mailDirection");
+                cmd.Parameters.Add(new SQLiteParameter("@mailDirection", DbType.Int32)).Value = MailDirectionEnumIndexMapper.GetIndex(mailDirection);
+            }
+            return conditions.Count == 0 ? string.Empty : " WHERE " + string.Join(" AND ", conditions.ToArray());
         }
 
-        #endregion
-
-        #region IRunOnceActor Members
-
         /// <summary>
-        /// The run-once step 26 has nothing to do here (as in the SQL Server provider); the others are not known here.
-        /// </summary>
-        public bool PerformRunOnceAction(int runOnceNumber, object data)
-        {
-            return runOnceNumber == 26;
-        }
-
-        #endregion
-
-        /// <summary>
-        /// Gets the number that stands for a GUID in the statistics, and maps it on its first use.
+        /// The number the GUID is kept under, given to it when it has none yet.
         /// </summary>
         private static long GetGuidMapId(Guid guid, SQLiteConnection connection)
         {
@@ -420,5 +326,122 @@ namespace PellaLor.Enterprise.Net.Distributed.Messaging.Data.SQLite
                 return Convert.ToInt64(id);
             }
         }
+
+        #endregion
+
+        #region IDistributedServerDataManager
+
+        public void DeleteUser(ClusterAwareData<Guid> uniqueID)
+        {
+            DeleteUser(uniqueID, false);
+        }
+
+        public void DeleteUser(ClusterAwareData<Guid> uniqueID, bool reloadUserCache)
+        {
+            DeleteUsers(new List<Guid>(new Guid[] { uniqueID.Data }));
+        }
+
+        public void DeleteUsers(ClusterAwareDataList<Guid> uniqueIDList, bool reloadUserCache)
+        {
+            DeleteUsers(uniqueIDList.Data);
+        }
+
+        /// <summary>
+        /// The statistics of deleted users stay, as those of no user (Guid.Empty); their GUIDs leave the map.
+        /// </summary>
+        private void DeleteUsers(List<Guid> uniqueIDList)
+        {
+            if (uniqueIDList == null || uniqueIDList.Count == 0)
+                return;
+            if (IsValidated == false)
+                ValidateDatabase();
+
+            try
+            {
+                AcquireWriterLock();
+                using (SQLiteConnectionEx connection = CreateConnection())
+                using (SQLiteTransaction transaction = connection.BeginTransaction())
+                using (SQLiteCommand cmd = connection.CreateCommand())
+                {
+                    cmd.Parameters.Add(new SQLiteParameter("@emptyID", DbType.Int64)).Value = GetGuidMapId(Guid.Empty, connection);
+                    SQLiteParameter guid = cmd.Parameters.Add(new SQLiteParameter("@guid", DbType.String));
+                    foreach (Guid uniqueID in uniqueIDList)
+                    {
+                        guid.Value = Functions.GuidToString(uniqueID);
+                        cmd.CommandText = "UPDATE HistoricalStatistics SET uniqueGuidID=@emptyID WHERE uniqueGuidID=(SELECT id FROM GuidMap WHERE guid=@guid);";
+                        cmd.ExecuteNonQuery();
+                        cmd.CommandText = "DELETE FROM GuidMap WHERE guid=@guid;";
+                        cmd.ExecuteNonQuery();
+                    }
+                    transaction.Commit();
+                }
+            }
+            catch (Exception ex)
+            {
+                if (ExceptionLog.Enabled)
+                    ExceptionLog.Publish(ex);
+            }
+            finally
+            {
+                ReleaseWriterLock();
+            }
+        }
+
+        /// <summary>
+        /// The store has no run-once steps of its own: every step is done for it.
+        /// </summary>
+        public bool PerformRunOnceAction(int runOnceNumber, object data)
+        {
+            return true;
+        }
+
+        #endregion
+
+        #region IPluginModule
+
+        public Guid ModuleGUID
+        {
+            get { return MODULE_GUID; }
+        }
+
+        public string GetModuleDescription(int languageID)
+        {
+            return "The data that the servers of a cluster share";
+        }
+
+        public string GetModuleFullName(int languageID)
+        {
+            return "Distributed server data provider";
+        }
+
+        #endregion
+
+        #region IClusterAwareObject
+
+        /// <summary>
+        /// The shared data is kept by the server that is the cluster's master (a single server is its own).
+        /// </summary>
+        public bool IsClusterMaster
+        {
+            get
+            {
+                PellaLor.Common.Net.Distributed.IClusterAwareObjectManager manager = ObjectContainer.ResolveSingleton<PellaLor.Common.Net.Distributed.IClusterAwareObjectManager>(true);
+                return manager == null || manager.IsMaster;
+            }
+        }
+
+        /// <summary>
+        /// The store holds no object that the cluster updates.
+        /// </summary>
+        public string[] ClusterObjectKeys
+        {
+            get { return new string[0]; }
+        }
+
+        public void OnClusterObjectUpdateCallback(string clusterObjectKey)
+        {
+        }
+
+        #endregion
     }
 }
