@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -73,22 +75,31 @@ namespace PellaLor.Tests.UserDirectory
 
 		public string Root { get; private set; }
 
-		/// <summary>Reads the installation's database as the administration does, while the service runs.</summary>
-		public T ReadDatabase<T>(Func<MailGatewayDataManager, T> read)
+		/// <summary>
+		/// The rows of a query of the gateway's database (db/SQLite/SMTP.dat), read from the file while the service runs (the
+		/// data managers of the test process share one provider, which other tests' threads may hold).
+		/// </summary>
+		public List<object[]> Query(string sql)
 		{
-			string originalDatabasePath = Configuration.DefaultDatabasePath;
-			Configuration.DefaultDatabasePath = Path.Combine(Root, "db", "SQLite");
-			MailGatewayDataManager dataManager = new MailGatewayDataManager();
-			try
+			List<object[]> rows = new List<object[]>();
+			using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(Root, "db", "SQLite", "SMTP.dat") + ";Version=3;"))
 			{
-				return read(dataManager);
+				connection.Open();
+				using (SQLiteCommand command = connection.CreateCommand())
+				{
+					command.CommandText = sql;
+					using (SQLiteDataReader reader = command.ExecuteReader())
+					{
+						while (reader.Read())
+						{
+							object[] row = new object[reader.FieldCount];
+							reader.GetValues(row);
+							rows.Add(row);
+						}
+					}
+				}
 			}
-			finally
-			{
-				ObjectContainer.RemoveSingleton<MailGatewayDataManager>();
-				dataManager.Dispose();
-				Configuration.DefaultDatabasePath = originalDatabasePath;
-			}
+			return rows;
 		}
 
 		/// <summary>The folder the SMTP receiver stand-in writes each mail it accepts to.</summary>

@@ -1,9 +1,7 @@
 using System;
-using System.Linq;
 using PellaLor.Common.Data;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.UserDirectory;
-using PellaLor.MailGateway.Data;
 using PellaLor.MailGateway.UserDirectory;
 using PellaLor.MailGateway.UserDirectory.ActiveDirectory;
 using PellaLor.MailGateway.UserDirectory.DatabaseDirectory;
@@ -69,14 +67,10 @@ namespace PellaLor.Tests.UserDirectory
 				}
 
 				// the directory's users are stored as the gateway's users, of the default usergroup whose criteria take the domain
-				MailGatewayUserDatabaseState stored = gateway.ReadDatabase(dataManager =>
-				{
-					MailGatewayUserDatabaseState state;
-					Assert.Equal(new Guid[] { carol }, dataManager.GetAllUserUniqueIDs().ToArray());
-					Assert.True(dataManager.GetUserDBStateByUniqueID(carol, out state));
-					return state;
-				});
-				Assert.Equal(PluginUsergroupConstants.DEFAULT_USERGROUPID, stored.UsergroupID);
+				object[] stored = Assert.Single(gateway.Query("SELECT uniqueID, usergroupID, username FROM Users;"));
+				Assert.Equal(carol, new Guid((string)stored[0]));
+				Assert.Equal(PluginUsergroupConstants.DEFAULT_USERGROUPID, new Guid((string)stored[1]));
+				Assert.Equal("carol", stored[2]);
 			}
 		}
 	}

@@ -15,6 +15,7 @@ namespace PellaLor.Common.Data.SqlServer
         private readonly SqlCommand _sqlCommand;
         private readonly SqlServerParameterCollection _parameters;
         private SqlServerConnection _connection;
+        private SqlServerTransaction _transaction;
 
         public SqlServerCommand(SqlServerConnection connection)
         {
@@ -86,12 +87,16 @@ namespace PellaLor.Common.Data.SqlServer
         }
 
         /// <summary>
-        /// The transaction, as SqlServerConnection.BeginTransaction returned it.
+        /// The transaction, as SqlServerConnection.BeginTransaction returned it (a SqlServerTransaction).
         /// </summary>
         protected override DbTransaction DbTransaction
         {
-            get { return _sqlCommand.Transaction; }
-            set { _sqlCommand.Transaction = (SqlTransaction)value; }
+            get { return _transaction; }
+            set
+            {
+                _transaction = (SqlServerTransaction)value;
+                _sqlCommand.Transaction = _transaction == null ? null : _transaction.WrappedTransaction;
+            }
         }
 
         public override void Cancel()

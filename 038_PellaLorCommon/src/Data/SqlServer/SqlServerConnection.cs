@@ -80,7 +80,7 @@ namespace PellaLor.Common.Data.SqlServer
 
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
         {
-            return _sqlConnection.BeginTransaction(isolationLevel);
+            return new SqlServerTransaction(this, _sqlConnection.BeginTransaction(isolationLevel));
         }
 
         protected override DbCommand CreateDbCommand()
