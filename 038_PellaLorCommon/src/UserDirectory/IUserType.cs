@@ -44,6 +44,9 @@ namespace PellaLor.Common.UserDirectory
     // the name 009's MailGateway licence helper gives the flag it counts against the gateway licence: the user's
     // mails are analyzed (filtered for spam)
     AnalyzeRequired = FilterEnabled,
+    // the names the Mail Gateway's SQL Server provider gives the flags a user gets from the default filtering settings
+    EnableSpamFilter = FilterEnabled,
+    EnableVirusFilter = AntivirusEnabled,
     // the names the Mail Gateway (017) gives the two filtering flags in its licence management, its hosted licence management
     // and its Active Directory directory
     Filtering = FilterEnabled,

@@ -408,6 +408,7 @@ namespace PellaLor.Common
 
 				return InstallationData.GetInt32("IpcTcpPort", WhitelabelConfiguration.EngineIPCPort);
 			}
+			set { SetInstallationValue("IpcTcpPort", value, RegistryValueKind.DWord); }
 		}
 
 		static public string IpcTcpServerAddress

@@ -49,6 +49,10 @@ namespace PellaLor.Common.Plugin.v1
         /// </summary>
         Unassigned = InboundOrOutboundOrInternalMail,
         /// <summary>
+        /// The name 005's SQL Server statistics give every direction at once.
+        /// </summary>
+        Both = InboundOrOutboundOrInternalMail,
+        /// <summary>
         /// The names the Mail Gateway (017) gives the direction of a domain's mail: local to the usergroup (internal),
         /// relayed for no known user (outbound), and the plug-ins' choice of both directions.
         /// </summary>
