@@ -13,7 +13,6 @@ using PellaLor.Common.Platform.Process;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Reflection;
 using PellaLor.Common.Threading;
-using PellaLor.Common.Win32;
 using PellaLor.SMTP.Administration;
 using PellaLor.SMTP.Datatypes;
 using PellaLor.SMTP.Diagnostics;

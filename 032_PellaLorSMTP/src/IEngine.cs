@@ -4,9 +4,7 @@ using System.Data.SqlClient;
 using PellaLor.Common;
 using PellaLor.Common.IO;
 using PellaLor.Common.IO.Compression;
-using PellaLor.Common.IO.Http;
 using PellaLor.Common.Plugin.v1;
-using PellaLor.Common.Security.Licensing;
 
 using PellaLor.SMTP.Plugin.v1.Server;
 

@@ -9,8 +9,6 @@ using System.Security.Cryptography.X509Certificates;
 
 using PellaLor.Common;
 using PellaLor.Common.Data;
-using PellaLor.Common.Debug;
-using PellaLor.Common.Log;
 using PellaLor.Common.IO;
 using PellaLor.Common.Windows;
 
@@ -26,7 +24,7 @@ namespace PellaLor.SMTP
     /// <summary>
     /// Application and plugin configuration settings.
     /// </summary>
-    public sealed class SMTPConfiguration : Configuration
+    public static class SMTPConfiguration
     {
 
         #region Constructur

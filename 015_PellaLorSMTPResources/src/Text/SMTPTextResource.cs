@@ -1,4 +1,5 @@
 using PellaLor.Common.Resources.Text;
+using TextResourceItem = PellaLor.Common.Resources.Text.TextResource.TextResourceItem;
 
 
 namespace PellaLor.SMTP.Resources.Text

@@ -9,13 +9,11 @@ using PellaLor.Common.Core;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.License;
-using PellaLor.Common.Localization;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Platform;
 using PellaLor.Common.Platform.IPC.Server;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
-using PellaLor.Common.Plugin.v1.Client.MailSink;
 using PellaLor.Common.Plugin.v1.Client.Service;
 using PellaLor.Common.Plugin.v1.Server;
 using PellaLor.Common.Plugin.v1.UserDirectory;
@@ -33,7 +31,6 @@ using PellaLor.SMTP.Diagnostics;
 using PellaLor.SMTP.License;
 using PellaLor.SMTP.Net;
 using PellaLor.SMTP.Net.Distributed.Messaging;
-using PellaLor.SMTP.Net.Hosted;
 using PellaLor.SMTP.Plugin.v1.Client.Service;
 using PellaLor.SMTP.Plugin.v1.Server;
 using PellaLor.SMTP.UserDirectory;
@@ -51,7 +48,7 @@ namespace PellaLor.SMTP.Administration
     /// <summary>
     /// Collects administration interface calls
     /// </summary>
-    public sealed class SMTPServerAdministrationInterface : ServerAdministrationInterface, PellaLor.SMTP.Web.Controls.Administration.IAdminInteraction, ISingleton
+    public sealed partial class SMTPServerAdministrationInterface : ServerAdministrationInterface, PellaLor.SMTP.Web.Controls.Administration.IAdminInteraction, ISingleton
     {
         #region Singleton
         /// <summary>
@@ -1293,11 +1290,11 @@ namespace PellaLor.SMTP.Administration
             }
         }
 
-        public override object PolicyPluginMethodInvocation(Guid policyGUID, Guid moduleGUID, string methodName, object[] parameters)
+        public object PolicyPluginMethodInvocation(Guid policyGUID, Guid moduleGUID, string methodName, object[] parameters)
         {
             try
             {
-                return PolicyManager.Current.PolicyPluginMethodInvocation(policyGUID, moduleGUID, methodName, parameters);
+                return PolicyManager.Current.PolicyPluginMethodInvocation(policyGUID, moduleGUID, MailDirectionEnum.Inbound, methodName, parameters);
             }
             catch (Exception ex)
             {
@@ -1714,24 +1711,24 @@ namespace PellaLor.SMTP.Administration
                 logMessage);
         }
 
-        public override void PauseOutboundQueue()
+        public void PauseOutboundQueue()
         {
             // The queue pause and resume methods have no try block, unlike most methods here, so
             // their exceptions reach the caller.
             Engine.Current.SMTPOutboundQueue.PauseQueue();
         }
 
-        public override void ResumeOutboundQueue()
+        public void ResumeOutboundQueue()
         {
             Engine.Current.SMTPOutboundQueue.ResumeQueue();
         }
 
-        public override void PauseInboundQueue()
+        public void PauseInboundQueue()
         {
             Engine.Current.SMTPInboundQueue.PauseQueue();
         }
 
-        public override void ResumeInboundQueue()
+        public void ResumeInboundQueue()
         {
             Engine.Current.SMTPInboundQueue.ResumeQueue();
         }

@@ -2,7 +2,6 @@ using System;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.IO;
 using PellaLor.Common.IO.Serialization;
-using PellaLor.Common.IO.Serialization.Xml;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using System.Collections.Generic;
 

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 
-using SecureBlackbox;
 using PellaLor.Common;
-using PellaLor.Common.Application;
 using PellaLor.Common.Data;
 using PellaLor.Common.Data.Schemas;
 using PellaLor.Common.Datatypes;
@@ -14,19 +12,16 @@ using PellaLor.Common.License;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Policy;
 using PellaLor.Common.Net.Distributed.Messaging;
-using PellaLor.Common.Random;
 using PellaLor.Common.Resources;
 using PellaLor.Common.Threading;
 using PellaLor.Common.Update;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Web;
-using PellaLor.Common.Web.Policy;
 using PellaLor.Common.Web.Resources;
 using PellaLor.SMTP.Data.Schemas;
 using PellaLor.SMTP.Diagnostics;
 using PellaLor.SMTP.Net.Distributed.Messaging.Data;
 using PellaLor.SMTP.UserDirectory;
-using PellaLor.SMTP.Service;
 
 namespace PellaLor.SMTP.Data
 {
@@ -192,6 +187,51 @@ namespace PellaLor.SMTP.Data
         public override void DeleteConfigurationKey(string key)
         {
             CurrentProvider.DeleteConfigurationKey(key);
+        }
+
+        public override T[] GetMultipleConfigurationValues<T>(string key, string[] names, T defaultValue)
+        {
+            return CurrentProvider.GetMultipleConfigurationValues<T>(key, names, defaultValue);
+        }
+
+        public override void SetConfigurationValue<T>(string key, string name, ClusterAwareData<T> data)
+        {
+            CurrentProvider.SetConfigurationValue<T>(key, name, data);
+        }
+
+        public override void DeleteConfigurationValue(string key, string name, string clusterObjectKey)
+        {
+            CurrentProvider.DeleteConfigurationValue(key, name, clusterObjectKey);
+        }
+
+        public override void DeleteConfigurationKey(string key, string clusterObjectKey)
+        {
+            CurrentProvider.DeleteConfigurationKey(key, clusterObjectKey);
+        }
+
+        public override bool GetIsClusterMaster()
+        {
+            return CurrentProvider.GetIsClusterMaster();
+        }
+
+        public override void SetIsClusterMaster()
+        {
+            CurrentProvider.SetIsClusterMaster();
+        }
+
+        public override List<string> GetClusterAwareObjectUpdateKeys(IEnumerable<string> clusterAwareObjectKeyList, out bool isMaster)
+        {
+            return CurrentProvider.GetClusterAwareObjectUpdateKeys(clusterAwareObjectKeyList, out isMaster);
+        }
+
+        public override void SetClusterAwareUpdateKey<T>(ClusterAwareData<T> clusterAwareData)
+        {
+            CurrentProvider.SetClusterAwareUpdateKey<T>(clusterAwareData);
+        }
+
+        public override void SetClusterAwareUpdateKey(string clusterObjectKey)
+        {
+            CurrentProvider.SetClusterAwareUpdateKey(clusterObjectKey);
         }
 
         public override string GetSolutionSetting(string name)
@@ -444,17 +484,17 @@ namespace PellaLor.SMTP.Data
             }
         }
 
-        public override string GetModuleDescription(int languageID)
+        public string GetModuleDescription(int languageID)
         {
             return "PellaLor SMTP Data Manager";
         }
 
-        public override string GetModuleFullName(int languageID)
+        public string GetModuleFullName(int languageID)
         {
             return "DataManager";
         }
 
-        public override Guid ModuleGUID
+        public Guid ModuleGUID
         {
             get
             {

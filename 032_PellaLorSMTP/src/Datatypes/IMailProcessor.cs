@@ -3,6 +3,7 @@ using System;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
 
+using PellaLor.MailGateway.Processing;
 using PellaLor.SMTP.Net.Mail;
 
 namespace PellaLor.SMTP.Datatypes

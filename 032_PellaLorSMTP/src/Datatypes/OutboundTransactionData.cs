@@ -7,6 +7,7 @@ using System.Text;
 using PellaLor.Common;
 using PellaLor.Common.Data;
 using PellaLor.Common.Datatypes;
+using PellaLor.Common.Datatypes.Collections;
 using PellaLor.Common.IO;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Net.Mail.Mime;
@@ -14,7 +15,6 @@ using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Policy;
 using PellaLor.SMTP.Data;
-using PellaLor.SMTP.Net.DnsDiscovery;
 using PolicyActionApplyActionResultEnum = PellaLor.Common.Policy.PolicyAction.PolicyActionApplyActionResultEnum;
 
 namespace PellaLor.SMTP.Datatypes
@@ -62,7 +62,7 @@ namespace PellaLor.SMTP.Datatypes
 
         private PolicyActionApplyActionResultEnum _policyActionResult = PolicyActionApplyActionResultEnum.NoResult;
 
-        private List<MailHeaderItem> _filterResultMailHeaders = new List<MailHeaderItem>(1);
+        private ReferenceCountedObjectList<MailHeaderItem> _filterResultMailHeaders = new ReferenceCountedObjectList<MailHeaderItem>(1);
         private List<string> _mailTo = new List<string>( );
 
         private IPluginMail _mail;
@@ -207,7 +207,7 @@ namespace PellaLor.SMTP.Datatypes
             set { _filterResult = value; }
         }
 
-        public List<MailHeaderItem> FilterResultMailHeaders
+        public ReferenceCountedObjectList<MailHeaderItem> FilterResultMailHeaders
         {
             get { return _filterResultMailHeaders; }
         }
@@ -471,13 +471,13 @@ namespace PellaLor.SMTP.Datatypes
 
 		#region IMailTransaction Members
 
-		ReadOnlyCollection<string> IMailTransaction.MailTo
+		List<string> IMailTransaction.MailTo
 		{
 			get
 			{
-				// The wrapper sits over the live list rather than a copy, so later changes to
+				// The live list, so later changes to
 				// MailTo show through it.
-				return new ReadOnlyCollection<string>(_mailTo);
+				return _mailTo;
 			}
 		}
 

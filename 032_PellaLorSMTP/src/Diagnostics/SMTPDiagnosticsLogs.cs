@@ -11,7 +11,7 @@ namespace PellaLor.SMTP.Diagnostics
     /// <summary>
     /// Base class of all logs producer
     /// </summary>
-    public abstract partial class SMTPLog : DiagnosticLog
+    public abstract partial class SMTPLog : DiagnosticLog<SMTPLog.SMTPLogItem>
     {
         /// <summary>
         /// Picks the log folder and the file prefix used by InitializeDataLogger.
@@ -41,7 +41,7 @@ namespace PellaLor.SMTP.Diagnostics
         /// Each log entry has some required fileds:
         /// date, transactionID, direction, message
         /// </summary>
-        protected class SMTPLogItem : DiagnosticLog.LogItem
+        public class SMTPLogItem : DiagnosticsLogItem
         {
             protected string _message;
             protected long _transactionID;
@@ -126,7 +126,7 @@ namespace PellaLor.SMTP.Diagnostics
 		/// Write log to the file
 		/// </summary>
 		/// <param name="item"></param>
-		protected override void ProcessQueueObject(ref LogItem item)
+		protected override void ProcessQueueObject(ref SMTPLogItem item)
 		{
 			// Formatting runs here, on the queue side, so the line carries the write time. The
 			// reference is then cleared through ref.

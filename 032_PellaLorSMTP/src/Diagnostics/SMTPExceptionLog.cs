@@ -2,7 +2,6 @@ using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Resources.Text;
-using PellaLor.Common.Settings.Xsd;
 
 namespace PellaLor.SMTP.Diagnostics
 {

@@ -1,5 +1,4 @@
 using System;
-using PellaLor.Common.Plugin.v1.Logging;
 
 namespace PellaLor.SMTP.Diagnostics
 {	

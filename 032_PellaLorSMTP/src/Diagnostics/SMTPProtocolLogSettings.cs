@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using PellaLor.Common.Plugin.v1;
-using PellaLor.Common.Settings.Xsd;
 using PellaLor.Common.Data;
 
 namespace PellaLor.SMTP.Diagnostics

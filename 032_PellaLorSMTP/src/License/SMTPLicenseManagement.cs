@@ -7,8 +7,7 @@ using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Threading;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common;
-using PellaLor.Common.Error;
-using PellaLor.Common.Configuration;
+using static PellaLor.Common.Configuration;
 using PellaLor.Common.Security;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Plugin.v1.Server;
@@ -21,16 +20,13 @@ using PellaLor.SMTP.Diagnostics;
 using PellaLor.Common.Core;
 using PellaLor.SMTP.Data;
 using PellaLor.SMTP.Resources.Text;
-using PellaLor.Common.Management;
-using PellaLor.Common.Windows.PLugin.v1.Service.Sound;
-using PellaLor.Common.Update.SolutionUpdateService;
 using PellaLor.Common.License;
 using PellaLor.Common.Platform;
 using PellaLor.Common.Plugin.v1;
 
 namespace PellaLor.SMTP.License
 {
-	internal class SMTPLicenseManagement : LicenseManagement, ISingleton
+	internal partial class SMTPLicenseManagement : LicenseManagement, ISingleton
 	{
 		#region -= attribute =-
 

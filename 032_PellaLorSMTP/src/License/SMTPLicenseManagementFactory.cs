@@ -4,16 +4,9 @@ using System.ServiceProcess;
 using System.Windows.Forms;
 
 using PellaLor.Common;
-using PellaLor.Common.Logging;
 using PellaLor.Common.Web;
-using PellaLor.Common.Registration;
 using PellaLor.Common.License;
-using PellaLor.SMTP.Versions;
 using PellaLor.Common.Datatypes;
-using PellaLor.SMTP.DatabaseFacade;
-using PellaLor.Common.Crypt;
-using PellaLor.Common.Settings;
-using PellaLor.Common.Core.ActiveDirectoryW3C;
 
 using Resources = PellaLor.SMTP.Resources;
 

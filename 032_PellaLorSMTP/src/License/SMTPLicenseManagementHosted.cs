@@ -9,10 +9,9 @@ using PellaLor.Common.Threading;
 using PellaLor.Common.License;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common;
-using PellaLor.Common.License.LicenseManagement;
 using PellaLor.Common.Platform;
 using PellaLor.Common.Security;
-using PellaLor.Common.Configuration;
+using static PellaLor.Common.Configuration;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Resources;
 using PellaLor.Common.Data;
@@ -22,7 +21,7 @@ using PellaLor.SMTP.UserDirectory;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Net;
 using PellaLor.Common.Net.Http;
-using PellaLor.Common.Net.Mail.MailStrategy;
+using static PellaLor.Common.Net.Mail.MailStrategy;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Reflection;
 using PellaLor.SMTP.Plugin.v1.Client.Service.NotificationManager;
@@ -428,7 +427,7 @@ namespace PellaLor.SMTP.License
         /// A value indicating whether login was successfull or not.
         /// </param>
         /// <param name="name">Name of the license data list</param>
-        protected override void ValidateLoginResult(Boolean loginSuccessfull, String name)
+        protected new void ValidateLoginResult(Boolean loginSuccessfull, String name)
         {
             LicenseData licenseData =
                 LocalLicenseDataList.GetLicenseDataByUsergroupID(PluginUsergroupConstants.GLOBAL_USERGROUPID);

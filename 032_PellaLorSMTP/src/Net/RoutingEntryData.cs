@@ -1,13 +1,9 @@
 using System;
-using System.ServiceModel;
 
 using PellaLor.Common.Datatypes;
 using PellaLor.Common;
 using PellaLor.Common.Net;
 using PellaLor.Common.Plugin.v1;
-using PellaLor.Common.Net.WCF;
-using PellaLor.Common.Net.Service;
-using PellaLor.Common.Net.Flow;
 
 namespace PellaLor.SMTP.Net
 {

@@ -9,7 +9,6 @@ using System.Runtime.Serialization;
 using PellaLor.Common;
 using PellaLor.Common.Data;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Diagnostics.ExceptionManagement;
 using PellaLor.Common.IO;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Threading;
@@ -18,7 +17,6 @@ using PellaLor.Common.Net;
 using PellaLor.Common.Net.Distributed.Messaging;
 using PellaLor.Common.Net.Distributed.Messaging.Commands;
 using PellaLor.Common.Web;
-using PellaLor.Common.Plugin.v1.Attributes;
 
 using PellaLor.SMTP.Net.Mail;
 using PellaLor.SMTP.Data;

@@ -13,6 +13,7 @@ using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Policy;
 using PellaLor.Common.Threading;
 using PellaLor.SMTP.Data;
+using PellaLor.MailGateway.Processing;
 using PellaLor.SMTP.Datatypes;
 using PellaLor.SMTP.Diagnostics;
 using PellaLor.SMTP.License;

@@ -12,11 +12,12 @@ using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Platform;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Reflection;
-using PellaLor.Common.Threading.TaskTimer;
+using PellaLor.Common.Threading;
+using static PellaLor.Common.Threading.TaskTimer;
+using PellaLor.MailGateway.Processing;
 using PellaLor.SMTP.Datatypes;
 using PellaLor.SMTP.Diagnostics;
 using PellaLor.SMTP.Net.Mail;
-using PellaLor.SMTP.Windows.Applications.GenerateCatchAllResendToOriginalKey;
 
 namespace PellaLor.SMTP.Processing
 {

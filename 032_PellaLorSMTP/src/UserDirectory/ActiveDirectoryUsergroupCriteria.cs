@@ -172,5 +172,27 @@ namespace PellaLor.SMTP.UserDirectory
                 });
             }
         }
+
+        #region JsonSerialize
+        /// <summary>
+        ///     Not implemented (the criteria of the older Active Directory user groups are not written as JSON).
+        /// </summary>
+        /// <param name="writer"></param>
+        public void JsonSerialize(Common.IO.Serialization.JSON.JsonWriter writer)
+        {
+            throw new NotImplementedException();
+        }
+        #endregion
+
+        #region JsonDeserialize
+        /// <summary>
+        ///     Not implemented.
+        /// </summary>
+        /// <param name="reader"></param>
+        public void JsonDeserialize(Common.IO.Serialization.JSON.JsonReader reader)
+        {
+            throw new NotImplementedException();
+        }
+        #endregion
     }
 }

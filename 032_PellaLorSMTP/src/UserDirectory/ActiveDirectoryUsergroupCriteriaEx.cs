@@ -8,7 +8,7 @@ using PellaLor.Common.UserDirectory.LDAP;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Data;
-using PellaLor.Common.Functions;
+using static PellaLor.Common.Functions;
 
 namespace PellaLor.SMTP.UserDirectory
 {
@@ -225,5 +225,27 @@ namespace PellaLor.SMTP.UserDirectory
             }
             return false;
         }
+
+        #region JsonSerialize
+        /// <summary>
+        ///     Not implemented (the criteria of the older Active Directory user groups are not written as JSON).
+        /// </summary>
+        /// <param name="writer"></param>
+        public void JsonSerialize(Common.IO.Serialization.JSON.JsonWriter writer)
+        {
+            throw new NotImplementedException();
+        }
+        #endregion
+
+        #region JsonDeserialize
+        /// <summary>
+        ///     Not implemented.
+        /// </summary>
+        /// <param name="reader"></param>
+        public void JsonDeserialize(Common.IO.Serialization.JSON.JsonReader reader)
+        {
+            throw new NotImplementedException();
+        }
+        #endregion
     }
 }

@@ -5,7 +5,6 @@ using PellaLor.Common.Datatypes;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Net.Distributed.Messaging.Commands;
 using PellaLor.Common.Plugin.v1;
-using PellaLor.Common.Resources.v1;
 using PellaLor.Common.Threading;
 using PellaLor.SMTP.Data;
 using PellaLor.Common.Plugin.v1.UserDirectory;

@@ -8,7 +8,6 @@ using PellaLor.Common.Net.Distributed.Messaging;
 using PellaLor.SMTP.Data;
 using PellaLor.SMTP.UserDirectory;
 using PellaLor.SMTP.Net.Distributed.Messaging;
-using PellaLor.SMTP.UserDirectory.DatabaseDirectory;
 
 namespace PellaLor.SMTP.UserDirectory
 {

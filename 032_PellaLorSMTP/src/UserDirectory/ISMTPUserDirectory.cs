@@ -5,13 +5,10 @@ using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Plugin.v1.Server;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Net.Distributed.Messaging;
-using PellaLor.Common.Security.UserDirectories.Ldap;
 
 using PellaLor.SMTP.Data;
 using PellaLor.SMTP.Data.Schemas;
 using PellaLor.SMTP.Net.Distributed.Messaging;
-using PellaLor.SMTP.UserDirectory.DatabaseDirectory;
-using PellaLor.SMTP.UserDirectory.ActiveDirectory;
 
 namespace PellaLor.SMTP.UserDirectory
 {

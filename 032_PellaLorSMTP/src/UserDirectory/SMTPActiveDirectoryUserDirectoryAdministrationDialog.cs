@@ -2,12 +2,8 @@ using System;
 using System.Web.UI.WebControls;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Plugin.v1;
-using PellaLor.Common.Resources.Image;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web.Controls;
-using PellaLor.Common.Web.Controls.ExImageButton;
-using PellaLor.Common.Web.Controls.TextBox;
-using PellaLor.SMTP.Resources.Image.ICON.UserDirectory;
 using PellaLor.SMTP.UserDirectory.Resources.Text;
 using UserDirectoryTextResource=PellaLor.SMTP.UserDirectory.Resources.Text.UserDirectoryTextResource;
 
@@ -17,7 +13,7 @@ namespace PellaLor.SMTP.UserDirectory
 	/// Admin page for the directory-server lookup settings. Settings are kept in ViewState so they
 	/// survive postbacks.
 	/// </summary>
-	public sealed class SMTPActiveDirectoryUserDirectoryAdministrationDialog : PellaLor.Common.Plugin.v1.Client.Web.Controls.BasePluginAdministration
+	public sealed class SMTPActiveDirectoryUserDirectoryAdministrationDialog : PellaLor.Common.Plugin.v1.Client.Web.Controls.BasePluginAdministration<PellaLor.Common.Plugin.v1.ISettings>
 	{
 		private const int DEFAULT_WIDTH_IN_PIXELS=500;
 

@@ -6,7 +6,7 @@ using System.IO;
 using System.Text;
 
 using PellaLor.Common;
-using PellaLor.Common.Configuration;
+using static PellaLor.Common.Configuration;
 using PellaLor.Common.Data;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
@@ -14,14 +14,11 @@ using PellaLor.Common.IO;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Net.Mail.Mime;
 using PellaLor.Common.Plugin.v1.Server;
-using PellaLor.Common.Text;
 using PellaLor.Common.Threading;
 using PellaLor.Common.UserDirectory;
-using PellaLor.Common.Versioning;
 using PellaLor.SMTP.Data;
 using PellaLor.SMTP.Data.Schemas;
 using PellaLor.SMTP.Security;
-using PellaLor.SMTP.UserDirectory.ColumnConstants;
 using PellaLor.SMTP.UserDirectory.Resources.Text;
 
 using MailboxData = PellaLor.Common.Net.Mail.MailStrategy.MailboxData;
@@ -33,7 +30,7 @@ namespace PellaLor.SMTP.UserDirectory
 	/// <summary>
 	/// This module plugin provides functionality for database user directory storage.
 	/// </summary>
-	public sealed class SMTPDatabaseUserDirectory : PellaLor.Common.UserDirectory.UserDirectory, ISMTPDatabaseUserDirectory
+	public sealed class SMTPDatabaseUserDirectory : UserDirectory, ISMTPDatabaseUserDirectory
 	{
 		#region Constructors
 

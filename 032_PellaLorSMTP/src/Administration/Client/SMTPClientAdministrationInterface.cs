@@ -9,7 +9,6 @@ using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Web.Controls.Administration.Client;
 using PellaLor.SMTP.Data.Schemas;
 using PellaLor.SMTP.Net;
-using PellaLor.SMTP.Web.Controls.Administration.Settings;
 using PellaLor.SMTP.UserDirectory;
 using PellaLor.Common.Data.Schemas;
 using PolicyActionTypeEnum = PellaLor.Common.Policy.PolicyAction.PolicyActionTypeEnum;

@@ -1,3 +1,4 @@
+using PellaLor.Common.Data.Schemas;
 using PellaLor.Common.IO.Serialization;
 
 namespace PellaLor.SMTP.Data.Schemas

@@ -1,5 +1,6 @@
 using System.Runtime.Serialization;
 using System.Security.Permissions;
+using PellaLor.Common.Data.Schemas;
 using PellaLor.Common.IO.Serialization;
 
 namespace PellaLor.SMTP.Data.Schemas

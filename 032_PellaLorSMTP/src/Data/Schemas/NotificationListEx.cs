@@ -1,6 +1,7 @@
 namespace PellaLor.SMTP.Data.Schemas
 {
     using System;
+    using PellaLor.Common.Data.Schemas;
     using PellaLor.Common.IO.Serialization;
     using PellaLor.Common.Plugin.v1.Notifications;
 

@@ -1,18 +1,14 @@
-using PellaLor.SMTP.Net.DNS;
 using PellaLor.Common;
-using PellaLor.Common.Configuration;
+using static PellaLor.Common.Configuration;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Threading;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.Functions;
+using static PellaLor.Common.Functions;
 using PellaLor.Common.Net;
 using PellaLor.Common.Plugin.v1;
-using PellaLor.Common.SPBL;
 using PellaLor.Common.Web;
 using PellaLor.Common.Net.Mail;
-using PellaLor.Common.Mail;
 using PellaLor.Common.Core.Mail;
-using PellaLor.Common.Datatypes.Storage;
 
 namespace PellaLor.SMTP.Net.Mail
 {

@@ -2,7 +2,6 @@ using System.Net;
 using System.Net.Sockets;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.IO.Buffering;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Threading;
 

@@ -7,7 +7,6 @@ using System.Threading;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Platform.Service;
 using PellaLor.Common.UserDirectory;
-using PellaLor.Common.UserGroup;
 using PellaLor.SMTP.Diagnostics;
 
 #endregion

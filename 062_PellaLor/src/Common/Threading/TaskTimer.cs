@@ -157,7 +157,7 @@ namespace PellaLor.Common.Threading
   /// This class has quality alike the Original .NETFramework SystemTimer class, but is FASTER, more PRECISE and very LIGHTWEIGHT as well.
   /// </summary>
   [ComVisible(false)]
-  public sealed class TaskTimer : ExDisposable, ISingleton
+  public sealed partial class TaskTimer : ExDisposable, ISingleton
   {
     private readonly object SyncObject;
     private Thread _thrWorker;
@@ -360,7 +360,7 @@ namespace PellaLor.Common.Threading
     /// Convenience overload 
     /// </summary>
     /// <param name="task">The TaskItem to add</param>
-    public void AddTaskItem(TaskItem task)
+    public void AddTaskItem(Threading.TaskItem task)
     {
       AddTaskItem((TaskItemBase)task);
     }
@@ -400,7 +400,7 @@ namespace PellaLor.Common.Threading
     /// </summary>
     /// <param name="task">Referenced value set to null when it is disposed</param>
     /// <param name="disposeTask">Should the TaskItemBase-instance be disposed if removed</param>
-    public void RemoveTaskItem(ref TaskItem task, bool disposeTask)
+    public void RemoveTaskItem(ref Threading.TaskItem task, bool disposeTask)
     {
       RemoveTaskItem(task);
       if (disposeTask)

@@ -1,4 +1,5 @@
 using System;
+using PellaLor.Common.Net.Distributed.Messaging.Transport;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;

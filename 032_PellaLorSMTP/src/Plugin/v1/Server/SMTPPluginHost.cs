@@ -12,6 +12,7 @@ using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client;
 using PellaLor.Common.Plugin.v1.Server;
 using PellaLor.Common.Plugin.v1.UserDirectory;
+using PellaLor.Common.Policy.PolicyAction;
 using PellaLor.Common.Threading;
 using PellaLor.SMTP.Datatypes;
 using PellaLor.SMTP.Net.Distributed.Messaging;
@@ -374,7 +375,7 @@ namespace PellaLor.SMTP.Plugin.v1.Server
 		/// <b>Revision:</b> 1
 		/// </para>
 		/// </remarks>
-		public override void PublishToActivityLog(IPlugin sender, string message)
+		public override void PublishToActivityLog<TSETTINGS>(IPlugin<TSETTINGS> sender, string message)
 		{
 			// Logging failures are swallowed so a plugin's log call never throws. A null sender
 			// also ends here, and then nothing is written.
@@ -408,7 +409,7 @@ namespace PellaLor.SMTP.Plugin.v1.Server
 		/// <b>Revision:</b> 1
 		/// </para>
 		/// </remarks>
-		public override void PublishToErrorLog(IPlugin sender, string message, bool includeExtendedCallstack)
+		public override void PublishToErrorLog<TSETTINGS>(IPlugin<TSETTINGS> sender, string message, bool includeExtendedCallstack)
 		{
 			try
 			{
@@ -440,7 +441,7 @@ namespace PellaLor.SMTP.Plugin.v1.Server
 		/// <b>Revision:</b> 1
 		/// </para>
 		/// </remarks>
-		public override void PublishToErrorLog(IPlugin sender, Exception exception, bool includeExtendedCallstack)
+		public override void PublishToErrorLog<TSETTINGS>(IPlugin<TSETTINGS> sender, Exception exception, bool includeExtendedCallstack)
 		{
 			try
 			{
@@ -485,7 +486,7 @@ namespace PellaLor.SMTP.Plugin.v1.Server
 		/// <b>Revision:</b> 1
 		/// </para>
 		/// </remarks>
-		public override bool SendMail(PluginHostCallbackProcessingTypeEnum processType, string fromEmailAddress, string toEmailAddress, Stream mailStream, IPlugin sender)
+		public override bool SendMail<TSETTINGS>(PluginHostCallbackProcessingTypeEnum processType, string fromEmailAddress, string toEmailAddress, Stream mailStream, IPlugin<TSETTINGS> sender)
 		{
 			// A single address becomes a one-element array; a null address is passed on as a null
 			// entry, not as an empty list.
@@ -519,7 +520,7 @@ namespace PellaLor.SMTP.Plugin.v1.Server
 		/// <b>Revision:</b> 1
 		/// </para>
 		/// </remarks>
-		public override bool SendMail(PluginHostCallbackProcessingTypeEnum processType, string fromEmailAddress, string[] toEmailAddresses, Stream mailStream, IPlugin sender)
+		public override bool SendMail<TSETTINGS>(PluginHostCallbackProcessingTypeEnum processType, string fromEmailAddress, string[] toEmailAddresses, Stream mailStream, IPlugin<TSETTINGS> sender)
 		{
 			bool retVal = false;
 			IPluginMail mail = null;
@@ -578,7 +579,7 @@ namespace PellaLor.SMTP.Plugin.v1.Server
 		/// <b>Revision:</b> 1
 		/// </para>
 		/// </remarks>
-		public override bool SendMail(PluginHostCallbackProcessingTypeEnum processType, string fromEmailAddress, string toEmailAddress, IPluginMail mail, IPlugin sender)
+		public override bool SendMail<TSETTINGS>(PluginHostCallbackProcessingTypeEnum processType, string fromEmailAddress, string toEmailAddress, IPluginMail mail, IPlugin<TSETTINGS> sender)
 		{
 			// Same wrapping as the stream overload; the mail stays owned by the caller.
 			return SendMail(processType, fromEmailAddress, new string[] { toEmailAddress }, mail, sender);
@@ -611,9 +612,25 @@ namespace PellaLor.SMTP.Plugin.v1.Server
 		/// <b>Revision:</b> 1
 		/// </para>
 		/// </remarks>
-		public override bool SendMail(PluginHostCallbackProcessingTypeEnum processType, string fromEmailAddress, string[] toEmailAddresses, IPluginMail mail, IPlugin sender)
+		public override bool SendMail<TSETTINGS>(PluginHostCallbackProcessingTypeEnum processType, string fromEmailAddress, string[] toEmailAddresses, IPluginMail mail, IPlugin<TSETTINGS> sender)
 		{
 			// The caller keeps ownership of mail; nothing on this path disposes it.
+			return ProcessMailInternal(processType, fromEmailAddress, toEmailAddresses, mail, sender);
+		}
+
+		/// <summary>
+		/// Called when a policy action's post-processing sends a mail to one recipient.
+		/// </summary>
+		public override bool SendMail(PluginHostCallbackProcessingTypeEnum processType, string fromEmailAddress, string toEmailAddress, IPluginMail mail, IPolicyActionPostProcessingEmailManipulationHandler sender)
+		{
+			return SendMail(processType, fromEmailAddress, new string[] { toEmailAddress }, mail, sender);
+		}
+
+		/// <summary>
+		/// Called when a policy action's post-processing sends a mail; the caller keeps ownership of mail.
+		/// </summary>
+		public override bool SendMail(PluginHostCallbackProcessingTypeEnum processType, string fromEmailAddress, string[] toEmailAddresses, IPluginMail mail, IPolicyActionPostProcessingEmailManipulationHandler sender)
+		{
 			return ProcessMailInternal(processType, fromEmailAddress, toEmailAddresses, mail, sender);
 		}
 
@@ -772,7 +789,7 @@ namespace PellaLor.SMTP.Plugin.v1.Server
 		/// <b>Revision:</b> 1
 		/// </para>
 		/// </remarks>
-		public override bool ValidateMailboxCredentials(string login, string password, IPlugin sender)
+		public override bool ValidateMailboxCredentials<TSETTINGS>(string login, string password, IPlugin<TSETTINGS> sender)
 		{
 			return false;
 		}

@@ -2,8 +2,6 @@ using System;
 using PellaLor.Common.Web.Controls.Administration;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Policy.Settings;
-using PellaLor.Common.Exceptions;
-using PellaLor.Common.FileManager;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Web;
 using PellaLor.Common.Resources;
@@ -13,7 +11,6 @@ using PellaLor.SMTP.Data;
 using PellaLor.SMTP.Data.Schemas;
 using PellaLor.SMTP.Net;
 using PellaLor.SMTP.UserDirectory;
-using PellaLor.SMTP.Web.Controls.Administration.PluginManagement;
 using PellaLor.SMTP.Resources;
 
 namespace PellaLor.SMTP.Web.Controls.Administration

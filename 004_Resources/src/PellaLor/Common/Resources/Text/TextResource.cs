@@ -199,7 +199,11 @@ namespace PellaLor.Common.Resources.Text
                 /// </summary>
                 Base = FileResource,
                 Direct = FileResource,
-                Server = FileResource
+                Server = FileResource,
+                /// <summary>
+                /// The SMTP edition's text folder (015's SMTPTextResource): a folder under the installation path.
+                /// </summary>
+                Directory = FileResource
             }
 
             public readonly TextResourceTypeEnum Type;

@@ -1,6 +1,5 @@
 using System;
 using PellaLor.Common;
-using PellaLor.Common.Net.Distributed.Messaging.Data;
 
 namespace PellaLor.SMTP.Net.Distributed.Messaging.Data
 {

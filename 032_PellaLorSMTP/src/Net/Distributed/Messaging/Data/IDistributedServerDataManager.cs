@@ -7,7 +7,6 @@ using PellaLor.Common.Policy;
 using PellaLor.Common.Net.Distributed.Messaging;
 
 using PellaLor.SMTP.UserDirectory;
-using PellaLor.SMTP.UserDirectory.DatabaseDirectory;
 
 namespace PellaLor.SMTP.Net.Distributed.Messaging.Data
 {

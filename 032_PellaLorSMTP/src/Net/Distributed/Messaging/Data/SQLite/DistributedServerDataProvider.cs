@@ -20,7 +20,6 @@ using PellaLor.Common.Datatypes;
 
 using PellaLor.SMTP.Data;
 
-using Mono.Data.Sqlite;
 
 namespace PellaLor.SMTP.Net.Distributed.Messaging.Data.SQLite
 {

@@ -19,11 +19,11 @@ using PellaLor.Common.Data;
 using PellaLor.Common.Policy;
 using PellaLor.Common.Policy.Settings;
 using PellaLor.Common.Resources.Text;
-using PellaLor.Common.Security.Encryption;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.Client.Service;
+using PellaLor.Common.Plugin.v1.Notifications;
 using PellaLor.Common.Plugin.v1.Client.Web.Controls;
 using PellaLor.Common.Plugin.v1.Server;
 using PellaLor.Common.Plugin.v1.UserDirectory;
@@ -45,12 +45,8 @@ using PellaLor.Common.Net.Rss;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.IO;
 using PellaLor.Common.UserDirectory;
-using PellaLor.Common.Monitor;
 using PellaLor.Common.Web.Controls.Statistics;
 using PellaLor.Common.Web.Controls.Resources.Text;
-using PellaLor.Common.Processes;
-using PellaLor.Common.Processes.Markup;
-using PellaLor.Common.Processes.Specific.PurgeStatistics;
 
 using MailboxData = PellaLor.Common.Net.Mail.MailStrategy.MailboxData;
 
@@ -127,7 +123,7 @@ namespace PellaLor.SMTP.Plugin.v1.Client.Service.NotificationManager
 			StopInternal();
 		}
 
-		protected override void LoadSettingsCallback(ISettings settings)
+		protected override void LoadSettingsCallback(IPluginServiceSettings settings)
 		{
 			NotificationManagerSettings? __settings = settings as NotificationManagerSettings;
 
@@ -148,7 +144,7 @@ namespace PellaLor.SMTP.Plugin.v1.Client.Service.NotificationManager
 			}
 		}
 
-		protected override ISettings CreateDefaultSettings()
+		public override IPluginServiceSettings CreateDefaultSettings()
 		{
 			return new NotificationManagerSettings();
 		}
@@ -167,11 +163,11 @@ namespace PellaLor.SMTP.Plugin.v1.Client.Service.NotificationManager
 		#endregion
 
 		#region IModule implementation.
-		public override Type PluginAdmin
+		public override bool PluginAdmin
 		{
 			get
 			{
-				return null;
+				return false;
 			}
 		}
 

@@ -5,12 +5,6 @@ using PellaLor.Common;
 using PellaLor.Common.Plugin;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Update;
-using PellaLor.Common.Update.v1;
-using PellaLor.Common.Version;
-using PellaLor.SMTP.Controller.Common;
-using PellaLor.SMTP.Plugin.v1.Client.Service.UpdateManager.Resources.Text;
-using PellaLor.Common.Net.Product;
-using PellaLor.SMTP.Plugin.v1.Client.Service.LicenseManager;
 
 namespace PellaLor.SMTP.Plugin.v1.Client.Service.UpdateManager
 {

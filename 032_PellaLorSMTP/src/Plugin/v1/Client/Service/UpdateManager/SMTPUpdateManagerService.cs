@@ -4,16 +4,15 @@ using System.Text;
 using System.ServiceProcess;
 using System.IO;
 
-using PellaLor.Common.Configuration;
+using static PellaLor.Common.Configuration;
 using PellaLor.Common;
 using PellaLor.Common.Update;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.Functions;
+using static PellaLor.Common.Functions;
 using PellaLor.Common.Threading;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.IO;
 using PellaLor.Common.Platform;
-using PellaLor.Common.Mail;
 using PellaLor.Common.Diagnostics;
 
 namespace PellaLor.SMTP.Plugin.v1.Client.Service.UpdateManager

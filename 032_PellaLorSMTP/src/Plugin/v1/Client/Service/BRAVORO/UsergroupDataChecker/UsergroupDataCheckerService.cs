@@ -24,6 +24,7 @@ namespace PellaLor.SMTP.Plugin.v1.Client.Service.BRAVORO.UsergroupDataChecker
     using PellaLor.SMTP.License;
     using PellaLor.SMTP.Resources;
     using PellaLor.SMTP.UserDirectory;
+    using UsergroupDataCheckerSettings = PellaLor.MailGateway.Plugin.v1.Client.Service.BRAVORO.UsergroupDataChecker.UsergroupDataCheckerSettings;
 
     /// <summary>
     /// Monitors usergroups for manual deletion.
@@ -115,7 +116,7 @@ namespace PellaLor.SMTP.Plugin.v1.Client.Service.BRAVORO.UsergroupDataChecker
             }
         }
 
-        protected override void LoadSettingsCallback(ISettings settings)
+        protected override void LoadSettingsCallback(IPluginServiceSettings settings)
         {
             if (settings is UsergroupDataCheckerSettings)
             {
@@ -132,7 +133,7 @@ namespace PellaLor.SMTP.Plugin.v1.Client.Service.BRAVORO.UsergroupDataChecker
             }
         }
 
-        protected override ISettings CreateDefaultSettings()
+        public override IPluginServiceSettings CreateDefaultSettings()
         {
             return new UsergroupDataCheckerSettings();
         }
@@ -142,9 +143,9 @@ namespace PellaLor.SMTP.Plugin.v1.Client.Service.BRAVORO.UsergroupDataChecker
             get { return SecurityTypeEnum.Global; }
         }
 
-        public override Type PluginAdmin
+        public override bool PluginAdmin
         {
-            get { return typeof(UsergroupDataCheckerModule); }
+            get { return true; }
         }
 
         /// <summary>

@@ -1,0 +1,89 @@
+using System;
+using PellaLor.Common;
+using PellaLor.Common.Datatypes;
+using PellaLor.Common.Diagnostics;
+using PellaLor.Common.Net.Distributed.Messaging;
+using PellaLor.Common.Plugin.v1.Server;
+using PellaLor.SMTP.License;
+using PellaLor.SMTP.Plugin.v1.Server;
+using PellaLor.SMTP.Processing;
+
+namespace PellaLor.SMTP
+{
+	/// <summary>
+	/// How the engine logs on at its start (Engine.Logon).
+	/// </summary>
+	internal enum LogonOptions : byte
+	{
+		/// <summary>
+		/// The licence login of a normal start.
+		/// </summary>
+		Normal = 0
+	}
+
+	/// <summary>
+	/// The other half of the engine: its construction (the plug-in host, the mail processor and the queues, the
+	/// subscriptions to the grid's restart and the licence login's events) and its logon.
+	/// </summary>
+	public sealed partial class Engine
+	{
+		/// <summary>
+		/// Creates the engine of the service; it is the singleton that Engine.Current gives.
+		/// </summary>
+		public Engine()
+		{
+			_instance = this;
+
+			_pluginHost = new SMTPPluginHost();
+			ObjectContainer.RegisterSingleton<IPluginHost>(_pluginHost);
+
+			_mailProcessor = new MailProcessor();
+			_smtpInboundQueue = new SMTPInboundQueue(_mailProcessor);
+			_smtpOutboundQueue = new SMTPOutboundQueue();
+			_sessionHandler = SessionHandler.Current;
+
+			DistributedEventPool.Current.Publish(EVENTTAG_ENGINE_RESTART);
+			DistributedEventPool.Current.Subscribe(EVENTTAG_ENGINE_RESTART, RestartServiceFired);
+
+			SolutionEventPool.Current.Subscribe("LICENSELOGINSUCCESSFULL", OnLoginSuccessfull);
+			SolutionEventPool.Current.Subscribe("LICENSELOGINPERMANENTFAILURE", OnLoginPermanentFailure);
+			SolutionEventPool.Current.Subscribe("LICENSELOGINVALIDATIONERROR", OnLoginLicenseValidationError);
+
+			LoadSettings(GetSettings());
+
+			if (ActivityLog.Enabled)
+				ActivityLog.LogActivityEvent(ActivityTypeEnum.Startup,
+					ActivityStatusEnum.Information, "Engine created");
+		}
+
+		/// <summary>
+		/// Logs the installation on at the licence server before the engine starts. The mails are processed only after
+		/// a successful login: until then, and after a login that failed for good, the mail processor resolves no
+		/// recipient (the licence events switch it). The engine starts when the login was made, whatever its answer;
+		/// it does not start when the login could not be made at all.
+		/// </summary>
+		/// <param name="options">How to log on.</param>
+		/// <returns>Whether the login was made.</returns>
+		private bool Logon(LogonOptions options)
+		{
+			MailProcessor.ProcessingAllowed = false;
+			try
+			{
+				if (ActivityLog.Enabled)
+					ActivityLog.LogActivityEvent(ActivityTypeEnum.Startup,
+						ActivityStatusEnum.Information, "License :: logon (" + options + ")");
+				SMTPLicenseManagementFactory.Current.Login();
+				return true;
+			}
+			catch (Exception ex)
+			{
+				if (ActivityLog.Enabled)
+					ActivityLog.LogActivityEvent(ActivityTypeEnum.Startup,
+						ActivityStatusEnum.Error, "License :: logon failed :: " + ex.Message);
+				if (ExceptionLog.Enabled)
+					ExceptionLog.Publish(ex, ExceptionLevelEnum.Fatal);
+				return false;
+			}
+		}
+	}
+}
