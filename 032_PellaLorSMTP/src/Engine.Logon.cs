@@ -1,6 +1,8 @@
 using System;
 using PellaLor.Common;
+using PellaLor.Common.Core;
 using PellaLor.Common.Datatypes;
+using PellaLor.Common.Threading;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Net.Distributed.Messaging;
 using PellaLor.Common.Plugin.v1.Server;

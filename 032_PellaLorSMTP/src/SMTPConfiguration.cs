@@ -50,7 +50,7 @@ namespace PellaLor.SMTP
         {
             get
             {
-                DirectoryInfo di = new DirectoryInfo(AssemblyPath);
+                DirectoryInfo di = new DirectoryInfo(Configuration.AssemblyPath);
                 // The core version is the file version of sfse.dll in the assembly directory.
                 return FileHelper.FileVersion(Path.Combine(di.FullName, "sfse.dll"));
             }
@@ -95,7 +95,7 @@ namespace PellaLor.SMTP
                 // no Type value.
                 dt = UserDirectoryTypeEnum.DatabaseDirectory;
 
-                string sConfigFile = Path.Combine(ConfigurationPath, AppSettings["ConfigurationFile"]);
+                string sConfigFile = Path.Combine(Configuration.ConfigurationPath, Configuration.AppSettings["ConfigurationFile"]);
 
                 if (FileHelper.FileExists(sConfigFile))
                 {
@@ -112,7 +112,7 @@ namespace PellaLor.SMTP
             }
             set
             {
-                string sConfigFile = Path.Combine(ConfigurationPath, AppSettings["ConfigurationFile"]);
+                string sConfigFile = Path.Combine(Configuration.ConfigurationPath, Configuration.AppSettings["ConfigurationFile"]);
                 // Unlike the getter, this does not check that the file exists before opening it.
                 using (ConfigurationFileManager cfg = new ConfigurationFileManager(sConfigFile))
                 {
@@ -130,7 +130,7 @@ namespace PellaLor.SMTP
                 // every call.
                 if (_loginType == SMTPLoginTypeEnum.Unknown)
                 {
-                    string sConfigFile = Path.Combine(ConfigurationPath, AppSettings["ConfigurationFile"]);
+                    string sConfigFile = Path.Combine(Configuration.ConfigurationPath, Configuration.AppSettings["ConfigurationFile"]);
 
                     if (FileHelper.FileExists(sConfigFile))
                     {
@@ -149,7 +149,7 @@ namespace PellaLor.SMTP
                 // The cache is set before the file write, so later gets skip the file even if the
                 // write fails.
                 _loginType = value;
-                string sConfigFile = Path.Combine(ConfigurationPath, AppSettings["ConfigurationFile"]);
+                string sConfigFile = Path.Combine(Configuration.ConfigurationPath, Configuration.AppSettings["ConfigurationFile"]);
                 using (ConfigurationFileManager cfg = new ConfigurationFileManager(sConfigFile))
                 {
                     ConfigurationFileManager.ConfigurationFileSection section = cfg.GetSection("UserDirectory")[0];

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using PellaLor.Common;
+using PellaLor.Common.Datatypes;
 using PellaLor.Common.IO;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Plugin.v1;

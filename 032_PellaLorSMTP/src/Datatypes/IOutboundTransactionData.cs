@@ -28,7 +28,15 @@ namespace PellaLor.SMTP.Datatypes
         DnsAutoDiscovery = 0x02,
         SaveAutoDiscovery = 0x04,
         RetryOnFailure = 0x08,
-        SuppressNDRIfFailed = 0x10
+        SuppressNDRIfFailed = 0x10,
+        // The names the routing manager, the mail processor, the outbound queue and the plug-in host use: discovery by DNS and saving what it found, only the routes that are set up (the recipient test of a domain), retrying a failed delivery, and a transaction that ends without error move, NDR or delay message; the plug-in host's mails may skip the SPF check or take the outbound header changes
+        AutoDiscoverRoutes = DnsAutoDiscovery,
+        CreateNewRoutes = SaveAutoDiscovery,
+        Outbound = UseExistingRoutings,
+        KeepQueueEntry = RetryOnFailure,
+        SyncDontDeleteTransaction = SuppressNDRIfFailed,
+        IgnoreSpfVerification = 0x20,
+        ApplyOutboundHeaderModifications = 0x40
     }
 
     /// <summary>

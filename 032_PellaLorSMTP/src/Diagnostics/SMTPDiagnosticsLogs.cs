@@ -34,7 +34,10 @@ namespace PellaLor.SMTP.Diagnostics
             /// <summary>
             /// Connection goes from PellaLor to outside
             /// </summary>
-            Outbound = 1
+            Outbound = 1,
+            // The names of the outbound client's log lines: what it sends to the server (OutboundServer) and what the server answers (InboundServer)
+            OutboundServer = Outbound,
+            InboundServer = Inbound
         }
 
         /// <summary>

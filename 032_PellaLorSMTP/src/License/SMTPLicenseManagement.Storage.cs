@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using PellaLor.Common;
+using PellaLor.Common.Data;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.License;
 using PellaLor.SMTP.Data;

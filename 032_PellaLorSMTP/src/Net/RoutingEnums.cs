@@ -7,7 +7,9 @@ namespace PellaLor.SMTP.Net
     {
         Unknown = 0x00,
         Ok = 0x01,
-        Error = 0x02
+        Error = 0x02,
+        // The name the routing entries' readers give a route that answers
+        Online = Ok
     }
 
     /// <summary>

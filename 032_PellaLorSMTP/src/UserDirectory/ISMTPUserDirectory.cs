@@ -21,7 +21,9 @@ namespace PellaLor.SMTP.UserDirectory
         Username = 0x01,
         UsergroupAndUsername = 0x02,
         DomainAndUsername = 0x03,
-        EmailAddress = 0x04
+        EmailAddress = 0x04,
+        // The name the configuration gives the default login, the computer (domain) and SAM account name
+        ComputerNameSAM = DomainAndUsername
     }
 
     /// <summary>

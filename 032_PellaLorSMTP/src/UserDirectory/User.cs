@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using PellaLor.Common;
+using PellaLor.Common.Datatypes;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.UserDirectory;

@@ -130,6 +130,10 @@ namespace PellaLor.Common.Plugin.v1
 		Cluster = StoreAndDistribute,
 		Remote = DistributeOnly,
 		Distribute = DistributeOnly,
-		SetOnDistributedClients = DistributeOnly
+		SetOnDistributedClients = DistributeOnly,
+		// and the names of the SMTP edition's user directory provider (032): applied here (eClient), applied and distributed (ePersistent), distributed (eServer)
+		eClient = StoreOnly,
+		ePersistent = StoreAndDistribute,
+		eServer = DistributeOnly
 	}
 }

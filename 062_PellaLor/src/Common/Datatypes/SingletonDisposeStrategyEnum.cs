@@ -40,6 +40,14 @@ namespace PellaLor.Common.Datatypes
         // ordinary ones
         DisposeOnExit = Normal,
         SelfRegisterOnSingletonConstruction = Normal,
-        OnAppDomainShutdown = Normal
+        OnAppDomainShutdown = Normal,
+        // and the names of the SMTP edition's singletons (032): the statistics and distributed managers keep themselves (Manual), the others are disposed among the ordinary ones
+        Manual = SelfMaintained,
+        DisposeOnShutdown = Normal,
+        NonDeterministicDispose = Normal,
+        UnloadObjectAfterDispose = Normal,
+        adExplicit = Normal,
+        iDisposeWithContainer = Normal,
+        CallOnceATexitExecutionAborting = Normal
     }
 }
