@@ -20,7 +20,11 @@ namespace PellaLor.SMTP.UserDirectory
         /// <summary>
         /// Goes with AutoDetectMailboxesExpirationDateTime.
         /// </summary>
-        AutoDetectMailboxes = 0x03
+        AutoDetectMailboxes = 0x03,
+        // The name the hosted trial gives its domains: their mailboxes are detected until the trial's date
+        TrialSolution = AutoDetectMailboxes,
+        // The name the mail processor's recipient test gives a domain whose recipients pass through when the domain has a route
+        KnownMailboxes = PassThrough
     }
 
     /// <summary>

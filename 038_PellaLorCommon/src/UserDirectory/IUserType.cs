@@ -67,7 +67,9 @@ namespace PellaLor.Common.UserDirectory
     /// new meaning, its own bit.
     /// </summary>
     FilteringEnabled = FilterEnabled,
-    LearningEnabled = 64
+    LearningEnabled = 64,
+    // The name the SMTP edition's hosted trial gives its new usergroups' users (032): every filter on
+    TrialSolution = AnyFilteringEnabled
   }
 
   public enum UserTypeEnum : byte
@@ -128,7 +130,15 @@ namespace PellaLor.Common.UserDirectory
     Normal = User,
     NormalUser = User,
     MailGroup = DistributionGroup,
-    Status = DeletedUser
+    Status = DeletedUser,
+    // The names the SMTP edition's user directory gives the steps of a merge and a delete (032): a user to be deleted (OLDUnknown, and the users of a removed usergroup, BravoRoUser), a user to be merged into another (OLDKnown), the user the others are merged into (OLDKnownDested) and the merged result (LocalDested); a new mailbox of a hosted trial (VarCharge) and an auto-generated mailbox (Admin) are users
+    OLDUnknown = DeletedUser,
+    BravoRoUser = DeletedUser,
+    OLDKnown = UserToBeMerged,
+    OLDKnownDested = MergeOthersToThisUser,
+    LocalDested = MergedUser,
+    VarCharge = User,
+    Admin = User
   }
 
   /// <summary>

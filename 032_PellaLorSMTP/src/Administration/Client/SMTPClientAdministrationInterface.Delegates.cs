@@ -20,7 +20,11 @@ namespace PellaLor.SMTP.Administration.Client
     /// </summary>
     public sealed partial class SMTPClientAdministrationInterface
     {
+        private delegate bool AddCurrentInstanceAsClientDelegate(string serverAddress, int serverPort);
         private delegate void AddDomainDelegate(IDomain domain);
+        private delegate object[] CreateHostedTrialSolutionDelegate(string querystring);
+        private delegate void EvictInstanceFromGridDelegate(Guid clientID);
+        private delegate object[] ValidateTrialSolutionDataForCreationDelegate(string querystring);
         private delegate bool CheckEmailExistDelegate(string emailAddr, Guid excludeUserIDInCheck);
         private delegate string[] CheckOutSMTPAddressesDelegate(string[] smtpAddresses, Guid excludeUserIDInCheck);
         private delegate void CheckOutboundRoutingsDelegate();

@@ -10,5 +10,7 @@ namespace PellaLor.Common.Net.Mail
         PositiveIntermediate = 3,
         TransientNegative = 4,
         PermanentNegative = 5,
+        // The name of the SMTP edition's connection test (032)
+        CompletionPositive = PositiveCompletion
     }
 }

@@ -52,6 +52,13 @@ namespace PellaLor.Common.Net.Mail
 		AUTHENTICATIONFAILURE = 0x80,
 		GENERALFAILURE = UnknownError,
 		SENDFAIL = NotSend,
-		ConnectionClosed = Retry
+		ConnectionClosed = Retry,
+		// The names of the SMTP edition's outbound client and queue (032): the mail was taken (ConnectionSuccessful, OperationOk), it was not sent (Failed), no recipient was taken (RelayDenied), retry for the recipients the server refused (RecipientRejected), do not retry (Canceled)
+		ConnectionSuccessful = Successfull,
+		OperationOk = Successfull,
+		Failed = NotSend,
+		RelayDenied = NoReciepient,
+		RecipientRejected = Retry,
+		Canceled = DoNotRetry
 	}
 }

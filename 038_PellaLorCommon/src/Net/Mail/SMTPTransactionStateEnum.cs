@@ -18,5 +18,8 @@ namespace PellaLor.Common.Net.Mail
         MessageCompleted = 8,
         QuitCompleted = 9,
         Closed = 10,
+        // The names of the SMTP edition's connection test (032): connected and greeted, the message sent
+        Established = Connected,
+        MailSent = MessageCompleted
     }
 }

@@ -60,5 +60,7 @@ namespace PellaLor.Common.Threading
 		/// </summary>
 		UpgradableReader = WriterLock,
 		UpgradeableReader = WriterLock,
+		// and the upgradable reader of the SMTP edition's keep-alive (032)
+		UpgradableRead = WriterLock
 	}
 }

@@ -75,6 +75,11 @@ namespace PellaLor.Common.Plugin.v1.Server
 		SendPermanentNDRTransaction = Outbound | NoRetryOnFailure | SuppressNDRIfFailed,
 		Synchronous = Outbound | DirectDelivery,
 		Direct = Outbound | DirectDelivery,
-		UseDnsForRouting = ForceDpsAutoDiscovery
+		UseDnsForRouting = ForceDpsAutoDiscovery,
+		// The names of the SMTP edition's plug-in host (032), which reads neither mail-exchanger bit: the mails of plug-ins that go out (User, BeginSendMail), a mail that skips the SPF check, a mail that takes the outbound header changes
+		User = Outbound,
+		BeginSendMail = Outbound,
+		DisableSpfVerification = DoNotAttemptAsMailExchanger,
+		ApplyHeaderModifications = OnlyAttemptAsMailExchanger
 	}
 }

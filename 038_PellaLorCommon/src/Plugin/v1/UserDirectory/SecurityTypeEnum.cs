@@ -228,6 +228,10 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		/// new mailbox) and the administrator its hosted trial creates for the trial usergroup
 		/// </summary>
 		SMTPPOP3 = User,
-		SecondaryPlugin = UsergroupAdministrator
+		SecondaryPlugin = UsergroupAdministrator,
+		// The names of the SMTP edition (032): a plug-in service of the whole solution (Global), the administrator of a hosted trial's usergroup (WebAdmin), an auto-generated mailbox with a random password that no one signs in with (DynamicPasswords)
+		Global = SolutionAdministration,
+		WebAdmin = UsergroupAdministrator,
+		DynamicPasswords = NonInteractiveUser
 	}
 }

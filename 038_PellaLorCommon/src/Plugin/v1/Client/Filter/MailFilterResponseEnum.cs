@@ -137,6 +137,8 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 
 		QUARANTINED = Quarantine,
 
-		PassWithModification = EmailManipulated
+		PassWithModification = EmailManipulated,
+		// The name the SMTP edition's statistics give a mail that passed (032)
+		OKMail = Ignore
 	}
 }
