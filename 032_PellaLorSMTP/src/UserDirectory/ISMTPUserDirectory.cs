@@ -5,13 +5,10 @@ using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Plugin.v1.Server;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Net.Distributed.Messaging;
-using PellaLor.Common.Security.UserDirectories.Ldap;
 
 using PellaLor.SMTP.Data;
 using PellaLor.SMTP.Data.Schemas;
 using PellaLor.SMTP.Net.Distributed.Messaging;
-using PellaLor.SMTP.UserDirectory.DatabaseDirectory;
-using PellaLor.SMTP.UserDirectory.ActiveDirectory;
 
 namespace PellaLor.SMTP.UserDirectory
 {
@@ -24,7 +21,9 @@ namespace PellaLor.SMTP.UserDirectory
         Username = 0x01,
         UsergroupAndUsername = 0x02,
         DomainAndUsername = 0x03,
-        EmailAddress = 0x04
+        EmailAddress = 0x04,
+        // The name the configuration gives the default login, the computer (domain) and SAM account name
+        ComputerNameSAM = DomainAndUsername
     }
 
     /// <summary>

@@ -95,7 +95,7 @@ namespace PellaLor.Tests.MailGateway
 			_dataManager.DeleteUser(new ClusterAwareData<Guid>(mailbox, "test"));
 
 			PeriodStatisticsList all = _dataManager.GetHistoricalPeriodStatistics(DateTime.Today, DateTime.Today.AddHours(23), usergroup, Guid.Empty, Guid.Empty, MailDirectionEnum.Inbound);
-			PeriodStatistics row = Assert.Single(all);
+			PellaLor.Enterprise.Data.Statistics.PeriodStatistics row = Assert.Single(all);
 			Assert.Equal(hour, row.TimeStamp.ToLocalTime());
 			Assert.Equal(filter, row.FilterGUID);
 			Assert.Equal(1, row.Processed);
