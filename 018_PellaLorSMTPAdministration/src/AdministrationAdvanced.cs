@@ -9,7 +9,6 @@ using PellaLor.Common;
 using PellaLor.Common.License;
 using PellaLor.Common.Net.Distributed.Messaging;
 using PellaLor.Common.Plugin.v1;
-using PellaLor.Common.Plugin.v1.Administration;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.UserDirectory;

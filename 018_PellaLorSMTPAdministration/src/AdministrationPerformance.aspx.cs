@@ -2,8 +2,6 @@ using System;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Controls;
-using PellaLor.Common.Web.Controls.RuntimeObject;
-using PellaLor.Common.Web.Controls.Text.Shared;
 using PellaLor.SMTP.Administration.Controls;
 using PellaLor.SMTP.Resources.Text;
 

@@ -6,14 +6,11 @@ using System.Web.UI.WebControls;
 using PellaLor.SMTP.Administration.Controls;
 using PellaLor.SMTP.Resources.Text;
 using PellaLor.Common.Web;
-using PellaLor.Common.Access;
 using PellaLor.Common.Web.Controls;
+using Content = PellaLor.Common.Web.Controls.Content;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.License;
-using PellaLor.Common.Conversion;
 using PellaLor.Common.UserDirectory;
-using PellaLor.Common.Functions;
-using PellaLor.Common.Configuration;
 
 namespace PellaLor.SMTP.Administration
 {

@@ -8,7 +8,6 @@ using System.Web.UI.HtmlControls;
 using PellaLor.SMTP.Administration.Resources.Text;
 using PellaLor.SMTP.Administration.Controls;
 using PellaLor.Common.Web;
-using PellaLor.Common.Security.Cryptography;
 
 namespace PellaLor.SMTP.Administration
 {

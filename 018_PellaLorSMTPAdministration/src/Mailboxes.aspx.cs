@@ -9,8 +9,6 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
-using PellaLor.Common.Cryptology;
-using PellaLor.Common.Services.Tracing;
 
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;

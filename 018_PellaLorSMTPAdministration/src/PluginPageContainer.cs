@@ -6,8 +6,6 @@ using PellaLor.Common;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Plugin.v1;
-using PellaLor.Common.Plugin.v1.Administration;
-using PellaLor.Common.Plugin.v1.Administration.Client;
 using PellaLor.Common.Plugin.v1.Client.Web.HttpHandler;
 using PellaLor.Common.Plugin.v1.Client.Web.Controls;
 

@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Controls;
-using PellaLor.Common.Web.Controls.HtmlControls;
 
 using PellaLor.SMTP.Administration.Controls;
 using PellaLor.SMTP.Administration.Controls.ModalDialog;

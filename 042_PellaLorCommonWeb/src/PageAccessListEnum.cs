@@ -10,6 +10,51 @@ namespace PellaLor.Common.Web
     {
         Normal = 1,
         Administration = 2,
-        SolutionAdministration = 4
+        SolutionAdministration = 4,
+
+        /// <summary>
+        /// The names the SMTP edition's site (018) gives its pages' access lists. Its base page lets every user in unless a
+        /// page's list holds <see cref="SolutionAdministrator"/> (the solution administrator alone); each name is joined to
+        /// the level its page shows.
+        /// </summary>
+        /// <remarks>Every page, the login page among them (no access list): <see cref="Normal"/>.</remarks>
+        All = Normal,
+        IgnoreAccessList = Normal,
+
+        /// <summary>
+        /// The about, support, latest news and plug-in page container pages and the list of the site's web services, which
+        /// any user logged in may see: <see cref="Normal"/>.
+        /// </summary>
+        ByLocation = Normal,
+        DefaultNPL = Normal,
+        WebProtected = Normal,
+        UserLevelNoAdmin = Normal,
+
+        /// <summary>
+        /// The pages of an administrator, of the whole solution or of their own usergroup (front page, mailboxes, policies,
+        /// plug-ins, statistics, logging, performance, update, privacy statement, the hosted usergroup and product key pages;
+        /// the mailboxes, policies, plug-ins and statistics pages show the solution administrator more than the others):
+        /// <see cref="Administration"/>.
+        /// </summary>
+        RequireAdministrator = Administration,
+        GlobalSettings = Administration,
+        SecuredAccess = Administration,
+        ModuleLocalAdministration = Administration,
+        UsergroupAdministrator = Administration,
+        AdministrationPagesList = Administration,
+        AdministratorsOnly = Administration,
+        AdministrationOnly = Administration,
+        UsergroupAdministratorAccess = Administration,
+        AdministratorInGroup = Administration,
+
+        /// <summary>
+        /// The solution administrator alone (the routing and the advanced installation settings of the gateway); the
+        /// administrator of a hosted customer, whom 018's base page lets in where it lets in the solution administrator:
+        /// <see cref="SolutionAdministration"/>.
+        /// </summary>
+        SolutionAdministrator = SolutionAdministration,
+        CustomerAdministrator = SolutionAdministration,
+        SMTPAdmin = SolutionAdministration,
+        PageAccessGlobalAdministrators = SolutionAdministration
     }
 }

@@ -3,9 +3,7 @@ using System.Web.UI.WebControls;
 using System;
 using PellaLor.Common.Web.Controls;
 using System.Collections.Generic;
-using PellaLor.Common.Authentication;
 using PellaLor.SMTP.UserDirectory;
-using PellaLor.Common.Security.Cryptography;
 using PellaLor.Common.UserDirectory;
 using PellaLor.SMTP.Administration.Controls.Plugin;
 using System.Text;
@@ -32,6 +30,10 @@ namespace PellaLor.SMTP.Administration.Controls
 		/// Raised with the range GUID from ViewState and the chosen plugin GUID.
 		/// </summary>
 		public delegate void OnAdd(Guid policyActionRangeGuid, Guid policyActionGuid);
+		/// <summary>
+		/// Clears the chosen plugin (<see cref="ClearSelection"/>).
+		/// </summary>
+		public delegate void OnClearSelection();
 
 
 		/// <summary>

@@ -8,10 +8,8 @@ namespace PellaLor.SMTP.Administration.Controls {
 
 	using PellaLor.Common;
 	using PellaLor.Common.Plugin.v1.UserDirectory;
-	using PellaLor.Common.Customer.Settings;
 	using PellaLor.Common.Web;
 	using PellaLor.Common.Web.Controls;
-	using PellaLor.Common.Exceptions;
 	using PellaLor.SMTP.Resources.Text;
 	using PellaLor.Common.Resources.Text;
 	using PellaLor.SMTP.Administration.Resources.Text;

@@ -18,7 +18,6 @@ using PellaLor.Common.IO.Compression;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Controls;
-using PellaLor.Common.Web.Controls.Security;
 using PellaLor.Common.Web.Controls.Administration;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 

@@ -1,7 +1,5 @@
 using System;
 using System.Web;
-using PellaLor.Common.Constants.Locations;
-using PellaLor.Common.UserAdmin;
 using PellaLor.Common.Plugin.v1.Client.Web.Controls.LoginAssistant;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 namespace PellaLor.SMTP.Administration.Controls

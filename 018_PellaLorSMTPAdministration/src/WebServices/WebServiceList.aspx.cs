@@ -1,7 +1,6 @@
 namespace PellaLor.SMTP.Administration.WebServices {
 	using System;
 	using PellaLor.Common.Datatypes;
-	using PellaLor.Common.DebugTools;
 	using PellaLor.Common.Web;
 	using PellaLor.Common.Web.Controls;
 	using PellaLor.Common.Web.Controls.Resources.Text;

@@ -4,14 +4,11 @@ using System.Web.UI.WebControls;
 using System.Web.UI;
 using System.Collections.Generic;
 using PellaLor.SMTP.Administration;
-using LanguageIDEnum = PellaLor.Common.Resources.Text.LanguageIDEnum;
 using PellaLor.Common.Web.Controls.Data;
 using PellaLor.Common.UserDirectory;
-using PellaLor.Common.Plugin.v1.Communication;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Resources.Text;
 using PellaLor.SMTP.Administration.Resources.Text;
-using PageModeEnum = PellaLor.Common.Web.Controls.Data.DataGrid.PageModeEnum;
 using ColumnState = PellaLor.Common.Web.Controls.Data.DataGrid.ColumnState;
 
 namespace PellaLor.SMTP.Administration.Controls.Data

@@ -3,9 +3,6 @@ namespace PellaLor.SMTP.Administration.Controls.Data {
 	using System.Web.UI;
 
 	using PellaLor.Common;
-	using PellaLor.Common.Customer.Settings;
-	using PellaLor.Common.Exceptions;
-	using PellaLor.Common.Kernel;
 	using PellaLor.Common.Plugin.v1.UserDirectory;
 	using PellaLor.Common.Web;
 	using PellaLor.Common.Web.Controls;

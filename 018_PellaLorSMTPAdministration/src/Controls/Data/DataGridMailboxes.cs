@@ -3,7 +3,6 @@ using PellaLor.Common.Web.Controls.Data;
 using PellaLor.Common.Web.Controls.Administration;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common;
-using PellaLor.SMTP.InterOp;
 using PellaLor.Common.Web.Controls.Administration.Client;
 
 namespace PellaLor.SMTP.Administration.Controls.Data

@@ -4,7 +4,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI;
 using PellaLor.SMTP.UserDirectory;
 using PellaLor.SMTP.Administration.Resources.Text;
-using PellaLor.Common.Security.Cryptography;
 using PellaLor.Common.Datatypes;
 
 namespace PellaLor.SMTP.Administration.Controls.Data

@@ -8,14 +8,13 @@ using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 
 using PellaLor.Common.Resources.Text;
-using PellaLor.Common.Resources.Text.Administration;
 
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Data;
+using DataGrid = PellaLor.Common.Web.Controls.Data.DataGrid;
 
 using PellaLor.SMTP.Resources.Text;
 
-using PellaLor.SMTP.Administration.Components;
 using PellaLor.SMTP.Administration.Resources.Text;
 
 namespace PellaLor.SMTP.Administration.Controls.Data

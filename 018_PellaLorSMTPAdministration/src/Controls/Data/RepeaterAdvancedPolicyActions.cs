@@ -19,21 +19,16 @@ using PellaLor.Common.Web.Controls;
 
 using PellaLor.Common.Policy.Settings;
 
-using PellaLor.Common.Ban;
 
 using PellaLor.Common.Resources.Text;
 
-using PellaLor.SMTP.Resources.Text.Logging;
 
-using PellaLor.Common.Logging;
 
 using PellaLor.SMTP.Data.Schemas;
 
 using PellaLor.Common.Plugin.v1.UserDirectory;
 
-using PellaLor.SMTP.Data.Settings.PolicyAction;
 
-using PellaLor.Common.Plugin.v1.Client.Data;
 
 using PellaLor.Common.Plugin.v1.Client.Web.Controls;
 

@@ -13,12 +13,10 @@ using PellaLor.Common.Resources.Text;
 using PellaLor.SMTP.Data;
 using PellaLor.SMTP.Resources.Text;
 using PellaLor.SMTP.Data.Schemas;
-using PellaLor.Common.Plugin.v1.ServiceControlling;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Web.Controls;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Web.Controls;
-using PellaLor.SMTP.Data.Schemas.InstallationDetails;
 
 namespace PellaLor.SMTP.Administration.Controls.Data
 {

@@ -11,7 +11,6 @@ using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Threading;
 using PellaLor.Common.Web.Controls;
 
-using PellaLor.SMTP.Administration.Data.Remote.v1;
 using PellaLor.SMTP.Administration.Resources.Text;
 using PellaLor.SMTP.Data.Schemas;
 using PellaLor.SMTP.Resources.Text;

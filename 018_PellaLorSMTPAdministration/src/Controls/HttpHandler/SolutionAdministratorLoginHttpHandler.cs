@@ -2,7 +2,6 @@ using System.Web;
 using PellaLor.Common.Security;
 using System;
 using PellaLor.Common.Plugin.v1.UserDirectory;
-using PellaLor.Common.Security.RightsManagement;
 using System.Web.Management;
 using System.Web.Security;
 

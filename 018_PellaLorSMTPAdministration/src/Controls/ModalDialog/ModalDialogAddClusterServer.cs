@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using PellaLor.Common.Web.Controls.Administration.Client;
 using PellaLor.Common.Web.Controls.Administration;
-using PellaLor.SMTP.Administration.Controls.WorkSpace;
 
 namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 {

@@ -8,7 +8,6 @@ using PellaLor.Common.Plugin.v1.Client.Web.Controls;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Controls;
-using PellaLor.SMTP.Configuration.Xml;
 using PellaLor.SMTP.Administration.Controls.Plugin;
 
 namespace PellaLor.SMTP.Administration.Controls.ModalDialog

@@ -10,7 +10,6 @@ using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Policy;
 using PellaLor.Common.Policy.Settings;
 
-using PellaLor.SMTP.Data.Disp;
 namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 {
 	using DSInstallationDetails = PellaLor.SMTP.Data.Schemas.InstallationDetailsEx;

@@ -8,7 +8,6 @@ using System.Web.UI.WebControls;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Web.Controls;
 using PellaLor.Common.Web.Controls;
-using PellaLor.Common.Text;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Policy.Settings;
 using PellaLor.SMTP.Data.Schemas;

@@ -1,7 +1,6 @@
 using System;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using PellaLor.Common.DebugTools;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Web.Controls;
 using RES1 = PellaLor.Common.Resources.Text;

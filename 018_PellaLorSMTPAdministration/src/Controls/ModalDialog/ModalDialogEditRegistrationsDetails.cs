@@ -5,8 +5,6 @@ using System.Web.UI.WebControls;
 using PellaLor.Common;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Web.Controls;
-using PellaLor.Common.Plugin.v1.Administration;
-using PellaLor.Common.Plugin.v1.Administration.Client;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Web.Controls.Administration.Client;

@@ -9,7 +9,6 @@ using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Web.Controls.Administration.Client;
 
-using PellaLor.SMTP.Administration.Components;
 using PellaLor.SMTP.Administration.Controls.Data;
 using PellaLor.SMTP.Administration.Resources.Text;
 

@@ -3,7 +3,6 @@ using System.Web.UI;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Web.Controls;
 using PellaLor.SMTP.Data.Schemas;
-using PellaLor.Common.I18n;
 using PellaLor.Common.Web.Controls;
 using PellaLor.SMTP.Data;
 

@@ -1,4 +1,3 @@
-using PellaLor.Common.Meta;
 using PellaLor.Common.Resources.Text;
 using PellaLor.SMTP.Resources.Text;
 

@@ -10,7 +10,6 @@ using PellaLor.Common.Web.Controls.WebServices;
 using Text = PellaLor.Common.Web.Controls.Resources.Text.WebServiceTextSection;
 using PellaLor.SMTP.Data.Schemas;
 using PellaLor.SMTP.UserDirectory;
-using PellaLor.Common.Web.Controls.WebServices.Attributes;
 using PellaLor.Common.Policy.Settings;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Resources.Text;

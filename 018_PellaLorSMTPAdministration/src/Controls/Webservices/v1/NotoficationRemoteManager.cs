@@ -5,11 +5,8 @@ using System.Web;
 using System.Web.Services;
 using System.Web.Services.Protocols;
 
-using PellaLor.Common.Log;
-using PellaLor.Common.Net.Framework;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Web.Controls.WebServices;
-using PellaLor.Common.Xml;
 
 using PellaLor.SMTP.Administration;
 using PellaLor.SMTP.Administration.Resources.Text;

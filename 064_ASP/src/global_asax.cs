@@ -1,0 +1,10 @@
+namespace ASP {
+    
+    
+    /// <summary>
+    /// The application class of ~/Global.asax, on 018's Global: the class that the site's page classes take
+    /// their ApplicationInstance as.
+    /// </summary>
+    public class global_asax : global::PellaLor.SMTP.Administration.Global {
+    }
+}
