@@ -1,0 +1,1 @@
+<%@ Application Inherits="PellaLor.SMTP.Administration.Global" Language="C#" %>

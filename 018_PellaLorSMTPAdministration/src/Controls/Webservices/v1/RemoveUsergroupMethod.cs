@@ -1,0 +1,12 @@
+using PellaLor.Common.Web.Controls.Resources.Text;
+
+namespace PellaLor.SMTP.Administration.Controls.Webservices.v1
+{
+    /// <summary>
+    /// The text of the usergroup web service's RemoveUsergroup method (WebServiceTextSection).
+    /// </summary>
+    internal enum RemoveUsergroupMethod
+    {
+        RemoveUsergorup = WebServiceTextSection.TextIDRevomeUsergoup,
+    }
+}
