@@ -1,6 +1,6 @@
 using System;
 using System.Web;
-using PellaLor.Common.Plugin.v1.Client.Web.Controls.LoginAssistant;
+using PellaLor.Common.Plugin.v1.Client.Web.Controls;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 namespace PellaLor.SMTP.Administration.Controls
 {

@@ -156,6 +156,31 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		Exchange = SolutionAdministration,
 
 		/// <summary>
+		/// The names the SMTP edition's site (018) gives <see cref="SolutionAdministration"/>: the solution administrator
+		/// of its mailbox dialog's fourth level (<see cref="SolutionAdmin"/>), whom a web service may not create
+		/// (<see cref="DatabaseAdministrator"/>); the ticket of the one-click and the debug login of the "Solution
+		/// Administrator" (<see cref="NonDomain"/>, <see cref="Secure"/>); the administrator of a hosted customer, whom its
+		/// base page lets in where it lets in the solution administrator (<see cref="CustomerAdministrator"/>)
+		/// </summary>
+		SolutionAdmin = SolutionAdministration,
+		DatabaseAdministrator = SolutionAdministration,
+		NonDomain = SolutionAdministration,
+		Secure = SolutionAdministration,
+		CustomerAdministrator = SolutionAdministration,
+
+		/// <summary>
+		/// What 018's mailbox dialog shows as a non-interactive user: <see cref="NonInteractiveUser"/>
+		/// </summary>
+		OperatingSystem = NonInteractiveUser,
+
+		/// <summary>
+		/// What 018 gives a user whose security type is not known (no login data, nothing stored, an imported mailbox):
+		/// <see cref="Unknown"/>, which the login refuses
+		/// </summary>
+		NotDefined = Unknown,
+		None = Unknown,
+
+		/// <summary>
 		/// An operator: limited to their own usergroup like its administrator, yet a security type of its own
 		/// (045's usergroup web methods name both)
 		/// </summary>
@@ -200,31 +225,6 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		/// What 009's forgot and reset password dialogs name, which need no login: the security type before a logon,
 		/// <see cref="Unknown"/>
 		/// </summary>
-		Logon = Unknown,
-
-		/// <summary>
-		/// The names the SMTP edition's site (018) gives <see cref="SolutionAdministration"/>: the solution administrator
-		/// of its mailbox dialog's fourth level (<see cref="SolutionAdmin"/>), whom a web service may not create
-		/// (<see cref="DatabaseAdministrator"/>); the ticket of the one-click and the debug login of the "Solution
-		/// Administrator" (<see cref="NonDomain"/>, <see cref="Secure"/>); the administrator of a hosted customer, whom its
-		/// base page lets in where it lets in the solution administrator (<see cref="CustomerAdministrator"/>)
-		/// </summary>
-		SolutionAdmin = SolutionAdministration,
-		DatabaseAdministrator = SolutionAdministration,
-		NonDomain = SolutionAdministration,
-		Secure = SolutionAdministration,
-		CustomerAdministrator = SolutionAdministration,
-
-		/// <summary>
-		/// What 018's mailbox dialog shows as a non-interactive user: <see cref="NonInteractiveUser"/>
-		/// </summary>
-		OperatingSystem = NonInteractiveUser,
-
-		/// <summary>
-		/// What 018 gives a user whose security type is not known (no login data, nothing stored, an imported mailbox):
-		/// <see cref="Unknown"/>, which the login refuses
-		/// </summary>
-		NotDefined = Unknown,
-		None = Unknown
+		Logon = Unknown
 	}
 }
