@@ -17,7 +17,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 	/// <summary>
 	/// Dialog for configuring a policy action range.
 	/// </summary>
-	public sealed class ModalDialogConfigurePolicyActionRange: ModalDialog
+	public sealed class ModalDialogConfigurePolicyActionRange: PellaLor.Common.Web.Controls.ModalDialog
 	{
 		#region constants
 		
