@@ -26,6 +26,13 @@ namespace PellaLor.Common.Data
         MicrosoftSQLServer2005 = SQLServer,
 
         /// <summary>
+        /// The name the Mail Gateway's upgrade (017 RunOnce 10) gives the database type it sets for the installations of
+        /// the previous version, which had no such setting: their data is the SQLite data that the gateway's install
+        /// processor upgrades with the SQLite providers (<see cref="SQLite"/>).
+        /// </summary>
+        MsqlServer = SQLite,
+
+        /// <summary>
         /// A Microsoft SQL Server (2005 and later) database attached from a single file of the installation.
         /// </summary>
         MicrosoftSQLServer2005_SingleFile = 2,

@@ -35,6 +35,19 @@ namespace PellaLor.Common.Datatypes
         // and the video guides of 044, whose list is loaded when first asked for: disposed among the ordinary ones
         LazyDestroy = Normal,
         // and the Active Directory settings provider of 044: disposed by the singleton disposer among the ordinary ones
-        ExplicitDispose = Normal
+        ExplicitDispose = Normal,
+        // and the Mail Gateway's distributed manager, SMTP client provider and routing manager (017): disposed among the
+        // ordinary ones
+        DisposeOnExit = Normal,
+        SelfRegisterOnSingletonConstruction = Normal,
+        OnAppDomainShutdown = Normal,
+        // and the names of the SMTP edition's singletons (032): the statistics and distributed managers keep themselves (Manual), the others are disposed among the ordinary ones
+        Manual = SelfMaintained,
+        DisposeOnShutdown = Normal,
+        NonDeterministicDispose = Normal,
+        UnloadObjectAfterDispose = Normal,
+        adExplicit = Normal,
+        iDisposeWithContainer = Normal,
+        CallOnceATexitExecutionAborting = Normal
     }
 }

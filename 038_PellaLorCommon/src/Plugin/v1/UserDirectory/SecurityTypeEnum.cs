@@ -222,9 +222,37 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		Any = User,
 
 		/// <summary>
+		/// What the POP3 connector's mailbox dialog (041) requires: the administrator who may change a plug-in
+		/// service's settings, <see cref="UsergroupAdministrator"/> (as the plug-in dialogs' <see cref="Delete"/>)
+		/// </summary>
+		ServiceManager = UsergroupAdministrator,
+
+		/// <summary>
+		/// The name the POP3 connector's administration (041) gives the administrator of a usergroup's mailboxes,
+		/// <see cref="UsergroupAdministrator"/>
+		/// </summary>
+		MailAdmin = UsergroupAdministrator,
+
+		/// <summary>
 		/// What 009's forgot and reset password dialogs name, which need no login: the security type before a logon,
 		/// <see cref="Unknown"/>
 		/// </summary>
-		Logon = Unknown
+		Logon = Unknown,
+
+		/// <summary>
+		/// The names the Mail Gateway's Active Directory directory (017) gives the levels it hands out by group membership:
+		/// a mailbox that does not log in (<see cref="Anonymous"/>), the default of a directory user who logs in to their
+		/// own settings (<see cref="User"/>) and the administrator of the solution (<see cref="SolutionAdministration"/>)
+		/// </summary>
+		Basic = Anonymous,
+		Advanced = User,
+		SolutionAdmin = SolutionAdministration,
+
+		/// <summary>
+		/// The names the Mail Gateway (017) gives a mailbox its accept-recipient test creates (a normal user, as 009's
+		/// new mailbox) and the administrator its hosted trial creates for the trial usergroup
+		/// </summary>
+		SMTPPOP3 = User,
+		SecondaryPlugin = UsergroupAdministrator
 	}
 }
