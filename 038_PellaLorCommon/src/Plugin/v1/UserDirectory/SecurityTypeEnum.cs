@@ -156,13 +156,12 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		Exchange = SolutionAdministration,
 
 		/// <summary>
-		/// The names the SMTP edition's site (018) gives <see cref="SolutionAdministration"/>: the solution administrator
-		/// of its mailbox dialog's fourth level (<see cref="SolutionAdmin"/>), whom a web service may not create
-		/// (<see cref="DatabaseAdministrator"/>); the ticket of the one-click and the debug login of the "Solution
-		/// Administrator" (<see cref="NonDomain"/>, <see cref="Secure"/>); the administrator of a hosted customer, whom its
-		/// base page lets in where it lets in the solution administrator (<see cref="CustomerAdministrator"/>)
+		/// The names the SMTP edition's site (018) gives <see cref="SolutionAdministration"/> (beside the fourth level of
+		/// its mailbox dialog, <see cref="SolutionAdmin"/>, as 017 names it): the solution administrator, whom a web service
+		/// may not create (<see cref="DatabaseAdministrator"/>); the ticket of the one-click and the debug login of the
+		/// "Solution Administrator" (<see cref="NonDomain"/>, <see cref="Secure"/>); the administrator of a hosted customer,
+		/// whom its base page lets in where it lets in the solution administrator (<see cref="CustomerAdministrator"/>)
 		/// </summary>
-		SolutionAdmin = SolutionAdministration,
 		DatabaseAdministrator = SolutionAdministration,
 		NonDomain = SolutionAdministration,
 		Secure = SolutionAdministration,
