@@ -29,6 +29,7 @@ using PellaLor.SMTP.Administration.Resources.Text;
 using PellaLor.SMTP.Data;
 using PellaLor.SMTP.Data.Schemas;
 using PellaLor.SMTP.UserDirectory;
+using PolicyAction = PellaLor.Common.Policy.PolicyAction;
 
 namespace PellaLor.SMTP.Administration
 {

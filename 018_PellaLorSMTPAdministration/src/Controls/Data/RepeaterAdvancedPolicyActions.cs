@@ -31,6 +31,7 @@ using PellaLor.Common.Plugin.v1.UserDirectory;
 
 
 using PellaLor.Common.Plugin.v1.Client.Web.Controls;
+using PolicyAction = PellaLor.Common.Policy.PolicyAction;
 
 namespace PellaLor.SMTP.Administration.Controls.Data
 {

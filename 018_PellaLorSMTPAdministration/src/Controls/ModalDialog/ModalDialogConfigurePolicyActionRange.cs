@@ -9,6 +9,7 @@ using PellaLor.Common.Plugin.v1.Client.Web.Controls;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Policy;
 using PellaLor.Common.Policy.Settings;
+using PolicyAction = PellaLor.Common.Policy.PolicyAction;
 
 namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 {

@@ -39,6 +39,16 @@ namespace PellaLor.Common.Policy.PolicyAction
     OUTGOING_MAIL_SPAM = Block,
 
     // The name 045's legacy range dialog gives the block actions, whose advanced ranges it creates.
-    AdvancedBlockList = Block
+    AdvancedBlockList = Block,
+
+    // The names the SMTP edition's site (018) gives the sets: its policies page's accept and block tabs, the spam
+    // level ranges of the advanced block actions (whose dialog offers the filters that blocked the mail), and the
+    // range repeater's default (Approval, the advanced block ranges it shows) and the set whose ranges it describes
+    // by a filter that accepted the mail (Denial).
+    Forwarding = Accept,
+    Blocking = Block,
+    SpamLevel = Block,
+    Approval = Block,
+    Denial = Accept
   }
 }
