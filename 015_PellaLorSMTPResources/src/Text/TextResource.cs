@@ -1,11 +1,13 @@
 using CommonTextResource = PellaLor.Common.Resources.Text.TextResource;
 
-namespace PellaLor.SMTP.Resources.Text
+namespace PellaLor.SMTP.Resources
 {
     /// <summary>
     /// The text resource base of the SMTP product line: an instance registers its product's text folders and
     /// languages with the shared text resources (<see cref="CommonTextResource"/>), whose lookups the product's
     /// pages and services make; the folders resolve under the installation path given to the constructor.
+    /// It stands beside the text namespace, whose classes derive from it, so that the pages that import the text
+    /// namespace with the shared one still find the shared TextResource.
     /// </summary>
     public abstract class TextResource
     {

@@ -11,6 +11,7 @@ using PellaLor.Common.Resources.Text;
 
 using PellaLor.SMTP.Net;
 using PellaLor.SMTP.Administration.Resources.Text;
+using SortableColumn = PellaLor.Common.Web.Controls.Data.SortableColumn;
 
 namespace PellaLor.SMTP.Administration.Controls.Data
 {

@@ -14,6 +14,7 @@ using PellaLor.SMTP.Administration.Resources.Text;
 using PellaLor.SMTP.License;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using SortableColumn = PellaLor.Common.Web.Controls.Data.SortableColumn;
 
 namespace PellaLor.SMTP.Administration.Controls.Data
 {

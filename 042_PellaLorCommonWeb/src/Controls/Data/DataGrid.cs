@@ -41,7 +41,21 @@ namespace PellaLor.Common.Web.Controls.Data
 			ENABLED = 0,
 			DISABLED = 1,
 			HIDDEN = 2,
-			INVISIBLE = 3
+			INVISIBLE = 3,
+
+			// The names the SMTP edition's grids (018) give the states: a column shown and usable (its first, fixed
+			// column among them), one shown but not usable, and one left out of the grid.
+			Enabled = ENABLED,
+			Visible = ENABLED,
+			Fixed = ENABLED,
+			Disabled = DISABLED,
+			Hidden = HIDDEN,
+			Deleted = HIDDEN,
+			CS_Removed = HIDDEN,
+			Excluded = HIDDEN,
+			Inactive = HIDDEN,
+			NoAccess = HIDDEN,
+			Invisible = INVISIBLE
 		}
 
 		#region Public Methods
