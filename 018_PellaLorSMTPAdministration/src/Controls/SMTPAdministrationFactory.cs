@@ -15,7 +15,7 @@ namespace PellaLor.SMTP.Administration
 		/// </summary>
 		public static IAdminInteraction Current
 		{
-			get { return IPCClientInteractionFactory<IAdminInteraction, IPCAdministrationClientInteractionConfiguration, SMTPClientAdministrationInterface>.Current; }
+			get { return IPCClientInteractionFactory<PellaLor.Common.Web.Controls.Administration.IAdminInteraction, IPCAdministrationClientInteractionConfiguration, SMTPClientAdministrationInterface>.Current; }
 		}
 	}
 }

@@ -34,6 +34,27 @@ namespace PellaLor.Common.UserDirectory
     // the names the MailGateway users of 017 give the state without filtering and the antivirus flag
     Disabled = FilterDisabled,
     AntiVirusEnabled = AntivirusEnabled,
+    // the names the SMTP edition's site (018) gives the flags: none set (a usergroup's default before its boxes are
+    // ticked), the spam filtering of a mailbox or a usergroup's default (which its licence pages count against the
+    // gateway licence, and a mailbox a web service creates has), and its antivirus scanning (counted against the
+    // VIRUSfighter licence; a web service's mailbox has it where VIRUSfighter is installed)
+    None = FilterDisabled,
+    Inactive = FilterDisabled,
+    SpamFilter = FilterEnabled,
+    SpamFiltering = FilterEnabled,
+    SpamfilterActive = FilterEnabled,
+    SpamEnabled = FilterEnabled,
+    FilteringUser = FilterEnabled,
+    Registered = FilterEnabled,
+    LicenseEnabled = FilterEnabled,
+    User = FilterEnabled,
+    VirusFilter = AntivirusEnabled,
+    VirusFiltering = AntivirusEnabled,
+    VirusfilterActive = AntivirusEnabled,
+    AntivirusUser = AntivirusEnabled,
+    VFRegistered = AntivirusEnabled,
+    LicenseVIRUSfighterEnabled = AntivirusEnabled,
+    SendSMTP = AntivirusEnabled,
     // the names 045's product key page gives the flags it counts against the spam and the antivirus licences
     Activated = FilterEnabled,
     DeActivated = AntivirusEnabled,
@@ -93,6 +114,15 @@ namespace PellaLor.Common.UserDirectory
     SharedMailbox = 14,
 
     MonitorUser = 15,      // the account that monitors the mail flow, not a user to report on
+    // the names the SMTP edition's site (018) gives a normal mailbox a web service creates, a distribution group, a
+    // deleted mailbox (as its web service deletes one), and, when it merges mailboxes, the user the others merge
+    // into and the users merged into it
+    Trusted = User,
+    Group = DistributionGroup,
+    Deleted = DeletedUser,
+    Hidden = DeletedUser,
+    ePrimaryMailbox = MergeOthersToThisUser,
+    eMergedMailbox = UserToBeMerged,
     // the names the enterprise database user directory gives the entries of an updated user list:
     // a removed entry, an entry whose SMTP addresses merge into another user, the user the merge
     // results in, and that user once the directory has taken the merge

@@ -115,5 +115,51 @@ namespace PellaLor.SMTP.Administration.Resources.Text {
 													 "SMTP greeting phrase",
 													 "The SMTP greeting phrase contains invalid characters. Please input valid ASCII characters only."
 												 };
+
+		/// <summary>
+		/// The names the connector dialog gives the texts it shows.
+		/// </summary>
+		internal static class id {
+			internal const int DialogTitle_CreateRoute = TextIDCreateNewConnector;
+			internal const int DialogTitle_ModifyInboundRoute = TextIDInboundConnector;
+			internal const int DialogTitle_ModifyOutboundRoute = TextIDOutboundConnector;
+			internal const int TabControl_Configuration = TextIDConnector;
+			internal const int Label_Domain = TextIDDomains;
+			internal const int Label_Enabled = TextIDEnabled;
+			internal const int Label_Name = TextIDName;
+			internal const int Label_Address = TextIDAddress;
+			internal const int Label_Port = TextIDPort;
+			internal const int Label_Inbound_AllAvailableIPAddresses = TextIDAllNetworkInterfaces;
+			internal const int Label_Outbound_Button_CheckConnection = TextIDCheckConnection;
+			internal const int Label_State = TextIDState;
+			internal const int Label_Domain_Add = TextIDAdd;
+			internal const int Label_Outbound_IsDynamicIP = TextIDIsDynamicIPAddress;
+			internal const int Label_Inbound_MaximumMessageSize = TextIDMaximumMessageSize;
+			internal const int Label_Inbound_Greeting = TextIDSMTPGreetingPhrase;
+			internal const int Message_InvalidPort = TextIDPortNumberMustBeAValidPortBetween0And65535;
+			internal const int Message_OutboundAddressCannotBeEmpty = TextIDPleaseEnterAnEndpoint;
+			internal const int Message_NameCannotBeEmpty = TextIDPleaseEnterANameForTheConnector;
+			internal const int Message_DomainListCannotBeEmpty = TextIDPleaseAddAtLeast1Domain;
+			internal const int Message_DomainExists = TextIDTheFollowingDomainsIsAlreadyAssigned;
+			internal const int Message_WildcardInformation = TextIDEnterWildcardToAllowAllDomains;
+			internal const int Message_InvalidDomainMask = TextIDNotAValidDomain;
+			internal const int Message_StateUnknown = TextIDConnectionStateUnknown;
+			internal const int Message_StateOk = TextIDConnectionSuccessfull;
+			internal const int Message_StateError = TextIDErrorInConnector;
+			internal const int Message_AddressCannotBeEmpty = TextIDPleaseSelectANetworkInterface;
+			internal const int Message_InvalidMaximumMessageSize = TextIDPleaseEnterAnIntegerAsMaxMessageSize;
+			internal const int Message_InvalidSMTPGreetingPhrase = TextIDInvalidSMTPGreetingPhraseDescription;
+		}
+
+		/// <summary>
+		/// The names the connector grids give the texts of their columns.
+		/// </summary>
+		internal enum IDs {
+			RouteNameColumn = TextIDName,
+			IP_or_domainNameColumn = TextIDAddress,
+			MessageDomainsColumn = TextIDDomains,
+			StatusColumn = TextIDState,
+			Check = TextIDCheckConnection
+		}
 	}
 }
