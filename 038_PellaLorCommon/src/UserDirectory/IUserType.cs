@@ -114,11 +114,11 @@ namespace PellaLor.Common.UserDirectory
     SharedMailbox = 14,
 
     MonitorUser = 15,      // the account that monitors the mail flow, not a user to report on
-    // the names the SMTP edition's site (018) gives a normal mailbox a web service creates, a distribution group, a
+    // the names the SMTP edition's site (018) gives a normal mailbox a web service creates, a (security) group, a
     // deleted mailbox (as its web service deletes one), and, when it merges mailboxes, the user the others merge
     // into and the users merged into it
     Trusted = User,
-    Group = DistributionGroup,
+    Group = SecurityGroup,
     Deleted = DeletedUser,
     Hidden = DeletedUser,
     ePrimaryMailbox = MergeOthersToThisUser,

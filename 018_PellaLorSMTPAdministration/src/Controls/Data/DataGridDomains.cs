@@ -8,7 +8,7 @@ using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Data;
 using PellaLor.SMTP.UserDirectory;
 using Text = PellaLor.SMTP.Administration.Resources.Text;
-using SortableColumn = PellaLor.Common.Web.Controls.Data.SortableColumn;
+using SortableColumn = PellaLor.Common.Web.Controls.SortableColumn;
 
 namespace PellaLor.SMTP.Administration.Controls.Data
 {

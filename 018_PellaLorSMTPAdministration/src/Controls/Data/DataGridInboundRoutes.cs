@@ -11,7 +11,7 @@ using PellaLor.Common.Resources.Text;
 
 using PellaLor.SMTP.Net;
 using PellaLor.SMTP.Administration.Resources.Text;
-using SortableColumn = PellaLor.Common.Web.Controls.Data.SortableColumn;
+using SortableColumn = PellaLor.Common.Web.Controls.SortableColumn;
 
 namespace PellaLor.SMTP.Administration.Controls.Data
 {

@@ -11,7 +11,7 @@ using PellaLor.Common.Web.Controls;
 using PellaLor.SMTP.Administration.Resources.Text;
 using PellaLor.SMTP.UserDirectory;
 using DataGrid = PellaLor.Common.Web.Controls.Data.DataGrid;
-using SortableColumn = PellaLor.Common.Web.Controls.Data.SortableColumn;
+using SortableColumn = PellaLor.Common.Web.Controls.SortableColumn;
 
 namespace PellaLor.SMTP.Administration.Controls.Data
 {
@@ -83,6 +83,18 @@ namespace PellaLor.SMTP.Administration.Controls.Data
             _filterEnabledCheckboxColumnIndex = int.MinValue;
             _antivirusEnabledCheckboxColumnIndex = int.MinValue;
             _selectedRadionbuttonColumnIndex = int.MinValue;
+        }
+
+        /// <summary>
+        /// A grid of the given mode, with that mode's column layout.
+        /// </summary>
+        protected DataGridMailboxesBase(DataGridTypeEnum dataGridType)
+            : base(dataGridType == DataGridTypeEnum.Full ? DefaultDataSetTypeFull : dataGridType == DataGridTypeEnum.Search ? DefaultDataSetTypeSearch : DefaultDataSetTypeMultipleSelect)
+        {
+            _filterEnabledCheckboxColumnIndex = int.MinValue;
+            _antivirusEnabledCheckboxColumnIndex = int.MinValue;
+            _selectedRadionbuttonColumnIndex = int.MinValue;
+            DataGridType = dataGridType;
         }
 
         /// <summary>
@@ -699,7 +711,14 @@ namespace PellaLor.SMTP.Administration.Controls.Data
         {
             Full = 0,
             Search = 1,
-            MultipleSelect = 2
+            MultipleSelect = 2,
+
+            // The names the site's grids give the modes: the mailboxes page's grid, the choice of one mailbox (a
+            // radio button each), and the choice of several to change their policy or to merge them.
+            SMTPMailboxes = Full,
+            ChoosePermission = Search,
+            ChooseUsersToChangePolicy = MultipleSelect,
+            ChooseUserMultipleToMerge = MultipleSelect
         }
     }
 }

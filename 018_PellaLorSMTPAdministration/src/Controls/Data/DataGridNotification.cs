@@ -9,7 +9,7 @@ using PellaLor.SMTP.Resources.Text;
 using PellaLor.Common.Web.Controls.Data;
 using PellaLor.Common.UserDirectory;
 using DataGrid = PellaLor.Common.Web.Controls.Data.DataGrid;
-using SortableColumn = PellaLor.Common.Web.Controls.Data.SortableColumn;
+using SortableColumn = PellaLor.Common.Web.Controls.SortableColumn;
 
 namespace PellaLor.SMTP.Administration.Controls.Data
 {

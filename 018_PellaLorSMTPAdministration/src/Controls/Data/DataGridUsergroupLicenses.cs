@@ -14,7 +14,7 @@ using PellaLor.SMTP.Administration.Resources.Text;
 using PellaLor.SMTP.License;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using SortableColumn = PellaLor.Common.Web.Controls.Data.SortableColumn;
+using SortableColumn = PellaLor.Common.Web.Controls.SortableColumn;
 
 namespace PellaLor.SMTP.Administration.Controls.Data
 {

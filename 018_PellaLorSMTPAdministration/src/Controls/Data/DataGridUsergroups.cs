@@ -16,7 +16,7 @@ using DataGrid = PellaLor.Common.Web.Controls.Data.DataGrid;
 using PellaLor.SMTP.Resources.Text;
 
 using PellaLor.SMTP.Administration.Resources.Text;
-using SortableColumn = PellaLor.Common.Web.Controls.Data.SortableColumn;
+using SortableColumn = PellaLor.Common.Web.Controls.SortableColumn;
 
 namespace PellaLor.SMTP.Administration.Controls.Data
 {

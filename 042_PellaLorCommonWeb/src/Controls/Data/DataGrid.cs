@@ -29,7 +29,7 @@ namespace PellaLor.Common.Web.Controls.Data
 
 		private const int MAX_SORTABLE_COLUMNS_NUMBER = 4;
 
-		private readonly Dictionary<string, SortableColumn> _sortableColumnsDictionary = new Dictionary<string, SortableColumn>(MAX_SORTABLE_COLUMNS_NUMBER);
+		private readonly Dictionary<string, Controls.SortableColumn> _sortableColumnsDictionary = new Dictionary<string, Controls.SortableColumn>(MAX_SORTABLE_COLUMNS_NUMBER);
 
 		private DataPager _dataPager = null;
 
@@ -374,7 +374,7 @@ namespace PellaLor.Common.Web.Controls.Data
 				// through the property setter.
 				if (string.IsNullOrEmpty(SortByColumnName))
 				{
-					foreach (KeyValuePair<string, SortableColumn> pair in SortableColumnsDictionary)
+					foreach (KeyValuePair<string, Controls.SortableColumn> pair in SortableColumnsDictionary)
 					{
                         if (pair.Value.DefaultSortColumn)
                         {
@@ -551,7 +551,7 @@ namespace PellaLor.Common.Web.Controls.Data
             // matches, and no sort image is set.
             if (SortableColumnsDictionary.ContainsKey(SortByColumnName))
             {
-                SortableColumn sc = SortableColumnsDictionary[SortByColumnName];
+                Controls.SortableColumn sc = SortableColumnsDictionary[SortByColumnName];
                 if (sc != null)
                 {
                     sc.SetSortImage(SortOrderAscending);
@@ -675,7 +675,7 @@ namespace PellaLor.Common.Web.Controls.Data
 		 /// <summary>
 		  /// Contains sorted columns dictionary
 		  /// </summary>
-		protected Dictionary<string, SortableColumn> SortableColumnsDictionary
+		protected Dictionary<string, Controls.SortableColumn> SortableColumnsDictionary
 		{
 			get { return _sortableColumnsDictionary; }
 		}
