@@ -10,7 +10,10 @@ using PellaLor.Common.Web.Controls;
 using Content = PellaLor.Common.Web.Controls.Content;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.License;
+using static PellaLor.Common.Conversion;
 using PellaLor.Common.UserDirectory;
+using static PellaLor.Common.Functions;
+using static PellaLor.Common.Configuration;
 
 namespace PellaLor.SMTP.Administration
 {

@@ -67,6 +67,9 @@ namespace PellaLor.Common.License
     AboutToExpire = ActiveAndSoonExpires,
     HasAboutToExpire = ActiveAndSoonExpires,
     RenewalTimeLeftZero = ActiveAndSoonExpires,
-    MissingLicenseCount = TooManyMailboxesAdded
+    MissingLicenseCount = TooManyMailboxesAdded,
+    // What the SMTP edition's filter list (018) marks a filter licensed by a trial key with; the check reports no
+    // trial state, so no filter is marked.
+    TrialValid = 0x40
   }
 }

@@ -19,6 +19,13 @@ namespace PellaLor.Common.Update
 		Scheduled = Automatic,
 		/// <summary>The name 045's update settings list gives <see cref="Automatic"/> (installed daily at the update time).</summary>
 		Daily = Automatic,
+		/// <summary>The name the SMTP edition's update settings list (018) gives <see cref="Automatic"/> (installed at the
+		/// scheduled time, whose next run it shows).</summary>
+		Schedule = Automatic,
+		/// <summary>The names the SMTP edition's update settings list (018) gives <see cref="Manual"/>: the update is only
+		/// fetched or announced, and the administrator installs it.</summary>
+		Download = Manual,
+		Notification = Manual,
 		/// <summary>The name 045's update settings list gives <see cref="Off"/>.</summary>
 		Never = Off
 	}

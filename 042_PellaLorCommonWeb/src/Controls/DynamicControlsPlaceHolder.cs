@@ -17,7 +17,12 @@ namespace PellaLor.Common.Web.Controls
         protected enum ControlSectionType : byte
         {
             Existing,
-            New
+            New,
+            // the names the SMTP edition's dialogs (018) give the sections: the one shown again on a postback, and a
+            // section new to the place holder (a plug-in chosen anew), whose settings they load again
+            PlaceHolder = Existing,
+            Sub = New,
+            PolicyActionSection = New
         }
 
         #endregion

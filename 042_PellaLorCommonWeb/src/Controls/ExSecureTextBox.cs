@@ -18,7 +18,9 @@ namespace PellaLor.Common.Web.Controls
     public enum TextModeEnum : byte
     {
       Normal = 1,
-      Password = 2
+      Password = 2,
+      // the name the SMTP edition's reset-password dialog (018) gives a box shown as typed
+      EditBox = Normal
     }
 
     private ExTextBox _txtSecure;

@@ -17,12 +17,17 @@ namespace PellaLor.Common.Web.Controls
         /// <summary>
         /// OK is the name the plug-ins' administration controls give <see cref="ButtonTypeEnum.Ok"/>.
         /// </summary>
-        public enum ButtonTypeEnum : byte { OkCancel, YesNo, Ok, Cancel, OK = Ok }
+        public enum ButtonTypeEnum : byte { OkCancel, YesNo, Ok, Cancel, OK = Ok,
+            // the names the SMTP edition's dialogs (018) give the single OK button
+            OkButton = Ok,
+            OkayButton = Ok }
         /// <summary>
         /// The plug-ins' administration controls (014, 044) name a question to confirm <see cref="MessageBoxTypeEnum.Warning"/>
         /// and a plain message <see cref="MessageBoxTypeEnum.Information"/>.
         /// </summary>
-        public enum MessageBoxTypeEnum : byte { Information, Warning, Error, Question = Warning, Message = Information }
+        public enum MessageBoxTypeEnum : byte { Information, Warning, Error, Question = Warning, Message = Information,
+            // the name the SMTP edition's forgot-password dialog (018) gives an information box
+            Info = Information }
 
         #region const
 

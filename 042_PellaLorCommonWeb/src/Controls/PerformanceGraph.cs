@@ -341,7 +341,11 @@ namespace PellaLor.Common.Web.Controls
 			/// drawing routine; any other value draws usage.
 			/// </summary>
 			History,
-			Usage
+			Usage,
+			/// <summary>
+			/// The name the SMTP edition's performance page (018) gives the usage graph.
+			/// </summary>
+			Bandwidth = Usage
 		}
 	}
 }

@@ -233,7 +233,10 @@ namespace PellaLor.Common.Web.Controls
             LargeTable = 3,
 
             /// <summary>The grid of the week's days and their hours (044's Windows Update check times).</summary>
-            WeekdaysTimes = 4
+            WeekdaysTimes = 4,
+
+            /// <summary>The name the SMTP edition's product update dialog (018) gives <see cref="Daily"/> (one time of the day).</summary>
+            Compact = Daily
         }
         #endregion // Types
     }

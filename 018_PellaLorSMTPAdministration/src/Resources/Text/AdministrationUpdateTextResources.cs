@@ -41,6 +41,23 @@ namespace PellaLor.SMTP.Administration.Resources.Text
 		internal const int	TextIDUpdateInProgress			= 16;
 		internal const int	TextIDUpdateInProgressDescription = 17;
 
+		// The names the update page, its dialog and its repeater give the texts.
+		internal const int	TextIDFormatTitle				= TextIDPageTitle;
+		internal const int	TextIDFormatDescription			= TextIDPageDescription;
+		internal const int	TextIDDownload					= TextIDPageGroup;
+		internal const int	TextIDPageHeader				= TextIDPageTitle;
+		internal const int	TextIDStaticWorkSpaceDescriptionHeader = TextIDWorkspaceDescriptionHeader;
+		internal const int	TextIDStaticWorkSpaceDescription = TextIDWorkspaceDescription;
+		internal const int	TextIDUpdateAvailable			= TextIDProductUpdate;
+		internal const int	TextIDInstall					= TextIDInstallUpdate;
+		internal const int	TextIDNoUpdateContent			= TextIDNoUpdateIsAvailable;
+		internal const int	TextIDWarningUpdateRequireRestart = TextIDWarningThisUpdateWillRequireARestartOfTheService;
+		internal const int	UpdateSettingsColumnConfigure	= TextIDConfigureProductUpdate;
+		internal const int	UpdateSettingsColumnUpdateCheck	= TextIDCheckForUpdate;
+		internal const int	UpdateSettingsColumnNextCheck	= TextIDNextScheduledUpdate;
+		internal const int	UpdateSettingsColumnType		= TextIDUpdateType;
+		internal const int	UpdateSettingsColumnUpdateVisit	= TextIDNotScheduled;
+
 
 		// Cached text array
 		internal static readonly string[] TEXT =

@@ -55,6 +55,7 @@ namespace PellaLor.Common.Web.Controls.Data
 			Excluded = HIDDEN,
 			Inactive = HIDDEN,
 			NoAccess = HIDDEN,
+			Hide = HIDDEN,
 			Invisible = INVISIBLE
 		}
 

@@ -17,6 +17,10 @@ namespace PellaLor.Common.Web.Controls.WebServices
 		/// <summary>
 		/// The name the security configuration facade gives <see cref="IPRestrictedAccess"/>.
 		/// </summary>
-		IP = IPRestrictedAccess
+		IP = IPRestrictedAccess,
+		/// <summary>
+		/// The name the SMTP edition's web service handler (018) gives <see cref="IPRestrictedAccess"/>.
+		/// </summary>
+		AllowIpAddress = IPRestrictedAccess
     }
 }

@@ -54,6 +54,11 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 		CommunityPremiumLicense = AntiSpam,
 		RelatedToOutboundDomains = AntiSpam,
 		Extended = AntiSpam,
-		GlobalFilter = AntiVirus
+		GlobalFilter = AntiVirus,
+		// The names the SMTP edition's filter list and dialog (018) give the licences of its two products.
+		PellaLorGatewayServer = AntiSpam,
+		InfoServer = AntiSpam,
+		VIRUSfighterServer = AntiVirus,
+		VirusServer = AntiVirus
 	}
 }
