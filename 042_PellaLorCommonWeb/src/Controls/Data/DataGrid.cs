@@ -49,6 +49,7 @@ namespace PellaLor.Common.Web.Controls.Data
 			Visible = ENABLED,
 			Fixed = ENABLED,
 			Disabled = DISABLED,
+			Disable = DISABLED,
 			Hidden = HIDDEN,
 			Deleted = HIDDEN,
 			CS_Removed = HIDDEN,
