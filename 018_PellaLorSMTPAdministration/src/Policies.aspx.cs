@@ -11,17 +11,13 @@ using PellaLor.Common;
 using PellaLor.Common.Policy;
 using PellaLor.Common.Policy.Settings;
 using PellaLor.Common.Resources.Text;
-using PellaLor.Common.StateProviding;
-using PellaLor.Common.StateGetters;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Data;
 using PellaLor.Common.Plugin.v1;
-using PellaLor.Common.Plugin.v1.Framework;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Plugin.v1.Client.Web.Controls;
 using PellaLor.Common.UserDirectory;
-using PellaLor.Data.QueryGenerating;
 using PellaLor.SMTP;
 using PellaLor.SMTP.Administration;
 using PellaLor.SMTP.Administration.Controls;
@@ -33,6 +29,7 @@ using PellaLor.SMTP.Administration.Resources.Text;
 using PellaLor.SMTP.Data;
 using PellaLor.SMTP.Data.Schemas;
 using PellaLor.SMTP.UserDirectory;
+using PolicyAction = PellaLor.Common.Policy.PolicyAction;
 
 namespace PellaLor.SMTP.Administration
 {

@@ -3,14 +3,13 @@ using System.Collections.Generic;
 using System.Web.UI.WebControls;
 using System.Web.UI;
 using PellaLor.Common.Datatypes;
-using PellaLor.SMTP.Data.Schemas.NotificationList;
 using PellaLor.Common.Web.Controls;
-using PellaLor.SMTP.Properties;
 using PellaLor.Common.Resources.Text;
 using PellaLor.SMTP.Resources.Text;
 using PellaLor.Common.Web.Controls.Data;
 using PellaLor.Common.UserDirectory;
 using DataGrid = PellaLor.Common.Web.Controls.Data.DataGrid;
+using SortableColumn = PellaLor.Common.Web.Controls.SortableColumn;
 
 namespace PellaLor.SMTP.Administration.Controls.Data
 {

@@ -8,14 +8,13 @@ using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Data;
-using PellaLor.Common.Web.Controls.RuntimeObject;
+using DataGrid = PellaLor.Common.Web.Controls.Data.DataGrid;
 using PellaLor.Common.Web.Controls.Resources.Text;
-using PellaLor.Common.Web.Controls.Text.UserDirectory;
-using PellaLor.Common.Web.Controls.Text.License;
 using PellaLor.SMTP.Administration.Resources.Text;
 using PellaLor.SMTP.License;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using SortableColumn = PellaLor.Common.Web.Controls.SortableColumn;
 
 namespace PellaLor.SMTP.Administration.Controls.Data
 {

@@ -9,8 +9,8 @@ using PellaLor.Common.Plugin.v1.Client.Web.Controls;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Policy;
 using PellaLor.Common.Policy.Settings;
+using PolicyAction = PellaLor.Common.Policy.PolicyAction;
 
-using PellaLor.SMTP.Data.Disp;
 namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 {
 	using DSInstallationDetails = PellaLor.SMTP.Data.Schemas.InstallationDetailsEx;
@@ -18,7 +18,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 	/// <summary>
 	/// Dialog for configuring a policy action range.
 	/// </summary>
-	public sealed class ModalDialogConfigurePolicyActionRange: ModalDialog
+	public sealed class ModalDialogConfigurePolicyActionRange: PellaLor.Common.Web.Controls.ModalDialog
 	{
 		#region constants
 		

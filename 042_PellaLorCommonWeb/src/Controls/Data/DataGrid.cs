@@ -29,7 +29,7 @@ namespace PellaLor.Common.Web.Controls.Data
 
 		private const int MAX_SORTABLE_COLUMNS_NUMBER = 4;
 
-		private readonly Dictionary<string, SortableColumn> _sortableColumnsDictionary = new Dictionary<string, SortableColumn>(MAX_SORTABLE_COLUMNS_NUMBER);
+		private readonly Dictionary<string, Controls.SortableColumn> _sortableColumnsDictionary = new Dictionary<string, Controls.SortableColumn>(MAX_SORTABLE_COLUMNS_NUMBER);
 
 		private DataPager _dataPager = null;
 
@@ -41,7 +41,23 @@ namespace PellaLor.Common.Web.Controls.Data
 			ENABLED = 0,
 			DISABLED = 1,
 			HIDDEN = 2,
-			INVISIBLE = 3
+			INVISIBLE = 3,
+
+			// The names the SMTP edition's grids (018) give the states: a column shown and usable (its first, fixed
+			// column among them), one shown but not usable, and one left out of the grid.
+			Enabled = ENABLED,
+			Visible = ENABLED,
+			Fixed = ENABLED,
+			Disabled = DISABLED,
+			Disable = DISABLED,
+			Hidden = HIDDEN,
+			Deleted = HIDDEN,
+			CS_Removed = HIDDEN,
+			Excluded = HIDDEN,
+			Inactive = HIDDEN,
+			NoAccess = HIDDEN,
+			Hide = HIDDEN,
+			Invisible = INVISIBLE
 		}
 
 		#region Public Methods
@@ -360,7 +376,7 @@ namespace PellaLor.Common.Web.Controls.Data
 				// through the property setter.
 				if (string.IsNullOrEmpty(SortByColumnName))
 				{
-					foreach (KeyValuePair<string, SortableColumn> pair in SortableColumnsDictionary)
+					foreach (KeyValuePair<string, Controls.SortableColumn> pair in SortableColumnsDictionary)
 					{
                         if (pair.Value.DefaultSortColumn)
                         {
@@ -537,7 +553,7 @@ namespace PellaLor.Common.Web.Controls.Data
             // matches, and no sort image is set.
             if (SortableColumnsDictionary.ContainsKey(SortByColumnName))
             {
-                SortableColumn sc = SortableColumnsDictionary[SortByColumnName];
+                Controls.SortableColumn sc = SortableColumnsDictionary[SortByColumnName];
                 if (sc != null)
                 {
                     sc.SetSortImage(SortOrderAscending);
@@ -661,7 +677,7 @@ namespace PellaLor.Common.Web.Controls.Data
 		 /// <summary>
 		  /// Contains sorted columns dictionary
 		  /// </summary>
-		protected Dictionary<string, SortableColumn> SortableColumnsDictionary
+		protected Dictionary<string, Controls.SortableColumn> SortableColumnsDictionary
 		{
 			get { return _sortableColumnsDictionary; }
 		}

@@ -23,6 +23,10 @@ namespace PellaLor.Common.Web.Controls.WebServices
 		/// </summary>
 		SecurityType_None = None,
 		SecurityType_SecuredAccess = SecuredAccess,
-		SecurityType_IPAccess = IPRestrictedAccess
+		SecurityType_IPAccess = IPRestrictedAccess,
+		/// <summary>
+		/// The name the SMTP edition's web service handler (018) gives <see cref="IPRestrictedAccess"/>.
+		/// </summary>
+		AllowIpAddress = IPRestrictedAccess
     }
 }

@@ -156,6 +156,30 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		Exchange = SolutionAdministration,
 
 		/// <summary>
+		/// The names the SMTP edition's site (018) gives <see cref="SolutionAdministration"/> (beside the fourth level of
+		/// its mailbox dialog, <see cref="SolutionAdmin"/>, as 017 names it): the solution administrator, whom a web service
+		/// may not create (<see cref="DatabaseAdministrator"/>); the ticket of the one-click and the debug login of the
+		/// "Solution Administrator" (<see cref="NonDomain"/>, <see cref="Secure"/>); the administrator of a hosted customer,
+		/// whom its base page lets in where it lets in the solution administrator (<see cref="CustomerAdministrator"/>)
+		/// </summary>
+		DatabaseAdministrator = SolutionAdministration,
+		NonDomain = SolutionAdministration,
+		Secure = SolutionAdministration,
+		CustomerAdministrator = SolutionAdministration,
+
+		/// <summary>
+		/// What 018's mailbox dialog shows as a non-interactive user: <see cref="NonInteractiveUser"/>
+		/// </summary>
+		OperatingSystem = NonInteractiveUser,
+
+		/// <summary>
+		/// What 018 gives a user whose security type is not known (no login data, nothing stored, an imported mailbox):
+		/// <see cref="Unknown"/>, which the login refuses
+		/// </summary>
+		NotDefined = Unknown,
+		None = Unknown,
+
+		/// <summary>
 		/// An operator: limited to their own usergroup like its administrator, yet a security type of its own
 		/// (045's usergroup web methods name both)
 		/// </summary>
