@@ -682,7 +682,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings {
                 }
                 switch (handlerContext.UserSecurityType)
                 {
-                    case SecurityTypeEnum.Usergroup:
+                    case SecurityTypeEnum.UsergroupAdministrator:
                         // A usergroup user may only query state within their own usergroup; domain
                         // admins may query any.
                         if (handlerContext.UsergroupID == handlerContext.UserUsergroupID)

@@ -50,17 +50,17 @@ namespace PellaLor.MailGateway.Administration.Pages.Configuration.Domains
                 {
                     switch (handlerContext.UserSecurityType)
                     {
-                        case SecurityTypeEnum.Usergroup:
+                        case SecurityTypeEnum.UsergroupAdministrator:
                             // Falls through to the administrator branch so the delete and cache
                             // clear happen in one place once ownership is proven.
                             if (domain.UsergroupID == handlerContext.UserUsergroupID)
                             {
-                                goto case SecurityTypeEnum.Administrator;
+                                goto case SecurityTypeEnum.SolutionAdministration;
                             }
 
                             return HttpErrorCodeEnum.Non_Authoritative;
 
-                        case SecurityTypeEnum.Administrator:
+                        case SecurityTypeEnum.SolutionAdministration:
                             (ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current as IMailGatewayAdminInteraction).DeleteDomain(domain);
                             // The cached list is cleared after every change so the next read
                             // reloads it with the deletion applied.
@@ -99,7 +99,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Configuration.Domains
             {
                 switch (handlerContext.UserSecurityType)
                 {
-                    case SecurityTypeEnum.Usergroup:
+                    case SecurityTypeEnum.UsergroupAdministrator:
                         // The group in the request body must match the caller's own group,
                         // otherwise control breaks out to Not_Acceptable.
                         if (domain.UsergroupID == handlerContext.UserUsergroupID)
@@ -117,12 +117,12 @@ namespace PellaLor.MailGateway.Administration.Pages.Configuration.Domains
                                 }
                             }
 
-                            goto case SecurityTypeEnum.Administrator;
+                            goto case SecurityTypeEnum.SolutionAdministration;
                         }
 
                         break;
 
-                    case SecurityTypeEnum.Administrator:
+                    case SecurityTypeEnum.SolutionAdministration:
                         return SaveDomain(domain, isCreate);
                 }
             }

@@ -185,12 +185,6 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		LocalAdministrator = UsergroupAdministrator,
 
 		/// <summary>
-		/// The name 009's domain and connector web methods give a type limited to its own usergroup, which the domain
-		/// web methods keep apart from <see cref="Administrator"/>: <see cref="Operator"/>
-		/// </summary>
-		Usergroup = Operator,
-
-		/// <summary>
 		/// What 009's connector and certificate dialogs require: any user logged in, <see cref="User"/> (as
 		/// <see cref="Read"/>)
 		/// </summary>
