@@ -78,9 +78,9 @@ namespace PellaLor.Enterprise.Administration.Controls
 			{
 				try
 				{
-					// The cookie holds Base64 of the bytes behind the hex string from Encrypt. It
-					// is turned back into hex before Decrypt.
-					FormsAuthenticationTicket ticket = System.Web.Security.FormsAuthentication.Decrypt(Conversion.ConvertToHexString(Convert.FromBase64String(data)));
+					// The cookie holds the text Encrypt gave (hexadecimal on Windows, Base64 under
+					// Mono), which Decrypt reads back in the same form.
+					FormsAuthenticationTicket ticket = System.Web.Security.FormsAuthentication.Decrypt(data);
 					if (ticket != null)
 					{
 						string userData = ticket.UserData;
@@ -124,7 +124,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 		{
 			var ticket = CreateAuthenticationTicket(uniqueID, userSecurityType, usergroupID, languageID, username);
 			System.Web.Security.FormsAuthentication.Encrypt(ticket);
-			return Convert.ToBase64String(Conversion.ConvertHexToBytes(System.Web.Security.FormsAuthentication.Encrypt(ticket)));
+			return System.Web.Security.FormsAuthentication.Encrypt(ticket);
 		}
 
 		public static FormsAuthenticationTicket CreateAuthenticationTicket(Guid uniqueID, SecurityTypeEnum userSecurityType, Guid usergroupID, int languageID, string username)
