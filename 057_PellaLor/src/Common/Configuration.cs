@@ -947,6 +947,8 @@ namespace PellaLor.Common
 					}
 					if (mMyKey != null)
 					{
+						// Mono's registry gives up every handle of a key once one of them is closed: the key is opened anew
+						mMyKey = Registry.LocalMachine.OpenSubKey(mMyPath, !mIsReadOnly) ?? mMyKey;
 						return mMyKey.GetValue(pValueName);
 					}
 				}
@@ -979,6 +981,7 @@ namespace PellaLor.Common
 					}
 					if (mMyKey != null)
 					{
+						mMyKey = Registry.LocalMachine.OpenSubKey(mMyPath, !mIsReadOnly) ?? mMyKey;
 						return mMyKey.GetValue(pValueName, pDefaultObject);
 					}
 				}

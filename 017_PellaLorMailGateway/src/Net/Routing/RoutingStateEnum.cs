@@ -10,9 +10,10 @@ namespace PellaLor.MailGateway.Net.Routing
         Error = 2,
         /// <summary>
         /// No address state: the filter of RoutingList.GetRouteEntries that takes every entry of
-        /// a type, whatever the states of its addresses.
+        /// a type, whatever the states of its addresses; the state nothing has set, as the
+        /// connector grid of the web administration (009) asks for every connector by it.
         /// </summary>
-        All = 0xFF,
+        All = Unknown,
         /// <summary>
         /// The names the system notifications of the web administration (009) give All (a
         /// connector is configured) and Error (a connector failed its check).

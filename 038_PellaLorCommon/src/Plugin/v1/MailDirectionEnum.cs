@@ -50,10 +50,11 @@ namespace PellaLor.Common.Plugin.v1
         Unassigned = InboundOrOutboundOrInternalMail,
         /// <summary>
         /// The names the Mail Gateway (017) gives the direction of a domain's mail: local to the usergroup (internal),
-        /// relayed for no known user (outbound), and the plug-ins' choice of both directions.
+        /// relayed for no known user (outbound), and the third of the directions its plug-ins support beside inbound
+        /// and outbound, the mail both sent and received by local users (internal).
         /// </summary>
         Local = InternalMail,
         Relay = Outbound,
-        Bidirectional = InboundOrOutboundOrInternalMail
+        Bidirectional = InternalMail
     }
 }

@@ -900,8 +900,8 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings {
         private static HttpErrorCodeEnum GetRoutings(EnterpriseWebMethodContext handlerContext)
         {
             RoutingsGridDataRequest request = DataGridDataRequest.Create<RoutingsGridDataRequest>(handlerContext);
-            // Entries are listed with state Unknown; no routing check is run while the grid is
-            // built.
+            // Every entry of the type is listed (the state Unknown is the filter All); no routing
+            // check is run while the grid is built.
             List<RoutingEntry> routings = MailGatewayCacheManager.GetRoutingList(true).GetRouteEntries(request.RoutingType, RoutingStateEnum.Unknown);
             return JSONHelper.OutputJSON(handlerContext, RoutingsDatagridDataList.Create(request, routings, CanEditRouting(handlerContext, request.RoutingType), CanCreateRouting(handlerContext, request.RoutingType)));
         }

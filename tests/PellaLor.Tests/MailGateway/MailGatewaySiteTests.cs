@@ -1,0 +1,152 @@
+using System;
+using System.Net;
+using System.Text.RegularExpressions;
+using PellaLor.Common.Plugin.v1.UserDirectory;
+using PellaLor.MailGateway.UserDirectory;
+using Xunit;
+
+namespace PellaLor.Tests.MailGateway
+{
+	/// <summary>
+	/// The gateway service and the site served by the web server beside it, and a solution administrator set up as the
+	/// product sets one up: the SolutionAdministratorLogin tool's link signs the browser in as the solution administrator,
+	/// who adds the administrator's mailbox (the internal user directory's, with its password). The gateway's database
+	/// holds a domain of the global usergroup beside the default usergroup's, as an administration of the whole solution
+	/// saves it.
+	/// </summary>
+	public sealed class GatewaySite : IDisposable
+	{
+		public const string AdministratorName = "administrator";
+		public const string AdministratorPassword = "Secret-4711";
+
+		internal readonly GatewayInstallation Installation = new GatewayInstallation();
+		internal readonly Guid GlobalDomainID = Guid.NewGuid();
+
+		public GatewaySite()
+		{
+			try
+			{
+				Installation.SaveSettings(delegate
+				{
+					new DomainDirectory().AddDomain(new Domain(GlobalDomainID, "global.test", DomainTypeEnum.PassThrough, Guid.Empty, DateTime.MinValue,
+						false, false, false, PluginUsergroupConstants.GLOBAL_USERGROUPID));
+				});
+				Installation.Start();
+				SiteClient solutionAdministrator = new SiteClient(Installation);
+				Assert.Equal(HttpStatusCode.Found, solutionAdministrator.OpenSolutionAdministratorLogin());
+				Assert.Equal(HttpStatusCode.NoContent, solutionAdministrator.AddMailbox(AdministratorName, AdministratorPassword,
+					"administrator@company.test", (int)SecurityTypeEnum.SolutionAdministration));
+			}
+			catch
+			{
+				Installation.Dispose();
+				throw;
+			}
+		}
+
+		/// <summary>A browser signed in through the login page as the administrator.</summary>
+		internal SiteClient SignedIn()
+		{
+			SiteClient client = new SiteClient(Installation);
+			Assert.Equal(HttpStatusCode.NoContent, client.SignIn(null, AdministratorName, AdministratorPassword));
+			return client;
+		}
+
+		public void Dispose()
+		{
+			Installation.Dispose();
+		}
+	}
+
+	/// <summary>
+	/// The MailGateway site's jobs through its web methods, as the browser calls them, with the gateway service beside it.
+	/// </summary>
+	[Collection("Process state")]
+	public class MailGatewaySiteTests : IClassFixture<GatewaySite>
+	{
+		private readonly GatewaySite _site;
+
+		public MailGatewaySiteTests(GatewaySite site)
+		{
+			_site = site;
+		}
+
+		[Fact]
+		public void TheSolutionAdministratorSignsInThroughTheLoginPageAndAWrongPasswordIsRefused()
+		{
+			SiteClient browser = new SiteClient(_site.Installation);
+			Assert.Contains("loginForm", browser.Get("/login"));
+			Assert.Equal(HttpStatusCode.Unauthorized, browser.SignIn(null, GatewaySite.AdministratorName, "wrong"));
+			Assert.Equal(HttpStatusCode.Found, browser.Send("GET", "/home", null));
+
+			Assert.Equal(HttpStatusCode.NoContent, browser.SignIn(null, GatewaySite.AdministratorName, GatewaySite.AdministratorPassword));
+			browser.Get("/home");
+			// the solution administrator's pages: the connectors (routings) admit no lower level
+			browser.Get("/routings");
+		}
+
+		[Fact]
+		public void ADomainAddedIsListed()
+		{
+			SiteClient browser = _site.SignedIn();
+			Assert.Equal(HttpStatusCode.NoContent, browser.Send("POST", "/wm/domain",
+				"{\"DomainName\":\" Added.Test \",\"DomainType\":0,\"UsergroupID\":\"" + PluginUsergroupConstants.DEFAULT_USERGROUPID + "\"}"));
+
+			Assert.Contains("added.test", browser.Get("/wm/domains"));
+		}
+
+		[Fact]
+		public void AMailboxAddedIsFound()
+		{
+			SiteClient browser = _site.SignedIn();
+			Assert.Equal(HttpStatusCode.NoContent, browser.AddMailbox("mailbox", "Mailbox-1", "mailbox@company.test", (int)SecurityTypeEnum.User));
+
+			// the grid's search of the e-mail addresses equal to the term, with the matches alone
+			string found = browser.Get("/wm/getmailboxes?searchTerm=MAILBOX%40company.test&searchFieldIndex=2&searchFieldType=1&searchResultType=1&forceRefresh=true");
+			Assert.Contains("mailbox@company.test", found);
+			Assert.DoesNotContain("administrator@company.test", found);
+		}
+
+		[Fact]
+		public void ARoutingConnectorSavedCarriesTheMailOfItsDomainToTheOrganisationsServer()
+		{
+			SiteClient browser = _site.SignedIn();
+			int receiverPort;
+			string received = _site.Installation.StartReceiver(out receiverPort);
+			Assert.Equal(HttpStatusCode.NoContent, browser.Send("POST", "/wm/domain",
+				"{\"DomainName\":\"routed.test\",\"DomainType\":0,\"UsergroupID\":\"" + PluginUsergroupConstants.DEFAULT_USERGROUPID + "\"}"));
+			Assert.Equal(HttpStatusCode.NoContent, browser.Send("POST", "/wm/routingconnector",
+				"{\"Name\":\"Organisation\",\"Type\":1,\"Enabled\":true,\"AddressList\":[{\"Address\":\"127.0.0.1\",\"Port\":" + receiverPort
+				+ "}],\"Domains\":[\"routed.test\"]}"));
+
+			// the outbound connectors' grid lists it
+			string routings;
+			Assert.Equal(HttpStatusCode.OK, browser.Send("POST", "/wm/routings", "{\"RoutingType\":1}", out routings));
+			Assert.Contains("Organisation", routings);
+			Assert.Contains("routed.test", routings);
+
+			// the service hands the domain's mail to the connector's server
+			Assert.StartsWith("250", _site.Installation.SendMail("someone@sender.test", "user@routed.test", "routed"));
+			Assert.Contains("X-Envelope-To: user@routed.test", GatewayInstallation.WaitForMail(received));
+		}
+
+		[Fact]
+		public void AUsergroupAdministratorIsKeptToTheirOwnUsergroupAndTheSolutionAdministratorIsNot()
+		{
+			SiteClient administrator = _site.SignedIn();
+			Assert.Equal(HttpStatusCode.NoContent, administrator.AddMailbox("groupadministrator", "Group-4711", "groupadministrator@company.test",
+				(int)SecurityTypeEnum.UsergroupAdministrator));
+			SiteClient groupAdministrator = new SiteClient(_site.Installation);
+			Assert.Equal(HttpStatusCode.NoContent, groupAdministrator.SignIn(null, "groupadministrator", "Group-4711"));
+
+			// a domain of their own usergroup is theirs to add
+			Assert.Equal(HttpStatusCode.NoContent, groupAdministrator.Send("POST", "/wm/domain",
+				"{\"DomainName\":\"own.test\",\"DomainType\":0,\"UsergroupID\":\"" + PluginUsergroupConstants.DEFAULT_USERGROUPID + "\"}"));
+			// the global usergroup's domain is not (the site's requests name a GUID by the Base64 of its bytes)
+			string globalDomain = Uri.EscapeDataString(Convert.ToBase64String(_site.GlobalDomainID.ToByteArray()));
+			Assert.Equal(HttpStatusCode.NonAuthoritativeInformation, groupAdministrator.Send("DELETE", "/wm/domain?uniqueID=" + globalDomain, null));
+			// the solution administrator's every usergroup is
+			Assert.Equal(HttpStatusCode.NoContent, administrator.Send("DELETE", "/wm/domain?uniqueID=" + globalDomain, null));
+		}
+	}
+}
