@@ -7,6 +7,8 @@ missing=()
 for package in mono-devel mono-4.0-service xvfb gcc; do
   dpkg -s "$package" >/dev/null 2>&1 || missing+=("$package")
 done
+# (issue 13) the web fonts of the MailGateway site, Open Sans, which the build copies into its fonts folder
+dpkg -s fonts-open-sans >/dev/null 2>&1 || missing+=(fonts-open-sans)
 if [ ${#missing[@]} -gt 0 ]; then
   apt-get update
   DEBIAN_FRONTEND=noninteractive apt-get install -y "${missing[@]}"

@@ -542,7 +542,8 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
 		{
 			ReleaseScannerHandle();
 
-			if (_antivirusCore != null)
+			// The finalizer leaves the shared antivirus core alone: what its release disposes may be gone already
+			if (disposing && _antivirusCore != null)
 			{
 				_antivirusCore.Dispose();
 				_antivirusCore = null;

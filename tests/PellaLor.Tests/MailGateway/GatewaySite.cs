@@ -10,6 +10,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
+using PellaLor.Common.Threading;
 using PellaLor.MailGateway.Data;
 using PellaLor.MailGateway.Net.Routing;
 
@@ -48,6 +49,8 @@ namespace PellaLor.Tests.MailGateway
 				}
 			}
 			Directory.CreateDirectory(ConfigurationPath);
+			// the antivirus engine's definitions folder, without which the engine (and the antivirus filter) is not created
+			Directory.CreateDirectory(Path.Combine(Root, "Antivirus"));
 			File.WriteAllText(Path.Combine(ConfigurationPath, "SharedConfiguration.xml"),
 				"<?xml version=\"1.0\"?><Root><Webserver><NetworkInterface>127.0.0.1</NetworkInterface><Port>" + WebPort
 				+ "</Port><SecurityType>1</SecurityType></Webserver><LogSettings><ExceptionLog><Enabled>true</Enabled><LogType>8</LogType><LogLevel>0</LogLevel>"
@@ -244,6 +247,86 @@ namespace PellaLor.Tests.MailGateway
 	}
 
 	/// <summary>
+	/// The gateway's engine (the MailGatewayEngine that the service SMTPService runs) started in an application domain of its
+	/// own in the test's process, whose base is the installation's bin folder and whose registry the installation's, as the
+	/// service's are: in its process a test's own call can do what a successful licence login does (the licence server
+	/// refuses every login), which a test begins behind.
+	/// </summary>
+	internal sealed class GatewayEngineDomain : IDisposable
+	{
+		private readonly AppDomain _domain;
+		private readonly Host _host;
+
+		public GatewayEngineDomain(GatewayInstallation installation)
+		{
+			AppDomainSetup setup = new AppDomainSetup();
+			setup.ApplicationBase = installation.Programs;
+			setup.ConfigurationFile = Path.Combine(installation.Programs, "SFService.exe.config");
+			// Mono's registry of a domain takes its folder at its first use (the test's own domain has its own already)
+			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(installation.Root, "registry"));
+			try
+			{
+				_domain = AppDomain.CreateDomain("gateway", null, setup);
+				_host = (Host)_domain.CreateInstanceFromAndUnwrap(typeof(Host).Assembly.Location, typeof(Host).FullName);
+				_host.Start(installation.Programs, installation.Root);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", null);
+			}
+		}
+
+		/// <summary>Once the licence server has refused the engine's login, does what a successful login does.</summary>
+		public void Login()
+		{
+			_host.Login();
+		}
+
+		public void Dispose()
+		{
+			try
+			{
+				_host.Stop();
+			}
+			finally
+			{
+				AppDomain.Unload(_domain);
+			}
+		}
+
+		private sealed class Host : MarshalByRefObject
+		{
+			private readonly ManualResetEvent _loginRefused = new ManualResetEvent(false);
+			private PellaLor.MailGateway.MailGatewayEngine _engine;
+
+			public void Start(string programs, string root)
+			{
+				// the installation's folders, as the service's process finds them beside its assemblies
+				Configuration.AssemblyPath = programs;
+				Configuration.InstallationPath = root;
+				_engine = new PellaLor.MailGateway.MailGatewayEngine();
+				SolutionEventPool.Current.Subscribe("LICENSELOGINPERMANENTFAILURE", delegate { _loginRefused.Set(); });
+				_engine.Start();
+			}
+
+			public void Login()
+			{
+				_loginRefused.WaitOne(120000);
+				SolutionEventPool.Current.FireEvent("LICENSELOGINSUCCESSFULL");
+			}
+
+			public void Stop()
+			{
+				if (_engine != null)
+				{
+					_engine.Stop();
+					_engine.Dispose();
+				}
+			}
+		}
+	}
+
+	/// <summary>
 	/// The solution administrator's login link as the SolutionAdministratorLogin tool makes it (044's base of 017's tool),
 	/// which the tool hands to the browser.
 	/// </summary>
@@ -359,15 +442,16 @@ namespace PellaLor.Tests.MailGateway
 
 		/// <summary>
 		/// Adds a mailbox of the internal user directory to the usergroup the browser administers, through the mailbox
-		/// dialog's web methods (its template, then the mailbox with the password encrypted); the status of the adding.
+		/// dialog's web methods (its template, then the mailbox with the password encrypted; its state 0 leaves its mail
+		/// unfiltered, 6 filters it); the status of the adding.
 		/// </summary>
-		public HttpStatusCode AddMailbox(string username, string password, string address, int securityType)
+		public HttpStatusCode AddMailbox(string username, string password, string address, int securityType, int userState = 0)
 		{
 			string template = Get("/wm/mailboxtemplate");
 			string usergroupID = Regex.Match(template, "\"UsergroupID\":\"([^\"]+)\"").Groups[1].Value;
 			string policyGuid = Regex.Match(template, "\"PolicyGUID\":\"([^\"]+)\"").Groups[1].Value;
 			return Send("POST", "/wm/mailboxdata", "{\"Password\":\"" + Encrypt(password) + "\",\"Username\":\"" + username + "\",\"Name\":\"" + username
-				+ "\",\"PrimarySMTPAddress\":\"" + address + "\",\"SecondarySMTPAddresses\":[],\"UserType\":1,\"UserState\":0,\"SecurityType\":" + securityType
+				+ "\",\"PrimarySMTPAddress\":\"" + address + "\",\"SecondarySMTPAddresses\":[],\"UserType\":1,\"UserState\":" + userState + ",\"SecurityType\":" + securityType
 				+ ",\"PolicyGUID\":\"" + policyGuid + "\",\"UserConfigurationPolicyGUID\":\"" + Guid.Empty + "\",\"LanguageID\":1033,\"UsergroupID\":\"" + usergroupID
 				+ "\",\"UniqueID\":\"" + Guid.Empty + "\"}");
 		}

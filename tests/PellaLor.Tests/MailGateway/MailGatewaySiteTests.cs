@@ -1,5 +1,7 @@
 using System;
 using System.Net;
+using System.Text;
+using System.Threading;
 using System.Text.RegularExpressions;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.MailGateway.UserDirectory;
@@ -147,6 +149,48 @@ namespace PellaLor.Tests.MailGateway
 			Assert.Equal(HttpStatusCode.NonAuthoritativeInformation, groupAdministrator.Send("DELETE", "/wm/domain?uniqueID=" + globalDomain, null));
 			// the solution administrator's every usergroup is
 			Assert.Equal(HttpStatusCode.NoContent, administrator.Send("DELETE", "/wm/domain?uniqueID=" + globalDomain, null));
+		}
+	}
+}
+
+namespace PellaLor.Tests.MailGateway
+{
+	/// <summary>
+	/// The statistics page of the site reading what the gateway counted: the gateway's engine processes (and counts) mail
+	/// only behind its licence login, which the test's own call does in the engine's process (see GatewayEngineDomain).
+	/// </summary>
+	[Collection("Process state")]
+	public class MailGatewayStatisticsTests
+	{
+		[Fact]
+		public void TheStatisticsPageReadsTheMailTheGatewayFiltered()
+		{
+			using (GatewayInstallation installation = new GatewayInstallation())
+			using (GatewayEngineDomain engine = new GatewayEngineDomain(installation))
+			{
+				installation.Launch("SFW3C.dll", installation.WebPort);
+				SiteClient browser = new SiteClient(installation);
+				Assert.Equal(HttpStatusCode.Found, browser.OpenSolutionAdministratorLogin());
+				Assert.Equal(HttpStatusCode.NoContent, browser.Send("POST", "/wm/domain",
+					"{\"DomainName\":\"company.test\",\"DomainType\":0,\"UsergroupID\":\"" + PluginUsergroupConstants.DEFAULT_USERGROUPID + "\"}"));
+				// a mailbox whose mail is filtered
+				Assert.Equal(HttpStatusCode.NoContent, browser.AddMailbox("counted", "Counted-1", "counted@company.test", (int)SecurityTypeEnum.User, 6));
+				browser.Get("/statistics");
+
+				engine.Login();
+				Assert.StartsWith("250", installation.SendMail("someone@sender.test", "counted@company.test", "counted"));
+
+				// the engine writes its counts every ten seconds; the page asks for the inbound mail of the usergroup
+				string request = Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"StartDate\":\"" + DateTime.UtcNow.AddDays(-2).ToString("s")
+					+ "\",\"EndDate\":\"" + DateTime.UtcNow.AddDays(2).ToString("s") + "\",\"MailDirection\":1}")));
+				string statistics = null;
+				for (int attempt = 0; attempt != 60 && (statistics == null || statistics.Contains("\"TotalStatistics\":{\"Processed\":0,")); attempt++)
+				{
+					Thread.Sleep(2000);
+					statistics = browser.Get("/wm/periodstatistics?req=" + request);
+				}
+				Assert.Contains("\"TotalStatistics\":{\"Processed\":1,", statistics);
+			}
 		}
 	}
 }
