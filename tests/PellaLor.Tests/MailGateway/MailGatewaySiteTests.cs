@@ -120,11 +120,18 @@ namespace PellaLor.Tests.MailGateway
 			Assert.Equal(HttpStatusCode.NoContent, browser.Send("POST", "/wm/routingconnector",
 				"{\"Name\":\"Organisation\",\"Type\":1,\"Enabled\":true,\"AddressList\":[{\"Address\":\"127.0.0.1\",\"Port\":" + receiverPort
 				+ "}],\"Domains\":[\"routed.test\"]}"));
+			// one for the mail of the organisation to the outside alone
+			Assert.Equal(HttpStatusCode.NoContent, browser.Send("POST", "/wm/routingconnector",
+				"{\"Name\":\"Smarthost\",\"Type\":1,\"Enabled\":true,\"AddressList\":[{\"Address\":\"127.0.0.1\",\"Port\":2525}],\"Domains\":[\"*\"],"
+				+ "\"SupportsInboundMailDirection\":false,\"SupportsOutboundMailDirection\":true}"));
 
-			// the outbound connectors' grid lists it
+			// the outbound connectors' grid lists them with their settings
 			string routings;
 			Assert.Equal(HttpStatusCode.OK, browser.Send("POST", "/wm/routings", "{\"RoutingType\":1}", out routings));
-			Assert.Contains("Organisation", routings);
+			Assert.Contains("\"SupportsInboundMailDirection\":true,\"SupportsOutboundMailDirection\":false,\"SupportsInternalMailDirection\":false,"
+				+ "\"UniqueID\":", routings);
+			Assert.Contains("\"SupportsInboundMailDirection\":false,\"SupportsOutboundMailDirection\":true", routings);
+			Assert.Contains("\"Name\":\"Organisation\"", routings);
 			Assert.Contains("routed.test", routings);
 
 			// the service hands the domain's mail to the connector's server

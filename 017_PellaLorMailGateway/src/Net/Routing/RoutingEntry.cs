@@ -465,17 +465,20 @@ namespace PellaLor.MailGateway.Net.Routing
                 {
                     _backendAddressNetworkRanges = v;
                 }, null, true),
-                reader.CreateAttributeDeserializer("SupportsInboundMailDirections", delegate(bool v)
+                reader.CreateAttributeDeserializer("SupportsInboundMailDirection", delegate(bool v)
                 {
                     supportsInboundMailDirections = v ? TriState.True : TriState.False;
+                    _supportedMailDirections[0] = v;
                 }, SUPPORTED_MAILDIRECTIONS_INBOUND_DEFAULT_ENABLED, true),
                 reader.CreateAttributeDeserializer("SupportsOutboundMailDirection", delegate(bool v)
                 {
                     supportsOutboundMailDirection = v ? TriState.True : TriState.False;
+                    _supportedMailDirections[1] = v;
                 }, SUPPORTED_MAILDIRECTIONS_OUTBOUND_DEFAULT_ENABLED, true),
                 reader.CreateAttributeDeserializer("SupportsInternalMailDirection", delegate(bool v)
                 {
                     supportsInternalMailDirection = v ? TriState.True : TriState.False;
+                    _supportedMailDirections[2] = v;
                 }, SUPPORTED_MAILDIRECTIONS_INTERNAL_DEFAULT_ENABLED, true)
                 );
 
@@ -502,7 +505,8 @@ namespace PellaLor.MailGateway.Net.Routing
                 _backendAddressNetworkRanges = new List<BackendAddressNetworkRange>(0);
 
             // Inbound rules always get the default direction flags, whatever the input said.
-            // Outbound rules fall back to a default only for flags whose attribute was absent.
+            // Outbound rules keep the flags the input gave and fall back to a default only for
+            // flags whose attribute was absent.
             if (_type == RoutingTypeEnum.Inbound || supportsInboundMailDirections == TriState.TriStateNotSet)
                 _supportedMailDirections[0] = SUPPORTED_MAILDIRECTIONS_INBOUND_DEFAULT_ENABLED;
 
