@@ -542,8 +542,7 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
 		{
 			ReleaseScannerHandle();
 
-			// The finalizer leaves the shared antivirus core alone: what its release disposes may be gone already
-			if (disposing && _antivirusCore != null)
+			if (_antivirusCore != null)
 			{
 				_antivirusCore.Dispose();
 				_antivirusCore = null;

@@ -10,12 +10,66 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
+using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Threading;
 using PellaLor.MailGateway.Data;
 using PellaLor.MailGateway.Net.Routing;
+using PellaLor.MailGateway.UserDirectory;
+using Xunit;
 
 namespace PellaLor.Tests.MailGateway
 {
+	/// <summary>
+	/// The gateway service and the site served by the web server beside it, and a solution administrator set up as the
+	/// product sets one up: the SolutionAdministratorLogin tool's link signs the browser in as the solution administrator,
+	/// who adds the administrator's mailbox (the internal user directory's, with its password). The gateway's database
+	/// holds a domain of the global usergroup beside the default usergroup's, as an administration of the whole solution
+	/// saves it.
+	/// </summary>
+	public sealed class GatewaySite : IDisposable
+	{
+		public const string AdministratorName = "administrator";
+		public const string AdministratorPassword = "Secret-4711";
+
+		internal readonly GatewayInstallation Installation = new GatewayInstallation();
+		internal readonly Guid GlobalDomainID = Guid.NewGuid();
+
+		public GatewaySite()
+		{
+			try
+			{
+				Installation.SaveSettings(delegate
+				{
+					new DomainDirectory().AddDomain(new Domain(GlobalDomainID, "global.test", DomainTypeEnum.PassThrough, Guid.Empty, DateTime.MinValue,
+						false, false, false, PluginUsergroupConstants.GLOBAL_USERGROUPID));
+				});
+				Installation.Start();
+				SiteClient solutionAdministrator = new SiteClient(Installation);
+				Assert.Equal(HttpStatusCode.Found, solutionAdministrator.OpenSolutionAdministratorLogin());
+				Assert.Equal(HttpStatusCode.NoContent, solutionAdministrator.AddMailbox(AdministratorName, AdministratorPassword,
+					"administrator@company.test", (int)SecurityTypeEnum.SolutionAdministration));
+			}
+			catch
+			{
+				Installation.Dispose();
+				throw;
+			}
+		}
+
+		/// <summary>A browser signed in through the login page as the administrator.</summary>
+		internal SiteClient SignedIn()
+		{
+			SiteClient client = new SiteClient(Installation);
+			Assert.Equal(HttpStatusCode.NoContent, client.SignIn(null, AdministratorName, AdministratorPassword));
+			return client;
+		}
+
+		public void Dispose()
+		{
+			Installation.Dispose();
+		}
+	}
+
 	/// <summary>
 	/// An installation of the Mail Gateway of its own, laid out as the README's: the programs in App/bin (the installation
 	/// is bin/../..), the site's files of bin/App in App, the shared configuration in db/Configuration and Mono's machine
@@ -247,82 +301,88 @@ namespace PellaLor.Tests.MailGateway
 	}
 
 	/// <summary>
-	/// The gateway's engine (the MailGatewayEngine that the service SMTPService runs) started in an application domain of its
-	/// own in the test's process, whose base is the installation's bin folder and whose registry the installation's, as the
-	/// service's are: in its process a test's own call can do what a successful licence login does (the licence server
-	/// refuses every login), which a test begins behind.
+	/// The gateway's engine (the MailGatewayEngine that the service SMTPService runs) in a process of its own started by the
+	/// launcher from the installation's bin folder, as the service is (`SFService.exe StartApplication GatewayBehindLogin`
+	/// with this assembly): in its process the test's own call does what a successful licence login does once the licence
+	/// server has refused the engine's login (it refuses every login), which a test begins behind. It runs until the test
+	/// closes its standard input.
 	/// </summary>
-	internal sealed class GatewayEngineDomain : IDisposable
+	internal sealed class GatewayBehindLogin : IDisposable
 	{
-		private readonly AppDomain _domain;
-		private readonly Host _host;
+		private readonly Process _process;
 
-		public GatewayEngineDomain(GatewayInstallation installation)
+		public GatewayBehindLogin(GatewayInstallation installation)
 		{
-			AppDomainSetup setup = new AppDomainSetup();
-			setup.ApplicationBase = installation.Programs;
-			setup.ConfigurationFile = Path.Combine(installation.Programs, "SFService.exe.config");
-			// Mono's registry of a domain takes its folder at its first use (the test's own domain has its own already)
-			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(installation.Root, "registry"));
-			try
+			ProcessStartInfo startInfo = new ProcessStartInfo("mono", "SFService.exe StartApplication GatewayBehindLogin \""
+				+ typeof(GatewayBehindLogin).Assembly.Location + "\" /-isWindowApp");
+			startInfo.UseShellExecute = false;
+			startInfo.RedirectStandardInput = true;
+			startInfo.RedirectStandardOutput = true;
+			startInfo.WorkingDirectory = installation.Programs;
+			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(installation.Root, "registry");
+			_process = Process.Start(startInfo);
+			// the application tells when the engine runs behind the login
+			string line;
+			while ((line = _process.StandardOutput.ReadLine()) != null && line != GatewayBehindLoginApplication.LoggedIn)
 			{
-				_domain = AppDomain.CreateDomain("gateway", null, setup);
-				_host = (Host)_domain.CreateInstanceFromAndUnwrap(typeof(Host).Assembly.Location, typeof(Host).FullName);
-				_host.Start(installation.Programs, installation.Root);
 			}
-			finally
+			if (line == null)
 			{
-				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", null);
+				throw new InvalidOperationException("The gateway's engine did not start");
 			}
-		}
-
-		/// <summary>Once the licence server has refused the engine's login, does what a successful login does.</summary>
-		public void Login()
-		{
-			_host.Login();
 		}
 
 		public void Dispose()
 		{
-			try
+			_process.StandardInput.Close();
+			if (!_process.WaitForExit(60000))
 			{
-				_host.Stop();
+				_process.Kill();
 			}
-			finally
-			{
-				AppDomain.Unload(_domain);
-			}
+			_process.Dispose();
+		}
+	}
+
+	/// <summary>
+	/// The application of <see cref="GatewayBehindLogin"/>: it starts the gateway's engine as the service does, and once the
+	/// licence server has refused the login, fires what a successful login fires; it stops the engine when its standard
+	/// input closes.
+	/// </summary>
+	public sealed class GatewayBehindLoginApplication : PellaLor.Common.Windows.IApplicationEntryPoint
+	{
+		public const string LoggedIn = "behind the licence login";
+
+		public PellaLor.Common.Windows.ApplicationTypeEnum ApplicationType
+		{
+			get { return PellaLor.Common.Windows.ApplicationTypeEnum.ConsoleApplication; }
 		}
 
-		private sealed class Host : MarshalByRefObject
+		public int LanguageID { get; set; }
+
+		public string ApplicationName
 		{
-			private readonly ManualResetEvent _loginRefused = new ManualResetEvent(false);
-			private PellaLor.MailGateway.MailGatewayEngine _engine;
+			get { return "GatewayBehindLogin"; }
+		}
 
-			public void Start(string programs, string root)
-			{
-				// the installation's folders, as the service's process finds them beside its assemblies
-				Configuration.AssemblyPath = programs;
-				Configuration.InstallationPath = root;
-				_engine = new PellaLor.MailGateway.MailGatewayEngine();
-				SolutionEventPool.Current.Subscribe("LICENSELOGINPERMANENTFAILURE", delegate { _loginRefused.Set(); });
-				_engine.Start();
-			}
+		public bool Started { get; set; }
 
-			public void Login()
+		public bool ShowSplashScreen { get; set; }
+
+		public int Execute(string[] args)
+		{
+			using (ManualResetEvent loginRefused = new ManualResetEvent(false))
+			using (PellaLor.MailGateway.MailGatewayEngine engine = new PellaLor.MailGateway.MailGatewayEngine())
 			{
-				_loginRefused.WaitOne(120000);
+				SolutionEventPool.Current.Subscribe("LICENSELOGINPERMANENTFAILURE", delegate { loginRefused.Set(); });
+				engine.Start();
+				loginRefused.WaitOne(120000);
 				SolutionEventPool.Current.FireEvent("LICENSELOGINSUCCESSFULL");
+				Console.WriteLine(LoggedIn);
+				Console.In.ReadToEnd();
+				engine.Stop();
 			}
-
-			public void Stop()
-			{
-				if (_engine != null)
-				{
-					_engine.Stop();
-					_engine.Dispose();
-				}
-			}
+			return 0;
 		}
 	}
 

@@ -2,64 +2,11 @@ using System;
 using System.Net;
 using System.Text;
 using System.Threading;
-using System.Text.RegularExpressions;
 using PellaLor.Common.Plugin.v1.UserDirectory;
-using PellaLor.MailGateway.UserDirectory;
 using Xunit;
 
 namespace PellaLor.Tests.MailGateway
 {
-	/// <summary>
-	/// The gateway service and the site served by the web server beside it, and a solution administrator set up as the
-	/// product sets one up: the SolutionAdministratorLogin tool's link signs the browser in as the solution administrator,
-	/// who adds the administrator's mailbox (the internal user directory's, with its password). The gateway's database
-	/// holds a domain of the global usergroup beside the default usergroup's, as an administration of the whole solution
-	/// saves it.
-	/// </summary>
-	public sealed class GatewaySite : IDisposable
-	{
-		public const string AdministratorName = "administrator";
-		public const string AdministratorPassword = "Secret-4711";
-
-		internal readonly GatewayInstallation Installation = new GatewayInstallation();
-		internal readonly Guid GlobalDomainID = Guid.NewGuid();
-
-		public GatewaySite()
-		{
-			try
-			{
-				Installation.SaveSettings(delegate
-				{
-					new DomainDirectory().AddDomain(new Domain(GlobalDomainID, "global.test", DomainTypeEnum.PassThrough, Guid.Empty, DateTime.MinValue,
-						false, false, false, PluginUsergroupConstants.GLOBAL_USERGROUPID));
-				});
-				Installation.Start();
-				SiteClient solutionAdministrator = new SiteClient(Installation);
-				Assert.Equal(HttpStatusCode.Found, solutionAdministrator.OpenSolutionAdministratorLogin());
-				Assert.Equal(HttpStatusCode.NoContent, solutionAdministrator.AddMailbox(AdministratorName, AdministratorPassword,
-					"administrator@company.test", (int)SecurityTypeEnum.SolutionAdministration));
-			}
-			catch
-			{
-				Installation.Dispose();
-				throw;
-			}
-		}
-
-		/// <summary>A browser signed in through the login page as the administrator.</summary>
-		internal SiteClient SignedIn()
-		{
-			SiteClient client = new SiteClient(Installation);
-			Assert.Equal(HttpStatusCode.NoContent, client.SignIn(null, AdministratorName, AdministratorPassword));
-			return client;
-		}
-
-		public void Dispose()
-		{
-			Installation.Dispose();
-		}
-	}
-
 	/// <summary>
 	/// The MailGateway site's jobs through its web methods, as the browser calls them, with the gateway service beside it.
 	/// </summary>
@@ -164,7 +111,7 @@ namespace PellaLor.Tests.MailGateway
 {
 	/// <summary>
 	/// The statistics page of the site reading what the gateway counted: the gateway's engine processes (and counts) mail
-	/// only behind its licence login, which the test's own call does in the engine's process (see GatewayEngineDomain).
+	/// only behind its licence login, which the test's own call does in the engine's process (see GatewayBehindLogin).
 	/// </summary>
 	[Collection("Process state")]
 	public class MailGatewayStatisticsTests
@@ -173,7 +120,7 @@ namespace PellaLor.Tests.MailGateway
 		public void TheStatisticsPageReadsTheMailTheGatewayFiltered()
 		{
 			using (GatewayInstallation installation = new GatewayInstallation())
-			using (GatewayEngineDomain engine = new GatewayEngineDomain(installation))
+			using (GatewayBehindLogin engine = new GatewayBehindLogin(installation))
 			{
 				installation.Launch("SFW3C.dll", installation.WebPort);
 				SiteClient browser = new SiteClient(installation);
@@ -184,7 +131,6 @@ namespace PellaLor.Tests.MailGateway
 				Assert.Equal(HttpStatusCode.NoContent, browser.AddMailbox("counted", "Counted-1", "counted@company.test", (int)SecurityTypeEnum.User, 6));
 				browser.Get("/statistics");
 
-				engine.Login();
 				Assert.StartsWith("250", installation.SendMail("someone@sender.test", "counted@company.test", "counted"));
 
 				// the engine writes its counts every ten seconds; the page asks for the inbound mail of the usergroup
