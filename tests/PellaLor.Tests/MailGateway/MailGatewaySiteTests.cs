@@ -1,0 +1,149 @@
+using System;
+using System.Net;
+using System.Text;
+using System.Threading;
+using PellaLor.Common.Plugin.v1.UserDirectory;
+using Xunit;
+
+namespace PellaLor.Tests.MailGateway
+{
+	/// <summary>
+	/// The MailGateway site's jobs through its web methods, as the browser calls them, with the gateway service beside it.
+	/// </summary>
+	[Collection("Process state")]
+	public class MailGatewaySiteTests : IClassFixture<GatewaySite>
+	{
+		private readonly GatewaySite _site;
+
+		public MailGatewaySiteTests(GatewaySite site)
+		{
+			_site = site;
+		}
+
+		[Fact]
+		public void TheSolutionAdministratorSignsInThroughTheLoginPageAndAWrongPasswordIsRefused()
+		{
+			SiteClient browser = new SiteClient(_site.Installation);
+			Assert.Contains("loginForm", browser.Get("/login"));
+			Assert.Equal(HttpStatusCode.Unauthorized, browser.SignIn(null, GatewaySite.AdministratorName, "wrong"));
+			Assert.Equal(HttpStatusCode.Found, browser.Send("GET", "/home", null));
+
+			Assert.Equal(HttpStatusCode.NoContent, browser.SignIn(null, GatewaySite.AdministratorName, GatewaySite.AdministratorPassword));
+			browser.Get("/home");
+			// the solution administrator's pages: the connectors (routings) admit no lower level
+			browser.Get("/routings");
+		}
+
+		[Fact]
+		public void ADomainAddedIsListed()
+		{
+			SiteClient browser = _site.SignedIn();
+			Assert.Equal(HttpStatusCode.NoContent, browser.Send("POST", "/wm/domain",
+				"{\"DomainName\":\" Added.Test \",\"DomainType\":0,\"UsergroupID\":\"" + PluginUsergroupConstants.DEFAULT_USERGROUPID + "\"}"));
+
+			Assert.Contains("added.test", browser.Get("/wm/domains"));
+		}
+
+		[Fact]
+		public void AMailboxAddedIsFound()
+		{
+			SiteClient browser = _site.SignedIn();
+			Assert.Equal(HttpStatusCode.NoContent, browser.AddMailbox("mailbox", "Mailbox-1", "mailbox@company.test", (int)SecurityTypeEnum.User));
+
+			// the grid's search of the e-mail addresses equal to the term, with the matches alone
+			string found = browser.Get("/wm/getmailboxes?searchTerm=MAILBOX%40company.test&searchFieldIndex=2&searchFieldType=1&searchResultType=1&forceRefresh=true");
+			Assert.Contains("mailbox@company.test", found);
+			Assert.DoesNotContain("administrator@company.test", found);
+		}
+
+		[Fact]
+		public void ARoutingConnectorSavedCarriesTheMailOfItsDomainToTheOrganisationsServer()
+		{
+			SiteClient browser = _site.SignedIn();
+			int receiverPort;
+			string received = _site.Installation.StartReceiver(out receiverPort);
+			Assert.Equal(HttpStatusCode.NoContent, browser.Send("POST", "/wm/domain",
+				"{\"DomainName\":\"routed.test\",\"DomainType\":0,\"UsergroupID\":\"" + PluginUsergroupConstants.DEFAULT_USERGROUPID + "\"}"));
+			Assert.Equal(HttpStatusCode.NoContent, browser.Send("POST", "/wm/routingconnector",
+				"{\"Name\":\"Organisation\",\"Type\":1,\"Enabled\":true,\"AddressList\":[{\"Address\":\"127.0.0.1\",\"Port\":" + receiverPort
+				+ "}],\"Domains\":[\"routed.test\"]}"));
+			// one for the mail of the organisation to the outside alone
+			Assert.Equal(HttpStatusCode.NoContent, browser.Send("POST", "/wm/routingconnector",
+				"{\"Name\":\"Smarthost\",\"Type\":1,\"Enabled\":true,\"AddressList\":[{\"Address\":\"127.0.0.1\",\"Port\":2525}],\"Domains\":[\"*\"],"
+				+ "\"SupportsInboundMailDirection\":false,\"SupportsOutboundMailDirection\":true}"));
+
+			// the outbound connectors' grid lists them with their settings
+			string routings;
+			Assert.Equal(HttpStatusCode.OK, browser.Send("POST", "/wm/routings", "{\"RoutingType\":1}", out routings));
+			Assert.Contains("\"SupportsInboundMailDirection\":true,\"SupportsOutboundMailDirection\":false,\"SupportsInternalMailDirection\":false,"
+				+ "\"UniqueID\":", routings);
+			Assert.Contains("\"SupportsInboundMailDirection\":false,\"SupportsOutboundMailDirection\":true", routings);
+			Assert.Contains("\"Name\":\"Organisation\"", routings);
+			Assert.Contains("routed.test", routings);
+
+			// the service hands the domain's mail to the connector's server
+			Assert.StartsWith("250", _site.Installation.SendMail("someone@sender.test", "user@routed.test", "routed"));
+			Assert.Contains("X-Envelope-To: user@routed.test", GatewayInstallation.WaitForMail(received));
+		}
+
+		[Fact]
+		public void AUsergroupAdministratorIsKeptToTheirOwnUsergroupAndTheSolutionAdministratorIsNot()
+		{
+			SiteClient administrator = _site.SignedIn();
+			Assert.Equal(HttpStatusCode.NoContent, administrator.AddMailbox("groupadministrator", "Group-4711", "groupadministrator@company.test",
+				(int)SecurityTypeEnum.UsergroupAdministrator));
+			SiteClient groupAdministrator = new SiteClient(_site.Installation);
+			Assert.Equal(HttpStatusCode.NoContent, groupAdministrator.SignIn(null, "groupadministrator", "Group-4711"));
+
+			// a domain of their own usergroup is theirs to add
+			Assert.Equal(HttpStatusCode.NoContent, groupAdministrator.Send("POST", "/wm/domain",
+				"{\"DomainName\":\"own.test\",\"DomainType\":0,\"UsergroupID\":\"" + PluginUsergroupConstants.DEFAULT_USERGROUPID + "\"}"));
+			// the global usergroup's domain is not (the site's requests name a GUID by the Base64 of its bytes)
+			string globalDomain = Uri.EscapeDataString(Convert.ToBase64String(_site.GlobalDomainID.ToByteArray()));
+			Assert.Equal(HttpStatusCode.NonAuthoritativeInformation, groupAdministrator.Send("DELETE", "/wm/domain?uniqueID=" + globalDomain, null));
+			// the solution administrator's every usergroup is
+			Assert.Equal(HttpStatusCode.NoContent, administrator.Send("DELETE", "/wm/domain?uniqueID=" + globalDomain, null));
+		}
+	}
+}
+
+namespace PellaLor.Tests.MailGateway
+{
+	/// <summary>
+	/// The statistics page of the site reading what the gateway counted: the gateway's engine processes (and counts) mail
+	/// only behind its licence login, which the test's own call does in the engine's process (see GatewayBehindLogin).
+	/// </summary>
+	[Collection("Process state")]
+	public class MailGatewayStatisticsTests
+	{
+		[Fact]
+		public void TheStatisticsPageReadsTheMailTheGatewayFiltered()
+		{
+			using (GatewayInstallation installation = new GatewayInstallation())
+			using (GatewayBehindLogin engine = new GatewayBehindLogin(installation))
+			{
+				installation.Launch("SFW3C.dll", installation.WebPort);
+				SiteClient browser = new SiteClient(installation);
+				Assert.Equal(HttpStatusCode.Found, browser.OpenSolutionAdministratorLogin());
+				Assert.Equal(HttpStatusCode.NoContent, browser.Send("POST", "/wm/domain",
+					"{\"DomainName\":\"company.test\",\"DomainType\":0,\"UsergroupID\":\"" + PluginUsergroupConstants.DEFAULT_USERGROUPID + "\"}"));
+				// a mailbox whose mail is filtered
+				Assert.Equal(HttpStatusCode.NoContent, browser.AddMailbox("counted", "Counted-1", "counted@company.test", (int)SecurityTypeEnum.User, 6));
+				browser.Get("/statistics");
+
+				Assert.StartsWith("250", installation.SendMail("someone@sender.test", "counted@company.test", "counted"));
+
+				// the engine writes its counts every ten seconds; the page asks for the inbound mail of the usergroup
+				string request = Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"StartDate\":\"" + DateTime.UtcNow.AddDays(-2).ToString("s")
+					+ "\",\"EndDate\":\"" + DateTime.UtcNow.AddDays(2).ToString("s") + "\",\"MailDirection\":1}")));
+				string statistics = null;
+				for (int attempt = 0; attempt != 60 && (statistics == null || statistics.Contains("\"TotalStatistics\":{\"Processed\":0,")); attempt++)
+				{
+					Thread.Sleep(2000);
+					statistics = browser.Get("/wm/periodstatistics?req=" + request);
+				}
+				Assert.Contains("\"TotalStatistics\":{\"Processed\":1,", statistics);
+			}
+		}
+	}
+}
