@@ -277,11 +277,13 @@ namespace PellaLor.Common.Net.Sockets
 		{
 			if (Interlocked.Exchange(ref _closed, 1) == 0)
 			{
-				if (_ownsSocket && _socket != null)
+				// Dispose, on the thread that stops the server, clears the field while an I/O callback closes
+				Socket socket = _socket;
+				if (_ownsSocket && socket != null)
 				{
 					try
 					{
-						_socket.Shutdown(SocketShutdown.Both);
+						socket.Shutdown(SocketShutdown.Both);
 					}
 					catch (SocketException)
 					{
@@ -293,7 +295,7 @@ namespace PellaLor.Common.Net.Sockets
 					{
 						_sslStream.Dispose();
 					}
-					_socket.Close();
+					socket.Close();
 				}
 				RaiseClose();
 			}
