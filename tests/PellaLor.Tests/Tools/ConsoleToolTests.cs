@@ -1,6 +1,7 @@
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Xml;
 using Xunit;
 
@@ -72,15 +73,21 @@ namespace PellaLor.Tests.Tools
 		{
 			using (ToolInstallation installation = new ToolInstallation())
 			{
-				// the administration port of the whitelabel defaults, 5000, held here (or by another program of the machine)
-				TcpListener holder = new TcpListener(IPAddress.Loopback, 5000);
-				try
+				// the administration port of the whitelabel defaults, 5000, held here (or by another program of the machine);
+				// a test or program that holds it for a moment only is waited for, so that the port stays taken during the test
+				TcpListener holder = null;
+				for (int attempt = 0; holder == null && attempt != 100; attempt++)
 				{
-					holder.Start();
-				}
-				catch (SocketException)
-				{
-					holder = null;
+					holder = new TcpListener(IPAddress.Loopback, 5000);
+					try
+					{
+						holder.Start();
+					}
+					catch (SocketException)
+					{
+						holder = null;
+						Thread.Sleep(100);
+					}
 				}
 				try
 				{
