@@ -280,14 +280,7 @@ namespace PellaLor.Tests.MailGateway
 			// the service host stops the service on SIGTERM
 			foreach (Process process in _processes)
 			{
-				if (!process.HasExited)
-				{
-					Process.Start("kill", "-TERM " + process.Id).WaitForExit();
-					if (!process.WaitForExit(30000))
-					{
-						process.Kill();
-					}
-				}
+				TestEnvironment.Terminate(process, 30000);
 				process.Dispose();
 			}
 			try
@@ -338,7 +331,7 @@ namespace PellaLor.Tests.MailGateway
 			_process.StandardInput.Close();
 			if (!_process.WaitForExit(60000))
 			{
-				_process.Kill();
+				TestEnvironment.Kill(_process);
 			}
 			_process.Dispose();
 		}
@@ -420,6 +413,10 @@ namespace PellaLor.Tests.MailGateway
 			request.CookieContainer = _cookies;
 			request.AllowAutoRedirect = false;
 			request.Timeout = 180000;
+			// the product's server keeps a connection only for a request that asks for it with "Connection: Keep-Alive"
+			// (HttpServerClientHandler) and closes it after its answer without saying so; Mono's client would send the next
+			// request on it, and a request written while the server closes is cancelled
+			request.KeepAlive = false;
 			if (json != null)
 			{
 				byte[] data = Encoding.UTF8.GetBytes(json);
