@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -34,6 +35,43 @@ namespace PellaLor.Tests
 				Console.SetOut(original);
 			}
 			return writer.ToString();
+		}
+
+		/// <summary>Kills the process unless it has ended already (on its own, or as the test expected), and waits for its end.</summary>
+		public static void Kill(Process process)
+		{
+			try
+			{
+				process.Kill();
+			}
+			catch (InvalidOperationException)
+			{
+				// it had ended before the kill
+			}
+			catch (Win32Exception)
+			{
+				// it was ending while it was killed
+			}
+			process.WaitForExit();
+		}
+
+		/// <summary>
+		/// Stops a service host (mono-service, slapd) as its system does, with SIGTERM, and kills it when it has not
+		/// ended within the time. A process that has ended gets no signal: its id may be another program's by now.
+		/// </summary>
+		public static void Terminate(Process process, int milliseconds)
+		{
+			if (!process.HasExited)
+			{
+				using (Process kill = Process.Start("kill", "-TERM " + process.Id))
+				{
+					kill.WaitForExit();
+				}
+			}
+			if (!process.WaitForExit(milliseconds))
+			{
+				Kill(process);
+			}
 		}
 
 		/// <summary>Runs a program of bin/ under Mono and returns its exit code and output.</summary>

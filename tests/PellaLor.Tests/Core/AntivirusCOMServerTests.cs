@@ -127,8 +127,7 @@ namespace PellaLor.Tests.Core
 				}
 				finally
 				{
-					server.Kill();
-					server.WaitForExit();
+					TestEnvironment.Kill(server);
 				}
 			}
 		}
@@ -150,8 +149,7 @@ namespace PellaLor.Tests.Core
 					}
 					finally
 					{
-						server.Kill();
-						server.WaitForExit();
+						TestEnvironment.Kill(server);
 					}
 				}
 			}

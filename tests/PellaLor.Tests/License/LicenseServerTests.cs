@@ -52,7 +52,7 @@ namespace PellaLor.Tests.License
 				}
 				finally
 				{
-					server.Kill();
+					TestEnvironment.Kill(server);
 				}
 			}
 		}

@@ -282,11 +282,7 @@ namespace PellaLor.Tests.MailGateway
 				return;
 			}
 			// the service host stops the service on SIGTERM
-			Process.Start("kill", "-TERM " + process.Id).WaitForExit();
-			if (!process.WaitForExit(30000))
-			{
-				process.Kill();
-			}
+			TestEnvironment.Terminate(process, 30000);
 			process.Dispose();
 		}
 

@@ -112,8 +112,7 @@ namespace PellaLor.Tests.MailGatewayTools
 					Assert.Equal(0, installation.RunApplication("SetUninstallFlag", out output));
 
 					Assert.Equal("refused GET /enterprise/connect/license6.asmx?Login_Uninstall=1", licenseServer.StandardOutput.ReadLine());
-					licenseServer.Kill();
-					licenseServer.WaitForExit();
+					TestEnvironment.Kill(licenseServer);
 				}
 			}
 		}

@@ -130,8 +130,7 @@ namespace PellaLor.Tests.Tools
 				}
 				finally
 				{
-					server.Kill();
-					server.WaitForExit();
+					TestEnvironment.Kill(server);
 				}
 				// the SignIn reached the licensing service, which refused it
 				Assert.Contains("SignIn", server.StandardOutput.ReadToEnd());

@@ -87,8 +87,7 @@ namespace PellaLor.Tests.Tools
 					}
 					finally
 					{
-						form.Kill();
-						form.WaitForExit();
+						TestEnvironment.Kill(form);
 					}
 				}
 			}

@@ -53,11 +53,7 @@ namespace PellaLor.Tests.Tools
 					}
 					finally
 					{
-						Process.Start("kill", "-TERM " + service.Id).WaitForExit();
-						if (!service.WaitForExit(20000))
-						{
-							service.Kill();
-						}
+						TestEnvironment.Terminate(service, 20000);
 					}
 				}
 			}

@@ -175,12 +175,7 @@ namespace PellaLor.Tests.UserDirectory
 		private static void Stop(Process process)
 		{
 			// the service host stops the service on SIGTERM
-			Process.Start("kill", "-TERM " + process.Id).WaitForExit();
-			if (!process.WaitForExit(30000))
-			{
-				Process.Start("kill", "-KILL " + process.Id).WaitForExit();
-				process.WaitForExit();
-			}
+			TestEnvironment.Terminate(process, 30000);
 			process.Dispose();
 		}
 

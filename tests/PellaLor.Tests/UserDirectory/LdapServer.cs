@@ -100,14 +100,7 @@ objectclass ( TestAD:100 NAME 'user' SUP inetOrgPerson STRUCTURAL MAY ( objectGU
 		public void Dispose()
 		{
 			// slapd stops on SIGTERM
-			using (Process kill = Process.Start("kill", "-TERM " + _slapd.Id))
-			{
-				kill.WaitForExit();
-			}
-			if (!_slapd.WaitForExit(30000))
-			{
-				_slapd.Kill();
-			}
+			TestEnvironment.Terminate(_slapd, 30000);
 			_slapd.Dispose();
 			Directory.Delete(_folder, true);
 		}

@@ -81,11 +81,7 @@ namespace PellaLor.Tests.Webserver
 				finally
 				{
 					// The service host stops the service on SIGTERM.
-					Process.Start("kill", "-TERM " + service.Id).WaitForExit();
-					if (!service.WaitForExit(20000))
-					{
-						service.Kill();
-					}
+					TestEnvironment.Terminate(service, 20000);
 				}
 			}
 		}

@@ -48,8 +48,7 @@ namespace PellaLor.Tests.WindowsTools
 				finally
 				{
 					Configuration.AppSettings = null;
-					licenseServer.Kill();
-					licenseServer.WaitForExit();
+					TestEnvironment.Kill(licenseServer);
 				}
 			}
 		}

@@ -51,8 +51,7 @@ namespace PellaLor.Tests.WindowsTools
 				}
 				finally
 				{
-					updater.Kill();
-					updater.WaitForExit();
+					TestEnvironment.Kill(updater);
 				}
 			}
 		}

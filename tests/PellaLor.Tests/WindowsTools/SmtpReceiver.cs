@@ -24,8 +24,7 @@ namespace PellaLor.Tests.WindowsTools
 
 		public void Dispose()
 		{
-			_process.Kill();
-			_process.WaitForExit();
+			TestEnvironment.Kill(_process);
 			_process.Dispose();
 		}
 	}
