@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using PellaLor.Common.Data;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.UserDirectory;
@@ -17,9 +16,9 @@ namespace PellaLor.Tests.MailGateway
 	public class ExtendedSMTPFilteringTests
 	{
 		[Fact]
-		public void TheDictionaryAttackGuardAnswersKnownAndUnknownRecipientsAlikeAndDefersAMailWithAnUnknownOne()
+		public void TheDictionaryAttackGuardAnswersKnownAndUnknownRecipientsAlikeAndBouncesTheUnknownOnesAfterwards()
 		{
-			using (GatewayService gateway = new GatewayService(new string[] { "guarded.test" }, string.Empty, dataManager =>
+			using (GatewayService gateway = new GatewayService(new string[] { "guarded.test", "sender.test" }, string.Empty, dataManager =>
 			{
 				// a domain that rejects unknown recipients and guards against dictionary attacks
 				new DomainDirectory().AddDomain(new Domain(Guid.NewGuid(), "guarded.test", DomainTypeEnum.RejectUnknownRecipients, Guid.Empty, DateTime.MinValue, false, true, false, Guid.Empty));
@@ -33,27 +32,21 @@ namespace PellaLor.Tests.MailGateway
 				{
 					Assert.StartsWith("250", smtp.Command("HELO sender.test"));
 
-					// the guard does not tell a dictionary attack which addresses exist: both recipients are taken,
-					// and the mail with the unknown one is deferred as a greylisted one at its end
+					// the guard does not tell a dictionary attack which addresses exist: both recipients are taken, and so is
+					// the mail
 					Assert.StartsWith("250", smtp.Command("MAIL FROM:<someone@sender.test>"));
 					Assert.Equal("250 OK", smtp.Command("RCPT TO:<bob@guarded.test>"));
 					Assert.Equal("250 OK", smtp.Command("RCPT TO:<nobody@guarded.test>"));
 					Assert.StartsWith("354", smtp.Command("DATA"));
-					Assert.Equal("450 Please retry at a later time", smtp.Command(Mail("probe")));
-				}
-				using (SmtpSession smtp = gateway.Connect())
-				{
-					// a mail of known recipients only goes through
-					Assert.StartsWith("250", smtp.Command("HELO sender.test"));
-					Assert.StartsWith("250", smtp.Command("MAIL FROM:<someone@sender.test>"));
-					Assert.Equal("250 OK", smtp.Command("RCPT TO:<bob@guarded.test>"));
-					Assert.StartsWith("354", smtp.Command("DATA"));
-					Assert.StartsWith("250", smtp.Command(Mail("known")));
+					Assert.StartsWith("250", smtp.Command(Mail("probe")));
 				}
 
-				string mail = gateway.WaitForMails(1).Single();
-				Assert.Contains("Subject: known\r\n", mail);
-				Assert.Contains("X-Envelope-To: bob@guarded.test\r\n", mail);
+				// the known recipient gets the mail, and the sender a non-delivery report of the unknown one
+				string[] mails = gateway.WaitForMails(2);
+				string delivered = Assert.Single(mails, mail => mail.Contains("X-Envelope-To: bob@guarded.test\r\n"));
+				Assert.Contains("Subject: probe\r\n", delivered);
+				string report = Assert.Single(mails, mail => mail.StartsWith("X-Envelope-From: \r\nX-Envelope-To: someone@sender.test\r\n", StringComparison.Ordinal));
+				Assert.Contains("nobody@guarded.test", report);
 			}
 		}
 

@@ -32,10 +32,12 @@ namespace PellaLor.Enterprise.Platform.IIS.SMTP.IPC
         SFEngineRejectedMail = RevokeHoneypottedEmail,
         SpamDoNotHoneypot = DoNotHoneypot,
         // and the names its inbound queue reads: a mail to report (honeypot), the mailbox validation of the intelligent
-        // routing (not reported), a dictionary attack guard bounce, and a sender to greylist
+        // routing (not reported), a dictionary attack guard bounce, and a sender to greylist: a greylisted honeypot
+        // recipient (the client handler's GreyList | Honeypot answers), whose mail is deferred as a whole; a guarded
+        // unknown recipient alone (SpamGreylisting) is bounced with a non-delivery report and the rest delivered
         IsInbound = HoneyPot,
         IsValidationProcess = IntelligentRouting,
         IsGuardAgainstDictionaryAttacksBounce = WildcardAddress,
-        ShouldBeGreylisted = GreyList
+        ShouldBeGreylisted = GreyList | HoneyPot
     }
 }
