@@ -345,9 +345,9 @@ namespace PellaLor.Tests.MailGateway
 	}
 
 	/// <summary>
-	/// The application of <see cref="GatewayBehindLogin"/>: it starts the gateway's engine as the service does, and once the
-	/// licence server has refused the login, fires what a successful login fires; it stops the engine when its standard
-	/// input closes.
+	/// The application of <see cref="GatewayBehindLogin"/>: it starts the gateway's engine as the service does, and each
+	/// time the licence server has refused the login (the engine's start may ask it more than once), fires what a
+	/// successful login fires; it stops the engine when its standard input closes.
 	/// </summary>
 	public sealed class GatewayBehindLoginApplication : PellaLor.Common.Windows.IApplicationEntryPoint
 	{
@@ -374,10 +374,13 @@ namespace PellaLor.Tests.MailGateway
 			using (ManualResetEvent loginRefused = new ManualResetEvent(false))
 			using (PellaLor.MailGateway.MailGatewayEngine engine = new PellaLor.MailGateway.MailGatewayEngine())
 			{
-				SolutionEventPool.Current.Subscribe("LICENSELOGINPERMANENTFAILURE", delegate { loginRefused.Set(); });
+				SolutionEventPool.Current.Subscribe("LICENSELOGINPERMANENTFAILURE", delegate
+				{
+					SolutionEventPool.Current.FireEvent("LICENSELOGINSUCCESSFULL");
+					loginRefused.Set();
+				});
 				engine.Start();
 				loginRefused.WaitOne(120000);
-				SolutionEventPool.Current.FireEvent("LICENSELOGINSUCCESSFULL");
 				Console.WriteLine(LoggedIn);
 				Console.In.ReadToEnd();
 				engine.Stop();
