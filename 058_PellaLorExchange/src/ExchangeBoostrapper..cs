@@ -13,11 +13,9 @@ namespace PellaLor.Exchange
 	using PellaLor.Common;
 	using PellaLor.Common.Diagnostics;
 	using PellaLor.Common.IO;
-    using PellaLor.Common.IO.Address;
 	using PellaLor.Common.Net;
 	using PellaLor.Common.Net.Mail;
 	using PellaLor.Common.Security;
-	using PellaLor.Common.Security.WhiteList;
 	using PellaLor.Exchange.Platform.Exchange;
 	using PellaLor.Exchange.Platform.Exchange.Server;
 	using PellaLor.Common.License;
@@ -36,8 +34,6 @@ namespace PellaLor.Exchange
 	using PellaLor.Exchange.Net.Distributed.Messaging;
 	using PellaLor.Exchange.Net.Mail;
 	using PellaLor.Exchange.UserDirectory;
-    using PellaLor.Common.Localization;
-    using PellaLor.Common.Collections.Generic;
     using PellaLor.Enterprise.Data.Statistics.Presentation;
     using PellaLor.Enterprise.Data.Help;
 

@@ -3,16 +3,10 @@ using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.IO.Serialization.JSON;
 using PellaLor.Enterprise.UserDirectory.ActiveDirectory;
 using PellaLor.Common.Plugin.v1.UserDirectory;
-using PellaLor.Common.Protection;
 using PellaLor.Common.UserDirectory;
-using PellaLor.Common.UserDirectory.Cache;
-using PellaLor.Common.UserDirectory.Quarantine;
-using PellaLor.Common.UserDirectory.QuarantineReport;
 using PellaLor.Enterprise;
 using PellaLor.Enterprise.License;
 using PellaLor.Enterprise.UserDirectory;
-using PellaLor.Enterprise.UserDirectory.Quarantine;
-using PellaLor.Enterprise.UserDirectory.QuarantineReport;
 
 namespace PellaLor.Exchange
 {

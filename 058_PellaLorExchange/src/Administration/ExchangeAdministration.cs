@@ -11,43 +11,26 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Messaging;
 
 using PellaLor.Enterprise.Administration;
-using PellaLor.Enterprise.RecipientList;
 using PellaLor.Enterprise.Platform.IIS.SMTP;
 using PellaLor.Enterprise.Platform.IIS.SMTP.IPC;
 using PellaLor.Enterprise.Platform.IIS.SMTP.Datatypes;
 using PellaLor.Enterprise.UserDirectory;
-using PellaLor.Enterprise.IPFilter;
 using PellaLor.Enterprise.Policy;
-using PellaLor.Enterprise.Policy.Datatypes.FilterAction;
-using PellaLor.Enterprise.Policy.Datatypes.FilterTarget;
-using PellaLor.Enterprise.Policy.Datatypes.Criterion;
-using PellaLor.Enterprise.Policy.Datatypes.Condition;
-using PellaLor.Enterprise.Policy.Datatypes.FilterRule;
-using PellaLor.Enterprise.Monitor.Data;
 using PellaLor.Enterprise.Data;
 
 using PellaLor.Exchange.UserDirectory;
 using PellaLor.Exchange.Data;
-using PellaLor.Exchange.Data.ObjectBinder;
 using PellaLor.Exchange.Platform.Exchange.Server;
 
 using PellaLor.Common;
-using PellaLor.Common.IO.FileMonitor;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Diagnostics.GroupGuardLog;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Threading;
 using PellaLor.Common.Net.Mail;
-using PellaLor.Common.Net.Mail.SMTP;
-using PellaLor.Common.Net.Mail.SMTP.IPC;
 using PellaLor.Common.IO;
-using PellaLor.Common.Platform.Registry;
 using PellaLor.Common.Platform.IPC;
-using PellaLor.Common.Platform.Windows.Services;
 using PellaLor.Common.Web.Administration;
-using PellaLor.Common.Web.MessageLog;
 using PellaLor.Common.Data.Schemas;
-using PellaLor.Common.Data.ForwardAddressList;
 
 using PellaLor.Common.Resources;
 using PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook;

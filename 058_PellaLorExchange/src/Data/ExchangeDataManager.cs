@@ -1,23 +1,14 @@
 using System;
 using System.Collections.Generic;
 
-using PellaLor.Common.Config;
-using PellaLor.Common.Configuration;
 using PellaLor.Common.Data;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Exceptions;
 using PellaLor.Common.Net.Distributed.Messaging;
-using PellaLor.Common.Operators;
 using PellaLor.Common.Policy.Filter;
-using PellaLor.Common.Registry;
-using PellaLor.Common.Statistics;
-using PellaLor.Common.UpdateService.Database;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Diagnostics;
-using PellaLor.Exchange.Net.Distributed.Messaging.Configuration;
-using PellaLor.Enterprise.Net.Distributed.Messaging.Configuration;
 using PellaLor.Enterprise.Policy;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 

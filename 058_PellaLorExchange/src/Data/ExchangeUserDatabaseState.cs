@@ -1,35 +1,17 @@
 using System;
 
-using PellaLor.Common.Config;
-using PellaLor.Common.Configuration;
 using PellaLor.Common.Data;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.Deprecated.UserDirectory;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Exceptions;
 using PellaLor.Common.Net.Distributed;
 using PellaLor.Common.Net.Distributed.Messaging;
-using PellaLor.Common.Net.Distributed.Messaging.Data;
-using PellaLor.Common.Operators;
 using PellaLor.Common.Policy;
 using PellaLor.Common.Policy.Filter;
-using PellaLor.Common.Registry;
-using PellaLor.Common.Statistics;
-using PellaLor.Common.Upgrade;
-using PellaLor.Common.UpdateService.Database;
-using PellaLor.Common.URN;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Enterprise.Diagnostics;
-using PellaLor.Enterprise.Filtering;
 using PellaLor.Enterprise.Data;
-using PellaLor.Exchange.Net.Distributed.Messaging.Configuration;
 using PellaLor.Enterprise.Net.Distributed.Messaging.Data;
-using PellaLor.Enterprise.Net.Distributed.Messaging.Configuration;
-using PellaLor.Enterprise.Operators;
-using PellaLor.Enterprise.Plugin.Exchange;
 using PellaLor.Enterprise.Policy;
-using PellaLor.Enterprise.Server;
-using PellaLor.Common.Statistics.Historical;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Plugin.v1;
 

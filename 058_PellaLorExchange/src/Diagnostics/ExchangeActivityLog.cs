@@ -1,11 +1,7 @@
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Enterprise.License.Requests;
-using PellaLor.Common.Message;
 using PellaLor.Common.Net.Distributed.Messaging;
-using PellaLor.Common.Net.Distributed.Messaging.Server;
 using PellaLor.Enterprise.Diagnostics;
-using PellaLor.Exchange.Plugin.v1.Client.RoutingAgent;
 
 namespace PellaLor.Exchange.Diagnostics
 {

@@ -1,8 +1,6 @@
 using System.Diagnostics;
 
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Message;
-using PellaLor.Common.Statistics.Historical;
 using PellaLor.Enterprise.Diagnostics;
 
 namespace PellaLor.Exchange.Diagnostics

@@ -2,17 +2,11 @@ using System.ServiceProcess;
 
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Http;
-using PellaLor.Common.Net.Distributed.Messaging.Server;
-using PellaLor.Common.Operators;
 using PellaLor.Common.Policy;
 using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Enterprise.Net.Distributed.Messaging;
-using PellaLor.Enterprise.Operators;
-using PellaLor.Enterprise.Plugin.Exchange;
 using PellaLor.Enterprise.Policy;
-using PellaLor.Exchange.Plugin.v1.Client.RoutingAgent;
 
 namespace PellaLor.Exchange.Diagnostics
 {

@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Plugin.v1;
-using PellaLor.Common.Plugin.v1.Returns;
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Exchange;
-using PellaLor.Exchange.Net.Distributed.Messaging.MessageObjects;
 
 namespace PellaLor.Exchange.Diagnostics
 {

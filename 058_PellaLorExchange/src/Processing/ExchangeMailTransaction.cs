@@ -2,17 +2,13 @@ using System.Net;
 using PellaLor.Common;
 using PellaLor.Common.Core.Mail;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Core.Mail.Header;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.IO.Disk;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Enterprise.Processing;
 using PellaLor.Exchange.Net.Mail;
 using PellaLor.Exchange.Plugin.v1.Server;
 using PellaLor.Exchange.Platform.Exchange.Server.Operations;
-using PellaLor.Exchange.Processing.RuleProcessing;
-using PellaLor.SMTP;
 
 namespace PellaLor.Exchange.Processing
 {

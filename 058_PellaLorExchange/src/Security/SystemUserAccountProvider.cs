@@ -3,7 +3,6 @@ using System.Security;
 using PellaLor.Common.Datatypes;
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Exchange.Security;
-using PellaLor.Common.Diagnostics.EventLogging;
 using PellaLor.Common.Diagnostics;
 
 namespace PellaLor.Exchange.Security

@@ -6,7 +6,6 @@ using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Enterprise.UserDirectory.ActiveDirectory;
-using PellaLor.Enterprise.UserDirectory.Library.Aliasing;
 using PellaLor.Exchange.UserDirectory.ExtendedProperties;
 
 using PellaLor.Common.Plugin.v1.UserDirectory;

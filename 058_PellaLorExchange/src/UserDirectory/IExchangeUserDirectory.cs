@@ -8,7 +8,6 @@ using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Net.Distributed;
 using PellaLor.Common.Net.Distributed.Messaging;
 
-using PellaLor.Enterprise.Purchase.Licensing;
 using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Exchange.UserDirectory.ActiveDirectory;
 

@@ -5,14 +5,10 @@ using PellaLor.Common;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Policy.PolicyAction;
-using PellaLor.Enterprise.Purchase.Licensing;
-using PellaLor.Enterprise.Policy.Data.Solution;
 using PellaLor.Enterprise.Platform.IIS.SMTP.Datatypes;
 
 using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService;
-using PellaLor.Exchange.Policy.Pipeline;
 using PellaLor.Exchange.Policy.PolicyAction;
-using PellaLor.Exchange.Processing.Policy.ProcessingAction;
 
 namespace PellaLor.Exchange.Processing.Transaction
 {

@@ -2,22 +2,6 @@ using PellaLor.Common.Resources;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Menu;
-using PellaLor.Enterprise.Administration.AdministrationPages;
-using PellaLor.Enterprise.Administration.AdministrationPages.Configuration.Administration.Logging;
-using PellaLor.Enterprise.Administration.AdministrationPages.Configuration.Administration.Update;
-using PellaLor.Enterprise.Administration.AdministrationPages.Configuration.General.ProductKeys;
-using PellaLor.Enterprise.Administration.AdministrationPages.Help.ContactPellaLor;
-using PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringService.Web.AdministrationPages.Configuration.General.Backup;
-using PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringService.Web.AdministrationPages.Configuration.General.Restore;
-using PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringService.Web.AdministrationPages.Help.Toolbar;
-using PellaLor.Exchange.Plugin.v1.Client.Service.Web.AdministrationPages.Configuration.Administration.Advanced.AddressListTrust;
-using PellaLor.Exchange.Plugin.v1.Client.Service.Web.AdministrationPages.Configuration.Administration.Advanced.EndUser;
-using PellaLor.Exchange.Plugin.v1.Client.Service.Web.AdministrationPages.Help.Diagnostics;
-using PellaLor.Exchange.Plugin.v1.Client.Service.Web.AdministrationPages.Information;
-using PellaLor.Exchange.Plugin.v1.Client.Service.Web.AdministrationPages.Policies;
-using PellaLor.Exchange.Plugin.v1.Client.Service.Web.AdministrationPages.Statistics;
-using PellaLor.Exchange.Plugin.v1.Client.Service.Web.AdministrationPages.Usergroups;
-using PellaLor.Exchange.Plugin.v1.Client.Service.Web.Controls.NavigationBarDefinitions;
 
 namespace PellaLor.Exchange.Resources.Text
 {

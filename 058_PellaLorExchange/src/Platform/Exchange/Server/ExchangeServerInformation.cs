@@ -1,7 +1,6 @@
 using PellaLor.Common.Core;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Datatypes.Collections;
-using PellaLor.Common.Datatypes.Maps;
 using PellaLor.Exchange.Platform.Exchange.Server;
 
 namespace PellaLor.Exchange.Platform.Exchange.Server

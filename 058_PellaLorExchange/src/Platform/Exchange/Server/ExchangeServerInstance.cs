@@ -13,13 +13,15 @@ using PellaLor.Exchange.Platform.Exchange.Server.Operations;
 using PellaLor.Exchange.Security;
 using PellaLor.Exchange.UserDirectory;
 using Diagnostics = PellaLor.Common.Diagnostics;
-using Net = PellaLor.Common.Net;
 
 
 #region Namespace Platform.Exchange.Server
 
 namespace PellaLor.Exchange.Platform.Exchange.Server
 {
+    // inside the namespace, so that Net names PellaLor.Common.Net before the namespace PellaLor.Exchange.Net
+    using Net = PellaLor.Common.Net;
+
     internal abstract class ExchangeServerInstance
     {
         internal readonly string Name;

@@ -2,8 +2,6 @@ using System;
 
 using PellaLor.Common;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Exchange.Configuration.Organization;
-using PellaLor.Common.Interop.COM;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Interop.Win32;
 using System.Security.AccessControl;

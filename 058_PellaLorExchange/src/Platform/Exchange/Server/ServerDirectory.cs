@@ -8,7 +8,6 @@ using PellaLor.Common.Data;
 using PellaLor.Common.Diagnostics;
 using System.DirectoryServices;
 using PellaLor.Exchange.UserDirectory;
-using PellaLor.Common.Data.ConfigurationFileManager;
 using System.IO;
 using PellaLor.Common.Datatypes;
 using System.Collections.ObjectModel;

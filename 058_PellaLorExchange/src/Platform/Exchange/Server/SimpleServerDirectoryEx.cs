@@ -1,5 +1,4 @@
 using PellaLor.Common.Diagnostics;
-using PellaLor.Exchange.Interop.ADSI;
 using System.Runtime.Serialization;
 
 namespace PellaLor.Exchange.Platform.Exchange.Server

@@ -15,7 +15,6 @@ using PellaLor.Enterprise.Platform.IIS.SMTP.Datatypes;
 using PellaLor.Enterprise.Platform.IIS.SMTP.IPC;
 using PellaLor.Enterprise.Platform.IIS.SMTP.IPC.Client;
 using PellaLor.Exchange.Platform.Exchange.Server;
-using PellaLor.Exchange.Platform.Exchange.Server.Operations.Bootstrapping;
 using PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB;
 using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4;
 using System.Runtime.InteropServices;

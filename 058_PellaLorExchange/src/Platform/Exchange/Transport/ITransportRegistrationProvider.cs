@@ -6,12 +6,9 @@ using Microsoft.Win32;
 using PellaLor.Common;
 using PellaLor.Common.Core;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Miscellaneous;
 using PellaLor.Common.Windows;
-using PellaLor.Common.Datatypes.Maps;
 using PellaLor.Exchange.Platform.Exchange.Server;
 
-using PellaLor.Exchange.Platform.Exchange.Transport.RegistrationProvider;
 
 namespace PellaLor.Exchange.Platform.Exchange.Transport
 {

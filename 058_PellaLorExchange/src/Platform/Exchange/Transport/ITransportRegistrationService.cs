@@ -1,7 +1,4 @@
-using PellaLor.Common.Datatypes.Maps;
 using PellaLor.Exchange.Platform.Exchange.Server;
-using PellaLor.Exchange.Net.Distributed.Platform;
-using PellaLor.Exchange.Platform.Exchange.Transport.RegistrationProvider;
 
 namespace PellaLor.Exchange.Platform.Exchange.Transport
 {

@@ -6,7 +6,6 @@ using PellaLor.Common.IO;
 using PellaLor.Common.Reflection;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Exchange.Platform.Exchange.Server;
-using PellaLor.Exchange.Interop.Outlook.Exchange;
 using PellaLor.Common.Web;
 
 namespace PellaLor.Exchange.Platform.Exchange.Transport

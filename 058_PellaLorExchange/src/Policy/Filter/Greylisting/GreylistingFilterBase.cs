@@ -12,8 +12,6 @@ using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Policy;
 using PellaLor.Common.Policy.Filter;
 using PellaLor.Common.Threading;
-using PellaLor.Enterprise.Core.Truespam.Online;
-using PellaLor.Exchange.Policy.EnterpriseServer;
 
 namespace PellaLor.Exchange.Policy.Filter.Greylisting
 {

@@ -1,5 +1,4 @@
 using PellaLor.Common;
-using PellaLor.Plugin.v4.Exchange.Server;
 using PellaLor.Exchange.Platform.Exchange.Server.Operations;
 
 namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder

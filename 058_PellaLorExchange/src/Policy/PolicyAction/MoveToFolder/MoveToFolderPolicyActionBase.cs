@@ -4,7 +4,6 @@ using PellaLor.Common;
 using PellaLor.Common.Core;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Datatypes.Collections;
-using PellaLor.Common.ExtendedProperties;
 using PellaLor.Common.Net;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Net.Mail.Mime;

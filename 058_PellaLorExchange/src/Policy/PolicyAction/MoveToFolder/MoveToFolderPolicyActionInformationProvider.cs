@@ -4,9 +4,7 @@ using System.Web;
 
 using PellaLor.Common.Data;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.EventLogging;
 using PellaLor.Common.IO.Serialization;
-using PellaLor.Common.Mail;
 using PellaLor.Common.Policy;
 using PellaLor.Common.Policy.PolicyAction;
 using PellaLor.Common.Plugin.v1;

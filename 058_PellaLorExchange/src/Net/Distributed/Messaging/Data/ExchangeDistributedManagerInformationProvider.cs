@@ -1,7 +1,6 @@
 using System.Data.OleDb;
 
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Diagnostics.Mdc;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Net.Distributed;
 using PellaLor.Common.Net.Distributed.Messaging;

@@ -1,14 +1,11 @@
 using System;
 
 using PellaLor.Common;
-using PellaLor.Common.Datatypes.Maps;
 using PellaLor.Common.Datatypes.Collections;
 using PellaLor.Common.IO;
 using PellaLor.Common.Net.Mail;
 
 using PellaLor.Exchange.Net.Mail;
-using PellaLor.Plugin.v4.Exchange.Server;
-using PellaLor.Plugin.v4.Exchange.Platform.Exchange.Server.Operations;
 
 namespace PellaLor.Exchange.Platform.Exchange.Server.Operations
 {

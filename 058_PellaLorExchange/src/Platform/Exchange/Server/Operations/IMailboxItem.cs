@@ -5,8 +5,6 @@ using PellaLor.Common;
 using PellaLor.Common.Net.Mail;
 using EMail = PellaLor.Common.Datatypes.EMail;
 
-using PellaLor.Plugin.v4.Exchange.Server;
-using PellaLor.Plugin.v4.Exchange.Platform.Exchange.Server.Operations;
 
 namespace PellaLor.Exchange.Platform.Exchange.Server.Operations
 {

@@ -3,10 +3,7 @@ using System;
 using PellaLor.Common;
 using PellaLor.Common.IO;
 using PellaLor.Common.Net.Mail;
-using PellaLor.Common.Datatypes.EMail;
 
-using PellaLor.Plugin.v4.Exchange.Server;
-using PellaLor.Plugin.v4.Exchange.Platform.Exchange.Server.Operations;
 
 
 using PellaLor.Exchange.Net.Mail;

@@ -2,7 +2,6 @@ using System;
 using PellaLor.Common;
 using PellaLor.Common.Update;
 using PellaLor.Common.Windows.TestCases;
-using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Update;
 using PellaLor.Enterprise.Plugin.v1.Client.Service.UpdateManager;
 
 

@@ -4,8 +4,6 @@ using PellaLor.Common.Algorithms.GreyListing.Service.Data;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 
-using PellaLor.Exchange.Plugin.v1.Client.Filter;
-using PellaLor.Exchange.Policy.Filter.Greylisting.Core.Data;
 
 namespace PellaLor.Exchange.Policy.Filter.Greylisting.Inbound
 {

@@ -6,7 +6,6 @@ using PellaLor.Common;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.Client.Web.Controls;
-using PellaLor.Common.Plugin.v1.Client.Web.ServicePage;
 using PellaLor.Common.Web.Controls;
 
 namespace PellaLor.Exchange.Policy.Filter.Greylisting.Web

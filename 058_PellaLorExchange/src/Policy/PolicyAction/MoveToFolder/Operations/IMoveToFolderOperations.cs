@@ -3,16 +3,13 @@ using System;
 using PellaLor.Common;
 using PellaLor.Common.Core;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Diagnostics.Mdc;
 using PellaLor.Common.Datatypes.Collections;
 
-using PellaLor.Exchange.Processing.Operations;
 using PellaLor.Exchange.Platform.Exchange.Server;
 using PellaLor.Exchange.Processing.Transaction;
 
 using PellaLor.Common.Plugin.v1;
 
-using PellaLor.Plugin.v4.Exchange.Server;
 using PellaLor.Exchange.Platform.Exchange.Server.Operations;
 
 

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using System.Collections.Generic;
-using PellaLor.Common.Collections;
 using PellaLor.Common.Threading;
 using PellaLor.Exchange.Data;
 using PellaLor.Common.Data;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using DataPager = PellaLor.Common.Web.Controls.Data.DataPager;
 using System.Web.Caching;
 
 using PellaLor.Common.Resources.Text;

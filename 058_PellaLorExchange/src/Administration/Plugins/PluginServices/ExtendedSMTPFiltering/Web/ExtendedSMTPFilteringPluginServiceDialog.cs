@@ -16,11 +16,7 @@ using PellaLor.Common.Web.Controls.Datagrid;
 using PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFiltering.Web.Datagrid;
 using PellaLor.Enterprise.Administration.Resources.Text;
 using System.Web.Services;
-using PellaLor.Common.Web.Enums;
-using PellaLor.Common.Web.Dialogs.Controls.Render;
 using System.Web;
-using PellaLor.Common.Web.Control.Dialogs;
-using PellaLor.Enterprise.Administration.Dialogs.Controls.Render;
 using PellaLor.Common.Policy;
 
 namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFiltering.Web

@@ -2,15 +2,10 @@ using System;
 
 using PellaLor.Common;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Diagnostics.Mdc;
 using PellaLor.Common.Datatypes.Collections;
-using PellaLor.Common.Datatypes.Maps;
-using PellaLor.Common.Datatypes.EMail;
 using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4;
 
 using PellaLor.Exchange.UserDirectory;
-using PellaLor.Plugin.v4.Exchange.Server;
-using PellaLor.Plugin.v4.Exchange.Platform.Exchange.Server.Operations;
 
 namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS
 {

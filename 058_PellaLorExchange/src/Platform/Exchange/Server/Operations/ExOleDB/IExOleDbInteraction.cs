@@ -4,16 +4,12 @@ using ADODB;
 
 using PellaLor.Common;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Diagnostics.Mdc;
-using PellaLor.Enterprise.UserDirectory.Registry.ProductRegistry;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Datatypes.Collections;
 using PellaLor.Common.Net.Distributed;
 
 using PellaLor.Exchange.UserDirectory;
 
-using PellaLor.Plugin.v4.Exchange.Server;
-using PellaLor.Plugin.v4.Exchange.Platform.Exchange.Server.Operations;
 
 namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
 {

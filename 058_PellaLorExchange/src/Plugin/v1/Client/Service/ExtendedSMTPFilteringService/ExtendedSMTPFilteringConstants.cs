@@ -2,9 +2,6 @@ using System;
 
 using PellaLor.Common;
 using PellaLor.Common.Core;
-using PellaLor.Common.Miscellaneous;
-using PellaLor.Enterprise.Policy.Data.FilterPolicy;
-using PellaLor.Enterprise.Net.Routing.Configuration;
 
 namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringService
 {

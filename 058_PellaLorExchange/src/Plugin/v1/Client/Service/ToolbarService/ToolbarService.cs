@@ -8,9 +8,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService
     using PellaLor.Common.Datatypes;
     using PellaLor.Common.Datatypes.Collections;
     using PellaLor.Common.Diagnostics;
-    using PellaLor.Common.Helpers;
     using PellaLor.Common.IO;
-    using PellaLor.Common.IO.AssemblyLoader;
     using PellaLor.Common.License;
     using PellaLor.Common.Net.Http;
     using PellaLor.Common.Net.Mail;
@@ -25,13 +23,8 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService
     using PellaLor.Common.Policy;
     using PellaLor.Common.Policy.PolicyAction;
     using PellaLor.Common.Reflection;
-    using PellaLor.Common.Reflection.Members;
-    using PellaLor.Common.Serialization;
     using PellaLor.Common.Threading;
-    using PellaLor.Common.Tracing;
     using PellaLor.Common.UserDirectory;
-    using PellaLor.Common.Whitelabel;
-    using PellaLor.Common.Xml;
     using PellaLor.Enterprise;
     using PellaLor.Enterprise.Data;
     using PellaLor.Enterprise.Data.Statistics;
@@ -39,10 +32,8 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService
     using PellaLor.Exchange.Data;
     using PellaLor.Exchange.Net.Mail;
     using PellaLor.Exchange.Platform.Exchange.Server.Operations;
-    using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Configuration.Outlook;
     using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.OWA.v1.IPC;
     using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.OWA.v1.IPC.Commands.v1;
-    using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.OWA.v1.IPC.Commands.v2;
     using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Operations;
     using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4;
     using PellaLor.Exchange.UserDirectory;

@@ -1,7 +1,5 @@
 using PellaLor.Common;
 using PellaLor.Common.Core;
-using PellaLor.Enterprise.Datatypes;
-using PellaLor.Enterprise.Datatypes.Security;
 
 using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.OWA.v1.IPC;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using DataGrid = PellaLor.Common.Web.Controls.Data.DataGrid;
 
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Web.Controls.Data;

@@ -1,12 +1,9 @@
 using System;
-using PellaLor.Common.Audit;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Data;
-using PellaLor.Exchange.Directory;
-using PellaLor.Exchange.PolicyInterpreter;
 using PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.Controls.Data;
 using PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.Web;
 

@@ -1,11 +1,8 @@
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Diagnostics.Exceptions;
 using PellaLor.Common.IO.Serialization.JSON;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Web.Controls.Datagrid.JSON;
-using PellaLor.Common.Web.Enums;
 using PellaLor.Common.Web.Resources;
-using PellaLor.Exchange.Administration.Pages;
 using PellaLor.Exchange.Plugin.v1.Client;
 using PellaLor.Exchange.Plugin.v1.Client.Service;
 using PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringService;

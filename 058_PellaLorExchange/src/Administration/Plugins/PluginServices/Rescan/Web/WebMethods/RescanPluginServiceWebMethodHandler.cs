@@ -5,7 +5,6 @@ using PellaLor.Common.Net.Http;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Plugins.PluginServices;
-using PellaLor.Enterprise.Administration.Authentication;
 using PellaLor.Enterprise.Administration.Controls;
 using PellaLor.Enterprise.Administration.WebMethods;
 using PellaLor.Exchange.Administration.Plugins.PluginServices.Rescan.Web.JSON;

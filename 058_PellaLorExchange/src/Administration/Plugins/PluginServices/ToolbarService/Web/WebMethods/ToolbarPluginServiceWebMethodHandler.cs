@@ -2,7 +2,6 @@ using System.Web;
 using PellaLor.Common.IO.Serialization.JSON;
 using PellaLor.Common.Net.Http;
 using PellaLor.Common.Web.Plugins.PluginServices;
-using PellaLor.Enterprise.Administration.Authentication;
 using PellaLor.Enterprise.Administration.Controls;
 using PellaLor.Enterprise.Administration.WebMethods;
 using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService;

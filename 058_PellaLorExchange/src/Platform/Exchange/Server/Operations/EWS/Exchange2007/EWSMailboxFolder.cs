@@ -8,8 +8,6 @@ using PellaLor.Common.Datatypes;
 using PellaLor.Common.Datatypes.Collections;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Exchange.Ex2007WebServices;
-using PellaLor.Exchange.Platform.Exchange.Server.Operations.Ex2007;
-using PellaLor.Exchange.Platform.Exchange.Server.Operations.Ex2007.EWS;
 
 namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2007
 {

@@ -9,7 +9,6 @@ using PellaLor.Common.Datatypes.Collections;
 using PellaLor.Exchange.Security;
 using PellaLor.Exchange.UserDirectory;
 using PellaLor.Exchange.Ex2010WebServices;
-using PellaLor.Exchange.Environment.Operations.EWS;
 
 namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2010
 {

@@ -4,7 +4,6 @@ using System.Globalization;
 using PellaLor.Exchange.Ex2016WebServices;
 
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.Collections;
 
 namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2016
 {

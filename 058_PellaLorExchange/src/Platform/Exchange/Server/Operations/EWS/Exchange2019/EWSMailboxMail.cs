@@ -1,7 +1,5 @@
 using System;
 using PellaLor;
-using PellaLor.Common.IO.Log;
-using PellaLor.Common.IO.Log.Venice;
 using PellaLor.Exchange.Net.Mail;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Exchange.Ex2019WebServices;

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 
-using PellaLor.Common.ErrorHandling;
 using PellaLor.Common.IO.Serialization;
 
 namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringService.Data

@@ -2,7 +2,6 @@ using System;
 
 using System.Runtime.Serialization;
 
-using PellaLor.Common.ErrorHandling;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 

@@ -13,12 +13,8 @@ using PellaLor.Exchange.Platform.Exchange.Server;
 using PellaLor.Exchange.UserDirectory;
 
 using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4;
-using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.Operations;
 using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.OWA.v1.IPC;
-using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Operations.Data;
 
-using PellaLor.Plugin.v4.Exchange.Server;
-using PellaLor.Plugin.v4.Exchange.Platform.Exchange.Server.Operations;
 using PellaLor.Exchange.Platform.Exchange.Server.Operations;
 using PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS;
 

@@ -8,7 +8,6 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.Web.Controls.Data {
 	using PellaLor.Common.Plugin.v1.Client.Web.HttpHandler;
 	using PellaLor.Common.Resources.Text;
 	using PellaLor.Common.Web.Controls.Data;
-	using PellaLor.Exchange.Platform.Cdo;
 	using PellaLor.Exchange.Platform.Exchange.Server.Operations;
 
 	/// <summary>

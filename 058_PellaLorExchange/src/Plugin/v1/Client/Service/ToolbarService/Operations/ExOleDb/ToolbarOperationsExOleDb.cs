@@ -10,8 +10,6 @@ using IMailboxMail = PellaLor.Exchange.Platform.Exchange.Server.Operations.IMail
 using IMailboxFolder = PellaLor.Exchange.Platform.Exchange.Server.Operations.IMailboxFolder;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using System.Xml.Serialization;
-using PellaLor.Common.Datatypes.Serialization;
-using PellaLor.Exchange.Platform.Exchange.Distributed.Communication.v1;
 
 using OutlookToolbarMailActionInformation = PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4.UserOutlookToolbarMailActionInformation;
 

@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 
 using PellaLor.Common.Web.Controls;
-using PellaLor.Common.Collections;
 
 namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringService.Web.Controls.Data
 {

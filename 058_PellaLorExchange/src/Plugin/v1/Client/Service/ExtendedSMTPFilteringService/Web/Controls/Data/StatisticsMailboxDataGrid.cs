@@ -7,7 +7,6 @@ using PellaLor.Common.Web.Controls.Data;
 using PellaLor.Enterprise.Administration.Controls.Data;
 
 using PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringService.Data;
-using PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringService.Web.ServicePage;
 using PellaLor.Enterprise.Administration.Resources.Text;
 
 namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringService.Web.Controls.Data

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using PellaLor.Common.Core.Module;
+using DataPager = PellaLor.Common.Web.Controls.Data.DataPager;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Data;

@@ -3,15 +3,10 @@ using System;
 using PellaLor.Common;
 using PellaLor.Common.Core;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Datatypes.Maps;
 using PellaLor.Common.IO.Serialization;
-using PellaLor.Common.Miscellaneous;
 using PellaLor.Common.Net;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Net.Distributed;
-using PellaLor.Enterprise.Datatypes;
-using PellaLor.Enterprise.Platform.Data;
-using PellaLor.Enterprise.Platform.Data.IDGenerators;
 
 namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.OWA.v1.IPC
 {

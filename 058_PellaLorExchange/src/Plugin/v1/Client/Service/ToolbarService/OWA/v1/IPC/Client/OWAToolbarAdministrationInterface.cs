@@ -1,5 +1,4 @@
 using System;
-using PellaLor.Common.Platform.IPC.v1.Datatypes.Client;
 using PellaLor.Common.Platform.IPC.Client;
 
 namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.OWA.v1.IPC.Client

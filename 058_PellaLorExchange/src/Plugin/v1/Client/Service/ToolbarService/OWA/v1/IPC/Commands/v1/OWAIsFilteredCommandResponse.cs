@@ -2,19 +2,12 @@ using System;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
 
-using PellaLor.Common.Config;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Exceptions;
-using PellaLor.Common.Filtering;
 using PellaLor.Common.IO;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Policy;
-using PellaLor.Common.Statistics;
-using PellaLor.Common.Upgrade;
-using PellaLor.Common.URN;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Enterprise;
-using PellaLor.Enterprise.GroupUpgrade;
 
 namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.OWA.v1.IPC.Commands.v1
 {
