@@ -91,9 +91,18 @@ namespace PellaLor.Tests.Pop3Greylist
 			Assert.Contains("\r\n.dot line", mail.Item3);
 
 			// the collected UIDLs are remembered: the next collection brings the new mail only
+			// (a forced collection is skipped while a worker still holds the mailbox: it is asked again until it runs)
 			_server.AddMessage("uid-3", Message("third"));
-			_service.PluginMethodInvocation("ForceRetrieveAll", new object[0], false);
-			WaitFor(() => _host.Mails.Count == 3);
+			Stopwatch asked = Stopwatch.StartNew();
+			WaitFor(() =>
+			{
+				if (_host.Mails.Count < 3 && asked.ElapsedMilliseconds >= 500)
+				{
+					_service.PluginMethodInvocation("ForceRetrieveAll", new object[0], false);
+					asked.Restart();
+				}
+				return _host.Mails.Count >= 3;
+			});
 			Thread.Sleep(500);
 			Assert.Equal(3, _host.Mails.Count);
 			Assert.Contains("Subject: third", _host.Mails[2].Item3);

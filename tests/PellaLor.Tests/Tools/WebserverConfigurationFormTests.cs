@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -82,7 +83,8 @@ namespace PellaLor.Tests.Tools
 						lock (output)
 						{
 							Assert.True(shown, output.ToString());
-							Assert.Equal("", output.ToString());
+							// (Mono's own notes on its process handles aside)
+							Assert.Equal("", Regex.Replace(output.ToString(), @"^w32error-unix\.c: .*\r?\n", "", RegexOptions.Multiline));
 						}
 					}
 					finally
