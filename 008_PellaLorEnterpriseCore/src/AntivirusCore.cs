@@ -5,7 +5,6 @@ using System.Security;
 using System.Text;
 using System.Threading;
 using PellaLor.Enterprise.Diagnostics;
-using PellaLor.Enterprise.Configuration;
 using PellaLor.Enterprise.Core.Update;
 using System.Collections.Specialized;
 
@@ -131,7 +130,7 @@ namespace PellaLor.Enterprise.Core
 	    {
             // internal path API
             string defPath = Path.Combine(Configuration.InstallationPath, @"db\AVDefinitions");
-            string qPath = Environment.GetEnvironmentVariable("TEMP");     // path for quarantine files (folder of the user which is running the engine)
+            string qPath = System.Environment.GetEnvironmentVariable("TEMP");     // path for quarantine files (folder of the user which is running the engine)
             string tmpPath = AVTempPath;
 
             // ensure that the temp path exist, otherwise AVDE_create will fail

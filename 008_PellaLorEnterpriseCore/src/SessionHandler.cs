@@ -275,7 +275,7 @@ namespace PellaLor.Enterprise.Core
 								outputBuffer.Append(prefix);
 								outputBuffer.Append(new String('\t', Convert.ToInt32(indentation)+1));
 								outputBuffer.Append(recordBuffer.ToString());
-								outputBuffer.Append(Environment.NewLine);
+								outputBuffer.Append(System.Environment.NewLine);
 							}	// if
 
 							// Jump to next record

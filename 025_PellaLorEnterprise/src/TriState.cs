@@ -13,6 +13,8 @@ namespace PellaLor.Enterprise
 		/// </summary>
 		Unknown = -1,
 		False   =  0,
-		True    =  1
+		True    =  1,
+		/// <summary>The name the Active Directory user (034) gives <see cref="Unknown"/>.</summary>
+		Undefined = Unknown
 	}
 }

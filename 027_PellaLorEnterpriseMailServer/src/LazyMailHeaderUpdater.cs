@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Specialized;
-using PellaLor.Enterprise.Data.Statistics;
 using PellaLor.Enterprise.Tools;
 using PellaLor.Enterprise.UserDirectory;
 

@@ -8,9 +8,7 @@ using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
 using PellaLor.Enterprise;
 using PellaLor.Enterprise.Data;
-using PellaLor.Enterprise.Configuration;
 using PellaLor.Enterprise.Diagnostics;
-using PellaLor.Enterprise.Integration;
 using PellaLor.Enterprise.Tools;
 using PellaLor.Enterprise.UserDirectory;
 

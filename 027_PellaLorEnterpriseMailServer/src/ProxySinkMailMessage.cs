@@ -4,9 +4,7 @@ using PellaLor.Enterprise.UserDirectory;
 using System.Runtime.Remoting.Messaging;
 using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Diagnostics;
-using PellaLor.Enterprise.Integration;
 using PellaLor.Enterprise.Tools;
-using PellaLor.Enterprise.Configuration;
 
 namespace PellaLor.Enterprise.MailServer
 {

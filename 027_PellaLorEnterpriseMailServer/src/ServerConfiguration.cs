@@ -2,7 +2,6 @@ namespace PellaLor.Enterprise.MailServer
 {
     using CDO;
     using Microsoft.Win32;
-    using PellaLor.Enterprise.Configuration;
     using PellaLor.Enterprise.Tools;
     using System;
     using System.Collections;

@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using ADODB;
 using CDO;
 using SEO;
-using PellaLor.Enterprise.Configuration;
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Enterprise.Tools;
 using PellaLor.Enterprise.Tools.COM.ADO;

@@ -12,7 +12,6 @@ using System.Security.Principal;
 using PellaLor.Enterprise;
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Enterprise.Tools.Service;
-using PellaLor.Enterprise.Configuration;
 using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Enterprise.MailServer;
 

@@ -20,7 +20,7 @@ namespace PellaLor.Enterprise.Collections.Specialized
             get;
         }
 
-        void CopyTo(PellaLor.Enterprise.Collections.IMessageInfo[] array, int arrayIndex);
+        void CopyTo(PellaLor.Enterprise.IMessageInfo[] array, int arrayIndex);
 
         IIMessageInfoEnumerator GetEnumerator();
     }

@@ -5,7 +5,7 @@ namespace PellaLor.Enterprise.Collections.Specialized
     /// </summary>
     public interface IIMessageInfoEnumerator
     {
-        PellaLor.Enterprise.Collections.IMessageInfo Current
+        PellaLor.Enterprise.IMessageInfo Current
         {
             get;
         }

@@ -15,23 +15,23 @@ namespace PellaLor.Enterprise.Collections.Specialized
             get;
         }
 
-        PellaLor.Enterprise.Collections.IMessageInfo this[int index]
+        PellaLor.Enterprise.IMessageInfo this[int index]
         {
             get;
             set;
         }
 
-        int Add(PellaLor.Enterprise.Collections.IMessageInfo value);
+        int Add(PellaLor.Enterprise.IMessageInfo value);
 
         void Clear();
 
-        bool Contains(PellaLor.Enterprise.Collections.IMessageInfo value);
+        bool Contains(PellaLor.Enterprise.IMessageInfo value);
 
-        int IndexOf(PellaLor.Enterprise.Collections.IMessageInfo value);
+        int IndexOf(PellaLor.Enterprise.IMessageInfo value);
 
-        void Insert(int index, PellaLor.Enterprise.Collections.IMessageInfo value);
+        void Insert(int index, PellaLor.Enterprise.IMessageInfo value);
 
-        void Remove(PellaLor.Enterprise.Collections.IMessageInfo value);
+        void Remove(PellaLor.Enterprise.IMessageInfo value);
 
         void RemoveAt(int index);
 

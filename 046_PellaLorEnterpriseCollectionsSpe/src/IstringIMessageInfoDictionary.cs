@@ -16,7 +16,7 @@ namespace PellaLor.Enterprise.Collections.Specialized
         }
 
 
-        PellaLor.Enterprise.Collections.IMessageInfo this[string key]
+        PellaLor.Enterprise.IMessageInfo this[string key]
         {
             get;
             set;
@@ -32,7 +32,7 @@ namespace PellaLor.Enterprise.Collections.Specialized
             get;
         }
 
-        void Add(string key, PellaLor.Enterprise.Collections.IMessageInfo value);
+        void Add(string key, PellaLor.Enterprise.IMessageInfo value);
 
         void Clear();
 

@@ -20,7 +20,7 @@ namespace PellaLor.Enterprise.Collections.Specialized
             get;
         }
 
-        PellaLor.Enterprise.Collections.IMessageInfo Value
+        PellaLor.Enterprise.IMessageInfo Value
         {
             get;
         }

@@ -346,7 +346,7 @@ namespace PellaLor.Enterprise.Diagnostics{
 								{
 									ExceptionManager.Publish(e);
 								}
-								finally
+								// (after the attempt, not in a finally clause, which no break may leave)
 								{
 									//If we have reached max failed writing retries, break -> forget the message
 									if(--maxRetries==0)
@@ -425,7 +425,7 @@ namespace PellaLor.Enterprise.Diagnostics{
 						}
 						// Only lines that end in Environment.NewLine and whose kind and status are
 						// letters only are turned into rows; any other line is skipped.
-						Regex RX = new Regex(@"([0-9]{4})([0-9]{2})([0-9]{2})\ ([0-9]{2}):([0-9]{2}):([0-9]{2})\t([a-zA-Z]+)\t([a-zA-Z]+)\t(.*)"+Environment.NewLine, RegexOptions.Compiled);
+						Regex RX = new Regex(@"([0-9]{4})([0-9]{2})([0-9]{2})\ ([0-9]{2}):([0-9]{2}):([0-9]{2})\t([a-zA-Z]+)\t([a-zA-Z]+)\t(.*)"+System.Environment.NewLine, RegexOptions.Compiled);
 						MatchCollection matches = RX.Matches(file);
 						foreach(Match match in matches)
 						{	

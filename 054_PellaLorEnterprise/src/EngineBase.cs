@@ -2,12 +2,9 @@ using System;
 using System.Data;
 using ADODB;
 using System.ServiceProcess;
-using PellaLor.Enterprise.MailProcessing;
 using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Enterprise.Filters;
 using PellaLor.Enterprise.MailServer;
-using PellaLor.Enterprise.Security;
-using PellaLor.Enterprise.Communication;
 
 namespace PellaLor.Enterprise
 {

@@ -81,7 +81,7 @@ namespace PellaLor.Enterprise {
                     bool success = false;
                     int times = 10;
 
-                    _filename = CombineWithinFolder(Environment.GetEnvironmentVariable("TEMP"), updateInfo.Filename);
+                    _filename = CombineWithinFolder(System.Environment.GetEnvironmentVariable("TEMP"), updateInfo.Filename);
                     FileUtilities.DeleteFile(_filename);
                     while (!success) {
                         if (proxy == null) {

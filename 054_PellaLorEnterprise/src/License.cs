@@ -304,9 +304,9 @@ namespace PellaLor.Enterprise
                 installation.ContactName = Configuration.Contact;
                 // -1 means the engine is not running and -2 means the user directory is not
                 // available. This lets the server tell "no data" apart from a real count of zero.
-                installation.Clients = ((EngineBase.Current != null) ? ((EngineBase.Current.UserDirectory != null) ? EngineBase.Current.UserDirectory.FilterEnabledUsers : -2L) : -1L);
+                installation.Clients = ((EngineBase.Current != null) ? ((EngineBase.Current.UserDirectory != null) ? EngineBase.Current.UserDirectory.FilterEnabledUsers : -2) : -1);
                 installation.AntivirusInstalled = Configuration.VIRUSfighterInstalled;
-                installation.AntivirusClients = ((EngineBase.Current != null) ? ((EngineBase.Current.UserDirectory != null) ? EngineBase.Current.UserDirectory.AntivirusEnabledUsers : -2L) : -1L);
+                installation.AntivirusClients = ((EngineBase.Current != null) ? ((EngineBase.Current.UserDirectory != null) ? EngineBase.Current.UserDirectory.AntivirusEnabledUsers : -2) : -1);
                 installation.OWAPluginInstalled = Configuration.OWAPluginInstalled;
                 installation.OWAPluginVersion = Configuration.OWAVersion;
                 // A fresh random value per request. The server must answer with

@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlClient;
 using Microsoft.Win32;
-using PellaLor.Setup;
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Tools.Security;

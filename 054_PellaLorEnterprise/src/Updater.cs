@@ -242,7 +242,7 @@ namespace PellaLor.Enterprise
             if (updateProductType == UpdateProductTypeEnum.SEM)
             {
                 // Get account credentials from repository
-                EngineBase engine = EngineBase.Current;
+                IEngine engine = EngineBase.Current;
                 ISecurity security = engine.Security;
                 DataSet dsCredentials = IDataManager.Current.GetUserAccountCredentials();
                 DataTable table = dsCredentials.Tables[0];
@@ -579,7 +579,7 @@ namespace PellaLor.Enterprise
         public void ConfigureCOM()
         {
             // Get account credentials from repository
-            EngineBase engine = EngineBase.Current;
+            IEngine engine = EngineBase.Current;
             ISecurity security = engine.Security;
             DataSet dsCredentials = IDataManager.Current.GetUserAccountCredentials();
             DataTable table = dsCredentials.Tables[0];

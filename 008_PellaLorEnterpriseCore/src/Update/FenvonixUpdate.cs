@@ -38,10 +38,10 @@ namespace PellaLor.Enterprise.Core.Update
 			if(!Configuration.ShutdownFlag)
 			{
                 // Specify a random interval between update intervals
-                Random rnd = new Random(Environment.TickCount);
+                Random rnd = new Random(System.Environment.TickCount);
 
 				// Create a new task timer and start it
-                _taskTimer = new TaskTimer(TaskTimer.TriggerRecurrence.Monthly, 0, _firstCall ? 2 : rnd.Next(10, 30), false);
+                _taskTimer = new TaskTimer(TaskTimer.TriggerRecurrence.FIRE_EVERY, 0, _firstCall ? 2 : rnd.Next(10, 30), false);
 				_taskTimer.Handler = new TimerCallback(OnUpdate);
 				_taskTimer.Start();
 
@@ -71,7 +71,7 @@ namespace PellaLor.Enterprise.Core.Update
             Stop();
 
             string srcPath = Path.Combine(PellaLor.Enterprise.Configuration.InstallationPath, @"db\AVDefinitions");
-            string dstPath = Path.Combine(Environment.GetEnvironmentVariable("TEMP"), "AVDefinitions");
+            string dstPath = Path.Combine(System.Environment.GetEnvironmentVariable("TEMP"), "AVDefinitions");
 
             AntivirusCore av = null;
             WebClient client = null;

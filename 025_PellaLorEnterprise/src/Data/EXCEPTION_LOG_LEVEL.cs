@@ -18,5 +18,9 @@ namespace PellaLor.Enterprise.Diagnostics
 		Medium      = 0x2,
 		Important   = 0x3,
 		Fatal       = 0x4,
+		// The names the scanning cores (008) and the service (037) give the levels.
+		ERROR       = Important,
+		Exception   = Important,
+		LOCALFILE   = Fatal,
 	}
 }

@@ -4,11 +4,9 @@ using System.Diagnostics;
 using System.Text;
 
 using PellaLor.Enterprise.Data;
-using PellaLor.Enterprise.Statistics;
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Enterprise.UserDirectory;
 
-using AppSettings = PellaLor.Enterprise.Startup.SettingsHandler;
 
 
 namespace PellaLor.Enterprise.Administration

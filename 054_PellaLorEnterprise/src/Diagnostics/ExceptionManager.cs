@@ -170,8 +170,44 @@ namespace PellaLor.Enterprise.Diagnostics
 		{
 			// callingAssembly must not be null. Its short name, without version or culture, is
 			// written as the source of the log row.
-			PellaLor.Enterprise.SystemDiagnostics.UnitTest.Current.LogException(ConvertExceptionInfoToString(pException, additionalInfo, 
+			WriteExceptionLog(pLogLevel, ConvertExceptionInfoToString(pException, additionalInfo, 
 				callingAssembly.GetName().Name));
+		}
+
+		private static readonly object _exceptionLogLock = new object();
+
+		/// <summary>
+		/// Appends the text to the day's file of the exception log (Logs/ExceptionLogs beside the installation's bin
+		/// folder, or the LogfilePath of the ExceptionLog settings) when the settings' LogType has adFile (the default)
+		/// and the level reaches their LogLevel.
+		/// </summary>
+		private static void WriteExceptionLog(EXCEPTION_LOG_LEVEL pLogLevel, string text)
+		{
+			try
+			{
+				using (Configuration.ConfigurationSection section = Configuration.GetSection(@"SOFTWARE\PellaLor\Enterprise\Settings\ExceptionLog", true, false))
+				{
+					EXCEPTION_LOG_TYPE logType = (EXCEPTION_LOG_TYPE)section.GetInt32("LogType", (int)EXCEPTION_LOG_TYPE.adFile);
+					if ((logType & EXCEPTION_LOG_TYPE.adFile) == 0 || pLogLevel < (EXCEPTION_LOG_LEVEL)section.GetInt32("LogLevel", (int)EXCEPTION_LOG_LEVEL.Any))
+					{
+						return;
+					}
+					string path = section.GetString("LogfilePath", "").Trim();
+					if (path == "")
+					{
+						path = System.IO.Path.Combine(new System.IO.DirectoryInfo(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)).Parent.FullName, System.IO.Path.Combine("Logs", "ExceptionLogs"));
+					}
+					lock (_exceptionLogLock)
+					{
+						System.IO.Directory.CreateDirectory(path);
+						System.IO.File.AppendAllText(System.IO.Path.Combine(path, DateTime.Today.ToString("yyyyMMdd") + ".log"), DateTime.Now.ToString("yyyyMMdd HH:mm:ss") + "\t" + pLogLevel + "\t" + text + System.Environment.NewLine);
+					}
+				}
+			}
+			catch
+			{
+				// An exception log that cannot be written loses the entry; the caller goes on.
+			}
 		}
 
 		/// <summary>
@@ -189,12 +225,12 @@ namespace PellaLor.Enterprise.Diagnostics
 				// building start "log row"
 				builder.AppendFormat("{0}: {4} in {1}.{3}\t{2}{3}",
 					System.DateTime.Now.ToString(@"yyyy-MM-dd HH:mm:ss"), callingAssemblyName, e.Message,
-					Environment.NewLine, e.GetType().Name);
+					System.Environment.NewLine, e.GetType().Name);
 
 				// Add all additional keys
 				if (additionalInfo != null && additionalInfo.Count > 0)
 				{
-					builder.Append("\tAdditional data:" + Environment.NewLine);
+					builder.Append("\tAdditional data:" + System.Environment.NewLine);
 					foreach (string key in additionalInfo.AllKeys)
 					{
 						try
@@ -202,7 +238,7 @@ namespace PellaLor.Enterprise.Diagnostics
 							// Reading by key returns all values of a duplicated key as one
 							// comma-joined string.
 							builder.AppendFormat("\t\t{0}={1}{2}",
-								key.ToString(), additionalInfo[key], Environment.NewLine);
+								key.ToString(), additionalInfo[key], System.Environment.NewLine);
 						}
 						catch
 						{
@@ -219,11 +255,11 @@ namespace PellaLor.Enterprise.Diagnostics
 				// Add the stack trace
 				if (e.StackTrace != "")
 				{
-					builder.AppendFormat(Environment.NewLine);
+					builder.AppendFormat(System.Environment.NewLine);
 					builder.Append(e.StackTrace);
 				}
 
-				builder.Append(Environment.NewLine);
+				builder.Append(System.Environment.NewLine);
 			}
 			catch (Exception ex)
 			{
@@ -249,7 +285,7 @@ namespace PellaLor.Enterprise.Diagnostics
 				// Each nested level adds one tab. A null TargetSite, which happens when the
 				// exception was never thrown, prints as empty text before " from ".
 				return string.Concat(new string('\t', level), e.TargetSite, " from "
-							, e.Message, Environment.NewLine
+							, e.Message, System.Environment.NewLine
 							, e.InnerException != null ? ConvertChildExceptions(e.InnerException, level + 1) : string.Empty);
 			}
 			return string.Empty;

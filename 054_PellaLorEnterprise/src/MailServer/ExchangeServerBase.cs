@@ -14,9 +14,6 @@ using PellaLor.Enterprise.MailServer;
 using PellaLor.Enterprise.Tools;
 using PellaLor.Enterprise.Tools.COM.ADO;
 using PellaLor.Enterprise.Tools.IO;
-using PellaLor.Enterprise.Tools.IO.MIMEReader;
-using PellaLor.Enterprise.Tools.Logger;
-using PellaLor.Enterprise.Tools.Security.Cryptography;
 using PellaLor.Enterprise.Tools.Service;
 using PellaLor.Enterprise.UserDirectory;
 

@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Enterprise.Filters;
-using PellaLor.Enterprise.Tools.IO.Mime;
 using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Enterprise.Web.SEMConnect;
 
@@ -32,7 +31,9 @@ namespace PellaLor.Enterprise.MailServer
 
         adPrefixSubject = 64,
         // Note : Don't chage enum value of already defined services.
-        adMarkAsRead = 1024 //0x400
+        adMarkAsRead = 1024, //0x400
+        // The name the user group configuration (047) copies settings by: an action with any bit set is one.
+        POSTPROCESSING_ENABLED = adUndefined
     }
 
     /// <summary>

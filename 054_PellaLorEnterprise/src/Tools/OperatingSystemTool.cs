@@ -50,6 +50,11 @@ namespace PellaLor.Enterprise.MailServer
     /// Exchange_2010 is 3.
     /// </summary>
     public enum ExchangeServerVersion
-    { Unknown = -1, Exchange_2000, Exchange_2003, Exchange_2007 , Exchange_2010 }
+    { Unknown = -1, Exchange_2000, Exchange_2003, Exchange_2007 , Exchange_2010,
+      // The name the Exchange server module (054) gives an unknown version, which it detects.
+      Auto_Detection = Unknown,
+      // The names the Exchange environment (023) and the Exchange connector (027) give the versions (Exchange 12
+      // and v8 are Exchange 2007).
+      Exchange2000 = Exchange_2000, Exchange2003 = Exchange_2003, Exchange2007 = Exchange_2007, Exchange12 = Exchange_2007, EXV80 = Exchange_2007 }
     #endregion
 }

@@ -4,9 +4,6 @@ using Microsoft.Win32;
 
 using PellaLor.Enterprise.Tools;
 using PellaLor.Enterprise.Diagnostics;
-using PellaLor.Enterprise.Exceptions;
-using PellaLor.Enterprise.Tools.Filesystem;
-using Licensing=PellaLor.Enterprise.Licensing;
 
 namespace PellaLor.Enterprise.UserDirectory
 {
@@ -27,7 +24,7 @@ namespace PellaLor.Enterprise.UserDirectory
 	/// this interface deals with the management of exchange users
 	/// and tries to detect their network directories within the exchangeServer's enterprise
 	/// </summary>
-	public interface IExchangeDirectory : MailServer.IModule, IDisposable, IConfigurable
+	public interface IExchangeDirectory : IModule, IDisposable, IConfigurable
 	{ 
 		/// <summary>
 		/// Each entry gives the path, server and front-end or back-end type of one Exchange server.

@@ -6,7 +6,7 @@ namespace PellaLor.Enterprise.UserDirectory
     /// Description of the IDomainDirectory interface.
     /// the IDomainDirectory gives control over the management of detained domains within SEMEngine.
     /// </summary>
-    public interface IDomainDirectory : MailServer.IModule, IDisposable, IConfigurable
+    public interface IDomainDirectory : IModule, IDisposable, IConfigurable
     {
         string[] Domains { get; }
         string DefaultDomain { get; set; }

@@ -25,7 +25,11 @@ namespace PellaLor.Enterprise.UserDirectory
         /// </summary>
         adToolbarEnabled	= 2,
         adFilterEnabled		= 4,
-        adAntivirusEnabled	= 8
+        adAntivirusEnabled	= 8,
+        // The names the Active Directory user (034) gives the states.
+        USER_STATE_TOOLBARENABLED	= adToolbarEnabled,
+        USER_STATE_FILTERENABLED	= adFilterEnabled,
+        USER_STATE_ANTIVIRUSENABLED	= adAntivirusEnabled
     }
 
     /// <summary>
@@ -42,7 +46,11 @@ namespace PellaLor.Enterprise.UserDirectory
         adUser					= 1,
         adDistributionGroup		= 2,
         adPublicFolder			= 3,
-        adSecurityGroup			= 4
+        adSecurityGroup			= 4,
+        // The names the Active Directory user (034) gives the types; no directory of the line lists mail contacts.
+        USER_EXCHANGE_UNKNOWN	= adUnspecified,
+        USER_DISTRIBUTIONLIST	= adDistributionGroup,
+        USER_CONTACT			= 8
     }
 
     /// <summary>
@@ -58,7 +66,9 @@ namespace PellaLor.Enterprise.UserDirectory
         adExchange		= 0,
         adPOP3			= 1,
         adIMAP			= 2,
-        adMobileDevice	= 3
+        adMobileDevice	= 3,
+        // The name the Active Directory user (034) gives the type of a user not yet read.
+        MAILBOX_TYPE_UNKNOWN	= adExchange
     }
 
     /// <summary>
@@ -71,7 +81,10 @@ namespace PellaLor.Enterprise.UserDirectory
         /// Disabled is zero, so test for Enabled and treat the absence of it as disabled.
         /// </summary>
         adAdministrationDisabled	= 0,
-        adAdministrationEnabled		= 1
+        adAdministrationEnabled		= 1,
+        // The names the Active Directory group (034) gives the states.
+        GROUP_STATE_DISABLED		= adAdministrationDisabled,
+        GROUP_STATE_ACTIVE			= adAdministrationEnabled
     }
 
     /// <summary>
@@ -124,7 +137,7 @@ namespace PellaLor.Enterprise.UserDirectory
     /// <summary>
     /// Description of the IUserDirectory interface.
     /// </summary>
-    public interface IUserDirectory : MailServer.IModule, IDisposable, ICaching, IConfigurable
+    public interface IUserDirectory : IModule, IDisposable, ICaching, IConfigurable
     {
         bool DisableSearchForPublicFolders { get; set; }
         bool DisableSearchForDistributionGroups { get; set; }
@@ -191,7 +204,7 @@ namespace PellaLor.Enterprise.UserDirectory
     /// <summary>
     /// Description of the IGroupDirectory interface.
     /// </summary>
-    public interface IGroupDirectory : MailServer.IModule, IDisposable, ICaching, IConfigurable
+    public interface IGroupDirectory : IModule, IDisposable, ICaching, IConfigurable
     {
         /// <summary>
         /// The setter replaces the whole array at once.

@@ -24,7 +24,7 @@ namespace PellaLor.Enterprise.Tools.IO
 			try
 			{
 				// spawn external process
-				Process externalProcess = new Process();
+				System.Diagnostics.Process externalProcess = new System.Diagnostics.Process();
 
 				externalProcess.EnableRaisingEvents = false;
 				externalProcess.StartInfo.FileName = "regsvr32";

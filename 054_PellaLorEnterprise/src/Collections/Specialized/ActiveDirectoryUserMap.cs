@@ -553,7 +553,7 @@ namespace PellaLor.Enterprise.Collections.Specialized
         }
 
         [Serializable]
-        private sealed class KeyEnumerator : IstringEnumerator
+        private sealed class KeyEnumerator : IstringEnumerator, IEnumerator
         {
             private readonly IEnumerator _innerEnumerator;
 
@@ -649,7 +649,7 @@ namespace PellaLor.Enterprise.Collections.Specialized
         }
 
         [Serializable]
-        private sealed class ValueEnumerator : IIUserEnumerator
+        private sealed class ValueEnumerator : IIUserEnumerator, IEnumerator
         {
             private readonly IEnumerator _innerEnumerator;
 

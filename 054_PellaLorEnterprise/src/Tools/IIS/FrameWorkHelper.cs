@@ -97,7 +97,7 @@ namespace PellaLor.Enterprise.Tools.IIS
 			if (!IISHelper.IsIIS7)
 			{
 				// Skips the web service extension step on Windows 2000 (version 5.0).
-				if (Environment.OSVersion.Version.Major != 5 || Environment.OSVersion.Version.Minor != 0) /* not for win2000 */
+				if (System.Environment.OSVersion.Version.Major != 5 || System.Environment.OSVersion.Version.Minor != 0) /* not for win2000 */
 				{
 					string version = "ASP.NET v1.1.4322";
 					switch(GetSEMFrameworkVersion())
@@ -165,7 +165,7 @@ namespace PellaLor.Enterprise.Tools.IIS
             // The 64-bit framework folder is chosen only for 2.0, on 64-bit installs, for COM+
             // registration or for ASP.NET registration when IIS does not run 32-bit apps.
             string framework = ((forCOMPlusRegistration && Is64Bit && version == "2.0") || (forASPNETRegistration && Is64Bit && !IISHelper.Enable32BitAppOnWin64 && version == "2.0")) ? "Framework64" : "Framework";
-            string frameworkFolder = string.Format(@"{0}\Microsoft.Net\{1}\{2}", Environment.GetEnvironmentVariable("windir"), framework, (version == "1.1") ? "v1.1.4322" : "v2.0.50727");
+            string frameworkFolder = string.Format(@"{0}\Microsoft.Net\{1}\{2}", System.Environment.GetEnvironmentVariable("windir"), framework, (version == "1.1") ? "v1.1.4322" : "v2.0.50727");
             if (Directory.Exists(frameworkFolder))
             {
                 return frameworkFolder;

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
-using PellaLor.Enterprise.Tools.Base;
 using PellaLor.Enterprise.Tools.IO;
-using PellaLor.Enterprise.Tools.Logging;
 using System.Net;
 using System.Threading;
 using PellaLor.Enterprise.Tools.Security;

@@ -1,7 +1,8 @@
 using System;
 using System.IO;
 using PellaLor.Enterprise.Tools.IO.Zip.Compression;
-using PellaLor.Enterprise.Tools.IO.Zip.Compression.Streams;
+using ICSharpCode.SharpZipLib.Zip.Compression;
+using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 
 namespace PellaLor.Enterprise.Tools.IO.CompressionSink
 {

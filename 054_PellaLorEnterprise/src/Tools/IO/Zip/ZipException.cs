@@ -1,3 +1,5 @@
+using ICSharpCode.SharpZipLib;
+
 namespace PellaLor.Enterprise.Tools.IO.Zip
 {
 	/// <summary>

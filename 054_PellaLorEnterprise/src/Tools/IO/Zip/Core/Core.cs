@@ -1,4 +1,5 @@
 using System.IO;
+using ICSharpCode.SharpZipLib.Core;
 
 namespace PellaLor.Enterprise.Tools.IO.Zip.Core
 {
