@@ -280,14 +280,7 @@ namespace PellaLor.Tests.MailGateway
 			// the service host stops the service on SIGTERM
 			foreach (Process process in _processes)
 			{
-				if (!process.HasExited)
-				{
-					Process.Start("kill", "-TERM " + process.Id).WaitForExit();
-					if (!process.WaitForExit(30000))
-					{
-						process.Kill();
-					}
-				}
+				TestEnvironment.Terminate(process, 30000);
 				process.Dispose();
 			}
 			try
@@ -338,16 +331,16 @@ namespace PellaLor.Tests.MailGateway
 			_process.StandardInput.Close();
 			if (!_process.WaitForExit(60000))
 			{
-				_process.Kill();
+				TestEnvironment.Kill(_process);
 			}
 			_process.Dispose();
 		}
 	}
 
 	/// <summary>
-	/// The application of <see cref="GatewayBehindLogin"/>: it starts the gateway's engine as the service does, and once the
-	/// licence server has refused the login, fires what a successful login fires; it stops the engine when its standard
-	/// input closes.
+	/// The application of <see cref="GatewayBehindLogin"/>: it starts the gateway's engine as the service does, and each
+	/// time the licence server has refused the login (the engine's start may ask it more than once), fires what a
+	/// successful login fires; it stops the engine when its standard input closes.
 	/// </summary>
 	public sealed class GatewayBehindLoginApplication : PellaLor.Common.Windows.IApplicationEntryPoint
 	{
@@ -374,10 +367,13 @@ namespace PellaLor.Tests.MailGateway
 			using (ManualResetEvent loginRefused = new ManualResetEvent(false))
 			using (PellaLor.MailGateway.MailGatewayEngine engine = new PellaLor.MailGateway.MailGatewayEngine())
 			{
-				SolutionEventPool.Current.Subscribe("LICENSELOGINPERMANENTFAILURE", delegate { loginRefused.Set(); });
+				SolutionEventPool.Current.Subscribe("LICENSELOGINPERMANENTFAILURE", delegate
+				{
+					SolutionEventPool.Current.FireEvent("LICENSELOGINSUCCESSFULL");
+					loginRefused.Set();
+				});
 				engine.Start();
 				loginRefused.WaitOne(120000);
-				SolutionEventPool.Current.FireEvent("LICENSELOGINSUCCESSFULL");
 				Console.WriteLine(LoggedIn);
 				Console.In.ReadToEnd();
 				engine.Stop();
@@ -420,6 +416,10 @@ namespace PellaLor.Tests.MailGateway
 			request.CookieContainer = _cookies;
 			request.AllowAutoRedirect = false;
 			request.Timeout = 180000;
+			// the product's server keeps a connection only for a request that asks for it with "Connection: Keep-Alive"
+			// (HttpServerClientHandler) and closes it after its answer without saying so; Mono's client would send the next
+			// request on it, and a request written while the server closes is cancelled
+			request.KeepAlive = false;
 			if (json != null)
 			{
 				byte[] data = Encoding.UTF8.GetBytes(json);
