@@ -66,4 +66,9 @@ namespace ADODB
 			return new COMException("Operation is not allowed when the object is closed.", unchecked((int)0x800A0E78));
 		}
 	}
+
+	/// <summary>The connection's coclass, which the older Enterprise line (023's ADOHelper) creates.</summary>
+	public class ConnectionClass : Connection
+	{
+	}
 }

@@ -12,9 +12,9 @@ namespace ADODB
 			get { return _fields; }
 		}
 
-		public int State
+		public ObjectStateEnum State
 		{
-			get { return (int)ObjectStateEnum.adStateClosed; }
+			get { return ObjectStateEnum.adStateClosed; }
 		}
 
 		public void Open(object Source, object ActiveConnection, ConnectModeEnum Mode, RecordCreateOptionsEnum CreateOptions, RecordOpenOptionsEnum Options, string UserName, string Password)
@@ -35,6 +35,11 @@ namespace ADODB
 		{
 			throw Connection.NotOpen();
 		}
+	}
+
+	/// <summary>The record's coclass, which the older Enterprise line (023's ADOHelper) creates.</summary>
+	public class RecordClass : Record
+	{
 	}
 
 	public interface _Recordset
@@ -85,5 +90,10 @@ namespace ADODB
 		public void Close()
 		{
 		}
+	}
+
+	/// <summary>The record set's coclass, which the older Enterprise line (023's ADOHelper) creates.</summary>
+	public class RecordsetClass : Recordset
+	{
 	}
 }

@@ -18,9 +18,9 @@ namespace ADODB
 
 		public string Charset { get; set; } = "Unicode";
 
-		public int State
+		public ObjectStateEnum State
 		{
-			get { return (int)(_data != null ? ObjectStateEnum.adStateOpen : ObjectStateEnum.adStateClosed); }
+			get { return _data != null ? ObjectStateEnum.adStateOpen : ObjectStateEnum.adStateClosed; }
 		}
 
 		public int Size
@@ -202,5 +202,10 @@ namespace ADODB
 		}
 
 		#endregion
+	}
+
+	/// <summary>The stream's coclass, which the older Enterprise line (023's ADOHelper) creates.</summary>
+	public class StreamClass : Stream
+	{
 	}
 }
