@@ -15,6 +15,8 @@ namespace PellaLor.Enterprise
 		False   =  0,
 		True    =  1,
 		/// <summary>The name the Active Directory user (034) gives <see cref="Unknown"/>.</summary>
-		Undefined = Unknown
+		Undefined = Unknown,
+		/// <summary>The name the Exchange connector (027) gives <see cref="True"/>.</summary>
+		STATE_TRUE = True
 	}
 }

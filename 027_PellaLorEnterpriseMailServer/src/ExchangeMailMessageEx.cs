@@ -10,6 +10,7 @@ using PellaLor.Enterprise.Tools.COM.ADO;
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Enterprise.Web.Mail;
+using POST_PROCESSING_ACTION = PellaLor.Enterprise.MailServer.POSTPROCESSING_ACTION;
 
 namespace PellaLor.Enterprise.MailServer
 {

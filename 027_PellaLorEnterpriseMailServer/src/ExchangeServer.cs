@@ -24,6 +24,7 @@ namespace PellaLor.Enterprise.MailServer
 	using PellaLor.Enterprise.Tools.COM.ADO;
     using PellaLor.Enterprise.Filters;
 	using PellaLor.Enterprise.Resources;
+	using POSTPROCESSING = PellaLor.Enterprise.MailServer.POSTPROCESSING_ACTION;
 
 	public class ExchangeServer : ExchangeServerBase
 	{
@@ -612,7 +613,7 @@ namespace PellaLor.Enterprise.MailServer
 						{
 							mail.RFC822						= Encoding.ASCII.GetString(mailContent);
 							mail.ToEmail					= user.MailboxUsername + "@" + user.MailboxDomainName;
-							using(PellaLor.Enterprise.SMTP smtp	= new PellaLor.Enterprise.SMTP ())
+							using(PellaLor.Enterprise.Web.Mail.Smtp smtp	= new PellaLor.Enterprise.Web.Mail.Smtp ())
 							{
 								if (smtp.SendRaw(mail))
 								{
@@ -1242,7 +1243,7 @@ namespace PellaLor.Enterprise.MailServer
 				string filePath		= Path.Combine(Configuration.MessageWorkPath, Guid.NewGuid().ToString("D") + ".tmp");
 				if (MessageFileStore.SaveMessageContent(ref content, filePath, !obscurificated))
 				{
-					IMessageInfo messageInfo	= new MessageInfo(messageID, filePath);
+					IMessageInfo messageInfo	= new MessageInfo(filePath, messageID);
 					EngineBase.Current.MessageInfoCache.SetMessageInfo(ref messageID, ref messageInfo);
                     ((IDisposable)messageInfo).Dispose();
 				}

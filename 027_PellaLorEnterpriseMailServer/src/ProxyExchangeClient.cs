@@ -8,6 +8,7 @@ using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
 using PellaLor.Enterprise;
 using PellaLor.Enterprise.Data;
+using static PellaLor.Enterprise.Configuration;
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Enterprise.Tools;
 using PellaLor.Enterprise.UserDirectory;
@@ -19,7 +20,7 @@ namespace PellaLor.Enterprise.MailServer
   /// <summary>
   /// PellaLor Enterprise Integration with MS Exchange Server
   /// </summary>
-  public class ProxyExchangeClient : MarshalByRefObject, IProxyExchangeClient
+  public class ProxyExchangeClient : MarshalByRefObject, IProxyExchangeClient, IMailServer
   {
     #region declarations
 

@@ -2,6 +2,7 @@ namespace PellaLor.Enterprise.MailServer
 {
     using CDO;
     using Microsoft.Win32;
+    using static PellaLor.Enterprise.Configuration;
     using PellaLor.Enterprise.Tools;
     using System;
     using System.Collections;

@@ -14,6 +14,7 @@ namespace PellaLor.Enterprise.MailServer
     using PellaLor.Enterprise.Tools.IO;
 
 	using ADODB;
+	using POST_PROCESS_ACTION = PellaLor.Enterprise.MailServer.POSTPROCESSING_ACTION;
 
     /// <summary>
     /// Implementation of the <see cref="ISinkMailMessage"/> interface.

@@ -1101,6 +1101,58 @@ namespace PellaLor.Enterprise.MailServer
 
             return bSuccess;
         }
+        /// <summary>
+        /// Binds the sink of the registration data (its COM ProgID, under its name) to the OnArrival event of the SMTP
+        /// service's first instance, as UnRegisterSMTPHandler finds and removes that binding. Fails when the SMTP
+        /// service has no such event source.
+        /// </summary>
+        public bool RegisterSMTPHandler(
+            SinkRegistration.SMTPOnArrivalRegistrationData registrationData)
+        {
+            bool success = false;
+            const string instanceName = "smtpsvc";
+            const string onArrivalEventId = "{ff3caa23-00b9-11d2-9dfb-00C04FA322BA}";
+            const string storeTypeId = "{FB65C4DC-E468-11D1-AA67-00C04FA345F6}";
+            IEventManager eventManager = null;
+            try
+            {
+                eventManager = new CEventManagerClass();
+                foreach (IEventSourceType sourceType in eventManager.SourceTypes)
+                {
+                    if (sourceType.ID != storeTypeId)
+                        continue;
+                    foreach (IEventSource source in sourceType.Sources)
+                    {
+                        if (source.DisplayName.ToLower().IndexOf(instanceName) == -1)
+                            continue;
+                        IEventBindings bindings = ((IEventBindingManager)source.GetBindingManager()).get_Bindings(onArrivalEventId);
+                        IEventBinding binding = bindings.Add("");
+                        binding.DisplayName = registrationData.Name;
+                        binding.SinkClass = registrationData.COMProgID;
+                        binding.Save();
+                        success = true;
+                        break;
+                    }
+                }
+                if (!success)
+                    throw new Exception("The SMTP service has no event source to bind " + registrationData.Name + " to");
+            }
+            catch (Exception ex)
+            {
+                success = false;
+                ExceptionManager.Publish(ex, EXCEPTION_LOG_LEVEL.Fatal);
+            }
+            finally
+            {
+                if (eventManager != null)
+                {
+                    Marshal.ReleaseComObject(eventManager);
+                    eventManager = null;
+                }
+            }
+            return success;
+        }
+
         public bool UnRegisterSMTPHandler(
             SinkRegistration.SMTPOnArrivalRegistrationData registrationData)
         {
@@ -1390,7 +1442,7 @@ namespace PellaLor.Enterprise.MailServer
             ArrayList mbsl = new ArrayList();
             ArrayList psl = new ArrayList();
 
-            ExchangeServer eSvr = new ExchangeServer();
+            CDO.ExchangeServer eSvr = new CDO.ExchangeServer();
             try
             {
                 // Connect to exchange server on default directory server

@@ -31,9 +31,21 @@ namespace ADODB
 			get { return _state; }
 		}
 
+		/// <summary>The errors of the provider's last failure on this connection.</summary>
+		public Errors Errors { get; } = new Errors();
+
 		public void Open(string ConnectionString, string UserID, string Password, int Options)
 		{
+			Errors.Clear();
+			Errors.Add(new Error("Provider cannot be found. It may not be properly installed.", adErrProviderNotFound, Provider));
 			throw new COMException("Provider cannot be found. It may not be properly installed (" + Provider + ").", adErrProviderNotFound);
+		}
+
+		/// <summary>Runs a command (the store's SQL) on the open connection; a closed one fails.</summary>
+		public Recordset Execute(string CommandText, out object RecordsAffected, int Options)
+		{
+			RecordsAffected = 0;
+			throw NotOpen();
 		}
 
 		public void Close()
@@ -70,5 +82,50 @@ namespace ADODB
 	/// <summary>The connection's coclass, which the older Enterprise line (023's ADOHelper) creates.</summary>
 	public class ConnectionClass : Connection
 	{
+	}
+
+	public class Error
+	{
+		internal Error(string description, int number, string source)
+		{
+			Description = description;
+			Number = number;
+			Source = source;
+		}
+
+		public string Description { get; private set; }
+
+		public int Number { get; private set; }
+
+		public int NativeError { get; private set; }
+
+		public string Source { get; private set; }
+
+		public string SQLState { get; private set; }
+	}
+
+	public class Errors
+	{
+		private readonly System.Collections.Generic.List<Error> _errors = new System.Collections.Generic.List<Error>();
+
+		public int Count
+		{
+			get { return _errors.Count; }
+		}
+
+		public Error this[object Index]
+		{
+			get { return _errors[System.Convert.ToInt32(Index)]; }
+		}
+
+		public void Clear()
+		{
+			_errors.Clear();
+		}
+
+		internal void Add(Error error)
+		{
+			_errors.Add(error);
+		}
 	}
 }

@@ -11,7 +11,7 @@ namespace ADODB
 
 	public enum RecordCreateOptionsEnum { adFailIfNotExists = -1, adCreateNonCollection = 0, adCreateCollection = 0x2000, adOpenIfExists = 0x2000000, adCreateOverwrite = 0x4000000 }
 
-	public enum RecordOpenOptionsEnum { adOpenRecordUnspecified = -1, adDelayFetchStream = 1 }
+	public enum RecordOpenOptionsEnum { adOpenRecordUnspecified = -1, adDelayFetchStream = 1, adOpenSource = 0x800000 }
 
 	public enum StreamOpenOptionsEnum { adOpenStreamUnspecified = -1, adOpenStreamFromRecord = 4 }
 
@@ -30,4 +30,6 @@ namespace ADODB
 	public enum FieldAttributeEnum { adFldUnspecified = -1, adFldUpdatable = 4, adFldMayBeNull = 0x40 }
 
 	public enum DataTypeEnum { adEmpty = 0, adInteger = 3, adBSTR = 8, adBoolean = 11, adVariant = 12 }
+
+	public enum CommandTypeEnum { adCmdUnspecified = -1, adCmdText = 1, adCmdTable = 2, adCmdStoredProc = 4, adCmdUnknown = 8 }
 }

@@ -17,7 +17,7 @@ namespace ADODB
 			get { return ObjectStateEnum.adStateClosed; }
 		}
 
-		public void Open(object Source, object ActiveConnection, ConnectModeEnum Mode, RecordCreateOptionsEnum CreateOptions, RecordOpenOptionsEnum Options, string UserName, string Password)
+		public void Open(object Source, object ActiveConnection, ConnectModeEnum Mode, RecordCreateOptionsEnum CreateOptions, RecordOpenOptionsEnum Options, string UserName = "", string Password = "")
 		{
 			throw Connection.NotOpen();
 		}
@@ -26,7 +26,7 @@ namespace ADODB
 		{
 		}
 
-		public void DeleteRecord(string Source, bool Async)
+		public void DeleteRecord(string Source = "", bool Async = false)
 		{
 			throw Connection.NotOpen();
 		}

@@ -29,6 +29,17 @@ namespace CDO
 		IConfiguration Configuration { get; set; }
 		ADODB.Stream GetStream();
 		void Send();
+		// the older Enterprise line (023's SMTP sink, 027's store messages): the source, the fields, the text body
+		IDataSource DataSource { get; }
+		Fields Fields { get; }
+		Fields EnvelopeFields { get; }
+		IBodyPart BodyPart { get; }
+		string TextBody { get; set; }
+	}
+
+	/// <summary>The message's coclass interface, as the older Enterprise line (027) names it.</summary>
+	public interface Message : IMessage
+	{
 	}
 
 	public class ConfigurationClass : IConfiguration
@@ -59,9 +70,39 @@ namespace CDO
 		}
 	}
 
-	public class MessageClass : IMessage
+	public class MessageClass : Message
 	{
 		private ADODB.Stream _stream;
+
+		private readonly MessageDataSource _dataSource = new MessageDataSource();
+		private readonly Fields _fields = new Fields();
+		private readonly Fields _envelopeFields = new Fields();
+		private readonly BodyPart _bodyPart = new BodyPart();
+
+		/// <summary>The store item or record the message is bound to; none can be opened without the store's provider.</summary>
+		public IDataSource DataSource
+		{
+			get { return _dataSource; }
+		}
+
+		/// <summary>The message's header fields by their schema names.</summary>
+		public Fields Fields
+		{
+			get { return _fields; }
+		}
+
+		/// <summary>The SMTP envelope's fields (the recipient list among them) that the SMTP service hands a sink.</summary>
+		public Fields EnvelopeFields
+		{
+			get { return _envelopeFields; }
+		}
+
+		public IBodyPart BodyPart
+		{
+			get { return _bodyPart; }
+		}
+
+		public string TextBody { get; set; }
 
 		public string From { get; set; }
 

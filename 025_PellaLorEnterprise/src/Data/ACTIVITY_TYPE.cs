@@ -45,5 +45,19 @@ namespace PellaLor.Enterprise.Diagnostics
 		AT_OUTSIDE_WEBSERVICE_CLIENTPROXY = 0x1 << 16,
 		AT_WEBSERVICE_SERVER            =  0x1 << 17,
 		AT_BACKUPSERVER                 =  0x1 << 18,
+		// The names the Exchange connector (027) gives the activities: its general, COM, Exchange, server,
+		// integration and removal entries are unspecified ones, its mail entries processed messages.
+		NONE                            =  adUnspecified,
+		ActivityGeneral                 =  adUnspecified,
+		COM                             =  adUnspecified,
+		EXCHANGE                        =  adUnspecified,
+		SERVER                          =  adUnspecified,
+		Integration                     =  adUnspecified,
+		Removal                         =  adUnspecified,
+		ActivityMail                    =  adMessageProcessed,
+		MESSAGE_PROCESSING              =  adMessageProcessed,
+		PERFORM_RESCAN                  =  adRescanStart,
+		FINISH_RESCAN                   =  adRescanStop,
+		UPDATE_CONFIG                   =  adMessageUserConfiguration,
     }
 }

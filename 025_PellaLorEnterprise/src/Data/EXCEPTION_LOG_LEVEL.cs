@@ -22,5 +22,21 @@ namespace PellaLor.Enterprise.Diagnostics
 		ERROR       = Important,
 		Exception   = Important,
 		LOCALFILE   = Fatal,
+		// The names the Exchange connector (027) gives the levels.
+		DEBUG       = Verbose,
+		PARANOID    = Verbose,
+		INFO        = Verbose,
+		MINOR       = Medium,
+		WARNING     = Medium,
+		Warning     = Medium,
+		LOG_WARNING = Medium,
+		ATTENTION   = Medium,
+		Error       = Important,
+		LOG_ERROR   = Important,
+		MAJOR       = Important,
+		FATAL       = Fatal,
+		CRITICAL    = Fatal,
+		SYSTEM_FAILURE = Fatal,
+		SYSTEM_IS_UNSTABLE = Fatal,
 	}
 }

@@ -25,5 +25,16 @@ namespace PellaLor.Enterprise.Diagnostics
 		adUnspecified                   =  0x1 << 10,
 		// The name the activity log (051) gives every status together (what it logs by default).
 		adStatusAll                     =  adOK | adWarning | adError | adInformation | adUnspecified,
+		// The names the Exchange connector (027) gives the statuses.
+		Success                         =  adOK,
+		STATUS_OK                       =  adOK,
+		STATUS_WARNING                  =  adWarning,
+		Error                           =  adError,
+		STATUS_FAILED                   =  adError,
+		Information                     =  adInformation,
+		INFO                            =  adInformation,
+		DetailInformation               =  adInformation,
+		STATUS_ACTIVITY                 =  adInformation,
+		SERVER_STATE_CHANGED            =  adInformation,
     }
 }

@@ -47,6 +47,10 @@ namespace PellaLor.Enterprise.Filters
 		    /// on his preferences
 		    /// <seealso cref="IFilter"></seealso>
 		    /// </summary>
-		    adUserDelete		 = 128
+		    adUserDelete		 = 128,
+		    // The names the Exchange connector (027) gives the verdicts.
+		    PASS				 = adIgnore,
+		    BLOCK				 = adBlock,
+		    DELETE				 = adDelete
 	}
 }

@@ -19,7 +19,13 @@ namespace PellaLor.Enterprise.MailServer
         None = 0,
         Integrating = 1,
         Integrated = 2,
-        RemovingIntegration = 3
+        RemovingIntegration = 3,
+        // The names the Exchange connector (027) gives the states.
+        NotIntegrated = None,
+        InProgress = Integrating,
+        IntegrationOK = Integrated,
+        INTEGRATED = Integrated,
+        RemovalInProgress = RemovingIntegration
     }
 
     /// <summary>

@@ -33,7 +33,17 @@ namespace PellaLor.Enterprise.MailServer
         // Note : Don't chage enum value of already defined services.
         adMarkAsRead = 1024, //0x400
         // The name the user group configuration (047) copies settings by: an action with any bit set is one.
-        POSTPROCESSING_ENABLED = adUndefined
+        POSTPROCESSING_ENABLED = adUndefined,
+        // The names the Exchange connector (027) gives the actions.
+        DELETE = adDelete,
+        DELETE_MESSAGE = adDelete,
+        MOVE_TO_PELLALOR_MAIL_FOLDER = adMoveToSPAMfolder,
+        DISPATCH_TO_USER = adMoveToAdminFolder,
+        USE_PROBABLE_SPAM_FOLDER = adMoveToJunkMail,
+        REDIRECT_MESSAGE = adMoveToDedicatedMailbox,
+        CLOSE_CONNECTION_DATA = adPrefixSubject,
+        MARK_AS_READ = adMarkAsRead,
+        MARK_MESSAGE = adMarkAsRead
     }
 
     /// <summary>

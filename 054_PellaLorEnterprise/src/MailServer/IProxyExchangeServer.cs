@@ -16,7 +16,12 @@ namespace PellaLor.Enterprise.MailServer
         /// </summary>
         CREDENTIALS_OK, CREDENTIALS_UPDATE_NEEDED,
         VERSION_CHECK_OK, VERSION_CHECK_UPDATE_NEEDED,
-        INTEGRATION_CHECK_OK, INTEGRATION_CHECK_INTEGRATION_STATE_NEEDED
+        INTEGRATION_CHECK_OK, INTEGRATION_CHECK_INTEGRATION_STATE_NEEDED,
+        // The names the Exchange connector (027) gives the states a proxy client acknowledges.
+        NeedConfig = CREDENTIALS_UPDATE_NEEDED,
+        NeedUpdate = VERSION_CHECK_UPDATE_NEEDED,
+        NeedIntegration = INTEGRATION_CHECK_INTEGRATION_STATE_NEEDED,
+        CLIENT_READY_FOR_INTEGRATION = INTEGRATION_CHECK_OK
     }
 
     /// <summary>

@@ -179,7 +179,7 @@ namespace PellaLor.Enterprise.Tools
             return returnInfo;
         }      
 
-        public object Invoke(bool async, bool isVoid, Delegate d, object[] args)
+        public object Invoke(bool async, bool isVoid, Delegate d, params object[] args)
         {
             return Invoke(async, isVoid, d, args, _callAndWaitSleepTime);
         }

@@ -16,7 +16,9 @@ namespace PellaLor.Enterprise.UserDirectory
 		/// No values are set, so BackEnd is 0 and FrontEnd is 1.
 		/// </summary>
 		BackEnd,
-		FrontEnd
+		FrontEnd,
+		/// <summary>The name the Exchange connector (027) gives a back-end (mailbox) server.</summary>
+		Server = BackEnd
 	};
 
 	/// <summary>

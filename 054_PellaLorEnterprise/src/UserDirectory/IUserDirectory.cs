@@ -50,7 +50,14 @@ namespace PellaLor.Enterprise.UserDirectory
         // The names the Active Directory user (034) gives the types; no directory of the line lists mail contacts.
         USER_EXCHANGE_UNKNOWN	= adUnspecified,
         USER_DISTRIBUTIONLIST	= adDistributionGroup,
-        USER_CONTACT			= 8
+        USER_CONTACT			= 8,
+        // The names the Exchange connector (027) gives the types: mailboxes are users; ALL, the lookup of any type.
+        EXCHANGE2000_MAILBOX		= adUser,
+        MAILBOX					= adUser,
+        EXCHANGE2000_PUBLICFOLDER	= adPublicFolder,
+        PublicFolder			= adPublicFolder,
+        PUBLIC_FOLDER			= adPublicFolder,
+        ALL						= adUser | adDistributionGroup | adPublicFolder | adSecurityGroup | USER_CONTACT
     }
 
     /// <summary>
@@ -68,7 +75,13 @@ namespace PellaLor.Enterprise.UserDirectory
         adIMAP			= 2,
         adMobileDevice	= 3,
         // The name the Active Directory user (034) gives the type of a user not yet read.
-        MAILBOX_TYPE_UNKNOWN	= adExchange
+        MAILBOX_TYPE_UNKNOWN	= adExchange,
+        // The names the Exchange connector (027) gives the types; no directory of the line gives a disabled one.
+        OUTLOOK_MAILBOX		= adExchange,
+        MOBILE_MAILBOX		= adMobileDevice,
+        DISABLED_MAILBOX	= 4,
+        EXCHANGE2000_MAILBOX	= adExchange,
+        EXCHANGE2000_PUBLICFOLDER	= 5
     }
 
     /// <summary>

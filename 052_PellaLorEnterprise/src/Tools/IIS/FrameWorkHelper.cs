@@ -77,7 +77,7 @@ namespace PellaLor.Enterprise.Tools.IIS
                 frameworkPath = @"Framework64";
             }
 
-            string ret = String.Format(@"{0}\Microsoft.Net\{1}\{2}", Environment.GetEnvironmentVariable("windir")
+            string ret = String.Format(@"{0}\Microsoft.Net\{1}\{2}", System.Environment.GetEnvironmentVariable("windir")
                 , frameworkPath
                 , version == "1.1" ? "v1.1.4322" : "v2.0.50727");
             if (Directory.Exists(ret))
@@ -219,9 +219,9 @@ namespace PellaLor.Enterprise.Tools.IIS
 
             if (!IISHelper.IsIIS7)
             {
-                if ((Environment.OSVersion.Version.Major != 5)
+                if ((System.Environment.OSVersion.Version.Major != 5)
                     ||
-                    (Environment.OSVersion.Version.Minor != 0)
+                    (System.Environment.OSVersion.Version.Minor != 0)
                    )
                 {
                     string path = "ASP.NET v1.1.4322";

@@ -146,7 +146,7 @@ namespace PellaLor.Enterprise.Tools.IIS
 
                     // Sections are addressed with the site name as location path, so these
                     // settings apply only to this site and go out in the same commit as the site.
-                    Configuration webCfg = svrMgr.GetApplicationHostConfiguration();
+                    Microsoft.Web.Administration.Configuration webCfg = svrMgr.GetApplicationHostConfiguration();
 
                     // Windows Authentication
                     ConfigurationSection section = webCfg.GetSection("system.webServer/security/authentication/windowsAuthentication", "PellaLor Administration");

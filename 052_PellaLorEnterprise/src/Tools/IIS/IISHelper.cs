@@ -255,7 +255,7 @@ namespace PellaLor.Enterprise.Tools.IIS
             {
                 performed = IIS70Helper.RecycleApplicationPool(poolName);
             }
-            else if (!(Environment.OSVersion.Version.Major == 5 && Environment.OSVersion.Version.Minor == 0))
+            else if (!(System.Environment.OSVersion.Version.Major == 5 && System.Environment.OSVersion.Version.Minor == 0))
             {
                 DirectoryEntry IsInstalled = null;
                 DirectoryEntry appPool = null;
@@ -355,7 +355,7 @@ namespace PellaLor.Enterprise.Tools.IIS
             {
                 performed = IIS70Helper.DeleteAppPool(poolName);
             }
-            else if (!(Environment.OSVersion.Version.Major == 5 && Environment.OSVersion.Version.Minor == 0))
+            else if (!(System.Environment.OSVersion.Version.Major == 5 && System.Environment.OSVersion.Version.Minor == 0))
             {
                 DirectoryEntry IsInstalled = null;
                 DirectoryEntry appPool = null;
@@ -508,7 +508,7 @@ namespace PellaLor.Enterprise.Tools.IIS
             {
                 performed = IIS70Helper.SetAppPool();
             }
-            else if (!(Environment.OSVersion.Version.Major == 5 && Environment.OSVersion.Version.Minor == 0))
+            else if (!(System.Environment.OSVersion.Version.Major == 5 && System.Environment.OSVersion.Version.Minor == 0))
             {
                 //try to create them only for WinXP, Win Vista, and Win2K3
                 if (CreateAppPool ())
@@ -784,15 +784,15 @@ namespace PellaLor.Enterprise.Tools.IIS
                                 , System.Reflection.BindingFlags.InvokeMethod
                                 , null
                                 , obj
-                                , new Object[3] { Tools.FrameWorkHelper.GetFrameworkPath("2.0", false, true) + "\\aspnet_regiis.exe -ir", 0, true });
+                                , new Object[3] { FrameWorkHelper.GetFrameworkPath("2.0", false, true) + "\\aspnet_regiis.exe -ir", 0, true });
 
                         // The results of these steps are ignored; performed reflects only the
                         // setup script.
                         IISHelper.SetAppPool();
                         IISHelper.SetHTTPKeepAlive();
 
-                        Tools.FrameWorkHelper.ConfigureFramework();
-                        Tools.FrameWorkHelper.EnableASPNet();
+                        FrameWorkHelper.ConfigureFramework();
+                        FrameWorkHelper.EnableASPNet();
                         // start the site, afterwards
                         IISHelper.StartWebsite();
                     }
@@ -855,7 +855,7 @@ namespace PellaLor.Enterprise.Tools.IIS
         public static bool RunISSSetupScript(string installdir, int port, bool removeOnly)
         {
             string vbsContent = "";
-            if (Environment.OSVersion.Version.Major == 5 && Environment.OSVersion.Version.Minor == 0)
+            if (System.Environment.OSVersion.Version.Major == 5 && System.Environment.OSVersion.Version.Minor == 0)
             {
                 // Major 5, minor 0 uses the Windows 2000 script; every other version uses the 2003
                 // script. The script bytes are decoded as code page 1252.

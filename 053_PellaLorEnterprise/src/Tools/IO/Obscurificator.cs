@@ -2,28 +2,15 @@ using System.Text;
 
 namespace PellaLor.Enterprise.Tools.IO
 {
-    public class Obscurificator
+    // The other half of the class, with its constructor and the string and whole-array overloads, stands in 023's
+    // MessageFileStore.cs.
+    public partial class Obscurificator
     {
-        private Obscurificator()
-        {
-        }
-
         public static void DeObscurificate(ref byte[] b, int count, int offset)
         {
             count += offset;
             for (int ii = offset; ii != count; ii++)
                 b[ii]--;
-        }
-
-        public static void Obscurificate(string s, ref byte[] b)
-        {
-            b = Encoding.ASCII.GetBytes(s);
-            Obscurificate(ref b, b.Length);
-        }
-
-        public static void Obscurificate(ref byte[] b)
-        {
-            Obscurificate(ref b, b.Length);
         }
 
         public static void Obscurificate(ref byte[] b, int length)

@@ -15,7 +15,7 @@ namespace PellaLor.Enterprise.Web.Mail
     /// Applies host, port and credentials from this instance to each message's CDO configuration
     /// just before sending it.
     /// </summary>
-    public class Smtp
+    public class Smtp : IDisposable
     {
         public enum SendMethod
         {
@@ -80,6 +80,11 @@ namespace PellaLor.Enterprise.Web.Mail
         /// <summary>
         /// Never throws. Any failure, including an IMail that is not a Mail, comes back as false.
         /// </summary>
+        /// <summary>The sender holds nothing to free; each message's CDO object goes with the mail.</summary>
+        public void Dispose()
+        {
+        }
+
         public bool Send(IMail mail)
         {
             bool flag = true;

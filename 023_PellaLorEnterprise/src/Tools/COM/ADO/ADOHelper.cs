@@ -13,7 +13,7 @@ namespace PellaLor.Enterprise.Tools.COM.ADO
         }
 
         //do not test
-        public static void CloseStream(ref ADODB.Stream stream, bool releaseToPool)
+        public static void CloseStream(ref ADODB.Stream stream, bool releaseToPool = true)
         {
             if (stream != null)
             {
@@ -42,7 +42,7 @@ namespace PellaLor.Enterprise.Tools.COM.ADO
         }
 
 		//do not test
-		public static void CloseRecord(ref ADODB.Record record, bool releaseToPool)
+		public static void CloseRecord(ref ADODB.Record record, bool releaseToPool = true)
 		{
 			if (record != null)
 			{
@@ -72,7 +72,7 @@ namespace PellaLor.Enterprise.Tools.COM.ADO
 			}
 		}
 
-		public static void CloseRecordSet(ref ADODB.Recordset recordSet, bool releaseToPool)
+		public static void CloseRecordSet(ref ADODB.Recordset recordSet, bool releaseToPool = true)
         {
             if (recordSet != null)
             {
@@ -103,7 +103,7 @@ namespace PellaLor.Enterprise.Tools.COM.ADO
         }
 
         //do not test
-        public static void CloseConnection(ref ADODB.Connection connect, bool releaseToPool)
+        public static void CloseConnection(ref ADODB.Connection connect, bool releaseToPool = true)
         {
             // Everything is inside one try. If Cancel or Close throws, the object is not released
             // and the caller's variable keeps its reference.
