@@ -59,5 +59,8 @@ namespace PellaLor.Enterprise.Diagnostics
 		PERFORM_RESCAN                  =  adRescanStart,
 		FINISH_RESCAN                   =  adRescanStop,
 		UPDATE_CONFIG                   =  adMessageUserConfiguration,
+		// The names the SQLite data provider (049) gives the archiving of statistics.
+		Statistics                      =  adUnspecified,
+		StatisticsComplete              =  adUnspecified,
     }
 }

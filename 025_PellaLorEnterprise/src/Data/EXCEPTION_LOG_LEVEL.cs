@@ -38,5 +38,8 @@ namespace PellaLor.Enterprise.Diagnostics
 		CRITICAL    = Fatal,
 		SYSTEM_FAILURE = Fatal,
 		SYSTEM_IS_UNSTABLE = Fatal,
+		// The names the SQLite data provider (049) gives the levels: faults of the system and of a user's data.
+		System      = Important,
+		User        = Medium,
 	}
 }

@@ -36,5 +36,7 @@ namespace PellaLor.Enterprise.Diagnostics
 		DetailInformation               =  adInformation,
 		STATUS_ACTIVITY                 =  adInformation,
 		SERVER_STATE_CHANGED            =  adInformation,
+		// The name the SQLite data provider (049) gives it.
+		Ok                              =  adOK,
     }
 }

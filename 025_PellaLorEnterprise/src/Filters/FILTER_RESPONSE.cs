@@ -51,6 +51,17 @@ namespace PellaLor.Enterprise.Filters
 		    // The names the Exchange connector (027) gives the verdicts.
 		    PASS				 = adIgnore,
 		    BLOCK				 = adBlock,
-		    DELETE				 = adDelete
+		    DELETE				 = adDelete,
+		    // The names the data providers (048, 049) give the verdicts they count; those they tell apart in one
+		    // statement have values of their own.
+		    OK					 = adUnspecified,
+		    NOTSPAM			 = adUnspecified,
+		    NONE				 = adUnknown,
+		    IGNORE				 = adIgnore,
+		    SPAM				 = adBlock,
+		    SPAM_FROM_GALROTRO	 = adIgnore,
+		    TRUSTED			 = 256,
+		    SUSPECT			 = 512,
+		    SPAM_BY_BLACKLIST	 = 1024
 	}
 }

@@ -16,6 +16,17 @@ namespace PellaLor.Enterprise.Data
 		adIgnored = 1 << 2,		
 		adBlocked = 1 << 3,
 		adUserBlocked = 1 << 4,
-		adUserUnBlocked = 1 << 5
+		adUserUnBlocked = 1 << 5,
+		// The names the data providers give the counters: SQL Server's (048) and SQLite's (049).
+		PROCESSED_MSGS = adProcessed,
+		BLOCKED_MSGS = adBlocked,
+		IGNORED_MSGS = adIgnored,
+		USER_BLOCKED = adUserBlocked,
+		USER_UNBLOCKED = adUserUnBlocked,
+		InformUserOfPossibleSPAM = adProcessed,
+		MoveToSpamFolder = adBlocked,
+		MoveGalrotroSMSToinform = adIgnored,
+		RemovedFromSpamFolderByUser = adUserBlocked,
+		MoveToInboxByUser = adUserUnBlocked
 	};
 }

@@ -29,7 +29,14 @@ namespace PellaLor.Enterprise.UserDirectory
         // The names the Active Directory user (034) gives the states.
         USER_STATE_TOOLBARENABLED	= adToolbarEnabled,
         USER_STATE_FILTERENABLED	= adFilterEnabled,
-        USER_STATE_ANTIVIRUSENABLED	= adAntivirusEnabled
+        USER_STATE_ANTIVIRUSENABLED	= adAntivirusEnabled,
+        // The names the data providers (048, 049) give the states.
+        MAILBOX_FILTERING_ENABLED	= adFilterEnabled,
+        MailboxEnabled				= adFilterEnabled,
+        TOOLBAR_ENABLED				= adToolbarEnabled,
+        ToolbarEnabled				= adToolbarEnabled,
+        ANTIVIRUS_FILTERING_ENABLED	= adAntivirusEnabled,
+        AntivirusEnabled			= adAntivirusEnabled
     }
 
     /// <summary>
@@ -97,7 +104,12 @@ namespace PellaLor.Enterprise.UserDirectory
         adAdministrationEnabled		= 1,
         // The names the Active Directory group (034) gives the states.
         GROUP_STATE_DISABLED		= adAdministrationDisabled,
-        GROUP_STATE_ACTIVE			= adAdministrationEnabled
+        GROUP_STATE_ACTIVE			= adAdministrationEnabled,
+        // The names the data providers (048, 049) give the states.
+        IGNORE_ADMINISTRATION_ACCESS	= adAdministrationDisabled,
+        Deactivated					= adAdministrationDisabled,
+        INHERIT_ADMINISTRATION_ACCESS	= adAdministrationEnabled,
+        AdministratorGroup			= adAdministrationEnabled
     }
 
     /// <summary>
