@@ -62,5 +62,7 @@ namespace PellaLor.Enterprise.Diagnostics
 		// The names the SQLite data provider (049) gives the archiving of statistics.
 		Statistics                      =  adUnspecified,
 		StatisticsComplete              =  adUnspecified,
+		// The name the service (037) gives the failure of its start.
+		SYSTEMERROR                     =  adUnspecified,
     }
 }

@@ -38,5 +38,7 @@ namespace PellaLor.Enterprise.Diagnostics
 		SERVER_STATE_CHANGED            =  adInformation,
 		// The name the SQLite data provider (049) gives it.
 		Ok                              =  adOK,
+		// The name the service (037) gives the failure of its start.
+		CRITICAL                        =  adError,
     }
 }

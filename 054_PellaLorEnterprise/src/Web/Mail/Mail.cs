@@ -127,15 +127,60 @@ namespace PellaLor.Enterprise.Web.Mail
 			return value;
 		}
 
+		/// <summary>
+		/// A header by its name, or by CDO's field names: "urn:schemas:mailheader:&lt;header&gt;", and the message fields of
+		/// "urn:schemas:httpmail:" (the addresses, the subject, whether it has attachments).
+		/// </summary>
 		public bool GetHeader(string name, out string fieldValue)
 		{
-			fieldValue = _message.Headers[name];
+			string field = HttpMailField(name);
+			switch (field)
+			{
+				case null:
+					fieldValue = _message.Headers[HeaderName(name)];
+					break;
+				case "fromemail":
+					fieldValue = _message.From.Mailboxes.Select(m => m.Address).FirstOrDefault();
+					break;
+				case "sender":
+					fieldValue = _message.Sender == null ? null : _message.Sender.ToString();
+					break;
+				case "subject":
+					fieldValue = _message.Subject;
+					break;
+				case "hasattachment":
+					fieldValue = _message.Attachments.Any() ? "1" : "0";
+					break;
+				default:
+					fieldValue = _message.Headers[field];
+					break;
+			}
 			return fieldValue != null;
 		}
 
+		/// <summary>Sets a header, by its name or by CDO's "urn:schemas:mailheader:&lt;header&gt;".</summary>
 		public void SetHeader(string fieldName, string fieldValue)
 		{
-			_message.Headers[fieldName] = fieldValue;
+			_message.Headers[HeaderName(fieldName)] = fieldValue;
+		}
+
+		private static string HeaderName(string name)
+		{
+			const string mailHeader = "urn:schemas:mailheader:";
+			return name.StartsWith(mailHeader, StringComparison.OrdinalIgnoreCase) ? name.Substring(mailHeader.Length) : name;
+		}
+
+		/// <summary>The field of an "urn:schemas:httpmail:" name (spelt "shemas" by some callers), else null.</summary>
+		private static string HttpMailField(string name)
+		{
+			foreach (string prefix in new[] { "urn:schemas:httpmail:", "urn:shemas:httpmail:" })
+			{
+				if (name.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
+				{
+					return name.Substring(prefix.Length).ToLowerInvariant();
+				}
+			}
+			return null;
 		}
 
 		public void BeginUpdate()
