@@ -87,7 +87,8 @@ namespace PellaLor.Enterprise.UserDirectory
 
 		private string NamingContext(string name)
 		{
-			using (DirectoryEntry rootDSE = new DirectoryEntry(LdapPath("rootDSE")))
+			// Mono's directory client reads the root DSE at the empty name (it takes "rootDSE" for a malformed name)
+			using (DirectoryEntry rootDSE = new DirectoryEntry(LdapPath(System.Environment.OSVersion.Platform == PlatformID.Unix ? "" : "rootDSE")))
 			{
 				return Convert.ToString(rootDSE.Properties[name].Value);
 			}
@@ -330,11 +331,11 @@ namespace PellaLor.Enterprise.UserDirectory
 
 		private ActiveDirectoryUser CreateUser(SearchResult result)
 		{
-			string uniqueID = result.Properties["objectGUID"].Count > 0 ? new Guid((byte[])result.Properties["objectGUID"][0]).ToString("D") : Value(result, "distinguishedName");
+			string uniqueID = ObjectID(result);
 			string primary = Value(result, "mail");
 			ArrayList addresses = new ArrayList();
 			addresses.Add(primary);
-			foreach (object proxy in result.Properties["proxyAddresses"])
+			foreach (object proxy in (System.Collections.IEnumerable)result.Properties["proxyAddresses"] ?? new object[0])
 			{
 				string address = Convert.ToString(proxy);
 				if (address.StartsWith("smtp:", StringComparison.OrdinalIgnoreCase) && !addresses.Contains(address.Substring(5)))
@@ -366,9 +367,24 @@ namespace PellaLor.Enterprise.UserDirectory
 			return slash < 0 ? path : path.Substring(slash + 1);
 		}
 
+		/// <summary>
+		/// The object's GUID (which the LDAP client may hand as bytes, or as their UTF-8 text), or its distinguished name
+		/// where it has none.
+		/// </summary>
+		private static string ObjectID(SearchResult result)
+		{
+			if (result.Properties["objectGUID"] == null || result.Properties["objectGUID"].Count == 0)
+				return Value(result, "distinguishedName");
+			object value = result.Properties["objectGUID"][0];
+			byte[] bytes = value as byte[] ?? System.Text.Encoding.UTF8.GetBytes(Convert.ToString(value));
+			return bytes.Length == 16 ? new Guid(bytes).ToString("D") : Convert.ToString(value);
+		}
+
+		/// <summary>The first value of the property; "" when the entry has none (Mono's client then has no collection).</summary>
 		private static string Value(SearchResult result, string name)
 		{
-			return result.Properties[name].Count > 0 ? Convert.ToString(result.Properties[name][0]) : "";
+			ResultPropertyValueCollection values = result.Properties[name];
+			return values != null && values.Count > 0 ? Convert.ToString(values[0]) : "";
 		}
 
 		#endregion
@@ -407,7 +423,7 @@ namespace PellaLor.Enterprise.UserDirectory
 				searcher.Filter = "(objectClass=group)";
 				foreach (SearchResult result in searcher.FindAll())
 				{
-					string uniqueID = result.Properties["objectGUID"].Count > 0 ? new Guid((byte[])result.Properties["objectGUID"][0]).ToString("D") : Value(result, "distinguishedName");
+					string uniqueID = ObjectID(result);
 					groups.Add(new ActiveDirectoryGroup(uniqueID, Value(result, "cn"), Value(result, "sAMAccountName"), domain));
 				}
 			}

@@ -67,8 +67,13 @@ namespace Mono.Data.SqliteClient
 			get { return _connection; }
 		}
 
+		/// <summary>Opens the connection; one that is open already stays as it is.</summary>
 		public void Open()
 		{
+			if (_connection.State == ConnectionState.Open)
+			{
+				return;
+			}
 			_connection.Open();
 			if (_busyTimeout > 0)
 			{

@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using PellaLor.Tests.UserDirectory;
+
+namespace PellaLor.Tests.EnterpriseService
+{
+	/// <summary>
+	/// An installation of the older Enterprise line in a folder of its own: its programs (bin/Enterprise copied to
+	/// bin/), the database folder, a registry of its own (MONO_REGISTRY_PATH) whose installation data names the licence
+	/// server stand-in on a free loopback port, the directory server the test gives and a free port for the connector's
+	/// remoting server, and the licence server stand-in, whose refusals it collects. The service runs from there.
+	/// </summary>
+	internal sealed class EnterpriseInstallation : IDisposable
+	{
+		// the module sections of the Exchange connector (ExchangeServerBase) and of the Active Directory directory
+		private const string ConnectorModule = "e000835d-eefb-41e2-afea-d77c7795c78d";
+		private const string DirectoryModule = "5b0c7e52-61a4-4c8e-9e55-2d3a4f6b8c17";
+
+		private readonly Process _licenseServer;
+		private readonly List<string> _refused = new List<string>();
+		private Process _service;
+
+		public EnterpriseInstallation(string directoryServer)
+		{
+			Directory.CreateDirectory(Path.Combine(Root, "db/SQLite"));
+			Copy(Path.Combine(TestEnvironment.BinPath, "Enterprise"), BinPath);
+			RemotingPort = FreePort();
+			int licensePort = FreePort();
+			Registry("installation", "<value name=\"Connect\" type=\"string\">http://127.0.0.1:" + licensePort + "/enterprise/connect/license6.asmx</value>" +
+				"<value name=\"Identity\" type=\"string\">" + Guid.NewGuid().ToString("D") + "</value>");
+			Registry("enterprise/modules/" + ConnectorModule, "<value name=\"Remoting\" type=\"int\">" + RemotingPort + "</value>");
+			Registry("enterprise/modules/" + DirectoryModule, "<value name=\"DirectoryServer\" type=\"string\">" + directoryServer + "</value>");
+
+			ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(TestEnvironment.BinPath, "LicenseServer.exe") + "\" " + licensePort);
+			start.UseShellExecute = false;
+			start.RedirectStandardOutput = true;
+			_licenseServer = Process.Start(start);
+			_licenseServer.OutputDataReceived += (sender, e) => { if (e.Data != null && e.Data.StartsWith("refused")) lock (_refused) _refused.Add(e.Data); };
+			_licenseServer.BeginOutputReadLine();
+		}
+
+		public string Root { get; } = Path.Combine(Path.GetTempPath(), "enterprise-" + Guid.NewGuid().ToString("N"));
+
+		public string BinPath
+		{
+			get { return Path.Combine(Root, "bin"); }
+		}
+
+		public int RemotingPort { get; private set; }
+
+		/// <summary>The calls the licence server stand-in refused: "refused &lt;method&gt; &lt;path&gt; &lt;SOAP action&gt;".</summary>
+		public string[] Refused
+		{
+			get { lock (_refused) return _refused.ToArray(); }
+		}
+
+		/// <summary>What the installation's exception logs hold.</summary>
+		public string ExceptionLog
+		{
+			get
+			{
+				string folder = Path.Combine(Root, "Logs/ExceptionLogs");
+				string text = "";
+				if (Directory.Exists(folder))
+					foreach (string file in Directory.GetFiles(folder))
+						using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+							text += reader.ReadToEnd();
+				return text;
+			}
+		}
+
+		public Process Service
+		{
+			get { return _service; }
+		}
+
+		/// <summary>Starts the service PellaLor.exe under mono-service, as the README does.</summary>
+		public void Start()
+		{
+			ProcessStartInfo start = new ProcessStartInfo("mono-service", "--no-daemon -l:\"" + Path.Combine(Root, "PellaLor.lock") + "\" PellaLor.exe");
+			start.UseShellExecute = false;
+			start.WorkingDirectory = BinPath;
+			start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
+			start.EnvironmentVariables["MONO_IOMAP"] = "all";
+			_service = Process.Start(start);
+		}
+
+		/// <summary>Waits up to a minute for the condition; false when it did not come.</summary>
+		public static bool WaitFor(Func<bool> condition)
+		{
+			for (int attempt = 0; attempt != 300; attempt++)
+			{
+				if (condition())
+					return true;
+				Thread.Sleep(200);
+			}
+			return false;
+		}
+
+		public static bool Listens(int port)
+		{
+			try
+			{
+				using (new TcpClient("127.0.0.1", port))
+					return true;
+			}
+			catch (SocketException)
+			{
+				return false;
+			}
+		}
+
+		public void Dispose()
+		{
+			if (_service != null)
+			{
+				TestEnvironment.Terminate(_service, 30000);
+				_service.Dispose();
+			}
+			TestEnvironment.Kill(_licenseServer);
+			_licenseServer.Dispose();
+			Directory.Delete(Root, true);
+		}
+
+		private void Registry(string key, string values)
+		{
+			string folder = Path.Combine(Root, "registry/LocalMachine/software/pellalor/" + key);
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(Path.Combine(folder, "values.xml"), "<values>" + values + "</values>");
+		}
+
+		private static void Copy(string source, string target)
+		{
+			Directory.CreateDirectory(target);
+			foreach (string file in Directory.GetFiles(source))
+				File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
+			foreach (string folder in Directory.GetDirectories(source))
+				Copy(folder, Path.Combine(target, Path.GetFileName(folder)));
+		}
+
+		private static int FreePort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+	}
+}
