@@ -6,7 +6,7 @@ using System.Collections.Specialized;
 using PellaLor.Enterprise;
 using PellaLor.Enterprise.MailServer;
 using PellaLor.Enterprise.Core;
-using PellaLor.Enterprise.Configuration;
+using static PellaLor.Enterprise.Configuration;
 using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Enterprise.Tools;
 using PellaLor.Enterprise.Diagnostics;

@@ -4,7 +4,7 @@ using System.Data;
 using System.Threading;
 using System.Collections.Specialized;
 
-using PellaLor.Enterprise.Configuration;
+using static PellaLor.Enterprise.Configuration;
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Enterprise.MailServer;
 using PellaLor.Enterprise.Web.Text;

@@ -8,7 +8,7 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using PellaLor.Enterprise.Tools;
 using PellaLor.Enterprise.Diagnostics;
-using PellaLor.Enterprise.Configuration;
+using static PellaLor.Enterprise.Configuration;
 using PellaLor.Enterprise.Web.Controls;
 using PellaLor.Enterprise.Web.Text;
 using PellaLor.Enterprise.Web.Tools;

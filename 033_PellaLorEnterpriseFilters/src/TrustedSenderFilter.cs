@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 using System.Web;
 using System.Web.Caching;
 using PellaLor.Enterprise;
-using PellaLor.Enterprise.Configuration;
+using static PellaLor.Enterprise.Configuration;
 using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Enterprise.MailServer;
