@@ -134,7 +134,7 @@ namespace PellaLor.Tests.EnterpriseService
 			File.WriteAllText(Path.Combine(folder, "values.xml"), "<values>" + values + "</values>");
 		}
 
-		private static void Copy(string source, string target)
+		internal static void Copy(string source, string target)
 		{
 			Directory.CreateDirectory(target);
 			foreach (string file in Directory.GetFiles(source))

@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace PellaLor.Tests.EnterpriseService
+{
+	[Collection("Process state")]
+	public class EnterpriseDataTests
+	{
+		/// <summary>
+		/// 050's data manager finds the SQLite provider (049) in the installation's Data folder, which makes sem.dat from
+		/// its schema; a setting, a user and his statistics saved through it are read back.
+		/// </summary>
+		[Fact]
+		public void SettingsUsersAndStatisticsAreSavedAndReadBackThroughTheDataManagerOverSQLite()
+		{
+			string root = Path.Combine(Path.GetTempPath(), "enterprise-" + Guid.NewGuid().ToString("N"));
+			string registry = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
+			try
+			{
+				EnterpriseInstallation.Copy(Path.Combine(TestEnvironment.BinPath, "Enterprise"), Path.Combine(root, "bin"));
+				Directory.CreateDirectory(Path.Combine(root, "db/SQLite"));
+				// the line's registry is the installation's own (Mono's registry reads the variable in each domain)
+				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(root, "registry"));
+				AppDomainSetup setup = new AppDomainSetup();
+				setup.ApplicationBase = Path.Combine(root, "bin");
+				AppDomain domain = AppDomain.CreateDomain("PellaLor", null, setup);
+				// the service's Main, outside mono-service, only says how it is started; its assembly is then the domain's entry
+				domain.ExecuteAssembly(Path.Combine(root, "bin/PellaLor.exe"));
+				EnterpriseDataProbe probe = (EnterpriseDataProbe)domain.CreateInstanceFromAndUnwrap(typeof(EnterpriseDataProbe).Assembly.Location, typeof(EnterpriseDataProbe).FullName);
+
+				string[] read = probe.SaveAndReadBack("0a1b2c3d-0000-4000-8000-00000000abcd", "bob@corp.test", "{0E80578D-63BA-4308-964C-D19335BC25B6}");
+
+				Assert.Equal(new string[] { "3", "12", "0a1b2c3d-0000-4000-8000-00000000abcd", "1" }, read);
+				Assert.True(File.Exists(Path.Combine(root, "db/SQLite/sem.dat")));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
+				Directory.Delete(root, true);
+			}
+		}
+	}
+}
