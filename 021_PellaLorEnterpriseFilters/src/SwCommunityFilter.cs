@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Collections.Specialized;
 
-using SwCFilter;
 using PellaLor.Enterprise;
 using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Tools;

@@ -23,7 +23,10 @@ namespace PellaLor.Enterprise.Filters
                                                                       UNKNOWN = -1,
                                                                       BLOCK_ALL_BUT= 0,
                                                                       ALLOW_ALL_BUT= 1,
-                                                                      DISABLED = 2
+                                                                      DISABLED = 2,
+                                                                      // the names the filter (LanguageFilter) gives the lists' kinds
+                                                                      IGNORE_ALL = BLOCK_ALL_BUT,
+                                                                      ALLOW_ALL = ALLOW_ALL_BUT
                                                                     }
     internal enum MAILPROCESSTYPE                                   : short
                                                                     {

@@ -213,34 +213,20 @@ namespace PellaLor.Enterprise
 			get { return FilterManagerFactory.GetFilterManager(FilterManagerType.EMAIL); }
 		}
 
+		// The verdicts (flags) that block or delete a message, and those that let it through.
+		private const FILTER_RESPONSE BLOCKING = FILTER_RESPONSE.adBlock | FILTER_RESPONSE.adDelete | FILTER_RESPONSE.adUserBlock | FILTER_RESPONSE.adUserDelete | FILTER_RESPONSE.SPAM_BY_BLACKLIST;
+		private const FILTER_RESPONSE PASSING = FILTER_RESPONSE.adIgnore | FILTER_RESPONSE.adUserIgnore | FILTER_RESPONSE.TRUSTED;
+
 		/// <summary>Whether a filter's verdict ends the run and blocks (or deletes) the message.</summary>
 		internal static bool IsBlocking(FILTER_RESPONSE response)
 		{
-			switch (response)
-			{
-				case FILTER_RESPONSE.adBlock:
-				case FILTER_RESPONSE.adDelete:
-				case FILTER_RESPONSE.adUserBlock:
-				case FILTER_RESPONSE.adUserDelete:
-				case FILTER_RESPONSE.SPAM_BY_BLACKLIST:
-					return true;
-				default:
-					return false;
-			}
+			return response > 0 && (response & BLOCKING) != 0;
 		}
 
 		/// <summary>Whether a filter's verdict ends the run and lets the message through (a sender that is trusted).</summary>
 		internal static bool IsPassing(FILTER_RESPONSE response)
 		{
-			switch (response)
-			{
-				case FILTER_RESPONSE.adIgnore:
-				case FILTER_RESPONSE.adUserIgnore:
-				case FILTER_RESPONSE.TRUSTED:
-					return true;
-				default:
-					return false;
-			}
+			return response > 0 && (response & PASSING) != 0 && !IsBlocking(response);
 		}
 
 		/// <summary>

@@ -150,7 +150,7 @@ namespace PellaLor.Enterprise
 		/// int.MinValue is treated as the default group, -1. An unknown group is cloned from the
 		/// default group once and then served from the shared map.
 		/// </summary>
-		public static IUserGroupConfiguration GetUserGroupConfiguration ( int userGroupID ) 
+		public static UserGroupConfiguration GetUserGroupConfiguration ( int userGroupID ) 
 		{
 			// the default one
 			if ( userGroupID == int.MinValue ) 
@@ -173,7 +173,7 @@ namespace PellaLor.Enterprise
 				}
 				_configurationMap[ userGroupID ] = retUserGroupConfiguration ;
 			}
-			return retUserGroupConfiguration ;
+			return ( UserGroupConfiguration ) retUserGroupConfiguration ;
 		}
 
 		public int DefaultLanguage

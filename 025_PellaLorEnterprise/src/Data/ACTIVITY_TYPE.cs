@@ -64,5 +64,10 @@ namespace PellaLor.Enterprise.Diagnostics
 		StatisticsComplete              =  adUnspecified,
 		// The name the service (037) gives the failure of its start.
 		SYSTEMERROR                     =  adUnspecified,
+		// The names the community (021) and trusted sender (033) filters give a user's blocking and unblocking.
+		UserBlocksMessage               =  adMessageUserBlocked,
+		BLOCK_MESSAGES                  =  adMessageUserBlocked,
+		UserNotifySpam                  =  adMessageUserUnBlocked,
+		UNBLOCK_MESSAGES                =  adMessageUserUnBlocked,
     }
 }

@@ -41,5 +41,9 @@ namespace PellaLor.Enterprise.Diagnostics
 		// The names the SQLite data provider (049) gives the levels: faults of the system and of a user's data.
 		System      = Important,
 		User        = Medium,
+		// The names the filters (021, 033) give the levels.
+		MoreInfo    = Verbose,
+		USAGE       = Medium,
+		SQL         = Important,
 	}
 }

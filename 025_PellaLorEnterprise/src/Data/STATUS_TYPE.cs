@@ -40,5 +40,7 @@ namespace PellaLor.Enterprise.Diagnostics
 		Ok                              =  adOK,
 		// The name the service (037) gives the failure of its start.
 		CRITICAL                        =  adError,
+		// The name the trusted sender filter (033) gives it.
+		ERROR                           =  adError,
     }
 }

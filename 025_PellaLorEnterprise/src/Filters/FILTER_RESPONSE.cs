@@ -62,6 +62,21 @@ namespace PellaLor.Enterprise.Filters
 		    SPAM_FROM_GALROTRO	 = adIgnore,
 		    TRUSTED			 = 256,
 		    SUSPECT			 = 512,
-		    SPAM_BY_BLACKLIST	 = 1024
+		    SPAM_BY_BLACKLIST	 = 1024,
+		    // The names the filters (021, 024, 026, 030, 033) give their verdicts: no verdict, spam, a sender that must
+		    // not be taken for spam or that is trusted (the run stops), a user's own choice, the user's setting that ends
+		    // the run without a verdict.
+		    RES_OK				 = adUnspecified,
+		    NO_ACTION			 = adUnspecified,
+		    NOT_APPLIED		 = adUnspecified,
+		    RESPONSE_NONE		 = adUnspecified,
+		    RES_SPAM			 = adBlock,
+		    MAIL_BLOCKED		 = adBlock,
+		    MUST_NOT_BE_SPAM	 = adIgnore,
+		    RESPONSE_ACCEPT_STOP = TRUSTED,
+		    RESPONSE_ACCEPT_CLIENT_OVERRIDE = adUserIgnore,
+		    USER_PASS			 = adUserIgnore,
+		    USER_BLOCK			 = adUserBlock,
+		    DONT_CONTINUE		 = 2048
 	}
 }

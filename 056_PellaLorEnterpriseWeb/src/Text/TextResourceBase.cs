@@ -336,7 +336,7 @@ namespace PellaLor.Enterprise.Web.Text
             foreach (string section in sections.Keys)
             {
                 // Insert section header
-                sb.AppendFormat("{0}{0}[{1}]{0}{0}", Environment.NewLine, section);
+                sb.AppendFormat("{0}{0}[{1}]{0}{0}", System.Environment.NewLine, section);
 
                 ArrayList items = sections[section] as ArrayList;
                 for (int id = 0; id < items.Count; id++)
@@ -344,7 +344,7 @@ namespace PellaLor.Enterprise.Web.Text
                     if (items[id] != null)
                     {
                         // Insert ids and value
-                        sb.AppendFormat("{0}\t= {1}{2}", id, Convert.ToString(items[id]).Replace(Environment.NewLine, "\\n"), Environment.NewLine);
+                        sb.AppendFormat("{0}\t= {1}{2}", id, Convert.ToString(items[id]).Replace(System.Environment.NewLine, "\\n"), System.Environment.NewLine);
                     }
                 }
             }
@@ -393,7 +393,7 @@ namespace PellaLor.Enterprise.Web.Text
                 {
                     if (i + 1 != count && text[i] == '\\' && text[i + 1] == 'n')
                     {
-                        sb.Append(Environment.NewLine);
+                        sb.Append(System.Environment.NewLine);
                         i++;
                     }
                     else
