@@ -18,6 +18,8 @@ using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Web;
 using PellaLor.Enterprise.Web.Text;
 using PellaLor.Enterprise.Web.Mail;
+using static PellaLor.Enterprise.Filters.AntivirusFilterConfiguration;
+using ICSharpCode.SharpZipLib.Zip;
 
 namespace PellaLor.Enterprise.Filters {
 	public class AntivirusFilter : MarshalByRefObject, ISMTPfilter, ISPAMfilter, IFilter, IModule, ICaching, IDisposable, ITranslatable {
@@ -82,9 +84,9 @@ namespace PellaLor.Enterprise.Filters {
 			"Email Content has been replaced by <i>Anti-Virus Security</i>!",//TextIDReplacedEmailContent
 			"WARNING: Malware has been detected!",//TextIDMalwareAlert
 			"<i>Anti-Virus Security</i> is a technology that protects the recipient's computer from potentially unsafe network traffic, like malicious attachments. There are good and bad intelligence types: Adware, Hijackers, Key loggers and Spyware are <font color=\"green\"><b>intelligence</b></font>. Trojans, Virus and Worm are <font color=\"red\"><b>malware</b></font>.<br/><</font><a href=\"http://www.vendor.example/enterprise/permlink.aspx?lid=6003\" target=\"_blank\">please click here for a list of all supported viruses</a>.",//TextIDModuleDescriptionHeader
-			"Malicious content has been deleted{1}.[{0}]" + Environment.NewLine + "Infected attachments have been removed.\"replacement.txt\" has been added to the top of the email.",//TextIDMissingLicense
-			"Malware detected: {0}" + Environment.NewLine + Environment.NewLine + "Malicious content has been deleted.",//TextIDInfectionMessageDeleted
-			"Malware detected: {0}" + Environment.NewLine + Environment.NewLine + "Email moved to QUARANTINED.zip. Password: {2}",//TextIDInfectionMessageAttached
+			"Malicious content has been deleted{1}.[{0}]" + System.Environment.NewLine + "Infected attachments have been removed.\"replacement.txt\" has been added to the top of the email.",//TextIDMissingLicense
+			"Malware detected: {0}" + System.Environment.NewLine + System.Environment.NewLine + "Malicious content has been deleted.",//TextIDInfectionMessageDeleted
+			"Malware detected: {0}" + System.Environment.NewLine + System.Environment.NewLine + "Email moved to QUARANTINED.zip. Password: {2}",//TextIDInfectionMessageAttached
 			"Enabled",//TextIDEnabled
 			"Disabled",//TextIDDisabled
 			"Filter state:<br/>Sets the filter integration state.",//TextIDFilterState
@@ -368,8 +370,8 @@ namespace PellaLor.Enterprise.Filters {
 					if (_virusCore.Scan(buffer, Convert.ToUInt32(buffer.Length),
 						filterConfig.ScanSpyware,
 						filterConfig.ScanVirus,
-						filterConfig.ScanType,
-						filterConfig.HeuristicLevel,
+						(AntivirusCore.AVE_Scan_type_t)filterConfig.ScanType,
+						(AntivirusCore.AVE_Heu_level_t)filterConfig.HeuristicLevel,
 						out ScanReference,
 						out retryCount)) {
 						if (retryCount > 0) {
@@ -414,7 +416,7 @@ namespace PellaLor.Enterprise.Filters {
 						string html = Encoding.UTF8.GetString(_infectionMailContent);
 						html = html.Replace("{TITLE}", TextResourceBase.GetText(languageID, AntivirusFilter.TEXT_SECTION, AntivirusFilter.TextIDReplacedEmailContent, TEXT[AntivirusFilter.TextIDReplacedEmailContent]));
 						html = html.Replace("{HEADER}", TextResourceBase.GetText(languageID, AntivirusFilter.TEXT_SECTION, AntivirusFilter.TextIDMalwareAlert, TEXT[AntivirusFilter.TextIDMalwareAlert]));
-						html = html.Replace("{INFECTIONMESSAGE}", newTxtBody.Replace(AntivirusFilter.DEFAULT_ZIP_PASSWORD, "<b>" + AntivirusFilter.DEFAULT_ZIP_PASSWORD + "</b>").Replace(Environment.NewLine, "<br>"));
+						html = html.Replace("{INFECTIONMESSAGE}", newTxtBody.Replace(AntivirusFilter.DEFAULT_ZIP_PASSWORD, "<b>" + AntivirusFilter.DEFAULT_ZIP_PASSWORD + "</b>").Replace(System.Environment.NewLine, "<br>"));
 						fMail.HtmlBody = html;
 
 						MailHelper.PrepareHtmlBody(fMail, Configuration.InstallationPath + "\\Images\\");
@@ -494,8 +496,8 @@ namespace PellaLor.Enterprise.Filters {
 
 									} else
 										if (textID == TextIDInfectionMessageAttached) {
-											text = String.Format(text, "{0}" + Environment.NewLine + Environment.NewLine,
-												Environment.NewLine + Environment.NewLine,
+											text = String.Format(text, "{0}" + System.Environment.NewLine + System.Environment.NewLine,
+												System.Environment.NewLine + System.Environment.NewLine,
 												DEFAULT_ZIP_PASSWORD);
 										} else
 											if (textID == TextIDFilterState) {

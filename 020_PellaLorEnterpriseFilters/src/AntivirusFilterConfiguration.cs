@@ -58,7 +58,9 @@ namespace PellaLor.Enterprise.Filters
             ReplaceContentWithSafeContent,
             ReplaceContentWithSafeContentAttachOriginal,
 			DeleteEmail,
-            LeaveEmailIntact
+            LeaveEmailIntact,
+            // the name the filter (AntivirusFilter) gives the replacing of the infected content
+            DeleteInfectedContent = ReplaceContentWithSafeContent
         }
         public enum DetectionTypeEnum : short
         {            

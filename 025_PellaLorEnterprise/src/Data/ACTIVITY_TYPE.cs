@@ -69,5 +69,7 @@ namespace PellaLor.Enterprise.Diagnostics
 		BLOCK_MESSAGES                  =  adMessageUserBlocked,
 		UserNotifySpam                  =  adMessageUserUnBlocked,
 		UNBLOCK_MESSAGES                =  adMessageUserUnBlocked,
+		// The name the antivirus filter (020) gives a failure of its engine.
+		MANAGEMENT                      =  adUnspecified,
     }
 }

@@ -42,5 +42,6 @@ namespace PellaLor.Enterprise.Diagnostics
 		CRITICAL                        =  adError,
 		// The name the trusted sender filter (033) gives it.
 		ERROR                           =  adError,
+		FAILURE                         =  adError,
     }
 }

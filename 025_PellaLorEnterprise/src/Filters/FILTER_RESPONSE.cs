@@ -77,6 +77,11 @@ namespace PellaLor.Enterprise.Filters
 		    RESPONSE_ACCEPT_CLIENT_OVERRIDE = adUserIgnore,
 		    USER_PASS			 = adUserIgnore,
 		    USER_BLOCK			 = adUserBlock,
-		    DONT_CONTINUE		 = 2048
+		    DONT_CONTINUE		 = 2048,
+		    // The names the antivirus filter (020) gives its verdicts: the mail's infected content replaced (its answer
+		    // takes the mail's place), the mail to be deleted, no verdict.
+		    MODIFIED			 = adBlock,
+		    DELETED			 = adDelete,
+		    INCOMPLETE			 = adUnspecified
 	}
 }

@@ -64,7 +64,9 @@ namespace PellaLor.Enterprise.UserDirectory
         EXCHANGE2000_PUBLICFOLDER	= adPublicFolder,
         PublicFolder			= adPublicFolder,
         PUBLIC_FOLDER			= adPublicFolder,
-        ALL						= adUser | adDistributionGroup | adPublicFolder | adSecurityGroup | USER_CONTACT
+        ALL						= adUser | adDistributionGroup | adPublicFolder | adSecurityGroup | USER_CONTACT,
+        // The name the antivirus filter (020) gives the lookup of a mail's recipient, of any type.
+        MESSAGE_RECIPIENT		= ALL
     }
 
     /// <summary>

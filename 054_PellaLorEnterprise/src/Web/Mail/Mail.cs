@@ -14,6 +14,7 @@ namespace PellaLor.Enterprise.Web.Mail
 	public class Mail : IMail
 	{
 		private MimeMessage _message = new MimeMessage();
+		private readonly System.Collections.Generic.List<MimeEntity> _images = new System.Collections.Generic.List<MimeEntity>();
 		private bool _autoGenerateTextBody;
 
 		public string FromEmail
@@ -44,13 +45,13 @@ namespace PellaLor.Enterprise.Web.Mail
 		public string HtmlBody
 		{
 			get { return _message.HtmlBody ?? ""; }
-			set { SetBodies(TextBody, value); }
+			set { SetBodies(TextBody, value, true); }
 		}
 
 		public string TextBody
 		{
 			get { return _message.TextBody ?? ""; }
-			set { SetBodies(value, _message.HtmlBody); }
+			set { SetBodies(value, _message.HtmlBody, true); }
 		}
 
 		public string RFC822
@@ -69,6 +70,7 @@ namespace PellaLor.Enterprise.Web.Mail
 				{
 					_message = MimeMessage.Load(stream);
 				}
+				_images.Clear();
 			}
 		}
 
@@ -99,7 +101,7 @@ namespace PellaLor.Enterprise.Web.Mail
 
 		public void ClearAttachments()
 		{
-			SetBodies(TextBody, _message.HtmlBody);
+			SetBodies(TextBody, _message.HtmlBody, false);
 		}
 
 		public void GetStream(ref ADODB.Stream stream)
@@ -202,6 +204,7 @@ namespace PellaLor.Enterprise.Web.Mail
 			BodyBuilder builder = Builder();
 			MimeEntity image = builder.LinkedResources.Add(path);
 			image.ContentId = cid;
+			_images.Add(image);
 			_message.Body = builder.ToMessageBody();
 			return cid;
 		}
@@ -246,13 +249,24 @@ namespace PellaLor.Enterprise.Web.Mail
 			{
 				builder.Attachments.Add(attachment);
 			}
+			foreach (MimeEntity image in _images)
+			{
+				builder.LinkedResources.Add(image);
+			}
 			return builder;
 		}
 
-		/// <summary>The mail with these bodies alone (no attachment), the text body made from the HTML one if asked.</summary>
-		private void SetBodies(string text, string html)
+		/// <summary>
+		/// The mail with these bodies, its images and, if asked, its attachments; the text body made from the HTML one
+		/// if asked.
+		/// </summary>
+		private void SetBodies(string text, string html, bool keepAttachments)
 		{
-			BodyBuilder builder = new BodyBuilder();
+			BodyBuilder builder = Builder();
+			if (!keepAttachments)
+			{
+				builder.Attachments.Clear();
+			}
 			builder.TextBody = String.IsNullOrEmpty(text) && _autoGenerateTextBody && html != null ? System.Text.RegularExpressions.Regex.Replace(html, "<[^>]*>", "") : text;
 			builder.HtmlBody = html;
 			_message.Body = builder.ToMessageBody();
