@@ -3,14 +3,16 @@ using System;
 using System.Data;
 using enterprise::PellaLor.Enterprise;
 using enterprise::PellaLor.Enterprise.Data;
+using enterprise::PellaLor.Enterprise.MailServer;
+using enterprise::PellaLor.Enterprise.Tools.IO;
 using enterprise::PellaLor.Enterprise.UserDirectory;
 
 namespace PellaLor.Tests.EnterpriseService
 {
 	/// <summary>
-	/// Runs in an application domain of the older line's installation, whose entry assembly is its PellaLor.exe (so that
-	/// the line finds its installation, its Data folder and its database as the service does): the data manager's work
-	/// there. Its members name no type of the line, so that the test's own domain loads none.
+	/// Runs in an application domain of the older line's installation (for the data manager's work one whose entry
+	/// assembly is its PellaLor.exe, so that the line finds its installation, its Data folder and its database as the
+	/// service does). Its members name no type of the line, so that the test's own domain loads none.
 	/// </summary>
 	public sealed class EnterpriseDataProbe : MarshalByRefObject
 	{
@@ -41,6 +43,21 @@ namespace PellaLor.Tests.EnterpriseService
 				data.GetUserUniqueIdByEmail(address.ToUpper()),
 				blocked.ToString()
 			};
+		}
+	
+		/// <summary>
+		/// Hands a mail to the service's connector over .NET remoting as 023's SMTP sink does: the SMTP check of its
+		/// recipients and sender, then the mail saved (obscured) to a file of the folder given and its processing; returns
+		/// the check's answer and the verdict's answer (empty when the mail goes through as it is).
+		/// </summary>
+		public string[] HandToConnector(string address, string messageID, string mail, string folder, string from, string[] to)
+		{
+			System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(new System.Runtime.Remoting.Channels.Tcp.TcpClientChannel(), false);
+			IExchangeServer server = (IExchangeServer)Activator.GetObject(typeof(IExchangeServer), address);
+			int check = server.DoSMTPCheck(to, from);
+			string filename = System.IO.Path.Combine(folder, Guid.NewGuid().ToString("D") + ".tmp");
+			MessageFileStore.SaveMessage(ref mail, filename, mail.Length);
+			return new string[] { check.ToString(), server.ProcessSMTPMessage(messageID, filename, from, to) };
 		}
 	}
 }

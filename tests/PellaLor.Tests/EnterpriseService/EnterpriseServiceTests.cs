@@ -1,4 +1,5 @@
 using System;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using PellaLor.Tests.UserDirectory;
@@ -29,6 +30,39 @@ namespace PellaLor.Tests.EnterpriseService
 				Assert.DoesNotContain("PellaLor failed to start", installation.ExceptionLog);
 				Assert.False(Directory.Exists(Path.Combine(installation.Root, "registry/LocalMachine/software/pellalor/enterprise/licensing")) &&
 					File.Exists(Path.Combine(installation.Root, "registry/LocalMachine/software/pellalor/enterprise/licensing/values.xml")));
+			}
+		}
+
+		/// <summary>
+		/// A mail to a user of the directory, handed to the service's connector (PellaLorExServer) over remoting as 023's SMTP
+		/// sink hands it: the check finds a local recipient, the engine runs the mail through the filters of his user
+		/// group (each counts it in his statistics) and its answer comes back: none for a mail that no filter blocks.
+		/// </summary>
+		[Fact]
+		public void AMailHandedToTheConnectorRunsThroughTheUsersFiltersAndTheVerdictComesBack()
+		{
+			Guid alice = new Guid("61616161-6262-6363-6464-656566666767");
+			using (LdapServer directory = new LdapServer(LdapServer.User(alice, "alice", "Alice", "Smith", "alice@corp.test")))
+			using (EnterpriseInstallation installation = new EnterpriseInstallation(directory.Server))
+			{
+				installation.Start();
+				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(installation.RemotingPort)), installation.ExceptionLog);
+
+				AppDomainSetup setup = new AppDomainSetup();
+				setup.ApplicationBase = installation.BinPath;
+				AppDomain domain = AppDomain.CreateDomain("sink", null, setup);
+				EnterpriseDataProbe sink = (EnterpriseDataProbe)domain.CreateInstanceFromAndUnwrap(typeof(EnterpriseDataProbe).Assembly.Location, typeof(EnterpriseDataProbe).FullName);
+				string mail = "Message-ID: <m1@example.test>\r\nFrom: bob@example.test\r\nTo: alice@corp.test\r\nSubject: Lunch\r\n\r\nAt noon?\r\n";
+				string[] answers = sink.HandToConnector("tcp://127.0.0.1:" + installation.RemotingPort + "/PellaLorExServer", "<m1@example.test>", mail,
+					installation.Root, "bob@example.test", new string[] { "alice@corp.test" });
+
+				Assert.Equal(new string[] { "1", "" }, answers);
+				using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(installation.Root, "db/SQLite/sem.dat") + ";Version=3;"))
+				{
+					connection.Open();
+					using (SQLiteCommand command = new SQLiteCommand("SELECT COUNT(DISTINCT filterGUID) FROM Statistic WHERE uniqueID='" + alice.ToString("D") + "' AND processed > 0", connection))
+						Assert.True(Convert.ToInt32(command.ExecuteScalar()) >= 1, installation.ExceptionLog);
+				}
 			}
 		}
 	}
