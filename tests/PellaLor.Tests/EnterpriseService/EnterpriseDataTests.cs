@@ -22,12 +22,7 @@ namespace PellaLor.Tests.EnterpriseService
 				Directory.CreateDirectory(Path.Combine(root, "db/SQLite"));
 				// the line's registry is the installation's own (Mono's registry reads the variable in each domain)
 				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(root, "registry"));
-				AppDomainSetup setup = new AppDomainSetup();
-				setup.ApplicationBase = Path.Combine(root, "bin");
-				AppDomain domain = AppDomain.CreateDomain("PellaLor", null, setup);
-				// the service's Main, outside mono-service, only says how it is started; its assembly is then the domain's entry
-				domain.ExecuteAssembly(Path.Combine(root, "bin/PellaLor.exe"));
-				EnterpriseDataProbe probe = (EnterpriseDataProbe)domain.CreateInstanceFromAndUnwrap(typeof(EnterpriseDataProbe).Assembly.Location, typeof(EnterpriseDataProbe).FullName);
+				EnterpriseDataProbe probe = EnterpriseInstallation.Probe(Path.Combine(root, "bin"), true);
 
 				string[] read = probe.SaveAndReadBack("0a1b2c3d-0000-4000-8000-00000000abcd", "bob@corp.test", "{0E80578D-63BA-4308-964C-D19335BC25B6}");
 

@@ -134,6 +134,22 @@ namespace PellaLor.Tests.EnterpriseService
 			File.WriteAllText(Path.Combine(folder, "values.xml"), "<values>" + values + "</values>");
 		}
 
+		/// <summary>
+		/// A probe in an application domain of the installation's programs (bin/), loaded from there as they are, so that
+		/// the line's assemblies it uses are that installation's; with the service's assembly as the domain's entry (its
+		/// Main, outside mono-service, only says how it is started) when the line must find its installation from it.
+		/// </summary>
+		internal static EnterpriseDataProbe Probe(string binPath, bool entryIsService)
+		{
+			File.Copy(typeof(EnterpriseDataProbe).Assembly.Location, Path.Combine(binPath, Path.GetFileName(typeof(EnterpriseDataProbe).Assembly.Location)), true);
+			AppDomainSetup setup = new AppDomainSetup();
+			setup.ApplicationBase = binPath;
+			AppDomain domain = AppDomain.CreateDomain("PellaLor", null, setup);
+			if (entryIsService)
+				domain.ExecuteAssembly(Path.Combine(binPath, "PellaLor.exe"));
+			return (EnterpriseDataProbe)domain.CreateInstanceAndUnwrap(typeof(EnterpriseDataProbe).Assembly.FullName, typeof(EnterpriseDataProbe).FullName);
+		}
+
 		internal static void Copy(string source, string target)
 		{
 			Directory.CreateDirectory(target);

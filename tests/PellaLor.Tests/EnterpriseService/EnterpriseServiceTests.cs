@@ -48,10 +48,7 @@ namespace PellaLor.Tests.EnterpriseService
 				installation.Start();
 				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(installation.RemotingPort)), installation.ExceptionLog);
 
-				AppDomainSetup setup = new AppDomainSetup();
-				setup.ApplicationBase = installation.BinPath;
-				AppDomain domain = AppDomain.CreateDomain("sink", null, setup);
-				EnterpriseDataProbe sink = (EnterpriseDataProbe)domain.CreateInstanceFromAndUnwrap(typeof(EnterpriseDataProbe).Assembly.Location, typeof(EnterpriseDataProbe).FullName);
+				EnterpriseDataProbe sink = EnterpriseInstallation.Probe(installation.BinPath, false);
 				string mail = "Message-ID: <m1@example.test>\r\nFrom: bob@example.test\r\nTo: alice@corp.test\r\nSubject: Lunch\r\n\r\nAt noon?\r\n";
 				string[] answers = sink.HandToConnector("tcp://127.0.0.1:" + installation.RemotingPort + "/PellaLorExServer", "<m1@example.test>", mail,
 					installation.Root, "bob@example.test", new string[] { "alice@corp.test" });
