@@ -17,6 +17,10 @@ namespace PellaLor.Enterprise
 		/// <summary>The name the Active Directory user (034) gives <see cref="Unknown"/>.</summary>
 		Undefined = Unknown,
 		/// <summary>The name the Exchange connector (027) gives <see cref="True"/>.</summary>
-		STATE_TRUE = True
+		STATE_TRUE = True,
+		/// <summary>The names the Exchange sinks' common logic (053's BaseEventHandler) gives the states.</summary>
+		UNKNOWN = Unknown,
+		TRUE = True,
+		FALSE = False
 	}
 }

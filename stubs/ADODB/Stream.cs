@@ -10,7 +10,17 @@ using System.Text;
 
 namespace ADODB
 {
-	public class Stream : IStream
+	/// <summary>The stream's interface, through which the older Enterprise line's sinks (053's BaseEventHandler) use it.</summary>
+	public interface _Stream
+	{
+		StreamTypeEnum Type { get; set; }
+		int Position { get; set; }
+		void Open(object Source, ConnectModeEnum Mode, StreamOpenOptionsEnum Options, string UserName, string Password);
+		object Read(int NumBytes);
+		void Write(object Buffer);
+	}
+
+	public class Stream : IStream, _Stream
 	{
 		private MemoryStream _data;
 
@@ -61,8 +71,13 @@ namespace ADODB
 			_data = new MemoryStream();
 		}
 
+		/// <summary>The bytes asked for from the position on; -1 (adReadAll) for all the rest.</summary>
 		public object Read(int NumBytes)
 		{
+			if (NumBytes == -1)
+			{
+				NumBytes = Size - Position;
+			}
 			byte[] buffer = new byte[Math.Max(0, Math.Min(NumBytes, Size - Position))];
 			int read = Data.Read(buffer, 0, buffer.Length);
 			return buffer.Length == read ? buffer : null;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using ADODB;
 using PellaLor.Enterprise;
-using PellaLor.Enterprise.MessageTransformation;
 using PellaLor.Enterprise.Tools.COM.ADO;
 using CDO;
 using System.Reflection;
@@ -51,6 +50,52 @@ namespace PellaLor.Enterprise.MailServer
 		/// </summary>
 		protected readonly PellaLor.Enterprise.Tools.ReaderWriterLock SyncObject = new PellaLor.Enterprise.Tools.ReaderWriterLock();
 
+		// what the connector's SMTP check answers (IExchangeServer.DoSMTPCheck): a mail to local users, whose content the
+		// verdict may replace, and a local user's mail out
+		internal const int BLOCK = (int)SMTPCheckResult.Local;
+		internal const int FLAGGED = (int)SMTPCheckResult.LocalFiltered;
+
+		/// <summary>
+		/// The sinks' debug entries: lines of the Exchange log folder's daily file while sink logging is on.
+		/// </summary>
+		internal sealed class DebugLog
+		{
+			private readonly BaseEventHandler _handler;
+
+			internal DebugLog(BaseEventHandler handler)
+			{
+				_handler = handler;
+			}
+
+			public void DebugEntry(string source, string message)
+			{
+				if (_handler._doSinkLogging)
+				{
+					_handler.LogToDirectory(DateTime.Now.ToString("HH:mm:ss") + " " + source + ": " + message);
+				}
+			}
+
+			public void DebugEntry(string source, Exception exception)
+			{
+				DebugEntry(source, exception.ToString());
+			}
+
+			/// <summary>A failure the sinks did not expect: into the application event log, whatever the logging.</summary>
+			public void WriteEntry(string source, Exception exception, EventLogEntryType type)
+			{
+				try
+				{
+					EventLog.WriteEntry("PellaLor", source + ": " + exception, type);
+				}
+				catch (Exception)
+				{
+					_handler.LogToDirectory(source + ": " + exception);
+				}
+			}
+		}
+
+		public readonly DebugLog EventLogEntry;
+
 		// objSync
 		public object _writeLock=new Object();
 
@@ -88,6 +133,7 @@ namespace PellaLor.Enterprise.MailServer
 
 		public BaseEventHandler()
 		{
+			EventLogEntry = new DebugLog(this);
 			// _initialized is an instance field that starts false, so this block runs for every
 			// new handler.
 			if (!_initialized)

@@ -8,8 +8,6 @@ using System.ServiceProcess;
 using ADODB;
 using CDO;
 using PellaLor.Enterprise.Tools.COM.ADO;
-using PellaLor.Enterprise.Tools.COM.CDO;
-using PellaLor.Enterprise.Exchange;
 
 namespace PellaLor.Enterprise.MailServer
 {
