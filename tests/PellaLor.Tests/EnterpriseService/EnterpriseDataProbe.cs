@@ -52,7 +52,8 @@ namespace PellaLor.Tests.EnterpriseService
 		/// </summary>
 		public string[] HandToConnector(string address, string messageID, string mail, string folder, string from, string[] to)
 		{
-			System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(new System.Runtime.Remoting.Channels.Tcp.TcpClientChannel(), false);
+			if (System.Runtime.Remoting.Channels.ChannelServices.GetChannel("tcp") == null)
+				System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(new System.Runtime.Remoting.Channels.Tcp.TcpClientChannel(), false);
 			IExchangeServer server = (IExchangeServer)Activator.GetObject(typeof(IExchangeServer), address);
 			int check = server.DoSMTPCheck(to, from);
 			string filename = System.IO.Path.Combine(folder, Guid.NewGuid().ToString("D") + ".tmp");

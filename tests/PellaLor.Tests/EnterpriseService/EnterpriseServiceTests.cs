@@ -36,7 +36,8 @@ namespace PellaLor.Tests.EnterpriseService
 		/// <summary>
 		/// A mail to a user of the directory, handed to the service's connector (PellaLorExServer) over remoting as 023's SMTP
 		/// sink hands it: the check finds a local recipient, the engine runs the mail through the filters of his user
-		/// group (each counts it in his statistics) and its answer comes back: none for a mail that no filter blocks.
+		/// group (each counts it in his statistics) and its answer comes back: none for a mail that no filter blocks, the
+		/// mail that takes its place for one that a filter blocks (the general filter's size limit).
 		/// </summary>
 		[Fact]
 		public void AMailHandedToTheConnectorRunsThroughTheUsersFiltersAndTheVerdictComesBack()
@@ -54,6 +55,14 @@ namespace PellaLor.Tests.EnterpriseService
 					installation.Root, "bob@example.test", new string[] { "alice@corp.test" });
 
 				Assert.Equal(new string[] { "1", "" }, answers);
+
+				// the general filter (024) of the default user group blocks mail above 250 KB: the answer replaces the mail
+				string large = "Message-ID: <m2@example.test>\r\nFrom: bob@example.test\r\nTo: alice@corp.test\r\nSubject: Photos\r\n\r\n" +
+					string.Join("\r\n", Enumerable.Repeat(new string('x', 998), 300)) + "\r\n";
+				answers = sink.HandToConnector("tcp://127.0.0.1:" + installation.RemotingPort + "/PellaLorExServer", "<m2@example.test>", large,
+					installation.Root, "bob@example.test", new string[] { "alice@corp.test" });
+				Assert.Equal("1", answers[0]);
+				Assert.Contains("Subject: Photos", answers[1]);
 				using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(installation.Root, "db/SQLite/sem.dat") + ";Version=3;"))
 				{
 					connection.Open();
