@@ -47,6 +47,41 @@ namespace PellaLor.Enterprise.Filters
 		    /// on his preferences
 		    /// <seealso cref="IFilter"></seealso>
 		    /// </summary>
-		    adUserDelete		 = 128
+		    adUserDelete		 = 128,
+		    // The names the Exchange connector (027) gives the verdicts.
+		    PASS				 = adIgnore,
+		    BLOCK				 = adBlock,
+		    DELETE				 = adDelete,
+		    // The names the data providers (048, 049) give the verdicts they count; those they tell apart in one
+		    // statement have values of their own.
+		    OK					 = adUnspecified,
+		    NOTSPAM			 = adUnspecified,
+		    NONE				 = adUnknown,
+		    IGNORE				 = adIgnore,
+		    SPAM				 = adBlock,
+		    SPAM_FROM_GALROTRO	 = adIgnore,
+		    TRUSTED			 = 256,
+		    SUSPECT			 = 512,
+		    SPAM_BY_BLACKLIST	 = 1024,
+		    // The names the filters (021, 024, 026, 030, 033) give their verdicts: no verdict, spam, a sender that must
+		    // not be taken for spam or that is trusted (the run stops), a user's own choice, the user's setting that ends
+		    // the run without a verdict.
+		    RES_OK				 = adUnspecified,
+		    NO_ACTION			 = adUnspecified,
+		    NOT_APPLIED		 = adUnspecified,
+		    RESPONSE_NONE		 = adUnspecified,
+		    RES_SPAM			 = adBlock,
+		    MAIL_BLOCKED		 = adBlock,
+		    MUST_NOT_BE_SPAM	 = adIgnore,
+		    RESPONSE_ACCEPT_STOP = TRUSTED,
+		    RESPONSE_ACCEPT_CLIENT_OVERRIDE = adUserIgnore,
+		    USER_PASS			 = adUserIgnore,
+		    USER_BLOCK			 = adUserBlock,
+		    DONT_CONTINUE		 = 2048,
+		    // The names the antivirus filter (020) gives its verdicts: the mail's infected content replaced (its answer
+		    // takes the mail's place), the mail to be deleted, no verdict.
+		    MODIFIED			 = adBlock,
+		    DELETED			 = adDelete,
+		    INCOMPLETE			 = adUnspecified
 	}
 }

@@ -4,9 +4,6 @@ using Microsoft.Win32;
 
 using PellaLor.Enterprise.Tools;
 using PellaLor.Enterprise.Diagnostics;
-using PellaLor.Enterprise.Exceptions;
-using PellaLor.Enterprise.Tools.Filesystem;
-using Licensing=PellaLor.Enterprise.Licensing;
 
 namespace PellaLor.Enterprise.UserDirectory
 {
@@ -19,7 +16,9 @@ namespace PellaLor.Enterprise.UserDirectory
 		/// No values are set, so BackEnd is 0 and FrontEnd is 1.
 		/// </summary>
 		BackEnd,
-		FrontEnd
+		FrontEnd,
+		/// <summary>The name the Exchange connector (027) gives a back-end (mailbox) server.</summary>
+		Server = BackEnd
 	};
 
 	/// <summary>
@@ -27,7 +26,7 @@ namespace PellaLor.Enterprise.UserDirectory
 	/// this interface deals with the management of exchange users
 	/// and tries to detect their network directories within the exchangeServer's enterprise
 	/// </summary>
-	public interface IExchangeDirectory : MailServer.IModule, IDisposable, IConfigurable
+	public interface IExchangeDirectory : IModule, IDisposable, IConfigurable
 	{ 
 		/// <summary>
 		/// Each entry gives the path, server and front-end or back-end type of one Exchange server.
