@@ -50,8 +50,8 @@ namespace PellaLor.SMTP
 		{
             // The resolver is attached and the unmanaged-code check runs before any bootstrapper
             // is created, so the bootstrappers load with both already in place.
-            AssemblyResolver.Attach();
-			NTKernel.EnsureUnmanagedCodePermission();
+            PellaLor.Common.IO.AssemblyLoader.Attach();
+			PellaLor.Common.Interop.Win32.Win32Kernel.EnsureUnmanagedCodePermission();
 			using (Bootstrapper boostrapper = new Bootstrapper())
 			{
 				boostrapper.AddBoostrapper(new SolutionBootstrapper());
@@ -78,7 +78,7 @@ namespace PellaLor.SMTP
 		/// <summary>
 		/// ReaderWriterLock that is shared across threads.
 		/// </summary>
-		private readonly IReaderWriterLock SyncLock = new ReaderWriterLockSlimEx();
+		private readonly IReaderWriterLock SyncLock = new ReaderWriterLock();
 
 		#endregion
 
@@ -237,7 +237,7 @@ namespace PellaLor.SMTP
 			get
 			{
 				using (Configuration.ConfigurationSection config = 
-						Configuration.GetSection("Software\\PellaLor Enterprise\\SMTP\\Settings", true, false))
+						new Configuration.ConfigurationSection("Software\\PellaLor Enterprise\\SMTP\\Settings", true, false))
 				{
 					// The setting is read from configuration on every access. 5001 is used when no
 					// EnginePort value is stored.
@@ -298,6 +298,7 @@ namespace PellaLor.SMTP
 			// distributed messaging to servers and clients.
 			DistributedEventPool.Current.DistributeCommand(
 				EVENTTAG_ENGINE_RESTART,
+				null,
 				CommandTypeEnum.adServerAndClients);
 		}
 
@@ -308,7 +309,7 @@ namespace PellaLor.SMTP
 		public void RestartService()
 		{
 			// Make it ASYNC
-			AsyncInvoke.FireAndForget(new NoParamDelegate(RestartServiceInternal));
+			AsynchroniousInvoke.FireAndForget(new Action(RestartServiceInternal));
 		}
 
 		/// <summary>
@@ -390,7 +391,7 @@ namespace PellaLor.SMTP
 		public void Start()
 		{
 			// Make it ASYNC
-			AsyncInvoke.FireAndForget(new NoParamDelegate(StartInternal));
+			AsynchroniousInvoke.FireAndForget(new Action(StartInternal));
 		}
 
 		/// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Configuration;
 using System.Windows.Forms;
 using System.Net.NetworkInformation;
 

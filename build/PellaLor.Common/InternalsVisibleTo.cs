@@ -13,3 +13,6 @@
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Exchange.Data")]
 // The Mail Gateway's service assembly (017 Platform/Service, bin/SFSMTP.dll) starts the gateway's internal engine.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("SFSMTP")]
+// The SMTP edition's service assembly (032, bin/SYNENOR.dll) uses the framework's internal helpers (the Active Directory
+// helper, the kernel's handles), as 017 does from PellaLor.Common.dll.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("SYNENOR")]

@@ -313,6 +313,21 @@ namespace PellaLor.Common.IO
         }
 
         /// <summary>
+        /// Reads a file that FileSave wrote into the end of the buffer the caller hands in (the SMTP edition's mail
+        /// templates, 032).
+        /// </summary>
+        public static bool FileLoad(string path, PellaLor.Common.Datatypes.IASCIIStringBuffer data, bool obfuscate)
+        {
+            byte[] bytes;
+            if (FileLoad(path, out bytes, obfuscate))
+            {
+                data.Append(bytes);
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
         /// Reads a text file that FileSave wrote, decoded with the encoding.
         /// </summary>
         public static bool FileLoad(string path, out string data, bool obfuscate, Encoding encoding)

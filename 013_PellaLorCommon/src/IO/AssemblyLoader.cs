@@ -72,6 +72,14 @@ namespace PellaLor.Common.IO
 
         #region Private Methods
 
+        /// <summary>
+        /// Attaches the resolver (through the static constructor) before anything needs it, as the SMTP edition's
+        /// engine (032) does before its bootstrappers run.
+        /// </summary>
+        public static void Attach()
+        {
+        }
+
         #region AssemblyInspectorDomain_AssemblyResolve
         /// <summary>
         /// First returns an assembly already loaded with the exact requested full name, then

@@ -14,6 +14,7 @@ using PellaLor.Common.Platform;
 using PellaLor.Common.Platform.IPC.Server;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
+using PellaLor.Common.Plugin.v1.Client.MailSink;
 using PellaLor.Common.Plugin.v1.Client.Service;
 using PellaLor.Common.Plugin.v1.Server;
 using PellaLor.Common.Plugin.v1.UserDirectory;
@@ -65,6 +66,14 @@ namespace PellaLor.SMTP.Administration
             {
                 return _instance;
             }
+        }
+
+        /// <summary>
+        /// Publishes the interface under the engine's remoting name, which the site's administration client connects to.
+        /// </summary>
+        private SMTPServerAdministrationInterface()
+            : base(WhitelabelConfiguration.EngineRemotingApplicationName)
+        {
         }
 
         /// <summary>
@@ -136,7 +145,7 @@ namespace PellaLor.SMTP.Administration
         /// <summary>
         /// The synchronization lock object of this <see cref="SMTPServerAdministrationInterface"/> instance.
         /// </summary>
-        readonly IReaderWriterLock SyncLock = ReaderWriterLockFactory.CreatePlatformReaderWriterLock();
+        readonly IReaderWriterLock SyncLock = new ReaderWriterLock();
         #endregion
 
         #region IRemoteAdministration Members
@@ -255,15 +264,17 @@ namespace PellaLor.SMTP.Administration
                 // whether or not it produced a row.
                 foreach (Guid guid in PluginManager.Current.PluginOrder)
                 {
-                    IPlugin pluginAdminInfo = PluginManager.Current.NewInstanceOf(guid);
-                    if ((pluginAdminInfo is IPolicyAction) && (pluginAdminInfo.PluginAdmin != null) && (pluginAdminInfo.PluginAllowed))
+                    // The policy actions of the plug-in generation in the build name no administration control of their
+                    // own: the row gives the action's assembly and no administration type.
+                    IPolicyAction pluginAdminInfo = PluginManager.Current.NewPolicyActionInstance(guid);
+                    if ((pluginAdminInfo != null) && (pluginAdminInfo.PluginAllowed))
                     {
                         data.PolicyActions.AddPolicyActionsRow(((IPluginModule)pluginAdminInfo).GetModuleFullName(2057),
-                                                               System.Reflection.Assembly.GetAssembly(pluginAdminInfo.PluginAdmin).GetName().Version.ToString(4),
+                                                               System.Reflection.Assembly.GetAssembly(pluginAdminInfo.GetType()).GetName().Version.ToString(4),
                                                                ((IPluginModule)pluginAdminInfo).GetModuleDescription(2057),
                                                                ((IPluginModule)pluginAdminInfo).ModuleGUID,
-                                                               System.Reflection.Assembly.GetAssembly(pluginAdminInfo.PluginAdmin).Location,
-                                                               pluginAdminInfo.PluginAdmin.FullName,
+                                                               System.Reflection.Assembly.GetAssembly(pluginAdminInfo.GetType()).Location,
+                                                               null,
                                                                ((IPolicyAction)pluginAdminInfo).ActionOrder,
                                                                pluginAdminInfo is ISystemPlugin);
                     }
@@ -275,10 +286,10 @@ namespace PellaLor.SMTP.Administration
                 data.Filters.BeginLoadData();
                 foreach (Guid guid in PluginManager.Current.PluginOrder)
                 {
-                    IPlugin pluginAdminInfo = PluginManager.Current.NewInstanceOf(guid);
+                    IMailFilter pluginAdminInfo = PluginManager.Current.NewMailFilterInstance(guid);
                     if ((pluginAdminInfo != null))
                     {
-                        if ((pluginAdminInfo is IMailFilter) && (pluginAdminInfo.PluginAdmin != null) && (pluginAdminInfo.PluginAllowed))
+                        if ((pluginAdminInfo.InformationProvider.WebGlobalSettingsAdministration != null) && (pluginAdminInfo.PluginAllowed))
                         {
                             // For filters, the version, path and type name come from the assembly
                             // of the global settings administration type, not from PluginAdmin.
@@ -305,19 +316,19 @@ namespace PellaLor.SMTP.Administration
                 {
                     // A service is listed if it has an admin type, or if it is a system plugin
                     // marked visible.
-                    if ((pluginService != null && pluginService.PluginAdmin != null) ||
+                    if ((pluginService != null && pluginService.PluginAdmin) ||
                         ((pluginService is ISystemPlugin) &&
                          ((ISystemPlugin)pluginService).Visible))
                     {
                         // Convert.ToByte throws OverflowException for a plugin order outside 0 to
                         // 255. That exception ends the whole method through the catch below.
                         data.PluginService.AddPluginServiceRow(pluginService.GetModuleFullName(2057),
-                                                               System.Reflection.Assembly.GetAssembly(pluginService.PluginAdmin).GetName().Version.ToString(4),
+                                                               System.Reflection.Assembly.GetAssembly(pluginService.GetType()).GetName().Version.ToString(4),
                                                                pluginService.GetModuleDescription(2057),
                                                                pluginService.ModuleGUID,
                                                                pluginService.IsStarted,
-                                                               System.Reflection.Assembly.GetAssembly(pluginService.PluginAdmin).Location,
-                                                               pluginService.PluginAdmin != null ? pluginService.PluginAdmin.FullName : null,
+                                                               System.Reflection.Assembly.GetAssembly(pluginService.GetType()).Location,
+                                                               null,
                                                                Convert.ToByte(pluginService.PluginOrder),
                                                                PluginCertificationManager.Current.IsCertified(pluginService),
                                                                pluginService is ISystemPlugin,
@@ -330,14 +341,14 @@ namespace PellaLor.SMTP.Administration
                 data.PluginMailSink.BeginLoadData();
                 foreach (IPluginMailSink sink in Engine.Current.PluginHost.PluginMailSinkManager.SinkInstances)
                 {
-                    if ((sink != null) && (sink.PluginAdmin != null) && (sink.PluginAllowed))
+                    if ((sink != null) && (sink.PluginAdmin) && (sink.PluginAllowed))
                     {
                         data.PluginMailSink.AddPluginMailSinkRow(sink.GetModuleFullName(2057),
-                                                                 System.Reflection.Assembly.GetAssembly(sink.PluginAdmin).GetName().Version.ToString(4),
+                                                                 System.Reflection.Assembly.GetAssembly(sink.GetType()).GetName().Version.ToString(4),
                                                                  sink.GetModuleDescription(2057),
                                                                  sink.ModuleGUID,
-                                                                 System.Reflection.Assembly.GetAssembly(sink.PluginAdmin).Location,
-                                                                 sink.PluginAdmin.FullName,
+                                                                 System.Reflection.Assembly.GetAssembly(sink.GetType()).Location,
+                                                                 null,
                                                                  Convert.ToByte(sink.PluginOrder),
                                                                  PluginCertificationManager.Current.IsCertified(sink),
                                                                  sink is ISystemPlugin);
@@ -808,12 +819,12 @@ namespace PellaLor.SMTP.Administration
                         // The order array must name exactly as many filters as the policy holds.
                         // Otherwise the method returns with the filter order untouched and nothing
                         // saved.
-                        if (mailFilterOrder.Length != policy.Filters.Count)
+                        if (mailFilterOrder.Length != policy.GetFilters(MailDirectionEnum.Inbound).Count)
                         {
                             return;
                         }
 
-                        List<IMailFilter> newOrderdFilters = new List<IMailFilter>(policy.Filters.Count);
+                        List<IMailFilter> newOrderdFilters = new List<IMailFilter>(policy.GetFilters(MailDirectionEnum.Inbound).Count);
                         // Each ID is matched against the current filters in array order. Example:
                         // filters A, B, C with order [C, A, B] become C, A, B. An ID that matches
                         // no filter adds nothing, and a repeated ID adds that filter again. The
@@ -822,11 +833,11 @@ namespace PellaLor.SMTP.Administration
                         for (int i = 0; i != mailFilterOrder.Length; i++)
                         {
                             Guid id = mailFilterOrder[i];
-                            for (int index = 0; index != policy.Filters.Count; index++)
+                            for (int index = 0; index != policy.GetFilters(MailDirectionEnum.Inbound).Count; index++)
                             {
-                                if (((IPluginModule)policy.Filters[index]).ModuleGUID == id)
+                                if (((IPluginModule)policy.GetFilters(MailDirectionEnum.Inbound)[index]).ModuleGUID == id)
                                 {
-                                    newOrderdFilters.Add(policy.Filters[index]);
+                                    newOrderdFilters.Add(policy.GetFilters(MailDirectionEnum.Inbound)[index]);
                                     break;
                                 }
                             }
@@ -835,8 +846,8 @@ namespace PellaLor.SMTP.Administration
                         // The list is replaced and the policy list saved while the write lock is
                         // still held. Readers taking the policy lock therefore never see the
                         // cleared, half-built list.
-                        policy.Filters.Clear();
-                        policy.Filters.AddRange(newOrderdFilters);
+                        policy.GetFilters(MailDirectionEnum.Inbound).Clear();
+                        policy.GetFilters(MailDirectionEnum.Inbound).AddRange(newOrderdFilters);
 
                         PolicySettingsListEx policyList = PolicyManager.Current.GetPolicyList();
 
@@ -901,11 +912,11 @@ namespace PellaLor.SMTP.Administration
                             // other value selects that advanced range.
                             if (policyActionRangeGuid.Equals(Guid.Empty))
                             {
-                                policyAction = policy.GetPolicyAction(policyActionGUID, policyActionType);
+                                policyAction = policy.GetPolicyAction(policyActionGUID, policyActionType, MailDirectionEnum.Inbound);
                             }
                             else
                             {
-                                policyAction = policy.GetAdvancedPolicyAction(policyActionGUID, policyActionType, policyActionRangeGuid);
+                                policyAction = policy.GetAdvancedPolicyAction(policyActionGUID, policyActionType, policyActionRangeGuid, MailDirectionEnum.Inbound);
                             }
 
                             if (policyAction != null)
@@ -948,13 +959,13 @@ namespace PellaLor.SMTP.Administration
                         {
                             if (policyActionRangeGuid.Equals(Guid.Empty))
                             {
-                                IPolicyAction policyAction = policy.GetPolicyAction(policyActionGUID, policyActionType);
+                                IPolicyAction policyAction = policy.GetPolicyAction(policyActionGUID, policyActionType, MailDirectionEnum.Inbound);
                                 if (policyAction == null)
                                 {
                                     // Saving settings for an action the policy lacks adds the
                                     // action first. If adding yields null, the settings are
                                     // dropped without notice.
-                                    policyAction = ((Policy)policy).AddPolicyAction(policyActionGUID, policyActionType);
+                                    policyAction = ((Policy)policy).AddPolicyAction(policyActionGUID, policyActionType, MailDirectionEnum.Inbound);
                                 }
 
                                 if (policyAction != null)
@@ -964,12 +975,12 @@ namespace PellaLor.SMTP.Administration
                             }
                             else
                             {
-                                IPolicyAction policyAction = policy.GetAdvancedPolicyAction(policyActionGUID, policyActionType, policyActionRangeGuid);
+                                IPolicyAction policyAction = policy.GetAdvancedPolicyAction(policyActionGUID, policyActionType, policyActionRangeGuid, MailDirectionEnum.Inbound);
                                 if (policyAction == null)
                                 {
                                     // The same rule applies within an advanced range: the action
                                     // is added to that range first, and null drops the settings.
-                                    policyAction = ((Policy)policy).AddAdvancedPolicyAction(policyActionGUID, policyActionType, policyActionRangeGuid);
+                                    policyAction = ((Policy)policy).AddAdvancedPolicyAction(policyActionGUID, policyActionType, policyActionRangeGuid, MailDirectionEnum.Inbound);
                                 }
 
                                 if (policyAction != null)
@@ -991,7 +1002,7 @@ namespace PellaLor.SMTP.Administration
         {
             try
             {
-                PolicyManager.Current.ToggleAdvancedPolicyAction(policyGuid, useAdvancedPolicyActionRanges);
+                PolicyManager.Current.ToggleAdvancedPolicyAction(policyGuid, useAdvancedPolicyActionRanges, MailDirectionEnum.Inbound);
             }
             catch (Exception ex)
             {
@@ -1003,7 +1014,7 @@ namespace PellaLor.SMTP.Administration
         {
             try
             {
-                return PolicyManager.Current.CreateNewAdvancedPolicyActionRange(policyGuid, policyActionType, minSpamScore,
+                return PolicyManager.Current.CreateNewAdvancedPolicyActionRange(policyGuid, policyActionType, MailDirectionEnum.Inbound, minSpamScore,
                                                                                 maxSpamScore, copyStandardPolicies,
                                                                                 copyFromAdvancedPolicyActionRangeGuid);
             }
@@ -1024,7 +1035,7 @@ namespace PellaLor.SMTP.Administration
                     IPolicy policy = PolicyManager.Current.GetPolicy(policyGuid);
                     if (policy != null)
                     {
-                        ((Policy)policy).SetPolicyActionRangeSettings(policyActionRangeGuid, type, settings);
+                        ((Policy)policy).SetPolicyActionRangeSettings(policyActionRangeGuid, type, settings, MailDirectionEnum.Inbound);
                     }
                 }
             }
@@ -1045,7 +1056,7 @@ namespace PellaLor.SMTP.Administration
                     {
                         using (var locker = new ReaderWriterLockManager(policy.SyncRoot, ReaderWriterLockTypeEnum.Read))
                         {
-                            ((Policy)policy).DeletePolicyActionRange(policyActionRangeGuid, type);
+                            ((Policy)policy).DeletePolicyActionRange(policyActionRangeGuid, type, MailDirectionEnum.Inbound);
                         }
                     }
                 }
@@ -1088,11 +1099,11 @@ namespace PellaLor.SMTP.Administration
                         {
                             if (policyActionRangeGuid.Equals(Guid.Empty))
                             {
-                                ((Policy)policy).DeletePolicyAction(policyActionGUID, type);
+                                ((Policy)policy).DeletePolicyAction(policyActionGUID, type, MailDirectionEnum.Inbound);
                             }
                             else
                             {
-                                ((Policy)policy).DeleteAdvancedPolicyAction(policyActionGUID, type, policyActionRangeGuid);
+                                ((Policy)policy).DeleteAdvancedPolicyAction(policyActionGUID, type, policyActionRangeGuid, MailDirectionEnum.Inbound);
                             }
                         }
                     }
@@ -1115,7 +1126,7 @@ namespace PellaLor.SMTP.Administration
                     {
                         using (var locker = new ReaderWriterLockManager(policy.SyncRoot, ReaderWriterLockTypeEnum.Read))
                         {
-                            ((Policy)policy).DeleteMailFilter(mailFilterGUID);
+                            ((Policy)policy).DeleteMailFilter(mailFilterGUID, MailDirectionEnum.Inbound);
                         }
                     }
                 }
@@ -1186,7 +1197,7 @@ namespace PellaLor.SMTP.Administration
                     {
                         using (var locker = new ReaderWriterLockManager(policy.SyncRoot, ReaderWriterLockTypeEnum.Read))
                         {
-                            IMailFilter mailFilter = policy.GetMailFilter(filterGUID);
+                            IMailFilter mailFilter = policy.GetMailFilter(filterGUID, MailDirectionEnum.Inbound);
                             if (mailFilter != null)
                             {
                                 result = ((IPluginConfigurable)mailFilter).GetSettings();
@@ -1219,12 +1230,12 @@ namespace PellaLor.SMTP.Administration
                     {
                         using (var locker = new ReaderWriterLockManager(policy.SyncRoot, ReaderWriterLockTypeEnum.Read))
                         {
-                            IMailFilter mailFilter = policy.GetMailFilter(filterGUID);
+                            IMailFilter mailFilter = policy.GetMailFilter(filterGUID, MailDirectionEnum.Inbound);
                             if (mailFilter == null)
                             {
                                 // Saving settings for a filter the policy lacks adds the filter
                                 // first. If adding yields null, the settings are dropped.
-                                mailFilter = ((Policy)policy).AddMailFilter(filterGUID);
+                                mailFilter = ((Policy)policy).AddMailFilter(filterGUID, MailDirectionEnum.Inbound);
                             }
 
                             if (mailFilter != null)
@@ -1282,7 +1293,7 @@ namespace PellaLor.SMTP.Administration
         {
             try
             {
-                Engine.Current.PluginHost.PluginServiceManager.SetPluginServiceSettings(moduleGUID, settings);
+                Engine.Current.PluginHost.PluginServiceManager.SetPluginServiceSettings(moduleGUID, (IPluginServiceSettings)settings);
             }
             catch (Exception ex)
             {
@@ -1525,7 +1536,7 @@ namespace PellaLor.SMTP.Administration
                 // A result of any other type becomes null through the as cast, the same value
                 // returned on failure.
                 return PluginMethodInvocation(
-                    NotificationManager.NotificationManagerService.MODULE_GUID,
+                    Plugin.v1.Client.Service.NotificationManager.NotificationManagerService.MODULE_GUID,
                     "GetNotificationList",
                     null,
                     true) as Data.Schemas.NotificationListEx;
@@ -1542,7 +1553,7 @@ namespace PellaLor.SMTP.Administration
             try
             {
                 PluginMethodInvocation(
-                    NotificationManager.NotificationManagerService.MODULE_GUID,
+                    Plugin.v1.Client.Service.NotificationManager.NotificationManagerService.MODULE_GUID,
                     "SetNotificationList",
                     new object[] { list },
                     false);

@@ -102,25 +102,21 @@ namespace PellaLor.SMTP.Data
         #region IStatisticsProvider Members
 
         /// <summary>
-        /// Queues and distributes on another path through AsyncInvoke. Passing true marks the data
+        /// Queues and distributes on another path through AsynchroniousInvoke. Passing true marks the data
         /// as raised on this server, so it is also sent to the cluster.
         /// </summary>
         public void IncrementStatistics(IStatisticsContainer statContainer)
         {
-            AsyncInvoke.FireAndForget(new IncrementStatiticsDelegate(this.IncrementStatisticsInternal), new Object[]
-            {
+            AsynchroniousInvoke.FireAndForget(new Action<IStatisticsContainer, Boolean>(this.IncrementStatisticsInternal),
                 statContainer,
-                true
-            });
+                true);
         }
 
         public void IncrementStatistics(IStatisticsContainer[] statContainer)
         {
-            AsyncInvoke.FireAndForget(new IncrementStatiticsDelegate(this.IncrementStatisticsInternal), new Object[]
-            {
+            AsynchroniousInvoke.FireAndForget(new Action<IStatisticsContainer[], Boolean>(this.IncrementStatisticsInternal),
                 statContainer,
-                true
-            });
+                true);
         }
 
         /// <summary>

@@ -46,7 +46,11 @@ namespace PellaLor.SMTP.Datatypes
     {
         None = 0x00,
         Processed = 0x01,
-        Bypassed = 0x02
+        Bypassed = 0x02,
+        /// <summary>
+        /// A non-delivery report, of which the queue sends no report in turn.
+        /// </summary>
+        NDR = 0x03
     }
 
     /// <summary>

@@ -112,7 +112,7 @@ namespace PellaLor.SMTP.Diagnostics
 				// When the adAutoDelete flag is absent, RetentionDays is set to int.MinValue
 				// instead of the configured number of days.
 				_logTypes = settings.LogTypes;
-				(DataLogger as FileLogger).RetentionDays = (int)(_logTypes & DiagnosticsLogTypeEnum.adAutoDelete) == (int)DiagnosticsLogTypeEnum.adAutoDelete ? settings.RetentionDays : int.MinValue;
+				(DataLogger as FileLogger).RetentionDays = (uint)(_logTypes & DiagnosticsLogTypeEnum.adAutoDelete) == (uint)DiagnosticsLogTypeEnum.adAutoDelete ? settings.RetentionDays : int.MinValue;
 			}
 		}
 

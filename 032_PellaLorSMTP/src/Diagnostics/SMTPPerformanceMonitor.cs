@@ -43,7 +43,7 @@ namespace PellaLor.SMTP.Diagnostics
 
         foreach (var pluginGuid in PluginManager.Current.PluginOrder)
         {
-          var instance = PluginManager.Current.NewInstanceOf(pluginGuid);
+          var instance = PluginManager.Current.NewMailFilterInstance(pluginGuid);
           if (instance is IMailFilter)
           {
             filters.Add(new Pair<Guid, string>(pluginGuid, instance.GetModuleFullName(2057)));

@@ -604,7 +604,7 @@ namespace PellaLor.SMTP.Hosted
 								administrationInterface.GetNotificationList();
 							notificationList.Notification.AddNotificationRow(Guid.NewGuid(),
 								data.ContactEmail, (ushort)
-								NotificationHandler.NotificationTypeConstants.PASSWORD_CHANGE_NOTIFICATION,
+								PellaLor.SMTP.Data.NotificationTypeEnum.ImportantInformation,
 								createdUsergroupGuid);
 							administrationInterface.SetNotificationList(notificationList);
 

@@ -421,7 +421,7 @@ namespace PellaLor.SMTP.License
 					List<LicenseKeyTypeEnum> smtpLicenceKeys = new List<LicenseKeyTypeEnum>(2);
 					smtpLicenceKeys.Add(SMTPLicenseKeyTypeEnum.SMTPGatewayServer);
 
-					if (Configuration.AntivirusEnabled)
+					if (Configuration.AntivirusEngineAvailable)
 					{
 						smtpLicenceKeys.Add(SMTPLicenseKeyTypeEnum.VIRUSfighterServer);
 					}
@@ -452,11 +452,11 @@ namespace PellaLor.SMTP.License
                     missingFilterLicenses = allowedFilterEnabled - usedFilterEnabled;
 
                     // if antivirus is off allowed av license become zero to automaticali set av license to disable
-                    missingAVLicenses = Configuration.AntivirusEnabled == true ? allowedAVEnabled - usedAVEnabled : 0;
+                    missingAVLicenses = Configuration.AntivirusEngineAvailable == true ? allowedAVEnabled - usedAVEnabled : 0;
                     
                     // if mailscanner (which is closely connected with antivirus) is enabled, fire event to let it know about
                     // changes in license state
-                    if (Configuration.AntivirusEnabled)
+                    if (Configuration.AntivirusEngineAvailable)
                     {
                         SolutionEventPool.Current.FireEvent("FENVONIXUPDATESTARTTIMER");
                     }
@@ -578,7 +578,7 @@ namespace PellaLor.SMTP.License
 							userDirectory.SetUserList(newUsers);
 
 							// if we do not have antivirus in use, fire stop event
-							if (Configuration.AntivirusEnabled && usedAVEnabled == 0)
+							if (Configuration.AntivirusEngineAvailable && usedAVEnabled == 0)
 							{
 								// stopping AV
 								SolutionEventPool.Current.FireEvent("FENVONIXUPDATESTOPTIMER");
@@ -603,7 +603,7 @@ namespace PellaLor.SMTP.License
 
                         // 1.00.6754.8250 PellaLor Mail Gateway bug#191
                         // if antiviri enabled and we have spamfilter and we have no missed mailboxes stop averting scanning
-                        if (!Configuration.AntivirusEnabled || allowedAVEnabled == 0)
+                        if (!Configuration.AntivirusEngineAvailable || allowedAVEnabled == 0)
                         {
                             // stopping AV
                             SolutionEventPool.Current.FireEvent("FENVONIXUPDATESTOPTIMER");

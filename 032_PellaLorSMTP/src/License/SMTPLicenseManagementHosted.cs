@@ -975,7 +975,7 @@ namespace PellaLor.SMTP.License
                 PluginUserList newUserList = new PluginUserList();
                 List<LicenseKeyTypeEnum> keyList = new List<LicenseKeyTypeEnum>(2);
                 keyList.Add(SMTPLicenseKeyTypeEnum.SMTPGatewayServer);
-                if (Configuration.AntivirusEnabled)
+                if (Configuration.AntivirusEngineAvailable)
                 {
                     keyList.Add(SMTPLicenseKeyTypeEnum.VIRUSfighterServer);
                 }

@@ -11,6 +11,8 @@ using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Policy;
+using PolicyAction = PellaLor.Common.Policy.PolicyAction;
+using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Threading;
 using PellaLor.SMTP.Data;
 using PellaLor.MailGateway.Processing;
@@ -263,7 +265,7 @@ namespace PellaLor.SMTP.Processing
 										IMailFilterResult filterResult = null;
 										MailFilterResponseEnum result2 = MailFilterResponseEnum.False;
 										uint totalSpamScores = 0;
-										List<IMailFilter> filters = policy.Filters;
+										List<IMailFilter> filters = policy.GetFilters(mail.MailDirection);
 										ReadOnlyCollection<string> recipients = new ReadOnlyCollection<string>(knownRecipient.MailTo);
 										long startTicks = Common.Diagnostics.PerformanceCounterContainer.GetTickTime();
 										SMTPPerformanceMonitor.Current.PerformanceCounters.IncrementPerformanceCounter(Common.Diagnostics.PerformanceCounterTypeEnum.TotalCurrentlyProcessing, Common.Diagnostics.PerformanceCounterContainer.TOTAL_PERFORMANCE_COUNTER);
@@ -384,7 +386,7 @@ namespace PellaLor.SMTP.Processing
 											}
 											if (newTransaction.FilterResult.EmailManipulationHandler != null)
 											{
-												foreach (EmailManipulationHandler manipulator in newTransaction.FilterResult.EmailManipulationHandler.GetInvocationList())
+												foreach (MailFilterEmailManipulationHandler manipulator in newTransaction.FilterResult.EmailManipulationHandler.GetInvocationList())
 												{
 													try
 													{
@@ -406,7 +408,7 @@ namespace PellaLor.SMTP.Processing
 											PolicyAction.PolicyActionApplyActionResultEnum applyActionResult;
 											if ((result2 == MailFilterResponseEnum.True) || (result2 == MailFilterResponseEnum.True_SetDestinationRouteding))
 											{
-												applyActionResult = policy.GetSpamScorePolicyActions(PolicyAction.PolicyActionTypeEnum.BlockAction, totalSpamScores, newTransaction.FilterResult.ReasonFilterGUID).ApplyPolicyActions(user, newTransaction);
+												applyActionResult = policy.GetSpamScorePolicyActions(PolicyAction.PolicyActionTypeEnum.BlockAction, totalSpamScores, newTransaction.FilterResult.ReasonFilterGUID, mail.MailDirection).ApplyPolicyActions(user, newTransaction, PolicyAction.NullPolicyActionPostProcessingEmailManipulationManager.Instance).Result;
 												if (applyActionResult == PolicyAction.PolicyActionApplyActionResultEnum.IgnoreMessage || applyActionResult == PolicyAction.PolicyActionApplyActionResultEnum.DeleteMessage || result2 == MailFilterResponseEnum.True_SetDestinationRouteding)
 												{
 													doCopyToOutboundQueue = false;
@@ -418,7 +420,7 @@ namespace PellaLor.SMTP.Processing
 											}
 											else
 											{
-												applyActionResult = policy.GetSpamScorePolicyActions(PolicyAction.PolicyActionTypeEnum.ProcessedOrBypassedAction, totalSpamScores, newTransaction.FilterResult.ReasonFilterGUID).ApplyPolicyActions(user, newTransaction);
+												applyActionResult = policy.GetSpamScorePolicyActions(PolicyAction.PolicyActionTypeEnum.ProcessedOrBypassedAction, totalSpamScores, newTransaction.FilterResult.ReasonFilterGUID, mail.MailDirection).ApplyPolicyActions(user, newTransaction, PolicyAction.NullPolicyActionPostProcessingEmailManipulationManager.Instance).Result;
 												if (applyActionResult == PolicyAction.PolicyActionApplyActionResultEnum.IgnoreMessage || applyActionResult == PolicyAction.PolicyActionApplyActionResultEnum.DeleteMessage || result2 == MailFilterResponseEnum.True_SetDestinationRouteding)
 												{
 													doCopyToOutboundQueue = false;

@@ -11,6 +11,7 @@ using PellaLor.Common.Reflection;
 using PellaLor.Common.Threading;
 using static PellaLor.Common.Threading.TaskTimer;
 using PellaLor.Common.UserDirectory;
+using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.SMTP.Data;
 using PellaLor.SMTP.Net;
 using PellaLor.SMTP.Net.Mail;
@@ -89,7 +90,7 @@ namespace PellaLor.SMTP.Processing
 			_rejectQueue = new Queue<Pair<string, long>>();
 			_rejectSet = new PellaLor.Common.Datatypes.Collections.C5.HashSet<string>();
 			_enqueuedMap = new Dictionary<string, EnqueueStatus>();
-			_rejectSyncObject = new ReaderWriterLock();
+			_rejectSyncObject = new PellaLor.Common.Threading.ReaderWriterLock();
 			_enqueuedSyncObject = new MonitorReaderWriterLock();
 			_pauseQueue = new Queue<SMTPQueueItem>();
 
@@ -159,7 +160,7 @@ namespace PellaLor.SMTP.Processing
 							{
 								PluginUserList userList = new PluginUserList();
 								ISMTPUser user = new DatabaseDirectoryUser(Guid.NewGuid(), unifiedEmailAdress, "[Auto generated " + unifiedEmailAdress + "]",
-									PellaLor.SMTP.UserDirectory.SMTPDatabaseUserDirectory.EncryptPassword(Security.Password.GeneratePassword()),
+									PellaLor.SMTP.UserDirectory.SMTPDatabaseUserDirectory.EncryptPassword(PellaLor.Common.Security.Password.GeneratePassword()),
 									unifiedEmailAdress, null, item.UsergroupID, usergroup.DefaultUserState, UserTypeEnum.Admin, defaultPolicy.PolicyGUID,
 									Guid.Empty, usergroup.DefaultLanguageID, PellaLor.Common.Plugin.v1.UserDirectory.SecurityTypeEnum.DynamicPasswords);
 

@@ -9,6 +9,7 @@ using PellaLor.Common.Data;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.IO;
 using PellaLor.Common.Net.Mail;
+using PellaLor.Common.Net.Mail.Mime;
 using PellaLor.Common.Platform;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Reflection;

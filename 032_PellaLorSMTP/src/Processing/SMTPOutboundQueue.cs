@@ -492,7 +492,7 @@ namespace PellaLor.SMTP.Processing
                                         }
 
                                         //Send NDR
-                                        if (_settings.SendNDR && transaction.TransactionType != TransactionTypeEnum.NDR)
+                                        if (_settings.SendNDR && transaction.TransactionType != OutboundTransactionTypeEnum.NDR)
                                         {
                                             // No non-delivery mail is sent for a null sender (an
                                             // empty address after conversion). It is also not sent

@@ -50,6 +50,13 @@ namespace PellaLor.SMTP.UserDirectory
         /// </summary>
         /// <param name="info">The serialization info.</param>
         /// <param name="context">The serialization context.</param>
+        /// <summary>
+        /// An empty user, which the store fills (Populate) when it reads the user.
+        /// </summary>
+        public ActiveDirectoryUser()
+        {
+        }
+
         internal ActiveDirectoryUser(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {

@@ -23,6 +23,13 @@ public sealed class DatabaseDirectoryUser : User, IDatabaseDirectoryUser
 		         userState, userType, policyGUID, userConfigurationPolicyGUID, languageID, securityType);
 	}
 
+	/// <summary>
+	/// An empty user, which the store fills (Populate) when it reads the user.
+	/// </summary>
+	public DatabaseDirectoryUser()
+	{
+	}
+
 	internal DatabaseDirectoryUser(System.Runtime.Serialization.SerializationInfo info,
 	                               System.Runtime.Serialization.StreamingContext context) : base(info,context)
 	{

@@ -45,6 +45,8 @@ namespace PellaLor.SMTP.UserDirectory
         Guid UserConfigurationPolicyGUID { get; set; }
         Int32 LanguageID { get; set; }
         PellaLor.Common.UserDirectory.UserTypeEnum UserType { get; set; }
+        // the changes made to the user that its directory applies when the user list is saved (User)
+        SolutionUserUpdateTypeEnum UpdateType { get; }
         #endregion Public Properties
     }
 }

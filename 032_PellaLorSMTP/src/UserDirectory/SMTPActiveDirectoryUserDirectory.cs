@@ -8,6 +8,7 @@ using System.Text;
 using PellaLor.Common;
 using static PellaLor.Common.Configuration;
 using PellaLor.Common.Data;
+using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Plugin.v1;
@@ -15,6 +16,7 @@ using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Policy;
 using PellaLor.Common.Security;
 using PellaLor.Common.Threading;
+using PellaLor.Common.Interop.Win32;
 using static PellaLor.Common.Threading.TaskTimer;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common.UserDirectory.LDAP;
@@ -943,7 +945,7 @@ namespace PellaLor.SMTP.UserDirectory
 		{
 			get
 			{
-				return typeof(UserDirectoryActiveDirectoryAdministrationDialog);
+				return typeof(SMTPActiveDirectoryUserDirectoryAdministrationDialog);
 			}
 		}
 
@@ -1364,13 +1366,13 @@ namespace PellaLor.SMTP.UserDirectory
 				_tokenHandle = IntPtr.Zero;
 				// A network logon only checks the credentials. The token it returns is closed
 				// straight away.
-				bool _authenticated = NTKernel.LogonUser(
-					username, domain, password, NTKernel.LOGON32_LOGON_NETWORK,
-					NTKernel.LOGON32_PROVIDER_DEFAULT, ref _tokenHandle);
+				bool _authenticated = Win32Kernel.LogonUserW(
+					username, domain, password, Win32Kernel.LOGON32_LOGON_NETWORK,
+					Win32Kernel.LOGON32_PROVIDER_DEFAULT, ref _tokenHandle) == 1;
 
 				if (_authenticated)
 				{
-					NTKernel.CloseHandle(_tokenHandle);
+					Win32Kernel.CloseHandle(_tokenHandle);
 				}
 
 				return _authenticated;

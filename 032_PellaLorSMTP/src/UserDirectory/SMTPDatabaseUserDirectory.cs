@@ -194,7 +194,7 @@ namespace PellaLor.SMTP.UserDirectory
 					}
 					else
 					{
-						IMail mail = null;
+						PellaLor.Common.Plugin.v1.IPluginMail mail = null;
 						try
 						{
 							var UsergroupDirectoryProvider = ObjectContainer.ResolveSingleton<Common.UserDirectory.IUsergroupDirectoryProvider>();

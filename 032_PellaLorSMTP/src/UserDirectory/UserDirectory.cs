@@ -52,8 +52,8 @@ namespace PellaLor.SMTP.UserDirectory
         public UserDirectory()
         {
             EventPool pool = SolutionEventPool.Current;
-            pool.RegisterEvent("USERLOGGEDIN", new EventHandler(UserLoggedIn));
-            pool.RegisterEvent(EVENTTAG_SETUSERLIST, new EventHandler(SetUserListFired));
+            pool.Subscribe("USERLOGGEDIN", new EventHandler(UserLoggedIn));
+            pool.Subscribe(EVENTTAG_SETUSERLIST, new EventHandler(SetUserListFired));
         }
 
         #region Abstract methods

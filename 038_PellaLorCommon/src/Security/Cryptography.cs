@@ -688,7 +688,7 @@ namespace PellaLor.Common.Security
             if (pos != -1 && pos != url.Length - 1)
             {
                 return url.Substring(0, pos + 1) + "enc="
-                    + Cryptography.SymmetricEncryptString(url.Substring(pos + 1), secretKey + salt)
+                    + Cryptography.SymmetricEncryptString(url.Substring(pos + 1), secretKey + salt, salt)
                     + "&s=" + Conversion.ConvertStringToHexString(salt);
             }
             return url;
@@ -728,7 +728,7 @@ namespace PellaLor.Common.Security
                     collection.IsDecrypted = true;
 
                     salt = Conversion.ConvertHexToString(salt);
-                    encryptedString = Cryptography.SymmetricDecryptString(encryptedString, secretKey + salt);
+                    encryptedString = Cryptography.SymmetricDecryptString(encryptedString, secretKey + salt, salt);
 
                     string[] keyValuePairs = Functions.Split(encryptedString, "&");
                     foreach (string keyValuePair in keyValuePairs)

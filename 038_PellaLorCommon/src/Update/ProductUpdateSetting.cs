@@ -101,6 +101,23 @@ namespace PellaLor.Common.Update
 		public abstract ProductUpdateEngine CreateProductUpdateEngine();
 
 		/// <summary>
+		/// How many updates of the product were missed, which the SMTP edition's notification manager (032) reports once
+		/// it passes <see cref="MissedUpdateCountNotificationThreshold"/>. Nothing in the tree counts them: none.
+		/// </summary>
+		public virtual int MissedUpdateCount
+		{
+			get { return 0; }
+		}
+
+		/// <summary>
+		/// The number of missed updates above which the notification manager warns; 0 turns the warning off.
+		/// </summary>
+		public virtual int MissedUpdateCountNotificationThreshold
+		{
+			get { return 0; }
+		}
+
+		/// <summary>
 		/// Gets the name under which the update server knows the module: its GUID.
 		/// </summary>
 		public virtual string BuildToolkitUpdateProductName()

@@ -93,7 +93,10 @@ namespace PellaLor.Common.UserDirectory
     FilteringEnabled = FilterEnabled,
     LearningEnabled = 64,
     // The name the SMTP edition's hosted trial gives its new usergroups' users (032): every filter on
-    TrialSolution = AnyFilteringEnabled
+    TrialSolution = AnyFilteringEnabled,
+    // The state the SMTP edition's Active Directory directory gives a user it reads before the stored user or the
+    // usergroup sets it (032): spam filtering
+    FilteringOnlyNotified = FilterEnabled
   }
 
   public enum UserTypeEnum : byte
@@ -171,7 +174,10 @@ namespace PellaLor.Common.UserDirectory
     OLDKnownDested = MergeOthersToThisUser,
     LocalDested = MergedUser,
     VarCharge = User,
-    Admin = User
+    Admin = User,
+    // and the names its Active Directory directory gives an object of no known type and a public folder (032)
+    Unknown = Unspecified,
+    Publicfolder = PublicFolder
   }
 
   /// <summary>

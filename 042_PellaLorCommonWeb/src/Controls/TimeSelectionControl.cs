@@ -236,7 +236,10 @@ namespace PellaLor.Common.Web.Controls
             WeekdaysTimes = 4,
 
             /// <summary>The name the SMTP edition's product update dialog (018) gives <see cref="Daily"/> (one time of the day).</summary>
-            Compact = Daily
+            Compact = Daily,
+
+            /// <summary>The name the SMTP edition's update manager (032) gives <see cref="Daily"/>, as 044's update manager sorts its times.</summary>
+            CompressedDouble = Daily
         }
         #endregion // Types
     }

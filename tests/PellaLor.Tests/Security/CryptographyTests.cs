@@ -1,5 +1,6 @@
 using System;
 using System.Security.Cryptography;
+using System.Web;
 using PellaLor.Common.Security;
 using Xunit;
 
@@ -28,6 +29,20 @@ namespace PellaLor.Tests.Security
 			Assert.Equal("user@example.com", Cryptography.SymmetricDecryptString(encrypted, "password", "saltsalt"));
 			Assert.NotEqual(encrypted, Cryptography.SymmetricEncryptString("user@example.com", "password", "peppered"));
 			Assert.ThrowsAny<CryptographicException>(() => Cryptography.SymmetricDecryptString(encrypted, "other password", "saltsalt"));
+		}
+
+		[Fact]
+		public void AnEncryptedAddressIsReadBackEqual()
+		{
+			string encrypted = Cryptography.EncryptUrl("/Mailboxes.aspx?user=a%40b.example&id=7");
+
+			Assert.StartsWith("/Mailboxes.aspx?enc=", encrypted);
+			Assert.DoesNotContain("user=", encrypted);
+			DecryptedNameValueCollection query = Cryptography.DecryptUrl(HttpUtility.ParseQueryString(encrypted.Substring(encrypted.IndexOf('?') + 1)));
+			Assert.True(query.IsDecrypted);
+			Assert.Equal("a@b.example", query["user"]);
+			Assert.Equal("7", query["id"]);
+			Assert.Equal("/Mailboxes.aspx", Cryptography.EncryptUrl("/Mailboxes.aspx"));
 		}
 	}
 }

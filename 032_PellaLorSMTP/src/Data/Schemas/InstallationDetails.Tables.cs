@@ -58,7 +58,7 @@ namespace PellaLor.SMTP.Data.Schemas
             public InstallationDataTable()
                 : base("Installation")
             {
-                Columns.Add("InstallationID", typeof(Guid));
+                Columns.Add("InstallationID", typeof(string));
                 Columns.Add("ProductVersion", typeof(string));
                 Columns.Add("CoreVersion", typeof(string));
                 Columns.Add("VIRUSfighterVersion", typeof(string));
@@ -81,7 +81,7 @@ namespace PellaLor.SMTP.Data.Schemas
                 get { return (InstallationRow)Rows[index]; }
             }
 
-            public InstallationRow AddInstallationRow(Guid installationID, string productVersion, string coreVersion, string vIRUSfighterVersion, string vIRUSfighterDefinitionVersion, DateTime vIRUSfighterDefinitionDate, byte userDirectoryType, bool is64Bit, bool isTrial, bool isBlocked, bool isPro, string installationPath, string platformName, string frameworkVersion, byte loginType, string toolkitUserID)
+            public InstallationRow AddInstallationRow(string installationID, string productVersion, string coreVersion, string vIRUSfighterVersion, string vIRUSfighterDefinitionVersion, DateTime vIRUSfighterDefinitionDate, byte userDirectoryType, bool is64Bit, bool isTrial, bool isBlocked, bool isPro, string installationPath, string platformName, string frameworkVersion, byte loginType, string toolkitUserID)
             {
                 InstallationRow row = (InstallationRow)NewRow();
                 row.ItemArray = new object[] { installationID, productVersion, coreVersion, vIRUSfighterVersion, vIRUSfighterDefinitionVersion, vIRUSfighterDefinitionDate, userDirectoryType, is64Bit, isTrial, isBlocked, isPro, installationPath, platformName, frameworkVersion, loginType, toolkitUserID };
@@ -107,7 +107,7 @@ namespace PellaLor.SMTP.Data.Schemas
             {
             }
 
-            public Guid InstallationID { get { return (Guid)this["InstallationID"]; } set { this["InstallationID"] = value; } }
+            public string InstallationID { get { return this["InstallationID"] as string; } set { this["InstallationID"] = value; } }
             public string ProductVersion { get { return this["ProductVersion"] as string; } set { this["ProductVersion"] = value; } }
             public string CoreVersion { get { return this["CoreVersion"] as string; } set { this["CoreVersion"] = value; } }
             public string VIRUSfighterVersion { get { return this["VIRUSfighterVersion"] as string; } set { this["VIRUSfighterVersion"] = value; } }

@@ -47,6 +47,7 @@ namespace PellaLor.SMTP.Net.Mail
         /// configuration file is not read.
         /// </summary>
         private SMTPServer()
+            : base(IPAddress.Any, DEFAULT_SMTP_PORT)
         {
             this._invalidCommandMillisecondsDelay = DEFAULT_INVALID_COMMAND_WAITTIME;
             this._maxErrorCommandCount = DEFAULT_MAX_ERROR_COMMAND_COUNT;

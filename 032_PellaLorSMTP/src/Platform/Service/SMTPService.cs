@@ -45,7 +45,7 @@ namespace PellaLor.SMTP.Platform.Service
 				// give the exception a little time to end its way
 				Thread.Sleep(500);
 				// cannot start the engine, stop the service
-				ServiceHelper.Current.StopService("SYNENOR");
+				ServiceHelper.StopService("SYNENOR");
 			}
 		}
 

@@ -26,6 +26,22 @@ namespace PellaLor.Common.Data.Schemas
 
 		#endregion
 
+		/// <summary>
+		/// Shifts every timestamp in place by the time zone's offset from the machine's time, as the SMTP edition's
+		/// notification manager (032) moves a usergroup's statistics into its own clock; calling it twice shifts twice.
+		/// </summary>
+		public void TimeShiftPeriodStatistics(TimeZoneEx shiftToTimeZone)
+		{
+			TimeSpan timeZoneOffset = shiftToTimeZone.CurrentMachineTimeOffset;
+			if (timeZoneOffset != TimeSpan.Zero)
+			{
+				foreach (StatisticsDataRow row in StatisticsData.Rows)
+				{
+					row.TimeStamp = row.TimeStamp.Add(timeZoneOffset);
+				}
+			}
+		}
+
 		#region ISerializable
 
 		public void GetObjectData(SerializationInfo info, StreamingContext context)

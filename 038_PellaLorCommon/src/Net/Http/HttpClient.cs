@@ -107,6 +107,15 @@ namespace PellaLor.Common.Net.Http
 		}
 
 		/// <summary>
+		/// And the name the keep-alive of the SMTP edition (032) gives <see cref="DownloadFile(string, Stream)"/>: the
+		/// answer written into the stream it hands in.
+		/// </summary>
+		public bool Get(string url, Stream output)
+		{
+			return DownloadFile(url, output);
+		}
+
+		/// <summary>
 		/// Posts the text (UTF-8, as a form) to the address and gives the answer in a new memory stream, positioned at its
 		/// start.
 		/// </summary>

@@ -11,6 +11,9 @@ namespace PellaLor.Common.Net.Mail
         TransientNegative = 4,
         PermanentNegative = 5,
         // The name of the SMTP edition's connection test (032)
-        CompletionPositive = PositiveCompletion
+        CompletionPositive = PositiveCompletion,
+        // and of its recipient test (032), which takes a transient failure for a transmit error, as 017's does
+        ePositiveImmidiate = PositiveCompletion,
+        eTransmitError = TransientNegative
     }
 }

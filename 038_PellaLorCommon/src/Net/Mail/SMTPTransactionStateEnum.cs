@@ -20,6 +20,11 @@ namespace PellaLor.Common.Net.Mail
         Closed = 10,
         // The names of the SMTP edition's connection test (032): connected and greeted, the message sent
         Established = Connected,
-        MailSent = MessageCompleted
+        MailSent = MessageCompleted,
+        // and of its recipient test (032): the reply to the command has come
+        tsExtendedHelloResponseReceived = EhloCompleted,
+        tsHelloResponseReceived = HeloCompleted,
+        tsMailFromResponseReceived = MailFromCompleted,
+        tsRecipientResponseReceived = RcptToCompleted
     }
 }

@@ -23,6 +23,14 @@ namespace PellaLor.Common.Platform.Service
 		}
 
 		/// <summary>
+		/// The older services (the SMTP edition's, 032) name no file: their assembly's own .config is loaded.
+		/// </summary>
+		protected ServiceBaseEx()
+		{
+			Configuration.SetAppSettingsFile(GetType().Assembly.Location + ".config");
+		}
+
+		/// <summary>
 		/// True until the service host starts the service; the service manager cannot be asked for
 		/// more time in console mode.
 		/// </summary>

@@ -1019,6 +1019,16 @@ namespace PellaLor.Common.UserDirectory.LDAP
 
         #region --> Advanced search
 
+        /// <summary>
+        /// The search of every trusted domain of the context, as the SMTP edition's Active Directory directory asks for it
+        /// (032): the results, or null when the search failed.
+        /// </summary>
+        public static SearchResultList SearchObjectsEx(ActiveDirectoryContextInformation contextInfo, string LDAPQuery, string[] properties)
+        {
+            SearchResultList resultList;
+            return TrySearchObjectsEx(contextInfo, LDAPQuery, properties, out resultList) ? resultList : null;
+        }
+
         public static bool TrySearchObjectsEx(ActiveDirectoryContextInformation contextInfo, string LDAPQuery, string[] properties, out SearchResultList resultList)
         {
             DirectoryEntry searchRoot = null;

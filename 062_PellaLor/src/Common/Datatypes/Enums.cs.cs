@@ -46,6 +46,19 @@ namespace PellaLor.Common.Datatypes
 		/// The name the queue decoder of 017 gives <see cref="Unknown"/>: neither kind of queue file is decided yet, so
 		/// both are searched.
 		/// </summary>
-		Both = Unknown
+		Both = Unknown,
+		/// <summary>
+		/// The names of the SMTP edition (032): its recipient test's results and its cluster manager's answer whether
+		/// this machine is the cluster's server.
+		/// </summary>
+		eUnknown = Unknown,
+		eFalse = False,
+		eTrue = True,
+		No = False,
+		Yes = True,
+		/// <summary>
+		/// The SMTP edition's answer for a recipient whose test at its mail server was queued (032): not known yet.
+		/// </summary>
+		Dynamic = Unknown
 	}
 }

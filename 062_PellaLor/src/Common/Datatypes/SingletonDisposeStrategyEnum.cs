@@ -48,6 +48,8 @@ namespace PellaLor.Common.Datatypes
         UnloadObjectAfterDispose = Normal,
         adExplicit = Normal,
         iDisposeWithContainer = Normal,
-        CallOnceATexitExecutionAborting = Normal
+        CallOnceATexitExecutionAborting = Normal,
+        EAGER = Normal,
+        DisposeOnlyWhenLastUnreferenced = Normal
     }
 }

@@ -70,6 +70,15 @@ namespace PellaLor.Common.Diagnostics
 		/// Maps a value of the base set to its instance; any other value gets a new instance
 		/// described as "Resolved:" plus the number, which compares equal by value.
 		/// </summary>
+		/// <summary>
+		/// The counter of a value, as the administration hands it over (the SMTP edition's, 032): an edition's own values
+		/// get an instance equal to the edition's by value.
+		/// </summary>
+		public static explicit operator PerformanceCounterTypeEnum(byte value)
+		{
+			return ResolveType(value);
+		}
+
 		protected static PerformanceCounterTypeEnum ResolveType(byte value)
 		{
 			switch (value)

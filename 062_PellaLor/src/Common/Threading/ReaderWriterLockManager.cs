@@ -33,6 +33,15 @@ namespace PellaLor.Common.Threading
         }
 
         /// <summary>
+        /// The lock without a type, as the SMTP edition (032) takes it: the writer lock, which nobody else holds
+        /// meanwhile.
+        /// </summary>
+        public ReaderWriterLockManager(IReaderWriterLock lockObject)
+            : this(lockObject, ReaderWriterLockTypeEnum.WriterLock)
+        {
+        }
+
+        /// <summary>
         /// The same with a wait limit. The lock interface has no timed acquire, so only Timeout.Infinite (wait until
         /// acquired) is accepted.
         /// </summary>

@@ -327,6 +327,31 @@ namespace PellaLor.Common.Threading
       return executionTime > now ? executionTime : executionTime.AddDays(7);
     }
 
+    /// <summary>
+    /// The next time after the given now (the SMTP edition's notification manager, 032, gives a usergroup's own clock):
+    /// daily at the given time, or monthly on the given day at it.
+    /// </summary>
+    public static DateTime CalculateExecutionTime(RecurrenceEnum recurrence, int dayOfMonth, int hour, int minute, int second, DateTime now)
+    {
+      if (recurrence == RecurrenceEnum.Daily)
+      {
+        DateTime dailyTime = now.Date.AddHours(hour).AddMinutes(minute).AddSeconds(second);
+        return dailyTime > now ? dailyTime : dailyTime.AddDays(1);
+      }
+      DateTime month = new DateTime(now.Year, now.Month, 1);
+      DateTime executionTime = DayOfMonth(month, dayOfMonth).AddHours(hour).AddMinutes(minute).AddSeconds(second);
+      return executionTime > now ? executionTime : DayOfMonth(month.AddMonths(1), dayOfMonth).AddHours(hour).AddMinutes(minute).AddSeconds(second);
+    }
+
+    /// <summary>
+    /// The next time after the given now at the given time of the given day of the week.
+    /// </summary>
+    public static DateTime CalculateExecutionTime(DayOfWeek dayOfWeek, int hour, int minute, int second, RecurrenceEnum recurrence, DateTime now)
+    {
+      DateTime executionTime = now.Date.AddDays(((int)dayOfWeek - (int)now.DayOfWeek + 7) % 7).AddHours(hour).AddMinutes(minute).AddSeconds(second);
+      return executionTime > now ? executionTime : executionTime.AddDays(7);
+    }
+
     private static DateTime DayOfMonth(DateTime month, int dayOfMonth)
     {
       return month.AddDays(Math.Min(Math.Max(dayOfMonth, 1), DateTime.DaysInMonth(month.Year, month.Month)) - 1);

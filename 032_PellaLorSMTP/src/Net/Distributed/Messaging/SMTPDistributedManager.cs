@@ -108,7 +108,7 @@ namespace PellaLor.SMTP.Net.Distributed.Messaging
                             DistributedEventPool.Current.Publish(EVENTTAG_DISTRIBUTED_MANAGER);
                             DistributedEventPool.Current.Publish(EVENTTAG_ADD_CLIENT);
                             DistributedEventPool.Current.Publish(EVENTTAG_EVICT_CLIENT);                            
-                            DistributedEventPool.Current.Publish(DistributedEventPool.DistributedEvents.GET_ALL_SOLUTIONSETTINGS);
+                            DistributedEventPool.Current.Publish(EventTagConstants.EVENTTAG_GET_ALL_SOLUTION_SETTINGS);
                             DistributedEventPool.Current.Publish(EVENTTAG_CHECKSOLUTIONVERSION);
                             DistributedEventPool.Current.Publish(EVENTTAG_CHECKPLUGINS);
                             DistributedEventPool.Current.Publish(EVENTTAG_CHECKSETTINGSVERSION);
@@ -575,7 +575,7 @@ namespace PellaLor.SMTP.Net.Distributed.Messaging
                         settings.ServerConfiguration.Client.AcceptChanges();
                             
                         args.FeedbackResult=requestObject[1];
-                        TaskTimer.Current.AddTaskItem(new TaskTimer.TaskItem(DateTime.Now.AddSeconds(10),settings,new SetSettingsDelegate(SetSettings)));
+                        TaskTimer.Current.AddTaskItem(new TaskTimer.TaskItem(DateTime.Now.AddSeconds(10),settings,new Action<ISettings>(SetSettings)));
                         return;
                     }                
                 }

@@ -10,6 +10,8 @@ using PellaLor.Common.Net.Distributed.Messaging;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client;
+using PellaLor.Common.Plugin.v1.Client.MailSink;
+using PellaLor.Common.Plugin.v1.Client.Service;
 using PellaLor.Common.Plugin.v1.Server;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Policy.PolicyAction;
@@ -830,7 +832,7 @@ namespace PellaLor.SMTP.Plugin.v1.Server
 
 			using (ReaderWriterLockManager cookie = new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.Reader))
 			{
-				foreach (IDistributedPlugin plugin in invocationTargets)
+				foreach (IPluginModule plugin in invocationTargets)
 				{
 					// Null entries are skipped and the first module with a matching ModuleGUID is
 					// called. A null result is ambiguous: it comes both from an unmatched GUID and
@@ -841,7 +843,7 @@ namespace PellaLor.SMTP.Plugin.v1.Server
 						{
 							// The target runs while this method still holds the reader lock, which
 							// is released when the using block exits on return.
-							return plugin.PluginMethodInvocation(methodName, parameters, returnValueExpected);
+							return plugin is IPluginService ? ((IPluginService)plugin).PluginMethodInvocation(methodName, parameters, returnValueExpected) : ((IPluginMailSink)plugin).PluginMethodInvocation(methodName, parameters, returnValueExpected);
 						}
 					}
 				}

@@ -36,12 +36,19 @@ namespace PellaLor.Common.Net.Mail.Mime
         RETURN_PATH = 20,
         RECEIVED = 21,
         Received = RECEIVED,
+        /// <summary>The name the SMTP edition's inbound queue gives the Received header of each hop, which it counts to find a mail loop (032).</summary>
+        XReceivedFrom = RECEIVED,
         MIME_VERSION = 22,
         CONTENT_TYPE = 23,
         CONTENT_TRANSFER_ENCODING = 24,
         CONTENT_DISPOSITION = 25,
         CONTENT_ID = 26,
         ERRORS_TO = 27,
+        /// <summary>
+        /// The Delivered-To header, which the SMTP edition's notification manager takes off the mails it sends (032).
+        /// </summary>
+        DELIVERED_TO = 28,
+        Delivered = DELIVERED_TO,
 
         /// <summary>
         /// Every header whose name is not one of the above.

@@ -13,7 +13,7 @@ namespace PellaLor.Common.Plugin.v1.Server
     /// Manages plugin services by module GUID. It also takes part in global master service settings
     /// sync and is cluster aware.
     /// </summary>
-    public interface IPluginServiceManager: IPluginGlobalMasterServiceSettingsParticipant, IClusterAwareObject
+    public interface IPluginServiceManager: IPluginGlobalMasterServiceSettingsParticipant, IClusterAwareObject, IDisposable
     {
         List<IPluginService> PluginServices { get; }
 

@@ -80,6 +80,10 @@ namespace PellaLor.Common.Plugin.v1.Server
 		User = Outbound,
 		BeginSendMail = Outbound,
 		DisableSpfVerification = DoNotAttemptAsMailExchanger,
-		ApplyHeaderModifications = OnlyAttemptAsMailExchanger
+		ApplyHeaderModifications = OnlyAttemptAsMailExchanger,
+		// and the mail its administration sends to the vendor's support (032): a plug-in's mail that goes out
+		Unhandled = Outbound,
+		// and the mails of its notification manager (032), queued for delivery as the older enterprise notification manager's
+		AsyncInFilter = Outbound
 	}
 }

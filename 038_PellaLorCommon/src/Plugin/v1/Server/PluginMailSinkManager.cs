@@ -49,5 +49,20 @@ namespace PellaLor.Common.Plugin.v1.Server
                 }
             }
         }
+
+        /// <summary>
+        /// Releases the sinks.
+        /// </summary>
+        public void Dispose()
+        {
+            lock (_sinkInstances)
+            {
+                foreach (IPluginMailSink sink in _sinkInstances)
+                {
+                    sink.Dispose();
+                }
+                _sinkInstances.Clear();
+            }
+        }
     }
 }

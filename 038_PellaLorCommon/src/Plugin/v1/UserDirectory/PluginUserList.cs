@@ -45,6 +45,36 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
         }
 
         /// <summary>
+        /// The number of users whose mails are filtered for spam, as the SMTP edition's user directory counts them
+        /// for its licence (032).
+        /// </summary>
+        public uint FilterEnabledUsers
+        {
+            get { return CountUsers(PellaLor.Common.UserDirectory.UserStateEnum.FilterEnabled); }
+        }
+
+        /// <summary>
+        /// The number of users whose mails are scanned for viruses.
+        /// </summary>
+        public uint AntivirusEnabledUsers
+        {
+            get { return CountUsers(PellaLor.Common.UserDirectory.UserStateEnum.AntivirusEnabled); }
+        }
+
+        private uint CountUsers(PellaLor.Common.UserDirectory.UserStateEnum state)
+        {
+            uint count = 0;
+            foreach (IPluginUser user in this)
+            {
+                if (user != null && (user.UserState & state) == state)
+                {
+                    count++;
+                }
+            }
+            return count;
+        }
+
+        /// <summary>
         /// Returns the users of one usergroup; the global usergroup ID returns all users.
         /// </summary>
         public PluginUserList GetUsergroupUsers(Guid usergroupID)

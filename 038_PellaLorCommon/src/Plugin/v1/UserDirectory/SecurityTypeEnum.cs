@@ -250,6 +250,8 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		// The names of the SMTP edition (032): a plug-in service of the whole solution (Global), the administrator of a hosted trial's usergroup (WebAdmin), an auto-generated mailbox with a random password that no one signs in with (DynamicPasswords)
 		Global = SolutionAdministration,
 		WebAdmin = UsergroupAdministrator,
-		DynamicPasswords = NonInteractiveUser
+		DynamicPasswords = NonInteractiveUser,
+		// and the level its Active Directory directory starts a user it reads at, as 017's directory starts at Basic (032)
+		ActiveDirectoryAccount = Basic
 	}
 }

@@ -45,6 +45,10 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 		Whitelisted = CacheForPolicy,
 		Allow = CacheForPolicy,
 
-		CacheAllResult = CacheGlobally
+		CacheAllResult = CacheGlobally,
+
+		// The names of the SMTP edition's mail processor (032): no caching, or for the policy.
+		False = NoCaching,
+		True = CacheForPolicy
 	}
 }

@@ -139,6 +139,16 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 
 		PassWithModification = EmailManipulated,
 		// The name the SMTP edition's statistics give a mail that passed (032)
-		OKMail = Ignore
+		OKMail = Ignore,
+		// The names of the SMTP edition's older filter API (032, its mail processor): a verdict not given yet (the
+		// response of a new result, NoAction until the filter decides), the mail let through (False) or caught (True),
+		// the filter failed and the mail passes (False_SetError), try again later (False_SetRetry), and caught and taken
+		// off its way, so it is not delivered (True_SetDestinationRouteding)
+		Undefined = Ignore,
+		False = Ignore,
+		True = Block,
+		False_SetError = Failed,
+		False_SetRetry = Retry,
+		True_SetDestinationRouteding = Delete
 	}
 }

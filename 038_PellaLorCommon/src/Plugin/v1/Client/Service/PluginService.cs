@@ -33,6 +33,15 @@ namespace PellaLor.Common.Plugin.v1.Client.Service
             _informationProvider = informationProvider;
         }
 
+        /// <summary>
+        /// A service of the older plug-in generation (the SMTP edition's, 032), which tells its title, description and
+        /// default settings itself and has no information provider.
+        /// </summary>
+        protected PluginService()
+            : this(null)
+        {
+        }
+
         #endregion
 
         #region IPluginService members

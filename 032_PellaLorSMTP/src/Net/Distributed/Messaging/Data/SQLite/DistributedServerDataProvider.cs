@@ -19,6 +19,10 @@ using PellaLor.Common.IO;
 using PellaLor.Common.Datatypes;
 
 using PellaLor.SMTP.Data;
+// The SQLite provider of the build (the System.Data.SQLite stand-in over Mono.Data.Sqlite), whose connections BasicDataProvider creates
+using SqliteCommand = System.Data.SQLite.SQLiteCommand;
+using SqliteDataReader = System.Data.SQLite.SQLiteDataReader;
+using SqliteParameter = System.Data.SQLite.SQLiteParameter;
 
 
 namespace PellaLor.SMTP.Net.Distributed.Messaging.Data.SQLite
@@ -214,18 +218,19 @@ namespace PellaLor.SMTP.Net.Distributed.Messaging.Data.SQLite
                                         //WARNING: CRITICAL AREA! keep this !
                                         switch (fr.Second)
                                         {
-                                            // Min counts as processed and UserBlocked counts as
-                                            // blocked. Any other response is dropped without being
-                                            // counted.
-                                            case MailFilterResponseEnum.Processed:
-                                            case MailFilterResponseEnum.Min:
+                                            // The responses the mail processor records: a filter
+                                            // that let the mail through counts as processed, one that
+                                            // failed as ignored, one that caught the mail (or took it
+                                            // off its way) as blocked. Any other response is dropped
+                                            // without being counted.
+                                            case MailFilterResponseEnum.False:
                                                 filterStat[fr.First][0]++;
                                                 break;
-                                            case MailFilterResponseEnum.Ignored:
+                                            case MailFilterResponseEnum.False_SetError:
                                                 filterStat[fr.First][1]++;
                                                 break;
-                                            case MailFilterResponseEnum.UserBlocked:
-                                            case MailFilterResponseEnum.Blocked:
+                                            case MailFilterResponseEnum.True_SetDestinationRouteding:
+                                            case MailFilterResponseEnum.True:
                                                 filterStat[fr.First][2]++;
                                                 break;
                                             default:
@@ -248,7 +253,7 @@ namespace PellaLor.SMTP.Net.Distributed.Messaging.Data.SQLite
                                         uint[] val = filterStat[guid];
 
                                         //WARNING: CRITICAL AREA! keep this !
-                                        command.CommandText = StringFormatter.Format("UPDATE HistoricalStatistics SET blocked=blocked+{0},ignored=ignored+{1},processed=processed+{2} WHERE createtime='{3}' AND hour={4} AND uniqueGuidID={5} AND filterGuidID={6} AND usergroupID={7} AND processingServerGuidID={8} AND policyGuidID={9};",
+                                        command.CommandText = StringFormatter.SharedInstance.Format("UPDATE HistoricalStatistics SET blocked=blocked+{0},ignored=ignored+{1},processed=processed+{2} WHERE createtime='{3}' AND hour={4} AND uniqueGuidID={5} AND filterGuidID={6} AND usergroupID={7} AND processingServerGuidID={8} AND policyGuidID={9};",
                                                      val[2], val[1], val[0],
                                                      Conversion.ToFileTimeUtc(curStat.CreateTimestamp.Date),
                                                      curStat.CreateTimestamp.Hour,
@@ -577,15 +582,15 @@ namespace PellaLor.SMTP.Net.Distributed.Messaging.Data.SQLite
                             using (IDbCommand command = connection.CreateCommand())
                             {
                                 //Processed start
-                                command.CommandText = StringFormatter.Format(topStatSql, "Processed");
+                                command.CommandText = StringFormatter.SharedInstance.Format(topStatSql, "Processed");
                                 command.ExecuteNonQuery();
 
-                                command.CommandText = StringFormatter.Format("SELECT uniqueID, MAX(total) AS total FROM tmpTopStat GROUP BY uniqueID ORDER BY total DESC{0};", numberOfEntries != UInt64.MaxValue ? " LIMIT " + numberOfEntries : "");
+                                command.CommandText = StringFormatter.SharedInstance.Format("SELECT uniqueID, MAX(total) AS total FROM tmpTopStat GROUP BY uniqueID ORDER BY total DESC{0};", numberOfEntries != UInt64.MaxValue ? " LIMIT " + numberOfEntries : "");
                                 using (SqliteDataReader reader = command.ExecuteReader() as SqliteDataReader)
                                 {
                                     while (reader.Read())
                                     {
-                                        retval.Mailbox.AddMailboxRow(new Guid(reader.GetString(0)), "[UNKNOWNDBUSER]", SQLiteHelper.GetUInt64(reader, 1), Guid.Empty, String.Empty, 0u, Guid.Empty, String.Empty, 0u);
+                                        retval.Mailbox.AddMailboxRow(new Guid(reader.GetString(0)), "[UNKNOWNDBUSER]", new SQLiteDataReaderEx(reader).GetUInt64(1), Guid.Empty, String.Empty, 0u, Guid.Empty, String.Empty, 0u);
                                     }
                                 }
 
@@ -595,10 +600,10 @@ namespace PellaLor.SMTP.Net.Distributed.Messaging.Data.SQLite
                                 int index = retval.Mailbox.Rows.Count;
                                 //Processed stop
                                 //blocking start
-                                command.CommandText = "DROP TABLE tmpTopStat;" + StringFormatter.Format(topStatSql, "Blocked");
+                                command.CommandText = "DROP TABLE tmpTopStat;" + StringFormatter.SharedInstance.Format(topStatSql, "Blocked");
                                 command.ExecuteNonQuery();
 
-                                command.CommandText = StringFormatter.Format("SELECT uniqueID, MAX(total) AS total FROM tmpTopStat GROUP BY uniqueID ORDER BY total DESC{0};", numberOfEntries != UInt64.MaxValue ? " LIMIT " + numberOfEntries : "");
+                                command.CommandText = StringFormatter.SharedInstance.Format("SELECT uniqueID, MAX(total) AS total FROM tmpTopStat GROUP BY uniqueID ORDER BY total DESC{0};", numberOfEntries != UInt64.MaxValue ? " LIMIT " + numberOfEntries : "");
                                 using (SqliteDataReader reader = command.ExecuteReader() as SqliteDataReader)
                                 {
                                     int i = 0;
@@ -609,12 +614,12 @@ namespace PellaLor.SMTP.Net.Distributed.Messaging.Data.SQLite
                                             TopMailboxStatistics.MailboxRow row = retval.Mailbox.Rows[i] as TopMailboxStatistics.MailboxRow;
                                             row.blockingUniqueID = new Guid(reader.GetString(0));
                                             row.blockingUsername = "[UNKNOWNDBUSER]";
-                                            row.blockingTotal = SQLiteHelper.GetUInt64(reader, 1);
+                                            row.blockingTotal = new SQLiteDataReaderEx(reader).GetUInt64(1);
                                             ++i;
                                         }
                                         else
                                         {
-                                            retval.Mailbox.AddMailboxRow(Guid.Empty, String.Empty, 0u, new Guid(reader.GetString(0)), "[UNKNOWNDBUSER]", SQLiteHelper.GetUInt64(reader, 1), Guid.Empty, String.Empty, 0u);
+                                            retval.Mailbox.AddMailboxRow(Guid.Empty, String.Empty, 0u, new Guid(reader.GetString(0)), "[UNKNOWNDBUSER]", new SQLiteDataReaderEx(reader).GetUInt64(1), Guid.Empty, String.Empty, 0u);
                                         }
                                     }
                                 }
@@ -622,10 +627,10 @@ namespace PellaLor.SMTP.Net.Distributed.Messaging.Data.SQLite
                                 //blocking stop
                                 //ignoring start
                                 index = retval.Mailbox.Rows.Count;
-                                command.CommandText = "DROP TABLE tmpTopStat;" + StringFormatter.Format(topStatSql, "Ignored");
+                                command.CommandText = "DROP TABLE tmpTopStat;" + StringFormatter.SharedInstance.Format(topStatSql, "Ignored");
                                 command.ExecuteNonQuery();
 
-                                command.CommandText = StringFormatter.Format("SELECT uniqueID, MAX(total) AS total FROM tmpTopStat GROUP BY uniqueID ORDER BY total DESC{0};", numberOfEntries != UInt64.MaxValue ? " LIMIT " + numberOfEntries : "");
+                                command.CommandText = StringFormatter.SharedInstance.Format("SELECT uniqueID, MAX(total) AS total FROM tmpTopStat GROUP BY uniqueID ORDER BY total DESC{0};", numberOfEntries != UInt64.MaxValue ? " LIMIT " + numberOfEntries : "");
                                 using (SqliteDataReader reader = command.ExecuteReader() as SqliteDataReader)
                                 {
                                     int i = 0;
@@ -636,12 +641,12 @@ namespace PellaLor.SMTP.Net.Distributed.Messaging.Data.SQLite
                                             TopMailboxStatistics.MailboxRow row = retval.Mailbox.Rows[i] as TopMailboxStatistics.MailboxRow;
                                             row.ignoringUniqueID = new Guid(reader.GetString(0));
                                             row.ignoringUsername = "[UNKNOWNDBUSER]";
-                                            row.ignoringTotal = SQLiteHelper.GetUInt64(reader, 1);
+                                            row.ignoringTotal = new SQLiteDataReaderEx(reader).GetUInt64(1);
                                             ++i;
                                         }
                                         else
                                         {
-                                            retval.Mailbox.AddMailboxRow(Guid.Empty, String.Empty, 0u, Guid.Empty, String.Empty, 0u, new Guid(reader.GetString(0)), "[UNKNOWNDBUSER]", SQLiteHelper.GetUInt64(reader, 1));
+                                            retval.Mailbox.AddMailboxRow(Guid.Empty, String.Empty, 0u, Guid.Empty, String.Empty, 0u, new Guid(reader.GetString(0)), "[UNKNOWNDBUSER]", new SQLiteDataReaderEx(reader).GetUInt64(1));
                                         }
                                     }
                                 }

@@ -588,7 +588,7 @@ namespace PellaLor.SMTP.Plugin.v1.Client.Service.NotificationManager
 							IPluginMail? __sendMail = __mail.Clone() as IPluginMail;
 							try
 							{
-								if (PluginHost.SendMail(Server.PluginHostCallbackProcessingTypeEnum.AsyncInFilter, MailStrategy.ConvertToSMTPAddress(__usergroup.SystemFromAddress), new string[] { MailStrategy.ConvertToSMTPAddress(row.emailAddress) }, __sendMail, null) && ActivityLog.Enabled)
+								if (PluginHost.SendMail(PluginHostCallbackProcessingTypeEnum.AsyncInFilter, MailStrategy.ConvertToSMTPAddress(__usergroup.SystemFromAddress), new string[] { MailStrategy.ConvertToSMTPAddress(row.emailAddress) }, __sendMail, null) && ActivityLog.Enabled)
 								{
 									ActivityLog.LogActivityEvent(SMTPActivityTypeEnum.NotificationEmail, ActivityStatusEnum.None, "Daily Statistics Notification E-mail sent to " + row.emailAddress);
 								}
@@ -698,7 +698,7 @@ namespace PellaLor.SMTP.Plugin.v1.Client.Service.NotificationManager
 							IPluginMail? __sendMail = __mail.Clone() as IPluginMail;
 							try
 							{
-								if (PluginHost.SendMail(Server.PluginHostCallbackProcessingTypeEnum.AsyncInFilter, MailStrategy.ConvertToSMTPAddress(__usergroup.SystemFromAddress), new string[] { MailStrategy.ConvertToSMTPAddress(row.emailAddress) }, __sendMail, null) && ActivityLog.Enabled)
+								if (PluginHost.SendMail(PluginHostCallbackProcessingTypeEnum.AsyncInFilter, MailStrategy.ConvertToSMTPAddress(__usergroup.SystemFromAddress), new string[] { MailStrategy.ConvertToSMTPAddress(row.emailAddress) }, __sendMail, null) && ActivityLog.Enabled)
 								{
 									ActivityLog.LogActivityEvent(SMTPActivityTypeEnum.NotificationEmail, ActivityStatusEnum.None, "Weekly Statistics Notification E-mail sent to " + row.emailAddress);
 								}
@@ -806,7 +806,7 @@ namespace PellaLor.SMTP.Plugin.v1.Client.Service.NotificationManager
 							IPluginMail? __sendMail = __mail.Clone() as IPluginMail;
 							try
 							{
-								if (PluginHost.SendMail(Server.PluginHostCallbackProcessingTypeEnum.AsyncInFilter, MailStrategy.ConvertToSMTPAddress(__usergroup.SystemFromAddress), new string[] { MailStrategy.ConvertToSMTPAddress(row.emailAddress) }, __sendMail, null) && ActivityLog.Enabled)
+								if (PluginHost.SendMail(PluginHostCallbackProcessingTypeEnum.AsyncInFilter, MailStrategy.ConvertToSMTPAddress(__usergroup.SystemFromAddress), new string[] { MailStrategy.ConvertToSMTPAddress(row.emailAddress) }, __sendMail, null) && ActivityLog.Enabled)
 								{
 									ActivityLog.LogActivityEvent(SMTPActivityTypeEnum.NotificationEmail, ActivityStatusEnum.None, "Monthly Statistics Notification E-mail sent to " + row.emailAddress);
 								}
@@ -948,7 +948,7 @@ namespace PellaLor.SMTP.Plugin.v1.Client.Service.NotificationManager
 									IPluginMail? __sendMail = __mail.Clone() as IPluginMail;
 									try
 									{
-										if (PluginHost.SendMail(Server.PluginHostCallbackProcessingTypeEnum.AsyncInFilter, MailStrategy.ConvertToSMTPAddress(__usergroup.SystemFromAddress), new string[] { MailStrategy.ConvertToSMTPAddress(row.emailAddress) }, __sendMail, null) && ActivityLog.Enabled)
+										if (PluginHost.SendMail(PluginHostCallbackProcessingTypeEnum.AsyncInFilter, MailStrategy.ConvertToSMTPAddress(__usergroup.SystemFromAddress), new string[] { MailStrategy.ConvertToSMTPAddress(row.emailAddress) }, __sendMail, null) && ActivityLog.Enabled)
 										{
 											ActivityLog.LogActivityEvent(SMTPActivityTypeEnum.NotificationEmail, ActivityStatusEnum.None, "Update Notification E-mail sent to " + row.emailAddress);
 										}
@@ -1110,7 +1110,7 @@ namespace PellaLor.SMTP.Plugin.v1.Client.Service.NotificationManager
 
 											foreach (RssItem item in __mailNews)
 											{
-												__body += "<br/>" + item.GetOutlookOutput();
+												__body += "<br/>" + item.GetHtmlOutput();
 											}
 
 											if (!string.IsNullOrEmpty(__body))
@@ -1148,7 +1148,7 @@ namespace PellaLor.SMTP.Plugin.v1.Client.Service.NotificationManager
 									IPluginMail? __sendMail = __mail.Clone() as IPluginMail;
 									try
 									{
-										if (PluginHost.SendMail(Server.PluginHostCallbackProcessingTypeEnum.AsyncInFilter, MailStrategy.ConvertToSMTPAddress(__usergroup.SystemFromAddress), new string[] { MailStrategy.ConvertToSMTPAddress(row.emailAddress) }, __sendMail, null) && ActivityLog.Enabled)
+										if (PluginHost.SendMail(PluginHostCallbackProcessingTypeEnum.AsyncInFilter, MailStrategy.ConvertToSMTPAddress(__usergroup.SystemFromAddress), new string[] { MailStrategy.ConvertToSMTPAddress(row.emailAddress) }, __sendMail, null) && ActivityLog.Enabled)
 										{
 											ActivityLog.LogActivityEvent(SMTPActivityTypeEnum.NotificationEmail, ActivityStatusEnum.None, "Latest News E-mail sent to " + row.emailAddress);
 										}
@@ -1369,7 +1369,7 @@ namespace PellaLor.SMTP.Plugin.v1.Client.Service.NotificationManager
 				{
 					if (__usergroupModules.Contains(__moduleGuid))
 					{
-						IPlugin? __plugin = PluginManager.Current.NewInstanceOf(__moduleGuid);
+						IMailFilter? __plugin = PluginManager.Current.NewMailFilterInstance(__moduleGuid);
 						if (__plugin is IMailFilter && BasePluginAdministration.CreatePluginAdmin(Assembly.GetAssembly((__plugin as IMailFilter)!.InformationProvider.WebGlobalSettingsAdministration)!.Location, (__plugin as IMailFilter)!.InformationProvider.WebGlobalSettingsAdministration.FullName, null, out __pluginAdministration))
 						{
 							__pluginAdministration.LanguageID = __languageID;
@@ -1654,7 +1654,7 @@ namespace PellaLor.SMTP.Plugin.v1.Client.Service.NotificationManager
             }
         }
 		
-		private sealed class NotificationManagerSettings : Settings, IAutomateSerialization
+		private sealed class NotificationManagerSettings : Settings, IAutomateSerialization, IPluginServiceSettings
 		{
 			public const int DEFAULT_HOUR = 0;
 			public const int DEFAULT_MINUTE = 5;
@@ -1672,6 +1672,28 @@ namespace PellaLor.SMTP.Plugin.v1.Client.Service.NotificationManager
 			/// </summary>
 			public const int SendHour = NotificationManagerSettings.DEFAULT_HOUR;
             public const int SendMinute = NotificationManagerSettings.DEFAULT_MINUTE;
+
+			// The plug-in service settings the service manager hands on: nothing to write, copy or check, as the send
+			// time is fixed.
+			public void JsonSerialize(PellaLor.Common.IO.Serialization.JSON.JsonWriter writer)
+			{
+				writer.Serialize();
+			}
+
+			public void JsonDeserialize(PellaLor.Common.IO.Serialization.JSON.JsonReader reader)
+			{
+				reader.Deserialize();
+			}
+
+			public IPluginServiceSettings Clone()
+			{
+				return new NotificationManagerSettings();
+			}
+
+			public bool Validate()
+			{
+				return true;
+			}
         }
 		#endregion
 	}

@@ -5,6 +5,8 @@ using PellaLor.Common;
 using PellaLor.Common.Plugin;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Update;
+using SMTPProductUpdateEngine = PellaLor.Enterprise.Plugin.v1.Client.Service.UpdateManager.EnterpriseProductUpdateEngine;
+using SMTPProductUpdateSettingTextResources = PellaLor.Enterprise.Plugin.v1.Client.Service.UpdateManager.Resources.Text.EnterpriseProductUpdateSettingTextResources;
 
 namespace PellaLor.SMTP.Plugin.v1.Client.Service.UpdateManager
 {

@@ -82,6 +82,15 @@ namespace PellaLor.Common.Plugin.v1.Client.Web.Controls
         public abstract string ModuleDescription { get; }
 
         /// <summary>
+        /// The short name of the module, as the SMTP edition's notification manager names a filter in its mails (032):
+        /// the full name, unless the control names a shorter one.
+        /// </summary>
+        public virtual string ModuleShortName
+        {
+            get { return ModuleFullName; }
+        }
+
+        /// <summary>
         /// Takes the settings from the control's fields; false when they are not valid.
         /// </summary>
         public abstract bool ValidateSettings();

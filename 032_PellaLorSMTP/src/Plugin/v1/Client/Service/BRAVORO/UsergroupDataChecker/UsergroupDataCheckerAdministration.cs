@@ -5,6 +5,7 @@ using System.Web.UI.WebControls;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Net.Mail;
+using UsergroupDataCheckerSettings = PellaLor.MailGateway.Plugin.v1.Client.Service.BRAVORO.UsergroupDataChecker.UsergroupDataCheckerSettings;
 
 namespace PellaLor.SMTP.Plugin.v1.Client.Service.BRAVORO.UsergroupDataChecker
 {

@@ -154,7 +154,7 @@ namespace PellaLor.SMTP.Plugin.v1.Client.Service.BRAVORO.UsergroupDataChecker
         /// <param name="languageID">The language ID of the text.</param>
         public override string GetModuleDescription(int languageID)
         {
-            return UsergroupDataCheckerTextSection.GetText(languageID, UsergroupDataCheckerTextEnum.ModuleDescription);
+            return UsergroupDataCheckerTextSection.GetText(languageID, UsergroupDataCheckerTextSection.TextIDModuleDescription);
         }
 
         /// <summary>
@@ -163,7 +163,7 @@ namespace PellaLor.SMTP.Plugin.v1.Client.Service.BRAVORO.UsergroupDataChecker
         /// <param name="languageID">The language ID of the text.</param>
         public override string GetModuleFullName(int languageID)
         {
-            return UsergroupDataCheckerTextSection.GetText(languageID, UsergroupDataCheckerTextEnum.ModuleFullName);
+            return UsergroupDataCheckerTextSection.GetText(languageID, UsergroupDataCheckerTextSection.TextIDModuleFullName);
         }
 
         /// <summary>

@@ -1,0 +1,20 @@
+using PellaLor.SMTP.Datatypes;
+
+namespace PellaLor.SMTP.Processing
+{
+    public sealed partial class SMTPOutboundQueue
+    {
+        /// <summary>
+        /// The other half of the outbound queue's item: the item of a transaction that was just stored in the queue
+        /// folder, which it keeps in memory until it is released.
+        /// </summary>
+        public sealed partial class SMTPQueueItem
+        {
+            public SMTPQueueItem(string sourceDirectory, IOutboundTransactionData transaction)
+                : this(sourceDirectory, transaction.TransactionGUID)
+            {
+                _transaction = transaction;
+            }
+        }
+    }
+}
