@@ -87,5 +87,9 @@ namespace PellaLor.SMTP.Administration.Client
         private delegate void UpdateDomainDelegate(IDomain domain);
         private delegate void UpdateUserListBasedOnCriteriaDelegate(Guid usergroupID);
         private delegate bool ValidateUsernameDelegate(string username, Guid excludeUserIDInCheck);
+        private delegate void PauseOutboundQueueDelegate();
+        private delegate void ResumeOutboundQueueDelegate();
+        private delegate void PauseInboundQueueDelegate();
+        private delegate void ResumeInboundQueueDelegate();
     }
 }

@@ -575,6 +575,30 @@ namespace PellaLor.SMTP.Administration.Client
                 120000);
         }
 
+        public void PauseOutboundQueue()
+        {
+            PauseOutboundQueueDelegate del = StrongIPCClientInteractionRemoteObject.PauseOutboundQueue;
+            RemoteInvoke(del, null, 120000);
+        }
+
+        public void ResumeOutboundQueue()
+        {
+            ResumeOutboundQueueDelegate del = StrongIPCClientInteractionRemoteObject.ResumeOutboundQueue;
+            RemoteInvoke(del, null, 120000);
+        }
+
+        public void PauseInboundQueue()
+        {
+            PauseInboundQueueDelegate del = StrongIPCClientInteractionRemoteObject.PauseInboundQueue;
+            RemoteInvoke(del, null, 120000);
+        }
+
+        public void ResumeInboundQueue()
+        {
+            ResumeInboundQueueDelegate del = StrongIPCClientInteractionRemoteObject.ResumeInboundQueue;
+            RemoteInvoke(del, null, 120000);
+        }
+
         #endregion
 
         #region ISMTPAdminInteraction Members

@@ -7,7 +7,6 @@ using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Platform.Process;
 using PellaLor.Common.Platform.Service;
 using PellaLor.Common.Windows;
-using PellaLor.Common.Sql;
 using PellaLor.SMTP.Diagnostics;
 
 namespace PellaLor.SMTP.Windows.Applications
@@ -118,11 +117,11 @@ namespace PellaLor.SMTP.Windows.Applications
             System.Console.WriteLine("Restarting PellaLor Mail Gateway service ... Please wait");
 
             // Settings are saved before the restart, so the service starts with them.
-            int pid = ServiceHelper.Current.GetServicePid("SYNENOR");
+            int pid = ServiceHelper.GetServicePid("SYNENOR");
             if (pid <= 0) pid = int.MinValue; // force pid to be invalid so restart is forced.
 
             // Waits up to one minute (0 h, 1 min, 0 s).
-            ServiceHelper.Current.RestartService("SYNENOR", pid, new System.TimeSpan(0, 1, 0));
+            ServiceHelper.RestartService("SYNENOR", pid, new System.TimeSpan(0, 1, 0));
             System.Console.WriteLine("PellaLor Mail Gateway service restarted");
         }
 
@@ -148,10 +147,10 @@ namespace PellaLor.SMTP.Windows.Applications
             System.Console.WriteLine("Logging disabled.");
             System.Console.WriteLine("Restarting service ... Please wait");
             
-            int pid = ServiceHelper.Current.GetServicePid( "SYNENOR" );
+            int pid = ServiceHelper.GetServicePid( "SYNENOR" );
             if( pid <= 0 ) pid = int.MinValue; // force pid to be invalid so restart is forced.
             
-            ServiceHelper.Current.RestartService( "SYNENOR", pid, new System.TimeSpan( 0, 1, 0 ) );
+            ServiceHelper.RestartService( "SYNENOR", pid, new System.TimeSpan( 0, 1, 0 ) );
             System.Console.WriteLine("Service restarted");
         }
         

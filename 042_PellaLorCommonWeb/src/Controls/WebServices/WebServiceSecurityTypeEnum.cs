@@ -27,6 +27,12 @@ namespace PellaLor.Common.Web.Controls.WebServices
 		/// <summary>
 		/// The name the SMTP edition's web service handler (018) gives <see cref="IPRestrictedAccess"/>.
 		/// </summary>
-		AllowIpAddress = IPRestrictedAccess
+		AllowIpAddress = IPRestrictedAccess,
+		/// <summary>
+		/// The names the SMTP edition's web service security tool (032) gives the flags.
+		/// </summary>
+		Open = None,
+		Secured = SecuredAccess,
+		IPChecked = IPRestrictedAccess
     }
 }

@@ -96,5 +96,12 @@ namespace PellaLor.Common.Platform
 		/// The name the global master service settings of 044 give Windows 2000 (Professional)
 		/// </summary>
 		Windows2000 = Windows2000_Workstation,
+		/// <summary>
+		/// The names the SMTP edition's firewall configurator (032) gives Windows Vista, Server 2008, Seven and Server 2008 R2
+		/// </summary>
+		Vista = WindowsVista,
+		Server2008 = Windows2008,
+		Win7 = Windows7,
+		Server2008R2 = Windows2008R2,
 	}
 }

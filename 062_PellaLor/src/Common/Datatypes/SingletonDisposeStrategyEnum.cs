@@ -50,6 +50,8 @@ namespace PellaLor.Common.Datatypes
         iDisposeWithContainer = Normal,
         CallOnceATexitExecutionAborting = Normal,
         EAGER = Normal,
-        DisposeOnlyWhenLastUnreferenced = Normal
+        DisposeOnlyWhenLastUnreferenced = Normal,
+        // and the SMTP edition's database conversion log (032): disposed among the ordinary ones
+        OnApplicationExit = Normal
     }
 }

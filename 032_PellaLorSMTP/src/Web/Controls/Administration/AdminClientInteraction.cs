@@ -153,6 +153,11 @@ namespace PellaLor.SMTP.Web.Controls.Administration
 		LicenseDataList GetLicenseData(Guid usergroupID);
 
 		void LogActivity(int logType, string logMessage);
+
+		void PauseOutboundQueue();
+		void ResumeOutboundQueue();
+		void PauseInboundQueue();
+		void ResumeInboundQueue();
 	}
 
 	/// <summary>

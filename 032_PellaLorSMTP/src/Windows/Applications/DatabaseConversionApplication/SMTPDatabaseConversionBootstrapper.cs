@@ -10,16 +10,12 @@ namespace PellaLor.SMTP.Windows.Applications.DatabaseConversionApplication
     using PellaLor.Common.Net;
     using PellaLor.Common.Net.Distributed.Messaging;
     using PellaLor.Common.Platform;
-    using PellaLor.Common.Process;
     using PellaLor.Common.Resources;
     using PellaLor.Common.Update;
-    using PellaLor.Common.Update.Updater;
-    using PellaLor.Common.Windows.Windows;
     using PellaLor.SMTP.Platform;
     using PellaLor.SMTP.Windows.Applications.DatabaseConversionApplication.Diagnostics;
     using PellaLor.Common.Windows.Applications;
 
-    using PellaLor.Common.Definitions;
     using PellaLor.SMTP.Net.Mail;
     using System.Net.Sockets;
     using PellaLor.Common.Net.Mail;

@@ -4,11 +4,8 @@ using System.Reflection;
 using System.ServiceProcess;
 using System.Windows.Forms;
 using PellaLor.Common;
-using PellaLor.Common.Configuration;
 using PellaLor.Common.Data;
 using PellaLor.Common.Resources;
-using PellaLor.Common.Security._3rdParty;
-using PellaLor.Common.Security.Checksums;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Windows.Applications;
 using PellaLor.Common.Windows.Applications.DeleteAllCoreLogin;
@@ -26,7 +23,7 @@ namespace PellaLor.SMTP.Windows.Applications.DeleteAllCoreLogin
 		{
 		}
  
-		protected override IDataProvider GetDataProvider()
+		protected override PellaLor.Common.Data.IDataProvider GetDataProvider()
 		{
 			Configuration.SetAppSettingsFile(Assembly.GetExecutingAssembly().Location + ".config");
 			Configuration.LogPath = Path.Combine(Configuration.InstallationPath, "Logs\\SMTP");

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.IO;
 using System.Data;
-using System.Configuration;
 using System.Reflection;
 using System.Text;
 using System.Collections.Generic;
@@ -535,12 +534,12 @@ namespace PellaLor.SMTP.Windows.Applications.EmailBrowser {
         /// </summary>
         private void ExecuteQueueCommand(QueueCommandEnum queueCmd)
         {
-            IAdminInteraction adminInteraction = null;
+            PellaLor.SMTP.Web.Controls.Administration.IAdminInteraction adminInteraction = null;
             string _msg = string.Empty;
 
             try
             {
-                adminInteraction = IPCClientInteractionFactory<IAdminInteraction, 
+                adminInteraction = (PellaLor.SMTP.Web.Controls.Administration.IAdminInteraction)IPCClientInteractionFactory<IAdminInteraction, 
                     IPCAdministrationClientInteractionConfiguration, SMTPClientAdministrationInterface>.Current;
 
                 switch(queueCmd)
@@ -781,7 +780,9 @@ namespace PellaLor.SMTP.Windows.Applications.EmailBrowser {
                     IPluginMail mail = ((IMailTransaction)transactionData).Mail;
                     if (mail != null)
                     {
-                        Stream stream = ((IMail)mail).GetStream();
+                        Stream stream = new MemoryStream();
+                        ((IMail)mail).WriteToStream(stream);
+                        stream.Position = 0;
                         // Convert.ToInt32 throws OverflowException for content longer than
                         // int.MaxValue bytes. The catch below logs it.
                         int length = Convert.ToInt32(stream.Length);

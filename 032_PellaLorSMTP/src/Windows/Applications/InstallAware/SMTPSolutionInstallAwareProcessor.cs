@@ -17,6 +17,7 @@ using PellaLor.Common.Reflection;
 using PellaLor.Common.Windows.Applications.InstallAware;
 
 using PellaLor.SMTP.Data;
+using IDataProvider = PellaLor.SMTP.Data.IDataProvider;
 
 namespace PellaLor.SMTP.Windows.Applications.InstallAware
 {

@@ -10,8 +10,6 @@ namespace PellaLor.SMTP.Windows.Applications.ServiceManager
 	using PellaLor.Common.Threading;
 	using PellaLor.Common.Windows;
 	using PellaLor.Common.Windows.Controls;
-	using PellaLor.Common.Windows.Diagnostics;
-	using PellaLor.Common.Windows.Resources;
 
 	///<summary>
 	/// Service manager application.
@@ -391,7 +389,7 @@ namespace PellaLor.SMTP.Windows.Applications.ServiceManager
 		{
 			get
 			{
-				return ServiceHelper.Current.IsServiceInstalled("SYNENOR");
+				return ServiceHelper.IsServiceInstalled("SYNENOR");
 			}
 		}
 
@@ -406,7 +404,7 @@ namespace PellaLor.SMTP.Windows.Applications.ServiceManager
 			get
 			{
 				if(!SMGServiceInstalled) return false;
-				return ServiceHelper.Current.IsServiceRunning("SYNENOR");
+				return ServiceHelper.IsServiceRunning("SYNENOR");
 			}
 		}
 
@@ -417,7 +415,7 @@ namespace PellaLor.SMTP.Windows.Applications.ServiceManager
 		{
 			get
 			{
-				return ServiceHelper.Current.IsServiceInstalled("SFSMTPW3");
+				return ServiceHelper.IsServiceInstalled("SFSMTPW3");
 			}
 		}
 
@@ -432,7 +430,7 @@ namespace PellaLor.SMTP.Windows.Applications.ServiceManager
 			get
 			{
 				if(!W3CServiceInstalled) return false;
-				return ServiceHelper.Current.IsServiceRunning("SFSMTPW3");
+				return ServiceHelper.IsServiceRunning("SFSMTPW3");
 			}
 		}
 
@@ -478,7 +476,7 @@ namespace PellaLor.SMTP.Windows.Applications.ServiceManager
 			DisableButtons();
 
 			// This runs on the UI thread, so the window does not respond until the call returns.
-			SolutionServiceHelper.Current.StartPellaLorService();
+			SolutionServiceHelper.StartPellaLorService();
 			SetButtonStates();
 		}
 
@@ -489,7 +487,7 @@ namespace PellaLor.SMTP.Windows.Applications.ServiceManager
 		{
 			DisableButtons();
 
-			SolutionServiceHelper.Current.StopPellaLorService();
+			SolutionServiceHelper.StopPellaLorService();
 			SetButtonStates();
 		}
 

@@ -17,7 +17,6 @@ namespace PellaLor.SMTP.Windows.Applications.WebServiceSecurityConfiguration
     using PellaLor.Common.Threading;
     using PellaLor.Common.Web;
     using PellaLor.Common.Web.Controls.WebServices;
-    using PellaLor.Common.Web.Resources.Text.Windows.WebServices;
     using PellaLor.Common.Webserver;
     using PellaLor.Common.Webserver.Windows.Applications.Configuration.Controls;
     using PellaLor.SMTP.Resources.Text.Windows.WebServices;

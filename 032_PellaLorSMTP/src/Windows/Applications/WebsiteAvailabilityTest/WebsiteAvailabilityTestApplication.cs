@@ -25,7 +25,7 @@ namespace PellaLor.SMTP.Windows.Applications.WebsiteAvailabilityTest
         /// Returns a webserver configuration object.
         /// </summary>
         /// <returns>A webserver configuration object.</returns>
-        public override IWebserverConfiguration GetWebserverConfiguration()
+        protected override IWebserverConfiguration GetWebserverConfiguration()
         {
             // Licensed before anything below can reach SecureBlackbox types.
             SBUtils.__Global.SetLicenseKey("<SECUREBLACKBOX_LICENSE_KEY>");
@@ -35,6 +35,14 @@ namespace PellaLor.SMTP.Windows.Applications.WebsiteAvailabilityTest
             // below.
             Configuration.SetAppSettingsFile(System.Reflection.Assembly.GetExecutingAssembly().Location + ".config");
             return WebserverConfigurationFactory.Current.GetWebserverConfiguration();
+        }
+
+        /// <summary>
+        /// The site's availability answer: the administration site's (018) ajax handler, which asks the service.
+        /// </summary>
+        protected override string AjaxMethodName
+        {
+            get { return PellaLor.Common.Web.Controls.Ajax.AjaxHttpHandler.BuildHandlerUrl(PellaLor.Common.Web.Controls.Ajax.AjaxHttpHandler.COMMAND_WEBSITE_AVAILABILITY_TEST); }
         }
 
         #endregion
