@@ -9,7 +9,14 @@ namespace PellaLor.SMTP.Net
         Ok = 0x01,
         Error = 0x02,
         // The name the routing entries' readers give a route that answers
-        Online = Ok
+        Online = Ok,
+        // The names the administration site (018) gives them: every route whatever its state (RoutingList.GetRouteEntries
+        // takes Unknown for all), and a route that does not answer
+        All = Unknown,
+        Normal = Unknown,
+        Enabled = Unknown,
+        Failed = Error,
+        Offline = Error
     }
 
     /// <summary>

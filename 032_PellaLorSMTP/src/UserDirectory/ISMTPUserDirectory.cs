@@ -32,7 +32,16 @@ namespace PellaLor.SMTP.UserDirectory
     public enum UserDirectoryTypeEnum : byte
     {
         DatabaseDirectory = 0x01,
-        ActiveDirectory = 0x02
+        ActiveDirectory = 0x02,
+        // The names the administration site (018) gives the directory whose mailboxes are kept by hand in the database
+        // (created, imported, deleted and given passwords there) and the Active Directory one
+        Database = DatabaseDirectory,
+        ManualDirectory = DatabaseDirectory,
+        Local = DatabaseDirectory,
+        LocalUsergroup = DatabaseDirectory,
+        PellaLorUserDirectory = DatabaseDirectory,
+        ADO = DatabaseDirectory,
+        ADAM = ActiveDirectory
     }
 
     /// <summary>
