@@ -1,0 +1,68 @@
+using System.Diagnostics;
+using System.IO;
+using System.Xml;
+using PellaLor.Tests.MailGatewayTools;
+using Xunit;
+
+namespace PellaLor.Tests.SMTPEdition
+{
+	/// <summary>
+	/// The SMTP edition's console tools, each started through the launcher from bin/SYNENOR.dll
+	/// (`SFService.exe StartApplication name SYNENOR.dll`) in an installation of its own.
+	/// </summary>
+	public class SMTPEditionToolsTests
+	{
+		[Fact]
+		public void LogSettingsManipulatorSetsTheLevelTheServiceLogsAt()
+		{
+			using (GatewayToolsInstallation installation = new GatewayToolsInstallation())
+			{
+				string settings = Path.Combine(installation.ConfigurationPath, "SharedConfiguration.xml");
+				string output;
+
+				Assert.Equal(0, installation.RunApplicationOf("SYNENOR.dll", "LogSettingsManipulator", out output, "-enable"));
+				XmlDocument enabled = new XmlDocument();
+				enabled.Load(settings);
+				Assert.Equal(0, installation.RunApplicationOf("SYNENOR.dll", "LogSettingsManipulator", out output, "/disable"));
+				XmlDocument disabled = new XmlDocument();
+				disabled.Load(settings);
+
+				Assert.Contains("Logging disabled.", output);
+				foreach (string log in new[] { "ActivityLog", "ExceptionLog", "CoreLog" })
+				{
+					Assert.Equal("True", enabled.SelectSingleNode("/Root/LogSettings/" + log + "/Enabled").InnerText);
+					Assert.Equal("False", disabled.SelectSingleNode("/Root/LogSettings/" + log + "/Enabled").InnerText);
+				}
+				// the exception log at its most detailed level, kept when the logs are turned off
+				Assert.Equal(enabled.SelectSingleNode("/Root/LogSettings/ExceptionLog/LogLevel").InnerText,
+					disabled.SelectSingleNode("/Root/LogSettings/ExceptionLog/LogLevel").InnerText);
+			}
+		}
+
+		[Fact]
+		public void SetUninstallFlagTellsTheLicenceServerOfTheUninstall()
+		{
+			using (GatewayToolsInstallation installation = new GatewayToolsInstallation())
+			{
+				int port = PellaLor.Tests.UserDirectory.GatewayService.FreePort();
+				string config = Path.Combine(installation.Programs, "SYNENOR.dll.config");
+				File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1:8088", "127.0.0.1:" + port));
+				ProcessStartInfo startInfo = new ProcessStartInfo("mono", "LicenseServer.exe " + port);
+				startInfo.UseShellExecute = false;
+				startInfo.RedirectStandardOutput = true;
+				startInfo.WorkingDirectory = installation.Programs;
+				using (Process licenseServer = Process.Start(startInfo))
+				{
+					string output;
+					Assert.StartsWith("Licence server stand-in", licenseServer.StandardOutput.ReadLine());
+
+					Assert.Equal(0, installation.RunApplicationOf("SYNENOR.dll", "SetUninstallFlag", out output));
+
+					// the SMTP edition's product codes and language with the uninstall notice
+					Assert.StartsWith("refused GET /enterprise/connect/license6.asmx?Login_Uninstall=1", licenseServer.StandardOutput.ReadLine());
+					TestEnvironment.Kill(licenseServer);
+				}
+			}
+		}
+	}
+}
