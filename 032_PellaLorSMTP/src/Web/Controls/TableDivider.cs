@@ -28,7 +28,9 @@ namespace PellaLor.SMTP.Web.Controls
             : byte
         {
             Dotted          = 0,
-            Empty           = 1
+            Empty           = 1,
+            // The name the statistics page (018) gives the line the divider draws
+            Solid           = Dotted
         }
         #endregion
 
