@@ -36,6 +36,13 @@ namespace PellaLor.SMTP
 		{
 			_instance = this;
 
+			// The directories of mailboxes, user groups and domains, and the mail factory, which the engine and the
+			// administration resolve (the user groups' defaults name the engine's address).
+			ObjectContainer.RegisterSingleton<UserDirectory.UserDirectoryProvider>(new UserDirectory.UserDirectoryProvider());
+			ObjectContainer.RegisterSingleton<PellaLor.Common.UserDirectory.IUsergroupDirectoryProvider>(new UserDirectory.SMTPUsergroupDirectoryProvider());
+			ObjectContainer.RegisterSingleton<UserDirectory.DomainDirectoryProvider>(new UserDirectory.DomainDirectoryProvider());
+			ObjectContainer.RegisterSingleton<PellaLor.Common.Net.Mail.MailFactory>(typeof(PellaLor.Common.Net.Mail.MailFactory));
+
 			_pluginHost = new SMTPPluginHost();
 			ObjectContainer.RegisterSingleton<IPluginHost>(_pluginHost);
 

@@ -137,7 +137,9 @@ namespace PellaLor.SMTP.Diagnostics
     #region Fields
     private static SMTPPerformanceMonitor _instance = null;
     private StopWatch _stopWatch = null;
-    private SMTPPerformanceCounterContainer _performanceCounters = null;
+    // the counters of the totals and the queues, off until the engine's settings turn them on (the filters' own, which
+    // Initialize would list, are not)
+    private SMTPPerformanceCounterContainer _performanceCounters = new SMTPPerformanceCounterContainer(null);
     #endregion
   }
 }

@@ -93,6 +93,25 @@ namespace PellaLor.SMTP.Net
         { _instance = new RoutingManager(); }
 
         /// <summary>
+        /// Loads the routings and subscribes to the cluster's settings event and to the user groups' routing events.
+        /// </summary>
+        private RoutingManager()
+        {
+            // taken again by the thread that holds it (a reload while listening ends the listening first)
+            SyncObject = new MonitorReaderWriterLock();
+            SingletonDisposer.Current.Register(this, true);
+            LoadSettings();
+
+            DistributedEventPool.Current.Publish(EVENTTAG_ROUTINGMANAGER_SETSETTINGS);
+            DistributedEventPool.Current.Subscribe(EVENTTAG_ROUTINGMANAGER_SETSETTINGS, SetSettingsFired);
+
+            SolutionEventPool.Current.Publish(EVENTTAG_ROUTINGMANAGER_CREATE_NEW_USERGROUP_ROUTINGS);
+            SolutionEventPool.Current.Publish(EVENTTAG_ROUTINGMANAGER_DELETE_USERGROUP_ROUTINGS);
+            SolutionEventPool.Current.Subscribe(EVENTTAG_ROUTINGMANAGER_CREATE_NEW_USERGROUP_ROUTINGS, CreateRoutings);
+            SolutionEventPool.Current.Subscribe(EVENTTAG_ROUTINGMANAGER_DELETE_USERGROUP_ROUTINGS, DeleteRoutings);
+        }
+
+        /// <summary>
         /// Finalizer
         /// </summary>
         ~RoutingManager()

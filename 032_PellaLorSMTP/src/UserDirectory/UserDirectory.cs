@@ -51,6 +51,13 @@ namespace PellaLor.SMTP.UserDirectory
 
         public UserDirectory()
         {
+            // the cache of the users by id and address, and its lock, which a thread that holds it takes again (AllUsers
+            // retrieves the users under it)
+            SyncObject = new MonitorReaderWriterLock();
+            _userEmails = new Dictionary<string, Guid>();
+            _users = new Dictionary<Guid, ISMTPUser>();
+            _userList = new PluginUserList();
+
             EventPool pool = SolutionEventPool.Current;
             pool.Subscribe("USERLOGGEDIN", new EventHandler(UserLoggedIn));
             pool.Subscribe(EVENTTAG_SETUSERLIST, new EventHandler(SetUserListFired));
