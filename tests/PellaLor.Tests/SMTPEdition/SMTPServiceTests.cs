@@ -67,6 +67,7 @@ namespace PellaLor.Tests.SMTPEdition
 			int receiverPort = FreePort();
 			string originalDatabasePath = Configuration.DefaultDatabasePath;
 			Configuration.DefaultDatabasePath = Path.Combine(_root, "db", "SQLite");
+			SMTPDataManager dataManager = SMTPDataManager.Current;
 			try
 			{
 				RoutingList routings = new RoutingList();
@@ -81,11 +82,13 @@ namespace PellaLor.Tests.SMTPEdition
 				outbound.AddressList.Add(new RoutingEntry.RouteAddressInformation("127.0.0.1", receiverPort, RoutingStateEnum.Unknown, false));
 				outbound.Domains.Add(LocalDomain);
 				routings.Add(outbound);
-				SMTPDataManager.Current.SetConfigurationValue("Routings", "RoutingList", routings);
-				SMTPDataManager.Current.SetDomainInformation(new Domain(Guid.NewGuid(), LocalDomain, DomainTypeEnum.KnownMailboxes, Guid.Empty, DateTime.MinValue, Guid.Empty));
+				dataManager.SetConfigurationValue("Routings", "RoutingList", routings);
+				dataManager.SetDomainInformation(new Domain(Guid.NewGuid(), LocalDomain, DomainTypeEnum.KnownMailboxes, Guid.Empty, DateTime.MinValue, Guid.Empty));
 			}
 			finally
 			{
+				// released now, so that no later finalizer clears the data manager of another test
+				dataManager.Dispose();
 				Configuration.DefaultDatabasePath = originalDatabasePath;
 			}
 

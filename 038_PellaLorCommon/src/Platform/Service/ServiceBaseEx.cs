@@ -31,6 +31,21 @@ namespace PellaLor.Common.Platform.Service
 		}
 
 		/// <summary>
+		/// Asks the service manager for more time to stop; Mono's service host has none to ask (its ServiceBase throws
+		/// NotImplementedException there) and waits for the stop as long as it takes.
+		/// </summary>
+		protected new void RequestAdditionalTime(int milliseconds)
+		{
+			try
+			{
+				base.RequestAdditionalTime(milliseconds);
+			}
+			catch (NotImplementedException)
+			{
+			}
+		}
+
+		/// <summary>
 		/// True until the service host starts the service; the service manager cannot be asked for
 		/// more time in console mode.
 		/// </summary>
