@@ -16,74 +16,49 @@ namespace PellaLor.Tests.SMTPEdition
 	/// <summary>
 	/// The SMTP edition's service SYNENOR as it runs in production: `SFService.exe Launch SYNENOR.dll` under Debian's service
 	/// host, from an installation of its own whose database (SMTP.dat) holds its routings (its inbound connector on a
-	/// loopback port, the local domain's connector to the organisation's mail server) and that domain, as the
-	/// administration saves them. The organisation's server is the SMTP receiver stand-in (bin/SmtpReceiver.exe); the
-	/// licence server is the stand-in (bin/LicenseServer.exe), which refuses, so the engine's logon fails and mails go
-	/// through without the policies' filters.
+	/// loopback port, the local domain's connector to the organisation's mail server, the connector of a domain whose
+	/// server does not answer) and those domains, as the administration saves them, and whose settings retry an outbound
+	/// mail once, at once. The organisation's server is the SMTP receiver stand-in (bin/SmtpReceiver.exe); the licence
+	/// server is the stand-in (bin/LicenseServer.exe), which refuses, so the engine's logon fails and mails go through
+	/// without the policies' filters.
 	/// </summary>
-	[Collection("Process state")]
-	public class SMTPServiceTests : IDisposable
+	public sealed class SYNENORInstallation : IDisposable
 	{
-		private const string LocalDomain = "local.test";
+		public const string LocalDomain = "local.test";
+		public const string DeadDomain = "dead.test";
 
-		private readonly string _root = Path.Combine(Path.GetTempPath(), "synenor-" + Guid.NewGuid().ToString("N"));
-		private readonly int _smtpPort = FreePort();
-		private Process _service;
-		private Process _receiver;
-		private Process _licenseServer;
+		public readonly string Root = Path.Combine(Path.GetTempPath(), "synenor-" + Guid.NewGuid().ToString("N"));
+		public readonly int SmtpPort = SMTPServiceTests.FreePort();
+		private readonly Process _service;
+		private readonly Process _receiver;
+		private readonly Process _licenseServer;
 
-		public void Dispose()
+		public SYNENORInstallation()
 		{
-			// the service host stops the service on SIGTERM
-			foreach (Process process in new[] { _service, _receiver, _licenseServer })
-			{
-				if (process != null)
-				{
-					TestEnvironment.Terminate(process, 10000);
-					process.Dispose();
-				}
-			}
-			try
-			{
-				Directory.Delete(_root, true);
-			}
-			catch (IOException)
-			{
-			}
-		}
+			string programs = Path.Combine(Root, "App", "bin");
+			SMTPServiceTests.CopyFolder(TestEnvironment.BinPath, programs);
+			Directory.CreateDirectory(Path.Combine(Root, "db", "Configuration"));
+			Directory.CreateDirectory(Received);
+			File.WriteAllText(Path.Combine(Root, "db", "Configuration", "SharedConfiguration.xml"), "<?xml version=\"1.0\"?><Root><LogSettings>"
+				+ "<ActivityLog><Enabled>true</Enabled><Activities>4294967295</Activities></ActivityLog></LogSettings>"
+				+ "<SMTPServer><Outbound><RetryCount>1</RetryCount><RetryIntervalMinutes>0</RetryIntervalMinutes></Outbound></SMTPServer></Root>");
 
-		[Fact]
-		public void AMailForTheLocalDomainIsHandedToTheOrganisationsServerAndOneForAForeignDomainIsRefused()
-		{
-			string programs = Path.Combine(_root, "App", "bin");
-			string received = Path.Combine(_root, "received");
-			CopyFolder(TestEnvironment.BinPath, programs);
-			Directory.CreateDirectory(Path.Combine(_root, "db", "Configuration"));
-			Directory.CreateDirectory(received);
-			File.WriteAllText(Path.Combine(_root, "db", "Configuration", "SharedConfiguration.xml"), "<?xml version=\"1.0\"?><Root><LogSettings>"
-				+ "<ActivityLog><Enabled>true</Enabled><Activities>4294967295</Activities></ActivityLog></LogSettings></Root>");
-
-			// the routings and the local domain in the installation's database, as the administration saves them
-			int receiverPort = FreePort();
+			// the routings and the domains in the installation's database, as the administration saves them
+			int receiverPort = SMTPServiceTests.FreePort();
 			string originalDatabasePath = Configuration.DefaultDatabasePath;
-			Configuration.DefaultDatabasePath = Path.Combine(_root, "db", "SQLite");
+			Configuration.DefaultDatabasePath = Path.Combine(Root, "db", "SQLite");
 			SMTPDataManager dataManager = SMTPDataManager.Current;
 			try
 			{
 				RoutingList routings = new RoutingList();
-				RoutingEntry inbound = new RoutingEntry(Guid.NewGuid());
-				inbound.Name = "SMTP";
-				inbound.Type = RoutingTypeEnum.Inbound;
-				inbound.AddressList.Add(new RoutingEntry.RouteAddressInformation("127.0.0.1", _smtpPort, RoutingStateEnum.Unknown, false));
-				routings.Add(inbound);
-				RoutingEntry outbound = new RoutingEntry(Guid.NewGuid());
-				outbound.Name = "Organisation";
-				outbound.Type = RoutingTypeEnum.Outbound;
-				outbound.AddressList.Add(new RoutingEntry.RouteAddressInformation("127.0.0.1", receiverPort, RoutingStateEnum.Unknown, false));
-				outbound.Domains.Add(LocalDomain);
-				routings.Add(outbound);
+				routings.Add(Route("SMTP", RoutingTypeEnum.Inbound, SmtpPort, null));
+				routings.Add(Route("Organisation", RoutingTypeEnum.Outbound, receiverPort, LocalDomain));
+				routings.Add(Route("Nobody", RoutingTypeEnum.Outbound, SMTPServiceTests.FreePort(), DeadDomain));
 				dataManager.SetConfigurationValue("Routings", "RoutingList", routings);
-				dataManager.SetDomainInformation(new Domain(Guid.NewGuid(), LocalDomain, DomainTypeEnum.KnownMailboxes, Guid.Empty, DateTime.MinValue, Guid.Empty));
+				foreach (string domain in new[] { LocalDomain, DeadDomain })
+				{
+					dataManager.SetDomainInformation(new Domain(Guid.NewGuid(), domain, DomainTypeEnum.KnownMailboxes, Guid.Empty, DateTime.MinValue, Guid.Empty));
+				}
 			}
 			finally
 			{
@@ -94,16 +69,107 @@ namespace PellaLor.Tests.SMTPEdition
 
 			// the installation's registry: the engine's IPC port, one that is free here; the licence server stand-in of its
 			// settings on a port of this run
-			string installationKey = Path.Combine(_root, "registry", "LocalMachine", "software", "pellalor enterprise", "exchange", "installation");
+			string installationKey = Path.Combine(Root, "registry", "LocalMachine", "software", "pellalor enterprise", "exchange", "installation");
 			Directory.CreateDirectory(installationKey);
-			File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + FreePort() + "</value></values>");
-			int licenseServerPort = FreePort();
+			File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + SMTPServiceTests.FreePort() + "</value></values>");
+			int licenseServerPort = SMTPServiceTests.FreePort();
 			string settings = Path.Combine(programs, "SYNENOR.dll.config");
 			File.WriteAllText(settings, File.ReadAllText(settings).Replace("127.0.0.1:8088", "127.0.0.1:" + licenseServerPort));
 			_licenseServer = Start("mono", "LicenseServer.exe " + licenseServerPort, programs);
-			_receiver = Start("mono", "SmtpReceiver.exe " + receiverPort + " \"" + received + "\"", programs);
-			_service = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(_root, "service.lock") + "\" SFService.exe Launch SYNENOR.dll", programs);
+			_receiver = Start("mono", "SmtpReceiver.exe " + receiverPort + " \"" + Received + "\"", programs);
+			_service = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(Root, "service.lock") + "\" SFService.exe Launch SYNENOR.dll", programs);
+		}
 
+		/// <summary>Where the organisation's server writes the mails it receives.</summary>
+		public string Received
+		{
+			get { return Path.Combine(Root, "received"); }
+		}
+
+		public void Dispose()
+		{
+			// the service host stops the service on SIGTERM
+			foreach (Process process in new[] { _service, _receiver, _licenseServer })
+			{
+				TestEnvironment.Terminate(process, 30000);
+				process.Dispose();
+			}
+			try
+			{
+				Directory.Delete(Root, true);
+			}
+			catch (IOException)
+			{
+			}
+		}
+
+		private static RoutingEntry Route(string name, RoutingTypeEnum type, int port, string domain)
+		{
+			RoutingEntry route = new RoutingEntry(Guid.NewGuid());
+			route.Name = name;
+			route.Type = type;
+			route.AddressList.Add(new RoutingEntry.RouteAddressInformation("127.0.0.1", port, RoutingStateEnum.Unknown, false));
+			if (domain != null)
+			{
+				route.Domains.Add(domain);
+			}
+			return route;
+		}
+
+		private Process Start(string program, string arguments, string folder)
+		{
+			ProcessStartInfo startInfo = new ProcessStartInfo(program, arguments);
+			startInfo.UseShellExecute = false;
+			startInfo.WorkingDirectory = folder;
+			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
+			return Process.Start(startInfo);
+		}
+	}
+
+	/// <summary>
+	/// SYNENOR's mail jobs, over SMTP to its inbound connector.
+	/// </summary>
+	[Collection("Process state")]
+	public class SMTPServiceTests : IClassFixture<SYNENORInstallation>
+	{
+		private readonly SYNENORInstallation _installation;
+
+		public SMTPServiceTests(SYNENORInstallation installation)
+		{
+			_installation = installation;
+		}
+
+		[Fact]
+		public void AMailForTheLocalDomainIsHandedToTheOrganisationsServerAndOneForAForeignDomainIsRefused()
+		{
+			SendMail("someone@foreign.test", "user@" + SYNENORInstallation.LocalDomain);
+
+			string mail = ReadReceived(_installation.Received, "user@" + SYNENORInstallation.LocalDomain);
+			Assert.StartsWith("X-Envelope-From: someone@sender.test\r\nX-Envelope-To: user@" + SYNENORInstallation.LocalDomain + "\r\n", mail);
+			Assert.Contains("Hello through the gateway.", mail);
+			Assert.DoesNotContain("foreign.test", mail);
+			// the licence server refused the engine's logon
+			Assert.Contains("License :: LICENSELOGINPERMANENTFAILURE", ReadLogs(Path.Combine(_installation.Root, "Logs", "SMTP", "ActivityLogs"), "LICENSELOGIN"));
+		}
+
+		[Fact]
+		public void AMailThatCannotBeDeliveredIsRetriedAndPastItsLimitEndsInTheErrorQueue()
+		{
+			SendMail("user@" + SYNENORInstallation.DeadDomain);
+
+			// the activity log tells where the outbound queue moved it, and the transaction lies there
+			string activity = ReadLogs(Path.Combine(_installation.Root, "Logs", "SMTP", "ActivityLogs"), "Could not process outbound enqueued email");
+			Assert.Contains("moved to", activity);
+			Assert.NotEmpty(Directory.GetFiles(Path.Combine(_installation.Root, "Work", "Queue", "Errors", "Outbound")));
+		}
+
+		/// <summary>
+		/// Sends a mail from someone@sender.test to the recipients through SYNENOR: a recipient of a foreign domain is
+		/// refused, the others are taken.
+		/// </summary>
+		private void SendMail(params string[] recipients)
+		{
 			using (TcpClient client = Connect())
 			using (NetworkStream stream = client.GetStream())
 			{
@@ -111,47 +177,53 @@ namespace PellaLor.Tests.SMTPEdition
 				Assert.StartsWith("220", reader.ReadLine());
 				Assert.StartsWith("250", Command(stream, reader, "HELO sender.test"));
 				Assert.StartsWith("250", Command(stream, reader, "MAIL FROM:<someone@sender.test>"));
-				// the relay rule: a recipient of a domain that is not the installation's is refused
-				Assert.StartsWith("5", Command(stream, reader, "RCPT TO:<someone@foreign.test>"));
-				Assert.StartsWith("250", Command(stream, reader, "RCPT TO:<user@" + LocalDomain + ">"));
+				foreach (string recipient in recipients)
+				{
+					// the relay rule: a recipient of a domain that is not the installation's is refused
+					Assert.StartsWith(recipient.EndsWith("@foreign.test", StringComparison.Ordinal) ? "5" : "250", Command(stream, reader, "RCPT TO:<" + recipient + ">"));
+				}
 				Assert.StartsWith("354", Command(stream, reader, "DATA"));
 				Assert.StartsWith("250", Command(stream, reader,
-					"From: someone@sender.test\r\nTo: user@" + LocalDomain + "\r\nSubject: synenor test\r\n\r\nHello through the gateway.\r\n."));
+					"From: someone@sender.test\r\nSubject: synenor test\r\n\r\nHello through the gateway.\r\n."));
 				Command(stream, reader, "QUIT");
 			}
-
-			string mail = ReadReceived(received);
-			Assert.StartsWith("X-Envelope-From: someone@sender.test\r\nX-Envelope-To: user@" + LocalDomain + "\r\n", mail);
-			Assert.Contains("Hello through the gateway.", mail);
-			Assert.DoesNotContain("foreign.test", mail);
-			// the licence server refused the engine's logon
-			Assert.Contains("License :: LICENSELOGINPERMANENTFAILURE", ReadLogs(Path.Combine(_root, "Logs", "SMTP", "ActivityLogs")));
 		}
 
-		private static string ReadReceived(string folder)
+		/// <summary>The mail the organisation's server received for the recipient.</summary>
+		private static string ReadReceived(string folder, string recipient)
 		{
 			for (int attempt = 0; attempt != 300; attempt++)
 			{
-				string[] files = Directory.GetFiles(folder);
 				Thread.Sleep(200);
-				if (files.Length != 0)
+				foreach (string file in Directory.GetFiles(folder))
 				{
-					return File.ReadAllText(files[0]);
+					string mail = File.ReadAllText(file);
+					if (mail.Contains("X-Envelope-To: " + recipient + "\r\n"))
+					{
+						return mail;
+					}
 				}
 			}
-			throw new InvalidOperationException("The organisation's server received no mail");
+			throw new InvalidOperationException("The organisation's server received no mail for " + recipient);
 		}
 
-		private static string ReadLogs(string folder)
+		/// <summary>The text of the log files in the folder once one of them holds the text (the logs write from their queues).</summary>
+		private static string ReadLogs(string folder, string text)
 		{
 			StringBuilder content = new StringBuilder();
-			foreach (string file in Directory.GetFiles(folder))
+			for (int attempt = 0; attempt != 300 && content.ToString().IndexOf(text, StringComparison.Ordinal) == -1; attempt++)
 			{
-				using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+				Thread.Sleep(200);
+				content.Length = 0;
+				foreach (string file in Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0])
 				{
-					content.Append(reader.ReadToEnd());
+					using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+					{
+						content.Append(reader.ReadToEnd());
+					}
 				}
 			}
+			Assert.Contains(text, content.ToString());
 			return content.ToString();
 		}
 
@@ -163,7 +235,7 @@ namespace PellaLor.Tests.SMTPEdition
 				try
 				{
 					TcpClient client = new TcpClient();
-					client.Connect(IPAddress.Loopback, _smtpPort);
+					client.Connect(IPAddress.Loopback, _installation.SmtpPort);
 					client.ReceiveTimeout = 60000;
 					return client;
 				}
@@ -172,7 +244,7 @@ namespace PellaLor.Tests.SMTPEdition
 					Thread.Sleep(200);
 				}
 			}
-			throw new InvalidOperationException("SYNENOR does not listen on port " + _smtpPort);
+			throw new InvalidOperationException("SYNENOR does not listen on port " + _installation.SmtpPort);
 		}
 
 		private static string Command(NetworkStream stream, StreamReader reader, string line)
@@ -188,17 +260,7 @@ namespace PellaLor.Tests.SMTPEdition
 			return answer;
 		}
 
-		private Process Start(string program, string arguments, string folder)
-		{
-			ProcessStartInfo startInfo = new ProcessStartInfo(program, arguments);
-			startInfo.UseShellExecute = false;
-			startInfo.WorkingDirectory = folder;
-			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
-			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(_root, "registry");
-			return Process.Start(startInfo);
-		}
-
-		private static void CopyFolder(string source, string destination)
+		internal static void CopyFolder(string source, string destination)
 		{
 			Directory.CreateDirectory(destination);
 			foreach (string file in Directory.GetFiles(source))
@@ -215,7 +277,7 @@ namespace PellaLor.Tests.SMTPEdition
 			}
 		}
 
-		private static int FreePort()
+		internal static int FreePort()
 		{
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
