@@ -117,6 +117,18 @@ namespace PellaLor.SMTP.Windows.Applications.EmailBrowser {
         /// </summary>
         private List<string> _fileGuids;
 
+        /// <summary>
+        /// The form with its controls, over the folders the service's queues keep their mails in by default (under the
+        /// installation's work folder).
+        /// </summary>
+        public EmailBrowserForm()
+        {
+            _languageID = 2057;
+            InitializeComponent();
+            PATH_OUTBOUND = Path.Combine(Configuration.WorkPath, "Queue\\Outbound");
+            PATH_INBOUND = Path.Combine(Configuration.WorkPath, "Queue\\Inbound");
+        }
+
 
         protected override void Dispose(bool disposing)
         {
