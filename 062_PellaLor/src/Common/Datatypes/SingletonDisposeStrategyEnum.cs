@@ -48,6 +48,10 @@ namespace PellaLor.Common.Datatypes
         UnloadObjectAfterDispose = Normal,
         adExplicit = Normal,
         iDisposeWithContainer = Normal,
-        CallOnceATexitExecutionAborting = Normal
+        CallOnceATexitExecutionAborting = Normal,
+        EAGER = Normal,
+        DisposeOnlyWhenLastUnreferenced = Normal,
+        // and the SMTP edition's database conversion log (032): disposed among the ordinary ones
+        OnApplicationExit = Normal
     }
 }

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.IO;
 using System.Data;
-using System.Configuration;
 using System.Reflection;
 using System.Text;
 using System.Collections.Generic;
@@ -117,6 +116,18 @@ namespace PellaLor.SMTP.Windows.Applications.EmailBrowser {
         /// until a paused queue is listed.
         /// </summary>
         private List<string> _fileGuids;
+
+        /// <summary>
+        /// The form with its controls, over the folders the service's queues keep their mails in by default (under the
+        /// installation's work folder).
+        /// </summary>
+        public EmailBrowserForm()
+        {
+            _languageID = 2057;
+            InitializeComponent();
+            PATH_OUTBOUND = Path.Combine(Configuration.WorkPath, "Queue\\Outbound");
+            PATH_INBOUND = Path.Combine(Configuration.WorkPath, "Queue\\Inbound");
+        }
 
 
         protected override void Dispose(bool disposing)
@@ -535,12 +546,12 @@ namespace PellaLor.SMTP.Windows.Applications.EmailBrowser {
         /// </summary>
         private void ExecuteQueueCommand(QueueCommandEnum queueCmd)
         {
-            IAdminInteraction adminInteraction = null;
+            PellaLor.SMTP.Web.Controls.Administration.IAdminInteraction adminInteraction = null;
             string _msg = string.Empty;
 
             try
             {
-                adminInteraction = IPCClientInteractionFactory<IAdminInteraction, 
+                adminInteraction = (PellaLor.SMTP.Web.Controls.Administration.IAdminInteraction)IPCClientInteractionFactory<IAdminInteraction, 
                     IPCAdministrationClientInteractionConfiguration, SMTPClientAdministrationInterface>.Current;
 
                 switch(queueCmd)
@@ -781,7 +792,9 @@ namespace PellaLor.SMTP.Windows.Applications.EmailBrowser {
                     IPluginMail mail = ((IMailTransaction)transactionData).Mail;
                     if (mail != null)
                     {
-                        Stream stream = ((IMail)mail).GetStream();
+                        Stream stream = new MemoryStream();
+                        ((IMail)mail).WriteToStream(stream);
+                        stream.Position = 0;
                         // Convert.ToInt32 throws OverflowException for content longer than
                         // int.MaxValue bytes. The catch below logs it.
                         int length = Convert.ToInt32(stream.Length);
