@@ -2455,9 +2455,8 @@ namespace PellaLor.Enterprise.Data.SQLite
 									while(reader.Read())
 									{
 										count=reader.GetInt32(1);
-                    // The direct cast assumes the reader returns a DateTime for this column; any
-                    // other type throws and the method returns false.
-                    receivedTimestamp = (DateTime)reader[2];
+                    // Stored as a file time (TrustedSenderFilter_AppendEmailAddress), read back as one.
+                    receivedTimestamp = CommonFunc.FromFileTimeUtc(Convert.ToInt64(reader[2]));
 										found = true;
 										break;
 									}

@@ -44,6 +44,23 @@ namespace PellaLor.Tests.EnterpriseService
 				blocked.ToString()
 			};
 		}
+
+		/// <summary>
+		/// Records a sender twice through the data manager as the trusted sender filter (033) learns one, the second time
+		/// later, and returns what the filter then reads: whether he is found, his count and his first time (round-trip text).
+		/// </summary>
+		public string[] LearnTrustedSender(string address, DateTime first)
+		{
+			new DataManager();
+			DateTime later = first.AddHours(1);
+			IDataManager.Current.TrustedSenderFilter_AppendEmailAddress(ref address, ref first);
+			address = address.ToUpper();
+			IDataManager.Current.TrustedSenderFilter_AppendEmailAddress(ref address, ref later);
+			int count = 0;
+			DateTime received = DateTime.MinValue;
+			bool found = IDataManager.Current.Trusted_SenderFilter_GetEmailData(ref address, ref count, ref received);
+			return new string[] { found.ToString(), count.ToString(), received.ToString("o") };
+		}
 	
 		/// <summary>
 		/// Hands a mail to the service's connector over .NET remoting as 023's SMTP sink does: the SMTP check of its

@@ -14,6 +14,28 @@ namespace PellaLor.Tests.EnterpriseService
 		[Fact]
 		public void SettingsUsersAndStatisticsAreSavedAndReadBackThroughTheDataManagerOverSQLite()
 		{
+			string[] read = InAnInstallation(probe => probe.SaveAndReadBack("0a1b2c3d-0000-4000-8000-00000000abcd", "bob@corp.test", "{0E80578D-63BA-4308-964C-D19335BC25B6}"));
+
+			Assert.Equal(new string[] { "3", "12", "0a1b2c3d-0000-4000-8000-00000000abcd", "1" }, read);
+		}
+
+		/// <summary>
+		/// A sender the trusted sender filter (033) records is found again whatever the case of his address, counted
+		/// each time, with the time he was first seen (kept as a file time by 049, read back as the time it was).
+		/// </summary>
+		[Fact]
+		public void ATrustedSenderRecordedIsFoundWithHisCountAndTheTimeHeWasFirstSeen()
+		{
+			DateTime first = new DateTime(2026, 3, 1, 9, 30, 0, DateTimeKind.Local);
+
+			string[] read = InAnInstallation(probe => probe.LearnTrustedSender("carol@example.test", first));
+
+			Assert.Equal(new string[] { "True", "2", first.ToString("o") }, read);
+		}
+
+		/// <summary>The probe's work in a fresh installation (its own registry and sem.dat), and what it returns.</summary>
+		private static string[] InAnInstallation(Func<EnterpriseDataProbe, string[]> work)
+		{
 			string root = Path.Combine(Path.GetTempPath(), "enterprise-" + Guid.NewGuid().ToString("N"));
 			string registry = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
 			try
@@ -22,12 +44,9 @@ namespace PellaLor.Tests.EnterpriseService
 				Directory.CreateDirectory(Path.Combine(root, "db/SQLite"));
 				// the line's registry is the installation's own (Mono's registry reads the variable in each domain)
 				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(root, "registry"));
-				EnterpriseDataProbe probe = EnterpriseInstallation.Probe(Path.Combine(root, "bin"), true);
-
-				string[] read = probe.SaveAndReadBack("0a1b2c3d-0000-4000-8000-00000000abcd", "bob@corp.test", "{0E80578D-63BA-4308-964C-D19335BC25B6}");
-
-				Assert.Equal(new string[] { "3", "12", "0a1b2c3d-0000-4000-8000-00000000abcd", "1" }, read);
+				string[] read = work(EnterpriseInstallation.Probe(Path.Combine(root, "bin"), true));
 				Assert.True(File.Exists(Path.Combine(root, "db/SQLite/sem.dat")));
+				return read;
 			}
 			finally
 			{
