@@ -63,7 +63,7 @@ namespace PellaLor.Enterprise.Filters {
 		internal const int TextIDAddOnProductDescription = 26;
 		internal const int TextIDNoUserConfigurationAvailable = 27;
 
-		internal static Guid _moduleGuid;
+		internal static Guid _moduleGuid = new Guid("{C020D21D-B871-4940-9975-1CAA75C9F36D}"); // the module GUID its answer for a deleted mail names
 		internal static readonly string[] TEXT = {
 			"PellaLor expert anti-virus",//TextIDModuleFullName
 			"PellaLor's award-winning anti-virus engine brought to you as an PellaLor add-on. Now includes virus, spyware and heuristics detection.<br/>Total Security.",//TextIDModuleDescription

@@ -287,7 +287,7 @@ namespace PellaLor.Enterprise.Filters
                                 }
                             }
                         }
-                        if ((int)blocktype == (int)LanguageFilterConfiguration.BLOCKTYPE.ALLOW_ALL_BUT && (weighted_lang != 0) && (pLCIDs.Length > 0))
+                        if ((int)blocktype == (int)LanguageFilterConfiguration.BLOCKTYPE.BLOCK_ALL_BUT && (weighted_lang != 0) && (pLCIDs.Length > 0))
                         {
                             filterResult.SetHeader("X-SEM-LANGUAGE", string.Format("LCID={0}, WEIGHT={1}", Convert.ToString(weighted_lang), Convert.ToString(lang_weight)), false);
                             filterResult.Result = FILTER_RESPONSE.BLOCK;
@@ -378,7 +378,7 @@ namespace PellaLor.Enterprise.Filters
 
         internal const string TEXT_SECTION = "LanguageFilter";
         internal const int DEFAULT_FILTER_ORDER = 5;
-        internal readonly static string[] TEXT = { };
+        internal readonly static string[] TEXT = { "This filter filters messages by their language.", "Language Filter" };
 
         internal static Guid _moduleGuid = new Guid("{4dc71038-18b1-4b1d-a656-f5e83bb555ba}");
         private static long _referenceCounter = 0;

@@ -61,6 +61,31 @@ namespace PellaLor.Tests.EnterpriseService
 			bool found = IDataManager.Current.Trusted_SenderFilter_GetEmailData(ref address, ref count, ref received);
 			return new string[] { found.ToString(), count.ToString(), received.ToString("o") };
 		}
+
+		/// <summary>
+		/// Stores a filter's settings for a user group as its administration does (the user group's configuration, kept
+		/// through the data manager): one row of the columns and values given.
+		/// </summary>
+		public void SetFilterSettings(int userGroupID, string moduleGuid, string[] columns, string[] values)
+		{
+			new DataManager();
+			DataSet settings = new DataSet();
+			DataTable table = settings.Tables.Add();
+			foreach (string column in columns)
+				table.Columns.Add(column, typeof(string));
+			table.Rows.Add(values);
+			UserGroupConfiguration.GetUserGroupConfiguration(userGroupID).SetFilterConfiguration(moduleGuid, settings);
+		}
+
+		/// <summary>Stores a user's own settings of a filter (as his toolbar's "updatecfg" saves them) through the data manager.</summary>
+		public void SetUserSettings(string user, string filterGuid, string[] keys, string[] values)
+		{
+			new DataManager();
+			System.Collections.Specialized.StringDictionary settings = new System.Collections.Specialized.StringDictionary();
+			for (int i = 0; i != keys.Length; i++)
+				settings[keys[i]] = values[i];
+			IDataManager.Current.SetUserSettings(user, filterGuid, settings);
+		}
 	
 		/// <summary>
 		/// Hands a mail to the service's connector over .NET remoting as 023's SMTP sink does: the SMTP check of its
