@@ -226,6 +226,10 @@ void *AVDE_create(const uint16_t *defs_path, const uint16_t *q_path)
     if (!engine)
         return NULL;
     narrow(engine->definitions, sizeof engine->definitions, defs_path);
+    /* the older Enterprise line names the folder with Windows separators (db\AVDefinitions), as Mono's IOMAP takes them */
+    for (char *separator = engine->definitions; *separator; separator++)
+        if (*separator == '\\')
+            *separator = '/';
     if (!directory_exists(engine->definitions))
     {
         free(engine);
