@@ -17,6 +17,8 @@ namespace PellaLor.Tests.SMTPEdition
 		{
 			using (GatewayToolsInstallation installation = new GatewayToolsInstallation())
 			{
+				// the SMTP edition laid over the programs, as its installation is
+				SMTPServiceTests.CopyFolder(Path.Combine(TestEnvironment.BinPath, "SMTP"), installation.Programs);
 				string settings = Path.Combine(installation.ConfigurationPath, "SharedConfiguration.xml");
 				string output;
 
@@ -44,6 +46,8 @@ namespace PellaLor.Tests.SMTPEdition
 		{
 			using (GatewayToolsInstallation installation = new GatewayToolsInstallation())
 			{
+				// the SMTP edition laid over the programs, as its installation is
+				SMTPServiceTests.CopyFolder(Path.Combine(TestEnvironment.BinPath, "SMTP"), installation.Programs);
 				int port = PellaLor.Tests.UserDirectory.GatewayService.FreePort();
 				string config = Path.Combine(installation.Programs, "SYNENOR.dll.config");
 				File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1:8088", "127.0.0.1:" + port));

@@ -16,7 +16,7 @@ namespace PellaLor.Tests.SMTPEdition
 	[Collection("Process state")]
 	public class SMTPEditionWindowedToolsTests : IDisposable
 	{
-		public static readonly string Assembly = Path.Combine(TestEnvironment.BinPath, "SYNENOR.dll");
+		public static readonly string Assembly = Path.Combine(TestEnvironment.BinPath, "SMTP", "SYNENOR.dll");
 
 		private readonly string _root = Path.Combine(Path.GetTempPath(), "synenortools-" + Guid.NewGuid().ToString("N"));
 

@@ -37,6 +37,7 @@ namespace PellaLor.Tests.SMTPEdition
 		{
 			string programs = Path.Combine(Root, "App", "bin");
 			SMTPServiceTests.CopyFolder(TestEnvironment.BinPath, programs);
+			SMTPServiceTests.CopyFolder(Path.Combine(TestEnvironment.BinPath, "SMTP"), programs);
 			Directory.CreateDirectory(Path.Combine(Root, "db", "Configuration"));
 			Directory.CreateDirectory(Received);
 			File.WriteAllText(Path.Combine(Root, "db", "Configuration", "SharedConfiguration.xml"), "<?xml version=\"1.0\"?><Root><LogSettings>"
@@ -47,6 +48,13 @@ namespace PellaLor.Tests.SMTPEdition
 			int receiverPort = SMTPServiceTests.FreePort();
 			string originalDatabasePath = Configuration.DefaultDatabasePath;
 			Configuration.DefaultDatabasePath = Path.Combine(Root, "db", "SQLite");
+			// the data manager finds the edition's provider in the Data folder of the programs, as the service does
+			string originalAssemblyPath = Configuration.AssemblyPath;
+			Configuration.AssemblyPath = programs;
+#pragma warning disable 618
+			// (the application domain that looks into its Data folder finds the edition beside the programs, as the service's does)
+			AppDomain.CurrentDomain.AppendPrivatePath("SMTP");
+#pragma warning restore 618
 			SMTPDataManager dataManager = SMTPDataManager.Current;
 			try
 			{
@@ -65,6 +73,7 @@ namespace PellaLor.Tests.SMTPEdition
 				// released now, so that no later finalizer clears the data manager of another test
 				dataManager.Dispose();
 				Configuration.DefaultDatabasePath = originalDatabasePath;
+				Configuration.AssemblyPath = originalAssemblyPath;
 			}
 
 			// the installation's registry: the engine's IPC port, one that is free here; the licence server stand-in of its
@@ -268,7 +277,7 @@ namespace PellaLor.Tests.SMTPEdition
 				// the test assembly's own plug-in doubles stay out of the installation
 				if (!Path.GetFileName(file).StartsWith("PellaLor.Tests.", StringComparison.Ordinal))
 				{
-					File.Copy(file, Path.Combine(destination, Path.GetFileName(file)));
+					File.Copy(file, Path.Combine(destination, Path.GetFileName(file)), true);
 				}
 			}
 			foreach (string folder in Directory.GetDirectories(source))
