@@ -83,8 +83,8 @@ namespace PellaLor.Tests.Tools
 						lock (output)
 						{
 							Assert.True(shown, output.ToString());
-							// (Mono's own notes on its process handles aside)
-							Assert.Equal("", Regex.Replace(output.ToString(), @"^w32error-unix\.c: .*\r?\n", "", RegexOptions.Multiline));
+							// (Mono's own notes on its process handles and X's on its locale aside)
+							Assert.Equal("", Regex.Replace(output.ToString(), @"^(w32error-unix\.c: .*|Could not set X locale modifiers)\r?\n", "", RegexOptions.Multiline));
 						}
 					}
 					finally
