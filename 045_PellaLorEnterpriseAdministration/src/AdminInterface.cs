@@ -15,7 +15,6 @@ using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Resources;
 using PellaLor.Enterprise.Web.Controls;
 using PellaLor.Enterprise.Web;
-using PellaLor.Enterprise.Web.Configuration;
 
 namespace PellaLor.Enterprise.Administration
 {
