@@ -41,7 +41,7 @@ namespace PellaLor.Enterprise.Administration
 		protected System.Web.UI.WebControls.Label _lblStaticDataStorageInfo;
 		protected System.Web.UI.WebControls.PlaceHolder _placeHolderDataStorage;
 		protected System.Web.UI.WebControls.PlaceHolder _placeHolderConfigure;
-		protected PellaLor.Enterprise.Web.Controls.ExImageButton _btnSaveStorage;
+		protected PellaLor.Common.Web.Controls.ExImageButton _btnSaveStorage;
 		protected System.Web.UI.WebControls.Label _lblStaticWorkSpaceHeader;
 		protected System.Web.UI.Control _editControl = null;
 		protected string _selectedGUID = "0F7BF885-12CA-44bf-ACCE-B0A59DB39D4C";

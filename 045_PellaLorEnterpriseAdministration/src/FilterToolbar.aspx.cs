@@ -24,17 +24,17 @@ namespace PellaLor.Enterprise.Administration
 		protected System.Web.UI.WebControls.Label				_lblStaticOWAToolbarHeader;
 		protected System.Web.UI.WebControls.Label				_lblStaticSEMToolBarInfo;
 		protected System.Web.UI.WebControls.Label				_lblStaticSEMToolBarDownload;
-		protected PellaLor.Enterprise.Web.Controls.ExImageButton	_btnDownloadToolbar;
+		protected PellaLor.Common.Web.Controls.ExImageButton	_btnDownloadToolbar;
 		protected System.Web.UI.WebControls.Label				_lblStaticOWAToolBarInfo;
 		protected System.Web.UI.WebControls.Label				_lblStaticOWAToolbarDownload;
-		protected PellaLor.Enterprise.Web.Controls.ExImageButton	_btnInstallOWAToolbar;
+		protected PellaLor.Common.Web.Controls.ExImageButton	_btnInstallOWAToolbar;
 		protected System.Web.UI.WebControls.Label				_lblStaticSEMToolbarConfigHeader;
 		protected System.Web.UI.WebControls.Label				_lblStaticSEMToolbarConfigInfo;
 		protected System.Web.UI.WebControls.Label				_lblStaticSEMToolbarLogo;
 		protected PellaLor.Enterprise.Administration.Controls.DialogUploadFileBox	_dlgUploadBox;
 		protected PellaLor.Enterprise.Web.Controls.DialogOpenButton	_btnSEMToolbarUpload;
-		protected PellaLor.Enterprise.Web.Controls.ExImageButton	_btnSEMToolbarRevertToDefault;
-		protected PellaLor.Enterprise.Web.Controls.ExImageButton	_btnSEMToolbarSaveSettings;
+		protected PellaLor.Common.Web.Controls.ExImageButton	_btnSEMToolbarRevertToDefault;
+		protected PellaLor.Common.Web.Controls.ExImageButton	_btnSEMToolbarSaveSettings;
 		protected System.Web.UI.WebControls.Label				_lblStaticSEMToolbarUrl;
 		protected System.Web.UI.WebControls.TextBox				_txtSEMToolbarLogoUrl;
 		protected System.Web.UI.WebControls.Label				_lblStaticSEMToolbarMessage;
@@ -46,7 +46,7 @@ namespace PellaLor.Enterprise.Administration
 		protected SolutionSelector _solutionSelector = null;
 		protected int _currentUserGroupID = -1;
 
-		protected PellaLor.Enterprise.Web.Controls.ExImageButton	_btnRemoveOWAToolbar;
+		protected PellaLor.Common.Web.Controls.ExImageButton	_btnRemoveOWAToolbar;
 
 		protected PlaceHolder _placeSelectSolution;
 		protected PlaceHolder _placeToolbarConfiguration;		

@@ -9,7 +9,7 @@ using System.Threading;
 using System.Configuration;
 using PellaLor.Enterprise.Administration.Exchange;
 using PellaLor.Enterprise.Resources;
-using PellaLor.Enterprise.Tools.Security;
+using PellaLor.Common.Security;
 
 namespace PellaLor.Enterprise.Web
 {

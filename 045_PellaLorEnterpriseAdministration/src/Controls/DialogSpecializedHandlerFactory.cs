@@ -29,7 +29,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 			{
 				// Query strings are decrypted first, so the handler key is read from the decrypted
 				// values.
-				NameValueCollection qs = PellaLor.Enterprise.Tools.Security.Cryptography.DecryptUrl(context.Request.QueryString);
+				NameValueCollection qs = PellaLor.Common.Security.Cryptography.DecryptUrl(context.Request.QueryString);
 
 				switch (qs[DialogHandlerFactory.HandlerNameKey])
 				{

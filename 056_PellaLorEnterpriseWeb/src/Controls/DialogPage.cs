@@ -53,7 +53,7 @@ namespace PellaLor.Enterprise.Web.Controls
 				if (_secureQueryString==null) 
 				{
 					// decrypts the query string
-					_secureQueryString=PellaLor.Enterprise.Tools.Security.Cryptography.DecryptUrl(
+					_secureQueryString=PellaLor.Common.Security.Cryptography.DecryptUrl(
 						System.Web.HttpContext.Current.Request.QueryString);
 				}
 				return _secureQueryString;

@@ -1,0 +1,6 @@
+// The names that both lines hold and that the older site's files name without a namespace: the site references the older
+// line's library and PellaLor.Common.dll, so each takes the copy of its own line here. The texts of the older line come from
+// its own resources (023's ResourceExtractor, PellaLor.Enterprise.Resources); 056's image button was joined into
+// PellaLor.Common.Web.Controls (042), where the site's pages, grids and the filters' controls find it.
+global using ResourceExtractor = PellaLor.Enterprise.Resources.ResourceExtractor;
+global using ExImageButton = PellaLor.Common.Web.Controls.ExImageButton;
