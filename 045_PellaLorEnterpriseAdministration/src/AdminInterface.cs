@@ -9,6 +9,7 @@ using System.ServiceProcess;
 using Microsoft.Win32;
 using PellaLor.Enterprise.Administration.Exchange;
 using PellaLor.Enterprise.Tools.IO.CompressionSink;
+using PellaLor.Common.IO.Compression.Sink;
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Enterprise.Tools;
 using PellaLor.Enterprise.Data;

@@ -22,7 +22,9 @@ namespace PellaLor.Enterprise.Tools
         WindowsXP,
         Windows2003,
         WindowsVista,
-        Windows2008
+        Windows2008,
+        // (issue 18) the name the older administration site (045 AdminInterface) gives the first of the Vista generation
+        WinVistaOrHigher = WindowsVista
     }
     #endregion
 
