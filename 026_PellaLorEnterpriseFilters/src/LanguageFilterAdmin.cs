@@ -6,7 +6,7 @@ using System.Web.UI.WebControls ;
 using System.Data;
 using System.Text ;
 
-using PellaLor.Enterprise.Configuration ;
+using static PellaLor.Enterprise.Configuration ;
 using PellaLor.Enterprise.Tools;
 using PellaLor.Enterprise.Web;
 using PellaLor.Enterprise.Web.Text ;

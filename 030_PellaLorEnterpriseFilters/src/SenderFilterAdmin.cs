@@ -11,7 +11,6 @@ using PellaLor.Enterprise.Diagnostics;
 using static PellaLor.Enterprise.Configuration;
 using PellaLor.Enterprise.Web.Controls;
 using PellaLor.Enterprise.Web.Text;
-using PellaLor.Enterprise.Web.Tools;
 
 namespace PellaLor.Enterprise.Filters
 {
@@ -372,7 +371,7 @@ namespace PellaLor.Enterprise.Filters
       _dlgMsgBoxInvalidWhitelistEmailAdd.Prompt = TextResourceBase.GetText(LanguageID, TEXT_SECTION, (int)SenderFilter.T.INVAL_EMLA, TEXT[(int)SenderFilter.T.INVAL_EMLA]);
       _dlgMsgBoxInvalidWhitelistEmailAdd.Title  = TextResourceBase.GetText(LanguageID, TEXT_SECTION, (int)SenderFilter.T.ERRORCAP, TEXT[(int)SenderFilter.T.ERRORCAP]);
       _dlgMsgBoxInvalidWhitelistEmailAdd.ID = "_dlgMsgBoxInvalidWhitelistEmailAdd";
-      this._dlgMsgBoxInvalidWhitelistEmailAdd.DialogClosed += new PellaLor.Enterprise.Web.Controls.DialogResultEventHandler(this._dlgMsgBox_DialogClosed);
+      this._dlgMsgBoxInvalidWhitelistEmailAdd.DialogClosed += new DialogResultEventHandler(this._dlgMsgBox_DialogClosed);
       _dlgMsgBoxInvalidWhitelistEmailAdd.Resizable = false;
 
       // White-list's Sender-domains.
@@ -381,7 +380,7 @@ namespace PellaLor.Enterprise.Filters
       _dlgMsgBoxInvalidWhitelistDomainAdd.Title  = TextResourceBase.GetText(LanguageID, TEXT_SECTION, (int)SenderFilter.T.INVAL_SAD, TEXT[(int)SenderFilter.T.INVAL_SAD]);
       _dlgMsgBoxInvalidWhitelistDomainAdd.Prompt = TextResourceBase.GetText(LanguageID, TEXT_SECTION, (int)SenderFilter.T.INVAL_DOM, TEXT[(int)SenderFilter.T.INVAL_DOM]);
       _dlgMsgBoxInvalidWhitelistDomainAdd.ID = "_dlgMsgBoxInvalidWhitelistDomainAdd";
-      this._dlgMsgBoxInvalidWhitelistDomainAdd.DialogClosed += new PellaLor.Enterprise.Web.Controls.DialogResultEventHandler(this._dlgMsgBox_DialogClosed);
+      this._dlgMsgBoxInvalidWhitelistDomainAdd.DialogClosed += new DialogResultEventHandler(this._dlgMsgBox_DialogClosed);
       _dlgMsgBoxInvalidWhitelistDomainAdd.Resizable = false;
 
       // Black-list'ed Sender-addresses.
@@ -390,7 +389,7 @@ namespace PellaLor.Enterprise.Filters
       _dlgMsgBoxInvalidBlacklistEmailAdd.Prompt = TextResourceBase.GetText(LanguageID, TEXT_SECTION, (int)SenderFilter.T.INVAL_EMLA, TEXT[(int)SenderFilter.T.INVAL_EMLA]);
       _dlgMsgBoxInvalidBlacklistEmailAdd.Title  = TextResourceBase.GetText(LanguageID, TEXT_SECTION, (int)SenderFilter.T.ERRORCAP, TEXT[(int)SenderFilter.T.ERRORCAP]);
       _dlgMsgBoxInvalidBlacklistEmailAdd.ID = "_dlgMsgBoxInvalidBlacklistEmailAdd";
-      this._dlgMsgBoxInvalidBlacklistEmailAdd.DialogClosed += new PellaLor.Enterprise.Web.Controls.DialogResultEventHandler(this._dlgMsgBox_DialogClosed);
+      this._dlgMsgBoxInvalidBlacklistEmailAdd.DialogClosed += new DialogResultEventHandler(this._dlgMsgBox_DialogClosed);
       _dlgMsgBoxInvalidBlacklistEmailAdd.Resizable = false;
 
       // Black-list'ed Sender-address domains
@@ -399,7 +398,7 @@ namespace PellaLor.Enterprise.Filters
       _dlgMsgBoxInvalidBlacklistDomainAdd.Title  = TextResourceBase.GetText(LanguageID, TEXT_SECTION, (int)SenderFilter.T.INVAL_SAD, TEXT[(int)SenderFilter.T.INVAL_SAD]);
       _dlgMsgBoxInvalidBlacklistDomainAdd.Prompt = TextResourceBase.GetText(LanguageID, TEXT_SECTION, (int)SenderFilter.T.INVAL_DOM, TEXT[(int)SenderFilter.T.INVAL_DOM]);
       _dlgMsgBoxInvalidBlacklistDomainAdd.ID = "_dlgMsgBoxInvalidBlacklistDomainAdd";
-      this._dlgMsgBoxInvalidBlacklistDomainAdd.DialogClosed += new PellaLor.Enterprise.Web.Controls.DialogResultEventHandler(this._dlgMsgBox_DialogClosed);
+      this._dlgMsgBoxInvalidBlacklistDomainAdd.DialogClosed += new DialogResultEventHandler(this._dlgMsgBox_DialogClosed);
       _dlgMsgBoxInvalidBlacklistDomainAdd.Resizable = false;
 
       // White-listed Sender-addresses
@@ -1398,7 +1397,7 @@ namespace PellaLor.Enterprise.Filters
 			}
 		}
 
-    private void _dlgMsgBox_DialogClosed(object sender, PellaLor.Enterprise.Web.Controls.DialogResultEventArgs e)
+    private void _dlgMsgBox_DialogClosed(object sender, DialogResultEventArgs e)
     {
       ExImageButton lButton = null;
 

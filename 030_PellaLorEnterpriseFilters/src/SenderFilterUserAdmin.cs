@@ -6,7 +6,7 @@ namespace PellaLor.Enterprise.Filters
     /// Read-only admin view of one user's personal allow and block lists, shown as four list boxes
     /// in a table.
     /// </summary>
-    public class SenderFilterUserAdmin : PellaLor.Enterprise.FilterConfiguration.SPAMfilterUserAdmin
+    public class SenderFilterUserAdmin : PellaLor.Enterprise.Filters.SPAMfilterUserAdmin
     {
         internal static readonly string[] TEXT = PellaLor.Enterprise.Filters.SenderFilter.TEXT;
         internal const string TEXT_SECTION = "SenderFilter";
