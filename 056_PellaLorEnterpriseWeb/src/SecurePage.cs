@@ -11,7 +11,7 @@ using PellaLor.Enterprise.Administration.Exchange;
 using PellaLor.Enterprise.Resources;
 using PellaLor.Common.Security;
 
-namespace PellaLor.Enterprise.Web
+namespace PellaLor.Enterprise.Web.Controls
 {
 	// Codebehind class for all pages
 	// Implements the check whether the current user may administer

@@ -9,7 +9,9 @@ namespace PellaLor.Enterprise.Web.Controls
   {
     RaiseEvents = 0,
     MessageWindow = 1,
-    OpenLink = 2
+    OpenLink = 2,
+    // (issue 18) the pop-up that shows itself when the page loads (045 BasePage's licence and warning pop-ups)
+    OnLoad = 3
   }
 
   #endregion PopupAction
@@ -26,7 +28,9 @@ namespace PellaLor.Enterprise.Web.Controls
     Red,
     Green,
     Violet,
-    Custom
+    Custom,
+    // (issue 18) the warning colours of 045 BasePage's pop-ups
+    highlight
   }
 
   #endregion PopupWindow ColorStyle
