@@ -15,6 +15,51 @@ namespace PellaLor.Enterprise.Data
 		public ProductKeys()
 		{
 			DataSetName = "ProductKeys";
+			Tables.Add(new ProductKeyDataTable());
+		}
+
+		// (issue 18) the ProductKey table that the older administration site's licence checks read (045 BasePage: a key of a
+		// product type that is valid now, or runs out within seven days)
+		public ProductKeyDataTable ProductKey
+		{
+			get { return (ProductKeyDataTable)Tables["ProductKey"]; }
+		}
+
+		[Serializable]
+		public class ProductKeyDataTable : DataTable
+		{
+			public ProductKeyDataTable() : base("ProductKey")
+			{
+				Columns.Add("ProductKey", typeof(string));
+				Columns.Add("ProductType", typeof(int));
+				Columns.Add("ValidFrom", typeof(DateTime));
+				Columns.Add("ValidTo", typeof(DateTime));
+			}
+
+			protected ProductKeyDataTable(SerializationInfo info, StreamingContext context) : base(info, context)
+			{
+			}
+
+			protected override Type GetRowType()
+			{
+				return typeof(ProductKeyRow);
+			}
+
+			protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
+			{
+				return new ProductKeyRow(builder);
+			}
+		}
+
+		public class ProductKeyRow : DataRow
+		{
+			internal ProductKeyRow(DataRowBuilder builder) : base(builder)
+			{
+			}
+
+			public int ProductType { get { return (int)this["ProductType"]; } }
+			public DateTime ValidFrom { get { return (DateTime)this["ValidFrom"]; } }
+			public DateTime ValidTo { get { return (DateTime)this["ValidTo"]; } }
 		}
 
 		protected ProductKeys(SerializationInfo info, StreamingContext context)

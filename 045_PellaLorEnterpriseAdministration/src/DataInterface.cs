@@ -58,6 +58,14 @@ namespace PellaLor.Enterprise.Administration
 			Normal = 1,
 			Administration = 2,
 			HostedAdministration = 4,
+			// (issue 18) the names the pages give who may open them (BasePage.CheckPageAccessList): the server's
+			// administrators, the hosted solutions' (group) administrators, and the pages of the server's administrators
+			ServerAdministration = Administration,
+			GroupAdministration = HostedAdministration,
+			Security = Administration,
+			Advanced = Administration,
+			AdministrationLogging = Administration,
+			FilterToolbar = Administration | HostedAdministration,
 		}	
 
 		public enum WebsiteHostType

@@ -75,7 +75,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 		{
 			get
 			{
-                Data.ProductKeys pk = DataInterface.GetProductKeys();
+                PellaLor.Enterprise.Data.ProductKeys pk = DataInterface.GetProductKeys();
 				if (pk != null 
 					&& pk.Tables != null 
 					&& pk.Tables.Count != 0 
@@ -85,7 +85,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 				{
 					// Valid license keys
 					DateTime utc = DateTime.Now;
-					foreach (Data.ProductKeys.ProductKeyRow row in 
+					foreach (PellaLor.Enterprise.Data.ProductKeys.ProductKeyRow row in 
                          pk.ProductKey.Rows)
 					{
 						if (row.ProductType == 8 
@@ -551,12 +551,12 @@ namespace PellaLor.Enterprise.Administration.Controls
 
 						DateTime utc = DateTime.Now;
 						DateTime utc7 = DateTime.Now.AddDays(7);
-						Data.ProductKeys pk = DataInterface.GetProductKeys();
+						PellaLor.Enterprise.Data.ProductKeys pk = DataInterface.GetProductKeys();
 						if (pk != null 
 							&& pk.Tables != null 
 							&& pk.Tables.Count != 0)
 						{
-							foreach(Data.ProductKeys.ProductKeyRow row in pk.ProductKey.Rows)
+							foreach(PellaLor.Enterprise.Data.ProductKeys.ProductKeyRow row in pk.ProductKey.Rows)
 							{
 								if ((row.ProductType == 2 
 									|| (row.ProductType == 8 
@@ -624,7 +624,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 						if (details.Tables["Integration"]
 							.Select("IntegrationPublicFolderStatus='Not integrated'").Length != 0)
 						{
-							Data.UserListEx pfs = (Page.Cache["MAILBOXES_USERLIST"] as Data.UserListEx);
+							PellaLor.Enterprise.Data.UserListEx pfs = (Page.Cache["MAILBOXES_USERLIST"] as PellaLor.Enterprise.Data.UserListEx);
 							if (pfs == null)
 							{
 								pfs = AdminInterfaceFactory.Current.GetUserList();

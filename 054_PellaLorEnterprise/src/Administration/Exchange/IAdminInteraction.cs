@@ -332,6 +332,11 @@ namespace PellaLor.Enterprise.Administration.Exchange
 		adExcact = 0,						// "Does equal"
 		adContains = 1,						// "Does contain"
 		adStartsWith = 2,					// "Does start with"
-		adEndsWith = 3						// "Does end with"
+		adEndsWith = 3,						// "Does end with"
+		// (issue 18) the names the older administration site's mailbox search (045 Searcher) gives them
+		Equals = adExcact,
+		Contains = adContains,
+		StartsWith = adStartsWith,
+		EndsWith = adEndsWith
 	};
 }
