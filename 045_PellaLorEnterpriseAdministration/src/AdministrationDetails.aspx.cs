@@ -116,7 +116,7 @@ namespace PellaLor.Enterprise.Administration
 		protected System.Web.UI.WebControls.TextBox _txtPREGEmail;
 
 		protected Content MasterContent;
-		protected PellaLor.Enterprise.Administration.Controls.ContentContainer SFContainer;
+		protected PellaLor.Common.Web.Controls.ContentContainer SFContainer;
 		#endregion page controls
 		/// <summary>
 		/// True while the registration text boxes are shown. It is kept in ViewState under

@@ -6,7 +6,6 @@ using System.Web.UI.WebControls;
 using PellaLor.Enterprise.Web.Controls;
 using PellaLor.Enterprise.Web.Text;
 using PellaLor.Enterprise.Administration.Controls;
-using PellaLor.ExceptionHandling;
 using PellaLor.Enterprise.Data;
 
 namespace PellaLor.Enterprise.Administration
@@ -49,9 +48,9 @@ namespace PellaLor.Enterprise.Administration
 		#endregion
 
 		#region WWW Form Designer generated code
-		protected PellaLor.Enterprise.Administration.Controls.Content MasterContent;
-		protected PellaLor.Enterprise.Administration.Controls.ContentContainer SFContainer;
-		protected PellaLor.Enterprise.Administration.Controls.TabCtrl _tabCtrl;
+		protected PellaLor.Common.Web.Controls.Content MasterContent;
+		protected PellaLor.Common.Web.Controls.ContentContainer SFContainer;
+		protected PellaLor.Common.Web.Controls.TabCtrl _tabCtrl;
 
 		#endregion
 

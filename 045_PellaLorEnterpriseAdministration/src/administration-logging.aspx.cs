@@ -105,7 +105,7 @@ function ViewLog(type, oDropdown){
 		protected System.Web.UI.WebControls.CheckBox _chkActivityDelete;
 		protected System.Web.UI.WebControls.CheckBox _chkActivityLogNotifications;
 		protected System.Web.UI.WebControls.Label _lblStaticLogActivities;
-		protected Web.Controls.ExImageButton _btnSaveActivityLog;
+		protected ExImageButton _btnSaveActivityLog;
 
 		protected System.Web.UI.WebControls.Label _lblStaticErrorLogging;
 		protected System.Web.UI.WebControls.Label _lblStaticErrorActivities;
@@ -114,26 +114,26 @@ function ViewLog(type, oDropdown){
 		protected System.Web.UI.WebControls.CheckBox _chkErrorLogFile;
 		protected System.Web.UI.WebControls.CheckBox _chkErrorLogEvent;
 		protected System.Web.UI.WebControls.CheckBox _chkErrorDelete;
-		protected Web.Controls.ExImageButton _btnSaveErrorLog;
+		protected ExImageButton _btnSaveErrorLog;
 
 		protected System.Web.UI.WebControls.Label _lblStaticViewLogs;
 		protected System.Web.UI.WebControls.Label _lblStaticViewActivityLog;
 		protected System.Web.UI.WebControls.DropDownList _ddlActivityLogDate;
-		protected Web.Controls.ExImageButton _btnViewActivityLog;
+		protected ExImageButton _btnViewActivityLog;
 		protected System.Web.UI.WebControls.Label _lblStaticViewActivityLogInfo;
 		protected System.Web.UI.WebControls.Label _lblStaticViewErrorLog;
 		protected System.Web.UI.WebControls.DropDownList _ddlErrorLogDate;
-		protected Web.Controls.ExImageButton _btnViewErrorLog;
+		protected ExImageButton _btnViewErrorLog;
 		protected System.Web.UI.WebControls.Label _lblStaticViewErrorLogInfo;
 		protected System.Web.UI.WebControls.Label _lblStaticViewCoreLog;
 		protected System.Web.UI.WebControls.DropDownList _ddlCoreLogDate;
-		protected Web.Controls.ExImageButton _btnViewCoreLog;
+		protected ExImageButton _btnViewCoreLog;
 		protected System.Web.UI.WebControls.Label _lblStaticViewCoreLogInfo;
 
 		protected System.Web.UI.WebControls.Label _lblStaticDebugSettings;
 		protected System.Web.UI.WebControls.CheckBox _chkCoreLogEnabled;
 		protected System.Web.UI.WebControls.CheckBox _chkCoreDelete;
-		protected Web.Controls.ExImageButton _btnSaveCoreLogSettings;
+		protected ExImageButton _btnSaveCoreLogSettings;
 
 		protected System.Web.UI.WebControls.Label _lblStaticErrorLevel;
 		protected System.Web.UI.WebControls.RadioButton _rdbErrorLevelImportant;
@@ -141,8 +141,8 @@ function ViewLog(type, oDropdown){
 		protected System.Web.UI.WebControls.RadioButton _rdbErrorLevelVerbose;
 		protected System.Web.UI.WebControls.RadioButton _rdbErrorLevelAny;	
 	
-		protected Controls.Content MasterContent;
-		protected Controls.ContentContainer SFContainer;
+		protected Content MasterContent;
+		protected ContentContainer SFContainer;
 		protected Controls.DialogViewLog _dlgViewLog;
 		
 		#region Event Handlers

@@ -71,5 +71,17 @@ namespace PellaLor.Enterprise.Diagnostics
 		UNBLOCK_MESSAGES                =  adMessageUserUnBlocked,
 		// The name the antivirus filter (020) gives a failure of its engine.
 		MANAGEMENT                      =  adUnspecified,
+		// (issue 18) The names the older administration site's logging page (045 administration-logging) gives the activities
+		// it lets the administrator log.
+		DISABLE_ALL                     =  adDisabled,
+		MESSAGE_BLOCKED                 =  adMessageBlocked,
+		MESSAGE_IGNORED                 =  adMessageIgnored,
+		MESSAGE_PROCESSED               =  adMessageProcessed,
+		RESCAN_STATED                   =  adRescanStart,
+		RESCAN_COMPLETED                =  adRescanStop,
+		SYSTEM_SHUTDOWN                 =  adShutdown,
+		SYSTEM_STARTUP                  =  adStartup,
+		AUTO_DELETE                     =  adAutoDelete,
+		EMAIL_SENT                      =  adNotificationEmail,
     }
 }

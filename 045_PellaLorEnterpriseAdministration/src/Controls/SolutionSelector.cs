@@ -5,7 +5,6 @@ namespace PellaLor.Enterprise.Administration.Controls
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
 	using System.Runtime.CompilerServices;
-	using PellaLor.Enterprise.Web.Tools;
 	using PellaLor.Enterprise.Web.Controls;
 	using PellaLor.Enterprise.Web.Text;
 
