@@ -50,7 +50,7 @@ namespace PellaLor.Enterprise.Administration
 		#region WWW Form Designer generated code
 		protected PellaLor.Common.Web.Controls.Content MasterContent;
 		protected PellaLor.Common.Web.Controls.ContentContainer SFContainer;
-		protected PellaLor.Common.Web.Controls.TabCtrl _tabCtrl;
+		protected PellaLor.Enterprise.Administration.Controls.TabCtrl _tabCtrl;
 
 		#endregion
 

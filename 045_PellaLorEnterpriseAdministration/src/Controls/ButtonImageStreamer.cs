@@ -4,7 +4,6 @@ using System.Resources;
 using System.Web;
 
 using PellaLor.Enterprise.Resources;
-using PellaLor.Enterprise.Sys.Timer;
 using PellaLor.Enterprise.Web.Text;
 using PellaLor.Enterprise.Web.Controls;
 

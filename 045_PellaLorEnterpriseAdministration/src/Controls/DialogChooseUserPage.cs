@@ -11,7 +11,6 @@ using System.Text;
 using System.Data.SqlTypes;
 using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Web;
-using PellaLor.Enterprise.Web.Managers;
 using PellaLor.Enterprise.Web.Text;
 using PellaLor.Enterprise.Web.Controls;
 

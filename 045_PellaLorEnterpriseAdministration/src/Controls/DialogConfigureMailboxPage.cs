@@ -13,7 +13,6 @@ namespace PellaLor.Enterprise.Administration.Controls
     using PellaLor.Enterprise.Web;
     using PellaLor.Enterprise.Web.Controls;
     using PellaLor.Enterprise.Web.Text;
-    using PellaLor.Enterprise.Web.Navigation;
     using PellaLor.Enterprise.Data;
 
     /// <summary>

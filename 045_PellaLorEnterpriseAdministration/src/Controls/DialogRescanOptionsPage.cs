@@ -8,9 +8,7 @@ namespace PellaLor.Enterprise.Administration.Controls
     using System.Web.UI.HtmlControls;
 
     using PellaLor.Enterprise.Tools.Security;
-    using PellaLor.Enterprise.Tools.Security.AccessControl;
-    using PellaLor.Enterprise.Configuration;
-    using PellaLor.Enterprise.Tools.Enum;
+    using static PellaLor.Enterprise.Configuration;
 
     /// <summary>
     /// This class is the page displayed in the modal dialog to choose rescan options.
@@ -20,8 +18,8 @@ namespace PellaLor.Enterprise.Administration.Controls
         /// <summary>
         /// Built in InitializeComponent, so they are null until OnInit has run.
         /// </summary>
-        protected Web.Controls.ExImageButton _btnSave = null;
-        protected Web.Controls.ExImageButton _btnCancel = null;
+        protected ExImageButton _btnSave = null;
+        protected ExImageButton _btnCancel = null;
         
         private const string TEXT_SECTION = "DialogRescanOptionsPage";
         ///<summary>
@@ -82,7 +80,7 @@ namespace PellaLor.Enterprise.Administration.Controls
             // Panel design
             _theForm.Controls.Add(new LiteralControl("<br><div align=\"right\">"));
 
-            _btnSave = new Web.Controls.ExImageButton();
+            _btnSave = new ExImageButton();
             _btnSave.ID = "btnchoose";
             _btnSave.Text = SecureQueryString["btnchoosetxt"];
             _btnSave.Click += new System.EventHandler(this._btnSave_Click);
@@ -90,7 +88,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 
             _theForm.Controls.Add(new LiteralControl("&nbsp;")); 
 
-            _btnCancel = new Web.Controls.ExImageButton();
+            _btnCancel = new ExImageButton();
             _btnCancel.ID = "btncancel";
             _btnCancel.Text = SecureQueryString["btncanceltxt"];
             _btnCancel.Click += new System.EventHandler(this._btnCancel_Click);

@@ -8,9 +8,7 @@ namespace PellaLor.Enterprise.Administration.Controls
     using System.Web.UI.HtmlControls;
 
     using PellaLor.Enterprise.Tools.Security;
-    using PellaLor.Enterprise.Tools.Security.AccessControl;
-    using PellaLor.Enterprise.Configuration;
-    using PellaLor.Enterprise.Tools.Enum;
+    using static PellaLor.Enterprise.Configuration;
     using System.IO;
     using System.Drawing.Imaging;
 
@@ -64,13 +62,13 @@ namespace PellaLor.Enterprise.Administration.Controls
             ShouldPostback = false;
             base.InitializeComponent();
 
-            _btnSave = new Web.Controls.ExImageButton();
+            _btnSave = new ExImageButton();
             ((System.Web.UI.Control)(this._btnSave)).ID = "_btnSave";
             this._btnSave.CommandName = "OK";
             _btnSave.Text = SecureQueryString["btnsavetxt"];
             this._btnSave.Click += new System.EventHandler(this.button_Click);
 
-            _btnCancel = new Web.Controls.ExImageButton();
+            _btnCancel = new ExImageButton();
             ((System.Web.UI.Control)(this._btnCancel)).ID = "_btnCancel";
             this._btnCancel.CommandName = "CANCEL";
             _btnCancel.Text = SecureQueryString["btncanceltxt"];
@@ -118,7 +116,7 @@ namespace PellaLor.Enterprise.Administration.Controls
         private void button_Click(object sender, EventArgs e)
         {
             bool isClose = false;
-            Web.Controls.ExImageButton button = sender as Web.Controls.ExImageButton;
+            ExImageButton button = sender as ExImageButton;
             // The command name set in InitializeComponent tells the two buttons apart.
             if (button.CommandName == "OK")
             {
@@ -210,8 +208,8 @@ namespace PellaLor.Enterprise.Administration.Controls
 
         protected Label _lblImportError;
         protected System.Web.UI.HtmlControls.HtmlInputFile _btnUploadFile;
-        protected Web.Controls.ExImageButton _btnSave;
-        protected Web.Controls.ExImageButton _btnCancel;
+        protected ExImageButton _btnSave;
+        protected ExImageButton _btnCancel;
         protected System.Web.UI.WebControls.Label _lblImportInfo;
 
 

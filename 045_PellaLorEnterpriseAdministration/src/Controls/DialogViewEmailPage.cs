@@ -11,8 +11,6 @@ using System.ServiceProcess;
 using PellaLor.Enterprise.Web.Controls;
 using PellaLor.Enterprise.Web.Text;
 using PellaLor.Enterprise.Tools;
-using SemAi;
-using SfInt;
 
 namespace PellaLor.Enterprise.Administration.Controls
 {

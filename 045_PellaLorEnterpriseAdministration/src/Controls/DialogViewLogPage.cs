@@ -5,16 +5,11 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.Caching;
-using Microsoft.SOLUTIONS;
-using PellaLor.Enterprise.SLL;
 using PellaLor.Enterprise.Data;
-using PellaLor.Enterprise.Att;
 using PellaLor.Enterprise.Resources;
 using PellaLor.Enterprise.Tools;
-using PellaLor.Enterprise.Web.Extensions;
 using PellaLor.Enterprise.Web.Text;
 using PellaLor.Enterprise.Web.Controls;
-using PellaLor.Enterprise.Web.Controls.Data;
 using PellaLor.Enterprise.Administration.Controls;
 using PellaLor.Enterprise.Administration.Controls.Data;
 

@@ -5,8 +5,6 @@ using System.Drawing;
 using System.Resources;
 
 using PellaLor.Enterprise.Data;
-using PellaLor.Enterprise.Administration.Security;
-using PellaLor.Enterprise.Administration.Controls.Statistics;
 using PellaLor.Enterprise.Web.Text;
 using PellaLor.Enterprise.Web.Controls;
 using PellaLor.Enterprise.Web.Controls.Statistics;

@@ -10,7 +10,6 @@ namespace PellaLor.Enterprise.Administration.Controls
     using System.Collections;
 	using System.Runtime.CompilerServices;
 
-	using PellaLor.Enterprise.Web.Tools;
 	using PellaLor.Enterprise.Web.Controls;
 
     /// <summary>

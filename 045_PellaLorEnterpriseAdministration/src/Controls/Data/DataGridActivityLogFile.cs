@@ -7,8 +7,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
 using PellaLor.Enterprise.Web.Controls;
-using PellaLor.Enterprise.Web.Session;
-using PellaLor.Enterprise.Web.Security;
 
 
 namespace PellaLor.Enterprise.Administration.Controls.Data

@@ -9,8 +9,6 @@ using System.Web.UI.HtmlControls;
 
 using PellaLor.Enterprise.Tools;
 using PellaLor.Enterprise.Web.Controls;
-using PellaLor.Enterprise.Web.Session;
-using PellaLor.Enterprise.Web.Security;
 
 
 namespace PellaLor.Enterprise.Administration.Controls.Data {

@@ -1,0 +1,30 @@
+using System;
+using System.Web;
+
+namespace PellaLor.Enterprise.Web.Controls
+{
+	/// <summary>
+	/// (issue 18) The handler factory of the Ajax calls of the older pages (PellaLor_Ajax.axd?PellaLor_Ajax=Administration), mapped in web.config beside PellaLor.axd; a subclass creates the
+	/// handlers it knows and hands the rest to this base.
+	/// </summary>
+	public class AjaxHandlerFactory : GenericHTTPHandlerFactory
+	{
+		/// <summary>
+		/// No handler of its own: null.
+		/// </summary>
+		public override IHttpHandler GetHandler(HttpContext context, String requestType, String url, String pathTranslated)
+		{
+			return null;
+		}
+
+		public static new String HandlerName
+		{
+			get { return "PellaLor_Ajax.axd"; }
+		}
+
+		public static new String HandlerNameKey
+		{
+			get { return "PellaLor_Ajax"; }
+		}
+	}
+}

@@ -1,0 +1,31 @@
+using System;
+using System.Web;
+
+namespace PellaLor.Enterprise.Web.Controls
+{
+	/// <summary>
+	/// (issue 18) The handler factory of the streamed images (the buttons' and toolbars' pictures: 042's ExImageButton asks
+	/// PellaLor_Image.axd?PellaLor_Image=ButtonDraw), mapped in web.config beside PellaLor.axd; a subclass creates the
+	/// handlers it knows and hands the rest to this base.
+	/// </summary>
+	public class ImageHandlerFactory : GenericHTTPHandlerFactory
+	{
+		/// <summary>
+		/// No handler of its own: null.
+		/// </summary>
+		public override IHttpHandler GetHandler(HttpContext context, String requestType, String url, String pathTranslated)
+		{
+			return null;
+		}
+
+		public static new String HandlerName
+		{
+			get { return "PellaLor_Image.axd"; }
+		}
+
+		public static new String HandlerNameKey
+		{
+			get { return "PellaLor_Image"; }
+		}
+	}
+}
