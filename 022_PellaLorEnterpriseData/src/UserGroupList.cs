@@ -55,6 +55,15 @@ namespace PellaLor.Enterprise.Data
 				return Rows.GetEnumerator();
 			}
 
+			// (issue 18) the rows that match a filter, as the table's typed rows (045's user group dialog)
+			public new UserGroupRow[] Select(string filterExpression)
+			{
+				DataRow[] rows = base.Select(filterExpression);
+				UserGroupRow[] typed = new UserGroupRow[rows.Length];
+				Array.Copy(rows, typed, rows.Length);
+				return typed;
+			}
+
 			protected override Type GetRowType()
 			{
 				return typeof(UserGroupRow);

@@ -57,6 +57,15 @@ namespace PellaLor.Enterprise.Data
 				return row;
 			}
 
+			// (issue 18) the rows that match a filter, as the table's typed rows (045's user group dialog)
+			public new UserRow[] Select(string filterExpression)
+			{
+				DataRow[] rows = base.Select(filterExpression);
+				UserRow[] typed = new UserRow[rows.Length];
+				Array.Copy(rows, typed, rows.Length);
+				return typed;
+			}
+
 			protected override Type GetRowType()
 			{
 				return typeof(UserRow);

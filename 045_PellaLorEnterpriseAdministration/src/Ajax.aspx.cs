@@ -8,7 +8,7 @@ namespace PellaLor.Enterprise.Administration
 		{
 			// All handling is delegated to the shared static handler, and this page adds no markup
 			// of its own.
-			Administration.Controls.AjaxAdministration.ProcessRequestStatic(this.Context);
+			PellaLor.Enterprise.Administration.Controls.AjaxAdministration.ProcessRequestStatic(this.Context);
 		}
 
 		#region Web Form Designer generated code

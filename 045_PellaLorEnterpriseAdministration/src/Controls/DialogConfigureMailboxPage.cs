@@ -184,7 +184,7 @@ namespace PellaLor.Enterprise.Administration.Controls
             _selectMailboxType = new HtmlSelect();
             _selectMailboxType.ID = "_mailboxType";
             _selectMailboxType.Name = "_mailboxType";
-            _selectMailboxType.Visible = _userData.UserType == (long)MailUserType.MailUser;
+            _selectMailboxType.Visible = _userData.UserType == (long)PellaLor.Enterprise.UserDirectory.USER_TYPE.adUser;
             _btnStartRescan = new ExImageButton();
             _btnStartRescan.ID = "_btnStartRescan";
             _btnStartRescan.Text = TextResourceBase.GetText(LanguageID, TEXT_SECTION, 18, TEXT[18]);
@@ -224,8 +224,8 @@ namespace PellaLor.Enterprise.Administration.Controls
             _plcHolder[0].Controls.Add(new LiteralControl("</td><td width=\"100%\">"));
             _plcHolder[0].Controls.Add(new LiteralControl(
                 string.Format("<img src=\"images/{0}{1}.gif\" border=\"0\"/>",
-                (_userData.UserType == (long)MailUserType.MailUser?"user":"folder"),
-                (_userData.AccountDisabled?"disabled":(_userData.IsHidden?"grey":""))
+                (_userData.UserType == (long)PellaLor.Enterprise.UserDirectory.USER_TYPE.adUser?"user":"folder"),
+                (_userData.AccountDisabled?"disabled":(_userData.HideFromAddressList?"grey":""))
                 )
             ));
             _plcHolder[0].Controls.Add(new LiteralControl("</td></tr>"));
@@ -243,7 +243,7 @@ namespace PellaLor.Enterprise.Administration.Controls
             _plcHolder[0].Controls.Add(new LiteralControl("<tr><td nowrap>"));
             _plcHolder[0].Controls.Add(new LiteralControl(TextResourceBase.GetText(LanguageID, TEXT_SECTION, 5, TEXT[5])));
             _plcHolder[0].Controls.Add(new LiteralControl("</td><td width=\"100%\">"));
-            _plcHolder[0].Controls.Add(new LiteralControl(HttpUtility.HtmlEncode(_userData.PrimaryEmail)));
+            _plcHolder[0].Controls.Add(new LiteralControl(HttpUtility.HtmlEncode(_userData.Email)));
             _plcHolder[0].Controls.Add(new LiteralControl("</td></tr>"));
             _plcHolder[0].Controls.Add(new LiteralControl("<tr><td nowrap valign=\"top\">"));
             _plcHolder[0].Controls.Add(new LiteralControl(TextResourceBase.GetText(LanguageID, TEXT_SECTION, 6, TEXT[6])));

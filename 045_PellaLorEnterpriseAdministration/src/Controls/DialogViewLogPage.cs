@@ -406,7 +406,7 @@ namespace PellaLor.Enterprise.Administration.Controls
               break;
 
             case LogType.EXCEPTIONLOG:
-              sb.AppendFormat("{0}\t{1}\t{2}\t{3}" + Environment.NewLine,
+              sb.AppendFormat("{0}\t{1}\t{2}\t{3}" + System.Environment.NewLine,
                               Convert.ToString(r[0]),
                               Convert.ToString(r[1]),
                               Convert.ToString(r[2]), 

@@ -8,6 +8,7 @@ using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Web.Text;
 using PellaLor.Enterprise.Web.Controls;
 using PellaLor.Enterprise.Web.Controls.Statistics;
+using PellaLor.Enterprise.Administration.Controls.Statistics;
 
 namespace PellaLor.Enterprise.Administration.Controls
 {
