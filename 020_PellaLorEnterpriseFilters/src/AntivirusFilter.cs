@@ -63,6 +63,26 @@ namespace PellaLor.Enterprise.Filters {
 		internal const int TextIDAddOnProductDescription = 26;
 		internal const int TextIDNoUserConfigurationAvailable = 27;
 
+		// (issue 18) the names the filter's administration control (AntivirusFilterAdmin) gives the texts above
+		internal enum LanguageConstants
+		{
+			textFilterAdminFullName = TextIDModuleFullName,
+			textFilterAdminDescription = TextIDModuleDescription,
+			textFilterDescription = TextIDModuleDescription,
+			textDefinitionFilterDescription = TextIDModuleDescriptionHeader,
+			textFilterEngineDescription = TextIDAddOnProductDescription,
+			textFilterEnabled = TextIDFilterState,
+			textFilterEnabled_ON = TextIDEnabled,
+			textFilterEnabled_OFF = TextIDDisabled,
+			textFilterCleanType = TextIDHowShouldMalwareBeHandled,
+			textFilterCleanTypeOptions = TextIDCleanTypeList,
+			textFilterScanType = TextIDTypeOfScan,
+			textFilterScanTypeOptions = TextIDScanTypeList,
+			textFilterHeuristicsLevel = TextIDHeuristics,
+			textFilterHeuristicsLevelOptions = TextIDHeuristicLevelList,
+			textMissingValidLicense = TextIDMissingLicense
+		}
+
 		internal static Guid _moduleGuid;
 		internal static readonly string[] TEXT = {
 			"PellaLor expert anti-virus",//TextIDModuleFullName

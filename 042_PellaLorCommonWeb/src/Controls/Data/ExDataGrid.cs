@@ -1110,6 +1110,8 @@ namespace PellaLor.Common.Web.Controls.Data {
             INVISIBLE, // don't use the invisible, use the HIDDEN
             /// <summary>The name 045's grids give <see cref="HIDDEN"/>.</summary>
             Hidden = HIDDEN,
+            /// <summary>(issue 18) The name the older site's product key grid (045) gives a column it leaves out of the grid (<see cref="INVISIBLE"/>).</summary>
+            Deactivated = INVISIBLE,
             /// <summary>The name 045's user group grid gives a column that is shown unless set <see cref="HIDDEN"/> (<see cref="ENABLED"/>).</summary>
             Optional = ENABLED,
             /// <summary>The names the plug-ins' grids (002, 041) give <see cref="ENABLED"/> and <see cref="DISABLED"/>, a column shown
