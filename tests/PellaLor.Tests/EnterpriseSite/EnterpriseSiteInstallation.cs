@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using PellaLor.Tests.MailGateway;
+
+namespace PellaLor.Tests.EnterpriseSite
+{
+	/// <summary>
+	/// The older Enterprise line's administration site in an installation of its own: App/bin holds the programs (the web
+	/// server SFW3C with the launcher, and the older line's service PellaLor.exe with its library, data providers, filters and
+	/// the site's assembly, bin/Enterprise), App the site's files (bin/Enterprise/Site); the web server
+	/// (`SFService.exe Launch SFW3C.dll` under mono-service) serves App on 127.0.0.1 and a free port.
+	/// </summary>
+	internal sealed class EnterpriseSiteInstallation : IDisposable
+	{
+		public readonly string Root = Path.Combine(Path.GetTempPath(), "enterprise-site-" + Guid.NewGuid().ToString("N"));
+		public readonly int WebPort = GatewayInstallation.FreePort();
+		private readonly List<Process> _processes = new List<Process>();
+
+		public EnterpriseSiteInstallation()
+		{
+			string enterprise = Path.Combine(TestEnvironment.BinPath, "Enterprise");
+			Copy(TestEnvironment.BinPath, Programs, name => name != "Enterprise" && !name.StartsWith("PellaLor.Tests.", StringComparison.Ordinal)
+				&& !name.StartsWith("xunit.", StringComparison.Ordinal));
+			Copy(enterprise, Programs, name => name != "Site");
+			Copy(Path.Combine(enterprise, "Site"), Site, name => true);
+			string configuration = Path.Combine(Root, "db", "Configuration");
+			Directory.CreateDirectory(configuration);
+			File.WriteAllText(Path.Combine(configuration, "SharedConfiguration.xml"),
+				"<?xml version=\"1.0\"?><Root><Webserver><NetworkInterface>127.0.0.1</NetworkInterface><Port>" + WebPort
+				+ "</Port><SecurityType>1</SecurityType></Webserver></Root>");
+		}
+
+		public string Site
+		{
+			get { return Path.Combine(Root, "App"); }
+		}
+
+		public string Programs
+		{
+			get { return Path.Combine(Site, "bin"); }
+		}
+
+		/// <summary>Starts the web server serving the site and waits until it listens.</summary>
+		public void Start()
+		{
+			ProcessStartInfo startInfo = new ProcessStartInfo("mono-service",
+				"--no-daemon \"-l:" + Path.Combine(Root, "SFW3C.lock") + "\" SFService.exe Launch SFW3C.dll");
+			startInfo.UseShellExecute = false;
+			startInfo.WorkingDirectory = Programs;
+			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
+			Process server = Process.Start(startInfo);
+			_processes.Add(server);
+			for (int attempt = 0; attempt != 600 && !server.HasExited; attempt++)
+			{
+				try
+				{
+					using (TcpClient client = new TcpClient())
+					{
+						client.Connect(IPAddress.Loopback, WebPort);
+						return;
+					}
+				}
+				catch (SocketException)
+				{
+					Thread.Sleep(200);
+				}
+			}
+			throw new InvalidOperationException("The web server does not listen on port " + WebPort);
+		}
+
+		/// <summary>Asks the site for a page, as a browser that follows no redirection; the answer's status and body.</summary>
+		public HttpStatusCode Get(string pathAndQuery, out string body)
+		{
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + WebPort + pathAndQuery);
+			request.AllowAutoRedirect = false;
+			request.Timeout = 180000;
+			HttpWebResponse response;
+			try
+			{
+				response = (HttpWebResponse)request.GetResponse();
+			}
+			catch (WebException e) when (e.Response != null)
+			{
+				response = (HttpWebResponse)e.Response;
+			}
+			using (response)
+			using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+			{
+				body = reader.ReadToEnd();
+				return response.StatusCode;
+			}
+		}
+
+		private static void Copy(string source, string target, Func<string, bool> take)
+		{
+			Directory.CreateDirectory(target);
+			foreach (string file in Directory.GetFiles(source))
+			{
+				if (take(Path.GetFileName(file)))
+					File.Copy(file, Path.Combine(target, Path.GetFileName(file)), true);
+			}
+			foreach (string folder in Directory.GetDirectories(source))
+			{
+				if (take(Path.GetFileName(folder)))
+					Copy(folder, Path.Combine(target, Path.GetFileName(folder)), name => true);
+			}
+		}
+
+		public void Dispose()
+		{
+			// the service host stops the service on SIGTERM
+			foreach (Process process in _processes)
+			{
+				TestEnvironment.Terminate(process, 30000);
+				process.Dispose();
+			}
+			try
+			{
+				Directory.Delete(Root, true);
+			}
+			catch (IOException)
+			{
+			}
+		}
+	}
+}
