@@ -89,6 +89,7 @@ namespace PellaLor.Tests.EnterpriseSite
 			{
 				response = (HttpWebResponse)e.Response;
 			}
+			LastLocation = response.Headers["Location"];
 			using (response)
 			using (StreamReader reader = new StreamReader(response.GetResponseStream()))
 			{
@@ -96,6 +97,9 @@ namespace PellaLor.Tests.EnterpriseSite
 				return response.StatusCode;
 			}
 		}
+
+		/// <summary>The address the last answer redirected to, if any.</summary>
+		public string LastLocation { get; private set; }
 
 		private static void Copy(string source, string target, Func<string, bool> take)
 		{

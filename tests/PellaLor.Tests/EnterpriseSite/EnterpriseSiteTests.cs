@@ -23,6 +23,10 @@ namespace PellaLor.Tests.EnterpriseSite
 				Assert.Equal(HttpStatusCode.OK, installation.Get("/Default.aspx", out page));
 				Assert.Contains("window.location='/frontpage.aspx'", page);
 				Assert.Contains("href=\"AdministrationDetails.aspx\"", page);
+
+				// an administration page is not shown to a visitor who has not signed in: the login page is asked for it
+				Assert.Equal(HttpStatusCode.Found, installation.Get("/AdministrationDetails.aspx", out page));
+				Assert.Contains("SecurityLogin.aspx?ReturnUrl=", installation.LastLocation);
 			}
 		}
 	}
