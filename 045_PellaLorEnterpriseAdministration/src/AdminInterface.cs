@@ -9,13 +9,13 @@ using System.ServiceProcess;
 using Microsoft.Win32;
 using PellaLor.Enterprise.Administration.Exchange;
 using PellaLor.Enterprise.Tools.IO.CompressionSink;
+using PellaLor.Common.IO.Compression.Sink;
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Enterprise.Tools;
 using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Resources;
 using PellaLor.Enterprise.Web.Controls;
 using PellaLor.Enterprise.Web;
-using PellaLor.Enterprise.Web.Configuration;
 
 namespace PellaLor.Enterprise.Administration
 {

@@ -6,7 +6,6 @@ using System.Web.UI.WebControls;
 using PellaLor.Enterprise.Web.Controls;
 using PellaLor.Enterprise.Web.Text;
 using PellaLor.Enterprise.Administration.Controls;
-using PellaLor.ExceptionHandling;
 using PellaLor.Enterprise.Data;
 
 namespace PellaLor.Enterprise.Administration
@@ -41,7 +40,7 @@ namespace PellaLor.Enterprise.Administration
 		protected System.Web.UI.WebControls.Label _lblStaticDataStorageInfo;
 		protected System.Web.UI.WebControls.PlaceHolder _placeHolderDataStorage;
 		protected System.Web.UI.WebControls.PlaceHolder _placeHolderConfigure;
-		protected PellaLor.Enterprise.Web.Controls.ExImageButton _btnSaveStorage;
+		protected PellaLor.Common.Web.Controls.ExImageButton _btnSaveStorage;
 		protected System.Web.UI.WebControls.Label _lblStaticWorkSpaceHeader;
 		protected System.Web.UI.Control _editControl = null;
 		protected string _selectedGUID = "0F7BF885-12CA-44bf-ACCE-B0A59DB39D4C";
@@ -49,8 +48,8 @@ namespace PellaLor.Enterprise.Administration
 		#endregion
 
 		#region WWW Form Designer generated code
-		protected PellaLor.Enterprise.Administration.Controls.Content MasterContent;
-		protected PellaLor.Enterprise.Administration.Controls.ContentContainer SFContainer;
+		protected PellaLor.Common.Web.Controls.Content MasterContent;
+		protected PellaLor.Common.Web.Controls.ContentContainer SFContainer;
 		protected PellaLor.Enterprise.Administration.Controls.TabCtrl _tabCtrl;
 
 		#endregion
