@@ -585,6 +585,11 @@ namespace PellaLor.Enterprise.Administration
 								}
 							}
 						}
+
+						// The changed settings are written back into the stored policy list and saved, as the filter order is
+						PolicySettingsListEx policyConfig = PolicyManager.Current.GetPolicyList();
+						(policy as Policy).UpdatePolicyInPolicyList(policyConfig);
+						PolicyManager.Current.SetPolicyList(policyConfig);
 					}
 				}
 
@@ -822,6 +827,11 @@ namespace PellaLor.Enterprise.Administration
 								filter.SetSettings(settings);
 							}
 						}
+
+						// The changed settings are written back into the stored policy list and saved, as the filter order is
+						PolicySettingsListEx policyConfig = PolicyManager.Current.GetPolicyList();
+						(policy as Policy).UpdatePolicyInPolicyList(policyConfig);
+						PolicyManager.Current.SetPolicyList(policyConfig);
 					}
 				}
 

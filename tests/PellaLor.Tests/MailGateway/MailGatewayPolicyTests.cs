@@ -107,5 +107,45 @@ namespace PellaLor.Tests.MailGateway
 				Assert.Contains("offers@bad.test", quarantined.From);
 			}
 		}
+
+		[Fact]
+		public void AFiltersSettingChangedThroughItsPluginPageIsAppliedByTheServiceAndStoredWithThePolicy()
+		{
+			using (GatewayInstallation installation = Install())
+			{
+				using (new GatewayBehindLogin(installation))
+				{
+					installation.Launch("SFW3C.dll", installation.WebPort);
+					SiteClient browser = new SiteClient(installation);
+					Assert.Equal(HttpStatusCode.Found, browser.OpenSolutionAdministratorLogin());
+
+					// the policy page opens the filter's plug-in page (its dialog under its module GUID), which loads the
+					// policy's settings of the filter from the service and saves them changed: another blocked domain
+					Assert.Contains("senderfilter", browser.Get("/dlg/" + SiteDialogManager.Name(InboundSenderFilter.MODULE_GUID)));
+					string query = "/wm/filtersettings?PolicyGuid=" + Base64(_policyGuid) + "&FilterGuid=" + Base64(InboundSenderFilter.MODULE_GUID)
+						+ "&MailDirection=" + (int)MailDirectionEnum.Inbound;
+					string loaded = browser.Get(query);
+					Assert.Contains("\"bad.test\"", loaded);
+					Assert.Equal(HttpStatusCode.NoContent, browser.Send("PUT", query, loaded.Replace("\"bad.test\"", "\"bad.test\",\"worse.test\"")));
+
+					// the service applies it
+					Assert.StartsWith("250", installation.SendMail("offers@worse.test", Mailbox, "You won"));
+					FindInQuarantine(installation, "You won");
+				}
+
+				// and the policy list stored in the gateway's database holds it
+				PolicySettingsListEx stored = null;
+				installation.SaveSettings(dataManager => stored = (PolicySettingsListEx)dataManager.GetConfigurationValue(PolicyKey, PolicyName));
+				PolicyMailFilterSettings senderFilter = stored.GetPolicy(_policyGuid).GetMailFilterSettings(MailDirectionEnum.Inbound)
+					.Find(filter => filter.MailFilterGuid == InboundSenderFilter.MODULE_GUID);
+				Assert.Equal(new[] { "bad.test", "worse.test" }, ((SenderFilterSettings)senderFilter.Settings).GlobalBlackListDomains);
+			}
+		}
+
+		/// <summary>A GUID in a query string of the site: its bytes in Base64.</summary>
+		private static string Base64(Guid guid)
+		{
+			return Uri.EscapeDataString(Convert.ToBase64String(guid.ToByteArray()));
+		}
 	}
 }
