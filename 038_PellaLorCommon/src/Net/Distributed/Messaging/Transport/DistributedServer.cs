@@ -14,9 +14,9 @@ namespace PellaLor.Common.Net.Distributed.Messaging.Transport
     /// <summary>
     /// The server of a grid: it listens on the address and port of the configuration's Server row. A member connects
     /// (<see cref="DistributedClient"/>), names its client ID and sends its commands: a command for the server fires its
-    /// event here (with a <see cref="FeedbackObjectEventArgs"/>, unless it comes from this machine, which fired it
-    /// already) and, when a result is expected, the subscribers' answer goes back to the sender; a command for the
-    /// clients goes on to the other members.
+    /// event here (with a <see cref="FeedbackObjectEventArgs"/>, also one from this machine's own member, which hands
+    /// its commands on without firing them) and, when a result is expected, the subscribers' answer goes back to the
+    /// sender; a command for the clients goes on to the other members.
     /// </summary>
     public sealed class DistributedServer : IDisposable
     {
@@ -120,7 +120,7 @@ namespace PellaLor.Common.Net.Distributed.Messaging.Transport
         private void Execute(Guid senderID, DistributedEventCommand command)
         {
             bool resultExpected = (command.CommandType & CommandTypeEnum.ResultExpected) == CommandTypeEnum.ResultExpected;
-            if ((command.CommandType & CommandTypeEnum.ServerOnly) == CommandTypeEnum.ServerOnly && (senderID != _serverID || resultExpected))
+            if ((command.CommandType & CommandTypeEnum.ServerOnly) == CommandTypeEnum.ServerOnly)
             {
                 FeedbackObjectEventArgs args = new FeedbackObjectEventArgs(command.Data);
                 DistributedEventPool.Current.FireEvent(command.EventTag, this, args);
