@@ -21,7 +21,7 @@ namespace PellaLor.Tests.MailGateway
 			using (GatewayService gateway = new GatewayService(new string[] { "guarded.test", "sender.test" }, string.Empty, dataManager =>
 			{
 				// a domain that rejects unknown recipients and guards against dictionary attacks
-				new DomainDirectory().AddDomain(new Domain(Guid.NewGuid(), "guarded.test", DomainTypeEnum.RejectUnknownRecipients, Guid.Empty, DateTime.MinValue, false, true, false, Guid.Empty));
+				new DomainDirectory().AddDomain(new Domain(Guid.NewGuid(), "guarded.test", DomainTypeEnum.RejectUnknownRecipients, Guid.Empty, DateTime.MinValue, false, true, false, PluginUsergroupConstants.DEFAULT_USERGROUPID));
 				ClusterAwareDataList<IMailGatewayDatabaseUser> users = new ClusterAwareDataList<IMailGatewayDatabaseUser>(1, "test");
 				users.Add(new MailGatewayDatabaseUser(Guid.NewGuid(), "bob", "Bob", "secret", "bob@guarded.test", new string[0],
 					PluginUsergroupConstants.DEFAULT_USERGROUPID, UserStateEnum.FilterEnabled, UserTypeEnum.NormalUser, Guid.Empty, Guid.Empty, 1033, SecurityTypeEnum.Normal));

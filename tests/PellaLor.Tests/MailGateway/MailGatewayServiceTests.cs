@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
+using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.MailGateway.Data;
 using PellaLor.MailGateway.Net.Routing;
 using PellaLor.MailGateway.UserDirectory;
@@ -82,7 +83,7 @@ namespace PellaLor.Tests.MailGateway
 					routings.Add(outbound);
 				}
 				dataManager.SetConfigurationValue("Routings", "RoutingList", routings);
-				new DomainDirectory().AddDomain(new Domain(Guid.NewGuid(), LocalDomain, DomainTypeEnum.PassThrough, Guid.Empty, DateTime.MinValue, false, false, false, Guid.Empty));
+				new DomainDirectory().AddDomain(new Domain(Guid.NewGuid(), LocalDomain, DomainTypeEnum.PassThrough, Guid.Empty, DateTime.MinValue, false, false, false, PluginUsergroupConstants.DEFAULT_USERGROUPID));
 			}
 			finally
 			{

@@ -110,6 +110,32 @@ namespace PellaLor.Tests.MailGateway
 namespace PellaLor.Tests.MailGateway
 {
 	/// <summary>
+	/// A usergroup created through the site, in an installation of its own: the others' solution administrator works in
+	/// the default usergroup while it is the only one besides the global usergroup.
+	/// </summary>
+	[Collection("Process state")]
+	public class MailGatewayUsergroupTests
+	{
+		[Fact]
+		public void TheSolutionAdministratorCreatesAUsergroup()
+		{
+			using (GatewayInstallation installation = new GatewayInstallation())
+			{
+				installation.Start();
+				SiteClient browser = new SiteClient(installation);
+				Assert.Equal(HttpStatusCode.Found, browser.OpenSolutionAdministratorLogin());
+
+				// a new usergroup carries no ID until the usergroup directory gives it one
+				Assert.Equal(HttpStatusCode.NoContent, browser.Send("POST", "/wm/usergroup", "{\"Name\":\"Branch office\"}"));
+				Assert.Contains("Branch office", browser.Get("/wm/usergroups"));
+			}
+		}
+	}
+}
+
+namespace PellaLor.Tests.MailGateway
+{
+	/// <summary>
 	/// The statistics page of the site reading what the gateway counted: the gateway's engine processes (and counts) mail
 	/// only behind its licence login, which the test's own call does in the engine's process (see GatewayBehindLogin).
 	/// </summary>

@@ -22,7 +22,7 @@ namespace PellaLor.Tests.UserDirectory
 		{
 			using (GatewayService gateway = new GatewayService(new string[] { "local.test" }, string.Empty, dataManager =>
 			{
-				new DomainDirectory().AddDomain(new Domain(Guid.NewGuid(), "local.test", DomainTypeEnum.RejectUnknownRecipients, Guid.Empty, DateTime.MinValue, false, false, false, Guid.Empty));
+				new DomainDirectory().AddDomain(new Domain(Guid.NewGuid(), "local.test", DomainTypeEnum.RejectUnknownRecipients, Guid.Empty, DateTime.MinValue, false, false, false, PluginUsergroupConstants.DEFAULT_USERGROUPID));
 				ClusterAwareDataList<IMailGatewayDatabaseUser> users = new ClusterAwareDataList<IMailGatewayDatabaseUser>(1, "test");
 				users.Add(new MailGatewayDatabaseUser(Guid.NewGuid(), "alice", "Alice Smith", "secret", "alice@local.test", new string[] { "a.smith@local.test" },
 					PluginUsergroupConstants.DEFAULT_USERGROUPID, UserStateEnum.FilterEnabled, UserTypeEnum.NormalUser, Guid.Empty, Guid.Empty, 1033, SecurityTypeEnum.Normal));
@@ -48,7 +48,7 @@ namespace PellaLor.Tests.UserDirectory
 				LdapServer.User(systemMailbox, "SystemMailbox{1f05a927}", "SystemMailbox{1f05a927}", "Store", "systemmailbox{1f05a927}@corp.test")))
 			using (GatewayService gateway = new GatewayService(new string[] { "corp.test" }, "<UserDirectory><Type>2</Type></UserDirectory>", dataManager =>
 			{
-				new DomainDirectory().AddDomain(new Domain(Guid.NewGuid(), "corp.test", DomainTypeEnum.RejectUnknownRecipients, Guid.Empty, DateTime.MinValue, false, false, false, Guid.Empty));
+				new DomainDirectory().AddDomain(new Domain(Guid.NewGuid(), "corp.test", DomainTypeEnum.RejectUnknownRecipients, Guid.Empty, DateTime.MinValue, false, false, false, PluginUsergroupConstants.DEFAULT_USERGROUPID));
 				MailGatewayActiveDirectoryUserDirectorySettings settings = new MailGatewayActiveDirectoryUserDirectorySettings();
 				settings.AutoDetectSettings = false;
 				settings.LookupTrustedDomains = false;
