@@ -5,6 +5,7 @@ using System.Text;
 using PellaLor.Common;
 using PellaLor.Common.UserDirectory.LDAP;
 using PellaLor.Common.Data;
+using static PellaLor.Common.Data.ConfigurationFileManager;
 using PellaLor.Common.Diagnostics;
 using System.DirectoryServices;
 using PellaLor.Exchange.UserDirectory;

@@ -3,7 +3,6 @@ using System.Net.Mime;
 
 using PellaLor.Common;
 using PellaLor.Common.Net.Mail;
-using EMail = PellaLor.Common.Datatypes.EMail;
 
 
 namespace PellaLor.Exchange.Platform.Exchange.Server.Operations

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using System.Collections.Generic;
+using PellaLor.Common;
 using PellaLor.Common.Threading;
 using PellaLor.Exchange.Data;
 using PellaLor.Common.Data;

@@ -1,7 +1,6 @@
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
 using PellaLor.Exchange.Ex2010WebServices;
-using CommonFacade = PellaLor.Common.Facade;
 using PellaLor.Common.Net.Mail;
 
 namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2010
