@@ -7,6 +7,7 @@ using PellaLor.Common.UserDirectory;
 using PellaLor.Enterprise;
 using PellaLor.Enterprise.License;
 using PellaLor.Enterprise.UserDirectory;
+using PellaLor.Exchange.UserDirectory.ExtendedProperties;
 
 namespace PellaLor.Exchange
 {

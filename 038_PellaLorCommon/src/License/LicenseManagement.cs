@@ -233,6 +233,20 @@ namespace PellaLor.Common.License
             }
         }
 
+        /// <summary>
+        /// Starts the login interval anew from now, after a completed login (a running management only).
+        /// </summary>
+        protected virtual void RestartTimer()
+        {
+            using (new ReaderWriterLockManager(_syncObject, ReaderWriterLockTypeEnum.WriterLock))
+            {
+                if (_loginTimer != null)
+                {
+                    _loginTimer.Change(LOGIN_INTERVAL, LOGIN_INTERVAL);
+                }
+            }
+        }
+
         private void LoginTimerCallback(object state)
         {
             if (Configuration.ShutdownFlag)

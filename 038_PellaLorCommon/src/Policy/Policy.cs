@@ -362,7 +362,12 @@ namespace PellaLor.Common.Policy
         {
             IPolicyAction policyAction = GetPolicyAction(policyActionGUID, type, mailDirection);
             if (policyAction != null)
+            {
                 (type == PolicyActionTypeEnum.Block ? GetBlockActions(mailDirection) : GetAcceptActions(mailDirection)).Remove(policyAction);
+                PolicyAction.PolicyAction deleted = policyAction as PolicyAction.PolicyAction;
+                if (deleted != null)
+                    deleted.DeletePolicyAction();
+            }
         }
 
         private PolicyActionRangeList GetAdvancedPolicyActionRange(Guid rangeGuid, MailDirectionEnum mailDirection)

@@ -49,6 +49,80 @@ namespace PellaLor.Exchange.Administration
         {
         }
 
+        #region Cluster
+
+        // The cluster members of IEnterpriseAdminInteraction, handed on to the edition's distributed manager.
+
+        private static PellaLor.Exchange.Net.Distributed.Messaging.ExchangeDistributedManager DistributedManager
+        {
+            get { return (PellaLor.Exchange.Net.Distributed.Messaging.ExchangeDistributedManager)ObjectContainer.ResolveSingleton<PellaLor.Enterprise.Net.Distributed.Messaging.IEnterpriseDistributedManager>(true); }
+        }
+
+        public override PellaLor.Common.Plugin.v1.ISettings GetClusterConfiguration()
+        {
+            try
+            {
+                return DistributedManager.GetSettings();
+            }
+            catch (Exception ex)
+            {
+                this.LogException(ex);
+                throw;
+            }
+        }
+
+        public override void SetClusterConfiguration(PellaLor.Common.Plugin.v1.ISettings configuration)
+        {
+            try
+            {
+                DistributedManager.SetSettings(configuration);
+            }
+            catch (Exception ex)
+            {
+                this.LogException(ex);
+                throw;
+            }
+        }
+
+        public override bool AddCurrentInstanceAsClient(String serverAddress, Int32 serverPort)
+        {
+            try
+            {
+                return DistributedManager.AddCurrentInstanceAsClient(serverAddress, serverPort);
+            }
+            catch (Exception ex)
+            {
+                this.LogException(ex);
+            }
+            return false;
+        }
+
+        public override void EvictInstanceFromGrid(Guid clientID)
+        {
+            try
+            {
+                DistributedManager.EvictInstanceFromGrid(clientID);
+            }
+            catch (Exception ex)
+            {
+                this.LogException(ex);
+            }
+        }
+
+        public override void RestartGrid()
+        {
+            try
+            {
+                DistributedManager.Restart();
+            }
+            catch (Exception ex)
+            {
+                this.LogException(ex);
+            }
+        }
+
+        #endregion
+
         #region -- EventSinkToDo implementation --
 
         // void is always OneWay

@@ -93,6 +93,14 @@ namespace PellaLor.Exchange.Processing
             }
         }
 
+        /// <summary>
+        /// The user directory the enterprise mail processor looks recipients up in: the Exchange directory above.
+        /// </summary>
+        protected override IExchangeUserDirectory UserDirectory
+        {
+            get { return this.ExchangeUserDirectory; }
+        }
+
         #region Toolbar commande
 
         private ExchangeServerVersionEnum _exchangeServerVersion = ExchangeServerVersionEnum.Unknown;

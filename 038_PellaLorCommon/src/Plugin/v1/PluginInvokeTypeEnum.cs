@@ -93,7 +93,27 @@ namespace PellaLor.Common.Plugin.v1
 		/// <summary>
 		/// Function is invoked for the users of one usergroup
 		/// </summary>
-		BoundUsergroup = 0x11
+		BoundUsergroup = 0x11,
+
+		/// <summary>
+		/// Function retrieves items of a user's mailbox (the Exchange edition's move-to-folder action)
+		/// </summary>
+		RetrieveQueue = 0x12,
+
+		/// <summary>
+		/// Function is invoked by the Exchange integration over its web services (the rescan service)
+		/// </summary>
+		WcfExchange = 0x13,
+
+		/// <summary>
+		/// Function is invoked synchronously and answers at once
+		/// </summary>
+		Synchronious = 0x14,
+
+		/// <summary>
+		/// Function is invoked by a scheduled task
+		/// </summary>
+		ScheduledTask = 0x15
 	}
 
 

@@ -102,6 +102,18 @@ namespace PellaLor.Common.Policy.PolicyAction
     }
 
     /// <summary>
+    /// Called when the action is deleted from its policy: an action releases here what it holds for the policy.
+    /// </summary>
+    public void DeletePolicyAction()
+    {
+      DeletePolicyActionCallback();
+    }
+
+    protected virtual void DeletePolicyActionCallback()
+    {
+    }
+
+    /// <summary>
     /// The configuration key under which the data provider of the action keeps its data:
     /// Plugin\{policy}\PolicyAction\{module}\Accept or \Block.
     /// </summary>

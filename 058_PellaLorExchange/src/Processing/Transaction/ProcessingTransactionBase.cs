@@ -11,7 +11,7 @@ namespace PellaLor.Exchange.Processing.Transaction
     /// post-processing manager. Instances are pooled and reused, so every field must be reset in
     /// ReleasedToPool or reassigned in Initialize.
     /// </summary>
-    internal class ProcessingTransactionBase<TRecipientType> : IProcessingTransaction
+    internal class ProcessingTransactionBase<TRecipientType> : ReferenceCounter, IProcessingTransaction
     {
         /// <summary>
         /// Readonly, so a pooled instance keeps the same manager for its whole life; it is reset
@@ -59,6 +59,15 @@ namespace PellaLor.Exchange.Processing.Transaction
             _sender = null;
             _recipientList.Clear();
             _policyActionPostProcessingManager.ReleasedToPool();
+        }
+
+        /// <summary>
+        /// The last reference is gone: the transaction lets go of its sender and recipients.
+        /// </summary>
+        protected override void DisposeReference(bool disposing)
+        {
+            _sender = null;
+            _recipientList.Clear();
         }
 
         public MailDirectionEnum MailDirection

@@ -595,6 +595,123 @@ namespace PellaLor.Exchange.UserDirectory.ActiveDirectory
 
         #region Public module operations
 
+        /// <summary>
+        /// The Exchange user of a directory entry, as the gateway's directory makes its users: a user the database knows
+        /// keeps its stored state, policy, language, security type and usergroup (its usergroup is evaluated again from the
+        /// criteria when it has none, or when the criteria of its usergroup are applied again, or of another usergroup when
+        /// includeUsersInOtherUsergroups is set); an unknown one becomes a user of the first usergroup whose criteria take its
+        /// path, with the usergroup's defaults and default policy, and the security type its groups give. The Exchange
+        /// attributes (legacy DN, home server, hidden from the address lists, SID) come from the entry. Entries that are no
+        /// mailbox, or that no usergroup takes, make no user; a known user that no usergroup takes any more comes back as DeletedUser.
+        /// </summary>
+        protected override bool CreateUserFromActiveDirectoryUser(SearchResult searchResult, List<Guid> knownUserIDList, Guid updateUserListBasedOnCriteriaUsergroupID, bool includeUsersInOtherUsergroups, out IExchangeUser user, out CreateUserResultEnum createState)
+        {
+            user = null;
+            createState = CreateUserResultEnum.NoChange;
+
+            try
+            {
+                ResultPropertyCollection properties = searchResult.Properties;
+                UserTypeEnum userType;
+                Guid uniqueID;
+                string adsPath, username, name, primarySMTPAddress;
+
+                if (!CreateUserFromActiveDirectoryUser(properties, out userType, out uniqueID, out adsPath, out username, out name, out primarySMTPAddress) ||
+                    string.IsNullOrEmpty(username))
+                {
+                    return false;
+                }
+                if (string.IsNullOrEmpty(name))
+                {
+                    name = username;
+                }
+
+                List<string> secondarySMTPAddresses, x400Addresses;
+                ExpandProxyAddresses(primarySMTPAddress, ResultPropertyHelper.GetStringArray(properties, "proxyAddresses"), out secondarySMTPAddresses, out x400Addresses);
+
+                Guid usergroupID;
+                UserStateEnum userState;
+                Guid policyGUID;
+                Guid userConfigurationPolicyGUID = Guid.Empty;
+                int languageID;
+                SecurityTypeEnum securityType;
+                ExchangeUserDatabaseState storedUser;
+                bool newUser = false;
+
+                if (knownUserIDList.Contains(uniqueID) && ExchangeDataManager.Current.GetUserDBStateByUniqueID(uniqueID, out storedUser) && storedUser != null)
+                {
+                    usergroupID = storedUser.UsergroupID;
+                    userState = storedUser.Userstate;
+                    policyGUID = storedUser.PolicyGUID;
+                    userConfigurationPolicyGUID = storedUser.UserConfigurationPolicyGUID;
+                    languageID = storedUser.LanguageID;
+                    securityType = storedUser.SecurityType;
+
+                    if (usergroupID == Guid.Empty ||
+                        (updateUserListBasedOnCriteriaUsergroupID != Guid.Empty && (usergroupID == updateUserListBasedOnCriteriaUsergroupID || includeUsersInOtherUsergroups)))
+                    {
+                        Guid evaluatedUsergroupID = DetermineUsergroupFromActiveDirectoryPath(adsPath, userType);
+
+                        if (evaluatedUsergroupID == Guid.Empty)
+                        {
+                            if (usergroupID == Guid.Empty || usergroupID == updateUserListBasedOnCriteriaUsergroupID)
+                            {
+                                createState = CreateUserResultEnum.DeletedUser;
+                            }
+                        }
+                        else if (evaluatedUsergroupID != usergroupID &&
+                            (usergroupID == updateUserListBasedOnCriteriaUsergroupID || evaluatedUsergroupID == updateUserListBasedOnCriteriaUsergroupID))
+                        {
+                            usergroupID = evaluatedUsergroupID;
+                            policyGUID = PellaLor.Common.Policy.PolicyManager.Current.GetDefaultPolicy(usergroupID).PolicyGUID;
+                            createState = CreateUserResultEnum.UpdatedUser;
+                        }
+                    }
+                }
+                else
+                {
+                    usergroupID = DetermineUsergroupFromActiveDirectoryPath(adsPath, userType);
+                    IUsergroup usergroup = usergroupID == Guid.Empty ? null : ObjectContainer.ResolveSingleton<IUsergroupDirectoryProvider>(true).Current.Usergroups.GetUsergroup(usergroupID);
+                    if (usergroup == null)
+                    {
+                        return false;
+                    }
+
+                    userState = usergroup.DefaultUserState;
+                    policyGUID = PellaLor.Common.Policy.PolicyManager.Current.GetDefaultPolicy(usergroupID).PolicyGUID;
+                    languageID = usergroup.DefaultLanguageID;
+                    securityType = ((ExchangeActiveDirectoryUserDirectorySettings)UserDirectorySettings).DefaultSecurityType;
+                    createState = CreateUserResultEnum.NewUser;
+                    newUser = true;
+                }
+
+                byte[] sid = ResultPropertyHelper.GetBytes(properties, "objectSid");
+                string hidden = ResultPropertyHelper.GetString(properties, "msExchHideFromAddressLists");
+                user = new ExchangeUser(uniqueID, username, name, primarySMTPAddress, secondarySMTPAddresses.ToArray(),
+                    usergroupID, userState, userType, policyGUID, userConfigurationPolicyGUID, languageID, securityType, adsPath,
+                    ResultPropertyHelper.GetString(properties, "legacyExchangeDN"), ResultPropertyHelper.GetString(properties, "msExchHomeServerName"),
+                    string.Equals(hidden, "TRUE", StringComparison.OrdinalIgnoreCase),
+                    sid == null ? null : new System.Security.Principal.SecurityIdentifier(sid, 0).Value);
+
+                if (newUser)
+                {
+                    user.SecurityType = DetermineSecurityTypeFromUserGroupMembership(user, searchResult);
+                }
+            }
+            catch (Exception exception)
+            {
+                if (ExceptionLog.Enabled)
+                {
+                    ExceptionLog.Publish(exception, ExceptionLevelEnum.Error);
+                }
+
+                user = null;
+                createState = CreateUserResultEnum.NoChange;
+            }
+
+            return user != null;
+        }
+
         private SecurityTypeEnum DetermineSecurityTypeFromUserGroupMembership(IExchangeUser user, SearchResult searchResult)
         {
             SecurityTypeEnum securityType = SecurityTypeEnum.User;

@@ -152,7 +152,7 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
         /// <summary>
         /// Gets the information provider.
         /// </summary>
-        public override IMailFilterInformationProvider InformationProvider
+        public override MailFilterInformationProviderBase InformationProvider
         {
             get { return _informationProvider; }
         }
@@ -249,7 +249,7 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
 		/// </summary>
 		/// <param name="currentTransactionState">The current transaction state.</param>
 		/// <returns><c>true</c> unless the message is already classified as spam.</returns>
-		protected override bool ShouldProcessMessage(MailFilterResponseEnum currentTransactionState)
+		public override bool ShouldProcessMessage(MailFilterResponseEnum currentTransactionState)
 		{
 			// Messages already marked as spam skip this filter, so they never update the linger
 			// data.
@@ -262,7 +262,7 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
         /// <param name="settings">
         /// The settings.
         /// </param>
-        protected override void LoadSettingsCallback(ISettings settings)
+        protected override void LoadSettingsCallback(IMailFilterSettings settings)
         {
             LoadSettingsCallback(settings as GreylistingFilterSettings);
         }

@@ -1,4 +1,6 @@
 using System;
+using System.Runtime.Serialization;
+using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.UserDirectory;
@@ -9,8 +11,9 @@ using GreylistingFilterSettings = PellaLor.Enterprise.Policy.Filter.Greylisting.
 
 namespace PellaLor.Exchange.Policy.Filter.Greylisting
 {
+    [Serializable]
     internal sealed class GreylistingFilterInformationProvider
-        : IMailFilterInformationProvider
+        : MailFilterInformationProviderBase
     {
         private readonly MailDirectionEnum
             _mailDirection;
@@ -23,14 +26,20 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
         {
         }
 
+        private GreylistingFilterInformationProvider(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+
         internal GreylistingFilterInformationProvider(MailDirectionEnum mailDirection)
+            : base(mailDirection, Inbound.GreylistingFilter.MODULE_GUID)
         {
             _mailDirection = mailDirection;
         }
 
         #region IMailFilterInformationProvider Members
 
-        public Type WebGlobalSettingsAdministration
+        public override Type WebGlobalSettingsAdministration
         {
             get
             {
@@ -38,7 +47,7 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
             }
         }
 
-        public Type WebUserSettingsAdministration
+        public override Type WebUserSettingsAdministration
         {
             get
             {
@@ -48,7 +57,7 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
             }
         }
 
-        public Type OutlookToolbarSettingsAdministration
+        public override Type OutlookToolbarSettingsAdministration
         {
             get
             {
@@ -56,19 +65,19 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
             }
         }
 
-        public ISettings CreateDefaultGlobalSettings()
+        public override IMailFilterSettings CreateDefaultGlobalSettings()
         {
             return new GreylistingFilterSettings();
         }
 
-        public IMailFilterUserSettings CreateDefaultUserSettings()
+        public override IMailFilterUserSettings CreateDefaultUserSettings()
         {
             // Null pairs with the missing user settings page: the filter keeps no per-user
             // settings.
             return null;
         }
 
-        public int DefaultFilterOrder
+        public override int DefaultFilterOrder
         {
             get
             {
@@ -78,7 +87,7 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
             }
         }
 
-        public MailFilterLicenseTypeRequiredEnum LicenseTypeRequired
+        public override MailFilterLicenseTypeRequiredEnum LicenseTypeRequired
         {
             get
             {
@@ -86,7 +95,7 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
             }
         }
 
-        public bool ShouldFilterEmail(ISolutionUser user)
+        public override bool ShouldFilterEmail(ISolutionUser user)
         {
             // Filters only when the EnableGreyListingFilter bit is set in the user's flags; other
             // bits are ignored. The cast throws InvalidCastException for users that are not
@@ -94,12 +103,27 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
             return (((IPluginUser) user).UserState & UserStateEnum.EnableGreyListingFilter) == UserStateEnum.EnableGreyListingFilter;
         }
 
-        public MailDirectionEnum SupportedMailDirection
+        public new MailDirectionEnum SupportedMailDirection
         {
             get
             {
                 return _mailDirection;
             }
+        }
+
+        public override string GetMailFilterTitle(int languageID)
+        {
+            return GreylistingFilterTextResource.GetText(languageID, 0);
+        }
+
+        public override string GetMailFilterDescription(int languageID)
+        {
+            return GreylistingFilterTextResource.GetText(languageID, 1);
+        }
+
+        public override MailFilterProcessingResultTypeEnum ProcessingResultTypes
+        {
+            get { return MailFilterProcessingResultTypeEnum.Greylisting; }
         }
 
         #endregion

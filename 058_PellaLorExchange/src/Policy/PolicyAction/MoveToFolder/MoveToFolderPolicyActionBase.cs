@@ -24,6 +24,7 @@ using PellaLor.Exchange.Processing;
 using PellaLor.Exchange.UserDirectory;
 using PellaLor.Exchange.UserDirectory.ExtendedProperties.EWS;
 using PellaLor.Exchange.UserDirectory.ExtendedProperties.ExOleDb;
+using PellaLor.Exchange.UserDirectory.ExtendedProperties;
 
 namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder
 {

@@ -235,6 +235,30 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
             }
         }
 
+        /// <summary>
+        /// The folder's name: the last part of its path.
+        /// </summary>
+        public string DisplayName
+        {
+            get { return this._fullPath.Substring(this._fullPath.TrimEnd('/').LastIndexOf('/') + 1).TrimEnd('/'); }
+        }
+
+        /// <summary>
+        /// The path of the folder that holds this one (the store names its folders by path).
+        /// </summary>
+        public string ParentFolderID
+        {
+            get { return this._fullPath.Substring(0, Math.Max(0, this._fullPath.TrimEnd('/').LastIndexOf('/'))); }
+        }
+
+        /// <summary>
+        /// The sub folder of the given name; null when there is none.
+        /// </summary>
+        public IMailboxFolder GetSubFolder(string folderName)
+        {
+            return ExOleDbInteraction.GetFolderInternal(this._user, this._fullPath + @"/" + folderName, false, false);
+        }
+
         public IMailboxFolder AddFolder(string folderName)
         {
             // Builds the child path as parent + "/" + name. folderName is appended as given, with

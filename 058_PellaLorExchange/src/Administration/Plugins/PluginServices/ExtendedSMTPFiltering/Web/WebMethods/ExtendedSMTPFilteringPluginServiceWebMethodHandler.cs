@@ -11,7 +11,6 @@ using PellaLor.Enterprise.Administration.WebMethods;
 using PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFiltering.Web.JSON;
 using PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringService;
 using CatchAllGridDataRequest=PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFiltering.Web.JSON.CatchAllGridDataRequest;
-using WebMethod=PellaLor.Common.Web.WebMethod<PellaLor.Common.Web.WebMethods.EnterpriseWebMethodContext>;
 using PellaLor.Common.Web.Administration;
 
 namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFiltering.Web.WebMethods
@@ -184,6 +183,21 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFi
 
             return result.ToString();
         }
+        /// <summary>
+        /// Dispatches the web method named by the request to its handler.
+        /// </summary>
+        protected override HttpErrorCodeEnum ProcessRequestCallback(TREQUESTCONTEXT handlerContext)
+        {
+            switch (handlerContext.ContextName)
+            {
+                case METHOD_GET_DYNAMIC_ADDRESSING_DATA:
+                    return GetDynamicAddressingData(handlerContext);
+                case METHOD_GET_CATCH_ALL_DATA:
+                    return GetCatchAllData(handlerContext);
+            }
+            return HttpErrorCodeEnum.Not_Found;
+        }
+
         #endregion METHODS
     }
 }

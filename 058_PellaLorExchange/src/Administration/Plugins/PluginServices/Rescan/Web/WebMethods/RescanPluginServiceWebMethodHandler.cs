@@ -8,7 +8,6 @@ using PellaLor.Common.Web.Plugins.PluginServices;
 using PellaLor.Enterprise.Administration.Controls;
 using PellaLor.Enterprise.Administration.WebMethods;
 using PellaLor.Exchange.Administration.Plugins.PluginServices.Rescan.Web.JSON;
-using WebMethod=PellaLor.Common.Web.WebMethod<PellaLor.Common.Web.WebMethods.EnterpriseWebMethodContext>;
 using PellaLor.Common.Web.Administration;
 using PellaLor.Exchange.Plugin.v1.Client.Service.RescanService;
 
@@ -102,6 +101,19 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.Rescan.Web.Web
                 throw new JSONException("Invalid usergroupID", HttpErrorCodeEnum.Not_Acceptable, false);
             }
         }
+        /// <summary>
+        /// Dispatches the web method named by the request to its handler.
+        /// </summary>
+        protected override HttpErrorCodeEnum ProcessRequestCallback(TREQUESTCONTEXT handlerContext)
+        {
+            switch (handlerContext.ContextName)
+            {
+                case METHOD_SET_RESCAN_SERVER_USERGROUP_SETTINGS:
+                    return SetRescanServerUsergroupSettings(handlerContext);
+            }
+            return HttpErrorCodeEnum.Not_Found;
+        }
+
         #endregion METHODS
     }
 }

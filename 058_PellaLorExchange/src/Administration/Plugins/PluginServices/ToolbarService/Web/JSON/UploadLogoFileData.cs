@@ -2,7 +2,6 @@ using System;
 using PellaLor.Common.IO.Serialization.JSON;
 using PellaLor.Common.Web.WebMethods.Utility.JSON;
 using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService;
-using WebMethod=PellaLor.Common.Web.WebMethod<PellaLor.Common.Web.WebMethods.EnterpriseWebMethodContext>;
 
 namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ToolbarService.Web.JSON
 {

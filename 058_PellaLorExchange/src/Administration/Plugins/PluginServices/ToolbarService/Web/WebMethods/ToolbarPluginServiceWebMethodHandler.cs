@@ -5,7 +5,6 @@ using PellaLor.Common.Web.Plugins.PluginServices;
 using PellaLor.Enterprise.Administration.Controls;
 using PellaLor.Enterprise.Administration.WebMethods;
 using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService;
-using WebMethod = PellaLor.Common.Web.WebMethod<PellaLor.Common.Web.WebMethods.EnterpriseWebMethodContext>;
 using PellaLor.Common.Web;
 using PellaLor.Common.Core;
 using PellaLor.Exchange.Administration.Plugins.PluginServices.ToolbarService.Web.JSON;
@@ -104,6 +103,19 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ToolbarService
             {
                 throw new JSONException("Invalid usergroupID", HttpErrorCodeEnum.Not_Acceptable, false);
             }
+        }
+
+        /// <summary>
+        /// Dispatches the web method named by the request to its handler.
+        /// </summary>
+        protected override HttpErrorCodeEnum ProcessRequestCallback(TREQUESTCONTEXT handlerContext)
+        {
+            switch (handlerContext.ContextName)
+            {
+                case METHOD_SET_USERGROUP_SETTINGS:
+                    return SetUsergroupSettings(handlerContext);
+            }
+            return HttpErrorCodeEnum.Not_Found;
         }
 
         #endregion METHODS

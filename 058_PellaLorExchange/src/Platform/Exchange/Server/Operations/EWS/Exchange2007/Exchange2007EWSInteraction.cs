@@ -213,6 +213,13 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2007
 		}
 
 		/// <exclude />
+		/// <summary>
+		/// Exchange 2007 has no conversations (its web services know no conversation IDs).
+		/// </summary>
+		public AutoDisposableList<IMailboxMail> GetMailsFromConversationIDs(string[] conversationIDs, bool includeMimeContent) {
+			throw new NotSupportedException();
+		}
+
 		public AutoDisposableList<IMailboxMail> GetMails(string[] msgIDs, bool includeMimeContent) {
 			int messageCount = msgIDs.Length;
 

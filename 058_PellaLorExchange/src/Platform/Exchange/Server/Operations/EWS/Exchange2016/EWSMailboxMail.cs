@@ -235,6 +235,15 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2016
 			}
 		}
 
+		/// <summary>
+		/// Always throws, as the other versions' mails over EWS: only the store of Exchange 2000/2003 moves a mail into
+		/// another mailbox.
+		/// </summary>
+		public IMailboxMail MoveToOtherMailbox(IMailboxFolder folder)
+		{
+			throw new NotSupportedException();
+		}
+
 		#endregion
 	}
 }

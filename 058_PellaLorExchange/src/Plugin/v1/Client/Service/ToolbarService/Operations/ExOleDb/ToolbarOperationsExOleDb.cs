@@ -98,6 +98,15 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Operations.E
         #region GetMessagesFromOutlookEntryIDs
 
         /// <summary>
+        /// The store of Exchange 2000/2003 finds the toolbar's mails by search key and message ID (below), not by entry
+        /// IDs alone.
+        /// </summary>
+        public AutoDisposableList<IMailboxMail> GetMessagesFromOutlookEntryIDs(string[] entryIDs, string[] publicFolderEntryIDs)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
         /// Gets the messages (using entryids).
         /// </summary>
         /// <param name="mailInformationList">The mail information list.</param>
