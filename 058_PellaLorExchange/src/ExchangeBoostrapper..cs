@@ -99,13 +99,13 @@ namespace PellaLor.Exchange
 			Configuration.SetAppSettingsFile(Assembly.GetExecutingAssembly().Location + ".config");
 
 			Configuration.LogPath = Path.Combine(Configuration.InstallationPath, @"Logs\Exchange");
-			ActivityLog log = ExchangeActivityLog.CreateLogger();
+			ActivityLog log = (ActivityLog)ExchangeActivityLog.CreateLogger();
 			ObjectContainer.RegisterSingleton<ActivityLog>(log);
-			ExceptionLog exceptionLog = ExchangeExceptionLog.CreateLogger();
+			ExceptionLog exceptionLog = (ExceptionLog)ExchangeExceptionLog.CreateLogger();
 			ObjectContainer.RegisterSingleton<ExceptionLog>(exceptionLog);
-			CoreLog coreLog = ExchangeCoreLog.CreateLogger();
+			CoreLog coreLog = (CoreLog)ExchangeCoreLog.CreateLogger();
 			ObjectContainer.RegisterSingleton<CoreLog>(coreLog);
-			SPFLog spfLog = ExchangeSPFLog.CreateLogger();
+			SPFLog spfLog = (SPFLog)ExchangeSPFLog.CreateLogger();
 			ObjectContainer.RegisterSingleton<SPFLog>(spfLog);
 
 			ExchangeServerVersionInfoManager exchangeServerVersionInfoManager = new ExchangeServerVersionInfoManager();

@@ -17,7 +17,7 @@ namespace ADODB
 			get { return (int)ObjectStateEnum.adStateClosed; }
 		}
 
-		public void Open(object Source, object ActiveConnection, ConnectModeEnum Mode, RecordCreateOptionsEnum CreateOptions, RecordOpenOptionsEnum Options, string UserName, string Password)
+		public void Open(object Source, object ActiveConnection, ConnectModeEnum Mode, RecordCreateOptionsEnum CreateOptions, RecordOpenOptionsEnum Options, string UserName = "", string Password = "")
 		{
 			throw Connection.NotOpen();
 		}

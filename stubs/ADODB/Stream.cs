@@ -52,7 +52,7 @@ namespace ADODB
 		}
 
 		/// <summary>Opens an empty stream when no source is given; a record's stream needs the provider.</summary>
-		public void Open(object Source, ConnectModeEnum Mode, StreamOpenOptionsEnum Options, string UserName, string Password)
+		public void Open(object Source, ConnectModeEnum Mode, StreamOpenOptionsEnum Options, string UserName = "", string Password = "")
 		{
 			if (Source != null && !(Source is System.Reflection.Missing) && !(Source is string && ((string)Source).Length == 0))
 			{

@@ -62,6 +62,20 @@ namespace PellaLor.Common.Threading
         #endregion
 
         #region public methods
+
+        /// <summary>
+        /// Whether a named mutex of that name exists (some process holds it open).
+        /// </summary>
+        public static bool Exists(string name)
+        {
+            System.Threading.Mutex mutex;
+            if (System.Threading.Mutex.TryOpenExisting(name, out mutex))
+            {
+                mutex.Close();
+                return true;
+            }
+            return false;
+        }
         /// <summary>
         /// Aquires the mutex
         /// </summary>

@@ -161,6 +161,26 @@ namespace PellaLor.Common.Datatypes
             }
         }
 
+        /// <summary>
+        /// Appends up to count bytes of a COM stream (the store's ADO stream of the Exchange edition); read tells how many.
+        /// </summary>
+        public void Append(System.Runtime.InteropServices.ComTypes.IStream stream, int count, out int read)
+        {
+            EnsureCapacity(_length + count);
+            byte[] chunk = new byte[count];
+            IntPtr readPointer = System.Runtime.InteropServices.Marshal.AllocHGlobal(sizeof(int));
+            try
+            {
+                stream.Read(chunk, count, readPointer);
+                read = System.Runtime.InteropServices.Marshal.ReadInt32(readPointer);
+            }
+            finally
+            {
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(readPointer);
+            }
+            Write(_length, chunk, 0, read);
+        }
+
         public void Replace(string oldValue, string newValue, int startIndex, int count)
         {
             Replace(_characterSet.GetBytes(oldValue), _characterSet.GetBytes(newValue), startIndex, count);

@@ -93,7 +93,27 @@ namespace PellaLor.Common.UserDirectory
     FilteringEnabled = FilterEnabled,
     LearningEnabled = 64,
     // The name the SMTP edition's hosted trial gives its new usergroups' users (032): every filter on
-    TrialSolution = AnyFilteringEnabled
+    TrialSolution = AnyFilteringEnabled,
+    // the names the Exchange edition (058) gives the flags: none set (Unknown, NoProduct), the spam filtering of a mailbox
+    // (PellaLorActive, its greylisting and the inbound mails it filters, and, with the antivirus flag, the two flags of a
+    // filtered user: Manual and Default), the antivirus scanning (VirusEnabled, its event monitoring, virus cleaning and the
+    // outbound flag), the toolbar add-in (enabled, or installed with its blocking), the flags its licences count
+    // (LicenseFlags), and the older flag of a mailbox whose antivirus scanning was switched off (which its conversion clears)
+    Unknown = FilterDisabled,
+    NoProduct = FilterDisabled,
+    PellaLorActive = FilterEnabled,
+    EnableGreyListingFilter = FilterEnabled,
+    Inbound = FilterEnabled,
+    Manual = FilterEnabled,
+    Default = AntivirusEnabled,
+    VirusEnabled = AntivirusEnabled,
+    MonitorAntivirusEvents = AntivirusEnabled,
+    Cleaning = AntivirusEnabled,
+    Outbound = AntivirusEnabled,
+    AddInEnabled = ToolbarEnabled,
+    AddInBlocked = ToolbarEnabled,
+    LicenseFlags = AnyFilteringEnabled,
+    AntivirusDisabled = 128
   }
 
   public enum UserTypeEnum : byte
@@ -171,7 +191,29 @@ namespace PellaLor.Common.UserDirectory
     OLDKnownDested = MergeOthersToThisUser,
     LocalDested = MergedUser,
     VarCharge = User,
-    Admin = User
+    Admin = User,
+    // The names the Exchange edition (058) gives the types it reads from the directory and the store: mailboxes (of the
+    // directory, of the Exchange 2000/2003 store, mail-enabled users), disabled mailboxes, (dynamic) distribution groups and
+    // usergroups, public folders (of the store, the global and the local ones), contacts, shared mailboxes, the operational
+    // account of Exchange, no type, and all the domain's users
+    NotSpecified = Unspecified,
+    LdapActiveDirectoryUser = User,
+    ExoleDBMailbox = User,
+    UserMailbox = User,
+    MailEnabledUser = User,
+    Exchange = User,
+    DisabledUserMailbox = DisabledUser,
+    DynamicDistributionGroup = DistributionGroup,
+    MailEnabledUsergroup = DistributionGroup,
+    Usergroup = SecurityGroup,
+    ExoleDBPublicFolder = PublicFolder,
+    GlobalPublicFolder = PublicFolder,
+    LocalExchangePublicFolder = PublicFolder,
+    Public = PublicFolder,
+    MailEnabledContact = Contact,
+    SharedFolderUser = SharedMailbox,
+    ExpOperationalAccount = MonitorUser,
+    AllDomainUsers = All
   }
 
   /// <summary>

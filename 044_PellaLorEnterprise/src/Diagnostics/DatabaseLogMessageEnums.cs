@@ -17,6 +17,8 @@ namespace PellaLor.Enterprise.Diagnostics
         // the names the Mail Gateway's licence managements (017) give the level of an important information: an error
         // (all users disabled by a licence violation) and a message of the licence server
         Error = Fatal,
-        MajorStateInformations = Important
+        MajorStateInformations = Important,
+        // the name the Exchange edition's licence management (058) gives the level of an error (users disabled, login failed)
+        Ciritical = Fatal
     }
 }

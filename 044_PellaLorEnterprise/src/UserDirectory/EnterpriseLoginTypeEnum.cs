@@ -24,5 +24,10 @@ namespace PellaLor.Enterprise.UserDirectory
         SingleTenant = Username,
         MultiTenant = UsergroupAndUsername,
         Autodiscover = EmailAddress,
+        /// <summary>
+        /// The names the Exchange edition (058) gives the login type not read yet and the login with the user name
+        /// </summary>
+        Undefined = Unknown,
+        LoginWithUserName = Username,
     }
 }

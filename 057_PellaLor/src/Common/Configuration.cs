@@ -739,6 +739,20 @@ namespace PellaLor.Common
 		public const string SMTPSERVER_SECTION_NAME = "SMTPServer";
 		public const string SMTPSERVER_INBOUND_SECTION_NAME = "Inbound";
 
+		/// <summary>
+		/// The SMTP ports the Exchange edition tries when it sends over explicit TLS (STARTTLS, the submission port) or over
+		/// SSL from the start, after its Exchange server's own port: installation values, 587 and 465 when unset.
+		/// </summary>
+		static public int DefaultTlsSocketPort
+		{
+			get { return Convert.ToInt32(GetInstallationValue("DefaultTlsSocketPort", 587)); }
+		}
+
+		static public int DefaultSslSocketPort
+		{
+			get { return Convert.ToInt32(GetInstallationValue("DefaultSslSocketPort", 465)); }
+		}
+
 		static public UseExplicitTLSEnum UseExplicitTLS
 		{
 			get { return (UseExplicitTLSEnum) Convert.ToInt32(GetInstallationValue("UseExplicitTLS", (int) UseExplicitTLSEnum.Yes)); }

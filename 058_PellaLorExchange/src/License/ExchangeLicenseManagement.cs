@@ -288,7 +288,7 @@ namespace PellaLor.Exchange.License
 								emailAddress.Mailbox),
 	                        Functions.UrlEncode(
 								emailAddress.Domain),
-	                        Configuration.BlockInstallation ? "1" : "0",
+	                        Configuration.LicenseSystemBlockInstallation ? "1" : "0",
 							(userDirectory.AllUsers as PluginUserList).Count,
 							Enum.GetName(typeof(ExchangeServerVersionEnum), exchangeVersion),
 	                        body);

@@ -398,7 +398,7 @@ namespace PellaLor.Exchange.Processing
                                         eventSinkFilterResult.AddSCLHeaders = ExchangeConfiguration.AddSCLHeader;
                                         eventSinkFilterResult.JunkEmailMoveStamp = exchangeMailTransaction.JunkEmailMoveStamp;
                                         eventSinkFilterResult.JunkEmailMoveStampDefined = exchangeMailTransaction.JunkEmailMoveStampDefined;
-                                        if (exchangeMailTransaction.MarkAsRead != MarkAsReadEnum.Undefined)
+                                        if (exchangeMailTransaction.MarkAsRead != TriState.Undefined)
                                         {
                                             eventSinkFilterResult.MarkAsRead = exchangeMailTransaction.MarkAsRead;
                                         }

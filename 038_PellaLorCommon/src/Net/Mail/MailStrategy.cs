@@ -137,6 +137,14 @@ namespace PellaLor.Common.Net.Mail
 				get { return _domain; }
 			}
 
+			/// <summary>
+			/// True for the data of no address (neither mailbox nor domain).
+			/// </summary>
+			public bool IsEmpty
+			{
+				get { return _mailbox.Length == 0 && _domain.Length == 0; }
+			}
+
 			public string EmailAddress
 			{
 				get { return _mailbox.Length == 0 && _domain.Length == 0 ? String.Empty : _mailbox + "@" + _domain; }

@@ -44,6 +44,7 @@ namespace PellaLor.Common.Net.Mail
         private int _socketSendTimeout = TIMEOUT_MILLISECONDS;
         private int _socketReceiveTimeout = TIMEOUT_MILLISECONDS;
         private bool _useTLSIfAvailable = true;
+        private NetworkCredential _credentials;
 
         private TcpClient _client;
         private Stream _stream;
@@ -63,6 +64,12 @@ namespace PellaLor.Common.Net.Mail
 
         public SMTPClientEx(string server, int port)
             : this(null, port, TIMEOUT_MILLISECONDS, TIMEOUT_MILLISECONDS, SSLSecurityTypeEnum.None)
+        {
+            _server = server;
+        }
+
+        public SMTPClientEx(string server, int port, SSLSecurityTypeEnum securityType)
+            : this(null, port, TIMEOUT_MILLISECONDS, TIMEOUT_MILLISECONDS, securityType)
         {
             _server = server;
         }
@@ -123,6 +130,15 @@ namespace PellaLor.Common.Net.Mail
         /// <summary>
         /// With the Explicit security type: turn to TLS when the server offers STARTTLS.
         /// </summary>
+        /// <summary>
+        /// The account the client logs on with (AUTH PLAIN) when the server offers AUTH after its greeting; none when null.
+        /// </summary>
+        public NetworkCredential Credentials
+        {
+            get { return _credentials; }
+            set { _credentials = value; }
+        }
+
         public bool UseTLSIfAvailable
         {
             get { return _useTLSIfAvailable; }
@@ -183,6 +199,11 @@ namespace PellaLor.Common.Net.Mail
                 default:
                     return ReplyCodeTypeEnum.PermanentNegative;
             }
+        }
+
+        public SMTPClientStatusEnum SendEmail(string from, List<string> recipients, IMail mail)
+        {
+            return SendEmail(from, recipients, mail, _socketSendTimeout, _socketReceiveTimeout);
         }
 
         public SMTPClientStatusEnum SendEmail(string from, string recipient, IMail mail)
@@ -310,6 +331,22 @@ namespace PellaLor.Common.Net.Mail
                     {
                         SendCommand("STARTTLS", SMTPTransactionStateEnum.StartTlsCompleted);
                         break;
+                    }
+                    if (_transactionState == SMTPTransactionStateEnum.EhloCompleted && _credentials != null
+                        && reply.IndexOf("AUTH", StringComparison.OrdinalIgnoreCase) != -1)
+                    {
+                        string user = string.IsNullOrEmpty(_credentials.Domain) ? _credentials.UserName : _credentials.Domain + "\\" + _credentials.UserName;
+                        SendCommand("AUTH PLAIN " + Convert.ToBase64String(Encoding.UTF8.GetBytes("\0" + user + "\0" + _credentials.Password)), SMTPTransactionStateEnum.AuthCompleted);
+                        break;
+                    }
+                    SendCommand("MAIL FROM:<" + MailStrategy.ConvertToEmailAddress(_mailFrom) + ">", SMTPTransactionStateEnum.MailFromCompleted);
+                    break;
+
+                case SMTPTransactionStateEnum.AuthCompleted:
+                    if (!positive)
+                    {
+                        _status |= SMTPClientStatusEnum.AUTHENTICATIONFAILURE;
+                        return Fail(reply);
                     }
                     SendCommand("MAIL FROM:<" + MailStrategy.ConvertToEmailAddress(_mailFrom) + ">", SMTPTransactionStateEnum.MailFromCompleted);
                     break;

@@ -37,6 +37,10 @@ namespace PellaLor.Common.Net.Mail
 		/// </summary>
 		SendOk = Successfull,
 		/// <summary>
+		/// Successfull send (as the Exchange edition's server instances name it)
+		/// </summary>
+		EmailSentSuccesfully = Successfull,
+		/// <summary>
 		/// Successfull send (as the mail senders of the tools name it)
 		/// </summary>
 		OperationSucceed = Successfull,

@@ -18,6 +18,8 @@ namespace PellaLor.Common.Net.Mail
         MessageCompleted = 8,
         QuitCompleted = 9,
         Closed = 10,
+        // the client logged on to the server (AUTH) after its greeting
+        AuthCompleted = 11,
         // The names of the SMTP edition's connection test (032): connected and greeted, the message sent
         Established = Connected,
         MailSent = MessageCompleted

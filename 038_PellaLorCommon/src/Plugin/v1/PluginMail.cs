@@ -103,6 +103,15 @@ namespace PellaLor.Common.Plugin.v1
             _senderEmailAddressCollection.Add(senderEmailAddress);
         }
 
+        /// <summary>
+        /// Adds the addresses of a stored mail's senders (the Exchange edition's rescan); none when null.
+        /// </summary>
+        public void AddSender(String[] senderEmailAddresses)
+        {
+            if (senderEmailAddresses != null)
+                _senderEmailAddressCollection.AddRange(senderEmailAddresses);
+        }
+
         public void AddSender(int index, String senderEmailAddress)
         {
             _senderEmailAddressCollection.Insert(index, senderEmailAddress);

@@ -35,6 +35,11 @@ namespace PellaLor.Common.Policy.PolicyAction
     HOLD_EMAIL_MESSAGE = MainActionAppliedStopCurrentPolicyCollection,
     Quarantined = MainActionAppliedStopCurrentPolicyCollection,
     Deleted = DELETE_EMAIL,
-    DeleteMessage = DELETE_EMAIL
+    DeleteMessage = DELETE_EMAIL,
+    // The names the Exchange edition's rescan and toolbar give the results on a stored mail: an action applied to it
+    // (moved or changed: the stored item goes), and the mail deleted
+    Modify = MainActionApplied,
+    Modified = MainActionApplied,
+    MailDeleted = DELETE_EMAIL
   }
 }

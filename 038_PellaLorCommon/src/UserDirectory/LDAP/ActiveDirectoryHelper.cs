@@ -844,7 +844,11 @@ namespace PellaLor.Common.UserDirectory.LDAP
             Direct = ValidateAgainstActiveDirectory,
             NTLM = ValidateAgainstWinAPI,
             Kerberos = ValidateAgainstActiveDirectoryWithDomain,
-            UserPrincipalName = ValidateBySearchAndThenValidateAgainstActiveDirectory
+            UserPrincipalName = ValidateBySearchAndThenValidateAgainstActiveDirectory,
+            // The names the Exchange edition's server directory gives the two ways it validates its service account: as
+            // an object of its domain, and by an LDAP search before the bind
+            DomainObject = ValidateAgainstActiveDirectoryWithDomain,
+            LDAPQuery = ValidateBySearchAndThenValidateAgainstActiveDirectory
         }
 
         public static bool DoesUserExists(string logonName, ActiveDirectoryContextInformation contextInfo)

@@ -37,10 +37,30 @@ namespace PellaLor.Common.UserDirectory.LDAP
         private IntPtr _buffer;
         private readonly DS_DOMAIN_TRUSTS[] _trusts;
 
+        /// <summary>
+        /// The kinds of trust to enumerate (the Exchange edition's service account asks for all of them).
+        /// </summary>
+        [Flags]
+        public enum TRUST_FLAGS : uint
+        {
+            DS_DOMAIN_IN_FOREST = 0x0001,
+            DS_DOMAIN_DIRECT_OUTBOUND = 0x0002,
+            DS_DOMAIN_TREE_ROOT = 0x0004,
+            DS_DOMAIN_PRIMARY = 0x0008,
+            DS_DOMAIN_NATIVE_MODE = 0x0010,
+            DS_DOMAIN_DIRECT_INBOUND = 0x0020,
+            ALL_TRUSTS = 0x003F
+        }
+
         public DomainTrusts()
+            : this((TRUST_FLAGS)(DS_DOMAIN_IN_FOREST | DS_DOMAIN_DIRECT_OUTBOUND | DS_DOMAIN_DIRECT_INBOUND))
+        {
+        }
+
+        public DomainTrusts(TRUST_FLAGS flags)
         {
             uint count;
-            int result = DsEnumerateDomainTrustsW(null, DS_DOMAIN_IN_FOREST | DS_DOMAIN_DIRECT_OUTBOUND | DS_DOMAIN_DIRECT_INBOUND, out _buffer, out count);
+            int result = DsEnumerateDomainTrustsW(null, (uint)flags, out _buffer, out count);
             if (result != 0)
             {
                 throw new System.ComponentModel.Win32Exception(result);

@@ -308,7 +308,7 @@ namespace PellaLor.Exchange.Platform.ComPlus
 
                     // The value returned by Connect is only checked for null and released at once;
                     // the catalog itself stays connected through _masterCatalog.
-                    _tmp = _masterCatalog.Connect(Environment.MachineName);
+                    _tmp = _masterCatalog.Connect(System.Environment.MachineName);
 
                     if (_tmp != null)
                     {

@@ -46,6 +46,18 @@ namespace PellaLor.Common.Datatypes
 		/// The name the queue decoder of 017 gives <see cref="Unknown"/>: neither kind of queue file is decided yet, so
 		/// both are searched.
 		/// </summary>
-		Both = Unknown
+		Both = Unknown,
+		/// <summary>
+		/// The name the event sink's filter result of 044 gives <see cref="Unknown"/>: the sink keeps the mail's read state as it is.
+		/// </summary>
+		DoNotCare = Unknown,
+		/// <summary>
+		/// The names the Exchange edition (058) gives the three states: not determined yet, yes or supported, no or not supported.
+		/// </summary>
+		Undetermined = Unknown,
+		Yes = True,
+		Supported = True,
+		No = False,
+		NotSupported = False
 	}
 }

@@ -48,6 +48,14 @@ namespace PellaLor.Common.Datatypes
         UnloadObjectAfterDispose = Normal,
         adExplicit = Normal,
         iDisposeWithContainer = Normal,
-        CallOnceATexitExecutionAborting = Normal
+        CallOnceATexitExecutionAborting = Normal,
+        // and the names of the Exchange edition's singletons (058): disposed among the ordinary ones
+        ImmediateDispose = Normal,
+        ManagedSingleton = Normal,
+        NonSharedInstance = Normal,
+        NotifyParentContainer = Normal,
+        ObjectContainerReleaseAll = Normal,
+        ShutdownStrategy = Normal,
+        Unbound = Normal
     }
 }

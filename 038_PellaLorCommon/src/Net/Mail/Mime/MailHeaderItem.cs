@@ -15,7 +15,7 @@ namespace PellaLor.Common.Net.Mail.Mime
     /// Modified. Items are shared between collections by reference count.
     /// </summary>
     [Serializable]
-    public sealed class MailHeaderItem : IMailHeaderItem, IReferenceCounter, IComparable<MailHeaderItem>, IEquatable<MailHeaderItem>
+    public sealed class MailHeaderItem : IMailHeaderItem, PellaLor.Common.Net.Mail.ISimpleMailHeader, IReferenceCounter, IComparable<MailHeaderItem>, IEquatable<MailHeaderItem>
     {
         /// <summary>
         /// Header text is read and written byte for byte (ISO-8859-1); encoded words stay encoded.

@@ -42,6 +42,10 @@ namespace PellaLor.Common.Net.Mail.Mime
         CONTENT_DISPOSITION = 25,
         CONTENT_ID = 26,
         ERRORS_TO = 27,
+        /// <summary>
+        /// A recipient the event sink adds to the mail (name: the address), beside the plain headers it sets.
+        /// </summary>
+        Recipient = 28,
 
         /// <summary>
         /// Every header whose name is not one of the above.

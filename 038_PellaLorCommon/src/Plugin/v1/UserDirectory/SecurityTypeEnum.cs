@@ -79,6 +79,12 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		/// </summary>
 		Read = User,
 
+		// the names the Exchange edition (058) gives the administrators of a server's usergroups and the default security
+		// type of its directory's users (the one their Active Directory groups give them)
+		ServerGroupAdministrator = UsergroupAdministrator,
+
+		Negotiate = User,
+
 		/// <summary>
 		/// What 042's upload dialog requires: an administrator, <see cref="UsergroupAdministrator"/>
 		/// </summary>

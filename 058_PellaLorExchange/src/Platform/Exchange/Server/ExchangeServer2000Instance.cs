@@ -122,8 +122,8 @@ namespace PellaLor.Exchange.Platform.Exchange.Server
 
         public override string ToString()
         {
-            return base.ToString() + Environment.NewLine
-                + "\tSMTPDomain :: " + SMTPDomain + Environment.NewLine;
+            return base.ToString() + System.Environment.NewLine
+                + "\tSMTPDomain :: " + SMTPDomain + System.Environment.NewLine;
         }
 
         #region Integration
@@ -234,7 +234,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server
                 // The ADO and ole32 DLLs are registered whether or not the Exchange install path
                 // is known.
                 EnvironmentEx.RegisterDll(Path.Combine(
-                    Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles),
+                    System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonProgramFiles),
                     @"System\ADO\msado15.dll"));
 
                 string exchangeInstallPath = ExchangeInstallationPath;
@@ -248,7 +248,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server
                     EnvironmentEx.RegisterDll(Path.Combine(exchangeInstallPath, @"bin\exodbprx.dll"));
                 }
 
-                EnvironmentEx.RegisterDll(Path.Combine(Environment.SystemDirectory, "ole32.dll"));
+                EnvironmentEx.RegisterDll(Path.Combine(System.Environment.SystemDirectory, "ole32.dll"));
             }
             catch (Exception)
             {
@@ -777,7 +777,7 @@ End Function
             // Call order matters. ServerP fills the script-level sServerADPath that the next line
             // passes to SetExchServerFullPerm. The machine name is written into a quoted VBScript
             // literal.
-            script += "ServerP(\"" + Environment.MachineName + "\")" + Environment.NewLine;
+            script += "ServerP(\"" + System.Environment.MachineName + "\")" + System.Environment.NewLine;
             script += @"SetExchServerFullPerm sServerADPath,""" + EscapeVbsString(domain) + @"\" + EscapeVbsString(username) + @"""";
 
 

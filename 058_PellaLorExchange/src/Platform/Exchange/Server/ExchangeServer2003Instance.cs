@@ -139,7 +139,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server
                 base.ToString()+
                 "\tExchange Build Number :: " + (buildNumber==int.MinValue ? "No build number in registry ; defaulting to 6944" :
                 buildNumber.ToString(CultureInfo.InvariantCulture)) +
-                Environment.NewLine;
+                System.Environment.NewLine;
         }
     }
 }

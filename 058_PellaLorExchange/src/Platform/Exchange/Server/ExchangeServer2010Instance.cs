@@ -428,11 +428,11 @@ namespace PellaLor.Exchange.Platform.Exchange.Server
                 for (int i = 0; i != registryCount; i++)
                 {
                     ExchangeServerPowerShellInstance powerShellRegistry = powerShellRegs[i];
-                    result += Environment.NewLine + "\tPowerShell :: " + powerShellRegistry.Uri + " ; isLocal=" + powerShellRegistry.IsLocal;
+                    result += System.Environment.NewLine + "\tPowerShell :: " + powerShellRegistry.Uri + " ; isLocal=" + powerShellRegistry.IsLocal;
                 }
             }
             else
-                result += Environment.NewLine + "\tPowerShell :: Failed";
+                result += System.Environment.NewLine + "\tPowerShell :: Failed";
             return result;
         }
 

@@ -12,15 +12,15 @@ using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Exchange.Platform.Exchange.Server.Operations;
 using PellaLor.Exchange.Security;
 using PellaLor.Exchange.UserDirectory;
-using Diagnostics = PellaLor.Common.Diagnostics;
 
 
 #region Namespace Platform.Exchange.Server
 
 namespace PellaLor.Exchange.Platform.Exchange.Server
 {
-    // inside the namespace, so that Net names PellaLor.Common.Net before the namespace PellaLor.Exchange.Net
+    // inside the namespace, so that Net and Diagnostics name PellaLor.Common's before the namespaces PellaLor.Exchange.Net and .Diagnostics
     using Net = PellaLor.Common.Net;
+    using Diagnostics = PellaLor.Common.Diagnostics;
 
     internal abstract class ExchangeServerInstance
     {
@@ -94,13 +94,13 @@ namespace PellaLor.Exchange.Platform.Exchange.Server
         public override string ToString()
         {
             string returnValue =
-                "\tName :: " + Name + Environment.NewLine +
-                "\tDirectoryPath :: " + DistinguishedName + Environment.NewLine +
-                "\tLegacyExchangeDN :: " + LegacyExchangeDN + Environment.NewLine +
-                "\tIsLocalMachine :: " + IsLocalMachine + Environment.NewLine +
-                "\tRole :: " + Role + Environment.NewLine +
-                "\tExchangeVersion :: " + ExchangeVersion + Environment.NewLine +
-                "\tNetworkAddress :: " + NetworkAddress + Environment.NewLine +
+                "\tName :: " + Name + System.Environment.NewLine +
+                "\tDirectoryPath :: " + DistinguishedName + System.Environment.NewLine +
+                "\tLegacyExchangeDN :: " + LegacyExchangeDN + System.Environment.NewLine +
+                "\tIsLocalMachine :: " + IsLocalMachine + System.Environment.NewLine +
+                "\tRole :: " + Role + System.Environment.NewLine +
+                "\tExchangeVersion :: " + ExchangeVersion + System.Environment.NewLine +
+                "\tNetworkAddress :: " + NetworkAddress + System.Environment.NewLine +
                 "\tSupportLifetimeIntegration :: " + SupportsInstallationLifetimeIntegration;
 
             ExchangeServerResourceDirectory<ExchangeServerSMTPInstance> resourceDirectory = SMTPDirectory;
@@ -114,12 +114,12 @@ namespace PellaLor.Exchange.Platform.Exchange.Server
                 {
                     ExchangeServerSMTPInstance instance = resourceDirectory[i];
 
-                    returnValue += Environment.NewLine + "\tSMTP :: " + instance.Address + ":" + instance.Port + " ; isLocal=" + instance.IsLocal;
+                    returnValue += System.Environment.NewLine + "\tSMTP :: " + instance.Address + ":" + instance.Port + " ; isLocal=" + instance.IsLocal;
                 }
             }
             else
             {
-                returnValue += Environment.NewLine + "\tSMTP :: Failed" ;
+                returnValue += System.Environment.NewLine + "\tSMTP :: Failed" ;
             }
 
             return returnValue;

@@ -803,7 +803,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server
                     {
                         if (ActivityLog.Enabled)
                         {
-                            ActivityLog.LogActivityEvent(ActivityTypeEnum.Startup, ActivityStatusEnum.Verbose, "Found Exchange Server Registration:" + Environment.NewLine + exchangeServerInstance.ToString() + Environment.NewLine);
+                            ActivityLog.LogActivityEvent(ActivityTypeEnum.Startup, ActivityStatusEnum.Verbose, "Found Exchange Server Registration:" + System.Environment.NewLine + exchangeServerInstance.ToString() + System.Environment.NewLine);
                         }
                     }
 

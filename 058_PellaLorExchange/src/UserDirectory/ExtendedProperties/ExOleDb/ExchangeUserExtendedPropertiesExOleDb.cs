@@ -37,13 +37,20 @@ namespace PellaLor.Exchange.UserDirectory.ExtendedProperties.ExOleDb
 
 		public override void DeserializeObjectDataCallback(SerializationReaderProxy reader, uint version)
 		{
-			if (version == 1)
+			if (version == 1 || version == 2)
 			{
 				_moveToFolderPath = reader.ReadString(String.Empty);
 				_inboxPath = reader.ReadString(String.Empty);
 				_junkEmailFolderPath = reader.ReadString(String.Empty);
 				_junkEmailMoveStamp = reader.ReadInt32(Int32.MinValue);
 				_junkEmailMoveStampDefined = (JunkEmailMoveStampStateEnum)reader.ReadByte((byte)JunkEmailMoveStampStateEnum.Unknown);
+			}
+			if (version == 2)
+			{
+				_mailboxUsername = reader.ReadString(String.Empty);
+				_mailboxDomain = reader.ReadString(String.Empty);
+				_displayName = reader.ReadString(String.Empty);
+				_publicFolderPrefixPath = reader.ReadString(String.Empty);
 			}
 		}
 
@@ -55,6 +62,11 @@ namespace PellaLor.Exchange.UserDirectory.ExtendedProperties.ExOleDb
 			writer.Write(_junkEmailFolderPath);
 			writer.Write(_junkEmailMoveStamp);
 			writer.Write((byte)_junkEmailMoveStampDefined);
+			// and what version 2 adds
+			writer.Write(_mailboxUsername);
+			writer.Write(_mailboxDomain);
+			writer.Write(_displayName);
+			writer.Write(_publicFolderPrefixPath);
 		}
 		#endregion
 
@@ -94,6 +106,36 @@ namespace PellaLor.Exchange.UserDirectory.ExtendedProperties.ExOleDb
 		}
 
 		/// <summary>
+		/// Gets and sets the user name and the domain of the mailbox in the store's paths (file://./backofficestorage/domain/MBX/user)
+		/// </summary>
+		public string MailboxUsername
+		{
+			get { return _mailboxUsername; }
+			set { _mailboxUsername = value; }
+		}
+
+		public string MailboxDomain
+		{
+			get { return _mailboxDomain; }
+			set { _mailboxDomain = value; }
+		}
+
+		/// <summary>
+		/// Gets and sets the display name of a public folder, and the path its items lie under in the store
+		/// </summary>
+		public string DisplayName
+		{
+			get { return _displayName; }
+			set { _displayName = value; }
+		}
+
+		public string PublicFolderPrefixPath
+		{
+			get { return _publicFolderPrefixPath; }
+			set { _publicFolderPrefixPath = value; }
+		}
+
+		/// <summary>
 		/// Gets and sets the junk e-mail rule's stamp
 		/// </summary>
 		public int JunkEmailMoveStamp
@@ -124,6 +166,10 @@ namespace PellaLor.Exchange.UserDirectory.ExtendedProperties.ExOleDb
 									JunkEmailFolderPath = JunkEmailFolderPath,
 									JunkEmailMoveStamp = JunkEmailMoveStamp,
 									JunkEmailMoveStampDefined = JunkEmailMoveStampDefined,
+									MailboxUsername = MailboxUsername,
+									MailboxDomain = MailboxDomain,
+									DisplayName = DisplayName,
+									PublicFolderPrefixPath = PublicFolderPrefixPath,
 								};
 		}
 
@@ -137,7 +183,11 @@ namespace PellaLor.Exchange.UserDirectory.ExtendedProperties.ExOleDb
 
 		#region private and data
 
-		private const uint VERSION = 1;
+		private const uint VERSION = 2;
+		private string _mailboxUsername = String.Empty;
+		private string _mailboxDomain = String.Empty;
+		private string _displayName = String.Empty;
+		private string _publicFolderPrefixPath = String.Empty;
 
 		private string _moveToFolderPath = string.Empty;
 		private string _inboxPath = string.Empty;

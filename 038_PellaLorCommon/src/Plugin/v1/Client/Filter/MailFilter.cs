@@ -117,7 +117,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
             return GetMailFilterEventTag(_policyGUID, ModuleGUID, eventTag);
         }
 
-        protected static string GetMailFilterEventTag(Guid policyGuid, Guid moduleGuid, string eventTag)
+        protected internal static string GetMailFilterEventTag(Guid policyGuid, Guid moduleGuid, string eventTag)
         {
             return eventTag + "_" + policyGuid.ToString("N") + "_" + moduleGuid.ToString("N");
         }

@@ -106,6 +106,15 @@ namespace PellaLor.Common.Platform.IPC.Client
             return SynchroniousInvoke.Invoke<PARAM1, PARAM2, PARAM3, PARAM4, PARAM5, PARAM6, PARAM7, TRETVAL>(del, p1, p2, p3, p4, p5, p6, p7, RemoteInvokeWaitTime);
         }
 
+        /// <summary>
+        /// Calls the remote method on a pool thread and does not wait for it (an error of the call is not seen).
+        /// </summary>
+        protected void RemoteInvokeFireAndForget<PARAM1>
+            (Action<PARAM1> del, PARAM1 p1)
+        {
+            PellaLor.Common.Reflection.AsynchroniousInvoke.FireAndForget<PARAM1>(p => { try { del(p); } catch (Exception) { } }, p1);
+        }
+
         protected void RemoteInvoke
             (Action del)
         {
