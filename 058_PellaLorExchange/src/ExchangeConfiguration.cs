@@ -163,6 +163,36 @@ namespace PellaLor.Exchange
 
 
 
+        private static PellaLor.Enterprise.Platform.EngineIPCMutex _eventSinkGreylistingMutex;
+
+        /// <summary>
+        /// Whether the event sinks ask the engine about greylisting: while set, the engine holds the named mutex
+        /// (SFSEMIISSMTPGREYLISTING) that the sinks look for (EngineStateVerificator.IsGreylistingEnabled), as the
+        /// enterprise greylisting filter does.
+        /// </summary>
+        public static bool EventSinkGreylistingCheckEnabled
+        {
+            get
+            {
+                return _eventSinkGreylistingMutex != null;
+            }
+            set
+            {
+                lock (typeof(ExchangeConfiguration))
+                {
+                    if (value && _eventSinkGreylistingMutex == null)
+                    {
+                        _eventSinkGreylistingMutex = new PellaLor.Enterprise.Platform.EngineIPCMutex("SFSEMIISSMTPGREYLISTING");
+                    }
+                    else if (!value && _eventSinkGreylistingMutex != null)
+                    {
+                        _eventSinkGreylistingMutex.Dispose();
+                        _eventSinkGreylistingMutex = null;
+                    }
+                }
+            }
+        }
+
         /// <summary>
         /// Gets or sets a value indicating whether to check if Event Sink service is running.
         /// </summary>

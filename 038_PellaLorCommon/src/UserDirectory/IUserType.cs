@@ -200,7 +200,7 @@ namespace PellaLor.Common.UserDirectory
     LdapActiveDirectoryUser = User,
     ExoleDBMailbox = User,
     UserMailbox = User,
-    MailEnabledUser = User,
+    MailEnabledUser = 16,       // a mail-enabled user of the directory: an account with an outside address and no mailbox
     Exchange = User,
     DisabledUserMailbox = DisabledUser,
     DynamicDistributionGroup = DistributionGroup,
@@ -213,7 +213,12 @@ namespace PellaLor.Common.UserDirectory
     MailEnabledContact = Contact,
     SharedFolderUser = SharedMailbox,
     ExpOperationalAccount = MonitorUser,
-    AllDomainUsers = All
+    AllDomainUsers = All,
+    // and the accounts its Exchange 2007 web services reach as a delegate: the accounts the product itself works with
+    ManagementGroup = MonitorUser,
+    ManagementAccount = MonitorUser,
+    HistoryAccount = MonitorUser,
+    QuarantineAccount = MonitorUser
   }
 
   /// <summary>

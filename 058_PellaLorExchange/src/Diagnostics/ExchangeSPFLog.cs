@@ -1,4 +1,5 @@
 using PellaLor.Common;
+using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Plugin.v1;
 

@@ -75,6 +75,32 @@ namespace PellaLor.Common
 		}
 
 		/// <summary>
+		/// The number of a hexadecimal text as MAPI property tags are written ("0x4076" or "4076"); false when the
+		/// text is no such number.
+		/// </summary>
+		public static bool TryConvertHexToInt32(string hex, out int value)
+		{
+			value = 0;
+			if (string.IsNullOrEmpty(hex))
+				return false;
+			if (hex.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+				hex = hex.Substring(2);
+			return int.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out value);
+		}
+
+		/// <summary>
+		/// A copy of bytes stored in network order (big-endian) in the order BitConverter reads on this machine; e.g.
+		/// 00 00 01 02 read as an Int32 then gives 258.
+		/// </summary>
+		public static byte[] ConvertToLittleEndian(this byte[] bytes)
+		{
+			byte[] result = (byte[])bytes.Clone();
+			if (BitConverter.IsLittleEndian)
+				Array.Reverse(result);
+			return result;
+		}
+
+		/// <summary>
 		/// Produces "yyyyMMdd HH:mm:ss.fff" without culture formatting, e.g. 2020-03-07
 		/// 04:05:06.007 gives "20200307 04:05:06.007".
 		/// </summary>
@@ -114,7 +140,7 @@ namespace PellaLor.Common
 			}
 		}
 
-		public static string ConvertToUnsecureString(SecureString secString)
+		public static string ConvertToUnsecureString(this SecureString secString)
 		{
 			if (secString == null)
 				return null;
@@ -195,6 +221,12 @@ namespace PellaLor.Common
 		/// gives (1&lt;&lt;32)|(2&lt;&lt;16)|3. Empty parts are skipped, and more than four parts
 		/// shift the first ones out.
 		/// </summary>
+		public static string ConvertLongToVersionNumber(Int64 versionNumber)
+		{
+			// the inverse of ConvertVersionNumberToLong: four parts of 16 bits, e.g. (1<<32)|(2<<16)|3 gives "0.1.2.3"
+			return ((versionNumber >> 48) & 0xFFFF) + "." + ((versionNumber >> 32) & 0xFFFF) + "." + ((versionNumber >> 16) & 0xFFFF) + "." + (versionNumber & 0xFFFF);
+		}
+
 		public static Int64 ConvertVersionNumberToLong(string versionNumber)
 		{
 			Int64 result = 0;
@@ -255,7 +287,7 @@ namespace PellaLor.Common
 			return ConvertToHexString(b, b.Length);
 		}
 
-		public static String ConvertToHexString(byte[] b)
+		public static String ConvertToHexString(this byte[] b)
 		{
 			return ConvertToHexString(b, b.Length);
 		}
@@ -263,7 +295,7 @@ namespace PellaLor.Common
 		/// <summary>
 		/// Only the first length bytes are encoded; length beyond the array throws.
 		/// </summary>
-		public static String ConvertToHexString(byte[] b, Int32 length)
+		public static String ConvertToHexString(this byte[] b, Int32 length)
 		{
 			byte[] hex = new byte[length * 2];
 

@@ -237,6 +237,14 @@ namespace PellaLor.Common
 		}
 
 		/// <summary>
+		/// The text an HTML-encoded text stands for (entities decoded); null stays null.
+		/// </summary>
+		public static string HtmlDecode(this string text)
+		{
+			return text == null ? null : System.Web.HttpUtility.HtmlDecode(text);
+		}
+
+		/// <summary>
 		/// The three strings joined by the separator.
 		/// </summary>
 		public static string StringJoin(string separator, string s1, string s2, string s3)

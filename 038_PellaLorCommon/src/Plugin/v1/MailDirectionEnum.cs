@@ -59,6 +59,13 @@ namespace PellaLor.Common.Plugin.v1
         /// </summary>
         Local = InternalMail,
         Relay = Outbound,
-        Bidirectional = InternalMail
+        Bidirectional = InternalMail,
+		// the names the Exchange edition (058) gives the directions: in, sent out, and every direction
+		IN = Inbound,
+		INBOUND = Inbound,
+		EmailIncoming = Inbound,
+		Send = Outbound,
+		EmailOutgoing = Outbound,
+		AllDirections = InboundOrOutboundOrInternalMail
     }
 }

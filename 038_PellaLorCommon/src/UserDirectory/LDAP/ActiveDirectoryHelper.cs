@@ -607,7 +607,10 @@ namespace PellaLor.Common.UserDirectory.LDAP
             UserUnknown = 4,
             GroupUnknown = 5,
             GroupMembershipFailed = 6,
-            UserNotMember = 7
+            UserNotMember = 7,
+            // the names the Exchange edition (058) gives the success of the account operations
+            UserAccountErrorOk = Success,
+            NoError = Success
         }
 
         // Create PellaLor Service Scanner Account

@@ -74,6 +74,22 @@ namespace PellaLor.Common.UserDirectory.LDAP
             }
         }
 
+        /// <summary>
+        /// The NetBIOS name of the trusted domain of a DNS name; the name itself when no trust has it.
+        /// </summary>
+        public static string ConvertDnsDomainNameToNetbiosDomainName(string dnsDomainName)
+        {
+            using (DomainTrusts trusts = new DomainTrusts(TRUST_FLAGS.ALL_TRUSTS))
+            {
+                for (int index = 0; index != trusts._trusts.Length; index++)
+                {
+                    if (string.Equals(trusts._trusts[index].DnsDomainName, dnsDomainName, StringComparison.OrdinalIgnoreCase))
+                        return trusts._trusts[index].NetbiosDomainName;
+                }
+            }
+            return dnsDomainName;
+        }
+
         public uint Count
         {
             get { return (uint)_trusts.Length; }

@@ -96,5 +96,12 @@ namespace PellaLor.Common.Platform
 		/// The name the global master service settings of 044 give Windows 2000 (Professional)
 		/// </summary>
 		Windows2000 = Windows2000_Workstation,
+		/// <summary>
+		/// The names the Exchange edition (058) gives Vista, the 2003 server class (Small Business Server 2003) and no known
+		/// system (the machine ID of an uninstall)
+		/// </summary>
+		Vista = WindowsVista,
+		OperatingSystemClassMicrosoftVer2003 = Windows2003,
+		Off = Unknown,
 	}
 }

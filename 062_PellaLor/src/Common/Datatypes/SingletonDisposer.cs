@@ -74,6 +74,20 @@ namespace PellaLor.Common.Datatypes
             }
         }
 
+        /// <summary>
+        /// Takes back every registration of a singleton that was disposed before the end (it is then not disposed again).
+        /// </summary>
+        public void Unregister(IDisposable singleton)
+        {
+            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.WriterLock))
+            {
+                if (_instanceList != null)
+                    _instanceList.RemoveAll(s => ReferenceEquals(s, singleton));
+                if (_instanceListLastToDispose != null)
+                    _instanceListLastToDispose.RemoveAll(s => ReferenceEquals(s, singleton));
+            }
+        }
+
         #region IDisposable Members
 
         protected override void Dispose(bool disposing)

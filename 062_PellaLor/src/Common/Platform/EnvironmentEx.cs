@@ -80,6 +80,42 @@ namespace PellaLor.Common.Platform
 		{
 			return System.Environment.GetFolderPath(System.Environment.SpecialFolder.Windows);
 		}
+
+		/// <summary>
+		/// The programs folder, and that of the 32-bit programs (the same one on a 32-bit system).
+		/// </summary>
+		public static string GetProgramsDirectory()
+		{
+			return System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles);
+		}
+
+		public static string GetProgramsX86Directory()
+		{
+			string x86 = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFilesX86);
+			return string.IsNullOrEmpty(x86) ? GetProgramsDirectory() : x86;
+		}
+
+		/// <summary>
+		/// Registers a COM server library (regsvr32 /s); false when it is missing or the registration fails.
+		/// </summary>
+		public static bool RegisterDll(string path)
+		{
+			if (!System.IO.File.Exists(path))
+				return false;
+			try
+			{
+				using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(
+					System.IO.Path.Combine(System.Environment.SystemDirectory, "regsvr32.exe"), "/s \"" + path + "\"") { UseShellExecute = false, CreateNoWindow = true }))
+				{
+					process.WaitForExit();
+					return process.ExitCode == 0;
+				}
+			}
+			catch (Exception)
+			{
+				return false;
+			}
+		}
 				
 		/// <summary>
 		/// Machine Name

@@ -46,6 +46,10 @@ namespace PellaLor.Common.Net.Mail.Mime
         /// A recipient the event sink adds to the mail (name: the address), beside the plain headers it sets.
         /// </summary>
         Recipient = 28,
+        /// <summary>
+        /// The subject the Exchange edition writes into a stored mail of the Exchange 2000/2003 store (its own property there).
+        /// </summary>
+        MdbSubject = SUBJECT,
 
         /// <summary>
         /// Every header whose name is not one of the above.

@@ -146,7 +146,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server
         {
             get
             {
-                return Conversion.ConvertVersionNumberToLong(this.VersionNumber);
+                return Conversion.ConvertVersionNumberToLong(this.VersionNumber.ToString());
             }
         }
 

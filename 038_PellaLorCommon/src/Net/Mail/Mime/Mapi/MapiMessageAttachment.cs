@@ -169,7 +169,13 @@ namespace PellaLor.Common.Net.Mail.Mime.Mapi
 		/// <summary>
 		/// Multivalued PtypBinary, 0x0102 plus 0x1000.
 		/// </summary>
-		PtypMultipleBinary = 0x1102
+		PtypMultipleBinary = 0x1102,
+
+		/// <summary>
+		/// The names the Exchange edition gives the single-byte string and the binary types (PT_STRING8, PT_BINARY)
+		/// </summary>
+		PT_STRING8 = PtypString8,
+		PT_BINARY = PtypBinary
 	}
 
 	/// <summary>

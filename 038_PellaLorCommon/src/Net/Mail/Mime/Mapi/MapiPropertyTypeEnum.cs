@@ -7,9 +7,8 @@ namespace PellaLor.Common.Net.Mail.Mime.Mapi {
     public sealed partial class MapiPropertyTypeEnum : IEquatable<MapiPropertyTypeEnum>, IComparable<MapiPropertyTypeEnum> {
         private static MapiPropertyTypeEnum GetMapiPropertyFromPropertyID(uint propertyID, bool isLongPropertyID) {
             int first = 0;
-            // Binary search needs _mapiProperties sorted by CompareTo with at least 953 entries,
-            // since the last index is fixed.
-            int last = 952;
+            // Binary search needs _mapiProperties sorted by CompareTo.
+            int last = _mapiProperties.Length - 1;
             while (first <= last) {
                 int mid = (first + last) >> 1;
                 MapiPropertyTypeEnum p = _mapiProperties[mid];

@@ -59,6 +59,9 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 		PellaLorGatewayServer = AntiSpam,
 		InfoServer = AntiSpam,
 		VIRUSfighterServer = AntiVirus,
-		VirusServer = AntiVirus
+		VirusServer = AntiVirus,
+		// the names the Exchange edition (058) gives the licence of its greylisting and of its secure (antivirus) filters
+		GreyListingFilter = AntiSpam,
+		Secure = AntiVirus
 	}
 }

@@ -139,6 +139,13 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 
 		PassWithModification = EmailManipulated,
 		// The name the SMTP edition's statistics give a mail that passed (032)
-		OKMail = Ignore
+		OKMail = Ignore,
+        // the names the Exchange edition (058) gives a mail rejected by an earlier filter, a mail known to be spam, one known
+        // to be good, one delivered as it is, and one changed with the processing going on
+        SuccededAndReject = Block,
+        EmailSpam = Block,
+        EmailHam = Whitelist,
+        ToBeDelivered = Ignore,
+        ModifyAndContinue = EmailManipulated
 	}
 }

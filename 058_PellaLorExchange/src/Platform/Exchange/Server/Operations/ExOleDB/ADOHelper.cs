@@ -11,6 +11,7 @@ using PellaLor.Common.Datatypes;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Net.Mail.Mime;
 using PellaLor.Common.IO;
+using PellaLor.Common.Interop.C;
 using PellaLor.Common.Platform;
 using PellaLor.Exchange.Net.Mail;
 

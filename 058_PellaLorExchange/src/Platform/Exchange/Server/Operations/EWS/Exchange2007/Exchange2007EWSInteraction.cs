@@ -5,6 +5,7 @@ using System.Security.Principal;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Datatypes.Collections;
+using PellaLor.Common.UserDirectory;
 using PellaLor.Exchange.Ex2007WebServices;
 using PellaLor.Exchange.Security;
 using PellaLor.Exchange.UserDirectory;

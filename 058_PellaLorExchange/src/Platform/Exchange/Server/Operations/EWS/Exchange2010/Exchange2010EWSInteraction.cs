@@ -283,15 +283,15 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2010
 				{
 					if (user.UserType == PellaLor.Common.UserDirectory.UserTypeEnum.ExpOperationalAccount)
 					{
-						retVal.Add(
+						retVal.Add((
 							((ConvertIdResponseMessageType) messageTypes[index]).AlternateId
-								as AlternatePublicFolderItemIdType).ItemId;
+								as AlternatePublicFolderItemIdType).ItemId);
 					}
 					else
 					{
-						retVal.Add(
+						retVal.Add((
 							((ConvertIdResponseMessageType) messageTypes[index]).AlternateId
-								as AlternateIdType).Id;
+								as AlternateIdType).Id);
 					}
 				}
 				else if (retryIds != null)
