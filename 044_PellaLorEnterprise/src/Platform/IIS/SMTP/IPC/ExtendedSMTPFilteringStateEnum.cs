@@ -38,6 +38,16 @@ namespace PellaLor.Enterprise.Platform.IIS.SMTP.IPC
         IsInbound = HoneyPot,
         IsValidationProcess = IntelligentRouting,
         IsGuardAgainstDictionaryAttacksBounce = WildcardAddress,
-        ShouldBeGreylisted = GreyList | HoneyPot
+        ShouldBeGreylisted = GreyList | HoneyPot,
+        // the names the Exchange edition's extended SMTP filtering (058) gives the states it hands the sinks
+        Disabled = Unknown,
+        HoneypotEnabled = HoneyPot,
+        CatchAllEnabled = CatchAll,
+        IntelligentRoutingEnabled = IntelligentRouting,
+        MailboxGreyListingEnabled = GreyList,
+        HoneypotGreyListingEnabled = GreyList | HoneyPot,
+        HoneypotDeprecateEnabled = RevokeHoneypottedEmail,
+        HoneypotSuppressNDR = SuppressNDR,
+        WildcardAddressEnabled = WildcardAddress
     }
 }

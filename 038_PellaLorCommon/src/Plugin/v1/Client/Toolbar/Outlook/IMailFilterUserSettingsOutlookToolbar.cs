@@ -65,7 +65,19 @@ namespace PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook
         BlockDomainButton = BlacklistDomain,
         TrustSenderButton = WhitelistEmailAddress,
         TrustDomainButton = WhitelistDomain,
-        Unblock = UnblockEmail
+        Unblock = UnblockEmail,
+        // the commands of the Exchange edition's Outlook toolbar (version 4, 058): the mail actions under their names there,
+        // the settings asked for, the toolbar's folder removed, and the statistics and the user configuration it loads,
+        // sets and disposes of
+        BlockMessage = BlockEmail,
+        UnblockMessage = UnblockEmail,
+        AnalyzeMessage = AnalyzeEmails,
+        GetToolbarSettings = FilterSettings,
+        RemoveToolbarFolder = EmptyPellaLorFolder,
+        GetStatistics = 0x0C,
+        UserConfigurationLoad = 0x0D,
+        UserConfigurationSet = 0x0E,
+        UserConfigurationDispose = 0x0F
     }
 
     /// <summary>

@@ -18,6 +18,11 @@ namespace PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook
 		/// <summary>
 		/// OWA toolbar
 		/// </summary>
-		OWA = 0x03
+		OWA = 0x03,
+
+		/// <summary>
+		/// The name the Exchange edition (058) gives the Outlook toolbar
+		/// </summary>
+		Outlook2007Toolbar = Outlook
 	}
 }

@@ -14,5 +14,11 @@ namespace PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook
 		/// Communication direction from toolbar to plugin service
 		/// </summary>
 		ToolbarToServer = 0x02,
+
+		/// <summary>
+		/// The names the Exchange edition (058) gives the direction from the toolbar to the server
+		/// </summary>
+		ClientToServer = ToolbarToServer,
+		From = ToolbarToServer,
 	}
 }

@@ -25,6 +25,17 @@ namespace PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook
 		/// <summary>
 		/// Setting for enabling/disabling end user web proxy client functionality
 		/// </summary>
-		WebProxy = 0x04
+		WebProxy = 0x04,
+
+		/// <summary>
+		/// The names the Exchange edition (058) gives the ways a toolbar's configuration arrives: in the mail's attachment
+		/// (or its body, obsolete), handled while the sink waits (Sync), handed to the service to handle later (Async), or
+		/// over the web proxy
+		/// </summary>
+		AttachmentVersion = AttachmentOnly,
+		BodyVersion = 0x01,
+		Sync = AttachmentOnly,
+		Async = 0x05,
+		AsyncOverWebProxy = WebProxy
 	}
 }

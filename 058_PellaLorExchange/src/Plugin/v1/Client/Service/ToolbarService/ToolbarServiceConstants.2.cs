@@ -18,7 +18,8 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService
     {
         AskFirst = 1,
         UpdateAutomatically = 2,
-        NeverUpdate = 3
+        NeverUpdate = 3,
+        DialogWithProgressIndicator = 4
     }
 
     /// <summary>
@@ -32,6 +33,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService
         Every_30_Minutes = 4,
         Every_Hour = 5,
         Every_2_Hours = 6,
+        Daily = 7,
     }
 
     /// <summary>
