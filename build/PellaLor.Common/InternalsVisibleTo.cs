@@ -13,3 +13,5 @@
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Exchange.Data")]
 // The Mail Gateway's service assembly (017 Platform/Service, bin/SFSMTP.dll) starts the gateway's internal engine.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("SFSMTP")]
+// (issue 15) The Exchange edition's data providers (059, Data\PellaLor.Exchange.Data.dll) implement the edition's internal IExchangeDataProvider.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Exchange.Data")]

@@ -30,6 +30,14 @@ namespace PellaLor.Common.Data
         }
 
         /// <summary>
+        /// Creates the list over the given items (the Exchange edition's data provider deletes one user as such a list).
+        /// </summary>
+        public ClusterAwareDataList(List<T> items, string clusterObjectKey)
+            : base(items, clusterObjectKey)
+        {
+        }
+
+        /// <summary>
         /// The number of items.
         /// </summary>
         public int Count
