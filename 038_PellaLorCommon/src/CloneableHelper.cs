@@ -25,7 +25,7 @@ namespace PellaLor.Common
             return result;
         }
 
-        public static List<T> Clone<T>(List<T> list)
+        public static List<T> Clone<T>(this List<T> list)
         {
             if (list == null)
             {

@@ -26,7 +26,7 @@ namespace PellaLor.Common.Algorithms.BeiderMorse
 	/// <summary>
 	/// Encodes a word into its phonetic key (see the file's head).
 	/// </summary>
-	public sealed class PhoneticEngine
+	public sealed class PhoneticEngine : System.IDisposable
 	{
 		private readonly NameType _nameType;
 		private readonly RuleType _ruleType;
@@ -92,6 +92,11 @@ namespace PellaLor.Common.Algorithms.BeiderMorse
 				key.Append(c);
 			}
 			return key.ToString();
+		}
+
+		/// <summary>The engine holds no rule tables here: nothing to release.</summary>
+		public void Dispose()
+		{
 		}
 	}
 }

@@ -18,6 +18,27 @@ namespace CDO
 		void OnSyncDelete(IExStoreEventInfo pEventInfo, string bstrURLItem, int lFlags);
 	}
 
+	/// <summary>The flags the store hands a synchronous event sink with an event (the phase of the event and what happened to the item).</summary>
+	[Flags]
+	public enum EVT_SINK_FLAGS
+	{
+		EVT_NEW_ITEM = 0x00000001,
+		EVT_IS_COLLECTION = 0x00000002,
+		EVT_REPLICATED_ITEM = 0x00000004,
+		EVT_IS_DELIVERED = 0x00000008,
+		EVT_SOFTDELETE = 0x00000010,
+		EVT_HARDDELETE = 0x00000020,
+		EVT_INITNEW = 0x00000040,
+		EVT_MOVE = 0x00000100,
+		EVT_COPY = 0x00000200,
+		EVT_SYNC_BEGIN = 0x01000000,
+		EVT_SYNC_COMMITTED = 0x02000000,
+		EVT_SYNC_ABORTED = 0x04000000,
+		EVT_INVALID_SOURCE_URL = 0x20000000,
+		EVT_INVALID_URL = 0x40000000,
+		EVT_ERROR = unchecked((int)0x80000000)
+	}
+
 	/// <summary>The information of one store event.</summary>
 	public interface IExStoreEventInfo
 	{
@@ -147,6 +168,8 @@ namespace CDO
 
 		string Name { get; }
 
+		string FolderTree { get; }
+
 		CdoStoreDBStatus Status { get; }
 	}
 
@@ -160,6 +183,12 @@ namespace CDO
 		}
 
 		public string Name
+		{
+			get { return null; }
+		}
+
+		/// <summary>The folder tree of the store: none, as the store is not found.</summary>
+		public string FolderTree
 		{
 			get { return null; }
 		}

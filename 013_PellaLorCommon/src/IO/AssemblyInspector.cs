@@ -170,6 +170,14 @@ namespace PellaLor.Common.IO
         /// <summary>
         /// Gets a type of an assembly file by its full name; null when the assembly holds no such type.
         /// </summary>
+        /// <summary>
+        /// Gets a type of a loaded assembly by its full name; null when the assembly holds no such type.
+        /// </summary>
+        public static Type GetType(string pFullyQualifiedTypeName, Assembly assembly)
+        {
+            return assembly == null ? null : assembly.GetType(pFullyQualifiedTypeName, false);
+        }
+
         public static Type GetType(string pFullyQualifiedTypeName, string pFilename)
         {
             Assembly a = AssemblyLoader.GetAssembly(pFilename, true);

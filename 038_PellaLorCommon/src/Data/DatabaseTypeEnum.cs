@@ -56,6 +56,9 @@ namespace PellaLor.Common.Data
         /// <summary>
         /// A further SQL Server database, configured like SQL Server (as the database conversion names it).
         /// </summary>
-        WhatIf = 4
+        WhatIf = 4,
+        // the names the Exchange edition (058) gives SQL Server (of its full edition)
+        MsSql = SQLServer,
+        FullEdition = SQLServer
     }
 }

@@ -32,6 +32,16 @@ namespace PellaLor.Common.Datatypes
         /// </summary>
         /// <param name="value">The entry.</param>
         /// <returns>True if the entry holds '*' or '?'.</returns>
+        /// <summary>
+        /// A copy of the list (the entries are strings, so the copy shares none of the list's state).
+        /// </summary>
+        public WildcardList Clone()
+        {
+            WildcardList clone = new WildcardList(Count);
+            clone.AddRange(this);
+            return clone;
+        }
+
         public static bool HasWildCard(string value)
         {
             return value != null && value.IndexOfAny(new char[] { '*', '?' }) != -1;

@@ -13,7 +13,7 @@ namespace PellaLor.Common.Reflection
     /// <summary>
     /// Returns the method of the given name, or null when there is none.
     /// </summary>
-    public static MethodInfo GetMethodInfo(Type type, string methodName)
+    public static MethodInfo GetMethodInfo(this Type type, string methodName)
     {
       return type.GetMethod(methodName, AllMembers);
     }
@@ -29,6 +29,15 @@ namespace PellaLor.Common.Reflection
     /// <summary>
     /// Returns a handler that calls the method with these parameter types, or null when there is none.
     /// </summary>
+    /// <summary>
+    /// Returns a handler that calls the only method of the given name, or null when there is none.
+    /// </summary>
+    public static FastInvokeHandler GetMethodInvoker(this Type type, string methodName)
+    {
+      MethodInfo method = GetMethodInfo(type, methodName);
+      return method == null ? null : GetInvoker(method);
+    }
+
     public static FastInvokeHandler GetMethodInvoker(Type type, string methodName, Type[] parameterTypes)
     {
       MethodInfo method = type.GetMethod(methodName, AllMembers, null, parameterTypes, null);

@@ -113,7 +113,10 @@ namespace PellaLor.Common.UserDirectory
     AddInEnabled = ToolbarEnabled,
     AddInBlocked = ToolbarEnabled,
     LicenseFlags = AnyFilteringEnabled,
-    AntivirusDisabled = 128
+    AntivirusDisabled = 128,
+    // and the users its licences take (a licensed user, one of a trial), whom its rescan service rescans
+    Licensed = LicenseEnabled,
+    Trial = TrialException
   }
 
   public enum UserTypeEnum : byte

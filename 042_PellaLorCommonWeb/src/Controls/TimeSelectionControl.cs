@@ -236,7 +236,13 @@ namespace PellaLor.Common.Web.Controls
             WeekdaysTimes = 4,
 
             /// <summary>The name the SMTP edition's product update dialog (018) gives <see cref="Daily"/> (one time of the day).</summary>
-            Compact = Daily
+            Compact = Daily,
+
+            /// <summary>The names the Exchange edition (058) gives the grid of the week (its greylisting and rescan
+            /// times, and the rescan's next 24 hours of it) and the hours chosen one by one.</summary>
+            Weekly = WeekView,
+            Next24Hours = WeekView,
+            TimeSelection = Advanced
         }
         #endregion // Types
     }

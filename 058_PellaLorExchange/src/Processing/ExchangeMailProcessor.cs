@@ -592,6 +592,56 @@ namespace PellaLor.Exchange.Processing
         }
 
         /// <summary>
+        /// Filters a mail that lies in a user's mailbox again (the rescan service), as FilterEmail filters a mail the store
+        /// hands over: a mail with the do-not-filter header, or while processing is not allowed (no licence), is not
+        /// processed (false); a Modify result deletes the stored item.
+        /// </summary>
+        internal Boolean RescanEmail(IExchangeUser user, IMailboxMail mailboxMail, out MailFilterResponseEnum filterResult, out PolicyActionApplyActionResult policyActionResult)
+        {
+            filterResult = MailFilterResponseEnum.Unknown;
+            policyActionResult = null;
+
+            if (ProcessingAllowed == false || user == null || mailboxMail == null)
+            {
+                return false;
+            }
+
+            ExchMail mail = mailboxMail.GetMimeContent();
+            ExchangeMailTransaction exchangeMailTransaction = null;
+            try
+            {
+                if (mail == null || HasDoNotFilterEmailHeader(mail) == true)
+                {
+                    return false;
+                }
+
+                InitializeMail(mail);
+
+                String sender = mailboxMail.Sender ?? String.Empty;
+                MailFilterSenderData inboundFilterSenderData = new MailFilterSenderData(IPAddress.None, String.Empty, sender);
+                exchangeMailTransaction = new ExchangeMailTransaction(mailboxMail, mail, CreateMailIdentifier(mail), sender, user.PrimarySMTPAddress,
+                                                                      IPAddress.None, MailDirectionEnum.ExchangeRescanServiceMail, Int64.MinValue, inboundFilterSenderData);
+
+                Boolean forwardEmail;
+                base.ProcessMail(exchangeMailTransaction, user, GetMailFilterUserSettingsMap(user), NullPolicyActionPostProcessingEmailManipulationManager.Instance, _incrementStatisticsMailboxMail, out filterResult, out policyActionResult, out forwardEmail);
+
+                if (policyActionResult != null && policyActionResult.Result == PolicyActionApplyActionResultEnum.Modify)
+                {
+                    mailboxMail.Delete();
+                }
+                return true;
+            }
+            finally
+            {
+                if (exchangeMailTransaction != null)
+                {
+                    exchangeMailTransaction.Dispose();
+                }
+                mail.Dispose();
+            }
+        }
+
+        /// <summary>
         /// Public and bound by name in the constructor, so the name and signature must stay as they
         /// are.
         /// </summary>

@@ -44,6 +44,23 @@ namespace PellaLor.Common
 		/// <summary>
 		/// True when both arrays hold the same bytes (or both are null).
 		/// </summary>
+		/// <summary>
+		/// True when the two ranges (count bytes each, from the given offsets) hold the same bytes; false when either
+		/// range runs past its array.
+		/// </summary>
+		public static bool ByteArrayCompare(byte[] a1, int offset1, int count1, byte[] a2, int offset2, int count2)
+		{
+			if (a1 == null || a2 == null || count1 != count2 || offset1 < 0 || offset2 < 0 ||
+				offset1 + count1 > a1.Length || offset2 + count2 > a2.Length)
+				return false;
+			for (int i = 0; i < count1; i++)
+			{
+				if (a1[offset1 + i] != a2[offset2 + i])
+					return false;
+			}
+			return true;
+		}
+
 		public static bool ByteArrayCompare(byte[] a1, byte[] a2)
 		{
 			if (a1 == null || a2 == null)

@@ -38,6 +38,14 @@ namespace PellaLor.Common.Platform.Process
 			}
 		}
 
+		/// <summary>
+		/// Starts a program and does not wait for it (the Exchange edition's uninstall of an older installation).
+		/// </summary>
+		public static int LaunchProcess( string path, string args )
+		{
+			return LaunchProcess( path, args, false );
+		}
+
 		public static int LaunchProcess( string path, string args, Boolean waitForExit )
 		{
 			return LaunchProcess( path, args, waitForExit, ProcessWindowStyle.Minimized );

@@ -40,6 +40,8 @@ namespace PellaLor.Common.Data.SqlServer
         /// <summary>
         /// The full edition of Microsoft SQL Server, as the Mail Gateway's distributed server provider names it.
         /// </summary>
-        Full = SqlServer
+        Full = SqlServer,
+        // the name the Exchange edition (058) gives SQL Server 2005 and later
+        Sql2005 = SqlServer
     }
 }

@@ -38,6 +38,23 @@ namespace PellaLor.Common.Net.Http
 		/// Downloads an address into a stream, which is written from its current position.
 		/// </summary>
 		/// <returns>True when the server answered with success and the body was copied.</returns>
+		/// <summary>
+		/// Downloads an address into a file (written anew); false when the download failed, and the file is then removed.
+		/// </summary>
+		public bool DownloadFile(string url, string filePath)
+		{
+			bool downloaded;
+			using (FileStream output = new FileStream(filePath, FileMode.Create, FileAccess.Write))
+			{
+				downloaded = DownloadFile(url, output);
+			}
+			if (!downloaded)
+			{
+				File.Delete(filePath);
+			}
+			return downloaded;
+		}
+
 		public bool DownloadFile(string url, Stream output)
 		{
 			if (_disposed)

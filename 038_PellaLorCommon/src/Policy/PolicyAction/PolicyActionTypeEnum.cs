@@ -49,6 +49,9 @@ namespace PellaLor.Common.Policy.PolicyAction
     Blocking = Block,
     SpamLevel = Block,
     Approval = Block,
-    Denial = Accept
+    Denial = Accept,
+    // the names the Exchange edition (058) gives the actions on filtered (accepted) mails, of one policy or of all
+    Filter = Accept,
+    FilterAllPolicy = Accept
   }
 }

@@ -358,7 +358,9 @@ namespace PellaLor.Enterprise.UserDirectory.ActiveDirectory
 			Equals = 1,
 			EndsWith = 2,
 			// the name the Mail Gateway's upgrade (017 RunOnce) gives EndsWith: a user under one of the units
-			UserInOneOf = EndsWith
+			UserInOneOf = EndsWith,
+			// and the Exchange edition's upgrade (058 RunOnce): a user in the subtree of the unit
+			Subtree = EndsWith
 		}
 
 		const EvaluationTypeEnum DEFAULT_EVALUATION_TYPE = EvaluationTypeEnum.Equals;

@@ -148,6 +148,20 @@ namespace PellaLor.Common.Diagnostics
 		/// <summary>
 		/// The additional values are written below the exception, one key=value line each.
 		/// </summary>
+		/// <summary>
+		/// The additional information of a publish from names and values of the same positions (a name without a value
+		/// gets an empty one).
+		/// </summary>
+		public static NameValueCollection GenerateCollection(string[] names, string[] values)
+		{
+			NameValueCollection collection = new NameValueCollection(names.Length);
+			for (int i = 0; i != names.Length; i++)
+			{
+				collection.Add(names[i], values != null && i < values.Length ? values[i] : string.Empty);
+			}
+			return collection;
+		}
+
 		public static void Publish(Exception pException, ExceptionLevelEnum logLevel, NameValueCollection additionalInfo)
 		{
 			Instance.PublishInternal(pException, logLevel, additionalInfo, Assembly.GetCallingAssembly().GetName().Name, true);

@@ -27,6 +27,16 @@ namespace PellaLor.Common.Reflection
             FireAndForget(() => del(arg1, arg2, arg3));
         }
 
+        public static void FireAndForget<T1, T2, T3, T4>(Action<T1, T2, T3, T4> del, T1 arg1, T2 arg2, T3 arg3, T4 arg4)
+        {
+            FireAndForget(() => del(arg1, arg2, arg3, arg4));
+        }
+
+        public static void FireAndForget<T1, T2, T3, T4, T5>(Action<T1, T2, T3, T4, T5> del, T1 arg1, T2 arg2, T3 arg3, T4 arg4, T5 arg5)
+        {
+            FireAndForget(() => del(arg1, arg2, arg3, arg4, arg5));
+        }
+
         public static void FireAndForget<T1, T2>(Action<T1, T2> del, T1 arg1, T2 arg2)
         {
             del.BeginInvoke(arg1, arg2, EndInvoke<T1, T2>, del);

@@ -192,7 +192,7 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder
 					}
 					if (mailboxRedelegateToOtherUserUniqueIDIsCleared || publicFolderRedelegateToOtherUserUniqueIDIsCleared || contactRedelegateToOtherUserUniqueIDIsCleared)
 					{
-						Policy policy = PolicyManager.Current.GetPolicy(base.PolicyGUID) as Policy;
+						PellaLor.Common.Policy.Policy policy = PolicyManager.Current.GetPolicy(base.PolicyGUID) as PellaLor.Common.Policy.Policy;
 						if (policy != null)
 						{
 							PluginUserList redelegateList = new PluginUserList();

@@ -125,6 +125,14 @@ namespace PellaLor.Common.Datatypes.Collections
         /// <summary>
         /// Gets whether a key matches the condition.
         /// </summary>
+        public bool ContainsKey(TKey key)
+        {
+            using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.ReaderLock))
+            {
+                return _dictionary.ContainsKey(key);
+            }
+        }
+
         public bool ContainsKey(Predicate<TKey> match)
         {
             using (new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.ReaderLock))
@@ -179,7 +187,7 @@ namespace PellaLor.Common.Datatypes.Collections
 
         [ComVisible(false)]
         public delegate void CacheItemTimeoutDelegate(TKey key, TValue value);
-        private CacheItemTimeoutDelegate OnCacheItemTimeout = null;
+        public event CacheItemTimeoutDelegate OnCacheItemTimeout = null;
 
         #endregion Cache Item Timeout Notification
 

@@ -431,6 +431,33 @@ namespace PellaLor.Common.Platform.Service
     /// <value>
     /// <c>true</c> if running; otherwise, <c>false</c>.
     /// </value>
+    /// <summary>
+    /// The names of the services that depend on a service (none when it is not installed).
+    /// </summary>
+    public static string[] GetDependendServices(string serviceName)
+    {
+      try
+      {
+        using (ServiceController controller = new ServiceController(serviceName))
+        {
+          return Array.ConvertAll(controller.DependentServices, s => s.ServiceName);
+        }
+      }
+      catch (Exception)
+      {
+        return new string[0];
+      }
+    }
+
+    /// <summary>
+    /// Starts a service that is not running.
+    /// </summary>
+    public static void EnsureServiceIsRunning(string serviceName)
+    {
+      if (!IsServiceRunning(serviceName))
+        StartService(serviceName);
+    }
+
     public static bool IsServiceRunning(string serviceName)
     {
       return GetServiceStatus(serviceName) == ServiceControllerStatus.Running;

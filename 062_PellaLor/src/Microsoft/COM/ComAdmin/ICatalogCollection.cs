@@ -18,6 +18,14 @@ namespace Microsoft.COM.ComAdmin
         [DispId(-4), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), TypeLibFunc((short)(1))][return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalType="System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler")]
         new System.Collections.IEnumerator GetEnumerator();
         /// <summary>
+        /// (issue 15) the item at an index and the number of items, next in the interface's order, which 058's
+        /// ComPlusHelper reads.
+        /// </summary>
+        [DispId(1)]
+        object this[int lIndex] { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)][return: MarshalAs(UnmanagedType.IDispatch)] get; }
+        [DispId(0x60030001)]
+        int Count { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)] get; }
+        /// <summary>
         /// Index-based; the change takes effect only after SaveChanges.
         /// </summary>
         [DispId(0x60030003), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]

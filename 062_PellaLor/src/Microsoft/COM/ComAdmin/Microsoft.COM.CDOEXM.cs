@@ -142,6 +142,18 @@ namespace Microsoft.COM.ComAdmin {
         [System.Runtime.InteropServices.DispId(-4)]
         [System.Runtime.InteropServices.TypeLibFunc(((short)(0x0001)))]
         public virtual extern System.Collections.IEnumerator GetEnumerator() ;
+
+        // (issue 15) the item at an index and the number of items (ICatalogCollection)
+        [System.Runtime.InteropServices.DispId(1)]
+        public virtual extern object this[int lIndex] {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.IDispatch)]
+            get; }
+
+        [System.Runtime.InteropServices.DispId(0x60020001)]
+        public virtual extern int Count {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get; }
         
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         [System.Runtime.InteropServices.DispId(0x60020003)]
@@ -185,6 +197,25 @@ namespace Microsoft.COM.ComAdmin {
     [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
     [System.Runtime.InteropServices.TypeLibType(((short)(2)))]
     public class COMAdminCatalogObjectClass : COMAdminCatalogObject, ICatalogObject {
+
+        // (issue 15) a property's value by its name, the object's key and name (ICatalogObject)
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+        [System.Runtime.InteropServices.DispId(0)]
+        public virtual extern object get_Value([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] [System.Runtime.InteropServices.In()] string bstrPropName) ;
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+        [System.Runtime.InteropServices.DispId(0)]
+        public virtual extern void set_Value([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] [System.Runtime.InteropServices.In()] string bstrPropName, [System.Runtime.InteropServices.In()] object pVal) ;
+
+        [System.Runtime.InteropServices.DispId(1)]
+        public virtual extern object Key {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get; }
+
+        [System.Runtime.InteropServices.DispId(2)]
+        public virtual extern object Name {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get; }
         
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         [System.Runtime.InteropServices.DispId(4)]

@@ -17,6 +17,11 @@ namespace PellaLor.Common.Platform.IIS.W3C
 
         string GetAppPoolName(string websiteName);
 
+        /// <summary>
+        /// Recycles an application pool (the Exchange edition's transport registration after installing its OWA parts).
+        /// </summary>
+        bool RecycleAppPool(string applicationPoolName);
+
         bool Is32BitAppOnWin64(string applicationPoolName);
 
         void SetAccessExecute(DirectoryEntry websiteEntry, bool value);

@@ -44,6 +44,17 @@ namespace PellaLor.Common.Platform.IIS.W3C
         public abstract string GetAppPoolName(string websiteName);
 
         /// <summary>
+        /// Recycles an application pool with IIS's command tool (appcmd of IIS 7 and later); false when it is missing or fails.
+        /// </summary>
+        public virtual bool RecycleAppPool(string applicationPoolName)
+        {
+            string appcmd = System.IO.Path.Combine(System.Environment.SystemDirectory, @"inetsrv\appcmd.exe");
+            if (!System.IO.File.Exists(appcmd))
+                return false;
+            return PellaLor.Common.Platform.Process.ProcessHelper.LaunchProcess(appcmd, "recycle apppool /apppool.name:\"" + applicationPoolName + "\"", true) == 0;
+        }
+
+        /// <summary>
         /// Gets the app pool mode (only IIS7 and above supports this functionality)
         /// </summary>
         /// <param name="applicationPoolName">Name of the application pool.</param>

@@ -35,6 +35,12 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.NotificationManager
         /// The name the Mail Gateway's hosted trial (017) gives the notice it registers for the contact of a new trial
         /// usergroup: the licence information of <see cref="ImportantInformation"/>.
         /// </summary>
-        LicenseApproaching = ImportantInformation
+        LicenseApproaching = ImportantInformation,
+        // the names the Exchange edition's upgrade (058 RunOnce) gives the immediate notices about its directory's users
+        Immediate_UserAdded = ImportantInformation,
+        Immediate_UserDeleted = ImportantInformation,
+        Immediate_UserRestored = ImportantInformation,
+        Immediate_UserDisabled = ImportantInformation,
+        Immediate_UserEnabled = ImportantInformation
     }
 }

@@ -13,6 +13,9 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
 		#region 000-099 methods and misc
 		internal const int TextIDModuleFullName = 0;
 		internal const int TextIDModuleDescription = 1;
+
+		/// <summary>The title and description of the plug-in service, as its information provider asks for them.</summary>
+		internal enum IDsPluginService { Title = TextIDModuleFullName, Descriptor = TextIDModuleDescription }
 		#endregion
 
 		#region 130-139 Enterprise admin - Network interface text

@@ -4,6 +4,8 @@ using System.Threading;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Plugin.v1;
+using PellaLor.Common.Plugin.v1.UserDirectory;
+using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Reflection;
 using PellaLor.Common.Threading;
 using PellaLor.Common.Web.Controls;

@@ -9,6 +9,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService
     using PellaLor.Common.Datatypes.Collections;
     using PellaLor.Common.Diagnostics;
     using PellaLor.Common.IO;
+    using static PellaLor.Common.IO.AssemblyLoader;
     using PellaLor.Common.License;
     using PellaLor.Common.Net.Http;
     using PellaLor.Common.Net.Mail;

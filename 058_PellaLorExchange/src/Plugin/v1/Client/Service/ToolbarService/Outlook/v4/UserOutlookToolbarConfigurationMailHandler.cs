@@ -7,6 +7,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4 {
     using System.Text;
     using System.Web;
     using Common.IO;
+    using Common.Interop.C;
     using Common.Net.Mail;
     using Common.Plugin;
     using Common.Plugin.v1;
