@@ -13,5 +13,7 @@
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Exchange.Data")]
 // The Mail Gateway's service assembly (017 Platform/Service, bin/SFSMTP.dll) starts the gateway's internal engine.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("SFSMTP")]
-// (issue 15) The Exchange edition's data providers (059, Data\PellaLor.Exchange.Data.dll) implement the edition's internal IExchangeDataProvider.
+// (issue 15) The Exchange edition's data providers (059, Data\PellaLor.Exchange.Data.dll) derive from 005's internal SQL Server base.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Exchange.Data")]
+// (issue 15) The Exchange edition's assembly (058, bin/Exchange/PellaLor.Exchange.dll) derives from the enterprise engine's internal classes.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Exchange")]

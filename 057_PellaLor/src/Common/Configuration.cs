@@ -743,6 +743,15 @@ namespace PellaLor.Common
 		/// The SMTP ports the Exchange edition tries when it sends over explicit TLS (STARTTLS, the submission port) or over
 		/// SSL from the start, after its Exchange server's own port: installation values, 587 and 465 when unset.
 		/// </summary>
+		/// <summary>
+		/// Whether the service manager can start a service delayed after the automatic ones (Windows Vista / 2008 and
+		/// later), as the Exchange edition's installer registers its service.
+		/// </summary>
+		static public bool SupportsServiceDelayedStart
+		{
+			get { return Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6; }
+		}
+
 		static public int DefaultTlsSocketPort
 		{
 			get { return Convert.ToInt32(GetInstallationValue("DefaultTlsSocketPort", 587)); }

@@ -12,13 +12,24 @@ namespace PellaLor.Tests.Exchange
 {
 	/// <summary>
 	/// The Exchange edition's SQLite store (059, sem.dat): found as its data manager finds it, by the provider interface in the
-	/// edition's Data folder, it keeps the directory's users and hands their database state back.
+	/// edition's Data folder (inspected in this domain, which resolves the edition's assembly from bin/Exchange, where an
+	/// installation has it beside the library), it keeps the directory's users and hands their database state back.
 	/// </summary>
 	[Collection("Process state")]
 	public class ExchangeDataProviderTests : IDisposable
 	{
 		private readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 		private readonly string _originalDatabasePath = Configuration.DefaultDatabasePath;
+
+		static ExchangeDataProviderTests()
+		{
+			// the edition's assembly lies in its own folder (bin/Exchange), where only its service finds its plug-ins
+			AppDomain.CurrentDomain.AssemblyResolve += delegate(object sender, ResolveEventArgs args)
+			{
+				string file = Path.Combine(Configuration.AssemblyPath, "Exchange", new System.Reflection.AssemblyName(args.Name).Name + ".dll");
+				return File.Exists(file) ? System.Reflection.Assembly.LoadFrom(file) : null;
+			};
+		}
 
 		public ExchangeDataProviderTests()
 		{
@@ -36,7 +47,7 @@ namespace PellaLor.Tests.Exchange
 		[Fact]
 		public void TheStoreKeepsADirectoryUserAndHandsBackItsDatabaseState()
 		{
-			IExchangeDataProvider provider = DataProviderInfo.GetDatabaseProvider<IExchangeDataProvider>(Path.Combine(Configuration.AssemblyPath, "Exchange", "Data"));
+			IExchangeDataProvider provider = DataProviderInfo.GetDatabaseProvider<IExchangeDataProvider>(Path.Combine(Configuration.AssemblyPath, "Exchange", "Data"), false);
 			Assert.NotNull(provider);
 
 			Guid uniqueID = Guid.NewGuid(), usergroupID = Guid.NewGuid(), policyGUID = Guid.NewGuid();

@@ -32,6 +32,18 @@ namespace PellaLor.Common.Platform.Service
 		}
 
 		/// <summary>
+		/// Asks the service manager for more time to start or stop; under Mono's service host (mono-service), which has no
+		/// service manager to ask (Mono does not implement the call), the service simply takes the time.
+		/// </summary>
+		protected new void RequestAdditionalTime(int milliseconds)
+		{
+			if (!MonoServiceHost.IsHost)
+			{
+				base.RequestAdditionalTime(milliseconds);
+			}
+		}
+
+		/// <summary>
 		/// Starts the application of the service; it must return at once.
 		/// </summary>
 		public abstract void StartApplication();

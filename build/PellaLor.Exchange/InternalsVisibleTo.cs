@@ -1,0 +1,4 @@
+// (issue 15) The Exchange edition's data providers (059, Data\PellaLor.Exchange.Data.dll) implement the edition's internal IExchangeDataProvider.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Exchange.Data")]
+// and its tests reach the edition's internal classes (the store's provider interface)
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Tests")]
