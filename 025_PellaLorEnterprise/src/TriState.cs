@@ -13,6 +13,14 @@ namespace PellaLor.Enterprise
 		/// </summary>
 		Unknown = -1,
 		False   =  0,
-		True    =  1
+		True    =  1,
+		/// <summary>The name the Active Directory user (034) gives <see cref="Unknown"/>.</summary>
+		Undefined = Unknown,
+		/// <summary>The name the Exchange connector (027) gives <see cref="True"/>.</summary>
+		STATE_TRUE = True,
+		/// <summary>The names the Exchange sinks' common logic (053's BaseEventHandler) gives the states.</summary>
+		UNKNOWN = Unknown,
+		TRUE = True,
+		FALSE = False
 	}
 }

@@ -34,5 +34,42 @@ namespace PellaLor.Enterprise.Diagnostics
 		adNotificationEmail             =  0x1 << 12,
 		adMessageDeleted				=  0x1 << 13,
 		adMessageUserConfiguration      =  0x1 << 14,
+		// The names the activity log (051) gives the settings it reads: no activity, the start, the daily
+		// deletion of old log files, and the bit that switches the file log off.
+		adLogNone                       =  adUnspecified,
+		adLogStartup                    =  adStartup,
+		adLogAutoDelete                 =  adAutoDelete,
+		adLogProducts                   =  adDisabled,
+		// The web service activities the runtime log (051) keeps; no class of the line logs them.
+		AT_WEBSERVICE_CLIENT            =  0x1 << 15,
+		AT_OUTSIDE_WEBSERVICE_CLIENTPROXY = 0x1 << 16,
+		AT_WEBSERVICE_SERVER            =  0x1 << 17,
+		AT_BACKUPSERVER                 =  0x1 << 18,
+		// The names the Exchange connector (027) gives the activities: its general, COM, Exchange, server,
+		// integration and removal entries are unspecified ones, its mail entries processed messages.
+		NONE                            =  adUnspecified,
+		ActivityGeneral                 =  adUnspecified,
+		COM                             =  adUnspecified,
+		EXCHANGE                        =  adUnspecified,
+		SERVER                          =  adUnspecified,
+		Integration                     =  adUnspecified,
+		Removal                         =  adUnspecified,
+		ActivityMail                    =  adMessageProcessed,
+		MESSAGE_PROCESSING              =  adMessageProcessed,
+		PERFORM_RESCAN                  =  adRescanStart,
+		FINISH_RESCAN                   =  adRescanStop,
+		UPDATE_CONFIG                   =  adMessageUserConfiguration,
+		// The names the SQLite data provider (049) gives the archiving of statistics.
+		Statistics                      =  adUnspecified,
+		StatisticsComplete              =  adUnspecified,
+		// The name the service (037) gives the failure of its start.
+		SYSTEMERROR                     =  adUnspecified,
+		// The names the community (021) and trusted sender (033) filters give a user's blocking and unblocking.
+		UserBlocksMessage               =  adMessageUserBlocked,
+		BLOCK_MESSAGES                  =  adMessageUserBlocked,
+		UserNotifySpam                  =  adMessageUserUnBlocked,
+		UNBLOCK_MESSAGES                =  adMessageUserUnBlocked,
+		// The name the antivirus filter (020) gives a failure of its engine.
+		MANAGEMENT                      =  adUnspecified,
     }
 }

@@ -18,5 +18,32 @@ namespace PellaLor.Enterprise.Diagnostics
 		Medium      = 0x2,
 		Important   = 0x3,
 		Fatal       = 0x4,
+		// The names the scanning cores (008) and the service (037) give the levels.
+		ERROR       = Important,
+		Exception   = Important,
+		LOCALFILE   = Fatal,
+		// The names the Exchange connector (027) gives the levels.
+		DEBUG       = Verbose,
+		PARANOID    = Verbose,
+		INFO        = Verbose,
+		MINOR       = Medium,
+		WARNING     = Medium,
+		Warning     = Medium,
+		LOG_WARNING = Medium,
+		ATTENTION   = Medium,
+		Error       = Important,
+		LOG_ERROR   = Important,
+		MAJOR       = Important,
+		FATAL       = Fatal,
+		CRITICAL    = Fatal,
+		SYSTEM_FAILURE = Fatal,
+		SYSTEM_IS_UNSTABLE = Fatal,
+		// The names the SQLite data provider (049) gives the levels: faults of the system and of a user's data.
+		System      = Important,
+		User        = Medium,
+		// The names the filters (021, 033) give the levels.
+		MoreInfo    = Verbose,
+		USAGE       = Medium,
+		SQL         = Important,
 	}
 }

@@ -51,9 +51,16 @@ namespace PellaLor.SMTP.UserDirectory
 
         public UserDirectory()
         {
+            // the cache of the users by id and address, and its lock, which a thread that holds it takes again (AllUsers
+            // retrieves the users under it)
+            SyncObject = new MonitorReaderWriterLock();
+            _userEmails = new Dictionary<string, Guid>();
+            _users = new Dictionary<Guid, ISMTPUser>();
+            _userList = new PluginUserList();
+
             EventPool pool = SolutionEventPool.Current;
-            pool.RegisterEvent("USERLOGGEDIN", new EventHandler(UserLoggedIn));
-            pool.RegisterEvent(EVENTTAG_SETUSERLIST, new EventHandler(SetUserListFired));
+            pool.Subscribe("USERLOGGEDIN", new EventHandler(UserLoggedIn));
+            pool.Subscribe(EVENTTAG_SETUSERLIST, new EventHandler(SetUserListFired));
         }
 
         #region Abstract methods

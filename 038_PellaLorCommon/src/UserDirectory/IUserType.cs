@@ -116,7 +116,10 @@ namespace PellaLor.Common.UserDirectory
     AntivirusDisabled = 128,
     // and the users its licences take (a licensed user, one of a trial), whom its rescan service rescans
     Licensed = LicenseEnabled,
-    Trial = TrialException
+    Trial = TrialException,
+    // The state the SMTP edition's Active Directory directory gives a user it reads before the stored user or the
+    // usergroup sets it (032): spam filtering
+    FilteringOnlyNotified = FilterEnabled
   }
 
   public enum UserTypeEnum : byte
@@ -221,7 +224,10 @@ namespace PellaLor.Common.UserDirectory
     ManagementGroup = MonitorUser,
     ManagementAccount = MonitorUser,
     HistoryAccount = MonitorUser,
-    QuarantineAccount = MonitorUser
+    QuarantineAccount = MonitorUser,
+    // and the names its Active Directory directory gives an object of no known type and a public folder (032)
+    Unknown = Unspecified,
+    Publicfolder = PublicFolder
   }
 
   /// <summary>

@@ -242,7 +242,9 @@ namespace PellaLor.Common.Web.Controls
             /// times, and the rescan's next 24 hours of it) and the hours chosen one by one.</summary>
             Weekly = WeekView,
             Next24Hours = WeekView,
-            TimeSelection = Advanced
+            TimeSelection = Advanced,
+            /// <summary>The name the SMTP edition's update manager (032) gives <see cref="Daily"/>, as 044's update manager sorts its times.</summary>
+            CompressedDouble = Daily
         }
         #endregion // Types
     }

@@ -25,7 +25,18 @@ namespace PellaLor.Enterprise.UserDirectory
         /// </summary>
         adToolbarEnabled	= 2,
         adFilterEnabled		= 4,
-        adAntivirusEnabled	= 8
+        adAntivirusEnabled	= 8,
+        // The names the Active Directory user (034) gives the states.
+        USER_STATE_TOOLBARENABLED	= adToolbarEnabled,
+        USER_STATE_FILTERENABLED	= adFilterEnabled,
+        USER_STATE_ANTIVIRUSENABLED	= adAntivirusEnabled,
+        // The names the data providers (048, 049) give the states.
+        MAILBOX_FILTERING_ENABLED	= adFilterEnabled,
+        MailboxEnabled				= adFilterEnabled,
+        TOOLBAR_ENABLED				= adToolbarEnabled,
+        ToolbarEnabled				= adToolbarEnabled,
+        ANTIVIRUS_FILTERING_ENABLED	= adAntivirusEnabled,
+        AntivirusEnabled			= adAntivirusEnabled
     }
 
     /// <summary>
@@ -42,7 +53,20 @@ namespace PellaLor.Enterprise.UserDirectory
         adUser					= 1,
         adDistributionGroup		= 2,
         adPublicFolder			= 3,
-        adSecurityGroup			= 4
+        adSecurityGroup			= 4,
+        // The names the Active Directory user (034) gives the types; no directory of the line lists mail contacts.
+        USER_EXCHANGE_UNKNOWN	= adUnspecified,
+        USER_DISTRIBUTIONLIST	= adDistributionGroup,
+        USER_CONTACT			= 8,
+        // The names the Exchange connector (027) gives the types: mailboxes are users; ALL, the lookup of any type.
+        EXCHANGE2000_MAILBOX		= adUser,
+        MAILBOX					= adUser,
+        EXCHANGE2000_PUBLICFOLDER	= adPublicFolder,
+        PublicFolder			= adPublicFolder,
+        PUBLIC_FOLDER			= adPublicFolder,
+        ALL						= adUser | adDistributionGroup | adPublicFolder | adSecurityGroup | USER_CONTACT,
+        // The name the antivirus filter (020) gives the lookup of a mail's recipient, of any type.
+        MESSAGE_RECIPIENT		= ALL
     }
 
     /// <summary>
@@ -58,7 +82,15 @@ namespace PellaLor.Enterprise.UserDirectory
         adExchange		= 0,
         adPOP3			= 1,
         adIMAP			= 2,
-        adMobileDevice	= 3
+        adMobileDevice	= 3,
+        // The name the Active Directory user (034) gives the type of a user not yet read.
+        MAILBOX_TYPE_UNKNOWN	= adExchange,
+        // The names the Exchange connector (027) gives the types; no directory of the line gives a disabled one.
+        OUTLOOK_MAILBOX		= adExchange,
+        MOBILE_MAILBOX		= adMobileDevice,
+        DISABLED_MAILBOX	= 4,
+        EXCHANGE2000_MAILBOX	= adExchange,
+        EXCHANGE2000_PUBLICFOLDER	= 5
     }
 
     /// <summary>
@@ -71,7 +103,15 @@ namespace PellaLor.Enterprise.UserDirectory
         /// Disabled is zero, so test for Enabled and treat the absence of it as disabled.
         /// </summary>
         adAdministrationDisabled	= 0,
-        adAdministrationEnabled		= 1
+        adAdministrationEnabled		= 1,
+        // The names the Active Directory group (034) gives the states.
+        GROUP_STATE_DISABLED		= adAdministrationDisabled,
+        GROUP_STATE_ACTIVE			= adAdministrationEnabled,
+        // The names the data providers (048, 049) give the states.
+        IGNORE_ADMINISTRATION_ACCESS	= adAdministrationDisabled,
+        Deactivated					= adAdministrationDisabled,
+        INHERIT_ADMINISTRATION_ACCESS	= adAdministrationEnabled,
+        AdministratorGroup			= adAdministrationEnabled
     }
 
     /// <summary>
@@ -124,7 +164,7 @@ namespace PellaLor.Enterprise.UserDirectory
     /// <summary>
     /// Description of the IUserDirectory interface.
     /// </summary>
-    public interface IUserDirectory : MailServer.IModule, IDisposable, ICaching, IConfigurable
+    public interface IUserDirectory : IModule, IDisposable, ICaching, IConfigurable
     {
         bool DisableSearchForPublicFolders { get; set; }
         bool DisableSearchForDistributionGroups { get; set; }
@@ -191,7 +231,7 @@ namespace PellaLor.Enterprise.UserDirectory
     /// <summary>
     /// Description of the IGroupDirectory interface.
     /// </summary>
-    public interface IGroupDirectory : MailServer.IModule, IDisposable, ICaching, IConfigurable
+    public interface IGroupDirectory : IModule, IDisposable, ICaching, IConfigurable
     {
         /// <summary>
         /// The setter replaces the whole array at once.

@@ -21,12 +21,15 @@ namespace PellaLor.Tests.Exchange
 		private readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 		private readonly string _originalDatabasePath = Configuration.DefaultDatabasePath;
 
+		// bin/, where the tests lie (the runner's application domain has no entry assembly to locate it by)
+		private static readonly string BinPath = Path.GetDirectoryName(typeof(ExchangeDataProviderTests).Assembly.Location);
+
 		static ExchangeDataProviderTests()
 		{
 			// the edition's assembly lies in its own folder (bin/Exchange), where only its service finds its plug-ins
 			AppDomain.CurrentDomain.AssemblyResolve += delegate(object sender, ResolveEventArgs args)
 			{
-				string file = Path.Combine(Configuration.AssemblyPath, "Exchange", new System.Reflection.AssemblyName(args.Name).Name + ".dll");
+				string file = Path.Combine(BinPath, "Exchange", new System.Reflection.AssemblyName(args.Name).Name + ".dll");
 				return File.Exists(file) ? System.Reflection.Assembly.LoadFrom(file) : null;
 			};
 		}
@@ -47,7 +50,7 @@ namespace PellaLor.Tests.Exchange
 		[Fact]
 		public void TheStoreKeepsADirectoryUserAndHandsBackItsDatabaseState()
 		{
-			IExchangeDataProvider provider = DataProviderInfo.GetDatabaseProvider<IExchangeDataProvider>(Path.Combine(Configuration.AssemblyPath, "Exchange", "Data"), false);
+			IExchangeDataProvider provider = DataProviderInfo.GetDatabaseProvider<IExchangeDataProvider>(Path.Combine(BinPath, "Exchange", "Data"), false);
 			Assert.NotNull(provider);
 
 			Guid uniqueID = Guid.NewGuid(), usergroupID = Guid.NewGuid(), policyGUID = Guid.NewGuid();

@@ -103,5 +103,11 @@ namespace PellaLor.Common.Platform
 		Vista = WindowsVista,
 		OperatingSystemClassMicrosoftVer2003 = Windows2003,
 		Off = Unknown,
+		/// <summary>
+		/// The names the SMTP edition's firewall configurator (032) gives Windows Vista, Server 2008, Seven and Server 2008 R2
+		/// </summary>
+		Server2008 = Windows2008,
+		Win7 = Windows7,
+		Server2008R2 = Windows2008R2,
 	}
 }

@@ -58,6 +58,17 @@ namespace PellaLor.Common.Datatypes
 		Yes = True,
 		Supported = True,
 		No = False,
-		NotSupported = False
+		NotSupported = False,
+		/// <summary>
+		/// The names of the SMTP edition (032): its recipient test's results and its cluster manager's answer whether
+		/// this machine is the cluster's server.
+		/// </summary>
+		eUnknown = Unknown,
+		eFalse = False,
+		eTrue = True,
+		/// <summary>
+		/// The SMTP edition's answer for a recipient whose test at its mail server was queued (032): not known yet.
+		/// </summary>
+		Dynamic = Unknown
 	}
 }

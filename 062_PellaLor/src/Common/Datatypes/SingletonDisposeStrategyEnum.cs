@@ -56,6 +56,10 @@ namespace PellaLor.Common.Datatypes
         NotifyParentContainer = Normal,
         ObjectContainerReleaseAll = Normal,
         ShutdownStrategy = Normal,
-        Unbound = Normal
+        Unbound = Normal,
+        EAGER = Normal,
+        DisposeOnlyWhenLastUnreferenced = Normal,
+        // and the SMTP edition's database conversion log (032): disposed among the ordinary ones
+        OnApplicationExit = Normal
     }
 }

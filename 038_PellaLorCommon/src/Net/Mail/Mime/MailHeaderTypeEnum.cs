@@ -36,6 +36,8 @@ namespace PellaLor.Common.Net.Mail.Mime
         RETURN_PATH = 20,
         RECEIVED = 21,
         Received = RECEIVED,
+        /// <summary>The name the SMTP edition's inbound queue gives the Received header of each hop, which it counts to find a mail loop (032).</summary>
+        XReceivedFrom = RECEIVED,
         MIME_VERSION = 22,
         CONTENT_TYPE = 23,
         CONTENT_TRANSFER_ENCODING = 24,
@@ -45,11 +47,16 @@ namespace PellaLor.Common.Net.Mail.Mime
         /// <summary>
         /// A recipient the event sink adds to the mail (name: the address), beside the plain headers it sets.
         /// </summary>
-        Recipient = 28,
+        Recipient = 29,
         /// <summary>
         /// The subject the Exchange edition writes into a stored mail of the Exchange 2000/2003 store (its own property there).
         /// </summary>
         MdbSubject = SUBJECT,
+        /// <summary>
+        /// The Delivered-To header, which the SMTP edition's notification manager takes off the mails it sends (032).
+        /// </summary>
+        DELIVERED_TO = 28,
+        Delivered = DELIVERED_TO,
 
         /// <summary>
         /// Every header whose name is not one of the above.

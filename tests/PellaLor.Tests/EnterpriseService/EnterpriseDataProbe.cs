@@ -1,0 +1,106 @@
+extern alias enterprise;
+using System;
+using System.Data;
+using enterprise::PellaLor.Enterprise;
+using enterprise::PellaLor.Enterprise.Data;
+using enterprise::PellaLor.Enterprise.MailServer;
+using enterprise::PellaLor.Enterprise.Tools.IO;
+using enterprise::PellaLor.Enterprise.UserDirectory;
+
+namespace PellaLor.Tests.EnterpriseService
+{
+	/// <summary>
+	/// Runs in an application domain of the older line's installation (for the data manager's work one whose entry
+	/// assembly is its PellaLor.exe, so that the line finds its installation, its Data folder and its database as the
+	/// service does). Its members name no type of the line, so that the test's own domain loads none.
+	/// </summary>
+	public sealed class EnterpriseDataProbe : MarshalByRefObject
+	{
+		/// <summary>
+		/// Saves a setting, a user (his state and addresses) and a blocked message of his through the data manager over
+		/// the provider its settings choose, and returns what the data manager then reads back: the setting, the user's
+		/// state, the user found by his address and the blocked count of his statistics for today.
+		/// </summary>
+		public string[] SaveAndReadBack(string user, string address, string filter)
+		{
+			new DataManager();
+			IDataManager data = IDataManager.Current;
+			data.SetSEMSetting("licenseErrors", "3");
+			data.SetUserState(user, USER_STATE.adFilterEnabled | USER_STATE.adAntivirusEnabled);
+			data.SetUserEmails(user, new string[] { address });
+			data.IncrementStatistics(STATISTICS_TYPE.adBlocked, user, "sender@example.test", filter, 1);
+
+			long blocked = 0;
+			foreach (DataRow row in data.GetPeriodUserStatistics(user, DateTime.Today.AddDays(-1), DateTime.Today.AddDays(1), 1).StatisticsData.Rows)
+			{
+				blocked += Convert.ToInt64(row["blocked"]);
+			}
+			// the state as its value (filter and antivirus enabled: 4 | 8)
+			return new string[]
+			{
+				data.GetSEMSetting("licenseErrors"),
+				((int)data.GetUserStateById(user)).ToString(),
+				data.GetUserUniqueIdByEmail(address.ToUpper()),
+				blocked.ToString()
+			};
+		}
+
+		/// <summary>
+		/// Records a sender twice through the data manager as the trusted sender filter (033) learns one, the second time
+		/// later, and returns what the filter then reads: whether he is found, his count and his first time (round-trip text).
+		/// </summary>
+		public string[] LearnTrustedSender(string address, DateTime first)
+		{
+			new DataManager();
+			DateTime later = first.AddHours(1);
+			IDataManager.Current.TrustedSenderFilter_AppendEmailAddress(ref address, ref first);
+			address = address.ToUpper();
+			IDataManager.Current.TrustedSenderFilter_AppendEmailAddress(ref address, ref later);
+			int count = 0;
+			DateTime received = DateTime.MinValue;
+			bool found = IDataManager.Current.Trusted_SenderFilter_GetEmailData(ref address, ref count, ref received);
+			return new string[] { found.ToString(), count.ToString(), received.ToString("o") };
+		}
+
+		/// <summary>
+		/// Stores a filter's settings for a user group as its administration does (the user group's configuration, kept
+		/// through the data manager): one row of the columns and values given.
+		/// </summary>
+		public void SetFilterSettings(int userGroupID, string moduleGuid, string[] columns, string[] values)
+		{
+			new DataManager();
+			DataSet settings = new DataSet();
+			DataTable table = settings.Tables.Add();
+			foreach (string column in columns)
+				table.Columns.Add(column, typeof(string));
+			table.Rows.Add(values);
+			UserGroupConfiguration.GetUserGroupConfiguration(userGroupID).SetFilterConfiguration(moduleGuid, settings);
+		}
+
+		/// <summary>Stores a user's own settings of a filter (as his toolbar's "updatecfg" saves them) through the data manager.</summary>
+		public void SetUserSettings(string user, string filterGuid, string[] keys, string[] values)
+		{
+			new DataManager();
+			System.Collections.Specialized.StringDictionary settings = new System.Collections.Specialized.StringDictionary();
+			for (int i = 0; i != keys.Length; i++)
+				settings[keys[i]] = values[i];
+			IDataManager.Current.SetUserSettings(user, filterGuid, settings);
+		}
+	
+		/// <summary>
+		/// Hands a mail to the service's connector over .NET remoting as 023's SMTP sink does: the SMTP check of its
+		/// recipients and sender, then the mail saved (obscured) to a file of the folder given and its processing; returns
+		/// the check's answer and the verdict's answer (empty when the mail goes through as it is).
+		/// </summary>
+		public string[] HandToConnector(string address, string messageID, string mail, string folder, string from, string[] to)
+		{
+			if (System.Runtime.Remoting.Channels.ChannelServices.GetChannel("tcp") == null)
+				System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(new System.Runtime.Remoting.Channels.Tcp.TcpClientChannel(), false);
+			IExchangeServer server = (IExchangeServer)Activator.GetObject(typeof(IExchangeServer), address);
+			int check = server.DoSMTPCheck(to, from);
+			string filename = System.IO.Path.Combine(folder, Guid.NewGuid().ToString("D") + ".tmp");
+			MessageFileStore.SaveMessage(ref mail, filename, mail.Length);
+			return new string[] { check.ToString(), server.ProcessSMTPMessage(messageID, filename, from, to) };
+		}
+	}
+}
