@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using PellaLor.Common;
+using PellaLor.Common.Datatypes;
+using PellaLor.Exchange.Data;
+using PellaLor.Exchange.UserDirectory.ActiveDirectory;
+using PellaLor.Tests.EnterpriseService;
+using PellaLor.Tests.UserDirectory;
+using Xunit;
+
+namespace PellaLor.Tests.Exchange
+{
+	/// <summary>
+	/// The Exchange edition's service as its installer registers it: `SFService.exe Launch PellaLor.Exchange.dll` under
+	/// Debian's service host, from an installation of its own (bin/ with bin/Exchange/ laid over it, its Data folder the
+	/// edition's), whose database (sem.dat) names the directory server (slapd, as the gateway's tests start it) as the
+	/// administration saves it, and whose settings name the licence server stand-in (bin/LicenseServer.exe) on a port of
+	/// this run. The stand-in refuses every call: the licence check stays in force (the engine stops its plug-in services
+	/// on the permanent failure).
+	/// </summary>
+	[Collection("Process state")]
+	public class ExchangeServiceTests
+	{
+		static ExchangeServiceTests()
+		{
+			// the edition's assembly lies in its own folder (bin/Exchange), where only its service finds its plug-ins
+			AppDomain.CurrentDomain.AssemblyResolve += delegate(object sender, ResolveEventArgs args)
+			{
+				string file = Path.Combine(TestEnvironment.BinPath, "Exchange", new System.Reflection.AssemblyName(args.Name).Name + ".dll");
+				return File.Exists(file) ? System.Reflection.Assembly.LoadFrom(file) : null;
+			};
+		}
+
+		[Fact]
+		public void TheServiceFindsItsDirectoryAndItsLicenceLoginIsRefused()
+		{
+			using (LdapServer directory = new LdapServer(LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")))
+			using (ExchangeInstallation installation = new ExchangeInstallation(directory.Server))
+			{
+				Assert.True(EnterpriseInstallation.WaitFor(() => installation.Refused.Length != 0), "no call reached the licence server: " + installation.ErrorLog);
+				Assert.True(File.Exists(Path.Combine(installation.Root, "db", "SQLite", "sem.dat")));
+				Assert.False(installation.Service.HasExited, installation.ErrorLog);
+				// the licence management's login (a POST of its login data) was refused, and the engine took it as final
+				Assert.Contains(installation.Refused, line => line.StartsWith("refused POST /enterprise/connect/license6.asmx"));
+				Assert.True(EnterpriseInstallation.WaitFor(() => installation.ActivityLog.Contains("LICENSELOGINPERMANENTFAILURE")), installation.ActivityLog);
+				// the directory was read: it names no Exchange server (its configuration holds no Exchange organisation)
+				Assert.DoesNotContain("ActiveDirectoryHelper.DetectActiveDirectoryServer", installation.ErrorLog);
+				Assert.Contains("No Local Exchange Server found", installation.ErrorLog);
+			}
+		}
+	}
+
+	/// <summary>An installation of the Exchange edition with its service running (see <see cref="ExchangeServiceTests"/>).</summary>
+	internal sealed class ExchangeInstallation : IDisposable
+	{
+		private readonly List<string> _refused = new List<string>();
+		private readonly Process _licenseServer;
+
+		public ExchangeInstallation(string directoryServer)
+		{
+			string programs = Path.Combine(Root, "App", "bin");
+			CopyFolder(TestEnvironment.BinPath, programs);
+			Directory.Delete(Path.Combine(programs, "Data"), true);
+			CopyFolder(Path.Combine(TestEnvironment.BinPath, "Exchange"), programs);
+			// (the tests are no part of an installation: their plug-ins would join the service's)
+			foreach (string file in Directory.GetFiles(programs, "PellaLor.Tests.*").Concat(Directory.GetFiles(programs, "xunit.*")))
+				File.Delete(file);
+			Directory.CreateDirectory(Path.Combine(Root, "Antivirus"));
+			Directory.CreateDirectory(Path.Combine(Root, "db", "Configuration"));
+			File.WriteAllText(Path.Combine(Root, "db", "Configuration", "SharedConfiguration.xml"), "<?xml version=\"1.0\"?><Root><LogSettings><ExceptionLog><Enabled>True</Enabled><LogType>8</LogType><LogLevel>0</LogLevel></ExceptionLog>"
+				+ "<ActivityLog><Enabled>true</Enabled><Activities>4294967295</Activities></ActivityLog></LogSettings></Root>");
+
+			// the directory server in the installation's database, as the administration saves it
+			string originalDatabasePath = Configuration.DefaultDatabasePath;
+			string originalAssemblyPath = Configuration.AssemblyPath;
+			Configuration.DefaultDatabasePath = Path.Combine(Root, "db", "SQLite");
+			Configuration.AssemblyPath = programs;
+#pragma warning disable 618
+			// (the application domain that looks into its Data folder finds the edition beside the programs, as the service's does)
+			AppDomain.CurrentDomain.AppendPrivatePath("Exchange");
+#pragma warning restore 618
+			ExchangeDataManager dataManager = ExchangeDataManager.Current;
+			try
+			{
+				ExchangeActiveDirectoryUserDirectorySettings settings = new ExchangeActiveDirectoryUserDirectorySettings();
+				settings.AutoDetectSettings = false;
+				settings.LookupTrustedDomains = false;
+				settings.Server = directoryServer;
+				dataManager.SetConfigurationValue(@"UserDirectory\ActiveDirectory", "Settings", settings);
+			}
+			finally
+			{
+				ObjectContainer.RemoveSingleton<ExchangeDataManager>();
+				dataManager.Dispose();
+				Configuration.DefaultDatabasePath = originalDatabasePath;
+				Configuration.AssemblyPath = originalAssemblyPath;
+			}
+
+			// the installation's registry: the engine's IPC port, one that is free here
+			string installationKey = Path.Combine(Root, "registry", "LocalMachine", "software", "pellalor enterprise", "exchange", "installation");
+			Directory.CreateDirectory(installationKey);
+			File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + GatewayService.FreePort() + "</value></values>");
+			int licensePort = GatewayService.FreePort();
+			string settingsFile = Path.Combine(programs, "PellaLor.Exchange.dll.config");
+			File.WriteAllText(settingsFile, File.ReadAllText(settingsFile).Replace("127.0.0.1:8088", "127.0.0.1:" + licensePort));
+			string serviceSettings = Path.Combine(programs, "SFService.exe.config");
+			File.WriteAllText(serviceSettings, File.ReadAllText(serviceSettings).Replace("127.0.0.1:8088", "127.0.0.1:" + licensePort));
+			_licenseServer = Start("mono", "LicenseServer.exe " + licensePort, programs, true);
+			_licenseServer.OutputDataReceived += (sender, e) => { if (e.Data != null && e.Data.StartsWith("refused")) lock (_refused) _refused.Add(e.Data); };
+			_licenseServer.BeginOutputReadLine();
+			Service = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(Root, "service.lock") + "\" SFService.exe Launch PellaLor.Exchange.dll", programs, false);
+		}
+
+		public string Root { get; } = Path.Combine(Path.GetTempPath(), "exchange-" + Guid.NewGuid().ToString("N"));
+
+		public Process Service { get; private set; }
+
+		/// <summary>The calls the licence server stand-in refused.</summary>
+		public string[] Refused
+		{
+			get { lock (_refused) return _refused.ToArray(); }
+		}
+
+		/// <summary>What the edition's error logs hold.</summary>
+		public string ErrorLog
+		{
+			get { return ReadLogs("ErrorLogs"); }
+		}
+
+		/// <summary>What the edition's activity logs hold.</summary>
+		public string ActivityLog
+		{
+			get { return ReadLogs("ActivityLogs"); }
+		}
+
+		private string ReadLogs(string kind)
+		{
+			string folder = Path.Combine(Root, "Logs", "Exchange", kind);
+			string text = "";
+			if (Directory.Exists(folder))
+				foreach (string file in Directory.GetFiles(folder))
+					using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+						text += reader.ReadToEnd();
+			return text;
+		}
+
+		public void Dispose()
+		{
+			TestEnvironment.Terminate(Service, 30000);
+			Service.Dispose();
+			TestEnvironment.Kill(_licenseServer);
+			_licenseServer.Dispose();
+			try
+			{
+				Directory.Delete(Root, true);
+			}
+			catch (IOException)
+			{
+			}
+		}
+
+		private Process Start(string program, string arguments, string folder, bool readOutput)
+		{
+			ProcessStartInfo startInfo = new ProcessStartInfo(program, arguments);
+			startInfo.UseShellExecute = false;
+			startInfo.WorkingDirectory = folder;
+			startInfo.RedirectStandardOutput = readOutput;
+			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
+			return Process.Start(startInfo);
+		}
+
+		private static void CopyFolder(string source, string destination)
+		{
+			Directory.CreateDirectory(destination);
+			foreach (string file in Directory.GetFiles(source))
+				File.Copy(file, Path.Combine(destination, Path.GetFileName(file)), true);
+			foreach (string folder in Directory.GetDirectories(source))
+				CopyFolder(folder, Path.Combine(destination, Path.GetFileName(folder)));
+		}
+	}
+}
