@@ -146,7 +146,7 @@ namespace PellaLor.Exchange.Platform.Service
             finally
             {
                 // Exit code 1 in every case, including when logging itself fails.
-                Environment.Exit(1);
+                System.Environment.Exit(1);
             }
         }
 

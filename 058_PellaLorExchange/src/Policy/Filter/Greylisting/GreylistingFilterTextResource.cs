@@ -21,6 +21,26 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
 
         public const int TextIDGreylisting = 11;
 
+        /// <summary>
+        /// The names the filter's administration control (Web/GreylistingFilterAdministration) gives the texts above: its
+        /// title and description, the configuration's heading and description, the options' heading and help, the two
+        /// times (office hours, the rest), the office hours' choice, the help's second paragraph and the settings' error.
+        /// </summary>
+        internal static class TextID
+        {
+            internal const int ModuleFullName = TextIDModuleFullName;
+            internal const int ModuleDescription = TextIDModuleDescription;
+            internal const int ConfigurationTitle = TextIDGreylisting;
+            internal const int ConfigurationDescription = TextIDGreylistingAbout_1;
+            internal const int ModuleDescriptionHelp = TextIDGreylistingAbout_2;
+            internal const int FilterOptions = TextIDAcceptSenderGreylistingTime;
+            internal const int FilterOptionsHelp = TextIDAcceptSenderGreylistingTimeDescription;
+            internal const int AcceptSenderMinutesOfficeHours = TextIDOfficeHoursGreylistingTime;
+            internal const int AcceptSenderMinutes = TextIDNonOfficeHoursGreylistingTime;
+            internal const int SelectOfficeHours = TextIDOfficeHours;
+            internal const int InvalidSettings = TextIDValidValuesAre0OrAnyPositiveIntegerValue;
+        }
+
         internal static readonly string[] TEXT = {
               "|WHITELABELPARTNERSHORTNAME| Greylisting Filter"
             , "Improves filtering accuracy of e-mails sent from unknown senders"
