@@ -23,10 +23,18 @@ namespace CDO
 		EVT_IS_COLLECTION = 0x2,
 		EVT_REPLICATED_ITEM = 0x4,
 		EVT_IS_DELIVERED = 0x8,
+		EVT_SOFTDELETE = 0x10,
+		EVT_HARDDELETE = 0x20,
 		EVT_INITNEW = 0x40,
+		EVT_MOVE = 0x100,
+		EVT_COPY = 0x200,
 		EVT_SYNC_BEGIN = 0x1000000,
 		EVT_SYNC_COMMITTED = 0x2000000,
-		EVT_SYNC_ABORTED = 0x4000000
+		EVT_SYNC_ABORTED = 0x4000000,
+		// and the flags the Exchange edition's store sink (058) tests besides: deleted, moved or copied items, invalid URLs, an error
+		EVT_INVALID_SOURCE_URL = 0x20000000,
+		EVT_INVALID_URL = 0x40000000,
+		EVT_ERROR = unchecked((int)0x80000000)
 	}
 
 	public interface IExStoreEventInfo

@@ -238,6 +238,11 @@ namespace PellaLor.Common.Web.Controls
             /// <summary>The name the SMTP edition's product update dialog (018) gives <see cref="Daily"/> (one time of the day).</summary>
             Compact = Daily,
 
+            /// <summary>The names the Exchange edition (058) gives the grid of the week (its greylisting and rescan
+            /// times, and the rescan's next 24 hours of it) and the hours chosen one by one.</summary>
+            Weekly = WeekView,
+            Next24Hours = WeekView,
+            TimeSelection = Advanced,
             /// <summary>The name the SMTP edition's update manager (032) gives <see cref="Daily"/>, as 044's update manager sorts its times.</summary>
             CompressedDouble = Daily
         }

@@ -607,7 +607,10 @@ namespace PellaLor.Common.UserDirectory.LDAP
             UserUnknown = 4,
             GroupUnknown = 5,
             GroupMembershipFailed = 6,
-            UserNotMember = 7
+            UserNotMember = 7,
+            // the names the Exchange edition (058) gives the success of the account operations
+            UserAccountErrorOk = Success,
+            NoError = Success
         }
 
         // Create PellaLor Service Scanner Account
@@ -844,7 +847,11 @@ namespace PellaLor.Common.UserDirectory.LDAP
             Direct = ValidateAgainstActiveDirectory,
             NTLM = ValidateAgainstWinAPI,
             Kerberos = ValidateAgainstActiveDirectoryWithDomain,
-            UserPrincipalName = ValidateBySearchAndThenValidateAgainstActiveDirectory
+            UserPrincipalName = ValidateBySearchAndThenValidateAgainstActiveDirectory,
+            // The names the Exchange edition's server directory gives the two ways it validates its service account: as
+            // an object of its domain, and by an LDAP search before the bind
+            DomainObject = ValidateAgainstActiveDirectoryWithDomain,
+            LDAPQuery = ValidateBySearchAndThenValidateAgainstActiveDirectory
         }
 
         public static bool DoesUserExists(string logonName, ActiveDirectoryContextInformation contextInfo)

@@ -37,10 +37,30 @@ namespace PellaLor.Common.UserDirectory.LDAP
         private IntPtr _buffer;
         private readonly DS_DOMAIN_TRUSTS[] _trusts;
 
+        /// <summary>
+        /// The kinds of trust to enumerate (the Exchange edition's service account asks for all of them).
+        /// </summary>
+        [Flags]
+        public enum TRUST_FLAGS : uint
+        {
+            DS_DOMAIN_IN_FOREST = 0x0001,
+            DS_DOMAIN_DIRECT_OUTBOUND = 0x0002,
+            DS_DOMAIN_TREE_ROOT = 0x0004,
+            DS_DOMAIN_PRIMARY = 0x0008,
+            DS_DOMAIN_NATIVE_MODE = 0x0010,
+            DS_DOMAIN_DIRECT_INBOUND = 0x0020,
+            ALL_TRUSTS = 0x003F
+        }
+
         public DomainTrusts()
+            : this((TRUST_FLAGS)(DS_DOMAIN_IN_FOREST | DS_DOMAIN_DIRECT_OUTBOUND | DS_DOMAIN_DIRECT_INBOUND))
+        {
+        }
+
+        public DomainTrusts(TRUST_FLAGS flags)
         {
             uint count;
-            int result = DsEnumerateDomainTrustsW(null, DS_DOMAIN_IN_FOREST | DS_DOMAIN_DIRECT_OUTBOUND | DS_DOMAIN_DIRECT_INBOUND, out _buffer, out count);
+            int result = DsEnumerateDomainTrustsW(null, (uint)flags, out _buffer, out count);
             if (result != 0)
             {
                 throw new System.ComponentModel.Win32Exception(result);
@@ -52,6 +72,22 @@ namespace PellaLor.Common.UserDirectory.LDAP
             {
                 _trusts[i] = (DS_DOMAIN_TRUSTS)Marshal.PtrToStructure(new IntPtr(_buffer.ToInt64() + i * size), typeof(DS_DOMAIN_TRUSTS));
             }
+        }
+
+        /// <summary>
+        /// The NetBIOS name of the trusted domain of a DNS name; the name itself when no trust has it.
+        /// </summary>
+        public static string ConvertDnsDomainNameToNetbiosDomainName(string dnsDomainName)
+        {
+            using (DomainTrusts trusts = new DomainTrusts(TRUST_FLAGS.ALL_TRUSTS))
+            {
+                for (int index = 0; index != trusts._trusts.Length; index++)
+                {
+                    if (string.Equals(trusts._trusts[index].DnsDomainName, dnsDomainName, StringComparison.OrdinalIgnoreCase))
+                        return trusts._trusts[index].NetbiosDomainName;
+                }
+            }
+            return dnsDomainName;
         }
 
         public uint Count

@@ -97,9 +97,15 @@ namespace PellaLor.Common.Platform
 		/// </summary>
 		Windows2000 = Windows2000_Workstation,
 		/// <summary>
-		/// The names the SMTP edition's firewall configurator (032) gives Windows Vista, Server 2008, Seven and Server 2008 R2
+		/// The names the Exchange edition (058) gives Vista, the 2003 server class (Small Business Server 2003) and no known
+		/// system (the machine ID of an uninstall)
 		/// </summary>
 		Vista = WindowsVista,
+		OperatingSystemClassMicrosoftVer2003 = Windows2003,
+		Off = Unknown,
+		/// <summary>
+		/// The names the SMTP edition's firewall configurator (032) gives Windows Vista, Server 2008, Seven and Server 2008 R2
+		/// </summary>
 		Server2008 = Windows2008,
 		Win7 = Windows7,
 		Server2008R2 = Windows2008R2,

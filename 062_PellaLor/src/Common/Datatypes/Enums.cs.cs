@@ -48,14 +48,24 @@ namespace PellaLor.Common.Datatypes
 		/// </summary>
 		Both = Unknown,
 		/// <summary>
+		/// The name the event sink's filter result of 044 gives <see cref="Unknown"/>: the sink keeps the mail's read state as it is.
+		/// </summary>
+		DoNotCare = Unknown,
+		/// <summary>
+		/// The names the Exchange edition (058) gives the three states: not determined yet, yes or supported, no or not supported.
+		/// </summary>
+		Undetermined = Unknown,
+		Yes = True,
+		Supported = True,
+		No = False,
+		NotSupported = False,
+		/// <summary>
 		/// The names of the SMTP edition (032): its recipient test's results and its cluster manager's answer whether
 		/// this machine is the cluster's server.
 		/// </summary>
 		eUnknown = Unknown,
 		eFalse = False,
 		eTrue = True,
-		No = False,
-		Yes = True,
 		/// <summary>
 		/// The SMTP edition's answer for a recipient whose test at its mail server was queued (032): not known yet.
 		/// </summary>

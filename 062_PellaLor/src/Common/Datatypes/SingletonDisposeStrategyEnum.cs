@@ -49,6 +49,14 @@ namespace PellaLor.Common.Datatypes
         adExplicit = Normal,
         iDisposeWithContainer = Normal,
         CallOnceATexitExecutionAborting = Normal,
+        // and the names of the Exchange edition's singletons (058): disposed among the ordinary ones
+        ImmediateDispose = Normal,
+        ManagedSingleton = Normal,
+        NonSharedInstance = Normal,
+        NotifyParentContainer = Normal,
+        ObjectContainerReleaseAll = Normal,
+        ShutdownStrategy = Normal,
+        Unbound = Normal,
         EAGER = Normal,
         DisposeOnlyWhenLastUnreferenced = Normal,
         // and the SMTP edition's database conversion log (032): disposed among the ordinary ones

@@ -45,6 +45,14 @@ namespace PellaLor.Common.Net.Mail.Mime
         CONTENT_ID = 26,
         ERRORS_TO = 27,
         /// <summary>
+        /// A recipient the event sink adds to the mail (name: the address), beside the plain headers it sets.
+        /// </summary>
+        Recipient = 29,
+        /// <summary>
+        /// The subject the Exchange edition writes into a stored mail of the Exchange 2000/2003 store (its own property there).
+        /// </summary>
+        MdbSubject = SUBJECT,
+        /// <summary>
         /// The Delivered-To header, which the SMTP edition's notification manager takes off the mails it sends (032).
         /// </summary>
         DELIVERED_TO = 28,

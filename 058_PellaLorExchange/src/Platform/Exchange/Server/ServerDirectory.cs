@@ -5,6 +5,7 @@ using System.Text;
 using PellaLor.Common;
 using PellaLor.Common.UserDirectory.LDAP;
 using PellaLor.Common.Data;
+using static PellaLor.Common.Data.ConfigurationFileManager;
 using PellaLor.Common.Diagnostics;
 using System.DirectoryServices;
 using PellaLor.Exchange.UserDirectory;
@@ -802,7 +803,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server
                     {
                         if (ActivityLog.Enabled)
                         {
-                            ActivityLog.LogActivityEvent(ActivityTypeEnum.Startup, ActivityStatusEnum.Verbose, "Found Exchange Server Registration:" + Environment.NewLine + exchangeServerInstance.ToString() + Environment.NewLine);
+                            ActivityLog.LogActivityEvent(ActivityTypeEnum.Startup, ActivityStatusEnum.Verbose, "Found Exchange Server Registration:" + System.Environment.NewLine + exchangeServerInstance.ToString() + System.Environment.NewLine);
                         }
                     }
 

@@ -12,6 +12,8 @@ using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Policy;
 using PellaLor.Common.Policy.Filter;
 using PellaLor.Common.Threading;
+// the settings of the greylisting filter are those of the enterprise line (044 maps this edition's older serialized type to them)
+using GreylistingFilterSettings = PellaLor.Enterprise.Policy.Filter.Greylisting.GreylistingFilterSettings;
 
 namespace PellaLor.Exchange.Policy.Filter.Greylisting
 {
@@ -150,7 +152,7 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
         /// <summary>
         /// Gets the information provider.
         /// </summary>
-        public override IMailFilterInformationProvider InformationProvider
+        public override MailFilterInformationProviderBase InformationProvider
         {
             get { return _informationProvider; }
         }
@@ -247,7 +249,7 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
 		/// </summary>
 		/// <param name="currentTransactionState">The current transaction state.</param>
 		/// <returns><c>true</c> unless the message is already classified as spam.</returns>
-		protected override bool ShouldProcessMessage(MailFilterResponseEnum currentTransactionState)
+		public override bool ShouldProcessMessage(MailFilterResponseEnum currentTransactionState)
 		{
 			// Messages already marked as spam skip this filter, so they never update the linger
 			// data.
@@ -260,7 +262,7 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
         /// <param name="settings">
         /// The settings.
         /// </param>
-        protected override void LoadSettingsCallback(ISettings settings)
+        protected override void LoadSettingsCallback(IMailFilterSettings settings)
         {
             LoadSettingsCallback(settings as GreylistingFilterSettings);
         }

@@ -1,14 +1,19 @@
 using System;
+using System.Runtime.Serialization;
+using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Exchange.Policy.Filter.Greylisting.Web;
+// the settings of the greylisting filter are those of the enterprise line (044 maps this edition's older serialized type to them)
+using GreylistingFilterSettings = PellaLor.Enterprise.Policy.Filter.Greylisting.GreylistingFilterSettings;
 
 namespace PellaLor.Exchange.Policy.Filter.Greylisting
 {
+    [Serializable]
     internal sealed class GreylistingFilterInformationProvider
-        : IMailFilterInformationProvider
+        : MailFilterInformationProviderBase
     {
         private readonly MailDirectionEnum
             _mailDirection;
@@ -21,14 +26,20 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
         {
         }
 
+        private GreylistingFilterInformationProvider(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+
         internal GreylistingFilterInformationProvider(MailDirectionEnum mailDirection)
+            : base(mailDirection, Inbound.GreylistingFilter.MODULE_GUID)
         {
             _mailDirection = mailDirection;
         }
 
         #region IMailFilterInformationProvider Members
 
-        public Type WebGlobalSettingsAdministration
+        public override Type WebGlobalSettingsAdministration
         {
             get
             {
@@ -36,7 +47,7 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
             }
         }
 
-        public Type WebUserSettingsAdministration
+        public override Type WebUserSettingsAdministration
         {
             get
             {
@@ -46,7 +57,7 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
             }
         }
 
-        public Type OutlookToolbarSettingsAdministration
+        public override Type OutlookToolbarSettingsAdministration
         {
             get
             {
@@ -54,19 +65,19 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
             }
         }
 
-        public ISettings CreateDefaultGlobalSettings()
+        public override IMailFilterSettings CreateDefaultGlobalSettings()
         {
             return new GreylistingFilterSettings();
         }
 
-        public IMailFilterUserSettings CreateDefaultUserSettings()
+        public override IMailFilterUserSettings CreateDefaultUserSettings()
         {
             // Null pairs with the missing user settings page: the filter keeps no per-user
             // settings.
             return null;
         }
 
-        public int DefaultFilterOrder
+        public override int DefaultFilterOrder
         {
             get
             {
@@ -76,7 +87,7 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
             }
         }
 
-        public MailFilterLicenseTypeRequiredEnum LicenseTypeRequired
+        public override MailFilterLicenseTypeRequiredEnum LicenseTypeRequired
         {
             get
             {
@@ -84,7 +95,7 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
             }
         }
 
-        public bool ShouldFilterEmail(ISolutionUser user)
+        public override bool ShouldFilterEmail(ISolutionUser user)
         {
             // Filters only when the EnableGreyListingFilter bit is set in the user's flags; other
             // bits are ignored. The cast throws InvalidCastException for users that are not
@@ -92,12 +103,27 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
             return (((IPluginUser) user).UserState & UserStateEnum.EnableGreyListingFilter) == UserStateEnum.EnableGreyListingFilter;
         }
 
-        public MailDirectionEnum SupportedMailDirection
+        public new MailDirectionEnum SupportedMailDirection
         {
             get
             {
                 return _mailDirection;
             }
+        }
+
+        public override string GetMailFilterTitle(int languageID)
+        {
+            return GreylistingFilterTextResource.GetText(languageID, 0);
+        }
+
+        public override string GetMailFilterDescription(int languageID)
+        {
+            return GreylistingFilterTextResource.GetText(languageID, 1);
+        }
+
+        public override MailFilterProcessingResultTypeEnum ProcessingResultTypes
+        {
+            get { return MailFilterProcessingResultTypeEnum.Greylisting; }
         }
 
         #endregion

@@ -5,6 +5,7 @@ using System.Security.Principal;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Datatypes.Collections;
+using PellaLor.Common.UserDirectory;
 using PellaLor.Exchange.Ex2007WebServices;
 using PellaLor.Exchange.Security;
 using PellaLor.Exchange.UserDirectory;
@@ -213,6 +214,13 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2007
 		}
 
 		/// <exclude />
+		/// <summary>
+		/// Exchange 2007 has no conversations (its web services know no conversation IDs).
+		/// </summary>
+		public AutoDisposableList<IMailboxMail> GetMailsFromConversationIDs(string[] conversationIDs, bool includeMimeContent) {
+			throw new NotSupportedException();
+		}
+
 		public AutoDisposableList<IMailboxMail> GetMails(string[] msgIDs, bool includeMimeContent) {
 			int messageCount = msgIDs.Length;
 
