@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Net;
+using System.Text.RegularExpressions;
 using System.Threading;
 using PellaLor.Common;
 using PellaLor.Common.Data;
@@ -8,6 +10,7 @@ using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.Client.Service;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Platform.IPC.Client;
+using PellaLor.Common.Policy.Filter.Language;
 using PellaLor.Common.Policy.Filter.Sender;
 using PellaLor.Common.Policy.PolicyAction;
 using PellaLor.Common.Policy.Settings;
@@ -20,6 +23,7 @@ using PellaLor.MailGateway.UserDirectory.DatabaseDirectory;
 using PellaLor.Tests.WebAdministration;
 using Xunit;
 
+using InboundLanguageFilter = PellaLor.Common.Policy.Filter.Language.Inbound.LanguageFilter;
 using InboundSenderFilter = PellaLor.Common.Policy.Filter.Sender.Inbound.SenderFilter;
 
 namespace PellaLor.Tests.MailGateway
@@ -42,8 +46,8 @@ namespace PellaLor.Tests.MailGateway
 		private readonly Guid _userID = Guid.NewGuid();
 		private readonly Guid _policyGuid = Guid.NewGuid();
 
-		/// <summary>An installation whose database holds the mailbox, its domain and its policy.</summary>
-		private GatewayInstallation Install()
+		/// <summary>An installation whose database holds the mailbox, its domain and its policy (with the filters given beside the sender filter).</summary>
+		private GatewayInstallation Install(params PolicyMailFilterSettings[] filters)
 		{
 			GatewayInstallation installation = new GatewayInstallation();
 			installation.SaveSettings(delegate(PellaLor.MailGateway.Data.MailGatewayDataManager dataManager)
@@ -59,6 +63,7 @@ namespace PellaLor.Tests.MailGateway
 				senderFilter.GlobalBlackListDomains = new[] { "bad.test" };
 				PolicySettings policy = new PolicySettings(_policyGuid, PluginUsergroupConstants.DEFAULT_USERGROUPID, "Default", true);
 				policy.GetMailFilterSettings(MailDirectionEnum.Inbound).Add(new PolicyMailFilterSettings(InboundSenderFilter.MODULE_GUID, MailFilterLicenseTypeRequiredEnum.SenderFilter, senderFilter));
+				policy.GetMailFilterSettings(MailDirectionEnum.Inbound).AddRange(filters);
 				policy.GetBlockActionsSettings(MailDirectionEnum.Inbound).Add(new PolicyActionSettings(INBOUND_QUARANTINE, PolicyActionTypeEnum.Block, null));
 				PolicySettingsListEx policies = new PolicySettingsListEx();
 				policies.Policies.Add(policy);
@@ -139,6 +144,45 @@ namespace PellaLor.Tests.MailGateway
 				PolicyMailFilterSettings senderFilter = stored.GetPolicy(_policyGuid).GetMailFilterSettings(MailDirectionEnum.Inbound)
 					.Find(filter => filter.MailFilterGuid == InboundSenderFilter.MODULE_GUID);
 				Assert.Equal(new[] { "bad.test", "worse.test" }, ((SenderFilterSettings)senderFilter.Settings).GlobalBlackListDomains);
+			}
+		}
+
+		[Fact]
+		public void TheCoreLogOfAFilteredMailIsWrittenWhereItsSettingsName()
+		{
+			// the language filter asks the native core's session of the mail for its languages and hands on its trace; it
+			// runs unless it is set to skip no language
+			LanguageFilterSettings languageFilter = new LanguageFilterSettings();
+			languageFilter.LanguageIDs = new uint[] { 1031 };
+			using (GatewayInstallation installation = Install(new PolicyMailFilterSettings(InboundLanguageFilter.MODULE_GUID,
+				MailFilterLicenseTypeRequiredEnum.Premium, languageFilter)))
+			{
+				// the core log's settings in the LogSettings section of the shared configuration turn its trace on
+				string configuration = Path.Combine(installation.ConfigurationPath, "SharedConfiguration.xml");
+				File.WriteAllText(configuration, File.ReadAllText(configuration).Replace("</LogSettings>", "<CoreLog><Enabled>true</Enabled></CoreLog></LogSettings>"));
+				using (new GatewayBehindLogin(installation))
+				{
+					Assert.StartsWith("250", installation.SendMail("someone@sender.test", Mailbox, "Core trace"));
+
+					// under the installation's Logs\SMTP (the gateway's log path): the time, the mail's Message-ID, the
+					// session's handle and the trace's header, then the records the core gave (the stand-in gives none)
+					string folder = Path.Combine(installation.Root, "Logs", "SMTP", "CoreLogs");
+					string log = string.Empty;
+					for (int attempt = 0; attempt != 300 && !Regex.IsMatch(log, "\\t<\\w+@sender\\.test>\\t[1-9]\\d*\\tLanguage"); attempt++)
+					{
+						Thread.Sleep(200);
+						log = Directory.Exists(folder) ? string.Join(string.Empty, Array.ConvertAll(Directory.GetFiles(folder, "Core_*"), ReadShared)) : string.Empty;
+					}
+					Assert.Matches("\\t<\\w+@sender\\.test>\\t[1-9]\\d*\\tLanguage", log);
+				}
+			}
+		}
+
+		private static string ReadShared(string file)
+		{
+			using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+			{
+				return reader.ReadToEnd();
 			}
 		}
 
