@@ -16,3 +16,6 @@
 // The SMTP edition's service assembly (032, bin/SYNENOR.dll) uses the framework's internal helpers (the Active Directory
 // helper, the kernel's handles), as 017 does from PellaLor.Common.dll.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("SYNENOR")]
+// The SMTP edition's administration site (018, bin/PellaLorSMTPAdmin.dll) reads the licences' internal extended
+// properties (LicenseData.ExtendedProperties, 038) and uses the web framework's internal classes (042).
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLorSMTPAdmin")]
