@@ -12,7 +12,7 @@ using PellaLor.Common.Resources.Text;
 using PellaLor.Common.License;
 using static PellaLor.Common.Conversion;
 using PellaLor.Common.UserDirectory;
-using static PellaLor.Common.Functions;
+using static System.Web.HttpUtility;
 using static PellaLor.Common.Configuration;
 
 namespace PellaLor.SMTP.Administration

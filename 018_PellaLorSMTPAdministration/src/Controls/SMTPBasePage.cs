@@ -47,6 +47,12 @@ namespace PellaLor.SMTP.Administration.Controls {
 		internal const string GET_REQUEST_USERGROUP_IDENTIFIER = "ug";
 
 		/// <summary>
+		/// The solution's name: the name of the login assistant's cookie (with SecurityHelper.TEMP_COOKIE_NAMEPOSTFIX, the
+		/// temporary one that SMTPLoginAssistantUrlRewrite sets) and the solution's page on the vendor's site.
+		/// </summary>
+		protected const string SolutionName = "SFSMTP";
+
+		/// <summary>
 		/// Common phrase used as title of the popup boxes.
 		/// </summary>
 		private const int COMMON_PHRASE_HELP = 169;
@@ -625,13 +631,13 @@ namespace PellaLor.SMTP.Administration.Controls {
 				foreach (PellaLor.Common.Plugin.v1.UserDirectory.IPluginUser user in CacheManager.GetUserList(true).GetUsergroupUsers(usergroupID)) {
 					if (licenseTypeToValidate == PellaLor.SMTP.License.SMTPLicenseKeyTypeEnum.SMTPGatewayServer) {
 						// count all users with filtering enabled
-						if ((user.UserState & PellaLor.Common.Plugin.v1.UserDirectory.UserStateEnum.FilteringEnabled) == PellaLor.Common.Plugin.v1.UserDirectory.UserStateEnum.FilteringEnabled)  {
+						if ((user.UserState & PellaLor.Common.UserDirectory.UserStateEnum.FilteringEnabled) == PellaLor.Common.UserDirectory.UserStateEnum.FilteringEnabled)  {
 							requiredProductCount++;
 						}
 					}
 					else if (licenseTypeToValidate == PellaLor.SMTP.License.SMTPLicenseKeyTypeEnum.VIRUSfighterServer) {
 						// count all users with TOPServer enabled
-						if ((user.UserState & PellaLor.Common.Plugin.v1.UserDirectory.UserStateEnum.TOPServerEnabled) == PellaLor.Common.Plugin.v1.UserDirectory.UserStateEnum.TOPServerEnabled) {
+						if ((user.UserState & PellaLor.Common.UserDirectory.UserStateEnum.TOPServerEnabled) == PellaLor.Common.UserDirectory.UserStateEnum.TOPServerEnabled) {
 							requiredProductCount++;
 						}
 					}

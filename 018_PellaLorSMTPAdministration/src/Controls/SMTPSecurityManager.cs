@@ -41,7 +41,7 @@ namespace PellaLor.SMTP.Administration.Controls
                     {
                         string userData = ticket.UserData;
                         if (userData != null && userData.Length > 0)
-                            return Cryptography.DecryptUrl(Functions.QueryStringToNameValueCollection(userData));
+                            return Cryptography.DecryptUrl(PellaLor.Enterprise.Tools.CommonFunc.QueryStringToNameValueCollection(userData));
                     }
                 }
             }

@@ -198,7 +198,7 @@ namespace PellaLor.SMTP.Administration.Controls
 			int row = 0;
 			bool isFirstInRow = true;
 
-			foreach (Data.Schemas.InstallationDetails.FiltersRow filterDetail in CacheManager.GetInstallationDetails(true).Filters.Rows)
+			foreach (PellaLor.SMTP.Data.Schemas.InstallationDetails.FiltersRow filterDetail in CacheManager.GetInstallationDetails(true).Filters.Rows)
 			{
 				// A filter that is allowed but marked FilterHide gets no cell.
 				if (plugins.Contains(filterDetail.FilterGUID) && !filterDetail.FilterHide)

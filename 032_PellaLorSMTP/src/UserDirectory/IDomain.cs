@@ -24,7 +24,16 @@ namespace PellaLor.SMTP.UserDirectory
         // The name the hosted trial gives its domains: their mailboxes are detected until the trial's date
         TrialSolution = AutoDetectMailboxes,
         // The name the mail processor's recipient test gives a domain whose recipients pass through when the domain has a route
-        KnownMailboxes = PassThrough
+        KnownMailboxes = PassThrough,
+        // The names the administration site (018) gives the types: its domain dialog's choices, and its domain grid's
+        // older names, each shown with the text of the type it stands for (pass through, reject unknown, catch-all
+        // mailbox, auto-detect mailboxes)
+        UseCatchAll = UseCatchAllMailbox,
+        RejectAllUnknown = RejectUnknownRecipients,
+        BiDirectional = PassThrough,
+        Out = RejectUnknownRecipients,
+        In = UseCatchAllMailbox,
+        Communigate = AutoDetectMailboxes
     }
 
     /// <summary>

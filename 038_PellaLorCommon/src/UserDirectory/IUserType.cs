@@ -96,7 +96,10 @@ namespace PellaLor.Common.UserDirectory
     TrialSolution = AnyFilteringEnabled,
     // The state the SMTP edition's Active Directory directory gives a user it reads before the stored user or the
     // usergroup sets it (032): spam filtering
-    FilteringOnlyNotified = FilterEnabled
+    FilteringOnlyNotified = FilterEnabled,
+    // The name the SMTP edition's site (018) gives the flag it counts against the VIRUSfighter licence (TOPServer: the
+    // antivirus product's server)
+    TOPServerEnabled = AntivirusEnabled
   }
 
   public enum UserTypeEnum : byte

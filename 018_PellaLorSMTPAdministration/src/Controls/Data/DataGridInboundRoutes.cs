@@ -18,6 +18,14 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 	public sealed partial class DataGridInboundRoutes : DataGridRoutes
 	{
 		/// <summary>
+		/// The grid as the pages' markup creates it: every one of its 6 columns shown.
+		/// </summary>
+		public DataGridInboundRoutes()
+			: base(new ColumnState[] { ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED })
+		{
+		}
+
+		/// <summary>
 		/// Columns are checked in a fixed order: ID, status, name, address, configure, delete. The
 		/// _columnStates passed to the constructor must follow this order and hold at least six
 		/// entries, because each check reads the next index whether or not the column before it was

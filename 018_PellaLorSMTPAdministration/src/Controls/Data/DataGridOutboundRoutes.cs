@@ -17,6 +17,14 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 {
 	public sealed class DataGridOutboundRoutes : DataGridRoutes
 	{
+		/// <summary>
+		/// The grid as the pages' markup creates it: every one of its 8 columns shown.
+		/// </summary>
+		public DataGridOutboundRoutes()
+			: base(new ColumnState[] { ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED })
+		{
+		}
+
         #region Properties
         public event EventHandler ConfigureRoute;
         public event EventHandler DeleteRoute;

@@ -16,6 +16,9 @@ namespace PellaLor.SMTP.Administration.Resources.Text {
 		internal const int TextIDUsername = 0;
 		internal const int TextIDEmailAddresses = 1;
 		internal const int TextIDFullName = 2;
+		// the names the policy change grid gives the e-mail address and full name columns' headers
+		internal const int TextIDEmail = TextIDEmailAddresses;
+		internal const int TextIDName = TextIDFullName;
 
 		/// <summary>
 		/// The textID must be 0, 1 or 2. Any other value throws IndexOutOfRangeException.

@@ -18,6 +18,10 @@ namespace PellaLor.SMTP.Administration.Resources.Text
 		internal const int TextIDFullName = 2;
 		internal const int TextIDEmailAddress = 3;
 		internal const int TextIDSearchForAMailbox = 4;
+		// the names the search control gives its title, its choose button and the e-mail address field
+		internal const int TextIDSearchMailbox = TextIDSearchForAMailbox;
+		internal const int TextIDAddMailbox = TextIDChooseMailbox;
+		internal const int TextIDEmailAddresses = TextIDEmailAddress;
 
 		private static readonly string[] TEXT = {
 			#region English

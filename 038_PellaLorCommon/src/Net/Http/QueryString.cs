@@ -25,6 +25,33 @@ namespace PellaLor.Common.Net.Http
 			_address = queryStart == -1 ? url : url.Substring(0, queryStart);
 			_parameters = HttpUtility.ParseQueryString(queryStart == -1 ? String.Empty : url.Substring(queryStart + 1));
 		}
+
+		/// <summary>
+		/// Reads the address of a page's request from its last slash on ("/Page.aspx"), with the request's parameters
+		/// (the links the site's pages build to themselves).
+		/// </summary>
+		public QueryString(System.Web.UI.Page page)
+			: this(page.Request.Url.AbsolutePath.Substring(page.Request.Url.AbsolutePath.LastIndexOf('/')) + page.Request.Url.Query)
+		{
+		}
+		#endregion
+
+		#region methods
+		/// <summary>
+		/// Sets a parameter, replacing its value where it is already there.
+		/// </summary>
+		public void SetParameter(string name, string value)
+		{
+			_parameters[name] = value;
+		}
+
+		/// <summary>
+		/// Removes a parameter.
+		/// </summary>
+		public void RemoveParameter(string name)
+		{
+			_parameters.Remove(name);
+		}
 		#endregion
 
 		#region properties

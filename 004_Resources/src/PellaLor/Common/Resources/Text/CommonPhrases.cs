@@ -528,7 +528,11 @@ namespace PellaLor.Common.Resources.Text
             { 472, "The changes take effect when they are saved." },
             { 473, "Learn more about greylisting" },
             { 474, "Mails to the recipients are delayed until their sender tries again." },
-            { 475, "Header name" }
+            { 475, "Header name" },
+            // the texts of the SMTP site's (018) service state and its user group dialog (CommonTextEnum)
+            { 476, "The administration service does not answer" },
+            { 477, "The service is not running" },
+            { 478, "Global administration" }
         };
 
         /// <summary>

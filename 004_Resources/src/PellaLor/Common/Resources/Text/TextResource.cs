@@ -764,6 +764,14 @@ namespace PellaLor.Common.Resources.Text
         }
 
         /// <summary>
+        /// HTMLFormatText with the product's name as the solution name (the SMTP site's about page).
+        /// </summary>
+        public static string HTMLFormatText(string text)
+        {
+            return HTMLFormatText(text, WhitelabelConfiguration.ProductName);
+        }
+
+        /// <summary>
         /// Unlike PrepareText, unknown tags are dropped, no placeholders are produced, and
         /// |SOLUTIONNAME| is replaced by the given name.
         /// </summary>
