@@ -13,6 +13,14 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 {
     public sealed class DataGridMailboxesStatistics : Common.Web.Controls.Data.DataGrid, ISMTPTextSection, ITextSection
     {
+        /// <summary>
+        /// The grid as the pages create it: every one of its 6 columns shown.
+        /// </summary>
+        public DataGridMailboxesStatistics()
+            : base(new ColumnState[] { ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED })
+        {
+        }
+
         public enum MailboxStatisticsTypeEnum : byte { Top10, All }
         public MailboxStatisticsTypeEnum MailboxStatisticsType
         {

@@ -16,6 +16,14 @@ using SortableColumn = PellaLor.Common.Web.Controls.SortableColumn;
 
   public sealed class DataGridProductKeys : PellaLor.Common.Web.Controls.Data.DataGrid
   {
+    /// <summary>
+    /// The grid as the pages create it: every one of its 7 columns shown.
+    /// </summary>
+    public DataGridProductKeys()
+      : base(new ColumnState[] { ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED })
+    {
+    }
+
     public override void CreateColumns()
     {
       base.InitializeColumns();

@@ -23,6 +23,14 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 	/// </summary>
 	public sealed class DataGridUsergroupLicenses : DataGrid
 	{
+		/// <summary>
+		/// The grid as the pages create it: every one of its 7 columns shown.
+		/// </summary>
+		public DataGridUsergroupLicenses()
+			: base(new ColumnState[] { ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED })
+		{
+		}
+
 		#region GetPropertyValue() method
 		/// <summary>
 		/// Any Guid property value is shown as the name of the usergroup with that ID, looked up in

@@ -67,7 +67,8 @@ namespace PellaLor.SMTP.Data.Schemas
                 Columns.Add("UserDirectoryType", typeof(byte));
                 Columns.Add("Is64Bit", typeof(bool));
                 Columns.Add("IsTrial", typeof(bool));
-                Columns.Add("IsBlocked", typeof(bool));
+                // the name the site's pages (018 SMTPBasePage) read the blocked installation by
+                Columns.Add("InstallationBlocked", typeof(bool));
                 Columns.Add("IsPro", typeof(bool));
                 Columns.Add("InstallationPath", typeof(string));
                 Columns.Add("PlatformName", typeof(string));
@@ -116,7 +117,7 @@ namespace PellaLor.SMTP.Data.Schemas
             public byte UserDirectoryType { get { return (byte)this["UserDirectoryType"]; } set { this["UserDirectoryType"] = value; } }
             public bool Is64Bit { get { return (bool)this["Is64Bit"]; } set { this["Is64Bit"] = value; } }
             public bool IsTrial { get { return (bool)this["IsTrial"]; } set { this["IsTrial"] = value; } }
-            public bool IsBlocked { get { return (bool)this["IsBlocked"]; } set { this["IsBlocked"] = value; } }
+            public bool IsBlocked { get { return (bool)this["InstallationBlocked"]; } set { this["InstallationBlocked"] = value; } }
             public bool IsPro { get { return (bool)this["IsPro"]; } set { this["IsPro"] = value; } }
             public string InstallationPath { get { return this["InstallationPath"] as string; } set { this["InstallationPath"] = value; } }
             public string PlatformName { get { return this["PlatformName"] as string; } set { this["PlatformName"] = value; } }

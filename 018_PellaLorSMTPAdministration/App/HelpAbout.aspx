@@ -1,0 +1,12 @@
+<%@ Page Language="C#" Inherits="PellaLor.SMTP.Administration.HelpAbout" %>
+<%@ Register TagPrefix="c0" Namespace="PellaLor.SMTP.Administration.Controls" Assembly="PellaLorSMTPAdmin" %>
+<%@ Register TagPrefix="c1" Namespace="System.Web.UI.WebControls" Assembly="System.Web" %>
+<%@ Register TagPrefix="c2" Namespace="System.Web.UI" Assembly="System.Web" %>
+<%@ Register TagPrefix="c3" Namespace="PellaLor.Common.Web.Controls" Assembly="PellaLor.Common" %>
+<c3:ContentContainer ID="SFContainer" MasterPageFile="~/PellaLorMaster.ascx" runat="server">
+<c3:Content ID="MasterContent" runat="server">
+<c0:ContentTitleControl ID="_ctrlContentTitle" runat="server" />
+<c1:Label ID="_lblStaticHelpAboutTitle" runat="server" />
+<c2:LiteralControl ID="_lblStaticHelpAboutInformation" runat="server" />
+</c3:Content>
+</c3:ContentContainer>

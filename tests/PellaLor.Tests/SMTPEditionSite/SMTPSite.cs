@@ -1,0 +1,305 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Web;
+using PellaLor.Common;
+using PellaLor.Common.Plugin.v1.UserDirectory;
+using PellaLor.Common.Security;
+using PellaLor.Common.UserDirectory;
+using PellaLor.SMTP.Data;
+using PellaLor.SMTP.UserDirectory;
+using PellaLor.Tests.SMTPEdition;
+
+namespace PellaLor.Tests.SMTPEditionSite
+{
+	/// <summary>
+	/// An installation of the SMTP edition of its own, laid out as the README's: the programs in App/bin (the installation
+	/// is bin/../..), the shared site files of bin/App and the site's own of bin/SMTPAdmin in App, the shared configuration
+	/// in db/Configuration and Mono's machine registry in a folder of its own. SYNENOR (`SFService.exe Launch SYNENOR.dll`)
+	/// and the web server serving the site (`SFService.exe Launch SFW3C.dll`) run under mono-service on 127.0.0.1 and free
+	/// ports: the web server's in the Webserver section of the shared configuration, the IPC port in the installation key
+	/// of the registry (the service) and in the site's web.config (the site); the licence server is the stand-in, which
+	/// refuses. Its database holds the administrator's mailbox (the database directory's, with its password hash), as the
+	/// administration saves one.
+	/// </summary>
+	public sealed class SMTPSite : IDisposable
+	{
+		public const string AdministratorName = "administrator";
+		public const string AdministratorPassword = "Secret-4711";
+
+		public readonly string Root = Path.Combine(Path.GetTempPath(), "smtpsite-" + Guid.NewGuid().ToString("N"));
+		public readonly int WebPort = SMTPServiceTests.FreePort();
+		public readonly int IpcPort = SMTPServiceTests.FreePort();
+		private readonly List<Process> _processes = new List<Process>();
+
+		public SMTPSite()
+		{
+			try
+			{
+				SMTPServiceTests.CopyFolder(TestEnvironment.BinPath, Programs);
+				// the site's own web.config and Global.asax in place of the shared ones
+				foreach (string file in Directory.GetFiles(Path.Combine(Programs, "SMTPAdmin")))
+				{
+					File.Delete(Path.Combine(Programs, "App", Path.GetFileName(file)));
+				}
+				foreach (string folder in new[] { "App", "SMTPAdmin" })
+				{
+					SMTPServiceTests.CopyFolder(Path.Combine(Programs, folder), Site);
+					Directory.Delete(Path.Combine(Programs, folder), true);
+				}
+				Directory.CreateDirectory(Path.Combine(Root, "db", "Configuration"));
+				File.WriteAllText(Path.Combine(Root, "db", "Configuration", "SharedConfiguration.xml"),
+					"<?xml version=\"1.0\"?><Root><Webserver><NetworkInterface>127.0.0.1</NetworkInterface><Port>" + WebPort
+					+ "</Port><SecurityType>1</SecurityType></Webserver></Root>");
+				string installationKey = Path.Combine(Root, "registry", "LocalMachine", "software", "pellalor enterprise", "exchange", "installation");
+				Directory.CreateDirectory(installationKey);
+				File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + IpcPort + "</value></values>");
+				Configuration.WriteWebConfigAppSettingsValue(Path.Combine(Site, "web.config"), "IpcTcpPort", IpcPort.ToString());
+				int licenseServerPort = SMTPServiceTests.FreePort();
+				string settings = Path.Combine(Programs, "SYNENOR.dll.config");
+				File.WriteAllText(settings, File.ReadAllText(settings).Replace("127.0.0.1:8088", "127.0.0.1:" + licenseServerPort));
+
+				SaveSettings(delegate(SMTPDataManager dataManager)
+				{
+					dataManager.SetUserInformation(new DatabaseDirectoryUser(Guid.NewGuid(), AdministratorName, AdministratorName,
+						Hashing.SHA256Hash(AdministratorPassword), "administrator@local.test", new string[0], PluginUsergroupConstants.DEFAULT_USERGROUPID,
+						UserStateEnum.FilterEnabled, UserTypeEnum.User, Guid.Empty, Guid.Empty, 2057, SecurityTypeEnum.SolutionAdministration));
+				});
+
+				Start("mono", "LicenseServer.exe " + licenseServerPort);
+				Launch("SYNENOR.dll", IpcPort);
+				Launch("SFW3C.dll", WebPort);
+			}
+			catch
+			{
+				Dispose();
+				throw;
+			}
+		}
+
+		public string Site
+		{
+			get { return Path.Combine(Root, "App"); }
+		}
+
+		public string Programs
+		{
+			get { return Path.Combine(Site, "bin"); }
+		}
+
+		/// <summary>Saves settings into the installation's database through the service's data manager, before it starts.</summary>
+		public void SaveSettings(Action<SMTPDataManager> save)
+		{
+			string originalDatabasePath = Configuration.DefaultDatabasePath;
+			Configuration.DefaultDatabasePath = Path.Combine(Root, "db", "SQLite");
+			SMTPDataManager dataManager = SMTPDataManager.Current;
+			try
+			{
+				save(dataManager);
+			}
+			finally
+			{
+				dataManager.Dispose();
+				Configuration.DefaultDatabasePath = originalDatabasePath;
+			}
+		}
+
+		private Process Start(string program, string arguments)
+		{
+			ProcessStartInfo startInfo = new ProcessStartInfo(program, arguments);
+			startInfo.UseShellExecute = false;
+			startInfo.WorkingDirectory = Programs;
+			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
+			Process process = Process.Start(startInfo);
+			_processes.Add(process);
+			return process;
+		}
+
+		/// <summary>Starts `SFService.exe Launch assembly` under mono-service and waits until it listens on the port.</summary>
+		private void Launch(string assembly, int port)
+		{
+			Process service = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(Root, assembly + ".lock") + "\" SFService.exe Launch " + assembly);
+			for (int attempt = 0; attempt != 600 && !service.HasExited; attempt++)
+			{
+				try
+				{
+					using (TcpClient client = new TcpClient())
+					{
+						client.Connect(IPAddress.Loopback, port);
+						return;
+					}
+				}
+				catch (SocketException)
+				{
+					Thread.Sleep(200);
+				}
+			}
+			throw new InvalidOperationException(assembly + " does not listen on port " + port);
+		}
+
+		public void Dispose()
+		{
+			// the service host stops the service on SIGTERM
+			foreach (Process process in _processes)
+			{
+				TestEnvironment.Terminate(process, 30000);
+				process.Dispose();
+			}
+			try
+			{
+				Directory.Delete(Root, true);
+			}
+			catch (IOException)
+			{
+			}
+		}
+	}
+
+	/// <summary>
+	/// A browser of the site: it keeps the site's cookies and posts a page's form back as its script does, the secure text
+	/// boxes' values encrypted with the public key the page holds.
+	/// </summary>
+	internal sealed class SMTPSiteClient
+	{
+		private readonly SMTPSite _site;
+		private readonly CookieContainer _cookies = new CookieContainer();
+
+		public SMTPSiteClient(SMTPSite site)
+		{
+			_site = site;
+		}
+
+		/// <summary>The location a redirecting answer names, else null; the page's text in body.</summary>
+		public HttpStatusCode Send(string path, IDictionary<string, string> form, out string body, out string location)
+		{
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + _site.WebPort + path);
+			request.CookieContainer = _cookies;
+			request.AllowAutoRedirect = false;
+			request.Timeout = 300000;
+			// the product's server closes a connection after its answer unless asked to keep it
+			request.KeepAlive = false;
+			if (form != null)
+			{
+				StringBuilder data = new StringBuilder();
+				foreach (KeyValuePair<string, string> field in form)
+				{
+					data.Append(data.Length == 0 ? "" : "&").Append(HttpUtility.UrlEncode(field.Key)).Append('=').Append(HttpUtility.UrlEncode(field.Value));
+				}
+				byte[] bytes = Encoding.ASCII.GetBytes(data.ToString());
+				request.Method = "POST";
+				request.ContentType = "application/x-www-form-urlencoded";
+				request.ContentLength = bytes.Length;
+				using (Stream stream = request.GetRequestStream())
+				{
+					stream.Write(bytes, 0, bytes.Length);
+				}
+			}
+			HttpWebResponse response;
+			try
+			{
+				response = (HttpWebResponse)request.GetResponse();
+			}
+			catch (WebException e)
+			{
+				response = e.Response as HttpWebResponse;
+				if (response == null)
+				{
+					throw;
+				}
+			}
+			using (response)
+			using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+			{
+				body = reader.ReadToEnd();
+				location = response.Headers["Location"];
+				return response.StatusCode;
+			}
+		}
+
+		/// <summary>A GET that must answer 200: the page's text.</summary>
+		public string Get(string path)
+		{
+			string body, location;
+			HttpStatusCode status = Send(path, null, out body, out location);
+			if (status != HttpStatusCode.OK)
+			{
+				throw new InvalidOperationException("GET " + path + " answered " + (int)status + " " + location + ": " + body);
+			}
+			return body;
+		}
+
+		/// <summary>
+		/// Posts the page back as a click on the control whose ID ends the name of the postback's target: its hidden fields,
+		/// the given fields (by the end of their names) and the secure text boxes' values (by the end of their names,
+		/// encrypted into their hidden fields). The location a redirecting answer names, else null.
+		/// </summary>
+		public HttpStatusCode PostBack(string path, string page, string target, IDictionary<string, string> fields, IDictionary<string, string> secureFields,
+			out string body, out string location)
+		{
+			Dictionary<string, string> form = new Dictionary<string, string>();
+			foreach (Match input in Regex.Matches(page, "<input [^>]*type=\"hidden\"[^>]*>|<input [^>]*name=\"[^\"]*\"[^>]*type=\"hidden\"[^>]*>"))
+			{
+				form[Attribute(input.Value, "name")] = HttpUtility.HtmlDecode(Attribute(input.Value, "value") ?? string.Empty);
+			}
+			form["__EVENTTARGET"] = Regex.Match(page, "__doPostBack\\((?:'|&#39;)([^'&]*\\$" + Regex.Escape(target) + ")(?:'|&#39;)").Groups[1].Value;
+			foreach (KeyValuePair<string, string> field in fields)
+			{
+				form[Regex.Match(page, "name=\"([^\"]*\\$" + Regex.Escape(field.Key) + ")\"").Groups[1].Value] = field.Value;
+			}
+			string exponent = Regex.Match(page, "_rsa_E='(\\w+)'").Groups[1].Value;
+			string modulus = Regex.Match(page, "_rsa_N='(\\w+)'").Groups[1].Value;
+			foreach (KeyValuePair<string, string> field in secureFields)
+			{
+				form[Regex.Match(page, "name=\"([^\"]*\\$" + Regex.Escape(field.Key) + "\\$_hidSecure)\"").Groups[1].Value] = Encrypt(field.Value, exponent, modulus);
+			}
+			return Send(path, form, out body, out location);
+		}
+
+		private static string Attribute(string tag, string name)
+		{
+			Match match = Regex.Match(tag, " " + name + "=\"([^\"]*)\"");
+			return match.Success ? match.Groups[1].Value : null;
+		}
+
+		/// <summary>The text as the page's script encrypts a secure text box's value: with the page's public key, hexadecimal.</summary>
+		private static string Encrypt(string text, string exponent, string modulus)
+		{
+			RSAParameters parameters = new RSAParameters();
+			parameters.Exponent = HexToBytes(exponent);
+			parameters.Modulus = HexToBytes(modulus);
+			using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider())
+			{
+				rsa.ImportParameters(parameters);
+				return BitConverter.ToString(rsa.Encrypt(Encoding.UTF8.GetBytes(text), false)).Replace("-", string.Empty);
+			}
+		}
+
+		private static byte[] HexToBytes(string hex)
+		{
+			byte[] bytes = new byte[hex.Length / 2];
+			for (int i = 0; i != bytes.Length; i++)
+			{
+				bytes[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
+			}
+			return bytes;
+		}
+
+		/// <summary>Signs in through the login page; the location the login sends the browser to, else null.</summary>
+		public string SignIn(string username, string password)
+		{
+			string page = Get("/SecureLogin.aspx");
+			string body, location;
+			PostBack("/SecureLogin.aspx", page, "_btnLogin", new Dictionary<string, string>(),
+				new Dictionary<string, string> { { "_txtUsername", username }, { "_txtPassword", password } }, out body, out location);
+			return location;
+		}
+	}
+}

@@ -1,0 +1,35 @@
+using System;
+using Xunit;
+
+namespace PellaLor.Tests.SMTPEditionSite
+{
+	/// <summary>
+	/// The SMTP edition's administration site (018, with 064's generated pages) served by the web server (035) from its
+	/// installation, beside SYNENOR, which it reaches over IPC.
+	/// </summary>
+	[Collection("Process state")]
+	public class SMTPSiteTests : IClassFixture<SMTPSite>
+	{
+		private readonly SMTPSite _site;
+
+		public SMTPSiteTests(SMTPSite site)
+		{
+			_site = site;
+		}
+
+		[Fact]
+		public void TheLoginSignsTheAdministratorInOverTheServicesIPCAndRefusesAWrongPassword()
+		{
+			// a wrong password: the login page again, no ticket
+			SMTPSiteClient refused = new SMTPSiteClient(_site);
+			Assert.Null(refused.SignIn(SMTPSite.AdministratorName, "wrong"));
+
+			// the administrator: signed in, sent to the site's default page, and the front page opens
+			SMTPSiteClient client = new SMTPSiteClient(_site);
+			Assert.Equal("/Default.aspx", client.SignIn(SMTPSite.AdministratorName, SMTPSite.AdministratorPassword));
+			string frontpage = client.Get("/Frontpage.aspx");
+			Assert.Contains("<a href=\"/SecureLogout.aspx\">" + SMTPSite.AdministratorName + " ", frontpage);
+			Assert.Contains("Registered to:", frontpage);
+		}
+	}
+}
