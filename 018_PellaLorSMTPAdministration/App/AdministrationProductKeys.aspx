@@ -14,7 +14,7 @@
 <c3:LiteralControl ID="_lblStatusKeyReserved" runat="server" />
 <c3:LiteralControl ID="_lblStatusKeyExpired" runat="server" />
 <c4:ExImageButton ID="_btnAddProductKey" runat="server" />
-<c5:ModalDialogAddProductKey ID="_dlgAddProductKey" runat="server" />
+<c5:ModalDialogAddProductKey ID="_dlgAddProductKey" Visible="false" runat="server" />
 <c2:Label ID="_plcPellaLorMailboxInfo" runat="server" />
 <c2:Label ID="_plcMailboxInfoSeparator" runat="server" />
 <c2:Label ID="_plcVIRUSfighterMailboxInfo" runat="server" />

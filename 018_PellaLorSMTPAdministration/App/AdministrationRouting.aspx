@@ -10,7 +10,7 @@
 <c0:ContentTitleControl ID="_ctrlContentTitle" runat="server" />
 <c1:TabCtrl ID="_tabCtrl" runat="server" />
 <c0:AutocompleteUsergroupSelector ID="_autocompleteUsergroupSelector" runat="server" />
-<c2:ModalDialogConfigureRoute ID="_dlgConfigureRoute" runat="server" />
+<c2:ModalDialogConfigureRoute ID="_dlgConfigureRoute" Visible="false" runat="server" />
 <c3:Control ID="_plcInboundRoutes" runat="server" />
 <c4:DataGridInboundRoutes ID="_dgInboundRoutes" runat="server" />
 <c5:DataPager ID="_pagerInboundRoutes" runat="server" />

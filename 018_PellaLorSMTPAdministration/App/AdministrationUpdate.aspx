@@ -10,8 +10,8 @@
 <c0:ContentTitleControl ID="_ctrlContentTitle" runat="server" />
 <c1:Label ID="_lblStaticWorkSpaceDescriptionHeader" runat="server" />
 <c2:LiteralControl ID="_lblStaticWorkSpaceDescription" runat="server" />
-<c3:ModalDialogUpdateEngine ID="_dlgUpdateEngine" runat="server" />
-<c3:ModalDialogConfigureProductUpdate ID="_dlgConfigureProductUpdate" runat="server" />
+<c3:ModalDialogUpdateEngine ID="_dlgUpdateEngine" Visible="false" runat="server" />
+<c3:ModalDialogConfigureProductUpdate ID="_dlgConfigureProductUpdate" Visible="false" runat="server" />
 <c4:RepeaterProductUpdateSettings ID="_repProductUpdateSettings" runat="server" />
 </c5:Content>
 </c5:ContentContainer>

@@ -57,7 +57,8 @@ namespace PellaLor.Tests.SMTPEditionSite
 				Directory.CreateDirectory(Path.Combine(Root, "db", "Configuration"));
 				File.WriteAllText(Path.Combine(Root, "db", "Configuration", "SharedConfiguration.xml"),
 					"<?xml version=\"1.0\"?><Root><Webserver><NetworkInterface>127.0.0.1</NetworkInterface><Port>" + WebPort
-					+ "</Port><SecurityType>1</SecurityType></Webserver></Root>");
+					+ "</Port><SecurityType>1</SecurityType></Webserver><LogSettings><ExceptionLog><Enabled>true</Enabled><LogType>8</LogType><LogLevel>0</LogLevel>"
+					+ "</ExceptionLog></LogSettings></Root>");
 				string installationKey = Path.Combine(Root, "registry", "LocalMachine", "software", "pellalor enterprise", "exchange", "installation");
 				Directory.CreateDirectory(installationKey);
 				File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + IpcPort + "</value></values>");
