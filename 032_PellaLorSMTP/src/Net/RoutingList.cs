@@ -31,12 +31,13 @@ namespace PellaLor.SMTP.Net
         }
 
         /// <summary>
-        /// Starts empty. The entries are filled in by DeserializeObjectDataCallback.
+        /// The entries are filled in by DeserializeObjectDataCallback, which the base constructor calls; a list of
+        /// another version starts empty.
         /// </summary>
         private RoutingList(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
-            _entries = new List<RoutingEntry>();
+            _entries = _entries ?? new List<RoutingEntry>();
         }
 
         #endregion

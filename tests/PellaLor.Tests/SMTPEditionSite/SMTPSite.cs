@@ -14,6 +14,7 @@ using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Security;
 using PellaLor.Common.UserDirectory;
 using PellaLor.SMTP.Data;
+using PellaLor.SMTP.Net;
 using PellaLor.SMTP.UserDirectory;
 using PellaLor.Tests.SMTPEdition;
 
@@ -33,6 +34,8 @@ namespace PellaLor.Tests.SMTPEditionSite
 	{
 		public const string AdministratorName = "administrator";
 		public const string AdministratorPassword = "Secret-4711";
+		public const string InboundConnector = "Inbound of the site test";
+		public const string OutboundConnector = "Outbound of the site test";
 
 		public readonly string Root = Path.Combine(Path.GetTempPath(), "smtpsite-" + Guid.NewGuid().ToString("N"));
 		public readonly int WebPort = SMTPServiceTests.FreePort();
@@ -69,6 +72,11 @@ namespace PellaLor.Tests.SMTPEditionSite
 
 				SaveSettings(delegate(SMTPDataManager dataManager)
 				{
+					// the connectors, as the routing page saves them: the inbound one SYNENOR listens on and the local domain's
+					RoutingList routings = new RoutingList();
+					routings.Add(Route(InboundConnector, RoutingTypeEnum.Inbound, SMTPServiceTests.FreePort(), null));
+					routings.Add(Route(OutboundConnector, RoutingTypeEnum.Outbound, SMTPServiceTests.FreePort(), "local.test"));
+					dataManager.SetConfigurationValue("Routings", "RoutingList", routings);
 					dataManager.SetUserInformation(new DatabaseDirectoryUser(Guid.NewGuid(), AdministratorName, AdministratorName,
 						Hashing.SHA256Hash(AdministratorPassword), "administrator@local.test", new string[0], PluginUsergroupConstants.DEFAULT_USERGROUPID,
 						UserStateEnum.FilterEnabled, UserTypeEnum.User, Guid.Empty, Guid.Empty, 2057, SecurityTypeEnum.SolutionAdministration));
@@ -83,6 +91,19 @@ namespace PellaLor.Tests.SMTPEditionSite
 				Dispose();
 				throw;
 			}
+		}
+
+		private static RoutingEntry Route(string name, RoutingTypeEnum type, int port, string domain)
+		{
+			RoutingEntry route = new RoutingEntry(Guid.NewGuid());
+			route.Name = name;
+			route.Type = type;
+			route.AddressList.Add(new RoutingEntry.RouteAddressInformation("127.0.0.1", port, RoutingStateEnum.Unknown, false));
+			if (domain != null)
+			{
+				route.Domains.Add(domain);
+			}
+			return route;
 		}
 
 		public string Site
@@ -235,6 +256,18 @@ namespace PellaLor.Tests.SMTPEditionSite
 				throw new InvalidOperationException("GET " + path + " answered " + (int)status + " " + location + ": " + body);
 			}
 			return body;
+		}
+
+		/// <summary>A GET that must redirect: where to.</summary>
+		public string Redirect(string path)
+		{
+			string body, location;
+			HttpStatusCode status = Send(path, null, out body, out location);
+			if (status != HttpStatusCode.Found)
+			{
+				throw new InvalidOperationException("GET " + path + " answered " + (int)status + ": " + body);
+			}
+			return location;
 		}
 
 		/// <summary>

@@ -20,9 +20,10 @@ namespace PellaLor.Tests.SMTPEditionSite
 		[Fact]
 		public void TheLoginSignsTheAdministratorInOverTheServicesIPCAndRefusesAWrongPassword()
 		{
-			// a wrong password: the login page again, no ticket
+			// a wrong password: the login page again, and no ticket: a page of the site sends the browser to the login
 			SMTPSiteClient refused = new SMTPSiteClient(_site);
 			Assert.Null(refused.SignIn(SMTPSite.AdministratorName, "wrong"));
+			Assert.Contains("SecureLogin.aspx", refused.Redirect("/Frontpage.aspx"));
 
 			// the administrator: signed in, sent to the site's default page, and the front page opens
 			SMTPSiteClient client = new SMTPSiteClient(_site);
@@ -30,6 +31,31 @@ namespace PellaLor.Tests.SMTPEditionSite
 			string frontpage = client.Get("/Frontpage.aspx");
 			Assert.Contains("<a href=\"/SecureLogout.aspx\">" + SMTPSite.AdministratorName + " ", frontpage);
 			Assert.Contains("Registered to:", frontpage);
+		}
+
+		[Fact]
+		public void TheRoutingPageShowsTheServicesConnectors()
+		{
+			// the first tab: the inbound connectors, as SYNENOR's routing list holds them (over IPC)
+			string page = SignedIn().Get("/AdministrationRouting.aspx");
+			Assert.Contains(SMTPSite.InboundConnector, page);
+			Assert.DoesNotContain(SMTPSite.OutboundConnector, page);
+		}
+
+		[Fact]
+		public void TheLogoutSignsTheUserOut()
+		{
+			SMTPSiteClient client = SignedIn();
+			client.Get("/Frontpage.aspx");
+			client.Redirect("/SecureLogout.aspx");
+			Assert.Contains("SecureLogin.aspx", client.Redirect("/Frontpage.aspx"));
+		}
+
+		private SMTPSiteClient SignedIn()
+		{
+			SMTPSiteClient client = new SMTPSiteClient(_site);
+			Assert.Equal("/Default.aspx", client.SignIn(SMTPSite.AdministratorName, SMTPSite.AdministratorPassword));
+			return client;
 		}
 	}
 }
