@@ -272,7 +272,7 @@ namespace PellaLor.Tests.SMTPEditionSite
 
 		/// <summary>
 		/// Posts the page back as a click on the control whose ID ends the name of the postback's target: its hidden fields,
-		/// the given fields (by the end of their names) and the secure text boxes' values (by the end of their names,
+		/// its ticked boxes, the given fields (by the end of their names) and the secure text boxes' values (by the end of their names,
 		/// encrypted into their hidden fields). The location a redirecting answer names, else null.
 		/// </summary>
 		public HttpStatusCode PostBack(string path, string page, string target, IDictionary<string, string> fields, IDictionary<string, string> secureFields,
@@ -282,6 +282,14 @@ namespace PellaLor.Tests.SMTPEditionSite
 			foreach (Match input in Regex.Matches(page, "<input [^>]*type=\"hidden\"[^>]*>|<input [^>]*name=\"[^\"]*\"[^>]*type=\"hidden\"[^>]*>"))
 			{
 				form[Attribute(input.Value, "name")] = HttpUtility.HtmlDecode(Attribute(input.Value, "value") ?? string.Empty);
+			}
+			// the boxes and buttons ticked on the page, as a browser sends them
+			foreach (Match input in Regex.Matches(page, "<input [^>]*type=\"(?:radio|checkbox)\"[^>]*>"))
+			{
+				if (input.Value.Contains("checked=\"checked\"") && !input.Value.Contains("disabled=\"disabled\""))
+				{
+					form[Attribute(input.Value, "name")] = Attribute(input.Value, "value") ?? "on";
+				}
 			}
 			form["__EVENTTARGET"] = Regex.Match(page, "__doPostBack\\((?:'|&#39;)([^'&]*\\$" + Regex.Escape(target) + ")(?:'|&#39;)").Groups[1].Value;
 			foreach (KeyValuePair<string, string> field in fields)

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using Xunit;
 
 namespace PellaLor.Tests.SMTPEditionSite
@@ -40,6 +42,24 @@ namespace PellaLor.Tests.SMTPEditionSite
 			string page = SignedIn().Get("/AdministrationRouting.aspx");
 			Assert.Contains(SMTPSite.InboundConnector, page);
 			Assert.DoesNotContain(SMTPSite.OutboundConnector, page);
+		}
+
+		[Fact]
+		public void TheLoggingPageSavesTheActivityLogSettingsInTheService()
+		{
+			SMTPSiteClient client = SignedIn();
+			string page = client.Get("/AdministrationLogging.aspx");
+			Assert.DoesNotMatch("_chkActivityLogEnabled\"[^>]*checked", page);
+
+			// the activity log turned on and saved
+			string body, location;
+			client.PostBack("/AdministrationLogging.aspx", page, "_btnSaveActivityLog", new Dictionary<string, string> { { "_chkActivityLogEnabled", "on" } },
+				new Dictionary<string, string>(), out body, out location);
+
+			// SYNENOR holds it: in its configuration file, and on the page as another browser opens it
+			Assert.Matches("(?s)<ActivityLog>((?!</ActivityLog>).)*<Enabled>True</Enabled>",
+				File.ReadAllText(Path.Combine(_site.Root, "db", "Configuration", "SharedConfiguration.xml")));
+			Assert.Matches("_chkActivityLogEnabled\"[^>]*checked", SignedIn().Get("/AdministrationLogging.aspx"));
 		}
 
 		[Fact]
