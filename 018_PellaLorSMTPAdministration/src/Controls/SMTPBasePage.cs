@@ -53,6 +53,11 @@ namespace PellaLor.SMTP.Administration.Controls {
 		protected const string SolutionName = "SFSMTP";
 
 		/// <summary>
+		/// The product's name, as the pages' texts name the solution (|SOLUTION NAME|).
+		/// </summary>
+		protected static readonly string SCAN_TITLE = WhitelabelConfiguration.ProductName;
+
+		/// <summary>
 		/// Common phrase used as title of the popup boxes.
 		/// </summary>
 		private const int COMMON_PHRASE_HELP = 169;

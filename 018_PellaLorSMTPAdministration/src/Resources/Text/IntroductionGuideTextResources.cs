@@ -41,6 +41,18 @@ namespace PellaLor.SMTP.Administration.Resources.Text
 		/// prose.
 		/// </summary>
 		internal const int TextIDStartPage = 17;
+		// the names the mailboxes page's basic tour gives its steps: on the mailbox page, a user group to choose first
+		// (and the first one chosen), the creation of a mailbox with one user group or several, the button that opens it,
+		// the way on to the statistics; the tour's title and its description
+		internal const int INTRODUCTION_GUIDE_NO_USERGROUP_TEXT_1 = TextIDWelcomeOnMailboxPage;
+		internal const int INTRODUCTION_GUIDE_NO_USERGROUP_TEXT_2 = TextIDUsergroupConfigured;
+		internal const int INTRODUCTION_GUIDE_NO_USERGROUP_TEXT_3 = TextIDSelectFirstUsergroup;
+		internal const int INTRODUCTION_GUIDE_HINT_ONE_USERGROUP = TextIDProceedToCreation;
+		internal const int INTRODUCTION_GUIDE_HINT_MULTIPLE_USERGROUP = TextIDNowProceedToCreation;
+		internal const int INTRODUCTION_GUIDE_HINT_START_CREATION = TextIDClickOnButton;
+		internal const int INTRODUCTION_GUIDE_HINT_FINISH1 = TextIDRedirectToStatistics;
+		internal const int INTRODUCTION_GUIDE_TITLE = TextIDGuideName;
+		internal const int INTRODUCTION_GUIDE_DESCRIPTION = TextIDWelcomeMessage;
 
         //-------------------------------------------------------------
         internal readonly static string[] TEXT;

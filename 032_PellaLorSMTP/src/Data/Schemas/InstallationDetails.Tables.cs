@@ -11,6 +11,10 @@ namespace PellaLor.SMTP.Data.Schemas
     /// </summary>
     public partial class InstallationDetails
     {
+        // the names the site's mailboxes page (018) reads the installation's columns by
+        public const string COLUMN_VIRUSFIGHTER_VERSION = "VIRUSfighterVersion";
+        public const string COLUMN_USERDIRECTORYTYPE = "UserDirectoryType";
+
         public InstallationDetails()
         {
             DataSetName = "InstallationDetails";
@@ -247,6 +251,9 @@ namespace PellaLor.SMTP.Data.Schemas
         [Serializable]
         public sealed class PluginServiceDataTable : DataTable
         {
+            // the number of rows, as the site's plug-in page (018) counts the services
+            public int Count { get { return Rows.Count; } }
+
             public PluginServiceDataTable()
                 : base("PluginService")
             {

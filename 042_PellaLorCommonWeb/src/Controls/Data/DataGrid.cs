@@ -57,7 +57,9 @@ namespace PellaLor.Common.Web.Controls.Data
 			Inactive = HIDDEN,
 			NoAccess = HIDDEN,
 			Hide = HIDDEN,
-			Invisible = INVISIBLE
+			Invisible = INVISIBLE,
+			// the name the SMTP edition's mailboxes page (018) gives a column left out with its header
+			InvisibleRemoveHeader = HIDDEN
 		}
 
 		#region Public Methods
