@@ -45,6 +45,15 @@ namespace PellaLor.Tests.SMTPEditionSite
 		}
 
 		[Fact]
+		public void TheUpdatePageShowsTheUpdatesOfTheServicesPlugins()
+		{
+			// the update types SYNENOR's update manager holds: the product's and those of its plug-ins (the stock e-mail
+			// filter's engine, whose settings the site reads from the plug-in's own assembly in bin/Plugins)
+			string page = SignedIn().Get("/AdministrationUpdate.aspx");
+			Assert.Contains("Stock E-mail Filter engine update", page);
+		}
+
+		[Fact]
 		public void TheLoggingPageSavesTheActivityLogSettingsInTheService()
 		{
 			SMTPSiteClient client = SignedIn();
