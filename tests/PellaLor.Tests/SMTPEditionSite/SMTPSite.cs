@@ -66,6 +66,15 @@ namespace PellaLor.Tests.SMTPEditionSite
 				Directory.CreateDirectory(installationKey);
 				File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + IpcPort + "</value></values>");
 				Configuration.WriteWebConfigAppSettingsValue(Path.Combine(Site, "web.config"), "IpcTcpPort", IpcPort.ToString());
+				// the time zone of the default user group (the first of the enumeration), as Windows' registry holds the zones
+				// (Display, Std, Dlt and the TIME_ZONE_INFORMATION "Tzi": UTC+04:30, no daylight saving); Mono's has none
+				string zoneKey = Path.Combine(Root, "registry", "LocalMachine", "software", "microsoft", "windows nt", "currentversion", "time zones", "afghanistan standard time");
+				Directory.CreateDirectory(zoneKey);
+				byte[] tzi = new byte[44];
+				BitConverter.GetBytes(-270).CopyTo(tzi, 0);
+				File.WriteAllText(Path.Combine(zoneKey, "values.xml"), "<values><value name=\"Display\" type=\"string\">(UTC+04:30) Kabul</value>"
+					+ "<value name=\"Std\" type=\"string\">Afghanistan Standard Time</value><value name=\"Dlt\" type=\"string\">Afghanistan Daylight Time</value>"
+					+ "<value name=\"Tzi\" type=\"bytearray\">" + Convert.ToBase64String(tzi) + "</value></values>");
 				int licenseServerPort = SMTPServiceTests.FreePort();
 				string settings = Path.Combine(Programs, "SYNENOR.dll.config");
 				File.WriteAllText(settings, File.ReadAllText(settings).Replace("127.0.0.1:8088", "127.0.0.1:" + licenseServerPort));

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace PellaLor.Tests.SMTPEditionSite
@@ -51,6 +52,16 @@ namespace PellaLor.Tests.SMTPEditionSite
 			// filter's engine, whose settings the site reads from the plug-in's own assembly in bin/Plugins)
 			string page = SignedIn().Get("/AdministrationUpdate.aspx");
 			Assert.Contains("Stock E-mail Filter engine update", page);
+		}
+
+		[Fact]
+		public void TheStatisticsPageShowsTheServicesStatistics()
+		{
+			// SYNENOR's totals of all time and of the last 24 hours (no mail yet), read in the user group's time zone
+			string page = SignedIn().Get("/Statistics.aspx");
+			string text = Regex.Replace(Regex.Replace(page, "<[^>]*>|&nbsp;", " "), "\\s+", " ");
+			Assert.Contains("Global statistics Processed: 0 ", text);
+			Assert.Contains("Last 24 hours Processed: 0 ", text);
 		}
 
 		[Fact]
