@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace PellaLor.Tests.SMTPEditionSite
+{
+	/// <summary>
+	/// The SMTP edition's administration site (018, with 064's generated pages) served by the web server (035) from its
+	/// installation, beside SYNENOR, which it reaches over IPC.
+	/// </summary>
+	[Collection("Process state")]
+	public class SMTPSiteTests : IClassFixture<SMTPSite>
+	{
+		private readonly SMTPSite _site;
+
+		public SMTPSiteTests(SMTPSite site)
+		{
+			_site = site;
+		}
+
+		[Fact]
+		public void TheLoginSignsTheAdministratorInOverTheServicesIPCAndRefusesAWrongPassword()
+		{
+			// a wrong password: the login page again, and no ticket: a page of the site sends the browser to the login
+			SMTPSiteClient refused = new SMTPSiteClient(_site);
+			Assert.Null(refused.SignIn(SMTPSite.AdministratorName, "wrong"));
+			Assert.Contains("SecureLogin.aspx", refused.Redirect("/Frontpage.aspx"));
+
+			// the administrator: signed in, sent to the site's default page, and the front page opens
+			SMTPSiteClient client = new SMTPSiteClient(_site);
+			Assert.Equal("/Default.aspx", client.SignIn(SMTPSite.AdministratorName, SMTPSite.AdministratorPassword));
+			string frontpage = client.Get("/Frontpage.aspx");
+			Assert.Contains("<a href=\"/SecureLogout.aspx\">" + SMTPSite.AdministratorName + " ", frontpage);
+			Assert.Contains("Registered to:", frontpage);
+		}
+
+		[Fact]
+		public void TheRoutingPageShowsTheServicesConnectors()
+		{
+			// the first tab: the inbound connectors, as SYNENOR's routing list holds them (over IPC)
+			string page = SignedIn().Get("/AdministrationRouting.aspx");
+			Assert.Contains(SMTPSite.InboundConnector, page);
+			Assert.DoesNotContain(SMTPSite.OutboundConnector, page);
+		}
+
+		[Fact]
+		public void TheUpdatePageShowsTheUpdatesOfTheServicesPlugins()
+		{
+			// the update types SYNENOR's update manager holds: the product's and those of its plug-ins (the stock e-mail
+			// filter's engine, whose settings the site reads from the plug-in's own assembly in bin/Plugins)
+			string page = SignedIn().Get("/AdministrationUpdate.aspx");
+			Assert.Contains("Stock E-mail Filter engine update", page);
+		}
+
+		[Fact]
+		public void TheStatisticsPageShowsTheServicesStatistics()
+		{
+			// SYNENOR's totals of all time and of the last 24 hours (no mail yet), read in the user group's time zone
+			string page = SignedIn().Get("/Statistics.aspx");
+			string text = Regex.Replace(Regex.Replace(page, "<[^>]*>|&nbsp;", " "), "\\s+", " ");
+			Assert.Contains("Global statistics Processed: 0 ", text);
+			Assert.Contains("Last 24 hours Processed: 0 ", text);
+		}
+
+		[Fact]
+		public void TheLoggingPageSavesTheActivityLogSettingsInTheService()
+		{
+			SMTPSiteClient client = SignedIn();
+			string page = client.Get("/AdministrationLogging.aspx");
+			Assert.DoesNotMatch("_chkActivityLogEnabled\"[^>]*checked", page);
+
+			// the activity log turned on and saved
+			string body, location;
+			client.PostBack("/AdministrationLogging.aspx", page, "_btnSaveActivityLog", new Dictionary<string, string> { { "_chkActivityLogEnabled", "on" } },
+				new Dictionary<string, string>(), out body, out location);
+
+			// SYNENOR holds it: in its configuration file, and on the page as another browser opens it
+			Assert.Matches("(?s)<ActivityLog>((?!</ActivityLog>).)*<Enabled>True</Enabled>",
+				File.ReadAllText(Path.Combine(_site.Root, "db", "Configuration", "SharedConfiguration.xml")));
+			Assert.Matches("_chkActivityLogEnabled\"[^>]*checked", SignedIn().Get("/AdministrationLogging.aspx"));
+		}
+
+		[Fact]
+		public void TheLogoutSignsTheUserOut()
+		{
+			SMTPSiteClient client = SignedIn();
+			client.Get("/Frontpage.aspx");
+			client.Redirect("/SecureLogout.aspx");
+			Assert.Contains("SecureLogin.aspx", client.Redirect("/Frontpage.aspx"));
+		}
+
+		private SMTPSiteClient SignedIn()
+		{
+			SMTPSiteClient client = new SMTPSiteClient(_site);
+			Assert.Equal("/Default.aspx", client.SignIn(SMTPSite.AdministratorName, SMTPSite.AdministratorPassword));
+			return client;
+		}
+	}
+}
