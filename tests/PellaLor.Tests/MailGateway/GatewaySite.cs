@@ -304,16 +304,21 @@ namespace PellaLor.Tests.MailGateway
 	{
 		private readonly Process _process;
 
-		public GatewayBehindLogin(GatewayInstallation installation)
+		public GatewayBehindLogin(GatewayInstallation installation) : this("GatewayBehindLogin", installation.Programs, installation.Root)
 		{
-			ProcessStartInfo startInfo = new ProcessStartInfo("mono", "SFService.exe StartApplication GatewayBehindLogin \""
+		}
+
+		/// <summary>Runs the application of the name (one of this kind, in this assembly) in the installation.</summary>
+		public GatewayBehindLogin(string applicationName, string programs, string root)
+		{
+			ProcessStartInfo startInfo = new ProcessStartInfo("mono", "SFService.exe StartApplication " + applicationName + " \""
 				+ typeof(GatewayBehindLogin).Assembly.Location + "\" /-isWindowApp");
 			startInfo.UseShellExecute = false;
 			startInfo.RedirectStandardInput = true;
 			startInfo.RedirectStandardOutput = true;
-			startInfo.WorkingDirectory = installation.Programs;
+			startInfo.WorkingDirectory = programs;
 			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
-			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(installation.Root, "registry");
+			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(root, "registry");
 			_process = Process.Start(startInfo);
 			// the application tells when the engine runs behind the login
 			string line;

@@ -33,9 +33,17 @@ namespace PellaLor.Tests.SMTPEdition
 		private readonly Process _receiver;
 		private readonly Process _licenseServer;
 
-		public SYNENORInstallation()
+		public SYNENORInstallation() : this(null, true)
 		{
-			string programs = Path.Combine(Root, "App", "bin");
+		}
+
+		/// <summary>
+		/// An installation whose database also holds what save writes there; without the service when a test starts the
+		/// engine itself.
+		/// </summary>
+		internal SYNENORInstallation(Action<SMTPDataManager> save, bool startService)
+		{
+			string programs = Programs;
 			SMTPServiceTests.CopyFolder(TestEnvironment.BinPath, programs);
 			Directory.CreateDirectory(Path.Combine(Root, "db", "Configuration"));
 			Directory.CreateDirectory(Received);
@@ -59,6 +67,10 @@ namespace PellaLor.Tests.SMTPEdition
 				{
 					dataManager.SetDomainInformation(new Domain(Guid.NewGuid(), domain, DomainTypeEnum.KnownMailboxes, Guid.Empty, DateTime.MinValue, Guid.Empty));
 				}
+				if (save != null)
+				{
+					save(dataManager);
+				}
 			}
 			finally
 			{
@@ -77,7 +89,13 @@ namespace PellaLor.Tests.SMTPEdition
 			File.WriteAllText(settings, File.ReadAllText(settings).Replace("127.0.0.1:8088", "127.0.0.1:" + licenseServerPort));
 			_licenseServer = Start("mono", "LicenseServer.exe " + licenseServerPort, programs);
 			_receiver = Start("mono", "SmtpReceiver.exe " + receiverPort + " \"" + Received + "\"", programs);
-			_service = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(Root, "service.lock") + "\" SFService.exe Launch SYNENOR.dll", programs);
+			_service = !startService ? null : Start("mono-service", "--no-daemon \"-l:" + Path.Combine(Root, "service.lock") + "\" SFService.exe Launch SYNENOR.dll", programs);
+		}
+
+		/// <summary>The installation's programs (App\bin).</summary>
+		public string Programs
+		{
+			get { return Path.Combine(Root, "App", "bin"); }
 		}
 
 		/// <summary>Where the organisation's server writes the mails it receives.</summary>
@@ -91,6 +109,10 @@ namespace PellaLor.Tests.SMTPEdition
 			// the service host stops the service on SIGTERM
 			foreach (Process process in new[] { _service, _receiver, _licenseServer })
 			{
+				if (process == null)
+				{
+					continue;
+				}
 				TestEnvironment.Terminate(process, 30000);
 				process.Dispose();
 			}
@@ -143,7 +165,7 @@ namespace PellaLor.Tests.SMTPEdition
 		[Fact]
 		public void AMailForTheLocalDomainIsHandedToTheOrganisationsServerAndOneForAForeignDomainIsRefused()
 		{
-			SendMail("someone@foreign.test", "user@" + SYNENORInstallation.LocalDomain);
+			SendMail(_installation, "someone@foreign.test", "user@" + SYNENORInstallation.LocalDomain);
 
 			string mail = ReadReceived(_installation.Received, "user@" + SYNENORInstallation.LocalDomain);
 			Assert.StartsWith("X-Envelope-From: someone@sender.test\r\nX-Envelope-To: user@" + SYNENORInstallation.LocalDomain + "\r\n", mail);
@@ -156,7 +178,7 @@ namespace PellaLor.Tests.SMTPEdition
 		[Fact]
 		public void AMailThatCannotBeDeliveredIsRetriedAndPastItsLimitEndsInTheErrorQueue()
 		{
-			SendMail("user@" + SYNENORInstallation.DeadDomain);
+			SendMail(_installation, "user@" + SYNENORInstallation.DeadDomain);
 
 			// the activity log tells where the outbound queue moved it, and the transaction lies there
 			string activity = ReadLogs(Path.Combine(_installation.Root, "Logs", "SMTP", "ActivityLogs"), "Could not process outbound enqueued email");
@@ -168,9 +190,9 @@ namespace PellaLor.Tests.SMTPEdition
 		/// Sends a mail from someone@sender.test to the recipients through SYNENOR: a recipient of a foreign domain is
 		/// refused, the others are taken.
 		/// </summary>
-		private void SendMail(params string[] recipients)
+		internal static void SendMail(SYNENORInstallation installation, params string[] recipients)
 		{
-			using (TcpClient client = Connect())
+			using (TcpClient client = Connect(installation))
 			using (NetworkStream stream = client.GetStream())
 			{
 				StreamReader reader = new StreamReader(stream, Encoding.ASCII);
@@ -208,7 +230,7 @@ namespace PellaLor.Tests.SMTPEdition
 		}
 
 		/// <summary>The text of the log files in the folder once one of them holds the text (the logs write from their queues).</summary>
-		private static string ReadLogs(string folder, string text)
+		internal static string ReadLogs(string folder, string text)
 		{
 			StringBuilder content = new StringBuilder();
 			for (int attempt = 0; attempt != 300 && content.ToString().IndexOf(text, StringComparison.Ordinal) == -1; attempt++)
@@ -227,7 +249,7 @@ namespace PellaLor.Tests.SMTPEdition
 			return content.ToString();
 		}
 
-		private TcpClient Connect()
+		private static TcpClient Connect(SYNENORInstallation installation)
 		{
 			// the service listens once its engine has started
 			for (int attempt = 0; attempt != 300; attempt++)
@@ -235,7 +257,7 @@ namespace PellaLor.Tests.SMTPEdition
 				try
 				{
 					TcpClient client = new TcpClient();
-					client.Connect(IPAddress.Loopback, _installation.SmtpPort);
+					client.Connect(IPAddress.Loopback, installation.SmtpPort);
 					client.ReceiveTimeout = 60000;
 					return client;
 				}
@@ -244,7 +266,7 @@ namespace PellaLor.Tests.SMTPEdition
 					Thread.Sleep(200);
 				}
 			}
-			throw new InvalidOperationException("SYNENOR does not listen on port " + _installation.SmtpPort);
+			throw new InvalidOperationException("SYNENOR does not listen on port " + installation.SmtpPort);
 		}
 
 		private static string Command(NetworkStream stream, StreamReader reader, string line)
