@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -184,6 +185,52 @@ namespace PellaLor.Tests.SMTPEdition
 			string activity = ReadLogs(Path.Combine(_installation.Root, "Logs", "SMTP", "ActivityLogs"), "Could not process outbound enqueued email");
 			Assert.Contains("moved to", activity);
 			Assert.NotEmpty(Directory.GetFiles(Path.Combine(_installation.Root, "Work", "Queue", "Errors", "Outbound")));
+		}
+
+		/// <summary>
+		/// The e-mail browser (`SFService.exe StartApplication EmailBrowser SYNENOR.dll`) over the service's IPC, in a process of
+		/// the installation (its registry names the IPC port), worked by <see cref="EmailBrowserDriverApplication"/>.
+		/// </summary>
+		[Fact]
+		public void TheEmailBrowserPausesTheOutboundQueueAndListsTheMailQueuedInIt()
+		{
+			// the engine runs (and serves its IPC) once it listens
+			Connect(_installation).Close();
+			ProcessStartInfo startInfo = new ProcessStartInfo("mono", "SFService.exe StartApplication EmailBrowserDriver \""
+				+ typeof(EmailBrowserDriverApplication).Assembly.Location + "\" /-isWindowApp");
+			startInfo.UseShellExecute = false;
+			startInfo.RedirectStandardInput = true;
+			startInfo.RedirectStandardOutput = true;
+			startInfo.WorkingDirectory = _installation.Programs;
+			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(_installation.Root, "registry");
+			using (Process browser = Process.Start(startInfo))
+			{
+				try
+				{
+					Assert.Equal(EmailBrowserDriverApplication.Paused, browser.StandardOutput.ReadLine());
+					SendMail(_installation, "user@" + SYNENORInstallation.LocalDomain);
+					browser.StandardInput.WriteLine();
+
+					List<string> listed = new List<string>();
+					string line;
+					while ((line = browser.StandardOutput.ReadLine()) != null && line != EmailBrowserDriverApplication.End)
+					{
+						listed.Add(line);
+					}
+					// the paused queue holds the mail: the browser lists its transaction
+					string[] queued = Directory.GetFiles(Path.Combine(_installation.Root, "Work", "Queue", "Outbound"));
+					Assert.NotEmpty(queued);
+					Assert.Contains(Path.GetFileNameWithoutExtension(queued[0]), listed);
+				}
+				finally
+				{
+					if (!browser.WaitForExit(30000))
+					{
+						TestEnvironment.Kill(browser);
+					}
+				}
+			}
 		}
 
 		/// <summary>

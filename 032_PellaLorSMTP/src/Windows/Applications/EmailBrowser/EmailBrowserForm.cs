@@ -895,7 +895,7 @@ namespace PellaLor.SMTP.Windows.Applications.EmailBrowser {
 
             foreach (string file in files)
             {
-                int slashIndex = file.LastIndexOf('\\');
+                int slashIndex = file.LastIndexOf(Path.DirectorySeparatorChar);
                 if (slashIndex == -1)
                 {
                     continue;
