@@ -30,25 +30,30 @@ namespace PellaLor.Tests.SMTPEdition
 		private const string PolicyKey = "Configuration\\Policy";
 		private const string PolicyName = "Policies";
 
+		private static readonly Guid PolicyGuid = new Guid("{5A1D0C3E-7B21-4F6A-9D3B-2E8C4F1A6B70}");
+
+		/// <summary>The mailbox and its policy, as the administration saves them (in the installation's data domain).</summary>
+		private static void SaveMailboxAndPolicy(PellaLor.SMTP.Data.SMTPDataManager dataManager)
+		{
+			dataManager.SetUserInformation(new DatabaseDirectoryUser(Guid.NewGuid(), "bob", "Bob", "secret", Mailbox, new string[0],
+				PluginUsergroupConstants.DEFAULT_USERGROUPID, UserStateEnum.FilterEnabled, UserTypeEnum.NormalUser, PolicyGuid, Guid.Empty, 1033, SecurityTypeEnum.Normal));
+			SenderFilterSettings senderFilter = new SenderFilterSettings();
+			senderFilter.GlobalBlackListDomains = new[] { "sender.test" };
+			PolicySettings policy = new PolicySettings(PolicyGuid, PluginUsergroupConstants.DEFAULT_USERGROUPID, "Default", true);
+			policy.GetMailFilterSettings(MailDirectionEnum.Inbound).Add(new PolicyMailFilterSettings(InboundSenderFilter.MODULE_GUID, MailFilterLicenseTypeRequiredEnum.SenderFilter, senderFilter));
+			PolicySettingsListEx policies = new PolicySettingsListEx();
+			policies.Policies.Add(policy);
+			dataManager.SetConfigurationValue(PolicyKey, PolicyName, policies);
+		}
+
 		// 032's MailProcessor runs a filter only when its information provider asks for the antispam or antivirus licence;
-		// every provider in the build answers None (MailFilterInformationProviderBase.LicenseTypeRequired, a gap written
-		// with that default), so SYNENOR runs no filter yet: the mail is logged "Message processed"
+		// every provider in the build answers None (MailFilterInformationProviderBase.LicenseTypeRequired), so SYNENOR runs
+		// no filter: the mail is logged "Message processed". With AntiSpam as the base's answer this test passes, but
+		// MailGatewayPolicyTests then fails.
 		[Fact(Skip = "SYNENOR runs no filter: MailFilterInformationProviderBase.LicenseTypeRequired answers None for every filter")]
 		public void AMailFromASenderThatTheMailboxsPolicyBlocksIsBlockedByItsFilter()
 		{
-			Guid policyGuid = Guid.NewGuid();
-			using (SYNENORInstallation installation = new SYNENORInstallation(delegate(PellaLor.SMTP.Data.SMTPDataManager dataManager)
-			{
-				dataManager.SetUserInformation(new DatabaseDirectoryUser(Guid.NewGuid(), "bob", "Bob", "secret", Mailbox, new string[0],
-					PluginUsergroupConstants.DEFAULT_USERGROUPID, UserStateEnum.FilterEnabled, UserTypeEnum.NormalUser, policyGuid, Guid.Empty, 1033, SecurityTypeEnum.Normal));
-				SenderFilterSettings senderFilter = new SenderFilterSettings();
-				senderFilter.GlobalBlackListDomains = new[] { "sender.test" };
-				PolicySettings policy = new PolicySettings(policyGuid, PluginUsergroupConstants.DEFAULT_USERGROUPID, "Default", true);
-				policy.GetMailFilterSettings(MailDirectionEnum.Inbound).Add(new PolicyMailFilterSettings(InboundSenderFilter.MODULE_GUID, MailFilterLicenseTypeRequiredEnum.SenderFilter, senderFilter));
-				PolicySettingsListEx policies = new PolicySettingsListEx();
-				policies.Policies.Add(policy);
-				dataManager.SetConfigurationValue(PolicyKey, PolicyName, policies);
-			}, false))
+			using (SYNENORInstallation installation = new SYNENORInstallation(SaveMailboxAndPolicy, false))
 			using (new GatewayBehindLogin("SYNENORBehindLogin", installation.Programs, installation.Root))
 			{
 				SMTPServiceTests.SendMail(installation, Mailbox);

@@ -52,32 +52,18 @@ namespace PellaLor.Tests.SMTPEdition
 				+ "<ActivityLog><Enabled>true</Enabled><Activities>4294967295</Activities></ActivityLog></LogSettings>"
 				+ "<SMTPServer><Outbound><RetryCount>1</RetryCount><RetryIntervalMinutes>0</RetryIntervalMinutes></Outbound></SMTPServer></Root>");
 
-			// the routings and the domains in the installation's database, as the administration saves them
+			// the routings and the domains in the installation's database, as the administration saves them (in an application
+			// domain of its own: the SMTP edition's data manager is made once in a domain)
 			int receiverPort = SMTPServiceTests.FreePort();
-			string originalDatabasePath = Configuration.DefaultDatabasePath;
-			Configuration.DefaultDatabasePath = Path.Combine(Root, "db", "SQLite");
-			SMTPDataManager dataManager = SMTPDataManager.Current;
+			AppDomain domain = AppDomain.CreateDomain("SYNENOR database", null, AppDomain.CurrentDomain.SetupInformation);
 			try
 			{
-				RoutingList routings = new RoutingList();
-				routings.Add(Route("SMTP", RoutingTypeEnum.Inbound, SmtpPort, null));
-				routings.Add(Route("Organisation", RoutingTypeEnum.Outbound, receiverPort, LocalDomain));
-				routings.Add(Route("Nobody", RoutingTypeEnum.Outbound, SMTPServiceTests.FreePort(), DeadDomain));
-				dataManager.SetConfigurationValue("Routings", "RoutingList", routings);
-				foreach (string domain in new[] { LocalDomain, DeadDomain })
-				{
-					dataManager.SetDomainInformation(new Domain(Guid.NewGuid(), domain, DomainTypeEnum.KnownMailboxes, Guid.Empty, DateTime.MinValue, Guid.Empty));
-				}
-				if (save != null)
-				{
-					save(dataManager);
-				}
+				((SYNENORDatabase)domain.CreateInstanceAndUnwrap(typeof(SYNENORDatabase).Assembly.FullName, typeof(SYNENORDatabase).FullName))
+					.Write(Path.Combine(Root, "db", "SQLite"), SmtpPort, receiverPort, save);
 			}
 			finally
 			{
-				// released now, so that no later finalizer clears the data manager of another test
-				dataManager.Dispose();
-				Configuration.DefaultDatabasePath = originalDatabasePath;
+				AppDomain.Unload(domain);
 			}
 
 			// the installation's registry: the engine's IPC port, one that is free here; the licence server stand-in of its
@@ -126,6 +112,48 @@ namespace PellaLor.Tests.SMTPEdition
 			}
 		}
 
+		private Process Start(string program, string arguments, string folder)
+		{
+			ProcessStartInfo startInfo = new ProcessStartInfo(program, arguments);
+			startInfo.UseShellExecute = false;
+			startInfo.WorkingDirectory = folder;
+			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
+			return Process.Start(startInfo);
+		}
+	}
+
+	/// <summary>
+	/// Writes an installation's database through the SMTP edition's data manager.
+	/// </summary>
+	internal sealed class SYNENORDatabase : MarshalByRefObject
+	{
+		public void Write(string databasePath, int smtpPort, int receiverPort, Action<SMTPDataManager> save)
+		{
+			Configuration.DefaultDatabasePath = databasePath;
+			SMTPDataManager dataManager = SMTPDataManager.Current;
+			try
+			{
+				RoutingList routings = new RoutingList();
+				routings.Add(Route("SMTP", RoutingTypeEnum.Inbound, smtpPort, null));
+				routings.Add(Route("Organisation", RoutingTypeEnum.Outbound, receiverPort, SYNENORInstallation.LocalDomain));
+				routings.Add(Route("Nobody", RoutingTypeEnum.Outbound, SMTPServiceTests.FreePort(), SYNENORInstallation.DeadDomain));
+				dataManager.SetConfigurationValue("Routings", "RoutingList", routings);
+				foreach (string domain in new[] { SYNENORInstallation.LocalDomain, SYNENORInstallation.DeadDomain })
+				{
+					dataManager.SetDomainInformation(new Domain(Guid.NewGuid(), domain, DomainTypeEnum.KnownMailboxes, Guid.Empty, DateTime.MinValue, Guid.Empty));
+				}
+				if (save != null)
+				{
+					save(dataManager);
+				}
+			}
+			finally
+			{
+				dataManager.Dispose();
+			}
+		}
+
 		private static RoutingEntry Route(string name, RoutingTypeEnum type, int port, string domain)
 		{
 			RoutingEntry route = new RoutingEntry(Guid.NewGuid());
@@ -137,16 +165,6 @@ namespace PellaLor.Tests.SMTPEdition
 				route.Domains.Add(domain);
 			}
 			return route;
-		}
-
-		private Process Start(string program, string arguments, string folder)
-		{
-			ProcessStartInfo startInfo = new ProcessStartInfo(program, arguments);
-			startInfo.UseShellExecute = false;
-			startInfo.WorkingDirectory = folder;
-			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
-			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
-			return Process.Start(startInfo);
 		}
 	}
 
