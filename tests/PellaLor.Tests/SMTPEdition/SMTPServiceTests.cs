@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -33,9 +34,17 @@ namespace PellaLor.Tests.SMTPEdition
 		private readonly Process _receiver;
 		private readonly Process _licenseServer;
 
-		public SYNENORInstallation()
+		public SYNENORInstallation() : this(null, true)
 		{
-			string programs = Path.Combine(Root, "App", "bin");
+		}
+
+		/// <summary>
+		/// An installation whose database also holds what save writes there; without the service when a test starts the
+		/// engine itself.
+		/// </summary>
+		internal SYNENORInstallation(Action<SMTPDataManager> save, bool startService)
+		{
+			string programs = Programs;
 			SMTPServiceTests.CopyFolder(TestEnvironment.BinPath, programs);
 			SMTPServiceTests.CopyFolder(Path.Combine(TestEnvironment.BinPath, "SMTP"), programs);
 			Directory.CreateDirectory(Path.Combine(Root, "db", "Configuration"));
@@ -44,36 +53,18 @@ namespace PellaLor.Tests.SMTPEdition
 				+ "<ActivityLog><Enabled>true</Enabled><Activities>4294967295</Activities></ActivityLog></LogSettings>"
 				+ "<SMTPServer><Outbound><RetryCount>1</RetryCount><RetryIntervalMinutes>0</RetryIntervalMinutes></Outbound></SMTPServer></Root>");
 
-			// the routings and the domains in the installation's database, as the administration saves them
+			// the routings and the domains in the installation's database, as the administration saves them (in an application
+			// domain of its own: the SMTP edition's data manager is made once in a domain)
 			int receiverPort = SMTPServiceTests.FreePort();
-			string originalDatabasePath = Configuration.DefaultDatabasePath;
-			Configuration.DefaultDatabasePath = Path.Combine(Root, "db", "SQLite");
-			// the data manager finds the edition's provider in the Data folder of the programs, as the service does
-			string originalAssemblyPath = Configuration.AssemblyPath;
-			Configuration.AssemblyPath = programs;
-#pragma warning disable 618
-			// (the application domain that looks into its Data folder finds the edition beside the programs, as the service's does)
-			AppDomain.CurrentDomain.AppendPrivatePath("SMTP");
-#pragma warning restore 618
-			SMTPDataManager dataManager = SMTPDataManager.Current;
+			AppDomain domain = AppDomain.CreateDomain("SYNENOR database", null, AppDomain.CurrentDomain.SetupInformation);
 			try
 			{
-				RoutingList routings = new RoutingList();
-				routings.Add(Route("SMTP", RoutingTypeEnum.Inbound, SmtpPort, null));
-				routings.Add(Route("Organisation", RoutingTypeEnum.Outbound, receiverPort, LocalDomain));
-				routings.Add(Route("Nobody", RoutingTypeEnum.Outbound, SMTPServiceTests.FreePort(), DeadDomain));
-				dataManager.SetConfigurationValue("Routings", "RoutingList", routings);
-				foreach (string domain in new[] { LocalDomain, DeadDomain })
-				{
-					dataManager.SetDomainInformation(new Domain(Guid.NewGuid(), domain, DomainTypeEnum.KnownMailboxes, Guid.Empty, DateTime.MinValue, Guid.Empty));
-				}
+				((SYNENORDatabase)domain.CreateInstanceAndUnwrap(typeof(SYNENORDatabase).Assembly.FullName, typeof(SYNENORDatabase).FullName))
+					.Write(programs, Path.Combine(Root, "db", "SQLite"), SmtpPort, receiverPort, save);
 			}
 			finally
 			{
-				// released now, so that no later finalizer clears the data manager of another test
-				dataManager.Dispose();
-				Configuration.DefaultDatabasePath = originalDatabasePath;
-				Configuration.AssemblyPath = originalAssemblyPath;
+				AppDomain.Unload(domain);
 			}
 
 			// the installation's registry: the engine's IPC port, one that is free here; the licence server stand-in of its
@@ -86,7 +77,13 @@ namespace PellaLor.Tests.SMTPEdition
 			File.WriteAllText(settings, File.ReadAllText(settings).Replace("127.0.0.1:8088", "127.0.0.1:" + licenseServerPort));
 			_licenseServer = Start("mono", "LicenseServer.exe " + licenseServerPort, programs);
 			_receiver = Start("mono", "SmtpReceiver.exe " + receiverPort + " \"" + Received + "\"", programs);
-			_service = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(Root, "service.lock") + "\" SFService.exe Launch SYNENOR.dll", programs);
+			_service = !startService ? null : Start("mono-service", "--no-daemon \"-l:" + Path.Combine(Root, "service.lock") + "\" SFService.exe Launch SYNENOR.dll", programs);
+		}
+
+		/// <summary>The installation's programs (App\bin).</summary>
+		public string Programs
+		{
+			get { return Path.Combine(Root, "App", "bin"); }
 		}
 
 		/// <summary>Where the organisation's server writes the mails it receives.</summary>
@@ -100,6 +97,10 @@ namespace PellaLor.Tests.SMTPEdition
 			// the service host stops the service on SIGTERM
 			foreach (Process process in new[] { _service, _receiver, _licenseServer })
 			{
+				if (process == null)
+				{
+					continue;
+				}
 				TestEnvironment.Terminate(process, 30000);
 				process.Dispose();
 			}
@@ -109,6 +110,54 @@ namespace PellaLor.Tests.SMTPEdition
 			}
 			catch (IOException)
 			{
+			}
+		}
+
+		private Process Start(string program, string arguments, string folder)
+		{
+			ProcessStartInfo startInfo = new ProcessStartInfo(program, arguments);
+			startInfo.UseShellExecute = false;
+			startInfo.WorkingDirectory = folder;
+			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
+			return Process.Start(startInfo);
+		}
+	}
+
+	/// <summary>
+	/// Writes an installation's database through the SMTP edition's data manager.
+	/// </summary>
+	internal sealed class SYNENORDatabase : MarshalByRefObject
+	{
+		public void Write(string programs, string databasePath, int smtpPort, int receiverPort, Action<SMTPDataManager> save)
+		{
+			Configuration.DefaultDatabasePath = databasePath;
+			// the data manager finds the edition's provider in the Data folder of the programs, as the service does, and the
+			// application domain that looks into it finds the edition beside the programs
+			Configuration.AssemblyPath = programs;
+#pragma warning disable 618
+			AppDomain.CurrentDomain.AppendPrivatePath("SMTP");
+#pragma warning restore 618
+			SMTPDataManager dataManager = SMTPDataManager.Current;
+			try
+			{
+				RoutingList routings = new RoutingList();
+				routings.Add(Route("SMTP", RoutingTypeEnum.Inbound, smtpPort, null));
+				routings.Add(Route("Organisation", RoutingTypeEnum.Outbound, receiverPort, SYNENORInstallation.LocalDomain));
+				routings.Add(Route("Nobody", RoutingTypeEnum.Outbound, SMTPServiceTests.FreePort(), SYNENORInstallation.DeadDomain));
+				dataManager.SetConfigurationValue("Routings", "RoutingList", routings);
+				foreach (string domain in new[] { SYNENORInstallation.LocalDomain, SYNENORInstallation.DeadDomain })
+				{
+					dataManager.SetDomainInformation(new Domain(Guid.NewGuid(), domain, DomainTypeEnum.KnownMailboxes, Guid.Empty, DateTime.MinValue, Guid.Empty));
+				}
+				if (save != null)
+				{
+					save(dataManager);
+				}
+			}
+			finally
+			{
+				dataManager.Dispose();
 			}
 		}
 
@@ -123,16 +172,6 @@ namespace PellaLor.Tests.SMTPEdition
 				route.Domains.Add(domain);
 			}
 			return route;
-		}
-
-		private Process Start(string program, string arguments, string folder)
-		{
-			ProcessStartInfo startInfo = new ProcessStartInfo(program, arguments);
-			startInfo.UseShellExecute = false;
-			startInfo.WorkingDirectory = folder;
-			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
-			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
-			return Process.Start(startInfo);
 		}
 	}
 
@@ -152,7 +191,7 @@ namespace PellaLor.Tests.SMTPEdition
 		[Fact]
 		public void AMailForTheLocalDomainIsHandedToTheOrganisationsServerAndOneForAForeignDomainIsRefused()
 		{
-			SendMail("someone@foreign.test", "user@" + SYNENORInstallation.LocalDomain);
+			SendMail(_installation, "someone@foreign.test", "user@" + SYNENORInstallation.LocalDomain);
 
 			string mail = ReadReceived(_installation.Received, "user@" + SYNENORInstallation.LocalDomain);
 			Assert.StartsWith("X-Envelope-From: someone@sender.test\r\nX-Envelope-To: user@" + SYNENORInstallation.LocalDomain + "\r\n", mail);
@@ -165,7 +204,7 @@ namespace PellaLor.Tests.SMTPEdition
 		[Fact]
 		public void AMailThatCannotBeDeliveredIsRetriedAndPastItsLimitEndsInTheErrorQueue()
 		{
-			SendMail("user@" + SYNENORInstallation.DeadDomain);
+			SendMail(_installation, "user@" + SYNENORInstallation.DeadDomain);
 
 			// the activity log tells where the outbound queue moved it, and the transaction lies there
 			string activity = ReadLogs(Path.Combine(_installation.Root, "Logs", "SMTP", "ActivityLogs"), "Could not process outbound enqueued email");
@@ -174,12 +213,58 @@ namespace PellaLor.Tests.SMTPEdition
 		}
 
 		/// <summary>
+		/// The e-mail browser (`SFService.exe StartApplication EmailBrowser SYNENOR.dll`) over the service's IPC, in a process of
+		/// the installation (its registry names the IPC port), worked by <see cref="EmailBrowserDriverApplication"/>.
+		/// </summary>
+		[Fact]
+		public void TheEmailBrowserPausesTheOutboundQueueAndListsTheMailQueuedInIt()
+		{
+			// the engine runs (and serves its IPC) once it listens
+			Connect(_installation).Close();
+			ProcessStartInfo startInfo = new ProcessStartInfo("mono", "SFService.exe StartApplication EmailBrowserDriver \""
+				+ typeof(EmailBrowserDriverApplication).Assembly.Location + "\" /-isWindowApp");
+			startInfo.UseShellExecute = false;
+			startInfo.RedirectStandardInput = true;
+			startInfo.RedirectStandardOutput = true;
+			startInfo.WorkingDirectory = _installation.Programs;
+			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(_installation.Root, "registry");
+			using (Process browser = Process.Start(startInfo))
+			{
+				try
+				{
+					Assert.Equal(EmailBrowserDriverApplication.Paused, browser.StandardOutput.ReadLine());
+					SendMail(_installation, "user@" + SYNENORInstallation.LocalDomain);
+					browser.StandardInput.WriteLine();
+
+					List<string> listed = new List<string>();
+					string line;
+					while ((line = browser.StandardOutput.ReadLine()) != null && line != EmailBrowserDriverApplication.End)
+					{
+						listed.Add(line);
+					}
+					// the paused queue holds the mail: the browser lists its transaction
+					string[] queued = Directory.GetFiles(Path.Combine(_installation.Root, "Work", "Queue", "Outbound"));
+					Assert.NotEmpty(queued);
+					Assert.Contains(Path.GetFileNameWithoutExtension(queued[0]), listed);
+				}
+				finally
+				{
+					if (!browser.WaitForExit(30000))
+					{
+						TestEnvironment.Kill(browser);
+					}
+				}
+			}
+		}
+
+		/// <summary>
 		/// Sends a mail from someone@sender.test to the recipients through SYNENOR: a recipient of a foreign domain is
 		/// refused, the others are taken.
 		/// </summary>
-		private void SendMail(params string[] recipients)
+		internal static void SendMail(SYNENORInstallation installation, params string[] recipients)
 		{
-			using (TcpClient client = Connect())
+			using (TcpClient client = Connect(installation))
 			using (NetworkStream stream = client.GetStream())
 			{
 				StreamReader reader = new StreamReader(stream, Encoding.ASCII);
@@ -217,7 +302,7 @@ namespace PellaLor.Tests.SMTPEdition
 		}
 
 		/// <summary>The text of the log files in the folder once one of them holds the text (the logs write from their queues).</summary>
-		private static string ReadLogs(string folder, string text)
+		internal static string ReadLogs(string folder, string text)
 		{
 			StringBuilder content = new StringBuilder();
 			for (int attempt = 0; attempt != 300 && content.ToString().IndexOf(text, StringComparison.Ordinal) == -1; attempt++)
@@ -236,7 +321,7 @@ namespace PellaLor.Tests.SMTPEdition
 			return content.ToString();
 		}
 
-		private TcpClient Connect()
+		private static TcpClient Connect(SYNENORInstallation installation)
 		{
 			// the service listens once its engine has started
 			for (int attempt = 0; attempt != 300; attempt++)
@@ -244,7 +329,7 @@ namespace PellaLor.Tests.SMTPEdition
 				try
 				{
 					TcpClient client = new TcpClient();
-					client.Connect(IPAddress.Loopback, _installation.SmtpPort);
+					client.Connect(IPAddress.Loopback, installation.SmtpPort);
 					client.ReceiveTimeout = 60000;
 					return client;
 				}
@@ -253,7 +338,7 @@ namespace PellaLor.Tests.SMTPEdition
 					Thread.Sleep(200);
 				}
 			}
-			throw new InvalidOperationException("SYNENOR does not listen on port " + _installation.SmtpPort);
+			throw new InvalidOperationException("SYNENOR does not listen on port " + installation.SmtpPort);
 		}
 
 		private static string Command(NetworkStream stream, StreamReader reader, string line)
