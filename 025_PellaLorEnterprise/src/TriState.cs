@@ -21,6 +21,10 @@ namespace PellaLor.Enterprise
 		/// <summary>The names the Exchange sinks' common logic (053's BaseEventHandler) gives the states.</summary>
 		UNKNOWN = Unknown,
 		TRUE = True,
-		FALSE = False
+		FALSE = False,
+		/// <summary>The name the cluster administration (055) gives <see cref="Unknown"/>: the active node is not known.</summary>
+		ERROR = Unknown,
+		/// <summary>The name the cluster administration's safe wrapper (055) gives <see cref="Unknown"/>, its answer when a call fails.</summary>
+		UseDefault = Unknown
 	}
 }

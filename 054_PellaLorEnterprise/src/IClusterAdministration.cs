@@ -19,6 +19,10 @@ namespace PellaLor.Enterprise
 		/// Restarts the resource and notifies the cluster service
 		/// </summary>
 		RESTART = 2,
+		/// <summary>The names the cluster administration (055) gives the actions, those of the cluster interop.</summary>
+		ClusterResourceDontRestart = DONT_RESTART,
+		ClusterResourceRestartNoNotify = RESTART_NO_NOTIFY,
+		ClusterResourceRestartNotify = RESTART,
 	}
 
 	/// <summary>

@@ -117,7 +117,7 @@ namespace PellaLor.Enterprise.Tools.Service.Cluster
 		{
 			get
 			{
-                ClusterResourceRestartAction retVal = Cluster.ClusterResourceRestartAction.ClusterResourceRestartNotify;
+                ClusterResourceRestartAction retVal = ClusterResourceRestartAction.ClusterResourceRestartNotify;
                 switch (_restartAction)
                 {
                     case Microsoft.COM.Cluster.CLUSTER_RESOURCE_RESTART_ACTION.ClusterResourceDontRestart:
@@ -349,17 +349,17 @@ namespace PellaLor.Enterprise.Tools.Service.Cluster
         /// This method determines whether or not the local computer is
         /// the active cluster node.
         /// </summary>
-        public Service.TriState IsActiveClusterNode
+        public TriState IsActiveClusterNode
         {
             get
             {
-                Service.TriState retVal = Service.TriState.ERROR;
+                TriState retVal = TriState.ERROR;
                 string activeNode = ActiveClusterNode;
                 if (activeNode != null)
                 {
                     // Compares with the machine name, ignoring case and culture. ERROR covers both
                     // a failed lookup and a cluster with no resources.
-                    retVal = (string.Compare(activeNode, System.Environment.MachineName, true, CultureInfo.InvariantCulture) == 0) ? Service.TriState.TRUE : Service.TriState.FALSE;
+                    retVal = (string.Compare(activeNode, System.Environment.MachineName, true, CultureInfo.InvariantCulture) == 0) ? TriState.TRUE : TriState.FALSE;
                 }
                 return retVal;
             }
