@@ -79,10 +79,10 @@ namespace PellaLor.Tests.EnterpriseService
 			get { return _service; }
 		}
 
-		/// <summary>Starts the service PellaLor.exe under mono-service, as the README does.</summary>
-		public void Start()
+		/// <summary>Starts the service PellaLor.exe under mono-service, as the README does (with -n: the service name by which the line's service control finds it).</summary>
+		public void Start(string serviceName = null)
 		{
-			ProcessStartInfo start = new ProcessStartInfo("mono-service", "--no-daemon -l:\"" + Path.Combine(Root, "PellaLor.lock") + "\" PellaLor.exe");
+			ProcessStartInfo start = new ProcessStartInfo("mono-service", "--no-daemon " + (serviceName == null ? "" : "-n:" + serviceName + " ") + "-l:\"" + Path.Combine(Root, "PellaLor.lock") + "\" PellaLor.exe");
 			start.UseShellExecute = false;
 			start.WorkingDirectory = BinPath;
 			start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");

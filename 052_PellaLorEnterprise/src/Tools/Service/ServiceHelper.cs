@@ -127,6 +127,9 @@ namespace PellaLor.Enterprise.Tools.Service
         public static bool RestartService(string serviceName, string processName, TimeSpan wait)
         {
             bool ret = true;
+            // Linux: the service under mono-service (no service manager; MonoServiceHost)
+            if (MonoServiceHost.IsHost)
+                return MonoServiceHost.StopService(serviceName, wait) && MonoServiceHost.StartService(serviceName, wait);
             try
             {
                 using (ServiceController ctrl = new ServiceController(serviceName))
@@ -199,6 +202,8 @@ namespace PellaLor.Enterprise.Tools.Service
         public static bool StopService(string serviceName, string processName, TimeSpan wait)
         {
             bool ret = false;
+            if (MonoServiceHost.IsHost)
+                return MonoServiceHost.StopService(serviceName, wait);
             try
             {
                 using (ServiceController ctrl = new ServiceController(serviceName))
@@ -254,6 +259,8 @@ namespace PellaLor.Enterprise.Tools.Service
         public static bool StartService(string serviceName, TimeSpan wait)
         {
             bool ret = true;
+            if (MonoServiceHost.IsHost)
+                return MonoServiceHost.StartService(serviceName, wait);
             try
             {
                 using (ServiceController ctrl = new ServiceController(serviceName))

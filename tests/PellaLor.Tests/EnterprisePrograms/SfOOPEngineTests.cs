@@ -1,0 +1,60 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using PellaLor.Tests.EnterpriseService;
+using PellaLor.Tests.UserDirectory;
+using Xunit;
+
+namespace PellaLor.Tests.EnterprisePrograms
+{
+	public class SfOOPEngineTests
+	{
+		/// <summary>
+		/// sfOOPEngine (028) against the service PellaLor.exe under mono-service: /stopsrv stops it, /startsrv starts it again
+		/// as it ran (its connector answers again), /r restarts it (another host process).
+		/// </summary>
+		[Fact]
+		public void StopsrvAndStartsrvStopAndStartTheServiceAndRRestartsIt()
+		{
+			using (LdapServer directory = new LdapServer(LdapServer.User(Guid.NewGuid(), "alice", "Alice", "Smith", "alice@corp.test")))
+			using (EnterpriseInstallation installation = new EnterpriseInstallation(directory.Server))
+			{
+				string lockFile = Path.Combine(installation.Root, "PellaLor.lock");
+				try
+				{
+					installation.Start("PellaLor");
+					Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(installation.RemotingPort)), installation.ExceptionLog);
+
+					Run(installation, "/stopsrv");
+					Assert.True(installation.Service.WaitForExit(30000));
+					Assert.False(EnterpriseInstallation.Listens(installation.RemotingPort));
+
+					Run(installation, "/startsrv");
+					Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(installation.RemotingPort)), installation.ExceptionLog);
+					string started = File.ReadAllText(lockFile).Trim();
+
+					Run(installation, "/r");
+					Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(installation.RemotingPort) && File.Exists(lockFile) && File.ReadAllText(lockFile).Trim() != started));
+				}
+				finally
+				{
+					// the hosts that sfOOPEngine started are no children of the test
+					int processID;
+					if (File.Exists(lockFile) && int.TryParse(File.ReadAllText(lockFile).Trim(), out processID) && processID != installation.Service.Id)
+						using (Process host = Process.GetProcessById(processID))
+							TestEnvironment.Terminate(host, 30000);
+					File.Delete(Path.Combine(Path.GetTempPath(), "mono-service.PellaLor.start"));
+				}
+			}
+		}
+
+		private static void Run(EnterpriseInstallation installation, string arguments)
+		{
+			ProcessStartInfo start = new ProcessStartInfo("mono", "sfOOPEngine.exe " + arguments);
+			start.UseShellExecute = false;
+			start.WorkingDirectory = installation.BinPath;
+			using (Process process = Process.Start(start))
+				Assert.True(process.WaitForExit(120000));
+		}
+	}
+}
