@@ -20,6 +20,8 @@ using System.Globalization;
 
 namespace PellaLor.Enterprise.ConnectivityTest
 {
+	using Environment = System.Environment;
+
 	class ConnectivityTestForm : System.Windows.Forms.Form
 	{
 		#region Main entry point
@@ -110,6 +112,13 @@ namespace PellaLor.Enterprise.ConnectivityTest
 		#region Fields
 
 		private const string TEXT_SECTION = "SEM_ConnectivityTest";
+
+		/// <summary>
+		/// The licence server's connection service and the backend server that the tests reach: the app settings
+		/// LicenseServerUrl and BackendServer, else the vendor's.
+		/// </summary>
+		private static readonly string LicenseServerUrl = System.Configuration.ConfigurationManager.AppSettings["LicenseServerUrl"] ?? "http://licensing.vendor.example/Enterprise/Connect/Licencing.asmx";
+		private static readonly string BackendServer = System.Configuration.ConfigurationManager.AppSettings["BackendServer"] ?? "backend.vendor.example";
 			
 		private ExecutionModeEnum _executionMode;
 		private ExecutionReasonEnum _reason;
@@ -1022,7 +1031,7 @@ namespace PellaLor.Enterprise.ConnectivityTest
 
 				try
 				{
-					licenseService.Url = "http://licensing.vendor.example/Enterprise/Connect/Licencing.asmx";
+					licenseService.Url = LicenseServerUrl;
 					Console.WriteLine(licenseService.Url);
 
 					Logon_Result testResult = licenseService.LoginTest2("test", 12344);
@@ -1141,7 +1150,7 @@ namespace PellaLor.Enterprise.ConnectivityTest
 				{
 					// This resolves the host again, apart from the lookup in RunBackendTest, so
 					// the two counts can differ. The value only sizes the progress bar.
-					count += Dns.GetHostByName("backend.vendor.example").AddressList.Length;
+					count += Dns.GetHostByName(BackendServer).AddressList.Length;
 				}
 				catch
 				{
@@ -1163,7 +1172,7 @@ namespace PellaLor.Enterprise.ConnectivityTest
 					_testResults.Add(new ConnectivityTestMessage(ConnectivityTestTypeEnum.BackendTest, LogProgressTypeEnum.TestBegin, TextResourceBase.GetText(LanguageID, TEXT_SECTION, 6, TEXT[6])));
 				}
 
-				IPAddress[] backendAdresses = Dns.GetHostByName("backend.vendor.example").AddressList;
+				IPAddress[] backendAdresses = Dns.GetHostByName(BackendServer).AddressList;
 			
 				// Every backend address is tried. The test passes if at least one answers.
 				foreach(IPAddress address in backendAdresses)
@@ -1317,8 +1326,9 @@ namespace PellaLor.Enterprise.ConnectivityTest
 			{
 				Process process = new Process();
 
-				// The path is wrapped in quotes because TEMP can contain spaces.
-				process.StartInfo.FileName = "\""+path+"\"";
+				// The path is passed as it is: Process quotes a path with spaces itself (quotes of its own make it no
+				// file under Mono).
+				process.StartInfo.FileName = path;
 
 				string argString = "";
 				foreach(string arg in args)

@@ -83,6 +83,20 @@ namespace PellaLor.Enterprise.Windows.Controls
 			}
 		}
 
+		/// <summary>
+		/// An item with its status icon and header, its icons loaded from the resources under the given prefix; it is
+		/// sized by CalculateSize once its panel holds it.
+		/// </summary>
+		public ReportPanelItem(string resourcePath, ItemStatus status, string header)
+		{
+			InitializeComponent();
+			_resourcePath = resourcePath;
+			_status = status;
+			_header = header;
+			_text = new ArrayList();
+			SetItemStatus();
+		}
+
 		public event EventHandler OnControlResize;
 		
 		public bool Collapsed
@@ -338,6 +352,37 @@ namespace PellaLor.Enterprise.Windows.Controls
 			// Resource names are the path prefix plus the file name, e.g.
 			// "PellaLor.Enterprise.Windows.Resources." + "checkicon.gif".
 			return ResourceExtractor.LoadBitmap(_resourcePath + filename, assembly);
+		}
+
+		/// <summary>
+		/// Paints the item into the buffer: the status icon at the left, the header beside it, the toggle icon at the
+		/// right and, unless collapsed, the text lines and links at the places CalculateSize gave them.
+		/// </summary>
+		protected override void OnBufferPaint(Graphics g, out int width, out int height)
+		{
+			width = Width;
+			height = Height;
+			g.Clear(BackColor);
+			if (_statusImage != null)
+			{
+				g.DrawImage(_statusImage, 0, 0, _statusImage.Width, _statusImage.Height);
+			}
+			if (_toggleImage != null)
+			{
+				_toggleImagePos = new Rectangle(Width - _toggleImage.Width - 5, 0, _toggleImage.Width, _toggleImage.Height);
+				g.DrawImage(_toggleImage, _toggleImagePos);
+			}
+			int x = (_statusImage != null ? _statusImage.Width : 0) + 10;
+			g.DrawString(_header, headerFont, brush, x, 0);
+			if (!_isCollapsed)
+			{
+				foreach (ReportPanelText text in _text)
+				{
+					Font font = text._isLink ? linkFont : textFont;
+					Brush textBrush = text._isLink ? linkBrush : (text._status == ItemTextStatus.Error ? errorBrush : brush);
+					g.DrawString(text._text, font, textBrush, new RectangleF(text._x, text._y, text._width, text._height));
+				}
+			}
 		}
 
 		internal bool CalculateSize()
