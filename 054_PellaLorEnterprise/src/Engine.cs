@@ -5,7 +5,6 @@ using System.Diagnostics;
 
 using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Filters;
-using PellaLor.Enterprise.Statistics;
 using PellaLor.Enterprise.Tools;
 using PellaLor.Enterprise.Tools.Network;
 using PellaLor.Enterprise.Tools.IO;

@@ -114,12 +114,12 @@ namespace PellaLor.Enterprise.SystemDiagnostics
 				//
 				// Data set to get information from database
 				//
-				DataSet userAccountDS	= PellaLor.Enterprise.Administration.IDataManager.Current.GetUserAccountCredentials();
+				DataSet userAccountDS	= IDataManager.Current.GetUserAccountCredentials();
 
 				DataTable	dataTable		= userAccountDS.Tables[0];
 				DataRow		dataRow			= dataTable.Rows[0];
 
-				PellaLor.Enterprise.PellaLorCore.ISecurity	securityInterface	= PellaLor.Enterprise.PellaLorCore.EngineBase.Current.Security;
+				ISecurity	securityInterface	= EngineBase.Current.Security;
 
 				username	= securityInterface.AsymmetricDecryptString(dataRow[0].ToString());
 				password	= securityInterface.AsymmetricDecryptString(dataRow[1].ToString());

@@ -15,7 +15,6 @@ using System.Text.RegularExpressions;
 using System.Text;
 using System.Web;
 using PellaLor.Enterprise.Core;
-using PellaLor.Enterprise.Data.Classes;
 using PellaLor.Enterprise.Data.SQLite;
 using PellaLor.Enterprise.MailServer;
 using PellaLor.Enterprise.Resources;
@@ -26,11 +25,9 @@ using PellaLor.Enterprise.Tools.Service;
 using PellaLor.Enterprise.Tools;
 using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Enterprise.Web.HTTP;
-using PellaLor.Enterprise.Web.WebServices;
 using System.Web.Services.Protocols;
 using Microsoft.Win32;
 using PellaLor.Enterprise.Data;
-using PellaLor.Interop.CDOEXM;
 
 namespace PellaLor.Enterprise.SystemDiagnostics
 {
@@ -409,7 +406,65 @@ namespace PellaLor.Enterprise.SystemDiagnostics
 			/// <summary>
 			/// OWA Plugin registrations are bad
 			/// </summary>
-			OWA_INTEGRATION_FAILED = 13000
+			OWA_INTEGRATION_FAILED = 13000,
+
+			#region The names the diagnostics program (065's Form1) gives the codes
+			ADScanner_UnknownError = ACTIVEDIRECTORY_UNKNOWN,
+			UserDirClient_UnknownError = ACTIVEDIRECTORY_UserDirectory_FAILED,
+			GroupDirClient_Command_Communication_Error = ACTIVEDIRECTORY_GroupDirectory_FAILED,
+			DomainDirClient_Command_Communication_Error = ACTIVEDIRECTORY_DomainDirectory_FAILED,
+			AdminModule_PortAlreadyUsed = ENVIRONMENT_PortTest_AdminPortInUse,
+			AdminModule_Service_PortAlreadyUsed = ENVIRONMENT_PortTest_ServicePortInUse,
+			AdminModule_Sink_PortAlreadyUsed = ENVIRONMENT_PortTest_COMPortInUse,
+			Administration_User_Credentials_Process_Error = ENVIRONMENT_USERACCOUNT_CouldNotRetrieve,
+			Administration_User_Credentials_Validate_Error = ENVIRONMENT_USERACCOUNT_FailedValidation,
+			Environment_Service_PellaLor_Not_Running = ENVIRONMENT_SERVICE_PellaLor_NotRunning,
+			Environment_Service_MSExchangeIS_Not_Running = ENVIRONMENT_SERVICE_MSExchangeIS_NotRunning,
+			Environment_Service_COM_Not_Running = ENVIRONMENT_SERVICE_COMSysApp_NotRunning,
+			Environment_Service_SMTPSVC_Not_Running = ENVIRONMENT_SERVICE_SMTPSVC_NotRunning,
+			Environment_Service_W3SVC_Not_Running = ENVIRONMENT_SERVICE_W3SVC_NotRunning,
+			Environment_Service_IISAdmin_Not_Running = ENVIRONMENT_SERVICE_IISADMIN_NotRunning,
+			Environment_Service_Unknown_Error = ENVIRONMENT_SERVICE_UNKNOWN,
+			Environment_ExchangeInformation_Error = ENVIRONMENT_Exchange_Unknown,
+			AntiMalwareFilter_SpamScan_Unknown_Error = CORE_VIRUS_UNKNOWN,
+			AntiMalwareFilter_SpamScan_MalwareScanUser_Error = CORE_VIRUS_CouldNotClassify,
+			AntiMalwareFilter_SpamScan_Command_Communication_Error = CORE_VIRUS_CouldNotInitialize,
+			CommunityFilter_FilterMail_Unknown_Error = CORE_COMMUNITY_UNKNOWN,
+			CommunityFilter_FilterMail_Command_Communication_Error = CORE_COMMUNITY_CouldNotClassify,
+			LanguageFilter_FilterMail_Unknown_Error = CORE_LANGUAGE_UNKNOWN,
+			LanguageFilter_FilterMail_MailMessageLang_Error = CORE_LANGUAGE_CouldNotClassify,
+			LanguageFilter_FilterMail_Command_Communication_Error = CORE_LANGUAGE_CouldNotGetNextLanguage,
+			RuleEngine_FilterMail_Unknown_Error = CORE_RULE_UNKNOWN,
+			RuleEngine_FilterMail_RuleActionType_Error = CORE_RULE_StateIncorrect,
+			RuleEngine_FilterMail_Command_Communication_Error = CORE_RULE_CouldNotClassify,
+			MimeParser_ParseMimeMessage_Unknown_Error = CORE_MIME_CouldNotParseMessage,
+			ReputationServerLookup_Error = BACKEND_UDP_FAILED,
+			License_Connectivity_Error = BACKEND_TCP_LICENSE_FAILED,
+			Update_Connectivity_Error = BACKEND_TCP_UPDATE_FAILED,
+			LicTest_CoreLicense_SignIn_Error = LICENSE_SignIn_FAILED,
+			LicTest_InstallationIdMissing = LICENSE_InstallationID_MISSING,
+			LicTest_InstallationIdNotInPartner = LICENSE_InstallationID_MAILFORMED,
+			UpdateTest_SignIn_Error = LICENSE_UpdateModules_FAILED,
+			UpdateTest_UpdateStatistics_Error = LICENSE_UpdateStatistics_FAILED,
+			UpdateTest_CoreAvailable_Info = UPDATE_CORE_AVAILABLE,
+			UpdateTest_SemAvailable_Info = UPDATE_SEM_AVAILABLE,
+			UpdateTest_OWAAvailable_Info = UPDATE_OWA_AVAILABLE,
+			License_Ghost_Registration = SINK_GhostCheck_FAILED,
+			OWA_Plugin_Error = OWA_INTEGRATION_FAILED,
+			PellaLor_Service_Error = ENVIRONMENT_SERVICE_PellaLor_NotRunning,
+			Environment_ExchangeSystemCheck_Unknown_Error = SINK_Registration_UNKNOWN,
+			#endregion
+			#region Codes the diagnostics program explains that this suite's groups do not report
+			AdminModule_Service_COM_Not_Running = 14000,
+			AdminModule_Serialize_Exception = 14001,
+			Administration_Installation_Service_Error = 14002,
+			Administration_Module_COMPlusException = 14003,
+			Administration_Module_NetworkException = 14004,
+			Administration_Module_Not_Registered = 14005,
+			MimeParser_ParseMimeMessage_Command_Communication_Error = 14006,
+			License_Connectivity_Warning = 14007,
+			SwitchConfiguration_Error = 14008,
+			#endregion
 			#endregion OWA
 		}
 		#endregion UnitTest_ErrorCodes
@@ -453,7 +508,13 @@ namespace PellaLor.Enterprise.SystemDiagnostics
 			/// <summary>
 			/// A test has ended and has a warning
 			/// </summary>
-			TestEndWarning
+			TestEndWarning,
+
+			/// <summary>The names the diagnostics program (065's Form1) gives the types.</summary>
+			Info = Information,
+			Task_Begin = TestBegin,
+			Task_Success = TestEndSuccessfull,
+			Task_Failure = TestEndFailure
 		}
 		#endregion LogProgress_Type
 

@@ -5,6 +5,8 @@ using PellaLor.Enterprise.Resources;
 
 namespace PellaLor.Enterprise.SystemDiagnostics
 {
+	using Environment = System.Environment;
+
     /// <summary>
     /// Help to determine if the server is a cluster
     /// </summary>

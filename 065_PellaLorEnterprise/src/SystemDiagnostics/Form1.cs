@@ -17,10 +17,11 @@ using PellaLor.Enterprise.Tools.Service;
 using PellaLor.Enterprise.Windows.Controls;
 using PellaLor.Enterprise.Resources;
 using PellaLor.Enterprise.Windows.Controls.BalloonTip;
-using PellaLor.Enterprise.SystemDiagnostics.Core;
 using Timer = System.Windows.Forms.Timer;
 
 namespace PellaLor.Enterprise.SystemDiagnostics {
+    using Environment = System.Environment;
+
     /// <summary>
     /// Summary description for Form1.
     /// </summary>

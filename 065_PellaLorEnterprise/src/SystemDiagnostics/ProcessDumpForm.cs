@@ -7,10 +7,13 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Enterprise.Tools.IO.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 using PellaLor.Enterprise.Tools.IO;
 
 namespace PellaLor.Enterprise.SystemDiagnostics
 {
+	using Environment = System.Environment;
+
 	/// <summary>
 	/// A three-step wizard (welcome, working, result). The panels share one location, so exactly
 	/// one is visible at a time.

@@ -96,6 +96,27 @@ namespace PellaLor.Enterprise.Tools.Security
 		/// <summary>
 		/// Encrypts the text with the product's secret key and the salt; Base64.
 		/// </summary>
+		/// <summary>
+		/// The URL with its query encrypted, as the system diagnostics open the administration site with credentials:
+		/// "enc=" the query encrypted with the product's key and a new salt, "&amp;s=" the salt in hex. A URL without a
+		/// query stays as it is.
+		/// </summary>
+		public static string EncryptUrl(string url)
+		{
+			int pos = url.IndexOf('?');
+			if (pos == -1 || pos == url.Length - 1)
+			{
+				return url;
+			}
+			string salt = Guid.NewGuid().ToString("N").Substring(0, 8);
+			StringBuilder hexSalt = new StringBuilder();
+			foreach (char c in salt)
+			{
+				hexSalt.Append(((int)c).ToString("x2"));
+			}
+			return url.Substring(0, pos + 1) + "enc=" + System.Uri.EscapeDataString(SymmetricEncryptStringSF(url.Substring(pos + 1), salt)) + "&s=" + hexSalt;
+		}
+
 		public static string SymmetricEncryptStringSF(string data, string salt)
 		{
 			return SymmetricEncryptString(data, new string(SECRET_KEY) + salt, salt);

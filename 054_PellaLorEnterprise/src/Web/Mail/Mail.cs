@@ -36,6 +36,20 @@ namespace PellaLor.Enterprise.Web.Mail
 			}
 		}
 
+		/// <summary>The copy recipients, as the system diagnostics (065's MailForm) set them: addresses separated by ';' or ','.</summary>
+		public string CCEmail
+		{
+			get { return String.Join(";", _message.Cc.Mailboxes.Select(m => m.Address)); }
+			set
+			{
+				_message.Cc.Clear();
+				foreach (string address in value.Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries))
+				{
+					_message.Cc.Add(MailboxAddress.Parse(address.Trim()));
+				}
+			}
+		}
+
 		public string Subject
 		{
 			get { return _message.Subject ?? ""; }

@@ -25,6 +25,9 @@ namespace PellaLor.Enterprise.Web.Mail
             /// </summary>
             SendUsingPickup = 0,
             SendUsingPort = 1,
+            /// <summary>The names the system diagnostics (065's MailForm) give the methods.</summary>
+            Smtp = SendUsingPort,
+            PickUp = SendUsingPickup,
         }
 
         private string _username;
