@@ -11,19 +11,11 @@ using PellaLor.Enterprise.Tools.Service;
 using PellaLor.Enterprise.Tools.Service.Cluster;
 using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Enterprise.UserDirectory.Helper;
-using PellaLor.Enterprise.Native;
-using PellaLor.Enterprise.Native.COM;
-using PellaLor.Enterprise.Exchange.PublicFolder;
-using PellaLor.Enterprise.Misc;
 using PellaLor.Enterprise.MailServer;
-using PellaLor.Enterprise.Logging;
 using PellaLor.Enterprise.Tools;
 using PellaLor.Enterprise.Windows.Controls;
 using PellaLor.Enterprise.Resources;
-using PellaLor.Enterprise.Tools.Mapi;
-using PellaLor.Enterprise.Tools.WMI;
 using PellaLor.Enterprise.Tools.COM;
-using PellaLor.Enterprise.Tools.Protocol;
 
 namespace PellaLor.Enterprise.PostInstallation
 {

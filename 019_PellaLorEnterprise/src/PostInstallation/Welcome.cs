@@ -9,7 +9,7 @@ using System.Windows.Forms;
 using PellaLor.Enterprise.Tools;
 using PellaLor.Enterprise.Resources;
 using PellaLor.Enterprise.PostInstallation.SFConnect;
-using PellaLor.Enterprise.Configuration;
+using static PellaLor.Enterprise.Configuration;
 
 namespace PellaLor.Enterprise.PostInstallation
 {

@@ -1,0 +1,16 @@
+namespace PellaLor.Enterprise.PostInstallation.SFConnect {
+    
+    
+    /// <summary>The outcome of an asynchronous Logon call of the registration service's client, which its handler gets.</summary>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    public partial class LogonCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        
+        private object[] results;
+        
+        internal LogonCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+            this.results = results;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+namespace PellaLor.Enterprise.PostInstallation.SFConnect3 {
+    
+    
+    /// <summary>The outcome of an asynchronous UpdateStatistics call of the registration service's client, which its handler gets.</summary>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    public partial class UpdateStatisticsCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        
+        private object[] results;
+        
+        internal UpdateStatisticsCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+            this.results = results;
+        }
+    }
+}
