@@ -8,6 +8,7 @@ namespace PellaLor.Enterprise.PostInstallation
 	
 	using PellaLor.Enterprise.Tools.Service;
 	using PellaLor.Enterprise.Tools.IIS;
+	using Environment = PellaLor.Enterprise.Environment;
 
 	/// <summary>
 	///  Provides COM Helper function

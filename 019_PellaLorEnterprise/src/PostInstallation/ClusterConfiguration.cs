@@ -140,13 +140,13 @@ namespace PellaLor.Enterprise.PostInstallation
 
             // A stored name wins over the detected one. The text box keeps its empty default only
             // when both are null.
-            string name = Configuration.ClusterName;
+            string name = Enterprise.Configuration.ClusterName;
             if (name == null)
                 name = Environment.ClusterName;
             if (name != null)
                 _txtVirtualServerName.Text = name;
 
-            string quorum = Configuration.ClusterQuorum;
+            string quorum = Enterprise.Configuration.ClusterQuorum;
             if (quorum == null)
                 quorum = Environment.ClusterQuorum;
             // The quorum is matched case-insensitively against each drive's ItemValue. With no
@@ -453,12 +453,12 @@ namespace PellaLor.Enterprise.PostInstallation
                         // assumes every entry in the drive list is an ImageComboItem.
                         ImageComboItem item = _cbQuorumDrive.SelectedItem as ImageComboItem;
 
-                        Configuration.ClusterName = vname;
-                        Configuration.ClusterQuorum = item.ItemValue;
+                        Enterprise.Configuration.ClusterName = vname;
+                        Enterprise.Configuration.ClusterQuorum = item.ItemValue;
                         // The node ID is generated once and then kept, so returning to this page
                         // does not replace it. Format "D" gives the hyphenated 36-character form.
-                        if (Configuration.ClusterNodeID == null)
-                            Configuration.ClusterNodeID = Guid.NewGuid().ToString("D");
+                        if (Enterprise.Configuration.ClusterNodeID == null)
+                            Enterprise.Configuration.ClusterNodeID = Guid.NewGuid().ToString("D");
 
                         // The running service is restarted only when the caller set
                         // RestartService. The cluster name and quorum above are already stored
@@ -486,8 +486,8 @@ namespace PellaLor.Enterprise.PostInstallation
                 {
                     // Choosing standalone clears any stored cluster name and quorum, so a later
                     // run does not prefill the cluster settings.
-                    Configuration.ClusterName = null;
-                    Configuration.ClusterQuorum = null;
+                    Enterprise.Configuration.ClusterName = null;
+                    Enterprise.Configuration.ClusterQuorum = null;
                     ret = true;
                 }
             }
@@ -596,7 +596,7 @@ namespace PellaLor.Enterprise.PostInstallation
             {
                 // The quorum drive has to be set before CreateClusterResource, which runs later in
                 // this method.
-                ClusterAdministrationInstance.ClusterQuorumDrive = Configuration.ClusterQuorum;
+                ClusterAdministrationInstance.ClusterQuorumDrive = Enterprise.Configuration.ClusterQuorum;
                 bool _serviceRunning = ServiceHelper.IsPellaLorServiceRunning();
                 if (_serviceRunning)
                     ServiceHelper.StopPellaLorService();

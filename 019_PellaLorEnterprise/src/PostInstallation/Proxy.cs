@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using PellaLor.Enterprise.Tools;
 using PellaLor.Enterprise.Resources;
+using PellaLor.Enterprise.Common;
 using System.Security.Cryptography;
 using System.Text;
 using Microsoft.Win32;

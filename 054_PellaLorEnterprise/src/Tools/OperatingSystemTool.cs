@@ -55,6 +55,8 @@ namespace PellaLor.Enterprise.MailServer
       Auto_Detection = Unknown,
       // The names the Exchange environment (023) and the Exchange connector (027) give the versions (Exchange 12
       // and v8 are Exchange 2007).
-      Exchange2000 = Exchange_2000, Exchange2003 = Exchange_2003, Exchange2007 = Exchange_2007, Exchange12 = Exchange_2007, EXV80 = Exchange_2007 }
+      Exchange2000 = Exchange_2000, Exchange2003 = Exchange_2003, Exchange2007 = Exchange_2007, Exchange12 = Exchange_2007, EXV80 = Exchange_2007,
+      // The name the post-installation program (019) gives Exchange 2007.
+      E2007 = Exchange_2007 }
     #endregion
 }
