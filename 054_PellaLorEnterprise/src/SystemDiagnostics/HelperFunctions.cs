@@ -1,3 +1,6 @@
+// the administration connection of the line's site (PellaLor.Enterprise.Administration.dll), under an alias: that assembly
+// builds CommonFunc too
+extern alias administration;
 using System;
 using System.Data;
 
@@ -6,6 +9,7 @@ using PellaLor.Enterprise.Administration.Exchange;
 
 using PellaLor.Enterprise.Tools.Service;
 using System.Threading;
+using AdminInterfaceFactory = administration::PellaLor.Enterprise.Administration.AdminInterfaceFactory;
 
 namespace PellaLor.Enterprise.SystemDiagnostics
 {
