@@ -484,6 +484,8 @@ namespace PellaLor.Enterprise.Tools.Service
         {
             // Nothing is caught here. Status throws InvalidOperationException for a service that
             // is not installed, and this reaches callers of IsServiceRunning too.
+            if (MonoServiceHost.IsHost)
+                return MonoServiceHost.IsServiceRunning(serviceName) ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped;
             using (ServiceController serviceCtrl = new ServiceController(serviceName))
             {
                 return serviceCtrl.Status;

@@ -1,0 +1,95 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace PellaLor.Tests.EnterprisePrograms
+{
+	/// <summary>
+	/// Runs in an application domain of the older line's installation whose entry assembly is one of its programs (so
+	/// that the line finds its installation): opens the system diagnostics (065's Form1, privileged, with the switches'
+	/// test groups), runs the tests as its Next button does and, once they are done, sends the result as its support mail
+	/// form does, which writes the ZIP. It names no type of the line, so that the test's own domain loads none.
+	/// </summary>
+	public sealed class DiagnosticsProbe : MarshalByRefObject
+	{
+		private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+		/// <summary>The path of the ZIP the run wrote (null when none came within the time) and the run's progress log.</summary>
+		public string[] RunAndSend(string registryPath, int[] testGroups)
+		{
+			string[] result = null;
+			Exception error = null;
+			Thread thread = new Thread(() =>
+			{
+				try
+				{
+					result = Run(registryPath, testGroups);
+				}
+				catch (Exception ex)
+				{
+					error = ex;
+				}
+			});
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+			thread.Join();
+			if (error != null)
+				throw new InvalidOperationException(error.ToString());
+			return result;
+		}
+
+		private static string[] Run(string registryPath, int[] testGroups)
+		{
+			string previous = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
+			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registryPath);
+			Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software").Close();
+			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", previous);
+
+			Assembly program = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SystemDiagnostics.exe"));
+			Type formType = program.GetType("PellaLor.Enterprise.SystemDiagnostics.Form1");
+			using (Form form = (Form)Activator.CreateInstance(formType))
+			{
+				formType.GetProperty("IsPriviliged").SetValue(form, true, null);
+				// as its start does with the switches /1 ... /10: the groups given are checked, the others not
+				for (int group = 1; group <= 10; group++)
+					formType.GetMethod("SetCheckBox").Invoke(form, new object[] { group, Array.IndexOf(testGroups, group) != -1 });
+				form.Show();
+				Application.DoEvents();
+				formType.GetMethod("_btnNext_Click").Invoke(form, new object[] { null, EventArgs.Empty });
+				DateTime end = DateTime.Now.AddMinutes(2);
+				while (((bool)formType.GetField("_isTestRunning", Private).GetValue(form) || formType.GetField("_wrkTimer", Private).GetValue(form) != null) && DateTime.Now < end)
+				{
+					Application.DoEvents();
+					Thread.Sleep(50);
+				}
+
+				Type mailType = program.GetType("PellaLor.Enterprise.SystemDiagnostics.MailForm");
+				string zip = Path.Combine(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')), "logs/SystemDiagnosticsResult.zip");
+				using (Form mail = (Form)Activator.CreateInstance(mailType))
+				{
+					((TextBox)mailType.GetField("_txtFrom", Private).GetValue(mail)).Text = "admin@example.test";
+					((TextBox)mailType.GetField("_txtTo", Private).GetValue(mail)).Text = "helpdesk@example.test";
+					((TextBox)mailType.GetField("_txtSubject", Private).GetValue(mail)).Text = "Diagnostics";
+					((TextBox)mailType.GetField("_txtDescription", Private).GetValue(mail)).Text = "The result of a diagnostics run.";
+					mail.Show();
+					mailType.GetMethod("_btnSend_Click", Private).Invoke(mail, new object[] { null, EventArgs.Empty });
+					end = DateTime.Now.AddMinutes(1);
+					while (!File.Exists(zip) && DateTime.Now < end)
+					{
+						Application.DoEvents();
+						Thread.Sleep(50);
+					}
+				}
+				Type unitTest = program.GetType("PellaLor.Enterprise.SystemDiagnostics.UnitTest");
+				object current = unitTest.GetProperty("Current").GetValue(null, null);
+				System.Collections.Specialized.StringCollection log = (System.Collections.Specialized.StringCollection)unitTest.GetMethod("GetProgressLog").Invoke(current, null);
+				string[] lines = new string[log.Count + 1];
+				lines[0] = File.Exists(zip) ? zip : null;
+				log.CopyTo(lines, 1);
+				return lines;
+			}
+		}
+	}
+}

@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Linq;
+using PellaLor.Tests.EnterpriseService;
+using Xunit;
+
+namespace PellaLor.Tests.EnterprisePrograms
+{
+	public class SystemDiagnosticsTests
+	{
+		/// <summary>
+		/// A diagnostics run (065) of the core engine's tests (/7) in an installation of the older line: 054's test group
+		/// runs on the sterile test engine, which works on a copy of the database (sem.dat.bak), never on sem.dat itself,
+		/// and the support mail form writes the run's ZIP with its logs.
+		/// </summary>
+		[Fact]
+		public void ADiagnosticsRunRunsTheTestGroupOnTheSterileEngineAndWritesItsZip()
+		{
+			using (EnterpriseInstallation installation = new EnterpriseInstallation("127.0.0.1:1"))
+			{
+				string database = Path.Combine(installation.Root, "db/SQLite/sem.dat");
+				File.WriteAllText(database, "live");
+				Directory.CreateDirectory(Path.Combine(installation.Root, "logs"));
+				File.Copy(typeof(DiagnosticsProbe).Assembly.Location, Path.Combine(installation.BinPath, Path.GetFileName(typeof(DiagnosticsProbe).Assembly.Location)), true);
+				AppDomain domain = AppDomain.CreateDomain("SystemDiagnostics", null, new AppDomainSetup { ApplicationBase = installation.BinPath });
+				try
+				{
+					domain.ExecuteAssembly(Path.Combine(installation.BinPath, "sfOOPEngine.exe"));
+					DiagnosticsProbe diagnostics = (DiagnosticsProbe)domain.CreateInstanceAndUnwrap(typeof(DiagnosticsProbe).Assembly.FullName, typeof(DiagnosticsProbe).FullName);
+					string[] result = diagnostics.RunAndSend(Path.Combine(installation.Root, "registry"), new int[] { 7 });
+
+					Assert.True(result[0] != null, string.Join(Environment.NewLine, result.Skip(1)));
+					// the core engine's group began and ended, and no other group ran
+					Assert.Equal(2, result.Count(line => line.Contains("CoreEngine") && line.EndsWith("Core Engine Test")));
+					Assert.DoesNotContain(result, line => line.Contains("EnvironmentTest"));
+					// the entries' names stand in the ZIP's headers as they are
+					Assert.Contains("ProgressLog.txt", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(result[0])));
+					Assert.Equal("live", File.ReadAllText(database));
+				}
+				finally
+				{
+					AppDomain.Unload(domain);
+				}
+			}
+		}
+	}
+}
