@@ -48,6 +48,34 @@ namespace PellaLor.Tests.EnterprisePrograms
 			}
 		}
 
+		/// <summary>
+		/// /cluster:checkstate on a server that is no cluster node (no cluster key in the registry, the cluster service's
+		/// stand-in cannot be opened): the exit code has no cluster bit and the active node is unknown (8), as 055's
+		/// cluster administration reports a failed lookup.
+		/// </summary>
+		[Fact]
+		public void ClusterCheckstateReportsNoClusterAndAnUnknownActiveNode()
+		{
+			string registry = Path.Combine(Path.GetTempPath(), "registry-" + Guid.NewGuid().ToString("N"));
+			try
+			{
+				ProcessStartInfo start = new ProcessStartInfo("mono", "sfOOPEngine.exe /cluster:checkstate");
+				start.UseShellExecute = false;
+				start.WorkingDirectory = Path.Combine(TestEnvironment.BinPath, "Enterprise");
+				start.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
+				using (Process process = Process.Start(start))
+				{
+					Assert.True(process.WaitForExit(120000));
+					Assert.Equal(8, process.ExitCode);
+				}
+			}
+			finally
+			{
+				if (Directory.Exists(registry))
+					Directory.Delete(registry, true);
+			}
+		}
+
 		private static void Run(EnterpriseInstallation installation, string arguments)
 		{
 			ProcessStartInfo start = new ProcessStartInfo("mono", "sfOOPEngine.exe " + arguments);
