@@ -334,8 +334,9 @@ namespace PellaLor.Enterprise.OOPEngine
          try
          {       
            Process p = new Process();
-           // The path is quoted so that spaces in it survive.
-           p.StartInfo.FileName = "\"" + path + "\"";
+           // The path is passed as it is: Process quotes a path with spaces itself (quotes of its own make it no
+           // file under Mono).
+           p.StartInfo.FileName = path;
            foreach ( string s in args )
            {
               // Entries that already contain a quote are passed as they are, and all others are

@@ -37,9 +37,9 @@ namespace PellaLor.Enterprise.SystemDiagnostics
 			try
 			{
 				System.Diagnostics.Process p = new System.Diagnostics.Process();
-				// The path is wrapped in quotes so that a path containing spaces is treated as one
-				// file name.
-				p.StartInfo.FileName = "\"" + path + "\"";
+				// The path is passed as it is: Process quotes a path with spaces itself (quotes of its own make it no
+				// file under Mono).
+				p.StartInfo.FileName = path;
                 string strArgs = "";
                 
                 //
