@@ -1,3 +1,6 @@
+// the administration connection of the line's site (PellaLor.Enterprise.Administration.dll), under an alias: that assembly
+// builds CommonFunc too
+extern alias administration;
 using System;
 using System.Data;
 
@@ -6,6 +9,7 @@ using PellaLor.Enterprise.Administration.Exchange;
 
 using PellaLor.Enterprise.Tools.Service;
 using System.Threading;
+using AdminInterfaceFactory = administration::PellaLor.Enterprise.Administration.AdminInterfaceFactory;
 
 namespace PellaLor.Enterprise.SystemDiagnostics
 {
@@ -33,9 +37,9 @@ namespace PellaLor.Enterprise.SystemDiagnostics
 			try
 			{
 				System.Diagnostics.Process p = new System.Diagnostics.Process();
-				// The path is wrapped in quotes so that a path containing spaces is treated as one
-				// file name.
-				p.StartInfo.FileName = "\"" + path + "\"";
+				// The path is passed as it is: Process quotes a path with spaces itself (quotes of its own make it no
+				// file under Mono).
+				p.StartInfo.FileName = path;
                 string strArgs = "";
                 
                 //
@@ -114,12 +118,12 @@ namespace PellaLor.Enterprise.SystemDiagnostics
 				//
 				// Data set to get information from database
 				//
-				DataSet userAccountDS	= PellaLor.Enterprise.Administration.IDataManager.Current.GetUserAccountCredentials();
+				DataSet userAccountDS	= IDataManager.Current.GetUserAccountCredentials();
 
 				DataTable	dataTable		= userAccountDS.Tables[0];
 				DataRow		dataRow			= dataTable.Rows[0];
 
-				PellaLor.Enterprise.PellaLorCore.ISecurity	securityInterface	= PellaLor.Enterprise.PellaLorCore.EngineBase.Current.Security;
+				ISecurity	securityInterface	= EngineBase.Current.Security;
 
 				username	= securityInterface.AsymmetricDecryptString(dataRow[0].ToString());
 				password	= securityInterface.AsymmetricDecryptString(dataRow[1].ToString());
