@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Specialized;
 using System.Data;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Tcp;
+using System.Runtime.Serialization.Formatters;
 using System.Threading;
 
 using PellaLor.Enterprise.Data;
@@ -31,6 +35,7 @@ namespace PellaLor.Enterprise
 		private readonly MessageInfoCache _messageInfoCache;
 		private readonly MailProcessor _smtpProcessor;
 		private License _license;
+		private TcpChannel _administrationChannel;
 		private bool _stopping;
 		private bool _disposed;
 
@@ -123,6 +128,7 @@ namespace PellaLor.Enterprise
 			}
 
 			FilterManagerFactory.GetFilterManager(FilterManagerType.EMAIL);
+			PublishAdministration();
 			UpdateEngine.Start();
 			if (_mailServer != null)
 			{
@@ -139,8 +145,42 @@ namespace PellaLor.Enterprise
 				_mailServer.Stop();
 			}
 			UpdateEngine.Stop();
+			if (_administrationChannel != null)
+			{
+				ChannelServices.UnregisterChannel(_administrationChannel);
+				_administrationChannel = null;
+			}
 			License.Stop();
 			ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adShutdown, STATUS_TYPE.adOK, "PellaLor engine stopped");
+		}
+
+		/// <summary>
+		/// Publishes the engine's administration (Administration.Administration) for the administration site at
+		/// tcp://&lt;machine&gt;:&lt;engine port&gt;/PellaLor/Administration, the engine port of the settings (2412 when none is
+		/// set), on a plain TCP channel, as the mail-server connector publishes PellaLorExServer.
+		/// </summary>
+		private void PublishAdministration()
+		{
+			try
+			{
+				int port;
+				using (Configuration.ConfigurationSection section = Configuration.GetSection(@"Software\PellaLor\Enterprise\Settings", true, false))
+				{
+					port = section.GetInt32("engineport", 2412);
+				}
+				System.Collections.Hashtable properties = new System.Collections.Hashtable();
+				properties.Add("name", "PellaLorAdministration");
+				properties.Add("port", port);
+				BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
+				serverProvider.TypeFilterLevel = TypeFilterLevel.Full;
+				_administrationChannel = new TcpChannel(properties, new BinaryClientFormatterSinkProvider(), serverProvider);
+				ChannelServices.RegisterChannel(_administrationChannel, false);
+				RemotingServices.Marshal(new Administration.Administration(), "PellaLor/Administration", typeof(Administration.Exchange.IAdminInteraction));
+			}
+			catch (Exception ex)
+			{
+				ExceptionManager.Publish(new Exception("The administration interface was not published.", ex), EXCEPTION_LOG_LEVEL.FATAL);
+			}
 		}
 
 		public override void RestartService()
