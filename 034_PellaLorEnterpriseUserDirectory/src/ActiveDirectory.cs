@@ -234,8 +234,9 @@ namespace PellaLor.Enterprise.UserDirectory
 			{
 				using (DirectoryEntry entry = new DirectoryEntry(user.ADSPath, DistinguishedName(user), password, AuthenticationTypes.None))
 				{
-					object nativeObject = entry.NativeObject;
-					return nativeObject != null;
+					// binds with the credentials (Mono's directory client has no NativeObject)
+					entry.RefreshCache();
+					return true;
 				}
 			}
 			catch (Exception)

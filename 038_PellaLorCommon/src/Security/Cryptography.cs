@@ -455,7 +455,7 @@ namespace PellaLor.Common.Security
                 try
                 {
                     Int32 blockCipherIterations = 1000;
-                    keyGenerator = new Rfc2898DeriveBytes(password, Encoding.UTF8.GetBytes(salt), blockCipherIterations);
+                    keyGenerator = new Rfc2898DeriveBytes(password, Encoding.UTF8.GetBytes(salt.PadRight(8, '\0')), blockCipherIterations);
 
                     // Create a RijndaelManaged object
                     // with the specified key and IV.
@@ -586,7 +586,7 @@ namespace PellaLor.Common.Security
                 try
                 {
                     Int32 blockCipherIterations = 1000;
-                    keyGenerator = new Rfc2898DeriveBytes(password, Encoding.UTF8.GetBytes(salt), blockCipherIterations);
+                    keyGenerator = new Rfc2898DeriveBytes(password, Encoding.UTF8.GetBytes(salt.PadRight(8, '\0')), blockCipherIterations);
 
                     // Create a RijndaelManaged object
                     // with the specified key and IV.

@@ -74,12 +74,54 @@ namespace PellaLor.Tests.EnterpriseSite
 			throw new InvalidOperationException("The web server does not listen on port " + WebPort);
 		}
 
+		/// <summary>
+		/// Points the site (AdminInterface) at the service's administration on the engine port, in the site's registry and
+		/// in the service's (the registry folder of its installation).
+		/// </summary>
+		public void ConnectToService(string serviceRoot, int enginePort)
+		{
+			foreach (string root in new string[] { Root, serviceRoot })
+			{
+				string folder = Path.Combine(root, "registry/LocalMachine/software/pellalor/enterprise/settings");
+				Directory.CreateDirectory(folder);
+				File.WriteAllText(Path.Combine(folder, "values.xml"), "<values><value name=\"engineport\" type=\"int\">" + enginePort + "</value></values>");
+			}
+		}
+
 		/// <summary>Asks the site for a page, as a browser that follows no redirection; the answer's status and body.</summary>
 		public HttpStatusCode Get(string pathAndQuery, out string body)
+		{
+			return Send(pathAndQuery, null, out body);
+		}
+
+		/// <summary>Posts the form of the page back with the fields given (the page's view state with them).</summary>
+		public HttpStatusCode Post(string pathAndQuery, string page, string fields, out string body)
+		{
+			foreach (string hidden in new string[] { "__VIEWSTATE", "__EVENTVALIDATION", "__VIEWSTATEGENERATOR" })
+			{
+				System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(page, "id=\"" + hidden + "\" value=\"([^\"]*)\"");
+				if (match.Success)
+					fields += "&" + hidden + "=" + Uri.EscapeDataString(System.Net.WebUtility.HtmlDecode(match.Groups[1].Value));
+			}
+			return Send(pathAndQuery, fields, out body);
+		}
+
+		private readonly CookieContainer _cookies = new CookieContainer();
+
+		private HttpStatusCode Send(string pathAndQuery, string form, out string body)
 		{
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + WebPort + pathAndQuery);
 			request.AllowAutoRedirect = false;
 			request.Timeout = 180000;
+			request.CookieContainer = _cookies;
+			if (form != null)
+			{
+				request.Method = "POST";
+				request.ContentType = "application/x-www-form-urlencoded";
+				byte[] data = System.Text.Encoding.ASCII.GetBytes(form);
+				using (Stream stream = request.GetRequestStream())
+					stream.Write(data, 0, data.Length);
+			}
 			HttpWebResponse response;
 			try
 			{

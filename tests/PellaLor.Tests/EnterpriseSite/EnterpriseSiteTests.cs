@@ -1,4 +1,7 @@
+using System;
 using System.Net;
+using PellaLor.Tests.EnterpriseService;
+using PellaLor.Tests.UserDirectory;
 using Xunit;
 
 namespace PellaLor.Tests.EnterpriseSite
@@ -27,6 +30,42 @@ namespace PellaLor.Tests.EnterpriseSite
 				// an administration page is not shown to a visitor who has not signed in: the login page is asked for it
 				Assert.Equal(HttpStatusCode.Found, installation.Get("/AdministrationDetails.aspx", out page));
 				Assert.Contains("SecurityLogin.aspx?ReturnUrl=", installation.LastLocation);
+			}
+		}
+	
+		/// <summary>
+		/// The secure login signs in against the service PellaLor.exe running beside the site (its administration over
+		/// remoting, its directory): a wrong password is refused and stays on the login; the right one gets the forms
+		/// ticket and goes back to the administration page asked for, which is then shown.
+		/// </summary>
+		[Fact]
+		public void TheSecureLoginSignsInAgainstTheServiceAndAWrongPasswordIsRefused()
+		{
+			string alice = LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")
+				.Replace("\n\n", "\nuserPassword: Secret1\n\n");
+			using (LdapServer directory = new LdapServer(alice))
+			using (EnterpriseInstallation service = new EnterpriseInstallation(directory.Server))
+			using (EnterpriseSiteInstallation site = new EnterpriseSiteInstallation())
+			{
+				int enginePort = PellaLor.Tests.MailGateway.GatewayInstallation.FreePort();
+				site.ConnectToService(service.Root, enginePort);
+				service.Start();
+				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(enginePort)), "the administration is not published: " + service.ExceptionLog);
+				site.Start();
+
+				string page;
+				Assert.Equal(HttpStatusCode.Found, site.Get("/AdministrationDetails.aspx", out page));
+				string login = new Uri(new Uri("http://127.0.0.1/"), site.LastLocation).PathAndQuery;
+				Assert.Equal(HttpStatusCode.OK, site.Get(login, out page));
+
+				string answer;
+				Assert.Equal(HttpStatusCode.OK, site.Post(login, page, "_txtUsername=alice&_txtPassword=wrong&_txtDomain=corp&_btnLogin=Login", out answer));
+				Assert.Contains("is not correct", answer);
+				Assert.Equal(HttpStatusCode.Found, site.Get("/AdministrationDetails.aspx", out answer));
+
+				Assert.Equal(HttpStatusCode.Found, site.Post(login, page, "_txtUsername=alice&_txtPassword=Secret1&_txtDomain=corp&_btnLogin=Login", out answer));
+				Assert.Contains("AdministrationDetails.aspx", site.LastLocation);
+				Assert.Equal(HttpStatusCode.OK, site.Get("/AdministrationDetails.aspx", out answer));
 			}
 		}
 	}
