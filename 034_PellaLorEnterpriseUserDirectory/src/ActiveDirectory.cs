@@ -260,7 +260,7 @@ namespace PellaLor.Enterprise.UserDirectory
 			return false;
 		}
 
-		/// <summary>A user may administer when a group of the directory that holds him has administration access.</summary>
+		/// <summary>A user may administer when a group of the directory that holds him has administration access, or no group has.</summary>
 		public ADMINISTRATION_STATUS GetAdministrationStatus(string username)
 		{
 			IUser user = GetUserFromUsername(username);
@@ -268,10 +268,15 @@ namespace PellaLor.Enterprise.UserDirectory
 				return ADMINISTRATION_STATUS.UNKNOWN;
 			try
 			{
+				bool administrationGroups = false;
 				foreach (IGroup group in AllGroups)
+				{
+					administrationGroups |= group.AdministrationAccess;
 					if (group.AdministrationAccess && IsMember(group, user))
 						return ADMINISTRATION_STATUS.ALLOWED;
-				return ADMINISTRATION_STATUS.DISALLOWED;
+				}
+				// with no group set to administer, every user may (as the site's SecurePage decides for the Windows login)
+				return administrationGroups ? ADMINISTRATION_STATUS.DISALLOWED : ADMINISTRATION_STATUS.ALLOWED;
 			}
 			catch (Exception)
 			{

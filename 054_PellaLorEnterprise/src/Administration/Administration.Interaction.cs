@@ -553,7 +553,7 @@ namespace PellaLor.Enterprise.Administration
 			UserGroupConfiguration.GetUserGroupConfiguration(userGroupID).DefaultLanguage = langID;
 		}
 
-		/// <summary>A user's settings, one table per filter (named by the filter's GUID) of name and value.</summary>
+		/// <summary>A user's settings, one table per filter (named by the filter's GUID) of property and value (SPAMfilterUserAdmin reads it).</summary>
 		public DataSet GetUserSettings(string userUniqueId)
 		{
 			StringCollection filterGUIDs = new StringCollection();
@@ -562,8 +562,8 @@ namespace PellaLor.Enterprise.Administration
 			for (int i = 0; settings != null && i < settings.Length; i++)
 			{
 				DataTable table = ds.Tables.Add(filterGUIDs[i]);
-				table.Columns.Add("name", typeof(string));
-				table.Columns.Add("value", typeof(string));
+				table.Columns.Add("Property", typeof(string));
+				table.Columns.Add("Value", typeof(string));
 				foreach (string name in settings[i].Keys)
 				{
 					table.Rows.Add(name, settings[i][name]);
@@ -579,7 +579,7 @@ namespace PellaLor.Enterprise.Administration
 				StringDictionary settings = new StringDictionary();
 				foreach (DataRow row in table.Rows)
 				{
-					settings[Convert.ToString(row["name"])] = Convert.ToString(row["value"]);
+					settings[Convert.ToString(row["Property"])] = Convert.ToString(row["Value"]);
 				}
 				SetUserSettings(userUniqueID, table.TableName, settings);
 			}

@@ -1,4 +1,6 @@
 using System;
+using System.Data.SQLite;
+using System.IO;
 using System.Net;
 using PellaLor.Tests.EnterpriseService;
 using PellaLor.Tests.UserDirectory;
@@ -66,6 +68,43 @@ namespace PellaLor.Tests.EnterpriseSite
 				Assert.Equal(HttpStatusCode.Found, site.Post(login, page, "_txtUsername=alice&_txtPassword=Secret1&_txtDomain=corp&_btnLogin=Login", out answer));
 				Assert.Contains("AdministrationDetails.aspx", site.LastLocation);
 				Assert.Equal(HttpStatusCode.OK, site.Get("/AdministrationDetails.aspx", out answer));
+			}
+		}
+
+		/// <summary>
+		/// The SEM toolbar's settings of the filter page (FilterToolbar), changed by a signed-in administrator through the
+		/// site, reach the service: its user group's configuration in the database holds the new message.
+		/// </summary>
+		[Fact]
+		public void AToolbarSettingChangedThroughTheSiteReachesTheService()
+		{
+			string alice = LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")
+				.Replace("\n\n", "\nuserPassword: Secret1\n\n");
+			using (LdapServer directory = new LdapServer(alice))
+			using (EnterpriseInstallation service = new EnterpriseInstallation(directory.Server))
+			using (EnterpriseSiteInstallation site = new EnterpriseSiteInstallation())
+			{
+				int enginePort = PellaLor.Tests.MailGateway.GatewayInstallation.FreePort();
+				site.ConnectToService(service.Root, enginePort);
+				service.Start();
+				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(enginePort)), service.ExceptionLog);
+				site.Start();
+				string page, answer;
+				Assert.Equal(HttpStatusCode.OK, site.Get("/SecurityLogin.aspx?ReturnUrl=%2fFilterToolbar.aspx", out page));
+				Assert.Equal(HttpStatusCode.Found, site.Post("/SecurityLogin.aspx?ReturnUrl=%2fFilterToolbar.aspx", page, "_txtUsername=alice&_txtPassword=Secret1&_txtDomain=corp&_btnLogin=Login", out answer));
+
+				Assert.Equal(HttpStatusCode.OK, site.Get("/FilterToolbar.aspx", out page));
+				string content = Uri.EscapeDataString("SFContainer$Master$MasterContent$");
+				Assert.Equal(HttpStatusCode.OK, site.Post("/FilterToolbar.aspx", page, "__EVENTTARGET=" + content + "_btnSEMToolbarSaveSettings&__EVENTARGUMENT=" +
+					"&" + content + "_txtSEMToolbarLogoUrl=&" + content + "_txtSEMToolbarMessage=Report+spam+with+the+toolbar&" + content + "_txtSEMToolbarMessageUrl=", out answer));
+				Assert.Contains("Report spam with the toolbar", answer);
+
+				using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(service.Root, "db/SQLite/sem.dat") + ";Version=3;"))
+				{
+					connection.Open();
+					using (SQLiteCommand command = new SQLiteCommand("SELECT value FROM Configuration WHERE name='toolbarmsg'", connection))
+						Assert.Equal("Report spam with the toolbar", Convert.ToString(command.ExecuteScalar()));
+				}
 			}
 		}
 	}
