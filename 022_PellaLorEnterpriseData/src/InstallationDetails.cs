@@ -18,6 +18,21 @@ namespace PellaLor.Enterprise.Data
 			Tables.Add(new InstallationDataTable());
 			Tables.Add(new RegistrationDataTable());
 			Tables.Add(new ConsultantDataTable());
+			// (issue 18) the service's plug-ins, its filters (with the file and type of their administration control) and its
+			// mail-server integrations, which the details page and BasePage's integration warnings read
+			AddTable("Product", "MailboxInterface", "MailboxInterfaceVersion", "UserDirectoryInterface", "UserDirectoryInterfaceVersion");
+			AddTable("Filter", "FilterGUID", "FilterName", "FilterVersion", "FilterFilename", "FilterAdminTypeName").Columns.Add("FilterHide", typeof(bool));
+			AddTable("Integration", "IntegrationName", "IntegrationMailBoxStatus", "IntegrationPublicFolderStatus", "IntegrationSMTPStatus");
+		}
+
+		private DataTable AddTable(string name, params string[] columns)
+		{
+			DataTable table = Tables.Add(name);
+			foreach (string column in columns)
+			{
+				table.Columns.Add(column, typeof(string));
+			}
+			return table;
 		}
 
 		// (issue 18) the typed tables that the older administration site fills and reads (045 DataInterface, BasePage,

@@ -6,6 +6,7 @@ using System.Reflection;
 
 using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Diagnostics;
+using PellaLor.Enterprise.Filters;
 using PellaLor.Enterprise.MailServer;
 using PellaLor.Enterprise.Tools;
 using PellaLor.Enterprise.UserDirectory;
@@ -43,13 +44,37 @@ namespace PellaLor.Enterprise.Administration
 		public InstallationDetailsEx GetInstallationDetails()
 		{
 			InstallationDetailsEx details = new InstallationDetailsEx();
-			details.Installation.AddInstallationRow(Configuration.Identity, Configuration.MachineKey, Configuration.SEMVersion,
+			details.Installation.AddInstallationRow(Configuration.Identity, Configuration.MachineKey, ModuleVersion(Engine),
 				Configuration.InstallationPath, System.Environment.OSVersion.Platform.ToString(), System.Environment.OSVersion.Version.ToString(),
-				Configuration.ExchangeServerName, Configuration.ExchangeVersionNumber, Configuration.CoreVersion,
-				Assembly.GetExecutingAssembly().GetName().Version.ToString(), Configuration.VIRUSfighterVersion,
-				Configuration.VIRUSfighterDefinitions, Configuration.OWAVersion, Configuration.InstallationBlocked, false,
+				Read(() => Configuration.ExchangeServerName), Read(() => Configuration.ExchangeVersionNumber), Read(() => Configuration.CoreVersion),
+				Assembly.GetExecutingAssembly().GetName().Version.ToString(), Read(() => Configuration.VIRUSfighterVersion),
+				Read(() => Configuration.VIRUSfighterDefinitions), Configuration.OWAVersion, Configuration.InstallationBlocked, false,
 				Engine.UserDirectory == null ? 0 : Engine.UserDirectory.AllUsers.Length);
 			details.Registration.AddRegistrationRow(Configuration.Company, Configuration.Contact, Configuration.Email, Configuration.CustomerId);
+			details.Tables["Product"].Rows.Add(Engine.MailServer == null ? "" : Engine.MailServer.ModuleFullName, ModuleVersion(Engine.MailServer),
+				Engine.UserDirectory == null ? "" : Engine.UserDirectory.ModuleFullName, ModuleVersion(Engine.UserDirectory));
+			IFilterManager filters = FilterManagerFactory.GetFilterManager(FilterManagerType.EMAIL);
+			foreach (Guid filterGuid in filters.FilterProcessingOrder)
+			{
+				IFilter filter = filters.NewInstanceOf(filterGuid);
+				try
+				{
+					details.Tables["Filter"].Rows.Add(filterGuid.ToString("D"), filter.ModuleFullName, ModuleVersion(filter),
+						filter.GetType().Assembly.Location, filter.FilterAdmin, false);
+				}
+				finally
+				{
+					filters.ReleaseInstanceOf(filterGuid, filter);
+				}
+			}
+			if (Engine.MailServer != null && Engine.MailServer.Integrator != null)
+			{
+				IExchangeIntegrator integrator = Engine.MailServer.Integrator;
+				details.Tables["Integration"].Rows.Add(Engine.MailServer.ModuleFullName,
+					integrator.IntegrationState == INTEGRATION_STATE.Integrated ? "Integrated" : "Not integrated",
+					integrator.IsPublicFoldersDisabled ? "Integration disabled" : "Integrated",
+					integrator.IsSMTPIntegrationDisabled ? "Integration disabled" : "Integrated");
+			}
 			details.AcceptChanges();
 			return details;
 		}
@@ -84,6 +109,24 @@ namespace PellaLor.Enterprise.Administration
 		public void UnAssignPartnerInfo()
 		{
 			License.UnAssignPartnerInfo();
+		}
+
+		/// <summary>A value of the installation, "Unknown" where it cannot be read (a part that is not installed), as the site shows it.</summary>
+		private static string Read(Func<string> value)
+		{
+			try
+			{
+				return value();
+			}
+			catch (Exception)
+			{
+				return "Unknown";
+			}
+		}
+
+		private static string ModuleVersion(object module)
+		{
+			return module == null ? "" : module.GetType().Assembly.GetName().Version.ToString();
 		}
 
 		#endregion

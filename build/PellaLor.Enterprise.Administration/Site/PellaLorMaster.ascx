@@ -2,6 +2,7 @@
 <%@ Register TagPrefix="sf" Namespace="PellaLor.Common.Web.Controls" Assembly="PellaLor.Common" %>
 <%@ Register TagPrefix="sfa" Namespace="PellaLor.Enterprise.Administration.Controls" Assembly="PellaLor.Enterprise.Administration" %>
 <%@ Register TagPrefix="sfc" Namespace="PellaLor.Enterprise.Administration.Controls" Assembly="PellaLor.Common" %>
+<%@ Register TagPrefix="sfw" Namespace="PellaLor.Enterprise.Web.Controls" Assembly="PellaLor.Common" %>
 <html>
 <head><title>PellaLor Enterprise</title></head>
 <body>
@@ -15,6 +16,7 @@
   </sfa:XPMenuPanel>
   <asp:Label id="_lblMasterUsername" runat="server" />
   <asp:Label id="_lblHelp" runat="server" />
+  <sfw:ParsingContainer id="_parseCntErr" runat="server" />
   <sf:Region id="MasterContent" runat="server" />
 </sf:NoBugForm>
 </body>

@@ -38,7 +38,7 @@ namespace PellaLor.Tests.EnterpriseSite
 		/// <summary>
 		/// The secure login signs in against the service PellaLor.exe running beside the site (its administration over
 		/// remoting, its directory): a wrong password is refused and stays on the login; the right one gets the forms
-		/// ticket and goes back to the administration page asked for, which is then shown.
+		/// ticket and goes back to the administration page asked for, which then shows the service's installation.
 		/// </summary>
 		[Fact]
 		public void TheSecureLoginSignsInAgainstTheServiceAndAWrongPasswordIsRefused()
@@ -68,6 +68,8 @@ namespace PellaLor.Tests.EnterpriseSite
 				Assert.Equal(HttpStatusCode.Found, site.Post(login, page, "_txtUsername=alice&_txtPassword=Secret1&_txtDomain=corp&_btnLogin=Login", out answer));
 				Assert.Contains("AdministrationDetails.aspx", site.LastLocation);
 				Assert.Equal(HttpStatusCode.OK, site.Get("/AdministrationDetails.aspx", out answer));
+				// the details page shows what the service holds: its installation's filters
+				Assert.Contains("General Filter", answer);
 			}
 		}
 
