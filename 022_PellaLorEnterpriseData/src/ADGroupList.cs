@@ -63,9 +63,11 @@ namespace PellaLor.Enterprise.Data
 			public bool AllwaysAllow { get { return (bool)this["AllwaysAllow"]; } set { this["AllwaysAllow"] = value; } }
 		}
 
+		/// <summary>Read back into the typed table, whose rows the site casts to GroupRow (the data set travels as its diffgram).</summary>
 		protected ADGroupList(SerializationInfo info, StreamingContext context)
-			: base(info, context)
+			: this()
 		{
+			ReadXml(new System.IO.StringReader((string)info.GetValue("XmlDiffGram", typeof(string))), XmlReadMode.DiffGram);
 		}
 	}
 }

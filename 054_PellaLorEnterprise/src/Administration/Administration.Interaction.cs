@@ -273,7 +273,7 @@ namespace PellaLor.Enterprise.Administration
 			return Engine.UserDirectory.GetAdministrationStatus(username);
 		}
 
-		/// <summary>The service account, its values encrypted with the symmetric password the caller gives.</summary>
+		/// <summary>The service account, its values encrypted with the symmetric password the caller gives (as they are without one).</summary>
 		public DataSet GetUserAccountInfo(string symmetricPasswordstring)
 		{
 			string username, password, domain;
@@ -323,9 +323,16 @@ namespace PellaLor.Enterprise.Administration
 			{
 				table.Columns.Add(column, typeof(string));
 			}
-			table.Rows.Add(Engine.Security.SymmetricEncryptString(username, symmetricPassword),
-				Engine.Security.SymmetricEncryptString(password, symmetricPassword),
-				Engine.Security.SymmetricEncryptString(domain, symmetricPassword));
+			if (symmetricPassword == null)
+			{
+				table.Rows.Add(username, password, domain);
+			}
+			else
+			{
+				table.Rows.Add(Engine.Security.SymmetricEncryptString(username, symmetricPassword),
+					Engine.Security.SymmetricEncryptString(password, symmetricPassword),
+					Engine.Security.SymmetricEncryptString(domain, symmetricPassword));
+			}
 			return ds;
 		}
 

@@ -38,7 +38,8 @@ namespace PellaLor.Tests.EnterpriseSite
 		/// <summary>
 		/// The secure login signs in against the service PellaLor.exe running beside the site (its administration over
 		/// remoting, its directory): a wrong password is refused and stays on the login; the right one gets the forms
-		/// ticket and goes back to the administration page asked for, which then shows the service's installation.
+		/// ticket and goes back to the administration page asked for, which then shows the service's installation,
+		/// its directory's domains and its data providers.
 		/// </summary>
 		[Fact]
 		public void TheSecureLoginSignsInAgainstTheServiceAndAWrongPasswordIsRefused()
@@ -70,6 +71,11 @@ namespace PellaLor.Tests.EnterpriseSite
 				Assert.Equal(HttpStatusCode.OK, site.Get("/AdministrationDetails.aspx", out answer));
 				// the details page shows what the service holds: its installation's filters
 				Assert.Contains("General Filter", answer);
+				// the security page the domains of its directory, the storage page the data providers of its data manager
+				Assert.Equal(HttpStatusCode.OK, site.Get("/AdministrationSecurity.aspx", out answer));
+				Assert.Contains("CORP.TEST", answer);
+				Assert.Equal(HttpStatusCode.OK, site.Get("/AdministrationStorage.aspx", out answer));
+				Assert.Contains("SQLite Data Provider", answer);
 			}
 		}
 
