@@ -62,9 +62,11 @@ namespace PellaLor.Enterprise.Data
 			public DateTime ValidTo { get { return (DateTime)this["ValidTo"]; } }
 		}
 
+		/// <summary>Read back into the typed table, whose rows the site casts to ProductKeyRow (the data set travels as its diffgram).</summary>
 		protected ProductKeys(SerializationInfo info, StreamingContext context)
-			: base(info, context)
+			: this()
 		{
+			ReadXml(new System.IO.StringReader((string)info.GetValue("XmlDiffGram", typeof(string))), XmlReadMode.DiffGram);
 		}
 	}
 }
