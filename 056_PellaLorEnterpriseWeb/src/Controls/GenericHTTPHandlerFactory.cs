@@ -55,7 +55,13 @@ namespace PellaLor.Enterprise.Web.Controls
             // missing the handler counts as unregistered.
             MethodInfo mapping = httpHandlersSection.GetType().GetMethod("FindMapping", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
             if (mapping == null)
+            {
+                // (issue 18) Mono's section has no FindMapping: its public list of handlers is looked through
+                foreach (System.Web.Configuration.HttpHandlerAction action in ((System.Web.Configuration.HttpHandlersSection)httpHandlersSection).Handlers)
+                    if (action.Path == HandlerName && (action.Verb == "*" || Array.IndexOf(action.Verb.Split(','), "GET") != -1))
+                        return true;
                 return false;
+            }
 
             // Only a GET mapping for the exact handler path is checked.
             Object mappingNode = mapping.Invoke(httpHandlersSection, new Object[] { "GET", HandlerName });

@@ -18,7 +18,7 @@
     <asp:Label id="_lblStaticSEMToolbarConfigInfo" runat="server" />
     <asp:Label id="_lblStaticSEMToolbarLogo" runat="server" />
     <sfc:DialogUploadFileBox id="_dlgUploadBox" runat="server" />
-    <sfw:DialogOpenButton id="_btnSEMToolbarUpload" runat="server" />
+    <sfw:DialogOpenButton id="_btnSEMToolbarUpload" runat="server" DialogToOpen="_dlgUploadBox" />
     <sf:ExImageButton id="_btnSEMToolbarRevertToDefault" runat="server" />
     <sf:ExImageButton id="_btnSEMToolbarSaveSettings" runat="server" />
     <asp:Label id="_lblStaticSEMToolbarUrl" runat="server" />

@@ -104,6 +104,8 @@ namespace PellaLor.Tests.EnterpriseSite
 				Assert.Equal(HttpStatusCode.Found, site.Post("/SecurityLogin.aspx?ReturnUrl=%2fFilterToolbar.aspx", page, "_txtUsername=alice&_txtPassword=Secret1&_txtDomain=corp&_btnLogin=Login", out answer));
 
 				Assert.Equal(HttpStatusCode.OK, site.Get("/FilterToolbar.aspx", out page));
+				// the page opens the logo's upload dialog through PellaLor.axd, its address encrypted (the handler factory is registered)
+				Assert.Contains("PellaLor_DialogWindow_Open('/PellaLor.axd?enc=", page);
 				string content = Uri.EscapeDataString("SFContainer$Master$MasterContent$");
 				Assert.Equal(HttpStatusCode.OK, site.Post("/FilterToolbar.aspx", page, "__EVENTTARGET=" + content + "_btnSEMToolbarSaveSettings&__EVENTARGUMENT=" +
 					"&" + content + "_txtSEMToolbarLogoUrl=&" + content + "_txtSEMToolbarMessage=Report+spam+with+the+toolbar&" + content + "_txtSEMToolbarMessageUrl=", out answer));
