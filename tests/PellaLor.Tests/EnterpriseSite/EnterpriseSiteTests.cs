@@ -1,4 +1,9 @@
+using System;
+using System.Data.SQLite;
+using System.IO;
 using System.Net;
+using PellaLor.Tests.EnterpriseService;
+using PellaLor.Tests.UserDirectory;
 using Xunit;
 
 namespace PellaLor.Tests.EnterpriseSite
@@ -27,6 +32,91 @@ namespace PellaLor.Tests.EnterpriseSite
 				// an administration page is not shown to a visitor who has not signed in: the login page is asked for it
 				Assert.Equal(HttpStatusCode.Found, installation.Get("/AdministrationDetails.aspx", out page));
 				Assert.Contains("SecurityLogin.aspx?ReturnUrl=", installation.LastLocation);
+			}
+		}
+	
+		/// <summary>
+		/// The secure login signs in against the service PellaLor.exe running beside the site (its administration over
+		/// remoting, its directory): a wrong password is refused and stays on the login; the right one gets the forms
+		/// ticket and goes back to the administration page asked for, which then shows the service's installation,
+		/// its directory's domains and its data providers.
+		/// </summary>
+		[Fact]
+		public void TheSecureLoginSignsInAgainstTheServiceAndAWrongPasswordIsRefused()
+		{
+			string alice = LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")
+				.Replace("\n\n", "\nuserPassword: Secret1\n\n");
+			using (LdapServer directory = new LdapServer(alice))
+			using (EnterpriseInstallation service = new EnterpriseInstallation(directory.Server))
+			using (EnterpriseSiteInstallation site = new EnterpriseSiteInstallation())
+			{
+				int enginePort = PellaLor.Tests.MailGateway.GatewayInstallation.FreePort();
+				site.ConnectToService(service.Root, enginePort);
+				service.Start();
+				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(enginePort)), "the administration is not published: " + service.ExceptionLog);
+				site.Start();
+
+				string page;
+				Assert.Equal(HttpStatusCode.Found, site.Get("/AdministrationDetails.aspx", out page));
+				string login = new Uri(new Uri("http://127.0.0.1/"), site.LastLocation).PathAndQuery;
+				Assert.Equal(HttpStatusCode.OK, site.Get(login, out page));
+
+				string answer;
+				Assert.Equal(HttpStatusCode.OK, site.Post(login, page, "_txtUsername=alice&_txtPassword=wrong&_txtDomain=corp&_btnLogin=Login", out answer));
+				Assert.Contains("is not correct", answer);
+				Assert.Equal(HttpStatusCode.Found, site.Get("/AdministrationDetails.aspx", out answer));
+
+				Assert.Equal(HttpStatusCode.Found, site.Post(login, page, "_txtUsername=alice&_txtPassword=Secret1&_txtDomain=corp&_btnLogin=Login", out answer));
+				Assert.Contains("AdministrationDetails.aspx", site.LastLocation);
+				Assert.Equal(HttpStatusCode.OK, site.Get("/AdministrationDetails.aspx", out answer));
+				// the details page shows what the service holds: its installation's filters
+				Assert.Contains("General Filter", answer);
+				// the service holds no product key (the licence server refuses): the licence pop-up stays in force
+				Assert.Contains("sfPopUpIDs.push('LicenseError')", answer);
+				// the security page the domains of its directory, the storage page the data providers of its data manager
+				Assert.Equal(HttpStatusCode.OK, site.Get("/AdministrationSecurity.aspx", out answer));
+				Assert.Contains("CORP.TEST", answer);
+				Assert.Equal(HttpStatusCode.OK, site.Get("/AdministrationStorage.aspx", out answer));
+				Assert.Contains("SQLite Data Provider", answer);
+			}
+		}
+
+		/// <summary>
+		/// The SEM toolbar's settings of the filter page (FilterToolbar), changed by a signed-in administrator through the
+		/// site, reach the service: its user group's configuration in the database holds the new message.
+		/// </summary>
+		[Fact]
+		public void AToolbarSettingChangedThroughTheSiteReachesTheService()
+		{
+			string alice = LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")
+				.Replace("\n\n", "\nuserPassword: Secret1\n\n");
+			using (LdapServer directory = new LdapServer(alice))
+			using (EnterpriseInstallation service = new EnterpriseInstallation(directory.Server))
+			using (EnterpriseSiteInstallation site = new EnterpriseSiteInstallation())
+			{
+				int enginePort = PellaLor.Tests.MailGateway.GatewayInstallation.FreePort();
+				site.ConnectToService(service.Root, enginePort);
+				service.Start();
+				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(enginePort)), service.ExceptionLog);
+				site.Start();
+				string page, answer;
+				Assert.Equal(HttpStatusCode.OK, site.Get("/SecurityLogin.aspx?ReturnUrl=%2fFilterToolbar.aspx", out page));
+				Assert.Equal(HttpStatusCode.Found, site.Post("/SecurityLogin.aspx?ReturnUrl=%2fFilterToolbar.aspx", page, "_txtUsername=alice&_txtPassword=Secret1&_txtDomain=corp&_btnLogin=Login", out answer));
+
+				Assert.Equal(HttpStatusCode.OK, site.Get("/FilterToolbar.aspx", out page));
+				// the page opens the logo's upload dialog through PellaLor.axd, its address encrypted (the handler factory is registered)
+				Assert.Contains("PellaLor_DialogWindow_Open('/PellaLor.axd?enc=", page);
+				string content = Uri.EscapeDataString("SFContainer$Master$MasterContent$");
+				Assert.Equal(HttpStatusCode.OK, site.Post("/FilterToolbar.aspx", page, "__EVENTTARGET=" + content + "_btnSEMToolbarSaveSettings&__EVENTARGUMENT=" +
+					"&" + content + "_txtSEMToolbarLogoUrl=&" + content + "_txtSEMToolbarMessage=Report+spam+with+the+toolbar&" + content + "_txtSEMToolbarMessageUrl=", out answer));
+				Assert.Contains("Report spam with the toolbar", answer);
+
+				using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(service.Root, "db/SQLite/sem.dat") + ";Version=3;"))
+				{
+					connection.Open();
+					using (SQLiteCommand command = new SQLiteCommand("SELECT value FROM Configuration WHERE name='toolbarmsg'", connection))
+						Assert.Equal("Report spam with the toolbar", Convert.ToString(command.ExecuteScalar()));
+				}
 			}
 		}
 	}
