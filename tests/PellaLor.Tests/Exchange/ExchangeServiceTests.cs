@@ -5,6 +5,10 @@ using System.IO;
 using System.Linq;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
+using PellaLor.Common.License;
+using PellaLor.Common.Platform.IPC.Client;
+using PellaLor.Common.Web.Administration;
+using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Exchange.Data;
 using PellaLor.Exchange.UserDirectory.ActiveDirectory;
 using PellaLor.Tests.EnterpriseService;
@@ -51,6 +55,33 @@ namespace PellaLor.Tests.Exchange
 				Assert.Contains("No Local Exchange Server found", installation.ErrorLog);
 			}
 		}
+
+		/// <summary>
+		/// The administration the site calls over IPC (the engine's port of the installation's registry): the service
+		/// answers, and the licence data it hands the site holds no licence, as the licence server gave none.
+		/// </summary>
+		[Fact]
+		public void TheAdministrationOverIPCAnswersTheSiteAndHoldsNoLicence()
+		{
+			using (LdapServer directory = new LdapServer(LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")))
+			using (ExchangeInstallation installation = new ExchangeInstallation(directory.Server))
+			{
+				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(installation.IpcPort)), "the engine's IPC port does not answer: " + installation.ErrorLog);
+				IAdminInteraction administration = IPCClientInteractionFactory<IAdminInteraction, IPCAdministrationClientInteractionConfiguration, ClientAdministrationInterface>.GetCurrent(
+					() => Configuration.IpcTcpCompressionType, () => Configuration.IpcTcpServerAddress, () => installation.IpcPort);
+				try
+				{
+					Assert.True(administration.AvailabilityTest());
+					Assert.True(EnterpriseInstallation.WaitFor(() => installation.Refused.Length != 0), installation.ErrorLog);
+					LicenseDataList licences = administration.GetLicenseData();
+					Assert.True(licences == null || licences.Count == 0, installation.ErrorLog);
+				}
+				finally
+				{
+					IPCClientInteractionFactory<IAdminInteraction, IPCAdministrationClientInteractionConfiguration, ClientAdministrationInterface>.ReleaseObject();
+				}
+			}
+		}
 	}
 
 	/// <summary>An installation of the Exchange edition with its service running (see <see cref="ExchangeServiceTests"/>).</summary>
@@ -82,7 +113,7 @@ namespace PellaLor.Tests.Exchange
 			// (the application domain that looks into its Data folder finds the edition beside the programs, as the service's does)
 			AppDomain.CurrentDomain.AppendPrivatePath("Exchange");
 #pragma warning restore 618
-			ExchangeDataManager dataManager = ExchangeDataManager.Current;
+			ExchangeDataManager dataManager = new ExchangeDataManager();
 			try
 			{
 				ExchangeActiveDirectoryUserDirectorySettings settings = new ExchangeActiveDirectoryUserDirectorySettings();
@@ -102,7 +133,7 @@ namespace PellaLor.Tests.Exchange
 			// the installation's registry: the engine's IPC port, one that is free here
 			string installationKey = Path.Combine(Root, "registry", "LocalMachine", "software", "pellalor enterprise", "exchange", "installation");
 			Directory.CreateDirectory(installationKey);
-			File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + GatewayService.FreePort() + "</value></values>");
+			File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + IpcPort + "</value></values>");
 			int licensePort = GatewayService.FreePort();
 			string settingsFile = Path.Combine(programs, "PellaLor.Exchange.dll.config");
 			File.WriteAllText(settingsFile, File.ReadAllText(settingsFile).Replace("127.0.0.1:8088", "127.0.0.1:" + licensePort));
@@ -117,6 +148,9 @@ namespace PellaLor.Tests.Exchange
 		public string Root { get; } = Path.Combine(Path.GetTempPath(), "exchange-" + Guid.NewGuid().ToString("N"));
 
 		public Process Service { get; private set; }
+
+		/// <summary>The engine's IPC port (the installation's registry), where the administration site reaches it.</summary>
+		public int IpcPort { get; } = GatewayService.FreePort();
 
 		/// <summary>The calls the licence server stand-in refused.</summary>
 		public string[] Refused
