@@ -17,7 +17,7 @@
     <asp:Label id="_lblStaticSEMToolbarConfigHeader" runat="server" />
     <asp:Label id="_lblStaticSEMToolbarConfigInfo" runat="server" />
     <asp:Label id="_lblStaticSEMToolbarLogo" runat="server" />
-    <sfc:DialogUploadFileBox id="_dlgUploadBox" runat="server" />
+    <sfc:DialogUploadFileBox id="_dlgUploadBox" runat="server" HandlerNameValue="DialogUploadFilePage" OnDialogClosed="DialogUploadFileBox_DialogClosed" />
     <sfw:DialogOpenButton id="_btnSEMToolbarUpload" runat="server" DialogToOpen="_dlgUploadBox" />
     <sf:ExImageButton id="_btnSEMToolbarRevertToDefault" runat="server" />
     <sf:ExImageButton id="_btnSEMToolbarSaveSettings" runat="server" />

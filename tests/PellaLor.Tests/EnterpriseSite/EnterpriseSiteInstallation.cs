@@ -106,19 +106,42 @@ namespace PellaLor.Tests.EnterpriseSite
 			return Send(pathAndQuery, fields, out body);
 		}
 
+		/// <summary>Posts a multipart form (the dialog pages' file uploads): the page's view state, the fields and one file.</summary>
+		public HttpStatusCode PostFile(string pathAndQuery, string page, string eventTarget, string fileField, string contentType, byte[] file, out string body)
+		{
+			string boundary = Guid.NewGuid().ToString("N");
+			System.Text.StringBuilder form = new System.Text.StringBuilder();
+			foreach (string hidden in new string[] { "__VIEWSTATE", "__EVENTVALIDATION", "__VIEWSTATEGENERATOR", "__EVENTTARGET" })
+			{
+				System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(page, "id=\"" + hidden + "\" value=\"([^\"]*)\"");
+				string value = hidden == "__EVENTTARGET" ? eventTarget : match.Success ? System.Net.WebUtility.HtmlDecode(match.Groups[1].Value) : null;
+				if (value != null)
+					form.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + hidden + "\"\r\n\r\n" + value + "\r\n");
+			}
+			form.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + fileField + "\"; filename=\"upload\"\r\nContent-Type: " + contentType + "\r\n\r\n");
+			List<byte> data = new List<byte>(System.Text.Encoding.ASCII.GetBytes(form.ToString()));
+			data.AddRange(file);
+			data.AddRange(System.Text.Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n"));
+			return Send(pathAndQuery, data.ToArray(), "multipart/form-data; boundary=" + boundary, out body);
+		}
+
 		private readonly CookieContainer _cookies = new CookieContainer();
 
 		private HttpStatusCode Send(string pathAndQuery, string form, out string body)
+		{
+			return Send(pathAndQuery, form == null ? null : System.Text.Encoding.ASCII.GetBytes(form), "application/x-www-form-urlencoded", out body);
+		}
+
+		private HttpStatusCode Send(string pathAndQuery, byte[] data, string contentType, out string body)
 		{
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + WebPort + pathAndQuery);
 			request.AllowAutoRedirect = false;
 			request.Timeout = 180000;
 			request.CookieContainer = _cookies;
-			if (form != null)
+			if (data != null)
 			{
 				request.Method = "POST";
-				request.ContentType = "application/x-www-form-urlencoded";
-				byte[] data = System.Text.Encoding.ASCII.GetBytes(form);
+				request.ContentType = contentType;
 				using (Stream stream = request.GetRequestStream())
 					stream.Write(data, 0, data.Length);
 			}

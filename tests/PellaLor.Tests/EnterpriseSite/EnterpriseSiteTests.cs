@@ -83,7 +83,8 @@ namespace PellaLor.Tests.EnterpriseSite
 
 		/// <summary>
 		/// The SEM toolbar's settings of the filter page (FilterToolbar), changed by a signed-in administrator through the
-		/// site, reach the service: its user group's configuration in the database holds the new message.
+		/// site, reach the service: its user group's configuration in the database holds the new message, and the logo
+		/// uploaded through the page's dialog (PellaLor.axd), which hands its result back to the page, its image file.
 		/// </summary>
 		[Fact]
 		public void AToolbarSettingChangedThroughTheSiteReachesTheService()
@@ -98,6 +99,8 @@ namespace PellaLor.Tests.EnterpriseSite
 				site.ConnectToService(service.Root, enginePort);
 				service.Start();
 				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(enginePort)), service.ExceptionLog);
+				// the installation's folder of the user groups' toolbar images
+				Directory.CreateDirectory(Path.Combine(service.Root, "Images/Toolbar"));
 				site.Start();
 				string page, answer;
 				Assert.Equal(HttpStatusCode.OK, site.Get("/SecurityLogin.aspx?ReturnUrl=%2fFilterToolbar.aspx", out page));
@@ -106,6 +109,16 @@ namespace PellaLor.Tests.EnterpriseSite
 				Assert.Equal(HttpStatusCode.OK, site.Get("/FilterToolbar.aspx", out page));
 				// the page opens the logo's upload dialog through PellaLor.axd, its address encrypted (the handler factory is registered)
 				Assert.Contains("PellaLor_DialogWindow_Open('/PellaLor.axd?enc=", page);
+				// the upload dialog opens through PellaLor.axd; its Save takes the image and closes the dialog with the result OK,
+				// which the page posts back to its dialog box
+				System.Text.RegularExpressions.Match open = System.Text.RegularExpressions.Regex.Match(page, "PellaLor_DialogWindow_Open\\('([^']*)','([^']*)'");
+				string dialog = System.Net.WebUtility.HtmlDecode(open.Groups[1].Value), dialogPage;
+				Assert.Equal(HttpStatusCode.OK, site.Get(dialog, out dialogPage));
+				Assert.Contains("_btnUploadFile", dialogPage);
+				byte[] png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
+				Assert.Equal(HttpStatusCode.OK, site.PostFile(dialog, dialogPage, "_btnSave", "_btnUploadFile", "image/png", png, out answer));
+				Assert.Contains("PellaLor_DialogWindow_Close('OK')", answer);
+				Assert.Equal(HttpStatusCode.OK, site.Post("/FilterToolbar.aspx", page, "__EVENTTARGET=" + Uri.EscapeDataString(open.Groups[2].Value) + "&__EVENTARGUMENT=OK", out page));
 				string content = Uri.EscapeDataString("SFContainer$Master$MasterContent$");
 				Assert.Equal(HttpStatusCode.OK, site.Post("/FilterToolbar.aspx", page, "__EVENTTARGET=" + content + "_btnSEMToolbarSaveSettings&__EVENTARGUMENT=" +
 					"&" + content + "_txtSEMToolbarLogoUrl=&" + content + "_txtSEMToolbarMessage=Report+spam+with+the+toolbar&" + content + "_txtSEMToolbarMessageUrl=", out answer));
@@ -117,6 +130,8 @@ namespace PellaLor.Tests.EnterpriseSite
 					using (SQLiteCommand command = new SQLiteCommand("SELECT value FROM Configuration WHERE name='toolbarmsg'", connection))
 						Assert.Equal("Report spam with the toolbar", Convert.ToString(command.ExecuteScalar()));
 				}
+				// the uploaded image reached the service: its file for the user group in the installation's toolbar images
+				Assert.True(File.Exists(Path.Combine(service.Root, "Images/Toolbar/-1.bmp")));
 			}
 		}
 	}
