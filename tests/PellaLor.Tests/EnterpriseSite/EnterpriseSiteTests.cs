@@ -39,7 +39,7 @@ namespace PellaLor.Tests.EnterpriseSite
 		/// The secure login signs in against the service PellaLor.exe running beside the site (its administration over
 		/// remoting, its directory): a wrong password is refused and stays on the login; the right one gets the forms
 		/// ticket and goes back to the administration page asked for, which then shows the service's installation,
-		/// its directory's domains and its data providers.
+		/// its directory's domains, its data providers and its log settings.
 		/// </summary>
 		[Fact]
 		public void TheSecureLoginSignsInAgainstTheServiceAndAWrongPasswordIsRefused()
@@ -78,6 +78,9 @@ namespace PellaLor.Tests.EnterpriseSite
 				Assert.Contains("CORP.TEST", answer);
 				Assert.Equal(HttpStatusCode.OK, site.Get("/AdministrationStorage.aspx", out answer));
 				Assert.Contains("SQLite Data Provider", answer);
+				// the logging page (its markup's control prefixes registered by the site) the service's error log settings
+				Assert.Equal(HttpStatusCode.OK, site.Get("/administration-logging.aspx", out answer));
+				Assert.Contains("name=\"ctl00$FormPlaceHolder$_chkErrorLogFile\" checked=\"checked\"", answer);
 			}
 		}
 
