@@ -131,15 +131,7 @@ namespace PellaLor.Tests.SMTPEdition
 	{
 		public void Write(string programs, string databasePath, int smtpPort, int receiverPort, Action<SMTPDataManager> save)
 		{
-			Configuration.DefaultDatabasePath = databasePath;
-			// the data manager finds the edition's provider in the Data folder of the programs, as the service does, and the
-			// application domain that looks into it finds the edition beside the programs
-			Configuration.AssemblyPath = programs;
-#pragma warning disable 618
-			AppDomain.CurrentDomain.AppendPrivatePath("SMTP");
-#pragma warning restore 618
-			SMTPDataManager dataManager = SMTPDataManager.Current;
-			try
+			Save(programs, databasePath, delegate(SMTPDataManager dataManager)
 			{
 				RoutingList routings = new RoutingList();
 				routings.Add(Route("SMTP", RoutingTypeEnum.Inbound, smtpPort, null));
@@ -154,14 +146,38 @@ namespace PellaLor.Tests.SMTPEdition
 				{
 					save(dataManager);
 				}
+			});
+		}
+
+		/// <summary>
+		/// Saves into the database of the installation whose programs are given, through the edition's data manager of this
+		/// application domain.
+		/// </summary>
+		internal static void Save(string programs, string databasePath, Action<SMTPDataManager> save)
+		{
+			string originalDatabasePath = Configuration.DefaultDatabasePath;
+			string originalAssemblyPath = Configuration.AssemblyPath;
+			Configuration.DefaultDatabasePath = databasePath;
+			// the data manager finds the edition's provider in the Data folder of the programs, as the service does, and the
+			// application domain that looks into it finds the edition beside the programs
+			Configuration.AssemblyPath = programs;
+#pragma warning disable 618
+			AppDomain.CurrentDomain.AppendPrivatePath("SMTP");
+#pragma warning restore 618
+			SMTPDataManager dataManager = SMTPDataManager.Current;
+			try
+			{
+				save(dataManager);
 			}
 			finally
 			{
 				dataManager.Dispose();
+				Configuration.DefaultDatabasePath = originalDatabasePath;
+				Configuration.AssemblyPath = originalAssemblyPath;
 			}
 		}
 
-		private static RoutingEntry Route(string name, RoutingTypeEnum type, int port, string domain)
+		internal static RoutingEntry Route(string name, RoutingTypeEnum type, int port, string domain)
 		{
 			RoutingEntry route = new RoutingEntry(Guid.NewGuid());
 			route.Name = name;

@@ -84,8 +84,8 @@ namespace PellaLor.Tests.SMTPEditionSite
 				{
 					// the connectors, as the routing page saves them: the inbound one SYNENOR listens on and the local domain's
 					RoutingList routings = new RoutingList();
-					routings.Add(Route(InboundConnector, RoutingTypeEnum.Inbound, SMTPServiceTests.FreePort(), null));
-					routings.Add(Route(OutboundConnector, RoutingTypeEnum.Outbound, SMTPServiceTests.FreePort(), "local.test"));
+					routings.Add(SYNENORDatabase.Route(InboundConnector, RoutingTypeEnum.Inbound, SMTPServiceTests.FreePort(), null));
+					routings.Add(SYNENORDatabase.Route(OutboundConnector, RoutingTypeEnum.Outbound, SMTPServiceTests.FreePort(), "local.test"));
 					dataManager.SetConfigurationValue("Routings", "RoutingList", routings);
 					dataManager.SetUserInformation(new DatabaseDirectoryUser(Guid.NewGuid(), AdministratorName, AdministratorName,
 						Hashing.SHA256Hash(AdministratorPassword), "administrator@local.test", new string[0], PluginUsergroupConstants.DEFAULT_USERGROUPID,
@@ -103,19 +103,6 @@ namespace PellaLor.Tests.SMTPEditionSite
 			}
 		}
 
-		private static RoutingEntry Route(string name, RoutingTypeEnum type, int port, string domain)
-		{
-			RoutingEntry route = new RoutingEntry(Guid.NewGuid());
-			route.Name = name;
-			route.Type = type;
-			route.AddressList.Add(new RoutingEntry.RouteAddressInformation("127.0.0.1", port, RoutingStateEnum.Unknown, false));
-			if (domain != null)
-			{
-				route.Domains.Add(domain);
-			}
-			return route;
-		}
-
 		public string Site
 		{
 			get { return Path.Combine(Root, "App"); }
@@ -129,25 +116,7 @@ namespace PellaLor.Tests.SMTPEditionSite
 		/// <summary>Saves settings into the installation's database through the service's data manager, before it starts.</summary>
 		public void SaveSettings(Action<SMTPDataManager> save)
 		{
-			string originalDatabasePath = Configuration.DefaultDatabasePath;
-			Configuration.DefaultDatabasePath = Path.Combine(Root, "db", "SQLite");
-			// the data manager finds the edition's provider in the Data folder of the programs, as the service does
-			string originalAssemblyPath = Configuration.AssemblyPath;
-			Configuration.AssemblyPath = Programs;
-#pragma warning disable 618
-			AppDomain.CurrentDomain.AppendPrivatePath("SMTP");
-#pragma warning restore 618
-			SMTPDataManager dataManager = SMTPDataManager.Current;
-			try
-			{
-				save(dataManager);
-			}
-			finally
-			{
-				dataManager.Dispose();
-				Configuration.DefaultDatabasePath = originalDatabasePath;
-				Configuration.AssemblyPath = originalAssemblyPath;
-			}
+			SYNENORDatabase.Save(Programs, Path.Combine(Root, "db", "SQLite"), save);
 		}
 
 		private Process Start(string program, string arguments)
