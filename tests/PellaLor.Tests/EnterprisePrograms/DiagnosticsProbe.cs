@@ -19,25 +19,7 @@ namespace PellaLor.Tests.EnterprisePrograms
 		/// <summary>The path of the ZIP the run wrote (null when none came within the time) and the run's progress log.</summary>
 		public string[] RunAndSend(string registryPath, int[] testGroups)
 		{
-			string[] result = null;
-			Exception error = null;
-			Thread thread = new Thread(() =>
-			{
-				try
-				{
-					result = Run(registryPath, testGroups);
-				}
-				catch (Exception ex)
-				{
-					error = ex;
-				}
-			});
-			thread.SetApartmentState(ApartmentState.STA);
-			thread.Start();
-			thread.Join();
-			if (error != null)
-				throw new InvalidOperationException(error.ToString());
-			return result;
+			return WizardProbe.OnStaThread(() => Run(registryPath, testGroups));
 		}
 
 		private static string[] Run(string registryPath, int[] testGroups)

@@ -23,13 +23,19 @@ namespace PellaLor.Tests.EnterprisePrograms
 		/// </summary>
 		public string[] PressNext(string registryPath, int presses)
 		{
-			string[] shown = null;
+			return OnStaThread(() => Walk(registryPath, presses));
+		}
+
+		/// <summary>What run gives, run on a thread of its own in a single-threaded apartment, as windows need.</summary>
+		internal static string[] OnStaThread(Func<string[]> run)
+		{
+			string[] result = null;
 			Exception error = null;
 			Thread thread = new Thread(() =>
 			{
 				try
 				{
-					shown = Walk(registryPath, presses);
+					result = run();
 				}
 				catch (Exception ex)
 				{
@@ -41,7 +47,7 @@ namespace PellaLor.Tests.EnterprisePrograms
 			thread.Join();
 			if (error != null)
 				throw new InvalidOperationException(error.ToString());
-			return shown;
+			return result;
 		}
 
 		private static string[] Walk(string registryPath, int presses)
