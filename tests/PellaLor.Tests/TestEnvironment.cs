@@ -2,6 +2,8 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 
@@ -19,6 +21,16 @@ namespace PellaLor.Tests
 	{
 		/// <summary>The bin folder that every project builds into.</summary>
 		public static readonly string BinPath = Path.GetDirectoryName(typeof(TestEnvironment).Assembly.Location);
+
+		/// <summary>A port of the loopback interface that is free now.</summary>
+		public static int FreePort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
 
 		/// <summary>Runs the action and returns what it wrote to the console.</summary>
 		public static string CaptureConsole(Action action)

@@ -27,7 +27,7 @@ namespace PellaLor.Tests.EnterprisePrograms
 			{
 				EnterpriseInstallation.Copy(Path.Combine(TestEnvironment.BinPath, "Enterprise"), root);
 				Directory.CreateDirectory(Path.Combine(root, "temp"));
-				int port = FreePort();
+				int port = TestEnvironment.FreePort();
 				string config = Path.Combine(root, "ConnectivityTest.exe.config");
 				File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1:8088", "127.0.0.1:" + port));
 				licenseServer = Start("LicenseServer.exe " + port, licenseLog);
@@ -82,15 +82,6 @@ namespace PellaLor.Tests.EnterprisePrograms
 				Assert.True(process.WaitForExit(120000));
 				return process.ExitCode;
 			}
-		}
-
-		private static int FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
 		}
 	}
 }

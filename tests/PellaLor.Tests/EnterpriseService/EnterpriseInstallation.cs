@@ -29,8 +29,8 @@ namespace PellaLor.Tests.EnterpriseService
 		{
 			Directory.CreateDirectory(Path.Combine(Root, "db/SQLite"));
 			Copy(Path.Combine(TestEnvironment.BinPath, "Enterprise"), BinPath);
-			RemotingPort = FreePort();
-			int licensePort = FreePort();
+			RemotingPort = TestEnvironment.FreePort();
+			int licensePort = TestEnvironment.FreePort();
 			Registry("installation", "<value name=\"Connect\" type=\"string\">http://127.0.0.1:" + licensePort + "/enterprise/connect/license6.asmx</value>" +
 				"<value name=\"Identity\" type=\"string\">" + Guid.NewGuid().ToString("D") + "</value>");
 			Registry("enterprise/modules/" + ConnectorModule, "<value name=\"Remoting\" type=\"int\">" + RemotingPort + "</value>");
@@ -157,15 +157,6 @@ namespace PellaLor.Tests.EnterpriseService
 				File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
 			foreach (string folder in Directory.GetDirectories(source))
 				Copy(folder, Path.Combine(target, Path.GetFileName(folder)));
-		}
-
-		private static int FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
 		}
 	}
 }

@@ -18,7 +18,7 @@ namespace PellaLor.Tests.EnterpriseSite
 	internal sealed class EnterpriseSiteInstallation : IDisposable
 	{
 		public readonly string Root = Path.Combine(Path.GetTempPath(), "enterprise-site-" + Guid.NewGuid().ToString("N"));
-		public readonly int WebPort = GatewayInstallation.FreePort();
+		public readonly int WebPort = TestEnvironment.FreePort();
 		private readonly List<Process> _processes = new List<Process>();
 
 		public EnterpriseSiteInstallation()

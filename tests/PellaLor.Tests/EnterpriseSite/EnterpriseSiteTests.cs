@@ -50,7 +50,7 @@ namespace PellaLor.Tests.EnterpriseSite
 			using (EnterpriseInstallation service = new EnterpriseInstallation(directory.Server))
 			using (EnterpriseSiteInstallation site = new EnterpriseSiteInstallation())
 			{
-				int enginePort = PellaLor.Tests.MailGateway.GatewayInstallation.FreePort();
+				int enginePort = TestEnvironment.FreePort();
 				site.ConnectToService(service.Root, enginePort);
 				service.Start();
 				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(enginePort)), "the administration is not published: " + service.ExceptionLog);
@@ -98,7 +98,7 @@ namespace PellaLor.Tests.EnterpriseSite
 			using (EnterpriseInstallation service = new EnterpriseInstallation(directory.Server))
 			using (EnterpriseSiteInstallation site = new EnterpriseSiteInstallation())
 			{
-				int enginePort = PellaLor.Tests.MailGateway.GatewayInstallation.FreePort();
+				int enginePort = TestEnvironment.FreePort();
 				site.ConnectToService(service.Root, enginePort);
 				service.Start();
 				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(enginePort)), service.ExceptionLog);

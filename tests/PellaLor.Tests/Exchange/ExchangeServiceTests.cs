@@ -134,7 +134,7 @@ namespace PellaLor.Tests.Exchange
 			string installationKey = Path.Combine(Root, "registry", "LocalMachine", "software", "pellalor enterprise", "exchange", "installation");
 			Directory.CreateDirectory(installationKey);
 			File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + IpcPort + "</value></values>");
-			int licensePort = GatewayService.FreePort();
+			int licensePort = TestEnvironment.FreePort();
 			string settingsFile = Path.Combine(programs, "PellaLor.Exchange.dll.config");
 			File.WriteAllText(settingsFile, File.ReadAllText(settingsFile).Replace("127.0.0.1:8088", "127.0.0.1:" + licensePort));
 			string serviceSettings = Path.Combine(programs, "SFService.exe.config");
@@ -150,7 +150,7 @@ namespace PellaLor.Tests.Exchange
 		public Process Service { get; private set; }
 
 		/// <summary>The engine's IPC port (the installation's registry), where the administration site reaches it.</summary>
-		public int IpcPort { get; } = GatewayService.FreePort();
+		public int IpcPort { get; } = TestEnvironment.FreePort();
 
 		/// <summary>The calls the licence server stand-in refused.</summary>
 		public string[] Refused

@@ -51,15 +51,6 @@ namespace PellaLor.Tests.IPC
 	[Collection("Process state")]
 	public class IPCTests
 	{
-		private static int FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
-		}
-
 		private static IEchoInteraction Connect(int port, CompressionTypeEnum compressionType)
 		{
 			return IPCClientInteractionFactory<IEchoInteraction, IPCAdministrationClientInteractionConfiguration, EchoClient>.GetCurrent(
@@ -74,7 +65,7 @@ namespace PellaLor.Tests.IPC
 		[Fact]
 		public void AClientCallsAServerObjectAndGetsTheAnswer()
 		{
-			int port = FreePort();
+			int port = TestEnvironment.FreePort();
 			using (EchoServer server = new EchoServer(port))
 			{
 				server.Start();
@@ -106,7 +97,7 @@ namespace PellaLor.Tests.IPC
 			}
 			string message = new string(text);
 
-			int port = FreePort();
+			int port = TestEnvironment.FreePort();
 			using (EchoServer server = new EchoServer(port))
 			{
 				server.Start();
@@ -124,7 +115,7 @@ namespace PellaLor.Tests.IPC
 		[Fact]
 		public void ACallFailsWhileNoServerListensAndIsAnsweredAgainAfterStart()
 		{
-			int port = FreePort();
+			int port = TestEnvironment.FreePort();
 			using (EchoServer server = new EchoServer(port))
 			{
 				server.Start();

@@ -52,19 +52,10 @@ namespace PellaLor.Tests.MailGateway
 			Directory.Delete(_root, true);
 		}
 
-		private static int FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
-		}
-
 		[Fact]
 		public void AGatewayJoinsTheGridOfAServerThatAnswersItsRequestWithTheGridsConfiguration()
 		{
-			int port = FreePort();
+			int port = TestEnvironment.FreePort();
 			DistributedServerConfigurationEx configuration = new DistributedServerConfigurationEx();
 			configuration.Server.AddServerRow(_manager.DistributedClientID, "127.0.0.1", port, typeof(BinaryCommandTransportHandler).ToString(), false, true, "hub");
 			configuration.Client.AddClientRow(_manager.DistributedClientID, true, "hub");

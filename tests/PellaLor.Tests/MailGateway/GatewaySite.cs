@@ -83,9 +83,9 @@ namespace PellaLor.Tests.MailGateway
 	internal sealed class GatewayInstallation : IDisposable
 	{
 		public readonly string Root = Path.Combine(Path.GetTempPath(), "gateway-" + Guid.NewGuid().ToString("N"));
-		public readonly int WebPort = FreePort();
-		public readonly int IpcPort = FreePort();
-		public readonly int SmtpPort = FreePort();
+		public readonly int WebPort = TestEnvironment.FreePort();
+		public readonly int IpcPort = TestEnvironment.FreePort();
+		public readonly int SmtpPort = TestEnvironment.FreePort();
 		private readonly List<Process> _processes = new List<Process>();
 
 		public GatewayInstallation()
@@ -165,15 +165,6 @@ namespace PellaLor.Tests.MailGateway
 			get { return "http://127.0.0.1:" + WebPort; }
 		}
 
-		public static int FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
-		}
-
 		/// <summary>Starts a program of the installation's bin folder; it is stopped with the installation.</summary>
 		public Process Start(string program, string arguments)
 		{
@@ -212,7 +203,7 @@ namespace PellaLor.Tests.MailGateway
 		/// <summary>Starts the SMTP receiver stand-in on a free port, as the organisation's mail server; the folder it writes to.</summary>
 		public string StartReceiver(out int port)
 		{
-			port = FreePort();
+			port = TestEnvironment.FreePort();
 			string folder = Path.Combine(Root, "received-" + port);
 			Directory.CreateDirectory(folder);
 			Start("mono", "SmtpReceiver.exe " + port + " \"" + folder + "\"");

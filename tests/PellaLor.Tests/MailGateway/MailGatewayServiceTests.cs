@@ -31,9 +31,9 @@ namespace PellaLor.Tests.MailGateway
 
 		private readonly string _root = Path.Combine(Path.GetTempPath(), "mailgateway-" + Guid.NewGuid().ToString("N"));
 		private readonly string _received;
-		private readonly int _smtpPort = FreePort();
-		private readonly int _receiverPort = FreePort();
-		private readonly int _licenseServerPort = FreePort();
+		private readonly int _smtpPort = TestEnvironment.FreePort();
+		private readonly int _receiverPort = TestEnvironment.FreePort();
+		private readonly int _licenseServerPort = TestEnvironment.FreePort();
 		private Process _service;
 		private Process _receiver;
 		private Process _licenseServer;
@@ -96,7 +96,7 @@ namespace PellaLor.Tests.MailGateway
 			// that the service does not share the machine's with another gateway
 			string installationKey = Path.Combine(_root, "registry", "LocalMachine", "software", "pellalor enterprise", "exchange", "installation");
 			Directory.CreateDirectory(installationKey);
-			File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + FreePort() + "</value></values>");
+			File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + TestEnvironment.FreePort() + "</value></values>");
 
 			// the licence server of the gateway's settings: the stand-in, which refuses every login
 			string programs = Path.Combine(_root, "App", "bin");
@@ -165,7 +165,7 @@ namespace PellaLor.Tests.MailGateway
 			// the organisation's server does not answer (nothing listens on its port); the sender's domain is routed to
 			// the SMTP receiver; one retry, at once
 			StartGateway("<SMTPServer><Outbound><RetryCount>1</RetryCount><RetryIntervalMinutes>0</RetryIntervalMinutes></Outbound></SMTPServer>",
-				Connector(FreePort(), LocalDomain), Connector(_receiverPort, "sender.test"));
+				Connector(TestEnvironment.FreePort(), LocalDomain), Connector(_receiverPort, "sender.test"));
 
 			string report = SendMail("user@" + LocalDomain);
 
@@ -303,15 +303,6 @@ namespace PellaLor.Tests.MailGateway
 			{
 				CopyFolder(folder, Path.Combine(destination, Path.GetFileName(folder)));
 			}
-		}
-
-		private static int FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
 		}
 	}
 }

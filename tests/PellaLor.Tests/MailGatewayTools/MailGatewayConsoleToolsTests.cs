@@ -97,7 +97,7 @@ namespace PellaLor.Tests.MailGatewayTools
 			using (GatewayToolsInstallation installation = new GatewayToolsInstallation())
 			{
 				// the licence server stand-in on a port of this run, as the tool's settings name it
-				int port = PellaLor.Tests.UserDirectory.GatewayService.FreePort();
+				int port = TestEnvironment.FreePort();
 				string config = Path.Combine(installation.Programs, "SFSMTP.dll.config");
 				File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1:8088", "127.0.0.1:" + port));
 				ProcessStartInfo startInfo = new ProcessStartInfo("mono", "LicenseServer.exe " + port);

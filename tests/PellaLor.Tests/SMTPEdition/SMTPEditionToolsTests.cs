@@ -48,7 +48,7 @@ namespace PellaLor.Tests.SMTPEdition
 			{
 				// the SMTP edition laid over the programs, as its installation is
 				SMTPServiceTests.CopyFolder(Path.Combine(TestEnvironment.BinPath, "SMTP"), installation.Programs);
-				int port = PellaLor.Tests.UserDirectory.GatewayService.FreePort();
+				int port = TestEnvironment.FreePort();
 				string config = Path.Combine(installation.Programs, "SYNENOR.dll.config");
 				File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1:8088", "127.0.0.1:" + port));
 				ProcessStartInfo startInfo = new ProcessStartInfo("mono", "LicenseServer.exe " + port);

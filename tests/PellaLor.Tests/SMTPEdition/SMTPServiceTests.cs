@@ -29,7 +29,7 @@ namespace PellaLor.Tests.SMTPEdition
 		public const string DeadDomain = "dead.test";
 
 		public readonly string Root = Path.Combine(Path.GetTempPath(), "synenor-" + Guid.NewGuid().ToString("N"));
-		public readonly int SmtpPort = SMTPServiceTests.FreePort();
+		public readonly int SmtpPort = TestEnvironment.FreePort();
 		private readonly Process _service;
 		private readonly Process _receiver;
 		private readonly Process _licenseServer;
@@ -55,7 +55,7 @@ namespace PellaLor.Tests.SMTPEdition
 
 			// the routings and the domains in the installation's database, as the administration saves them (in an application
 			// domain of its own: the SMTP edition's data manager is made once in a domain)
-			int receiverPort = SMTPServiceTests.FreePort();
+			int receiverPort = TestEnvironment.FreePort();
 			AppDomain domain = AppDomain.CreateDomain("SYNENOR database", null, AppDomain.CurrentDomain.SetupInformation);
 			try
 			{
@@ -71,8 +71,8 @@ namespace PellaLor.Tests.SMTPEdition
 			// settings on a port of this run
 			string installationKey = Path.Combine(Root, "registry", "LocalMachine", "software", "pellalor enterprise", "exchange", "installation");
 			Directory.CreateDirectory(installationKey);
-			File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + SMTPServiceTests.FreePort() + "</value></values>");
-			int licenseServerPort = SMTPServiceTests.FreePort();
+			File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + TestEnvironment.FreePort() + "</value></values>");
+			int licenseServerPort = TestEnvironment.FreePort();
 			string settings = Path.Combine(programs, "SYNENOR.dll.config");
 			File.WriteAllText(settings, File.ReadAllText(settings).Replace("127.0.0.1:8088", "127.0.0.1:" + licenseServerPort));
 			_licenseServer = Start("mono", "LicenseServer.exe " + licenseServerPort, programs);
@@ -136,7 +136,7 @@ namespace PellaLor.Tests.SMTPEdition
 				RoutingList routings = new RoutingList();
 				routings.Add(Route("SMTP", RoutingTypeEnum.Inbound, smtpPort, null));
 				routings.Add(Route("Organisation", RoutingTypeEnum.Outbound, receiverPort, SYNENORInstallation.LocalDomain));
-				routings.Add(Route("Nobody", RoutingTypeEnum.Outbound, SMTPServiceTests.FreePort(), SYNENORInstallation.DeadDomain));
+				routings.Add(Route("Nobody", RoutingTypeEnum.Outbound, TestEnvironment.FreePort(), SYNENORInstallation.DeadDomain));
 				dataManager.SetConfigurationValue("Routings", "RoutingList", routings);
 				foreach (string domain in new[] { SYNENORInstallation.LocalDomain, SYNENORInstallation.DeadDomain })
 				{
@@ -385,15 +385,6 @@ namespace PellaLor.Tests.SMTPEdition
 			{
 				CopyFolder(folder, Path.Combine(destination, Path.GetFileName(folder)));
 			}
-		}
-
-		internal static int FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
 		}
 	}
 }

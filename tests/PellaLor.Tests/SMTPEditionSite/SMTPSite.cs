@@ -38,8 +38,8 @@ namespace PellaLor.Tests.SMTPEditionSite
 		public const string OutboundConnector = "Outbound of the site test";
 
 		public readonly string Root = Path.Combine(Path.GetTempPath(), "smtpsite-" + Guid.NewGuid().ToString("N"));
-		public readonly int WebPort = SMTPServiceTests.FreePort();
-		public readonly int IpcPort = SMTPServiceTests.FreePort();
+		public readonly int WebPort = TestEnvironment.FreePort();
+		public readonly int IpcPort = TestEnvironment.FreePort();
 		private readonly List<Process> _processes = new List<Process>();
 
 		public SMTPSite()
@@ -76,7 +76,7 @@ namespace PellaLor.Tests.SMTPEditionSite
 				File.WriteAllText(Path.Combine(zoneKey, "values.xml"), "<values><value name=\"Display\" type=\"string\">(UTC+04:30) Kabul</value>"
 					+ "<value name=\"Std\" type=\"string\">Afghanistan Standard Time</value><value name=\"Dlt\" type=\"string\">Afghanistan Daylight Time</value>"
 					+ "<value name=\"Tzi\" type=\"bytearray\">" + Convert.ToBase64String(tzi) + "</value></values>");
-				int licenseServerPort = SMTPServiceTests.FreePort();
+				int licenseServerPort = TestEnvironment.FreePort();
 				string settings = Path.Combine(Programs, "SYNENOR.dll.config");
 				File.WriteAllText(settings, File.ReadAllText(settings).Replace("127.0.0.1:8088", "127.0.0.1:" + licenseServerPort));
 
@@ -84,8 +84,8 @@ namespace PellaLor.Tests.SMTPEditionSite
 				{
 					// the connectors, as the routing page saves them: the inbound one SYNENOR listens on and the local domain's
 					RoutingList routings = new RoutingList();
-					routings.Add(SYNENORDatabase.Route(InboundConnector, RoutingTypeEnum.Inbound, SMTPServiceTests.FreePort(), null));
-					routings.Add(SYNENORDatabase.Route(OutboundConnector, RoutingTypeEnum.Outbound, SMTPServiceTests.FreePort(), "local.test"));
+					routings.Add(SYNENORDatabase.Route(InboundConnector, RoutingTypeEnum.Inbound, TestEnvironment.FreePort(), null));
+					routings.Add(SYNENORDatabase.Route(OutboundConnector, RoutingTypeEnum.Outbound, TestEnvironment.FreePort(), "local.test"));
 					dataManager.SetConfigurationValue("Routings", "RoutingList", routings);
 					dataManager.SetUserInformation(new DatabaseDirectoryUser(Guid.NewGuid(), AdministratorName, AdministratorName,
 						Hashing.SHA256Hash(AdministratorPassword), "administrator@local.test", new string[0], PluginUsergroupConstants.DEFAULT_USERGROUPID,

@@ -12,15 +12,6 @@ namespace PellaLor.Tests.Tools
 	/// </summary>
 	public class WebsiteAvailabilityTestTests
 	{
-		private static int FreePort()
-		{
-			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-			free.Start();
-			int port = ((IPEndPoint)free.LocalEndpoint).Port;
-			free.Stop();
-			return port;
-		}
-
 		private static void WriteWebserverConfiguration(ToolInstallation installation, int port)
 		{
 			File.WriteAllText(installation.SharedConfiguration, "<?xml version=\"1.0\"?><Root><Webserver><NetworkInterface>127.0.0.1</NetworkInterface>"
@@ -32,7 +23,7 @@ namespace PellaLor.Tests.Tools
 		{
 			using (ToolInstallation installation = new ToolInstallation())
 			{
-				int port = FreePort();
+				int port = TestEnvironment.FreePort();
 				WriteWebserverConfiguration(installation, port);
 				// the site, served by the product's web server (SFW3C.dll under the service host): its test method answers "1"
 				File.WriteAllText(Path.Combine(installation.Root, "App", "Global.asax"),
@@ -64,7 +55,7 @@ namespace PellaLor.Tests.Tools
 		{
 			using (ToolInstallation installation = new ToolInstallation())
 			{
-				WriteWebserverConfiguration(installation, FreePort());
+				WriteWebserverConfiguration(installation, TestEnvironment.FreePort());
 				Stopwatch watch = Stopwatch.StartNew();
 				string output;
 				// -1 as the process's exit code

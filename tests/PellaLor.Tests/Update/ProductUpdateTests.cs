@@ -17,15 +17,6 @@ namespace PellaLor.Tests.Update
 		{
 		}
 
-		private static int FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
-		}
-
 		private static string Md5(byte[] data)
 		{
 			using (MD5 md5 = MD5.Create())
@@ -65,7 +56,7 @@ namespace PellaLor.Tests.Update
 		[Fact]
 		public void TheNewerFileIsChosenDownloadedAndCheckedFromAnUpdateServerOnLoopback()
 		{
-			int port = FreePort();
+			int port = TestEnvironment.FreePort();
 			string server = "http://127.0.0.1:" + port + "/";
 			byte[] newFile = Encoding.UTF8.GetBytes("<ExchangeServerVersionInfo version=\"7\" />");
 			byte[] oldFile = Encoding.UTF8.GetBytes("old");

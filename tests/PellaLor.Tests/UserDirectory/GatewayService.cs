@@ -29,8 +29,8 @@ namespace PellaLor.Tests.UserDirectory
 		{
 			Root = Path.Combine(Path.GetTempPath(), "gateway-" + Guid.NewGuid().ToString("N"));
 			Received = Path.Combine(Root, "received");
-			SmtpPort = FreePort();
-			int receiverPort = FreePort();
+			SmtpPort = TestEnvironment.FreePort();
+			int receiverPort = TestEnvironment.FreePort();
 			string programs = Path.Combine(Root, "App", "bin");
 			CopyFolder(TestEnvironment.BinPath, programs);
 			Directory.CreateDirectory(Path.Combine(Root, "db", "Configuration"));
@@ -65,7 +65,7 @@ namespace PellaLor.Tests.UserDirectory
 			}
 
 			// the IPC port of the service, which its administration tool sets, is one of this run's
-			using (Process tool = Start("mono", "SFService.exe StartApplicationEx IpcTcpPortConfiguration SFSMTP.dll /-isWindowApp /parameters:" + FreePort(), programs))
+			using (Process tool = Start("mono", "SFService.exe StartApplicationEx IpcTcpPortConfiguration SFSMTP.dll /-isWindowApp /parameters:" + TestEnvironment.FreePort(), programs))
 			{
 				tool.WaitForExit();
 			}
@@ -194,15 +194,6 @@ namespace PellaLor.Tests.UserDirectory
 			{
 				CopyFolder(folder, Path.Combine(destination, Path.GetFileName(folder)));
 			}
-		}
-
-		public static int FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
 		}
 	}
 

@@ -37,7 +37,7 @@ objectclass ( TestAD:100 NAME 'user' SUP inetOrgPerson STRUCTURAL MAY ( objectGU
 		/// <summary>Starts the server with the domain's entry, an organizational unit People and the given entries (LDIF).</summary>
 		public LdapServer(string entries)
 		{
-			Port = GatewayService.FreePort();
+			Port = TestEnvironment.FreePort();
 			string database = Path.Combine(_folder, "db");
 			Directory.CreateDirectory(database);
 			File.WriteAllText(Path.Combine(_folder, "ad.schema"), Schema);

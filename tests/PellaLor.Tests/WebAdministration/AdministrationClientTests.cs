@@ -96,15 +96,6 @@ namespace PellaLor.Tests.WebAdministration
 	[Collection("Process state")]
 	public class AdministrationClientTests
 	{
-		private static int FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
-		}
-
 		[Fact]
 		public void TheAdministrationClientReadsTheServicesLicenceDataOverIPC()
 		{
@@ -112,7 +103,7 @@ namespace PellaLor.Tests.WebAdministration
 			{
 				harness.StoreLicense(EngineHarness.ValidLicense());
 
-				int port = FreePort();
+				int port = TestEnvironment.FreePort();
 				using (LicenseAdministrationServer server = new LicenseAdministrationServer(port))
 				{
 					server.Start();

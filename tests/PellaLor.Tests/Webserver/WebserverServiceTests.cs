@@ -20,7 +20,7 @@ namespace PellaLor.Tests.Webserver
 	public class WebserverServiceTests : IDisposable
 	{
 		private readonly string _root = Path.Combine(Path.GetTempPath(), "webserver-" + Guid.NewGuid().ToString("N"));
-		private readonly int _port = FreePort();
+		private readonly int _port = TestEnvironment.FreePort();
 
 		public WebserverServiceTests()
 		{
@@ -48,15 +48,6 @@ namespace PellaLor.Tests.Webserver
 			catch (IOException)
 			{
 			}
-		}
-
-		private static int FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
 		}
 
 		/// <summary>The shared configuration's Webserver section: 127.0.0.1, the free port, public access and the IP list.</summary>

@@ -18,7 +18,7 @@ namespace PellaLor.Tests.WindowsTools
 		[Fact]
 		public void TheConnectivityTestReportsTheServersItReachesAndTheUpdateServerItDoesNot()
 		{
-			int licensePort = FreePort();
+			int licensePort = TestEnvironment.FreePort();
 			ProcessStartInfo startInfo = new ProcessStartInfo("mono", "\"" + Path.Combine(TestEnvironment.BinPath, "LicenseServer.exe") + "\" " + licensePort);
 			startInfo.UseShellExecute = false;
 			startInfo.RedirectStandardOutput = true;
@@ -29,7 +29,7 @@ namespace PellaLor.Tests.WindowsTools
 				{
 					{ "LicenseServerUrl", "http://127.0.0.1:" + licensePort + "/enterprise/connect/license6.asmx" },
 					// nothing listens there
-					{ "ProductUpdateServerUrl", "http://127.0.0.1:" + FreePort() + "/update" }
+					{ "ProductUpdateServerUrl", "http://127.0.0.1:" + TestEnvironment.FreePort() + "/update" }
 				};
 				try
 				{
@@ -51,15 +51,6 @@ namespace PellaLor.Tests.WindowsTools
 					TestEnvironment.Kill(licenseServer);
 				}
 			}
-		}
-
-		private static int FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
 		}
 	}
 }
