@@ -22,6 +22,58 @@ namespace PellaLor.Tests
 		/// <summary>The bin folder that every project builds into.</summary>
 		public static readonly string BinPath = Path.GetDirectoryName(typeof(TestEnvironment).Assembly.Location);
 
+		/// <summary>
+		/// Copies the folder with its subfolders over the destination; without the test assembly, the test assembly's own
+		/// files (its plug-in doubles) stay out.
+		/// </summary>
+		public static void CopyFolder(string source, string destination, bool withTestAssembly)
+		{
+			Directory.CreateDirectory(destination);
+			foreach (string file in Directory.GetFiles(source))
+			{
+				if (withTestAssembly || !Path.GetFileName(file).StartsWith("PellaLor.Tests.", StringComparison.Ordinal))
+				{
+					File.Copy(file, Path.Combine(destination, Path.GetFileName(file)), true);
+				}
+			}
+			foreach (string folder in Directory.GetDirectories(source))
+			{
+				CopyFolder(folder, Path.Combine(destination, Path.GetFileName(folder)), withTestAssembly);
+			}
+		}
+
+		/// <summary>Starts a program of an installation's programs folder with the installation's registry.</summary>
+		public static Process StartIn(string programs, string registry, string program, string arguments)
+		{
+			ProcessStartInfo startInfo = new ProcessStartInfo(program, arguments);
+			startInfo.UseShellExecute = false;
+			startInfo.WorkingDirectory = programs;
+			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
+			return Process.Start(startInfo);
+		}
+
+		/// <summary>Waits until the started service listens on the loopback port; fails when its host ends first or after two minutes.</summary>
+		public static void WaitUntilListening(Process service, string name, int port)
+		{
+			for (int attempt = 0; attempt != 600 && !service.HasExited; attempt++)
+			{
+				try
+				{
+					using (TcpClient client = new TcpClient())
+					{
+						client.Connect(IPAddress.Loopback, port);
+						return;
+					}
+				}
+				catch (SocketException)
+				{
+					Thread.Sleep(200);
+				}
+			}
+			throw new InvalidOperationException(name + " does not listen on port " + port);
+		}
+
 		/// <summary>A port of the loopback interface that is free now.</summary>
 		public static int FreePort()
 		{

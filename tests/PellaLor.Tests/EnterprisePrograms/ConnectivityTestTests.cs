@@ -25,7 +25,7 @@ namespace PellaLor.Tests.EnterprisePrograms
 			Process licenseServer = null, backendServer = null;
 			try
 			{
-				EnterpriseInstallation.Copy(Path.Combine(TestEnvironment.BinPath, "Enterprise"), root);
+				TestEnvironment.CopyFolder(Path.Combine(TestEnvironment.BinPath, "Enterprise"), root, true);
 				Directory.CreateDirectory(Path.Combine(root, "temp"));
 				int port = TestEnvironment.FreePort();
 				string config = Path.Combine(root, "ConnectivityTest.exe.config");

@@ -40,7 +40,7 @@ namespace PellaLor.Tests.EnterpriseService
 			string registry = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
 			try
 			{
-				EnterpriseInstallation.Copy(Path.Combine(TestEnvironment.BinPath, "Enterprise"), Path.Combine(root, "bin"));
+				TestEnvironment.CopyFolder(Path.Combine(TestEnvironment.BinPath, "Enterprise"), Path.Combine(root, "bin"), true);
 				Directory.CreateDirectory(Path.Combine(root, "db/SQLite"));
 				// the line's registry is the installation's own (Mono's registry reads the variable in each domain)
 				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(root, "registry"));

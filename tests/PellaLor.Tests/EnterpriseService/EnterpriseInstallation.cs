@@ -28,7 +28,7 @@ namespace PellaLor.Tests.EnterpriseService
 		public EnterpriseInstallation(string directoryServer)
 		{
 			Directory.CreateDirectory(Path.Combine(Root, "db/SQLite"));
-			Copy(Path.Combine(TestEnvironment.BinPath, "Enterprise"), BinPath);
+			TestEnvironment.CopyFolder(Path.Combine(TestEnvironment.BinPath, "Enterprise"), BinPath, true);
 			RemotingPort = TestEnvironment.FreePort();
 			int licensePort = TestEnvironment.FreePort();
 			Registry("installation", "<value name=\"Connect\" type=\"string\">http://127.0.0.1:" + licensePort + "/enterprise/connect/license6.asmx</value>" +
@@ -148,15 +148,6 @@ namespace PellaLor.Tests.EnterpriseService
 			if (entryIsService)
 				domain.ExecuteAssembly(Path.Combine(binPath, "PellaLor.exe"));
 			return (EnterpriseDataProbe)domain.CreateInstanceAndUnwrap(typeof(EnterpriseDataProbe).Assembly.FullName, typeof(EnterpriseDataProbe).FullName);
-		}
-
-		internal static void Copy(string source, string target)
-		{
-			Directory.CreateDirectory(target);
-			foreach (string file in Directory.GetFiles(source))
-				File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
-			foreach (string folder in Directory.GetDirectories(source))
-				Copy(folder, Path.Combine(target, Path.GetFileName(folder)));
 		}
 	}
 }

@@ -48,30 +48,10 @@ namespace PellaLor.Tests.EnterpriseSite
 		/// <summary>Starts the web server serving the site and waits until it listens.</summary>
 		public void Start()
 		{
-			ProcessStartInfo startInfo = new ProcessStartInfo("mono-service",
+			Process server = TestEnvironment.StartIn(Programs, Path.Combine(Root, "registry"), "mono-service",
 				"--no-daemon \"-l:" + Path.Combine(Root, "SFW3C.lock") + "\" SFService.exe Launch SFW3C.dll");
-			startInfo.UseShellExecute = false;
-			startInfo.WorkingDirectory = Programs;
-			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
-			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
-			Process server = Process.Start(startInfo);
 			_processes.Add(server);
-			for (int attempt = 0; attempt != 600 && !server.HasExited; attempt++)
-			{
-				try
-				{
-					using (TcpClient client = new TcpClient())
-					{
-						client.Connect(IPAddress.Loopback, WebPort);
-						return;
-					}
-				}
-				catch (SocketException)
-				{
-					Thread.Sleep(200);
-				}
-			}
-			throw new InvalidOperationException("The web server does not listen on port " + WebPort);
+			TestEnvironment.WaitUntilListening(server, "The web server", WebPort);
 		}
 
 		/// <summary>

@@ -93,9 +93,9 @@ namespace PellaLor.Tests.Exchange
 		public ExchangeInstallation(string directoryServer)
 		{
 			string programs = Path.Combine(Root, "App", "bin");
-			CopyFolder(TestEnvironment.BinPath, programs);
+			TestEnvironment.CopyFolder(TestEnvironment.BinPath, programs, true);
 			Directory.Delete(Path.Combine(programs, "Data"), true);
-			CopyFolder(Path.Combine(TestEnvironment.BinPath, "Exchange"), programs);
+			TestEnvironment.CopyFolder(Path.Combine(TestEnvironment.BinPath, "Exchange"), programs, true);
 			// (the tests are no part of an installation: their plug-ins would join the service's)
 			foreach (string file in Directory.GetFiles(programs, "PellaLor.Tests.*").Concat(Directory.GetFiles(programs, "xunit.*")))
 				File.Delete(file);
@@ -205,15 +205,6 @@ namespace PellaLor.Tests.Exchange
 			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
 			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
 			return Process.Start(startInfo);
-		}
-
-		private static void CopyFolder(string source, string destination)
-		{
-			Directory.CreateDirectory(destination);
-			foreach (string file in Directory.GetFiles(source))
-				File.Copy(file, Path.Combine(destination, Path.GetFileName(file)), true);
-			foreach (string folder in Directory.GetDirectories(source))
-				CopyFolder(folder, Path.Combine(destination, Path.GetFileName(folder)));
 		}
 	}
 }

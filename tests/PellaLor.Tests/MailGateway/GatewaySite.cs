@@ -168,12 +168,7 @@ namespace PellaLor.Tests.MailGateway
 		/// <summary>Starts a program of the installation's bin folder; it is stopped with the installation.</summary>
 		public Process Start(string program, string arguments)
 		{
-			ProcessStartInfo startInfo = new ProcessStartInfo(program, arguments);
-			startInfo.UseShellExecute = false;
-			startInfo.WorkingDirectory = Programs;
-			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
-			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
-			Process process = Process.Start(startInfo);
+			Process process = TestEnvironment.StartIn(Programs, Path.Combine(Root, "registry"), program, arguments);
 			_processes.Add(process);
 			return process;
 		}
@@ -182,22 +177,7 @@ namespace PellaLor.Tests.MailGateway
 		public void Launch(string assembly, int port)
 		{
 			Process service = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(Root, assembly + ".lock") + "\" SFService.exe Launch " + assembly);
-			for (int attempt = 0; attempt != 600 && !service.HasExited; attempt++)
-			{
-				try
-				{
-					using (TcpClient client = new TcpClient())
-					{
-						client.Connect(IPAddress.Loopback, port);
-						return;
-					}
-				}
-				catch (SocketException)
-				{
-					Thread.Sleep(200);
-				}
-			}
-			throw new InvalidOperationException(assembly + " does not listen on port " + port);
+			TestEnvironment.WaitUntilListening(service, assembly, port);
 		}
 
 		/// <summary>Starts the SMTP receiver stand-in on a free port, as the organisation's mail server; the folder it writes to.</summary>

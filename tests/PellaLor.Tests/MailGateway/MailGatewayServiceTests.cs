@@ -45,7 +45,7 @@ namespace PellaLor.Tests.MailGateway
 		public MailGatewayServiceTests()
 		{
 			_received = Path.Combine(_root, "received");
-			CopyFolder(TestEnvironment.BinPath, Path.Combine(_root, "App", "bin"));
+			TestEnvironment.CopyFolder(TestEnvironment.BinPath, Path.Combine(_root, "App", "bin"), false);
 			Directory.CreateDirectory(Path.Combine(_root, "db", "Configuration"));
 			Directory.CreateDirectory(_received);
 		}
@@ -285,24 +285,6 @@ namespace PellaLor.Tests.MailGateway
 			// the service host stops the service on SIGTERM
 			TestEnvironment.Terminate(process, 30000);
 			process.Dispose();
-		}
-
-		private static void CopyFolder(string source, string destination)
-		{
-			Directory.CreateDirectory(destination);
-			foreach (string file in Directory.GetFiles(source))
-			{
-				// the test assembly's own plug-in doubles stay out of the installation
-				if (Path.GetFileName(file).StartsWith("PellaLor.Tests.", StringComparison.Ordinal))
-				{
-					continue;
-				}
-				File.Copy(file, Path.Combine(destination, Path.GetFileName(file)));
-			}
-			foreach (string folder in Directory.GetDirectories(source))
-			{
-				CopyFolder(folder, Path.Combine(destination, Path.GetFileName(folder)));
-			}
 		}
 	}
 }

@@ -17,7 +17,7 @@ namespace PellaLor.Tests.MailGatewayTools
 
 		public GatewayToolsInstallation()
 		{
-			CopyFolder(TestEnvironment.BinPath, Programs);
+			TestEnvironment.CopyFolder(TestEnvironment.BinPath, Programs, true);
 			Directory.CreateDirectory(ConfigurationPath);
 			Directory.CreateDirectory(Path.Combine(Root, "home"));
 			string opener = Path.Combine(Root, "desktop", "xdg-open");
@@ -84,19 +84,6 @@ namespace PellaLor.Tests.MailGatewayTools
 		public void Dispose()
 		{
 			Directory.Delete(Root, true);
-		}
-
-		private static void CopyFolder(string source, string destination)
-		{
-			Directory.CreateDirectory(destination);
-			foreach (string file in Directory.GetFiles(source))
-			{
-				File.Copy(file, Path.Combine(destination, Path.GetFileName(file)));
-			}
-			foreach (string folder in Directory.GetDirectories(source))
-			{
-				CopyFolder(folder, Path.Combine(destination, Path.GetFileName(folder)));
-			}
 		}
 	}
 }

@@ -18,7 +18,7 @@ namespace PellaLor.Tests.SMTPEdition
 			using (GatewayToolsInstallation installation = new GatewayToolsInstallation())
 			{
 				// the SMTP edition laid over the programs, as its installation is
-				SMTPServiceTests.CopyFolder(Path.Combine(TestEnvironment.BinPath, "SMTP"), installation.Programs);
+				TestEnvironment.CopyFolder(Path.Combine(TestEnvironment.BinPath, "SMTP"), installation.Programs, false);
 				string settings = Path.Combine(installation.ConfigurationPath, "SharedConfiguration.xml");
 				string output;
 
@@ -47,7 +47,7 @@ namespace PellaLor.Tests.SMTPEdition
 			using (GatewayToolsInstallation installation = new GatewayToolsInstallation())
 			{
 				// the SMTP edition laid over the programs, as its installation is
-				SMTPServiceTests.CopyFolder(Path.Combine(TestEnvironment.BinPath, "SMTP"), installation.Programs);
+				TestEnvironment.CopyFolder(Path.Combine(TestEnvironment.BinPath, "SMTP"), installation.Programs, false);
 				int port = TestEnvironment.FreePort();
 				string config = Path.Combine(installation.Programs, "SYNENOR.dll.config");
 				File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1:8088", "127.0.0.1:" + port));

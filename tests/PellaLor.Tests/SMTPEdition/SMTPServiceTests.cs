@@ -45,8 +45,8 @@ namespace PellaLor.Tests.SMTPEdition
 		internal SYNENORInstallation(Action<SMTPDataManager> save, bool startService)
 		{
 			string programs = Programs;
-			SMTPServiceTests.CopyFolder(TestEnvironment.BinPath, programs);
-			SMTPServiceTests.CopyFolder(Path.Combine(TestEnvironment.BinPath, "SMTP"), programs);
+			TestEnvironment.CopyFolder(TestEnvironment.BinPath, programs, false);
+			TestEnvironment.CopyFolder(Path.Combine(TestEnvironment.BinPath, "SMTP"), programs, false);
 			Directory.CreateDirectory(Path.Combine(Root, "db", "Configuration"));
 			Directory.CreateDirectory(Received);
 			File.WriteAllText(Path.Combine(Root, "db", "Configuration", "SharedConfiguration.xml"), "<?xml version=\"1.0\"?><Root><LogSettings>"
@@ -368,23 +368,6 @@ namespace PellaLor.Tests.SMTPEdition
 			}
 			while (answer != null && answer.Length > 3 && answer[3] == '-');
 			return answer;
-		}
-
-		internal static void CopyFolder(string source, string destination)
-		{
-			Directory.CreateDirectory(destination);
-			foreach (string file in Directory.GetFiles(source))
-			{
-				// the test assembly's own plug-in doubles stay out of the installation
-				if (!Path.GetFileName(file).StartsWith("PellaLor.Tests.", StringComparison.Ordinal))
-				{
-					File.Copy(file, Path.Combine(destination, Path.GetFileName(file)), true);
-				}
-			}
-			foreach (string folder in Directory.GetDirectories(source))
-			{
-				CopyFolder(folder, Path.Combine(destination, Path.GetFileName(folder)));
-			}
 		}
 	}
 }

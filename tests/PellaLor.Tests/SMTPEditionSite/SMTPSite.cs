@@ -46,8 +46,8 @@ namespace PellaLor.Tests.SMTPEditionSite
 		{
 			try
 			{
-				SMTPServiceTests.CopyFolder(TestEnvironment.BinPath, Programs);
-				SMTPServiceTests.CopyFolder(Path.Combine(TestEnvironment.BinPath, "SMTP"), Programs);
+				TestEnvironment.CopyFolder(TestEnvironment.BinPath, Programs, false);
+				TestEnvironment.CopyFolder(Path.Combine(TestEnvironment.BinPath, "SMTP"), Programs, false);
 				// the site's own web.config and Global.asax in place of the shared ones
 				foreach (string file in Directory.GetFiles(Path.Combine(Programs, "SMTPAdmin")))
 				{
@@ -55,7 +55,7 @@ namespace PellaLor.Tests.SMTPEditionSite
 				}
 				foreach (string folder in new[] { "App", "SMTPAdmin" })
 				{
-					SMTPServiceTests.CopyFolder(Path.Combine(Programs, folder), Site);
+					TestEnvironment.CopyFolder(Path.Combine(Programs, folder), Site, false);
 					Directory.Delete(Path.Combine(Programs, folder), true);
 				}
 				Directory.CreateDirectory(Path.Combine(Root, "db", "Configuration"));
@@ -121,12 +121,7 @@ namespace PellaLor.Tests.SMTPEditionSite
 
 		private Process Start(string program, string arguments)
 		{
-			ProcessStartInfo startInfo = new ProcessStartInfo(program, arguments);
-			startInfo.UseShellExecute = false;
-			startInfo.WorkingDirectory = Programs;
-			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
-			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
-			Process process = Process.Start(startInfo);
+			Process process = TestEnvironment.StartIn(Programs, Path.Combine(Root, "registry"), program, arguments);
 			_processes.Add(process);
 			return process;
 		}
@@ -135,22 +130,7 @@ namespace PellaLor.Tests.SMTPEditionSite
 		private void Launch(string assembly, int port)
 		{
 			Process service = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(Root, assembly + ".lock") + "\" SFService.exe Launch " + assembly);
-			for (int attempt = 0; attempt != 600 && !service.HasExited; attempt++)
-			{
-				try
-				{
-					using (TcpClient client = new TcpClient())
-					{
-						client.Connect(IPAddress.Loopback, port);
-						return;
-					}
-				}
-				catch (SocketException)
-				{
-					Thread.Sleep(200);
-				}
-			}
-			throw new InvalidOperationException(assembly + " does not listen on port " + port);
+			TestEnvironment.WaitUntilListening(service, assembly, port);
 		}
 
 		public void Dispose()

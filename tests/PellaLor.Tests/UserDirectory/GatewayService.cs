@@ -32,7 +32,7 @@ namespace PellaLor.Tests.UserDirectory
 			SmtpPort = TestEnvironment.FreePort();
 			int receiverPort = TestEnvironment.FreePort();
 			string programs = Path.Combine(Root, "App", "bin");
-			CopyFolder(TestEnvironment.BinPath, programs);
+			TestEnvironment.CopyFolder(TestEnvironment.BinPath, programs, false);
 			Directory.CreateDirectory(Path.Combine(Root, "db", "Configuration"));
 			Directory.CreateDirectory(Received);
 			File.WriteAllText(Path.Combine(Root, "db", "Configuration", "SharedConfiguration.xml"), "<?xml version=\"1.0\"?><Root>" + configurationSections + "</Root>");
@@ -177,23 +177,6 @@ namespace PellaLor.Tests.UserDirectory
 			// the service host stops the service on SIGTERM
 			TestEnvironment.Terminate(process, 30000);
 			process.Dispose();
-		}
-
-		private static void CopyFolder(string source, string destination)
-		{
-			Directory.CreateDirectory(destination);
-			foreach (string file in Directory.GetFiles(source))
-			{
-				// the test assembly's own plug-in doubles stay out of the installation
-				if (!Path.GetFileName(file).StartsWith("PellaLor.Tests.", StringComparison.Ordinal))
-				{
-					File.Copy(file, Path.Combine(destination, Path.GetFileName(file)));
-				}
-			}
-			foreach (string folder in Directory.GetDirectories(source))
-			{
-				CopyFolder(folder, Path.Combine(destination, Path.GetFileName(folder)));
-			}
 		}
 	}
 
