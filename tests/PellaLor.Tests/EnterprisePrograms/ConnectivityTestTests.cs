@@ -31,6 +31,7 @@ namespace PellaLor.Tests.EnterprisePrograms
 				string config = Path.Combine(root, "ConnectivityTest.exe.config");
 				File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1:8088", "127.0.0.1:" + port));
 				licenseServer = Start("LicenseServer.exe " + port, licenseLog);
+				Assert.True(EnterpriseInstallation.WaitFor(() => Lines(licenseLog).Length > 0)); // its banner: it listens
 
 				Assert.Equal(1, Run(root, "/silent /type=LicenseTest"));
 				Assert.Contains(Lines(licenseLog), line => line.StartsWith("refused POST /Enterprise/Connect/Licencing.asmx") && line.Contains("LoginTest2"));
