@@ -118,6 +118,8 @@ namespace PellaLor.Tests.EnterpriseSite
 			request.AllowAutoRedirect = false;
 			request.Timeout = 180000;
 			request.CookieContainer = _cookies;
+			// the product's web server closes a connection after its answer (see GatewaySite.Send): a new one each request
+			request.KeepAlive = false;
 			if (data != null)
 			{
 				request.Method = "POST";
