@@ -55,6 +55,21 @@ namespace PellaLor.Common.Web
         SolutionAdministrator = SolutionAdministration,
         CustomerAdministrator = SolutionAdministration,
         SMTPAdmin = SolutionAdministration,
-        PageAccessGlobalAdministrators = SolutionAdministration
+        PageAccessGlobalAdministrators = SolutionAdministration,
+
+        /// <summary>
+        /// The names the Enterprise sites' pages (045, 010) give their access lists on EnterpriseBasePage, joined by meaning:
+        /// the login page and the help pages, the latest news (every user); the product keys, plug-ins, logging, front,
+        /// toolbar and mailbox pages (an administrator); the advanced settings and the plug-in page container (a member of
+        /// the system administrators' group or the solution administrator).
+        /// </summary>
+        AccessForAll = Normal,
+        General = Normal,
+        ResellerAndAllSubResellers = Normal,
+        AdministratorOnly = Administration,
+        EnterpriseAdministration = Administration,
+        SolutionAdmins = Administration,
+        SolutionAdmin = Administration,
+        SystemAdministratorGroupMemberOrSolutionAdministrator = SolutionAdministration
     }
 }

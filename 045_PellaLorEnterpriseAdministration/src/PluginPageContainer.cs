@@ -8,6 +8,7 @@ using PellaLor.Enterprise.Administration.Controls;
 using PellaLor.Enterprise.Administration.Resources.Text;
 using PellaLor.Enterprise.Resources.Text;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Web.HttpHandler;
 
