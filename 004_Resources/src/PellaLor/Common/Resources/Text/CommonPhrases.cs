@@ -532,7 +532,9 @@ namespace PellaLor.Common.Resources.Text
             // the texts of the SMTP site's (018) service state and its user group dialog (CommonTextEnum)
             { 476, "The administration service does not answer" },
             { 477, "The service is not running" },
-            { 478, "Global administration" }
+            { 478, "Global administration" },
+            // the help link of the Enterprise pages' title control (045 ContentTitleControl, CommonPhrase)
+            { 479, "More information" }
         };
 
         /// <summary>
