@@ -9,13 +9,14 @@ using PellaLor.Common;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Resources;
 using PellaLor.Common.Resources.Text;
-using PellaLor.Common.Remoting.v1;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Administration;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Common.License;
+using PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys;
 using PellaLor.Enterprise;
 using PellaLor.Enterprise.Administration;
 using PellaLor.Enterprise.Administration.Controls;
@@ -26,6 +27,7 @@ using PellaLor.Enterprise.Administration.Resources.Text;
 using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Resources.Text;
 using PellaLor.Enterprise.UserDirectory;
+using Content = PellaLor.Common.Web.Controls.Content;
 
 namespace PellaLor.Enterprise.Administration
 {

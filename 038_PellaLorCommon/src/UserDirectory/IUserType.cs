@@ -62,6 +62,8 @@ namespace PellaLor.Common.UserDirectory
     // filtering, then antivirus)
     Enabled = FilterEnabled,
     Stealth = AntivirusEnabled,
+    // the name 045's WebForms product key page gives the flag it counts against the VIRUSfighter licences
+    EnabledForVIRUSfighter = AntivirusEnabled,
     // the name 009's MailGateway licence helper gives the flag it counts against the gateway licence: the user's
     // mails are analyzed (filtered for spam)
     AnalyzeRequired = FilterEnabled,

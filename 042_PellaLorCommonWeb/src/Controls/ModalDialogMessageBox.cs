@@ -27,7 +27,9 @@ namespace PellaLor.Common.Web.Controls
         /// </summary>
         public enum MessageBoxTypeEnum : byte { Information, Warning, Error, Question = Warning, Message = Information,
             // the name the SMTP edition's forgot-password dialog (018) gives an information box
-            Info = Information }
+            Info = Information,
+            // the name 045's mailbox count dialog gives a box with an OK button
+            OK = Information }
 
         #region const
 

@@ -26,6 +26,13 @@ namespace PellaLor.Enterprise.Administration.Controls {
 
     public const string BASEPAGE_PRE_RENDER_CHECKER = "PRERENDERCHECKER";
 
+    /// <summary>
+    /// The keys under the names the WebForms product key page gives them.
+    /// </summary>
+    public static class ClassID {
+      public const string LICENSEHELPER = LICENSE_HELPER;
+    }
+
     // internal container for provided types
     private static readonly Dictionary<string, Type> _typeMap = new Dictionary<string, Type>();
 

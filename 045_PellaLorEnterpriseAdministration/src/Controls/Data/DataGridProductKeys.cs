@@ -4,6 +4,7 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
   using System.Web.UI;
   using System.Web.UI.WebControls;
   using PellaLor.Common.License;
+  using PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys;
   using PellaLor.Common.Web.Controls;
   using PellaLor.Common.Web.Controls.Data;
   using PellaLor.Enterprise.Administration.Resources.Text;

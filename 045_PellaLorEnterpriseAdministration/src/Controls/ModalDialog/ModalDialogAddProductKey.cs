@@ -11,9 +11,9 @@ using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Administration;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Common.License;
-using PellaLor.Common.License.HashSupport;
-using PellaLor.Common.Plugin.v1.ManagedObject;
+using PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys;
 
 #endregion
 
@@ -187,7 +187,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 			}
 
 			// Use product key.
-			if (!ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current.UseProductKey(productKeyType, _ctrlProductKey.ProductKey, LanguageID, out result, UsergroupID))
+			if (!ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current.UseProductKey(productKeyType, _ctrlProductKey.ProductKey, LanguageID, UsergroupID, out result))
 			{
 				_dlgMessageBox.LanguageID = LanguageID;
 				_dlgMessageBox.MessageBoxType = ModalDialogMessageBox.MessageBoxTypeEnum.Error;
@@ -197,7 +197,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 			}
 			else
 			{
-				LicenseDataList licenseData = PellaLor.Enterprise.EnterpriseCacheManager.GetLicenseData(false);
+				LicenseDataList licenseData = EnterpriseCacheManager.GetLicenseData(false);
 
 				// Check if it is necessary to take actions after update.
 				uint unitCount, companyID, userID, mailboxCount;

@@ -3,8 +3,10 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using PellaLor.Common;
 using PellaLor.Common.License;
+using PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Enterprise.Administration.Resources.Text;
 
 namespace PellaLor.Enterprise.Administration.Controls.ModalDialog

@@ -60,6 +60,28 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
 		public const int TextIDPleaseEnterANumberBetween = 31;
 
 		/// <summary>
+		/// The names the WebForms product key page (AdministrationProductKeys on EnterpriseBasePage) gives the texts.
+		/// </summary>
+		public static class TextID
+		{
+			public const int WorkspacePageTitle = TextIDWorkspaceHeader;
+			public const int PageTitle = TextIDPageTitle;
+			public const int PageDescription = TextIDPageDescription;
+			public const int ButtonAddProductKey = TextIDAddNewProductKey;
+			public const int BuyProductKey = TextIDBuyNewProductKey;
+			public const int BuyProductKeyDescription = TextIDBuyNewProductKeyDescription;
+			public const int StatusDescription = TextIDStatusFlagDescription;
+			public const int StatusKeyInUse = TextIDProductKeyInUse;
+			public const int StatusKeyReserved = TextIDProductKeyReserved;
+			public const int StatusKeyExpired = TextIDProductKeyExpired;
+			public const int MailboxInformationPellaLor = TextIDPellaLor;
+			public const int MailboxInformationVirusFighter = TextIDVIRUSfighter;
+			public const int MailboxInformationLicensesUsed = TextIDActiveMailboxesFiltered;
+			public const int MailboxInformationLicensesPurchased = TextIDMailboxesAllowedWithActiveProductKeys;
+			public const int MailboxInformationSpaceAvailable = TextIDUnusedAllowedMailboxesWithActiveProductKeys;
+		}
+
+		/// <summary>
 		/// Lies outside TEXT; GetText hands it on to TextIDEnterTheProductKeyInTheFieldsBelow, the
 		/// prompt the add-product-key dialog shows below the product type.
 		/// </summary>

@@ -11,12 +11,28 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys
         private readonly LicenseKeyTypeEnum[] _licenseTypes;
 
         /// <summary>
+        /// The icons of the license types, in the order of the types (the WebForms pages' helpers, joined from the older
+        /// copy in Controls); none where the helper gives no icons.
+        /// </summary>
+        private readonly string[] _licenseKeyTypeIcons;
+
+        /// <summary>
         /// The order of licenseTypes fixes the index of each total returned by
         /// GetProductMailboxCount.
         /// </summary>
         protected EnterpriseLicenseHelper(LicenseKeyTypeEnum[] licenseTypes)
+            : this(licenseTypes, new string[licenseTypes.Length])
+        {
+        }
+
+        /// <summary>
+        /// The icons array is indexed in parallel with licenseTypes, so both arrays must have the
+        /// same order.
+        /// </summary>
+        protected EnterpriseLicenseHelper(LicenseKeyTypeEnum[] licenseTypes, string[] licenseKeyTypeIcons)
         {
             _licenseTypes = licenseTypes;
+            _licenseKeyTypeIcons = licenseKeyTypeIcons;
         }
 
         public void GetProductMailboxCount(List<ProductKeyData> productKeys, out long[] licenseCountList )
@@ -48,6 +64,19 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys
                 }
             }
 
+        }
+
+        public string GetProductKeyTypeIcon(LicenseKeyTypeEnum type)
+        {
+            for (int index = 0; index != _licenseTypes.Length; index++)
+            {
+                // The first type whose flags are all present wins. If no type matches, the method
+                // returns an empty string.
+                if ((type & _licenseTypes[index]) == _licenseTypes[index])
+                    return _licenseKeyTypeIcons[index] ?? string.Empty;
+            }
+
+            return string.Empty;
         }
 
         public LicenseKeyTypeEnum[] GetLicenseKeyTypes()
