@@ -76,9 +76,112 @@ namespace PellaLor.Enterprise.Filters
 			"Whitelists and blacklists",				// 34
 			"Sender filter",							// 35
 			"The filter for whitelisting and blacklisting of senders.", // 36
-			"Enter the e-mail addresses of senders you want to whitelist or blacklist. Wildcards are supported, for example all senders within a domain can be identified by the wildcards domain.* or just *@domain.com"				// 37
-			
+			"Enter the e-mail addresses of senders you want to whitelist or blacklist. Wildcards are supported, for example all senders within a domain can be identified by the wildcards domain.* or just *@domain.com",				// 37
+
+			// the administration controls' buttons, import, notices and errors (SenderFilterAdmin), which the table of notices did not hold
+			"Add",				// 38 ADD
+			"Remove",				// 39 REMOVEB
+			"Import",				// 40 IMPORT
+			"Export",				// 41 EXPORT
+			"Import",				// 42 IMPORTB
+			"Cancel",				// 43 CANCELB
+			"File to import:",				// 44 IMP_FILE
+			"Entries are separated by",				// 45 IMP_SEPERATORS
+			"New line",				// 46 IMP_LF
+			"Semicolon",				// 47 IMP_SEMICOLON
+			"Comma",				// 48 IMP_COMMA
+			"Import",				// 49 IMP_TYPE
+			"Append to the list",				// 50 IMP_APPEND
+			"Replace the list",				// 51 IMP_OVERWRITE
+			"The file could not be imported: ",				// 52 IMP_ERROR
+			"Import e-mail addresses to the whitelist",				// 53 IMPORT_EMAIL_WHITELIST
+			"Import domains to the whitelist",				// 54 IMPORT_DOMAIN_WHITELIST
+			"Import e-mail addresses to the blacklist",				// 55 IMPORT_EMAIL_BLACKLIST
+			"Import domains to the blacklist",				// 56 IMPORT_DOMAIN_BLACKLIST
+			"Please choose a file to import",				// 57 INVALID_FILENAME
+			"The file could not be uploaded",				// 58 UPLOAD_ERROR
+			"Invalid e-mail address",				// 59 INVALID_EMAIL
+			"Invalid domain",				// 60 INVALID_DOMAIN
+			"The e-mail address is on the whitelist",				// 61 EMAIL_ON_WHITELIST
+			"The e-mail address is on the blacklist",				// 62 EMAIL_ON_BLACKLIST
+			"The domain is on the whitelist",				// 63 DOMAIN_ON_WHITELIST
+			"The domain is on the blacklist",				// 64 DOMAIN_ON_BLACKLIST
+			"The e-mail address is already on the list",				// 65 EMAIL_EXISTS
+			"The domain is already on the list",				// 66 DOMAIN_EXISTS
+			"Error",				// 67 ERRORCAP
+			"Please enter a valid e-mail address",				// 68 INVAL_EMLA
+			"Invalid sender address",				// 69 INVAL_SAD
+			"Please enter a valid domain",				// 70 INVAL_DOM
+			"Only mails of whitelisted senders are let through",				// 71 LOCKDOWN_EXPLAIN
+			"Ignore internal e-mails",				// 72 LOCKDOWN_INTERNAL
+			"Mails between the organization's own addresses are let through in lockdown"				// 73 LOCKDOWN_INTERNAL_EXPLAIN
 		};
+
+		/// <summary>
+		/// The texts under the names the administration control (SenderFilterAdmin) of another generation gives them, joined
+		/// by meaning: its two sections show the white lists and the black lists, each an e-mail list and a domain list.
+		/// </summary>
+		internal enum T
+		{
+			SFNAME = 35,
+			DESC = 36,
+			SF = 2,
+			CF = 1,
+			WHITE = 11,
+			BLACK = 13,
+			EMAIL_ADDRESS = 11,
+			SADRESS_ADDRESS = 13,
+			LOCKDOWN = 29,
+			ADD = 38,
+			REMOVEB = 39,
+			IMPORT = 40,
+			EXPORT = 41,
+			IMPORTB = 42,
+			CANCELB = 43,
+			IMP_FILE = 44,
+			IMP_SEPERATORS = 45,
+			IMP_LF = 46,
+			IMP_SEMICOLON = 47,
+			IMP_COMMA = 48,
+			IMP_TYPE = 49,
+			IMP_APPEND = 50,
+			IMP_OVERWRITE = 51,
+			IMP_ERROR = 52,
+			IMPORT_EMAIL_WHITELIST = 53,
+			IMPORT_DOMAIN_WHITELIST = 54,
+			IMPORT_EMAIL_BLACKLIST = 55,
+			IMPORT_DOMAIN_BLACKLIST = 56,
+			INVALID_FILENAME = 57,
+			UPLOAD_ERROR = 58,
+			INVALID_EMAIL = 59,
+			INVALID_DOMAIN = 60,
+			EMAIL_ON_WHITELIST = 61,
+			EMAIL_ON_BLACKLIST = 62,
+			DOMAIN_ON_WHITELIST = 63,
+			DOMAIN_ON_BLACKLIST = 64,
+			EMAIL_EXISTS = 65,
+			DOMAIN_EXISTS = 66,
+			ERRORCAP = 67,
+			INVAL_EMLA = 68,
+			INVAL_SAD = 69,
+			INVAL_DOM = 70,
+			LOCKDOWN_EXPLAIN = 71,
+			LOCKDOWN_INTERNAL = 72,
+			LOCKDOWN_INTERNAL_EXPLAIN = 73,
+		}
+
+		/// <summary>
+		/// The texts under the names the user view (SenderFilterUserAdmin) gives them.
+		/// </summary>
+		internal enum FILTERTEXT
+		{
+			MODULE_FULL_NAME = 35,
+			MODULE_USER_DESCRIPTION = 36,
+			WHITE_LIST_NOTE = 2,
+			BLACK_LIST_NOTE = 1,
+			EMAIL = 11,
+			DOMAIN = 13
+		}
 
 		internal static Guid _moduleGuid = new System.Guid ("{6F90B3A8-D3A2-4a69-9ADF-103910EA4B27}");
 

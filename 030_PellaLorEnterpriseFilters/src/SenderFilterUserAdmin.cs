@@ -1,4 +1,5 @@
 using System;
+using Filter = PellaLor.Enterprise.Filters.SenderFilter;
 
 namespace PellaLor.Enterprise.Filters
 {

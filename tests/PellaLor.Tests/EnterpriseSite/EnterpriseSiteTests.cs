@@ -71,6 +71,8 @@ namespace PellaLor.Tests.EnterpriseSite
 				Assert.Equal(HttpStatusCode.OK, site.Get("/AdministrationDetails.aspx", out answer));
 				// the details page shows what the service holds: its installation's filters
 				Assert.Contains("General Filter", answer);
+				// the sender filter's name and description, as its administration control (SenderFilterAdmin, 030) gives them
+				Assert.Contains("<b>Sender filter</b><br/>The filter for whitelisting and blacklisting of senders.", answer);
 				// the service holds no product key (the licence server refuses): the licence pop-up stays in force
 				Assert.Contains("sfPopUpIDs.push('LicenseError')", answer);
 				// the security page the domains of its directory, the storage page the data providers of its data manager
