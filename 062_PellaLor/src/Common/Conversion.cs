@@ -327,7 +327,7 @@ namespace PellaLor.Common
 			return Encoding.ASCII.GetString(ConvertHexToBytes(hex));
 		}
 
-		public static byte[] ConvertHexToBytes(string hex)
+		public static byte[] ConvertHexToBytes(this string hex)
 		{
 			int hexLength = hex.Length;
 			// An odd-length string throws on the final Substring instead of ignoring the last

@@ -851,7 +851,11 @@ namespace PellaLor.Common.UserDirectory.LDAP
             // The names the Exchange edition's server directory gives the two ways it validates its service account: as
             // an object of its domain, and by an LDAP search before the bind
             DomainObject = ValidateAgainstActiveDirectoryWithDomain,
-            LDAPQuery = ValidateBySearchAndThenValidateAgainstActiveDirectory
+            LDAPQuery = ValidateBySearchAndThenValidateAgainstActiveDirectory,
+            // The names the Exchange edition's integration manager gives the two ways it validates the service account it is
+            // given: a bind with the name and password as given, and one with the name within its domain
+            OnlyNameAndPassword = ValidateAgainstActiveDirectory,
+            FullyQualifiedUsernameAndDomainAndPassword = ValidateAgainstActiveDirectoryWithDomain
         }
 
         public static bool DoesUserExists(string logonName, ActiveDirectoryContextInformation contextInfo)

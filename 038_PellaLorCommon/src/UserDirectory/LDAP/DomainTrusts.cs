@@ -90,6 +90,22 @@ namespace PellaLor.Common.UserDirectory.LDAP
             return dnsDomainName;
         }
 
+        /// <summary>
+        /// The DNS name of the trusted domain of a NetBIOS name; the name itself when no trust has it.
+        /// </summary>
+        public static string ConvertNetbiosDomainNameToDnsDomainName(string netbiosDomainName)
+        {
+            using (DomainTrusts trusts = new DomainTrusts(TRUST_FLAGS.ALL_TRUSTS))
+            {
+                for (int index = 0; index != trusts._trusts.Length; index++)
+                {
+                    if (string.Equals(trusts._trusts[index].NetbiosDomainName, netbiosDomainName, StringComparison.OrdinalIgnoreCase))
+                        return trusts._trusts[index].DnsDomainName;
+                }
+            }
+            return netbiosDomainName;
+        }
+
         public uint Count
         {
             get { return (uint)_trusts.Length; }

@@ -109,5 +109,10 @@ namespace PellaLor.Common.Platform
 		Server2008 = Windows2008,
 		Win7 = Windows7,
 		Server2008R2 = Windows2008R2,
+		/// <summary>
+		/// The names the Exchange edition's firewall configurator (058) gives Windows 8 and 8.1
+		/// </summary>
+		Win8 = Windows8,
+		Win81 = Windows8_1,
 	}
 }

@@ -3,7 +3,6 @@ using PellaLor.Common;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Platform;
 using PellaLor.Common.Platform.Webserver;
-using PellaLor.Common.Windows.Applications.FirewallConfigurator;
 using System.Reflection;
 
 namespace PellaLor.Exchange.Windows.Applications.FirewallConfiguratorApplication

@@ -1,6 +1,5 @@
 using PellaLor.Common;
 using PellaLor.Enterprise.Windows.Applications.OpenAdministrationModule;
-using PellaLor.Exchange.UI.Windows.Forms.Dialogs;
 
 namespace PellaLor.Exchange.Windows.Applications.OpenAdministrationModule
 {

@@ -1,8 +1,6 @@
 using PellaLor.Common.IO;
 using PellaLor.Common.Windows;
 using PellaLor.Exchange.Platform.Exchange.Server;
-using PellaLor.Common.Windows.IO;
-using PellaLor.Exchange.UI.Windows.Forms.Dialogs;
 using PellaLor.Common;
 
 namespace PellaLor.Exchange.Windows.Applications.RegisterExchangeDLLs

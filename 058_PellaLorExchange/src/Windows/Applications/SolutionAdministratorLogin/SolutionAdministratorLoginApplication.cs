@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using PellaLor.Common.Datatypes;
 using PellaLor.Enterprise.Windows.Applications.SolutionAdministratorLogin;
-using PellaLor.Exchange.Windows.Forms.Dialogs;
 
 namespace PellaLor.Exchange.Windows.Applications.SolutionAdministratorLogin
 {

@@ -10,26 +10,14 @@ using PellaLor.Common.License;
 using PellaLor.Common.Net.Distributed;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Platform;
-using PellaLor.Common.Serialization;
-using PellaLor.Common.Signature;
 
 using PellaLor.Common.Plugin.v1;
-using PellaLor.Common.Plugin.v1.Data;
-using PellaLor.Common.Policy.Filter.EventHandling;
-using PellaLor.Common.Policy.Filter.ResolverControl;
 
 using PellaLor.Common.Core;
 using PellaLor.Common.Core.Mail;
-using PellaLor.Common.Ref;
-using PellaLor.Common.Ref.Data;
-using PellaLor.Common.Ref.Packet;
-using PellaLor.Common.Ref.Platform.Filter;
-using PellaLor.Common.Ref.Platform.Host;
 
-using PellaLor.Enterprise.Data.Implementation;
 using PellaLor.Enterprise.License;
 using PellaLor.Enterprise.Net.Distributed;
-using PellaLor.Enterprise.Signature;
 using PellaLor.Exchange.License;
 using PellaLor.Exchange.License.TestCases;
 using PellaLor.Exchange.Platform.Exchange.Server;

@@ -11,14 +11,11 @@ using PellaLor.Common.Windows;
 using PellaLor.Common.Resources;
 using PellaLor.Common.IO.Serialization.JSON;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.Net.Mail.MailStrategy;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Net;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Exchange.Windows.Applications.SystemDiagnostics.Diagnostics;
-using PellaLor.Exchange.Installation;
 using System.IO;
-using PellaLor.Common.Configuration;
 using PellaLor.Common.IO.Compression.Zip;
 using System.ComponentModel;
 #endregion Using Directives
