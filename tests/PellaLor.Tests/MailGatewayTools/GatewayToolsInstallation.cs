@@ -36,6 +36,9 @@ namespace PellaLor.Tests.MailGatewayTools
 			get { return Path.Combine(Root, "db", "Configuration"); }
 		}
 
+		/// <summary>More variables of the tools' environment (a stand-in's file, as the Exchange tools' tests give it).</summary>
+		public readonly System.Collections.Generic.Dictionary<string, string> Environment = new System.Collections.Generic.Dictionary<string, string>();
+
 		/// <summary>The folder of Mono's machine registry of the installation (a folder per key, its values in values.xml).</summary>
 		public string Registry
 		{
@@ -72,7 +75,9 @@ namespace PellaLor.Tests.MailGatewayTools
 			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
 			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Registry;
 			startInfo.EnvironmentVariables["HOME"] = Path.Combine(Root, "home");
-			startInfo.EnvironmentVariables["PATH"] = Path.Combine(Root, "desktop") + ":" + Environment.GetEnvironmentVariable("PATH");
+			startInfo.EnvironmentVariables["PATH"] = Path.Combine(Root, "desktop") + ":" + System.Environment.GetEnvironmentVariable("PATH");
+			foreach (System.Collections.Generic.KeyValuePair<string, string> variable in Environment)
+				startInfo.EnvironmentVariables[variable.Key] = variable.Value;
 			using (Process process = Process.Start(startInfo))
 			{
 				output = process.StandardOutput.ReadToEnd();
