@@ -4,7 +4,6 @@ using PellaLor.Common.IO;
 using System.Xml;
 using PellaLor.Enterprise;
 using PellaLor.Enterprise.Platform.IIS.SMTP;
-using PellaLor.Enterprise.Services;
 
 namespace PellaLor.Exchange.Platform.Exchange.Transport
 {

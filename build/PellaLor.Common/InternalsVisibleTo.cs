@@ -21,3 +21,6 @@
 // The SMTP edition's administration site (018, bin/PellaLorSMTPAdmin.dll) reads the licences' internal extended
 // properties (LicenseData.ExtendedProperties, 038) and uses the web framework's internal classes (042).
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLorSMTPAdmin")]
+// (issue 16) The Exchange transport agents (060, bin/Exchange/PellaLor.Exchange.Platform.Exchange.Transport.dll) check the engine's
+// state and the processing ID through 044's internal EngineStateVerificator.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Exchange.Platform.Exchange.Transport")]

@@ -2,3 +2,5 @@
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Exchange.Data")]
 // and its tests reach the edition's internal classes (the store's provider interface)
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Tests")]
+// (issue 16) and the transport agents (060) reach its internal configuration and toolbar mail handler
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Exchange.Platform.Exchange.Transport")]

@@ -38,6 +38,11 @@ namespace PellaLor.Common.Reflection
       return method == null ? null : GetInvoker(method);
     }
 
+    public static FastInvokeHandler GetMethodInvoker(MethodInfo method)
+    {
+      return GetInvoker(method);
+    }
+
     public static FastInvokeHandler GetMethodInvoker(Type type, string methodName, Type[] parameterTypes)
     {
       MethodInfo method = type.GetMethod(methodName, AllMembers, null, parameterTypes, null);

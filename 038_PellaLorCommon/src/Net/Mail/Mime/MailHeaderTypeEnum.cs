@@ -61,6 +61,36 @@ namespace PellaLor.Common.Net.Mail.Mime
         /// <summary>
         /// Every header whose name is not one of the above.
         /// </summary>
+        // the names the Exchange transport agents (060) give the headers they set, and the headers they name beside
+        From = FROM,
+        Sender = SENDER,
+        Reply_To = REPLY_TO,
+        Message_ID = MESSAGE_ID,
+        Comments = COMMENTS,
+        Keywords = KEYWORDS,
+        ResentFrom = RESENT_FROM,
+        ResentTo = RESENT_TO,
+        ResentCC = RESENT_CC,
+        Return_Path = RETURN_PATH,
+        Content_type = CONTENT_TYPE,
+        Content_Transfer_Encoding = CONTENT_TRANSFER_ENCODING,
+        Content_Disposition = CONTENT_DISPOSITION,
+        Content_ID = CONTENT_ID,
+        Thread_Topic = 30,
+        Thread_Index = 31,
+        Content_class = 32,
+        Content_Location = 33,
+        Newsgroups = 34,
+        Followup_To = 35,
+        Organization = 36,
+        Approved = 37,
+        Importance = 38,
+        Priority = 39,
+        X_Priority = 40,
+        X_MSMail_Priority = 41,
+        Empty = 42,
+        Others = UNKNOWN,
+
         UNKNOWN = 255
     }
 }

@@ -16,7 +16,6 @@ using PellaLor.Enterprise.Platform.IIS.SMTP.IPC;
 using PellaLor.Enterprise.Platform.IIS.SMTP.IPC.Client;
 using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4;
 using PellaLor.Exchange.Platform.Exchange.Server;
-using PellaLor.Exchange.Platform.Exchange.Transport.Agents.Smtp.Handlers;
 
 namespace PellaLor.Exchange.Platform.Exchange.Transport.Agents.Routing.Handlers
 {

@@ -11,7 +11,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
     /// filters of other processes.
     /// </summary>
     [Serializable]
-    public sealed class MailFilterSenderData
+    public sealed class MailFilterSenderData : PellaLor.Common.IO.Serialization.ISimpleSerializableObject
     {
         private IPAddress _senderIPAddress = IPAddress.None;
         private string _heloName = String.Empty;

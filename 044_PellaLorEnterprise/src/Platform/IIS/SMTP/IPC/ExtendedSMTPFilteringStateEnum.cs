@@ -48,6 +48,18 @@ namespace PellaLor.Enterprise.Platform.IIS.SMTP.IPC
         HoneypotGreyListingEnabled = GreyList | HoneyPot,
         HoneypotDeprecateEnabled = RevokeHoneypottedEmail,
         HoneypotSuppressNDR = SuppressNDR,
-        WildcardAddressEnabled = WildcardAddress
+        WildcardAddressEnabled = WildcardAddress,
+        // the names the Exchange transport agents (060) give them: no state, a honeypot, the routers that answer with an
+        // address (catch-all, intelligent routing, wildcard address), a greylisted recipient, a suppressed NDR, and a
+        // deprecated honeypot address (not reported)
+        None = Unknown,
+        Honeypot = HoneyPot,
+        Catchall = CatchAll,
+        Ndr = CatchAll,
+        Spf = IntelligentRouting,
+        Blacklist = WildcardAddress,
+        Greylisting = GreyList,
+        SuppressNdr = SuppressNDR,
+        SPLReloading = RevokeHoneypottedEmail
     }
 }

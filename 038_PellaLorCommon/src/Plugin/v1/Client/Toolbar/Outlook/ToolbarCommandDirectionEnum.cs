@@ -20,5 +20,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook
 		/// </summary>
 		ClientToServer = ToolbarToServer,
 		From = ToolbarToServer,
+		// the name the Exchange transport agents (060) give a command the toolbar client sends
+		Client = ToolbarToServer,
 	}
 }

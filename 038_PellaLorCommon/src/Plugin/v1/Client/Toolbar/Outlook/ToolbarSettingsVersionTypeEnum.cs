@@ -36,6 +36,9 @@ namespace PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook
 		BodyVersion = 0x01,
 		Sync = AttachmentOnly,
 		Async = 0x05,
-		AsyncOverWebProxy = WebProxy
+		AsyncOverWebProxy = WebProxy,
+		// the names the Exchange transport agents (060) give the body and the attachment versions of a toolbar's mail
+		Version1 = BodyVersion,
+		Version2 = AttachmentVersion
 	}
 }

@@ -39,5 +39,6 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS
         /// both ways of reaching a mailbox see one property.
         /// </summary>
         internal static readonly string SEMNamespaceStr = PS_PUBLIC_STRINGS_NAMESPACE_STR;
+        internal static readonly Guid SEMNamespace = PS_PUBLIC_STRINGS;
     }
 }
