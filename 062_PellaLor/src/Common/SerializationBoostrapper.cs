@@ -50,8 +50,17 @@ namespace PellaLor.Common
 
 				foreach (Type type in types)
 				{
-					if (type == null || type.IsAbstract || type.ContainsGenericParameters || !typeof(IFastSerializationTypeSurrogate).IsAssignableFrom(type))
+					try
+					{
+						if (type == null || type.IsAbstract || type.ContainsGenericParameters || !typeof(IFastSerializationTypeSurrogate).IsAssignableFrom(type))
+							continue;
+					}
+					catch (TypeLoadException)
+					{
+						// Mono hands on a type whose base is in an assembly not found here (the transport agents beside the
+						// Exchange service, built on the transport host's API) and throws when it is compared
 						continue;
+					}
 
 					// A surrogate made for one type at a time (created with it) has no parameterless constructor.
 					ConstructorInfo constructor = type.GetConstructor(Type.EmptyTypes);
