@@ -28,7 +28,8 @@ namespace PellaLor.Tests.EnterprisePrograms
 
 					Assert.Equal(new string[] { "Welcome", "Proxy", "Registration", "Registration" }, shown.Take(4).ToArray());
 					Assert.Contains("Refused", shown[4]);
-					Assert.Contains(installation.Refused, line => line.Contains("/Register"));
+					// (the stand-in's output is read as it comes: its line may follow the wizard's answer)
+					Assert.True(EnterpriseInstallation.WaitFor(() => installation.Refused.Any(line => line.Contains("/Register"))));
 				}
 				finally
 				{
