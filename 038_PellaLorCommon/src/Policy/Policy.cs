@@ -480,7 +480,8 @@ namespace PellaLor.Common.Policy
             MailFilterLicenseTypeRequiredEnum result = 0;
             foreach (MailFilterLicenseTypeRequiredEnum licenseType in Enum.GetValues(typeof(MailFilterLicenseTypeRequiredEnum)))
             {
-                if (PluginManager.Current.GetPluginGuidsByLicenseTypeRequired(licenseType).Contains(mailFilterGUID))
+                // AnyFilter names both types at once: a filter of one of them would be given both
+                if (licenseType != MailFilterLicenseTypeRequiredEnum.AnyFilter && PluginManager.Current.GetPluginGuidsByLicenseTypeRequired(licenseType).Contains(mailFilterGUID))
                     result |= licenseType;
             }
 

@@ -46,11 +46,7 @@ namespace PellaLor.Tests.SMTPEdition
 			dataManager.SetConfigurationValue(PolicyKey, PolicyName, policies);
 		}
 
-		// 032's MailProcessor runs a filter only when its information provider asks for the antispam or antivirus licence;
-		// every provider in the build answers None (MailFilterInformationProviderBase.LicenseTypeRequired), so SYNENOR runs
-		// no filter: the mail is logged "Message processed". With AntiSpam as the base's answer this test passes, but
-		// MailGatewayPolicyTests then fails.
-		[Fact(Skip = "SYNENOR runs no filter: MailFilterInformationProviderBase.LicenseTypeRequired answers None for every filter")]
+		[Fact]
 		public void AMailFromASenderThatTheMailboxsPolicyBlocksIsBlockedByItsFilter()
 		{
 			using (SYNENORInstallation installation = new SYNENORInstallation(SaveMailboxAndPolicy, false))

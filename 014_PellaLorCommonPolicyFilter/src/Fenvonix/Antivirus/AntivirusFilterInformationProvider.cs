@@ -48,6 +48,14 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix.Antivirus
 			get { return typeof(PellaLor.Common.Policy.Filter.Fenvonix.Antivirus.Web.AntivirusFilterAdministration); }
 		}
 
+		/// <summary>
+		/// The antivirus licence, as the filter's administration control asks for it.
+		/// </summary>
+		public override MailFilterLicenseTypeRequiredEnum LicenseTypeRequired
+		{
+			get { return MailFilterLicenseTypeRequiredEnum.AntiVirus; }
+		}
+
 		public override int DefaultFilterOrder
 		{
 			get { return FilterConstants.AntivirusFilterOrder; }

@@ -111,12 +111,13 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         }
 
         /// <summary>
-        /// The licence type the solution's licence must provide for the filter (e.g. AntiVirus);
-        /// None when the filter needs no particular type.
+        /// The licence type the solution's licence must provide for the filter: the anti-spam licence, unless the
+        /// filter asks for another (the antivirus filter's AntiVirus). The engines run a filter only under the licence
+        /// type it names (032's MailProcessor runs no filter of type None).
         /// </summary>
         public virtual MailFilterLicenseTypeRequiredEnum LicenseTypeRequired
         {
-            get { return MailFilterLicenseTypeRequiredEnum.None; }
+            get { return MailFilterLicenseTypeRequiredEnum.AntiSpam; }
         }
 
         /// <summary>
