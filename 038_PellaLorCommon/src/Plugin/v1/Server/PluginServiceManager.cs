@@ -27,6 +27,8 @@ namespace PellaLor.Common.Plugin.v1.Server
 
         private readonly List<IPluginService> _pluginServices = new List<IPluginService>();
 
+        private readonly List<IPluginService> _settingsLoaded = new List<IPluginService>();
+
         #endregion
 
         #region Construction
@@ -126,8 +128,35 @@ namespace PellaLor.Common.Plugin.v1.Server
             {
                 if (!pluginService.IsStarted)
                 {
+                    LoadPluginServiceSettings(pluginService);
                     pluginService.Start(_isServer);
                 }
+            }
+            catch (Exception ex)
+            {
+                if (ExceptionLog.Enabled)
+                    ExceptionLog.Publish(ex, ExceptionLevelEnum.Important);
+            }
+        }
+
+        /// <summary>
+        /// Loads the settings of a service that has none loaded yet (its default settings: the administration sets
+        /// others through SetPluginServiceSettings), so that its LoadSettingsCallback has run before it first starts.
+        /// A service whose settings fail to load is logged and started.
+        /// </summary>
+        private void LoadPluginServiceSettings(IPluginService pluginService)
+        {
+            lock (_syncObject)
+            {
+                if (_settingsLoaded.Contains(pluginService))
+                {
+                    return;
+                }
+                _settingsLoaded.Add(pluginService);
+            }
+            try
+            {
+                pluginService.SetSettings(null);
             }
             catch (Exception ex)
             {
@@ -166,6 +195,13 @@ namespace PellaLor.Common.Plugin.v1.Server
                 throw new ArgumentException("No plug-in service " + moduleGUID.ToString("B"), "moduleGUID");
             }
             pluginService.SetSettings(settings);
+            lock (_syncObject)
+            {
+                if (!_settingsLoaded.Contains(pluginService))
+                {
+                    _settingsLoaded.Add(pluginService);
+                }
+            }
         }
 
         public IPluginService GetPluginService(Guid MODULE_GUID)
@@ -263,6 +299,7 @@ namespace PellaLor.Common.Plugin.v1.Server
                     _pluginManager.ReleaseInstanceOf(pluginService);
                 }
                 _pluginServices.Clear();
+                _settingsLoaded.Clear();
             }
         }
 
