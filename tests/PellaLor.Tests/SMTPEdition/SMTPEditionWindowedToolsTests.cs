@@ -1,6 +1,6 @@
 using System;
+using System.Diagnostics;
 using System.IO;
-using Microsoft.Win32;
 using PellaLor.Common;
 using PellaLor.Common.Platform;
 using PellaLor.Tests.WindowsTools;
@@ -48,42 +48,53 @@ namespace PellaLor.Tests.SMTPEdition
 			}
 		}
 
+		/// <summary>
+		/// The sender-list exporter (`SFService.exe StartApplication SMTPServerSenderListExporter SYNENOR.dll`) in a process of
+		/// its own, worked by <see cref="SenderListExporterDriverApplication"/>: it reads a sender list of the older filter
+		/// server from the machine registry (Mono's under MONO_REGISTRY_PATH: a folder per key, in lower case, the 32-bit view
+		/// on a 64-bit machine) and writes its addresses and domains to "SMTP Export" on the desktop (under HOME).
+		/// </summary>
 		[Fact]
 		public void TheSenderListExporterWritesEachListOfTheFilterServerToAFileOnTheDesktop()
 		{
-			// a sender list of the older filter server, in the registry view the exporter reads
-			string senders = (EnvironmentEx.Is64BitMode ? @"SOFTWARE\Wow6432Node" : "SOFTWARE") + @"\PellaLor Filter Server\Rules\Senders";
-			// (Mono's registry keeps key names in lower case)
-			string list = "blocked " + Guid.NewGuid().ToString("N");
-			string export = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "SMTP Export");
-			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(senders + @"\" + list))
-			{
-				key.SetValue("Addresses", new[] { "spam@bad.test", "junk@bad.test" }, RegistryValueKind.MultiString);
-				key.SetValue("Domains", new[] { "bad.test" }, RegistryValueKind.MultiString);
-			}
-			try
-			{
-				using (WindowedTool tool = WindowedTool.StartFrom(Assembly, "SMTPServerSenderListExporter"))
-				{
-					tool.Click("_btnStep1Export");
+			string list = Path.Combine(_root, "registry", "LocalMachine", "software", EnvironmentEx.Is64BitMode ? "wow6432node" : string.Empty,
+				"pellalor filter server", "rules", "senders", "blocked");
+			Directory.CreateDirectory(list);
+			File.WriteAllText(Path.Combine(list, "values.xml"), "<values>"
+				+ "<value name=\"Addresses\" type=\"string-array\"><string>spam@bad.test</string><string>junk@bad.test</string></value>"
+				+ "<value name=\"Domains\" type=\"string-array\"><string>bad.test</string></value></values>");
+			string home = Path.Combine(_root, "home");
+			Directory.CreateDirectory(home);
 
-					Assert.Contains(list + " E-mail address list export.txt", tool.CloseMessageBox(TimeSpan.FromSeconds(20)));
-				}
-				Assert.Equal("spam@bad.test;junk@bad.test", File.ReadAllText(Path.Combine(export, list + " E-mail address list export.txt")));
-				Assert.Equal("bad.test", File.ReadAllText(Path.Combine(export, list + " Domain list export.txt")));
-			}
-			finally
+			ProcessStartInfo startInfo = new ProcessStartInfo("mono", "SFService.exe StartApplication SenderListExporterDriver \""
+				+ typeof(SenderListExporterDriverApplication).Assembly.Location + "\" /-isWindowApp");
+			startInfo.UseShellExecute = false;
+			startInfo.RedirectStandardOutput = true;
+			startInfo.WorkingDirectory = TestEnvironment.BinPath;
+			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(_root, "registry");
+			startInfo.EnvironmentVariables["HOME"] = home;
+			startInfo.EnvironmentVariables.Remove("XDG_CONFIG_HOME");
+			string message;
+			using (Process exporter = Process.Start(startInfo))
 			{
-				Registry.LocalMachine.DeleteSubKeyTree(senders + @"\" + list, false);
-				foreach (string file in Directory.Exists(export) ? Directory.GetFiles(export, list + "*") : new string[0])
+				try
 				{
-					File.Delete(file);
+					message = exporter.StandardOutput.ReadToEnd();
 				}
-				if (Directory.Exists(export) && Directory.GetFileSystemEntries(export).Length == 0)
+				finally
 				{
-					Directory.Delete(export);
+					if (!exporter.WaitForExit(30000))
+					{
+						TestEnvironment.Kill(exporter);
+					}
 				}
 			}
+
+			string export = Path.Combine(home, "Desktop", "SMTP Export");
+			Assert.Contains("blocked E-mail address list export.txt", message);
+			Assert.Equal("spam@bad.test;junk@bad.test", File.ReadAllText(Path.Combine(export, "blocked E-mail address list export.txt")));
+			Assert.Equal("bad.test", File.ReadAllText(Path.Combine(export, "blocked Domain list export.txt")));
 		}
 	}
 }
