@@ -15,27 +15,27 @@ namespace PellaLor.Tests.SMTPEdition
 		[Fact]
 		public void LogSettingsManipulatorSetsTheLevelTheServiceLogsAt()
 		{
-			using (GatewayToolsInstallation installation = new GatewayToolsInstallation())
+			using (SYNENORInstallation installation = new SYNENORInstallation(null, false))
 			{
-				// the SMTP edition laid over the programs, as its installation is
-				TestEnvironment.CopyFolder(Path.Combine(TestEnvironment.BinPath, "SMTP"), installation.Programs, false);
-				string settings = Path.Combine(installation.ConfigurationPath, "SharedConfiguration.xml");
-				string output;
+				// full logging: the service, started after it, logs its exceptions at their most detailed level, where the
+				// outbound queue's warning of a mail it gives up on is written
+				Assert.Equal(0, installation.RunTool("LogSettingsManipulator", "-enable"));
+				installation.StartService();
+				SMTPServiceTests.SendMail(installation, "user@" + SYNENORInstallation.DeadDomain);
+				SMTPServiceTests.ReadLogs(Path.Combine(installation.Root, "Logs", "SMTP", "ErrorLogs"), "SMTPOutboundQueue :: ProcessQueueObject :: Could not process outbound enqueued email");
 
-				Assert.Equal(0, installation.RunApplicationOf("SYNENOR.dll", "LogSettingsManipulator", out output, "-enable"));
+				string settings = Path.Combine(installation.Root, "db", "Configuration", "SharedConfiguration.xml");
 				XmlDocument enabled = new XmlDocument();
 				enabled.Load(settings);
-				Assert.Equal(0, installation.RunApplicationOf("SYNENOR.dll", "LogSettingsManipulator", out output, "/disable"));
+				Assert.Equal(0, installation.RunTool("LogSettingsManipulator", "/disable"));
 				XmlDocument disabled = new XmlDocument();
 				disabled.Load(settings);
-
-				Assert.Contains("Logging disabled.", output);
 				foreach (string log in new[] { "ActivityLog", "ExceptionLog", "CoreLog" })
 				{
 					Assert.Equal("True", enabled.SelectSingleNode("/Root/LogSettings/" + log + "/Enabled").InnerText);
 					Assert.Equal("False", disabled.SelectSingleNode("/Root/LogSettings/" + log + "/Enabled").InnerText);
 				}
-				// the exception log at its most detailed level, kept when the logs are turned off
+				// the level is kept when the logs are turned off
 				Assert.Equal(enabled.SelectSingleNode("/Root/LogSettings/ExceptionLog/LogLevel").InnerText,
 					disabled.SelectSingleNode("/Root/LogSettings/ExceptionLog/LogLevel").InnerText);
 			}

@@ -30,7 +30,7 @@ namespace PellaLor.Tests.SMTPEdition
 
 		public readonly string Root = Path.Combine(Path.GetTempPath(), "synenor-" + Guid.NewGuid().ToString("N"));
 		public readonly int SmtpPort = TestEnvironment.FreePort();
-		private readonly Process _service;
+		private Process _service;
 		private readonly Process _receiver;
 		private readonly Process _licenseServer;
 
@@ -77,7 +77,31 @@ namespace PellaLor.Tests.SMTPEdition
 			File.WriteAllText(settings, File.ReadAllText(settings).Replace("127.0.0.1:8088", "127.0.0.1:" + licenseServerPort));
 			_licenseServer = Start("mono", "LicenseServer.exe " + licenseServerPort, programs);
 			_receiver = Start("mono", "SmtpReceiver.exe " + receiverPort + " \"" + Received + "\"", programs);
-			_service = !startService ? null : Start("mono-service", "--no-daemon \"-l:" + Path.Combine(Root, "service.lock") + "\" SFService.exe Launch SYNENOR.dll", programs);
+			if (startService)
+			{
+				StartService();
+			}
+		}
+
+		/// <summary>Starts the service (of an installation made without it) under Debian's service host.</summary>
+		public void StartService()
+		{
+			_service = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(Root, "service.lock") + "\" SFService.exe Launch SYNENOR.dll", Programs);
+		}
+
+		/// <summary>Runs a tool of SYNENOR.dll through the launcher (`SFService.exe StartApplicationEx name SYNENOR.dll`) and returns its exit code.</summary>
+		public int RunTool(string name, params string[] parameters)
+		{
+			StringBuilder arguments = new StringBuilder("SFService.exe StartApplicationEx " + name + " SYNENOR.dll /-isWindowApp");
+			foreach (string parameter in parameters)
+			{
+				arguments.Append(" \"/parameters:").Append(parameter).Append('"');
+			}
+			using (Process tool = Start("mono", arguments.ToString(), Programs))
+			{
+				tool.WaitForExit();
+				return tool.ExitCode;
+			}
 		}
 
 		/// <summary>The installation's programs (App\bin).</summary>
