@@ -133,8 +133,8 @@ namespace Microsoft.Exchange.TransportHost
 					continue;
 				}
 				Console.WriteLine("delivered to " + string.Join(", ", item.Recipients.Select(recipient => recipient.Address.ToString())));
-				foreach (string property in item.Properties.Keys)
-					Console.WriteLine("property " + property);
+				foreach (KeyValuePair<string, object> property in item.Properties)
+					Console.WriteLine("property " + property.Key + (property.Value is byte || property.Value is int || property.Value is string ? " = " + property.Value : ""));
 				using (StreamReader content = new StreamReader(item.GetMimeReadStream()))
 					Console.WriteLine(content.ReadToEnd());
 				Console.WriteLine(".");

@@ -90,7 +90,8 @@ namespace PellaLor.Tests.Exchange
 		private readonly List<string> _refused = new List<string>();
 		private readonly Process _licenseServer;
 
-		public ExchangeInstallation(string directoryServer)
+		/// <param name="installationValues">further values of the installation's registry key (values.xml elements)</param>
+		public ExchangeInstallation(string directoryServer, string installationValues = "")
 		{
 			string programs = Path.Combine(Root, "App", "bin");
 			TestEnvironment.CopyFolder(TestEnvironment.BinPath, programs, true);
@@ -133,7 +134,7 @@ namespace PellaLor.Tests.Exchange
 			// the installation's registry: the engine's IPC port, one that is free here
 			string installationKey = Path.Combine(Root, "registry", "LocalMachine", "software", "pellalor enterprise", "exchange", "installation");
 			Directory.CreateDirectory(installationKey);
-			File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + IpcPort + "</value></values>");
+			File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + IpcPort + "</value>" + installationValues + "</values>");
 			int licensePort = TestEnvironment.FreePort();
 			string settingsFile = Path.Combine(programs, "PellaLor.Exchange.dll.config");
 			File.WriteAllText(settingsFile, File.ReadAllText(settingsFile).Replace("127.0.0.1:8088", "127.0.0.1:" + licensePort));

@@ -1,0 +1,128 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using PellaLor.Tests.EnterpriseService;
+using PellaLor.Tests.Exchange;
+using PellaLor.Tests.UserDirectory;
+using Xunit;
+
+namespace PellaLor.Tests.ExchangeAgents
+{
+	/// <summary>
+	/// The Exchange edition's transport agents (060) as the Exchange transport service runs them: the transport host
+	/// stand-in (bin/ExchangeTransport) loads the proxy factories (003) from the installation's Transport folder, which load
+	/// the agents from its App\bin, and raises their events for a mail read from a file. The agents ask the edition's
+	/// service over its IPC; the installation's registry says the service runs with the agents integrated, as its
+	/// integration manager records it. The service's licence login is refused (the licence check stays in force), so its
+	/// engine filters no mail and its extended SMTP filtering (a plug-in service) is stopped: its answers are that.
+	/// </summary>
+	[Collection("Process state")]
+	public class ExchangeTransportAgentTests
+	{
+		private const string FACTORY = "PellaLor.Exchange.Platform.Exchange.Transport.Factory";
+		static ExchangeTransportAgentTests()
+		{
+			// the edition's assembly lies in bin/Exchange, where the Exchange service's tests find it
+			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ExchangeServiceTests).TypeHandle);
+		}
+
+		private const string MAIL = "From: mallory@spam.test\r\nTo: alice@corp.test\r\nSubject: offer\r\nMessage-ID: <1@spam.test>\r\n\r\nBuy now.\r\n";
+
+		[Fact]
+		public void AMailPassesTheAgentsWithTheVerdictOfTheServiceAndWithoutItWhenTheServiceIsDown()
+		{
+			using (LdapServer directory = new LdapServer(LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")))
+			using (ExchangeInstallation installation = StartService(directory))
+			{
+				string output = RunHost(installation, "--to alice@corp.test --to bob@corp.test");
+				Assert.Contains("agent " + FACTORY + ".Agent.RoutingAgentFactory: PellaLor.Exchange.Platform.Exchange.Transport.Agents.Routing.RoutingAgentOnCategorizedMessage", output);
+				Assert.Contains("agent " + FACTORY + ".Agent.SmtpReceiveAgentFactory: PellaLor.Exchange.Platform.Exchange.Transport.Agents.Smtp.SmtpReceiveAgentExtended", output);
+				// the engine answered that it filters nothing (it has no licence): the mail goes on unchanged and unmarked,
+				// with the sender's data of the session that the receive agent recorded for the engine
+				// (the receive agent asked the service's extended SMTP filtering about bob, whom the address book does not know)
+				Assert.Contains("property X-SEM-EXTENDED-SMTP-FILTERING-STATE = 0", output);
+				Assert.Contains("delivered to alice@corp.test, bob@corp.test", output);
+				Assert.Contains("property X-SEM-EXTERNAL-MAILFILTERSENDERDATA", output);
+				Assert.DoesNotContain("X-SEM-PROCESSED", output);
+				Assert.Contains("Subject: offer\r\nMessage-ID: <1@spam.test>\r\n\r\nBuy now.", output);
+
+				// the service stops (and records that the agents' engine is down): the agents let the mail pass without asking
+				TestEnvironment.Terminate(installation.Service, 30000);
+				output = RunHost(installation, "--to alice@corp.test --to bob@corp.test");
+				Assert.Contains("delivered to alice@corp.test, bob@corp.test", output);
+				Assert.DoesNotContain("X-SEM-EXTENDED-SMTP-FILTERING-STATE", output);
+			}
+		}
+
+		/// <summary>
+		/// The receive agent's checks at RCPT: a recipient of an accepted domain whom the address book does not know is
+		/// put to the engine's extended SMTP filtering (whose state the agent keeps with the mail) when the session is an
+		/// anonymous one from outside; a session that authenticated is not checked.
+		/// </summary>
+		[Fact]
+		public void TheReceiveAgentAsksTheExtendedSMTPFilteringAboutUnknownRecipientsOfAnonymousSessions()
+		{
+			using (LdapServer directory = new LdapServer(LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")))
+			using (ExchangeInstallation installation = StartService(directory))
+			{
+				string output = RunHost(installation, "--to alice@corp.test --to bob@corp.test --to carol@elsewhere.test");
+				// the engine's answer: no extended SMTP filtering (its service is stopped without a licence), so bob is taken
+				Assert.Contains("RCPT TO:<bob@corp.test> 250", output);
+				Assert.Contains("property X-SEM-EXTENDED-SMTP-FILTERING-STATE = 0", output);
+				Assert.Contains("delivered to alice@corp.test, bob@corp.test, carol@elsewhere.test", output);
+
+				output = RunHost(installation, "--to bob@corp.test --authenticated");
+				Assert.Contains("delivered to bob@corp.test", output);
+				Assert.DoesNotContain("X-SEM-EXTENDED-SMTP-FILTERING-STATE", output);
+				Assert.DoesNotContain("SEM-EXTENDED-SMTP-FILTERING-REPORT-EMAIL-DATA", output);
+			}
+		}
+
+		/// <summary>
+		/// An installation of the Exchange edition whose service runs with the agents integrated, and whose Transport
+		/// folder holds the agents' factories; returns once the service's IPC answers and its licence login was refused.
+		/// </summary>
+		private static ExchangeInstallation StartService(LdapServer directory)
+		{
+			ExchangeInstallation installation = new ExchangeInstallation(directory.Server, "<value name=\"EventSinkServiceRunning\" type=\"int\">1</value>");
+			try
+			{
+				TestEnvironment.CopyFolder(Path.Combine(TestEnvironment.BinPath, "Exchange", "Transport"), Path.Combine(installation.Root, "Transport"), false);
+				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(installation.IpcPort)), "the engine's IPC port does not answer: " + installation.ErrorLog);
+				Assert.True(EnterpriseInstallation.WaitFor(() => installation.ActivityLog.Contains("LICENSELOGINPERMANENTFAILURE")), installation.ActivityLog);
+				return installation;
+			}
+			catch
+			{
+				installation.Dispose();
+				throw;
+			}
+		}
+
+		/// <summary>Runs the transport host stand-in for the mail from the outside, with the installation's registry; returns what it wrote.</summary>
+		private static string RunHost(ExchangeInstallation installation, string recipients)
+		{
+			string mail = Path.Combine(installation.Root, "mail.eml");
+			File.WriteAllText(mail, MAIL);
+			string factory = Path.Combine(installation.Root, "Transport", FACTORY + ".dll");
+			ProcessStartInfo startInfo = new ProcessStartInfo("mono", "ExchangeTransportHost.exe --agent \"" + factory + "\" " + FACTORY + ".Agent.SmtpReceiveAgentFactory --agent \"" + factory + "\" " + FACTORY + ".Agent.RoutingAgentFactory"
+				+ " --mail \"" + mail + "\" --from mallory@spam.test " + recipients + " --accepted-domain corp.test --mailbox alice@corp.test --remote-ip 192.0.2.7 --helo spam.test");
+			startInfo.UseShellExecute = false;
+			startInfo.RedirectStandardOutput = true;
+			startInfo.RedirectStandardError = true;
+			startInfo.WorkingDirectory = Path.Combine(TestEnvironment.BinPath, "ExchangeTransport");
+			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(installation.Root, "registry");
+			using (Process host = Process.Start(startInfo))
+			{
+				string error = null;
+				host.ErrorDataReceived += (sender, e) => { if (e.Data != null) error += e.Data + "\n"; };
+				host.BeginErrorReadLine();
+				string output = host.StandardOutput.ReadToEnd();
+				Assert.True(host.WaitForExit(120000));
+				Assert.True(host.ExitCode == 0, output + error);
+				return output;
+			}
+		}
+	}
+}
