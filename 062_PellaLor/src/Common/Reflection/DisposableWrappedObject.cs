@@ -16,6 +16,10 @@ namespace PellaLor.Common.Reflection
         {
         }
 
+        protected DisposableWrappedObject(object wrappedObject) : base(wrappedObject)
+        {
+        }
+
         /// <summary>
         /// Disposes this object instance
         /// </summary>

@@ -73,7 +73,7 @@ namespace PellaLor.Common.Reflection
             return Invoke(mi, new object[] { });
         }
 
-        protected object Invoke(MethodInfo mi, object[] arguments)
+        protected object Invoke(MethodInfo mi, params object[] arguments)
         {
             return mi.Invoke(_wrappedObject, arguments);
         }
@@ -113,6 +113,11 @@ namespace PellaLor.Common.Reflection
         public static object GetPropertyValue(object wrappedObject, PropertyInfo pi)
         {
             return pi.GetValue(wrappedObject, null);
+        }
+
+        public void SetPropertyValue(PropertyInfo pi, object value)
+        {
+            pi.SetValue(_wrappedObject, value, null);
         }
 
         public object GetPropertyValue(PropertyInfo pi, object index)

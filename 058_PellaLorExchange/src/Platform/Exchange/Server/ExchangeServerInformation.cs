@@ -18,7 +18,13 @@ namespace PellaLor.Exchange.Platform.Exchange.Server
         Exchange2010 = 5,
         Exchange2013 = 6,
         Exchange2016 = 7,
-        Exchange2019 = 8
+        Exchange2019 = 8,
+        // the names the transport agents' registration (060) gives them
+        ExchangeEx2007 = Exchange2007,
+        ExchangeEx2010 = Exchange2010,
+        ExchangeEx2013 = Exchange2013,
+        ExchangeEx2016 = Exchange2016,
+        ExchangeEx2019 = Exchange2019
     }
 
     /// <summary>

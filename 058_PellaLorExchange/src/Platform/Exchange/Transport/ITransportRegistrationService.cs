@@ -24,6 +24,9 @@ namespace PellaLor.Exchange.Platform.Exchange.Transport
         Unknown = 0,
         NotIntegrated = 1,
         IntegratedSuccessfully = 2,
-        InvalidRegistration = 3
+        InvalidRegistration = 3,
+        // the names the transport agents' registration (060) gives them: integrated, and agents installed from another factory
+        Integrated = IntegratedSuccessfully,
+        FactoryMismatch = InvalidRegistration
     }
 }
