@@ -22,7 +22,16 @@ namespace PellaLor.Exchange.Platform.Exchange.Transport.Management
             if (!_initialized)
             {
                 // default load of System.Management.Automation
-                AssemblyCacheEnumEx.GetAssembly(SYSTEM_MANAGEMENT_AUTOMATION);
+                try
+                {
+                    AssemblyCacheEnumEx.GetAssembly(SYSTEM_MANAGEMENT_AUTOMATION);
+                }
+                catch (Exception)
+                {
+                    // where the system's cache can't be enumerated (Mono has no fusion), the runtime's own binding finds
+                    // it (its GAC, the programs' folder); the wrappers' lookups then find it loaded
+                    Assembly.Load(SYSTEM_MANAGEMENT_AUTOMATION);
+                }
 
                 _initialized = true;
             }

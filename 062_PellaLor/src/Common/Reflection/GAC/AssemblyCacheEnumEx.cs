@@ -31,16 +31,6 @@ namespace PellaLor.Common.Reflection.GAC
             }
             catch (Exception)
             {
-                // where the system's cache can't be enumerated (Mono has no fusion), the runtime's own binding finds it
-                // (its GAC, the programs' folder)
-                try
-                {
-                    return Assembly.Load(assemblySimpleName);
-                }
-                catch (Exception)
-                {
-                }
-
                 _precompiledAssembly = GetAssemblyInternal(assemblySimpleName);
 
                 if (_precompiledAssembly == null)
