@@ -6,6 +6,8 @@ using System.Collections.Generic;
 
 namespace Microsoft.Exchange.Data.Transport.Routing
 {
+	public delegate void SubmittedMessageEventHandler(SubmittedMessageEventSource source, QueuedMessageEventArgs e);
+
 	public delegate void ResolvedMessageEventHandler(ResolvedMessageEventSource source, QueuedMessageEventArgs e);
 
 	public delegate void CategorizedMessageEventHandler(CategorizedMessageEventSource source, QueuedMessageEventArgs e);
@@ -18,9 +20,16 @@ namespace Microsoft.Exchange.Data.Transport.Routing
 	/// <summary>The base of a routing agent: the events of the categorizer it subscribes to.</summary>
 	public abstract class RoutingAgent : Agent
 	{
+		public event SubmittedMessageEventHandler OnSubmittedMessage;
+
 		public event ResolvedMessageEventHandler OnResolvedMessage;
 
 		public event CategorizedMessageEventHandler OnCategorizedMessage;
+
+		internal void RaiseSubmittedMessage(SubmittedMessageEventSource source, QueuedMessageEventArgs e)
+		{
+			Raise(() => { if (OnSubmittedMessage != null) OnSubmittedMessage(source, e); });
+		}
 
 		internal void RaiseResolvedMessage(ResolvedMessageEventSource source, QueuedMessageEventArgs e)
 		{
@@ -126,6 +135,13 @@ namespace Microsoft.Exchange.Data.Transport.Routing
 		public void Defer(TimeSpan waitTime)
 		{
 			DeferredBy = waitTime;
+		}
+	}
+
+	public class SubmittedMessageEventSource : QueuedMessageEventSource
+	{
+		internal SubmittedMessageEventSource(MailItem mailItem) : base(mailItem)
+		{
 		}
 	}
 

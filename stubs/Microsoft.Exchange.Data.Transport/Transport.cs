@@ -163,6 +163,11 @@ namespace Microsoft.Exchange.Data.Transport
 			get { return _recipients; }
 		}
 
+		public long MimeStreamLength
+		{
+			get { return GetMimeReadStream().Length; }
+		}
+
 		public Stream GetMimeReadStream()
 		{
 			MemoryStream stream = new MemoryStream();
@@ -327,6 +332,22 @@ namespace Microsoft.Exchange.Data.Transport.Email
 		}
 
 		public MimeDocument MimeDocument { get; private set; }
+
+		public MimePart RootPart
+		{
+			get { return MimeDocument.RootPart; }
+		}
+
+		/// <summary>The Message-ID header's value; setting it adds the header where the mail has none.</summary>
+		public string MessageId
+		{
+			get
+			{
+				Header id = RootPart.Headers.FindFirst(HeaderId.MessageId);
+				return id == null ? string.Empty : id.Value;
+			}
+			set { (RootPart.Headers.FindFirst(HeaderId.MessageId) ?? RootPart.Headers.AppendChild(Header.Create("Message-ID"))).Value = value; }
+		}
 
 		public string Subject
 		{

@@ -1,7 +1,7 @@
 // Stands in for the Exchange transport service (EdgeTransport), the host of the transport agents, and does its part and no
 // more: it loads each agent factory that Install-TransportAgent names (assembly path and factory type), creates the agents,
 // receives a mail read from a file over an SMTP session of the given kind (RCPT per recipient, end of headers, end of data
-// to the receive agents), routes it (resolved and categorized message to the routing agents, with the forks and deferrals
+// to the receive agents), routes it (submitted, resolved and categorized message to the routing agents, with the forks and deferrals
 // they ask for), and writes what the agents made of it: rejected commands, deleted or dropped recipients, the mails it
 // delivers with their recipients, the agents' properties and the content.
 //
@@ -118,13 +118,14 @@ namespace Microsoft.Exchange.TransportHost
 			}
 			Console.WriteLine("DATA 250 2.6.0 Queued mail for delivery");
 
-			// the categorizer: each mail (and each fork of it) through the resolved and the categorized message
+			// the categorizer: each mail (and each fork of it) through the submitted, the resolved and the categorized message
 			Queue<MailItem> queue = new Queue<MailItem>();
 			queue.Enqueue(mailItem);
 			while (queue.Count != 0)
 			{
 				MailItem item = queue.Dequeue();
-				if (!Route(item, routingAgents, queue, (agent, source) => agent.RaiseResolvedMessage((ResolvedMessageEventSource)source, new QueuedMessageEventArgs(item)), () => new ResolvedMessageEventSource(item))
+				if (!Route(item, routingAgents, queue, (agent, source) => agent.RaiseSubmittedMessage((SubmittedMessageEventSource)source, new QueuedMessageEventArgs(item)), () => new SubmittedMessageEventSource(item))
+				    || !Route(item, routingAgents, queue, (agent, source) => agent.RaiseResolvedMessage((ResolvedMessageEventSource)source, new QueuedMessageEventArgs(item)), () => new ResolvedMessageEventSource(item))
 				    || !Route(item, routingAgents, queue, (agent, source) => agent.RaiseCategorizedMessage((CategorizedMessageEventSource)source, new QueuedMessageEventArgs(item)), () => new CategorizedMessageEventSource(item)))
 					continue;
 				if (item.Recipients.Count == 0)

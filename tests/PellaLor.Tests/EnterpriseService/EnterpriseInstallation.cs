@@ -90,6 +90,29 @@ namespace PellaLor.Tests.EnterpriseService
 			_service = Process.Start(start);
 		}
 
+		/// <summary>
+		/// Has the Exchange transport host stand-in raise the line's routing agent (053's SFExAgent, from the installation's
+		/// programs, where 027 installs it) for a mail submitted from the sender to the recipients, with the installation's
+		/// registry; returns what the host writes (the mails it delivers, with their content).
+		/// </summary>
+		public string Transport(string mail, string from, string to)
+		{
+			string file = Path.Combine(Root, Guid.NewGuid().ToString("N") + ".eml");
+			File.WriteAllText(file, mail);
+			ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(TestEnvironment.BinPath, "ExchangeTransport/ExchangeTransportHost.exe") + "\" --agent \"" +
+				Path.Combine(BinPath, "PellaLor.Enterprise.Exchange.v8.Agent.dll") + "\" PellaLor.Enterprise.Exchange.v8.AntivirusAgentFactory --mail \"" + file + "\" --from " + from + " --to " + to);
+			start.UseShellExecute = false;
+			start.RedirectStandardOutput = true;
+			start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
+			start.EnvironmentVariables["MONO_IOMAP"] = "all";
+			using (Process host = Process.Start(start))
+			{
+				string output = host.StandardOutput.ReadToEnd();
+				host.WaitForExit();
+				return output;
+			}
+		}
+
 		/// <summary>Waits up to a minute for the condition; false when it did not come.</summary>
 		public static bool WaitFor(Func<bool> condition)
 		{
