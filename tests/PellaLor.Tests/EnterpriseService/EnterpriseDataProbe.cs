@@ -4,6 +4,7 @@ using System.Data;
 using enterprise::PellaLor.Enterprise;
 using enterprise::PellaLor.Enterprise.Data;
 using enterprise::PellaLor.Enterprise.MailServer;
+using enterprise::PellaLor.Enterprise.Tools;
 using enterprise::PellaLor.Enterprise.Tools.IO;
 using enterprise::PellaLor.Enterprise.UserDirectory;
 
@@ -101,6 +102,39 @@ namespace PellaLor.Tests.EnterpriseService
 			string filename = System.IO.Path.Combine(folder, Guid.NewGuid().ToString("D") + ".tmp");
 			MessageFileStore.SaveMessage(ref mail, filename, mail.Length);
 			return new string[] { check.ToString(), server.ProcessSMTPMessage(messageID, filename, from, to) };
+		}
+
+		/// <summary>
+		/// Calls the line's Exchange 2007 COM+ helper ("PellaLor.ExchangeServer2007", 052) late-bound as the sink
+		/// registration and the server configuration do (COMWrapper), with the Exchange Management Shell journal given: it is
+		/// made here as COM+ makes it, since Mono can't activate a ProgId. Installs the agent under the name, assembly and
+		/// factory given, reads the server and its accepted domains, uninstalls the agent; returns each answer.
+		/// </summary>
+		public string[] CallExchangeServer2007(string journal, string name, string path, string factory)
+		{
+			string previous = System.Environment.GetEnvironmentVariable("EXCHANGE_MANAGEMENT_SHELL_JOURNAL");
+			System.Environment.SetEnvironmentVariable("EXCHANGE_MANAGEMENT_SHELL_JOURNAL", journal);
+			try
+			{
+				using (COMWrapper wrapper = new COMWrapper(Activator.CreateInstance(Type.GetType("PellaLor.Enterprise.Exchange.v8.ExchangeServer, PellaLor.Enterprise.Exchange.v8", true))))
+				{
+					object[] install = new object[] { name, path, factory };
+					string installed = Convert.ToString(wrapper.callMethod("InstallTransportAgent", ref install, new bool[] { false, false, false }));
+					object[] server = new object[5];
+					string found = Convert.ToString(wrapper.callMethod("GetExchangeServer", ref server, new bool[] { true, true, true, true, true }));
+					int domains = Convert.ToInt32(wrapper.callMethod("DomainNameCount"));
+					object[] domain = new object[] { 0, null };
+					wrapper.callMethod("GetDomainName", ref domain, new bool[] { false, true });
+					object[] uninstall = new object[] { name };
+					string uninstalled = Convert.ToString(wrapper.callMethod("UninstallTransportAgent", ref uninstall, new bool[] { false }));
+					return new string[] { installed, found, Convert.ToString(server[0]), domains.ToString(), Convert.ToString(domain[1]), uninstalled,
+						Convert.ToString(wrapper.callMethod("GetLastErrorMessage")) };
+				}
+			}
+			finally
+			{
+				System.Environment.SetEnvironmentVariable("EXCHANGE_MANAGEMENT_SHELL_JOURNAL", previous);
+			}
 		}
 	}
 }

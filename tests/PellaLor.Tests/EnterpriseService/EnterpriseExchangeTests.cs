@@ -1,11 +1,13 @@
 using System;
+using System.IO;
 using System.Linq;
 using PellaLor.Tests.UserDirectory;
 using Xunit;
 
 namespace PellaLor.Tests.EnterpriseService
 {
-	/// <summary>The older line's Exchange connectors on their stand-ins, with the service running.</summary>
+	/// <summary>The older line's Exchange connectors on their stand-ins.</summary>
+	[Collection("Process state")]
 	public class EnterpriseExchangeTests
 	{
 		/// <summary>
@@ -35,5 +37,31 @@ namespace PellaLor.Tests.EnterpriseService
 				Assert.Contains("X-SEM-SMTP: 2", large);
 			}
 		}
-	}
+	
+		/// <summary>
+		/// 052's COM+ helper, called as the line's sink registration calls it, runs its shell calls on the Exchange Management
+		/// Shell's stand-in: the transport agent installed under the name, assembly and factory that 027 gives and enabled, the
+		/// server and the accepted domains read from what the shell holds, the agent disabled and uninstalled.
+		/// </summary>
+		[Fact]
+		public void TheExchange2007HelperInstallsTheAgentThroughTheShell()
+		{
+			using (EnterpriseInstallation installation = new EnterpriseInstallation("127.0.0.1:1"))
+			{
+				string journal = Path.Combine(installation.Root, "ExchangeManagementShell.journal");
+				File.WriteAllText(journal, "New-ExchangeServer -Name EX1 -OriginatingServer dc1.corp.test -ExchangeVersion \"0.1 (8.0.535.0)\" -ExchangeLegacyDN /o=Corp/cn=EX1 -DistinguishedName \"CN=EX1,DC=corp,DC=test\"\r\n" +
+					"New-AcceptedDomain -Name Corp -DomainName corp.test\r\n");
+				string agent = Path.Combine(installation.BinPath, "PellaLor.Enterprise.Exchange.v8.Agent.dll");
+
+				string[] answers = EnterpriseInstallation.Probe(installation.BinPath, false).CallExchangeServer2007(journal, "SFExAgent", agent, "PellaLor.Enterprise.Exchange.v8.AntivirusAgentFactory");
+
+				Assert.Equal(new string[] { "True", "True", "dc1.corp.test", "1", "corp.test", "True", "" }, answers);
+				string[] commands = File.ReadAllLines(journal).Skip(2).ToArray();
+				Assert.Equal(new string[] { "install-transportagent", "enable-transportagent", "Get-ExchangeServer", "Get-AcceptedDomain", "Get-StorageGroup", "Get-MailboxDatabase", "Get-PublicFolderDatabase", "disable-transportagent", "uninstall-transportagent" },
+					commands.Select(line => line.Split(' ')[0]).ToArray());
+				Assert.Contains("-Name \"SFExAgent\"", commands[0]);
+				Assert.Contains("-TransportAgentFactory \"PellaLor.Enterprise.Exchange.v8.AntivirusAgentFactory\"", commands[0]);
+			}
+		}
+}
 }
