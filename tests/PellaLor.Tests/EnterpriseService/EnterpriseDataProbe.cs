@@ -136,5 +136,30 @@ namespace PellaLor.Tests.EnterpriseService
 				System.Environment.SetEnvironmentVariable("EXCHANGE_MANAGEMENT_SHELL_JOURNAL", previous);
 			}
 		}
+
+		/// <summary>
+		/// Hands a mail saved to a mailbox to the service's connector over .NET remoting as 023's store sink (OnSyncSave, a
+		/// new item delivered) does: the sink check of the item's store address, then, where the connector takes the mail
+		/// over, the mail saved (obscured) to a file of the folder given, and its processing for the user the check named;
+		/// returns the check's answer and the processing's (its rows of three, joined by '|').
+		/// </summary>
+		public string[] HandToStoreSink(string address, string itemUrl, string messageID, string mail, string folder)
+		{
+			if (System.Runtime.Remoting.Channels.ChannelServices.GetChannel("tcp") == null)
+				System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(new System.Runtime.Remoting.Channels.Tcp.TcpClientChannel(), false);
+			IExchangeServer server = (IExchangeServer)Activator.GetObject(typeof(IExchangeServer), address);
+			string[] check = server.DoSinkProcessing(itemUrl, messageID);
+			if (check == null)
+				return new string[] { null, null };
+			string filename = null;
+			if (check[2] == "1")
+			{
+				filename = System.IO.Path.Combine(folder, Guid.NewGuid().ToString("D") + ".tmp");
+				MessageFileStore.SaveMessage(ref mail, filename, mail.Length);
+			}
+			// the item's transport headers (the mail's own) are not empty, so the sink counts it as not yet spam filtered
+			string[] verdict = server.ProcessSinkMessage2(check[0], itemUrl, messageID, filename, false);
+			return new string[] { string.Join("|", check), verdict == null ? null : string.Join("|", verdict) };
+		}
 	}
 }

@@ -37,7 +37,7 @@ namespace PellaLor.Tests.EnterpriseService
 				Assert.Contains("X-SEM-SMTP: 2", large);
 			}
 		}
-	
+
 		/// <summary>
 		/// 052's COM+ helper, called as the line's sink registration calls it, runs its shell calls on the Exchange Management
 		/// Shell's stand-in: the transport agent installed under the name, assembly and factory that 027 gives and enabled, the
@@ -63,5 +63,36 @@ namespace PellaLor.Tests.EnterpriseService
 				Assert.Contains("-TransportAgentFactory \"PellaLor.Enterprise.Exchange.v8.AntivirusAgentFactory\"", commands[0]);
 			}
 		}
-}
+
+		/// <summary>
+		/// A mail delivered to a user's mailbox, handed to the service's connector as 023's store sink hands it (the sink itself
+		/// is raised only by the Exchange store, and its ADO record can't be released on Mono): the connector finds the user
+		/// from the item's store address and takes the mail over, the engine runs it through his filters and the actions come
+		/// back as the sink reads them.
+		/// </summary>
+		[Fact]
+		public void AMailDeliveredToAMailboxIsHandedToTheServiceAsTheStoreSinkHandsIt()
+		{
+			Guid alice = new Guid("61616161-6262-6363-6464-656566666767");
+			using (LdapServer directory = new LdapServer(LdapServer.User(alice, "alice", "Alice", "Smith", "alice@corp.test")))
+			using (EnterpriseInstallation installation = new EnterpriseInstallation(directory.Server))
+			{
+				installation.Start();
+				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(installation.RemotingPort)), installation.ExceptionLog);
+
+				EnterpriseDataProbe sink = EnterpriseInstallation.Probe(installation.BinPath, false);
+				string[] answers = sink.HandToStoreSink("tcp://127.0.0.1:" + installation.RemotingPort + "/PellaLorExServer", "file://./backofficestorage/corp.test/MBX/alice/Inbox/Lunch.EML",
+					"<s1@example.test>", "Message-ID: <s1@example.test>\r\nFrom: bob@example.test\r\nTo: alice@corp.test\r\nSubject: Lunch\r\n\r\nAt noon?\r\n", installation.Root);
+				string[] large = sink.HandToStoreSink("tcp://127.0.0.1:" + installation.RemotingPort + "/PellaLorExServer", "file://./backofficestorage/corp.test/MBX/alice/Inbox/Photos.EML",
+					"<s2@example.test>", "Message-ID: <s2@example.test>\r\nFrom: bob@example.test\r\nTo: alice@corp.test\r\nSubject: Photos\r\n\r\n" + string.Join("\r\n", Enumerable.Repeat(new string('x', 998), 300)) + "\r\n", installation.Root);
+
+				// the check names the user the store address gives and takes the mail over (to be saved); a mail that no filter
+				// blocks stays as delivered (no answer), one above the general filter's size limit is blocked and its subject marked
+				Assert.Equal(new string[] { alice.ToString("D") + "||1", null }, answers);
+				Assert.Equal(alice.ToString("D") + "||1", large[0]);
+				Assert.StartsWith("processresult|block||subject|", large[1]);
+				Assert.EndsWith("Photos|", large[1]);
+			}
+		}
+	}
 }
