@@ -14,7 +14,7 @@ namespace PellaLor.Tests.EnterpriseService
 		/// 053's routing agent SFExAgent, raised by the Exchange transport host stand-in for a mail submitted to a user of the
 		/// directory, hands the mail to the service's connector over remoting and applies the verdict: a mail that no filter
 		/// blocks goes on as it came, stamped as handled (X-SEM-SMTP 1); one above the general filter's size limit goes on
-		/// with the answer the engine puts in its place, stamped as replaced (2).
+		/// with the answer the engine puts in its place, stamped as replaced (2); one already stamped is not handed on.
 		/// </summary>
 		[Fact]
 		public void TheTransportAgentHandsASubmittedMailToTheServiceAndAppliesTheVerdict()
@@ -35,6 +35,12 @@ namespace PellaLor.Tests.EnterpriseService
 					string.Join("\r\n", Enumerable.Repeat(new string('x', 998), 300)) + "\r\n", "bob@example.test", "alice@corp.test");
 				Assert.Contains("delivered to alice@corp.test", large);
 				Assert.Contains("X-SEM-SMTP: 2", large);
+
+				// a mail that the line has handled already (stamped) goes on untouched, whatever its size
+				string stamped = installation.Transport("Message-ID: <t3@example.test>\r\nX-SEM-SMTP: 1\r\n" + head + "Subject: Photos\r\n\r\n" +
+					string.Join("\r\n", Enumerable.Repeat(new string('x', 998), 300)) + "\r\n", "bob@example.test", "alice@corp.test");
+				Assert.Contains("X-SEM-SMTP: 1", stamped);
+				Assert.DoesNotContain("X-SEM-SMTP: 2", stamped);
 			}
 		}
 
