@@ -108,7 +108,8 @@ namespace PellaLor.Tests.EnterpriseService
 		/// Calls the line's Exchange 2007 COM+ helper ("PellaLor.ExchangeServer2007", 052) late-bound as the sink
 		/// registration and the server configuration do (COMWrapper), with the Exchange Management Shell journal given: it is
 		/// made here as COM+ makes it, since Mono can't activate a ProgId. Installs the agent under the name, assembly and
-		/// factory given, reads the server and its accepted domains, uninstalls the agent; returns each answer.
+		/// factory given, reads the server (its directory server and name) and its accepted domains, uninstalls the agent;
+		/// returns each answer.
 		/// </summary>
 		public string[] CallExchangeServer2007(string journal, string name, string path, string factory)
 		{
@@ -127,7 +128,7 @@ namespace PellaLor.Tests.EnterpriseService
 					wrapper.callMethod("GetDomainName", ref domain, new bool[] { false, true });
 					object[] uninstall = new object[] { name };
 					string uninstalled = Convert.ToString(wrapper.callMethod("UninstallTransportAgent", ref uninstall, new bool[] { false }));
-					return new string[] { installed, found, Convert.ToString(server[0]), domains.ToString(), Convert.ToString(domain[1]), uninstalled,
+					return new string[] { installed, found, Convert.ToString(server[0]), Convert.ToString(server[2]), domains.ToString(), Convert.ToString(domain[1]), uninstalled,
 						Convert.ToString(wrapper.callMethod("GetLastErrorMessage")) };
 				}
 			}

@@ -61,7 +61,7 @@ namespace PellaLor.Tests.EnterpriseService
 
 				string[] answers = EnterpriseInstallation.Probe(installation.BinPath, false).CallExchangeServer2007(journal, "SFExAgent", agent, "PellaLor.Enterprise.Exchange.v8.AntivirusAgentFactory");
 
-				Assert.Equal(new string[] { "True", "True", "dc1.corp.test", "1", "corp.test", "True", "" }, answers);
+				Assert.Equal(new string[] { "True", "True", "dc1.corp.test", "EX1", "1", "corp.test", "True", "" }, answers);
 				string[] commands = File.ReadAllLines(journal).Skip(2).ToArray();
 				Assert.Equal(new string[] { "install-transportagent", "enable-transportagent", "Get-ExchangeServer", "Get-AcceptedDomain", "Get-StorageGroup", "Get-MailboxDatabase", "Get-PublicFolderDatabase", "disable-transportagent", "uninstall-transportagent" },
 					commands.Select(line => line.Split(' ')[0]).ToArray());

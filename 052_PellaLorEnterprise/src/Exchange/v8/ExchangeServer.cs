@@ -155,7 +155,7 @@ namespace PellaLor.Enterprise.Exchange.v8
 							exchangeVersion = Convert.ToString(propertyInfo.Value);
 						}
 
-						propertyInfo = propertyInfoCollection["OriginatingServer"];
+						propertyInfo = propertyInfoCollection["Name"];
 						if (propertyInfo != null)
 						{
 							serverName = Convert.ToString(propertyInfo.Value);
