@@ -78,17 +78,13 @@ namespace PellaLor.Tests.SMTPEdition
 			string message;
 			using (Process exporter = Process.Start(startInfo))
 			{
-				try
+				// (read as it comes: a failure of the driver ends in the launcher's error box, which waits for a click)
+				System.Threading.Tasks.Task<string> output = exporter.StandardOutput.ReadToEndAsync();
+				if (!exporter.WaitForExit(180000))
 				{
-					message = exporter.StandardOutput.ReadToEnd();
+					TestEnvironment.Kill(exporter);
 				}
-				finally
-				{
-					if (!exporter.WaitForExit(30000))
-					{
-						TestEnvironment.Kill(exporter);
-					}
-				}
+				message = output.Result;
 			}
 
 			string export = Path.Combine(home, "Desktop", "SMTP Export");

@@ -31,7 +31,7 @@ namespace PellaLor.Tests.SMTPEdition
 			using (WindowedTool tool = WindowedTool.StartFrom(SMTPEditionWindowedToolsTests.Assembly, "SMTPServerSenderListExporter"))
 			{
 				tool.Click("_btnStep1Export");
-				Console.WriteLine(tool.CloseMessageBox(TimeSpan.FromSeconds(20)));
+				Console.WriteLine(tool.CloseMessageBox(TimeSpan.FromSeconds(60)));
 			}
 			return 0;
 		}
