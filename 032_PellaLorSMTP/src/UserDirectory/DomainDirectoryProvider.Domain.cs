@@ -66,6 +66,12 @@ namespace PellaLor.SMTP.UserDirectory
             _usergroupID = usergroupID;
         }
 
+        // a domain as the administration sends it over IPC (its fields read by DeserializeObjectData)
+        private Domain(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+            : base(info, context)
+        {
+        }
+
         public DomainTypeEnum DomainType
         {
             get { return _domainType; }
@@ -101,23 +107,20 @@ namespace PellaLor.SMTP.UserDirectory
         }
 
         /// <summary>
-        /// Adds the domain to the domain directory, or takes its changes there; the directory writes it to the store.
+        /// Writes the domain to the store; the domain directory, which holds it, calls this after it took it in or
+        /// took its changes (and the mail processor after it changed an expired auto-detect domain).
         /// </summary>
         public void SaveToStore()
         {
-            DomainDirectoryProvider.DomainDirectory directory = (DomainDirectoryProvider.DomainDirectory)ObjectContainer.ResolveSingleton<DomainDirectoryProvider>().Current;
-            if (directory.GetDomain(_uniqueID) == null)
-                directory.AddDomain(this);
-            else
-                directory.UpdateDomain(this);
+            SMTPDataManager.Current.SetDomainInformation(this);
         }
 
         /// <summary>
-        /// Deletes the domain from the domain directory and the store.
+        /// Deletes the domain from the store; the domain directory calls this after it removed it.
         /// </summary>
         public void DeleteFromStore()
         {
-            ((DomainDirectoryProvider.DomainDirectory)ObjectContainer.ResolveSingleton<DomainDirectoryProvider>().Current).DeleteDomain(this);
+            SMTPDataManager.Current.DeleteDomain(this);
         }
 
         public override void SerializeObjectData(SerializationWriter writer)

@@ -77,16 +77,16 @@ namespace PellaLor.SMTP.UserDirectory
             public readonly ReaderWriterLock SyncObject;
 
             /// <summary>
-            /// Serialization constructor. The lists start empty and DeserializeObjectData replaces
-            /// them.
+            /// Serialization constructor. The lists are filled by DeserializeObjectData, which the base constructor
+            /// calls; they start empty only where it read none.
             /// </summary>
             public DomainDirectory(
                 System.Runtime.Serialization.SerializationInfo info,
                 System.Runtime.Serialization.StreamingContext context)
                 : base(info, context)
             {
-                _domainList = new WildcardList();
-                _entryList = new List<IDomain>();
+                _domainList = _domainList ?? new WildcardList();
+                _entryList = _entryList ?? new List<IDomain>();
                 SyncObject = new ReaderWriterLock();
             }
 

@@ -47,6 +47,8 @@ namespace PellaLor.SMTP.UserDirectory
         PellaLor.Common.UserDirectory.UserTypeEnum UserType { get; set; }
         // the changes made to the user that its directory applies when the user list is saved (User)
         SolutionUserUpdateTypeEnum UpdateType { get; }
+        // marks the user for deletion when the user list is saved (User; the site's mailbox list deletes so)
+        void SetDeleteFlag();
         #endregion Public Properties
     }
 }

@@ -33,7 +33,7 @@ namespace PellaLor.Common.UserDirectory.LDAP
             get { return _name; }
         }
 
-        public string[] ObjectClasses
+        public string[] ObjectClass
         {
             get { return _objectClasses; }
         }
