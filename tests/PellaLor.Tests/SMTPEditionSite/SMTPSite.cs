@@ -36,6 +36,7 @@ namespace PellaLor.Tests.SMTPEditionSite
 		public const string AdministratorPassword = "Secret-4711";
 		public const string InboundConnector = "Inbound of the site test";
 		public const string OutboundConnector = "Outbound of the site test";
+		public const string LocalDomain = "local.test";
 
 		public readonly string Root = Path.Combine(Path.GetTempPath(), "smtpsite-" + Guid.NewGuid().ToString("N"));
 		public readonly int WebPort = TestEnvironment.FreePort();
@@ -85,11 +86,14 @@ namespace PellaLor.Tests.SMTPEditionSite
 					// the connectors, as the routing page saves them: the inbound one SYNENOR listens on and the local domain's
 					RoutingList routings = new RoutingList();
 					routings.Add(SYNENORDatabase.Route(InboundConnector, RoutingTypeEnum.Inbound, TestEnvironment.FreePort(), null));
-					routings.Add(SYNENORDatabase.Route(OutboundConnector, RoutingTypeEnum.Outbound, TestEnvironment.FreePort(), "local.test"));
+					routings.Add(SYNENORDatabase.Route(OutboundConnector, RoutingTypeEnum.Outbound, TestEnvironment.FreePort(), LocalDomain));
 					dataManager.SetConfigurationValue("Routings", "RoutingList", routings);
 					dataManager.SetUserInformation(new DatabaseDirectoryUser(Guid.NewGuid(), AdministratorName, AdministratorName,
-						Hashing.SHA256Hash(AdministratorPassword), "administrator@local.test", new string[0], PluginUsergroupConstants.DEFAULT_USERGROUPID,
+						Hashing.SHA256Hash(AdministratorPassword), "administrator@" + LocalDomain, new string[0], PluginUsergroupConstants.DEFAULT_USERGROUPID,
 						UserStateEnum.FilterEnabled, UserTypeEnum.User, Guid.Empty, Guid.Empty, 2057, SecurityTypeEnum.SolutionAdministration));
+					// the local domain, in the default user group, as the mailboxes page saves it
+					dataManager.SetDomainInformation(new Domain(Guid.NewGuid(), LocalDomain, DomainTypeEnum.KnownMailboxes, Guid.Empty, DateTime.MinValue,
+						PluginUsergroupConstants.DEFAULT_USERGROUPID));
 				});
 
 				Start("mono", "LicenseServer.exe " + licenseServerPort);

@@ -83,6 +83,26 @@ namespace PellaLor.Tests.SMTPEditionSite
 		}
 
 		[Fact]
+		public void TheMailboxesPageShowsTheServicesMailboxesAndDomainsAndSavesANewDomainInTheService()
+		{
+			// the mailboxes of the default user group and its domains (the second tab), as SYNENOR holds them
+			SMTPSiteClient client = SignedIn();
+			Assert.Contains("administrator@" + SMTPSite.LocalDomain, client.Get("/Mailboxes.aspx"));
+			string page = client.Get("/Mailboxes.aspx?tabID=1");
+			Assert.Contains(">" + SMTPSite.LocalDomain + "<", page);
+
+			// a new domain: the dialog refuses a name that is no domain, and saves a valid one
+			string body, location;
+			client.PostBack("/Mailboxes.aspx", page, "_btnCreateNewDomain", new Dictionary<string, string>(), new Dictionary<string, string>(), out body, out location);
+			client.PostBack("/Mailboxes.aspx", body, "_btnSaveChanges", new Dictionary<string, string> { { "_txtDomain", "no domain" } }, new Dictionary<string, string>(), out body, out location);
+			Assert.Contains("Please enter a valid domain name", body);
+			client.PostBack("/Mailboxes.aspx", body, "_btnSaveChanges", new Dictionary<string, string> { { "_txtDomain", "new.test" } }, new Dictionary<string, string>(), out body, out location);
+
+			// SYNENOR holds it: another browser sees it in the default user group's domains
+			Assert.Contains(">new.test<", SignedIn().Get("/Mailboxes.aspx?tabID=1"));
+		}
+
+		[Fact]
 		public void TheLogoutSignsTheUserOut()
 		{
 			SMTPSiteClient client = SignedIn();

@@ -17,6 +17,14 @@ namespace PellaLor.SMTP.Administration.Controls.Data
     /// </summary>
     public sealed class DataGridDomains: PellaLor.Common.Web.Controls.Data.DataGrid
     {
+        /// <summary>
+        /// The grid as the pages' markup creates it: every one of its 6 columns shown.
+        /// </summary>
+        public DataGridDomains()
+            : base(new ColumnState[] { ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED })
+        {
+        }
+
         /* events */
         public event EventHandler ConfigureDomainClick;
         public event EventHandler DeleteDomainClick;

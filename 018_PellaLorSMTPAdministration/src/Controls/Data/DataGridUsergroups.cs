@@ -26,6 +26,14 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 	public sealed class DataGridUsergroups : DataGrid, ISMTPTextSection
 	{	
 		/// <summary>
+		/// The grid as the pages' markup creates it: every one of its 6 columns shown.
+		/// </summary>
+		public DataGridUsergroups()
+			: base(new ColumnState[] { ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED, ColumnState.ENABLED })
+		{
+		}
+
+		/// <summary>
 		/// Name of the text section.
 		/// </summary>
 		private const string TEXT_SECTION = "SMTPDataGridUsergroups";
