@@ -999,7 +999,7 @@ namespace PellaLor.SMTP.Administration
                         // ordering, or allowed filters can be missed.
                         if (Array.BinarySearch<Guid>(ug.PluginsAllowed, f.FilterGUID) > -1)
                         {
-                            CustomPluginAdministration userControl = null;
+                            CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings> userControl = null;
 
                             // A plugin control is built only to read its display name, then
                             // disposed. Filters without an admin control are left out.

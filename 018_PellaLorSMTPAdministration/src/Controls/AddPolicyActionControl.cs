@@ -178,7 +178,7 @@ namespace PellaLor.SMTP.Administration.Controls
                 // miss allowed plugins.
                 if (Array.BinarySearch<Guid>(user.PluginsAllowed, actionStruct.PolicyActionGUID) > -1)
                 {
-                    CustomPluginAdministration pluginAdmin = null;
+                    CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings> pluginAdmin = null;
                     // Plugins with no administration helper are left out of the list. Each helper
                     // is disposed once its name has been read.
                     if (PluginAdministrationHelper.GetPolicyActionAdministration(actionStruct.PolicyActionGUID, null, out pluginAdmin))

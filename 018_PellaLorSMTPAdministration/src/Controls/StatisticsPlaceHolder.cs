@@ -164,7 +164,7 @@ namespace PellaLor.SMTP.Administration.Controls
 			}
 			Controls.Add(new LiteralControl("<br/><br/></td></tr>"));
 
-			BasePluginAdministration pluginAdmin = null;
+			BasePluginAdministration<PellaLor.Common.Plugin.v1.ISettings> pluginAdmin = null;
 			PolicySettingsListEx policyList = CacheManager.GetPolicyList(true);
 			// Holds distinct filter GUIDs. The Contains check below stops a filter from being
 			// added twice when several policies configure it.
@@ -213,7 +213,7 @@ namespace PellaLor.SMTP.Administration.Controls
 					// The plugin's admin object is created only to get its localized short name
 					// and is disposed straight away. If creation fails, the installed FilterName
 					// is kept.
-					if (BasePluginAdministration.CreatePluginAdmin(filterDetail.FilterFilename, filterDetail.FilterAdminTypeName, null, out pluginAdmin))
+					if (BasePluginAdministrationHelper.CreatePluginAdmin(filterDetail.FilterFilename, filterDetail.FilterAdminTypeName, null, out pluginAdmin))
 					{
 						pluginAdmin.LanguageID = LanguageID;
 						title = pluginAdmin.ModuleShortName;

@@ -323,6 +323,15 @@ namespace PellaLor.Common.Web.Controls
 			}
 		}
 
+		/// <summary>
+		/// Whether the button stands for the item that is chosen (the SMTP site's policy list marks the stored policy's).
+		/// </summary>
+		public bool Selected
+		{
+			get { return ViewState["Selected"] != null && (bool)ViewState["Selected"]; }
+			set { ViewState["Selected"] = value; }
+		}
+
 		private bool ViewStateShowWaitDialog
 		{
 			get 

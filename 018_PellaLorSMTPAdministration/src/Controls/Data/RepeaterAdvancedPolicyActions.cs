@@ -324,7 +324,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 				// text 32 is appended instead of a filter name.
 				if (policyActionListRange.MailFilterGuid != Guid.Empty)
 				{
-					BasePluginAdministration pluginAdminUserInterface = null;
+					BasePluginAdministration<PellaLor.Common.Plugin.v1.ISettings> pluginAdminUserInterface = null;
 
 					try
 					{
@@ -347,7 +347,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 									// as the class name.
 									string adminFullClassName = dataRows[0]["FilterAdminTypeName"].ToString().Split(new char[] { ',' })[0];
 
-									if (BasePluginAdministration.CreatePluginAdmin(dllFilename, adminFullClassName, null, out pluginAdminUserInterface))
+									if (BasePluginAdministrationHelper.CreatePluginAdmin(dllFilename, adminFullClassName, null, out pluginAdminUserInterface))
 									{
 										pluginAdminUserInterface.LanguageID = _parent.LanguageID;
 

@@ -54,7 +54,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data {
 				PolicyMailFilterSettings settings = item.DataItem as PolicyMailFilterSettings;
 
 				LicenseDataList licenseDatalist = CacheManager.GetLicenseData(true);
-				BasePluginAdministration admin = null;
+				BasePluginAdministration<PellaLor.Common.Plugin.v1.ISettings> admin = null;
 				PellaLor.SMTP.Data.Schemas.InstallationDetailsEx tdsInstallationDetails = CacheManager.GetInstallationDetails(true);
 				if (null != tdsInstallationDetails) {
 					// The GUID column is converted to string so it can be compared with the
@@ -68,7 +68,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data {
 							// part before the first comma is passed on.
 							string adminTypeName = filterRow[0]["FilterAdminTypeName"].ToString().Split(',')[0];
 
-							if (BasePluginAdministration.CreatePluginAdmin(fileName, adminTypeName, null, out admin)) {
+							if (BasePluginAdministrationHelper.CreatePluginAdmin(fileName, adminTypeName, null, out admin)) {
 								admin.LanguageID = _parent.LanguageID;
 								bool TrialFlag = false;
 								// The plugin admin is assumed to be a MailFilterAdministration;

@@ -13,6 +13,7 @@ using PellaLor.Common.Resources.Text;
 using PellaLor.SMTP.Data;
 using PellaLor.SMTP.Resources.Text;
 using PellaLor.SMTP.Data.Schemas;
+using static PellaLor.SMTP.Data.Schemas.InstallationDetails;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Web.Controls;
 using PellaLor.Common.Plugin.v1.UserDirectory;
@@ -184,7 +185,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 			/// This holds the admin control for the item currently being bound. It is null when
 			/// none could be loaded.
 			/// </summary>
-			private CustomPluginAdministration _adminCtrl;
+			private CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings> _adminCtrl;
 
 			#region Constructor
 			/// <summary>
@@ -411,7 +412,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 			/// <returns>
 			/// <c>true</c> if a plugin was found and loaded, otherwise <c>false</c>.
 			/// </returns>
-			private bool GetPluginServiceAdministration(Guid pluginServiceModuleGUID, ISettings pluginServiceSettings, out CustomPluginAdministration adminCtrl)
+			private bool GetPluginServiceAdministration(Guid pluginServiceModuleGUID, ISettings pluginServiceSettings, out CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings> adminCtrl)
 			{
 				bool success=false;
 				adminCtrl=null;
@@ -428,13 +429,13 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 						// Retrieve the administration type name as it was registered.
 						// NOTE: The full name consists of <TypeName>, <AssemblyName>, Version=<Version>, Culture=<Culture>, PublicKeyToken=null
 						string adminTypeName=plugin["PluginAdminTypeName"].ToString().Split(',')[0];
-						BasePluginAdministration tempAdminCtrl;
-						success=BasePluginAdministration.CreatePluginAdmin(assemblyFilename, adminTypeName, pluginServiceSettings, out tempAdminCtrl);
+						BasePluginAdministration<PellaLor.Common.Plugin.v1.ISettings> tempAdminCtrl;
+						success=BasePluginAdministrationHelper.CreatePluginAdmin(assemblyFilename, adminTypeName, pluginServiceSettings, out tempAdminCtrl);
 						// A loaded admin control that is not a CustomPluginAdministration is not
 						// used, so the caller falls back to the row values.
-						if (success && tempAdminCtrl is CustomPluginAdministration)
+						if (success && tempAdminCtrl is CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings>)
 						{
-							adminCtrl=tempAdminCtrl as CustomPluginAdministration;
+							adminCtrl=tempAdminCtrl as CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings>;
 							adminCtrl.ModuleGUID=pluginServiceModuleGUID;
 							// The control is linked to the current administration factory so that
 							// it can talk to the server.

@@ -188,7 +188,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 				PellaLor.Common.Policy.Settings.PolicyActionSettings policyActionSettings
 																				= (PellaLor.Common.Policy.Settings.PolicyActionSettings)item.DataItem;
 
-				BasePluginAdministration						pluginAdministration			= null;
+				BasePluginAdministration<PellaLor.Common.Plugin.v1.ISettings>						pluginAdministration			= null;
 
 				// The row is left empty if no installation details are available or no plugin row
 				// matches the Guid.
@@ -210,7 +210,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 								// passed on.
 								String policyActionAdminTypeName	= ((String)drs[0]["PolicyActionAdminTypeName"]).Split(',')[0];
 
-								Boolean	ok	= BasePluginAdministration.CreatePluginAdmin(policyActionFilename, policyActionAdminTypeName, null, out pluginAdministration);
+								Boolean	ok	= BasePluginAdministrationHelper.CreatePluginAdmin(policyActionFilename, policyActionAdminTypeName, null, out pluginAdministration);
 
 								if (ok)
 								{

@@ -295,7 +295,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
                 this._btnDelete.Enabled = adminAllowed;
         }
 
-        private bool GetFilterAdministration(Guid filterModuleGUID, ISettings filterSettings, out CustomPluginAdministration adminCtrl)
+        private bool GetFilterAdministration(Guid filterModuleGUID, ISettings filterSettings, out CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings> adminCtrl)
         {
             bool result = false;
             adminCtrl = null;
@@ -414,7 +414,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
                 }
             }
 
-            public BasePluginAdministration AdminControl
+            public BasePluginAdministration<PellaLor.Common.Plugin.v1.ISettings> AdminControl
             {
                 get
                 {
@@ -423,7 +423,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
                 }
             }
 
-            CustomPluginAdministration _adminCtrl;
+            CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings> _adminCtrl;
         }
         #endregion
 	}

@@ -48,7 +48,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
         sealed class PluginServiceDynamicControlsPlaceHolder : PellaLor.Common.Web.Controls.DynamicControlsPlaceHolder
         {
             ModalDialogConfigurePluginService _parent;
-            PellaLor.Common.Plugin.v1.Client.Web.Controls.CustomPluginAdministration _adminCtrl;
+            PellaLor.Common.Plugin.v1.Client.Web.Controls.CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings> _adminCtrl;
 
             public PluginServiceDynamicControlsPlaceHolder(ModalDialogConfigurePluginService parent)
             {
@@ -78,7 +78,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
                 }
             }
 
-            public PellaLor.Common.Plugin.v1.Client.Web.Controls.CustomPluginAdministration AdminControl
+            public PellaLor.Common.Plugin.v1.Client.Web.Controls.CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings> AdminControl
             {
                 get
                 {
@@ -417,7 +417,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
             return null;
         }
 
-        Boolean GetPluginServiceAdministration(Guid pluginServiceModuleGUID, PellaLor.Common.Plugin.v1.ISettings pluginServiceSettings, out PellaLor.Common.Plugin.v1.Client.Web.Controls.CustomPluginAdministration adminCtrl)
+        Boolean GetPluginServiceAdministration(Guid pluginServiceModuleGUID, PellaLor.Common.Plugin.v1.ISettings pluginServiceSettings, out PellaLor.Common.Plugin.v1.Client.Web.Controls.CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings> adminCtrl)
         {
             Boolean retVal = false;
 
@@ -435,13 +435,13 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
                     // replaced by the plugin file name.
                     String className = classNameAndAssembly.Split(',')[0];
 
-                    PellaLor.Common.Plugin.v1.Client.Web.Controls.BasePluginAdministration admCtrl;
-                    retVal = PellaLor.Common.Plugin.v1.Client.Web.Controls.BasePluginAdministration.CreatePluginAdmin(pluginFilename, className, pluginServiceSettings, out admCtrl);
+                    PellaLor.Common.Plugin.v1.Client.Web.Controls.BasePluginAdministration<PellaLor.Common.Plugin.v1.ISettings> admCtrl;
+                    retVal = PellaLor.Common.Plugin.v1.Client.Web.Controls.BasePluginAdministrationHelper.CreatePluginAdmin(pluginFilename, className, pluginServiceSettings, out admCtrl);
                     // A created control that is not a CustomPluginAdministration is ignored and
                     // counts as failure.
-                    if ((retVal == true) && (admCtrl is PellaLor.Common.Plugin.v1.Client.Web.Controls.CustomPluginAdministration))
+                    if ((retVal == true) && (admCtrl is PellaLor.Common.Plugin.v1.Client.Web.Controls.CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings>))
                     {
-                        adminCtrl = admCtrl as PellaLor.Common.Plugin.v1.Client.Web.Controls.CustomPluginAdministration;
+                        adminCtrl = admCtrl as PellaLor.Common.Plugin.v1.Client.Web.Controls.CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings>;
 
                         adminCtrl.UsergroupID = this.UsergroupID;
                         adminCtrl.ModuleGUID = pluginServiceModuleGUID;

@@ -448,7 +448,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 		/// <param name="policyActionSettings">Plugin settings </param>
 		/// <param name="adminCtrl">Reference to the object that's instantiated if the method returns true.</param>
 		/// <returns>Returns true if the object has been instatiated successfully and false if not.</returns>
-		private bool GetPolicyActionAdministration(Guid policyActionGUID, ISettings policyActionSettings, out CustomPluginAdministration adminCtrl)
+		private bool GetPolicyActionAdministration(Guid policyActionGUID, ISettings policyActionSettings, out CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings> adminCtrl)
 		{
 			bool success = false;
 			adminCtrl = null;
@@ -509,7 +509,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 		private sealed class PolicyActionDynamicControlsPlaceHolder : DynamicControlsPlaceHolder
 		{
 			private ModalDialogConfigurePolicyAction _parent;
-			private CustomPluginAdministration _adminCtrl;
+			private CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings> _adminCtrl;
 		
 			/// <summary>
 			/// Constructor.
@@ -548,7 +548,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 			/// <summary>
 			/// Getter returning the current admin control of this view
 			/// </summary>
-			public BasePluginAdministration AdminControl
+			public BasePluginAdministration<PellaLor.Common.Plugin.v1.ISettings> AdminControl
 			{
 				// Reading the admin control first forces the dynamic controls to be created, so it
 				// is null only when the plugin could not be loaded.

@@ -164,7 +164,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 		/// </summary>
 		private string GetFilterName(Guid mailFilterGuid)
 		{
-			BasePluginAdministration basePluginAdministration = null;
+			BasePluginAdministration<PellaLor.Common.Plugin.v1.ISettings> basePluginAdministration = null;
 
 			DSInstallationDetails insDetails = CacheManager.GetInstallationDetails(true);
 			if(insDetails != null)
@@ -179,11 +179,11 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 						// becomes "Ns.Type".
 						string typeName = rows[0]["FilterAdminTypeName"].ToString().Split(',')[0];
 
-						if(BasePluginAdministration.CreatePluginAdmin(fileName, typeName, null, out basePluginAdministration))
+						if(BasePluginAdministrationHelper.CreatePluginAdmin(fileName, typeName, null, out basePluginAdministration))
 						{
 							basePluginAdministration.LanguageID = LanguageID;
 
-							bool licRequired = (basePluginAdministration as MailFilterAdministration).LicenseTypeRequired;
+							bool licRequired = (basePluginAdministration as MailFilterAdministration).LicenseTypeRequired != PellaLor.Common.Plugin.v1.Client.Filter.MailFilterLicenseTypeRequiredEnum.None;
 								
 							return basePluginAdministration.ModuleFullName;
 						}

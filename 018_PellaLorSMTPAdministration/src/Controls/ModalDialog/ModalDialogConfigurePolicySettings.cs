@@ -563,7 +563,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
                         continue;
                     }
 
-                    BasePluginAdministration plugin = null;
+                    BasePluginAdministration<PellaLor.Common.Plugin.v1.ISettings> plugin = null;
                     try
                     {
                         // Get filter details to create a Guid-Title pair
@@ -576,7 +576,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
                         // The plugin is created only for its ModuleFullName, which becomes the
                         // displayed text. It is disposed in finally, whether or not creation
                         // succeeds.
-                        if (BasePluginAdministration.CreatePluginAdmin(moduleFullName, classFullName, null, out plugin))
+                        if (BasePluginAdministrationHelper.CreatePluginAdmin(moduleFullName, classFullName, null, out plugin))
                         {
                             plugin.LanguageID = LanguageID;
                             // Create an item in the list

@@ -824,7 +824,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 			//Filters
 			foreach ( InstallationDetails.FiltersRow row in installationDetail.Filters.Rows )
 			{
-				CustomPluginAdministration filterAdministration = null;
+				CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings> filterAdministration = null;
 				if ( PluginAdministrationHelper.GetFilterAdministration(
 					row.FilterGUID, null, out filterAdministration ) == true )
 				{
@@ -839,7 +839,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 			//Policy actions
 			foreach ( InstallationDetails.PolicyActionsRow row in installationDetail.PolicyActions.Rows )
 			{
-				CustomPluginAdministration policyActionsAdministration = null;
+				CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings> policyActionsAdministration = null;
 				if ( PluginAdministrationHelper.GetPolicyActionAdministration(
 					row.PolicyActionGUID, null, out policyActionsAdministration ) == true )
 				{
@@ -854,7 +854,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 			//Mail sinks
 			foreach ( InstallationDetails.PluginMailSinkRow row in installationDetail.PluginMailSink.Rows )
 			{
-				CustomPluginAdministration administration = null;
+				CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings> administration = null;
 				if ( PluginAdministrationHelper.GetMailSinkAdministration(
 					row.PluginModuleGUID, null, out administration ) == true )
 				{
@@ -869,7 +869,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 			//Service plug-ins
 			foreach ( InstallationDetails.PluginServiceRow row in installationDetail.PluginService.Rows )
 			{
-				CustomPluginAdministration administration = null;
+				CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings> administration = null;
 				if ( PluginAdministrationHelper.GetServicePluginAdministration(
 					row.PluginModuleGUID, null, out administration ) == true )
 				{

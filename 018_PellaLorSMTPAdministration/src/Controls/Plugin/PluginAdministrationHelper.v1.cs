@@ -22,7 +22,7 @@ namespace PellaLor.SMTP.Administration.Controls.Plugin
         /// <param name="filterSettings">The filter settings.</param>
         /// <param name="adminCtrl">The admin ctrl.</param>
         /// <returns>True if the filter administration contol exists.</returns>
-        internal static bool GetFilterAdministration(Guid filterModuleGUID, ISettings filterSettings, out CustomPluginAdministration adminCtrl)
+        internal static bool GetFilterAdministration(Guid filterModuleGUID, ISettings filterSettings, out CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings> adminCtrl)
         {
             System.Data.DataRow[] drs;
             string filename;
@@ -55,14 +55,14 @@ namespace PellaLor.SMTP.Administration.Controls.Plugin
             // ClassID: assembly name of module + "," + type name e.g. PellaLor.SMTP.Administration.PellaLorSignatureFilterAdmin, PellaLorSMTPAdmin
             //We need full class name only
             string clsid = drs[0]["FilterAdminTypeName"].ToString().Split(',')[0];
-            BasePluginAdministration pluginAdmin;
-            result = BasePluginAdministration.CreatePluginAdmin(filename, clsid, filterSettings, out pluginAdmin);
+            BasePluginAdministration<PellaLor.Common.Plugin.v1.ISettings> pluginAdmin;
+            result = BasePluginAdministrationHelper.CreatePluginAdmin(filename, clsid, filterSettings, out pluginAdmin);
 
             // CreatePluginAdmin can succeed with a panel that is not a CustomPluginAdministration;
             // the method then returns true while adminCtrl stays null, so callers must check both.
-            if (result == true && pluginAdmin is CustomPluginAdministration)
+            if (result == true && pluginAdmin is CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings>)
             {
-                adminCtrl = pluginAdmin as CustomPluginAdministration;
+                adminCtrl = pluginAdmin as CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings>;
                 // The control ID is derived from the module GUID so that each plugin panel keeps a
                 // stable ID across postbacks.
                 adminCtrl.ID = ASPNetHelper.NormalizeControlID(filterModuleGUID.ToString());
@@ -78,7 +78,7 @@ namespace PellaLor.SMTP.Administration.Controls.Plugin
         /// <param name="policyActionSettings">The policy action settings.</param>
         /// <param name="adminCtrl">The admin CTRL.</param>
         /// <returns>True if the policy action administration contol exists.</returns>
-        internal static bool GetPolicyActionAdministration(Guid policyActionGUID, ISettings policyActionSettings, out CustomPluginAdministration adminCtrl)
+        internal static bool GetPolicyActionAdministration(Guid policyActionGUID, ISettings policyActionSettings, out CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings> adminCtrl)
         {
             System.Data.DataRow[] drs;
             string filename;
@@ -108,13 +108,13 @@ namespace PellaLor.SMTP.Administration.Controls.Plugin
             //We need full class name only
             string clsid = drs[0]["PolicyActionAdminTypeName"].ToString().Split(',')[0];
 
-            BasePluginAdministration pluginAdmin;
-            result = BasePluginAdministration.CreatePluginAdmin(filename, clsid, policyActionSettings, out pluginAdmin);
+            BasePluginAdministration<PellaLor.Common.Plugin.v1.ISettings> pluginAdmin;
+            result = BasePluginAdministrationHelper.CreatePluginAdmin(filename, clsid, policyActionSettings, out pluginAdmin);
 
             // As with filters, a true result does not guarantee a non-null adminCtrl.
-            if (result == true && pluginAdmin is CustomPluginAdministration)
+            if (result == true && pluginAdmin is CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings>)
             {
-                adminCtrl = pluginAdmin as CustomPluginAdministration;
+                adminCtrl = pluginAdmin as CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings>;
                 adminCtrl.ID = ASPNetHelper.NormalizeControlID(policyActionGUID.ToString());
             }
 
@@ -128,7 +128,7 @@ namespace PellaLor.SMTP.Administration.Controls.Plugin
         /// <param name="mailSinkSettings">The mail sink settings.</param>
         /// <param name="adminCtrl">The admin CTRL.</param>
         /// <returns>True if the mail sink administration contol exists.</returns>
-        internal static bool GetMailSinkAdministration(Guid mailSinkGUID, ISettings mailSinkSettings, out CustomPluginAdministration adminCtrl)
+        internal static bool GetMailSinkAdministration(Guid mailSinkGUID, ISettings mailSinkSettings, out CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings> adminCtrl)
         {
             System.Data.DataRow[] drs;
             string filename;
@@ -156,14 +156,14 @@ namespace PellaLor.SMTP.Administration.Controls.Plugin
             //We need full class name only
             string clsid = drs[0]["PluginAdminTypeName"].ToString().Split(',')[0];
 
-            BasePluginAdministration pluginAdmin;
-            result = BasePluginAdministration.CreatePluginAdmin(filename, clsid, mailSinkSettings, out pluginAdmin);
+            BasePluginAdministration<PellaLor.Common.Plugin.v1.ISettings> pluginAdmin;
+            result = BasePluginAdministrationHelper.CreatePluginAdmin(filename, clsid, mailSinkSettings, out pluginAdmin);
 
             // A true result with a null adminCtrl means the plugin loaded but its panel is not a
             // CustomPluginAdministration.
-            if (result == true && pluginAdmin is CustomPluginAdministration)
+            if (result == true && pluginAdmin is CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings>)
             {
-                adminCtrl = pluginAdmin as CustomPluginAdministration;
+                adminCtrl = pluginAdmin as CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings>;
                 adminCtrl.ID = ASPNetHelper.NormalizeControlID(mailSinkGUID.ToString());
             }
 
@@ -177,7 +177,7 @@ namespace PellaLor.SMTP.Administration.Controls.Plugin
         /// <param name="serviceSettings">The service settings.</param>
         /// <param name="adminCtrl">The admin CTRL.</param>
         /// <returns>True if the service plugin administration contol exists.</returns>
-        internal static bool GetServicePluginAdministration(Guid serviceGUID, ISettings serviceSettings, out CustomPluginAdministration adminCtrl)
+        internal static bool GetServicePluginAdministration(Guid serviceGUID, ISettings serviceSettings, out CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings> adminCtrl)
         {
             System.Data.DataRow[] drs;
             string filename;
@@ -205,13 +205,13 @@ namespace PellaLor.SMTP.Administration.Controls.Plugin
             //We need full class name only
             string clsid = drs[0]["PluginAdminTypeName"].ToString().Split(',')[0];
 
-            BasePluginAdministration pluginAdmin;
-            result = BasePluginAdministration.CreatePluginAdmin(filename, clsid, serviceSettings, out pluginAdmin);
+            BasePluginAdministration<PellaLor.Common.Plugin.v1.ISettings> pluginAdmin;
+            result = BasePluginAdministrationHelper.CreatePluginAdmin(filename, clsid, serviceSettings, out pluginAdmin);
 
             // Callers must check adminCtrl for null even when the result is true.
-            if (result == true && pluginAdmin is CustomPluginAdministration)
+            if (result == true && pluginAdmin is CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings>)
             {
-                adminCtrl = pluginAdmin as CustomPluginAdministration;
+                adminCtrl = pluginAdmin as CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings>;
                 adminCtrl.ID = ASPNetHelper.NormalizeControlID(serviceGUID.ToString());
             }
 

@@ -532,7 +532,9 @@ namespace PellaLor.Common.Resources.Text
             // the texts of the SMTP site's (018) service state and its user group dialog (CommonTextEnum)
             { 476, "The administration service does not answer" },
             { 477, "The service is not running" },
-            { 478, "Global administration" }
+            { 478, "Global administration" },
+            // the mark of a filter on a trial licence in the SMTP site's filter list (WebPhraseTypeEnum)
+            { 479, "Trial" }
         };
 
         /// <summary>

@@ -1338,7 +1338,7 @@ namespace PellaLor.SMTP.Plugin.v1.Client.Service.NotificationManager
 				string __pluginResult = string.Empty;
 				bool __firstColumn = true;
 
-				BasePluginAdministration? __pluginAdministration = null;
+				BasePluginAdministration<ISettings>? __pluginAdministration = null;
 				PolicySettingsListEx __policyList = PolicyManager.Current.GetPolicyList();
 				
 				List<Guid> __usergroupModules = new();
@@ -1370,7 +1370,7 @@ namespace PellaLor.SMTP.Plugin.v1.Client.Service.NotificationManager
 					if (__usergroupModules.Contains(__moduleGuid))
 					{
 						IMailFilter? __plugin = PluginManager.Current.NewMailFilterInstance(__moduleGuid);
-						if (__plugin is IMailFilter && BasePluginAdministration.CreatePluginAdmin(Assembly.GetAssembly((__plugin as IMailFilter)!.InformationProvider.WebGlobalSettingsAdministration)!.Location, (__plugin as IMailFilter)!.InformationProvider.WebGlobalSettingsAdministration.FullName, null, out __pluginAdministration))
+						if (__plugin is IMailFilter && BasePluginAdministrationHelper.CreatePluginAdmin(Assembly.GetAssembly((__plugin as IMailFilter)!.InformationProvider.WebGlobalSettingsAdministration)!.Location, (__plugin as IMailFilter)!.InformationProvider.WebGlobalSettingsAdministration.FullName, null, out __pluginAdministration))
 						{
 							__pluginAdministration.LanguageID = __languageID;
 							__pluginResult = __pluginAdministration.ModuleShortName;

@@ -1,0 +1,23 @@
+namespace PellaLor.Common.Resources.Text
+{
+    /// <summary>
+    /// The common phrases (CommonPhrases) under the names the SMTP edition's filter dialog (018) gives them.
+    /// </summary>
+    public static class CommonTextResources
+    {
+        public const int AdministrationModalDialogTitleConfigureFilter = 26;
+        public const int ButtonSave = CommonPhrases.Save;
+        public const int ButtonCancel = CommonPhrases.Cancel;
+        public const int ButtonDelete = CommonPhrases.Delete;
+    }
+
+    /// <summary>
+    /// The common phrases (CommonPhrases) under the names the SMTP edition's filter list (018) gives them: its change
+    /// button and the mark of a filter that runs on a trial licence.
+    /// </summary>
+    public static class WebPhraseTypeEnum
+    {
+        public const int BTN_Change = 225;
+        public const int SMTPPlugin_TrialMode = 479;
+    }
+}
