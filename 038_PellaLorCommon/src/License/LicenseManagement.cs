@@ -338,6 +338,10 @@ namespace PellaLor.Common.License
                     }
                     else
                     {
+                        // refused: the licence data in force stays, and without any it is none (the empty list, which the
+                        // administration pages show as missing licence data)
+                        if (_licenseDataList == null)
+                            _licenseDataList = CreateEmptyLicenseData();
                         eventTag = EVENTTAG_LOGIN_PERMANENTFAILURE;
                     }
                 }

@@ -103,6 +103,17 @@ namespace PellaLor.Tests.SMTPEditionSite
 		}
 
 		[Fact]
+		public void TheProductKeysPageShowsNoKeyAndTheLicencePopUpWhenTheLicenceServerRefuses()
+		{
+			// SYNENOR's licence login was refused: no licence data, so no mailbox may be filtered and the pages show the
+			// pop-up of missing licence data; the administrator's mailbox is filtered
+			string page = SignedIn().Get("/AdministrationProductKeys.aspx");
+			string text = Regex.Replace(Regex.Replace(page, "<[^>]*>|&nbsp;", " "), "\\s+", " ");
+			Assert.Contains("Mailboxes allowed with active product keys: 0 Active mailboxes filtered: 1 ", text);
+			Assert.Contains("A possible network connection problem has been detected.", page);
+		}
+
+		[Fact]
 		public void TheLogoutSignsTheUserOut()
 		{
 			SMTPSiteClient client = SignedIn();
