@@ -93,7 +93,9 @@ namespace PellaLor.SMTP.Administration
 				"<br/><br/>",
 				"<br/><br/>",
 				"<a href=\"" + GotoPageManager.GetUrl("SFSMTP", LanguageID) + "\" target=\"_blank\"><img src=\"images/GoldLogo.jpg\" style=\"border-width:0px;\" hspace=\"40\"/></a>",
-				"<br/><br/><br/><br/>");
+				"<br/><br/><br/><br/>",
+				// the text's last name, VERITEST CERTIFIED: no value stands for it (the site holds no such mark), so it is empty
+				string.Empty);
 
 
 			foreach (string line in SMTPAdministrationFactory.Current.GetExternalLicenseText())

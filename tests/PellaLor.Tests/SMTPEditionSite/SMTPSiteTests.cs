@@ -114,6 +114,15 @@ namespace PellaLor.Tests.SMTPEditionSite
 		}
 
 		[Fact]
+		public void TheAboutPageShowsTheCopyrightAndTheServicesLicenceTexts()
+		{
+			// the copyright text with its values, and the licence texts of the outside code SYNENOR names
+			string page = SignedIn().Get("/HelpAbout.aspx");
+			Assert.Contains("(c) 2008-" + DateTime.Now.Year + " PellaLor ApS - All rights reserved<br/><br/>", page);
+			Assert.Contains("This product uses the Blowery HttpCompress library", page);
+		}
+
+		[Fact]
 		public void TheLogoutSignsTheUserOut()
 		{
 			SMTPSiteClient client = SignedIn();
