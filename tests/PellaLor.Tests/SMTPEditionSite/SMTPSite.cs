@@ -63,7 +63,10 @@ namespace PellaLor.Tests.SMTPEditionSite
 				File.WriteAllText(Path.Combine(Root, "db", "Configuration", "SharedConfiguration.xml"),
 					"<?xml version=\"1.0\"?><Root><Webserver><NetworkInterface>127.0.0.1</NetworkInterface><Port>" + WebPort
 					+ "</Port><SecurityType>1</SecurityType></Webserver><LogSettings><ExceptionLog><Enabled>true</Enabled><LogType>8</LogType><LogLevel>0</LogLevel>"
-					+ "</ExceptionLog></LogSettings></Root>");
+					+ "</ExceptionLog></LogSettings>"
+					// the token web service enabled without security, as the web-service security tool saves it
+					+ "<WebServiceSecurity><WebServiceSecuritySettings><Name>TokenProvider</Name><Enabled>true</Enabled><SecurityType>0</SecurityType>"
+					+ "</WebServiceSecuritySettings></WebServiceSecurity></Root>");
 				string installationKey = Path.Combine(Root, "registry", "LocalMachine", "software", "pellalor enterprise", "exchange", "installation");
 				Directory.CreateDirectory(installationKey);
 				File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + IpcPort + "</value></values>");

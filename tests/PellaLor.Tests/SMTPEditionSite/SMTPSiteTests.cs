@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -120,6 +121,16 @@ namespace PellaLor.Tests.SMTPEditionSite
 			string page = SignedIn().Get("/HelpAbout.aspx");
 			Assert.Contains("(c) 2008-" + DateTime.Now.Year + " PellaLor ApS - All rights reserved<br/><br/>", page);
 			Assert.Contains("This product uses the Blowery HttpCompress library", page);
+		}
+
+		[Fact]
+		public void TheTokenWebServiceAnswersWithoutASignIn()
+		{
+			// the web service the security settings enable (WebServices/, open to every caller): a new token's
+			// authorization strings, from SYNENOR's secure word
+			string body, location;
+			Assert.Equal(HttpStatusCode.OK, new SMTPSiteClient(_site).Send("/WebServices/TokenProvider.asmx/GetAuthorizationStrings", null, out body, out location));
+			Assert.Matches("(?s)<ArrayOfString[^>]*>\\s*<string>[0-9A-F]+</string>\\s*<string>[0-9A-F]+</string>\\s*</ArrayOfString>", body);
 		}
 
 		[Fact]

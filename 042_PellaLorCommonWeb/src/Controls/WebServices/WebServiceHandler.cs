@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.Services;
 using PellaLor.Common.Platform.IPC.Client;
-using PellaLor.Common.Web.Administration;
-using PellaLor.Common.Web.Administration.Client;
+using PellaLor.Common.Web.Controls.Administration;
+using PellaLor.Common.Web.Controls.Administration.Client;
 
 namespace PellaLor.Common.Web.Controls.WebServices {
     /// <summary>

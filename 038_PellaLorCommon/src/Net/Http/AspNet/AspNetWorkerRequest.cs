@@ -19,12 +19,42 @@ namespace PellaLor.Common.Net.Http.AspNet
 		private readonly Dictionary<string, string> _headers;
 		private readonly ManualResetEvent _endOfRequest = new ManualResetEvent(false);
 
+		private readonly string _filePath;
+		private readonly string _pathInfo;
+
 		internal AspNetWorkerRequest(IRequestData request, string relativePath, AspNetWorkerResponse response)
 			: base(relativePath, request.QueryString ?? String.Empty, TextWriter.Null)
 		{
 			_request = request;
 			_response = response;
 			_headers = new Dictionary<string, string>(request.Headers, StringComparer.OrdinalIgnoreCase);
+			// the file is the path up to its first segment with an extension (a page of a folder of the site, as
+			// WebServices/TokenProvider.asmx); what follows is the path info (a web method's name). The base request
+			// takes all after the first '/' for path info, as for pages of the application's folder only.
+			int extension = relativePath.IndexOf('.');
+			int end = extension == -1 ? -1 : relativePath.IndexOf('/', extension);
+			_filePath = end == -1 ? relativePath : relativePath.Substring(0, end);
+			_pathInfo = end == -1 ? String.Empty : relativePath.Substring(end);
+		}
+
+		public override string GetFilePath()
+		{
+			return HttpRuntime.AppDomainAppVirtualPath.TrimEnd('/') + "/" + _filePath;
+		}
+
+		public override string GetPathInfo()
+		{
+			return _pathInfo;
+		}
+
+		public override string GetUriPath()
+		{
+			return GetFilePath() + _pathInfo;
+		}
+
+		public override string GetFilePathTranslated()
+		{
+			return Path.Combine(HttpRuntime.AppDomainAppPath, _filePath.Replace('/', Path.DirectorySeparatorChar));
 		}
 
 		internal void WaitForEndOfRequest()
