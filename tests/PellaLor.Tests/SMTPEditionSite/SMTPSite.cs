@@ -64,9 +64,10 @@ namespace PellaLor.Tests.SMTPEditionSite
 					"<?xml version=\"1.0\"?><Root><Webserver><NetworkInterface>127.0.0.1</NetworkInterface><Port>" + WebPort
 					+ "</Port><SecurityType>1</SecurityType></Webserver><LogSettings><ExceptionLog><Enabled>true</Enabled><LogType>8</LogType><LogLevel>0</LogLevel>"
 					+ "</ExceptionLog></LogSettings>"
-					// the token web service enabled without security, as the web-service security tool saves it
-					+ "<WebServiceSecurity><WebServiceSecuritySettings><Name>TokenProvider</Name><Enabled>true</Enabled><SecurityType>0</SecurityType>"
-					+ "</WebServiceSecuritySettings></WebServiceSecurity></Root>");
+					// the web services enabled without security, as the web-service security tool saves them
+					+ "<WebServiceSecurity>" + String.Concat(Array.ConvertAll(new[] { "TokenProvider", "MailboxManager", "UserGroupManager", "NotificationManager" },
+						name => "<WebServiceSecuritySettings><Name>" + name + "</Name><Enabled>true</Enabled><SecurityType>0</SecurityType></WebServiceSecuritySettings>"))
+					+ "</WebServiceSecurity></Root>");
 				string installationKey = Path.Combine(Root, "registry", "LocalMachine", "software", "pellalor enterprise", "exchange", "installation");
 				Directory.CreateDirectory(installationKey);
 				File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + IpcPort + "</value></values>");
@@ -216,6 +217,37 @@ namespace PellaLor.Tests.SMTPEditionSite
 				body = reader.ReadToEnd();
 				location = response.Headers["Location"];
 				return response.StatusCode;
+			}
+		}
+
+		/// <summary>Calls a method of a web service of the site over SOAP, its parameters as the body's XML: the answer's text.</summary>
+		public string Soap(string path, string method, string parameters)
+		{
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + _site.WebPort + path);
+			request.Method = "POST";
+			request.KeepAlive = false;
+			request.ContentType = "text/xml; charset=utf-8";
+			request.Headers["SOAPAction"] = "\"PellaLor.SMTP.Administration/" + method + "\"";
+			byte[] bytes = Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><"
+				+ method + " xmlns=\"PellaLor.SMTP.Administration\">" + parameters + "</" + method + "></soap:Body></soap:Envelope>");
+			using (Stream stream = request.GetRequestStream())
+			{
+				stream.Write(bytes, 0, bytes.Length);
+			}
+			HttpWebResponse response;
+			try
+			{
+				response = (HttpWebResponse)request.GetResponse();
+			}
+			catch (WebException e)
+			{
+				// a SOAP fault: the service's message
+				response = (HttpWebResponse)e.Response;
+			}
+			using (response)
+			using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+			{
+				return reader.ReadToEnd();
 			}
 		}
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
+using PellaLor.Common.Plugin.v1.UserDirectory;
 using Xunit;
 
 namespace PellaLor.Tests.SMTPEditionSite
@@ -124,13 +125,20 @@ namespace PellaLor.Tests.SMTPEditionSite
 		}
 
 		[Fact]
-		public void TheTokenWebServiceAnswersWithoutASignIn()
+		public void TheWebServicesAnswerWithoutASignIn()
 		{
-			// the web service the security settings enable (WebServices/, open to every caller): a new token's
-			// authorization strings, from SYNENOR's secure word
+			// each web service the security settings enable (WebServices/, open to every caller), with one of its calls:
+			// a new token's authorization strings from SYNENOR's secure word,
+			SMTPSiteClient client = new SMTPSiteClient(_site);
 			string body, location;
-			Assert.Equal(HttpStatusCode.OK, new SMTPSiteClient(_site).Send("/WebServices/TokenProvider.asmx/GetAuthorizationStrings", null, out body, out location));
+			Assert.Equal(HttpStatusCode.OK, client.Send("/WebServices/TokenProvider.asmx/GetAuthorizationStrings", null, out body, out location));
 			Assert.Matches("(?s)<ArrayOfString[^>]*>\\s*<string>[0-9A-F]+</string>\\s*<string>[0-9A-F]+</string>\\s*</ArrayOfString>", body);
+			// the languages of mailboxes, SYNENOR's user groups, and an address subscribed to a user group's notifications
+			Assert.Matches("<GetAllLanguageIDsResult>.*<int>2057</int>", client.Soap("/WebServices/MailboxManager.asmx", "GetAllLanguageIDs", "<attributes />"));
+			Assert.Contains("<Second>" + PluginUsergroupConstants.DEFAULT_USERGROUPID + "</Second>",
+				client.Soap("/WebServices/UserGroupManager.asmx", "GetAllUsergroupNameGuidList", "<attributes />"));
+			Assert.Contains("<AddEmailAddressToNotificationListResponse", client.Soap("/WebServices/NotificationManager.asmx", "AddEmailAddressToNotificationList",
+				"<attributes /><emailAddress>notify@" + SMTPSite.LocalDomain + "</emailAddress><usergroupID>" + PluginUsergroupConstants.DEFAULT_USERGROUPID + "</usergroupID>"));
 		}
 
 		[Fact]

@@ -1,4 +1,5 @@
 using PellaLor.Common.Web.Controls.WebServices;
+using SecurityType = PellaLor.Common.Web.Controls.WebServices.WebServiceSecurityTypeEnum;
 
 namespace PellaLor.SMTP.Administration.Controls.Webservices
 {

@@ -33,6 +33,11 @@ namespace PellaLor.Common.Web.Controls.WebServices
 		/// </summary>
 		Open = None,
 		Secured = SecuredAccess,
-		IPChecked = IPRestrictedAccess
+		IPChecked = IPRestrictedAccess,
+		/// <summary>
+		/// The name the SMTP edition's web services' security attributes (018) give <see cref="SecuredAccess"/>: the
+		/// token of their SOAP request is checked.
+		/// </summary>
+		Soap = SecuredAccess
     }
 }

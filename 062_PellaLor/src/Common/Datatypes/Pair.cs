@@ -95,7 +95,7 @@ namespace PellaLor.Common.Datatypes
             // Multiplying by the prime 397 keeps swapped values apart, e.g. (1,2) gives 397^2=399
             // while (2,1) gives 794^1=795.
             return _hashCodeFunc == null
-                       ? _first.GetHashCode()*397 ^ _second.GetHashCode()
+                       ? (_first == null ? 0 : _first.GetHashCode())*397 ^ (_second == null ? 0 : _second.GetHashCode())
                        : _hashCodeFunc(this);
         }
         public int GetHashCode(IPair<F, S> obj)

@@ -695,7 +695,7 @@ namespace PellaLor.SMTP.Administration.Controls.Webservices.v1
         {
             string email = primarySMTPAddress.Trim();
             ValidateEmail(email);
-            IPluginUser user = CacheManager.GetUserList(true).GetUser(email);
+            IPluginUser user = CacheManager.GetUserList(true).GetUserByEmailAddress(email);
             if (user != null)
             {
                 DeleteMailboxInternal(user);

@@ -36,6 +36,12 @@ namespace PellaLor.SMTP.Administration.Controls.Webservices.v1
         /// </summary>
         public sealed class UsergroupAttributes : SMTPWebServiceSecurityAttributes
         {
+            // the security settings of this web service, as the other services' attributes name theirs
+            public UsergroupAttributes()
+                : base(WEB_SERVICE_NAME)
+            {
+            }
+
             public string UsergroupName
             {
                 get

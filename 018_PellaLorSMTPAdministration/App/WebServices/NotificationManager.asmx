@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="PellaLor.SMTP.Administration.Controls.Webservices.v1.NotoficationRemoteManager, PellaLorSMTPAdmin" %>
