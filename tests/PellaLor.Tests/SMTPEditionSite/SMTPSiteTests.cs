@@ -142,6 +142,17 @@ namespace PellaLor.Tests.SMTPEditionSite
 		}
 
 		[Fact]
+		public void TheAdvancedPageShowsTheServicesUserDirectoryAndTheSupportPageItsContacts()
+		{
+			// 064's generated advanced page: SYNENOR's user directory (its database), its default language
+			SMTPSiteClient client = SignedIn();
+			string page = client.Get("/AdministrationAdvanced.aspx");
+			Assert.Matches("value=\"_rdbDatabaseUserDirectory\" checked=\"checked\"", page);
+			Assert.Matches("value=\"2057\" checked=\"checked\"", page);
+			Assert.Contains("Contact PellaLor support", client.Get("/HelpSupport.aspx"));
+		}
+
+		[Fact]
 		public void TheLogoutSignsTheUserOut()
 		{
 			SMTPSiteClient client = SignedIn();

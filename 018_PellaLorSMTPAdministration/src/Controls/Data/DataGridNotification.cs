@@ -10,6 +10,8 @@ using PellaLor.Common.Web.Controls.Data;
 using PellaLor.Common.UserDirectory;
 using DataGrid = PellaLor.Common.Web.Controls.Data.DataGrid;
 using SortableColumn = PellaLor.Common.Web.Controls.SortableColumn;
+using NotificationType = PellaLor.SMTP.Data.NotificationTypeEnum;
+using static PellaLor.Common.Plugin.v1.Notifications.NotificationList;
 
 namespace PellaLor.SMTP.Administration.Controls.Data
 {

@@ -20,4 +20,14 @@ namespace PellaLor.Common.Resources.Text
         public const int BTN_Change = 225;
         public const int SMTPPlugin_TrialMode = 479;
     }
+
+    /// <summary>
+    /// The common phrases (CommonPhrases) under the names the SMTP edition's cluster server and contact dialogs (018) give
+    /// their buttons.
+    /// </summary>
+    public static class PhraseId
+    {
+        public const int Save = CommonPhrases.Save;
+        public const int Cancel = CommonPhrases.Cancel;
+    }
 }
