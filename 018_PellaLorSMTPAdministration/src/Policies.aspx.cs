@@ -837,7 +837,8 @@ namespace PellaLor.SMTP.Administration
         /// </summary>
         protected override void SetPageAdministrationState (bool adminAllowed)
         {
-            if (this.CheckAccessAllowed ())
+            // the access check alone: CheckAccessAllowed sets the administration state again, which called this anew
+            if (this.CheckAccessAllowedInternal ())
             {
                 this._btnCreateNewPolicy.Enabled = adminAllowed;
 

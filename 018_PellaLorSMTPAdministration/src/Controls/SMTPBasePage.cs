@@ -262,7 +262,7 @@ namespace PellaLor.SMTP.Administration.Controls {
 		}
 
 
-		private bool CheckAccessAllowedInternal() {
+		protected bool CheckAccessAllowedInternal() {
 			bool allowed = true;
 
 			if (PageAccessList != PageAccessListEnum.All) {

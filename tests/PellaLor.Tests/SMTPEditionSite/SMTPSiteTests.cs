@@ -153,6 +153,23 @@ namespace PellaLor.Tests.SMTPEditionSite
 		}
 
 		[Fact]
+		public void ThePoliciesPageShowsTheServicesPolicyAndOpensAFiltersOwnAdministration()
+		{
+			// 064's generated policies page: SYNENOR's default policy and the mail filters of its plug-ins to add
+			SMTPSiteClient client = SignedIn();
+			string page = client.Get("/Policies.aspx");
+			Assert.Contains("Current policy :: Default policy", page);
+			string filter = Regex.Match(page, "<option value=\"([^\"]+)\">PellaLor Caps Lock Filter</option>").Groups[1].Value;
+
+			// a filter to add: the filter dialog shows the plug-in's own administration control (a generic
+			// MailFilterAdministration of the plug-in's assembly) with its settings
+			string body, location;
+			client.PostBack("/Policies.aspx", page, "_btnAddNewMailFilter", new Dictionary<string, string> { { "_ddlAddNewMailFilter", filter } },
+				new Dictionary<string, string>(), out body, out location);
+			Assert.Contains("Percentage of capitalized words", body);
+		}
+
+		[Fact]
 		public void TheLogoutSignsTheUserOut()
 		{
 			SMTPSiteClient client = SignedIn();
