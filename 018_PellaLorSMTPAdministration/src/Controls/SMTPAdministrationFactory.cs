@@ -13,7 +13,7 @@ namespace PellaLor.SMTP.Administration
 		/// <summary>
 		/// The administration interface, created on first use and kept for the site's lifetime.
 		/// </summary>
-		public static IAdminInteraction Current
+		public static SMTPClientAdministrationInterface Current
 		{
 			get { return IPCClientInteractionFactory<PellaLor.Common.Web.Controls.Administration.IAdminInteraction, IPCAdministrationClientInteractionConfiguration, SMTPClientAdministrationInterface>.Current; }
 		}

@@ -26,8 +26,9 @@ namespace PellaLor.Common.Web.Controls
         /// and a plain message <see cref="MessageBoxTypeEnum.Information"/>.
         /// </summary>
         public enum MessageBoxTypeEnum : byte { Information, Warning, Error, Question = Warning, Message = Information,
-            // the name the SMTP edition's forgot-password dialog (018) gives an information box
-            Info = Information }
+            // the name the SMTP edition's forgot-password dialog (018) gives an information box, and the one its user group
+            // page (064) gives a question to confirm
+            Info = Information, ConfirmCancel = Warning }
 
         #region const
 

@@ -139,6 +139,9 @@ namespace PellaLor.Tests.SMTPEditionSite
 				client.Soap("/WebServices/UserGroupManager.asmx", "GetAllUsergroupNameGuidList", "<attributes />"));
 			Assert.Contains("<AddEmailAddressToNotificationListResponse", client.Soap("/WebServices/NotificationManager.asmx", "AddEmailAddressToNotificationList",
 				"<attributes /><emailAddress>notify@" + SMTPSite.LocalDomain + "</emailAddress><usergroupID>" + PluginUsergroupConstants.DEFAULT_USERGROUPID + "</usergroupID>"));
+
+			// 064's generated list of the web services (WebServices/WebServiceList.aspx) names them with their methods
+			Assert.Matches("UserGroupManager.*GetAllUsergroupNameGuidList", SignedIn().Get("/WebServices/WebServiceList.aspx"));
 		}
 
 		[Fact]
@@ -167,6 +170,13 @@ namespace PellaLor.Tests.SMTPEditionSite
 			client.PostBack("/Policies.aspx", page, "_btnAddNewMailFilter", new Dictionary<string, string> { { "_ddlAddNewMailFilter", filter } },
 				new Dictionary<string, string>(), out body, out location);
 			Assert.Contains("Percentage of capitalized words", body);
+		}
+
+		[Fact]
+		public void TheHostedUserGroupPageShowsTheUserGroupsTimeZone()
+		{
+			// 064's generated user group page of the hosted folder: the default user group's time zone
+			Assert.Contains("(GMT+04:30) Kabul", SignedIn().Get("/Hosted/AdministrationUsergroup.aspx"));
 		}
 
 		[Fact]

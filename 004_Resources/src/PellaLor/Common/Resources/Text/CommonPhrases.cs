@@ -534,7 +534,9 @@ namespace PellaLor.Common.Resources.Text
             { 477, "The service is not running" },
             { 478, "Global administration" },
             // the mark of a filter on a trial licence in the SMTP site's filter list (WebPhraseTypeEnum)
-            { 479, "Trial" }
+            { 479, "Trial" },
+            // the warning of the SMTP site's hosted product keys page (CommonPhrasesEnum): company, two breaks, the link to sales
+            { 480, "Every product key type licensed to this user group by {0} is used up.{1}{2}Contact {3}{4}{5} sales for more product keys." }
         };
 
         /// <summary>
