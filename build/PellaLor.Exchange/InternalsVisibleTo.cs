@@ -4,3 +4,5 @@
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Tests")]
 // (issue 16) and the transport agents (060) reach its internal configuration and toolbar mail handler
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Exchange.Platform.Exchange.Transport")]
+// (issue 16) and the OWA toolbar (061/062) reads the product's own account (SystemUserAccount) for its COM+ identity
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Exchange.Toolbar.OWA")]

@@ -34,6 +34,7 @@ namespace PellaLor.Common.Net.Http
 		public static readonly HttpErrorCodeEnum Found = new HttpErrorCodeEnum(302, "Found");
 		public static readonly HttpErrorCodeEnum See_Other = new HttpErrorCodeEnum(303, "See Other");
 		public static readonly HttpErrorCodeEnum Not_Modified = new HttpErrorCodeEnum(304, "Not Modified");
+		public static readonly HttpErrorCodeEnum NotModified = Not_Modified;
 		public static readonly HttpErrorCodeEnum Use_Proxy = new HttpErrorCodeEnum(305, "Use Proxy");
 		/// <summary>
 		/// 306 is not defined, so the redirection codes jump from Use_Proxy to 307.

@@ -6,11 +6,9 @@ namespace PellaLor.Exchange.Toolbar.OWA.Diagnostics
 	using System.Runtime.InteropServices;
 
 	using PellaLor.Common;
-	using PellaLor.Common.Constants;
 	using PellaLor.Common.Datatypes;
 	using PellaLor.Common.Diagnostics;
 	using PellaLor.Common.License;
-	using PellaLor.Common.Modules;
 	using PellaLor.Common.IO;
 	using PellaLor.Common.Net.Mail;
 	using PellaLor.Common.Plugin.v1;

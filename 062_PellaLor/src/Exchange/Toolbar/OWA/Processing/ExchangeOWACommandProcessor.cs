@@ -17,6 +17,7 @@ using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.OWA.v1.IPC.Comma
 using PellaLor.Exchange.Toolbar.OWA.ISAPI.Interop;
 using PellaLor.Exchange.Toolbar.OWA.Processing.Microsoft_Exchange_Security_Authorization;
 using PellaLor.Exchange.Toolbar.OWA.Resources;
+using ResourcePathDefinitions = PellaLor.Exchange.Toolbar.OWA.Resources.ResourcePathDefinitions;
 
 namespace PellaLor.Exchange.Toolbar.OWA.Processing
 {

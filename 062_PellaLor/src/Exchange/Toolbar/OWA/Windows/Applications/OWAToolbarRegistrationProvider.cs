@@ -70,7 +70,7 @@ namespace PellaLor.Exchange.Toolbar.OWA.Windows.Applications
         int locallyUniqueID = this.LanguageID;
         this.LanguageID = 0x809;
         string name = this.ApplicationName;
-        string applicationType = this.ApplicationType;
+        string applicationType = this.ApplicationType.ToString();
         this.Started = true;
         // With _isLinking true, ExecuteConsoleApplication skips all work and returns 0, so this
         // call only runs the base class start-up path.
