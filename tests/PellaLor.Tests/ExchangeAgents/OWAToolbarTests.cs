@@ -23,7 +23,7 @@ namespace PellaLor.Tests.ExchangeAgents
 			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ExchangeServiceTests).TypeHandle);
 		}
 
-		[Fact(Skip = "not yet: the web server answers ASP.NET's 404 for the stand-in's /owa/default.aspx in the installation's App folder (shift ended)")]
+		[Fact]
 		public void TheModuleAddsTheToolbarToOWAsPageAndAnswersItsCommandsThroughTheToolbarService()
 		{
 			using (LdapServer directory = new LdapServer(LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")))
@@ -48,7 +48,7 @@ namespace PellaLor.Tests.ExchangeAgents
 				try
 				{
 					TestEnvironment.WaitUntilListening(webserver, "SFW3C", port);
-					string site = "http://127.0.0.1:" + port + "/owa/";
+					string site = "http://127.0.0.1:" + port + "/";
 
 					// the start page gets the toolbar's script, for Exchange 2016, before the end of its head
 					Assert.Contains("<title>Outlook Web App</title><script type=\"text/javascript\" src=\"toolbar.semowa?cmd=12&exver=2016\"></script></head><body>Mail of S-1-5-21-7-1001",

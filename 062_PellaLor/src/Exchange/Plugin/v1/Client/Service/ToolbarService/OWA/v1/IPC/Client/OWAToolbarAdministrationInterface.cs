@@ -41,11 +41,12 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.OWA.v1.IPC.C
         
         /// <summary>
         /// RemoteInvoke wraps the remote call. Callers cast the result with "as", so a reply of the
-        /// wrong type becomes null rather than an exception.
+        /// wrong type becomes null rather than an exception. The call names the plug-ins' remoting interface, which the
+        /// service's administration object implements (the remoting server checks the interface a call names).
         /// </summary>
         public object PluginMethodInvocation(System.Guid moduleGUID, string methodName, object[] parameters, bool returnValueExpected)
         {
-            return RemoteInvoke(StrongIPCClientInteractionRemoteObject.PluginMethodInvocation, moduleGUID, methodName, parameters, returnValueExpected);
+            return RemoteInvoke(((PellaLor.Common.Plugin.v1.IPluginRemoting)StrongIPCClientInteractionRemoteObject).PluginMethodInvocation, moduleGUID, methodName, parameters, returnValueExpected);
         }
         
         #endregion
