@@ -36,6 +36,7 @@ namespace PellaLor.Tests.SMTPEditionSite
 		public const string AdministratorPassword = "Secret-4711";
 		public const string InboundConnector = "Inbound of the site test";
 		public const string OutboundConnector = "Outbound of the site test";
+		public const string LocalDomain = "local.test";
 
 		public readonly string Root = Path.Combine(Path.GetTempPath(), "smtpsite-" + Guid.NewGuid().ToString("N"));
 		public readonly int WebPort = TestEnvironment.FreePort();
@@ -62,7 +63,11 @@ namespace PellaLor.Tests.SMTPEditionSite
 				File.WriteAllText(Path.Combine(Root, "db", "Configuration", "SharedConfiguration.xml"),
 					"<?xml version=\"1.0\"?><Root><Webserver><NetworkInterface>127.0.0.1</NetworkInterface><Port>" + WebPort
 					+ "</Port><SecurityType>1</SecurityType></Webserver><LogSettings><ExceptionLog><Enabled>true</Enabled><LogType>8</LogType><LogLevel>0</LogLevel>"
-					+ "</ExceptionLog></LogSettings></Root>");
+					+ "</ExceptionLog></LogSettings>"
+					// the web services enabled without security, as the web-service security tool saves them
+					+ "<WebServiceSecurity>" + String.Concat(Array.ConvertAll(new[] { "TokenProvider", "MailboxManager", "UserGroupManager", "NotificationManager" },
+						name => "<WebServiceSecuritySettings><Name>" + name + "</Name><Enabled>true</Enabled><SecurityType>0</SecurityType></WebServiceSecuritySettings>"))
+					+ "</WebServiceSecurity></Root>");
 				string installationKey = Path.Combine(Root, "registry", "LocalMachine", "software", "pellalor enterprise", "exchange", "installation");
 				Directory.CreateDirectory(installationKey);
 				File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + IpcPort + "</value></values>");
@@ -85,11 +90,14 @@ namespace PellaLor.Tests.SMTPEditionSite
 					// the connectors, as the routing page saves them: the inbound one SYNENOR listens on and the local domain's
 					RoutingList routings = new RoutingList();
 					routings.Add(SYNENORDatabase.Route(InboundConnector, RoutingTypeEnum.Inbound, TestEnvironment.FreePort(), null));
-					routings.Add(SYNENORDatabase.Route(OutboundConnector, RoutingTypeEnum.Outbound, TestEnvironment.FreePort(), "local.test"));
+					routings.Add(SYNENORDatabase.Route(OutboundConnector, RoutingTypeEnum.Outbound, TestEnvironment.FreePort(), LocalDomain));
 					dataManager.SetConfigurationValue("Routings", "RoutingList", routings);
 					dataManager.SetUserInformation(new DatabaseDirectoryUser(Guid.NewGuid(), AdministratorName, AdministratorName,
-						Hashing.SHA256Hash(AdministratorPassword), "administrator@local.test", new string[0], PluginUsergroupConstants.DEFAULT_USERGROUPID,
+						Hashing.SHA256Hash(AdministratorPassword), "administrator@" + LocalDomain, new string[0], PluginUsergroupConstants.DEFAULT_USERGROUPID,
 						UserStateEnum.FilterEnabled, UserTypeEnum.User, Guid.Empty, Guid.Empty, 2057, SecurityTypeEnum.SolutionAdministration));
+					// the local domain, in the default user group, as the mailboxes page saves it
+					dataManager.SetDomainInformation(new Domain(Guid.NewGuid(), LocalDomain, DomainTypeEnum.KnownMailboxes, Guid.Empty, DateTime.MinValue,
+						PluginUsergroupConstants.DEFAULT_USERGROUPID));
 				});
 
 				Start("mono", "LicenseServer.exe " + licenseServerPort);
@@ -209,6 +217,37 @@ namespace PellaLor.Tests.SMTPEditionSite
 				body = reader.ReadToEnd();
 				location = response.Headers["Location"];
 				return response.StatusCode;
+			}
+		}
+
+		/// <summary>Calls a method of a web service of the site over SOAP, its parameters as the body's XML: the answer's text.</summary>
+		public string Soap(string path, string method, string parameters)
+		{
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + _site.WebPort + path);
+			request.Method = "POST";
+			request.KeepAlive = false;
+			request.ContentType = "text/xml; charset=utf-8";
+			request.Headers["SOAPAction"] = "\"PellaLor.SMTP.Administration/" + method + "\"";
+			byte[] bytes = Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><"
+				+ method + " xmlns=\"PellaLor.SMTP.Administration\">" + parameters + "</" + method + "></soap:Body></soap:Envelope>");
+			using (Stream stream = request.GetRequestStream())
+			{
+				stream.Write(bytes, 0, bytes.Length);
+			}
+			HttpWebResponse response;
+			try
+			{
+				response = (HttpWebResponse)request.GetResponse();
+			}
+			catch (WebException e)
+			{
+				// a SOAP fault: the service's message
+				response = (HttpWebResponse)e.Response;
+			}
+			using (response)
+			using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+			{
+				return reader.ReadToEnd();
 			}
 		}
 
