@@ -328,7 +328,7 @@ namespace PellaLor.SMTP.Administration
                                                                pluginService.ModuleGUID,
                                                                pluginService.IsStarted,
                                                                System.Reflection.Assembly.GetAssembly(pluginService.GetType()).Location,
-                                                               null,
+                                                               GetPluginServiceAdministrationTypeName(pluginService),
                                                                Convert.ToByte(pluginService.PluginOrder),
                                                                PluginCertificationManager.Current.IsCertified(pluginService),
                                                                pluginService is ISystemPlugin,
@@ -368,6 +368,25 @@ namespace PellaLor.SMTP.Administration
                 LogException(ex);
             }
             return data;
+        }
+
+        /// <summary>
+        /// The type name of a plug-in service's administration control, which the site's plug-ins page lists the service by
+        /// and creates the control from (in the service's assembly). PluginAdmin only says that there is one: the control
+        /// is the PluginServiceAdministration of the service's assembly that bears the service's name (UsergroupDataChecker-
+        /// Service: UsergroupDataCheckerAdministration, Pop3ConnectorService: Pop3ConnectorAdministration); null if none.
+        /// </summary>
+        private static string GetPluginServiceAdministrationTypeName(IPluginService pluginService)
+        {
+            string name = System.Text.RegularExpressions.Regex.Replace(pluginService.GetType().Name, "Service$", String.Empty);
+            Type[] types;
+            try { types = pluginService.GetType().Assembly.GetTypes(); }
+            catch (System.Reflection.ReflectionTypeLoadException ex) { types = ex.Types; }
+            foreach (Type type in types)
+                if (pluginService.PluginAdmin && type != null && !type.IsAbstract && type.Name.StartsWith(name, StringComparison.Ordinal) &&
+                    typeof(PellaLor.Common.Plugin.v1.Client.Web.Controls.PluginServiceAdministration).IsAssignableFrom(type))
+                    return type.FullName;
+            return null;
         }
 
         /// <summary>

@@ -173,6 +173,24 @@ namespace PellaLor.Tests.SMTPEditionSite
 		}
 
 		[Fact]
+		public void ThePluginsPageListsTheServicesPluginServices()
+		{
+			// the plug-in services SYNENOR holds with an administration control of their own (the POP3 connector of
+			// PellaLor.Common.dll), each with its button to configure it
+			SMTPSiteClient client = SignedIn();
+			string page = client.Get("/Plugins.aspx");
+			Assert.Contains("PellaLor POP3 Connector", page);
+			Assert.Contains("alt=\"Configure service\"", page);
+
+			// the button opens the service's dialog with the control the administration type name names (its tabs)
+			string body, location;
+			string button = Regex.Match(page, "__doPostBack\\('[^']*\\$(_repPluginServices\\$ctl\\d+\\$ctl\\d+)'[^>]*><img id=\"\\w+\" src=\"[^\"]*\" border=\"0\" alt=\"Configure service\"").Groups[1].Value;
+			client.PostBack("/Plugins.aspx", page, button, new Dictionary<string, string>(), new Dictionary<string, string>(), out body, out location);
+			Assert.Contains("Configure Plugin Service", body);
+			Assert.Contains("Mailboxes", body);
+		}
+
+		[Fact]
 		public void TheHostedUserGroupPageShowsTheUserGroupsTimeZone()
 		{
 			// 064's generated user group page of the hosted folder: the default user group's time zone
