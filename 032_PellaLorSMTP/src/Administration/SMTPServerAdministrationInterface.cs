@@ -1262,6 +1262,12 @@ namespace PellaLor.SMTP.Administration
                                 ((IPluginConfigurable)mailFilter).SetSettings(settings);
                             }
                         }
+
+                        // the changed settings are written back into the stored policy list and saved, as the filter order is
+                        // (the site and the next start read the policy from the list)
+                        PolicySettingsListEx policyList = PolicyManager.Current.GetPolicyList();
+                        ((Policy)policy).UpdatePolicyInPolicyList(policyList);
+                        PolicyManager.Current.SetPolicyList(policyList);
                     }
                 }
             }

@@ -191,6 +191,27 @@ namespace PellaLor.Tests.SMTPEditionSite
 		}
 
 		[Fact]
+		public void AFilterSavedOnThePoliciesPageStandsInTheServicesPolicy()
+		{
+			// a filter to add, saved in its dialog with its settings: the service sets them on the policy's new filter and
+			// writes the policy back into its policy list
+			SMTPSiteClient client = SignedIn();
+			string page = client.Get("/Policies.aspx");
+			// (the first of the two content filters: the Caps Lock filter is the other policies test's)
+			string filter = Regex.Match(page, "<option value=\"([^\"]+)\">PellaLor Content Filter</option>").Groups[1].Value;
+			string dialog, body, location;
+			client.PostBack("/Policies.aspx", page, "_btnAddNewMailFilter", new Dictionary<string, string> { { "_ddlAddNewMailFilter", filter } },
+				new Dictionary<string, string>(), out dialog, out location);
+			Assert.Contains("Content filter is enabled", dialog);
+			client.PostBack("/Policies.aspx", dialog, "_btnSaveChanges", new Dictionary<string, string>(), new Dictionary<string, string>(), out body, out location);
+
+			// the policy read again from the service: the filter stands in its filter list and is no more offered to add
+			page = client.Get("/Policies.aspx");
+			Assert.Contains("Filters e-mails based on content", page);
+			Assert.DoesNotContain("<option value=\"" + filter + "\"", page);
+		}
+
+		[Fact]
 		public void TheHostedUserGroupPageShowsTheUserGroupsTimeZone()
 		{
 			// 064's generated user group page of the hosted folder: the default user group's time zone

@@ -16,7 +16,7 @@ namespace PellaLor.Common.Plugin.v1.Client
     /// the host call the plug-in's methods by name (only those marked with
     /// <see cref="PluginMethodInvokeTypeAttribute"/>).
     /// </summary>
-    public abstract class DistributedPlugin<TSETTINGS> : ExDisposable, IDistributedPlugin<TSETTINGS>
+    public abstract class DistributedPlugin<TSETTINGS> : ExDisposable, IDistributedPlugin<TSETTINGS>, IPluginConfigurable
         where TSETTINGS : class, ISettings
     {
         #region Private member variables
@@ -152,6 +152,10 @@ namespace PellaLor.Common.Plugin.v1.Client
                 _syncObject.ReleaseWriterLock();
             }
         }
+
+        // the settings as plain ISettings, as the SMTP edition's administration (032) reads and sets a policy's filters and actions
+        ISettings IPluginConfigurable.GetSettings() { return GetSettings(); }
+        void IPluginConfigurable.SetSettings(ISettings settings) { SetSettings((TSETTINGS)settings); }
 
         /// <summary>
         /// The settings the plug-in uses while none have been set.
