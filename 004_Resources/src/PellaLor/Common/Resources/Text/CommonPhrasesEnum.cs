@@ -11,6 +11,6 @@ namespace PellaLor.Common.Resources.Text
         // that every product key type of a user group is used up
         public const int ButtonUpdate = 171;
         public const int ButtonsControlPageInfoText = 59;
-        public const int DescriptionWarningAllProductKeyLicenceTypesAreOverused = 481;
+        public const int DescriptionWarningAllProductKeyLicenceTypesAreOverused = 480;
     }
 }

@@ -18,7 +18,7 @@ namespace PellaLor.Common.Resources.Text
     public static class WebPhraseTypeEnum
     {
         public const int BTN_Change = 225;
-        public const int SMTPPlugin_TrialMode = 480;
+        public const int SMTPPlugin_TrialMode = 481;
     }
 
     /// <summary>
