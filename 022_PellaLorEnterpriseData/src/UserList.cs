@@ -47,6 +47,10 @@ namespace PellaLor.Enterprise.Data
 				Columns.Add("MailboxType", typeof(long));
 				Columns.Add("UserGroupID", typeof(long));
 				Columns.Add("AccountDisabled", typeof(bool));
+				// (issue 18) the names the site's mailbox grid and user dialogs (045) read the address-list visibility and the
+				// mailbox address under
+				Columns.Add("IsHidden", typeof(bool), "HideFromAddressList");
+				Columns.Add("PrimaryEmail", typeof(string), "Email");
 			}
 
 			public UserRow AddUserRow(string uid, string username, string fullname, string email, bool filterEnabled, bool toolbarEnabled, bool antivirusEnabled, string smtpAddresses, bool hideFromAddressList, long userType, long mailboxType, long userGroupID, bool accountDisabled)

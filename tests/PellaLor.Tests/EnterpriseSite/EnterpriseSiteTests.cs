@@ -87,6 +87,36 @@ namespace PellaLor.Tests.EnterpriseSite
 		}
 
 		/// <summary>
+		/// The older line's policy and mailbox dialogs, opened through PellaLor.axd with the addresses their open buttons
+		/// encrypt, show a signed-in administrator what the service holds: the user group dialog (DialogConfigureUserGroupPage)
+		/// its default user group, the user dialog (DialogChooseUserPage) the mailboxes of its directory.
+		/// </summary>
+		[Fact]
+		public void ThePolicyAndMailboxDialogsShowWhatTheServiceHolds()
+		{
+			string alice = LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")
+				.Replace("\n\n", "\nuserPassword: Secret1\n\n");
+			using (LdapServer directory = new LdapServer(alice))
+			using (EnterpriseInstallation service = new EnterpriseInstallation(directory.Server))
+			using (EnterpriseSiteInstallation site = new EnterpriseSiteInstallation())
+			{
+				int enginePort = TestEnvironment.FreePort();
+				site.ConnectToService(service.Root, enginePort);
+				service.Start();
+				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(enginePort)), service.ExceptionLog);
+				site.Start();
+				string page, answer;
+				Assert.Equal(HttpStatusCode.OK, site.Get("/SecurityLogin.aspx?ReturnUrl=%2fAdministrationDetails.aspx", out page));
+				Assert.Equal(HttpStatusCode.Found, site.Post("/SecurityLogin.aspx?ReturnUrl=%2fAdministrationDetails.aspx", page, "_txtUsername=alice&_txtPassword=Secret1&_txtDomain=corp&_btnLogin=Login", out answer));
+
+				Assert.Equal(HttpStatusCode.OK, site.Get(PellaLor.Common.Security.Cryptography.EncryptUrl("/PellaLor.axd?PellaLor=DialogConfigureUserGroupPage&usergroupID=-1&CreateNewUserGroup=False"), out page));
+				Assert.Contains("Configure solution : Default", page);
+				Assert.Equal(HttpStatusCode.OK, site.Get(PellaLor.Common.Security.Cryptography.EncryptUrl("/PellaLor.axd?PellaLor=DialogChooseUserPage&userGroupID=-1"), out page));
+				Assert.Matches("alice\\s*</td>.*Alice Smith", page.Replace("\n", " "));
+			}
+		}
+
+		/// <summary>
 		/// The SEM toolbar's settings of the filter page (FilterToolbar), changed by a signed-in administrator through the
 		/// site, reach the service: its user group's configuration in the database holds the new message, and the logo
 		/// uploaded through the page's dialog (PellaLor.axd), which hands its result back to the page, its image file.
