@@ -837,7 +837,8 @@ namespace PellaLor.SMTP.Administration
         /// </summary>
         protected override void SetPageAdministrationState (bool adminAllowed)
         {
-            if (this.CheckAccessAllowed ())
+            // the access check alone: CheckAccessAllowed sets the administration state again, which called this anew
+            if (this.CheckAccessAllowedInternal ())
             {
                 this._btnCreateNewPolicy.Enabled = adminAllowed;
 
@@ -999,7 +1000,7 @@ namespace PellaLor.SMTP.Administration
                         // ordering, or allowed filters can be missed.
                         if (Array.BinarySearch<Guid>(ug.PluginsAllowed, f.FilterGUID) > -1)
                         {
-                            CustomPluginAdministration userControl = null;
+                            CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings> userControl = null;
 
                             // A plugin control is built only to read its display name, then
                             // disposed. Filters without an admin control are left out.

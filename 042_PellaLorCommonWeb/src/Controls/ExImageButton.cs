@@ -323,6 +323,15 @@ namespace PellaLor.Common.Web.Controls
 			}
 		}
 
+		/// <summary>
+		/// Whether the button stands for the item that is chosen (the SMTP site's policy list marks the stored policy's).
+		/// </summary>
+		public bool Selected
+		{
+			get { return ViewState["Selected"] != null && (bool)ViewState["Selected"]; }
+			set { ViewState["Selected"] = value; }
+		}
+
 		private bool ViewStateShowWaitDialog
 		{
 			get 
@@ -502,7 +511,9 @@ namespace PellaLor.Common.Web.Controls
 				_jsOutput = String.Format(preLoadImageJS, srcUrl);
 				_output = String.Format("<img src=\"{0}\" border=\"0\"{1}>", srcUrl, alignAttrStr);
 				ExImageButton._imgSrcToPreLoad.Add(srcUrl);
-				ExImageButton._imgIDsToPreLoad[ID] = srcUrl;
+				// a button without an ID of its own (018's plug-in service list) has none before its client ID is asked for,
+				// which the disabled button's markup never does: the key is its client ID then
+				ExImageButton._imgIDsToPreLoad[ID ?? ClientID] = srcUrl;
 				return;
 			}
 			

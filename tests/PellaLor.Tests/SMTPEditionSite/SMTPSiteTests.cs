@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Text.RegularExpressions;
+using PellaLor.Common.Plugin.v1.UserDirectory;
 using Xunit;
 
 namespace PellaLor.Tests.SMTPEditionSite
@@ -80,6 +82,140 @@ namespace PellaLor.Tests.SMTPEditionSite
 			Assert.Matches("(?s)<ActivityLog>((?!</ActivityLog>).)*<Enabled>True</Enabled>",
 				File.ReadAllText(Path.Combine(_site.Root, "db", "Configuration", "SharedConfiguration.xml")));
 			Assert.Matches("_chkActivityLogEnabled\"[^>]*checked", SignedIn().Get("/AdministrationLogging.aspx"));
+		}
+
+		[Fact]
+		public void TheMailboxesPageShowsTheServicesMailboxesAndDomainsAndSavesANewDomainInTheService()
+		{
+			// the mailboxes of the default user group and its domains (the second tab), as SYNENOR holds them
+			SMTPSiteClient client = SignedIn();
+			Assert.Contains("administrator@" + SMTPSite.LocalDomain, client.Get("/Mailboxes.aspx"));
+			string page = client.Get("/Mailboxes.aspx?tabID=1");
+			Assert.Contains(">" + SMTPSite.LocalDomain + "<", page);
+
+			// a new domain: the dialog refuses a name that is no domain, and saves a valid one
+			string body, location;
+			client.PostBack("/Mailboxes.aspx", page, "_btnCreateNewDomain", new Dictionary<string, string>(), new Dictionary<string, string>(), out body, out location);
+			client.PostBack("/Mailboxes.aspx", body, "_btnSaveChanges", new Dictionary<string, string> { { "_txtDomain", "no domain" } }, new Dictionary<string, string>(), out body, out location);
+			Assert.Contains("Please enter a valid domain name", body);
+			client.PostBack("/Mailboxes.aspx", body, "_btnSaveChanges", new Dictionary<string, string> { { "_txtDomain", "new.test" } }, new Dictionary<string, string>(), out body, out location);
+
+			// SYNENOR holds it: another browser sees it in the default user group's domains
+			Assert.Contains(">new.test<", SignedIn().Get("/Mailboxes.aspx?tabID=1"));
+		}
+
+		[Fact]
+		public void TheProductKeysPageShowsNoKeyAndTheLicencePopUpWhenTheLicenceServerRefuses()
+		{
+			// SYNENOR's licence login was refused: no licence data, so no mailbox may be filtered and the pages show the
+			// pop-up of missing licence data; the administrator's mailbox is filtered
+			string page = SignedIn().Get("/AdministrationProductKeys.aspx");
+			string text = Regex.Replace(Regex.Replace(page, "<[^>]*>|&nbsp;", " "), "\\s+", " ");
+			Assert.Contains("Mailboxes allowed with active product keys: 0 Active mailboxes filtered: 1 ", text);
+			Assert.Contains("A possible network connection problem has been detected.", page);
+		}
+
+		[Fact]
+		public void TheAboutPageShowsTheCopyrightAndTheServicesLicenceTexts()
+		{
+			// the copyright text with its values, and the licence texts of the outside code SYNENOR names
+			string page = SignedIn().Get("/HelpAbout.aspx");
+			Assert.Contains("(c) 2008-" + DateTime.Now.Year + " PellaLor ApS - All rights reserved<br/><br/>", page);
+			Assert.Contains("This product uses the Blowery HttpCompress library", page);
+		}
+
+		[Fact]
+		public void TheWebServicesAnswerWithoutASignIn()
+		{
+			// each web service the security settings enable (WebServices/, open to every caller), with one of its calls:
+			// a new token's authorization strings from SYNENOR's secure word,
+			SMTPSiteClient client = new SMTPSiteClient(_site);
+			string body, location;
+			Assert.Equal(HttpStatusCode.OK, client.Send("/WebServices/TokenProvider.asmx/GetAuthorizationStrings", null, out body, out location));
+			Assert.Matches("(?s)<ArrayOfString[^>]*>\\s*<string>[0-9A-F]+</string>\\s*<string>[0-9A-F]+</string>\\s*</ArrayOfString>", body);
+			// the languages of mailboxes, SYNENOR's user groups, and an address subscribed to a user group's notifications
+			Assert.Matches("<GetAllLanguageIDsResult>.*<int>2057</int>", client.Soap("/WebServices/MailboxManager.asmx", "GetAllLanguageIDs", "<attributes />"));
+			Assert.Contains("<Second>" + PluginUsergroupConstants.DEFAULT_USERGROUPID + "</Second>",
+				client.Soap("/WebServices/UserGroupManager.asmx", "GetAllUsergroupNameGuidList", "<attributes />"));
+			Assert.Contains("<AddEmailAddressToNotificationListResponse", client.Soap("/WebServices/NotificationManager.asmx", "AddEmailAddressToNotificationList",
+				"<attributes /><emailAddress>notify@" + SMTPSite.LocalDomain + "</emailAddress><usergroupID>" + PluginUsergroupConstants.DEFAULT_USERGROUPID + "</usergroupID>"));
+
+			// 064's generated list of the web services (WebServices/WebServiceList.aspx) names them with their methods
+			Assert.Matches("UserGroupManager.*GetAllUsergroupNameGuidList", SignedIn().Get("/WebServices/WebServiceList.aspx"));
+		}
+
+		[Fact]
+		public void TheAdvancedPageShowsTheServicesUserDirectoryAndTheSupportPageItsContacts()
+		{
+			// 064's generated advanced page: SYNENOR's user directory (its database), its default language
+			SMTPSiteClient client = SignedIn();
+			string page = client.Get("/AdministrationAdvanced.aspx");
+			Assert.Matches("value=\"_rdbDatabaseUserDirectory\" checked=\"checked\"", page);
+			Assert.Matches("value=\"2057\" checked=\"checked\"", page);
+			Assert.Contains("Contact PellaLor support", client.Get("/HelpSupport.aspx"));
+		}
+
+		[Fact]
+		public void ThePoliciesPageShowsTheServicesPolicyAndOpensAFiltersOwnAdministration()
+		{
+			// 064's generated policies page: SYNENOR's default policy and the mail filters of its plug-ins to add
+			SMTPSiteClient client = SignedIn();
+			string page = client.Get("/Policies.aspx");
+			Assert.Contains("Current policy :: Default policy", page);
+			string filter = Regex.Match(page, "<option value=\"([^\"]+)\">PellaLor Caps Lock Filter</option>").Groups[1].Value;
+
+			// a filter to add: the filter dialog shows the plug-in's own administration control (a generic
+			// MailFilterAdministration of the plug-in's assembly) with its settings
+			string body, location;
+			client.PostBack("/Policies.aspx", page, "_btnAddNewMailFilter", new Dictionary<string, string> { { "_ddlAddNewMailFilter", filter } },
+				new Dictionary<string, string>(), out body, out location);
+			Assert.Contains("Percentage of capitalized words", body);
+		}
+
+		[Fact]
+		public void ThePluginsPageListsTheServicesPluginServices()
+		{
+			// the plug-in services SYNENOR holds with an administration control of their own (the POP3 connector of
+			// PellaLor.Common.dll), each with its button to configure it
+			SMTPSiteClient client = SignedIn();
+			string page = client.Get("/Plugins.aspx");
+			Assert.Contains("PellaLor POP3 Connector", page);
+			Assert.Contains("alt=\"Configure service\"", page);
+
+			// the button opens the service's dialog with the control the administration type name names (its tabs)
+			string body, location;
+			string button = Regex.Match(page, "__doPostBack\\('[^']*\\$(_repPluginServices\\$ctl\\d+\\$ctl\\d+)'[^>]*><img id=\"\\w+\" src=\"[^\"]*\" border=\"0\" alt=\"Configure service\"").Groups[1].Value;
+			client.PostBack("/Plugins.aspx", page, button, new Dictionary<string, string>(), new Dictionary<string, string>(), out body, out location);
+			Assert.Contains("Configure Plugin Service", body);
+			Assert.Contains("Mailboxes", body);
+		}
+
+		[Fact]
+		public void AFilterSavedOnThePoliciesPageStandsInTheServicesPolicy()
+		{
+			// a filter to add, saved in its dialog with its settings: the service sets them on the policy's new filter and
+			// writes the policy back into its policy list
+			SMTPSiteClient client = SignedIn();
+			string page = client.Get("/Policies.aspx");
+			// (the first of the two content filters: the Caps Lock filter is the other policies test's)
+			string filter = Regex.Match(page, "<option value=\"([^\"]+)\">PellaLor Content Filter</option>").Groups[1].Value;
+			string dialog, body, location;
+			client.PostBack("/Policies.aspx", page, "_btnAddNewMailFilter", new Dictionary<string, string> { { "_ddlAddNewMailFilter", filter } },
+				new Dictionary<string, string>(), out dialog, out location);
+			Assert.Contains("Content filter is enabled", dialog);
+			client.PostBack("/Policies.aspx", dialog, "_btnSaveChanges", new Dictionary<string, string>(), new Dictionary<string, string>(), out body, out location);
+
+			// the policy read again from the service: the filter stands in its filter list and is no more offered to add
+			page = client.Get("/Policies.aspx");
+			Assert.Contains("Filters e-mails based on content", page);
+			Assert.DoesNotContain("<option value=\"" + filter + "\"", page);
+		}
+
+		[Fact]
+		public void TheHostedUserGroupPageShowsTheUserGroupsTimeZone()
+		{
+			// 064's generated user group page of the hosted folder: the default user group's time zone
+			Assert.Contains("(GMT+04:30) Kabul", SignedIn().Get("/Hosted/AdministrationUsergroup.aspx"));
 		}
 
 		[Fact]
