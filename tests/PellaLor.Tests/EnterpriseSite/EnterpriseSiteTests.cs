@@ -80,6 +80,10 @@ namespace PellaLor.Tests.EnterpriseSite
 				Assert.Contains("CORP.TEST", answer);
 				Assert.Equal(HttpStatusCode.OK, site.Get("/AdministrationStorage.aspx", out answer));
 				Assert.Contains("SQLite Data Provider", answer);
+				// the product keys page that the licence pop-up links to: the service holds no key, its grid shows the header alone
+				Assert.Equal(HttpStatusCode.OK, site.Get("/ProductKeysView.aspx", out answer));
+				Assert.Matches("<table[^>]*_dgProductKeys[^>]*>\\s*<tr[^>]*>\\s*<td>Product key</td>(\\s*<td>[^<]*</td>){3}\\s*</tr>\\s*</table>", answer);
+				Assert.Contains("sfPopUpIDs.push('LicenseError')", answer);
 				// the logging page (its markup's control prefixes registered by the site) the service's error log settings
 				Assert.Equal(HttpStatusCode.OK, site.Get("/administration-logging.aspx", out answer));
 				Assert.Contains("name=\"ctl00$FormPlaceHolder$_chkErrorLogFile\" checked=\"checked\"", answer);
