@@ -188,6 +188,8 @@ namespace PellaLor.Tests.SMTPEditionSite
 			client.PostBack("/Plugins.aspx", page, button, new Dictionary<string, string>(), new Dictionary<string, string>(), out body, out location);
 			Assert.Contains("Configure Plugin Service", body);
 			Assert.Contains("Mailboxes", body);
+			// (the connector's mailbox list, which its control asks the service for, is read back after IPC)
+			Assert.DoesNotContain("constructor to deserialize", body);
 		}
 
 		[Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Runtime.Serialization;
 
 namespace PellaLor.Common.PluginService.Pop3Connector.Data.Schemas
 {
@@ -17,6 +18,13 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Data.Schemas
 			DataSetName = "UserList";
 			_user = new UserDataTable();
 			Tables.Add(_user);
+		}
+
+		// the list the connector's administration receives over IPC: its rows are read back into the typed table
+		private UserList(SerializationInfo info, StreamingContext context)
+			: this()
+		{
+			ReadXml(new System.IO.StringReader((string)info.GetValue("XmlDiffGram", typeof(string))), XmlReadMode.DiffGram);
 		}
 
 		/// <summary>
