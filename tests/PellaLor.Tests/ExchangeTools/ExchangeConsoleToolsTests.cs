@@ -4,9 +4,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Xml;
-using PellaLor.Common;
-using PellaLor.Common.Datatypes;
-using PellaLor.Exchange.Data;
 using PellaLor.Exchange.License;
 using Xunit;
 
@@ -21,12 +18,7 @@ namespace PellaLor.Tests.ExchangeTools
 	{
 		static ExchangeConsoleToolsTests()
 		{
-			// the edition's assembly lies in its own folder (bin/Exchange)
-			AppDomain.CurrentDomain.AssemblyResolve += delegate(object sender, ResolveEventArgs args)
-			{
-				string file = Path.Combine(TestEnvironment.BinPath, "Exchange", new System.Reflection.AssemblyName(args.Name).Name + ".dll");
-				return File.Exists(file) ? System.Reflection.Assembly.LoadFrom(file) : null;
-			};
+			ExchangeToolsInstallation.FindTheEdition();
 		}
 
 		[Theory]
@@ -164,42 +156,15 @@ namespace PellaLor.Tests.ExchangeTools
 			using (ExchangeToolsInstallation installation = new ExchangeToolsInstallation())
 			{
 				Guid engine = Guid.NewGuid();
-				WithStore(installation, store => store.SetCoreLoginID(engine, ExchangeCoreLoginTypeEnum.SEMEngine, 4711));
+				installation.WithStore(store => store.SetCoreLoginID(engine, ExchangeCoreLoginTypeEnum.SEMEngine, 4711));
 				string output;
 
 				Assert.Equal(0, installation.Run("DeleteAllCoreLogin", out output));
 
 				ulong account = 0;
 				DateTime lastUsed;
-				WithStore(installation, store => Assert.False(store.GetCoreLoginID(engine, ExchangeCoreLoginTypeEnum.SEMEngine, out account, out lastUsed)));
+				installation.WithStore(store => Assert.False(store.GetCoreLoginID(engine, ExchangeCoreLoginTypeEnum.SEMEngine, out account, out lastUsed)));
 				Assert.Contains("All core logins were deleted.", output);
-			}
-		}
-
-		/// <summary>
-		/// The edition's store (db/SQLite/sem.dat) of the installation, opened here as its programs open it (given as the
-		/// framework's data provider: the edition's assembly is found once the class has set its folder up).
-		/// </summary>
-		private static void WithStore(ExchangeToolsInstallation installation, Action<PellaLor.Common.Data.IDataProvider> action)
-		{
-			string originalDatabasePath = Configuration.DefaultDatabasePath;
-			string originalAssemblyPath = Configuration.AssemblyPath;
-			Configuration.DefaultDatabasePath = Path.Combine(installation.Root, "db", "SQLite");
-			Configuration.AssemblyPath = installation.Installation.Programs;
-#pragma warning disable 618
-			AppDomain.CurrentDomain.AppendPrivatePath("Exchange");
-#pragma warning restore 618
-			ExchangeDataManager store = new ExchangeDataManager();
-			try
-			{
-				action(store);
-			}
-			finally
-			{
-				ObjectContainer.RemoveSingleton<ExchangeDataManager>();
-				store.Dispose();
-				Configuration.DefaultDatabasePath = originalDatabasePath;
-				Configuration.AssemblyPath = originalAssemblyPath;
 			}
 		}
 	}

@@ -1,5 +1,9 @@
 using System;
 using System.IO;
+using PellaLor.Common;
+using PellaLor.Common.Datatypes;
+using PellaLor.Exchange.Data;
+using PellaLor.Exchange.UserDirectory.ActiveDirectory;
 using PellaLor.Tests.MailGatewayTools;
 
 namespace PellaLor.Tests.ExchangeTools
@@ -14,6 +18,21 @@ namespace PellaLor.Tests.ExchangeTools
 	{
 		public readonly GatewayToolsInstallation Installation = new GatewayToolsInstallation();
 
+		static ExchangeToolsInstallation()
+		{
+			// the edition's assembly lies in its own folder (bin/Exchange)
+			AppDomain.CurrentDomain.AssemblyResolve += delegate(object sender, ResolveEventArgs args)
+			{
+				string file = Path.Combine(TestEnvironment.BinPath, "Exchange", new System.Reflection.AssemblyName(args.Name).Name + ".dll");
+				return File.Exists(file) ? System.Reflection.Assembly.LoadFrom(file) : null;
+			};
+		}
+
+		/// <summary>Lets this process find the edition's assembly (a test class that names its types calls it first).</summary>
+		public static void FindTheEdition()
+		{
+		}
+
 		public ExchangeToolsInstallation()
 		{
 			Directory.Delete(Path.Combine(Installation.Programs, "Data"), true);
@@ -21,6 +40,9 @@ namespace PellaLor.Tests.ExchangeTools
 			foreach (string file in Directory.GetFiles(Installation.Programs, "PellaLor.Tests.*"))
 				File.Delete(file);
 			Installation.Environment["EXCHANGE_MANAGEMENT_SHELL_JOURNAL"] = Journal;
+			// the user's key store of this process, whose keys encrypt what the tests write into the store for the tools
+			if (System.Environment.GetEnvironmentVariable("HOME") != null)
+				Installation.Environment["HOME"] = System.Environment.GetEnvironmentVariable("HOME");
 		}
 
 		public string Root
@@ -55,6 +77,46 @@ namespace PellaLor.Tests.ExchangeTools
 					foreach (string file in Directory.GetFiles(folder))
 						text += File.ReadAllText(file);
 			return text;
+		}
+
+		/// <summary>
+		/// The edition's store (db/SQLite/sem.dat) of the installation, opened here as its programs open it (given as
+		/// the framework's data provider, so that the tests' methods name no type of the edition).
+		/// </summary>
+		public void WithStore(Action<PellaLor.Common.Data.IDataProvider> action)
+		{
+			string originalDatabasePath = Configuration.DefaultDatabasePath;
+			string originalAssemblyPath = Configuration.AssemblyPath;
+			Configuration.DefaultDatabasePath = Path.Combine(Root, "db", "SQLite");
+			Configuration.AssemblyPath = Installation.Programs;
+#pragma warning disable 618
+			AppDomain.CurrentDomain.AppendPrivatePath("Exchange");
+#pragma warning restore 618
+			ExchangeDataManager store = new ExchangeDataManager();
+			try
+			{
+				action(store);
+			}
+			finally
+			{
+				ObjectContainer.RemoveSingleton<ExchangeDataManager>();
+				store.Dispose();
+				Configuration.DefaultDatabasePath = originalDatabasePath;
+				Configuration.AssemblyPath = originalAssemblyPath;
+			}
+		}
+
+		/// <summary>The directory server (host:port) in the store's Active Directory settings, as the administration saves it.</summary>
+		public void SetDirectoryServer(string server)
+		{
+			WithStore(store =>
+			{
+				ExchangeActiveDirectoryUserDirectorySettings settings = new ExchangeActiveDirectoryUserDirectorySettings();
+				settings.AutoDetectSettings = false;
+				settings.LookupTrustedDomains = false;
+				settings.Server = server;
+				((ExchangeDataManager)store).SetConfigurationValue(@"UserDirectory\ActiveDirectory", "Settings", settings);
+			});
 		}
 
 		public void Dispose()

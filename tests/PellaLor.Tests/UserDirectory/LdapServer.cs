@@ -10,7 +10,8 @@ namespace PellaLor.Tests.UserDirectory
 	/// <summary>
 	/// An Active Directory of the test: OpenLDAP's slapd (Debian's package, which build.sh installs) on a free loopback
 	/// port, with its configuration and database in a folder of its own. Its schema holds the Active Directory attributes
-	/// the gateway's directory reads, its root DSE names the domain's naming contexts as a domain controller's does, and
+	/// the gateway's directory reads (and the containers and Exchange servers of the configuration that the Exchange
+	/// edition's server directory reads), its root DSE names the domain's naming contexts as a domain controller's does, and
 	/// anyone may read it.
 	/// </summary>
 	internal sealed class LdapServer : IDisposable
@@ -29,6 +30,12 @@ attributetype ( TestAD:7 NAME 'defaultNamingContext' EQUALITY distinguishedNameM
 attributetype ( TestAD:8 NAME 'configurationNamingContext' EQUALITY distinguishedNameMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.12 SINGLE-VALUE )
 attributetype ( TestAD:9 NAME 'rootDomainNamingContext' EQUALITY distinguishedNameMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.12 SINGLE-VALUE )
 objectclass ( TestAD:100 NAME 'user' SUP inetOrgPerson STRUCTURAL MAY ( objectGUID $ sAMAccountName $ userPrincipalName $ proxyAddresses $ mailNickname $ userAccountControl ) )
+attributetype ( TestAD:10 NAME 'objectCategory' EQUALITY caseIgnoreMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.15 SINGLE-VALUE )
+attributetype ( TestAD:11 NAME 'serverRole' EQUALITY integerMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.27 SINGLE-VALUE )
+attributetype ( TestAD:12 NAME 'networkAddress' EQUALITY caseIgnoreMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.15 )
+attributetype ( TestAD:13 NAME 'legacyExchangeDN' EQUALITY caseIgnoreMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.15 SINGLE-VALUE )
+objectclass ( TestAD:101 NAME 'container' SUP top STRUCTURAL MUST cn MAY ( objectCategory $ objectGUID ) )
+objectclass ( TestAD:102 NAME 'msExchExchangeServer' SUP top STRUCTURAL MUST cn MAY ( objectCategory $ name $ serverRole $ networkAddress $ serialNumber $ legacyExchangeDN $ distinguishedName ) )
 ";
 
 		private readonly string _folder = Path.Combine(Path.GetTempPath(), "ldap-" + Guid.NewGuid().ToString("N"));
