@@ -12,7 +12,7 @@ namespace PellaLor.Common.Windows.Controls
         /// <summary>
         /// Runs the method on the control's thread and waits for it.
         /// </summary>
-        public static void SyncInvoke(Control control, MethodInvoker method)
+        public static void SyncInvoke(this Control control, MethodInvoker method)
         {
             if (control == null || control.IsDisposed)
             {

@@ -75,7 +75,8 @@ namespace PellaLor.Tests.ExchangeTools
 			foreach (string folder in new[] { Path.Combine(Root, "Logs", kind), Path.Combine(Root, "Logs", "Exchange", kind) })
 				if (Directory.Exists(folder))
 					foreach (string file in Directory.GetFiles(folder))
-						text += File.ReadAllText(file);
+						using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+							text += reader.ReadToEnd();
 			return text;
 		}
 

@@ -43,6 +43,11 @@ namespace PellaLor.Common.Datatypes
 		/// </summary>
 		NotSpecified = Unknown,
 		/// <summary>
+		/// The name the Exchange integration manager (058) gives <see cref="Unknown"/>: the local Exchange server's
+		/// registration could not be retrieved.
+		/// </summary>
+		Null = Unknown,
+		/// <summary>
 		/// The name the queue decoder of 017 gives <see cref="Unknown"/>: neither kind of queue file is decided yet, so
 		/// both are searched.
 		/// </summary>

@@ -78,10 +78,10 @@ namespace PellaLor.Common.Diagnostics
 			catch (Exception){}
 			
 			// Dispose the resources
-			if (_dataLogger != null)
+			if (disposing && _dataLogger != null)
 			{
 				// Disposed only after the drain, because processing an item writes through this
-				// logger.
+				// logger. Not from the finalizer: the logger's file may be finalized already.
 				_dataLogger.Dispose();
 				_dataLogger = null;
 			}

@@ -216,7 +216,7 @@ namespace PellaLor.Exchange.Windows.Applications.SolutionConfiguration.ExchangeI
                 // stored domain matches.
                 String[] candidates = new String[] { Environment.UserDomainName, Environment.GetEnvironmentVariable("USERDOMAIN") };
 
-                string[] values = ActiveDirectoryHelper.GetDomainList();
+                string[] values = ActiveDirectoryHelper.GetDomainList().ToArray();
                 foreach (string value in values)
                 {
                     if (!String.IsNullOrEmpty(value))
