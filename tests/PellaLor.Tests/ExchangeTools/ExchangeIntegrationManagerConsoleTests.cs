@@ -15,7 +15,7 @@ namespace PellaLor.Tests.ExchangeTools
 	{
 		private const string Organisation = "CN=Microsoft Exchange,CN=Configuration," + LdapServer.NamingContext;
 
-		private static readonly string Directory =
+		internal static readonly string Directory =
 			"dn: CN=Configuration," + LdapServer.NamingContext + "\nobjectClass: container\ncn: Configuration\n\n" +
 			"dn: " + Organisation + "\nobjectClass: container\ncn: Microsoft Exchange\nobjectCategory: msExchConfigurationContainer\n\n" +
 			"dn: CN=Servers," + Organisation + "\nobjectClass: container\ncn: Servers\n\n" +
@@ -57,7 +57,7 @@ namespace PellaLor.Tests.ExchangeTools
 		/// An installation whose store names the directory server, whose logs are on and whose configuration file forces
 		/// EX1 as this machine's Exchange server.
 		/// </summary>
-		private static ExchangeToolsInstallation Installation(LdapServer directory)
+		internal static ExchangeToolsInstallation Installation(LdapServer directory)
 		{
 			ExchangeToolsInstallation installation = new ExchangeToolsInstallation();
 			installation.SetDirectoryServer(directory.Server);

@@ -120,6 +120,19 @@ namespace PellaLor.Tests.ExchangeTools
 			});
 		}
 
+		/// <summary>
+		/// Takes back what an edition's tool run in this process registered (its store, directory settings, Exchange
+		/// servers, service account and logs of the integration manager).
+		/// </summary>
+		public void ForgetTheEdition()
+		{
+			ObjectContainer.RemoveSingleton<ExchangeDataManager>();
+			ObjectContainer.RemoveSingleton<PellaLor.Enterprise.UserDirectory.IEnterpriseUserDirectorySettingsProvider>();
+			ObjectContainer.RemoveSingleton<PellaLor.Exchange.Platform.Exchange.Server.ServerDirectory>();
+			ObjectContainer.RemoveSingleton<PellaLor.Exchange.Security.SystemUserAccountProvider>();
+			ObjectContainer.RemoveSingleton<PellaLor.Exchange.Windows.Applications.SolutionConfiguration.Diagnostics.SolutionConfigurationFullLog>();
+		}
+
 		public void Dispose()
 		{
 			Installation.Dispose();
