@@ -107,7 +107,8 @@ namespace PellaLor.Exchange.Platform.Exchange.Server
                 // the directory can end up holding both kinds for the same server.
                 foreach (System.Net.IPAddress ip in (new IPConfig().IPAddresses))
                 {
-                    Uri powerShellUri = new Uri(string.Format("http://{0}/powershell", ip.ToString()));
+                    // (an IPv6 address stands in brackets in a URI; without them the URI throws and ends the server list's build)
+                    Uri powerShellUri = new Uri(string.Format("http://{0}/powershell", ip.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? "[" + ip + "]" : ip.ToString()));
                     PowerShellRegistrations.AddRegistration(new ExchangeServerPowerShellInstance(powerShellUri, true));
                     if (ActivityLog.Enabled)
                         ActivityLog.LogActivityEvent(ActivityTypeEnum.Unspecified, ActivityStatusEnum.Warning, "All Powershell website registrations failed ; created backup Powershell website registration using IP data " + powerShellUri.ToString());
