@@ -532,7 +532,13 @@ namespace PellaLor.Common.Resources.Text
             // the texts of the SMTP site's (018) service state and its user group dialog (CommonTextEnum)
             { 476, "The administration service does not answer" },
             { 477, "The service is not running" },
-            { 478, "Global administration" }
+            { 478, "Global administration" },
+            // the help link of the Enterprise pages' title control (045 ContentTitleControl, CommonPhrase)
+            { 479, "More information" },
+            // the mark of a filter on a trial licence in the SMTP site's filter list (WebPhraseTypeEnum)
+            { 480, "Trial" },
+            // the warning of the SMTP site's hosted product keys page (CommonPhrasesEnum): company, two breaks, the link to sales
+            { 481, "Every product key type licensed to this user group by {0} is used up.{1}{2}Contact {3}{4}{5} sales for more product keys." }
         };
 
         /// <summary>
