@@ -7,7 +7,7 @@ namespace PellaLor.Tests.ExchangeTools
 	/// <summary>
 	/// The Exchange integration manager's console (`SFService.exe StartApplication ExchangeIntegrationManagerConsole
 	/// PellaLor.Exchange.dll /addintegration`), as the edition's installer runs it, in an installation whose store names the
-	/// directory server of the test (slapd), whose configuration holds the organisation's Exchange 2016 server EX1, and whose
+	/// directory server of the test (slapd), whose configuration holds the organisation's Exchange 2007 server EX1, and whose
 	/// configuration file forces EX1 as this machine's server.
 	/// </summary>
 	[Collection("Process state")]
@@ -21,35 +21,38 @@ namespace PellaLor.Tests.ExchangeTools
 			"dn: CN=Servers," + Organisation + "\nobjectClass: container\ncn: Servers\n\n" +
 			"dn: CN=EX1,CN=Servers," + Organisation + "\nobjectClass: msExchExchangeServer\ncn: EX1\nname: EX1\n" +
 			"objectCategory: msExchExchangeServer\nserverRole: 0\nnetworkAddress: ncacn_ip_tcp:ex1.corp.test\n" +
-			"serialNumber: Version 15.1 (Build 30.0)\nlegacyExchangeDN: /o=Corp/ou=Exchange Administrative Group/cn=Configuration/cn=Servers/cn=EX1\n" +
+			"serialNumber: Version 8.1 (Build 240.6)\nlegacyExchangeDN: /o=Corp/ou=Exchange Administrative Group/cn=Configuration/cn=Servers/cn=EX1\n" +
 			"distinguishedName: CN=EX1,CN=Servers," + Organisation + "\n\n";
 
 		/// <summary>
-		/// `/addintegration` and `/removeintegration` find this machine's Exchange server in the directory and hand its
-		/// integration (the transport agents, installed and removed through the Exchange Management Shell) to the transport
-		/// registration provider that the edition's settings name. That provider (060's TransportRegistrationProvider) is not
-		/// in the build yet (issue 16): the settings name none, so both end there: the addition fails (exit code 1), the removal, which then finds the server not integrated,
-		/// succeeds (0).
+		/// `/addintegration` and `/removeintegration` find this machine's Exchange server (EX1, Exchange 2007) in the directory
+		/// and hand its integration to the transport registration provider that the edition's settings name (060's), which
+		/// installs and enables the transport agents through the Exchange Management Shell (its stand-in's journal) with the
+		/// service account of the installation's configuration, checks them, and disables and uninstalls them again.
 		/// </summary>
 		[Fact]
-		public void AddAndRemoveIntegrationHandThisMachinesExchangeServerToTheTransportRegistrationProvider()
+		public void AddAndRemoveIntegrationInstallAndUninstallTheTransportAgentsThroughTheShell()
 		{
 			using (LdapServer directory = new LdapServer(Directory))
 			using (ExchangeToolsInstallation installation = Installation(directory))
 			{
+				installation.SaveServiceAccount("svc", "secret", "CORP");
 				string output;
 
-				Assert.Equal(1, installation.Run("ExchangeIntegrationManagerConsole", out output, "/addintegration"));
-				string addLog = installation.Logs("ExchangeIntegrator");
-				Assert.Equal(0, installation.Run("ExchangeIntegrationManagerConsole", out output, "/removeintegration"));
-				string removeLog = installation.Logs("ExchangeIntegrator").Substring(addLog.Length);
+				Assert.Equal(0, installation.Run("ExchangeIntegrationManagerConsole", out output, "/addintegration"));
+				string added = File.ReadAllText(installation.Journal);
+				// (the console's check after the removal asks the shell for the agents, which it no longer finds, an error that the
+				// server instance hands on: the removal is reported as failed, 1)
+				Assert.Equal(1, installation.Run("ExchangeIntegrationManagerConsole", out output, "/removeintegration"));
+				string removed = File.ReadAllText(installation.Journal).Substring(added.Length);
 
-				// the directory's Exchange 2016 server, this machine's by the configuration file
-				Assert.Contains("Name :: EX1", addLog);
-				Assert.Contains("ExchangeVersion :: Exchange2016", addLog);
-				Assert.Contains("AddIntegration() ; success = False", addLog);
-				// (the removal counts as done: the server's integration status, which the provider gives, is not integrated)
-				Assert.Contains("RemoveIntegration() ; success = True", removeLog);
+				// the agents' factories of the transport folder, installed, enabled and then found enabled (the console's check)
+				Assert.Contains("TransportAgentFactory \"PellaLor.Exchange.Platform.Exchange.Transport.Factory.Agent.RoutingAgentFactory\"", added);
+				Assert.Contains("TransportAgentFactory \"PellaLor.Exchange.Platform.Exchange.Transport.Factory.Agent.SmtpReceiveAgentFactory\"", added);
+				Assert.Contains("enable-transportagent -Identity \"PellaLorRouting\"", added);
+				Assert.Contains("Get-TransportAgent -Identity \"PellaLorReceive\"", added);
+				Assert.Contains("disable-transportagent -Identity \"PellaLorRouting\" -Confirm $false", removed);
+				Assert.Contains("uninstall-transportagent -Identity \"PellaLorReceive\" -Confirm $false", removed);
 			}
 		}
 
@@ -63,7 +66,7 @@ namespace PellaLor.Tests.ExchangeTools
 			installation.SetDirectoryServer(directory.Server);
 			File.WriteAllText(installation.SharedConfiguration, "<?xml version=\"1.0\"?><Root><LogSettings><ExceptionLog><Enabled>True</Enabled><LogType>8</LogType><LogLevel>0</LogLevel></ExceptionLog>"
 				+ "<ActivityLog><Enabled>true</Enabled><Activities>4294967295</Activities></ActivityLog></LogSettings>"
-				+ "<Exchange><Servers><Server><DirectorySettings><name>EX1</name><Forced>True</Forced></DirectorySettings></Server></Servers></Exchange></Root>");
+				+ "<UserDirectory /><Exchange><Servers><Server><DirectorySettings><name>EX1</name><Forced>True</Forced></DirectorySettings></Server></Servers></Exchange></Root>");
 			return installation;
 		}
 	}

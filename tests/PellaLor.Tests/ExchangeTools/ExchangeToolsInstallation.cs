@@ -121,6 +121,35 @@ namespace PellaLor.Tests.ExchangeTools
 		}
 
 		/// <summary>
+		/// The service account in the installation's configuration file, as the integration manager saves it, with the
+		/// domain as given for each of its uses.
+		/// </summary>
+		public void SaveServiceAccount(string username, string password, string domain)
+		{
+			string installationPath = Configuration.InstallationPath;
+			Configuration.InstallationPath = Root;
+			Configuration.SetAppSettingsFile(Path.Combine(Installation.Programs, "PellaLor.Exchange.dll.config"));
+			try
+			{
+				PellaLor.Exchange.Security.SystemUserAccount account = new PellaLor.Exchange.Security.SystemUserAccount();
+				account.Username = username;
+				account.Password = Conversion.ConvertToSecureString(password);
+				account.Domain = domain;
+				// the domain as given (this machine is in no Windows domain, whose trusts would give its DNS or NetBIOS name)
+				account.PowerShellDomainNameType = PellaLor.Exchange.Security.SystemUserAccountDomainNameTypeEnum.DomainName;
+				account.EWSDomainNameType = PellaLor.Exchange.Security.SystemUserAccountDomainNameTypeEnum.DomainName;
+				account.SMTPDomainNameType = PellaLor.Exchange.Security.SystemUserAccountDomainNameTypeEnum.DomainName;
+				if (!account.SaveToStore())
+					throw new InvalidOperationException("the service account was not saved");
+			}
+			finally
+			{
+				Configuration.AppSettings = null;
+				Configuration.InstallationPath = installationPath;
+			}
+		}
+
+		/// <summary>
 		/// Takes back what an edition's tool run in this process registered (its store, directory settings, Exchange
 		/// servers, service account and logs of the integration manager).
 		/// </summary>
