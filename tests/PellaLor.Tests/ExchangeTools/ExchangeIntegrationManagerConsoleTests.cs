@@ -57,6 +57,26 @@ namespace PellaLor.Tests.ExchangeTools
 		}
 
 		/// <summary>
+		/// `/serviceaccount user password domain` checks the account against the directory before it configures the
+		/// Exchange server with it: an account of the directory whose password does not bind is refused (exit code 5).
+		/// </summary>
+		[Fact]
+		public void ServiceAccountRefusesAnAccountWhosePasswordTheDirectoryDoesNotTake()
+		{
+			using (LdapServer directory = new LdapServer(Directory + LdapServer.User(new System.Guid("61616161-6262-6363-6464-656566666767"), "svc", "Service", "Account", "svc@corp.test")))
+			using (ExchangeToolsInstallation installation = Installation(directory))
+			{
+				// the company's address, as the installer writes it into the installation's registry
+				string key = Path.Combine(installation.Installation.Registry, "LocalMachine", "software", "pellalor enterprise", "exchange", "installation");
+				System.IO.Directory.CreateDirectory(key);
+				File.WriteAllText(Path.Combine(key, "values.xml"), "<values><value name=\"CompanyEmail\" type=\"string\">admin@corp.test</value></values>");
+				string output;
+
+				Assert.Equal(5, installation.Run("ExchangeIntegrationManagerConsole", out output, "/serviceaccount", "svc", "wrong", "corp"));
+			}
+		}
+
+		/// <summary>
 		/// An installation whose store names the directory server, whose logs are on and whose configuration file forces
 		/// EX1 as this machine's Exchange server.
 		/// </summary>

@@ -29,8 +29,8 @@ attributetype ( TestAD:6 NAME 'userAccountControl' EQUALITY integerMatch SYNTAX 
 attributetype ( TestAD:7 NAME 'defaultNamingContext' EQUALITY distinguishedNameMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.12 SINGLE-VALUE )
 attributetype ( TestAD:8 NAME 'configurationNamingContext' EQUALITY distinguishedNameMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.12 SINGLE-VALUE )
 attributetype ( TestAD:9 NAME 'rootDomainNamingContext' EQUALITY distinguishedNameMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.12 SINGLE-VALUE )
-objectclass ( TestAD:100 NAME 'user' SUP inetOrgPerson STRUCTURAL MAY ( objectGUID $ sAMAccountName $ userPrincipalName $ proxyAddresses $ mailNickname $ userAccountControl ) )
 attributetype ( TestAD:10 NAME 'objectCategory' EQUALITY caseIgnoreMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.15 SINGLE-VALUE )
+objectclass ( TestAD:100 NAME 'user' SUP inetOrgPerson STRUCTURAL MAY ( objectGUID $ sAMAccountName $ userPrincipalName $ proxyAddresses $ mailNickname $ userAccountControl $ objectCategory ) )
 attributetype ( TestAD:11 NAME 'serverRole' EQUALITY integerMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.27 SINGLE-VALUE )
 attributetype ( TestAD:12 NAME 'networkAddress' EQUALITY caseIgnoreMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.15 )
 attributetype ( TestAD:13 NAME 'legacyExchangeDN' EQUALITY caseIgnoreMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.15 SINGLE-VALUE )
@@ -91,7 +91,7 @@ objectclass ( TestAD:102 NAME 'msExchExchangeServer' SUP top STRUCTURAL MUST cn 
 		{
 			StringBuilder entry = new StringBuilder();
 			entry.Append("dn: cn=").Append(givenName).Append(' ').Append(surname).Append(",ou=People,").Append(NamingContext).Append('\n');
-			entry.Append("objectClass: user\ncn: ").Append(givenName).Append(' ').Append(surname).Append('\n');
+			entry.Append("objectClass: user\nobjectCategory: person\ncn: ").Append(givenName).Append(' ').Append(surname).Append('\n');
 			entry.Append("givenName: ").Append(givenName).Append("\nsn: ").Append(surname).Append('\n');
 			entry.Append("sAMAccountName: ").Append(accountName).Append("\nuserPrincipalName: ").Append(mail).Append('\n');
 			entry.Append("mail: ").Append(mail).Append("\nmailNickname: ").Append(accountName).Append('\n');

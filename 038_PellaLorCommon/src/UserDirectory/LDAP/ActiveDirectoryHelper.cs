@@ -749,7 +749,7 @@ namespace PellaLor.Common.UserDirectory.LDAP
 
         public static ActiveDirectoryGroupObjectCollection GetUserGroups(string logonName, ActiveDirectoryContextInformation contextInfo)
         {
-            ActiveDirectoryUserObject user = ActiveDirectoryObjectSearcher.GetUserInfo(logonName, "LDAP://" + contextInfo.DefaultNamingContext);
+            ActiveDirectoryUserObject user = ActiveDirectoryObjectSearcher.GetUserInfo(logonName, "LDAP://" + (string.IsNullOrEmpty(contextInfo.Server) ? string.Empty : contextInfo.Server + "/") + contextInfo.DefaultNamingContext);
 
             if (user == null)
             {
@@ -860,7 +860,7 @@ namespace PellaLor.Common.UserDirectory.LDAP
 
         public static bool DoesUserExists(string logonName, ActiveDirectoryContextInformation contextInfo)
         {
-            ActiveDirectoryUserObject user = ActiveDirectoryObjectSearcher.GetUserInfo(logonName, "LDAP://" + contextInfo.DefaultNamingContext);
+            ActiveDirectoryUserObject user = ActiveDirectoryObjectSearcher.GetUserInfo(logonName, "LDAP://" + (string.IsNullOrEmpty(contextInfo.Server) ? string.Empty : contextInfo.Server + "/") + contextInfo.DefaultNamingContext);
 
             return !(user == null);
         }
