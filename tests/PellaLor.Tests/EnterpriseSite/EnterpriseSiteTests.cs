@@ -59,10 +59,12 @@ namespace PellaLor.Tests.EnterpriseSite
 				string page;
 				Assert.Equal(HttpStatusCode.Found, site.Get("/AdministrationDetails.aspx", out page));
 				string login = new Uri(new Uri("http://127.0.0.1/"), site.LastLocation).PathAndQuery;
-				Assert.Equal(HttpStatusCode.OK, site.Get(login, out page));
+				HttpStatusCode status = site.Get(login, out page);
+				Assert.True(status == HttpStatusCode.OK, status + ": " + page);
 
 				string answer;
-				Assert.Equal(HttpStatusCode.OK, site.Post(login, page, "_txtUsername=alice&_txtPassword=wrong&_txtDomain=corp&_btnLogin=Login", out answer));
+				status = site.Post(login, page, "_txtUsername=alice&_txtPassword=wrong&_txtDomain=corp&_btnLogin=Login", out answer);
+				Assert.True(status == HttpStatusCode.OK, status + ": " + answer);
 				Assert.Contains("is not correct", answer);
 				Assert.Equal(HttpStatusCode.Found, site.Get("/AdministrationDetails.aspx", out answer));
 
