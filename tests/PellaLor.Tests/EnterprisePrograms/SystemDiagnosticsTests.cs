@@ -22,25 +22,20 @@ namespace PellaLor.Tests.EnterprisePrograms
 				File.WriteAllText(database, "live");
 				Directory.CreateDirectory(Path.Combine(installation.Root, "logs"));
 				File.Copy(typeof(DiagnosticsProbe).Assembly.Location, Path.Combine(installation.BinPath, Path.GetFileName(typeof(DiagnosticsProbe).Assembly.Location)), true);
+				// (the domain is not unloaded: unloading aborts the threads that Mono's windows still run in it, and a
+				// window thread aborted while it paints has crashed the test process)
 				AppDomain domain = AppDomain.CreateDomain("SystemDiagnostics", null, new AppDomainSetup { ApplicationBase = installation.BinPath });
-				try
-				{
-					domain.ExecuteAssembly(Path.Combine(installation.BinPath, "sfOOPEngine.exe"));
-					DiagnosticsProbe diagnostics = (DiagnosticsProbe)domain.CreateInstanceAndUnwrap(typeof(DiagnosticsProbe).Assembly.FullName, typeof(DiagnosticsProbe).FullName);
-					string[] result = diagnostics.RunAndSend(Path.Combine(installation.Root, "registry"), new int[] { 7 });
+				domain.ExecuteAssembly(Path.Combine(installation.BinPath, "sfOOPEngine.exe"));
+				DiagnosticsProbe diagnostics = (DiagnosticsProbe)domain.CreateInstanceAndUnwrap(typeof(DiagnosticsProbe).Assembly.FullName, typeof(DiagnosticsProbe).FullName);
+				string[] result = diagnostics.RunAndSend(Path.Combine(installation.Root, "registry"), new int[] { 7 });
 
-					Assert.True(result[0] != null, string.Join(Environment.NewLine, result.Skip(1)));
-					// the core engine's group began and ended, and no other group ran
-					Assert.Equal(2, result.Count(line => line.Contains("CoreEngine") && line.EndsWith("Core Engine Test")));
-					Assert.DoesNotContain(result, line => line.Contains("EnvironmentTest"));
-					// the entries' names stand in the ZIP's headers as they are
-					Assert.Contains("ProgressLog.txt", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(result[0])));
-					Assert.Equal("live", File.ReadAllText(database));
-				}
-				finally
-				{
-					AppDomain.Unload(domain);
-				}
+				Assert.True(result[0] != null, string.Join(Environment.NewLine, result.Skip(1)));
+				// the core engine's group began and ended, and no other group ran
+				Assert.Equal(2, result.Count(line => line.Contains("CoreEngine") && line.EndsWith("Core Engine Test")));
+				Assert.DoesNotContain(result, line => line.Contains("EnvironmentTest"));
+				// the entries' names stand in the ZIP's headers as they are
+				Assert.Contains("ProgressLog.txt", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(result[0])));
+				Assert.Equal("live", File.ReadAllText(database));
 			}
 		}
 	}
