@@ -25,5 +25,13 @@ namespace PellaLor.Common.License
         {
             return type.Value;
         }
+
+        /// <summary>
+        /// The type of a value (as the system diagnostics' bootstrapper hands its types on); types compare by value.
+        /// </summary>
+        public static implicit operator CoreLoginTypeEnum(ushort value)
+        {
+            return new CoreLoginTypeEnum((byte)value, "Resolved:" + value);
+        }
     }
 }

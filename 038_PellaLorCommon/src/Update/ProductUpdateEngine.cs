@@ -245,6 +245,24 @@ namespace PellaLor.Common.Update
 		}
 
 		/// <summary>
+		/// Removes what the engine downloaded (<see cref="DownloadPath"/>) once its caller is done with it.
+		/// </summary>
+		public virtual void CleanUp()
+		{
+			try
+			{
+				if (Directory.Exists(DownloadPath))
+				{
+					Directory.Delete(DownloadPath, true);
+				}
+			}
+			catch (Exception ex)
+			{
+				PublishToErrorLog(ex);
+			}
+		}
+
+		/// <summary>
 		/// Publishes an exception to the error log if it is enabled.
 		/// </summary>
 		protected void PublishToErrorLog(Exception ex)

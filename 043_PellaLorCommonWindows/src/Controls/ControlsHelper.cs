@@ -31,7 +31,7 @@ namespace PellaLor.Common.Windows.Controls
         /// <summary>
         /// Queues the method on the control's thread.
         /// </summary>
-        public static void SyncBeginInvoke(Control control, MethodInvoker method)
+        public static void SyncBeginInvoke(this Control control, MethodInvoker method)
         {
             if (control == null || control.IsDisposed)
             {

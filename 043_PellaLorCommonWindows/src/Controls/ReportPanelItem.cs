@@ -19,7 +19,9 @@ namespace PellaLor.Common.Windows.Controls
 			Success = 1,
 			Warning = 2,
 			Failure = 3,
-			Working = 4
+			Working = 4,
+			// the name under which the system diagnostics gives it
+			Error = Failure
 		}
 		/// <summary>
 		/// Warning and Error have the same numeric values as ItemStatusEnum.Warning and Failure.
@@ -531,6 +533,10 @@ namespace PellaLor.Common.Windows.Controls
 		public void AddText(ItemTextStatusEnum status, ItemTextTypeEnum type, string text)
 		{
 			AddText(text,status, type, null);
+		}
+		public void AddText(string text, ItemTextStatusEnum status, ItemTextTypeEnum type)
+		{
+			AddText(text, status, type, null);
 		}
 
 		/// <summary>

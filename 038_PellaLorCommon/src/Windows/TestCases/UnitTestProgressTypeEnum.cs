@@ -78,6 +78,8 @@ namespace PellaLor.Common.Windows.TestCases
     TestFinishedSuccessfully = EndSuccess,
     /// <summary>The test ended and passed.</summary>
     Finished = EndSuccess,
+    /// <summary>The test ended and passed.</summary>
+    Finished_Succeeded = EndSuccess,
 
     /// <summary>The test ended with warnings.</summary>
     EndWarning = 6,
@@ -93,6 +95,8 @@ namespace PellaLor.Common.Windows.TestCases
     TestWarning = EndWarning,
     /// <summary>The test ended with warnings.</summary>
     Warned = EndWarning,
+    /// <summary>The test ended with warnings.</summary>
+    Finished_Warning = EndWarning,
 
     /// <summary>The test ended and failed.</summary>
     EndError = 7,
@@ -105,6 +109,8 @@ namespace PellaLor.Common.Windows.TestCases
     /// <summary>The test ended and failed.</summary>
     FailureHeader = EndError,
     /// <summary>The test ended and failed.</summary>
-    TestFailed = EndError
+    TestFailed = EndError,
+    /// <summary>The test ended and failed.</summary>
+    Finished_Failed = EndError
   }
 }

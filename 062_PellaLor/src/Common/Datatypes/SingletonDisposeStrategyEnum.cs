@@ -59,6 +59,9 @@ namespace PellaLor.Common.Datatypes
         Unbound = Normal,
         EAGER = Normal,
         DisposeOnlyWhenLastUnreferenced = Normal,
+        // and the system diagnostics' full log (058): disposed among the ordinary ones
+        Synchronous = Normal,
+        UserSpecified = Normal,
         // and the SMTP edition's database conversion log (032): disposed among the ordinary ones
         OnApplicationExit = Normal
     }

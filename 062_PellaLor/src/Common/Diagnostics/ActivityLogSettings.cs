@@ -12,16 +12,14 @@ namespace PellaLor.Common.Diagnostics
     /// </summary>
     [Serializable]
     [ComVisible(false)]
-    public sealed class ActivityLogSettings : Settings
+    public sealed class ActivityLogSettings : BaseSettings
     {
         #region Public Variables
         /// <summary>
         /// Defaults are used for new settings and as the fallback values when reading older or
-        /// shorter data.
+        /// shorter data (Enabled and AutoDelete: see BaseSettings).
         /// </summary>
-        public bool Enabled = false;
         public ActivityTypeEnum Activities = DEFAULT_ACTIVITYLOG_ACTIVITIES;
-        public bool AutoDelete = true;
         public int RetentionDays = 10;
         #endregion Private Variables
 

@@ -98,7 +98,15 @@ namespace PellaLor.Common.Diagnostics
         {
             CoreLog instance = _instance;
             if (instance != null && instance._loggingEnabled)
-                instance.Enqueue(new CoreLogItem(messageID, header, handle, trace));
+                instance.LogMessageInternal(new CoreLogItem(messageID, header, handle, trace));
+        }
+
+        /// <summary>
+        /// Queues one trace for the worker; a derived log may look at it first.
+        /// </summary>
+        protected virtual void LogMessageInternal(CoreLogItem logItem)
+        {
+            Enqueue(logItem);
         }
         #endregion
 

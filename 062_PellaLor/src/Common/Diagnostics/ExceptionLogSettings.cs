@@ -12,12 +12,10 @@ namespace PellaLor.Common.Diagnostics
 {
     [ComVisible(false)]
     [Serializable]
-    public sealed class ExceptionLogSettings : Settings
+    public sealed class ExceptionLogSettings : BaseSettings
     {
-        public bool Enabled;
         public DiagnosticsLogTypeEnum LogType = DEFAULT_EXCEPTIONLOG_TYPE;
         public ExceptionLevelEnum LogLevel = ExceptionLevelEnum.Important;
-        public bool AutoDelete = true;
         public int RetentionDays = 10;
 
         private static readonly DiagnosticsLogTypeEnum DEFAULT_EXCEPTIONLOG_TYPE = DiagnosticsLogTypeEnum.adUnspecified;

@@ -18,6 +18,7 @@ using PellaLor.Exchange.Windows.Applications.SystemDiagnostics.Diagnostics;
 using System.IO;
 using PellaLor.Common.IO.Compression.Zip;
 using System.ComponentModel;
+using MailboxData = PellaLor.Common.Net.Mail.MailStrategy.MailboxData;
 #endregion Using Directives
 
 namespace PellaLor.Exchange.Windows.Applications.SystemDiagnostics
@@ -178,7 +179,7 @@ namespace PellaLor.Exchange.Windows.Applications.SystemDiagnostics
 
 				mail.AddAttachment(zipStreamMemory, ATTACHMENT_NAME, "application/x-zip-compressed");
 
-				bool useExplicitTls = Configuration.UseExplicitTLS;
+				bool useExplicitTls = Configuration.UseExplicitTLS == Configuration.UseExplicitTLSEnum.Yes;
 				// Each recipient is delivered straight to the MX hosts of its own domain; the
 				// first host that reports success ends the attempts for that recipient.
 				foreach (MailboxData destAddress in mail.To)

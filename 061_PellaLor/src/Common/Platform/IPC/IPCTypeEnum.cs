@@ -18,5 +18,10 @@ namespace PellaLor.Common.Platform.IPC
 		/// </summary>
 		Tcp = 2,
 
+		/// <summary>
+		/// TCP, the name the system diagnostics' environment test gives it
+		/// </summary>
+		TCPIP = Tcp,
+
 	}
 }

@@ -395,4 +395,130 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.TestCases {
          return ExchangeIntegrationTestTextResources.GetText(_languageID, textID);
       }
    }
+
+   /// <summary>
+   /// Tests the integration of the product with the Exchange server of this machine: whether it is integrated (when not,
+   /// and the engine runs, its repair integrates it) and whether registrations of the product are left behind that no
+   /// longer lead anywhere (ghost registrations; its repair removes them).
+   /// </summary>
+   public sealed class ExchangeIntegrationTest : IUnitTest {
+      /// <summary>Language ID to localize messages according to</summary>
+      private readonly int _languageID;
+
+      /// <summary>Test should run by default</summary>
+      private bool _testShouldRunByDefault = true;
+
+      /// <summary>
+      /// Constructor
+      /// </summary>
+      /// <param name="languageID">Language ID to localize messages according to</param>
+      public ExchangeIntegrationTest(int languageID) {
+         _languageID = languageID;
+      }
+
+      public event ReportProgressDelegate OnReportProgress;
+
+      public event AddRepairDescription OnAddRepairDescription;
+
+      public bool RequiresDatabase {
+         get { return true; }
+      }
+
+      public string TestDescription {
+         get { return GetText(ExchangeIntegrationTestTextResources.TextIDExchangeIntegrationTest); }
+      }
+
+      public bool TestShouldRunByDefault {
+         get { return _testShouldRunByDefault; }
+         set { _testShouldRunByDefault = value; }
+      }
+
+      /// <summary>
+      /// Run the test.
+      /// </summary>
+      /// <returns>Success, or the warning and failure flags of the steps that did not succeed</returns>
+      public UnitTestResultEnum RunTest() {
+         UnitTestResultEnum result = UnitTestResultEnum.None;
+
+         ReportProgress(UnitTestProgressTypeEnum.StartInfo, GetText(ExchangeIntegrationTestTextResources.TextIDExchangeIntegrationTest), null, 0, 10);
+
+         try {
+            // The server directory finds this machine's server through the directory's settings, as the repairs do.
+            using (ExchangeUserDirectoryProvider localProvider = new ExchangeUserDirectoryProvider()) {
+               localProvider.RegisterEnterpriseUserDirectorySettingsProvider();
+
+               ReportProgress(UnitTestProgressTypeEnum.Progress, GetText(ExchangeIntegrationTestTextResources.TextIDTestingIntegrationStatus), null, 10, 40);
+               bool integrated;
+               using (IntegrationManager manager = new IntegrationManager()) {
+                  integrated = manager.IsIntegrated;
+               }
+
+               if (integrated) {
+                  ReportProgress(UnitTestProgressTypeEnum.Success, null, GetText(ExchangeIntegrationTestTextResources.TextIDSolutionNameIsCurrentlySuccessfullyIntegrated), 40, 50);
+                  result |= UnitTestResultEnum.Success;
+               } else {
+                  ReportProgress(UnitTestProgressTypeEnum.Warning, null, GetText(ExchangeIntegrationTestTextResources.TextIDSolutionNameIsCurrentlyNotIntegrated), 40, 50);
+                  result |= UnitTestResultEnum.Warning;
+                  // A scanning service that runs while nothing hands it mails: integrating mends it.
+                  if (ServiceHelper.IsServiceRunning(WhitelabelConfiguration.SolutionServiceName)) {
+                     AddRepairDescription(new RepairServiceRunningNotIntegrated(_languageID));
+                  }
+               }
+
+               ReportProgress(UnitTestProgressTypeEnum.Progress, GetText(ExchangeIntegrationTestTextResources.TextIDCheckingForGhostRegistrations), null, 50, 80);
+               ExchangeServerInstance serverInstance = ObjectContainer.ResolveSingleton<ServerDirectory>(true).LocalExchangeServer;
+               int ghostRegistrations = serverInstance == null ? 0 : serverInstance.GhostRegistrations.Count;
+
+               if (ghostRegistrations != 0) {
+                  ReportProgress(UnitTestProgressTypeEnum.Warning, null, string.Format(GetText(ExchangeIntegrationTestTextResources.TextIDFoundCountGhostRegistrations), ghostRegistrations), 80, 95);
+                  result |= UnitTestResultEnum.Warning;
+                  AddRepairDescription(new RepairGhostRegistrationsFound(_languageID));
+               } else {
+                  ReportProgress(UnitTestProgressTypeEnum.Success, null, GetText(ExchangeIntegrationTestTextResources.TextIDNoGhostRegistrationsFound), 80, 95);
+                  result |= UnitTestResultEnum.Success;
+               }
+            }
+         } catch (Exception ex) {
+            if (ExceptionLog.Enabled) {
+               ExceptionLog.Publish(ex, ExceptionLevelEnum.ErrorCaseRecoverable, false);
+            }
+            result |= UnitTestResultEnum.Failure;
+         }
+
+         if ((result & UnitTestResultEnum.Failure) == UnitTestResultEnum.Failure) {
+            ReportProgress(UnitTestProgressTypeEnum.EndError, GetText(ExchangeIntegrationTestTextResources.TextIDExchangeIntegrationTestFailed), null, 99, 100);
+         } else if ((result & UnitTestResultEnum.Warning) == UnitTestResultEnum.Warning) {
+            ReportProgress(UnitTestProgressTypeEnum.EndWarning, GetText(ExchangeIntegrationTestTextResources.TextIDExchangeIntegrationTestCompletedWithWarnings), null, 99, 100);
+         } else {
+            ReportProgress(UnitTestProgressTypeEnum.EndSuccess, GetText(ExchangeIntegrationTestTextResources.TextIDExchangeIntegrationTestCompletedSuccessfully), null, 99, 100);
+         }
+
+         return result;
+      }
+
+      /// <summary>
+      /// Get text from Exchange Integration text section (text resources)
+      /// </summary>
+      private string GetText(int textID) {
+         return ExchangeIntegrationTestTextResources.GetText(_languageID, textID);
+      }
+
+      /// <summary>
+      /// Reports progress to the subscriber, if any
+      /// </summary>
+      private void ReportProgress(UnitTestProgressTypeEnum type, string header, string message, int stepFrom, int stepTo) {
+         if (OnReportProgress != null) {
+            OnReportProgress(type, header, message, stepFrom, stepTo);
+         }
+      }
+
+      /// <summary>
+      /// Hands a repair on to the subscriber, if any
+      /// </summary>
+      private void AddRepairDescription(IUnitTestRepairDescription repairDescription) {
+         if (OnAddRepairDescription != null) {
+            OnAddRepairDescription(repairDescription);
+         }
+      }
+   }
 }
