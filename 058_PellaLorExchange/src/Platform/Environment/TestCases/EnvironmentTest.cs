@@ -241,7 +241,7 @@ namespace PellaLor.Exchange.Platform.Environment.TestCases
             // Start Services section
 
 			// *** Engine ***
-			ReportProgress(UnitTestProgressTypeEnum.Progress, GetText(0), null, currentStep, STEP_5); currentStep++;
+			ReportProgress(UnitTestProgressTypeEnum.StartInfo, GetText(0), null, currentStep, STEP_5); currentStep++;
             // TEST:
             ReportProgress(UnitTestProgressTypeEnum.Running, GetText(1), null, currentStep, STEP_10); currentStep++;
 
