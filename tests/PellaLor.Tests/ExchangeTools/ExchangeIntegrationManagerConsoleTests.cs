@@ -77,6 +77,40 @@ namespace PellaLor.Tests.ExchangeTools
 		}
 
 		/// <summary>
+		/// `/v3update user password domain key`, as the installer of the edition's third version runs it over an older
+		/// installation: the account arrives encrypted with the key given (after the console's placeholder prefix), as the
+		/// installer encrypts it, and is taken, decrypted, through the path of /serviceaccount: the account is found in the
+		/// directory (a name decrypted wrongly would be created, 3), its password is refused (5).
+		/// </summary>
+		[Fact]
+		public void V3UpdateDecryptsTheAccountAndChecksItAgainstTheDirectory()
+		{
+			using (LdapServer directory = new LdapServer(Directory + LdapServer.User(new System.Guid("61616161-6262-6363-6464-656566666767"), "svc", "Service", "Account", "svc@corp.test")))
+			using (ExchangeToolsInstallation installation = Installation(directory))
+			{
+				string key = "0123456789abcdef";
+				string password = "<PASSWORD_PREFIX>" + key;
+				string output;
+
+				Assert.Equal(5, installation.Run("ExchangeIntegrationManagerConsole", out output, "/v3update", Encrypt("svc", password), Encrypt("wrong", password),
+					Encrypt("corp", password), PellaLor.Common.Conversion.ConvertStringToHexString(key)));
+				Assert.Contains("SEM v3 update", installation.Logs("ExchangeIntegrator"));
+			}
+		}
+
+		/// <summary>A text encrypted as the installer hands it to /v3update (hexadecimal).</summary>
+		private static string Encrypt(string text, string password)
+		{
+			using (System.Security.Cryptography.PasswordDeriveBytes derived = new System.Security.Cryptography.PasswordDeriveBytes(password, System.Text.Encoding.ASCII.GetBytes(password.Length.ToString())))
+			using (System.Security.Cryptography.RijndaelManaged rijndael = new System.Security.Cryptography.RijndaelManaged())
+			using (System.Security.Cryptography.ICryptoTransform encryptor = rijndael.CreateEncryptor(derived.GetBytes(32), derived.GetBytes(16)))
+			{
+				byte[] plain = System.Text.Encoding.Unicode.GetBytes(text);
+				return PellaLor.Common.Conversion.ConvertToHexString(encryptor.TransformFinalBlock(plain, 0, plain.Length));
+			}
+		}
+
+		/// <summary>
 		/// An installation whose store names the directory server, whose logs are on and whose configuration file forces
 		/// EX1 as this machine's Exchange server.
 		/// </summary>
