@@ -25,8 +25,11 @@ namespace PellaLor.Tests.ExchangeTools
 		/// </summary>
 		public string[] Run(string registryPath, string[] tests)
 		{
+			// Mono takes the machine registry's folder once in each domain, at the first key
+			string previous = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
 			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registryPath);
 			Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software");
+			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", previous);
 
 			using (WindowedTool tool = WindowedTool.StartFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PellaLor.Exchange.dll"), "SystemDiagnostics"))
 			{

@@ -5,6 +5,7 @@ using Xunit;
 
 namespace PellaLor.Tests.ExchangeTools
 {
+	[Collection("Process state")]
 	public class SystemDiagnosticsTests
 	{
 		/// <summary>
