@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -21,7 +22,8 @@ namespace PellaLor.Tests.ExchangeTools
 
 		/// <summary>
 		/// The progress page's items, each its title and then its lines (a tab before each), once the tests given (by
-		/// class name) have run; the installation's registry (MONO_REGISTRY_PATH) is this domain's.
+		/// class name) have run, then an empty line and the result page's items (the repairs the tests offer) so; the
+		/// installation's registry (MONO_REGISTRY_PATH) is this domain's.
 		/// </summary>
 		public string[] Run(string registryPath, string[] tests)
 		{
@@ -50,7 +52,8 @@ namespace PellaLor.Tests.ExchangeTools
 				while (tool.OnForm(() => (int)currentPage.GetValue(form)) != 2 && DateTime.Now < end)
 					Thread.Sleep(100);
 
-				return tool.OnForm(() => Report(form.GetType().GetField("_rpnlProgress", Private).GetValue(form)));
+				return tool.OnForm(() => Report(form.GetType().GetField("_rpnlProgress", Private).GetValue(form))
+					.Concat(new[] { "" }).Concat(Report(form.GetType().GetField("_rpnlResults", Private).GetValue(form))).ToArray());
 			}
 		}
 

@@ -12,7 +12,8 @@ namespace PellaLor.Tests.ExchangeTools
 		/// The system diagnostics (`SFService.exe StartApplication SystemDiagnostics PellaLor.Exchange.dll`) in an
 		/// installation of the edition, with its environment and update tests checked: the environment test finds neither
 		/// service installed on this machine (no service manager knows them), reads the IPC type, this machine's system and
-		/// no Exchange server; the update test asks the update server of the configuration, which does not answer.
+		/// no Exchange server, and offers the finding on the result page; the update test asks the update server of the
+		/// configuration, which does not answer.
 		/// </summary>
 		[Fact]
 		public void TheEnvironmentAndUpdateTestsReportThisMachine()
@@ -40,7 +41,10 @@ namespace PellaLor.Tests.ExchangeTools
 						Assert.True(environmentReport.Contains(line), line + " not in " + text);
 					Assert.Contains("\tFound SEM version 5.0.7.6 installed", report);
 					Assert.Contains("\tNo new Core Engine update is available", report);
-					Assert.Equal("\tUpdate Test warning", report.Last());
+					Assert.Equal("\tUpdate Test warning", report[Array.IndexOf(report, "") - 1]);
+					// the result page offers the environment test's finding, which only an installation mends (no repair link)
+					Assert.Equal(new[] { "Services are not installed", "\tThe engine service or the webserver service is not installed.", "\tPlease reinstall the product." },
+						report.Skip(Array.IndexOf(report, "") + 1).ToArray());
 				}
 				finally
 				{
