@@ -23,33 +23,41 @@ namespace PellaLor.Tests.ExchangeTools
 				string config = Path.Combine(installation.Installation.Programs, "PellaLor.Exchange.dll.config");
 				File.WriteAllText(config, File.ReadAllText(config).Replace("</appSettings>",
 					"<add key=\"ProductUpdateServerUrl\" value=\"http://127.0.0.1:" + TestEnvironment.FreePort() + "/update\" /></appSettings>"));
-				File.Copy(typeof(SystemDiagnosticsProbe).Assembly.Location, Path.Combine(installation.Installation.Programs, Path.GetFileName(typeof(SystemDiagnosticsProbe).Assembly.Location)), true);
-				AppDomain domain = AppDomain.CreateDomain("SystemDiagnostics", null, new AppDomainSetup { ApplicationBase = installation.Installation.Programs });
-				try
-				{
-					SystemDiagnosticsProbe probe = (SystemDiagnosticsProbe)domain.CreateInstanceAndUnwrap(typeof(SystemDiagnosticsProbe).Assembly.FullName, typeof(SystemDiagnosticsProbe).FullName);
-					string[] report = probe.Run(installation.Installation.Registry, new[] { "EnvironmentTest", "UpdateTest" });
-					string text = string.Join(Environment.NewLine, report);
+				string[] report = Diagnose(installation, "EnvironmentTest", "UpdateTest");
+				string text = string.Join(Environment.NewLine, report);
 
-					// each test's report under its title, the environment test's failed (no service installed), the update
-					// test's with a warning (no update server answered)
-					int environment = Array.IndexOf(report, "Environment Test"), update = Array.IndexOf(report, "Update Test");
-					Assert.True(environment != -1 && update > environment, text);
-					string[] environmentReport = report.Skip(environment).Take(update - environment).ToArray();
-					foreach (string line in new[] { "\tEngine service is not installed", "\tWebserver service is not installed", "\tIPC type: Tcp",
-						"\tExchange server version: Unknown", "\tEnvironment Test failed" })
-						Assert.True(environmentReport.Contains(line), line + " not in " + text);
-					Assert.Contains("\tFound SEM version 5.0.7.6 installed", report);
-					Assert.Contains("\tNo new Core Engine update is available", report);
-					Assert.Equal("\tUpdate Test warning", report[Array.IndexOf(report, "") - 1]);
-					// the result page offers the environment test's finding, which only an installation mends (no repair link)
-					Assert.Equal(new[] { "Services are not installed", "\tThe engine service or the webserver service is not installed.", "\tPlease reinstall the product." },
-						report.Skip(Array.IndexOf(report, "") + 1).ToArray());
-				}
-				finally
-				{
-					AppDomain.Unload(domain);
-				}
+				// each test's report under its title, the environment test's failed (no service installed), the update
+				// test's with a warning (no update server answered)
+				int environment = Array.IndexOf(report, "Environment Test"), update = Array.IndexOf(report, "Update Test");
+				Assert.True(environment != -1 && update > environment, text);
+				string[] environmentReport = report.Skip(environment).Take(update - environment).ToArray();
+				foreach (string line in new[] { "\tEngine service is not installed", "\tWebserver service is not installed", "\tIPC type: Tcp",
+					"\tExchange server version: Unknown", "\tEnvironment Test failed" })
+					Assert.True(environmentReport.Contains(line), line + " not in " + text);
+				Assert.Contains("\tFound SEM version 5.0.7.6 installed", report);
+				Assert.Contains("\tNo new Core Engine update is available", report);
+				Assert.Equal("\tUpdate Test warning", report[Array.IndexOf(report, "") - 1]);
+				// the result page offers the environment test's finding, which only an installation mends (no repair link)
+				Assert.Equal(new[] { "Services are not installed", "\tThe engine service or the webserver service is not installed.", "\tPlease reinstall the product." },
+					report.Skip(Array.IndexOf(report, "") + 1).ToArray());
+			}
+		}
+
+		/// <summary>
+		/// The reports of the tests given, run by the system diagnostics in an application domain of the installation.
+		/// </summary>
+		private static string[] Diagnose(ExchangeToolsInstallation installation, params string[] tests)
+		{
+			File.Copy(typeof(SystemDiagnosticsProbe).Assembly.Location, Path.Combine(installation.Installation.Programs, Path.GetFileName(typeof(SystemDiagnosticsProbe).Assembly.Location)), true);
+			AppDomain domain = AppDomain.CreateDomain("SystemDiagnostics", null, new AppDomainSetup { ApplicationBase = installation.Installation.Programs });
+			try
+			{
+				SystemDiagnosticsProbe probe = (SystemDiagnosticsProbe)domain.CreateInstanceAndUnwrap(typeof(SystemDiagnosticsProbe).Assembly.FullName, typeof(SystemDiagnosticsProbe).FullName);
+				return probe.Run(installation.Installation.Registry, tests);
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
 			}
 		}
 	}
