@@ -152,5 +152,35 @@ namespace PellaLor.Tests
 				return process.ExitCode;
 			}
 		}
+
+		/// <summary>
+		/// Runs a probe of the tests (a class of this assembly that works a program's windows) in a process of its own in
+		/// the programs folder (ProbeHost.exe, copied there with this assembly, so that the folder is its application's):
+		/// the windows and the threads they leave end with that process; with an entry program, in an application domain
+		/// whose entry that program is. Gives the lines the probe's method gave.
+		/// </summary>
+		public static string[] RunProbe(string programs, string entry, Type probe, string method, params string[] arguments)
+		{
+			foreach (string file in new string[] { typeof(TestEnvironment).Assembly.Location, Path.Combine(BinPath, "ProbeHost.exe") })
+				File.Copy(file, Path.Combine(programs, Path.GetFileName(file)), true);
+			string line = "ProbeHost.exe " + (entry == null ? "" : "--entry=" + entry + " ") + Path.GetFileName(typeof(TestEnvironment).Assembly.Location) + " " + probe.FullName + " " + method;
+			foreach (string argument in arguments)
+				line += " \"" + argument + "\"";
+			ProcessStartInfo startInfo = new ProcessStartInfo("mono", line);
+			startInfo.UseShellExecute = false;
+			startInfo.RedirectStandardOutput = true;
+			startInfo.WorkingDirectory = programs;
+			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+			using (Process process = Process.Start(startInfo))
+			{
+				System.Threading.Tasks.Task<string> output = process.StandardOutput.ReadToEndAsync();
+				if (!process.WaitForExit(300000))
+					Kill(process);
+				process.WaitForExit();
+				Assert.True(process.ExitCode == 0, "the probe ended with " + process.ExitCode + ": " + output.Result);
+				// (each line ends with a NUL)
+				return output.Result.Length == 0 ? new string[0] : output.Result.Remove(output.Result.Length - 1).Split('\0');
+			}
+		}
 	}
 }

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 namespace PellaLor.Tests.EnterprisePrograms
 {
 	/// <summary>
-	/// Runs in an application domain of the older line's installation whose entry assembly is one of its programs (so
+	/// Runs in a process of the older line's installation (TestEnvironment.RunProbe), in a domain whose entry assembly is one of its programs (so
 	/// that the line finds its installation): opens the system diagnostics (065's Form1, privileged, with the switches'
 	/// test groups), runs the tests as its Next button does and, once they are done, sends the result as its support mail
 	/// form does, which writes the ZIP. It names no type of the line, so that the test's own domain loads none.

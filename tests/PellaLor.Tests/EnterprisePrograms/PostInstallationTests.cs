@@ -19,12 +19,7 @@ namespace PellaLor.Tests.EnterprisePrograms
 		{
 			using (EnterpriseInstallation installation = new EnterpriseInstallation("127.0.0.1:1"))
 			{
-				File.Copy(typeof(WizardProbe).Assembly.Location, Path.Combine(installation.BinPath, Path.GetFileName(typeof(WizardProbe).Assembly.Location)), true);
-				// (the domain is not unloaded: unloading aborts the threads that Mono's windows still run in it, and a
-				// window thread aborted while it paints has crashed the test process)
-				AppDomain domain = AppDomain.CreateDomain("PostInstallation", null, new AppDomainSetup { ApplicationBase = installation.BinPath });
-				WizardProbe wizard = (WizardProbe)domain.CreateInstanceAndUnwrap(typeof(WizardProbe).Assembly.FullName, typeof(WizardProbe).FullName);
-				string[] shown = wizard.PressNext(Path.Combine(installation.Root, "registry"), 3);
+				string[] shown = TestEnvironment.RunProbe(installation.BinPath, null, typeof(WizardProbe), "PressNext", Path.Combine(installation.Root, "registry"), "3");
 
 				Assert.Equal(new string[] { "Welcome", "Proxy", "Registration", "Registration" }, shown.Take(4).ToArray());
 				Assert.Contains("Refused", shown[4]);

@@ -21,15 +21,9 @@ namespace PellaLor.Tests.EnterprisePrograms
 				string database = Path.Combine(installation.Root, "db/SQLite/sem.dat");
 				File.WriteAllText(database, "live");
 				Directory.CreateDirectory(Path.Combine(installation.Root, "logs"));
-				File.Copy(typeof(DiagnosticsProbe).Assembly.Location, Path.Combine(installation.BinPath, Path.GetFileName(typeof(DiagnosticsProbe).Assembly.Location)), true);
-				// (the domain is not unloaded: unloading aborts the threads that Mono's windows still run in it, and a
-				// window thread aborted while it paints has crashed the test process)
-				AppDomain domain = AppDomain.CreateDomain("SystemDiagnostics", null, new AppDomainSetup { ApplicationBase = installation.BinPath });
-				domain.ExecuteAssembly(Path.Combine(installation.BinPath, "sfOOPEngine.exe"));
-				DiagnosticsProbe diagnostics = (DiagnosticsProbe)domain.CreateInstanceAndUnwrap(typeof(DiagnosticsProbe).Assembly.FullName, typeof(DiagnosticsProbe).FullName);
-				string[] result = diagnostics.RunAndSend(Path.Combine(installation.Root, "registry"), new int[] { 7 });
+				string[] result = TestEnvironment.RunProbe(installation.BinPath, "sfOOPEngine.exe", typeof(DiagnosticsProbe), "RunAndSend", Path.Combine(installation.Root, "registry"), "7");
 
-				Assert.True(result[0] != null, string.Join(Environment.NewLine, result.Skip(1)));
+				Assert.True(result[0].Length != 0, string.Join(Environment.NewLine, result.Skip(1)));
 				// the core engine's group began and ended, and no other group ran
 				Assert.Equal(2, result.Count(line => line.Contains("CoreEngine") && line.EndsWith("Core Engine Test")));
 				Assert.DoesNotContain(result, line => line.Contains("EnvironmentTest"));

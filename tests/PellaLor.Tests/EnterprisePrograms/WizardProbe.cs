@@ -8,7 +8,7 @@ using System.Windows.Forms;
 namespace PellaLor.Tests.EnterprisePrograms
 {
 	/// <summary>
-	/// Runs in an application domain of the older line's installation: opens the post-installation wizard (019's
+	/// Runs in a process of the older line's installation (TestEnvironment.RunProbe): opens the post-installation wizard (019's
 	/// PostInstallationForm with all its pages, as PostInstallation.exe does without switches) on a window thread and
 	/// presses its Next button, as the user does. It names no type of the line, so that the test's own domain loads none.
 	/// </summary>

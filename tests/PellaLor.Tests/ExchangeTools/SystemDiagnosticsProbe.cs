@@ -11,8 +11,8 @@ using PellaLor.Tests.WindowsTools;
 namespace PellaLor.Tests.ExchangeTools
 {
 	/// <summary>
-	/// Runs in an application domain of the Exchange edition's installation (its window disposes the singletons and the
-	/// task timer of its domain when it closes): starts the system diagnostics through the launcher
+	/// Runs in a process of the Exchange edition's installation (TestEnvironment.RunProbe; its window disposes the
+	/// singletons and the task timer of its domain when it closes): starts the system diagnostics through the launcher
 	/// (`SFService.exe StartApplication SystemDiagnostics PellaLor.Exchange.dll`), checks the tests given, presses Next as
 	/// the user does and, once the result page shows, gives the progress page's report.
 	/// </summary>

@@ -44,21 +44,11 @@ namespace PellaLor.Tests.ExchangeTools
 		}
 
 		/// <summary>
-		/// The reports of the tests given, run by the system diagnostics in an application domain of the installation.
+		/// The reports of the tests given, run by the system diagnostics in a process of the installation's programs.
 		/// </summary>
 		private static string[] Diagnose(ExchangeToolsInstallation installation, params string[] tests)
 		{
-			File.Copy(typeof(SystemDiagnosticsProbe).Assembly.Location, Path.Combine(installation.Installation.Programs, Path.GetFileName(typeof(SystemDiagnosticsProbe).Assembly.Location)), true);
-			AppDomain domain = AppDomain.CreateDomain("SystemDiagnostics", null, new AppDomainSetup { ApplicationBase = installation.Installation.Programs });
-			try
-			{
-				SystemDiagnosticsProbe probe = (SystemDiagnosticsProbe)domain.CreateInstanceAndUnwrap(typeof(SystemDiagnosticsProbe).Assembly.FullName, typeof(SystemDiagnosticsProbe).FullName);
-				return probe.Run(installation.Installation.Registry, tests);
-			}
-			finally
-			{
-				AppDomain.Unload(domain);
-			}
+			return TestEnvironment.RunProbe(installation.Installation.Programs, null, typeof(SystemDiagnosticsProbe), "Run", installation.Installation.Registry, string.Join(",", tests));
 		}
 	}
 }
