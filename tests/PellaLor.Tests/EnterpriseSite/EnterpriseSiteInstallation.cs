@@ -141,6 +141,9 @@ namespace PellaLor.Tests.EnterpriseSite
 			using (StreamReader reader = new StreamReader(response.GetResponseStream()))
 			{
 				body = reader.ReadToEnd();
+				// (a site's error shows in the test's output: the assertions compare the status only)
+				if (response.StatusCode == HttpStatusCode.InternalServerError)
+					Console.WriteLine(pathAndQuery + " answered 500: " + body);
 				return response.StatusCode;
 			}
 		}
