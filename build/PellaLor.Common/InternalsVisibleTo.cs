@@ -21,3 +21,5 @@
 // The SMTP edition's administration site (018, bin/PellaLorSMTPAdmin.dll) reads the licences' internal extended
 // properties (LicenseData.ExtendedProperties, 038) and uses the web framework's internal classes (042).
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLorSMTPAdmin")]
+// (issue 15) the Exchange edition's site (010, PellaLor.Exchange.Administration.dll), as 009's site in this assembly, uses the console's internal cache manager and texts
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Exchange.Administration")]

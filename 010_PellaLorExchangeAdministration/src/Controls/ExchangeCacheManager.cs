@@ -1,4 +1,6 @@
+using System;
 using PellaLor.Enterprise.Administration.Controls;
+using PellaLor.Exchange.Platform.Exchange.Server;
 
 namespace PellaLor.Exchange.Administration.Controls
 {
@@ -31,6 +33,16 @@ namespace PellaLor.Exchange.Administration.Controls
             // Only the version-list entry is cleared; the web-service security and
             // method-description entries stay cached.
             EnterpriseCacheManager.ClearCacheKey(CACHEKEY_EXCHANGEVERSIONLIST);
+        }
+
+        /// <summary>
+        /// Gets the exchange server version list from the service, cached for an hour as the enterprise cache manager
+        /// caches the service's data; a shallow read takes the cached list.
+        /// </summary>
+        public static ExchangeServerVersionInfoList GetExchangeServerVersionList(bool shallow)
+        {
+            return EnterpriseCacheManager.GetGenericData<ExchangeServerVersionInfoList>(shallow, CACHEKEY_EXCHANGEVERSIONLIST, new TimeSpan(1, 0, 0),
+                delegate { return AdminInteraction.GetExchangeVersionList(); }, ClearExchangeServerVersionList);
         }
 
     }

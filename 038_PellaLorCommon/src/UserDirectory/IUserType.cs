@@ -122,7 +122,11 @@ namespace PellaLor.Common.UserDirectory
     FilteringOnlyNotified = FilterEnabled,
     // The name the SMTP edition's site (018) gives the flag it counts against the VIRUSfighter licence (TOPServer: the
     // antivirus product's server)
-    TOPServerEnabled = AntivirusEnabled
+    TOPServerEnabled = AntivirusEnabled,
+    // The names the Exchange edition's site (010) gives the flags its licence helper counts against the spam filter's
+    // (SEMServer) and the antivirus' (VIRUSfighterServer) licences
+    SEMServer = FilterEnabled,
+    VIRUSfighterServer = AntivirusEnabled
   }
 
   public enum UserTypeEnum : byte

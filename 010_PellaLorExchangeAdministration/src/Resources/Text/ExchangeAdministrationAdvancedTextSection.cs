@@ -1,6 +1,5 @@
 using System;
 using PellaLor.Common;
-using PellaLor.Common.IO.Logging;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Exchange.Resources.Text;
 

@@ -1,7 +1,6 @@
 using System;
 using PellaLor.Common;
 using PellaLor.Common.Resources.Text;
-using PellaLor.Common.IO.Logging;
 using PellaLor.Exchange.Resources.Text;
 using PellaLor.Enterprise.Administration.Resources.Text;
 using PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering;

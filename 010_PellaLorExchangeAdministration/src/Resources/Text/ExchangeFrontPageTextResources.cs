@@ -1,4 +1,3 @@
-using PellaLor.Common.IO.Logging;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Exchange.Resources.Text;
 

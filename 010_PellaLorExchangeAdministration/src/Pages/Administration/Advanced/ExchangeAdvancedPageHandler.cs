@@ -2,7 +2,6 @@ using System.Collections.Specialized;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using PellaLor.Common.Resources.Text;
-using PellaLor.Enterprise.Administration.Models.Administration.Advanced;
 using PellaLor.Enterprise.Administration.Pages;
 using PellaLor.Enterprise.Administration.Pages.Administration.Advanced;
 using PellaLor.Exchange.Administration.Pages.Administration.Advanced;

@@ -3,14 +3,12 @@ namespace PellaLor.Exchange.Administration.Pages.Administration.Logging
   using System;
   using System.Runtime.CompilerServices;
 
-  using PellaLor.Common.Configuration;
   using PellaLor.Common.Diagnostics;
   using PellaLor.Common.IO;
   using PellaLor.Common.Net.Http;
   using PellaLor.Common.Resources.Text;
   using PellaLor.Enterprise.Administration.Pages;
   using PellaLor.Enterprise.Administration.Pages.Administration.Logging;
-  using PellaLor.Enterprise.Configuration;
   using PellaLor.Enterprise.Diagnostics;
   using PellaLor.Exchange.Administration.Controls;
   using PellaLor.Exchange.Administration.Resources.Text;

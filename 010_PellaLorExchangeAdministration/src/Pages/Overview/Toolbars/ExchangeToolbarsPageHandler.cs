@@ -6,11 +6,8 @@ namespace PellaLor.Exchange.Administration.Pages.Overview.Toolbars
     using System.Collections.Specialized;
 
     using PellaLor.Common.Net.Http;
-    using PellaLor.Common.Globalization;
     using PellaLor.Common.License;
-    using PellaLor.Enterprise.Administration.MasterPage;
     using PellaLor.Enterprise.Administration.Pages;
-    using PellaLor.Enterprise.Administration.Pages.Pages;
     using PellaLor.Exchange.Administration.Resources.Text;
     using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService;
 

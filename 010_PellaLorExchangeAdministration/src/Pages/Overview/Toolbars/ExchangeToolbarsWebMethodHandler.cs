@@ -10,7 +10,6 @@ namespace PellaLor.Exchange.Administration.Pages.Overview.Toolbars
     using PellaLor.Common.Plugin.v1.UserDirectory;
     using PellaLor.Common.Web;
     using PellaLor.Common.Web.Administration.Client;
-    using PellaLor.Common.Web.Administration.Session;
     using PellaLor.Enterprise.Administration;
     using PellaLor.Enterprise.Administration.Controls;
     using PellaLor.Enterprise.Administration.WebMethods;

@@ -258,6 +258,10 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		WebAdmin = UsergroupAdministrator,
 		DynamicPasswords = NonInteractiveUser,
 		// and the level its Active Directory directory starts a user it reads at, as 017's directory starts at Basic (032)
-		ActiveDirectoryAccount = Basic
+		ActiveDirectoryAccount = Basic,
+		// the names the Exchange edition's site (010) gives the administrator who reads the server's Exchange versions
+		// (System) and who installs the web client toolbar on the Exchange server (AdministrativeGroup)
+		System = SolutionAdministration,
+		AdministrativeGroup = SolutionAdministration
 	}
 }

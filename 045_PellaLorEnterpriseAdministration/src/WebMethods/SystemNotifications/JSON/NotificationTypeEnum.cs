@@ -16,6 +16,8 @@ namespace PellaLor.Enterprise.Administration.WebMethods.SystemNotifications.JSON
         /// The name the Mail Gateway's site (009) gives Alert, the gravest type (missing or failing
         /// connectors, as a blocked installation), kept apart from Error.
         /// </summary>
-        Critical = Alert
+        Critical = Alert,
+        // the name the Exchange edition's site (010) gives its notice of an available Exchange update
+        UpdateAvailable = Information
     }
 }

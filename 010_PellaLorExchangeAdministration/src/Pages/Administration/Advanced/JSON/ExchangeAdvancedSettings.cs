@@ -6,7 +6,6 @@ namespace PellaLor.Exchange.Administration.Pages.Administration.Advanced.JSON
   using PellaLor.Common.IO.Serialization.JSON;
   using PellaLor.Common.Resources.Text;
   using PellaLor.Common.Web.Administration.Client;
-  using PellaLor.Common.Web.Administration.WebMethods;
   using PellaLor.Enterprise.Administration.Pages.Administration.Advanced;
   using PellaLor.Enterprise.Administration.Pages.Administration.Advanced.JSON;
   using PellaLor.Enterprise.UserDirectory;

@@ -62,6 +62,8 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 		VirusServer = AntiVirus,
 		// the names the Exchange edition (058) gives the licence of its greylisting and of its secure (antivirus) filters
 		GreyListingFilter = AntiSpam,
-		Secure = AntiVirus
+		Secure = AntiVirus,
+		// the name the Exchange edition's site (010) gives the antivirus licence its licence helper checks
+		VIRUSfighter = AntiVirus
 	}
 }

@@ -1,0 +1,1 @@
+<%@ Application Inherits="PellaLor.Exchange.Administration.Global" Language="C#" %>
