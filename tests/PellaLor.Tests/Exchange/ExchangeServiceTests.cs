@@ -89,8 +89,14 @@ namespace PellaLor.Tests.Exchange
 	{
 		private readonly List<string> _refused = new List<string>();
 		private readonly Process _licenseServer;
+		private Process _webServer;
 
-		public ExchangeInstallation(string directoryServer)
+		public ExchangeInstallation(string directoryServer) : this(directoryServer, true)
+		{
+		}
+
+		/// <summary>The installation; its service runs at once, or when <see cref="StartService"/> starts it.</summary>
+		public ExchangeInstallation(string directoryServer, bool startService)
 		{
 			string programs = Path.Combine(Root, "App", "bin");
 			TestEnvironment.CopyFolder(TestEnvironment.BinPath, programs, true);
@@ -99,9 +105,14 @@ namespace PellaLor.Tests.Exchange
 			// (the tests are no part of an installation: their plug-ins would join the service's)
 			foreach (string file in Directory.GetFiles(programs, "PellaLor.Tests.*").Concat(Directory.GetFiles(programs, "xunit.*")))
 				File.Delete(file);
+			// the site's files (bin/App with the edition's bin/Exchange/App laid over them) in the installation's App folder,
+			// whose bin folder the programs are; its web.config names the engine's IPC port, as the IPC port tool writes it
+			TestEnvironment.CopyFolder(Path.Combine(programs, "App"), Path.Combine(Root, "App"), false);
+			Configuration.WriteWebConfigAppSettingsValue(Path.Combine(Root, "App", "web.config"), "IpcTcpPort", IpcPort.ToString());
 			Directory.CreateDirectory(Path.Combine(Root, "Antivirus"));
 			Directory.CreateDirectory(Path.Combine(Root, "db", "Configuration"));
-			File.WriteAllText(Path.Combine(Root, "db", "Configuration", "SharedConfiguration.xml"), "<?xml version=\"1.0\"?><Root><LogSettings><ExceptionLog><Enabled>True</Enabled><LogType>8</LogType><LogLevel>0</LogLevel></ExceptionLog>"
+			File.WriteAllText(Path.Combine(Root, "db", "Configuration", "SharedConfiguration.xml"), "<?xml version=\"1.0\"?><Root><Webserver><NetworkInterface>127.0.0.1</NetworkInterface><Port>" + WebPort
+				+ "</Port><SecurityType>1</SecurityType></Webserver><LogSettings><ExceptionLog><Enabled>True</Enabled><LogType>8</LogType><LogLevel>0</LogLevel></ExceptionLog>"
 				+ "<ActivityLog><Enabled>true</Enabled><Activities>4294967295</Activities></ActivityLog></LogSettings></Root>");
 
 			// the directory server in the installation's database, as the administration saves it
@@ -142,7 +153,14 @@ namespace PellaLor.Tests.Exchange
 			_licenseServer = Start("mono", "LicenseServer.exe " + licensePort, programs, true);
 			_licenseServer.OutputDataReceived += (sender, e) => { if (e.Data != null && e.Data.StartsWith("refused")) lock (_refused) _refused.Add(e.Data); };
 			_licenseServer.BeginOutputReadLine();
-			Service = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(Root, "service.lock") + "\" SFService.exe Launch PellaLor.Exchange.dll", programs, false);
+			if (startService)
+				StartService();
+		}
+
+		/// <summary>The edition's service (`SFService.exe Launch PellaLor.Exchange.dll`) under mono-service.</summary>
+		public void StartService()
+		{
+			Service = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(Root, "service.lock") + "\" SFService.exe Launch PellaLor.Exchange.dll", Path.Combine(Root, "App", "bin"), false);
 		}
 
 		public string Root { get; } = Path.Combine(Path.GetTempPath(), "exchange-" + Guid.NewGuid().ToString("N"));
@@ -151,6 +169,22 @@ namespace PellaLor.Tests.Exchange
 
 		/// <summary>The engine's IPC port (the installation's registry), where the administration site reaches it.</summary>
 		public int IpcPort { get; } = TestEnvironment.FreePort();
+
+		/// <summary>The port of the web server that serves the site (the shared configuration's).</summary>
+		public int WebPort { get; } = TestEnvironment.FreePort();
+
+		/// <summary>The site's address.</summary>
+		public string SiteUrl
+		{
+			get { return "http://127.0.0.1:" + WebPort; }
+		}
+
+		/// <summary>The web server serving the site (`SFService.exe Launch SFW3C.dll`) under mono-service, once it listens.</summary>
+		public void StartSite()
+		{
+			_webServer = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(Root, "webserver.lock") + "\" SFService.exe Launch SFW3C.dll", Path.Combine(Root, "App", "bin"), false);
+			TestEnvironment.WaitUntilListening(_webServer, "SFW3C.dll", WebPort);
+		}
 
 		/// <summary>The calls the licence server stand-in refused.</summary>
 		public string[] Refused
@@ -183,8 +217,16 @@ namespace PellaLor.Tests.Exchange
 
 		public void Dispose()
 		{
-			TestEnvironment.Terminate(Service, 30000);
-			Service.Dispose();
+			if (_webServer != null)
+			{
+				TestEnvironment.Terminate(_webServer, 30000);
+				_webServer.Dispose();
+			}
+			if (Service != null)
+			{
+				TestEnvironment.Terminate(Service, 30000);
+				Service.Dispose();
+			}
 			TestEnvironment.Kill(_licenseServer);
 			_licenseServer.Dispose();
 			try

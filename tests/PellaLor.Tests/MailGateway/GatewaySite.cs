@@ -376,18 +376,25 @@ namespace PellaLor.Tests.MailGateway
 	/// </summary>
 	internal sealed class SiteClient
 	{
-		private readonly GatewayInstallation _installation;
+		private readonly string _siteUrl;
+		private readonly int _webPort;
 		private readonly CookieContainer _cookies = new CookieContainer();
 
-		public SiteClient(GatewayInstallation installation)
+		public SiteClient(GatewayInstallation installation) : this(installation.SiteUrl, installation.WebPort)
 		{
-			_installation = installation;
+		}
+
+		/// <summary>A browser of the site at the address, served on the port (the Exchange edition's site too).</summary>
+		public SiteClient(string siteUrl, int webPort)
+		{
+			_siteUrl = siteUrl;
+			_webPort = webPort;
 		}
 
 		/// <summary>Sends the request and gives the status code; body is the answer's text.</summary>
 		public HttpStatusCode Send(string method, string path, string json, out string body)
 		{
-			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(path.StartsWith("http", StringComparison.Ordinal) ? path : _installation.SiteUrl + path);
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(path.StartsWith("http", StringComparison.Ordinal) ? path : _siteUrl + path);
 			request.Method = method;
 			request.CookieContainer = _cookies;
 			request.AllowAutoRedirect = false;
@@ -473,7 +480,7 @@ namespace PellaLor.Tests.MailGateway
 		/// <summary>Opens the SolutionAdministratorLogin tool's link, which signs the browser in as the solution administrator.</summary>
 		public HttpStatusCode OpenSolutionAdministratorLogin()
 		{
-			return Send("GET", new SolutionAdministratorLoginLink().GetUrl(_installation.WebPort), null);
+			return Send("GET", new SolutionAdministratorLoginLink().GetUrl(_webPort), null);
 		}
 
 		/// <summary>

@@ -276,7 +276,9 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
 
                 _policyActionSettings.Clear();
                 _policyActionSettings = null;
-                _dataProvider.Dispose();
+                // (none when no quarantine data provider was found: the early lock above would stay taken)
+                if (_dataProvider != null)
+                    _dataProvider.Dispose();
                 _dataProvider = null;
             }
 
