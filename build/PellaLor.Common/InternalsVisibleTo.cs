@@ -23,3 +23,6 @@
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLorSMTPAdmin")]
 // (issue 15) the Exchange edition's site (010, PellaLor.Exchange.Administration.dll), as 009's site in this assembly, uses the console's internal cache manager and texts
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Exchange.Administration")]
+// (issue 16) The Exchange transport agents (060, bin/Exchange/PellaLor.Exchange.Platform.Exchange.Transport.dll) check the engine's
+// state and the processing ID through 044's internal EngineStateVerificator.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Exchange.Platform.Exchange.Transport")]

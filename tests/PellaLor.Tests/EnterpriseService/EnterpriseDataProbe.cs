@@ -4,6 +4,7 @@ using System.Data;
 using enterprise::PellaLor.Enterprise;
 using enterprise::PellaLor.Enterprise.Data;
 using enterprise::PellaLor.Enterprise.MailServer;
+using enterprise::PellaLor.Enterprise.Tools;
 using enterprise::PellaLor.Enterprise.Tools.IO;
 using enterprise::PellaLor.Enterprise.UserDirectory;
 
@@ -101,6 +102,65 @@ namespace PellaLor.Tests.EnterpriseService
 			string filename = System.IO.Path.Combine(folder, Guid.NewGuid().ToString("D") + ".tmp");
 			MessageFileStore.SaveMessage(ref mail, filename, mail.Length);
 			return new string[] { check.ToString(), server.ProcessSMTPMessage(messageID, filename, from, to) };
+		}
+
+		/// <summary>
+		/// Calls the line's Exchange 2007 COM+ helper ("PellaLor.ExchangeServer2007", 052) late-bound as the sink
+		/// registration and the server configuration do (COMWrapper), with the Exchange Management Shell journal given: it is
+		/// made here as COM+ makes it, since Mono can't activate a ProgId. Installs the agent under the name, assembly and
+		/// factory given, reads the server (its directory server and name) and its accepted domains, uninstalls the agent;
+		/// returns each answer.
+		/// </summary>
+		public string[] CallExchangeServer2007(string journal, string name, string path, string factory)
+		{
+			string previous = System.Environment.GetEnvironmentVariable("EXCHANGE_MANAGEMENT_SHELL_JOURNAL");
+			System.Environment.SetEnvironmentVariable("EXCHANGE_MANAGEMENT_SHELL_JOURNAL", journal);
+			try
+			{
+				using (COMWrapper wrapper = new COMWrapper(Activator.CreateInstance(Type.GetType("PellaLor.Enterprise.Exchange.v8.ExchangeServer, PellaLor.Enterprise.Exchange.v8", true))))
+				{
+					object[] install = new object[] { name, path, factory };
+					string installed = Convert.ToString(wrapper.callMethod("InstallTransportAgent", ref install, new bool[] { false, false, false }));
+					object[] server = new object[5];
+					string found = Convert.ToString(wrapper.callMethod("GetExchangeServer", ref server, new bool[] { true, true, true, true, true }));
+					int domains = Convert.ToInt32(wrapper.callMethod("DomainNameCount"));
+					object[] domain = new object[] { 0, null };
+					wrapper.callMethod("GetDomainName", ref domain, new bool[] { false, true });
+					object[] uninstall = new object[] { name };
+					string uninstalled = Convert.ToString(wrapper.callMethod("UninstallTransportAgent", ref uninstall, new bool[] { false }));
+					return new string[] { installed, found, Convert.ToString(server[0]), Convert.ToString(server[2]), domains.ToString(), Convert.ToString(domain[1]), uninstalled,
+						Convert.ToString(wrapper.callMethod("GetLastErrorMessage")) };
+				}
+			}
+			finally
+			{
+				System.Environment.SetEnvironmentVariable("EXCHANGE_MANAGEMENT_SHELL_JOURNAL", previous);
+			}
+		}
+
+		/// <summary>
+		/// Hands a mail saved to a mailbox to the service's connector over .NET remoting as 023's store sink (OnSyncSave, a
+		/// new item delivered) does: the sink check of the item's store address, then, where the connector takes the mail
+		/// over, the mail saved (obscured) to a file of the folder given, and its processing for the user the check named;
+		/// returns the check's answer and the processing's (its rows of three, joined by '|').
+		/// </summary>
+		public string[] HandToStoreSink(string address, string itemUrl, string messageID, string mail, string folder)
+		{
+			if (System.Runtime.Remoting.Channels.ChannelServices.GetChannel("tcp") == null)
+				System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(new System.Runtime.Remoting.Channels.Tcp.TcpClientChannel(), false);
+			IExchangeServer server = (IExchangeServer)Activator.GetObject(typeof(IExchangeServer), address);
+			string[] check = server.DoSinkProcessing(itemUrl, messageID);
+			if (check == null)
+				return new string[] { null, null };
+			string filename = null;
+			if (check[2] == "1")
+			{
+				filename = System.IO.Path.Combine(folder, Guid.NewGuid().ToString("D") + ".tmp");
+				MessageFileStore.SaveMessage(ref mail, filename, mail.Length);
+			}
+			// the item's transport headers (the mail's own) are not empty, so the sink counts it as not yet spam filtered
+			string[] verdict = server.ProcessSinkMessage2(check[0], itemUrl, messageID, filename, false);
+			return new string[] { string.Join("|", check), verdict == null ? null : string.Join("|", verdict) };
 		}
 	}
 }

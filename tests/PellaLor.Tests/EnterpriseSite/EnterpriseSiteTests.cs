@@ -59,10 +59,12 @@ namespace PellaLor.Tests.EnterpriseSite
 				string page;
 				Assert.Equal(HttpStatusCode.Found, site.Get("/AdministrationDetails.aspx", out page));
 				string login = new Uri(new Uri("http://127.0.0.1/"), site.LastLocation).PathAndQuery;
-				Assert.Equal(HttpStatusCode.OK, site.Get(login, out page));
+				HttpStatusCode status = site.Get(login, out page);
+				Assert.True(status == HttpStatusCode.OK, status + ": " + page);
 
 				string answer;
-				Assert.Equal(HttpStatusCode.OK, site.Post(login, page, "_txtUsername=alice&_txtPassword=wrong&_txtDomain=corp&_btnLogin=Login", out answer));
+				status = site.Post(login, page, "_txtUsername=alice&_txtPassword=wrong&_txtDomain=corp&_btnLogin=Login", out answer);
+				Assert.True(status == HttpStatusCode.OK, status + ": " + answer);
 				Assert.Contains("is not correct", answer);
 				Assert.Equal(HttpStatusCode.Found, site.Get("/AdministrationDetails.aspx", out answer));
 
@@ -71,6 +73,8 @@ namespace PellaLor.Tests.EnterpriseSite
 				Assert.Equal(HttpStatusCode.OK, site.Get("/AdministrationDetails.aspx", out answer));
 				// the details page shows what the service holds: its installation's filters
 				Assert.Contains("General Filter", answer);
+				// the sender filter's name and description, as its administration control (SenderFilterAdmin, 030) gives them
+				Assert.Contains("<b>Sender filter</b><br/>The filter for whitelisting and blacklisting of senders.", answer);
 				// the service holds no product key (the licence server refuses): the licence pop-up stays in force
 				Assert.Contains("sfPopUpIDs.push('LicenseError')", answer);
 				// the security page the domains of its directory, the storage page the data providers of its data manager
@@ -78,9 +82,43 @@ namespace PellaLor.Tests.EnterpriseSite
 				Assert.Contains("CORP.TEST", answer);
 				Assert.Equal(HttpStatusCode.OK, site.Get("/AdministrationStorage.aspx", out answer));
 				Assert.Contains("SQLite Data Provider", answer);
+				// the product keys page that the licence pop-up links to: the service holds no key, its grid shows the header alone
+				Assert.Equal(HttpStatusCode.OK, site.Get("/ProductKeysView.aspx", out answer));
+				Assert.Matches("<table[^>]*_dgProductKeys[^>]*>\\s*<tr[^>]*>\\s*<td>Product key</td>(\\s*<td>[^<]*</td>){3}\\s*</tr>\\s*</table>", answer);
+				Assert.Contains("sfPopUpIDs.push('LicenseError')", answer);
 				// the logging page (its markup's control prefixes registered by the site) the service's error log settings
 				Assert.Equal(HttpStatusCode.OK, site.Get("/administration-logging.aspx", out answer));
 				Assert.Contains("name=\"ctl00$FormPlaceHolder$_chkErrorLogFile\" checked=\"checked\"", answer);
+			}
+		}
+
+		/// <summary>
+		/// The older line's policy and mailbox dialogs, opened through PellaLor.axd with the addresses their open buttons
+		/// encrypt, show a signed-in administrator what the service holds: the user group dialog (DialogConfigureUserGroupPage)
+		/// its default user group, the user dialog (DialogChooseUserPage) the mailboxes of its directory.
+		/// </summary>
+		[Fact]
+		public void ThePolicyAndMailboxDialogsShowWhatTheServiceHolds()
+		{
+			string alice = LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")
+				.Replace("\n\n", "\nuserPassword: Secret1\n\n");
+			using (LdapServer directory = new LdapServer(alice))
+			using (EnterpriseInstallation service = new EnterpriseInstallation(directory.Server))
+			using (EnterpriseSiteInstallation site = new EnterpriseSiteInstallation())
+			{
+				int enginePort = TestEnvironment.FreePort();
+				site.ConnectToService(service.Root, enginePort);
+				service.Start();
+				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(enginePort)), service.ExceptionLog);
+				site.Start();
+				string page, answer;
+				Assert.Equal(HttpStatusCode.OK, site.Get("/SecurityLogin.aspx?ReturnUrl=%2fAdministrationDetails.aspx", out page));
+				Assert.Equal(HttpStatusCode.Found, site.Post("/SecurityLogin.aspx?ReturnUrl=%2fAdministrationDetails.aspx", page, "_txtUsername=alice&_txtPassword=Secret1&_txtDomain=corp&_btnLogin=Login", out answer));
+
+				Assert.Equal(HttpStatusCode.OK, site.Get(PellaLor.Common.Security.Cryptography.EncryptUrl("/PellaLor.axd?PellaLor=DialogConfigureUserGroupPage&usergroupID=-1&CreateNewUserGroup=False"), out page));
+				Assert.Contains("Configure solution : Default", page);
+				Assert.Equal(HttpStatusCode.OK, site.Get(PellaLor.Common.Security.Cryptography.EncryptUrl("/PellaLor.axd?PellaLor=DialogChooseUserPage&userGroupID=-1"), out page));
+				Assert.Matches("alice\\s*</td>.*Alice Smith", page.Replace("\n", " "));
 			}
 		}
 

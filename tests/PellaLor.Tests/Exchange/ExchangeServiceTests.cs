@@ -91,12 +91,13 @@ namespace PellaLor.Tests.Exchange
 		private readonly Process _licenseServer;
 		private Process _webServer;
 
-		public ExchangeInstallation(string directoryServer) : this(directoryServer, true)
+		/// <param name="installationValues">further values of the installation's registry key (values.xml elements)</param>
+		public ExchangeInstallation(string directoryServer, string installationValues = "") : this(directoryServer, true, installationValues)
 		{
 		}
 
 		/// <summary>The installation; its service runs at once, or when <see cref="StartService"/> starts it.</summary>
-		public ExchangeInstallation(string directoryServer, bool startService)
+		public ExchangeInstallation(string directoryServer, bool startService, string installationValues = "")
 		{
 			string programs = Path.Combine(Root, "App", "bin");
 			TestEnvironment.CopyFolder(TestEnvironment.BinPath, programs, true);
@@ -144,7 +145,7 @@ namespace PellaLor.Tests.Exchange
 			// the installation's registry: the engine's IPC port, one that is free here
 			string installationKey = Path.Combine(Root, "registry", "LocalMachine", "software", "pellalor enterprise", "exchange", "installation");
 			Directory.CreateDirectory(installationKey);
-			File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + IpcPort + "</value></values>");
+			File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + IpcPort + "</value>" + installationValues + "</values>");
 			int licensePort = TestEnvironment.FreePort();
 			string settingsFile = Path.Combine(programs, "PellaLor.Exchange.dll.config");
 			File.WriteAllText(settingsFile, File.ReadAllText(settingsFile).Replace("127.0.0.1:8088", "127.0.0.1:" + licensePort));

@@ -10,7 +10,8 @@ namespace PellaLor.Tests.UserDirectory
 	/// <summary>
 	/// An Active Directory of the test: OpenLDAP's slapd (Debian's package, which build.sh installs) on a free loopback
 	/// port, with its configuration and database in a folder of its own. Its schema holds the Active Directory attributes
-	/// the gateway's directory reads, its root DSE names the domain's naming contexts as a domain controller's does, and
+	/// the gateway's directory reads (and the containers and Exchange servers of the configuration that the Exchange
+	/// edition's server directory reads), its root DSE names the domain's naming contexts as a domain controller's does, and
 	/// anyone may read it.
 	/// </summary>
 	internal sealed class LdapServer : IDisposable
@@ -28,7 +29,13 @@ attributetype ( TestAD:6 NAME 'userAccountControl' EQUALITY integerMatch SYNTAX 
 attributetype ( TestAD:7 NAME 'defaultNamingContext' EQUALITY distinguishedNameMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.12 SINGLE-VALUE )
 attributetype ( TestAD:8 NAME 'configurationNamingContext' EQUALITY distinguishedNameMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.12 SINGLE-VALUE )
 attributetype ( TestAD:9 NAME 'rootDomainNamingContext' EQUALITY distinguishedNameMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.12 SINGLE-VALUE )
-objectclass ( TestAD:100 NAME 'user' SUP inetOrgPerson STRUCTURAL MAY ( objectGUID $ sAMAccountName $ userPrincipalName $ proxyAddresses $ mailNickname $ userAccountControl ) )
+attributetype ( TestAD:10 NAME 'objectCategory' EQUALITY caseIgnoreMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.15 SINGLE-VALUE )
+objectclass ( TestAD:100 NAME 'user' SUP inetOrgPerson STRUCTURAL MAY ( objectGUID $ sAMAccountName $ userPrincipalName $ proxyAddresses $ mailNickname $ userAccountControl $ objectCategory ) )
+attributetype ( TestAD:11 NAME 'serverRole' EQUALITY integerMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.27 SINGLE-VALUE )
+attributetype ( TestAD:12 NAME 'networkAddress' EQUALITY caseIgnoreMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.15 )
+attributetype ( TestAD:13 NAME 'legacyExchangeDN' EQUALITY caseIgnoreMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.15 SINGLE-VALUE )
+objectclass ( TestAD:101 NAME 'container' SUP top STRUCTURAL MUST cn MAY ( objectCategory $ objectGUID ) )
+objectclass ( TestAD:102 NAME 'msExchExchangeServer' SUP top STRUCTURAL MUST cn MAY ( objectCategory $ name $ serverRole $ networkAddress $ serialNumber $ legacyExchangeDN $ distinguishedName ) )
 ";
 
 		private readonly string _folder = Path.Combine(Path.GetTempPath(), "ldap-" + Guid.NewGuid().ToString("N"));
@@ -84,7 +91,7 @@ objectclass ( TestAD:100 NAME 'user' SUP inetOrgPerson STRUCTURAL MAY ( objectGU
 		{
 			StringBuilder entry = new StringBuilder();
 			entry.Append("dn: cn=").Append(givenName).Append(' ').Append(surname).Append(",ou=People,").Append(NamingContext).Append('\n');
-			entry.Append("objectClass: user\ncn: ").Append(givenName).Append(' ').Append(surname).Append('\n');
+			entry.Append("objectClass: user\nobjectCategory: person\ncn: ").Append(givenName).Append(' ').Append(surname).Append('\n');
 			entry.Append("givenName: ").Append(givenName).Append("\nsn: ").Append(surname).Append('\n');
 			entry.Append("sAMAccountName: ").Append(accountName).Append("\nuserPrincipalName: ").Append(mail).Append('\n');
 			entry.Append("mail: ").Append(mail).Append("\nmailNickname: ").Append(accountName).Append('\n');

@@ -7,20 +7,14 @@ using System.Windows.Forms;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
-using PellaLor.Common.Events;
-using PellaLor.Common.Localization;
 using PellaLor.Common.Platform.Process;
 using PellaLor.Common.Platform.Service;
 using PellaLor.Common.Reflection;
 using PellaLor.Common.Security.Windows;
-using PellaLor.Common.Services;
-using PellaLor.Common.StartupProcedures;
-using PellaLor.Common.ThemingProcedures;
 using PellaLor.Common.Threading;
 using PellaLor.Common.UserDirectory.LDAP;
 using PellaLor.Common.Windows;
 using PellaLor.Common.Windows.Controls;
-using PellaLor.Common.Xml;
 using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Exchange.Platform.Exchange.Server;
 using PellaLor.Exchange.Security;
@@ -222,7 +216,7 @@ namespace PellaLor.Exchange.Windows.Applications.SolutionConfiguration.ExchangeI
                 // stored domain matches.
                 String[] candidates = new String[] { Environment.UserDomainName, Environment.GetEnvironmentVariable("USERDOMAIN") };
 
-                string[] values = ActiveDirectoryHelper.GetDomainList();
+                string[] values = ActiveDirectoryHelper.GetDomainList().ToArray();
                 foreach (string value in values)
                 {
                     if (!String.IsNullOrEmpty(value))
