@@ -127,31 +127,27 @@ namespace PellaLor.Exchange.License
         
 		public override void ForceLogin(Guid usergroupID)
 		{
-			// Takes the writer lock so a forced login cannot interleave with GetLicenseData, which
-			// may itself log in.
-			using (new ReaderWriterLockManager(
-				this.SyncObject,
-				ReaderWriterLockTypeEnum.WriterLock))
-			{
-				base.ForceLogin(usergroupID);
-			}
+			// The login takes the writer lock itself and announces its outcome once it has let it go:
+			// held across the announcement, the engine's ping of the site, whose page asks the licence
+			// data again (GetLicenseData), would wait for ever on it.
+			base.ForceLogin(usergroupID);
 		}
 		
 		public override LicenseDataList GetLicenseData()
 		{
 			LicenseDataList result;
 			
-			// A writer lock rather than a reader lock, because a missing list triggers Login,
-			// which replaces _licenseDataList.
+			// A missing list triggers Login, which replaces _licenseDataList under its own writer lock
+			// and announces its outcome after it (see ForceLogin).
+			if (this._licenseDataList == null)
+			{
+				this.Login();
+			}
+			
 			using (new ReaderWriterLockManager(
 				this.SyncObject,
 				ReaderWriterLockTypeEnum.WriterLock))
 			{
-				if (this._licenseDataList == null)
-				{
-					this.Login();
-				}
-				
 				result = this._licenseDataList;
 			}
 			
