@@ -7,8 +7,8 @@ using PellaLor.Common.Web.Controls;
 using PellaLor.Enterprise.Administration.Controls;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Enterprise.Administration;
-using PellaLor.Common.Exceptions;
 using PellaLor.Enterprise.Diagnostics;
 using PellaLor.Exchange.Data;
 using PellaLor.Exchange.Platform.Exchange.Server;
@@ -19,7 +19,7 @@ namespace PellaLor.Exchange.Administration
     public class AdministrationLogging : EnterpriseBasePage
     {
         protected ContentContainer SFContainer;
-        protected Content MasterContent;
+        protected PellaLor.Common.Web.Controls.Content MasterContent;
         protected ContentTitleControl _ctrlContentTitle;
         protected Label _lblStaticActivityLogginSettings;
         protected CheckBox _chkActivityLogEnabled;

@@ -12,8 +12,6 @@ using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Datatypes;
 
 using PellaLor.Enterprise.Administration;
-using PellaLor.Enterprise.Administration.IIS;
-using PellaLor.Enterprise.Administration.Data;
 
 using PellaLor.Enterprise.Administration.Resources.Text;
 using PellaLor.Enterprise.Administration.Controls.ModalDialog;

@@ -9,6 +9,7 @@ using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Enterprise.Administration;
 using PellaLor.Exchange.Administration.Resources.Text;
 using PellaLor.Exchange.Resources.Text;
@@ -147,7 +148,7 @@ namespace PellaLor.Exchange.Administration
 			_litOWADescription.Text = ExchangeToolbarTextResources.GetText(LanguageID, 6);
 
 			// setup content title
-			_ctrlContentTitle.Initialize(new MenuDefinitionTextResources().GetText(LanguageID, 0) + " :: " + ExchangeToolbarTextResources.GetText(LanguageID, 0), HelpID, LanguageID);
+			_ctrlContentTitle.Initialize(new PellaLor.Exchange.Resources.Text.MenuDefinitionTextResources().GetText(LanguageID, 0) + " :: " + ExchangeToolbarTextResources.GetText(LanguageID, 0), HelpID, LanguageID);
 
 			// outlook toolbar
 			_btnDownloadOutlookToolbar.Text = ExchangeToolbarTextResources.GetText(LanguageID, 5);

@@ -2,7 +2,6 @@ namespace PellaLor.Exchange.Administration.Controls
 {
     using System;
     using System.Collections.Generic;
-    using PellaLor.Common.Administration;
     using PellaLor.Common.License;
     using PellaLor.Common.Plugin.v1.Client.Filter;
     using PellaLor.Common.Resources.Text;

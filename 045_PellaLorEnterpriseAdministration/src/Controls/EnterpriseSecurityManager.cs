@@ -179,6 +179,30 @@ namespace PellaLor.Enterprise.Administration.Controls
 		}
 
 		/// <summary>
+		/// The older login page's forms (010's SecureLogin), for the current request: reads a login assistant cookie,
+		/// </summary>
+		public static bool GetLoginAssistantCookie(out string username, out Guid usergroupID, string cookieName)
+		{
+			return GetLoginAssistantCookie(HttpContext.Current, out username, out usergroupID, cookieName);
+		}
+
+		/// <summary>
+		/// sets one,
+		/// </summary>
+		public static void SetLoginAssistantCookie(string username, Guid usergroupID, string cookieName, DateTime expiration)
+		{
+			SetLoginAssistantCookie(HttpContext.Current, username, usergroupID, expiration, cookieName);
+		}
+
+		/// <summary>
+		/// and signs the user in, as the login web method does.
+		/// </summary>
+		public static void WriteAuthenticationTicketCookie(Guid uniqueID, SecurityTypeEnum securityType, Guid usergroupID, int languageID, string username)
+		{
+			PellaLor.Enterprise.Administration.Pages.Login.EnterpriseLoginWebMethodHandler.PerformLogin(GetClientDataManager(HttpContext.Current), uniqueID, securityType, usergroupID, languageID, username);
+		}
+
+		/// <summary>
 		/// Clears the product's own login assistant cookie (the remembered login of the product's pages).
 		/// </summary>
 		public static void ClearLoginAssistantCookie()

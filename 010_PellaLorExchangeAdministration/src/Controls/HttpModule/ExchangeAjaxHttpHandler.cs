@@ -3,6 +3,7 @@ namespace PellaLor.Exchange.Administration.Controls.HttpModule
     using System;
     using PellaLor.Common.Web.Controls.Administration;
     using PellaLor.Common.Web.Controls.Administration.Client;
+    using PellaLor.Common.Web.Administration.Client;
     using PellaLor.Enterprise.Administration;
     using PellaLor.Enterprise.Administration.Controls;
     using PellaLor.Enterprise.Administration.Controls.HttpModule;

@@ -1,6 +1,7 @@
 using PellaLor.Common.Plugin.v1.Server.Web.HttpHandler;
 using PellaLor.Common.Web.Controls.Administration;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Enterprise.Administration;
 using PellaLor.Enterprise.Administration.Controls.HttpModule;
 

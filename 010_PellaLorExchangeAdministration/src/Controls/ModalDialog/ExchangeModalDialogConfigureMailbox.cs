@@ -5,12 +5,9 @@ namespace PellaLor.Exchange.Administration.Controls.ModalDialog
     using System.Web.UI.WebControls;
     using System.Web.UI.HtmlControls;
     using PellaLor.Common;
-    using PellaLor.Common.AnalysisResult;
-    using PellaLor.Common.Logging;
     using PellaLor.Common.UserDirectory;
     using PellaLor.Common.Plugin.v1;
     using PellaLor.Common.Plugin.v1.UserDirectory;
-    using PellaLor.Common.UserDirectory.ActiveDirectory;
     using PellaLor.Enterprise.Administration;
     using PellaLor.Enterprise.Administration.Controls;
     using PellaLor.Enterprise.Administration.Controls.ModalDialog;

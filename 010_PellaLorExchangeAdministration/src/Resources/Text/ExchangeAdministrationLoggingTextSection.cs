@@ -71,6 +71,40 @@ namespace PellaLor.Exchange.Administration.Resources.Text
 		internal const int TextIDWildcardAddress = Int32.MaxValue - 3;
 		#endregion
 
+		#region The names the older logging page (AdministrationLogging.aspx.cs) gives the text IDs
+		internal const Int32 SECTION_PAGE_HEADER = TextIDAdministration;
+		internal const Int32 SECTION_PAGE_TITLE = TextIDPageTitle;
+		internal const Int32 SECTION_PAGE_DESCRIPTION = TextIDPageDescription;
+		internal const Int32 SECTION_ACTIVITY_LOGGING_SETTINGS = TextIDActivityLoggingSettings;
+		internal const Int32 SECTION_LOG_ACTIVITIES = TextIDLogActivities;
+		internal const Int32 SECTION_ENABLE_STARTUP = TextIDSystemStartup;
+		internal const Int32 SECTION_ENABLE_SHUTDOWN = TextIDSystemShutdown;
+		internal const Int32 SECTION_LOG_PROCESSED = TextIDMessageProcessed;
+		internal const Int32 SECTION_LOG_BLOCKED = TextIDMessageBlocked;
+		internal const Int32 SECTION_LOG_IGNORED = TextIDMessageIgnored;
+		internal const Int32 SECTION_LOG_NOTIFICATION = TextIDEmailNotificationsSent;
+		internal const Int32 SECTION_LOG_PLUGIN_ACTION = TextIDPlugin;
+		internal const Int32 SECTION_LOG_MESSAGE_RETRY = TextIDMessageRetry;
+		internal const Int32 SECTION_LOG_INTELLIGENT_ROUTING = TextIDIntelligentRouting;
+		internal const Int32 SECTION_LOG_CATCH_ALL = TextIDCatchAll;
+		internal const Int32 SECTION_LOG_GREYLISTING = TextIDGreylist;
+		internal const Int32 SECTION_LOG_WILDCARD_ADDRESS = TextIDWildcardAddress;
+		internal const Int32 SECTION_BTN_DELETE = TextIDAutoDeleteOldLogFiles;
+		internal const Int32 SECTION_BTN_SAVE = TextIDSaveActivityLogSettings;
+		internal const Int32 SECTION_ERROR_LOGGING = TextIDErrorLogging;
+		internal const Int32 SECTION_LOG_TO_FILE = TextIDLogErrorsToFile;
+		internal const Int32 SECTION_LOG_TO_EVENTLOG = TextIDLogErrorsInWindowsEventLog;
+		internal const Int32 SECTION_LOG_LEVEL = TextIDErrorLevel;
+		internal const Int32 SECTION_IMPORTANT = TextIDImportant;
+		internal const Int32 SECTION_MEDIUM = TextIDMedium;
+		internal const Int32 SECTION_VERBOSE = TextIDVerbose;
+		internal const Int32 SECTION_ANY = TextIDAny;
+		internal const Int32 SECTION_BTN_SAVE_SETTING = TextIDSaveErrorLoggingSettings;
+		internal const Int32 SECTION_CORE_LOGGING = TextIDCoreLoggingSettings;
+		internal const Int32 SECTION_ENBALE_LOGGING = TextIDEnableCoreLogging;
+		internal const Int32 SECTION_BTN_SAVESETTING = TextIDSaveCoreLoggingSettings;
+		#endregion
+
 		#region Methods
 
 		#region internal static string GetText(int languageID, int textID)

@@ -49,6 +49,10 @@ namespace PellaLor.Common.Plugin.v1
         /// </summary>
         Unassigned = InboundOrOutboundOrInternalMail,
         /// <summary>
+        /// The name the Exchange site's older keep-alive handler (010) gives the same.
+        /// </summary>
+        Undefined = InboundOrOutboundOrInternalMail,
+        /// <summary>
         /// The name 005's SQL Server statistics give every direction at once.
         /// </summary>
         Both = InboundOrOutboundOrInternalMail,

@@ -8,7 +8,6 @@ namespace PellaLor.Exchange.Administration.Controls.HttpModule.Toolbar
     using PellaLor.Enterprise.Administration;
     using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService;
     using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4;
-    using PellaLor.Exchange.Plugin.v1.Client.Service.Common;
 
     /// <summary>
     /// Create an instance of the request type.

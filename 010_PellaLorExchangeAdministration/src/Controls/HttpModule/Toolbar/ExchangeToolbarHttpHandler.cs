@@ -4,8 +4,8 @@ namespace PellaLor.Exchange.Administration.Controls.HttpModule.Toolbar
     using System.Web;
     using PellaLor.Common;
     using PellaLor.Common.Plugin.v1;
-    using PellaLor.Common.Plugin.v1.UserManagement;
     using PellaLor.Common.Web.Controls.Administration.Client;
+    using PellaLor.Common.Web.Administration.Client;
     using PellaLor.Enterprise.Administration;
     using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService;
     using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4;
