@@ -37,11 +37,8 @@ namespace PellaLor.Tests.ExchangeAgents
 				WriteRegistryKey(Path.Combine(registry, "pellalor enterprise", "exchange", "owatoolbar"),
 					"<value name=\"IpcTcpPort\" type=\"int\">" + installation.IpcPort + "</value>");
 				TestEnvironment.CopyFolder(Path.Combine(TestEnvironment.BinPath, "OWA"), Path.Combine(installation.Root, "App"), false);
-				int port = TestEnvironment.FreePort();
-				string sharedConfiguration = Path.Combine(installation.Root, "db", "Configuration", "SharedConfiguration.xml");
-				// (the service, whose IPC answers, has written the shared configuration with an empty web server section)
-				File.WriteAllText(sharedConfiguration, File.ReadAllText(sharedConfiguration).Replace("<Webserver />",
-					"<Webserver><NetworkInterface>127.0.0.1</NetworkInterface><Port>" + port + "</Port><SecurityType>1</SecurityType></Webserver>"));
+				// (the installation's shared configuration names the web server's port; OWA's files are laid over the site's)
+				int port = installation.WebPort;
 
 				Process webserver = TestEnvironment.StartIn(Path.Combine(installation.Root, "App", "bin"), Path.Combine(installation.Root, "registry"),
 					"mono-service", "--no-daemon \"-l:" + Path.Combine(installation.Root, "webserver.lock") + "\" SFService.exe Launch SFW3C.dll");
