@@ -112,9 +112,9 @@ namespace PellaLor.Exchange.Administration
                 // including a newer version, hides them.
                 switch ((EnterpriseCacheManager.GetInstallationDetails(true) as InstallationDetailsEx).ExchangeServerVersion)
                 {
-                    case ExchangeServerVersionEnum.v2000:
-                    case ExchangeServerVersionEnum.v2003:
-                    case ExchangeServerVersionEnum.v2007:
+                    case ExchangeServerVersionEnum.Exchange2000:
+                    case ExchangeServerVersionEnum.Exchange2003:
+                    case ExchangeServerVersionEnum.Exchange2007:
                         _plcExtendedSMTPLogTypes.Visible = true;
                         break;
                     default:

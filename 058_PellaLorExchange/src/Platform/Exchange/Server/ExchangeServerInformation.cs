@@ -24,11 +24,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server
         ExchangeEx2010 = Exchange2010,
         ExchangeEx2013 = Exchange2013,
         ExchangeEx2016 = Exchange2016,
-        ExchangeEx2019 = Exchange2019,
-        // and the names the site's older logging page (010) gives them
-        v2000 = Exchange2000,
-        v2003 = Exchange2003,
-        v2007 = Exchange2007
+        ExchangeEx2019 = Exchange2019
     }
 
     /// <summary>
