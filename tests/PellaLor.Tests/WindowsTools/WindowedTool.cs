@@ -48,19 +48,22 @@ namespace PellaLor.Tests.WindowsTools
 		/// <summary>The forms that are open now, in all threads.</summary>
 		public static List<Form> OpenForms()
 		{
-			List<Form> forms = new List<Form>();
-			try
+			while (true)
 			{
-				foreach (Form form in Application.OpenForms)
+				List<Form> forms = new List<Form>();
+				try
 				{
-					forms.Add(form);
+					foreach (Form form in Application.OpenForms)
+					{
+						forms.Add(form);
+					}
+					return forms;
+				}
+				catch (InvalidOperationException)
+				{
+					// the collection changed while it was read: read it again (a part of it would leave out forms)
 				}
 			}
-			catch (InvalidOperationException)
-			{
-				// the collection changed while it was read
-			}
-			return forms;
 		}
 
 		/// <summary>Waits for an open form that matches.</summary>
