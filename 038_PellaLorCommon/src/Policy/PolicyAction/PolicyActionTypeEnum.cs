@@ -50,8 +50,9 @@ namespace PellaLor.Common.Policy.PolicyAction
     SpamLevel = Block,
     Approval = Block,
     Denial = Accept,
-    // the names the Exchange edition (058) gives the actions on filtered (accepted) mails, of one policy or of all
+    // the names the Exchange edition (058) gives the actions on filtered (accepted) mails, and the set of its move-to-folder
+    // action, which moves the mails the policy's filters blocked (its upgrade keeps a block action whose provider supports Block)
     Filter = Accept,
-    FilterAllPolicy = Accept
+    FilterAllPolicy = Block
   }
 }

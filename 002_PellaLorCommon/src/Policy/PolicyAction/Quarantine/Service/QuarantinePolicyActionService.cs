@@ -274,9 +274,11 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
                     TaskTimer.Current.RemoveTaskItem(ref _deleteTaskItem, true);
                 }
 
-                _policyActionSettings.Clear();
+                // (a service stopped before it started, as the engine stops them when its licence login fails, has neither:
+                // their exception left the event pool's lock taken above held for good)
+                _policyActionSettings?.Clear();
                 _policyActionSettings = null;
-                _dataProvider.Dispose();
+                _dataProvider?.Dispose();
                 _dataProvider = null;
             }
 

@@ -13,7 +13,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
     [Serializable]
     public sealed class MailFilterSenderData : PellaLor.Common.IO.Serialization.ISimpleSerializableObject
     {
-        private IPAddress _senderIPAddress = IPAddress.None;
+        private IPAddress _senderIPAddress = Serializable(IPAddress.None);
         private string _heloName = String.Empty;
         private MailStrategy.EmailAddressData _mailFrom = MailStrategy.EmailAddressData.Empty;
 
@@ -26,7 +26,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 
         public MailFilterSenderData(IPAddress senderIPAddress, string heloName, string mailFrom)
         {
-            _senderIPAddress = senderIPAddress ?? IPAddress.None;
+            _senderIPAddress = Serializable(senderIPAddress ?? IPAddress.None);
             _heloName = heloName ?? String.Empty;
             _mailFrom = MailStrategy.SplitEmailAddress(MailStrategy.ConvertToEmailAddress(mailFrom));
         }
@@ -37,7 +37,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         public IPAddress SenderIPAddress
         {
             get { return _senderIPAddress; }
-            set { _senderIPAddress = value ?? IPAddress.None; }
+            set { _senderIPAddress = Serializable(value ?? IPAddress.None); }
         }
 
         public string HeloName
@@ -61,6 +61,15 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         public string DomainOfSender
         {
             get { return _mailFrom == MailStrategy.EmailAddressData.Empty ? null : _mailFrom.Domain; }
+        }
+
+        /// <summary>
+        /// The address as a plain IPAddress of its bytes: Mono's IPAddress.None, Loopback, Any … are of a read-only
+        /// subclass that is not serializable, and the sender data crosses the IPC to the engine.
+        /// </summary>
+        private static IPAddress Serializable(IPAddress address)
+        {
+            return address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? new IPAddress(address.GetAddressBytes(), address.ScopeId) : new IPAddress(address.GetAddressBytes());
         }
 
         /// <summary>
