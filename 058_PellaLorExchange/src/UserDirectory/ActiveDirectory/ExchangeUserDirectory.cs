@@ -692,6 +692,12 @@ namespace PellaLor.Exchange.UserDirectory.ActiveDirectory
                     ResultPropertyHelper.GetString(properties, "legacyExchangeDN"), ResultPropertyHelper.GetString(properties, "msExchHomeServerName"),
                     string.Equals(hidden, "TRUE", StringComparison.OrdinalIgnoreCase),
                     sid == null ? null : new System.Security.Principal.SecurityIdentifier(sid, 0).Value);
+                // what the edition keeps of the mailbox between its accesses (the folder of the move-to-folder action, the junk
+                // mail stamp): over ExOleDB on Exchange 2000/2003, else over Exchange Web Services, with the public folder's entry ID
+                if (_localExchangeServerVersion == ExchangeServerVersionEnum.Exchange2000 || _localExchangeServerVersion == ExchangeServerVersionEnum.Exchange2003)
+                    user.ExtendedProperties = new ExchangeUserExtendedPropertiesExOleDb();
+                else
+                    user.ExtendedProperties = new ExchangeUserExtendedPropertiesEWS { PublicFolderEntryID = ResultPropertyHelper.GetString(properties, "msExchPublicFolderEntryId") };
 
                 if (newUser)
                 {
