@@ -78,5 +78,64 @@ namespace PellaLor.Tests.ExchangeMail
 				}
 			}
 		}
+
+		/// <summary>
+		/// The action's settings: a custom folder is looked for in the Inbox by its name whatever its case (the folder of the
+		/// mailbox is used, none is made), the mail is marked read when the settings say so, and the next mail goes to the
+		/// folder the action has kept (no second search).
+		/// </summary>
+		[Fact]
+		public void ACustomFolderOfTheInboxIsFoundByItsNameAndTheMailMarkedRead()
+		{
+			using (LdapServer directory = Directory())
+			using (ExchangeMailInstallation installation = new ExchangeMailInstallation(directory, Mailbox))
+			{
+				System.IO.Directory.CreateDirectory(System.IO.Path.Combine(installation.Store, Mailbox, "Inbox", "Junk Review"));
+				PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.MoveToFolderPolicyActionSettings settings = new PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.MoveToFolderPolicyActionSettings();
+				settings.MailboxMoveToFolderType = PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.FolderTypeEnum.Custom;
+				settings.MailboxMoveToFolderName = "junk review";
+				settings.MailboxMarkAsRead = true;
+				PolicySettings policy = Policy(settings);
+				installation.SavePolicy(policy);
+				installation.SaveMailbox(MailboxID, Mailbox, policy.PolicyGuid);
+				using (installation.BehindLogin())
+				{
+					installation.Deliver(Mail("offers@spam.test", "First offer"), "offers@spam.test", Mailbox);
+					installation.Deliver(Mail("deals@spam.test", "Second offer"), "deals@spam.test", Mailbox);
+
+					string folder = System.IO.Path.Combine(installation.Store, Mailbox, "Inbox", "Junk Review");
+					string[] moved = System.IO.Directory.GetFiles(folder, "*.eml");
+					Assert.True(moved.Length == 2, installation.EwsOperations + installation.Logs("ErrorLogs"));
+					// (the stand-in keeps a mail saved as read under .read.eml)
+					Assert.All(moved, file => Assert.EndsWith(".read.eml", file));
+					Assert.DoesNotContain("CreateFolder", installation.EwsOperations);
+					Assert.Empty(installation.Mails(Mailbox, "PellaLor"));
+				}
+			}
+		}
+
+		/// <summary>
+		/// A mailbox that the Exchange server does not have (its web services answer ErrorNonExistentMailbox): the move fails,
+		/// and the mail is not lost: the agents deliver it as it came.
+		/// </summary>
+		[Fact]
+		public void AMailForAMailboxTheServerDoesNotHaveIsDeliveredWhenTheMoveFails()
+		{
+			using (LdapServer directory = Directory())
+			using (ExchangeMailInstallation installation = new ExchangeMailInstallation(directory))
+			{
+				PolicySettings policy = Policy(new PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.MoveToFolderPolicyActionSettings());
+				installation.SavePolicy(policy);
+				installation.SaveMailbox(MailboxID, Mailbox, policy.PolicyGuid);
+				using (installation.BehindLogin())
+				{
+					string output = installation.Deliver(Mail("offers@spam.test", "Cheap watches"), "offers@spam.test", Mailbox);
+
+					Assert.True(output.Contains("delivered to " + Mailbox), output + installation.EwsOperations + installation.Logs("ErrorLogs"));
+					Assert.Contains("ErrorNonExistentMailbox", installation.EwsOperations);
+					Assert.Contains("MoveToExchangeFolder failed for user \"alice\"", installation.Logs("ActivityLogs"));
+				}
+			}
+		}
 	}
 }
