@@ -81,8 +81,7 @@ namespace PellaLor.Tests.ExchangeMail
 
 		/// <summary>
 		/// The action's settings: a custom folder is looked for in the Inbox by its name whatever its case (the folder of the
-		/// mailbox is used, none is made), the mail is marked read when the settings say so, and the next mail goes to the
-		/// folder the action has kept (no second search).
+		/// mailbox is used, none is made), the mail is marked read when the settings say so, and the next mail goes there too.
 		/// </summary>
 		[Fact]
 		public void ACustomFolderOfTheInboxIsFoundByItsNameAndTheMailMarkedRead()
