@@ -1,5 +1,9 @@
 using System;
+using PellaLor.Common.Platform.IPC.Client;
 using PellaLor.Common.Plugin.v1;
+using PellaLor.Common.Plugin.v1.Client.Service;
+using PellaLor.Common.Web.Administration;
+using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Policy.Filter.Sender;
 using PellaLor.Common.Policy.PolicyAction;
@@ -70,6 +74,19 @@ namespace PellaLor.Tests.ExchangeMail
 					Assert.Contains("CreateFolder " + Mailbox + "/PellaLor", installation.EwsOperations);
 					// and the agents do not deliver it (the mail of its one recipient is deleted)
 					Assert.DoesNotContain("delivered to", output);
+					// the site lists it among the mailbox's blocked mails (the administration over IPC asks the action, which reads the folder)
+					IAdminInteraction administration = IPCClientInteractionFactory<IAdminInteraction, IPCAdministrationClientInteractionConfiguration, ClientAdministrationInterface>.GetCurrent(
+						() => PellaLor.Common.Configuration.IpcTcpCompressionType, () => PellaLor.Common.Configuration.IpcTcpServerAddress, () => installation.IpcPort);
+					try
+					{
+						QuarantinedEmailInfoList blocked = administration.GetQuarantinedEmailList(MailboxID, MailDirectionEnum.Inbound);
+						Assert.True(blocked != null && blocked.Count == 1, installation.Logs("ErrorLogs"));
+						Assert.Equal("Cheap watches", blocked[0].Subject);
+					}
+					finally
+					{
+						IPCClientInteractionFactory<IAdminInteraction, IPCAdministrationClientInteractionConfiguration, ClientAdministrationInterface>.ReleaseObject();
+					}
 
 					// a mail from another sender passes unchanged
 					output = installation.Deliver(Mail("friend@good.test", "Lunch"), "friend@good.test", Mailbox);
