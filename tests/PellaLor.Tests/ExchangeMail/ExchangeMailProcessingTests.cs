@@ -82,6 +82,9 @@ namespace PellaLor.Tests.ExchangeMail
 						QuarantinedEmailInfoList blocked = administration.GetQuarantinedEmailList(MailboxID, MailDirectionEnum.Inbound);
 						Assert.True(blocked != null && blocked.Count == 1, installation.Logs("ErrorLogs"));
 						Assert.Equal("Cheap watches", blocked[0].Subject);
+						// and deletes it there
+						administration.DeleteQuarantinedEmails(new[] { blocked[0].MailID }, MailboxID, MailDirectionEnum.Inbound);
+						Assert.Empty(installation.Mails(Mailbox, "PellaLor"));
 					}
 					finally
 					{
@@ -91,7 +94,7 @@ namespace PellaLor.Tests.ExchangeMail
 					// a mail from another sender passes unchanged
 					output = installation.Deliver(Mail("friend@good.test", "Lunch"), "friend@good.test", Mailbox);
 					Assert.Contains("delivered to " + Mailbox, output);
-					Assert.Single(installation.Mails(Mailbox, "PellaLor"));
+					Assert.Empty(installation.Mails(Mailbox, "PellaLor"));
 				}
 			}
 		}
