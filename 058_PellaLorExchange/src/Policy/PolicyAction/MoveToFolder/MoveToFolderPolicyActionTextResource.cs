@@ -72,6 +72,35 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder
 
 		internal const string TEXT_SECTION = "ExchangePolicyActionMoveToFolder";
 
+		/// <summary>
+		/// The names the action's administration control gives the texts above.
+		/// </summary>
+		internal enum Index
+		{
+			PolicyActionName = TextIDModuleFullName,
+			PolicyActionDescription = TextIDModuleDescription,
+			Folder_Exchange_Intro = TextIDAdministrationDescription,
+			Folder_Type_Intro = TextIDWhereShouldTheEmailBeMovedTo,
+			Folder_Type_DiscoverFolder = TextIDMoveToPellaLorFolder,
+			Folder_Type_JunkEmail = TextIDMoveToJunkEmailFolder,
+			Folder_Type_Other = TextIDMoveToCustomFolder,
+			Folder_Name_Intro = TextIDFolderName,
+			MarkAsRead = TextIDMarkTheEmailAsRead,
+			Error_InvalidFolder = TextIDPleaseSpecifyAFolderName,
+			Folder_Locations_TitleAlternative = TextIDMailboxPublicFolderContacts,
+			Folder_Locations_Contact_Intro = TextIDContactsDescription,
+			Folder_Locations_Help = TextIDHelpDescription,
+			RetentionEnabled = TextIDDeleteSpamAfterTextboxDays,
+			Error_InvalidRetentionDays = TextIDPleaseEnterAValidNumberOfRetentionDays,
+			ChooseRedelegateUser = TextChooseRedirectMailbox,
+			Folder_Options = TextIDPlaceEmailInDedicatedMailbox,
+			RedelegateTo_AddHeader = TextIDAddOriginalRecipientToEmailHeader,
+			RedelegateTo = TextIDMoveToOtherUsersMailbox,
+			Folder_NotRedelegate = TextIDNoUserChosen,
+			Info_NoSharedFolder = TextIDPublicFoldersDoNotHaveJunkEmailInfoMessage,
+			Folder_Locations_Help_Contacts = TextIDHelpDescriptionContacts,
+		}
+
 		internal const int TextIDModuleFullName = 0;
 		internal const int TextIDModuleDescription = 1;
 		internal const int TextIDStopDeliveryAfterMove = 2;
