@@ -54,6 +54,11 @@ namespace PellaLor.Common.Web.Controls.FormValidation
 		CustomValidator = NotEmpty,
 
 		/// <summary>
+		/// The name the Exchange edition's move-to-folder dialog (058) gives <see cref="NotEmpty"/>: the mailbox to redirect to must be chosen
+		/// </summary>
+		CustomText = NotEmpty,
+
+		/// <summary>
 		/// The names the plug-ins' dialogs give <see cref="All"/>: filled fields and number ranges (the POP3 connector's
 		/// settings and mailbox of 041, the greylisting filter's minutes of 044)
 		/// </summary>
