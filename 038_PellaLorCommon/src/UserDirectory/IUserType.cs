@@ -124,7 +124,9 @@ namespace PellaLor.Common.UserDirectory
     FilteringOnlyNotified = FilterEnabled,
     // The name the SMTP edition's site (018) gives the flag it counts against the VIRUSfighter licence (TOPServer: the
     // antivirus product's server)
-    TOPServerEnabled = AntivirusEnabled
+    TOPServerEnabled = AntivirusEnabled,
+    // the name the Exchange edition's SQL Server provider (059) gives the antivirus flag of a user without a stored state
+    AVFilteringEnabled = AntivirusEnabled
   }
 
   public enum UserTypeEnum : byte

@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.Common;
 using System.Text;
 using PellaLor.Common.Data.SqlServer;
-using PellaLor.Common.Data.SqlServer.Interfaces;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Threading;
@@ -234,6 +233,83 @@ namespace PellaLor.Exchange.Data.SqlServer
                 {
                 }
             }
+        }
+
+        /// <summary>
+        /// Updates user(s) information in the database: each user's row and addresses are deleted and inserted
+        /// again in one transaction (the primary address as typeID 1, the others as typeID 2), so an unknown ID
+        /// is simply added. A failure is logged and the transaction is not committed.
+        /// </summary>
+        /// <param name="userList">User list.</param>
+        /// <param name="reloadUserCache">Whether to reload user cache</param>
+        /// <param name="connection">SqlServer Database connection.</param>
+        public void SetUserInformation<TUserType>(List<TUserType> userList, bool reloadUserCache, SqlServerConnection connection) where TUserType : IEnterpriseUser
+        {
+            string sql = string.Empty;
+
+            try
+            {
+                using (IDbTransaction transaction = connection.BeginTransaction())
+                {
+                    using (SqlServerCommand cmd = new SqlServerCommand(connection))
+                    {
+                        cmd.Transaction = transaction as DbTransaction;
+
+                        foreach (TUserType user in userList)
+                        {
+                            cmd.Parameters.Clear();
+                            cmd.CommandText = sql = "DELETE FROM [" + this.TablePrefix + "Users] WHERE uniqueID=@uniqueID;" +
+                                                    "DELETE FROM [" + this.TablePrefix + "EmailAddresses] WHERE uniqueID=@uniqueID;";
+                            AddParameter(cmd, "@uniqueID", SqlDbType.UniqueIdentifier, user.UniqueID, connection);
+                            cmd.ExecuteNonQuery();
+
+                            cmd.CommandText = sql = "INSERT INTO [" + this.TablePrefix + "Users] (uniqueID, username, name, password, userState, userType, usergroupID, policyGUID, userConfigurationPolicyGUID, languageID, securityType) " +
+                                                    "VALUES (@uniqueID, @username, @name, '', @userState, @userType, @usergroupID, @policyGUID, @userConfigurationPolicyGUID, @languageID, @securityType);";
+                            AddParameter(cmd, "@username", SqlDbType.NVarChar, user.Username ?? string.Empty, connection);
+                            AddParameter(cmd, "@name", SqlDbType.NVarChar, user.Name ?? string.Empty, connection);
+                            AddParameter(cmd, "@userState", SqlDbType.TinyInt, (byte)user.UserState, connection);
+                            AddParameter(cmd, "@userType", SqlDbType.TinyInt, (byte)user.UserType, connection);
+                            AddParameter(cmd, "@usergroupID", SqlDbType.UniqueIdentifier, user.UsergroupID, connection);
+                            AddParameter(cmd, "@policyGUID", SqlDbType.UniqueIdentifier, user.PolicyGUID, connection);
+                            AddParameter(cmd, "@userConfigurationPolicyGUID", SqlDbType.UniqueIdentifier, user.UserConfigurationPolicyGUID, connection);
+                            AddParameter(cmd, "@languageID", SqlDbType.Int, user.LanguageID, connection);
+                            AddParameter(cmd, "@securityType", SqlDbType.TinyInt, (byte)user.SecurityType, connection);
+                            cmd.ExecuteNonQuery();
+
+                            cmd.CommandText = sql = "INSERT INTO [" + this.TablePrefix + "EmailAddresses] (uniqueID, email, typeID) VALUES (@uniqueID, @email, @typeID);";
+                            SqlServerParameter email = AddParameter(cmd, "@email", SqlDbType.NVarChar, user.PrimarySMTPAddress ?? string.Empty, connection);
+                            SqlServerParameter typeID = AddParameter(cmd, "@typeID", SqlDbType.TinyInt, (byte)1, connection);
+                            cmd.ExecuteNonQuery();
+                            foreach (string address in user.SecondarySMTPAddresses ?? new string[0])
+                            {
+                                email.Value = address;
+                                typeID.Value = (byte)2;
+                                cmd.ExecuteNonQuery();
+                            }
+                        }
+                    }
+
+                    transaction.Commit();
+                }
+            }
+            catch (Exception exception)
+            {
+                NameValueCollection nvc = new NameValueCollection(1);
+                nvc.Add("sql", sql);
+
+                if (ExceptionLog.Enabled)
+                {
+                    ExceptionLog.Publish(exception, ExceptionLevelEnum.Critical, nvc);
+                }
+            }
+        }
+
+        private static SqlServerParameter AddParameter(SqlServerCommand cmd, string name, SqlDbType type, object value, SqlServerConnection connection)
+        {
+            SqlServerParameter parameter = new SqlServerParameter(name, type, connection);
+            parameter.Value = value;
+            cmd.Parameters.Add(parameter);
+            return parameter;
         }
 
         /// <summary>

@@ -69,5 +69,26 @@ namespace PellaLor.Tests.Exchange
 
 			Assert.False(provider.GetUserDBStateByUniqueID(Guid.NewGuid(), out state));
 		}
+
+		/// <summary>
+		/// Where the installation's database is SQL Server, the data manager's search of the Data folder finds the edition's
+		/// SQL Server provider (its SEM tables; no server is reached here).
+		/// </summary>
+		[Fact]
+		public void TheDataFolderHoldsTheSQLServerProviderForSQLServer()
+		{
+			DatabaseTypeEnum originalType = Configuration.DatabaseType;
+			Configuration.DatabaseType = DatabaseTypeEnum.SQLServer;
+			try
+			{
+				IExchangeDataProvider provider = DataProviderInfo.GetDatabaseProvider<IExchangeDataProvider>(Path.Combine(BinPath, "Exchange", "Data"), false);
+				Assert.Equal("PellaLor.Exchange.Data.SqlServer.FullEdition.SqlServerExchangeDataProviderFullEdition", provider.GetType().FullName);
+				Assert.Equal("SEM", ((IDatabaseObject)provider).DatabaseLogicalName);
+			}
+			finally
+			{
+				Configuration.DatabaseType = originalType;
+			}
+		}
 	}
 }

@@ -42,6 +42,8 @@ namespace PellaLor.Common.Data.SqlServer
         /// </summary>
         Full = SqlServer,
         // the name the Exchange edition (058) gives SQL Server 2005 and later
-        Sql2005 = SqlServer
+        Sql2005 = SqlServer,
+        // the name the Exchange edition's SQL Server provider (059) gives Microsoft SQL Server
+        MsSql = SqlServer
     }
 }
