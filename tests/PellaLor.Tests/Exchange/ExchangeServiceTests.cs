@@ -91,7 +91,9 @@ namespace PellaLor.Tests.Exchange
 		private readonly Process _licenseServer;
 
 		/// <param name="installationValues">further values of the installation's registry key (values.xml elements)</param>
-		public ExchangeInstallation(string directoryServer, string installationValues = "")
+		/// <param name="behindLogin">the engine runs behind the licence login (ExchangeServices.ExchangeEngineBehindLoginApplication) instead of the service</param>
+		/// <param name="prepare">what the test adds to the installation (its Root and programs' folder are made) before its programs start</param>
+		public ExchangeInstallation(string directoryServer, string installationValues = "", bool behindLogin = false, Action<ExchangeInstallation> prepare = null)
 		{
 			string programs = Path.Combine(Root, "App", "bin");
 			TestEnvironment.CopyFolder(TestEnvironment.BinPath, programs, true);
@@ -140,9 +142,23 @@ namespace PellaLor.Tests.Exchange
 			File.WriteAllText(settingsFile, File.ReadAllText(settingsFile).Replace("127.0.0.1:8088", "127.0.0.1:" + licensePort));
 			string serviceSettings = Path.Combine(programs, "SFService.exe.config");
 			File.WriteAllText(serviceSettings, File.ReadAllText(serviceSettings).Replace("127.0.0.1:8088", "127.0.0.1:" + licensePort));
+			if (prepare != null)
+				prepare(this);
 			_licenseServer = Start("mono", "LicenseServer.exe " + licensePort, programs, true);
 			_licenseServer.OutputDataReceived += (sender, e) => { if (e.Data != null && e.Data.StartsWith("refused")) lock (_refused) _refused.Add(e.Data); };
 			_licenseServer.BeginOutputReadLine();
+			if (behindLogin)
+			{
+				Service = Start("mono", "SFService.exe StartApplication " + ExchangeServices.ExchangeEngineBehindLoginApplication.Name + " \""
+					+ typeof(ExchangeInstallation).Assembly.Location + "\" /-isWindowApp", programs, true);
+				// the application tells when the engine runs behind the login
+				string line;
+				while ((line = Service.StandardOutput.ReadLine()) != null && line != ExchangeServices.ExchangeEngineBehindLoginApplication.LoggedIn)
+				{
+				}
+				new System.Threading.Thread(() => Service.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
+				return;
+			}
 			Service = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(Root, "service.lock") + "\" SFService.exe Launch PellaLor.Exchange.dll", programs, false);
 		}
 
@@ -184,7 +200,15 @@ namespace PellaLor.Tests.Exchange
 
 		public void Dispose()
 		{
-			TestEnvironment.Terminate(Service, 30000);
+			// (the engine behind the login stops when its standard input closes)
+			if (Service.StartInfo.RedirectStandardInput)
+			{
+				Service.StandardInput.Close();
+				if (!Service.WaitForExit(60000))
+					TestEnvironment.Kill(Service);
+			}
+			else
+				TestEnvironment.Terminate(Service, 30000);
 			Service.Dispose();
 			TestEnvironment.Kill(_licenseServer);
 			_licenseServer.Dispose();
@@ -203,6 +227,7 @@ namespace PellaLor.Tests.Exchange
 			startInfo.UseShellExecute = false;
 			startInfo.WorkingDirectory = folder;
 			startInfo.RedirectStandardOutput = readOutput;
+			startInfo.RedirectStandardInput = program == "mono" && arguments.StartsWith("SFService.exe");
 			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
 			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
 			return Process.Start(startInfo);

@@ -142,8 +142,20 @@ namespace PellaLor.Common.Plugin.v1.Server
                 }
             }
 
-            foreach (KeyValuePair<Guid, PluginInformation> pair in found)
+            foreach (KeyValuePair<Guid, PluginInformation> foundPair in found)
             {
+                KeyValuePair<Guid, PluginInformation> pair = foundPair;
+                // 044's plug-ins over an edition's directory (the notification manager) stand in this library for the Mail
+                // Gateway (017) and in the Exchange edition's assembly (058) under one module GUID: where the plug-in paths
+                // show both, the edition's own copy takes the place of this library's
+                PluginInformation kept;
+                if (_plugins.TryGetValue(pair.Key, out kept) && kept.PluginType.Assembly == typeof(PluginManager).Assembly &&
+                    pair.Value.PluginType.Assembly != kept.PluginType.Assembly && GenericBase(pair.Value.PluginType) != null &&
+                    GenericBase(pair.Value.PluginType) == GenericBase(kept.PluginType))
+                {
+                    _plugins[pair.Key] = pair.Value;
+                    pair = new KeyValuePair<Guid, PluginInformation>(pair.Key, kept);
+                }
                 if (_plugins.ContainsKey(pair.Key))
                 {
                     if (ExceptionLog.Enabled)
@@ -183,6 +195,14 @@ namespace PellaLor.Common.Plugin.v1.Server
         /// Creates the plug-in once to read what the manager keeps of it; null when it cannot be
         /// created or its PluginAllowed is false.
         /// </summary>
+        /// <summary>
+        /// The generic type definition of the plug-in's base class, or null when its base is no generic class.
+        /// </summary>
+        private static Type GenericBase(Type type)
+        {
+            return type.BaseType != null && type.BaseType.IsGenericType ? type.BaseType.GetGenericTypeDefinition() : null;
+        }
+
         private static PluginInformation InspectPlugin(Type type, out Guid moduleGuid)
         {
             moduleGuid = Guid.Empty;

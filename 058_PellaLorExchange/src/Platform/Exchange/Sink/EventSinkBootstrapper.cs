@@ -25,8 +25,8 @@ namespace PellaLor.Exchange.Platform.Exchange.Sink
 
 		public void RunBootstrapper()
 		{
-			// Get asm to bind to.
-			System.Reflection.Assembly asm = PellaLor.Common.IO.AssemblyLoader.GetAssembly(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "PellaLor.Enterprise.dll"), true); 
+			// Get asm to bind to (the enterprise line's classes, which this build holds in PellaLor.Common.dll).
+			System.Reflection.Assembly asm = PellaLor.Common.IO.AssemblyLoader.GetAssembly(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), System.IO.Path.GetFileName(typeof(PellaLor.Enterprise.Platform.IIS.SMTP.EngineStateVerificator).Assembly.Location)), true); 
 
 			// Assembly binding asm relocation.
 			PellaLor.Common.IO.AssemblyLoader.AssemblyBindingRedirectInfo.Add(new PellaLor.Common.IO.AssemblyBindingRedirectInformation(@"^(PellaLor.Enterprise, Version=[0-9.]+.*)", asm.FullName));

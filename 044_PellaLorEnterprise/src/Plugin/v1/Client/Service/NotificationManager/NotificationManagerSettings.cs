@@ -13,6 +13,7 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.NotificationManager
     /// <summary>
     /// Settings specific for the notification manager
     /// </summary>
+    [Serializable]
     internal sealed class NotificationManagerSettings : Settings,
                                                         IAutomateSerialization,
                                                         IPluginServiceSettings,

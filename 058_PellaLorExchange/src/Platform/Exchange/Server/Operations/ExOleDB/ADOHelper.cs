@@ -29,6 +29,17 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
     /// back to the pool or releases the COM reference, and always nulls the caller's variable so it
     /// cannot be reused.
     /// </summary>
+    /// <summary>
+    /// Releases the COM reference of an ADO object; the ADO stand-in's objects (Linux) are managed ones, which hold none.
+    /// </summary>
+    private static void ReleaseComObject(object adoObject)
+    {
+      if (Marshal.IsComObject(adoObject))
+      {
+        Marshal.ReleaseComObject(adoObject);
+      }
+    }
+
     internal static void CloseStream(ref ADODB.Stream stream, bool releaseToPool)
     {
       if (null != stream)
@@ -49,7 +60,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
         }
         else
         {
-          Marshal.ReleaseComObject(stream);
+          ReleaseComObject(stream);
         }
 
         stream = null;
@@ -76,7 +87,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
         }
         else
         {
-          Marshal.ReleaseComObject(record);
+          ReleaseComObject(record);
         }
 
         record = null;
@@ -103,7 +114,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
         }
         else
         {
-          Marshal.ReleaseComObject(recordSet);
+          ReleaseComObject(recordSet);
         }
 
         recordSet = null;
@@ -146,14 +157,14 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
         }
         else
         {
-          Marshal.ReleaseComObject(connect);
+          ReleaseComObject(connect);
         }
       }
       catch (Exception)
       {
         if (null != connect)
         {
-          Marshal.ReleaseComObject(connect);
+          ReleaseComObject(connect);
         }
       }
       finally
@@ -257,7 +268,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
       {
         if (null != managedStream)
         {
-          Marshal.ReleaseComObject(managedStream);
+          ReleaseComObject(managedStream);
           managedStream = null;
         }
 
