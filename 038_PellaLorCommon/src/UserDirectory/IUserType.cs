@@ -128,7 +128,9 @@ namespace PellaLor.Common.UserDirectory
     // The names the Exchange edition's site (010) gives the flags its licence helper counts against the spam filter's
     // (SEMServer) and the antivirus' (VIRUSfighterServer) licences
     SEMServer = FilterEnabled,
-    VIRUSfighterServer = AntivirusEnabled
+    VIRUSfighterServer = AntivirusEnabled,
+    // the name the Exchange edition's SQL Server provider (059) gives the antivirus flag of a user without a stored state
+    AVFilteringEnabled = AntivirusEnabled
   }
 
   public enum UserTypeEnum : byte
