@@ -23,7 +23,7 @@ namespace PellaLor.Tests.ExchangeMail
 	/// Exchange 2007 server EX1, forced as this machine's, and its mailboxes), whose configuration gives EX1 the web service
 	/// site of the EWS stand-in (a store of mailboxes in the installation's "Mailboxes" folder, each with its Inbox), whose
 	/// service account reaches it, whose registry gives the engine its IPC port and tells the agents it runs, and whose
-	/// licence server is the stand-in, which refuses. The engine runs in <see cref="ExchangeBehindLoginApplication"/>.
+	/// licence server is the stand-in, which refuses. The engine runs in <see cref="ExchangeServices.ExchangeEngineBehindLoginApplication"/>.
 	/// </summary>
 	internal sealed class ExchangeMailInstallation : IDisposable
 	{
@@ -133,10 +133,10 @@ namespace PellaLor.Tests.ExchangeMail
 			return policy;
 		}
 
-		/// <summary>Starts the engine behind the licence login (see <see cref="ExchangeBehindLoginApplication"/>); dispose it to stop it.</summary>
+		/// <summary>Starts the engine behind the licence login (see <see cref="ExchangeServices.ExchangeEngineBehindLoginApplication"/>); dispose it to stop it.</summary>
 		public IDisposable BehindLogin()
 		{
-			return new GatewayBehindLogin(ExchangeBehindLoginApplication.Name, Programs, Installation.Installation.Root);
+			return new GatewayBehindLogin(ExchangeServices.ExchangeEngineBehindLoginApplication.Name, Programs, Installation.Installation.Root);
 		}
 
 		/// <summary>What the edition's logs of a kind hold (ErrorLogs, ActivityLogs).</summary>

@@ -48,10 +48,14 @@ namespace PellaLor.Tests.ExchangeServices
 					// and its "rescan now", which the service takes without an error
 					site.PluginMethodInvocation(moduleGUID, "RescanUsergroup", new object[] { usergroupID }, false);
 
-					RescanServiceSettings settings = ((IEnterpriseAdminInteraction)site).GetPluginServiceSettings(moduleGUID) as RescanServiceSettings;
-					Assert.True(settings != null, installation.ErrorLog);
-					RescanServiceUsergroupSetting stored = settings.GetUsergroupSetting(usergroupID);
-					Assert.True(stored.Enabled);
+					// (a call that expects no value returns before the service has taken it)
+					RescanServiceUsergroupSetting stored = null;
+					Assert.True(EnterpriseInstallation.WaitFor(() =>
+					{
+						RescanServiceSettings settings = ((IEnterpriseAdminInteraction)site).GetPluginServiceSettings(moduleGUID) as RescanServiceSettings;
+						stored = settings == null ? null : settings.GetUsergroupSetting(usergroupID);
+						return stored != null && stored.Enabled;
+					}), installation.ErrorLog);
 					Assert.True(stored.OnlyScanUnread);
 					Assert.True(stored.RescanTime[2, 3]);
 					Assert.False(stored.RescanTime[3, 2]);
