@@ -16,7 +16,7 @@ namespace PellaLor.Tests.ExchangeServices
 	/// <summary>
 	/// The rescan service of the Exchange edition's service (058), called over the engine's IPC as the site's rescan panel
 	/// calls it (RescanServiceAdministration: PluginMethodInvocation of the service's module, its settings read back through
-	/// the enterprise administration), from an installation started as <see cref="ExchangeServiceTests"/> starts it.
+	/// the enterprise administration), from an installation whose engine runs behind the licence login.
 	/// </summary>
 	[Collection("Process state")]
 	public class RescanServiceTests
@@ -30,7 +30,8 @@ namespace PellaLor.Tests.ExchangeServices
 		public void TheRescanServiceKeepsAUsergroupsScheduleAndTakesARescanOverIPC()
 		{
 			using (LdapServer directory = new LdapServer(LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")))
-			using (ExchangeInstallation installation = new ExchangeInstallation(directory.Server))
+			// (behind the licence login: with the login refused, the service stops its plug-in services)
+			using (ExchangeInstallation installation = new ExchangeInstallation(directory.Server, behindLogin: true))
 			{
 				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(installation.IpcPort)), "the engine's IPC port does not answer: " + installation.ErrorLog);
 				IAdminInteraction site = IPCClientInteractionFactory<IAdminInteraction, IPCAdministrationClientInteractionConfiguration, SiteAdministration>.GetCurrent(
@@ -43,19 +44,19 @@ namespace PellaLor.Tests.ExchangeServices
 					setting.Enabled = true;
 					setting.OnlyScanUnread = true;
 					setting.RescanTime[2, 3] = true;
-					// the panel's "save": the service stores the usergroup's schedule among its settings
-					site.PluginMethodInvocation(moduleGUID, "SetRescanServerUsergroupSettings", new object[] { setting }, false);
-					// and its "rescan now", which the service takes without an error
-					site.PluginMethodInvocation(moduleGUID, "RescanUsergroup", new object[] { usergroupID }, false);
-
-					// (a call that expects no value returns before the service has taken it)
+					// the panel's "save": the service stores the usergroup's schedule among its settings (a call that expects no
+					// value returns before the service has taken it: it is made again until the schedule is read back)
 					RescanServiceUsergroupSetting stored = null;
 					Assert.True(EnterpriseInstallation.WaitFor(() =>
 					{
+						site.PluginMethodInvocation(moduleGUID, "SetRescanServerUsergroupSettings", new object[] { setting }, false);
+						System.Threading.Thread.Sleep(500);
 						RescanServiceSettings settings = ((IEnterpriseAdminInteraction)site).GetPluginServiceSettings(moduleGUID) as RescanServiceSettings;
 						stored = settings == null ? null : settings.GetUsergroupSetting(usergroupID);
 						return stored != null && stored.Enabled;
 					}), installation.ErrorLog);
+					// and its "rescan now", which the service takes without an error
+					site.PluginMethodInvocation(moduleGUID, "RescanUsergroup", new object[] { usergroupID }, false);
 					Assert.True(stored.OnlyScanUnread);
 					Assert.True(stored.RescanTime[2, 3]);
 					Assert.False(stored.RescanTime[3, 2]);
