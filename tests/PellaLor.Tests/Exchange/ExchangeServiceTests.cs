@@ -165,6 +165,7 @@ namespace PellaLor.Tests.Exchange
 		}
 
 		private readonly bool _behindLogin;
+		private MailGateway.GatewayBehindLogin _engineBehindLogin;
 
 		/// <summary>The edition's service (`SFService.exe Launch PellaLor.Exchange.dll`) under mono-service, or the engine behind the login.</summary>
 		public void StartService()
@@ -172,14 +173,7 @@ namespace PellaLor.Tests.Exchange
 			string programs = Path.Combine(Root, "App", "bin");
 			if (_behindLogin)
 			{
-				Service = Start("mono", "SFService.exe StartApplication " + ExchangeServices.ExchangeEngineBehindLoginApplication.Name + " \""
-					+ typeof(ExchangeInstallation).Assembly.Location + "\" /-isWindowApp", programs, true);
-				// the application tells when the engine runs behind the login
-				string line;
-				while ((line = Service.StandardOutput.ReadLine()) != null && line != ExchangeServices.ExchangeEngineBehindLoginApplication.LoggedIn)
-				{
-				}
-				new System.Threading.Thread(() => Service.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
+				_engineBehindLogin = new MailGateway.GatewayBehindLogin(ExchangeServices.ExchangeEngineBehindLoginApplication.Name, programs, Root);
 				return;
 			}
 			Service = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(Root, "service.lock") + "\" SFService.exe Launch PellaLor.Exchange.dll", programs, false);
@@ -244,17 +238,11 @@ namespace PellaLor.Tests.Exchange
 				TestEnvironment.Terminate(_webServer, 30000);
 				_webServer.Dispose();
 			}
+			if (_engineBehindLogin != null)
+				_engineBehindLogin.Dispose();
 			if (Service != null)
 			{
-				// (the engine behind the login stops when its standard input closes)
-				if (Service.StartInfo.RedirectStandardInput)
-				{
-					Service.StandardInput.Close();
-					if (!Service.WaitForExit(60000))
-						TestEnvironment.Kill(Service);
-				}
-				else
-					TestEnvironment.Terminate(Service, 30000);
+				TestEnvironment.Terminate(Service, 30000);
 				Service.Dispose();
 			}
 			TestEnvironment.Kill(_licenseServer);
@@ -274,7 +262,6 @@ namespace PellaLor.Tests.Exchange
 			startInfo.UseShellExecute = false;
 			startInfo.WorkingDirectory = folder;
 			startInfo.RedirectStandardOutput = readOutput;
-			startInfo.RedirectStandardInput = program == "mono" && arguments.StartsWith("SFService.exe");
 			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
 			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
 			return Process.Start(startInfo);

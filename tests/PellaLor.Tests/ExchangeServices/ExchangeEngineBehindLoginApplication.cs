@@ -6,14 +6,13 @@ namespace PellaLor.Tests.ExchangeServices
 {
 	/// <summary>
 	/// The Exchange edition's engine behind the licence login, run by the launcher in an installation
-	/// (`SFService.exe StartApplication ExchangeEngineBehindLogin` with this assembly, see <see cref="Exchange.ExchangeInstallation"/>):
+	/// (`SFService.exe StartApplication ExchangeEngineBehindLogin` with this assembly, through <see cref="MailGateway.GatewayBehindLogin"/>):
 	/// it starts the engine as the edition's service does, and each time the licence server has refused the login, fires what
 	/// a successful login fires (the plug-in services start again); it stops the engine when its standard input closes.
 	/// </summary>
 	public sealed class ExchangeEngineBehindLoginApplication : PellaLor.Common.Windows.IApplicationEntryPoint
 	{
 		public const string Name = "ExchangeEngineBehindLogin";
-		public const string LoggedIn = "behind the licence login";
 
 		public PellaLor.Common.Windows.ApplicationTypeEnum ApplicationType
 		{
@@ -43,7 +42,7 @@ namespace PellaLor.Tests.ExchangeServices
 				});
 				engine.Start();
 				loginRefused.WaitOne(120000);
-				Console.WriteLine(LoggedIn);
+				Console.WriteLine(MailGateway.GatewayBehindLoginApplication.LoggedIn);
 				Console.In.ReadToEnd();
 				engine.Stop();
 			}
