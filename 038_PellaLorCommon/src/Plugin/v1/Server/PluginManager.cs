@@ -149,9 +149,9 @@ namespace PellaLor.Common.Plugin.v1.Server
                 // Gateway (017) and in the Exchange edition's assembly (058) under one module GUID: where the plug-in paths
                 // show both, the edition's own copy takes the place of this library's
                 PluginInformation kept;
-                if (_plugins.TryGetValue(pair.Key, out kept) && kept.PluginType.Assembly == typeof(PluginManager).Assembly &&
-                    pair.Value.PluginType.Assembly != kept.PluginType.Assembly && GenericBase(pair.Value.PluginType) != null &&
-                    GenericBase(pair.Value.PluginType) == GenericBase(kept.PluginType))
+                Type genericBase = GenericBase(pair.Value.PluginType);
+                if (genericBase != null && _plugins.TryGetValue(pair.Key, out kept) && kept.PluginType.Assembly == typeof(PluginManager).Assembly &&
+                    pair.Value.PluginType.Assembly != kept.PluginType.Assembly && genericBase == GenericBase(kept.PluginType))
                 {
                     _plugins[pair.Key] = pair.Value;
                     pair = new KeyValuePair<Guid, PluginInformation>(pair.Key, kept);
