@@ -238,7 +238,19 @@ namespace PellaLor.Common.UserDirectory
     QuarantineAccount = MonitorUser,
     // and the names its Active Directory directory gives an object of no known type and a public folder (032)
     Unknown = Unspecified,
-    Publicfolder = PublicFolder
+    Publicfolder = PublicFolder,
+    // (issue 15) the names 045's WebForms mailbox grid gives the types it shows an icon for: a user (of the login), a
+    // contact, a user whose mailbox is gone, a directory group, the product's usergroup, a disabled account, shared,
+    // resource (equipment) and linked mailboxes
+    AuthenticationUser = User,
+    MailContact = Contact,
+    MailDisabledUser = DeletedUser,
+    ExDirectoryGroup = DistributionGroup,
+    ExUsergroup = SecurityGroup,
+    MailDisabledAdministrator = DisabledUser,
+    MailSharedMailbox = SharedMailbox,
+    MailResourceMailbox = EquipmentMailbox,
+    MailLinkedMailbox = LinkedMailbox
   }
 
   /// <summary>

@@ -220,5 +220,11 @@ namespace PellaLor.Enterprise.Administration.Controls
 				context.Response.Cookies.Add(expiredCookie);
 			}
 		}
+
+		/// <summary>
+		/// (issue 15) Whether the console serves a hosted solution, whose mailboxes count only in a usergroup (045's mailbox
+		/// grids read it): the current engine has no hosted mode, so never, as the SMTP edition's site (018) answers.
+		/// </summary>
+		public static bool IsHostedSolution { get { return false; } }
 	}
 }

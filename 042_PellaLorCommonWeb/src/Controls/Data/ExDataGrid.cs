@@ -1123,7 +1123,9 @@ namespace PellaLor.Common.Web.Controls.Data {
             ReadOnly = DISABLED,
             /// <summary>The names the POP3 connector's grids (041) give a column that the grid leaves out (<see cref="INVISIBLE"/>).</summary>
             None = INVISIBLE,
-            NonExisting = INVISIBLE
+            NonExisting = INVISIBLE,
+            /// <summary>(issue 15) The name 045's mailbox grids give a column they leave out of the grid (<see cref="INVISIBLE"/>).</summary>
+            Removed = INVISIBLE
         }
 
         #endregion

@@ -7,17 +7,16 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 
 using PellaLor.Common;
-using PellaLor.Common.Plugins;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Data;
 using PellaLor.Common.Resources.Text;
-using PellaLor.Licenses;
 using PellaLor.Enterprise;
 using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Enterprise.Administration.Resources.Text;
+using SortableColumn = PellaLor.Common.Web.Controls.Data.SortableColumn;
 
 namespace PellaLor.Enterprise.Administration.Controls.Data
 {
@@ -52,7 +51,9 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
 			Full = 0,
 			Search,
 			MultipleSelect,
-			CatchAll
+			CatchAll,
+			// (issue 15) the name the choose-mailbox grid gives the grid of one mailbox to pick (a radio button a row)
+			DataGridSelectMailbox = Search
 		}
 		/// <summary>
 		/// Pairs the type of a column with its current state. State is mutable so that

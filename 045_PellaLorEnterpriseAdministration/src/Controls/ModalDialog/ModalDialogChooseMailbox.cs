@@ -8,6 +8,7 @@ using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web.Controls.Data;
+using DataPager = PellaLor.Common.Web.Controls.Data.DataPager;
 using System.Collections.Generic;
 
 namespace PellaLor.Enterprise.Administration.Controls.ModalDialog

@@ -29,5 +29,10 @@ namespace PellaLor.Enterprise.Administration.Resources.Text {
         public static String GetText(Int32 languageID, Int32 textID) {
             return TextResource.GetText(languageID, TEXT_SECTION, textID, TEXT[textID]);
         }
+
+        // (issue 15) the names the WebForms mailbox grids (DataGridMailboxesBase) give the captions
+        public const Int32 Username = TextIDUsername;
+        public const Int32 FullnameDisplayName = TextIDFullName;
+        public const Int32 MailboxAddresses = TextIDEmailAddresses;
     }
 }
