@@ -250,7 +250,11 @@ namespace PellaLor.Common.UserDirectory
     MailDisabledAdministrator = DisabledUser,
     MailSharedMailbox = SharedMailbox,
     MailResourceMailbox = EquipmentMailbox,
-    MailLinkedMailbox = LinkedMailbox
+    MailLinkedMailbox = LinkedMailbox,
+    // (issue 15) and the containers of the directory its usergroup dialog's type selector shows: an organizational
+    // unit and a container (new meanings, their own values)
+    OrganizationalUnit = 17,
+    Container = 18
   }
 
   /// <summary>

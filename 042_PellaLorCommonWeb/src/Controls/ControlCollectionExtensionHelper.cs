@@ -119,7 +119,7 @@ namespace PellaLor.Common.Web.Controls
             return Add(parentCtrl.Controls, html);
         }
 
-        public static ControlCollectionExtensionHelperContext Add(ControlCollection collection, String html)
+        public static ControlCollectionExtensionHelperContext Add(this ControlCollection collection, String html)
         {
             var context = new ControlCollectionExtensionHelperContext(collection);
             return context.Add(html);

@@ -1125,7 +1125,9 @@ namespace PellaLor.Common.Web.Controls.Data {
             None = INVISIBLE,
             NonExisting = INVISIBLE,
             /// <summary>(issue 15) The name 045's mailbox grids give a column they leave out of the grid (<see cref="INVISIBLE"/>).</summary>
-            Removed = INVISIBLE
+            Removed = INVISIBLE,
+            /// <summary>(issue 15) The name 045's grid of the mailboxes of a policy change gives a column it leaves to its base, which leaves it out (<see cref="INVISIBLE"/>).</summary>
+            Ignore = INVISIBLE
         }
 
         #endregion

@@ -53,7 +53,9 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
 			MultipleSelect,
 			CatchAll,
 			// (issue 15) the name the choose-mailbox grid gives the grid of one mailbox to pick (a radio button a row)
-			DataGridSelectMailbox = Search
+			DataGridSelectMailbox = Search,
+			// and the grid of the mailboxes whose policy changes (a check box a row)
+			ChangeMultipleUsersPolicy = MultipleSelect
 		}
 		/// <summary>
 		/// Pairs the type of a column with its current state. State is mutable so that

@@ -7,6 +7,7 @@ using PellaLor.Common.Resources.Text;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Data;
+using SortableColumn = PellaLor.Common.Web.Controls.Data.SortableColumn;
 using PellaLor.Enterprise.Plugin.v1.Client.Service.NotificationManager;
 using PellaLor.Enterprise.Resources.Text;
 

@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.Licensing;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.UserDirectory;
@@ -16,7 +15,6 @@ using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Security;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Web.Controls;
-using PellaLor.Enterprise.Administration.Controls.Data.Statistics;
 using PellaLor.Enterprise.Administration.Resources.Text;
 using PellaLor.Enterprise.Data.Statistics.Visualization;
 using PellaLor.Enterprise.Resources.Text;

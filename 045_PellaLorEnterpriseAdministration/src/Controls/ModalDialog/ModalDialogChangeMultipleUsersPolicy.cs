@@ -10,6 +10,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
   using PellaLor.Common.Resources.Text;
   using PellaLor.Common.Web.Controls;
   using PellaLor.Common.Web.Controls.Data;
+  using DataPager = PellaLor.Common.Web.Controls.Data.DataPager;
   using PellaLor.Enterprise.Administration.Controls.Data;
   using PellaLor.Enterprise.Resources.Text;
   using PellaLor.Enterprise.UserDirectory;
