@@ -130,7 +130,10 @@ namespace PellaLor.Common.UserDirectory
     SEMServer = FilterEnabled,
     VIRUSfighterServer = AntivirusEnabled,
     // the name the Exchange edition's SQL Server provider (059) gives the antivirus flag of a user without a stored state
-    AVFilteringEnabled = AntivirusEnabled
+    AVFilteringEnabled = AntivirusEnabled,
+    // (issue 15) the names 045's WebForms mailbox dialog gives the spam filtering and the antivirus scanning of a user
+    SPAMActive = FilterEnabled,
+    VIRUSActive = AntivirusEnabled
   }
 
   public enum UserTypeEnum : byte

@@ -51,6 +51,9 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
         public const int TextIDEmailNotification = 15;
         public const int TextIDEnd = 16;
         public const int TextIDStartPage = 17;
+        // (issue 15) the names the WebForms mailbox dialog gives its guide's name and the page the guide starts on
+        public const int GuideBasicTour = TextIDGuideName;
+        public const int GuideBasicTourHowToMake1 = TextIDStartPage;
 
         private IntroductionGuideTextResources() { }
 
