@@ -6,6 +6,7 @@ using System.Web;
 using PellaLor.Common;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Plugin.v1.Client.Web.HttpHandler;
+using PellaLor.Common.Web.Controls;
 using PellaLor.Enterprise.Data.Statistics.Visualization;
 
 
