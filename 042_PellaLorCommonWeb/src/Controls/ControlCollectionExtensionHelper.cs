@@ -162,7 +162,7 @@ namespace PellaLor.Common.Web.Controls
         /// Longer mixes resolve here. For example, Add(panel, "&lt;p&gt;", lbl, "&lt;/p&gt;",
         /// "&lt;hr/&gt;") appends four children in order.
         /// </summary>
-        public static ControlCollectionExtensionHelperContext Add(Control parentCtrl, params object[] controlsOrStrings)
+        public static ControlCollectionExtensionHelperContext Add(this Control parentCtrl, params object[] controlsOrStrings)
         {
             return Add(parentCtrl.Controls, controlsOrStrings);
         }

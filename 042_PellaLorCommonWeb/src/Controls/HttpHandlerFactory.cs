@@ -39,5 +39,34 @@ namespace PellaLor.Common.Web.Controls
 			}
 			return handler;
 		}
+
+		/// <summary>
+		/// (issue 15) The handlers that are built with arguments (the menu's, the plug-in pages'), kept once per type for the
+		/// application's lifetime.
+		/// </summary>
+		private static readonly System.Collections.Generic.Dictionary<Type, IHttpHandler> _handlerCache = new System.Collections.Generic.Dictionary<Type, IHttpHandler>();
+
+		/// <summary>
+		/// The handler of the type that AddHandlerToCache kept, or null.
+		/// </summary>
+		protected static IHttpHandler GetHandlerFromCache(Type handlerType)
+		{
+			lock (_handlerCache)
+			{
+				IHttpHandler handler;
+				return _handlerCache.TryGetValue(handlerType, out handler) ? handler : null;
+			}
+		}
+
+		/// <summary>
+		/// Keeps the handler under its type, in place of one kept before.
+		/// </summary>
+		protected static void AddHandlerToCache(IHttpHandler handler)
+		{
+			lock (_handlerCache)
+			{
+				_handlerCache[handler.GetType()] = handler;
+			}
+		}
 	}
 }

@@ -15,7 +15,6 @@ namespace PellaLor.Enterprise.Administration.Controls
     using PellaLor.Common.Web.Controls;
     using PellaLor.Enterprise;
     using PellaLor.Enterprise.Administration.Controls.Data.Statistics;
-    using PellaLor.Enterprise.Control;
     using PellaLor.Enterprise.Data;
     using PellaLor.Enterprise.Data.Statistics;
     using PellaLor.Enterprise.Data.Statistics.Visualization;

@@ -4,6 +4,13 @@ namespace PellaLor.Enterprise.Data.Statistics.Visualization
 		Area = 1, Pie, Range, Funnel, Column, StackedColumn, StackedArea, StackedColumn100, StackedArea100, Dougnut,
 		Bar, StackedBar, StackedBar100, BarPerFilter, StackedBarPerFilter, StackedBar100PerFilter,
 		ColumnPerFilter, StackedColumnPerFilter, StackedColumn100PerFilter, RadarPerFilter, Radar, Spline, SplineCompare,
-		RatioCompare, RatioGauge
+		RatioCompare, RatioGauge,
+		// (issue 15) the graphs 045's statistics controls and their graph streamer name
+		RangeGauge, SplineCombined, StackedColumnCombined,
+		StatisticSelectedMailFiltersPolicyProgress, StatisticSelectedMailFiltersPolicyProgressNumber,
+		StatisticSelectedMailFiltersProgress, StatisticSelectedMailFiltersProgressNumber,
+		StatisticSelectedMailFiltersDetailedProgress, StatisticSelectedMailFiltersDetailedProgressNumber,
+		StatisticSelectedMailFiltersTotal, StatisticSelectedMailFiltersTotalNumber,
+		StatisticSelectedMailFiltersDetailedTotal, StatisticSelectedMailFiltersDetailedTotalNumber
 	}
 }

@@ -5,6 +5,8 @@ namespace PellaLor.Enterprise.Data.Statistics.Visualization
 		All = 0,
 		Processed,
 		Blocked,
-		Ignored
+		Ignored,
+		// (issue 15) the blocked mails of the anti-spam and anti-virus filters, as 045's statistics dashboard shows them
+		SpamAndVirus
 	}
 }

@@ -185,7 +185,7 @@ namespace PellaLor.Enterprise.Administration.Controls.Data.Statistics
                                 if (tmpTupel == null)
                                 {
                                     // Get friendly name
-                                    InstallationDetails.FilterInformation filter = installedDetails.GetFilter(mailFilterSettings.MailFilterGuid);
+                                    PellaLor.Common.Plugin.v1.Client.Filter.MailFilterInformationProviderBase filter = installedDetails.GetFilter(mailFilterSettings.MailFilterGuid);
                                     // Filters that are not installed, or have no name in the
                                     // requested language, are left out of the legend entirely and
                                     // take no color index.

@@ -207,5 +207,24 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         }
 
         #endregion
+
+        /// <summary>
+        /// (issue 15) The filter's name in a language, as 045's statistics graph asks for it (GraphImageStreamer): its title,
+        /// the name of the language's culture and the encoding of the text; false when the filter has no title in it.
+        /// </summary>
+        public bool GetFilterName(int languageID, out string name, out string culture, out string encoding)
+        {
+            name = GetMailFilterTitle(languageID);
+            try
+            {
+                culture = System.Globalization.CultureInfo.GetCultureInfo(languageID).Name;
+            }
+            catch (ArgumentException)
+            {
+                culture = System.Globalization.CultureInfo.InvariantCulture.Name;
+            }
+            encoding = System.Text.Encoding.UTF8.WebName;
+            return !string.IsNullOrEmpty(name);
+        }
     }
 }

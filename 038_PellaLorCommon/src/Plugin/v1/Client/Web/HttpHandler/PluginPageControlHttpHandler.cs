@@ -9,7 +9,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Web.HttpHandler
     /// The plug-in pages of the administration's page container ("PluginPageContainer.aspx?pc=&lt;module GUID&gt;"): the
     /// page control that the request names by its module GUID, found among the page controls in the plug-in paths.
     /// </summary>
-    public static class PluginPageControlHttpHandler
+    public sealed class PluginPageControlHttpHandler : IHttpHandler
     {
         /// <summary>
         /// Creates the page control that the current request's query names (PluginPageControl.MODULE_GUID_PARAMETER);
@@ -35,6 +35,36 @@ namespace PellaLor.Common.Plugin.v1.Client.Web.HttpHandler
                 }
             }
             return null;
+        }
+
+        private readonly string _pluginPageContainerUrl;
+
+        /// <summary>
+        /// (issue 15) The handler of the plug-in page requests that an administration's handler factory serves
+        /// ("Pluginv1PluginPageControlHandler"): it sends them to its page container, which shows the page control.
+        /// </summary>
+        public PluginPageControlHttpHandler(string pluginPageContainerUrl)
+        {
+            _pluginPageContainerUrl = pluginPageContainerUrl;
+        }
+
+        /// <summary>
+        /// Redirects to the page container with the module GUID of the page control that the (encrypted or plain) query names.
+        /// </summary>
+        public void ProcessRequest(HttpContext context)
+        {
+            string moduleGuid = PellaLor.Common.Security.Cryptography.DecryptUrl(context.Request.QueryString)[PluginPageControl.MODULE_GUID_PARAMETER];
+            if (String.IsNullOrEmpty(moduleGuid))
+            {
+                throw new HttpException(404, "No plug-in page is named in the request.");
+            }
+            context.Response.Redirect(_pluginPageContainerUrl + "?" + PluginPageControl.MODULE_GUID_PARAMETER + "=" + HttpUtility.UrlEncode(moduleGuid), false);
+            context.ApplicationInstance.CompleteRequest();
+        }
+
+        public bool IsReusable
+        {
+            get { return true; }
         }
     }
 }
