@@ -15,6 +15,7 @@ using PellaLor.Common.Net.Distributed.Messaging;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client;
 
 using PellaLor.Exchange;
 using PellaLor.Exchange.Data;

@@ -1,8 +1,11 @@
 namespace PellaLor.Exchange.Administration.Controls.Bootstrapping
 {
     using System;
+    using PellaLor.Common.UserDirectory;
+    using PellaLor.Enterprise.UserDirectory.ActiveDirectory;
     using PellaLor.Enterprise.Administration.Controls.Bootstrapping;
     using PellaLor.Exchange.Administration.Controls.ModalDialog;
+    using PellaLor.Exchange.Administration.Pages.Administration.ProductKeys;
 
     /// <summary>
     /// Provides the Exchange specific types.
@@ -57,6 +60,15 @@ namespace PellaLor.Exchange.Administration.Controls.Bootstrapping
         {
             // Routes license name lookups and key validation through the Exchange license helper.
             return typeof(ExchangeLicenseHelper);
+        }
+
+        /// <summary>
+        /// (issue 15) Gets the user types the usergroups may take: the Exchange edition disallows none.
+        /// </summary>
+        /// <returns>Every user type.</returns>
+        protected override UserTypeEnum[] GetAvailableUserTypes()
+        {
+            return EnterpriseActiveDirectoryUsergroupCriteriaEx.ALL_USERTYPES;
         }
     }
 }

@@ -15,6 +15,7 @@ using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Security;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Web.Controls;
+using PellaLor.Enterprise.Administration.Controls.Data.Statistics;
 using PellaLor.Enterprise.Administration.Resources.Text;
 using PellaLor.Enterprise.Data.Statistics.Visualization;
 using PellaLor.Enterprise.Resources.Text;

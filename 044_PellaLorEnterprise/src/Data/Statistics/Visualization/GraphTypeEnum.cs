@@ -11,6 +11,8 @@ namespace PellaLor.Enterprise.Data.Statistics.Visualization
 		StatisticSelectedMailFiltersProgress, StatisticSelectedMailFiltersProgressNumber,
 		StatisticSelectedMailFiltersDetailedProgress, StatisticSelectedMailFiltersDetailedProgressNumber,
 		StatisticSelectedMailFiltersTotal, StatisticSelectedMailFiltersTotalNumber,
-		StatisticSelectedMailFiltersDetailedTotal, StatisticSelectedMailFiltersDetailedTotalNumber
+		StatisticSelectedMailFiltersDetailedTotal, StatisticSelectedMailFiltersDetailedTotalNumber,
+		// (issue 15) the graph 045's WebForms mailbox dialog shows of a mailbox's mails over a month: its mails a day, stacked
+		IncomingMail = StackedColumn
 	}
 }
