@@ -20,7 +20,10 @@ namespace PellaLor.Common.Web.Controls
         public enum ButtonTypeEnum : byte { OkCancel, YesNo, Ok, Cancel, OK = Ok,
             // the names the SMTP edition's dialogs (018) give the single OK button
             OkButton = Ok,
-            OkayButton = Ok }
+            OkayButton = Ok,
+            // (issue 15) the name 045's WebForms usergroup dialog gives the text buttons of its question: yes and no (the
+            // dialog's own close is its cancel)
+            Text = YesNo }
         /// <summary>
         /// The plug-ins' administration controls (014, 044) name a question to confirm <see cref="MessageBoxTypeEnum.Warning"/>
         /// and a plain message <see cref="MessageBoxTypeEnum.Information"/>.
@@ -30,7 +33,9 @@ namespace PellaLor.Common.Web.Controls
             // page (064) gives a question to confirm
             Info = Information, ConfirmCancel = Warning,
             // the name 045's mailbox count dialog gives a box with an OK button
-            OK = Information }
+            OK = Information,
+            // (issue 15) the name 045's WebForms usergroup dialog gives its question of yes, no or cancel
+            YesNoCancel = Warning }
 
         #region const
 
@@ -261,6 +266,10 @@ namespace PellaLor.Common.Web.Controls
             _imgIcon.ImageUrl = this.IconUrl;
         }
 
+        /// <summary>
+        /// (issue 15) The name 045's WebForms usergroup dialog gives the result of the yes button.
+        /// </summary>
+        public const string MB_YES = CMD_YES;
     }
     
 }

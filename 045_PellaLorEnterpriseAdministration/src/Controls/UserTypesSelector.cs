@@ -11,7 +11,6 @@ using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Enterprise.UserDirectory.ActiveDirectory;
-using ConfigureUsergroupTextResources = PellaLor.Enterprise.Administration.Resources.Text.EnterpriseConfigureUsergroupTextResources;
 
 namespace PellaLor.Enterprise.Administration.Controls
 {

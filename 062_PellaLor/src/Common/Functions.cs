@@ -288,7 +288,7 @@ namespace PellaLor.Common
 		/// <summary>
 		/// True when the arrays are both null, or have the same length and equal items in order.
 		/// </summary>
-		public static bool ArrayCompare<T>(T[] array1, T[] array2)
+		public static bool ArrayCompare<T>(this T[] array1, params T[] array2)
 		{
 			if (array1 == null || array2 == null)
 				return array1 == array2;

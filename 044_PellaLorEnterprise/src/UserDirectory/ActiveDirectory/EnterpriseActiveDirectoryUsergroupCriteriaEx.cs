@@ -360,7 +360,11 @@ namespace PellaLor.Enterprise.UserDirectory.ActiveDirectory
 			// the name the Mail Gateway's upgrade (017 RunOnce) gives EndsWith: a user under one of the units
 			UserInOneOf = EndsWith,
 			// and the Exchange edition's upgrade (058 RunOnce): a user in the subtree of the unit
-			Subtree = EndsWith
+			Subtree = EndsWith,
+			// (issue 15) and 045's WebForms usergroup dialog: every user of the domains (in the subtree of a domain's root),
+			// and the users of the organizational units chosen in its tree
+			FullDomain = EndsWith,
+			ContainerBased = Equals
 		}
 
 		const EvaluationTypeEnum DEFAULT_EVALUATION_TYPE = EvaluationTypeEnum.Equals;

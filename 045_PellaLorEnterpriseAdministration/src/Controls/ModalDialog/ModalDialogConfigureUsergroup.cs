@@ -15,6 +15,7 @@ using PellaLor.Common.UserDirectory;
 using PellaLor.Common.UserDirectory.LDAP;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Common.Threading;
 
 using PellaLor.Enterprise.Administration.Controls.Plugin;

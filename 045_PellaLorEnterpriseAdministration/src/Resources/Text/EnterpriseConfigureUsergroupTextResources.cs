@@ -104,61 +104,61 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
 		"Usergroup",
 
 	/* 3 */
-		"",
+		"Enter the name of the usergroup",
 
 	/* 4 */
-		"",
+		"Enter the address of the usergroup administration module",
 
 	/* 5 */
-		"",
+		"Enter the port of the usergroup administration module",
 
 	/* 6 */
-		"",
+		"Enter the system mail address of the usergroup",
 
 	/* 7 - ECURDefaultLanguage */
 		"Default language",
 
 	/* 8 */
-		"",
+		"Name",
 
 	/* 9 */
-		"",
+		"Administration Module address",
 
 	/* 10 */
-		"",
+		"System mail address",
 
 	/* 11 */
-		"",
+		"Statistics money saved ratio",
 
 	/* 12 */
-		"",
+		"Enter the money saved ratio per email",
 
 	/* 13 */
-		"",
+		"|ITALIC|Configure Usergroup|/ITALIC| serves as a way to split a |SOLUTIONNAME| installation up into independent solutions with separate mailbox settings, policy settings, contact information and basic plugin access settings for each usergroup.|BR||ITALIC|The 'Configuration' tab|/ITALIC| holds information about a company and its contact person as well as information about public access to the usergroup's Administration Module.|BR||ITALIC|The 'Plugin' tab|/ITALIC| enables the Solution Administrator to configure which plugins that are available for the usergroup.",
 
 	/* 14 */
-		"",
+		"Please enter a name",
 
 	/* 15 */
-		"",
+		"Please enter the address of the administration module",
 
 	/* 16 */
-		"",
+		"Please enter the port of the administration module",
 
 	/* 17 */
-		"",
+		"Please enter the statistical money ratio",
 
 	/* 18 */
-		"",
+		"Please enter the default system mail address",
 
 	/* 19 */
-		"",
+		"Company name",
 
 	/* 20 */
-		"",
+		"Company contact",
 
 	/* 21 */
-		"",
+		"Company contact e-mail",
 
 	/* 22 - ECURPluginsRestriction */
 		"Plugins available section: All plugins available for this usergroup.|BR|Plugins allowed section: Plugins selected for using in this usergroup.",
@@ -170,7 +170,7 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
 		"Plugins available",
 
 	/* 25 */
-		"",
+		"Default filter state",
 
 	/* 26 */
 		"",
@@ -185,13 +185,13 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
 		"Update user list: Active Directory filter criteria has been changed. Should the user list be updated to reflect these changes? Please note, existing users in other usergroups will be moved to this usergroup.",
 
 	/* 30 */
-		"",
+		"New top domain",
 
 	/* 31 - ECURSenderTopdomain */
 		"Top domains",
 
 	/* 32 */
-		"",
+		"Enter a new top domain allowed for this usergroup",
 
 	/* 33 - invalid top domain */
 		"Please enter a valid top domain name",
@@ -200,16 +200,16 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
 		"The top domain already exist in the list",
 
 	/* 35 */
-		"",
+		"Enter * to allow all domains to be used in this usergroup.|BR|Use * as wildcard character (*.domain.com)",
 
 	/* 36 */
-		"",
+		"Please enter a unique name for the usergroup",
 
 	/* 37 */
-		"",
+		"Enable new plugins automatically",
 
 	/* 38 */
-		"",
+		"Administration module port is not in a valid format. It must be a number between 0 and 65535.",
 
 	/* 39 */
 		"",
@@ -218,22 +218,22 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
 		"Invalid e-mail address",
 
 	/* 41 */
-		"",
+		"Please enter the company name",
 
 	/* 42 */
-		"",
+		"Please enter the company contact",
 
 	/* 43 */
-		"",
+		"Please enter the company contact e-mail",
 
 	/* 44 */
-		"",
+		"The company contact e-mail is not valid",
 
 	/* 45 */
-		"",
+		"The system mail address is not valid",
 
 	/* 46 */
-		"",
+		"Enable",
 
 	/* 47 */
 		"",
@@ -242,13 +242,13 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
 		"",
 
 	/* 49 */
-		"",
+		"Assign users manually to this usergroup",
 
 	/* 50 */
-		"",
+		"Assign users to this usergroup automatically",
 
 	/* 51 */
-		"",
+		"Only assign users to this usergroup based on domain or organizational unit membership",
 
 	/* 52 */
 		"",
@@ -302,7 +302,16 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
 		"Username (Active Directory)",
 
 	/* 69 - ECURUsergroupDetails */
-		"Usergroup details"
+		"Usergroup details",
+
+	/* 70 - the administration module's address is not valid (the WebForms dialog) */
+		"Administration module address is not valid. It must be a host name or an IP address.",
+
+	/* 71 - the heading of the user type selector (the WebForms dialog) */
+		"Use the following user types",
+
+	/* 72 - the heading of the Active Directory tab (the WebForms dialog) */
+		"Only applicable when the administration usergroup is using Active Directory"
         };
     }
 }
