@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Data;
 using PellaLor.Common.Plugin.v1.UserDirectory;

@@ -133,7 +133,9 @@ namespace PellaLor.Common.UserDirectory
     AVFilteringEnabled = AntivirusEnabled,
     // (issue 15) the names 045's WebForms mailbox dialog gives the spam filtering and the antivirus scanning of a user
     SPAMActive = FilterEnabled,
-    VIRUSActive = AntivirusEnabled
+    VIRUSActive = AntivirusEnabled,
+    // (issue 15) and the name 010's WebForms mailboxes page gives the antivirus scanning it sets
+    VirusFilterEnabled = AntivirusEnabled
   }
 
   public enum UserTypeEnum : byte

@@ -54,6 +54,15 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
         // (issue 15) the names the WebForms mailbox dialog gives its guide's name and the page the guide starts on
         public const int GuideBasicTour = TextIDGuideName;
         public const int GuideBasicTourHowToMake1 = TextIDStartPage;
+        // (issue 15) and the names 010's WebForms mailboxes page gives the guide's texts on its page
+        public const int GuideTitle = TextIDGuideName;
+        public const int GuideDescription_Mailboxes = TextIDStartPage;
+        public const int Exchange_Mailboxes_InGlobal_ToBeContinued = TextIDWelcomeOnMailboxPage;
+        public const int Exchange_Mailboxes_InGlobal_SelectUsergroupPlease = TextIDUsergroupConfigured;
+        public const int Exchange_SwitchToLocalPart = TextIDSelectFirstUsergroup;
+        public const int Exchange_Mailboxes_ConfigureUnassigned = TextIDProceedToCreation;
+        public const int Exchange_Mailboxes_ClickHereToContinue = TextIDNowProceedToCreation;
+        public const int Exchange_Mailboxes_Guide_End = TextIDRedirectToStatistics;
 
         private IntroductionGuideTextResources() { }
 

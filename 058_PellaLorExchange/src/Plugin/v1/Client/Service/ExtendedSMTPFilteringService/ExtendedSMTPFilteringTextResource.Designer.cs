@@ -557,5 +557,8 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
 		{
 			return (TextResource.GetMultipleEntryText(languageID, TEXT_SECTION, textID, TEXT[textID], splitter));
 		}
+
+		/// <summary>(issue 15) The name 010's WebForms mailboxes page gives the names of the service's tabs.</summary>
+		internal const int TabNames = TextIDTabAreas;
 	}
 }

@@ -1,0 +1,13 @@
+namespace PellaLor.Enterprise.UserDirectory
+{
+	/// <summary>
+	/// (issue 15) Constants of the usergroups of an Enterprise installation, as 010's WebForms mailboxes page reads them.
+	/// </summary>
+	public static class EnterpriseUsergroupConstants
+	{
+		/// <summary>
+		/// The usergroups an installation has before any is created: the global usergroup.
+		/// </summary>
+		public const int MINIMUM_USERGROUPS = 1;
+	}
+}
