@@ -7,6 +7,7 @@ using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Enterprise.Administration;
 using PellaLor.Enterprise.Administration.Controls;
 using PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor;
@@ -19,6 +20,8 @@ using PellaLor.Exchange.Resources.Text;
 using PellaLor.Exchange.UserDirectory;
 using PellaLor.Enterprise.Platform.MicrosoftUpdate;
 using PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor.Web;
+using PellaLor.Common.UserDirectory;
+using MenuDefinitionTextResources = PellaLor.Exchange.Resources.Text.MenuDefinitionTextResources;
 
 namespace PellaLor.Exchange.Administration {
     public partial class HelpDiagnostics : ExchangeBasePage {

@@ -135,7 +135,9 @@ namespace PellaLor.Common.UserDirectory
     SPAMActive = FilterEnabled,
     VIRUSActive = AntivirusEnabled,
     // (issue 15) and the name 010's WebForms mailboxes page gives the antivirus scanning it sets
-    VirusFilterEnabled = AntivirusEnabled
+    VirusFilterEnabled = AntivirusEnabled,
+    // and the name 010's older diagnostics page gives the spam filtering of a mailbox it sends test spam to
+    Mail_Enabled = FilterEnabled
   }
 
   public enum UserTypeEnum : byte

@@ -93,6 +93,10 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor
 				case TextIDTheFollowingUpdatesAreAvailable:
 					text = "The following updates are available";
 					break;
+				case TextIDLastSynchronization:
+					// (issue 15) the diagnostics page's time of the last check, in the server's time
+					text = "Last checked: {0}";
+					break;
 				default:
 					throw new ArgumentOutOfRangeException("textID");
 			}
@@ -125,5 +129,10 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor
 		}
 
 		#endregion Public Constructors
+
+		/// <summary>
+		/// (issue 15) The time of the last check for Windows updates (010's older diagnostics page).
+		/// </summary>
+		internal const int TextIDLastSynchronization = 16;
 	}
 }

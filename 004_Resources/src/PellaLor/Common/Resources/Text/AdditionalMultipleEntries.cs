@@ -1,0 +1,11 @@
+namespace PellaLor.Common.Resources.Text
+{
+    /// <summary>
+    /// (issue 15) The names 010's older diagnostics page gives the texts of <see cref="CommonPhrases"/> it reads as lists.
+    /// </summary>
+    public enum AdditionalMultipleEntries
+    {
+        // "Simple, Advanced": the tabs of a news panel
+        NewsPanelTabValues_SimpleAdvanced = 200
+    }
+}

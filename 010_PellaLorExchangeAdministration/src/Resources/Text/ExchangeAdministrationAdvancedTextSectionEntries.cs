@@ -1,0 +1,11 @@
+namespace PellaLor.Exchange.Administration.Resources.Text
+{
+	/// <summary>
+	/// (issue 15) The names the older diagnostics page (pageHelpDiagnostics) gives the texts of
+	/// <see cref="ExchangeAdministrationAdvancedTextSection"/>.
+	/// </summary>
+	internal enum ExchangeAdministrationAdvancedTextSectionEntries
+	{
+		PlatformTypeHeader = ExchangeAdministrationAdvancedTextSection.TextIDPlatformType
+	}
+}
