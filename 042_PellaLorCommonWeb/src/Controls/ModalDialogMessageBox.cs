@@ -18,12 +18,12 @@ namespace PellaLor.Common.Web.Controls
         /// OK is the name the plug-ins' administration controls give <see cref="ButtonTypeEnum.Ok"/>.
         /// </summary>
         public enum ButtonTypeEnum : byte { OkCancel, YesNo, Ok, Cancel, OK = Ok,
-            // the names the SMTP edition's dialogs (018) give the single OK button
-            OkButton = Ok,
-            OkayButton = Ok,
             // (issue 15) the name 045's WebForms usergroup dialog gives the text buttons of its question: yes and no (the
             // dialog's own close is its cancel)
-            Text = YesNo }
+            Text = YesNo,
+            // the names the SMTP edition's dialogs (018) give the single OK button
+            OkButton = Ok,
+            OkayButton = Ok }
         /// <summary>
         /// The plug-ins' administration controls (014, 044) name a question to confirm <see cref="MessageBoxTypeEnum.Warning"/>
         /// and a plain message <see cref="MessageBoxTypeEnum.Information"/>.

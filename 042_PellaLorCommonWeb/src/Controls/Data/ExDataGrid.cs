@@ -1127,11 +1127,7 @@ namespace PellaLor.Common.Web.Controls.Data {
             /// <summary>(issue 15) The name 045's mailbox grids give a column they leave out of the grid (<see cref="INVISIBLE"/>).</summary>
             Removed = INVISIBLE,
             /// <summary>(issue 15) The name 045's grid of the mailboxes of a policy change gives a column it leaves to its base, which leaves it out (<see cref="INVISIBLE"/>).</summary>
-            Ignore = INVISIBLE,
-            /// <summary>(issue 15) The names 010's WebForms mailboxes page gives a column shown (<see cref="ENABLED"/>) and one
-            /// not shown (<see cref="HIDDEN"/>, the state the grid hides a column by).</summary>
-            Visible = ENABLED,
-            Invisible = HIDDEN
+            Ignore = INVISIBLE
         }
 
         #endregion

@@ -19,6 +19,12 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		NonInteractiveUser = 0x02,
 
 		/// <summary>
+		/// (issue 15) The name 045's WebForms mailbox dialog gives <see cref="NonInteractiveUser"/> (its first security
+		/// choice: a user who does not log in)
+		/// </summary>
+		NonInteractive = NonInteractiveUser,
+
+		/// <summary>
 		/// Used when access required when logged in under pellalor user context
 		/// </summary>
 		User = 0x04,
@@ -262,12 +268,6 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		// the names the Exchange edition's site (010) gives the administrator who reads the server's Exchange versions
 		// (System) and who installs the web client toolbar on the Exchange server (AdministrativeGroup)
 		System = SolutionAdministration,
-		AdministrativeGroup = SolutionAdministration,
-
-		/// <summary>
-		/// (issue 15) The name 045's WebForms mailbox dialog gives <see cref="NonInteractiveUser"/> (its first security
-		/// choice: a user who does not log in)
-		/// </summary>
-		NonInteractive = NonInteractiveUser
+		AdministrativeGroup = SolutionAdministration
 	}
 }
