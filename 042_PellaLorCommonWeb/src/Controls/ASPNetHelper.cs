@@ -732,5 +732,15 @@ namespace PellaLor.Common.Web.Controls
             }
         }
 
+        /// <summary>
+        /// The places of a script block among the header's blocks, by what the block needs.
+        /// </summary>
+        public static class RegisterClientScriptHint
+        {
+            /// <summary>
+            /// A block that calls jQuery: after the blocks registered without a place (002's quarantine dialog gives its own this one).
+            /// </summary>
+            public const int JQuery = int.MaxValue - 10;
+        }
     }
 }

@@ -91,5 +91,14 @@ namespace PellaLor.Common.Plugin.v1.Client.Web.Controls
         {
             return ServerInteraction.RemotingHandle.PluginMethodInvocation(moduleGUID, methodName, parameters, returnValueExpected);
         }
+
+        /// <summary>
+        /// Calls a method (one marked with PluginMethodInvokeTypeAttribute) of a policy action of a policy in the engine:
+        /// the action of the policy's inbound mails, where a page control shows what the action kept of a mailbox's mails.
+        /// </summary>
+        protected object PolicyActionMethodInvocation(Guid policyGUID, Guid moduleGUID, string methodName, object[] parameters)
+        {
+            return ServerInteraction.RemotingHandle.PolicyPluginMethodInvocation(policyGUID, moduleGUID, MailDirectionEnum.Inbound, methodName, parameters);
+        }
     }
 }
