@@ -20,7 +20,9 @@ namespace PellaLor.Common.Web.Controls
         public enum ButtonTypeEnum : byte { OkCancel, YesNo, Ok, Cancel, OK = Ok,
             // the names the SMTP edition's dialogs (018) give the single OK button
             OkButton = Ok,
-            OkayButton = Ok }
+            OkayButton = Ok,
+            // the name the Exchange edition's toolbar administration (058) gives it
+            OKOnly = Ok }
         /// <summary>
         /// The plug-ins' administration controls (014, 044) name a question to confirm <see cref="MessageBoxTypeEnum.Warning"/>
         /// and a plain message <see cref="MessageBoxTypeEnum.Information"/>.

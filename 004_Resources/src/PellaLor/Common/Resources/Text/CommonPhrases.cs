@@ -538,7 +538,11 @@ namespace PellaLor.Common.Resources.Text
             // the warning of the SMTP site's hosted product keys page (CommonPhrasesEnum): company, two breaks, the link to sales
             { 480, "Every product key type licensed to this user group by {0} is used up.{1}{2}Contact {3}{4}{5} sales for more product keys." },
             // the mark of a filter on a trial licence in the SMTP site's filter list (WebPhraseTypeEnum)
-            { 481, "Trial" }
+            { 481, "Trial" },
+            // the messages of the Exchange edition's toolbar administration (058, CommonPhraseConstants)
+            { 482, "A technical problem occurred" },
+            { 483, "This action is not allowed in this context" },
+            { 484, "The settings have been saved" }
         };
 
         /// <summary>

@@ -86,5 +86,22 @@ namespace PellaLor.Common.Plugin.v1.Client.Web.Controls
         {
             InitializePluginServiceAdministration();
         }
+
+        /// <summary>
+        /// Closes the dialog that shows the panel (the page's dialog that configures the plug-in service); a panel shown
+        /// in no dialog stays.
+        /// </summary>
+        public void Close()
+        {
+            for (System.Web.UI.Control parent = Parent; parent != null; parent = parent.Parent)
+            {
+                PellaLor.Common.Web.Controls.ModalDialog dialog = parent as PellaLor.Common.Web.Controls.ModalDialog;
+                if (dialog != null)
+                {
+                    dialog.Close();
+                    return;
+                }
+            }
+        }
     }
 }

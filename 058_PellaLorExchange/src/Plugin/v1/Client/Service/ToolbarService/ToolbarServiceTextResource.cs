@@ -115,6 +115,16 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService {
         /// </summary>
         internal const int TextIDUpdateInterval = 24;
         /// <summary>
+        /// Text ids of the update and synchronization choices of the user group administration
+        /// (ToolbarServiceRuntimeTextResourceConstants) that the lists above do not hold
+        /// </summary>
+        internal const int TextIDUpdateWithProgressDialog = 25;
+        internal const int TextIDUpdateFromApplicationIcon = 26;
+        internal const int TextIDSynchronizeImmediately = 27;
+        internal const int TextIDEvery12Hours = 28;
+        internal const int TextIDEvery24Hours = 29;
+        internal const int TextIDSynchronizeOnServerIPChange = 30;
+        /// <summary>
         /// Text ID for "Never synchronize"
         /// </summary>
         internal const int TextIDNeverSynchronize = int.MinValue + 0;
@@ -297,7 +307,13 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService {
             @"Users can synchronize toolbar themselves",
             @"Synchronize interval",
             @"Ask user first|SEP|Update automatically|SEP|Never update",
-            @"Update interval"
+            @"Update interval",
+            @"Show a dialog with the progress",
+            @"Show an application icon",
+            @"Immediately",
+            @"Every 12 hours",
+            @"Every 24 hours",
+            @"When the server's IP address changes"
 		};
     }
 }

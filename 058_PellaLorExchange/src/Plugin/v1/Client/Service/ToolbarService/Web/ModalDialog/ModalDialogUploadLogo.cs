@@ -23,6 +23,8 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Web.ModalDia
         private LiteralControl _litErrorMessage;
 
         public const string DIALOG_RESULT_UPLOAD_SUCCESS = "SUCCESS";
+        // the name the toolbar service's administration gives it
+        public const string DIALOGRESULT_SUCCESS = DIALOG_RESULT_UPLOAD_SUCCESS;
 
         /// <summary>
         /// ModalDialogUploadLogo => Constructor
