@@ -10,10 +10,12 @@ using PellaLor.Common.Web.Administration;
 using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Enterprise.Administration;
 using PellaLor.Exchange.Administration.Client;
+using PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringService;
 using PellaLor.Tests.EnterpriseService;
 using PellaLor.Tests.Exchange;
 using PellaLor.Tests.MailGateway;
 using PellaLor.Tests.UserDirectory;
+using PellaLor.Tests.WebAdministration;
 using Xunit;
 using InboundSenderFilter = PellaLor.Common.Policy.Filter.Sender.Inbound.SenderFilter;
 
@@ -169,6 +171,20 @@ namespace PellaLor.Tests.ExchangeSite
 			SiteClient browser = _site.SolutionAdministrator();
 			browser.Get("/diagnostics");
 			Assert.Equal("{\"CurrentVersion\":null,\"UpdateVersionList\":null,\"VersionInfoList\":[]}", browser.Get("/wm/exchangediagnosticsinfo"));
+		}
+
+		/// <summary>
+		/// The plug-ins page opens the extended SMTP filtering service's dialog (under the service's module GUID): its
+		/// template filled with the service's texts.
+		/// </summary>
+		[Fact]
+		public void ThePluginsPageOpensTheExtendedSMTPFilteringServicesDialog()
+		{
+			SiteClient browser = _site.SolutionAdministrator();
+			browser.Get("/plugins");
+			string dialog = browser.Get("/dlg/" + SiteDialogManager.Name(ExtendedSMTPFilteringServiceConstants.MODULE_GUID));
+			Assert.StartsWith("{\"Title\":\"PellaLor Extended SMTP Filtering Service\",\"Body\":\"\\u003cdiv id=\\\"extendedsmtpfiltering\\\">", dialog);
+			Assert.Contains("Catch-all mailbox", dialog);
 		}
 
 		private static string Base64(Guid guid)
