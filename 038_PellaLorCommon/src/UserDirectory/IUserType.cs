@@ -130,7 +130,10 @@ namespace PellaLor.Common.UserDirectory
     SEMServer = FilterEnabled,
     VIRUSfighterServer = AntivirusEnabled,
     // the name the Exchange edition's SQL Server provider (059) gives the antivirus flag of a user without a stored state
-    AVFilteringEnabled = AntivirusEnabled
+    AVFilteringEnabled = AntivirusEnabled,
+    // (issue 15) the names 045's WebForms mailbox dialog gives the spam filtering and the antivirus scanning of a user
+    SPAMActive = FilterEnabled,
+    VIRUSActive = AntivirusEnabled
   }
 
   public enum UserTypeEnum : byte
@@ -238,7 +241,23 @@ namespace PellaLor.Common.UserDirectory
     QuarantineAccount = MonitorUser,
     // and the names its Active Directory directory gives an object of no known type and a public folder (032)
     Unknown = Unspecified,
-    Publicfolder = PublicFolder
+    Publicfolder = PublicFolder,
+    // (issue 15) the names 045's WebForms mailbox grid gives the types it shows an icon for: a user (of the login), a
+    // contact, a user whose mailbox is gone, a directory group, the product's usergroup, a disabled account, shared,
+    // resource (equipment) and linked mailboxes
+    AuthenticationUser = User,
+    MailContact = Contact,
+    MailDisabledUser = DeletedUser,
+    ExDirectoryGroup = DistributionGroup,
+    ExUsergroup = SecurityGroup,
+    MailDisabledAdministrator = DisabledUser,
+    MailSharedMailbox = SharedMailbox,
+    MailResourceMailbox = EquipmentMailbox,
+    MailLinkedMailbox = LinkedMailbox,
+    // (issue 15) and the containers of the directory its usergroup dialog's type selector shows: an organizational
+    // unit and a container (new meanings, their own values)
+    OrganizationalUnit = 17,
+    Container = 18
   }
 
   /// <summary>
