@@ -1127,7 +1127,17 @@ namespace PellaLor.Common.Web.Controls.Data {
             /// <summary>(issue 15) The name 045's mailbox grids give a column they leave out of the grid (<see cref="INVISIBLE"/>).</summary>
             Removed = INVISIBLE,
             /// <summary>(issue 15) The name 045's grid of the mailboxes of a policy change gives a column it leaves to its base, which leaves it out (<see cref="INVISIBLE"/>).</summary>
-            Ignore = INVISIBLE
+            Ignore = INVISIBLE,
+            /// <summary>(issue 15) The names the Exchange edition's extended SMTP filtering grids (058) give a column shown
+            /// (<see cref="ENABLED"/>), one hidden (<see cref="HIDDEN"/>) and one left out of the grid (<see cref="INVISIBLE"/>).</summary>
+            Visible = ENABLED,
+            AlwaysVisible = ENABLED,
+            MandatoryVisible = ENABLED,
+            VisibleDefaultVisible = ENABLED,
+            Overlay = ENABLED,
+            MandatoryHidden = HIDDEN,
+            VisibleDefaultHidden = HIDDEN,
+            Invisible = INVISIBLE
         }
 
         #endregion

@@ -44,7 +44,29 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
 			WildcardAddresses,
 			IntelligentRoutingCount,
 			WildcardAddressCount,
-			CatchAllCount
+			CatchAllCount,
+			// (issue 15) the names the Exchange edition's extended SMTP filtering grids and administration (058) give the
+			// columns above
+			Selector = ChooseUserCheckbox,
+			SelectCheck = ChooseUserCheckbox,
+			IntelligentRoutingChooseMailboxes = ChooseUserCheckbox,
+			Select = ChooseUserRadio,
+			Image = UserType,
+			OrganizationNodeIcon = UserType,
+			UserName = Username,
+			FullName = Fullname,
+			Title = Fullname,
+			PrimaryMail = MailboxAddresses,
+			Domains = CatchAllDomains,
+			ConfigureMailbox = ConfigureButton,
+			ConfigureExtensions = ConfigureButton,
+			Delete = DeleteButton,
+			Remove = DeleteButton,
+			// and the columns they name that this grid draws none of (a grid that names one draws it itself, or leaves it out)
+			OriginalRecipientAddress = CatchAllCount + 1,
+			OrganizationalUnit,
+			SelectorStatus,
+			Note
 		}
 		protected enum DataGridTypeEnum : byte
 		{
@@ -55,7 +77,9 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
 			// (issue 15) the name the choose-mailbox grid gives the grid of one mailbox to pick (a radio button a row)
 			DataGridSelectMailbox = Search,
 			// and the grid of the mailboxes whose policy changes (a check box a row)
-			ChangeMultipleUsersPolicy = MultipleSelect
+			ChangeMultipleUsersPolicy = MultipleSelect,
+			// (issue 15) and the grid of the mailboxes intelligent routing may route to (058, a check box a row)
+			IntelligentRoutingChooseUsers = MultipleSelect
 		}
 		/// <summary>
 		/// Pairs the type of a column with its current state. State is mutable so that
@@ -958,5 +982,13 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
 			// Set only after every column has been added.
 			_columnsCreated = true;
 		}
+
+		/// <summary>
+		/// (issue 15) The names the Exchange edition's grid of the wildcard addresses (058) gives the columns of a mailbox's
+		/// wildcard addresses, its configure button and its delete button.
+		/// </summary>
+		protected const ColumnTypeEnum ColumnTypeWildcardAddresses = ColumnTypeEnum.WildcardAddresses;
+		protected const ColumnTypeEnum ColumnTypeConfigure = ColumnTypeEnum.ConfigureButton;
+		protected const ColumnTypeEnum ColumnTypeDelete = ColumnTypeEnum.DeleteButton;
 	}
 }

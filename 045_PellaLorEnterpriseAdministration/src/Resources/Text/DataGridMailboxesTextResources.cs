@@ -34,5 +34,10 @@ namespace PellaLor.Enterprise.Administration.Resources.Text {
         public const Int32 Username = TextIDUsername;
         public const Int32 FullnameDisplayName = TextIDFullName;
         public const Int32 MailboxAddresses = TextIDEmailAddresses;
+        // (issue 15) and the names the Exchange edition's extended SMTP filtering grid and dialog (058) give them
+        public const Int32 DataGridEmailAddresses = TextIDEmailAddresses;
+        public static class TextID {
+            public const Int32 DisplayNameTitle = TextIDFullName;
+        }
     }
 }

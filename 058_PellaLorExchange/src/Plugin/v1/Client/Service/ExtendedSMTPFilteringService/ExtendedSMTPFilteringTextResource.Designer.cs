@@ -66,6 +66,20 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
 		internal const int TextIDConfigureWildcardAddress = Int32.MaxValue;
 		internal const int TextIDAddNewWildcardAddressMailbox = Int32.MaxValue - 1;
 		internal const int TextIDWildcardAddressEnableHeader = Int32.MaxValue - 2;
+
+		// (issue 15) the names the service's WebForms administration (its wildcard address dialog and statistics grid) gives
+		// the texts above
+		internal const int ESpamAdminMailboxConfigTitel = TextIDConfigureWildcardAddress;
+		internal const int ESpamAdminMultipleMailboxConfigTitel = TextIDTabAreas;
+		internal const int ESpamAdminInvalidWildcardAddress = TextIDPleaseEnterAValidRegularExpression;
+		internal const int EAdminChooseUserWildcardAddressText = TextIDEnterARegularExpressionThatConfirmsAnEmailAddress;
+		internal const int EAdminChooseUserRegexAddRegexChar = TextIDAddRegexCharacter;
+		internal const int EAdminChooseUserRegexAddAnyRegexChar = TextIDAddRegexAnyCharacter;
+		internal static class TextID
+		{
+			internal const int StatisticsMailboxCountText = TextIDTabAreas;
+			internal const int OriginalRecipientAddress = TextIDOriginalEmailAddress;
+		}
 		#endregion
 
 

@@ -26,7 +26,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using DataPager = PellaLor.Common.Web.Controls.Data.DataPager;
 using PellaLor.Enterprise.Administration.Controls.ModalDialog;
-using IDataTableList = PellaLor.Common.Plugin.v1.Client.Web.IDataTableList;
 using PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringService.Web.Controls;
 using PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringService.Web.Controls.ModalDialogs;
 

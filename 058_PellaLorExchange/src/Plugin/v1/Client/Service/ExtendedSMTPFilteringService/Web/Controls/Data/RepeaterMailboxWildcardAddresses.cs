@@ -10,7 +10,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
   /// <summary>
   /// 
   /// </summary>
-  public sealed class RepeaterMailboxWildcardAddresses : Repeater
+  public class RepeaterMailboxWildcardAddresses : Repeater
   {
     /// <summary>
     /// When wildcard address delete button clicked. Delegate for event handlers.

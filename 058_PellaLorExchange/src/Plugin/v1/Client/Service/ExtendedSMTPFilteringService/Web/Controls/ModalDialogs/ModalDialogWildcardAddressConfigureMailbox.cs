@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Web.UI.WebControls;
+using LiteralControl = System.Web.UI.LiteralControl;
 using System.Text;
 using System.Text.RegularExpressions;
 
