@@ -175,7 +175,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService {
 		internal static string GetText(int languageID, int textID) {
             // Negative IDs are derived choice-list IDs with no resource entry of their own. They
             // start as empty and are filled by the branches below. Non-negative IDs must be below
-            // TEXT.Length (25) because TEXT[textID] is evaluated as the fallback.
+            // TEXT.Length (31) because TEXT[textID] is evaluated as the fallback.
             string text = textID >= 0 ? PellaLor.Common.Resources.Text.TextResource.GetText(languageID, TEXT_SECTION, textID, TEXT[textID]) : string.Empty;
 			if (TextIDModuleDescription == textID) {
 				// The product name fills placeholder 0 of the module description.
