@@ -115,6 +115,16 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService {
         /// </summary>
         internal const int TextIDUpdateInterval = 24;
         /// <summary>
+        /// Text ids of the update and synchronization choices of the user group administration
+        /// (ToolbarServiceRuntimeTextResourceConstants) that the lists above do not hold
+        /// </summary>
+        internal const int TextIDUpdateWithProgressDialog = 25;
+        internal const int TextIDUpdateFromApplicationIcon = 26;
+        internal const int TextIDSynchronizeImmediately = 27;
+        internal const int TextIDEvery12Hours = 28;
+        internal const int TextIDEvery24Hours = 29;
+        internal const int TextIDSynchronizeOnServerIPChange = 30;
+        /// <summary>
         /// Text ID for "Never synchronize"
         /// </summary>
         internal const int TextIDNeverSynchronize = int.MinValue + 0;
@@ -165,7 +175,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService {
 		internal static string GetText(int languageID, int textID) {
             // Negative IDs are derived choice-list IDs with no resource entry of their own. They
             // start as empty and are filled by the branches below. Non-negative IDs must be below
-            // TEXT.Length (25) because TEXT[textID] is evaluated as the fallback.
+            // TEXT.Length (31) because TEXT[textID] is evaluated as the fallback.
             string text = textID >= 0 ? PellaLor.Common.Resources.Text.TextResource.GetText(languageID, TEXT_SECTION, textID, TEXT[textID]) : string.Empty;
 			if (TextIDModuleDescription == textID) {
 				// The product name fills placeholder 0 of the module description.
@@ -297,7 +307,13 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService {
             @"Users can synchronize toolbar themselves",
             @"Synchronize interval",
             @"Ask user first|SEP|Update automatically|SEP|Never update",
-            @"Update interval"
+            @"Update interval",
+            @"Show a dialog with the progress",
+            @"Show an application icon",
+            @"Immediately",
+            @"Every 12 hours",
+            @"Every 24 hours",
+            @"When the server's IP address changes"
 		};
     }
 }
