@@ -26,7 +26,7 @@ namespace PellaLor.Common
 		/// <summary>
 		/// Percent-encode a string for a URL's query.
 		/// </summary>
-		public static string UrlEncode(string url)
+		public static string UrlEncode(this string url)
 		{
 			return System.Web.HttpUtility.UrlEncode(url);
 		}

@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using PellaLor.Common;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Enterprise.Administration;
 using PellaLor.Enterprise.Administration.Controls.HttpModule;
 using PellaLor.Common.Plugin.v1.Client.Web.HttpHandler;
