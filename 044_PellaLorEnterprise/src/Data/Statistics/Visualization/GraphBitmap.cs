@@ -67,7 +67,12 @@ namespace PellaLor.Enterprise.Data.Statistics.Visualization
 								max = Math.Max(max, AddProgress(chart, stats, entry, entry, 0, GetText(entry, DATA_TYPES[index]), DATA_TYPE_COLORS[index], delegate(PeriodStatistics s) { return GetValue(s, DATA_TYPES[index]); }));
 							}
 						}
-						chart.ChartAreas.Add(GraphBitmapHelper.CreateChartArea(chart, entry, max));
+						ChartArea area = GraphBitmapHelper.CreateChartArea(chart, entry, max);
+						if (entry.ShowRatio)
+						{
+							AddRatioProgress(chart, area, stats, entry);
+						}
+						chart.ChartAreas.Add(area);
 						break;
 				}
 				GraphBitmapHelper.SaveChart(chart, outputStream);
@@ -167,7 +172,7 @@ namespace PellaLor.Enterprise.Data.Statistics.Visualization
 		/// </summary>
 		private static double AddProgress(Chart chart, PeriodStatisticsList stats, GraphCacheEntry entry, GraphCacheEntry selection, int offsetHours, string name, Color color, Func<PeriodStatistics, long> value)
 		{
-			Series series = CreateSeries(chart, name, color, GetChartType(entry.GraphType), entry.ShowValues && entry.GraphType != GraphTypeEnum.Area && entry.GraphType != GraphTypeEnum.Spline);
+			Series series = CreateSeries(chart, name, color, GetChartType(entry.GraphType), entry.ShowValues && ((entry.GraphType != GraphTypeEnum.Area && entry.GraphType != GraphTypeEnum.Spline) || entry.GraphType.ToString().EndsWith("Number", StringComparison.Ordinal)));
 			series.XValueType = ChartValueType.DateTime;
 			series.MarkerStyle = entry.ShowMarkers ? MarkerStyle.Circle : MarkerStyle.None;
 			series["LineTension"] = GraphBitmapHelper.SPLINE_TENSION;
@@ -190,6 +195,33 @@ namespace PellaLor.Enterprise.Data.Statistics.Visualization
 		}
 
 		/// <summary>
+		/// The ratio of the blocked to the processed mails of each hour or day, in percent on the secondary axis.
+		/// </summary>
+		private static void AddRatioProgress(Chart chart, ChartArea area, PeriodStatisticsList stats, GraphCacheEntry entry)
+		{
+			Series series = CreateSeries(chart, StatisticsTextResource.GetText(entry.LanguageID, StatisticsTextResource.TextIDRatio), Color.DimGray, SeriesChartType.Line, false);
+			series.XValueType = ChartValueType.DateTime;
+			series.YAxisType = AxisType.Secondary;
+			bool is24hView = entry.Is24HourView;
+			DateTime dateTime = entry.StartDate;
+			do
+			{
+				long processed = 0, blocked = 0;
+				foreach (PeriodStatistics s in entry.Select(dateTime, stats))
+				{
+					processed += s.Processed;
+					blocked += s.Blocked;
+				}
+				series.Points.AddXY(dateTime.Add(entry.TimeZone.CurrentMachineTimeOffset).ToOADate(), processed <= 0 ? 0 : Math.Min(100.0, 100.0 * blocked / processed));
+				dateTime = is24hView ? dateTime.AddHours(1) : dateTime.AddDays(1);
+			} while (is24hView ? dateTime <= entry.EndDate : dateTime < entry.EndDate);
+			area.AxisY2.Enabled = AxisEnabled.True;
+			area.AxisY2.Minimum = 0;
+			area.AxisY2.Maximum = 100;
+			area.AxisY2.MajorGrid.Enabled = false;
+		}
+
+		/// <summary>
 		/// A point per data type the entry shows: its sum over the period.
 		/// </summary>
 		private static void AddTotals(Chart chart, PeriodStatisticsList stats, GraphCacheEntry entry, SeriesChartType chartType)
@@ -205,7 +237,6 @@ namespace PellaLor.Enterprise.Data.Statistics.Visualization
 					series.Points[point].Color = DATA_TYPE_COLORS[index];
 				}
 			}
-			chart.Series[series.Name].IsVisibleInLegend = true;
 			ChartArea area = new ChartArea(chart.Legends[0].DockedToChartArea);
 			area.BackColor = Color.Transparent;
 			area.Area3DStyle.Enable3D = entry.GraphDimensions == GraphDimensionsEnum.ThreeD;
