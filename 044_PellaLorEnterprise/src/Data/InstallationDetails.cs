@@ -62,6 +62,19 @@ namespace PellaLor.Enterprise.Data
             public PluginServiceInformationProviderBase InformationProvider { get { return _informationProvider; } }
 
             public bool IsStarted { get { return _isStarted; } }
+
+            // The names 045's older plug-in screens read, taken from the information provider.
+
+            public Guid PluginGuid { get { return _informationProvider.PluginServiceGuid; } }
+
+            /// <summary>
+            /// The service's administration control (the provider's WebAdministration), or null.
+            /// </summary>
+            public Type AdminTypeName { get { return _informationProvider.WebAdministration; } }
+
+            public string Filename { get { return PluginFilename(AdminTypeName, _informationProvider); } }
+
+            public PellaLor.Common.Plugin.v1.UserDirectory.SecurityTypeEnum VisibleTo { get { return _informationProvider.VisibleTo; } }
         }
 
         #endregion Nested types
@@ -395,5 +408,80 @@ namespace PellaLor.Enterprise.Data
         public EnterpriseVideoGuideList VideoGuideList { get { return _videoGuideList; } }
 
         #endregion Properties
+
+        /// <summary>
+        /// A filter of the installation as 045's older screens name it: its information provider, with the file that holds
+        /// its administration controls and their types.
+        /// </summary>
+        public sealed class FilterInformation
+        {
+            private readonly MailFilterInformationProviderBase _informationProvider;
+
+            public FilterInformation(MailFilterInformationProviderBase informationProvider)
+            {
+                _informationProvider = informationProvider;
+            }
+
+            public static implicit operator FilterInformation(MailFilterInformationProviderBase informationProvider)
+            {
+                return (informationProvider == null) ? null : new FilterInformation(informationProvider);
+            }
+
+            public MailFilterInformationProviderBase InformationProvider { get { return _informationProvider; } }
+
+            public Guid FilterGuid { get { return _informationProvider.FilterGuid; } }
+
+            /// <summary>
+            /// The policy settings' administration control (WebGlobalSettingsAdministration), or null.
+            /// </summary>
+            public Type AdminTypeName { get { return _informationProvider.WebGlobalSettingsAdministration; } }
+
+            /// <summary>
+            /// The mailbox settings' administration control (WebUserSettingsAdministration), or null.
+            /// </summary>
+            public Type UserAdminTypeName { get { return _informationProvider.WebUserSettingsAdministration; } }
+
+            /// <summary>
+            /// The plug-in file the administration controls are loaded from (that of the provider when it names none).
+            /// </summary>
+            public string Filename { get { return PluginFilename(AdminTypeName ?? UserAdminTypeName, _informationProvider); } }
+        }
+
+        /// <summary>
+        /// A policy action of the installation as 045's older screens name it.
+        /// </summary>
+        public sealed class PolicyActionInformation
+        {
+            private readonly PolicyActionInformationProviderBase _informationProvider;
+
+            public PolicyActionInformation(PolicyActionInformationProviderBase informationProvider)
+            {
+                _informationProvider = informationProvider;
+            }
+
+            public static implicit operator PolicyActionInformation(PolicyActionInformationProviderBase informationProvider)
+            {
+                return (informationProvider == null) ? null : new PolicyActionInformation(informationProvider);
+            }
+
+            public PolicyActionInformationProviderBase InformationProvider { get { return _informationProvider; } }
+
+            public Guid PolicyActionGuid { get { return _informationProvider.PolicyActionGuid; } }
+
+            /// <summary>
+            /// The action's administration control (the provider's WebAdministration), or null.
+            /// </summary>
+            public Type AdminTypeName { get { return _informationProvider.WebAdministration; } }
+
+            public string Filename { get { return PluginFilename(AdminTypeName, _informationProvider); } }
+        }
+
+        /// <summary>
+        /// The file of the plug-in assembly that holds the administration type, else the information provider.
+        /// </summary>
+        private static string PluginFilename(Type adminType, object informationProvider)
+        {
+            return ((adminType != null) ? adminType : informationProvider.GetType()).Assembly.Location;
+        }
     }
 }

@@ -149,6 +149,15 @@ namespace PellaLor.Common.Policy.PolicyAction
       return true;
     }
 
+    /// <summary>
+    /// The type of the administration control of the action (a PolicyActionAdministration of the web
+    /// administration), or null when there is none; 045's older plug-in screens load it from the plug-in's file.
+    /// </summary>
+    public virtual Type WebAdministration
+    {
+      get { return null; }
+    }
+
     #endregion
   }
 }

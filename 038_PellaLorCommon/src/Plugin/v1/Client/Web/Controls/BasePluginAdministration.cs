@@ -245,5 +245,14 @@ namespace PellaLor.Common.Plugin.v1.Client.Web.Controls
         private System.Web.UI.WebControls.Unit _height = System.Web.UI.WebControls.Unit.Pixel(DEFAULT_PIXEL_HEIGHT);
         private TimeZoneEx _timeZone = default(TimeZoneEx);
         #endregion
+
+        /// <summary>
+        /// Creates the administration control of the type name from the plug-in's file (the form 045's older
+        /// screens call: BasePluginAdministrationHelper.CreatePluginAdmin).
+        /// </summary>
+        public static bool CreatePluginAdmin(string filename, string adminTypeName, ISettings pluginSettings, out BasePluginAdministration<TSETTINGS> adminCtrl)
+        {
+            return BasePluginAdministrationHelper.CreatePluginAdmin<TSETTINGS>(filename, adminTypeName, pluginSettings, out adminCtrl);
+        }
     }
 }

@@ -1,0 +1,8 @@
+// The names 045's older plug-in administration screens (PluginAdministrationHelper, the repeaters and configure dialogs) give
+// the plug-ins' administration controls: the non-generic bases of an older generation are the current generic ones over
+// ISettings, which every panel of the plug-ins (MailFilterAdministration, PolicyActionAdministration,
+// PluginServiceAdministration, PluginPageControl, MailFilterUserSettingsAdministration) derives from.
+global using BasePluginAdministration = PellaLor.Common.Plugin.v1.Client.Web.Controls.BasePluginAdministration<PellaLor.Common.Plugin.v1.ISettings>;
+global using CustomPluginAdministration = PellaLor.Common.Plugin.v1.Client.Web.Controls.CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings>;
+global using PolicyAction = PellaLor.Common.Policy.PolicyAction;
+
