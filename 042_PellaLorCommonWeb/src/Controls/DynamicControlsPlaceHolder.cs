@@ -22,7 +22,13 @@ namespace PellaLor.Common.Web.Controls
             // section new to the place holder (a plug-in chosen anew), whose settings they load again
             PlaceHolder = Existing,
             Sub = New,
-            PolicyActionSection = New
+            PolicyActionSection = New,
+            // the names 045's older configure dialogs give the section of a plug-in's administration control built anew,
+            // whose settings they read again
+            AdminControl = New,
+            Child = New,
+            Control = New,
+            SectionNeedsRebuild = New
         }
 
         #endregion

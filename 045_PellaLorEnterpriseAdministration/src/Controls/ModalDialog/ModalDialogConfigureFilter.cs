@@ -7,6 +7,7 @@ using PellaLor.Enterprise.Administration.Controls.Plugin;
 
 using PellaLor.Common.Web.Controls.Administration;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client; // (the factory of the interaction, 042)
 using PellaLor.Enterprise.License;
 
 namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
@@ -263,11 +264,11 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
             this.EnsureChildControls();
             if (this._plcAdminControl.AdminControl.ValidateSettings())
             {
-                PellaLor.Common.Web.Controls.Administration.Client.ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current.SetFilterSettings(
+                PellaLor.Common.Web.Administration.Client.ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current.SetFilterSettings(
                     this.PolicyGUID,
                     this.FilterModuleGUID,
                     this.MailDirection,
-                    this._plcAdminControl.AdminControl.PluginSettings);
+                    this._plcAdminControl.AdminControl.PluginSettings as PellaLor.Common.Plugin.v1.Client.Filter.IMailFilterSettings);
 
                 // The cached policy list is cleared after a write so later pages show the changed
                 // filter.
@@ -340,7 +341,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
                 {
                     adminCtrl.LanguageID = this.LanguageID;
                     adminCtrl.SecurityType = this.SecurityType;
-                    adminCtrl.ServerInteraction.RemotingHandle = PellaLor.Common.Web.Controls.Administration.Client.ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current;
+                    adminCtrl.ServerInteraction.RemotingHandle = PellaLor.Common.Web.Administration.Client.ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current;
 
                     (adminCtrl as MailFilterAdministration).PolicyGUID = this.PolicyGUID;
                     (adminCtrl as MailFilterAdministration).MailDirection = this.MailDirection;

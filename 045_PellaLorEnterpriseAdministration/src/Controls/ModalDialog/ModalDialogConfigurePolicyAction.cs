@@ -3,7 +3,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using PellaLor.Common;
-using PellaLor.Common.Configuration;
+using static PellaLor.Common.Configuration;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Resources;
@@ -13,6 +13,7 @@ using PellaLor.Common.Plugin.v1.Client.Web.Controls;
 using PellaLor.Common.Policy;
 using PellaLor.Common.Policy.PolicyAction;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client; // (the factory of the interaction, 042)
 using PellaLor.Enterprise.Resources.Text;
 using PellaLor.Enterprise.Administration.Controls;
 using PellaLor.Enterprise.Administration.Controls.Plugin;
@@ -380,11 +381,11 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
                 Guid policyActionRangeGuid = this.PolicyActionRangeGuid;
                 if (policyActionRangeGuid.Equals(Guid.Empty))
                 {
-                    ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current.SetPolicyActionSettings(this.PolicyGUID, this.PolicyActionGUID, this.PolicyActionType, this.MailDirection, this._plcAdminControl.AdminControl.PluginSettings);
+                    ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current.SetPolicyActionSettings(this.PolicyGUID, this.PolicyActionGUID, this.PolicyActionType, this.MailDirection, this._plcAdminControl.AdminControl.PluginSettings as IPolicyActionSettings);
                 }
                 else
                 {
-                    ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current.SetAdvancedPolicyActionSettings(this.PolicyGUID, this.PolicyActionGUID, this.PolicyActionRangeGuid, this.PolicyActionType, this.MailDirection, this._plcAdminControl.AdminControl.PluginSettings);
+                    ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current.SetAdvancedPolicyActionSettings(this.PolicyGUID, this.PolicyActionGUID, this.PolicyActionRangeGuid, this.PolicyActionType, this.MailDirection, this._plcAdminControl.AdminControl.PluginSettings as IPolicyActionSettings);
                 }
                 EnterpriseCacheManager.ClearPolicyList();
                 // Only a new action reports SAVE with its identifiers. An edit closes without a

@@ -11,7 +11,7 @@ using PellaLor.Enterprise.Data;
 
 using Plg = PellaLor.Common.Plugin.v1;
 using PolicySettings = PellaLor.Common.Policy.Settings.PolicySettings;
-using AdministrationFactory = PellaLor.Common.Web.Controls.Administration.Client.ClientAdministrationFactory<IEnterpriseAdminInteraction>;
+using AdministrationFactory = PellaLor.Common.Web.Administration.Client.ClientAdministrationFactory<PellaLor.Enterprise.Administration.IEnterpriseAdminInteraction>;
 
 namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 {

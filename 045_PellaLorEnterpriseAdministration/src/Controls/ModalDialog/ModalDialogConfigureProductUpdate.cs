@@ -6,7 +6,7 @@ using System.Web.UI.WebControls;
 
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Update;
-using PellaLor.Common.Update.UpdateManagerService;
+using static PellaLor.Common.Update.UpdateManagerService;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Enterprise.Administration.Resources.Text;
 
