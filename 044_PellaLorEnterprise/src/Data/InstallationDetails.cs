@@ -445,6 +445,11 @@ namespace PellaLor.Enterprise.Data
             /// The plug-in file the administration controls are loaded from (that of the provider when it names none).
             /// </summary>
             public string Filename { get { return PluginFilename(AdminTypeName ?? UserAdminTypeName, _informationProvider); } }
+
+            /// <summary>
+            /// The order the filter takes by default in a policy (the provider's DefaultFilterOrder).
+            /// </summary>
+            public int DefaultOrder { get { return _informationProvider.DefaultFilterOrder; } }
         }
 
         /// <summary>

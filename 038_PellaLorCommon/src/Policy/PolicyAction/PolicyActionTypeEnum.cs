@@ -53,6 +53,8 @@ namespace PellaLor.Common.Policy.PolicyAction
     // the names the Exchange edition (058) gives the actions on filtered (accepted) mails, and the set of its move-to-folder
     // action, which moves the mails the policy's filters blocked (its upgrade keeps a block action whose provider supports Block)
     Filter = Accept,
-    FilterAllPolicy = Block
+    FilterAllPolicy = Block,
+    // the name 045's legacy range dialog gives the set whose ranges apply to mail a chosen filter blocked (its default)
+    ListPolicy = Block
   }
 }

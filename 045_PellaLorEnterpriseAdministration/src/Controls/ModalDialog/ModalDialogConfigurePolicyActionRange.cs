@@ -263,12 +263,12 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
         /// </summary>
         private string GetFilterName(Guid mailFilterGuid)
         {
-            Plg.Client.Web.Controls.BasePluginAdministration admin = null;
+            BasePluginAdministration admin = null;
             InstallationDetails insDetails = EnterpriseCacheManager.GetInstallationDetails(true);
 
             if (insDetails != null)
             {
-                InstallationDetails.FilterInformation fi = insDetails.GetFilters(MailDirection).Find(delegate(InstallationDetails.FilterInformation fi1) { return mailFilterGuid.Equals(fi1.FilterGuid); });
+                InstallationDetails.FilterInformation fi = insDetails.GetFilters(MailDirection).Find(delegate(Plg.Client.Filter.MailFilterInformationProviderBase fi1) { return mailFilterGuid.Equals(fi1.FilterGuid); });
 
                 if (fi != null)
                 {
@@ -282,11 +282,11 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
                             // The plugin admin object is loaded from the filter's file by type
                             // name. LanguageID is set first so that ModuleFullName comes back in
                             // the user's language.
-                            if (Plg.Client.Web.Controls.BasePluginAdministration.CreatePluginAdmin(filename, adminType.FullName, null, out admin))
+                            if (BasePluginAdministration.CreatePluginAdmin(filename, adminType.FullName, null, out admin))
                             {
                                 admin.LanguageID = LanguageID;
 
-                                Plg.Licensing.ProductLicenseTypeEnum licenseType = ((Plg.Client.Web.Controls.MailFilterAdministration)admin).LicenseTypeRequired;
+                                Plg.Client.Filter.MailFilterLicenseTypeRequiredEnum licenseType = ((Plg.Client.Web.Controls.MailFilterAdministration)admin).LicenseTypeRequired;
 
                                 return admin.ModuleFullName;
                             }
