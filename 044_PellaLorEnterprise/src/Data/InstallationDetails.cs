@@ -51,12 +51,16 @@ namespace PellaLor.Enterprise.Data
             {
                 _informationProvider = reader.ReadObject() as PluginServiceInformationProviderBase;
                 _isStarted = reader.ReadBoolean();
+                _isCertified = reader.ReadBoolean();
+                _isSystemPlugin = reader.ReadBoolean();
             }
 
             public void SerializeObjectData(SerializationWriter writer)
             {
                 writer.WriteObject(_informationProvider);
                 writer.Write(_isStarted);
+                writer.Write(_isCertified);
+                writer.Write(_isSystemPlugin);
             }
 
             public PluginServiceInformationProviderBase InformationProvider { get { return _informationProvider; } }
@@ -75,6 +79,37 @@ namespace PellaLor.Enterprise.Data
             public string Filename { get { return PluginFilename(AdminTypeName, _informationProvider); } }
 
             public PellaLor.Common.Plugin.v1.UserDirectory.SecurityTypeEnum VisibleTo { get { return _informationProvider.VisibleTo; } }
+
+            /// <summary>
+            /// The service as the engine holds it: whether its assembly is certified (PluginCertificationManager) and
+            /// whether it is a system plug-in, which the administration may not start or stop.
+            /// </summary>
+            public PluginServiceInformation(IPluginService pluginService, bool isStarted)
+                : this(pluginService.InformationProvider, isStarted)
+            {
+                _isCertified = PluginCertificationManager.Current.IsCertified(pluginService);
+                _isSystemPlugin = pluginService is ISystemPlugin;
+            }
+
+            private bool _isCertified;
+            private bool _isSystemPlugin;
+
+            public bool IsCertified { get { return _isCertified; } }
+
+            public bool IsSystemPlugin { get { return _isSystemPlugin; } }
+
+            /// <summary>
+            /// The service's name and description in the administration's default language (2057), which the screens
+            /// show when its administration control cannot be loaded.
+            /// </summary>
+            public string Name { get { return _informationProvider.GetPluginServiceTitle(2057); } }
+
+            public string Description { get { return _informationProvider.GetPluginServiceDescription(2057); } }
+
+            /// <summary>
+            /// The version of the service's plug-in assembly.
+            /// </summary>
+            public string Version { get { return _informationProvider.GetType().Assembly.GetName().Version.ToString(4); } }
         }
 
         #endregion Nested types
@@ -150,11 +185,11 @@ namespace PellaLor.Enterprise.Data
                         IPluginService pluginService = (pluginServiceManager != null) ? pluginServiceManager.GetPluginService(pluginGuid) : null;
                         if (pluginService != null)
                         {
-                            _pluginServices.Add(new PluginServiceInformation(pluginService.InformationProvider, pluginService.IsStarted));
+                            _pluginServices.Add(new PluginServiceInformation(pluginService, pluginService.IsStarted));
                         }
                         else if ((pluginService = pluginManager.NewPluginServiceInstance(pluginGuid)) != null)
                         {
-                            _pluginServices.Add(new PluginServiceInformation(pluginService.InformationProvider, false));
+                            _pluginServices.Add(new PluginServiceInformation(pluginService, false));
                             pluginManager.ReleaseInstanceOf(pluginService);
                         }
                         break;
@@ -455,7 +490,7 @@ namespace PellaLor.Enterprise.Data
         /// <summary>
         /// A policy action of the installation as 045's older screens name it.
         /// </summary>
-        public sealed class PolicyActionInformation
+        public sealed class PolicyActionInformation : IComparable<PolicyActionInformation>
         {
             private readonly PolicyActionInformationProviderBase _informationProvider;
 
@@ -479,6 +514,19 @@ namespace PellaLor.Enterprise.Data
             public Type AdminTypeName { get { return _informationProvider.WebAdministration; } }
 
             public string Filename { get { return PluginFilename(AdminTypeName, _informationProvider); } }
+
+            public bool SupportsPolicyActionType(PolicyActionTypeEnum policyActionType)
+            {
+                return _informationProvider.SupportsPolicyActionType(policyActionType);
+            }
+
+            /// <summary>
+            /// Actions sort in the order they take by default in a policy (DefaultPolicyActionOrder).
+            /// </summary>
+            public int CompareTo(PolicyActionInformation other)
+            {
+                return (other == null) ? 1 : _informationProvider.DefaultPolicyActionOrder.CompareTo(other._informationProvider.DefaultPolicyActionOrder);
+            }
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ using PellaLor.Common.Policy.Settings;
 using PellaLor.Common.Plugin.v1.Client.Web.Controls;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Resources.Text;
-using PellaLor.Enterprise.Data.InstallationDetails;
+using static PellaLor.Enterprise.Data.InstallationDetails;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Policy;
 using PellaLor.Enterprise.Administration.Controls.Plugin;

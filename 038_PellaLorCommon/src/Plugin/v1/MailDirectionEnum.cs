@@ -70,6 +70,8 @@ namespace PellaLor.Common.Plugin.v1
 		EmailIncoming = Inbound,
 		Send = Outbound,
 		EmailOutgoing = Outbound,
-		AllDirections = InboundOrOutboundOrInternalMail
+		AllDirections = InboundOrOutboundOrInternalMail,
+		// the name 045's add policy action control gives the incoming direction (its default)
+		IncomingMail = Inbound
     }
 }

@@ -55,6 +55,11 @@ namespace PellaLor.Common.Policy.PolicyAction
     Filter = Accept,
     FilterAllPolicy = Block,
     // the name 045's legacy range dialog gives the set whose ranges apply to mail a chosen filter blocked (its default)
-    ListPolicy = Block
+    ListPolicy = Block,
+    // the names 045's advanced action repeater gives the sets whose ranges apply when a filter accepted the mail (Inbound)
+    // or blocked it (Outbound, its default), and the add action control's default set
+    Inbound = Accept,
+    Outbound = Block,
+    IncomingMessageHandler = Accept
   }
 }

@@ -8,7 +8,7 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
 	using PellaLor.Common.Web.Controls;
 	using PellaLor.Common.Plugin.v1;
 	using PellaLor.Common.Plugin.v1.Client.Web.Controls;
-	using PellaLor.Enterprise.Administration.Common;
+	// using PellaLor.Enterprise.Administration.Common; (a namespace defined nowhere: nothing here is taken from it)
 	using PellaLor.Enterprise.Administration.Controls;
 	using PellaLor.Enterprise.Administration.Controls.Data;
 	using PellaLor.Enterprise.Data;
@@ -327,7 +327,7 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
 				target.CommandArgument = servInfo.PluginGuid.ToString() + ":" + (servInfo.IsStarted ? "STOP" : "START");
 
 				// Check whether allowed for user
-				target.Enabled = ((EnterpriseSecurityManager.GetUserSecurityType() == UserDirectory.SecurityTypeEnum.Operator) && !servInfo.IsSystemPlugin);
+				target.Enabled = ((EnterpriseSecurityManager.GetUserSecurityType() == PellaLor.Common.Plugin.v1.UserDirectory.SecurityTypeEnum.Operator) && !servInfo.IsSystemPlugin);
 			}
 
 			/// <summary>Initialize service version</summary>
@@ -459,7 +459,7 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
 								adminCtrl.ModuleGUID = pluginServiceModuleGUID;
 
 								// Prepare support for server interaction
-								IEnterpriseAdminInteraction adminInteractionHandler = PellaLor.Common.Web.Controls.Administration.Client.ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current;
+								IEnterpriseAdminInteraction adminInteractionHandler = PellaLor.Common.Web.Administration.Client.ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current;
 								adminCtrl.ServerInteraction.RemotingHandle = adminInteractionHandler;
 
 								adminCtrl.LanguageID = _parent.LanguageID;

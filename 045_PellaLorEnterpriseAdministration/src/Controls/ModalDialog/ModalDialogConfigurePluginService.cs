@@ -10,10 +10,11 @@ using PellaLor.Common.Web;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web.Controls.Administration.Client;
+using PellaLor.Common.Web.Administration.Client; // (the factory of the interaction, 042)
 using PellaLor.Enterprise.Resources.Text;
 using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Administration.Controls.Plugin;
-using PellaLor.Enterprise.Common;
+// using PellaLor.Enterprise.Common; (the older line's namespace of 019: nothing here is taken from it, and PellaLor.Common.dll holds no such namespace)
 
 
 namespace PellaLor.Enterprise.Administration.Controls.ModalDialog

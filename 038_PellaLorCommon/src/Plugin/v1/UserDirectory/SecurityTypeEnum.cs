@@ -262,6 +262,10 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		// the names the Exchange edition's site (010) gives the administrator who reads the server's Exchange versions
 		// (System) and who installs the web client toolbar on the Exchange server (AdministrativeGroup)
 		System = SolutionAdministration,
-		AdministrativeGroup = SolutionAdministration
+		AdministrativeGroup = SolutionAdministration,
+		// the names 045's older plug-in screens give the administrator who starts and stops the plug-in services, and the
+		// security type of a user's own account (the default of the advanced policy actions' repeater)
+		GlobalAdmin = SolutionAdministration,
+		UserAccount = User
 	}
 }
