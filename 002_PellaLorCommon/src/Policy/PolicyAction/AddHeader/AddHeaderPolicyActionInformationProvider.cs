@@ -125,5 +125,13 @@ namespace PellaLor.Common.Policy.PolicyAction.AddHeader
 		}
 
 		#endregion
+
+		/// <summary>
+		/// The action's administration control.
+		/// </summary>
+		public override System.Type WebAdministration
+		{
+			get { return typeof(AddHeaderPolicyActionAdminstration); }
+		}
 	}
 }

@@ -134,5 +134,13 @@ namespace PellaLor.Common.Policy.PolicyAction.BlockedDelivery
 		}
 
 		#endregion
+
+		/// <summary>
+		/// The action's administration control.
+		/// </summary>
+		public override System.Type WebAdministration
+		{
+			get { return (SupportedMailDirection == Plugin.v1.MailDirectionEnum.InternalMail) ? typeof(Internal.BlockedDeliveryPolicyActionAdministration) : typeof(Outbound.BlockedDeliveryPolicyActionAdministration); }
+		}
 	}
 }

@@ -100,5 +100,13 @@ namespace PellaLor.Common.Policy.PolicyAction.Delete
 		}
 
 		#endregion
+
+		/// <summary>
+		/// The action's administration control.
+		/// </summary>
+		public override System.Type WebAdministration
+		{
+			get { return typeof(DeletePolicyActionAdministration); }
+		}
 	}
 }

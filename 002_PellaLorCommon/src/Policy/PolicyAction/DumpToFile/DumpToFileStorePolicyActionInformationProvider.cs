@@ -77,5 +77,13 @@ namespace PellaLor.Common.Policy.PolicyAction.DumpToFile
 		}
 
 		#endregion
+
+		/// <summary>
+		/// The action's administration control.
+		/// </summary>
+		public override System.Type WebAdministration
+		{
+			get { return typeof(DumpToFileStorePolicyActionAdministration); }
+		}
 	}
 }

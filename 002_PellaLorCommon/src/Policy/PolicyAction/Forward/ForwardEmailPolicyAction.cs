@@ -315,6 +315,14 @@ namespace PellaLor.Common.Policy.PolicyAction.Forward
       return new ForwardEmailPolicyActionSettings();
     }
     #endregion
+
+    /// <summary>
+    /// The action's administration control.
+    /// </summary>
+    public override System.Type WebAdministration
+    {
+      get { return typeof(ForwardEmailPolicyActionAdministration); }
+    }
   }
   #endregion
 }

@@ -143,6 +143,14 @@ namespace PellaLor.Common.Policy.PolicyAction.Prefix
       };
     }
     #endregion
+
+      /// <summary>
+      /// The action's administration control.
+      /// </summary>
+      public override System.Type WebAdministration
+      {
+          get { return typeof(PrefixSubjectPolicyActionAdministration); }
+      }
   }
   #endregion
 }

@@ -155,5 +155,13 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine
         }
 
         #endregion
+
+        /// <summary>
+        /// The action's administration control.
+        /// </summary>
+        public override System.Type WebAdministration
+        {
+            get { return typeof(QuarantinePolicyActionAdministration); }
+        }
     }
 } // namespace PellaLor.Common.Policy.PolicyAction.Quarantine

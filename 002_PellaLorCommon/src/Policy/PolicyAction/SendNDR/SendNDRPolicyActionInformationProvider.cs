@@ -58,5 +58,13 @@ namespace PellaLor.Common.Policy.PolicyAction.SendNDR
         {
             return SendNDRPolicyAction.CreateDefaultSettings(policyActionType);
         }
+
+        /// <summary>
+        /// The action's administration control.
+        /// </summary>
+        public override System.Type WebAdministration
+        {
+            get { return typeof(SendNDRPolicyActionAdministration); }
+        }
     }
 }

@@ -103,5 +103,13 @@ namespace PellaLor.Common.Policy.PolicyAction.Signature
         }
 
         #endregion Public methods
+
+        /// <summary>
+        /// The action's administration control.
+        /// </summary>
+        public override System.Type WebAdministration
+        {
+            get { return typeof(Web.SignaturePolicyActionAdministration); }
+        }
     }
 }

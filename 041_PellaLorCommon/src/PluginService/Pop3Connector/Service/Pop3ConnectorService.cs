@@ -593,5 +593,13 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Service
 		{
 			return Pop3TextResource.GetText(languageID, Pop3TextResource.LabelDescription);
 		}
+
+		/// <summary>
+		/// The service's administration control.
+		/// </summary>
+		public override System.Type WebAdministration
+		{
+			get { return typeof(PellaLor.Common.PluginService.Pop3Connector.Web.Controls.Pop3ConnectorAdministration); }
+		}
 	}
 }

@@ -37,5 +37,13 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor
 		{
 			return WindowsUpdateMonitorServiceTextResource.GetText(languageID, WindowsUpdateMonitorServiceTextResource.TextIDDiagnosticsHeader);
 		}
+
+		/// <summary>
+		/// The service's administration control.
+		/// </summary>
+		public override System.Type WebAdministration
+		{
+			get { return typeof(Web.WindowsUpdateMonitorServiceAdministration); }
+		}
 	}
 }
