@@ -27,6 +27,10 @@ namespace PellaLor.Common.Update
 		Download = Manual,
 		Notification = Manual,
 		/// <summary>The name 045's update settings list gives <see cref="Off"/>.</summary>
-		Never = Off
+		Never = Off,
+		/// <summary>The names 045's legacy product update dialog gives the three types.</summary>
+		DISABLED = Off,
+		MANUAL = Manual,
+		AUTOMATIC = Automatic
 	}
 }

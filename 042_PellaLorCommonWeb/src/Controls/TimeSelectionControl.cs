@@ -244,7 +244,9 @@ namespace PellaLor.Common.Web.Controls
             Next24Hours = WeekView,
             TimeSelection = Advanced,
             /// <summary>The name the SMTP edition's update manager (032) gives <see cref="Daily"/>, as 044's update manager sorts its times.</summary>
-            CompressedDouble = Daily
+            CompressedDouble = Daily,
+            /// <summary>The name 045's legacy product update dialog gives <see cref="Daily"/> (the update times, as 044's update manager sorts them).</summary>
+            METRO = Daily
         }
         #endregion // Types
     }

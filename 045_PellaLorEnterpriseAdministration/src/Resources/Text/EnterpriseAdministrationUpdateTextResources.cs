@@ -135,5 +135,13 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
                     return string.Empty;
             }
         }
+
+        /// <summary>
+        /// Get a text resource by the name 045's legacy product update dialog gives it.
+        /// </summary>
+        internal static string GetText(int languageID, EnterpriseAdministrationUpdateTextPhraseEnum text)
+        {
+            return GetText(languageID, (int)text);
+        }
 	}
 }
