@@ -71,5 +71,21 @@ namespace PellaLor.Common.Net.Http
 			}
 		}
 		#endregion
+
+		/// <summary>
+		/// Whether the query string holds the parameter (045's plug-ins page, which opens the dialog of the plug-in it names).
+		/// </summary>
+		public bool HasParameter(string name)
+		{
+			return _parameters[name] != null;
+		}
+
+		/// <summary>
+		/// The value of a parameter; null where the query string does not hold it.
+		/// </summary>
+		public string this[string name]
+		{
+			get { return _parameters[name]; }
+		}
 	}
 }
