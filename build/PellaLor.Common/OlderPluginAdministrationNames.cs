@@ -4,5 +4,6 @@
 // PluginServiceAdministration, PluginPageControl, MailFilterUserSettingsAdministration) derives from.
 global using BasePluginAdministration = PellaLor.Common.Plugin.v1.Client.Web.Controls.BasePluginAdministration<PellaLor.Common.Plugin.v1.ISettings>;
 global using CustomPluginAdministration = PellaLor.Common.Plugin.v1.Client.Web.Controls.CustomPluginAdministration<PellaLor.Common.Plugin.v1.ISettings>;
+// Their PolicyAction.PolicyActionTypeEnum is the enum of the policy actions' namespace.
 global using PolicyAction = PellaLor.Common.Policy.PolicyAction;
 
