@@ -51,17 +51,65 @@ namespace PellaLor.Enterprise.Data
             {
                 _informationProvider = reader.ReadObject() as PluginServiceInformationProviderBase;
                 _isStarted = reader.ReadBoolean();
+                _isCertified = reader.ReadBoolean();
+                _isSystemPlugin = reader.ReadBoolean();
             }
 
             public void SerializeObjectData(SerializationWriter writer)
             {
                 writer.WriteObject(_informationProvider);
                 writer.Write(_isStarted);
+                writer.Write(_isCertified);
+                writer.Write(_isSystemPlugin);
             }
 
             public PluginServiceInformationProviderBase InformationProvider { get { return _informationProvider; } }
 
             public bool IsStarted { get { return _isStarted; } }
+
+            // The names 045's older plug-in screens read, taken from the information provider.
+
+            public Guid PluginGuid { get { return _informationProvider.PluginServiceGuid; } }
+
+            /// <summary>
+            /// The service's administration control (the provider's WebAdministration), or null.
+            /// </summary>
+            public Type AdminTypeName { get { return _informationProvider.WebAdministration; } }
+
+            public string Filename { get { return PluginFilename(AdminTypeName, _informationProvider); } }
+
+            public PellaLor.Common.Plugin.v1.UserDirectory.SecurityTypeEnum VisibleTo { get { return _informationProvider.VisibleTo; } }
+
+            /// <summary>
+            /// The service as the engine holds it: whether its assembly is certified (PluginCertificationManager) and
+            /// whether it is a system plug-in, which the administration may not start or stop.
+            /// </summary>
+            public PluginServiceInformation(IPluginService pluginService, bool isStarted)
+                : this(pluginService.InformationProvider, isStarted)
+            {
+                _isCertified = PluginCertificationManager.Current.IsCertified(pluginService);
+                _isSystemPlugin = pluginService is ISystemPlugin;
+            }
+
+            private bool _isCertified;
+            private bool _isSystemPlugin;
+
+            public bool IsCertified { get { return _isCertified; } }
+
+            public bool IsSystemPlugin { get { return _isSystemPlugin; } }
+
+            /// <summary>
+            /// The service's name and description in the administration's default language (2057), which the screens
+            /// show when its administration control cannot be loaded.
+            /// </summary>
+            public string Name { get { return _informationProvider.GetPluginServiceTitle(2057); } }
+
+            public string Description { get { return _informationProvider.GetPluginServiceDescription(2057); } }
+
+            /// <summary>
+            /// The version of the service's plug-in assembly.
+            /// </summary>
+            public string Version { get { return _informationProvider.GetType().Assembly.GetName().Version.ToString(4); } }
         }
 
         #endregion Nested types
@@ -137,11 +185,11 @@ namespace PellaLor.Enterprise.Data
                         IPluginService pluginService = (pluginServiceManager != null) ? pluginServiceManager.GetPluginService(pluginGuid) : null;
                         if (pluginService != null)
                         {
-                            _pluginServices.Add(new PluginServiceInformation(pluginService.InformationProvider, pluginService.IsStarted));
+                            _pluginServices.Add(new PluginServiceInformation(pluginService, pluginService.IsStarted));
                         }
                         else if ((pluginService = pluginManager.NewPluginServiceInstance(pluginGuid)) != null)
                         {
-                            _pluginServices.Add(new PluginServiceInformation(pluginService.InformationProvider, false));
+                            _pluginServices.Add(new PluginServiceInformation(pluginService, false));
                             pluginManager.ReleaseInstanceOf(pluginService);
                         }
                         break;
@@ -395,5 +443,98 @@ namespace PellaLor.Enterprise.Data
         public EnterpriseVideoGuideList VideoGuideList { get { return _videoGuideList; } }
 
         #endregion Properties
+
+        /// <summary>
+        /// A filter of the installation as 045's older screens name it: its information provider, with the file that holds
+        /// its administration controls and their types.
+        /// </summary>
+        public sealed class FilterInformation
+        {
+            private readonly MailFilterInformationProviderBase _informationProvider;
+
+            public FilterInformation(MailFilterInformationProviderBase informationProvider)
+            {
+                _informationProvider = informationProvider;
+            }
+
+            public static implicit operator FilterInformation(MailFilterInformationProviderBase informationProvider)
+            {
+                return (informationProvider == null) ? null : new FilterInformation(informationProvider);
+            }
+
+            public MailFilterInformationProviderBase InformationProvider { get { return _informationProvider; } }
+
+            public Guid FilterGuid { get { return _informationProvider.FilterGuid; } }
+
+            /// <summary>
+            /// The policy settings' administration control (WebGlobalSettingsAdministration), or null.
+            /// </summary>
+            public Type AdminTypeName { get { return _informationProvider.WebGlobalSettingsAdministration; } }
+
+            /// <summary>
+            /// The mailbox settings' administration control (WebUserSettingsAdministration), or null.
+            /// </summary>
+            public Type UserAdminTypeName { get { return _informationProvider.WebUserSettingsAdministration; } }
+
+            /// <summary>
+            /// The plug-in file the administration controls are loaded from (that of the provider when it names none).
+            /// </summary>
+            public string Filename { get { return PluginFilename(AdminTypeName ?? UserAdminTypeName, _informationProvider); } }
+
+            /// <summary>
+            /// The order the filter takes by default in a policy (the provider's DefaultFilterOrder).
+            /// </summary>
+            public int DefaultOrder { get { return _informationProvider.DefaultFilterOrder; } }
+        }
+
+        /// <summary>
+        /// A policy action of the installation as 045's older screens name it.
+        /// </summary>
+        public sealed class PolicyActionInformation : IComparable<PolicyActionInformation>
+        {
+            private readonly PolicyActionInformationProviderBase _informationProvider;
+
+            public PolicyActionInformation(PolicyActionInformationProviderBase informationProvider)
+            {
+                _informationProvider = informationProvider;
+            }
+
+            public static implicit operator PolicyActionInformation(PolicyActionInformationProviderBase informationProvider)
+            {
+                return (informationProvider == null) ? null : new PolicyActionInformation(informationProvider);
+            }
+
+            public PolicyActionInformationProviderBase InformationProvider { get { return _informationProvider; } }
+
+            public Guid PolicyActionGuid { get { return _informationProvider.PolicyActionGuid; } }
+
+            /// <summary>
+            /// The action's administration control (the provider's WebAdministration), or null.
+            /// </summary>
+            public Type AdminTypeName { get { return _informationProvider.WebAdministration; } }
+
+            public string Filename { get { return PluginFilename(AdminTypeName, _informationProvider); } }
+
+            public bool SupportsPolicyActionType(PolicyActionTypeEnum policyActionType)
+            {
+                return _informationProvider.SupportsPolicyActionType(policyActionType);
+            }
+
+            /// <summary>
+            /// Actions sort in the order they take by default in a policy (DefaultPolicyActionOrder).
+            /// </summary>
+            public int CompareTo(PolicyActionInformation other)
+            {
+                return (other == null) ? 1 : _informationProvider.DefaultPolicyActionOrder.CompareTo(other._informationProvider.DefaultPolicyActionOrder);
+            }
+        }
+
+        /// <summary>
+        /// The file of the plug-in assembly that holds the administration type, else the information provider.
+        /// </summary>
+        private static string PluginFilename(Type adminType, object informationProvider)
+        {
+            return ((adminType != null) ? adminType : informationProvider.GetType()).Assembly.Location;
+        }
     }
 }
