@@ -166,7 +166,10 @@ namespace PellaLor.Enterprise.Data
                         {
                             MailFilterInformationProviderBase filterInformation = mailFilter.InformationProvider;
                             if (filterInformation != null)
+                            {
+                                filterInformation.PolicyPluginGroupGuid = mailFilter.PolicyPluginGroupGuid;
                                 AddForMailDirection(_filterInformation, filterInformation.MailDirection, filterInformation);
+                            }
                             pluginManager.ReleaseInstanceOf(mailFilter);
                         }
                         break;
@@ -176,7 +179,10 @@ namespace PellaLor.Enterprise.Data
                         {
                             PolicyActionInformationProviderBase policyActionInformation = policyAction.InformationProvider;
                             if (policyActionInformation != null)
+                            {
+                                policyActionInformation.PolicyPluginGroupGuid = policyAction.PolicyPluginGroupGuid;
                                 AddForMailDirection(_policyActionInformation, policyActionInformation.MailDirection, policyActionInformation);
+                            }
                             pluginManager.ReleaseInstanceOf(policyAction);
                         }
                         break;
@@ -485,6 +491,18 @@ namespace PellaLor.Enterprise.Data
             /// The order the filter takes by default in a policy (the provider's DefaultFilterOrder).
             /// </summary>
             public int DefaultOrder { get { return _informationProvider.DefaultFilterOrder; } }
+
+            /// <summary>
+            /// The filter's name, description (in the administration's default language, 2057), the version of its plug-in
+            /// assembly and its plug-in group, as 010's older advanced page lists them.
+            /// </summary>
+            public string Name { get { return _informationProvider.GetMailFilterTitle(2057); } }
+
+            public string Description { get { return _informationProvider.GetMailFilterDescription(2057); } }
+
+            public string Version { get { return _informationProvider.GetType().Assembly.GetName().Version.ToString(4); } }
+
+            public Guid PolicyPluginGroupGuid { get { return _informationProvider.PolicyPluginGroupGuid; } }
         }
 
         /// <summary>
@@ -519,6 +537,18 @@ namespace PellaLor.Enterprise.Data
             {
                 return _informationProvider.SupportsPolicyActionType(policyActionType);
             }
+
+            /// <summary>
+            /// The action's name, description (in the administration's default language, 2057), the version of its plug-in
+            /// assembly and its plug-in group, as 010's older advanced page lists them.
+            /// </summary>
+            public string Name { get { return _informationProvider.GetPolicyActionTitle(2057); } }
+
+            public string Description { get { return _informationProvider.GetPolicyActionDescription(2057); } }
+
+            public string Version { get { return _informationProvider.GetType().Assembly.GetName().Version.ToString(4); } }
+
+            public Guid PolicyPluginGroupGuid { get { return _informationProvider.PolicyPluginGroupGuid; } }
 
             /// <summary>
             /// Actions sort in the order they take by default in a policy (DefaultPolicyActionOrder).

@@ -19,6 +19,9 @@ namespace PellaLor.Common.Policy.PolicyAction
 
     private Guid _policyActionGuid;
 
+
+    private Guid _policyPluginGroupGuid;
+
     #endregion
 
     #region Constructors
@@ -69,12 +72,14 @@ namespace PellaLor.Common.Policy.PolicyAction
     {
       writer.Write((byte)_mailDirection);
       writer.Write(_policyActionGuid);
+      writer.Write(_policyPluginGroupGuid);
     }
 
     public override void DeserializeObjectData(SerializationReader reader)
     {
       _mailDirection = (MailDirectionEnum)reader.ReadByte();
       _policyActionGuid = reader.ReadGuid();
+      _policyPluginGroupGuid = reader.ReadGuid();
     }
 
     #endregion
@@ -156,6 +161,16 @@ namespace PellaLor.Common.Policy.PolicyAction
     public virtual Type WebAdministration
     {
       get { return null; }
+    }
+
+    /// <summary>
+    /// (issue 15) The plug-in group of the action (its PolicyPluginGroupGuid), which the engine gives the provider it
+    /// sends the administration (InstallationDetails): 010's older advanced page lists each group once.
+    /// </summary>
+    public Guid PolicyPluginGroupGuid
+    {
+      get { return _policyPluginGroupGuid; }
+      internal set { _policyPluginGroupGuid = value; }
     }
 
     #endregion

@@ -23,6 +23,8 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 
         private Guid _filterGuid;
 
+        private Guid _policyPluginGroupGuid;
+
         #endregion
 
         #region Construction
@@ -60,12 +62,14 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         {
             writer.Write((byte)_mailDirection);
             writer.Write(_filterGuid);
+            writer.Write(_policyPluginGroupGuid);
         }
 
         public override void DeserializeObjectData(SerializationReader reader)
         {
             _mailDirection = (MailDirectionEnum)reader.ReadByte();
             _filterGuid = reader.ReadGuid();
+            _policyPluginGroupGuid = reader.ReadGuid();
         }
 
         #endregion
@@ -225,6 +229,16 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
             }
             encoding = System.Text.Encoding.UTF8.WebName;
             return !string.IsNullOrEmpty(name);
+        }
+
+        /// <summary>
+        /// (issue 15) The plug-in group of the filter (its PolicyPluginGroupGuid), which the engine gives the provider it
+        /// sends the administration (InstallationDetails): 010's older advanced page lists each group once.
+        /// </summary>
+        public Guid PolicyPluginGroupGuid
+        {
+            get { return _policyPluginGroupGuid; }
+            internal set { _policyPluginGroupGuid = value; }
         }
     }
 }
