@@ -178,8 +178,12 @@ namespace PellaLor.Tests
 					Kill(process);
 				process.WaitForExit();
 				Assert.True(process.ExitCode == 0, "the probe ended with " + process.ExitCode + ": " + output.Result);
-				// (each line ends with a NUL)
-				return output.Result.Length == 0 ? new string[0] : output.Result.Remove(output.Result.Length - 1).Split('\0');
+				// (the lines follow the host's marker, each ends with a NUL; what the program printed stands before)
+				const string marker = "\0probe lines\0";
+				int start = output.Result.LastIndexOf(marker, StringComparison.Ordinal);
+				Assert.True(start >= 0, "the probe gave no lines: " + output.Result);
+				string lines = output.Result.Substring(start + marker.Length);
+				return lines.Length == 0 ? new string[0] : lines.Remove(lines.Length - 1).Split('\0');
 			}
 		}
 	}

@@ -7,12 +7,15 @@ namespace PellaLor.Tests.ProbeHost
 	/// <summary>
 	/// `mono ProbeHost.exe [--entry=&lt;program&gt;] &lt;assembly&gt; &lt;type&gt; &lt;method&gt; [argument ...]`: creates the probe of the
 	/// type and calls its method with the arguments (a string as it is, an int, an int[] or string[] as a comma-separated
-	/// list), writes the lines it gives to the standard output, each ended by a NUL, and ends the process, with the
+	/// list), writes the lines it gives to the standard output after the marker Lines (what the program printed before
+	/// stays apart), each ended by a NUL, and ends the process, with the
 	/// threads the probe's windows leave. With --entry, the probe runs in an application domain of this folder whose
 	/// entry assembly is the program (run first), for programs that find their installation from their entry.
 	/// </summary>
 	internal static class Program
 	{
+		internal const string Lines = "\0probe lines\0";
+
 		private static int Main(string[] args)
 		{
 			AppDomain domain = AppDomain.CurrentDomain;
@@ -26,6 +29,7 @@ namespace PellaLor.Tests.ProbeHost
 			MethodInfo method = type.GetMethod(args[2]);
 			object[] arguments = method.GetParameters().Select((parameter, index) => Convert(args[3 + index], parameter.ParameterType)).ToArray();
 			string[] lines = (string[])method.Invoke(domain.CreateInstanceFromAndUnwrap(type.Assembly.Location, type.FullName), arguments);
+			Console.Write(Lines);
 			foreach (string line in lines)
 			{
 				Console.Write(line);
