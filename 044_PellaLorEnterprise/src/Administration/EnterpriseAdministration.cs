@@ -248,6 +248,8 @@ namespace PellaLor.Enterprise.Administration
 			return false;
 		}
 
+		// one-way as IAdminInteraction declares it (Mono's remoting takes it from the method that runs, and else answers the call)
+		[System.Runtime.Remoting.Messaging.OneWay]
 		public override void ForceLogin(Guid usergroupID)
 		{
 			try

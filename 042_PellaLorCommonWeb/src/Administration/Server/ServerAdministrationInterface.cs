@@ -554,6 +554,7 @@ namespace PellaLor.Common.Web.Administration.Server
         /// </summary>
         /// <param name="usergroupID"></param>
         /// <param name="uniqueUserID"></param>
+        [System.Runtime.Remoting.Messaging.OneWay]
         public void UserLoggedIn(Guid usergroupID, Guid uniqueUserID)
         {
             SolutionEventPool.Current.FireEvent("USERDIRECTORYUSERLOGGEDIN", new ObjectEventArgs(new Guid[] { uniqueUserID, usergroupID }));

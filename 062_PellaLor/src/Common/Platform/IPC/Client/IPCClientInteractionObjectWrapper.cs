@@ -121,15 +121,28 @@ namespace PellaLor.Common.Platform.IPC.Client
             SynchroniousInvoke.Invoke(del, RemoteInvokeWaitTime);
         }
 
+        /// <summary>
+        /// Whether the remote method is one-way: on Mono the method of a delegate of a remote object is a wrapper without
+        /// the attributes, so the method is found again on its type by its name and parameters.
+        /// </summary>
+        private static bool IsOneWay(Delegate del)
+        {
+            System.Reflection.MethodInfo method = del.Method.DeclaringType.GetMethod(del.Method.Name, Array.ConvertAll(del.Method.GetParameters(), parameter => parameter.ParameterType));
+            return method != null && method.IsDefined(typeof(System.Runtime.Remoting.Messaging.OneWayAttribute), true);
+        }
+
         protected void RemoteInvoke<PARAM1>
             (Action<PARAM1> del, PARAM1 p1)
         {
+            // a one-way call has no reply to wait for (Mono's remoting never completes it when it is made asynchronously)
+            if (IsOneWay(del)) { del(p1); return; }
             SynchroniousInvoke.Invoke<PARAM1>(del, p1, RemoteInvokeWaitTime);
         }
 
         protected void RemoteInvoke<PARAM1, PARAM2>
             (Action<PARAM1, PARAM2> del, PARAM1 p1, PARAM2 p2)
         {
+            if (IsOneWay(del)) { del(p1, p2); return; }
             SynchroniousInvoke.Invoke<PARAM1, PARAM2>(del, p1, p2, RemoteInvokeWaitTime);
         }
 
