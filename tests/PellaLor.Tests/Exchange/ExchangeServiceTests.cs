@@ -120,30 +120,14 @@ namespace PellaLor.Tests.Exchange
 				+ "<ActivityLog><Enabled>true</Enabled><Activities>4294967295</Activities></ActivityLog></LogSettings></Root>");
 
 			// the directory server in the installation's database, as the administration saves it
-			string originalDatabasePath = Configuration.DefaultDatabasePath;
-			string originalAssemblyPath = Configuration.AssemblyPath;
-			Configuration.DefaultDatabasePath = Path.Combine(Root, "db", "SQLite");
-			Configuration.AssemblyPath = programs;
-#pragma warning disable 618
-			// (the application domain that looks into its Data folder finds the edition beside the programs, as the service's does)
-			AppDomain.CurrentDomain.AppendPrivatePath("Exchange");
-#pragma warning restore 618
-			ExchangeDataManager dataManager = new ExchangeDataManager();
-			try
+			Store(delegate(ExchangeDataManager dataManager)
 			{
 				ExchangeActiveDirectoryUserDirectorySettings settings = new ExchangeActiveDirectoryUserDirectorySettings();
 				settings.AutoDetectSettings = false;
 				settings.LookupTrustedDomains = false;
 				settings.Server = directoryServer;
 				dataManager.SetConfigurationValue(@"UserDirectory\ActiveDirectory", "Settings", settings);
-			}
-			finally
-			{
-				ObjectContainer.RemoveSingleton<ExchangeDataManager>();
-				dataManager.Dispose();
-				Configuration.DefaultDatabasePath = originalDatabasePath;
-				Configuration.AssemblyPath = originalAssemblyPath;
-			}
+			});
 
 			// the installation's registry: the engine's IPC port, one that is free here
 			string installationKey = Path.Combine(Root, "registry", "LocalMachine", "software", "pellalor enterprise", "exchange", "installation");
@@ -162,6 +146,31 @@ namespace PellaLor.Tests.Exchange
 			_behindLogin = behindLogin;
 			if (startService)
 				StartService();
+		}
+
+		/// <summary>Writes into the installation's database (sem.dat) through the edition's data manager, as its programs do.</summary>
+		public void Store(Action<ExchangeDataManager> store)
+		{
+			string originalDatabasePath = Configuration.DefaultDatabasePath;
+			string originalAssemblyPath = Configuration.AssemblyPath;
+			Configuration.DefaultDatabasePath = Path.Combine(Root, "db", "SQLite");
+			Configuration.AssemblyPath = Path.Combine(Root, "App", "bin");
+#pragma warning disable 618
+			// (the application domain that looks into its Data folder finds the edition beside the programs, as the service's does)
+			AppDomain.CurrentDomain.AppendPrivatePath("Exchange");
+#pragma warning restore 618
+			ExchangeDataManager dataManager = new ExchangeDataManager();
+			try
+			{
+				store(dataManager);
+			}
+			finally
+			{
+				ObjectContainer.RemoveSingleton<ExchangeDataManager>();
+				dataManager.Dispose();
+				Configuration.DefaultDatabasePath = originalDatabasePath;
+				Configuration.AssemblyPath = originalAssemblyPath;
+			}
 		}
 
 		private readonly bool _behindLogin;
