@@ -23,7 +23,8 @@ namespace PellaLor.Tests.Exchange
 	/// The Exchange edition's licence management (ExchangeLicenseManagement) at the logins that no licence server answers: it
 	/// counts the directory's mailboxes whose filtering is on against the licences of the licence data in force (here the one
 	/// an earlier login stored: the spam product's, disabled, without a key, so none), and counts each such login in the login
-	/// system's error count: below 20 it only warns, at the 20th it turns the filtering of the mailboxes over the licences off.
+	/// system's error count: below 20 it only warns, from the 20th to the 40th it turns the filtering of the mailboxes over the
+	/// licences off, after the 40th it blocks the filtering services (every licence disabled).
 	/// The logins are the site's forced ones over the service's IPC; the service (`SFService.exe Launch PellaLor.Exchange.dll`)
 	/// reads its mailboxes from the directory (slapd).
 	/// </summary>
@@ -36,7 +37,7 @@ namespace PellaLor.Tests.Exchange
 		}
 
 		[Fact]
-		public void AtTheTwentiethLoginOverTheLicencesTheMailboxesLoseTheirFiltering()
+		public void OverTheLicencesTheMailboxesLoseTheirFilteringFromTheTwentiethLoginAndTheServicesAreBlockedAfterTheFortieth()
 		{
 			using (LdapServer directory = new LdapServer(LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")
 				+ LdapServer.User(new Guid("62626262-6363-6464-6565-666667676868"), "bob", "Bob", "Jones", "bob@corp.test")))
@@ -67,24 +68,43 @@ namespace PellaLor.Tests.Exchange
 				{
 					// the directory's two mailboxes, their filtering on (as the mailboxes page turns it on)
 					Assert.True(EnterpriseInstallation.WaitFor(() => site.GetUserList().Count == 2), installation.ErrorLog + installation.ActivityLog);
-					PluginUserList mailboxes = site.GetUserList();
-					foreach (IEnterpriseUser mailbox in mailboxes)
-						mailbox.UserState |= UserStateEnum.SpamEnabled;
-					site.SetUserList(mailboxes);
+					Action enableFiltering = delegate
+					{
+						PluginUserList mailboxes = site.GetUserList();
+						foreach (IEnterpriseUser mailbox in mailboxes)
+							mailbox.UserState |= UserStateEnum.SpamEnabled;
+						site.SetUserList(mailboxes);
+					};
+					enableFiltering();
 
 					// the logins the site forces (one-way calls), each counted once it has validated the licences
-					Func<int> counted = () => Regex.Matches(installation.ActivityLog, "has 2 spam enabled mailboxes, but only 0 spam mailbox licenses").Count;
-					for (int seen = counted(); seen < 19; seen = counted())
+					Func<int> warned = () => Regex.Matches(installation.ActivityLog, "has 2 spam enabled mailboxes, but only 0 spam mailbox licenses").Count;
+					Func<int> disabled = () => Regex.Matches(installation.ActivityLog, "has disabled spam filtering on 2 mailboxes").Count;
+					for (int seen = warned(); seen < 19; seen = warned())
 					{
 						site.ForceLogin(Guid.Empty);
-						Assert.True(EnterpriseInstallation.WaitFor(() => counted() > seen), installation.ErrorLog + installation.ActivityLog);
+						Assert.True(EnterpriseInstallation.WaitFor(() => warned() > seen), installation.ErrorLog + installation.ActivityLog);
 					}
 					Assert.All(site.GetUserList().Cast<IPluginUser>(), mailbox => Assert.Equal(UserStateEnum.SpamEnabled, mailbox.UserState & UserStateEnum.SpamEnabled));
 
 					site.ForceLogin(Guid.Empty);
-					Assert.True(EnterpriseInstallation.WaitFor(() => installation.ActivityLog.Contains("has disabled spam filtering on 2 mailboxes")), installation.ErrorLog + installation.ActivityLog);
-					Assert.Equal(19, counted());
+					Assert.True(EnterpriseInstallation.WaitFor(() => disabled() == 1), installation.ErrorLog + installation.ActivityLog);
+					Assert.Equal(19, warned());
 					Assert.All(site.GetUserList().Cast<IPluginUser>(), mailbox => Assert.Equal((UserStateEnum)0, mailbox.UserState & UserStateEnum.SpamEnabled));
+
+					// the administrator turns their filtering on again before each login: up to the 40th each turns it off
+					for (int seen = disabled(); seen < 21; seen = disabled())
+					{
+						enableFiltering();
+						site.ForceLogin(Guid.Empty);
+						Assert.True(EnterpriseInstallation.WaitFor(() => disabled() > seen), installation.ErrorLog + installation.ActivityLog);
+					}
+					// the 41st blocks the filtering services (the licences disabled) and leaves the mailboxes as they are
+					enableFiltering();
+					site.ForceLogin(Guid.Empty);
+					Assert.True(EnterpriseInstallation.WaitFor(() => installation.ActivityLog.Contains("has blocked all filtering services")), installation.ErrorLog + installation.ActivityLog);
+					Assert.Equal(21, disabled());
+					Assert.All(site.GetUserList().Cast<IPluginUser>(), mailbox => Assert.Equal(UserStateEnum.SpamEnabled, mailbox.UserState & UserStateEnum.SpamEnabled));
 				}
 				finally
 				{
