@@ -145,7 +145,8 @@ namespace PellaLor.Tests.ExchangeSite
 
 		/// <summary>
 		/// The licence server refused the service's login: the service holds no licence data, so the product keys page lists
-		/// no key and no licensed mailbox, and the licence notice is the network warning the code gives for no licence data.
+		/// no key and no licensed mailbox, and the licence notice is the network warning the code gives for no licence data;
+		/// the page's forced login asks the licence server again.
 		/// </summary>
 		[Fact]
 		public void TheProductKeysPageShowsNoKeyAndTheNetworkWarningWhenTheLicenceLoginIsRefused()
@@ -157,6 +158,10 @@ namespace PellaLor.Tests.ExchangeSite
 			Assert.EndsWith("\"Data\":[],\"TotalCount\":0,\"PageNumber\":1}", keys);
 			// the check for a valid licence (notification type 4)
 			Assert.Contains("\"Message\":\"A possible network connection problem has been detected.", browser.Get("/wm/systemnotification?notificationType=4"));
+			// the page's forced login (a one-way call): answered at once, the service logs in again, and is refused again
+			int refused = _site.Installation.Refused.Length;
+			Assert.Equal(HttpStatusCode.NoContent, browser.Send("GET", "/wm/forcelogin", null));
+			Assert.True(EnterpriseInstallation.WaitFor(() => _site.Installation.Refused.Length > refused), _site.Installation.ErrorLog);
 		}
 
 		/// <summary>
