@@ -1649,6 +1649,8 @@ namespace PellaLor.SMTP.Administration
             return null;
         }
 
+        // one-way as IAdminInteraction declares it (Mono's remoting takes it from the method that runs, and else answers the call)
+        [System.Runtime.Remoting.Messaging.OneWay]
         public override void ForceLogin(Guid usergroupID)
         {
             try

@@ -406,6 +406,7 @@ namespace PellaLor.Common.Web.Controls.Administration.Server
 
         #region Event handling and feedback
 
+        [System.Runtime.Remoting.Messaging.OneWay]
         public void UserLoggedIn(Guid usergroupID, Guid uniqueUserID)
         {
             // The event payload is an array with the user ID first and the usergroup ID second,
