@@ -109,7 +109,7 @@ namespace PellaLor.Enterprise.Data
             /// <summary>
             /// The version of the service's plug-in assembly.
             /// </summary>
-            public string Version { get { return _informationProvider.GetType().Assembly.GetName().Version.ToString(4); } }
+            public string Version { get { return PluginVersion(_informationProvider); } }
         }
 
         #endregion Nested types
@@ -500,7 +500,7 @@ namespace PellaLor.Enterprise.Data
 
             public string Description { get { return _informationProvider.GetMailFilterDescription(2057); } }
 
-            public string Version { get { return _informationProvider.GetType().Assembly.GetName().Version.ToString(4); } }
+            public string Version { get { return PluginVersion(_informationProvider); } }
 
             public Guid PolicyPluginGroupGuid { get { return _informationProvider.PolicyPluginGroupGuid; } }
         }
@@ -546,7 +546,7 @@ namespace PellaLor.Enterprise.Data
 
             public string Description { get { return _informationProvider.GetPolicyActionDescription(2057); } }
 
-            public string Version { get { return _informationProvider.GetType().Assembly.GetName().Version.ToString(4); } }
+            public string Version { get { return PluginVersion(_informationProvider); } }
 
             public Guid PolicyPluginGroupGuid { get { return _informationProvider.PolicyPluginGroupGuid; } }
 
@@ -565,6 +565,14 @@ namespace PellaLor.Enterprise.Data
         private static string PluginFilename(Type adminType, object informationProvider)
         {
             return ((adminType != null) ? adminType : informationProvider.GetType()).Assembly.Location;
+        }
+
+        /// <summary>
+        /// The version of the plug-in assembly that holds the information provider.
+        /// </summary>
+        private static string PluginVersion(object informationProvider)
+        {
+            return informationProvider.GetType().Assembly.GetName().Version.ToString(4);
         }
     }
 }

@@ -179,7 +179,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 		}
 
 		/// <summary>
-		/// The older login page's forms (010's SecureLogin), for the current request: reads a login assistant cookie,
+		/// Reads a login assistant cookie of the current request (010's older login page, SecureLogin).
 		/// </summary>
 		public static bool GetLoginAssistantCookie(out string username, out Guid usergroupID, string cookieName)
 		{
@@ -187,7 +187,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 		}
 
 		/// <summary>
-		/// sets one,
+		/// Sets a login assistant cookie on the current response (010's older login page, SecureLogin).
 		/// </summary>
 		public static void SetLoginAssistantCookie(string username, Guid usergroupID, string cookieName, DateTime expiration)
 		{
@@ -195,7 +195,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 		}
 
 		/// <summary>
-		/// and signs the user in, as the login web method does.
+		/// Signs the user in on the current request, as the login web method does (010's older login page, SecureLogin).
 		/// </summary>
 		public static void WriteAuthenticationTicketCookie(Guid uniqueID, SecurityTypeEnum securityType, Guid usergroupID, int languageID, string username)
 		{

@@ -178,9 +178,7 @@ namespace PellaLor.Enterprise.Data.Statistics.Visualization
 			series["LineTension"] = GraphBitmapHelper.SPLINE_TENSION;
 
 			double max = 0;
-			bool is24hView = entry.Is24HourView;
-			DateTime dateTime = selection.StartDate;
-			do
+			foreach (DateTime dateTime in GetPoints(selection))
 			{
 				long sum = 0;
 				foreach (PeriodStatistics s in selection.Select(dateTime, stats))
@@ -189,8 +187,7 @@ namespace PellaLor.Enterprise.Data.Statistics.Visualization
 				}
 				series.Points.AddXY(dateTime.AddHours(offsetHours).Add(entry.TimeZone.CurrentMachineTimeOffset).ToOADate(), sum);
 				max = Math.Max(max, sum);
-				dateTime = is24hView ? dateTime.AddHours(1) : dateTime.AddDays(1);
-			} while (is24hView ? dateTime <= selection.EndDate : dateTime < selection.EndDate);
+			}
 			return max;
 		}
 
@@ -202,9 +199,7 @@ namespace PellaLor.Enterprise.Data.Statistics.Visualization
 			Series series = CreateSeries(chart, StatisticsTextResource.GetText(entry.LanguageID, StatisticsTextResource.TextIDRatio), Color.DimGray, SeriesChartType.Line, false);
 			series.XValueType = ChartValueType.DateTime;
 			series.YAxisType = AxisType.Secondary;
-			bool is24hView = entry.Is24HourView;
-			DateTime dateTime = entry.StartDate;
-			do
+			foreach (DateTime dateTime in GetPoints(entry))
 			{
 				long processed = 0, blocked = 0;
 				foreach (PeriodStatistics s in entry.Select(dateTime, stats))
@@ -213,8 +208,7 @@ namespace PellaLor.Enterprise.Data.Statistics.Visualization
 					blocked += s.Blocked;
 				}
 				series.Points.AddXY(dateTime.Add(entry.TimeZone.CurrentMachineTimeOffset).ToOADate(), processed <= 0 ? 0 : Math.Min(100.0, 100.0 * blocked / processed));
-				dateTime = is24hView ? dateTime.AddHours(1) : dateTime.AddDays(1);
-			} while (is24hView ? dateTime <= entry.EndDate : dateTime < entry.EndDate);
+			}
 			area.AxisY2.Enabled = AxisEnabled.True;
 			area.AxisY2.Minimum = 0;
 			area.AxisY2.Maximum = 100;
@@ -313,17 +307,28 @@ namespace PellaLor.Enterprise.Data.Statistics.Visualization
 		private static long Sum(PeriodStatisticsList stats, GraphCacheEntry entry, StatisticsDataTypeEnum dataType)
 		{
 			long sum = 0;
-			bool is24hView = entry.Is24HourView;
-			DateTime dateTime = entry.StartDate;
-			do
+			foreach (DateTime dateTime in GetPoints(entry))
 			{
 				foreach (PeriodStatistics s in entry.Select(dateTime, stats))
 				{
 					sum += GetValue(s, dataType);
 				}
+			}
+			return sum;
+		}
+
+		/// <summary>
+		/// The hours (24-hour view, to the end hour) or days (before the end day) of the entry's period, from its start.
+		/// </summary>
+		private static IEnumerable<DateTime> GetPoints(GraphCacheEntry entry)
+		{
+			bool is24hView = entry.Is24HourView;
+			DateTime dateTime = entry.StartDate;
+			do
+			{
+				yield return dateTime;
 				dateTime = is24hView ? dateTime.AddHours(1) : dateTime.AddDays(1);
 			} while (is24hView ? dateTime <= entry.EndDate : dateTime < entry.EndDate);
-			return sum;
 		}
 
 		private static bool IsShown(GraphCacheEntry entry, StatisticsDataTypeEnum dataType)

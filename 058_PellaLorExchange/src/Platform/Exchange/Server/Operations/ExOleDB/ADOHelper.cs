@@ -25,11 +25,6 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
     #region object cleanups
 
     /// <summary>
-    /// Closes the stream if it is open and ignores close errors. It then either hands the object
-    /// back to the pool or releases the COM reference, and always nulls the caller's variable so it
-    /// cannot be reused.
-    /// </summary>
-    /// <summary>
     /// Releases the COM reference of an ADO object; the ADO stand-in's objects (Linux) are managed ones, which hold none.
     /// </summary>
     private static void ReleaseComObject(object adoObject)
@@ -40,6 +35,11 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
       }
     }
 
+    /// <summary>
+    /// Closes the stream if it is open and ignores close errors. It then either hands the object
+    /// back to the pool or releases the COM reference, and always nulls the caller's variable so it
+    /// cannot be reused.
+    /// </summary>
     internal static void CloseStream(ref ADODB.Stream stream, bool releaseToPool)
     {
       if (null != stream)
