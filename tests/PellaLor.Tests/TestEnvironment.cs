@@ -84,6 +84,35 @@ namespace PellaLor.Tests
 			return port;
 		}
 
+		/// <summary>
+		/// An update server on a free loopback port (its address in server) that answers every request, in the plain XML form
+		/// of the update core, with an MSI of the version; the paths and queries it was asked for are added to requests.
+		/// </summary>
+		public static HttpListener UpdateServer(string version, out string server, System.Collections.Generic.List<string> requests = null)
+		{
+			server = "http://127.0.0.1:" + FreePort() + "/";
+			string response = "<ProductUpdate baseUrl=\"" + server + "files/\"><File name=\"setup.msi\" lsn=\""
+				+ PellaLor.Common.Conversion.ConvertVersionNumberToLong(version) + "\" md5=\"00000000000000000000000000000000\" /></ProductUpdate>";
+			HttpListener listener = new HttpListener();
+			listener.Prefixes.Add(server);
+			listener.Start();
+			new Thread(() =>
+			{
+				while (true)
+				{
+					HttpListenerContext context;
+					try { context = listener.GetContext(); }
+					catch (Exception) { return; }
+					if (requests != null)
+						lock (requests) { requests.Add(context.Request.Url.PathAndQuery); }
+					byte[] body = System.Text.Encoding.UTF8.GetBytes(response);
+					context.Response.OutputStream.Write(body, 0, body.Length);
+					context.Response.Close();
+				}
+			}) { IsBackground = true }.Start();
+			return listener;
+		}
+
 		/// <summary>Runs the action and returns what it wrote to the console.</summary>
 		public static string CaptureConsole(Action action)
 		{

@@ -40,7 +40,8 @@ namespace PellaLor.Tests.ExchangeServices
 		{
 			string received = Path.Combine(Path.GetTempPath(), "received-" + Guid.NewGuid().ToString("N"));
 			string updateServerUrl;
-			using (HttpListener updateServer = UpdateServer(out updateServerUrl))
+			// an update server that offers a newer version (99.0.0.0) of every module
+			using (HttpListener updateServer = TestEnvironment.UpdateServer("99.0.0.0", out updateServerUrl))
 			using (SmtpReceiver receiver = new SmtpReceiver(received))
 			using (LdapServer directory = new LdapServer(ExchangeIntegrationManagerConsoleTests.Directory))
 			using (ExchangeInstallation installation = new ExchangeInstallation(directory.Server, "", true, delegate(ExchangeInstallation prepared)
@@ -95,30 +96,6 @@ namespace PellaLor.Tests.ExchangeServices
 						System.IO.Directory.Delete(received, true);
 				}
 			}
-		}
-
-		/// <summary>An update server on a free loopback port that offers a newer version (99.0.0.0) of every module.</summary>
-		private static HttpListener UpdateServer(out string server)
-		{
-			server = "http://127.0.0.1:" + TestEnvironment.FreePort() + "/";
-			string response = "<ProductUpdate baseUrl=\"" + server + "files/\"><File name=\"setup.msi\" lsn=\""
-				+ Conversion.ConvertVersionNumberToLong("99.0.0.0") + "\" md5=\"00000000000000000000000000000000\" /></ProductUpdate>";
-			HttpListener listener = new HttpListener();
-			listener.Prefixes.Add(server);
-			listener.Start();
-			new Thread(() =>
-			{
-				while (true)
-				{
-					HttpListenerContext context;
-					try { context = listener.GetContext(); }
-					catch (Exception) { return; }
-					byte[] body = Encoding.UTF8.GetBytes(response);
-					context.Response.OutputStream.Write(body, 0, body.Length);
-					context.Response.Close();
-				}
-			}) { IsBackground = true }.Start();
-			return listener;
 		}
 	}
 }

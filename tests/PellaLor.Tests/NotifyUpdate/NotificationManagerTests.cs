@@ -40,32 +40,13 @@ namespace PellaLor.Tests.NotifyUpdate
 	{
 		private static readonly Guid MODULE_GUID = HarnessNotificationManagerService.MODULE_GUID;
 
-		private readonly HttpListener _listener = new HttpListener();
+		private readonly HttpListener _listener;
 
 		public NotificationManagerTests()
 		{
-			TcpListener portFinder = new TcpListener(IPAddress.Loopback, 0);
-			portFinder.Start();
-			string server = "http://127.0.0.1:" + ((IPEndPoint)portFinder.LocalEndpoint).Port + "/";
-			portFinder.Stop();
-
 			// every module is at an older version than the 99.0.0.0 the server offers
-			string response = "<ProductUpdate baseUrl=\"" + server + "files/\"><File name=\"setup.msi\" lsn=\""
-				+ Conversion.ConvertVersionNumberToLong("99.0.0.0") + "\" md5=\"00000000000000000000000000000000\" /></ProductUpdate>";
-			_listener.Prefixes.Add(server);
-			_listener.Start();
-			new Thread(() =>
-			{
-				while (true)
-				{
-					HttpListenerContext context;
-					try { context = _listener.GetContext(); }
-					catch (Exception) { return; }
-					byte[] body = Encoding.UTF8.GetBytes(response);
-					context.Response.OutputStream.Write(body, 0, body.Length);
-					context.Response.Close();
-				}
-			}) { IsBackground = true }.Start();
+			string server;
+			_listener = TestEnvironment.UpdateServer("99.0.0.0", out server);
 
 			Configuration.AppSettings = new NameValueCollection { { "ProductUpdateServerUrl", server + "update" } };
 		}

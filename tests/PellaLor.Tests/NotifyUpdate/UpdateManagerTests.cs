@@ -24,35 +24,15 @@ namespace PellaLor.Tests.NotifyUpdate
 	{
 		private static readonly Guid PRODUCT_GUID = new Guid(WhitelabelConfiguration.ProductUpdateGuid);
 
-		private readonly HttpListener _listener = new HttpListener();
+		private readonly HttpListener _listener;
 		private readonly List<string> _requests = new List<string>();
 		private readonly PluginServiceManager _serviceManager;
 
 		public UpdateManagerTests()
 		{
-			TcpListener portFinder = new TcpListener(IPAddress.Loopback, 0);
-			portFinder.Start();
-			string server = "http://127.0.0.1:" + ((IPEndPoint)portFinder.LocalEndpoint).Port + "/";
-			portFinder.Stop();
-
 			// the product is at 5.0.7.6; the server offers 5.0.8.0
-			string response = "<ProductUpdate baseUrl=\"" + server + "files/\"><File name=\"setup.msi\" lsn=\""
-				+ Conversion.ConvertVersionNumberToLong("5.0.8.0") + "\" md5=\"00000000000000000000000000000000\" /></ProductUpdate>";
-			_listener.Prefixes.Add(server);
-			_listener.Start();
-			new Thread(() =>
-			{
-				while (true)
-				{
-					HttpListenerContext context;
-					try { context = _listener.GetContext(); }
-					catch (Exception) { return; }
-					lock (_requests) { _requests.Add(context.Request.Url.PathAndQuery); }
-					byte[] body = Encoding.UTF8.GetBytes(response);
-					context.Response.OutputStream.Write(body, 0, body.Length);
-					context.Response.Close();
-				}
-			}) { IsBackground = true }.Start();
+			string server;
+			_listener = TestEnvironment.UpdateServer("5.0.8.0", out server, _requests);
 
 			Configuration.AppSettings = new NameValueCollection { { "ProductUpdateServerUrl", server + "update" } };
 			_serviceManager = new PluginServiceManager(true, new PluginManager(Configuration.PluginPaths));
