@@ -49,20 +49,20 @@ namespace PellaLor.Tests.EnterprisePrograms
 
 				Type mailType = program.GetType("PellaLor.Enterprise.SystemDiagnostics.MailForm");
 				string zip = Path.Combine(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')), "logs/SystemDiagnosticsResult.zip");
-				using (Form mail = (Form)Activator.CreateInstance(mailType))
+				// (the form is not disposed: its Dispose aborts the sending thread, which by then shows its message box, and an
+				// abort in the middle of a window's native call ends Mono; the probe's process ends with the thread instead)
+				Form mail = (Form)Activator.CreateInstance(mailType);
+				((TextBox)mailType.GetField("_txtFrom", Private).GetValue(mail)).Text = "admin@example.test";
+				((TextBox)mailType.GetField("_txtTo", Private).GetValue(mail)).Text = "helpdesk@example.test";
+				((TextBox)mailType.GetField("_txtSubject", Private).GetValue(mail)).Text = "Diagnostics";
+				((TextBox)mailType.GetField("_txtDescription", Private).GetValue(mail)).Text = "The result of a diagnostics run.";
+				mail.Show();
+				mailType.GetMethod("_btnSend_Click", Private).Invoke(mail, new object[] { null, EventArgs.Empty });
+				end = DateTime.Now.AddMinutes(1);
+				while (!File.Exists(zip) && DateTime.Now < end)
 				{
-					((TextBox)mailType.GetField("_txtFrom", Private).GetValue(mail)).Text = "admin@example.test";
-					((TextBox)mailType.GetField("_txtTo", Private).GetValue(mail)).Text = "helpdesk@example.test";
-					((TextBox)mailType.GetField("_txtSubject", Private).GetValue(mail)).Text = "Diagnostics";
-					((TextBox)mailType.GetField("_txtDescription", Private).GetValue(mail)).Text = "The result of a diagnostics run.";
-					mail.Show();
-					mailType.GetMethod("_btnSend_Click", Private).Invoke(mail, new object[] { null, EventArgs.Empty });
-					end = DateTime.Now.AddMinutes(1);
-					while (!File.Exists(zip) && DateTime.Now < end)
-					{
-						Application.DoEvents();
-						Thread.Sleep(50);
-					}
+					Application.DoEvents();
+					Thread.Sleep(50);
 				}
 				Type unitTest = program.GetType("PellaLor.Enterprise.SystemDiagnostics.UnitTest");
 				object current = unitTest.GetProperty("Current").GetValue(null, null);
