@@ -23,15 +23,20 @@ namespace PellaLor.Exchange.Toolbar.OWA.Platform.Server.Exchange {
 		internal const string COMMAND_PROCESSOR_FILENAME = "toolbar" + COMMAND_PROCESSOR_FILEEXT;
 
 		static ExchangeServerVersionEnum? _version;
+		static readonly object _versionLock = new object ();
 
 		/// <summary>
-		/// Unknown where no Exchange server is installed.
+		/// Unknown where no Exchange server is installed. The web server initializes its applications' modules on several
+		/// threads at once, and Mono's registry gives a key that another thread closes meanwhile as missing (Exchange 2016
+		/// was then read as 2013): the version is read once, by one thread.
 		/// </summary>
 		internal static ExchangeServerVersionEnum Version {
 			get {
-				if ( _version == null )
-					_version = new SimpleServerDirectory ().GetExchangeServerVersionUsingSimpleCheck ();
-				return _version.Value;
+				lock ( _versionLock ) {
+					if ( _version == null )
+						_version = new SimpleServerDirectory ().GetExchangeServerVersionUsingSimpleCheck ();
+					return _version.Value;
+				}
 			}
 		}
 	}
