@@ -66,23 +66,31 @@ namespace PellaLor.SMTP
 		}
 
 		/// <summary>
+		/// Whether the last licence login succeeded, as the licence events tell the engine.
+		/// </summary>
+		private volatile bool _loggedOn;
+
+		/// <summary>
 		/// Logs the installation on at the licence server before the engine starts. The mails are processed only after
 		/// a successful login: until then, and after a login that failed for good, the mail processor resolves no
-		/// recipient (the licence events switch it). The engine starts when the login was made, whatever its answer;
-		/// it does not start when the login could not be made at all.
+		/// recipient (the licence events switch it). The engine starts only when the login succeeded.
 		/// </summary>
 		/// <param name="options">How to log on.</param>
-		/// <returns>Whether the login was made.</returns>
+		/// <returns>Whether the login succeeded.</returns>
 		private bool Logon(LogonOptions options)
 		{
 			MailProcessor.ProcessingAllowed = false;
+			_loggedOn = false;
 			try
 			{
 				if (ActivityLog.Enabled)
 					ActivityLog.LogActivityEvent(ActivityTypeEnum.Startup,
 						ActivityStatusEnum.Information, "License :: logon (" + options + ")");
 				SMTPLicenseManagementFactory.Current.Login();
-				return true;
+				if (!_loggedOn && ActivityLog.Enabled)
+					ActivityLog.LogActivityEvent(ActivityTypeEnum.Startup,
+						ActivityStatusEnum.Error, "License :: logon failed");
+				return _loggedOn;
 			}
 			catch (Exception ex)
 			{

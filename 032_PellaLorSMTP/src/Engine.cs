@@ -587,6 +587,7 @@ namespace PellaLor.SMTP
 		{
 			// We are enabled.....
             MailProcessor.ProcessingAllowed = true;
+			_loggedOn = true;
 			PluginHost.PluginServiceManager.Start();
 		}
 
@@ -599,6 +600,7 @@ namespace PellaLor.SMTP
 		{
 			// Disable all engine modules
             MailProcessor.ProcessingAllowed = false;
+			_loggedOn = false;
 			// A permanent logon failure stops mail processing and plugins. A successful logon
 			// later turns both back on.
 			PluginHost.PluginServiceManager.Stop();

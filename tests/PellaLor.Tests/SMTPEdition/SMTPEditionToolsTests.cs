@@ -17,10 +17,10 @@ namespace PellaLor.Tests.SMTPEdition
 		{
 			using (SYNENORInstallation installation = new SYNENORInstallation(null, false))
 			{
-				// full logging: the service, started after it, logs its exceptions at their most detailed level, where the
-				// outbound queue's warning of a mail it gives up on is written
+				// full logging: the engine, started after it behind the logon, logs its exceptions at their most detailed
+				// level, where the outbound queue's warning of a mail it gives up on is written
 				Assert.Equal(0, installation.RunTool("LogSettingsManipulator", "-enable"));
-				installation.StartService();
+				installation.StartBehindLogin();
 				SMTPServiceTests.SendMail(installation, "user@" + SYNENORInstallation.DeadDomain);
 				SMTPServiceTests.ReadLogs(Path.Combine(installation.Root, "Logs", "SMTP", "ErrorLogs"), "SMTPOutboundQueue :: ProcessQueueObject :: Could not process outbound enqueued email");
 

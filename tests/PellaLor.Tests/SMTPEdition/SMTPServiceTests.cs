@@ -10,6 +10,7 @@ using PellaLor.Common;
 using PellaLor.SMTP.Data;
 using PellaLor.SMTP.Net;
 using PellaLor.SMTP.UserDirectory;
+using PellaLor.Tests.MailGateway;
 using Xunit;
 
 namespace PellaLor.Tests.SMTPEdition
@@ -20,8 +21,8 @@ namespace PellaLor.Tests.SMTPEdition
 	/// loopback port, the local domain's connector to the organisation's mail server, the connector of a domain whose
 	/// server does not answer) and those domains, as the administration saves them, and whose settings retry an outbound
 	/// mail once, at once. The organisation's server is the SMTP receiver stand-in (bin/SmtpReceiver.exe); the licence
-	/// server is the stand-in (bin/LicenseServer.exe), which refuses, so the engine's logon fails and mails go through
-	/// without the policies' filters.
+	/// server is the stand-in (bin/LicenseServer.exe), which refuses, so the engine's logon fails and the service starts
+	/// nothing: its mail jobs run behind the logon, the engine started as <see cref="SYNENORBehindLoginApplication"/> does.
 	/// </summary>
 	public sealed class SYNENORInstallation : IDisposable
 	{
@@ -30,7 +31,9 @@ namespace PellaLor.Tests.SMTPEdition
 
 		public readonly string Root = Path.Combine(Path.GetTempPath(), "synenor-" + Guid.NewGuid().ToString("N"));
 		public readonly int SmtpPort = TestEnvironment.FreePort();
+		public readonly int IpcPort = TestEnvironment.FreePort();
 		private Process _service;
+		private GatewayBehindLogin _behindLogin;
 		private readonly Process _receiver;
 		private readonly Process _licenseServer;
 
@@ -39,10 +42,10 @@ namespace PellaLor.Tests.SMTPEdition
 		}
 
 		/// <summary>
-		/// An installation whose database also holds what save writes there; without the service when a test starts the
-		/// engine itself.
+		/// An installation whose database also holds what save writes there; without the engine behind the logon when a
+		/// test starts it itself.
 		/// </summary>
-		internal SYNENORInstallation(Action<SMTPDataManager> save, bool startService)
+		internal SYNENORInstallation(Action<SMTPDataManager> save, bool startBehindLogin)
 		{
 			string programs = Programs;
 			TestEnvironment.CopyFolder(TestEnvironment.BinPath, programs, false);
@@ -71,16 +74,22 @@ namespace PellaLor.Tests.SMTPEdition
 			// settings on a port of this run
 			string installationKey = Path.Combine(Root, "registry", "LocalMachine", "software", "pellalor enterprise", "exchange", "installation");
 			Directory.CreateDirectory(installationKey);
-			File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + TestEnvironment.FreePort() + "</value></values>");
+			File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"int\">" + IpcPort + "</value></values>");
 			int licenseServerPort = TestEnvironment.FreePort();
 			string settings = Path.Combine(programs, "SYNENOR.dll.config");
 			File.WriteAllText(settings, File.ReadAllText(settings).Replace("127.0.0.1:8088", "127.0.0.1:" + licenseServerPort));
 			_licenseServer = Start("mono", "LicenseServer.exe " + licenseServerPort, programs);
 			_receiver = Start("mono", "SmtpReceiver.exe " + receiverPort + " \"" + Received + "\"", programs);
-			if (startService)
+			if (startBehindLogin)
 			{
-				StartService();
+				StartBehindLogin();
 			}
+		}
+
+		/// <summary>Starts the engine behind the logon (<see cref="SYNENORBehindLoginApplication"/>), once.</summary>
+		public void StartBehindLogin()
+		{
+			_behindLogin = new GatewayBehindLogin("SYNENORBehindLogin", Programs, Root);
 		}
 
 		/// <summary>Starts the service (of an installation made without it) under Debian's service host.</summary>
@@ -118,6 +127,10 @@ namespace PellaLor.Tests.SMTPEdition
 
 		public void Dispose()
 		{
+			if (_behindLogin != null)
+			{
+				_behindLogin.Dispose();
+			}
 			// the service host stops the service on SIGTERM
 			foreach (Process process in new[] { _service, _receiver, _licenseServer })
 			{
@@ -216,7 +229,7 @@ namespace PellaLor.Tests.SMTPEdition
 	}
 
 	/// <summary>
-	/// SYNENOR's mail jobs, over SMTP to its inbound connector.
+	/// SYNENOR's mail jobs behind the logon, over SMTP to its inbound connector.
 	/// </summary>
 	[Collection("Process state")]
 	public class SMTPServiceTests : IClassFixture<SYNENORInstallation>
@@ -250,6 +263,25 @@ namespace PellaLor.Tests.SMTPEdition
 			string activity = ReadLogs(Path.Combine(_installation.Root, "Logs", "SMTP", "ActivityLogs"), "Could not process outbound enqueued email");
 			Assert.Contains("moved to", activity);
 			Assert.NotEmpty(Directory.GetFiles(Path.Combine(_installation.Root, "Work", "Queue", "Errors", "Outbound")));
+		}
+
+		/// <summary>
+		/// SYNENOR as the README starts it (`SFService.exe Launch SYNENOR.dll` under mono-service): the licence server refuses
+		/// the logon, so the engine starts nothing (neither its SMTP listener nor its IPC) and its activity log says so.
+		/// </summary>
+		[Fact]
+		public void WithTheLogonRefusedTheServiceStartsNothing()
+		{
+			using (SYNENORInstallation installation = new SYNENORInstallation(null, false))
+			{
+				installation.StartService();
+
+				ReadLogs(Path.Combine(installation.Root, "Logs", "SMTP", "ActivityLogs"), "License :: logon failed");
+				foreach (int port in new[] { installation.SmtpPort, installation.IpcPort })
+				{
+					Assert.False(EnterpriseService.EnterpriseInstallation.Listens(port), "something listens on " + port);
+				}
+			}
 		}
 
 		/// <summary>

@@ -23,9 +23,9 @@ namespace PellaLor.Tests.SMTPEditionSite
 	/// <summary>
 	/// An installation of the SMTP edition of its own, laid out as the README's: the programs in App/bin (the installation
 	/// is bin/../..), the shared site files of bin/App and the site's own of bin/SMTPAdmin in App, the shared configuration
-	/// in db/Configuration and Mono's machine registry in a folder of its own. SYNENOR (`SFService.exe Launch SYNENOR.dll`)
-	/// and the web server serving the site (`SFService.exe Launch SFW3C.dll`) run under mono-service on 127.0.0.1 and free
-	/// ports: the web server's in the Webserver section of the shared configuration, the IPC port in the installation key
+	/// in db/Configuration and Mono's machine registry in a folder of its own. SYNENOR's engine, behind the logon as
+	/// <see cref="SYNENORBehindLoginApplication"/> starts it, and the web server serving the site (`SFService.exe Launch
+	/// SFW3C.dll`, under mono-service) run on 127.0.0.1 and free ports: the web server's in the Webserver section of the shared configuration, the IPC port in the installation key
 	/// of the registry (the service) and in the site's web.config (the site); the licence server is the stand-in, which
 	/// refuses. Its database holds the administrator's mailbox (the database directory's, with its password hash), as the
 	/// administration saves one.
@@ -42,6 +42,7 @@ namespace PellaLor.Tests.SMTPEditionSite
 		public readonly int WebPort = TestEnvironment.FreePort();
 		public readonly int IpcPort = TestEnvironment.FreePort();
 		private readonly List<Process> _processes = new List<Process>();
+		private PellaLor.Tests.MailGateway.GatewayBehindLogin _synenor;
 
 		public SMTPSite()
 		{
@@ -101,7 +102,7 @@ namespace PellaLor.Tests.SMTPEditionSite
 				});
 
 				Start("mono", "LicenseServer.exe " + licenseServerPort);
-				Launch("SYNENOR.dll", IpcPort);
+				_synenor = new PellaLor.Tests.MailGateway.GatewayBehindLogin("SYNENORBehindLogin", Programs, Root);
 				Launch("SFW3C.dll", WebPort);
 			}
 			catch
@@ -143,6 +144,10 @@ namespace PellaLor.Tests.SMTPEditionSite
 
 		public void Dispose()
 		{
+			if (_synenor != null)
+			{
+				_synenor.Dispose();
+			}
 			// the service host stops the service on SIGTERM
 			foreach (Process process in _processes)
 			{
