@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.Windows.Forms;
 using Microsoft.Win32;
+using PellaLor.Enterprise.Tools.Security;
 using PellaLor.Enterprise.Tools.Service;
 using PellaLor.Enterprise.Web.SEMConnect;
 
@@ -104,13 +105,20 @@ namespace PellaLor.Enterprise.PostInstallation
 					{
 						installation.Identity = Convert.ToString(key.GetValue("Identity", ""));
 					}
+					installation.Verification = Cryptography.Hasish(installation.Identity + Guid.NewGuid().ToString("D"));
 					RegistrationInfo registration = new RegistrationInfo();
 					registration.Company = _txtCompany.Text;
 					registration.Contact = _txtContact.Text;
 					registration.Email = _txtEmail.Text;
 					CommunicationResultInfo result = connection.Register(installation, registration);
+					// the server accepted the registration when it answers 200 with the verification of this request
+					if (result == null || result.Code != 200 || result.Verification != Cryptography.Hasish(installation.Verification + installation.Identity))
+					{
+						_lblResult.Text = TextResourceHelper.GetTextResource(TEXT_RESOURCE, 7, "The registration failed: ") + (result == null ? "" : result.Code + ": " + result.Message);
+						return false;
+					}
 					_lblResult.Text = TextResourceHelper.GetTextResource(TEXT_RESOURCE, 6, "The installation has been registered.");
-					return result != null;
+					return true;
 				}
 			}
 			catch (Exception ex)

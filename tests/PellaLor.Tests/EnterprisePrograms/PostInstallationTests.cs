@@ -2,6 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
 using PellaLor.Tests.EnterpriseService;
 using Xunit;
 
@@ -26,6 +29,54 @@ namespace PellaLor.Tests.EnterprisePrograms
 				// (the stand-in's output is read as it comes: its line may follow the wizard's answer)
 				Assert.True(EnterpriseInstallation.WaitFor(() => installation.Refused.Any(line => line.Contains("/Register"))));
 			}
+		}
+
+		/// <summary>
+		/// The wizard's registration with a licence server that answers it without accepting it (an answer, no fault, whose
+		/// code is a refusal): the wizard stays on the registration page and shows the failure with the server's answer.
+		/// </summary>
+		[Fact]
+		public void TheWizardStaysOnTheRegistrationPageWhenTheServersAnswerDoesNotAcceptIt()
+		{
+			using (EnterpriseInstallation installation = new EnterpriseInstallation("127.0.0.1:1"))
+			using (HttpListener server = new HttpListener())
+			{
+				int port = TestEnvironment.FreePort();
+				server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+				server.Start();
+				// the installation's licence server (Connect) is this one, which answers each call with a refusal
+				string values = Path.Combine(installation.Root, "registry/LocalMachine/software/pellalor/installation/values.xml");
+				File.WriteAllText(values, Regex.Replace(File.ReadAllText(values), "127\\.0\\.0\\.1:[0-9]+", "127.0.0.1:" + port));
+				server.BeginGetContext(Answer, server);
+
+				string[] shown = TestEnvironment.RunProbe(installation.BinPath, null, typeof(WizardProbe), "PressNext", Path.Combine(installation.Root, "registry"), "3");
+
+				Assert.Equal(new string[] { "Welcome", "Proxy", "Registration", "Registration" }, shown.Take(4).ToArray());
+				Assert.Contains("-235: Registration refused", shown[4]);
+			}
+		}
+
+		/// <summary>Answers a SOAP call of the licence server with a result whose code refuses it.</summary>
+		private static void Answer(IAsyncResult call)
+		{
+			HttpListener server = (HttpListener)call.AsyncState;
+			HttpListenerContext context;
+			try
+			{
+				context = server.EndGetContext(call);
+				server.BeginGetContext(Answer, server);
+			}
+			catch (Exception)
+			{
+				return;
+			}
+			string method = context.Request.Headers["SOAPAction"].Trim('"').Substring("http://www.pellalor.com/enterprise/".Length);
+			byte[] answer = Encoding.UTF8.GetBytes("<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><" + method
+				+ "Response xmlns=\"http://www.pellalor.com/enterprise\"><" + method + "Result><Code>-235</Code><Message>Registration refused</Message></"
+				+ method + "Result></" + method + "Response></soap:Body></soap:Envelope>");
+			context.Response.ContentType = "text/xml; charset=utf-8";
+			context.Response.OutputStream.Write(answer, 0, answer.Length);
+			context.Response.Close();
 		}
 
 		/// <summary>
