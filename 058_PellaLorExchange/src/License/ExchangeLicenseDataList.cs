@@ -26,7 +26,8 @@ namespace PellaLor.Exchange.License
 
 		/// <summary>
 		/// The licence state of the keys a filter needs: the edition's keys (SEMServer) for the spam filters, the
-		/// antivirus keys (VIRUSfighterServer) for the antivirus filters; a filter that needs no licence is valid.
+		/// antivirus keys (VIRUSfighterServer) for the antivirus filters, the keys of both for a filter that needs both; a
+		/// filter that needs no licence is valid.
 		/// </summary>
 		public override void HasValidLicense(MailFilterLicenseTypeRequiredEnum keyType, out LicenseKeyCheckStateEnum state, out UInt32 licensedMailboxCount)
 		{
@@ -43,9 +44,23 @@ namespace PellaLor.Exchange.License
 				case MailFilterLicenseTypeRequiredEnum.AntiVirus:
 					this.HasValidLicense(ExchangeLicenseKeyTypeEnum.VIRUSfighterServer, activeMailboxCount, out state, out licensedMailboxCount, usergroupID);
 					break;
-				default:
+				case MailFilterLicenseTypeRequiredEnum.None:
 					state = LicenseKeyCheckStateEnum.ValidKey;
 					licensedMailboxCount = 0;
+					break;
+				default:
+					// a combined type needs the key of each type it names: the first one that is not valid gives the state
+					state = LicenseKeyCheckStateEnum.NoInformation;
+					licensedMailboxCount = 0;
+					foreach (MailFilterLicenseTypeRequiredEnum named in new[] { MailFilterLicenseTypeRequiredEnum.AntiSpam, MailFilterLicenseTypeRequiredEnum.AntiVirus })
+					{
+						if ((keyType & named) == named)
+						{
+							this.HasValidLicense(named, activeMailboxCount, out state, out licensedMailboxCount, usergroupID);
+							if ((state & LicenseKeyCheckStateEnum.ValidKey) != LicenseKeyCheckStateEnum.ValidKey)
+								break;
+						}
+					}
 					break;
 			}
 		}

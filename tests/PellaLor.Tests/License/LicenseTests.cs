@@ -2,6 +2,10 @@ using System;
 using System.Linq;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.License;
+using PellaLor.Common.Plugin.v1.Client.Filter;
+using PellaLor.Enterprise.License;
+using PellaLor.Exchange.License;
+using PellaLor.MailGateway.License;
 using Xunit;
 
 namespace PellaLor.Tests.License
@@ -127,6 +131,32 @@ namespace PellaLor.Tests.License
 			Assert.True(list.IsCandidateForMailboxCountUpgrade(Gateway, Guid.Empty, out current, out suggested, out min, out max));
 			Assert.Equal(50u, suggested);
 			Assert.Equal(100u, max);
+		}
+
+		/// <summary>
+		/// The filter licences of the gateway's and the Exchange edition's lists: a filter that needs no licence is valid
+		/// without a key; one that needs both (AnyFilter) needs the key of each, so neither no key nor the spam key alone
+		/// licenses it.
+		/// </summary>
+		[Fact]
+		public void AFilterThatNeedsBothLicencesNeedsTheKeyOfEach()
+		{
+			foreach (Tuple<EnterpriseLicenseDataList, LicenseKeyTypeEnum> edition in new[] {
+				Tuple.Create<EnterpriseLicenseDataList, LicenseKeyTypeEnum>(new MailGatewayLicenseDataList(), MailGatewayLicenseKeyTypeEnum.SMTPGatewayServer),
+				Tuple.Create<EnterpriseLicenseDataList, LicenseKeyTypeEnum>(new ExchangeLicenseDataList(), ExchangeLicenseKeyTypeEnum.SEMServer) })
+			{
+				EnterpriseLicenseDataList list = edition.Item1;
+				LicenseKeyCheckStateEnum state;
+				uint mailboxes;
+				list.HasValidLicense(MailFilterLicenseTypeRequiredEnum.None, out state, out mailboxes);
+				Assert.Equal(LicenseKeyCheckStateEnum.ValidKey, state);
+
+				list.HasValidLicense(MailFilterLicenseTypeRequiredEnum.AnyFilter, out state, out mailboxes);
+				Assert.Equal(LicenseKeyCheckStateEnum.NoInformation, state);
+				list.Add(MakeLicenseData(MakeKey(edition.Item2, 50, -30, 300)));
+				list.HasValidLicense(MailFilterLicenseTypeRequiredEnum.AnyFilter, out state, out mailboxes);
+				Assert.Equal(LicenseKeyCheckStateEnum.NoInformation, state);
+			}
 		}
 
 		[Fact]
