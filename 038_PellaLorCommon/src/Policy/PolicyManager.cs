@@ -85,7 +85,8 @@ namespace PellaLor.Common.Policy
 
         /// <summary>
         /// Gets the settings of all policies: the stored ones, or, when none are stored, a list with
-        /// one default policy (without filters or actions) for the default usergroup.
+        /// one default policy (without filters or actions) for the default usergroup, stored at once
+        /// so that the default policy keeps its GUID.
         /// </summary>
         public PolicySettingsListEx GetPolicyList()
         {
@@ -139,6 +140,7 @@ namespace PellaLor.Common.Policy
             {
                 list = new PolicySettingsListEx();
                 list.Policies.Add(new PolicySettings(Guid.NewGuid(), PluginUsergroupConstants.DEFAULT_USERGROUPID, DEFAULT_POLICY_NAME, true));
+                DataManager.Current.SetConfigurationValue(CONFIGURATION_KEY, CONFIGURATION_NAME, list);
             }
 
             // a plug-in that asks for a policy while the policies are built (the quarantine service

@@ -18,6 +18,7 @@ using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Web.Administration;
 using PellaLor.Common.Web.Administration.Client;
 using PellaLor.MailGateway.Administration.Client;
+using PellaLor.MailGateway.Net.Routing;
 using PellaLor.MailGateway.UserDirectory;
 using PellaLor.MailGateway.UserDirectory.DatabaseDirectory;
 using PellaLor.Tests.WebAdministration;
@@ -39,6 +40,7 @@ namespace PellaLor.Tests.MailGateway
 	{
 		private const string Mailbox = "bob@company.test";
 		private static readonly Guid INBOUND_QUARANTINE = new Guid("{724CF6BF-06F9-4398-A31F-493E39B0927F}");
+		private static readonly Guid INBOUND_ADD_HEADER = new Guid("{2A6CA797-369D-4800-85C4-85B71A5F1785}");
 		// where the policy manager keeps the policy list in the product's database
 		private const string PolicyKey = "Configuration\\Policy";
 		private const string PolicyName = "Policies";
@@ -145,6 +147,98 @@ namespace PellaLor.Tests.MailGateway
 					.Find(filter => filter.MailFilterGuid == InboundSenderFilter.MODULE_GUID);
 				Assert.Equal(new[] { "bad.test", "worse.test" }, ((SenderFilterSettings)senderFilter.Settings).GlobalBlackListDomains);
 			}
+		}
+
+		[Fact]
+		public void ABlockActionSavedThroughThePolicyPageIsReadBackAndAppliedToTheBlockedMailAlone()
+		{
+			using (GatewayInstallation installation = Install())
+			{
+				string received = DeliverCompanyMail(installation);
+				using (new GatewayBehindLogin(installation))
+				{
+					installation.Launch("SFW3C.dll", installation.WebPort);
+					SiteClient browser = new SiteClient(installation);
+					Assert.Equal(HttpStatusCode.Found, browser.OpenSolutionAdministratorLogin());
+
+					// the policy page's block actions (the set numbered 1 by the page) get the add header action
+					string query = "/wm/policyactionsettings?PolicyGuid=" + Base64(_policyGuid) + "&PolicyActionGuid=" + Base64(INBOUND_ADD_HEADER)
+						+ "&MailDirection=" + (int)MailDirectionEnum.Inbound + "&PolicyActionType=1";
+					Assert.Equal(HttpStatusCode.NoContent, browser.Send("PUT", query, "{\"Settings\":{\"HeaderName\":\"X-Blocked\",\"HeaderValue\":\"yes\"}}"));
+					Assert.Contains("\"X-Blocked\"", browser.Get(query));
+
+					// the clean mail is delivered without the block action's header, the blocked one quarantined
+					Assert.StartsWith("250", installation.SendMail("friend@good.test", Mailbox, "Lunch"));
+					Assert.DoesNotContain("X-Blocked", GatewayInstallation.WaitForMail(received));
+					Assert.StartsWith("250", installation.SendMail("offers@bad.test", Mailbox, "Cheap watches"));
+					FindInQuarantine(installation, "Cheap watches");
+				}
+			}
+		}
+
+		[Fact]
+		public void AMailOfTheSameBodyFromACleanSenderIsNotBlockedByTheVerdictOnABlockedSendersMail()
+		{
+			using (GatewayInstallation installation = Install())
+			{
+				string received = DeliverCompanyMail(installation);
+				using (new GatewayBehindLogin(installation))
+				{
+					// both mails have the same body, the second comes within the processing result cache's two minutes
+					Assert.StartsWith("250", installation.SendMail("offers@bad.test", Mailbox, "Cheap watches"));
+					FindInQuarantine(installation, "Cheap watches");
+					Assert.StartsWith("250", installation.SendMail("friend@good.test", Mailbox, "Lunch"));
+					Assert.Contains("Subject: Lunch", GatewayInstallation.WaitForMail(received));
+				}
+			}
+		}
+
+		[Fact]
+		public void TheDefaultPolicyCreatedAtTheFirstStartKeepsItsGuidAcrossARestart()
+		{
+			using (GatewayInstallation installation = new GatewayInstallation())
+			{
+				using (new GatewayBehindLogin(installation))
+				{
+				}
+				Guid defaultPolicy = StoredDefaultPolicy(installation);
+				using (new GatewayBehindLogin(installation))
+				{
+				}
+				Assert.Equal(defaultPolicy, StoredDefaultPolicy(installation));
+			}
+		}
+
+		/// <summary>The GUID of the one default policy in the policy list stored in the gateway's database.</summary>
+		private static Guid StoredDefaultPolicy(GatewayInstallation installation)
+		{
+			PolicySettingsListEx stored = null;
+			installation.SaveSettings(dataManager => stored = (PolicySettingsListEx)dataManager.GetConfigurationValue(PolicyKey, PolicyName));
+			Assert.NotNull(stored);
+			return Assert.Single(stored.Policies, policy => policy.IsDefault).PolicyGuid;
+		}
+
+		/// <summary>
+		/// An outbound connector that carries the mail of company.test to the organisation's server (the receiver stand-in);
+		/// the folder the receiver writes to.
+		/// </summary>
+		private static string DeliverCompanyMail(GatewayInstallation installation)
+		{
+			int port;
+			string received = installation.StartReceiver(out port);
+			installation.SaveSettings(delegate(PellaLor.MailGateway.Data.MailGatewayDataManager dataManager)
+			{
+				RoutingList routings = (RoutingList)dataManager.GetConfigurationValue("Routings", "RoutingList");
+				RoutingEntry organisation = new RoutingEntry(Guid.NewGuid());
+				organisation.Name = "Organisation";
+				organisation.Type = RoutingTypeEnum.Outbound;
+				organisation.InboundMailDirectionSupported = true;
+				organisation.AddressList.Add(new RoutingEntry.RouteAddressInformation("127.0.0.1", port, RoutingStateEnum.Unknown, false));
+				organisation.Domains.Add("company.test");
+				routings.Add(organisation);
+				dataManager.SetConfigurationValue("Routings", "RoutingList", routings);
+			});
+			return received;
 		}
 
 		[Fact]

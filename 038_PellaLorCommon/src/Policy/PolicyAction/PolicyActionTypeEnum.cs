@@ -10,22 +10,22 @@ namespace PellaLor.Common.Policy.PolicyAction
     /// <summary>
     /// Actions applied to mail the filters accepted.
     /// </summary>
-    Accept = 0x01,
+    Accept = 0x00,
 
     /// <summary>
     /// Actions applied to mail the filters blocked.
     /// </summary>
-    Block = 0x02,
+    Block = 0x01,
 
     /// <summary>
     /// Actions that only classify the mail (e.g. a header), whatever the verdict.
     /// </summary>
-    Classify = 0x03,
+    Classify = 0x02,
 
     /// <summary>
     /// Actions applied to mail the filters recommend to block.
     /// </summary>
-    Recommend = 0x04,
+    Recommend = 0x03,
 
     // The names the engines use for the same sets.
 

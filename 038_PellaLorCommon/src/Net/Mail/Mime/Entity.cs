@@ -138,11 +138,19 @@ namespace PellaLor.Common.Net.Mail.Mime
         }
 
         /// <summary>
-        /// Feeds the bodies of this entity and its children, depth first, into the transform;
-        /// headers stay out, as they change on the way.
+        /// Feeds the headers and the body of this entity and of its children, depth first, into
+        /// the transform.
         /// </summary>
         public virtual void AppendDataToSignature(ICryptoTransform cryptoTransform)
         {
+            using (MemoryStream headers = new MemoryStream())
+            {
+                for (int i = 0, n = _headers.Count; i != n; i++)
+                {
+                    _headers[i].Write(headers);
+                }
+                cryptoTransform.TransformBlock(headers.GetBuffer(), 0, (int)headers.Length, null, 0);
+            }
             if (_body != null && _body.Length != 0)
             {
                 cryptoTransform.TransformBlock(_body.InternalBuffer, 0, _body.Length, null, 0);

@@ -93,6 +93,7 @@ namespace PellaLor.Common.Net.Mail.Mime
 
         public override void AppendDataToSignature(ICryptoTransform cryptoTransform)
         {
+            base.AppendDataToSignature(cryptoTransform);
             foreach (Entity sibling in _siblings)
             {
                 sibling.AppendDataToSignature(cryptoTransform);
