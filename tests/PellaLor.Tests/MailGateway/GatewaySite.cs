@@ -490,13 +490,20 @@ namespace PellaLor.Tests.MailGateway
 		/// </summary>
 		public HttpStatusCode AddMailbox(string username, string password, string address, int securityType, int userState = 0)
 		{
+			string answer;
+			return AddMailbox(username, password, address, securityType, out answer, userState);
+		}
+
+		/// <summary>Adds a mailbox as <see cref="AddMailbox(string, string, string, int, int)"/> does; answer is the site's text.</summary>
+		public HttpStatusCode AddMailbox(string username, string password, string address, int securityType, out string answer, int userState = 0)
+		{
 			string template = Get("/wm/mailboxtemplate");
 			string usergroupID = Regex.Match(template, "\"UsergroupID\":\"([^\"]+)\"").Groups[1].Value;
 			string policyGuid = Regex.Match(template, "\"PolicyGUID\":\"([^\"]+)\"").Groups[1].Value;
 			return Send("POST", "/wm/mailboxdata", "{\"Password\":\"" + Encrypt(password) + "\",\"Username\":\"" + username + "\",\"Name\":\"" + username
 				+ "\",\"PrimarySMTPAddress\":\"" + address + "\",\"SecondarySMTPAddresses\":[],\"UserType\":1,\"UserState\":" + userState + ",\"SecurityType\":" + securityType
 				+ ",\"PolicyGUID\":\"" + policyGuid + "\",\"UserConfigurationPolicyGUID\":\"" + Guid.Empty + "\",\"LanguageID\":1033,\"UsergroupID\":\"" + usergroupID
-				+ "\",\"UniqueID\":\"" + Guid.Empty + "\"}");
+				+ "\",\"UniqueID\":\"" + Guid.Empty + "\"}", out answer);
 		}
 
 		private static byte[] HexToBytes(string hex)

@@ -57,6 +57,15 @@ namespace PellaLor.Tests.MailGateway
 		}
 
 		[Fact]
+		public void AMailboxOfAnAddressThatIsNotValidIsRefusedWithTheSitesTextForIt()
+		{
+			SiteClient browser = _site.SignedIn();
+			string answer;
+			Assert.Equal(HttpStatusCode.NotAcceptable, browser.AddMailbox("invalid", "Invalid-1", "invalid.company.test", (int)SecurityTypeEnum.User, out answer));
+			Assert.Contains("Not a valid e-mail address", answer);
+		}
+
+		[Fact]
 		public void ARoutingConnectorSavedCarriesTheMailOfItsDomainToTheOrganisationsServer()
 		{
 			SiteClient browser = _site.SignedIn();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using PellaLor.Common.IO.Serialization.JSON;
 using PellaLor.Common.Net.Http;
+using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Policy.Settings;
@@ -118,6 +119,8 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Mailboxes
                 if (jsonMailbox.SecondarySMTPAddresses != null)
                     addresses.AddRange(jsonMailbox.SecondarySMTPAddresses);
 
+                if (!addresses.TrueForAll(MailStrategy.ValidateEmail))
+                    throw new JSONException(EnterpriseMailboxesTextResources.GetText(handlerContext.LanguageID, 28), HttpErrorCodeEnum.Not_Acceptable, false);
                 if (!ValidateEmailAddresses(uniqueUserID, addresses.ToArray(), userList, EnterpriseCacheManager.GetUsergroups().GetUsergroup(usergroupID)))
                     throw new JSONException(EnterpriseMailboxesTextResources.GetText(handlerContext.LanguageID, 44), HttpErrorCodeEnum.Not_Acceptable, false);
             }
