@@ -1,7 +1,8 @@
 // Stands in for the management objects of CDO for Exchange Management (CDOEXM), which the older Enterprise line (027's
 // ServerConfiguration and SinkRegistration) names in namespace CDO: the Exchange server, its storage groups and their
-// mailbox and public stores, each bound through its DataSource to the server's entry in the Exchange directory. No
-// Exchange directory can be reached here: Open fails as CDOEXM does when the object is not found, and nothing is read.
+// mailbox and public stores, each bound through its DataSource to the server's entry in the Exchange directory. The
+// directory here holds one Exchange 2003 back-end server, the machine that runs the program, which is its own directory
+// server and has no storage group; every other object fails to open as CDOEXM does when the object is not found.
 using System;
 using System.Runtime.InteropServices;
 using ADODB;
@@ -49,10 +50,45 @@ namespace CDO
 		}
 	}
 
+	/// <summary>The binding of an Exchange server object: only the server of this machine's name is found.</summary>
+	public class ExchangeServerDataSource : IDataSource
+	{
+		private readonly ExchangeServer _server;
+
+		internal ExchangeServerDataSource(ExchangeServer server)
+		{
+			_server = server;
+		}
+
+		public void Open(string SourceURL, object ActiveConnection, ConnectModeEnum Mode, RecordCreateOptionsEnum CreateOptions, RecordOpenOptionsEnum Options, string UserName, string Password)
+		{
+			if (!String.Equals(SourceURL, Environment.MachineName, StringComparison.OrdinalIgnoreCase))
+			{
+				new ExchangeDirectoryDataSource().Open(SourceURL, ActiveConnection, Mode, CreateOptions, Options, UserName, Password);
+			}
+			_server.Bind(Environment.MachineName);
+		}
+
+		public void OpenObject(object Source, string InterfaceName)
+		{
+			new ExchangeDirectoryDataSource().OpenObject(Source, InterfaceName);
+		}
+
+		public void Save()
+		{
+			new ExchangeDirectoryDataSource().Save();
+		}
+	}
+
 	public class ExchangeServer
 	{
-		private readonly IDataSource _dataSource = new ExchangeDirectoryDataSource();
+		private readonly IDataSource _dataSource;
 		private readonly Fields _fields = new Fields();
+
+		public ExchangeServer()
+		{
+			_dataSource = new ExchangeServerDataSource(this);
+		}
 
 		public IDataSource DataSource
 		{
@@ -75,6 +111,19 @@ namespace CDO
 		public object StorageGroups
 		{
 			get { return new string[0]; }
+		}
+
+		/// <summary>Reads the server's entry: an Exchange 2003 back-end server in the first administrative group.</summary>
+		internal void Bind(string name)
+		{
+			string distinguishedName = "CN=" + name + ",CN=Servers,CN=First Administrative Group,CN=Administrative Groups,CN=First Organization,CN=Microsoft Exchange,CN=Services,CN=Configuration";
+			Name = name;
+			DirectoryServer = name;
+			ExchangeVersion = "Version 6.5 (Build 7638.2)";
+			ServerType = CDOEXMServerType.cdoBackEnd;
+			_fields.Append("ADsPath", DataTypeEnum.adBSTR, 0, FieldAttributeEnum.adFldUnspecified, "LDAP://" + name + "/" + distinguishedName);
+			_fields.Append("distinguishedName", DataTypeEnum.adBSTR, 0, FieldAttributeEnum.adFldUnspecified, distinguishedName);
+			_fields.Append("msExchInstallPath", DataTypeEnum.adBSTR, 0, FieldAttributeEnum.adFldUnspecified, @"C:\Program Files\Exchsrvr");
 		}
 	}
 

@@ -34,6 +34,29 @@ namespace PellaLor.Tests.EnterpriseService
 		}
 
 		/// <summary>
+		/// The service past its first minutes: a minute after its start the connector's toolbar timer prepares the users'
+		/// toolbars, whose item paths come from the configuration of the Exchange server (ServerConfiguration, read through
+		/// CDO for the server the installation names); the service still answers a mail handed to its connector after its
+		/// third minute. (This test waits that long.)
+		/// </summary>
+		[Fact]
+		public void TheServiceStillAnswersMailsPastItsThirdMinute()
+		{
+			using (LdapServer directory = new LdapServer(LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")))
+			using (EnterpriseInstallation installation = new EnterpriseInstallation(directory.Server))
+			{
+				installation.Start();
+				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(installation.RemotingPort)), installation.ExceptionLog);
+
+				Assert.False(installation.Service.WaitForExit(190000), "the service ended: " + installation.ExceptionLog);
+				string[] answers = EnterpriseInstallation.Probe(installation.BinPath, false).HandToConnector("tcp://127.0.0.1:" + installation.RemotingPort + "/PellaLorExServer", "<m3@example.test>",
+					"Message-ID: <m3@example.test>\r\nFrom: bob@example.test\r\nTo: alice@corp.test\r\nSubject: Later\r\n\r\nStill there?\r\n", installation.Root, "bob@example.test", new string[] { "alice@corp.test" });
+				Assert.Equal(new string[] { "1", "" }, answers);
+				Assert.DoesNotContain("ServerConfiguration", installation.ExceptionLog);
+			}
+		}
+
+		/// <summary>
 		/// A mail to a user of the directory, handed to the service's connector (PellaLorExServer) over remoting as 023's SMTP
 		/// sink hands it: the check finds a local recipient, the engine runs the mail through the filters of his user
 		/// group (each counts it in his statistics) and its answer comes back: none for a mail that no filter blocks, the
