@@ -16,7 +16,10 @@ namespace PellaLor.Tests.EnterprisePrograms
 	{
 		private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 
-		/// <summary>The path of the ZIP the run wrote (null when none came within the time) and the run's progress log.</summary>
+		/// <summary>
+		/// The path of the ZIP the run wrote (null when none came within the time), the run's progress log and the headers of
+		/// the result page's rows ("Result: " and the header).
+		/// </summary>
 		public string[] RunAndSend(string registryPath, int[] testGroups)
 		{
 			return WizardProbe.OnStaThread(() => Run(registryPath, testGroups));
@@ -67,9 +70,16 @@ namespace PellaLor.Tests.EnterprisePrograms
 				Type unitTest = program.GetType("PellaLor.Enterprise.SystemDiagnostics.UnitTest");
 				object current = unitTest.GetProperty("Current").GetValue(null, null);
 				System.Collections.Specialized.StringCollection log = (System.Collections.Specialized.StringCollection)unitTest.GetMethod("GetProgressLog").Invoke(current, null);
-				string[] lines = new string[log.Count + 1];
+				object results = formType.GetField("_pnlResult", Private).GetValue(form);
+				int rows = (int)results.GetType().GetProperty("Count").GetValue(results, null);
+				string[] lines = new string[log.Count + 1 + rows];
 				lines[0] = File.Exists(zip) ? zip : null;
 				log.CopyTo(lines, 1);
+				for (int row = 0; row != rows; row++)
+				{
+					object item = results.GetType().GetMethod("GetItem").Invoke(results, new object[] { row });
+					lines[log.Count + 1 + row] = "Result: " + item.GetType().GetProperty("Header").GetValue(item, null);
+				}
 				return lines;
 			}
 		}

@@ -11,7 +11,8 @@ namespace PellaLor.Tests.EnterprisePrograms
 		/// <summary>
 		/// A diagnostics run (065) of the core engine's tests (/7) in an installation of the older line: 054's test group
 		/// runs on the sterile test engine, which works on a copy of the database (sem.dat.bak), never on sem.dat itself,
-		/// and the support mail form writes the run's ZIP with its logs.
+		/// and the support mail form writes the run's ZIP with its logs. The community and language tests read their test
+		/// mails from the program, and each row of the result page has its text.
 		/// </summary>
 		[Fact]
 		public void ADiagnosticsRunRunsTheTestGroupOnTheSterileEngineAndWritesItsZip()
@@ -27,6 +28,11 @@ namespace PellaLor.Tests.EnterprisePrograms
 				// the core engine's group began and ended, and no other group ran
 				Assert.Equal(2, result.Count(line => line.Contains("CoreEngine") && line.EndsWith("Core Engine Test")));
 				Assert.DoesNotContain(result, line => line.Contains("EnvironmentTest"));
+				// the test mails are there (the installation has no antivirus definitions: its engine does not start)
+				Assert.Equal(5, result.Count(line => line.Contains("Testing Community") || line.Contains("Testing Language")));
+				Assert.DoesNotContain(result, line => line.Contains("Could not extract resource"));
+				Assert.Contains("Result: Core engine - Antimalware filter", result);
+				Assert.DoesNotContain("Result: ", result);
 				// the entries' names stand in the ZIP's headers as they are
 				Assert.Contains("ProgressLog.txt", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(result[0])));
 				Assert.Equal("live", File.ReadAllText(database));
