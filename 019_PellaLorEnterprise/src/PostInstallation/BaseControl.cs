@@ -46,11 +46,13 @@ namespace PellaLor.Enterprise.PostInstallation
 		private Control _focusControl;
 		private WaitForm _waitForm;
 
+		/// <summary>Makes a page of the size of the wizard's page panel, which shows one page at a time.</summary>
 		protected BaseControl()
 		{
+			Size = new System.Drawing.Size(470, 376);
 		}
 
-		public BaseControl(ref StringDictionary sharedData)
+		public BaseControl(ref StringDictionary sharedData) : this()
 		{
 			_sharedData = sharedData;
 		}

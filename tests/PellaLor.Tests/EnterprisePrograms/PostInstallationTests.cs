@@ -29,6 +29,21 @@ namespace PellaLor.Tests.EnterprisePrograms
 		}
 
 		/// <summary>
+		/// The wizard's pages have the size of its page panel: the proxy page's three options lie within the page, and the
+		/// page within the panel.
+		/// </summary>
+		[Fact]
+		public void TheProxyPagesOptionsLieWithinThePage()
+		{
+			using (EnterpriseInstallation installation = new EnterpriseInstallation("127.0.0.1:1"))
+			{
+				string[] options = TestEnvironment.RunProbe(installation.BinPath, null, typeof(WizardProbe), "ProxyOptions", Path.Combine(installation.Root, "registry"));
+
+				Assert.Equal(new string[] { "_rdbNoProxy in", "_rdbYesCustom in", "_rdbYesWindows in" }, options.OrderBy(option => option).ToArray());
+			}
+		}
+
+		/// <summary>
 		/// A cluster switch of the post-installation program on a server that is no cluster node (the cluster service's
 		/// stand-in): /silent /cluster:install is refused with the exit code -1.
 		/// </summary>

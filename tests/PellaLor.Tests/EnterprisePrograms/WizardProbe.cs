@@ -26,6 +26,38 @@ namespace PellaLor.Tests.EnterprisePrograms
 			return OnStaThread(() => Walk(registryPath, presses));
 		}
 
+		/// <summary>
+		/// The options (radio buttons) of the page shown after the first press of Next, the proxy page: each one's name and
+		/// whether it lies within the page, and the page within the wizard's page panel ("name in" or "name out"), with the
+		/// installation's registry.
+		/// </summary>
+		public string[] ProxyOptions(string registryPath)
+		{
+			return OnStaThread(() =>
+			{
+				string previous = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
+				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registryPath);
+				Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software").Close();
+				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", previous);
+				Type formType = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PostInstallation.exe")).GetType("PellaLor.Enterprise.PostInstallation.PostInstallationForm");
+				using (Form form = (Form)Activator.CreateInstance(formType))
+				{
+					form.Show();
+					Application.DoEvents();
+					formType.GetMethod("_btnNext_Click", Private).Invoke(form, new object[] { null, EventArgs.Empty });
+					Application.DoEvents();
+					Control page = (Control)((Array)formType.GetField("_ctrPages", Private).GetValue(form)).GetValue((int)formType.GetField("_currentControl", Private).GetValue(form));
+					List<string> options = new List<string>();
+					foreach (Control panel in page.Controls)
+						foreach (Control option in panel.Controls)
+							if (option is RadioButton)
+								options.Add(option.Name + (page.ClientRectangle.Contains(page.RectangleToClient(option.RectangleToScreen(option.ClientRectangle))) &&
+									page.Parent.ClientRectangle.Contains(page.Bounds) ? " in" : " out"));
+					return options.ToArray();
+				}
+			});
+		}
+
 		/// <summary>What run gives, run on a thread of its own in a single-threaded apartment, as windows need.</summary>
 		internal static string[] OnStaThread(Func<string[]> run)
 		{
