@@ -75,6 +75,8 @@ namespace PellaLor.Tests.EnterpriseSite
 				Assert.Contains("General Filter", answer);
 				// the sender filter's name and description, as its administration control (SenderFilterAdmin, 030) gives them
 				Assert.Contains("<b>Sender filter</b><br/>The filter for whitelisting and blacklisting of senders.", answer);
+				// the trusted sender filter's (033), whose text table holds only ids, from the line's text resource
+				Assert.Contains("<b>Trusted Sender Filter</b><br/>The filter that accepts the mails of trusted senders", answer);
 				// the service holds no product key (the licence server refuses): the licence pop-up stays in force
 				Assert.Contains("sfPopUpIDs.push('LicenseError')", answer);
 				// the security page the domains of its directory, the storage page the data providers of its data manager
