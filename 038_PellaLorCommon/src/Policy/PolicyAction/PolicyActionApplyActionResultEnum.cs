@@ -27,11 +27,12 @@ namespace PellaLor.Common.Policy.PolicyAction
     DELETE_EMAIL = 0x03,
 
     // The names the engines use for the same results (the enterprise mail processor names the
-    // held mail as MailProcessor's HOLD_EMAIL_MESSAGE: Quarantined).
+    // held mail as MailProcessor's HOLD_EMAIL_MESSAGE: Quarantined; the SMTP edition's mail
+    // processor names it IgnoreMessage).
 
     NoResult = NothingDone,
-    IgnoreMessage = NothingDone,
     Success = MainActionApplied,
+    IgnoreMessage = MainActionAppliedStopCurrentPolicyCollection,
     HOLD_EMAIL_MESSAGE = MainActionAppliedStopCurrentPolicyCollection,
     Quarantined = MainActionAppliedStopCurrentPolicyCollection,
     Deleted = DELETE_EMAIL,
