@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using PellaLor.Tests.WindowsTools;
@@ -8,8 +9,9 @@ namespace PellaLor.Tests.SMTPEdition
 {
 	/// <summary>
 	/// Works the e-mail browser of SYNENOR.dll in this process: pauses the outbound queue, tells so, and once its standard
-	/// input gives a line refreshes the list until it shows a mail (at most a minute), writes the listed names and resumes
-	/// the queue.
+	/// input gives a line refreshes the list until it shows a mail (at most a minute), writes the listed names, picks the
+	/// first, writes the recipients and the lines of the mail the window shows, and closes the window once its standard
+	/// input gives another line.
 	/// </summary>
 	public sealed class EmailBrowserDriverApplication : PellaLor.Common.Windows.IApplicationEntryPoint
 	{
@@ -62,9 +64,26 @@ namespace PellaLor.Tests.SMTPEdition
 				{
 					Console.WriteLine(name);
 				}
+				// a click on a mail of the list (which selects it)
+				Label mailTo = tool.Control<Label>("_lblMailTo");
+				RichTextBox content = tool.Control<RichTextBox>("_rtbEmailContent");
+				string[] shown = tool.OnForm(() =>
+				{
+					list.SelectedIndex = 0;
+					typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { EventArgs.Empty });
+					return (mailTo.Text + "\n" + content.Text).Split('\n');
+				});
+				foreach (string line in shown)
+				{
+					Console.WriteLine(line.TrimEnd('\r'));
+				}
 				Console.WriteLine(End);
-				tool.Click("_btnResumeOutbound");
-				Thread.Sleep(1000);
+				Console.ReadLine();
+				tool.OnForm(() =>
+				{
+					tool.Form.Close();
+					return 0;
+				});
 			}
 			return 0;
 		}

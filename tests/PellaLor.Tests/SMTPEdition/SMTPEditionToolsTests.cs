@@ -1,5 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using System.Xml;
 using PellaLor.Tests.MailGatewayTools;
 using Xunit;
@@ -38,6 +41,73 @@ namespace PellaLor.Tests.SMTPEdition
 				// the level is kept when the logs are turned off
 				Assert.Equal(enabled.SelectSingleNode("/Root/LogSettings/ExceptionLog/LogLevel").InnerText,
 					disabled.SelectSingleNode("/Root/LogSettings/ExceptionLog/LogLevel").InnerText);
+			}
+		}
+
+		/// <summary>
+		/// SYNENOR under Debian's service host by the name its tools restart it by (`mono-service -n:SYNENOR`): the log
+		/// settings manipulator stops its host and starts it again.
+		/// </summary>
+		[Fact]
+		public void LogSettingsManipulatorRestartsTheServiceRunUnderItsName()
+		{
+			using (SYNENORInstallation installation = new SYNENORInstallation(null, false))
+			{
+				installation.StartService("SYNENOR");
+				// the engine has started once it has asked the licence server
+				SMTPServiceTests.ReadLogs(Path.Combine(installation.Root, "Logs", "SMTP", "ActivityLogs"), "LICENSELOGIN");
+				int host = installation.ServiceHostID;
+				Assert.NotEqual(0, host);
+
+				Assert.Equal(0, installation.RunTool("LogSettingsManipulator", "-disable"));
+
+				int restarted = installation.ServiceHostID;
+				Assert.NotEqual(0, restarted);
+				Assert.NotEqual(host, restarted);
+			}
+		}
+
+		/// <summary>
+		/// `LogSettingsManipulator -view` opens the log viewer through the edition's launcher (TelbeRix.exe) in the folder of
+		/// its programs.
+		/// </summary>
+		[Fact]
+		public void LogSettingsManipulatorOpensTheLogViewerThroughTheEditionsLauncher()
+		{
+			using (GatewayToolsInstallation installation = new GatewayToolsInstallation())
+			{
+				TestEnvironment.CopyFolder(Path.Combine(TestEnvironment.BinPath, "SMTP"), installation.Programs, false);
+				// (its output is not read: the viewer that it starts holds it open)
+				using (Process tool = TestEnvironment.StartIn(installation.Programs, installation.Registry, "mono",
+					"SFService.exe StartApplicationEx LogSettingsManipulator SYNENOR.dll /-isWindowApp /parameters:-view"))
+				{
+					tool.WaitForExit();
+					Assert.Equal(0, tool.ExitCode);
+				}
+
+				// the launcher runs the viewer (started apart, it is ended here)
+				string launcher = "\0" + Path.Combine(installation.Programs, "TelbeRix.exe") + "\0";
+				bool viewer = false;
+				for (int attempt = 0; attempt != 100 && !viewer; attempt++)
+				{
+					Thread.Sleep(200);
+					viewer = SYNENORInstallation.Processes(launcher).Exists(process => process.Value.Contains(launcher + "StartApplicationEx\0LogViewer\0"));
+				}
+				foreach (KeyValuePair<int, string> launched in SYNENORInstallation.Processes(launcher))
+				{
+					try
+					{
+						using (Process process = Process.GetProcessById(launched.Key))
+						{
+							TestEnvironment.Kill(process);
+						}
+					}
+					catch (ArgumentException)
+					{
+						// it ended meanwhile
+					}
+				}
+				Assert.True(viewer);
 			}
 		}
 

@@ -15,7 +15,7 @@ using Xunit;
 namespace PellaLor.Tests.SMTPEdition
 {
 	/// <summary>
-	/// The SMTP edition's service SYNENOR as it runs in production: `SFService.exe Launch SYNENOR.dll` under Debian's service
+	/// The SMTP edition's service SYNENOR as it runs in production: `TelbeRix.exe Launch SYNENOR.dll` under Debian's service
 	/// host, from an installation of its own whose database (SMTP.dat) holds its routings (its inbound connector on a
 	/// loopback port, the local domain's connector to the organisation's mail server, the connector of a domain whose
 	/// server does not answer) and those domains, as the administration saves them, and whose settings retry an outbound
@@ -83,10 +83,46 @@ namespace PellaLor.Tests.SMTPEdition
 			}
 		}
 
-		/// <summary>Starts the service (of an installation made without it) under Debian's service host.</summary>
-		public void StartService()
+		/// <summary>
+		/// Starts the service (of an installation made without it) under Debian's service host; with a name, under that name
+		/// (-n:), by which the product's tools find it.
+		/// </summary>
+		public void StartService(string name = null)
 		{
-			_service = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(Root, "service.lock") + "\" SFService.exe Launch SYNENOR.dll", Programs);
+			_service = Start("mono-service", "--no-daemon " + (name == null ? "" : "-n:" + name + " ") + "\"-l:" + Path.Combine(Root, "service.lock") + "\" TelbeRix.exe Launch SYNENOR.dll", Programs);
+		}
+
+		/// <summary>The id of the service host that runs with the installation's lock file (a tool may have started it); 0 when none runs.</summary>
+		public int ServiceHostID
+		{
+			get
+			{
+				List<KeyValuePair<int, string>> hosts = Processes("\0-l:" + Path.Combine(Root, "service.lock") + "\0");
+				return hosts.Count == 0 ? 0 : hosts[0].Key;
+			}
+		}
+
+		/// <summary>The processes whose command lines (their arguments ended by NULs) hold the text, by id.</summary>
+		internal static List<KeyValuePair<int, string>> Processes(string text)
+		{
+			List<KeyValuePair<int, string>> processes = new List<KeyValuePair<int, string>>();
+			foreach (string folder in Directory.GetDirectories("/proc"))
+			{
+				int id;
+				try
+				{
+					string commandLine;
+					if (int.TryParse(Path.GetFileName(folder), out id) && (commandLine = File.ReadAllText(Path.Combine(folder, "cmdline"))).Contains(text))
+					{
+						processes.Add(new KeyValuePair<int, string>(id, commandLine));
+					}
+				}
+				catch (IOException)
+				{
+					// it ended meanwhile
+				}
+			}
+			return processes;
 		}
 
 		/// <summary>Runs a tool of SYNENOR.dll through the launcher (`SFService.exe StartApplicationEx name SYNENOR.dll`) and returns its exit code.</summary>
@@ -127,6 +163,15 @@ namespace PellaLor.Tests.SMTPEdition
 				}
 				TestEnvironment.Terminate(process, 30000);
 				process.Dispose();
+			}
+			// a host that a tool restarted
+			int restarted = ServiceHostID;
+			if (restarted != 0)
+			{
+				using (Process process = Process.GetProcessById(restarted))
+				{
+					TestEnvironment.Terminate(process, 30000);
+				}
 			}
 			try
 			{
@@ -254,10 +299,11 @@ namespace PellaLor.Tests.SMTPEdition
 
 		/// <summary>
 		/// The e-mail browser (`SFService.exe StartApplication EmailBrowser SYNENOR.dll`) over the service's IPC, in a process of
-		/// the installation (its registry names the IPC port), worked by <see cref="EmailBrowserDriverApplication"/>.
+		/// the installation (its registry names the IPC port), worked by <see cref="EmailBrowserDriverApplication"/>; closing
+		/// its window resumes the queue it paused.
 		/// </summary>
 		[Fact]
-		public void TheEmailBrowserPausesTheOutboundQueueAndListsTheMailQueuedInIt()
+		public void TheEmailBrowserPausesTheOutboundQueueListsAndShowsTheMailQueuedInItAndResumesTheQueueWhenClosed()
 		{
 			// the engine runs (and serves its IPC) once it listens
 			Connect(_installation).Close();
@@ -274,7 +320,7 @@ namespace PellaLor.Tests.SMTPEdition
 				try
 				{
 					Assert.Equal(EmailBrowserDriverApplication.Paused, browser.StandardOutput.ReadLine());
-					SendMail(_installation, "user@" + SYNENORInstallation.LocalDomain);
+					SendMail(_installation, "browsed@" + SYNENORInstallation.LocalDomain);
 					browser.StandardInput.WriteLine();
 
 					List<string> listed = new List<string>();
@@ -287,6 +333,12 @@ namespace PellaLor.Tests.SMTPEdition
 					string[] queued = Directory.GetFiles(Path.Combine(_installation.Root, "Work", "Queue", "Outbound"));
 					Assert.NotEmpty(queued);
 					Assert.Contains(Path.GetFileNameWithoutExtension(queued[0]), listed);
+					// the mail picked shows
+					Assert.Contains("browsed@" + SYNENORInstallation.LocalDomain, listed);
+					Assert.Contains("Hello through the gateway.", listed);
+					// the closed window resumed the queue: the mail is delivered
+					browser.StandardInput.WriteLine();
+					Assert.Contains("Hello through the gateway.", ReadReceived(_installation.Received, "browsed@" + SYNENORInstallation.LocalDomain));
 				}
 				finally
 				{
@@ -324,7 +376,7 @@ namespace PellaLor.Tests.SMTPEdition
 		}
 
 		/// <summary>The mail the organisation's server received for the recipient.</summary>
-		private static string ReadReceived(string folder, string recipient)
+		internal static string ReadReceived(string folder, string recipient)
 		{
 			for (int attempt = 0; attempt != 300; attempt++)
 			{

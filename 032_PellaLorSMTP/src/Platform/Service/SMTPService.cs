@@ -23,6 +23,14 @@ namespace PellaLor.SMTP.Platform.Service
 			AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
 		}
 
+		/// <summary>
+		/// The service runs under the name its tools stop and restart it by.
+		/// </summary>
+		public SMTPService()
+		{
+			ServiceName = "SYNENOR";
+		}
+
 		#region Methods
 
 		private void EngineStartUp()

@@ -156,10 +156,10 @@ namespace PellaLor.SMTP.Windows.Applications
         
         static void LogView()
 		{
-            // The viewer is started through telberix.exe in the assembly folder. The arguments are
+            // The viewer is started through TelbeRix.exe in the assembly folder. The arguments are
             // "startapplication" followed by the app name, its library and /isWindowApp, and the
             // host process window is hidden.
-            String srvExe = Path.Combine(PellaLor.Common.Configuration.AssemblyPath, "telberix.exe");
+            String srvExe = Path.Combine(PellaLor.Common.Configuration.AssemblyPath, "TelbeRix.exe");
             String app = "LogViewer PellaLor.Common.Windows.dll /isWindowApp";
             String Args = "startapplication " + app;
 

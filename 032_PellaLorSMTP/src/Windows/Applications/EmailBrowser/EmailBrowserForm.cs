@@ -242,6 +242,7 @@ namespace PellaLor.SMTP.Windows.Applications.EmailBrowser {
             this._tcTabs.SelectedIndex = 0;
             this._tcTabs.Size = new System.Drawing.Size(256, 497);
             this._tcTabs.TabIndex = 8;
+            this._tcTabs.SelectedIndexChanged += new System.EventHandler(this._tcTabs_SelectedIndexChanged);
             // 
             // _tpOutboundQUeue
             // 
@@ -274,6 +275,7 @@ namespace PellaLor.SMTP.Windows.Applications.EmailBrowser {
             this._lbOutbound.Name = "_lbOutbound";
             this._lbOutbound.Size = new System.Drawing.Size(248, 424);
             this._lbOutbound.TabIndex = 0;
+            this._lbOutbound.Click += new System.EventHandler(this._lbOutbound_Click);
             // 
             // _btnPauseOutbound
             // 
@@ -333,6 +335,7 @@ namespace PellaLor.SMTP.Windows.Applications.EmailBrowser {
             this._lbInbound.Name = "_lbInbound";
             this._lbInbound.Size = new System.Drawing.Size(248, 424);
             this._lbInbound.TabIndex = 0;
+            this._lbInbound.Click += new System.EventHandler(this._lbInbound_Click);
             // 
             // _btnPauseInbound
             // 
@@ -413,6 +416,7 @@ namespace PellaLor.SMTP.Windows.Applications.EmailBrowser {
             this.Name = "EmailBrowserForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "EmailBrowserForm";
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.EmailBrowserForm_FormClosing);
             this._tcTabs.ResumeLayout(false);
             this._tpOutboundQUeue.ResumeLayout(false);
             this._tpInbound.ResumeLayout(false);
