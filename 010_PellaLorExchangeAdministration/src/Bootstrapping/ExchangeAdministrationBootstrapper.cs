@@ -1,8 +1,10 @@
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
+using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Enterprise.Administration.Bootstrapping;
 using PellaLor.Enterprise.Administration.Controls;
+using PellaLor.Exchange.Diagnostics;
 using PellaLor.Exchange.Resources.Text;
 
 namespace PellaLor.Exchange.Administration.Bootstrapping
@@ -15,6 +17,9 @@ namespace PellaLor.Exchange.Administration.Bootstrapping
             // EnterpriseAdministrationFactory receives the Exchange implementation.
             ObjectContainer.RegisterSingleton<EnterpriseAdministrationFactory>(
                 new ExchangeAdministrationFactory());
+            // The site's exception log: the edition's, as its engine registers it (the site runs in an
+            // application domain of its own, where nothing else creates one, and every published error needs it).
+            ObjectContainer.RegisterSingleton<ExceptionLog>((ExceptionLog)ExchangeExceptionLog.CreateLogger());
         }
     }
 }

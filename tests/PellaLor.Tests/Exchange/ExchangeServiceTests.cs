@@ -173,6 +173,14 @@ namespace PellaLor.Tests.Exchange
 			}
 		}
 
+		/// <summary>The installation's configuration forces the directory's Exchange server of the name as this machine's.</summary>
+		public void ForceExchangeServer(string name)
+		{
+			string sharedConfiguration = Path.Combine(Root, "db", "Configuration", "SharedConfiguration.xml");
+			File.WriteAllText(sharedConfiguration, File.ReadAllText(sharedConfiguration).Replace("</Root>",
+				"<Exchange><Servers><Server><DirectorySettings><name>" + name + "</name><Forced>True</Forced></DirectorySettings></Server></Servers></Exchange></Root>"));
+		}
+
 		private readonly bool _behindLogin;
 		private MailGateway.GatewayBehindLogin _engineBehindLogin;
 
@@ -273,6 +281,7 @@ namespace PellaLor.Tests.Exchange
 			startInfo.RedirectStandardOutput = readOutput;
 			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
 			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
+			startInfo.EnvironmentVariables["EXCHANGE_MANAGEMENT_SHELL_JOURNAL"] = Path.Combine(Root, "ExchangeManagementShell.journal");
 			return Process.Start(startInfo);
 		}
 	}

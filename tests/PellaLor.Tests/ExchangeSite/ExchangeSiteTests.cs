@@ -4,7 +4,9 @@ using System.Text.RegularExpressions;
 using PellaLor.Common;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Platform.IPC.Client;
+using PellaLor.Common.Plugin.v1.Client.PolicyAction;
 using PellaLor.Common.Policy.Filter.Sender;
+using PellaLor.Common.Policy.PolicyAction;
 using PellaLor.Common.Policy.Settings;
 using PellaLor.Common.Web.Administration;
 using PellaLor.Common.Web.Administration.Client;
@@ -29,9 +31,7 @@ namespace PellaLor.Tests.ExchangeSite
 	/// </summary>
 	public sealed class ExchangeSite : IDisposable
 	{
-		private readonly LdapServer _directory = new LdapServer(
-			LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")
-			+ LdapServer.User(new Guid("62626262-6363-6464-6565-666667676868"), "bob", "Bob", "Jones", "bob@corp.test", "smtp:b.jones@corp.test"));
+		private readonly LdapServer _directory;
 
 		internal readonly ExchangeInstallation Installation;
 
@@ -41,11 +41,18 @@ namespace PellaLor.Tests.ExchangeSite
 			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ExchangeServiceTests).TypeHandle);
 		}
 
-		public ExchangeSite()
+		public ExchangeSite() : this("", null)
 		{
+		}
+
+		/// <summary>The site of an installation whose directory holds the further entries (LDIF), prepared as given.</summary>
+		internal ExchangeSite(string entries, Action<ExchangeInstallation> prepare)
+		{
+			_directory = new LdapServer(LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")
+				+ LdapServer.User(new Guid("62626262-6363-6464-6565-666667676868"), "bob", "Bob", "Jones", "bob@corp.test", "smtp:b.jones@corp.test") + entries);
 			try
 			{
-				Installation = new ExchangeInstallation(_directory.Server);
+				Installation = new ExchangeInstallation(_directory.Server, prepare: prepare);
 				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(Installation.IpcPort)), "the engine's IPC port does not answer: " + Installation.ErrorLog);
 				Installation.StartSite();
 			}
@@ -190,6 +197,62 @@ namespace PellaLor.Tests.ExchangeSite
 			string dialog = browser.Get("/dlg/" + SiteDialogManager.Name(ExtendedSMTPFilteringServiceConstants.MODULE_GUID));
 			Assert.StartsWith("{\"Title\":\"PellaLor Extended SMTP Filtering Service\",\"Body\":\"\\u003cdiv id=\\\"extendedsmtpfiltering\\\">", dialog);
 			Assert.Contains("Catch-all mailbox", dialog);
+		}
+
+		/// <summary>
+		/// A web method that fails answers its JSON error (the site's exception log takes the error it publishes): the policy
+		/// web method asked with a plain GUID, the policy action settings of an action the policy lacks.
+		/// </summary>
+		[Fact]
+		public void AFailingWebMethodAnswersItsJSONError()
+		{
+			SiteClient browser = _site.SolutionAdministrator();
+			browser.Get("/policies");
+			Guid policyGuid = new Guid(Regex.Match(browser.Get("/wm/getpolicies"), "\"PolicyGuid\":\"([^\"]+)\",\"Name\":\"Default\"").Groups[1].Value);
+			string error;
+			HttpStatusCode status = browser.Send("GET", "/wm/policy?PolicyGuid=" + policyGuid, null, out error);
+			Assert.StartsWith("{\"ErrorCode\":" + (int)status + ",\"Message\":", error);
+			Assert.Equal(HttpStatusCode.NotFound, browser.Send("GET", MoveToFolderSettings(policyGuid), null, out error));
+			Assert.Equal("{\"ErrorCode\":404,\"Message\":\"Not found\"}", error);
+		}
+
+		/// <summary>
+		/// The move-to-folder action (for the mails the policy's filters block) is added to the default policy through the
+		/// policy action settings web method: the service holds it. The directory holds the organisation's Exchange server,
+		/// this machine's as the configuration forces it, whose version the action's settings take.
+		/// </summary>
+		[Fact]
+		public void TheMoveToFolderActionIsAddedToAPolicyThroughTheSite()
+		{
+			using (ExchangeSite site = new ExchangeSite(ExchangeTools.ExchangeIntegrationManagerConsoleTests.Directory, installation => installation.ForceExchangeServer("EX1")))
+			{
+				SiteClient browser = site.SolutionAdministrator();
+				browser.Get("/policies");
+				Guid policyGuid = new Guid(Regex.Match(browser.Get("/wm/getpolicies"), "\"PolicyGuid\":\"([^\"]+)\",\"Name\":\"Default\"").Groups[1].Value);
+				string error;
+				HttpStatusCode status = browser.Send("PUT", MoveToFolderSettings(policyGuid), "{\"CanEdit\":true,\"Settings\":{\"MailboxMoveToFolderName\":\"Junk\"}}", out error);
+				Assert.True(status == HttpStatusCode.NoContent, (int)status + ": " + error);
+
+				IEnterpriseAdminInteraction administration = (IEnterpriseAdminInteraction)IPCClientInteractionFactory<IAdminInteraction, IPCAdministrationClientInteractionConfiguration, ExchangeClientAdministrationInterface>.GetCurrent(
+					() => Configuration.IpcTcpCompressionType, () => Configuration.IpcTcpServerAddress, () => site.Installation.IpcPort);
+				try
+				{
+					Assert.True(administration.GetPolicyList().GetPolicy(policyGuid).GetBlockActionsSettings(MailDirectionEnum.Inbound)
+						.Exists(action => action.PolicyActionGuid == new Guid(PluginPolicyActionModuleGuidConstants.MoveToFolderPolicyActionModuleGuid_Inbound)), site.Installation.ErrorLog);
+				}
+				finally
+				{
+					IPCClientInteractionFactory<IAdminInteraction, IPCAdministrationClientInteractionConfiguration, ExchangeClientAdministrationInterface>.ReleaseObject();
+				}
+			}
+		}
+
+		/// <summary>The policy action settings web method's address for the policy's move-to-folder action.</summary>
+		private static string MoveToFolderSettings(Guid policyGuid)
+		{
+			return "/wm/policyactionsettings?PolicyGuid=" + Base64(policyGuid)
+				+ "&PolicyActionGuid=" + Base64(new Guid(PluginPolicyActionModuleGuidConstants.MoveToFolderPolicyActionModuleGuid_Inbound))
+				+ "&PolicyActionType=" + (int)PolicyActionTypeEnum.FilterAllPolicy + "&MailDirection=" + (int)MailDirectionEnum.Inbound;
 		}
 
 		private static string Base64(Guid guid)
