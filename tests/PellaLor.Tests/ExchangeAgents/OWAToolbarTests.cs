@@ -57,6 +57,8 @@ namespace PellaLor.Tests.ExchangeAgents
 					Assert.Contains("Server address: 127.0.0.1:" + installation.IpcPort, test);
 					Assert.Contains("0<br/><br/>Integration test failed", test);
 					Assert.DoesNotContain("Error occurred", test);
+					// (its first call, the service's version, is answered: the toolbar sends the service's current commands)
+					Assert.DoesNotContain("OWAGetSEMVersion", installation.ErrorLog);
 					Assert.Equal("0", Get(site + "toolbar.semowa?cmd=1", "S-1-5-21-7-1001"));
 
 					// the native filter's library is hidden

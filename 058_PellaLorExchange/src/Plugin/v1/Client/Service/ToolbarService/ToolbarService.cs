@@ -1326,6 +1326,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService
             return null;
         }
 
+        [PluginMethodInvokeTypeAttribute(PluginInvokeTypeEnum.DualInternalAndClient)]
         public string OWAGetSEMVersion()
         {
             return "6.3.0.5";
