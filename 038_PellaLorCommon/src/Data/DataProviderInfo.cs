@@ -1,4 +1,5 @@
 using System;
+using PellaLor.Common.Datatypes;
 using PellaLor.Common.IO;
 
 namespace PellaLor.Common.Data
@@ -58,8 +59,13 @@ namespace PellaLor.Common.Data
             {
                 foreach (string typeName in assemblyInformation.TypeNames)
                 {
+                    object found = AssemblyInspector.CreateUninitializedObject(typeName, assemblyInformation.Filename);
+                    // A data manager (the singleton that hands out its provider's calls) is no
+                    // provider of itself.
+                    if (found is ISingleton)
+                        continue;
                     // A provider that is no database object serves every database type.
-                    IDatabaseObject candidate = AssemblyInspector.CreateUninitializedObject(typeName, assemblyInformation.Filename) as IDatabaseObject;
+                    IDatabaseObject candidate = found as IDatabaseObject;
                     if (candidate == null || candidate.DatabaseType == databaseType)
                         return AssemblyInspector.CreateInstance(typeName, assemblyInformation.Filename) as T;
                 }

@@ -1142,23 +1142,35 @@ namespace PellaLor.Common
 						{
 							mMyKey = Registry.LocalMachine.CreateSubKey(mMyPath);
 						}
-						try
+						for (int attempt = 0; attempt != 2; attempt++)
 						{
-							foreach (object valueName in mModifiedRows.Keys)
+							try
 							{
-								if (mModifiedRows[valueName] == null)
+								foreach (object valueName in mModifiedRows.Keys)
 								{
-									mMyKey.DeleteValue(valueName.ToString(), false);
+									if (mModifiedRows[valueName] == null)
+									{
+										mMyKey.DeleteValue(valueName.ToString(), false);
+									}
+									else
+									{
+										mMyKey.SetValue(valueName.ToString(), mModifiedRows[valueName]);
+									}
 								}
-								else
+								// written out at once, so a value set as the process ends (as at a service's stop) is kept
+								mMyKey.Flush();
+								break;
+							}
+							catch
+							{
+								// as the registry sections of 047: a value that cannot be written stays staged only; but a
+								// writable handle of the key that was opened and closed beside this one leaves this one
+								// unusable, so the key is opened again for one more try
+								if (attempt == 0)
 								{
-									mMyKey.SetValue(valueName.ToString(), mModifiedRows[valueName]);
+									mMyKey = Registry.LocalMachine.CreateSubKey(mMyPath);
 								}
 							}
-						}
-						catch
-						{
-							// as the registry sections of 047: a value that cannot be written stays staged only
 						}
 					}
 				}

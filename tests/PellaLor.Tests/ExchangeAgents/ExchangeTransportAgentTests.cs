@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using PellaLor.Tests.EnterpriseService;
 using PellaLor.Tests.Exchange;
 using PellaLor.Tests.UserDirectory;
@@ -75,6 +76,56 @@ namespace PellaLor.Tests.ExchangeAgents
 				Assert.Contains("delivered to bob@corp.test", output);
 				Assert.DoesNotContain("X-SEM-EXTENDED-SMTP-FILTERING-STATE", output);
 				Assert.DoesNotContain("SEM-EXTENDED-SMTP-FILTERING-REPORT-EMAIL-DATA", output);
+			}
+		}
+
+		/// <summary>
+		/// A fresh installation on a machine whose registry holds Exchange's setup key, and whose directory holds the
+		/// organisation's server EX1 (this machine's, as the configuration forces it): the service starts without a stall
+		/// (its extended SMTP filtering finds its data provider), integrates the agents and records in the installation's
+		/// registry that it runs, where the agents read it, so they ask it; stopped, it records that it no longer runs.
+		/// </summary>
+		[Fact]
+		public void WithExchangesSetupKeyTheServiceStartsAndRecordsForTheAgentsThatItRuns()
+		{
+			using (LdapServer directory = new LdapServer(ExchangeTools.ExchangeIntegrationManagerConsoleTests.Directory
+				+ LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")))
+			using (ExchangeInstallation installation = new ExchangeInstallation(directory.Server, prepare: delegate(ExchangeInstallation prepared)
+			{
+				string exchange = Path.Combine(prepared.Root, "registry", "LocalMachine", "software", "microsoft", "exchangeserver", "v15", "setup");
+				Directory.CreateDirectory(exchange);
+				File.WriteAllText(Path.Combine(exchange, "values.xml"), "<values><value name=\"MsiProductMajor\" type=\"int\">15</value><value name=\"MsiProductMinor\" type=\"int\">1</value></values>");
+				prepared.ForceExchangeServer("EX1");
+				TestEnvironment.CopyFolder(Path.Combine(TestEnvironment.BinPath, "Exchange", "Transport"), Path.Combine(prepared.Root, "Transport"), false);
+				ExchangeTools.ExchangeToolsInstallation.SaveServiceAccount(prepared.Root, Path.Combine(prepared.Root, "App", "bin"), "svc", "secret", "CORP");
+				// the agents, as the installer's integration installed them
+				string factory = Path.Combine(prepared.Root, "Transport", FACTORY + ".dll");
+				File.WriteAllLines(Path.Combine(prepared.Root, "ExchangeManagementShell.journal"), new[]
+				{
+					"Install-TransportAgent -Name \"PellaLorRouting\" -AssemblyPath \"" + factory + "\" -TransportAgentFactory \"" + FACTORY + ".Agent.RoutingAgentFactory\"",
+					"Install-TransportAgent -Name \"PellaLorReceive\" -AssemblyPath \"" + factory + "\" -TransportAgentFactory \"" + FACTORY + ".Agent.SmtpReceiveAgentFactory\"",
+					"Enable-TransportAgent -Identity \"PellaLorRouting\"",
+					"Enable-TransportAgent -Identity \"PellaLorReceive\""
+				});
+			}))
+			{
+				Stopwatch started = Stopwatch.StartNew();
+				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(installation.IpcPort)), "the engine's IPC port does not answer: " + installation.ErrorLog);
+				// the engine starts its plug-in services (the extended SMTP filtering among them), then logs in to the licence server
+				Assert.True(EnterpriseInstallation.WaitFor(() => installation.ActivityLog.Contains("LICENSELOGINPERMANENTFAILURE")), installation.ActivityLog);
+				Assert.True(started.ElapsedMilliseconds < 20000, started.ElapsedMilliseconds + " ms: " + installation.ActivityLog);
+				string values = Path.Combine(installation.Root, "registry", "LocalMachine", "software", "pellalor enterprise", "exchange", "installation", "values.xml");
+				Assert.True(EnterpriseInstallation.WaitFor(() => Regex.IsMatch(File.ReadAllText(values), "name=\"EventSinkServiceRunning\"\\s+type=\"string\">True<")), installation.ActivityLog + File.ReadAllText(values));
+				Assert.Contains("Integration successfull into EX1", installation.ActivityLog);
+
+				// the receive agent asked the service's extended SMTP filtering about bob, whom the address book does not know
+				string output = RunHost(installation, "--to alice@corp.test --to bob@corp.test");
+				Assert.Contains("RCPT TO:<bob@corp.test> 250", output);
+				Assert.Contains("property X-SEM-EXTENDED-SMTP-FILTERING-STATE = 0", output);
+				Assert.Contains("delivered to alice@corp.test, bob@corp.test", output);
+
+				TestEnvironment.Terminate(installation.Service, 30000);
+				Assert.True(Regex.IsMatch(File.ReadAllText(values), "name=\"EventSinkServiceRunning\"\\s+type=\"string\">False<"), File.ReadAllText(values) + installation.ActivityLog);
 			}
 		}
 

@@ -126,9 +126,15 @@ namespace PellaLor.Tests.ExchangeTools
 		/// </summary>
 		public void SaveServiceAccount(string username, string password, string domain)
 		{
+			SaveServiceAccount(Root, Installation.Programs, username, password, domain);
+		}
+
+		/// <summary>The service account in the configuration file of the installation at root whose programs are in the folder.</summary>
+		internal static void SaveServiceAccount(string root, string programs, string username, string password, string domain)
+		{
 			string installationPath = Configuration.InstallationPath;
-			Configuration.InstallationPath = Root;
-			Configuration.SetAppSettingsFile(Path.Combine(Installation.Programs, "PellaLor.Exchange.dll.config"));
+			Configuration.InstallationPath = root;
+			Configuration.SetAppSettingsFile(Path.Combine(programs, "PellaLor.Exchange.dll.config"));
 			try
 			{
 				PellaLor.Exchange.Security.SystemUserAccount account = new PellaLor.Exchange.Security.SystemUserAccount();
