@@ -9,7 +9,7 @@ for package in mono-devel mono-4.0-service xvfb xauth gcc; do
 done
 # the LDAP server (OpenLDAP) that the Active Directory user directory's tests start on a loopback port
 dpkg -s slapd >/dev/null 2>&1 || missing+=(slapd)
-# (issue 13) the web fonts of the MailGateway site, Open Sans, which the build copies into its fonts folder
+# the web fonts of the MailGateway site, Open Sans, which the build copies into its fonts folder
 dpkg -s fonts-open-sans >/dev/null 2>&1 || missing+=(fonts-open-sans)
 if [ ${#missing[@]} -gt 0 ]; then
   apt-get update

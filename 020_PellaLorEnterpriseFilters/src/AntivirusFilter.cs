@@ -63,7 +63,7 @@ namespace PellaLor.Enterprise.Filters {
 		internal const int TextIDAddOnProductDescription = 26;
 		internal const int TextIDNoUserConfigurationAvailable = 27;
 
-		// (issue 18) the names the filter's administration control (AntivirusFilterAdmin) gives the texts above
+		// the names the filter's administration control (AntivirusFilterAdmin) gives the texts above
 		internal enum LanguageConstants
 		{
 			textFilterAdminFullName = TextIDModuleFullName,

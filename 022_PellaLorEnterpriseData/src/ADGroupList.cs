@@ -6,7 +6,7 @@ namespace PellaLor.Enterprise.Data
 {
 	/// <summary>
 	/// The Active Directory groups the engine's administration hands the administration site (IAdminInteraction's
-	/// GetActiveDirectoryGroups/SetActiveDirectoryGroups). Its typed tables come from a schema that is not in the tree and no
+	/// GetActiveDirectoryGroups/SetActiveDirectoryGroups). Its typed tables come from a schema that the line does not hold and no
 	/// class of the line reads them, so it is a plain data set of the tables the engine fills.
 	/// </summary>
 	[Serializable]
@@ -18,7 +18,7 @@ namespace PellaLor.Enterprise.Data
 			Tables.Add(new GroupDataTable());
 		}
 
-		// (issue 18) the Group table that the older administration site reads (056 SecurePage, 045 AdministrationSecurity):
+		// the Group table that the older administration site reads (056 SecurePage, 045 AdministrationSecurity):
 		// one row per Active Directory group, the groups whose members may administer the installation
 		public GroupDataTable Group
 		{

@@ -18,7 +18,7 @@ namespace PellaLor.Enterprise.Data
 			Tables.Add(new InstallationDataTable());
 			Tables.Add(new RegistrationDataTable());
 			Tables.Add(new ConsultantDataTable());
-			// (issue 18) the service's plug-ins, its filters (with the file and type of their administration control) and its
+			// the service's plug-ins, its filters (with the file and type of their administration control) and its
 			// mail-server integrations, which the details page and BasePage's integration warnings read
 			AddTable("Product", "MailboxInterface", "MailboxInterfaceVersion", "UserDirectoryInterface", "UserDirectoryInterfaceVersion");
 			AddTable("Filter", "FilterGUID", "FilterName", "FilterVersion", "FilterFilename", "FilterAdminTypeName").Columns.Add("FilterHide", typeof(bool));
@@ -35,7 +35,7 @@ namespace PellaLor.Enterprise.Data
 			return table;
 		}
 
-		// (issue 18) the typed tables that the older administration site fills and reads (045 DataInterface, BasePage,
+		// the typed tables that the older administration site fills and reads (045 DataInterface, BasePage,
 		// AdministrationDetails/Storage): the installation (the columns in the order DataInterface hands them; the last two
 		// it sets to false and 0 and no page reads), its registration and its consultant (partner)
 		public InstallationDataTable Installation { get { return (InstallationDataTable)Tables["Installation"]; } }

@@ -6,7 +6,7 @@ namespace PellaLor.Enterprise.Data
 {
 	/// <summary>
 	/// The notification settings the engine's administration hands the administration site (IAdminInteraction's
-	/// GetNotificationSettings/SetNotificationSettings). Its typed tables come from a schema that is not in the tree and no
+	/// GetNotificationSettings/SetNotificationSettings). Its typed tables come from a schema that the line does not hold and no
 	/// class of the line reads them, so it is a plain data set of the tables the engine fills.
 	/// </summary>
 	[Serializable]
@@ -18,7 +18,7 @@ namespace PellaLor.Enterprise.Data
 			Tables.Add(new NotificationEntityDataTable());
 		}
 
-		// (issue 18) the NotificationEntity table that the older administration site's notification grid (045
+		// the NotificationEntity table that the older administration site's notification grid (045
 		// DataGridNotifications) shows and hands back: per address of a user group, the notices it receives
 		public NotificationEntityDataTable NotificationEntity
 		{

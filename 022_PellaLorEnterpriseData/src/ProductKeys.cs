@@ -6,7 +6,7 @@ namespace PellaLor.Enterprise.Data
 {
 	/// <summary>
 	/// The product keys the engine's administration hands the administration site (IAdminInteraction.GetProductKeys). Its
-	/// typed tables come from a schema that is not in the tree and no class of the line reads them, so it is a plain data set
+	/// typed tables come from a schema that the line does not hold and no class of the line reads them, so it is a plain data set
 	/// of the tables the engine fills.
 	/// </summary>
 	[Serializable]
@@ -18,7 +18,7 @@ namespace PellaLor.Enterprise.Data
 			Tables.Add(new ProductKeyDataTable());
 		}
 
-		// (issue 18) the ProductKey table that the older administration site's licence checks read (045 BasePage: a key of a
+		// the ProductKey table that the older administration site's licence checks read (045 BasePage: a key of a
 		// product type that is valid now, or runs out within seven days)
 		public ProductKeyDataTable ProductKey
 		{

@@ -47,7 +47,7 @@ namespace PellaLor.Enterprise.Data
 				Columns.Add("MailboxType", typeof(long));
 				Columns.Add("UserGroupID", typeof(long));
 				Columns.Add("AccountDisabled", typeof(bool));
-				// (issue 18) the names the site's mailbox grid and user dialogs (045) read the address-list visibility and the
+				// the names the site's mailbox grid and user dialogs (045) read the address-list visibility and the
 				// mailbox address under
 				Columns.Add("IsHidden", typeof(bool), "HideFromAddressList");
 				Columns.Add("PrimaryEmail", typeof(string), "Email");
@@ -61,7 +61,7 @@ namespace PellaLor.Enterprise.Data
 				return row;
 			}
 
-			// (issue 18) the rows that match a filter, as the table's typed rows (045's user group dialog)
+			// the rows that match a filter, as the table's typed rows (045's user group dialog)
 			public new UserRow[] Select(string filterExpression)
 			{
 				DataRow[] rows = base.Select(filterExpression);

@@ -40,7 +40,7 @@ namespace PellaLor.Enterprise.Filters
 			DISABLED = 0, 
 			ENABLED_TOOLBAR_USERS = 1, 
 			ENABLED_FOR_ALL = 2,
-			// (issue 18) the name the filter's administration control gives it
+			// the name the filter's administration control gives it
 			ENABLED_ALL = ENABLED_FOR_ALL
 		} 
 		// this variable holds the current filter enable status for this user 

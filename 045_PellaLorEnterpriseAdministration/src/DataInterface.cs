@@ -58,7 +58,7 @@ namespace PellaLor.Enterprise.Administration
 			Normal = 1,
 			Administration = 2,
 			HostedAdministration = 4,
-			// (issue 18) the names the pages give who may open them (BasePage.CheckPageAccessList): the server's
+			// the names the pages give who may open them (BasePage.CheckPageAccessList): the server's
 			// administrators, the hosted solutions' (group) administrators, and the pages of the server's administrators
 			ServerAdministration = Administration,
 			GroupAdministration = HostedAdministration,

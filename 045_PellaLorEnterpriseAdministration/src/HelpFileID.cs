@@ -1,7 +1,7 @@
 namespace PellaLor.Enterprise.Administration
 {
 	/// <summary>
-	/// (issue 18) The help articles of the older site's pages, as the installation details page names them; the number
+	/// The help articles of the older site's pages, as the installation details page names them; the number
 	/// goes to the help server as "helpid" (BasePage, DataInterface.GetHelpUrl).
 	/// </summary>
 	public enum HelpFileID

@@ -7,7 +7,7 @@ using PellaLor.Enterprise.Web.Text;
 namespace PellaLor.Enterprise.Administration
 {
 	/// <summary>
-	/// (issue 18) The product keys page that BasePage's licence pop-ups link to ("Click here to review your current
+	/// The product keys page that BasePage's licence pop-ups link to ("Click here to review your current
 	/// licenses"): it shows the product keys the service holds (DataInterface.GetProductKeys over IAdminInteraction), each
 	/// with its key, its product type and its validity, in a grid; with no key stored the grid holds its header only.
 	/// </summary>

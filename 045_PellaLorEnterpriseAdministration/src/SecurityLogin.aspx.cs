@@ -10,7 +10,7 @@ using PellaLor.Enterprise.Web.Controls;
 namespace PellaLor.Enterprise.Administration
 {
 	/// <summary>
-	/// (issue 18) The forms login of the administration site, where Default.aspx and BasePage send a visitor who asks to
+	/// The forms login of the administration site, where Default.aspx and BasePage send a visitor who asks to
 	/// sign in (type 1: as administrator) and where the forms authentication sends one who has not: the service signs the
 	/// user on against its directory (IAdminInteraction.LogonUser); a user it knows gets the forms ticket whose data carries
 	/// his UniqueID (DataInterface.GetUserUniqueID reads it) and his administration status, and goes back to the page he

@@ -13,7 +13,7 @@
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Exchange.Data")]
 // The Mail Gateway's service assembly (017 Platform/Service, bin/SFSMTP.dll) starts the gateway's internal engine.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("SFSMTP")]
-// (issue 15) The Exchange edition's assembly (058, bin/Exchange/PellaLor.Exchange.dll) derives from the enterprise engine's internal classes.
+// The Exchange edition's assembly (058, bin/Exchange/PellaLor.Exchange.dll) derives from the enterprise engine's internal classes.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Exchange")]
 // The SMTP edition's service assembly (032, bin/SYNENOR.dll) uses the framework's internal helpers (the Active Directory
 // helper, the kernel's handles), as 017 does from PellaLor.Common.dll.
@@ -21,8 +21,8 @@
 // The SMTP edition's administration site (018, bin/PellaLorSMTPAdmin.dll) reads the licences' internal extended
 // properties (LicenseData.ExtendedProperties, 038) and uses the web framework's internal classes (042).
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLorSMTPAdmin")]
-// (issue 15) the Exchange edition's site (010, PellaLor.Exchange.Administration.dll), as 009's site in this assembly, uses the console's internal cache manager and texts
+// the Exchange edition's site (010, PellaLor.Exchange.Administration.dll), as 009's site in this assembly, uses the console's internal cache manager and texts
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Exchange.Administration")]
-// (issue 16) The Exchange transport agents (060, bin/Exchange/PellaLor.Exchange.Platform.Exchange.Transport.dll) check the engine's
+// The Exchange transport agents (060, bin/Exchange/PellaLor.Exchange.Platform.Exchange.Transport.dll) check the engine's
 // state and the processing ID through 044's internal EngineStateVerificator.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PellaLor.Exchange.Platform.Exchange.Transport")]

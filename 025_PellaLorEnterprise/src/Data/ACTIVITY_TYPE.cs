@@ -71,7 +71,7 @@ namespace PellaLor.Enterprise.Diagnostics
 		UNBLOCK_MESSAGES                =  adMessageUserUnBlocked,
 		// The name the antivirus filter (020) gives a failure of its engine.
 		MANAGEMENT                      =  adUnspecified,
-		// (issue 18) The names the older administration site's logging page (045 administration-logging) gives the activities
+		// The names the older administration site's logging page (045 administration-logging) gives the activities
 		// it lets the administrator log.
 		DISABLE_ALL                     =  adDisabled,
 		MESSAGE_BLOCKED                 =  adMessageBlocked,

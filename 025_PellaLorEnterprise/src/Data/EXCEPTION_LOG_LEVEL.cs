@@ -45,7 +45,7 @@ namespace PellaLor.Enterprise.Diagnostics
 		MoreInfo    = Verbose,
 		USAGE       = Medium,
 		SQL         = Important,
-		// (issue 18) The names the older administration site's logging page (045 administration-logging) gives them.
+		// The names the older administration site's logging page (045 administration-logging) gives them.
 		ALL         = Any,
 		VERBOSE     = Verbose,
 		MEDIUM      = Medium,

@@ -264,7 +264,7 @@ namespace PellaLor.SMTP.Administration
                 // whether or not it produced a row.
                 foreach (Guid guid in PluginManager.Current.PluginOrder)
                 {
-                    // The policy actions of the plug-in generation in the build name no administration control of their
+                    // The policy actions of the plug-in generation name no administration control of their
                     // own: the row gives the action's assembly and no administration type.
                     IPolicyAction pluginAdminInfo = PluginManager.Current.NewPolicyActionInstance(guid);
                     if ((pluginAdminInfo != null) && (pluginAdminInfo.PluginAllowed))

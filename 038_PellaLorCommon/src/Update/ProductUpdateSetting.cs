@@ -102,7 +102,7 @@ namespace PellaLor.Common.Update
 
 		/// <summary>
 		/// How many updates of the product were missed, which the SMTP edition's notification manager (032) reports once
-		/// it passes <see cref="MissedUpdateCountNotificationThreshold"/>. Nothing in the tree counts them: none.
+		/// it passes <see cref="MissedUpdateCountNotificationThreshold"/>. Nothing counts them: none.
 		/// </summary>
 		public virtual int MissedUpdateCount
 		{

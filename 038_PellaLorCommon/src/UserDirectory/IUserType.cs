@@ -131,10 +131,10 @@ namespace PellaLor.Common.UserDirectory
     VIRUSfighterServer = AntivirusEnabled,
     // the name the Exchange edition's SQL Server provider (059) gives the antivirus flag of a user without a stored state
     AVFilteringEnabled = AntivirusEnabled,
-    // (issue 15) the names 045's WebForms mailbox dialog gives the spam filtering and the antivirus scanning of a user
+    // the names 045's WebForms mailbox dialog gives the spam filtering and the antivirus scanning of a user
     SPAMActive = FilterEnabled,
     VIRUSActive = AntivirusEnabled,
-    // (issue 15) and the name 010's WebForms mailboxes page gives the antivirus scanning it sets
+    // and the name 010's WebForms mailboxes page gives the antivirus scanning it sets
     VirusFilterEnabled = AntivirusEnabled,
     // and the name 010's older diagnostics page gives the spam filtering of a mailbox it sends test spam to
     Mail_Enabled = FilterEnabled
@@ -246,7 +246,7 @@ namespace PellaLor.Common.UserDirectory
     // and the names its Active Directory directory gives an object of no known type and a public folder (032)
     Unknown = Unspecified,
     Publicfolder = PublicFolder,
-    // (issue 15) the names 045's WebForms mailbox grid gives the types it shows an icon for: a user (of the login), a
+    // the names 045's WebForms mailbox grid gives the types it shows an icon for: a user (of the login), a
     // contact, a user whose mailbox is gone, a directory group, the product's usergroup, a disabled account, shared,
     // resource (equipment) and linked mailboxes
     AuthenticationUser = User,
@@ -258,7 +258,7 @@ namespace PellaLor.Common.UserDirectory
     MailSharedMailbox = SharedMailbox,
     MailResourceMailbox = EquipmentMailbox,
     MailLinkedMailbox = LinkedMailbox,
-    // (issue 15) and the containers of the directory its usergroup dialog's type selector shows: an organizational
+    // and the containers of the directory its usergroup dialog's type selector shows: an organizational
     // unit and a container (new meanings, their own values)
     OrganizationalUnit = 17,
     Container = 18

@@ -33,8 +33,8 @@ namespace PellaLor.Common.Core.Antivirus
 				// When accessed by a 64 bit process the antivirus will be a COM server
 				// because the antivirus engine is only a 32 bit .dll
 				// This server provides COM access to the 32 bit engine.
-				// Elsewhere than on Windows (Mono) there is no COM, and the engine library is built for
-				// the process, so it is loaded in process.
+				// Elsewhere than on Windows there is no COM, and the engine library is loaded in
+				// process.
 				return EnvironmentEx.Is64BitMode && Environment.OSVersion.Platform == PlatformID.Win32NT;
 			}
 		}

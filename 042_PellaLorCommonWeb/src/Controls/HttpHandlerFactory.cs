@@ -41,7 +41,7 @@ namespace PellaLor.Common.Web.Controls
 		}
 
 		/// <summary>
-		/// (issue 15) The handlers that are built with arguments (the menu's, the plug-in pages'), kept once per type for the
+		/// The handlers that are built with arguments (the menu's, the plug-in pages'), kept once per type for the
 		/// application's lifetime.
 		/// </summary>
 		private static readonly System.Collections.Generic.Dictionary<Type, IHttpHandler> _handlerCache = new System.Collections.Generic.Dictionary<Type, IHttpHandler>();

@@ -18,7 +18,7 @@ namespace PellaLor.Common.Web.Controls
         /// OK is the name the plug-ins' administration controls give <see cref="ButtonTypeEnum.Ok"/>.
         /// </summary>
         public enum ButtonTypeEnum : byte { OkCancel, YesNo, Ok, Cancel, OK = Ok,
-            // (issue 15) the name 045's WebForms usergroup dialog gives the text buttons of its question: yes and no (the
+            // the name 045's WebForms usergroup dialog gives the text buttons of its question: yes and no (the
             // dialog's own close is its cancel)
             Text = YesNo,
             // the names the SMTP edition's dialogs (018) give the single OK button
@@ -36,7 +36,7 @@ namespace PellaLor.Common.Web.Controls
             Info = Information, ConfirmCancel = Warning,
             // the name 045's mailbox count dialog gives a box with an OK button
             OK = Information,
-            // (issue 15) the name 045's WebForms usergroup dialog gives its question of yes, no or cancel
+            // the name 045's WebForms usergroup dialog gives its question of yes, no or cancel
             YesNoCancel = Warning }
 
         #region const
@@ -269,7 +269,7 @@ namespace PellaLor.Common.Web.Controls
         }
 
         /// <summary>
-        /// (issue 15) The name 045's WebForms usergroup dialog gives the result of the yes button.
+        /// The name 045's WebForms usergroup dialog gives the result of the yes button.
         /// </summary>
         public const string MB_YES = CMD_YES;
     }

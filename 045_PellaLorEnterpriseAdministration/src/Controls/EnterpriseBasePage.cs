@@ -394,12 +394,12 @@ namespace PellaLor.Enterprise.Administration.Controls
 		#endregion
 
 		/// <summary>
-		/// (issue 15) How long a page's guide shows each of its messages, in milliseconds (as the front page's guide does).
+		/// How long a page's guide shows each of its messages, in milliseconds (as the front page's guide does).
 		/// </summary>
 		protected const int GUIDE_MESSAGE_TIMEOUT = 10000;
 
 		/// <summary>
-		/// (issue 15) The id of the caption of a page's content title among its section's texts: the first after the
+		/// The id of the caption of a page's content title among its section's texts: the first after the
 		/// section's own (the mailboxes page reads "Mailboxes", EnterpriseMailboxesTextResources.TextIDMailboxes).
 		/// </summary>
 		protected const int TextID = 1;

@@ -222,13 +222,13 @@ namespace PellaLor.Enterprise.Administration.Controls
 		}
 
 		/// <summary>
-		/// (issue 15) Whether the console serves a hosted solution, whose mailboxes count only in a usergroup (045's mailbox
+		/// Whether the console serves a hosted solution, whose mailboxes count only in a usergroup (045's mailbox
 		/// grids read it): the current engine has no hosted mode, so never, as the SMTP edition's site (018) answers.
 		/// </summary>
 		public static bool IsHostedSolution { get { return false; } }
 
 		/// <summary>
-		/// (issue 15) The key of the logged-in user's session under which 010's WebForms mailboxes page caches its search: the
+		/// The key of the logged-in user's session under which 010's WebForms mailboxes page caches its search: the
 		/// user's unique ID, a new one (found by no later request) without a login, as the SMTP edition's site (018) does.
 		/// </summary>
 		public static Guid GetAuthenticationSessionID()

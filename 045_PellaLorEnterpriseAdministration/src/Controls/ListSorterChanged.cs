@@ -1,7 +1,7 @@
 namespace PellaLor.Enterprise.Administration.Controls
 {
 	/// <summary>
-	/// (issue 18) Raised by ListSorter when the user chooses another page size, sort field or direction.
+	/// Raised by ListSorter when the user chooses another page size, sort field or direction.
 	/// </summary>
 	public delegate void ListSorterChanged(object sender, int pageSize, string sortField, string sortDirection);
 }

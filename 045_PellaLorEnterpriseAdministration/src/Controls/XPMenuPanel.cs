@@ -6,7 +6,7 @@ using System.Web.UI.WebControls;
 namespace PellaLor.Enterprise.Administration.Controls
 {
 	/// <summary>
-	/// (issue 18) The navigation panel of the older site's master page (_xpMenuPanel): it holds the menu's links (MenuLinkCtrl)
+	/// The navigation panel of the older site's master page (_xpMenuPanel): it holds the menu's links (MenuLinkCtrl)
 	/// that the master page places in it. The pages tell it who is signed in (UserAccessList) and may disable the navigation
 	/// (the start page while no administrator is signed in: the links show as plain text). Its expanded or collapsed state is
 	/// kept per session through the Ajax handler (ExpandCollapseXPMenuPanel).

@@ -15,7 +15,7 @@ using PellaLor.Enterprise.Web;
 namespace PellaLor.Enterprise.Administration
 {
 	/// <summary>
-	/// (issue 18) The rest of the engine's administration interface (IAdminInteraction, IOWAInteraction) that the
+	/// The rest of the engine's administration interface (IAdminInteraction, IOWAInteraction) that the
 	/// administration site calls: each member hands the call to the engine (EngineBase.Current), its data manager, licence,
 	/// logs, user groups and the plug-ins the service loaded, as GetUserList and SetUserList do.
 	/// </summary>

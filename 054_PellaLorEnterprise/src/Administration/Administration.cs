@@ -14,7 +14,7 @@ namespace PellaLor.Enterprise.Administration
     /// <summary>
     /// Reads mailbox users from the engine's user directory into a UserListEx and writes changed
     /// protection settings back to it.
-    /// (issue 18) The engine's administration object that the service publishes over remoting at
+    /// The engine's administration object that the service publishes over remoting at
     /// tcp://&lt;machine&gt;:&lt;engine port&gt;/PellaLor/Administration for the administration site (045 AdminInterface):
     /// each call goes to the engine, its data manager, licence, filters and plug-ins (Administration.Interaction.cs).
     /// </summary>

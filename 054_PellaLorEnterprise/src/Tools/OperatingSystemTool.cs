@@ -23,7 +23,7 @@ namespace PellaLor.Enterprise.Tools
         Windows2003,
         WindowsVista,
         Windows2008,
-        // (issue 18) the name the older administration site (045 AdminInterface) gives the first of the Vista generation
+        // the name the older administration site (045 AdminInterface) gives the first of the Vista generation
         WinVistaOrHigher = WindowsVista
     }
     #endregion

@@ -4,7 +4,7 @@ using System.Web;
 namespace PellaLor.Enterprise.Web.Controls
 {
 	/// <summary>
-	/// (issue 18) The handler factory of the Ajax calls of the older pages (PellaLor_Ajax.axd?PellaLor_Ajax=Administration), mapped in web.config beside PellaLor.axd; a subclass creates the
+	/// The handler factory of the Ajax calls of the older pages (PellaLor_Ajax.axd?PellaLor_Ajax=Administration), mapped in web.config beside PellaLor.axd; a subclass creates the
 	/// handlers it knows and hands the rest to this base.
 	/// </summary>
 	public class AjaxHandlerFactory : GenericHTTPHandlerFactory

@@ -56,7 +56,7 @@ namespace PellaLor.Enterprise.Web.Controls
             MethodInfo mapping = httpHandlersSection.GetType().GetMethod("FindMapping", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
             if (mapping == null)
             {
-                // (issue 18) Mono's section has no FindMapping: its public list of handlers is looked through
+                // Mono's section has no FindMapping: its public list of handlers is looked through
                 foreach (System.Web.Configuration.HttpHandlerAction action in ((System.Web.Configuration.HttpHandlersSection)httpHandlersSection).Handlers)
                     if (action.Path == HandlerName && (action.Verb == "*" || Array.IndexOf(action.Verb.Split(','), "GET") != -1))
                         return true;

@@ -26,7 +26,7 @@ namespace PellaLor.Enterprise.Web.Controls
 			if (Page == null || this.Content == null)
 				return;
 
-			// (issue 18) without line pragmas, which Mono's compiler refuses for markup that has no file
+			// without line pragmas, which Mono's compiler refuses for markup that has no file
 			Control ctl = Page.ParseControl("<%@ Control Language=\"C#\" LinePragmas=\"false\" %>" + this.Content);
 			Controls.Clear();
 			Controls.Add(ctl);

@@ -5,7 +5,7 @@ namespace PellaLor.Enterprise.ConnectivityTest.LicenseTest {
     
     /// <summary>
     /// The client of the licence server's connection service (Licencing.asmx) that the connectivity test signs in to with
-    /// the test account; written from its caller, RunLicenseTest.
+    /// the test account (RunLicenseTest).
     /// </summary>
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]

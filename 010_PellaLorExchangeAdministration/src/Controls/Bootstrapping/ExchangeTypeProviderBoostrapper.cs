@@ -63,7 +63,7 @@ namespace PellaLor.Exchange.Administration.Controls.Bootstrapping
         }
 
         /// <summary>
-        /// (issue 15) Gets the user types the usergroups may take: the Exchange edition disallows none.
+        /// Gets the user types the usergroups may take: the Exchange edition disallows none.
         /// </summary>
         /// <returns>Every user type.</returns>
         protected override UserTypeEnum[] GetAvailableUserTypes()

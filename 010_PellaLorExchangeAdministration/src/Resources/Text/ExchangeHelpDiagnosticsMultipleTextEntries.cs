@@ -1,7 +1,7 @@
 namespace PellaLor.Exchange.Administration.Resources.Text
 {
 	/// <summary>
-	/// (issue 15) The names the older diagnostics page (pageHelpDiagnostics) gives the texts of
+	/// The names the older diagnostics page (pageHelpDiagnostics) gives the texts of
 	/// <see cref="ExchangeHelpDiagnosticsTextResources"/> it reads as lists.
 	/// </summary>
 	internal enum ExchangeHelpDiagnosticsMultipleTextEntries

@@ -164,7 +164,7 @@ namespace PellaLor.Common.Policy.PolicyAction
     }
 
     /// <summary>
-    /// (issue 15) The plug-in group of the action (its PolicyPluginGroupGuid), which the engine gives the provider it
+    /// The plug-in group of the action (its PolicyPluginGroupGuid), which the engine gives the provider it
     /// sends the administration (InstallationDetails): 010's older advanced page lists each group once.
     /// </summary>
     public Guid PolicyPluginGroupGuid

@@ -405,8 +405,8 @@ namespace PellaLor.Enterprise.Platform.MicrosoftUpdate
         }
 
         /// <summary>
-        /// Release an object of the agent. Where the agent is no COM server (Mono has no COM; the stand-in of
-        /// stubs/WUApiLib answers with plain objects) there is no COM reference to release.
+        /// Release an object of the agent. Where the agent answers with plain objects rather than COM objects there is
+        /// no COM reference to release.
         /// </summary>
         private static void ReleaseComObject(object agentObject)
         {

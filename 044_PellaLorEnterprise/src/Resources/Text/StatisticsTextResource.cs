@@ -486,7 +486,7 @@ namespace PellaLor.Enterprise.Resources.Text
       }
     }
 
-    // (issue 15) the name 045's WebForms mailbox dialog gives the caption of its graph of a mailbox's mails over time
+    // the name 045's WebForms mailbox dialog gives the caption of its graph of a mailbox's mails over time
     public const int NoGenericText = TextIDNumberOfProcessedEmailsOverTime;
   }
 }

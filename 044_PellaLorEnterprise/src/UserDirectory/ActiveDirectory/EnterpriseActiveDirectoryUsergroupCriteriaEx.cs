@@ -361,7 +361,7 @@ namespace PellaLor.Enterprise.UserDirectory.ActiveDirectory
 			UserInOneOf = EndsWith,
 			// and the Exchange edition's upgrade (058 RunOnce): a user in the subtree of the unit
 			Subtree = EndsWith,
-			// (issue 15) and 045's WebForms usergroup dialog: every user of the domains (in the subtree of a domain's root),
+			// and 045's WebForms usergroup dialog: every user of the domains (in the subtree of a domain's root),
 			// and the users of the organizational units chosen in its tree
 			FullDomain = EndsWith,
 			ContainerBased = Equals

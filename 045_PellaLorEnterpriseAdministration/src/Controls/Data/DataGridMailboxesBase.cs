@@ -45,7 +45,7 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
 			IntelligentRoutingCount,
 			WildcardAddressCount,
 			CatchAllCount,
-			// (issue 15) the names the Exchange edition's extended SMTP filtering grids and administration (058) give the
+			// the names the Exchange edition's extended SMTP filtering grids and administration (058) give the
 			// columns above
 			Selector = ChooseUserCheckbox,
 			SelectCheck = ChooseUserCheckbox,
@@ -74,11 +74,11 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
 			Search,
 			MultipleSelect,
 			CatchAll,
-			// (issue 15) the name the choose-mailbox grid gives the grid of one mailbox to pick (a radio button a row)
+			// the name the choose-mailbox grid gives the grid of one mailbox to pick (a radio button a row)
 			DataGridSelectMailbox = Search,
 			// and the grid of the mailboxes whose policy changes (a check box a row)
 			ChangeMultipleUsersPolicy = MultipleSelect,
-			// (issue 15) and the grid of the mailboxes intelligent routing may route to (058, a check box a row)
+			// and the grid of the mailboxes intelligent routing may route to (058, a check box a row)
 			IntelligentRoutingChooseUsers = MultipleSelect
 		}
 		/// <summary>
@@ -984,7 +984,7 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
 		}
 
 		/// <summary>
-		/// (issue 15) The names the Exchange edition's grid of the wildcard addresses (058) gives the columns of a mailbox's
+		/// The names the Exchange edition's grid of the wildcard addresses (058) gives the columns of a mailbox's
 		/// wildcard addresses, its configure button and its delete button.
 		/// </summary>
 		protected const ColumnTypeEnum ColumnTypeWildcardAddresses = ColumnTypeEnum.WildcardAddresses;

@@ -7,7 +7,7 @@ using PellaLor.Enterprise.Data;
 namespace PellaLor.Enterprise.Administration.Controls.Statistics
 {
 	/// <summary>
-	/// (issue 18) Draws the statistics graph of the older site's pages (GraphImageStreamer): the processed and blocked mails
+	/// Draws the statistics graph of the older site's pages (GraphImageStreamer): the processed and blocked mails
 	/// of each day from start to end, summed over the filters of the statistics' StatisticsData rows, as bars.
 	/// </summary>
 	public static class GraphBitmap

@@ -1,7 +1,7 @@
 namespace PellaLor.Enterprise.Administration.Resources.Text
 {
     /// <summary>
-    /// (issue 15) The names the WebForms usergroup dialog (ModalDialogConfigureUsergroup) gives the texts of the
+    /// The names the WebForms usergroup dialog (ModalDialogConfigureUsergroup) gives the texts of the
     /// configure-usergroup section: its ids in <see cref="EnterpriseConfigureUsergroupTextResources"/>, read with the text
     /// id first.
     /// </summary>

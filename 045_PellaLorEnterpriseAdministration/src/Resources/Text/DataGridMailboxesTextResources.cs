@@ -30,11 +30,11 @@ namespace PellaLor.Enterprise.Administration.Resources.Text {
             return TextResource.GetText(languageID, TEXT_SECTION, textID, TEXT[textID]);
         }
 
-        // (issue 15) the names the WebForms mailbox grids (DataGridMailboxesBase) give the captions
+        // the names the WebForms mailbox grids (DataGridMailboxesBase) give the captions
         public const Int32 Username = TextIDUsername;
         public const Int32 FullnameDisplayName = TextIDFullName;
         public const Int32 MailboxAddresses = TextIDEmailAddresses;
-        // (issue 15) and the names the Exchange edition's extended SMTP filtering grid and dialog (058) give them
+        // and the names the Exchange edition's extended SMTP filtering grid and dialog (058) give them
         public const Int32 DataGridEmailAddresses = TextIDEmailAddresses;
         public static class TextID {
             public const Int32 DisplayNameTitle = TextIDFullName;

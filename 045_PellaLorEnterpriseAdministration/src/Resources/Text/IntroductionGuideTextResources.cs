@@ -51,10 +51,10 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
         public const int TextIDEmailNotification = 15;
         public const int TextIDEnd = 16;
         public const int TextIDStartPage = 17;
-        // (issue 15) the names the WebForms mailbox dialog gives its guide's name and the page the guide starts on
+        // the names the WebForms mailbox dialog gives its guide's name and the page the guide starts on
         public const int GuideBasicTour = TextIDGuideName;
         public const int GuideBasicTourHowToMake1 = TextIDStartPage;
-        // (issue 15) and the names 010's WebForms mailboxes page gives the guide's texts on its page
+        // and the names 010's WebForms mailboxes page gives the guide's texts on its page
         public const int GuideTitle = TextIDGuideName;
         public const int GuideDescription_Mailboxes = TextIDStartPage;
         public const int Exchange_Mailboxes_InGlobal_ToBeContinued = TextIDWelcomeOnMailboxPage;

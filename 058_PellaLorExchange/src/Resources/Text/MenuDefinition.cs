@@ -1,7 +1,7 @@
 namespace PellaLor.Exchange.Resources.Text
 {
 	/// <summary>
-	/// (issue 15) The names 010's older diagnostics page gives the entries of the menu's texts
+	/// The names 010's older diagnostics page gives the entries of the menu's texts
 	/// (<see cref="MenuDefinitionTextResources"/>).
 	/// </summary>
 	public enum MenuDefinition

@@ -19,7 +19,7 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		NonInteractiveUser = 0x02,
 
 		/// <summary>
-		/// (issue 15) The name 045's WebForms mailbox dialog gives <see cref="NonInteractiveUser"/> (its first security
+		/// The name 045's WebForms mailbox dialog gives <see cref="NonInteractiveUser"/> (its first security
 		/// choice: a user who does not log in)
 		/// </summary>
 		NonInteractive = NonInteractiveUser,

@@ -4,7 +4,7 @@ using System.IO.Compression;
 namespace PellaLor.Enterprise.Tools.IO.Zip
 {
 	/// <summary>
-	/// (issue 18) Compresses and decompresses a block of bytes in memory (gzip); the older administration pages keep their
+	/// Compresses and decompresses a block of bytes in memory (gzip); the older administration pages keep their
 	/// view state compressed with it (045 BasePage).
 	/// </summary>
 	public static class MemoryZip

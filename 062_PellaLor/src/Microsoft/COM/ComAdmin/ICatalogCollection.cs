@@ -18,7 +18,7 @@ namespace Microsoft.COM.ComAdmin
         [DispId(-4), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), TypeLibFunc((short)(1))][return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalType="System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler")]
         new System.Collections.IEnumerator GetEnumerator();
         /// <summary>
-        /// (issue 15) the item at an index and the number of items, next in the interface's order, which 058's
+        /// the item at an index and the number of items, next in the interface's order, which 058's
         /// ComPlusHelper reads.
         /// </summary>
         [DispId(1)]

@@ -143,7 +143,7 @@ namespace Microsoft.COM.ComAdmin {
         [System.Runtime.InteropServices.TypeLibFunc(((short)(0x0001)))]
         public virtual extern System.Collections.IEnumerator GetEnumerator() ;
 
-        // (issue 15) the item at an index and the number of items (ICatalogCollection)
+        // the item at an index and the number of items (ICatalogCollection)
         [System.Runtime.InteropServices.DispId(1)]
         public virtual extern object this[int lIndex] {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
@@ -198,7 +198,7 @@ namespace Microsoft.COM.ComAdmin {
     [System.Runtime.InteropServices.TypeLibType(((short)(2)))]
     public class COMAdminCatalogObjectClass : COMAdminCatalogObject, ICatalogObject {
 
-        // (issue 15) a property's value by its name, the object's key and name (ICatalogObject)
+        // a property's value by its name, the object's key and name (ICatalogObject)
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         [System.Runtime.InteropServices.DispId(0)]
         public virtual extern object get_Value([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] [System.Runtime.InteropServices.In()] string bstrPropName) ;

@@ -151,7 +151,7 @@ namespace PellaLor.Common.Resources.Text
             public const int SearchText = Search;
             public const int SavePhrase = Save;
             public const int CancelPhrase = Cancel;
-            // (issue 15) the name the Exchange edition's catch-all grid (058) gives it
+            // the name the Exchange edition's catch-all grid (058) gives it
             public const int Delete = CommonPhrases.Delete;
         }
 

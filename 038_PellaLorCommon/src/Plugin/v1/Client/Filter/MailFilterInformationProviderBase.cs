@@ -213,7 +213,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         #endregion
 
         /// <summary>
-        /// (issue 15) The filter's name in a language, as 045's statistics graph asks for it (GraphImageStreamer): its title,
+        /// The filter's name in a language, as 045's statistics graph asks for it (GraphImageStreamer): its title,
         /// the name of the language's culture and the encoding of the text; false when the filter has no title in it.
         /// </summary>
         public bool GetFilterName(int languageID, out string name, out string culture, out string encoding)
@@ -232,7 +232,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         }
 
         /// <summary>
-        /// (issue 15) The plug-in group of the filter (its PolicyPluginGroupGuid), which the engine gives the provider it
+        /// The plug-in group of the filter (its PolicyPluginGroupGuid), which the engine gives the provider it
         /// sends the administration (InstallationDetails): 010's older advanced page lists each group once.
         /// </summary>
         public Guid PolicyPluginGroupGuid

@@ -13,7 +13,7 @@ using PellaLor.Common.Plugin.v1.Client.Web.Controls;
 
 using PellaLor.Exchange.Platform.Exchange.Server.Operations;
 using PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.Web.Controls.Data;
-// (issue 15) the action of the module GUID that the page control calls, built in place of the older copy that shares it
+// the action of the module GUID that the page control calls, rather than the older copy that shares it
 using MoveToFolderPolicyAction = PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.Inbound.MoveToFolderPolicyAction;
 
 namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.Web

@@ -19,7 +19,7 @@ using PellaLor.Common.IO;
 using PellaLor.Common.Datatypes;
 
 using PellaLor.SMTP.Data;
-// The SQLite provider of the build (the System.Data.SQLite stand-in over Mono.Data.Sqlite), whose connections BasicDataProvider creates
+// The SQLite types of System.Data.SQLite, whose connections BasicDataProvider creates
 using SqliteCommand = System.Data.SQLite.SQLiteCommand;
 using SqliteDataReader = System.Data.SQLite.SQLiteDataReader;
 using SqliteParameter = System.Data.SQLite.SQLiteParameter;

@@ -3,7 +3,7 @@ using System.Web;
 namespace PellaLor.Common.Plugin.v1.Client.Web.HttpHandler
 {
     /// <summary>
-    /// (issue 15) Base of a plug-in's HTTP handler: the administration's handler factory hands it the connection to the
+    /// Base of a plug-in's HTTP handler: the administration's handler factory hands it the connection to the
     /// service's plug-ins (RemotingHandle) before it serves the request (010's ExchangeHandlerFactory).
     /// </summary>
     public abstract class BasePluginHttpHandler : IHttpHandler

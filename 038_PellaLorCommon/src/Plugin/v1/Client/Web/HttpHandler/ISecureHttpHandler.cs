@@ -3,7 +3,7 @@ using System.Web;
 namespace PellaLor.Common.Plugin.v1.Client.Web.HttpHandler
 {
     /// <summary>
-    /// (issue 15) A handler that serves signed-in users only: the administration's handler factory sends a request that is
+    /// A handler that serves signed-in users only: the administration's handler factory sends a request that is
     /// not authenticated to the login page instead (010's ExchangeHandlerFactory).
     /// </summary>
     public interface ISecureHttpHandler : IHttpHandler

@@ -40,7 +40,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Web.HttpHandler
         private readonly string _pluginPageContainerUrl;
 
         /// <summary>
-        /// (issue 15) The handler of the plug-in page requests that an administration's handler factory serves
+        /// The handler of the plug-in page requests that an administration's handler factory serves
         /// ("Pluginv1PluginPageControlHandler"): it sends them to its page container, which shows the page control.
         /// </summary>
         public PluginPageControlHttpHandler(string pluginPageContainerUrl)

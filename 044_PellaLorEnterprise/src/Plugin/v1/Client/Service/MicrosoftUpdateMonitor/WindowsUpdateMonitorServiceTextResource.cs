@@ -94,7 +94,7 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor
 					text = "The following updates are available";
 					break;
 				case TextIDLastSynchronization:
-					// (issue 15) the diagnostics page's time of the last check, in the server's time
+					// the diagnostics page's time of the last check, in the server's time
 					text = "Last checked: {0}";
 					break;
 				default:
@@ -131,7 +131,7 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor
 		#endregion Public Constructors
 
 		/// <summary>
-		/// (issue 15) The time of the last check for Windows updates (010's older diagnostics page).
+		/// The time of the last check for Windows updates (010's older diagnostics page).
 		/// </summary>
 		internal const int TextIDLastSynchronization = 16;
 	}

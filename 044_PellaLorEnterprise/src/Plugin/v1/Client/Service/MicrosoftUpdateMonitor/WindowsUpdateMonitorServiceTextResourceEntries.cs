@@ -1,7 +1,7 @@
 namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor
 {
 	/// <summary>
-	/// (issue 15) The names 010's older diagnostics page gives the texts of <see cref="WindowsUpdateMonitorServiceTextResource"/>.
+	/// The names 010's older diagnostics page gives the texts of <see cref="WindowsUpdateMonitorServiceTextResource"/>.
 	/// </summary>
 	public enum WindowsUpdateMonitorServiceTextResourceEntries
 	{

@@ -18,7 +18,7 @@ using PellaLor.Enterprise.Administration.Resources.Text;
 using System.Web.Services;
 using System.Web;
 using PellaLor.Common.Policy;
-// (issue 15) the fullest copy of the service's texts (the derived texts it names), which the entry dialogs beside it use too
+// the fullest copy of the service's texts (the derived texts it names), which the entry dialogs beside it use too
 using ExtendedSMTPFilteringTextResource = PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.ExtendedSMTPFilteringTextResource;
 
 namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFiltering.Web

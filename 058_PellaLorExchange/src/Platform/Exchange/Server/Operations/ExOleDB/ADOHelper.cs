@@ -25,7 +25,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
     #region object cleanups
 
     /// <summary>
-    /// Releases the COM reference of an ADO object; the ADO stand-in's objects (Linux) are managed ones, which hold none.
+    /// Releases the COM reference of an ADO object; an ADO object that is a managed one holds none.
     /// </summary>
     private static void ReleaseComObject(object adoObject)
     {

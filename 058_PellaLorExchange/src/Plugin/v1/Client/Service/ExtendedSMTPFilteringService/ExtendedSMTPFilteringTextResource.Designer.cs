@@ -67,7 +67,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
 		internal const int TextIDAddNewWildcardAddressMailbox = Int32.MaxValue - 1;
 		internal const int TextIDWildcardAddressEnableHeader = Int32.MaxValue - 2;
 
-		// (issue 15) the names the service's WebForms administration (its wildcard address dialog and statistics grid) gives
+		// the names the service's WebForms administration (its wildcard address dialog and statistics grid) gives
 		// the texts above
 		internal const int ESpamAdminMailboxConfigTitel = TextIDConfigureWildcardAddress;
 		internal const int ESpamAdminMultipleMailboxConfigTitel = TextIDTabAreas;
@@ -572,7 +572,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
 			return (TextResource.GetMultipleEntryText(languageID, TEXT_SECTION, textID, TEXT[textID], splitter));
 		}
 
-		/// <summary>(issue 15) The name 010's WebForms mailboxes page gives the names of the service's tabs.</summary>
+		/// <summary>The name 010's WebForms mailboxes page gives the names of the service's tabs.</summary>
 		internal const int TabNames = TextIDTabAreas;
 	}
 }

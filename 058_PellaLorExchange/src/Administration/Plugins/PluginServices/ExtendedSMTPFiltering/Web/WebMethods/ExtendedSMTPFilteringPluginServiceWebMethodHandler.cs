@@ -11,7 +11,7 @@ using PellaLor.Enterprise.Administration.WebMethods;
 using PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFiltering.Web.JSON;
 using PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringService;
 using CatchAllGridDataRequest=PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFiltering.Web.JSON.CatchAllGridDataRequest;
-// (issue 15) the request of the dynamic addressing grid, under the name the handler gives it
+// the request of the dynamic addressing grid, under the name the handler gives it
 using ExtendedSMTPFilteringDynamicAddressingGridDataRequest=PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFiltering.Web.JSON.DynamicAddressingGridDataRequest;
 using PellaLor.Common.Web.Administration;
 

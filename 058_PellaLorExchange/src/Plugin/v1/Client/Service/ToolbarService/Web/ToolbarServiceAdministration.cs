@@ -14,7 +14,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Web
 	using PellaLor.Common.Resources.Text;
 	using PellaLor.Common.Web.Controls;
 	using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Web.ModalDialog;
-	// (issue 15) the handler that streams the logo the control put in the cache, under the name the control gives it
+	// the handler that streams the logo the control put in the cache, under the name the control gives it
 	using ToolbarServiceClientHandler = ToolbarServiceAdministrationLogoStreamer;
 
 

@@ -8,7 +8,7 @@ using PellaLor.Enterprise.UserDirectory;
 using PellaLor.Enterprise.Administration.Controls.Data;
 using System.Web.UI.WebControls;
 using System.Web.UI;
-// (issue 15) the group of the shared phrases the grid names
+// the group of the shared phrases the grid names
 using CommonPhraseEnum = PellaLor.Common.Resources.Text.CommonPhrases.CommonPhraseEnum;
 
 namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringService.Web.Controls.Data

@@ -9,7 +9,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.
     ExtendedSMTPFilteringService.Web.Controls.Statistics
 {
 	/// <summary>
-	/// (issue 15) Serves the extended SMTP filtering statistics graph that a graph context's URL names
+	/// Serves the extended SMTP filtering statistics graph that a graph context's URL names
 	/// (ExtendedSMTPFilteringGraphContext.BuildGraphUrl): the statistics the administration control put
 	/// into the cache under the context's cache id, drawn by ExtendedSMTPFilteringGraphBitmap.
 	/// </summary>
