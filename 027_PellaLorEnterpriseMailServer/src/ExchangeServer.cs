@@ -80,25 +80,6 @@ namespace PellaLor.Enterprise.MailServer
 		/// <summary>
 		/// Constructor
 		/// </summary>
-		/// <summary>The installed Exchange server's configuration (ServerConfiguration), as the system diagnostics log it.</summary>
-		public static void GetServerConfiguration(out string directoryServer, out string fullVersion, out int version, out string machineName, out bool isBackendServer, out string[] storageGroups, out string distinguishedName, out string installPath)
-		{
-			directoryServer = ServerConfiguration.DirectoryServer;
-			fullVersion = ServerConfiguration.FullVersion;
-			version = ServerConfiguration.Version;
-			machineName = ServerConfiguration.MachineName;
-			isBackendServer = ServerConfiguration.IsBackendServer;
-			storageGroups = ServerConfiguration.StorageGroups;
-			distinguishedName = ServerConfiguration.DistinguishedName;
-			installPath = ServerConfiguration.InstallPath;
-		}
-
-		/// <summary>The event sink registrations on this server that look like the product's but are none of its own.</summary>
-		public StringCollection CheckGhostRegistrations()
-		{
-			return new SinkRegistration(System.Environment.MachineName, false).GhostRegistrations;
-		}
-
 		public ExchangeServer() : base()
 		{
 			// setup thread pool exception handler
@@ -125,6 +106,25 @@ namespace PellaLor.Enterprise.MailServer
 			ADOObjectPool.Current.Dispose();
 		}
 		#endregion
+
+		/// <summary>The installed Exchange server's configuration (ServerConfiguration), as the system diagnostics log it.</summary>
+		public static void GetServerConfiguration(out string directoryServer, out string fullVersion, out int version, out string machineName, out bool isBackendServer, out string[] storageGroups, out string distinguishedName, out string installPath)
+		{
+			directoryServer = ServerConfiguration.DirectoryServer;
+			fullVersion = ServerConfiguration.FullVersion;
+			version = ServerConfiguration.Version;
+			machineName = ServerConfiguration.MachineName;
+			isBackendServer = ServerConfiguration.IsBackendServer;
+			storageGroups = ServerConfiguration.StorageGroups;
+			distinguishedName = ServerConfiguration.DistinguishedName;
+			installPath = ServerConfiguration.InstallPath;
+		}
+
+		/// <summary>The event sink registrations on this server that look like the product's but are none of its own.</summary>
+		public StringCollection CheckGhostRegistrations()
+		{
+			return new SinkRegistration(System.Environment.MachineName, false).GhostRegistrations;
+		}
 
 		#region overrides
 

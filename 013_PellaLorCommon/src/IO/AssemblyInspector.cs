@@ -168,9 +168,6 @@ namespace PellaLor.Common.IO
 
         #region GetType
         /// <summary>
-        /// Gets a type of an assembly file by its full name; null when the assembly holds no such type.
-        /// </summary>
-        /// <summary>
         /// Gets a type of a loaded assembly by its full name; null when the assembly holds no such type.
         /// </summary>
         public static Type GetType(string pFullyQualifiedTypeName, Assembly assembly)
@@ -178,6 +175,9 @@ namespace PellaLor.Common.IO
             return assembly == null ? null : assembly.GetType(pFullyQualifiedTypeName, false);
         }
 
+        /// <summary>
+        /// Gets a type of an assembly file by its full name; null when the assembly holds no such type.
+        /// </summary>
         public static Type GetType(string pFullyQualifiedTypeName, string pFilename)
         {
             Assembly a = AssemblyLoader.GetAssembly(pFilename, true);

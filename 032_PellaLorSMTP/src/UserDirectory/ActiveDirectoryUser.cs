@@ -50,15 +50,15 @@ namespace PellaLor.SMTP.UserDirectory
         /// </summary>
         /// <param name="info">The serialization info.</param>
         /// <param name="context">The serialization context.</param>
+        internal ActiveDirectoryUser(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+
         /// <summary>
         /// An empty user, which the store fills (Populate) when it reads the user.
         /// </summary>
         public ActiveDirectoryUser()
-        {
-        }
-
-        internal ActiveDirectoryUser(SerializationInfo info, StreamingContext context)
-            : base(info, context)
         {
         }
 

@@ -32,6 +32,11 @@ namespace PellaLor.Common.Datatypes
         /// </summary>
         /// <param name="value">The entry.</param>
         /// <returns>True if the entry holds '*' or '?'.</returns>
+        public static bool HasWildCard(string value)
+        {
+            return value != null && value.IndexOfAny(new char[] { '*', '?' }) != -1;
+        }
+
         /// <summary>
         /// A copy of the list (the entries are strings, so the copy shares none of the list's state).
         /// </summary>
@@ -40,11 +45,6 @@ namespace PellaLor.Common.Datatypes
             WildcardList clone = new WildcardList(Count);
             clone.AddRange(this);
             return clone;
-        }
-
-        public static bool HasWildCard(string value)
-        {
-            return value != null && value.IndexOfAny(new char[] { '*', '?' }) != -1;
         }
 
         /// <summary>

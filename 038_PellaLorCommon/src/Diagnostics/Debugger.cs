@@ -10,14 +10,6 @@ namespace PellaLor.Common.Diagnostics
         /// Calls and their argument evaluation are dropped when DEBUG is undefined; the bodies do
         /// nothing.
         /// </summary>
-        /// <summary>
-        /// Whether the value is the default of its type (null for a reference).
-        /// </summary>
-        public static bool IsObjectDefault<T>(T value)
-        {
-            return System.Collections.Generic.EqualityComparer<T>.Default.Equals(value, default(T));
-        }
-
         [Conditional("DEBUG")]
         public static void Launch()
         {
@@ -31,6 +23,14 @@ namespace PellaLor.Common.Diagnostics
         [Conditional("DEBUG")]
         public static void DebugConsoleWrite(string str)
         {
+        }
+
+        /// <summary>
+        /// Whether the value is the default of its type (null for a reference).
+        /// </summary>
+        public static bool IsObjectDefault<T>(T value)
+        {
+            return System.Collections.Generic.EqualityComparer<T>.Default.Equals(value, default(T));
         }
     }
 }

@@ -27,9 +27,6 @@ namespace PellaLor.Common.Reflection
     }
 
     /// <summary>
-    /// Returns a handler that calls the method with these parameter types, or null when there is none.
-    /// </summary>
-    /// <summary>
     /// Returns a handler that calls the only method of the given name, or null when there is none.
     /// </summary>
     public static FastInvokeHandler GetMethodInvoker(this Type type, string methodName)
@@ -43,6 +40,9 @@ namespace PellaLor.Common.Reflection
       return GetInvoker(method);
     }
 
+    /// <summary>
+    /// Returns a handler that calls the method with these parameter types, or null when there is none.
+    /// </summary>
     public static FastInvokeHandler GetMethodInvoker(Type type, string methodName, Type[] parameterTypes)
     {
       MethodInfo method = type.GetMethod(methodName, AllMembers, null, parameterTypes, null);

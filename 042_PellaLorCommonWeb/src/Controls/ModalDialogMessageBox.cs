@@ -13,8 +13,6 @@ namespace PellaLor.Common.Web.Controls
         /// <summary>
         /// Button type is stored in ViewState as a byte enum; OkCancel is value 0 and is the
         /// default when nothing has been stored.
-        /// </summary>
-        /// <summary>
         /// OK is the name the plug-ins' administration controls give <see cref="ButtonTypeEnum.Ok"/>.
         /// </summary>
         public enum ButtonTypeEnum : byte { OkCancel, YesNo, Ok, Cancel, OK = Ok,

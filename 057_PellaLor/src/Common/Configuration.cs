@@ -743,15 +743,6 @@ namespace PellaLor.Common
 		/// The SMTP ports the Exchange edition tries when it sends over explicit TLS (STARTTLS, the submission port) or over
 		/// SSL from the start, after its Exchange server's own port: installation values, 587 and 465 when unset.
 		/// </summary>
-		/// <summary>
-		/// Whether the service manager can start a service delayed after the automatic ones (Windows Vista / 2008 and
-		/// later), as the Exchange edition's installer registers its service.
-		/// </summary>
-		static public bool SupportsServiceDelayedStart
-		{
-			get { return Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6; }
-		}
-
 		static public int DefaultTlsSocketPort
 		{
 			get { return Convert.ToInt32(GetInstallationValue("DefaultTlsSocketPort", 587)); }
@@ -760,6 +751,15 @@ namespace PellaLor.Common
 		static public int DefaultSslSocketPort
 		{
 			get { return Convert.ToInt32(GetInstallationValue("DefaultSslSocketPort", 465)); }
+		}
+
+		/// <summary>
+		/// Whether the service manager can start a service delayed after the automatic ones (Windows Vista / 2008 and
+		/// later), as the Exchange edition's installer registers its service.
+		/// </summary>
+		static public bool SupportsServiceDelayedStart
+		{
+			get { return Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6; }
 		}
 
 		static public UseExplicitTLSEnum UseExplicitTLS
@@ -1019,6 +1019,11 @@ namespace PellaLor.Common
 			/// <param name="pValueName"></param>
 			/// <returns></returns>
 			/// <remarks>wretched side of COM</remarks>
+			public Int32 GetInt32(string pValueName)
+			{
+				return Convert.ToInt32(GetObject(pValueName));
+			}
+
 			/// <summary>
 			/// Reads a value through a handle of its own: under Mono a key's handle loses its values when another handle
 			/// of the same key closes, as the setters of the installation values open and close it.
@@ -1029,11 +1034,6 @@ namespace PellaLor.Common
 				{
 					return key == null ? pDefaultObject : key.GetValue(pValueName, pDefaultObject);
 				}
-			}
-
-			public Int32 GetInt32(string pValueName)
-			{
-				return Convert.ToInt32(GetObject(pValueName));
 			}
 
 			/// <summary>

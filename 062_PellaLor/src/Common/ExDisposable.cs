@@ -52,14 +52,6 @@ namespace PellaLor.Common
 		/// <summary>
         /// A method for the programmer to call when the instance is no longer needed
         /// </summary>
-		/// <summary>
-		/// Whether the object has been disposed.
-		/// </summary>
-		protected bool IsDisposed
-		{
-			get { return _isDisposed; }
-		}
-
 		public virtual void Dispose()
 		{
 			if  ( !_isDisposed )
@@ -70,6 +62,14 @@ namespace PellaLor.Common
 				Dispose(true);
 				GC.SuppressFinalize(this);
 			}
+		}
+
+		/// <summary>
+		/// Whether the object has been disposed.
+		/// </summary>
+		protected bool IsDisposed
+		{
+			get { return _isDisposed; }
 		}
     }
 

@@ -42,9 +42,6 @@ namespace PellaLor.Common
 		}
 
 		/// <summary>
-		/// True when both arrays hold the same bytes (or both are null).
-		/// </summary>
-		/// <summary>
 		/// True when the two ranges (count bytes each, from the given offsets) hold the same bytes; false when either
 		/// range runs past its array.
 		/// </summary>
@@ -61,6 +58,9 @@ namespace PellaLor.Common
 			return true;
 		}
 
+		/// <summary>
+		/// True when both arrays hold the same bytes (or both are null).
+		/// </summary>
 		public static bool ByteArrayCompare(byte[] a1, byte[] a2)
 		{
 			if (a1 == null || a2 == null)

@@ -294,6 +294,8 @@ namespace PellaLor.Common
     /// <summary>  
     /// Gets 5
     /// </summary>   
+    public static readonly int PartnerID;                                                   // 5, 
+
     /// <summary>
     /// Default value for maximum size of SMTP message communicated by the client
     /// as part of the extended SMTP handshake protocol (200 MiB unless the partner file says otherwise)
@@ -303,7 +305,6 @@ namespace PellaLor.Common
     /// Gets the default maximum SMTP message size (the name the SMTP connectors of 017 read).
     /// </summary>
     public static int DefaultMaxSMTPMessageSize { get { return _defaultMaxSMTPMessageSize; } }
-    public static readonly int PartnerID;                                                   // 5, 
 
     /// <summary>
     /// Gets "PellaLor Exchange Module Administration".

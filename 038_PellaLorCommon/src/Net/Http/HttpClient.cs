@@ -38,23 +38,6 @@ namespace PellaLor.Common.Net.Http
 		/// Downloads an address into a stream, which is written from its current position.
 		/// </summary>
 		/// <returns>True when the server answered with success and the body was copied.</returns>
-		/// <summary>
-		/// Downloads an address into a file (written anew); false when the download failed, and the file is then removed.
-		/// </summary>
-		public bool DownloadFile(string url, string filePath)
-		{
-			bool downloaded;
-			using (FileStream output = new FileStream(filePath, FileMode.Create, FileAccess.Write))
-			{
-				downloaded = DownloadFile(url, output);
-			}
-			if (!downloaded)
-			{
-				File.Delete(filePath);
-			}
-			return downloaded;
-		}
-
 		public bool DownloadFile(string url, Stream output)
 		{
 			if (_disposed)
@@ -95,6 +78,23 @@ namespace PellaLor.Common.Net.Http
 			{
 				return false;
 			}
+		}
+
+		/// <summary>
+		/// Downloads an address into a file (written anew); false when the download failed, and the file is then removed.
+		/// </summary>
+		public bool DownloadFile(string url, string filePath)
+		{
+			bool downloaded;
+			using (FileStream output = new FileStream(filePath, FileMode.Create, FileAccess.Write))
+			{
+				downloaded = DownloadFile(url, output);
+			}
+			if (!downloaded)
+			{
+				File.Delete(filePath);
+			}
+			return downloaded;
 		}
 
 		/// <summary>

@@ -130,6 +130,12 @@ namespace PellaLor.Common.Net.Mail
         /// <summary>
         /// With the Explicit security type: turn to TLS when the server offers STARTTLS.
         /// </summary>
+        public bool UseTLSIfAvailable
+        {
+            get { return _useTLSIfAvailable; }
+            set { _useTLSIfAvailable = value; }
+        }
+
         /// <summary>
         /// The account the client logs on with (AUTH PLAIN) when the server offers AUTH after its greeting; none when null.
         /// </summary>
@@ -137,12 +143,6 @@ namespace PellaLor.Common.Net.Mail
         {
             get { return _credentials; }
             set { _credentials = value; }
-        }
-
-        public bool UseTLSIfAvailable
-        {
-            get { return _useTLSIfAvailable; }
-            set { _useTLSIfAvailable = value; }
         }
 
         /// <summary>

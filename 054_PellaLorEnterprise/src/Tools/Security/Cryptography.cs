@@ -94,9 +94,6 @@ namespace PellaLor.Enterprise.Tools.Security
 		}
 
 		/// <summary>
-		/// Encrypts the text with the product's secret key and the salt; Base64.
-		/// </summary>
-		/// <summary>
 		/// The URL with its query encrypted, as the system diagnostics open the administration site with credentials:
 		/// "enc=" the query encrypted with the product's key and a new salt, "&amp;s=" the salt in hex. A URL without a
 		/// query stays as it is.
@@ -117,6 +114,9 @@ namespace PellaLor.Enterprise.Tools.Security
 			return url.Substring(0, pos + 1) + "enc=" + System.Uri.EscapeDataString(SymmetricEncryptStringSF(url.Substring(pos + 1), salt)) + "&s=" + hexSalt;
 		}
 
+		/// <summary>
+		/// Encrypts the text with the product's secret key and the salt; Base64.
+		/// </summary>
 		public static string SymmetricEncryptStringSF(string data, string salt)
 		{
 			return SymmetricEncryptString(data, new string(SECRET_KEY) + salt, salt);

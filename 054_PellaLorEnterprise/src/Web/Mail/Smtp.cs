@@ -83,11 +83,6 @@ namespace PellaLor.Enterprise.Web.Mail
         /// <summary>
         /// Never throws. Any failure, including an IMail that is not a Mail, comes back as false.
         /// </summary>
-        /// <summary>The sender holds nothing to free; each message's CDO object goes with the mail.</summary>
-        public void Dispose()
-        {
-        }
-
         public bool Send(IMail mail)
         {
             bool flag = true;
@@ -100,6 +95,11 @@ namespace PellaLor.Enterprise.Web.Mail
                 flag = false;
             }
             return flag;
+        }
+
+        /// <summary>The sender holds nothing to free; each message's CDO object goes with the mail.</summary>
+        public void Dispose()
+        {
         }
 
         /// <summary>

@@ -146,9 +146,6 @@ namespace PellaLor.Common.Diagnostics
 		}
 
 		/// <summary>
-		/// The additional values are written below the exception, one key=value line each.
-		/// </summary>
-		/// <summary>
 		/// The additional information of a publish from names and values of the same positions (a name without a value
 		/// gets an empty one).
 		/// </summary>
@@ -162,6 +159,9 @@ namespace PellaLor.Common.Diagnostics
 			return collection;
 		}
 
+		/// <summary>
+		/// The additional values are written below the exception, one key=value line each.
+		/// </summary>
 		public static void Publish(Exception pException, ExceptionLevelEnum logLevel, NameValueCollection additionalInfo)
 		{
 			Instance.PublishInternal(pException, logLevel, additionalInfo, Assembly.GetCallingAssembly().GetName().Name, true);

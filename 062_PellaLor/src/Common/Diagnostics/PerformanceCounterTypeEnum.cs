@@ -67,10 +67,6 @@ namespace PellaLor.Common.Diagnostics
 		#region Methods
 
 		/// <summary>
-		/// Maps a value of the base set to its instance; any other value gets a new instance
-		/// described as "Resolved:" plus the number, which compares equal by value.
-		/// </summary>
-		/// <summary>
 		/// The counter of a value, as the administration hands it over (the SMTP edition's, 032): an edition's own values
 		/// get an instance equal to the edition's by value.
 		/// </summary>
@@ -79,6 +75,10 @@ namespace PellaLor.Common.Diagnostics
 			return ResolveType(value);
 		}
 
+		/// <summary>
+		/// Maps a value of the base set to its instance; any other value gets a new instance
+		/// described as "Resolved:" plus the number, which compares equal by value.
+		/// </summary>
 		protected static PerformanceCounterTypeEnum ResolveType(byte value)
 		{
 			switch (value)

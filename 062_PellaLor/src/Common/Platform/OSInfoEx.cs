@@ -294,14 +294,6 @@ namespace PellaLor.Common.Platform
     /// <summary>
     /// Gets the operating product type.
     /// </summary>
-    /// <summary>
-    /// The name and version of the operating system, as the system gives them.
-    /// </summary>
-    public static string GetOperatingSystemName()
-    {
-      return Environment.OSVersion.VersionString;
-    }
-
     public static string GetOperatingProductType()
     {
       OSVERSIONINFOEX osVersionInfo = OSVersionInfo;
@@ -367,6 +359,14 @@ namespace PellaLor.Common.Platform
       }
 
       return string.Empty;
+    }
+
+    /// <summary>
+    /// The name and version of the operating system, as the system gives them.
+    /// </summary>
+    public static string GetOperatingSystemName()
+    {
+      return Environment.OSVersion.VersionString;
     }
   }
 }

@@ -167,10 +167,6 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
         }
 
         /// <summary>
-        /// Returns a new list of the primary and secondary SMTP addresses of every user of this
-        /// list, in the order of the users.
-        /// </summary>
-        /// <summary>
         /// The SMTP addresses of every user but the one of the unique ID.
         /// </summary>
         public List<string> GetAllSMTPAddressesExceptUniqueID(Guid uniqueID)
@@ -204,6 +200,10 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
             }
         }
 
+        /// <summary>
+        /// Returns a new list of the primary and secondary SMTP addresses of every user of this
+        /// list, in the order of the users.
+        /// </summary>
         public List<string> GetAllSMTPAddresses()
         {
             List<string> result = new List<string>();

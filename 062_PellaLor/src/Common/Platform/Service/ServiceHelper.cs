@@ -431,6 +431,11 @@ namespace PellaLor.Common.Platform.Service
     /// <value>
     /// <c>true</c> if running; otherwise, <c>false</c>.
     /// </value>
+    public static bool IsServiceRunning(string serviceName)
+    {
+      return GetServiceStatus(serviceName) == ServiceControllerStatus.Running;
+    }
+
     /// <summary>
     /// The names of the services that depend on a service (none when it is not installed).
     /// </summary>
@@ -456,11 +461,6 @@ namespace PellaLor.Common.Platform.Service
     {
       if (!IsServiceRunning(serviceName))
         StartService(serviceName);
-    }
-
-    public static bool IsServiceRunning(string serviceName)
-    {
-      return GetServiceStatus(serviceName) == ServiceControllerStatus.Running;
     }
 
     /// <summary>

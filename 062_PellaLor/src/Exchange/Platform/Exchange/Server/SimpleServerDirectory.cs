@@ -19,22 +19,6 @@ namespace PellaLor.Exchange.Platform.Exchange.Server {
         /// and only the older Exchange\Setup key can fill them in. Any exception sets all four back
         /// to int.MinValue.
         /// </summary>
-        /// <summary>
-        /// The folder the installed Exchange server lives in (the setup key's MsiInstallPath, of 2000/2003 the "Services"
-        /// path); null when no Exchange server is installed.
-        /// </summary>
-        public void GetExchangeServerInstallationDirectoryUsingSimpleCheck(out string installationDirectory) {
-            installationDirectory = null;
-            foreach (string setupKey in new[] { @"Software\Microsoft\ExchangeServer\v15\Setup", @"Software\Microsoft\ExchangeServer\v14\Setup", @"Software\Microsoft\Exchange\v8.0\Setup", @"Software\Microsoft\Exchange\Setup" }) {
-                using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(setupKey, false)) {
-                    if (regKey != null) {
-                        installationDirectory = Convert.ToString(regKey.GetValue("MsiInstallPath", regKey.GetValue("Services", null)));
-                        return;
-                    }
-                }
-            }
-        }
-
         public void GetExchangeServerVersionUsingSimpleCheck(out int majorVersion, out int minorVersion, out int buildMajorVersion, out int buildMinorVersion) {
             // -1 means not found
             majorVersion = int.MinValue;
@@ -99,6 +83,22 @@ namespace PellaLor.Exchange.Platform.Exchange.Server {
                 if (regKey != null) {
                     regKey.Close();
                     regKey = null;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The folder the installed Exchange server lives in (the setup key's MsiInstallPath, of 2000/2003 the "Services"
+        /// path); null when no Exchange server is installed.
+        /// </summary>
+        public void GetExchangeServerInstallationDirectoryUsingSimpleCheck(out string installationDirectory) {
+            installationDirectory = null;
+            foreach (string setupKey in new[] { @"Software\Microsoft\ExchangeServer\v15\Setup", @"Software\Microsoft\ExchangeServer\v14\Setup", @"Software\Microsoft\Exchange\v8.0\Setup", @"Software\Microsoft\Exchange\Setup" }) {
+                using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(setupKey, false)) {
+                    if (regKey != null) {
+                        installationDirectory = Convert.ToString(regKey.GetValue("MsiInstallPath", regKey.GetValue("Services", null)));
+                        return;
+                    }
                 }
             }
         }
