@@ -12,7 +12,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
   using PellaLor.SMTP.License;
 
   using PellaLor.SMTP.Administration.Resources.Text;
-using SortableColumn = PellaLor.Common.Web.Controls.SortableColumn;
+  using SortableColumn = PellaLor.Common.Web.Controls.SortableColumn;
 
   public sealed class DataGridProductKeys : PellaLor.Common.Web.Controls.Data.DataGrid
   {

@@ -64,14 +64,14 @@ namespace PellaLor.Common.Plugin.v1
         Local = InternalMail,
         Relay = Outbound,
         Bidirectional = InternalMail,
-		// the names the Exchange edition (058) gives the directions: in, sent out, and every direction
-		IN = Inbound,
-		INBOUND = Inbound,
-		EmailIncoming = Inbound,
-		Send = Outbound,
-		EmailOutgoing = Outbound,
-		AllDirections = InboundOrOutboundOrInternalMail,
-		// the name 045's add policy action control gives the incoming direction (its default)
-		IncomingMail = Inbound
+        // the names the Exchange edition (058) gives the directions: in, sent out, and every direction
+        IN = Inbound,
+        INBOUND = Inbound,
+        EmailIncoming = Inbound,
+        Send = Outbound,
+        EmailOutgoing = Outbound,
+        AllDirections = InboundOrOutboundOrInternalMail,
+        // the name 045's add policy action control gives the incoming direction (its default)
+        IncomingMail = Inbound
     }
 }
