@@ -66,8 +66,11 @@ namespace PellaLor.Tests.EnterpriseService
 				using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(installation.Root, "db/SQLite/sem.dat") + ";Version=3;"))
 				{
 					connection.Open();
-					using (SQLiteCommand command = new SQLiteCommand("SELECT COUNT(DISTINCT filterGUID) FROM Statistic WHERE uniqueID='" + alice.ToString("D") + "' AND processed > 0", connection))
+					using (SQLiteCommand command = new SQLiteCommand("SELECT COUNT(DISTINCT filterGUID) FROM Statistic WHERE uniqueID=@user AND processed > 0", connection))
+					{
+						command.Parameters.Add(new SQLiteParameter("@user", alice.ToString("D")));
 						Assert.True(Convert.ToInt32(command.ExecuteScalar()) >= 1, installation.ExceptionLog);
+					}
 				}
 			}
 		}

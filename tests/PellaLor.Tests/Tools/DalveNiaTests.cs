@@ -31,13 +31,16 @@ namespace PellaLor.Tests.Tools
 			Directory.Delete(_folder, true);
 		}
 
-		private static void Execute(string file, string commandText)
+		private static void Execute(string file, string commandText, params SQLiteParameter[] parameters)
 		{
 			using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + file + ";Version=3;"))
 			{
 				connection.Open();
 				using (SQLiteCommand command = new SQLiteCommand(commandText, connection))
+				{
+					command.Parameters.AddRange(parameters);
 					command.ExecuteNonQuery();
+				}
 			}
 		}
 
@@ -89,12 +92,14 @@ namespace PellaLor.Tests.Tools
 			            "CREATE TABLE Statistic (createtime TEXT, hour INT, uniqueID TEXT, filterGUID TEXT, processed INT, blocked INT, ignored INT, userBlocked INT, userUnBlocked INT, userGroupID INT);" +
 			            "CREATE TABLE UserSetting (uniqueID TEXT, filterGUID TEXT, key TEXT, value TEXT);" +
 			            @"INSERT INTO Configuration VALUES ('UserGroup\-1\Settings', 'defaultlanguage', 1031), ('UserGroup\-1\Settings', 'PostProcessing', 1)," +
-			            @"('UserGroup\-1\Filters\" + SenderFilter + "', 'BlockList', 'spam@example.com');" +
-			            "INSERT INTO User VALUES ('" + OctetUser + "', 'anna', 6, 3);" +
-			            "INSERT INTO EmailAddress VALUES ('anna@example.com', '" + OctetUser + "');" +
+			            "(@filterKey, 'BlockList', 'spam@example.com');" +
+			            "INSERT INTO User VALUES (@user, 'anna', 6, 3);" +
+			            "INSERT INTO EmailAddress VALUES ('anna@example.com', @user);" +
 			            "INSERT INTO Notification VALUES ('anna@example.com', 2), ('nobody@example.com', 1);" +
-			            "INSERT INTO Statistic VALUES ('" + day + "', 13, '" + OctetUser + "', '" + SenderFilter + "', 5, 2, 1, 0, 0, -1);" +
-			            "INSERT INTO UserSetting VALUES ('" + OctetUser + "', '" + SenderFilter + "', 'Level', '3');");
+			            "INSERT INTO Statistic VALUES (@day, 13, @user, @filter, 5, 2, 1, 0, 0, -1);" +
+			            "INSERT INTO UserSetting VALUES (@user, @filter, 'Level', '3');",
+			            new SQLiteParameter("@filterKey", @"UserGroup\-1\Filters\" + SenderFilter), new SQLiteParameter("@filter", SenderFilter),
+			            new SQLiteParameter("@user", OctetUser), new SQLiteParameter("@day", day.ToString()));
 			// the v4 database that the installation made, with the user its directory knows
 			string v4 = Path.Combine(_folder, "v4.dat");
 			CreateV4Database(v4);
