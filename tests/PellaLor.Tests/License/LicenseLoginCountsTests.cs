@@ -1,74 +1,48 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.Net;
-using System.Net.Sockets;
 using System.Xml;
 using PellaLor.Common;
 using PellaLor.Common.License;
+using PellaLor.Common.Threading;
 using Xunit;
 
 namespace PellaLor.Tests.License
 {
 	/// <summary>
-	/// The login system's error and success counts belong to the edition's ValidateProductKeys,
-	/// which escalates over-quota use as the editions do (017, 032, 058): a warning below 20
-	/// validations over the quota, users taken off from 20 to 40, every licence disabled above 40.
+	/// The licence management's login when no licence server answers (LicenseManagement.Login): the licence data in force
+	/// is handed as it is to the edition's ValidateProductKeys, which keeps the login system's error and success counts (the
+	/// base counts nothing), and the login is announced as a validation error while that data holds a licence that is not
+	/// disabled, as a failure for good once it holds none. The editions' escalation over their quota is their own
+	/// (ExchangeLicenseCountsTests).
 	/// </summary>
 	[Collection("Process state")]
 	public class LicenseLoginCountsTests
 	{
-		/// <summary>An edition with a quota of one user and two users in use, counting as 017 does.</summary>
-		private sealed class OverQuotaLicenseManagement : LicenseManagement
+		/// <summary>An edition with one licence in force, which keeps what the login hands its validation.</summary>
+		private sealed class RecordingLicenseManagement : LicenseManagement
 		{
-			private uint _errorCount;
-			private byte _successCount;
+			public readonly List<LicenseDataList> Validated = new List<LicenseDataList>();
+			public bool CountsTouched;
 
-			public int UsersTakenOff;
-
-			public OverQuotaLicenseManagement()
+			public RecordingLicenseManagement()
 			{
 				_licenseDataList = new LicenseDataList();
 				_licenseDataList.Add(new LicenseData());
 			}
 
-			protected override void ValidateProductKeys(LicenseDataList licenseDataList)
+			public LicenseDataList InForce
 			{
-				const int allowedUsers = 1, actualUsers = 2;
-				if (actualUsers > allowedUsers)
-				{
-					uint loginSystemErrorCount = GetLoginSystemErrorCount();
-					loginSystemErrorCount++;
-					if (loginSystemErrorCount < 20)
-					{
-						// a warning only
-					}
-					else if (loginSystemErrorCount > 40)
-					{
-						foreach (LicenseData license in licenseDataList)
-							license.IsDisabled = true;
-					}
-					else
-					{
-						UsersTakenOff += actualUsers - allowedUsers;
-					}
-					SetLoginSystemErrorCount(loginSystemErrorCount);
-				}
-				else
-				{
-					byte loginSystemSuccessCount = GetLoginSystemSuccessCount();
-					loginSystemSuccessCount++;
-					if (loginSystemSuccessCount > 20)
-						DeleteLoginSystemErrorCount();
-					SetLoginSystemSuccessCount(loginSystemSuccessCount);
-				}
+				get { return _licenseDataList; }
 			}
 
-			protected override uint GetLoginSystemErrorCount() { return _errorCount; }
-			protected override void SetLoginSystemErrorCount(uint errorCount) { _errorCount = errorCount; }
-			protected override void DeleteLoginSystemErrorCount() { _errorCount = 0; }
-			protected override void SetLoginSystemSuccessCount(byte successCount) { _successCount = successCount; }
-			protected override byte GetLoginSystemSuccessCount() { return _successCount; }
+			protected override void ValidateProductKeys(LicenseDataList licenseDataList) { Validated.Add(licenseDataList); }
+
+			protected override uint GetLoginSystemErrorCount() { CountsTouched = true; return 0; }
+			protected override void SetLoginSystemErrorCount(uint errorCount) { CountsTouched = true; }
+			protected override void DeleteLoginSystemErrorCount() { CountsTouched = true; }
+			protected override void SetLoginSystemSuccessCount(byte successCount) { CountsTouched = true; }
+			protected override byte GetLoginSystemSuccessCount() { CountsTouched = true; return 0; }
 
 			protected override void SaveLicenseDataList(string name) { }
 			protected override void DisableAllUsers() { }
@@ -90,29 +64,36 @@ namespace PellaLor.Tests.License
 		}
 
 		[Fact]
-		public void AnInstallationOverItsQuotaHasItsUsersTakenOffAtTheTwentiethLoginWithoutAServer()
+		public void ALoginThatNoServerAnswersValidatesTheLicenceDataInForceAndFailsForGoodOnceNoLicenceIsEnabled()
 		{
-			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-			free.Start();
-			int port = ((IPEndPoint)free.LocalEndpoint).Port;
-			free.Stop();
 			NameValueCollection previousSettings = Configuration.AppSettings;
 			Configuration.AppSettings = new NameValueCollection();
-			Configuration.AppSettings["LicenseServerUrl"] = "http://127.0.0.1:" + port + "/login";
+			Configuration.AppSettings["LicenseServerUrl"] = "http://127.0.0.1:" + TestEnvironment.FreePort() + "/login";
+			List<string> announced = new List<string>();
+			EventHandler validationError = delegate { announced.Add("LICENSELOGINVALIDATIONERROR"); };
+			EventHandler permanentFailure = delegate { announced.Add("LICENSELOGINPERMANENTFAILURE"); };
 			try
 			{
-				using (OverQuotaLicenseManagement licenseManagement = new OverQuotaLicenseManagement())
+				using (RecordingLicenseManagement licenseManagement = new RecordingLicenseManagement())
 				{
-					for (int login = 1; login < 20; login++)
-						licenseManagement.Login();
-					Assert.Equal(0, licenseManagement.UsersTakenOff);
+					SolutionEventPool.Current.Subscribe("LICENSELOGINVALIDATIONERROR", validationError);
+					SolutionEventPool.Current.Subscribe("LICENSELOGINPERMANENTFAILURE", permanentFailure);
+					LicenseDataList inForce = licenseManagement.InForce;
 
 					licenseManagement.Login();
-					Assert.Equal(1, licenseManagement.UsersTakenOff);
+					inForce[0].IsDisabled = true;
+					licenseManagement.Login();
+
+					Assert.Equal(new[] { inForce, inForce }, licenseManagement.Validated);
+					Assert.Same(inForce, licenseManagement.InForce);
+					Assert.Equal(new[] { "LICENSELOGINVALIDATIONERROR", "LICENSELOGINPERMANENTFAILURE" }, announced);
+					Assert.False(licenseManagement.CountsTouched);
 				}
 			}
 			finally
 			{
+				SolutionEventPool.Current.Unsubscribe("LICENSELOGINVALIDATIONERROR", validationError);
+				SolutionEventPool.Current.Unsubscribe("LICENSELOGINPERMANENTFAILURE", permanentFailure);
 				Configuration.AppSettings = previousSettings;
 			}
 		}
