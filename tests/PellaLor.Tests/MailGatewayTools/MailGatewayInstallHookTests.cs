@@ -1,4 +1,8 @@
+using System;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace PellaLor.Tests.MailGatewayTools
@@ -17,6 +21,12 @@ namespace PellaLor.Tests.MailGatewayTools
 			{
 				string localServer = Path.Combine(installation.Registry, "ClassesRoot", "clsid", "{12e27b42-17c9-43b9-b143-1ad721de8cc7}", "localserver32", "values.xml");
 				string output;
+				// definitions in place and their updates off: no updater's window to wait for
+				Directory.CreateDirectory(Path.Combine(installation.Root, "Antivirus"));
+				File.WriteAllText(Path.Combine(installation.Root, "Antivirus", "definitions.dat"), "");
+				Directory.CreateDirectory(Path.Combine(installation.Registry, "LocalMachine", "software", "pellalor enterprise", "exchange", "installation"));
+				File.WriteAllText(Path.Combine(installation.Registry, "LocalMachine", "software", "pellalor enterprise", "exchange", "installation", "values.xml"),
+					"<values><value name=\"AntivirusUpdateEnabled\" type=\"int\">0</value></values>");
 
 				Assert.Equal(0, installation.RunApplicationOf("PellaLor.Common.Windows.dll", "OnInstall", out output, "0.0.0.0"));
 				Assert.Contains(Path.Combine(installation.Programs, "QuameZa.exe"), File.ReadAllText(localServer));
@@ -24,6 +34,58 @@ namespace PellaLor.Tests.MailGatewayTools
 				Assert.Equal(0, installation.RunApplicationOf("PellaLor.Common.Windows.dll", "OnUninstall", out output, "before", installation.Root, "4.1.0.0"));
 				Assert.False(File.Exists(localServer));
 			}
+		}
+
+		[Fact]
+		public void OnInstallOfAFreshInstallationRunsTheDefinitionUpdaterOfTheLaunchersX86NameAndGoesOnToItsEnd()
+		{
+			using (GatewayToolsInstallation installation = new GatewayToolsInstallation())
+			{
+				string installationKey = Path.Combine(installation.Registry, "LocalMachine", "software", "pellalor enterprise", "exchange", "installation");
+				Directory.CreateDirectory(installationKey);
+				// a port kept as text, which the processor writes back as a number
+				File.WriteAllText(Path.Combine(installationKey, "values.xml"), "<values><value name=\"IpcTcpPort\" type=\"string\">5002</value></values>");
+
+				Task<int> onInstall = Task.Run(() =>
+				{
+					string output;
+					return installation.RunApplicationOf("PellaLor.Common.Windows.dll", "OnInstall", out output, "0.0.0.0");
+				});
+
+				// The definitions are missing: the updater's window; the antivirus stand-in has no update server, so the window
+				// shows the failure and stays until the user closes it.
+				int updater = 0;
+				for (int wait = 0; wait != 600 && (updater = FindProcess(Path.Combine(installation.Programs, "SFServiceX86.exe"), "AntivirusDefinitionUpdater", "/-isWindowApp")) == 0; wait++)
+					Thread.Sleep(100);
+				Assert.NotEqual(0, updater);
+				Assert.False(onInstall.Wait(1000));
+				Process.GetProcessById(updater).Kill();
+
+				Assert.True(onInstall.Wait(60000));
+				Assert.Equal(0, onInstall.Result);
+				string values = File.ReadAllText(Path.Combine(installationKey, "values.xml"));
+				Assert.Contains("<value name=\"SMTP3220AutoDomain\"\ntype=\"string\">True</value>", values);
+				Assert.Contains("<value name=\"IpcTcpPort\"\ntype=\"int\">5002</value>", values);
+			}
+		}
+
+		/// <summary>The id of a process whose command line holds each of the arguments, 0 when none runs.</summary>
+		private static int FindProcess(params string[] arguments)
+		{
+			foreach (string folder in Directory.GetDirectories("/proc"))
+			{
+				try
+				{
+					string[] commandLine = File.ReadAllText(Path.Combine(folder, "cmdline")).Split('\0');
+					if (Array.TrueForAll(arguments, argument => Array.IndexOf(commandLine, argument) >= 0))
+						return int.Parse(Path.GetFileName(folder));
+				}
+				catch (Exception)
+				{
+					// not a process, or it ended meanwhile
+				}
+			}
+			return 0;
 		}
 	}
 }

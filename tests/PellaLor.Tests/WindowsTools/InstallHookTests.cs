@@ -18,6 +18,9 @@ namespace PellaLor.Tests.WindowsTools
 		{
 			using (ToolsInstallation installation = new ToolsInstallation())
 			{
+				// the Mail Gateway's processor, in the programs too, finds the antivirus definitions in place and starts no updater
+				Directory.CreateDirectory(Path.Combine(installation.Root, "Antivirus"));
+				File.WriteAllText(Path.Combine(installation.Root, "Antivirus", "definitions.dat"), "");
 				Assert.Equal(0, installation.RunApplication("OnInstall", "4.0.0.0"));
 
 				Assert.Equal(new[] { "OnInstall 4.0.0.0", "CreateSolutionServiceExe" }, File.ReadAllLines(Path.Combine(installation.Root, RecordingInstallProcessor.LOG)));
