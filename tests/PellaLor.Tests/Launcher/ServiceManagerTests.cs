@@ -73,6 +73,106 @@ namespace PellaLor.Tests.Launcher
 			Exception error = Assert.Throws<Exception>(() => NConsoler.Run(typeof(ServiceManager), new[] { "Launch", assembly }));
 			Assert.Equal("Could not locate service entry point in " + assembly, error.Message);
 		}
+
+		[Fact]
+		public void RestartServiceStartsTheServiceAgainWithItsOwnEnvironmentAndEndsWhileItRuns()
+		{
+			// The service under mono-service with a variable of its own, which the tool's environment does not have.
+			string lockFile = Path.Combine(Path.GetTempPath(), "idleservice-" + Guid.NewGuid().ToString("N") + ".lock");
+			string mark = Guid.NewGuid().ToString("N");
+			ProcessStartInfo startInfo = new ProcessStartInfo("mono-service", "--no-daemon -n:" + Services.IdleService.NAME + " \"-l:" + lockFile + "\" SFService.exe Launch PellaLor.Tests.dll");
+			startInfo.UseShellExecute = false;
+			startInfo.WorkingDirectory = TestEnvironment.BinPath;
+			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+			startInfo.EnvironmentVariables["IDLE_SERVICE_MARK"] = mark;
+			int firstProcessID = 0, secondProcessID = 0;
+			using (Process.Start(startInfo))
+			{
+				try
+				{
+					for (int wait = 0; wait != 300 && !StopsOnSigterm(firstProcessID = ReadProcessID(lockFile)); wait++)
+						System.Threading.Thread.Sleep(100);
+
+					ProcessStartInfo toolInfo = new ProcessStartInfo("mono", "SFService.exe RestartService " + Services.IdleService.NAME);
+					toolInfo.UseShellExecute = false;
+					toolInfo.RedirectStandardOutput = true;
+					toolInfo.WorkingDirectory = TestEnvironment.BinPath;
+					using (Process tool = Process.Start(toolInfo))
+					{
+						System.Threading.Tasks.Task<string> output = tool.StandardOutput.ReadToEndAsync();
+						Assert.True(output.Wait(60000), "the tool's output did not end while the service ran");
+						Assert.Equal(Services.IdleService.NAME + " has been restarted", output.Result.Trim());
+					}
+
+					for (int wait = 0; wait != 300 && ((secondProcessID = ReadProcessID(lockFile)) == firstProcessID || !StopsOnSigterm(secondProcessID)); wait++)
+						System.Threading.Thread.Sleep(100);
+					Assert.NotEqual(firstProcessID, secondProcessID);
+					Assert.Contains("IDLE_SERVICE_MARK=" + mark, File.ReadAllText("/proc/" + secondProcessID + "/environ").Split('\0'));
+				}
+				finally
+				{
+					int running = ReadProcessID(lockFile);
+					if (running > 0)
+						Process.Start("kill", "-TERM " + running).WaitForExit();
+					for (int wait = 0; wait != 200 && File.Exists(lockFile); wait++)
+						System.Threading.Thread.Sleep(100);
+					File.Delete(lockFile);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Whether mono-service has started the service in the process and ends it on SIGTERM: until its handler of the
+		/// signal is in place, the signal ends the host at once and leaves the lock file, which keeps a new host from starting.
+		/// </summary>
+		private static bool StopsOnSigterm(int processID)
+		{
+			try
+			{
+				string caught = Array.Find(File.ReadAllLines("/proc/" + processID + "/status"), line => line.StartsWith("SigCgt:", StringComparison.Ordinal));
+				return (Convert.ToUInt64(caught.Substring(7).Trim(), 16) & (1UL << 14)) != 0;
+			}
+			catch (IOException)
+			{
+				return false;
+			}
+		}
+
+		/// <summary>The process id that mono-service wrote to its lock file, 0 while there is none.</summary>
+		private static int ReadProcessID(string lockFile)
+		{
+			int processID;
+			try
+			{
+				return int.TryParse(File.ReadAllText(lockFile).Trim(), out processID) ? processID : 0;
+			}
+			catch (IOException)
+			{
+				return 0;
+			}
+		}
+	}
+}
+
+namespace PellaLor.Tests.Launcher.Services
+{
+	/// <summary>A service that does nothing while it runs, under a name that no other service has.</summary>
+	public sealed class IdleService : PellaLor.Common.Platform.Service.ServiceBaseEx
+	{
+		public const string NAME = "PellaLorTestsIdleService";
+
+		public IdleService()
+		{
+			ServiceName = NAME;
+		}
+
+		public override void StartApplication()
+		{
+		}
+
+		public override void StopApplication()
+		{
+		}
 	}
 }
 

@@ -58,12 +58,14 @@ namespace PellaLor.Enterprise.Tools.Service
             }
             string[] lines = File.ReadAllText(StartFile(serviceName)).Split(new char[] { '\n' }, 3);
             string[] commandLine = lines[1].Split('\0');
-            StringBuilder arguments = new StringBuilder();
-            for (int i = 1; i < commandLine.Length; i++)
+            // The service's standard streams are not those of the process that starts it: a caller reading that process's
+            // output would wait for the service to end.
+            StringBuilder arguments = new StringBuilder("-c 'exec \"$0\" \"$@\" </dev/null >/dev/null 2>&1'");
+            for (int i = 0; i < commandLine.Length; i++)
             {
-                arguments.Append(i == 1 ? "\"" : " \"").Append(commandLine[i]).Append('"');
+                arguments.Append(" \"").Append(commandLine[i]).Append('"');
             }
-            ProcessStartInfo startInfo = new ProcessStartInfo(commandLine[0], arguments.ToString());
+            ProcessStartInfo startInfo = new ProcessStartInfo("/bin/sh", arguments.ToString());
             startInfo.UseShellExecute = false;
             startInfo.WorkingDirectory = lines[0];
             startInfo.EnvironmentVariables.Clear();

@@ -13,7 +13,9 @@ namespace PellaLor.Common.Platform.Service
   /// implemented there): a service runs under Debian's service host, named with its option -n:
   /// (<c>mono-service -n:&lt;service name&gt; -l:&lt;lock file&gt; SFService.exe Launch &lt;assembly&gt;</c>).
   /// <see cref="ServiceHelper"/> finds it by that name among the processes, stops it with SIGTERM (the host's
-  /// OnStop) and starts it again with the command line and folder it ran with when it was stopped here.
+  /// OnStop) and starts it again with the command line, folder and environment it ran with when it was stopped here;
+  /// its standard streams are not those of the process that starts it, so that a caller reading that process's
+  /// output does not wait for the service to end.
   /// </summary>
   internal static class MonoServiceHost
   {
@@ -62,15 +64,24 @@ namespace PellaLor.Common.Platform.Service
       int processID = FindService(serviceName, out commandLine);
       if (processID > 0)
       {
-        StringBuilder arguments = new StringBuilder();
-        for (int i = 1; i < commandLine.Length; i++)
+        StringBuilder arguments = new StringBuilder("-c 'exec \"$0\" \"$@\" </dev/null >/dev/null 2>&1'");
+        for (int i = 0; i < commandLine.Length; i++)
         {
-          arguments.Append(i == 1 ? "\"" : " \"").Append(commandLine[i]).Append('"');
+          arguments.Append(" \"").Append(commandLine[i]).Append('"');
         }
 
-        ProcessStartInfo startInfo = new ProcessStartInfo(commandLine[0], arguments.ToString());
+        ProcessStartInfo startInfo = new ProcessStartInfo("/bin/sh", arguments.ToString());
         startInfo.UseShellExecute = false;
         startInfo.WorkingDirectory = ReadLink("/proc/" + processID + "/cwd");
+        startInfo.EnvironmentVariables.Clear();
+        foreach (string variable in File.ReadAllText("/proc/" + processID + "/environ").Split('\0'))
+        {
+          int equals = variable.IndexOf('=');
+          if (equals > 0)
+          {
+            startInfo.EnvironmentVariables[variable.Substring(0, equals)] = variable.Substring(equals + 1);
+          }
+        }
         lock (_stoppedServices)
         {
           _stoppedServices[serviceName] = startInfo;
