@@ -52,18 +52,7 @@ namespace PellaLor.MailGateway.License
 					licensedMailboxCount = 0;
 					break;
 				default:
-					// a combined type needs the key of each type it names: the first one that is not valid gives the state
-					state = LicenseKeyCheckStateEnum.NoInformation;
-					licensedMailboxCount = 0;
-					foreach (MailFilterLicenseTypeRequiredEnum named in new[] { MailFilterLicenseTypeRequiredEnum.AntiSpam, MailFilterLicenseTypeRequiredEnum.AntiVirus })
-					{
-						if ((keyType & named) == named)
-						{
-							this.HasValidLicense(named, activeMailboxCount, out state, out licensedMailboxCount, usergroupID);
-							if ((state & LicenseKeyCheckStateEnum.ValidKey) != LicenseKeyCheckStateEnum.ValidKey)
-								break;
-						}
-					}
+					this.HasValidCombinedLicense(keyType, activeMailboxCount, out state, out licensedMailboxCount, usergroupID);
 					break;
 			}
 		}
