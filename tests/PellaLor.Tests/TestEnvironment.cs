@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
@@ -82,6 +83,33 @@ namespace PellaLor.Tests
 			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
 			return port;
+		}
+
+		/// <summary>
+		/// The processes whose command lines hold each of the arguments, by id, with their command lines (the arguments
+		/// ended by NULs).
+		/// </summary>
+		public static List<KeyValuePair<int, string>> Processes(params string[] arguments)
+		{
+			List<KeyValuePair<int, string>> processes = new List<KeyValuePair<int, string>>();
+			foreach (string folder in Directory.GetDirectories("/proc"))
+			{
+				int id;
+				if (!int.TryParse(Path.GetFileName(folder), out id))
+					continue;
+				try
+				{
+					string commandLine = File.ReadAllText(Path.Combine(folder, "cmdline"));
+					string[] commandArguments = commandLine.Split('\0');
+					if (Array.TrueForAll(arguments, argument => Array.IndexOf(commandArguments, argument) >= 0))
+						processes.Add(new KeyValuePair<int, string>(id, commandLine));
+				}
+				catch (IOException)
+				{
+					// it ended meanwhile
+				}
+			}
+			return processes;
 		}
 
 		/// <summary>

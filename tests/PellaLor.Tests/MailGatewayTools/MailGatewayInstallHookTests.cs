@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -54,12 +55,12 @@ namespace PellaLor.Tests.MailGatewayTools
 
 				// The definitions are missing: the updater's window; the antivirus stand-in has no update server, so the window
 				// shows the failure and stays until the user closes it.
-				int updater = 0;
-				for (int wait = 0; wait != 600 && (updater = FindProcess(Path.Combine(installation.Programs, "SFServiceX86.exe"), "AntivirusDefinitionUpdater", "/-isWindowApp")) == 0; wait++)
+				List<KeyValuePair<int, string>> updaters = null;
+				for (int wait = 0; wait != 600 && (updaters = TestEnvironment.Processes(Path.Combine(installation.Programs, "SFServiceX86.exe"), "AntivirusDefinitionUpdater", "/-isWindowApp")).Count == 0; wait++)
 					Thread.Sleep(100);
-				Assert.NotEqual(0, updater);
+				Assert.NotEmpty(updaters);
 				Assert.False(onInstall.Wait(1000));
-				Process.GetProcessById(updater).Kill();
+				Process.GetProcessById(updaters[0].Key).Kill();
 
 				Assert.True(onInstall.Wait(60000));
 				Assert.Equal(0, onInstall.Result);
@@ -67,25 +68,6 @@ namespace PellaLor.Tests.MailGatewayTools
 				Assert.Contains("<value name=\"SMTP3220AutoDomain\"\ntype=\"string\">True</value>", values);
 				Assert.Contains("<value name=\"IpcTcpPort\"\ntype=\"int\">5002</value>", values);
 			}
-		}
-
-		/// <summary>The id of a process whose command line holds each of the arguments, 0 when none runs.</summary>
-		private static int FindProcess(params string[] arguments)
-		{
-			foreach (string folder in Directory.GetDirectories("/proc"))
-			{
-				try
-				{
-					string[] commandLine = File.ReadAllText(Path.Combine(folder, "cmdline")).Split('\0');
-					if (Array.TrueForAll(arguments, argument => Array.IndexOf(commandLine, argument) >= 0))
-						return int.Parse(Path.GetFileName(folder));
-				}
-				catch (Exception)
-				{
-					// not a process, or it ended meanwhile
-				}
-			}
-			return 0;
 		}
 	}
 }

@@ -86,14 +86,14 @@ namespace PellaLor.Tests.SMTPEdition
 				}
 
 				// the launcher runs the viewer (started apart, it is ended here)
-				string launcher = "\0" + Path.Combine(installation.Programs, "TelbeRix.exe") + "\0";
+				string launcher = Path.Combine(installation.Programs, "TelbeRix.exe");
 				bool viewer = false;
 				for (int attempt = 0; attempt != 100 && !viewer; attempt++)
 				{
 					Thread.Sleep(200);
-					viewer = SYNENORInstallation.Processes(launcher).Exists(process => process.Value.Contains(launcher + "StartApplicationEx\0LogViewer\0"));
+					viewer = TestEnvironment.Processes(launcher).Exists(process => process.Value.Contains("\0" + launcher + "\0StartApplicationEx\0LogViewer\0"));
 				}
-				foreach (KeyValuePair<int, string> launched in SYNENORInstallation.Processes(launcher))
+				foreach (KeyValuePair<int, string> launched in TestEnvironment.Processes(launcher))
 				{
 					try
 					{

@@ -106,32 +106,9 @@ namespace PellaLor.Tests.SMTPEdition
 		{
 			get
 			{
-				List<KeyValuePair<int, string>> hosts = Processes("\0-l:" + Path.Combine(Root, "service.lock") + "\0");
+				List<KeyValuePair<int, string>> hosts = TestEnvironment.Processes("-l:" + Path.Combine(Root, "service.lock"));
 				return hosts.Count == 0 ? 0 : hosts[0].Key;
 			}
-		}
-
-		/// <summary>The processes whose command lines (their arguments ended by NULs) hold the text, by id.</summary>
-		internal static List<KeyValuePair<int, string>> Processes(string text)
-		{
-			List<KeyValuePair<int, string>> processes = new List<KeyValuePair<int, string>>();
-			foreach (string folder in Directory.GetDirectories("/proc"))
-			{
-				int id;
-				try
-				{
-					string commandLine;
-					if (int.TryParse(Path.GetFileName(folder), out id) && (commandLine = File.ReadAllText(Path.Combine(folder, "cmdline"))).Contains(text))
-					{
-						processes.Add(new KeyValuePair<int, string>(id, commandLine));
-					}
-				}
-				catch (IOException)
-				{
-					// it ended meanwhile
-				}
-			}
-			return processes;
 		}
 
 		/// <summary>Runs a tool of SYNENOR.dll through the launcher (`SFService.exe StartApplicationEx name SYNENOR.dll`) and returns its exit code.</summary>
