@@ -19,4 +19,9 @@ fi
 dotnet build PellaLor.sln -c Release -nologo -v:q
 export MONO_IOMAP=all
 # the windowed tools' tests need an X display: the tests run on a virtual one of their own (Xvfb)
-xvfb-run -a mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe bin/PellaLor.Tests.dll -noshadow
+status=0
+xvfb-run -a mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe bin/PellaLor.Tests.dll -noshadow \
+  -xml bin/TestResults.xml || status=$?
+# the failed tests' names once more at the end, where a shortened output still shows them
+grep -o '<test name="[^"]*"[^>]*result="Fail"' bin/TestResults.xml | sed 's/^<test name="\([^"]*\)".*/failed: \1/' || true
+exit $status
