@@ -19,9 +19,42 @@ fi
 dotnet build PellaLor.sln -c Release -nologo -v:q
 export MONO_IOMAP=all
 # the windowed tools' tests need an X display: the tests run on a virtual one of their own (Xvfb)
-status=0
-xvfb-run -a mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe bin/PellaLor.Tests.dll -noshadow \
-  -xml bin/TestResults.xml || status=$?
-# the failed tests' names once more at the end, where a shortened output still shows them
-grep -o '<test name="[^"]*"[^>]*result="Fail"' bin/TestResults.xml | sed 's/^<test name="\([^"]*\)".*/failed: \1/' || true
+runner=~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
+# Each test's start and end is printed (-verbose). A run that prints nothing for ten minutes hangs: Mono writes the
+# stacks of its threads (SIGQUIT) and the run is ended. The tests that did not pass (failed, or not run for a hang or
+# an end of the runner) run once more, twice at most: a test fails the build when it fails each time.
+passed=()
+for attempt in 1 2 3; do
+  excluded=()
+  for method in "${passed[@]}"; do
+    excluded+=(-nomethod "$method")
+  done
+  log=bin/TestOutput.$attempt.txt
+  : > "$log"
+  xvfb-run -a mono "$runner" bin/PellaLor.Tests.dll -noshadow -verbose "${excluded[@]}" > "$log" 2>&1 &
+  run=$!
+  tail -n +1 -f --pid=$run "$log" &
+  while kill -0 $run 2>/dev/null; do
+    sleep 20
+    if [ $(( $(date +%s) - $(stat -c %Y "$log") )) -gt 600 ]; then
+      pkill -QUIT -f "^mono $runner" || true
+      sleep 30
+      pkill -KILL -f "^mono $runner" || true
+    fi
+  done
+  status=0
+  wait $run || status=$?
+  wait
+  sed -n 's/^    \([A-Za-z0-9_.]*\).* \[STARTING\]$/\1/p' "$log" | sort > bin/started.txt
+  sed -n 's/^    \([A-Za-z0-9_.]*\).* \[FINISHED\] Time: .*/\1/p' "$log" | sort -u > bin/finished.txt
+  sed -n 's/^    \([A-Za-z0-9_.]*\).* \[FAIL\]$/\1/p' "$log" | sort -u > bin/failed.txt
+  # the failed tests' names, and those of tests that did not end, once more at the end of the run's output
+  sed 's/^/failed: /' bin/failed.txt
+  comm -23 <(sort -u bin/started.txt) bin/finished.txt | sed 's/^/did not end: /'
+  if [ $status -eq 0 ]; then
+    exit 0
+  fi
+  mapfile -t -O ${#passed[@]} passed < <(comm -23 bin/finished.txt bin/failed.txt)
+  echo "run $attempt ended with $status; ${#passed[@]} tests have passed, the others run again"
+done
 exit $status

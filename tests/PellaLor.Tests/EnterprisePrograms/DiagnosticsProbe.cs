@@ -31,6 +31,10 @@ namespace PellaLor.Tests.EnterprisePrograms
 			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registryPath);
 			Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software").Close();
 			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", previous);
+			// the mail form builds the ZIP in the folder of TEMP, which Windows always sets: the installation's temp folder here
+			string temp = Path.Combine(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')), "temp");
+			Directory.CreateDirectory(temp);
+			Environment.SetEnvironmentVariable("TEMP", temp);
 
 			Assembly program = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SystemDiagnostics.exe"));
 			Type formType = program.GetType("PellaLor.Enterprise.SystemDiagnostics.Form1");
