@@ -68,6 +68,8 @@ namespace PellaLor.Tests.Exchange
 				{
 					// the directory's two mailboxes, their filtering on (as the mailboxes page turns it on)
 					Assert.True(EnterpriseInstallation.WaitFor(() => site.GetUserList().Count == 2), installation.ErrorLog + installation.ActivityLog);
+					// the service's own login at its start has ended: from here on each login is one that the site forces
+					Assert.True(EnterpriseInstallation.WaitFor(() => installation.ActivityLog.Contains("License :: ")), installation.ErrorLog + installation.ActivityLog);
 					Action enableFiltering = delegate
 					{
 						PluginUserList mailboxes = site.GetUserList();
