@@ -4,7 +4,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 
 missing=()
-for package in mono-devel mono-4.0-service xvfb xauth gcc; do
+for package in mono-devel mono-4.0-service xvfb xauth gcc procps; do
   dpkg -s "$package" >/dev/null 2>&1 || missing+=("$package")
 done
 # the LDAP server (OpenLDAP) that the Active Directory user directory's tests start on a loopback port
