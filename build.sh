@@ -31,7 +31,8 @@ for attempt in 1 2 3; do
   done
   log=bin/TestOutput.$attempt.txt
   : > "$log"
-  xvfb-run -a mono "$runner" bin/PellaLor.Tests.dll -noshadow -verbose "${excluded[@]}" > "$log" 2>&1 &
+  # (in a process group of its own, with the programs that its tests start)
+  setsid xvfb-run -a mono "$runner" bin/PellaLor.Tests.dll -noshadow -verbose "${excluded[@]}" > "$log" 2>&1 &
   run=$!
   tail -n +1 -f --pid=$run "$log" &
   while kill -0 $run 2>/dev/null; do
@@ -39,11 +40,13 @@ for attempt in 1 2 3; do
     if [ $(( $(date +%s) - $(stat -c %Y "$log") )) -gt 600 ]; then
       pkill -QUIT -f "^mono $runner" || true
       sleep 30
-      pkill -KILL -f "^mono $runner" || true
+      kill -KILL -- -$run 2>/dev/null || true
     fi
   done
   status=0
   wait $run || status=$?
+  # what the run's tests left running ends with it
+  kill -KILL -- -$run 2>/dev/null || true
   wait
   sed -n 's/^    \([A-Za-z0-9_.]*\).* \[STARTING\]$/\1/p' "$log" | sort > bin/started.txt
   sed -n 's/^    \([A-Za-z0-9_.]*\).* \[FINISHED\] Time: .*/\1/p' "$log" | sort -u > bin/finished.txt
@@ -55,6 +58,6 @@ for attempt in 1 2 3; do
     exit 0
   fi
   mapfile -t -O ${#passed[@]} passed < <(comm -23 bin/finished.txt bin/failed.txt)
-  echo "run $attempt ended with $status; ${#passed[@]} tests have passed, the others run again"
+  echo "run $attempt ended with $status; ${#passed[@]} tests have passed"
 done
 exit $status
