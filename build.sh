@@ -48,9 +48,10 @@ for attempt in 1 2 3; do
   # what the run's tests left running ends with it
   kill -KILL -- -$run 2>/dev/null || true
   wait
-  sed -n 's/^    \([A-Za-z0-9_.]*\).* \[STARTING\]$/\1/p' "$log" | sort > bin/started.txt
-  sed -n 's/^    \([A-Za-z0-9_.]*\).* \[FINISHED\] Time: .*/\1/p' "$log" | sort -u > bin/finished.txt
-  sed -n 's/^    \([A-Za-z0-9_.]*\).* \[FAIL\]$/\1/p' "$log" | sort -u > bin/failed.txt
+  # (a program's output without its line end may stand before a line of the runner)
+  sed -n 's/^.*    \(PellaLor\.Tests\.[A-Za-z0-9_.]*\).* \[STARTING\]$/\1/p' "$log" | sort > bin/started.txt
+  sed -n 's/^.*    \(PellaLor\.Tests\.[A-Za-z0-9_.]*\).* \[FINISHED\] Time: .*/\1/p' "$log" | sort -u > bin/finished.txt
+  sed -n 's/^.*    \(PellaLor\.Tests\.[A-Za-z0-9_.]*\).* \[FAIL\]$/\1/p' "$log" | sort -u > bin/failed.txt
   # the failed tests' names, and those of tests that did not end, once more at the end of the run's output
   sed 's/^/failed: /' bin/failed.txt
   comm -23 <(sort -u bin/started.txt) bin/finished.txt | sed 's/^/did not end: /'

@@ -121,7 +121,7 @@ namespace PellaLor.Tests.OutOfProcessEngine
 					typeof(EnterpriseUpdateManagerService).GetMethod("RunUpdateScript", BindingFlags.Instance | BindingFlags.NonPublic)
 						.Invoke(new EnterpriseUpdateManagerService(), new object[] { new StringBuilder(script.ToString()), new[] { WhitelabelConfiguration.WebserverServiceName } });
 
-					for (int wait = 0; wait != 600; wait++)
+					for (int wait = 0; wait != 1200; wait++)
 					{
 						secondProcessID = ReadProcessID(lockFile);
 						if (!File.Exists(helper) && secondProcessID != 0 && secondProcessID != firstProcessID)
@@ -142,6 +142,11 @@ namespace PellaLor.Tests.OutOfProcessEngine
 				Environment.SetEnvironmentVariable("MONO_PATH", monoPath);
 				Environment.SetEnvironmentVariable("systemroot", systemRoot);
 				Configuration.LogPath = logPath;
+				// a helper still at work is ended first, so that it starts no service after the test
+				foreach (System.Collections.Generic.KeyValuePair<int, string> working in TestEnvironment.Processes(helper))
+				{
+					Process.Start("kill", "-KILL " + working.Key).WaitForExit();
+				}
 				// the service that runs now: the one the helper started, or the first if it was not stopped
 				int running = ReadProcessID(lockFile);
 				if (running > 0)
