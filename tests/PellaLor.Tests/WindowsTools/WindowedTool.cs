@@ -87,7 +87,13 @@ namespace PellaLor.Tests.WindowsTools
 		/// <summary>Runs the function on the form's thread.</summary>
 		public T OnForm<T>(Func<T> function)
 		{
-			return (T)Form.Invoke(function);
+			if (!Form.InvokeRequired)
+			{
+				return function();
+			}
+			IAsyncResult call = Form.BeginInvoke(function);
+			Xunit.Assert.True(call.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(60)), "the form's thread does not answer");
+			return (T)Form.EndInvoke(call);
 		}
 
 		/// <summary>The control of the name on the form.</summary>
@@ -118,14 +124,17 @@ namespace PellaLor.Tests.WindowsTools
 			return message;
 		}
 
-		/// <summary>Ends the tool: its form is disposed (not closed, which some tools answer by ending the process).</summary>
+		/// <summary>Ends the tool: its form is disposed (not closed, which some tools answer by ending the process). A form
+		/// whose thread has ended already (as the splash screen of a tool whose main window the test closed) stays as it
+		/// is: Mono's Invoke would wait for that thread for ever.</summary>
 		public void Dispose()
 		{
 			if (!Form.IsDisposed)
 			{
 				try
 				{
-					Form.Invoke(new MethodInvoker(Form.Dispose));
+					IAsyncResult disposal = Form.BeginInvoke(new MethodInvoker(Form.Dispose));
+					disposal.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(10));
 				}
 				catch (ObjectDisposedException)
 				{
