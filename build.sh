@@ -23,6 +23,11 @@ runner=~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.ex
 # Each test's start and end is printed (-verbose). A run that prints nothing for ten minutes hangs: Mono writes the
 # stacks of its threads (SIGQUIT) and the run is ended. The tests that did not pass (failed, or not run for a hang or
 # an end of the runner) run once more, twice at most: a test fails the build when it fails each time.
+# The test methods of a run's output whose runner line ends in [<mark>; a program's output without its line end may
+# stand before that line.
+tests_marked() {
+  sed -n "s/^.*    \(PellaLor\.Tests\.[A-Za-z0-9_.]*\).* \[$2/\1/p" "$1" | sort -u
+}
 passed=()
 for attempt in 1 2 3; do
   excluded=()
@@ -48,13 +53,12 @@ for attempt in 1 2 3; do
   # what the run's tests left running ends with it
   kill -KILL -- -$run 2>/dev/null || true
   wait
-  # (a program's output without its line end may stand before a line of the runner)
-  sed -n 's/^.*    \(PellaLor\.Tests\.[A-Za-z0-9_.]*\).* \[STARTING\]$/\1/p' "$log" | sort > bin/started.txt
-  sed -n 's/^.*    \(PellaLor\.Tests\.[A-Za-z0-9_.]*\).* \[FINISHED\] Time: .*/\1/p' "$log" | sort -u > bin/finished.txt
-  sed -n 's/^.*    \(PellaLor\.Tests\.[A-Za-z0-9_.]*\).* \[FAIL\]$/\1/p' "$log" | sort -u > bin/failed.txt
+  tests_marked "$log" 'STARTING\]$' > bin/started.txt
+  tests_marked "$log" 'FINISHED\] Time: .*' > bin/finished.txt
+  tests_marked "$log" 'FAIL\]$' > bin/failed.txt
   # the failed tests' names, and those of tests that did not end, once more at the end of the run's output
   sed 's/^/failed: /' bin/failed.txt
-  comm -23 <(sort -u bin/started.txt) bin/finished.txt | sed 's/^/did not end: /'
+  comm -23 bin/started.txt bin/finished.txt | sed 's/^/did not end: /'
   if [ $status -eq 0 ]; then
     exit 0
   fi

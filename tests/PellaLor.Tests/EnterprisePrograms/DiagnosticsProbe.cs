@@ -31,8 +31,9 @@ namespace PellaLor.Tests.EnterprisePrograms
 			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registryPath);
 			Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software").Close();
 			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", previous);
+			string installation = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/'));
 			// the mail form builds the ZIP in the folder of TEMP, which Windows always sets: the installation's temp folder here
-			string temp = Path.Combine(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')), "temp");
+			string temp = Path.Combine(installation, "temp");
 			Directory.CreateDirectory(temp);
 			Environment.SetEnvironmentVariable("TEMP", temp);
 
@@ -55,7 +56,7 @@ namespace PellaLor.Tests.EnterprisePrograms
 				}
 
 				Type mailType = program.GetType("PellaLor.Enterprise.SystemDiagnostics.MailForm");
-				string zip = Path.Combine(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')), "logs/SystemDiagnosticsResult.zip");
+				string zip = Path.Combine(installation, "logs/SystemDiagnosticsResult.zip");
 				// (the form is not disposed: its Dispose aborts the sending thread, which by then shows its message box, and an
 				// abort in the middle of a window's native call ends Mono; the probe's process ends with the thread instead)
 				Form mail = (Form)Activator.CreateInstance(mailType);

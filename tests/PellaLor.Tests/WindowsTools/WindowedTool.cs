@@ -5,6 +5,7 @@ using System.Threading;
 using System.Windows.Forms;
 using PellaLor.Common.Service;
 using PellaLor.Common.Windows;
+using Xunit;
 
 namespace PellaLor.Tests.WindowsTools
 {
@@ -92,7 +93,7 @@ namespace PellaLor.Tests.WindowsTools
 				return function();
 			}
 			IAsyncResult call = Form.BeginInvoke(function);
-			Xunit.Assert.True(call.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(60)), "the form's thread does not answer");
+			Assert.True(call.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(60)), "the form's thread does not answer");
 			return (T)Form.EndInvoke(call);
 		}
 
