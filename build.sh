@@ -22,7 +22,8 @@ export MONO_IOMAP=all
 runner=~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 # Each test's start and end is printed (-verbose). A run that prints nothing for ten minutes hangs: Mono writes the
 # stacks of its threads (SIGQUIT) and the run is ended. The tests that did not pass (failed, or not run for a hang or
-# an end of the runner) run once more, twice at most: a test fails the build when it fails each time.
+# an end of the runner) run once more, twice at most: a test fails the build when it fails each time. A run that
+# fails with no failed or unfinished test ends the build with its status.
 # The test methods of a run's output whose runner line ends in [<mark>; a program's output without its line end may
 # stand before that line.
 tests_marked() {
@@ -43,7 +44,7 @@ for attempt in 1 2 3; do
   while kill -0 $run 2>/dev/null; do
     sleep 20
     if [ $(( $(date +%s) - $(stat -c %Y "$log") )) -gt 600 ]; then
-      pkill -QUIT -f "^mono $runner" || true
+      pkill -QUIT -s $run -f "^mono $runner" || true
       sleep 30
       kill -KILL -- -$run 2>/dev/null || true
     fi
@@ -56,11 +57,17 @@ for attempt in 1 2 3; do
   tests_marked "$log" 'STARTING\]$' > bin/started.txt
   tests_marked "$log" 'FINISHED\] Time: .*' > bin/finished.txt
   tests_marked "$log" 'FAIL\]$' > bin/failed.txt
-  # the failed tests' names, and those of tests that did not end, once more at the end of the run's output
+  # the failed tests' names, and those of tests that did not end, on the build's output after the run's
+  comm -23 bin/started.txt bin/finished.txt > bin/unfinished.txt
   sed 's/^/failed: /' bin/failed.txt
-  comm -23 bin/started.txt bin/finished.txt | sed 's/^/did not end: /'
+  sed 's/^/did not end: /' bin/unfinished.txt
   if [ $status -eq 0 ]; then
     exit 0
+  fi
+  # an error of the run that no test's failure or hang explains (a fixture's cleanup, an end of the runner)
+  if [ ! -s bin/failed.txt ] && [ ! -s bin/unfinished.txt ]; then
+    echo "run $attempt ended with $status, and none of its tests failed or hung"
+    exit $status
   fi
   mapfile -t -O ${#passed[@]} passed < <(comm -23 bin/finished.txt bin/failed.txt)
   echo "run $attempt ended with $status; ${#passed[@]} tests have passed"

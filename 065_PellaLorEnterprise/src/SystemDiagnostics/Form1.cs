@@ -1618,19 +1618,13 @@ namespace PellaLor.Enterprise.SystemDiagnostics {
                 errCode == UnitTest.UnitTest_ErrorCodes.AntiMalwareFilter_SpamScan_Unknown_Error ||
                 errCode == UnitTest.UnitTest_ErrorCodes.AntiMalwareFilter_SpamScan_MalwareScanUser_Error ||
                 errCode == UnitTest.UnitTest_ErrorCodes.CORE_VIRUS_CouldNotGetNextInfected ||
+                errCode == UnitTest.UnitTest_ErrorCodes.CORE_VIRUS_CouldNotRetrieveEngineInformation ||
                 errCode == UnitTest.UnitTest_ErrorCodes.MimeParser_ParseMimeMessage_Command_Communication_Error) {
                 header = "Core engine - Antimalware filter";
                 lines = new string[] {
                                          "The PellaLor service failed to scan e-mail in the antimalware filter",
                                          "Please try to repair the PellaLor Exchange Installation or uninstall/reinstall"     
                                      }; 
-            }
-            else if(errCode == UnitTest.UnitTest_ErrorCodes.CORE_VIRUS_CouldNotRetrieveEngineInformation) {
-                header = "Core engine - Antimalware filter";
-                lines = new string[] {
-                                         "The PellaLor service could not start the antimalware engine or read its engine and definition versions",
-                                         "Please update the antivirus definitions, or repair the PellaLor Exchange Installation or uninstall/reinstall"
-                                     };
             }
             else if(
                 errCode == UnitTest.UnitTest_ErrorCodes.CommunityFilter_FilterMail_Command_Communication_Error) {

@@ -136,14 +136,14 @@ namespace PellaLor.Tests.License
 		/// <summary>
 		/// The filter licences of the gateway's and the Exchange edition's lists: a filter that needs no licence is valid
 		/// without a key; one that needs both (AnyFilter) needs the key of each, so neither no key nor the spam key alone
-		/// licenses it.
+		/// licenses it, and the spam and antivirus keys together do.
 		/// </summary>
 		[Fact]
 		public void AFilterThatNeedsBothLicencesNeedsTheKeyOfEach()
 		{
-			foreach (Tuple<EnterpriseLicenseDataList, LicenseKeyTypeEnum> edition in new[] {
-				Tuple.Create<EnterpriseLicenseDataList, LicenseKeyTypeEnum>(new MailGatewayLicenseDataList(), MailGatewayLicenseKeyTypeEnum.SMTPGatewayServer),
-				Tuple.Create<EnterpriseLicenseDataList, LicenseKeyTypeEnum>(new ExchangeLicenseDataList(), ExchangeLicenseKeyTypeEnum.SEMServer) })
+			foreach (Tuple<EnterpriseLicenseDataList, LicenseKeyTypeEnum, LicenseKeyTypeEnum> edition in new[] {
+				Tuple.Create<EnterpriseLicenseDataList, LicenseKeyTypeEnum, LicenseKeyTypeEnum>(new MailGatewayLicenseDataList(), MailGatewayLicenseKeyTypeEnum.SMTPGatewayServer, MailGatewayLicenseKeyTypeEnum.VIRUSfighterServer),
+				Tuple.Create<EnterpriseLicenseDataList, LicenseKeyTypeEnum, LicenseKeyTypeEnum>(new ExchangeLicenseDataList(), ExchangeLicenseKeyTypeEnum.SEMServer, ExchangeLicenseKeyTypeEnum.VIRUSfighterServer) })
 			{
 				EnterpriseLicenseDataList list = edition.Item1;
 				LicenseKeyCheckStateEnum state;
@@ -156,6 +156,9 @@ namespace PellaLor.Tests.License
 				list.Add(MakeLicenseData(MakeKey(edition.Item2, 50, -30, 300)));
 				list.HasValidLicense(MailFilterLicenseTypeRequiredEnum.AnyFilter, out state, out mailboxes);
 				Assert.Equal(LicenseKeyCheckStateEnum.NoInformation, state);
+				list.Add(MakeLicenseData(MakeKey(edition.Item3, 50, -30, 300)));
+				list.HasValidLicense(MailFilterLicenseTypeRequiredEnum.AnyFilter, out state, out mailboxes);
+				Assert.Equal(LicenseKeyCheckStateEnum.ValidKey, state);
 			}
 		}
 

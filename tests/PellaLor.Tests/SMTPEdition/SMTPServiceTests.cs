@@ -288,7 +288,7 @@ namespace PellaLor.Tests.SMTPEdition
 		}
 
 		/// <summary>
-		/// SYNENOR as the README starts it (`SFService.exe Launch SYNENOR.dll` under mono-service): the licence server refuses
+		/// SYNENOR as the README starts it (`TelbeRix.exe Launch SYNENOR.dll` under mono-service): the licence server refuses
 		/// the logon, so the engine starts nothing (neither its SMTP listener nor its IPC) and its activity log says so.
 		/// </summary>
 		[Fact]
