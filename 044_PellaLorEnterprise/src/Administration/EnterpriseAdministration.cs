@@ -652,6 +652,11 @@ namespace PellaLor.Enterprise.Administration
 								(policy as Policy).DeleteAdvancedPolicyAction(policyActionGUID, type, policyActionRangeGuid, mailDirection);
 							}
 						}
+
+						// The deletion is written back into the stored policy list and saved, as the changed settings are
+						PolicySettingsListEx policyConfig = PolicyManager.Current.GetPolicyList();
+						(policy as Policy).UpdatePolicyInPolicyList(policyConfig);
+						PolicyManager.Current.SetPolicyList(policyConfig);
 					}
 				}
 			}
@@ -681,6 +686,11 @@ namespace PellaLor.Enterprise.Administration
 						{
 							(policy as Policy).DeleteMailFilter(mailFilterGUID, mailDirection);
 						}
+
+						// The deletion is written back into the stored policy list and saved, as the changed settings are
+						PolicySettingsListEx policyConfig = PolicyManager.Current.GetPolicyList();
+						(policy as Policy).UpdatePolicyInPolicyList(policyConfig);
+						PolicyManager.Current.SetPolicyList(policyConfig);
 					}
 				}
 			}

@@ -177,6 +177,43 @@ namespace PellaLor.Tests.MailGateway
 		}
 
 		[Fact]
+		public void AnActionDeletedThroughThePolicyPageIsGoneFromTheStoredPolicyAndDoesNotActAfterARestart()
+		{
+			using (GatewayInstallation installation = Install())
+			{
+				// the policy quarantines the mail its filters accept as well
+				installation.SaveSettings(delegate(PellaLor.MailGateway.Data.MailGatewayDataManager dataManager)
+				{
+					PolicySettingsListEx policies = (PolicySettingsListEx)dataManager.GetConfigurationValue(PolicyKey, PolicyName);
+					policies.GetPolicy(_policyGuid).GetAcceptActionsSettings(MailDirectionEnum.Inbound).Add(new PolicyActionSettings(INBOUND_QUARANTINE, PolicyActionTypeEnum.Accept, null));
+					dataManager.SetConfigurationValue(PolicyKey, PolicyName, policies);
+				});
+				string received = DeliverCompanyMail(installation);
+				using (new GatewayBehindLogin(installation))
+				{
+					installation.Launch("SFW3C.dll", installation.WebPort);
+					SiteClient browser = new SiteClient(installation);
+					Assert.Equal(HttpStatusCode.Found, browser.OpenSolutionAdministratorLogin());
+
+					// the policy page deletes the quarantine from its accept actions (the set numbered 0 by the page)
+					Assert.Equal(HttpStatusCode.NoContent, browser.Send("DELETE", "/wm/policyactionsettings?PolicyGuid=" + Base64(_policyGuid) + "&PolicyActionGuid="
+						+ Base64(INBOUND_QUARANTINE) + "&MailDirection=" + (int)MailDirectionEnum.Inbound + "&PolicyActionType=0", null));
+				}
+
+				PolicySettingsListEx stored = null;
+				installation.SaveSettings(dataManager => stored = (PolicySettingsListEx)dataManager.GetConfigurationValue(PolicyKey, PolicyName));
+				Assert.DoesNotContain(stored.GetPolicy(_policyGuid).GetAcceptActionsSettings(MailDirectionEnum.Inbound), action => action.PolicyActionGuid == INBOUND_QUARANTINE);
+
+				// started again, the service delivers a clean mail
+				using (new GatewayBehindLogin(installation))
+				{
+					Assert.StartsWith("250", installation.SendMail("friend@good.test", Mailbox, "Lunch"));
+					Assert.Contains("Subject: Lunch", GatewayInstallation.WaitForMail(received));
+				}
+			}
+		}
+
+		[Fact]
 		public void AMailOfTheSameBodyFromACleanSenderIsNotBlockedByTheVerdictOnABlockedSendersMail()
 		{
 			using (GatewayInstallation installation = Install())
@@ -281,7 +318,7 @@ namespace PellaLor.Tests.MailGateway
 		}
 
 		/// <summary>A GUID in a query string of the site: its bytes in Base64.</summary>
-		private static string Base64(Guid guid)
+		internal static string Base64(Guid guid)
 		{
 			return Uri.EscapeDataString(Convert.ToBase64String(guid.ToByteArray()));
 		}

@@ -13,6 +13,8 @@ namespace PellaLor.Tests.MailGateway
 	[Collection("Process state")]
 	public class MailGatewaySiteTests : IClassFixture<GatewaySite>
 	{
+		private static readonly Guid Pop3Connector = new Guid("{55B64F00-6020-4180-8598-835922DF4F21}");
+		private static readonly Guid WindowsUpdateMonitor = new Guid("{9B5994B5-E561-4740-A738-B9E69D5DD23B}");
 		private readonly GatewaySite _site;
 
 		public MailGatewaySiteTests(GatewaySite site)
@@ -63,6 +65,20 @@ namespace PellaLor.Tests.MailGateway
 			string answer;
 			Assert.Equal(HttpStatusCode.NotAcceptable, browser.AddMailbox("invalid", "Invalid-1", "invalid.company.test", (int)SecurityTypeEnum.User, out answer));
 			Assert.Contains("Not a valid e-mail address", answer);
+		}
+
+		[Fact]
+		public void ThePluginsPageListsThePluginServicesThatHaveAnAdministrationAndTheirSettingsAnswer()
+		{
+			SiteClient browser = _site.SignedIn();
+			string services = browser.Get("/wm/pluginservices");
+			// the POP3 connector and the update monitor have their pages, the quarantine's store has none
+			Assert.Contains(Pop3Connector.ToString(), services);
+			Assert.Contains(WindowsUpdateMonitor.ToString(), services);
+			Assert.DoesNotContain("6d349eeb-3c6d-4700-ab92-54f59b219d2e", services);
+
+			Assert.Contains("\"PollInterval\":", browser.Get("/wm/pluginservicesettings?pluginServiceGuid=" + MailGatewayPolicyTests.Base64(Pop3Connector)));
+			Assert.Contains("\"Settings\":", browser.Get("/wm/pluginservicesettings?pluginServiceGuid=" + MailGatewayPolicyTests.Base64(WindowsUpdateMonitor)));
 		}
 
 		[Fact]

@@ -30,6 +30,14 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
         {
         }
 
+        /// <summary>
+        /// The quarantine service has no administration page; its mail is read through the quarantine pages.
+        /// </summary>
+        public override bool HasAdmin
+        {
+            get { return false; }
+        }
+
         public override IPluginServiceSettings CreateDefaultSettings()
         {
             // The same settings as QuarantinePolicyActionService.CreateDefaultSettings.

@@ -88,7 +88,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Service
         /// </summary>
         public virtual bool HasAdmin
         {
-            get { return false; }
+            get { return true; }
         }
 
         /// <summary>
