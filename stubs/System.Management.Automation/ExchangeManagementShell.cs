@@ -11,7 +11,8 @@
 //   Set-, Enable-, Disable-: change the object of that identity (Enabled true/false); Enable-Mailbox makes the mailbox of a
 //     User and makes its RecipientType UserMailbox.
 //   Remove-, Uninstall-: drop the objects that match; Get-: the objects whose properties match every parameter given.
-//   An object that none matches is an error ("couldn't be found"); a verb not known is a CommandNotFoundException.
+//   An object that none matches is an error ("couldn't be found"), but Get-TransportAgent then answers no agent, as a server
+//   without the agents answers; a verb not known is a CommandNotFoundException.
 // -Confirm, -Server and -DomainController are options of the call, not properties.
 using System;
 using System.Collections.Generic;
@@ -176,7 +177,7 @@ namespace System.Management.Automation
 						if (Matches(candidate, given))
 							results.Add(new PSObject(new Dictionary<string, object>(candidate, StringComparer.OrdinalIgnoreCase)));
 					}
-					if (results.Count == 0 && identity != null)
+					if (results.Count == 0 && identity != null && !StringComparer.OrdinalIgnoreCase.Equals(noun, "TransportAgent"))
 						errors.Add(NotFound(name, noun, identity));
 					break;
 

@@ -237,9 +237,19 @@ namespace PellaLor.Tests.Exchange
 			get { return ReadLogs("ActivityLogs"); }
 		}
 
+		/// <summary>What the site's error logs hold (the installation's own Logs folder, not the edition's).</summary>
+		public string SiteErrorLog
+		{
+			get { return ReadFolder(Path.Combine(Root, "Logs", "ErrorLogs")); }
+		}
+
 		private string ReadLogs(string kind)
 		{
-			string folder = Path.Combine(Root, "Logs", "Exchange", kind);
+			return ReadFolder(Path.Combine(Root, "Logs", "Exchange", kind));
+		}
+
+		private static string ReadFolder(string folder)
+		{
 			string text = "";
 			if (Directory.Exists(folder))
 				foreach (string file in Directory.GetFiles(folder))

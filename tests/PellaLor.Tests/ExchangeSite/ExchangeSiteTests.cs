@@ -200,11 +200,12 @@ namespace PellaLor.Tests.ExchangeSite
 		}
 
 		/// <summary>
-		/// A web method that fails answers its JSON error (the site's exception log takes the error it publishes): the policy
-		/// web method asked with a plain GUID, the policy action settings of an action the policy lacks.
+		/// A web method that fails answers its JSON error, and the site's exception log (Logs/ErrorLogs, enabled in the
+		/// configuration file that the site's web.config names, the service's) takes the error it publishes: the policy web
+		/// method asked with a plain GUID, the policy action settings of an action the policy lacks.
 		/// </summary>
 		[Fact]
-		public void AFailingWebMethodAnswersItsJSONError()
+		public void AFailingWebMethodAnswersItsJSONErrorAndTheSiteLogsIt()
 		{
 			SiteClient browser = _site.SolutionAdministrator();
 			browser.Get("/policies");
@@ -212,6 +213,8 @@ namespace PellaLor.Tests.ExchangeSite
 			string error;
 			HttpStatusCode status = browser.Send("GET", "/wm/policy?PolicyGuid=" + policyGuid, null, out error);
 			Assert.StartsWith("{\"ErrorCode\":" + (int)status + ",\"Message\":", error);
+			string message = Regex.Match(error, "\"Message\":\"([^\"]+)\"").Groups[1].Value;
+			Assert.True(EnterpriseInstallation.WaitFor(() => _site.Installation.SiteErrorLog.Contains("JSONException in PellaLor.Common.\n\t" + message)), _site.Installation.SiteErrorLog);
 			Assert.Equal(HttpStatusCode.NotFound, browser.Send("GET", MoveToFolderSettings(policyGuid), null, out error));
 			Assert.Equal("{\"ErrorCode\":404,\"Message\":\"Not found\"}", error);
 		}
@@ -244,6 +247,26 @@ namespace PellaLor.Tests.ExchangeSite
 				{
 					IPCClientInteractionFactory<IAdminInteraction, IPCAdministrationClientInteractionConfiguration, ExchangeClientAdministrationInterface>.ReleaseObject();
 				}
+			}
+		}
+
+		/// <summary>
+		/// With this machine's Exchange server known (the directory's EX1, forced by the configuration), the service account
+		/// saved and the agents not integrated (the Exchange Management Shell knows no transport agent), the mailboxes page
+		/// answers.
+		/// </summary>
+		[Fact]
+		public void TheMailboxesPageAnswersWhileTheAgentsAreNotIntegrated()
+		{
+			using (ExchangeSite site = new ExchangeSite(ExchangeTools.ExchangeIntegrationManagerConsoleTests.Directory, installation =>
+			{
+				installation.ForceExchangeServer("EX1");
+				ExchangeTools.ExchangeToolsInstallation.SaveServiceAccount(installation.Root, System.IO.Path.Combine(installation.Root, "App", "bin"), "svc", "secret", "CORP");
+			}))
+			{
+				string page;
+				HttpStatusCode status = site.SolutionAdministrator().Send("GET", "/mailboxes", null, out page);
+				Assert.True(status == HttpStatusCode.OK, (int)status + ": " + page + site.Installation.ErrorLog);
 			}
 		}
 

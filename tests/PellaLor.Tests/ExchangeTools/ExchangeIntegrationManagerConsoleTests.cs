@@ -41,9 +41,7 @@ namespace PellaLor.Tests.ExchangeTools
 
 				Assert.Equal(0, installation.Run("ExchangeIntegrationManagerConsole", out output, "/addintegration"));
 				string added = File.ReadAllText(installation.Journal);
-				// (the console's check after the removal asks the shell for the agents, which it no longer finds, an error that the
-				// server instance hands on: the removal is reported as failed, 1)
-				Assert.Equal(1, installation.Run("ExchangeIntegrationManagerConsole", out output, "/removeintegration"));
+				Assert.Equal(0, installation.Run("ExchangeIntegrationManagerConsole", out output, "/removeintegration"));
 				string removed = File.ReadAllText(installation.Journal).Substring(added.Length);
 
 				// the agents' factories of the transport folder, installed, enabled and then found enabled (the console's check)
