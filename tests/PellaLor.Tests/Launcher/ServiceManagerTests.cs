@@ -121,6 +121,67 @@ namespace PellaLor.Tests.Launcher
 			}
 		}
 
+		[Fact]
+		public void StopServiceOfAServiceThatIsNotKnownFails()
+		{
+			string output;
+			TestEnvironment.RunProgram("SFService.exe", "StopService PellaLorTestsNoSuchService", out output);
+
+			Assert.Equal("PellaLorTestsNoSuchService could not be stopped", output.Trim());
+		}
+
+		[Fact]
+		public void TheWebServerThatAScriptsLogSettingsToolRestartsTwiceAtOnceRunsOnWhenTheScriptsGroupEnds()
+		{
+			// The web server (-n:SFSEMW3, the service that SFW3C.dll's LogSettingsManipulator restarts) in an installation of its own.
+			using (PellaLor.Tests.Tools.ToolInstallation installation = new PellaLor.Tests.Tools.ToolInstallation())
+			{
+				File.WriteAllText(installation.SharedConfiguration, "<?xml version=\"1.0\"?><Root><Webserver><NetworkInterface>127.0.0.1</NetworkInterface><Port>"
+					+ TestEnvironment.FreePort() + "</Port><SecurityType>1</SecurityType></Webserver></Root>");
+				string lockFile = Path.Combine(installation.Root, "service.lock");
+				ProcessStartInfo startInfo = new ProcessStartInfo("mono-service", "--no-daemon -n:" + PellaLor.Common.WhitelabelConfiguration.WebserverServiceName
+					+ " \"-l:" + lockFile + "\" SFService.exe Launch SFW3C.dll");
+				startInfo.UseShellExecute = false;
+				startInfo.WorkingDirectory = installation.Programs;
+				startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+				using (Process service = Process.Start(startInfo))
+				{
+					try
+					{
+						int firstProcessID = 0, processID;
+						for (int wait = 0; wait != 300 && !StopsOnSigterm(firstProcessID = ReadProcessID(lockFile)); wait++)
+							System.Threading.Thread.Sleep(100);
+
+						// -disable and at once -enable, from a script in a session and process group of its own, which ends then
+						string tool = "mono SFService.exe StartApplication LogSettingsManipulator SFW3C.dll /-isWindowApp /parameters:";
+						ProcessStartInfo scriptInfo = new ProcessStartInfo("setsid", "sh -c '" + tool + "-disable && " + tool + "-enable'");
+						scriptInfo.UseShellExecute = false;
+						scriptInfo.WorkingDirectory = installation.Programs;
+						using (Process script = Process.Start(scriptInfo))
+						{
+							Assert.True(script.WaitForExit(300000));
+							Process.Start("kill", "-TERM -- -" + script.Id).WaitForExit();
+						}
+
+						// (a host that the group's end reached has run its OnStop and ended by then)
+						System.Threading.Thread.Sleep(3000);
+						processID = ReadProcessID(lockFile);
+						Assert.NotEqual(firstProcessID, processID);
+						Assert.True(StopsOnSigterm(processID), "no web server runs");
+					}
+					finally
+					{
+						int running = ReadProcessID(lockFile);
+						if (running > 0)
+							Process.Start("kill", "-TERM " + running).WaitForExit();
+						for (int wait = 0; wait != 200 && File.Exists(lockFile); wait++)
+							System.Threading.Thread.Sleep(100);
+						TestEnvironment.Kill(service);
+					}
+				}
+			}
+		}
+
 		/// <summary>
 		/// Whether mono-service has started the service in the process and ends it on SIGTERM: until its handler of the
 		/// signal is in place, the signal ends the host at once and leaves the lock file, which keeps a new host from starting.

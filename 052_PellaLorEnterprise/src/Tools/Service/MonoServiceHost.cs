@@ -13,7 +13,11 @@ namespace PellaLor.Enterprise.Tools.Service
     /// <see cref="ServiceHelper"/> finds it by that name among the processes and stops it with SIGTERM (the host's OnStop).
     /// The line's programs stop and start a service in separate runs (sfOOPEngine's /stopsrv and /startsrv), so how the
     /// stopped service ran (its folder, command line and environment) is kept in the temporary folder, from where a later
-    /// start runs it again; a service never seen running cannot be started.
+    /// start runs it again, in a session of its own, as the service manager's services run, which the end of the starting
+    /// process's group does not end; a service never seen running cannot be started, nor stopped. As the service manager's
+    /// start waits for the service to run, a start here waits until the host it starts has run the service's OnStart, and a
+    /// stop is sent only to a host that has: until then SIGTERM ends the host at once and leaves its lock file, on which
+    /// mono-service starts no host again.
     /// </summary>
     internal static class MonoServiceHost
     {
@@ -30,7 +34,7 @@ namespace PellaLor.Enterprise.Tools.Service
             return FindService(serviceName, out commandLine) > 0;
         }
 
-        /// <summary>Stops the service and waits up to the given time for its host to end; true when it does not run.</summary>
+        /// <summary>Stops the service and waits up to the given time for its host to end; true when it does not run, false for one never seen running.</summary>
         internal static bool StopService(string serviceName, TimeSpan wait)
         {
             string[] commandLine;
@@ -40,7 +44,15 @@ namespace PellaLor.Enterprise.Tools.Service
                 string folder = "/proc/" + processID;
                 string environment = File.ReadAllText(folder + "/environ").TrimEnd('\0');
                 File.WriteAllText(StartFile(serviceName), ReadLink(folder + "/cwd") + "\n" + string.Join("\0", commandLine) + "\n" + environment);
+                if (!WaitFor(serviceName, true, wait))
+                {
+                    return false;
+                }
                 kill(processID, SIGTERM);
+            }
+            else if (!File.Exists(StartFile(serviceName)))
+            {
+                return false;
             }
             return WaitFor(serviceName, false, wait);
         }
@@ -60,7 +72,7 @@ namespace PellaLor.Enterprise.Tools.Service
             string[] commandLine = lines[1].Split('\0');
             // The service's standard streams are not those of the process that starts it: a caller reading that process's
             // output would wait for the service to end.
-            StringBuilder arguments = new StringBuilder("-c 'exec \"$0\" \"$@\" </dev/null >/dev/null 2>&1'");
+            StringBuilder arguments = new StringBuilder("-c 'exec setsid \"$0\" \"$@\" </dev/null >/dev/null 2>&1'");
             for (int i = 0; i < commandLine.Length; i++)
             {
                 arguments.Append(" \"").Append(commandLine[i]).Append('"');
@@ -86,9 +98,11 @@ namespace PellaLor.Enterprise.Tools.Service
             return Path.Combine(Path.GetTempPath(), "mono-service." + serviceName + ".start");
         }
 
+        /// <summary>Waits up to the given time until the service runs (its host has run OnStart), or until no host of it runs.</summary>
         private static bool WaitFor(string serviceName, bool running, TimeSpan wait)
         {
-            for (DateTime end = DateTime.Now + wait; IsServiceRunning(serviceName) != running; Thread.Sleep(100))
+            string[] commandLine;
+            for (DateTime end = DateTime.Now + wait; running ? !HasStarted(FindService(serviceName, out commandLine)) : IsServiceRunning(serviceName); Thread.Sleep(100))
             {
                 if (DateTime.Now > end)
                 {
@@ -124,6 +138,20 @@ namespace PellaLor.Enterprise.Tools.Service
             }
             commandLine = null;
             return 0;
+        }
+
+        /// <summary>Whether the host has run the service's OnStart: mono-service catches SIGTERM (for OnStop) from then on.</summary>
+        private static bool HasStarted(int processID)
+        {
+            try
+            {
+                string caught = Array.Find(File.ReadAllLines("/proc/" + processID + "/status"), line => line.StartsWith("SigCgt:", StringComparison.Ordinal));
+                return (Convert.ToUInt64(caught.Substring(7).Trim(), 16) & (1UL << (SIGTERM - 1))) != 0;
+            }
+            catch (IOException)
+            {
+                return false;
+            }
         }
 
         private static string ReadLink(string path)

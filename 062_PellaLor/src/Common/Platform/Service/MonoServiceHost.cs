@@ -13,9 +13,12 @@ namespace PellaLor.Common.Platform.Service
   /// implemented there): a service runs under Debian's service host, named with its option -n:
   /// (<c>mono-service -n:&lt;service name&gt; -l:&lt;lock file&gt; SFService.exe Launch &lt;assembly&gt;</c>).
   /// <see cref="ServiceHelper"/> finds it by that name among the processes, stops it with SIGTERM (the host's
-  /// OnStop) and starts it again with the command line, folder and environment it ran with when it was stopped here;
-  /// its standard streams are not those of the process that starts it, so that a caller reading that process's
-  /// output does not wait for the service to end.
+  /// OnStop) and starts it again with the command line, folder and environment it ran with when it was stopped here,
+  /// in a session of its own, as the service manager's services run, which the end of the starting process's group
+  /// does not end; its standard streams are not those of the process that starts it, so that a caller reading that
+  /// process's output does not wait for the service to end. As the service manager's start waits for the service to run,
+  /// a start here waits until the host it starts has run the service's OnStart, and a stop is sent only to a host that
+  /// has: until then SIGTERM ends the host at once and leaves its lock file, on which mono-service starts no host again.
   /// </summary>
   internal static class MonoServiceHost
   {
@@ -56,7 +59,8 @@ namespace PellaLor.Common.Platform.Service
     }
 
     /// <summary>
-    /// Stops the service and waits up to the given time for its host to end; true when it does not run (any more).
+    /// Stops the service and waits up to the given time for its host to end; true when it does not run (any more),
+    /// false for a service that is not known (<see cref="IsServiceInstalled"/>).
     /// </summary>
     internal static bool StopService(string serviceName, TimeSpan wait)
     {
@@ -64,7 +68,7 @@ namespace PellaLor.Common.Platform.Service
       int processID = FindService(serviceName, out commandLine);
       if (processID > 0)
       {
-        StringBuilder arguments = new StringBuilder("-c 'exec \"$0\" \"$@\" </dev/null >/dev/null 2>&1'");
+        StringBuilder arguments = new StringBuilder("-c 'exec setsid \"$0\" \"$@\" </dev/null >/dev/null 2>&1'");
         for (int i = 0; i < commandLine.Length; i++)
         {
           arguments.Append(" \"").Append(commandLine[i]).Append('"');
@@ -87,7 +91,16 @@ namespace PellaLor.Common.Platform.Service
           _stoppedServices[serviceName] = startInfo;
         }
 
+        if (!WaitFor(serviceName, true, wait))
+        {
+          return false;
+        }
+
         kill(processID, SIGTERM);
+      }
+      else if (!IsServiceInstalled(serviceName))
+      {
+        return false;
       }
 
       return WaitFor(serviceName, false, wait);
@@ -117,12 +130,12 @@ namespace PellaLor.Common.Platform.Service
     }
 
     /// <summary>
-    /// Waits up to the given time until the service runs, or does not; an ended host is gone from the processes'
-    /// command lines even before its parent reaps it.
+    /// Waits up to the given time until the service runs (its host has run OnStart), or until no host of it runs; an
+    /// ended host is gone from the processes' command lines even before its parent reaps it.
     /// </summary>
     private static bool WaitFor(string serviceName, bool running, TimeSpan wait)
     {
-      for (DateTime end = DateTime.Now + wait; GetServicePid(serviceName) > 0 != running; Thread.Sleep(100))
+      for (DateTime end = DateTime.Now + wait; running ? !HasStarted(GetServicePid(serviceName)) : GetServicePid(serviceName) > 0; Thread.Sleep(100))
       {
         if (DateTime.Now > end)
         {
@@ -165,6 +178,23 @@ namespace PellaLor.Common.Platform.Service
 
       commandLine = null;
       return 0;
+    }
+
+    /// <summary>
+    /// Whether the host has run the service's OnStart: mono-service catches SIGTERM (for OnStop) from then on.
+    /// </summary>
+    private static bool HasStarted(int processID)
+    {
+      try
+      {
+        string caught = Array.Find(File.ReadAllLines("/proc/" + processID + "/status"), line => line.StartsWith("SigCgt:", StringComparison.Ordinal));
+        return (Convert.ToUInt64(caught.Substring(7).Trim(), 16) & (1UL << (SIGTERM - 1))) != 0;
+      }
+      catch (IOException)
+      {
+        // No such process (any more).
+        return false;
+      }
     }
 
     private static string ReadLink(string path)
