@@ -38,7 +38,7 @@ for attempt in 1 2 3; do
   log=bin/TestOutput.$attempt.txt
   : > "$log"
   # (in a process group of its own, with the programs that its tests start)
-  setsid xvfb-run -a mono "$runner" bin/PellaLor.Tests.dll -noshadow -verbose "${excluded[@]}" > "$log" 2>&1 &
+  PELLALOR_TEST_RUN=$$.$attempt setsid xvfb-run -a mono "$runner" bin/PellaLor.Tests.dll -noshadow -verbose "${excluded[@]}" > "$log" 2>&1 &
   run=$!
   tail -n +1 -f --pid=$run "$log" &
   while kill -0 $run 2>/dev/null; do
@@ -51,8 +51,10 @@ for attempt in 1 2 3; do
   done
   status=0
   wait $run || status=$?
-  # what the run's tests left running ends with it
+  # what the run's tests left running ends with it: its process group, and the services that its tools restarted in
+  # sessions of their own, which carry the run's mark in their environment
   kill -KILL -- -$run 2>/dev/null || true
+  grep -lsxz "PELLALOR_TEST_RUN=$$.$attempt" /proc/[0-9]*/environ | cut -d/ -f3 | xargs -r kill -KILL 2>/dev/null || true
   wait
   tests_marked "$log" 'STARTING\]$' > bin/started.txt
   tests_marked "$log" 'FINISHED\] Time: .*' > bin/finished.txt
