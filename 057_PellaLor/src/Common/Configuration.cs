@@ -920,6 +920,13 @@ namespace PellaLor.Common
 				else
 				{
 					mMyKey = Registry.LocalMachine.OpenSubKey(mMyPath, !mIsReadOnly);
+					// Mono keeps a process's copy of a key's values while a handle of it is open, and a write through
+					// any handle of the key writes that whole copy over what other processes wrote since: the handle
+					// only tells that the key exists, and each read and write opens the key as it then stands
+					if (mMyKey != null)
+					{
+						mMyKey.Close();
+					}
 				}
 			}
 
@@ -1025,8 +1032,7 @@ namespace PellaLor.Common
 			}
 
 			/// <summary>
-			/// Reads a value through a handle of its own: under Mono a key's handle loses its values when another handle
-			/// of the same key closes, as the setters of the installation values open and close it.
+			/// Reads a value through a handle of its own, as the key then stands (the section keeps no handle open).
 			/// </summary>
 			private object ReadValue(string pValueName, object pDefaultObject)
 			{
@@ -1128,9 +1134,9 @@ namespace PellaLor.Common
 			}
 
 			/// <summary>
-			/// Commits the staged values to the registry (the key is created if it is missing; a
-			/// null value deletes the registry value). The staged values stay, so later reads
-			/// return them.
+			/// Commits the values staged since the last commit to the registry (the key is created if
+			/// it is missing; a null value deletes the registry value); the key's other values stay
+			/// as they then stand, and later reads return the registry's values.
 			/// </summary>
 			public void AcceptChanges()
 			{
@@ -1138,27 +1144,28 @@ namespace PellaLor.Common
 				{
 					if (mIsDirty && mModifiedRows != null)
 					{
-						if (mMyKey == null)
-						{
-							mMyKey = Registry.LocalMachine.CreateSubKey(mMyPath);
-						}
 						for (int attempt = 0; attempt != 2; attempt++)
 						{
 							try
 							{
-								foreach (object valueName in mModifiedRows.Keys)
+								// opened as the key now stands (see Initialize), and closed, which writes it out at once, so
+								// a value set as the process ends (as at a service's stop) is kept
+								using (RegistryKey key = Registry.LocalMachine.CreateSubKey(mMyPath))
 								{
-									if (mModifiedRows[valueName] == null)
+									foreach (object valueName in mModifiedRows.Keys)
 									{
-										mMyKey.DeleteValue(valueName.ToString(), false);
+										if (mModifiedRows[valueName] == null)
+										{
+											key.DeleteValue(valueName.ToString(), false);
+										}
+										else
+										{
+											key.SetValue(valueName.ToString(), mModifiedRows[valueName]);
+										}
 									}
-									else
-									{
-										mMyKey.SetValue(valueName.ToString(), mModifiedRows[valueName]);
-									}
+									mMyKey = key;
 								}
-								// written out at once, so a value set as the process ends (as at a service's stop) is kept
-								mMyKey.Flush();
+								mIsDirty = false;
 								break;
 							}
 							catch
@@ -1166,10 +1173,6 @@ namespace PellaLor.Common
 								// as the registry sections of 047: a value that cannot be written stays staged only; but a
 								// writable handle of the key that was opened and closed beside this one leaves this one
 								// unusable, so the key is opened again for one more try
-								if (attempt == 0)
-								{
-									mMyKey = Registry.LocalMachine.CreateSubKey(mMyPath);
-								}
 							}
 						}
 					}

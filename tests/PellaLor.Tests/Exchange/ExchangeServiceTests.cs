@@ -82,6 +82,32 @@ namespace PellaLor.Tests.Exchange
 				}
 			}
 		}
+
+		/// <summary>
+		/// The tools that restart the service run under its name (-n:SFSEM), LogSettingsManipulator and then
+		/// IpcTcpPortConfiguration: each stopping service writes into the installation's registry that it no longer runs,
+		/// and the values the tools wrote stand, so that the service listens on the new port.
+		/// </summary>
+		[Fact]
+		public void TheValuesThatTheToolsWriteOutlastTheServicesRestarts()
+		{
+			using (LdapServer directory = new LdapServer(LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")))
+			using (ExchangeInstallation installation = new ExchangeInstallation(directory.Server, false))
+			{
+				installation.StartService("SFSEM");
+				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(installation.IpcPort)), "the engine's IPC port does not answer: " + installation.ErrorLog);
+				int port = TestEnvironment.FreePort();
+
+				Assert.Equal(0, installation.RunTool("LogSettingsManipulator", "-disable"));
+				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(installation.IpcPort)), installation.ErrorLog);
+				Assert.Equal(0, installation.RunTool("IpcTcpPortConfiguration", port.ToString()));
+
+				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(port)), "the engine does not answer on the new port: " + installation.ErrorLog);
+				string values = File.ReadAllText(Path.Combine(installation.Root, "registry", "LocalMachine", "software", "pellalor enterprise", "exchange", "installation", "values.xml"));
+				Assert.Contains("name=\"IpcTcpPort\"\ntype=\"int\">" + port + "<", values);
+				Assert.Contains("name=\"EventSinkLogEnabled\"\ntype=\"string\">False<", values);
+			}
+		}
 	}
 
 	/// <summary>An installation of the Exchange edition with its service running (see <see cref="ExchangeServiceTests"/>).</summary>
@@ -184,8 +210,11 @@ namespace PellaLor.Tests.Exchange
 		private readonly bool _behindLogin;
 		private MailGateway.GatewayBehindLogin _engineBehindLogin;
 
-		/// <summary>The edition's service (`SFService.exe Launch PellaLor.Exchange.dll`) under mono-service, or the engine behind the login.</summary>
-		public void StartService()
+		/// <summary>
+		/// The edition's service (`SFService.exe Launch PellaLor.Exchange.dll`) under mono-service, with the service name
+		/// by which its tools restart it when one is given, or the engine behind the login.
+		/// </summary>
+		public void StartService(string name = null)
 		{
 			string programs = Path.Combine(Root, "App", "bin");
 			if (_behindLogin)
@@ -193,7 +222,7 @@ namespace PellaLor.Tests.Exchange
 				_engineBehindLogin = new MailGateway.GatewayBehindLogin(ExchangeServices.ExchangeEngineBehindLoginApplication.Name, programs, Root);
 				return;
 			}
-			Service = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(Root, "service.lock") + "\" SFService.exe Launch PellaLor.Exchange.dll", programs, false);
+			Service = Start("mono-service", "--no-daemon " + (name == null ? "" : "-n:" + name + " ") + "\"-l:" + Path.Combine(Root, "service.lock") + "\" SFService.exe Launch PellaLor.Exchange.dll", programs, false);
 		}
 
 		public string Root { get; } = Path.Combine(Path.GetTempPath(), "exchange-" + Guid.NewGuid().ToString("N"));
@@ -217,6 +246,16 @@ namespace PellaLor.Tests.Exchange
 		{
 			_webServer = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(Root, "webserver.lock") + "\" SFService.exe Launch SFW3C.dll", Path.Combine(Root, "App", "bin"), false);
 			TestEnvironment.WaitUntilListening(_webServer, "SFW3C.dll", WebPort);
+		}
+
+		/// <summary>Runs a tool of the edition through the launcher (`SFService.exe StartApplicationEx name PellaLor.Exchange.dll`) and returns its exit code.</summary>
+		public int RunTool(string name, string parameter)
+		{
+			using (Process tool = Start("mono", "SFService.exe StartApplicationEx " + name + " PellaLor.Exchange.dll /-isWindowApp \"/parameters:" + parameter + "\"", Path.Combine(Root, "App", "bin"), false))
+			{
+				tool.WaitForExit();
+				return tool.ExitCode;
+			}
 		}
 
 		/// <summary>The calls the licence server stand-in refused.</summary>
@@ -262,6 +301,10 @@ namespace PellaLor.Tests.Exchange
 				TestEnvironment.Terminate(Service, 30000);
 				Service.Dispose();
 			}
+			// (the service as a tool started it again)
+			foreach (KeyValuePair<int, string> host in TestEnvironment.Processes("-l:" + Path.Combine(Root, "service.lock")))
+				using (Process process = Process.GetProcessById(host.Key))
+					TestEnvironment.Terminate(process, 30000);
 			TestEnvironment.Kill(_licenseServer);
 			_licenseServer.Dispose();
 			try

@@ -59,12 +59,18 @@ namespace PellaLor.Tests.MailGatewayTools
 				for (int wait = 0; wait != 600 && (updaters = TestEnvironment.Processes(Path.Combine(installation.Programs, "SFServiceX86.exe"), "AntivirusDefinitionUpdater", "/-isWindowApp")).Count == 0; wait++)
 					Thread.Sleep(100);
 				Assert.NotEmpty(updaters);
+				// the updater writes the date of the definitions it found into the installation's key, which the
+				// processor's later writes keep
+				string keyValues = Path.Combine(installationKey, "values.xml");
+				for (int wait = 0; wait != 600 && !File.ReadAllText(keyValues).Contains("AntivirusDefinitionDate"); wait++)
+					Thread.Sleep(100);
 				Assert.False(onInstall.Wait(1000));
 				Process.GetProcessById(updaters[0].Key).Kill();
 
 				Assert.True(onInstall.Wait(60000));
 				Assert.Equal(0, onInstall.Result);
-				string values = File.ReadAllText(Path.Combine(installationKey, "values.xml"));
+				string values = File.ReadAllText(keyValues);
+				Assert.Contains("<value name=\"AntivirusDefinitionDate\"", values);
 				Assert.Contains("<value name=\"SMTP3220AutoDomain\"\ntype=\"string\">True</value>", values);
 				Assert.Contains("<value name=\"IpcTcpPort\"\ntype=\"int\">5002</value>", values);
 			}
