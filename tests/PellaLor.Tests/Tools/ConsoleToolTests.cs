@@ -9,8 +9,10 @@ namespace PellaLor.Tests.Tools
 {
 	/// <summary>
 	/// The console tools of 039, 044 and 035, each started as `SFService.exe StartApplication <name> <assembly>` in an
-	/// installation of its own, acting on its registry and configuration files.
+	/// installation of its own, acting on its registry and configuration files. They restart the services of their
+	/// names (SFSEM, SFSEMW3) that run on the machine, so they run apart from the tests that start such services.
 	/// </summary>
+	[Collection("Process state")]
 	public class ConsoleToolTests
 	{
 		[Fact]
