@@ -121,7 +121,7 @@ namespace PellaLor.Enterprise.MailServer
 
             ActivityLog.LogActivityEvent(
               ACTIVITY_TYPE.SERVER, 
-              STATUS_TYPE.SERVER_STATE_CHANGED, 
+              STATUS_TYPE.adInformation, 
               "Could not connect to the PellaLor ProxyServer");
           }
         }
@@ -322,7 +322,7 @@ namespace PellaLor.Enterprise.MailServer
 
           ActivityLog.LogActivityEvent(
             ACTIVITY_TYPE.SERVER,
-            STATUS_TYPE.SERVER_STATE_CHANGED,
+            STATUS_TYPE.adInformation,
             "Unable to publish sink interface:" + exc.Message);
         }
       }

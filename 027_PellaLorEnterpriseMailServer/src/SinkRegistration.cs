@@ -595,7 +595,7 @@ namespace PellaLor.Enterprise.MailServer
             if (successCounter == 0 || successCounter < this.MailboxStores.Length)
                 ActivityLog.LogActivityEvent(
                     ACTIVITY_TYPE.ActivityMail,
-                    STATUS_TYPE.Error,
+                    STATUS_TYPE.adError,
                     string.Format("Only {0} of {1} Stores was registered successfully",
                                   successCounter,
                                   this.MailboxStores.Length));
@@ -630,7 +630,7 @@ namespace PellaLor.Enterprise.MailServer
                            domain, "StoreEvents/GlobalEvents/") + registrationData.Name);
                         ActivityLog.LogActivityEvent(
                             ACTIVITY_TYPE.ActivityMail,
-                            STATUS_TYPE.Success,
+                            STATUS_TYPE.adOK,
                             "Store integration Success on " + soi.Name);
                         return true;
                     }
@@ -644,7 +644,7 @@ namespace PellaLor.Enterprise.MailServer
                 }// foreach (string domain in soi.Domains)
                 ActivityLog.LogActivityEvent(
                     ACTIVITY_TYPE.ActivityMail,
-                    STATUS_TYPE.Error,
+                    STATUS_TYPE.adError,
                     "Store integration Failure on " + soi.Name);
             }
             return false;
@@ -677,7 +677,7 @@ namespace PellaLor.Enterprise.MailServer
                 result = false;
                 ActivityLog.LogActivityEvent(
                     ACTIVITY_TYPE.ActivityMail,
-                    STATUS_TYPE.Error, 
+                    STATUS_TYPE.adError, 
                     string.Format("Only {0} of {1} Stores was registered successfully",
                                successCounter,
                                this.MailboxStores.Length));
@@ -712,7 +712,7 @@ namespace PellaLor.Enterprise.MailServer
                             registrationData.Name);
                         ActivityLog.LogActivityEvent(
                             ACTIVITY_TYPE.ActivityMail,
-                            STATUS_TYPE.Success,
+                            STATUS_TYPE.adOK,
                             "Store integration Success on " + soi.Name);
                         return true;
                     }
@@ -726,7 +726,7 @@ namespace PellaLor.Enterprise.MailServer
                 }// foreach (string domain in soi.Domains)
                 ActivityLog.LogActivityEvent(
                     ACTIVITY_TYPE.ActivityMail,
-                    STATUS_TYPE.Error,
+                    STATUS_TYPE.adError,
                     "Store integration Failure on " + soi.Name);
             }
             return false;
@@ -751,7 +751,7 @@ namespace PellaLor.Enterprise.MailServer
             if (successCounter == 0 || successCounter < this.MailboxStores.Length)
                 ActivityLog.LogActivityEvent(
                     ACTIVITY_TYPE.ActivityMail,
-                    STATUS_TYPE.Error,
+                    STATUS_TYPE.adError,
                     string.Format("Only {0} of {1} Timers was registered successfully",
                                successCounter,
                                this.MailboxStores.Length));
@@ -783,7 +783,7 @@ namespace PellaLor.Enterprise.MailServer
                            domain, "StoreEvents/GlobalEvents/") + registrationData.Name);
                         ActivityLog.LogActivityEvent(
                             ACTIVITY_TYPE.ActivityMail,
-                            STATUS_TYPE.Success,
+                            STATUS_TYPE.adOK,
                             "Timer integration Success on " + soi.Name);
                         return true;
                     }
@@ -797,7 +797,7 @@ namespace PellaLor.Enterprise.MailServer
                 }// foreach (string domain in soi.Domains)
                 ActivityLog.LogActivityEvent(
                     ACTIVITY_TYPE.ActivityMail,
-                    STATUS_TYPE.Error,
+                    STATUS_TYPE.adError,
                     "Timer integration Failure on " + soi.Name);
             }
             return false;
@@ -826,7 +826,7 @@ namespace PellaLor.Enterprise.MailServer
                 result = false;
                 ActivityLog.LogActivityEvent(
                     ACTIVITY_TYPE.ActivityMail,
-                    STATUS_TYPE.Error,
+                    STATUS_TYPE.adError,
                     string.Format("Only {0} of {1} Public Stores was registered successfully",
                                successCounter,
                                this.PublicStores.Length));
@@ -859,7 +859,7 @@ namespace PellaLor.Enterprise.MailServer
                            domain, "", true) + registrationData.Name);
                         ActivityLog.LogActivityEvent(
                             ACTIVITY_TYPE.ActivityMail,
-                            STATUS_TYPE.Success,
+                            STATUS_TYPE.adOK,
                             "Store integration Success on " + soi.Name);
                         return true;
                     }
@@ -873,7 +873,7 @@ namespace PellaLor.Enterprise.MailServer
                 }// foreach (string domain in soi.Domains)
                 ActivityLog.LogActivityEvent(
                     ACTIVITY_TYPE.ActivityMail,
-                    STATUS_TYPE.Error,
+                    STATUS_TYPE.adError,
                     "Store integration Failure on " + soi.Name);
             }
             return false;
@@ -911,7 +911,7 @@ namespace PellaLor.Enterprise.MailServer
                 } // foreach (string domain in soi.Domains)
                 ActivityLog.LogActivityEvent(
                     ACTIVITY_TYPE.ActivityGeneral,
-                    STATUS_TYPE.Error,
+                    STATUS_TYPE.adError,
                     "Public Store integration removal failure on " + soi.Name);
             }
             return false;
@@ -949,7 +949,7 @@ namespace PellaLor.Enterprise.MailServer
                 } // foreach (string domain in soi.Domains)
                 ActivityLog.LogActivityEvent(
                     ACTIVITY_TYPE.ActivityGeneral,
-                    STATUS_TYPE.Error,
+                    STATUS_TYPE.adError,
                     "Mailbox Store integration removal failure on " + soi.Name);
             }
             return false;
@@ -991,7 +991,7 @@ namespace PellaLor.Enterprise.MailServer
                 } // foreach (string domain in soi.Domains)
                 ActivityLog.LogActivityEvent(
                     ACTIVITY_TYPE.ActivityGeneral,
-                    STATUS_TYPE.Error,
+                    STATUS_TYPE.adError,
                     "Timer integration removal failure on " + soi.Name);
             }
             return false;
@@ -1029,7 +1029,7 @@ namespace PellaLor.Enterprise.MailServer
                 } // foreach (string domain in soi.Domains)
                 ActivityLog.LogActivityEvent(
                     ACTIVITY_TYPE.ActivityGeneral,
-                    STATUS_TYPE.Error,
+                    STATUS_TYPE.adError,
                     "Public Store integration removal failure on " + soi.Name);
             }
             return false;
@@ -1068,7 +1068,7 @@ namespace PellaLor.Enterprise.MailServer
                 ExceptionManager.Publish(ex,EXCEPTION_LOG_LEVEL.Fatal);
                 ActivityLog.LogActivityEvent(
                         ACTIVITY_TYPE.ActivityMail,
-                        STATUS_TYPE.Error,
+                        STATUS_TYPE.adError,
                         "Could not integrate SMTP Handler");
                 
                 bSuccess = false;

@@ -194,7 +194,7 @@ namespace PellaLor.Enterprise
             {
                 ExceptionManager.Publish(ex, EXCEPTION_LOG_LEVEL.LOCALFILE);
                 ActivityLog.LogActivityEvent(ACTIVITY_TYPE.SYSTEMERROR,
-                    STATUS_TYPE.CRITICAL,
+                    STATUS_TYPE.adError,
                     "Critical error detected in RunOnce module - stopping PellaLor service");
 
                 // OnStart has already returned by now, so a startup failure can only stop the

@@ -25,23 +25,5 @@ namespace PellaLor.Enterprise.Diagnostics
 		adUnspecified                   =  0x1 << 10,
 		// The name the activity log (051) gives every status together (what it logs by default).
 		adStatusAll                     =  adOK | adWarning | adError | adInformation | adUnspecified,
-		// The names the Exchange connector (027) gives the statuses.
-		Success                         =  adOK,
-		STATUS_OK                       =  adOK,
-		STATUS_WARNING                  =  adWarning,
-		Error                           =  adError,
-		STATUS_FAILED                   =  adError,
-		Information                     =  adInformation,
-		INFO                            =  adInformation,
-		DetailInformation               =  adInformation,
-		STATUS_ACTIVITY                 =  adInformation,
-		SERVER_STATE_CHANGED            =  adInformation,
-		// The name the SQLite data provider (049) gives it.
-		Ok                              =  adOK,
-		// The name the service (037) gives the failure of its start.
-		CRITICAL                        =  adError,
-		// The name the trusted sender filter (033) gives it.
-		ERROR                           =  adError,
-		FAILURE                         =  adError,
     }
 }

@@ -62,16 +62,19 @@ namespace PellaLor.Tests.EnterpriseService
 		/// <summary>What the installation's exception logs hold.</summary>
 		public string ExceptionLog
 		{
-			get
-			{
-				string folder = Path.Combine(Root, "Logs/ExceptionLogs");
-				string text = "";
-				if (Directory.Exists(folder))
-					foreach (string file in Directory.GetFiles(folder))
-						using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-							text += reader.ReadToEnd();
-				return text;
-			}
+			get { return Log("ExceptionLogs"); }
+		}
+
+		/// <summary>What the installation's logs of the kind (their folder in Logs) hold.</summary>
+		public string Log(string kind)
+		{
+			string folder = Path.Combine(Root, "Logs", kind);
+			string text = "";
+			if (Directory.Exists(folder))
+				foreach (string file in Directory.GetFiles(folder))
+					using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+						text += reader.ReadToEnd();
+			return text;
 		}
 
 		public Process Service

@@ -125,6 +125,40 @@ namespace PellaLor.Tests.EnterpriseSite
 		}
 
 		/// <summary>
+		/// The log dialog (DialogViewLogPage, opened through PellaLor.axd with the day and the log's type its open script
+		/// adds) shows a signed-in administrator the day's activity log of the service, whose settings log its start: the
+		/// lines the service wrote, each with its status as the log names it.
+		/// </summary>
+		[Fact]
+		public void TheLogDialogShowsTheServicesActivityLogWithTheStatusOfEachLine()
+		{
+			string alice = LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")
+				.Replace("\n\n", "\nuserPassword: Secret1\n\n");
+			using (LdapServer directory = new LdapServer(alice))
+			using (EnterpriseInstallation service = new EnterpriseInstallation(directory.Server))
+			using (EnterpriseSiteInstallation site = new EnterpriseSiteInstallation())
+			{
+				int enginePort = TestEnvironment.FreePort();
+				site.ConnectToService(service.Root, enginePort);
+				string settings = Path.Combine(service.Root, "registry/LocalMachine/software/pellalor/enterprise/settings/activitylog");
+				Directory.CreateDirectory(settings);
+				// the start (adLogStartup) is logged
+				File.WriteAllText(Path.Combine(settings, "values.xml"), "<values><value name=\"LogActivity\" type=\"int\">2</value></values>");
+				service.Start();
+				Assert.True(EnterpriseInstallation.WaitFor(() => service.Log("ActivityLogs").Contains("PellaLor engine started")), service.ExceptionLog);
+				site.Start();
+				string page, answer;
+				Assert.Equal(HttpStatusCode.OK, site.Get("/SecurityLogin.aspx?ReturnUrl=%2fAdministrationDetails.aspx", out page));
+				Assert.Equal(HttpStatusCode.Found, site.Post("/SecurityLogin.aspx?ReturnUrl=%2fAdministrationDetails.aspx", page, "_txtUsername=alice&_txtPassword=Secret1&_txtDomain=corp&_btnLogin=Login", out answer));
+
+				Assert.Equal(HttpStatusCode.OK, site.Get(PellaLor.Common.Security.Cryptography.EncryptUrl("/PellaLor.axd?PellaLor=DialogViewLogPage") + "&logdate=" + DateTime.Today.ToString("yyyyMMdd") + "&logtype=0", out page));
+				// the engine's start, each line with its status as the log names it (adInformation, adOK)
+				Assert.Contains("<td>Startup</td><td>Information</td><td align=\"left\">PellaLor engine starting</td>", page);
+				Assert.Contains("<td>Startup</td><td>OK</td><td align=\"left\">PellaLor engine started</td>", page);
+			}
+		}
+
+		/// <summary>
 		/// The SEM toolbar's settings of the filter page (FilterToolbar), changed by a signed-in administrator through the
 		/// site, reach the service: its user group's configuration in the database holds the new message, and the logo
 		/// uploaded through the page's dialog (PellaLor.axd), which hands its result back to the page, its image file.
