@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using PellaLor.Tests.EnterpriseService;
@@ -21,7 +22,10 @@ namespace PellaLor.Tests.EnterprisePrograms
 			{
 				string database = Path.Combine(installation.Root, "db/SQLite/sem.dat");
 				File.WriteAllText(database, "live");
-				Directory.CreateDirectory(Path.Combine(installation.Root, "logs"));
+				// as the README lays the installation out: its Logs, and logs, where the mail form moves the ZIP, as one folder
+				Directory.CreateDirectory(Path.Combine(installation.Root, "Logs"));
+				using (Process link = Process.Start("ln", "-s Logs \"" + Path.Combine(installation.Root, "logs") + "\""))
+					link.WaitForExit();
 				string[] result = TestEnvironment.RunProbe(installation.BinPath, "sfOOPEngine.exe", typeof(DiagnosticsProbe), "RunAndSend", Path.Combine(installation.Root, "registry"), "7");
 
 				Assert.True(result[0].Length != 0, string.Join(Environment.NewLine, result.Skip(1)));
@@ -35,6 +39,7 @@ namespace PellaLor.Tests.EnterprisePrograms
 				Assert.DoesNotContain("Result: ", result);
 				// the entries' names stand in the ZIP's headers as they are
 				Assert.Contains("ProgressLog.txt", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(result[0])));
+				Assert.True(File.Exists(Path.Combine(installation.Root, "Logs/SystemDiagnosticsResult.zip")));
 				Assert.Equal("live", File.ReadAllText(database));
 			}
 		}
