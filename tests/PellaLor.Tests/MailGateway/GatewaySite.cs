@@ -102,6 +102,8 @@ namespace PellaLor.Tests.MailGateway
 					File.Copy(file, copy);
 				}
 			}
+			// the helper that the update monitor starts from the installation's WUA folder
+			TestEnvironment.CopyFolder(Path.Combine(TestEnvironment.BinPath, "WUA"), Path.Combine(Root, "WUA"), false);
 			Directory.CreateDirectory(ConfigurationPath);
 			// the antivirus engine's definitions folder, without which the engine (and the antivirus filter) is not created
 			Directory.CreateDirectory(Path.Combine(Root, "Antivirus"));

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -112,6 +113,29 @@ namespace PellaLor.Tests.MailGateway
 			Assert.Equal(HttpStatusCode.NonAuthoritativeInformation, groupAdministrator.Send("DELETE", "/wm/domain?uniqueID=" + globalDomain, null));
 			// the solution administrator's every usergroup is
 			Assert.Equal(HttpStatusCode.NoContent, administrator.Send("DELETE", "/wm/domain?uniqueID=" + globalDomain, null));
+		}
+
+		/// <summary>
+		/// The service's Microsoft Update monitor, asked by the solution administrator through the site to check, lists the
+		/// missing updates that its helper (in the installation's WUA folder) reads from the Windows Update Agent.
+		/// </summary>
+		[Fact]
+		public void TheUpdateMonitorAskedToCheckListsTheMissingUpdatesThatItsHelperFinds()
+		{
+			// the agent's stand-in reads its updates from its own folder, the helper's
+			File.WriteAllText(Path.Combine(_site.Installation.Root, "WUA", "Updates.xml"),
+				"<Updates><Update Title=\"Security Update (KB100)\" MsrcSeverity=\"Critical\" /></Updates>");
+			SiteClient browser = _site.SignedIn();
+			string monitor = "/wm/" + BitConverter.ToString(new Guid("{9B5994B5-E561-4740-A738-B9E69D5DD23B}").ToByteArray()).Replace("-", "").ToLowerInvariant();
+
+			Assert.Equal(HttpStatusCode.NoContent, browser.Send("GET", monitor + "checknow", null));
+			string updates = "";
+			for (int wait = 0; wait != 600 && !updates.Contains("KB100"); wait++)
+			{
+				Thread.Sleep(100);
+				updates = browser.Get(monitor + "getwindowsupdates");
+			}
+			Assert.Contains("Security Update (KB100)", updates);
 		}
 	}
 }
