@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Web.Hosting;
 using PellaLor.Common.Datatypes;
 
@@ -60,7 +61,8 @@ namespace PellaLor.Common.Net.Http.AspNet
 		}
 
 		/// <summary>
-		/// Unloads the web application when the server stops
+		/// Unloads the web application when the server stops. The unload aborts the threads that are in the web
+		/// application's domain then, so the call into that domain is made by a thread of its own, not the stopping one
 		/// </summary>
 		public void Dispose()
 		{
@@ -68,13 +70,19 @@ namespace PellaLor.Common.Net.Http.AspNet
 			{
 				if (_host != null)
 				{
-					try
+					AspNetApplicationHost host = _host;
+					Thread shutdown = new Thread(() =>
 					{
-						_host.Shutdown();
-					}
-					catch (AppDomainUnloadedException)
-					{
-					}
+						try
+						{
+							host.Shutdown();
+						}
+						catch (AppDomainUnloadedException)
+						{
+						}
+					});
+					shutdown.Start();
+					shutdown.Join();
 					_host = null;
 				}
 			}
