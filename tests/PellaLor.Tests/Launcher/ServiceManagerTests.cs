@@ -111,11 +111,7 @@ namespace PellaLor.Tests.Launcher
 				}
 				finally
 				{
-					int running = ReadProcessID(lockFile);
-					if (running > 0)
-						Process.Start("kill", "-TERM " + running).WaitForExit();
-					for (int wait = 0; wait != 200 && File.Exists(lockFile); wait++)
-						System.Threading.Thread.Sleep(100);
+					EndHost(lockFile);
 					File.Delete(lockFile);
 				}
 			}
@@ -171,11 +167,7 @@ namespace PellaLor.Tests.Launcher
 					}
 					finally
 					{
-						int running = ReadProcessID(lockFile);
-						if (running > 0)
-							Process.Start("kill", "-TERM " + running).WaitForExit();
-						for (int wait = 0; wait != 200 && File.Exists(lockFile); wait++)
-							System.Threading.Thread.Sleep(100);
+						EndHost(lockFile);
 						TestEnvironment.Kill(service);
 					}
 				}
@@ -197,6 +189,16 @@ namespace PellaLor.Tests.Launcher
 			{
 				return false;
 			}
+		}
+
+		/// <summary>Stops the host that runs on the lock file (SIGTERM, its OnStop) and waits up to 20 s for it to remove the file.</summary>
+		private static void EndHost(string lockFile)
+		{
+			int running = ReadProcessID(lockFile);
+			if (running > 0)
+				Process.Start("kill", "-TERM " + running).WaitForExit();
+			for (int wait = 0; wait != 200 && File.Exists(lockFile); wait++)
+				System.Threading.Thread.Sleep(100);
 		}
 
 		/// <summary>The process id that mono-service wrote to its lock file, 0 while there is none.</summary>

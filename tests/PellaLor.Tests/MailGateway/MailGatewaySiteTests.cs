@@ -142,7 +142,7 @@ namespace PellaLor.Tests.MailGateway
 			File.WriteAllText(Path.Combine(_site.Installation.Root, "WUA", "Updates.xml"),
 				"<Updates><Update Title=\"Security Update (KB100)\" MsrcSeverity=\"Critical\" /></Updates>");
 			SiteClient browser = _site.SignedIn();
-			string monitor = "/wm/" + BitConverter.ToString(new Guid("{9B5994B5-E561-4740-A738-B9E69D5DD23B}").ToByteArray()).Replace("-", "").ToLowerInvariant();
+			string monitor = "/wm/" + BitConverter.ToString(WindowsUpdateMonitor.ToByteArray()).Replace("-", "").ToLowerInvariant();
 
 			Assert.Equal(HttpStatusCode.NoContent, browser.Send("GET", monitor + "checknow", null));
 			string updates = "";
