@@ -409,7 +409,7 @@ namespace PellaLor.Enterprise.Filters {
 							scanResult = SCANNING_RESULT.INFECTED;
 						}
 					} else {
-						ActivityLog.LogActivityEvent(ACTIVITY_TYPE.MANAGEMENT, STATUS_TYPE.adError, "Could not scan e-mail for virus");
+						ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adError, "Could not scan e-mail for virus");
 					}
 				}
 			} catch (Exception e) {

@@ -428,25 +428,25 @@ namespace PellaLor.Enterprise.Filters
 							// can be told apart.
 							Statistics.UpdateUserBlocked(messageData.Owner.UniqueID, messageData.SenderEmail, 
 								ModuleGUID.ToString("D"), messageData.Owner.UserGroupID);
-							ActivityLog.LogActivityEvent(ACTIVITY_TYPE.UserBlocksMessage, STATUS_TYPE.adOK,
+							ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adMessageUserBlocked, STATUS_TYPE.adOK,
 								"User " + messageData.Owner.Username + " blocked message: " + messageData.Subject);
 						}
 						else
 						{
-							ActivityLog.LogActivityEvent(ACTIVITY_TYPE.UserBlocksMessage, STATUS_TYPE.adError,
+							ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adMessageUserBlocked, STATUS_TYPE.adError,
 								"Failed to block message for user " + messageData.Owner.Username + ". Message subject: " + messageData.Subject);
 						}
 					}
 					else
 					{
-						ActivityLog.LogActivityEvent(ACTIVITY_TYPE.UserBlocksMessage, STATUS_TYPE.adError,
+						ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adMessageUserBlocked, STATUS_TYPE.adError,
 							"Failed to block message for user " + messageData.Owner.Username + ". Message subject: " +
 							messageData.Subject + " ; SetCredentials failed");
 					}
 				}
 				else
 				{
-					ActivityLog.LogActivityEvent(ACTIVITY_TYPE.UserBlocksMessage, STATUS_TYPE.adError,
+					ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adMessageUserBlocked, STATUS_TYPE.adError,
 						"Failed to block message for user " + messageData.Owner.Username + ". Message subject: " +
 						messageData.Subject + " ; No accountID provided");
 				}
@@ -472,25 +472,25 @@ namespace PellaLor.Enterprise.Filters
 						{
 							Statistics.UpdateUserUnBlocked(messageData.Owner.UniqueID, messageData.SenderEmail, 
 								ModuleGUID.ToString("D"), messageData.Owner.UserGroupID);
-							ActivityLog.LogActivityEvent(ACTIVITY_TYPE.UserNotifySpam, STATUS_TYPE.adOK,
+							ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adMessageUserUnBlocked, STATUS_TYPE.adOK,
 								"User " + messageData.Owner.Username + " unblocked message: " + messageData.Subject);
 						}
 						else
 						{
-							ActivityLog.LogActivityEvent(ACTIVITY_TYPE.UserNotifySpam, STATUS_TYPE.adError,
+							ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adMessageUserUnBlocked, STATUS_TYPE.adError,
 								"Failed to unblock message for user " + messageData.Owner.Username + ". Message subject: " + messageData.Subject);
 						}
 					}
 					else
 					{
-						ActivityLog.LogActivityEvent(ACTIVITY_TYPE.UserNotifySpam, STATUS_TYPE.adError,
+						ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adMessageUserUnBlocked, STATUS_TYPE.adError,
 							"Failed to unblock message for user " + messageData.Owner.Username + ". Message subject: " +
 							messageData.Subject + " ; SetCredentials failed");
 					}
 				}
 				else
 				{
-					ActivityLog.LogActivityEvent(ACTIVITY_TYPE.UserNotifySpam, STATUS_TYPE.adError,
+					ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adMessageUserUnBlocked, STATUS_TYPE.adError,
 						"Failed to unblock message for user " + messageData.Owner.Username + ". Message subject: " +
 						messageData.Subject + " ; No accountID provided");
 				}

@@ -265,7 +265,7 @@ namespace PellaLor.Enterprise.MailServer
 											int sectionEnd = messageText.IndexOf("\r\n", index2);
 											string serializedUser = messageText.Substring(index2+2, sectionEnd - index2-2);
 
-											ActivityLog.LogActivityEvent(ACTIVITY_TYPE.UPDATE_CONFIG, STATUS_TYPE.adInformation,
+											ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adMessageUserConfiguration, STATUS_TYPE.adInformation,
 												"Processing User config message (" + user.Username +")");
 											EngineBase.Current.ProcessClientMessages(readReceipt,serializedUser , ref message);
 										}
@@ -374,7 +374,7 @@ namespace PellaLor.Enterprise.MailServer
 									IMailMessage message = new ExchangeMailMessageEx(user, mItemName.Path);
 									try 
 									{
-										ActivityLog.LogActivityEvent(ACTIVITY_TYPE.UPDATE_CONFIG, STATUS_TYPE.adInformation,
+										ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adMessageUserConfiguration, STATUS_TYPE.adInformation,
 											"Processing User config message (" + user.Username +")");
 										EngineBase.Current.ProcessClientMessages(miTemp.Name,miTemp2.Name , ref message);
 									} 

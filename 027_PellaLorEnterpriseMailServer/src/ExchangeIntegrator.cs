@@ -166,7 +166,7 @@ namespace PellaLor.Enterprise.MailServer
                 {
                     _integrationState = INTEGRATION_STATE.InProgress;
 
-                    ActivityLog.LogActivityEvent( ACTIVITY_TYPE.Integration, STATUS_TYPE.adInformation,
+                    ActivityLog.LogActivityEvent( ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adInformation,
 					                        "Microsoft Exchange Integration Initializing" );
 
 
@@ -211,17 +211,17 @@ namespace PellaLor.Enterprise.MailServer
                         {
                             if (Configuration.ExchangeIsHubTransport && !mIsSMTPIntegrationDisabled)
                             {
-                                ActivityLog.LogActivityEvent(ACTIVITY_TYPE.Integration, STATUS_TYPE.adInformation,
+                                ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adInformation,
                                                         "Registering Hub Transport Agent");
                                 if (_lRegistration.RegisterExchangeV8Agent("SFExAgent",
                                    Configuration.AssemblyPath + "\\PellaLor.Enterprise.Exchange.v8.Agent.dll", "PellaLor.Enterprise.Exchange.v8.AntivirusAgentFactory"))
                                 {
-                                    ActivityLog.LogActivityEvent(ACTIVITY_TYPE.Integration, STATUS_TYPE.adInformation,
+                                    ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adInformation,
                                                             "Registering Hub Transport Agent Complete");
                                 }
                                 else
                                 {
-                                    ActivityLog.LogActivityEvent(ACTIVITY_TYPE.Integration, STATUS_TYPE.adError,
+                                    ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adError,
                                                             "Registering Hub Transport Agent Failed");
                                 }
                             }
@@ -244,7 +244,7 @@ namespace PellaLor.Enterprise.MailServer
                 catch (Exception ex)
                 {
                     bOk = false;
-                    ActivityLog.LogActivityEvent(ACTIVITY_TYPE.Integration, STATUS_TYPE.adError,
+                    ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adError,
                                             ex.Message);
                     ExceptionManager.Publish(ex, EXCEPTION_LOG_LEVEL.Error);
                 }
@@ -261,12 +261,12 @@ namespace PellaLor.Enterprise.MailServer
 		protected bool IntegrateMailboxStorageHandlers( ref SinkRegistration.SyncSaveRegistrationData lSyncRegistration )
 		{
 			bool bOk = true;
-			ActivityLog.LogActivityEvent( ACTIVITY_TYPE.Integration, STATUS_TYPE.adInformation,
+			ActivityLog.LogActivityEvent( ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adInformation,
 					                "Registering Maibox Storages" );
 			
 			bOk = _lRegistration.RegisterMailboxStorageHandlers( lSyncRegistration );
 						
-			ActivityLog.LogActivityEvent( ACTIVITY_TYPE.Integration, STATUS_TYPE.adInformation,
+			ActivityLog.LogActivityEvent( ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adInformation,
 					                "Registering Maibox Storages Complete" );
 			return bOk;
 		}
@@ -290,19 +290,19 @@ namespace PellaLor.Enterprise.MailServer
         protected virtual bool IntegrateSMTPHandler( ref SinkRegistration.SMTPOnArrivalRegistrationData lSMTPRegistration )
         {
             bool bOk = true;
-            ActivityLog.LogActivityEvent( ACTIVITY_TYPE.Integration, STATUS_TYPE.adInformation,
+            ActivityLog.LogActivityEvent( ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adInformation,
                     "Registering SMTP Handler" );
 
             bOk = _lRegistration.RegisterSMTPHandler( lSMTPRegistration );
 
             if( bOk )
             {
-                ActivityLog.LogActivityEvent( ACTIVITY_TYPE.Integration, STATUS_TYPE.adInformation,
+                ActivityLog.LogActivityEvent( ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adInformation,
                     "Registering SMTP Handler Complete" );
             }
             else
             {
-                ActivityLog.LogActivityEvent( ACTIVITY_TYPE.Integration, STATUS_TYPE.adInformation,
+                ActivityLog.LogActivityEvent( ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adInformation,
                     "Registering SMTP Handler Failed" );
             }
             return bOk;
@@ -324,7 +324,7 @@ namespace PellaLor.Enterprise.MailServer
 					_integrationState = INTEGRATION_STATE.RemovalInProgress;
 					try
 					{
-						ActivityLog.LogActivityEvent( ACTIVITY_TYPE.Removal, STATUS_TYPE.adInformation,
+						ActivityLog.LogActivityEvent( ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adInformation,
 							"Removing integration in Maibox Storages" );
 
                         SinkRegistration.SyncSaveRegistrationData onSyncSave = new SinkRegistration.SyncSaveRegistrationData(
@@ -347,16 +347,16 @@ namespace PellaLor.Enterprise.MailServer
                         {
                             if (Configuration.ExchangeIsHubTransport)
                             {
-                                ActivityLog.LogActivityEvent(ACTIVITY_TYPE.Removal, STATUS_TYPE.adInformation, "Removing Hub Transport Agent");
+                                ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adInformation, "Removing Hub Transport Agent");
                                 _lRegistration.UnregisterExchangeV8Agent( "SFExAgent" );
-                                ActivityLog.LogActivityEvent(ACTIVITY_TYPE.Removal, STATUS_TYPE.adInformation, "Removing Hub Transport Agent Complete");
+                                ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adInformation, "Removing Hub Transport Agent Complete");
                             }
                         }
                         else
                         {
-                            ActivityLog.LogActivityEvent(ACTIVITY_TYPE.Removal, STATUS_TYPE.adInformation, "Removing SMTP Handler");
+                            ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adInformation, "Removing SMTP Handler");
                             RemoveSMTPHandler(ref onSMTPArrival);
-                            ActivityLog.LogActivityEvent(ACTIVITY_TYPE.Removal, STATUS_TYPE.adInformation, "Removing SMTP Handler Complete");
+                            ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adInformation, "Removing SMTP Handler Complete");
                         }
 						
 						// A separate try, so a failure to stop the COM+ application is logged but
@@ -367,7 +367,7 @@ namespace PellaLor.Enterprise.MailServer
 						}
 						catch( Exception ex )
 						{
-							ActivityLog.LogActivityEvent( ACTIVITY_TYPE.Removal, STATUS_TYPE.adError,
+							ActivityLog.LogActivityEvent( ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adError,
 								ex.Message );
 
 							ExceptionManager.Publish( ex, EXCEPTION_LOG_LEVEL.Error);
@@ -375,7 +375,7 @@ namespace PellaLor.Enterprise.MailServer
 					}
 					catch( Exception ex )
 					{
-						ActivityLog.LogActivityEvent( ACTIVITY_TYPE.Removal, STATUS_TYPE.adError,
+						ActivityLog.LogActivityEvent( ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adError,
 							ex.Message );
 
 						ExceptionManager.Publish( ex, EXCEPTION_LOG_LEVEL.Error);
@@ -391,14 +391,14 @@ namespace PellaLor.Enterprise.MailServer
 		protected bool RemoveMailboxStorageHandlers( ref SinkRegistration.SyncSaveRegistrationData lSyncRegistration )
 		{
 			bool bOk = true;
-			ActivityLog.LogActivityEvent( ACTIVITY_TYPE.Removal, STATUS_TYPE.adInformation,
+			ActivityLog.LogActivityEvent( ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adInformation,
 				"Removing Maibox Storages" );
 			
 			if( _lRegistration != null )
 			{
                 _lRegistration.UnRegisterMailboxStorageHandlers( lSyncRegistration );
 			}
-			ActivityLog.LogActivityEvent( ACTIVITY_TYPE.Removal, STATUS_TYPE.adInformation,
+			ActivityLog.LogActivityEvent( ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adInformation,
 				"Removal of Maibox Storages Complete" );
 			return bOk;
 		}

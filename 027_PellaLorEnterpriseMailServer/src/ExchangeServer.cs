@@ -281,7 +281,7 @@ namespace PellaLor.Enterprise.MailServer
 				catch(Exception ex)
 				{
 					ExceptionManager.Publish(new Exception("Sink interface was not published.", ex), EXCEPTION_LOG_LEVEL.FATAL);
-					ActivityLog.LogActivityEvent(ACTIVITY_TYPE.COM, STATUS_TYPE.adError, "Unable to publish sink interface:" + ex.Message);
+					ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adError, "Unable to publish sink interface:" + ex.Message);
 				}
 			}
 		}
@@ -362,7 +362,7 @@ namespace PellaLor.Enterprise.MailServer
 				{
 					foreach(string clientName in _proxyExchangeClients)
 					{
-						ActivityLog.LogActivityEvent(ACTIVITY_TYPE.EXCHANGE, STATUS_TYPE.adInformation, "Removing integration for " + clientName);
+						ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adInformation, "Removing integration for " + clientName);
 						IProxyExchangeClient	remoteserver	= GetProxyClientReference(clientName, MailServerRemotingPort);
 						if(remoteserver != null)
 						{
@@ -372,7 +372,7 @@ namespace PellaLor.Enterprise.MailServer
 								// will let us know that the Proxy server is down. Forever!
 
 								_callAndWait.Invoke(false, false, new RemoveIntegrationProxyDelegate(remoteserver.RemoveIntegration), null);
-								ActivityLog.LogActivityEvent(ACTIVITY_TYPE.EXCHANGE, STATUS_TYPE.adOK, "Integration removed for " + clientName);
+								ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adOK, "Integration removed for " + clientName);
 							}
 							catch(Exception ex)
 							{
@@ -637,13 +637,13 @@ namespace PellaLor.Enterprise.MailServer
 								if (smtp.SendRaw(mail))
 								{
 									//Sent successfully
-									ActivityLog.LogActivityEvent(ACTIVITY_TYPE.NONE, STATUS_TYPE.adInformation, "Test mail sent to " + user.MailboxUsername + "@" + user.MailboxDomainName);
+									ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adInformation, "Test mail sent to " + user.MailboxUsername + "@" + user.MailboxDomainName);
 									result						= true;
 								}
 								else
 								{
 									//FAIL
-									ActivityLog.LogActivityEvent(ACTIVITY_TYPE.NONE, STATUS_TYPE.adError, "Could not send test mail to " + user.MailboxUsername + "@" + user.MailboxDomainName);
+									ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adError, "Could not send test mail to " + user.MailboxUsername + "@" + user.MailboxDomainName);
 									throw new Exception ("SendTestMail: Could not send testmail to " + user.MailboxUsername + "@" + user.MailboxDomainName);
 								}
 							}
@@ -714,13 +714,13 @@ namespace PellaLor.Enterprise.MailServer
 			
 			if(prepareToolbar)
 			{
-				ActivityLog.LogActivityEvent(ACTIVITY_TYPE.COM, STATUS_TYPE.adInformation, "PrepareToolbar initializing");
+				ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adInformation, "PrepareToolbar initializing");
 
 				IUser[] users	= EngineBase.Current.UserDirectory.AllUsers;
 				int count		= 0;
 				int countTotal	= users.Length;
 
-				ActivityLog.LogActivityEvent(ACTIVITY_TYPE.COM, STATUS_TYPE.adInformation, string.Format("PrepareToolbar initialized :: approximated execution time {0:0.##} seconds", countTotal * 0.5));
+				ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adInformation, string.Format("PrepareToolbar initialized :: approximated execution time {0:0.##} seconds", countTotal * 0.5));
 
 				for(; count != countTotal && !_stopping && (timerCounter == _toolbarRunCounter); count++)
 				{
@@ -741,7 +741,7 @@ namespace PellaLor.Enterprise.MailServer
 					}
 				}
 
-				ActivityLog.LogActivityEvent(ACTIVITY_TYPE.EXCHANGE, STATUS_TYPE.adInformation, "PrepareToolbar completed");
+				ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adInformation, "PrepareToolbar completed");
 			}
 
 			#region start the timer again
@@ -1139,7 +1139,7 @@ namespace PellaLor.Enterprise.MailServer
 						_proxyExchangeClients.Add(servername);
 				}
 
-				ActivityLog.LogActivityEvent(ACTIVITY_TYPE.COM, STATUS_TYPE.adOK, servername + " connected to this proxyserver");
+				ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adOK, servername + " connected to this proxyserver");
 
 				response				= true;
 			}
@@ -1155,7 +1155,7 @@ namespace PellaLor.Enterprise.MailServer
 		{
 			try
 			{
-				ActivityLog.LogActivityEvent(ACTIVITY_TYPE.EXCHANGE, STATUS_TYPE.adOK, servername + " disconnected from this proxyserver");
+				ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adOK, servername + " disconnected from this proxyserver");
 				lock (_proxyExchangeClients)
 				{
 					_proxyExchangeClients.Remove(servername.ToUpper());
@@ -1627,7 +1627,7 @@ namespace PellaLor.Enterprise.MailServer
 					    }
 					    catch
 						{
-							ActivityLog.LogActivityEvent(ACTIVITY_TYPE.MESSAGE_PROCESSING, STATUS_TYPE.adError, "Unable to process message. Message may have been moved or deleted. [" + msgURI.Substring(msgURI.LastIndexOf("/")+1) + "] ; Message-ID: " + messageID + " ; Sent to: " + user.MailboxUsername + "@" + user.MailboxDomainName);
+							ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adMessageProcessed, STATUS_TYPE.adError, "Unable to process message. Message may have been moved or deleted. [" + msgURI.Substring(msgURI.LastIndexOf("/")+1) + "] ; Message-ID: " + messageID + " ; Sent to: " + user.MailboxUsername + "@" + user.MailboxDomainName);
 						    if(mailMessage != null)
 						    {
 							    mailMessage				= null;
@@ -1704,7 +1704,7 @@ namespace PellaLor.Enterprise.MailServer
             bool doRescan			= true;
             if(mIsRescanDisabled)
             {
-                ActivityLog.LogActivityEvent(ACTIVITY_TYPE.PERFORM_RESCAN, STATUS_TYPE.adWarning, "Rescan disabled - stopping initialization");
+                ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adRescanStart, STATUS_TYPE.adWarning, "Rescan disabled - stopping initialization");
                 doRescan			= false;
 			}
 			else if(!mRescanTimePeriodDisabled)
@@ -1808,19 +1808,19 @@ namespace PellaLor.Enterprise.MailServer
                     }
                 }
 				
-				ActivityLog.LogActivityEvent(ACTIVITY_TYPE.PERFORM_RESCAN, STATUS_TYPE.adOK, "Rescan process initialized. " + userUniqueIDs.Count + " waiting for rescan");
+				ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adRescanStart, STATUS_TYPE.adOK, "Rescan process initialized. " + userUniqueIDs.Count + " waiting for rescan");
 		
 				foreach(string userID in userUniqueIDs)
 				{
 					RescanMailbox(userID, doScanAll);
 				}
 
-				ActivityLog.LogActivityEvent(ACTIVITY_TYPE.FINISH_RESCAN, STATUS_TYPE.adOK, "Rescan process ended.");
+				ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adRescanStop, STATUS_TYPE.adOK, "Rescan process ended.");
 				mRescanStatus			= "Not started";
 			}
 			catch(Exception ex)
 			{
-				ActivityLog.LogActivityEvent(ACTIVITY_TYPE.PERFORM_RESCAN, STATUS_TYPE.adOK, "Rescan process failed." + ex.Message);
+				ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adRescanStart, STATUS_TYPE.adOK, "Rescan process failed." + ex.Message);
 			}
 			finally
 			{
@@ -1857,7 +1857,7 @@ namespace PellaLor.Enterprise.MailServer
             IUserGroupConfiguration ugc = UserGroupConfiguration.GetUserGroupConfiguration(user.UserGroupID);
 			mRescanStatus				= "Scanning " + user.Username;
 
-			ActivityLog.LogActivityEvent(ACTIVITY_TYPE.PERFORM_RESCAN, STATUS_TYPE.adOK, "Rescan started for user " + user.Username);
+			ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adRescanStart, STATUS_TYPE.adOK, "Rescan started for user " + user.Username);
 			ADODB.Connection	connection	= ADOObjectPool.Current.GetConnectionObject();
 
 			connection.Provider				= "ExOLEDB.DataSource";
@@ -1874,7 +1874,7 @@ namespace PellaLor.Enterprise.MailServer
 				}
 				catch (Exception ex)
 				{
-					ActivityLog.LogActivityEvent(ACTIVITY_TYPE.PERFORM_RESCAN, STATUS_TYPE.adError, "Failed to open user mailbox");
+					ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adRescanStart, STATUS_TYPE.adError, "Failed to open user mailbox");
 					throw new Exception("Failed to open user mailbox : " + user.Username, ex);
 				}
 
@@ -2030,7 +2030,7 @@ namespace PellaLor.Enterprise.MailServer
 				}
 				catch (Exception ex)
 				{
-					ActivityLog.LogActivityEvent(ACTIVITY_TYPE.PERFORM_RESCAN, STATUS_TYPE.adError, "Failed to query user inbox");
+					ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adRescanStart, STATUS_TYPE.adError, "Failed to query user inbox");
 					throw new Exception("Failed to query user inbox. QuerySql: " + sql, ex);
 				}
 				finally
@@ -2092,7 +2092,7 @@ namespace PellaLor.Enterprise.MailServer
 				}
 	        }
 	    
-			ActivityLog.LogActivityEvent(ACTIVITY_TYPE.FINISH_RESCAN, STATUS_TYPE.adOK, "Rescan completed for user "+user.Username+" ; processed="+processed+", blocked="+blocked+", ignored="+ignored+", deleted="+deleted);
+			ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adRescanStop, STATUS_TYPE.adOK, "Rescan completed for user "+user.Username+" ; processed="+processed+", blocked="+blocked+", ignored="+ignored+", deleted="+deleted);
 		}
 
         protected override void RescanTimer_Elapsed(object sender)

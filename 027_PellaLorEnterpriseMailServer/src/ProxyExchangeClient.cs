@@ -120,7 +120,7 @@ namespace PellaLor.Enterprise.MailServer
               EXCEPTION_LOG_LEVEL.LOG_ERROR);
 
             ActivityLog.LogActivityEvent(
-              ACTIVITY_TYPE.SERVER, 
+              ACTIVITY_TYPE.adUnspecified, 
               STATUS_TYPE.adInformation, 
               "Could not connect to the PellaLor ProxyServer");
           }
@@ -321,7 +321,7 @@ namespace PellaLor.Enterprise.MailServer
           ExceptionManager.Publish(newExc, EXCEPTION_LOG_LEVEL.LOG_ERROR);
 
           ActivityLog.LogActivityEvent(
-            ACTIVITY_TYPE.SERVER,
+            ACTIVITY_TYPE.adUnspecified,
             STATUS_TYPE.adInformation,
             "Unable to publish sink interface:" + exc.Message);
         }

@@ -594,7 +594,7 @@ namespace PellaLor.Enterprise.MailServer
             // nothing is logged.
             if (successCounter == 0 || successCounter < this.MailboxStores.Length)
                 ActivityLog.LogActivityEvent(
-                    ACTIVITY_TYPE.ActivityMail,
+                    ACTIVITY_TYPE.adMessageProcessed,
                     STATUS_TYPE.adError,
                     string.Format("Only {0} of {1} Stores was registered successfully",
                                   successCounter,
@@ -629,7 +629,7 @@ namespace PellaLor.Enterprise.MailServer
                         mailboxStoreInfo.StoragePaths.Add(ExchangePathHelper.FormatItemPath(soi.Name,
                            domain, "StoreEvents/GlobalEvents/") + registrationData.Name);
                         ActivityLog.LogActivityEvent(
-                            ACTIVITY_TYPE.ActivityMail,
+                            ACTIVITY_TYPE.adMessageProcessed,
                             STATUS_TYPE.adOK,
                             "Store integration Success on " + soi.Name);
                         return true;
@@ -643,7 +643,7 @@ namespace PellaLor.Enterprise.MailServer
                     }
                 }// foreach (string domain in soi.Domains)
                 ActivityLog.LogActivityEvent(
-                    ACTIVITY_TYPE.ActivityMail,
+                    ACTIVITY_TYPE.adMessageProcessed,
                     STATUS_TYPE.adError,
                     "Store integration Failure on " + soi.Name);
             }
@@ -676,7 +676,7 @@ namespace PellaLor.Enterprise.MailServer
             {
                 result = false;
                 ActivityLog.LogActivityEvent(
-                    ACTIVITY_TYPE.ActivityMail,
+                    ACTIVITY_TYPE.adMessageProcessed,
                     STATUS_TYPE.adError, 
                     string.Format("Only {0} of {1} Stores was registered successfully",
                                successCounter,
@@ -711,7 +711,7 @@ namespace PellaLor.Enterprise.MailServer
                             ExchangePathHelper.FormatItemPath(soi.Name, domain, "StoreEvents/GlobalEvents/") +
                             registrationData.Name);
                         ActivityLog.LogActivityEvent(
-                            ACTIVITY_TYPE.ActivityMail,
+                            ACTIVITY_TYPE.adMessageProcessed,
                             STATUS_TYPE.adOK,
                             "Store integration Success on " + soi.Name);
                         return true;
@@ -725,7 +725,7 @@ namespace PellaLor.Enterprise.MailServer
                     }
                 }// foreach (string domain in soi.Domains)
                 ActivityLog.LogActivityEvent(
-                    ACTIVITY_TYPE.ActivityMail,
+                    ACTIVITY_TYPE.adMessageProcessed,
                     STATUS_TYPE.adError,
                     "Store integration Failure on " + soi.Name);
             }
@@ -750,7 +750,7 @@ namespace PellaLor.Enterprise.MailServer
             }
             if (successCounter == 0 || successCounter < this.MailboxStores.Length)
                 ActivityLog.LogActivityEvent(
-                    ACTIVITY_TYPE.ActivityMail,
+                    ACTIVITY_TYPE.adMessageProcessed,
                     STATUS_TYPE.adError,
                     string.Format("Only {0} of {1} Timers was registered successfully",
                                successCounter,
@@ -782,7 +782,7 @@ namespace PellaLor.Enterprise.MailServer
                         mailboxStoreInfo.StoragePaths.Add(ExchangePathHelper.FormatItemPath(soi.Name,
                            domain, "StoreEvents/GlobalEvents/") + registrationData.Name);
                         ActivityLog.LogActivityEvent(
-                            ACTIVITY_TYPE.ActivityMail,
+                            ACTIVITY_TYPE.adMessageProcessed,
                             STATUS_TYPE.adOK,
                             "Timer integration Success on " + soi.Name);
                         return true;
@@ -796,7 +796,7 @@ namespace PellaLor.Enterprise.MailServer
                     }
                 }// foreach (string domain in soi.Domains)
                 ActivityLog.LogActivityEvent(
-                    ACTIVITY_TYPE.ActivityMail,
+                    ACTIVITY_TYPE.adMessageProcessed,
                     STATUS_TYPE.adError,
                     "Timer integration Failure on " + soi.Name);
             }
@@ -825,7 +825,7 @@ namespace PellaLor.Enterprise.MailServer
             {
                 result = false;
                 ActivityLog.LogActivityEvent(
-                    ACTIVITY_TYPE.ActivityMail,
+                    ACTIVITY_TYPE.adMessageProcessed,
                     STATUS_TYPE.adError,
                     string.Format("Only {0} of {1} Public Stores was registered successfully",
                                successCounter,
@@ -858,7 +858,7 @@ namespace PellaLor.Enterprise.MailServer
                         publicStoreInfo.StoragePaths.Add(ExchangePathHelper.FormatPublicFolderItemPath(soi.Name,
                            domain, "", true) + registrationData.Name);
                         ActivityLog.LogActivityEvent(
-                            ACTIVITY_TYPE.ActivityMail,
+                            ACTIVITY_TYPE.adMessageProcessed,
                             STATUS_TYPE.adOK,
                             "Store integration Success on " + soi.Name);
                         return true;
@@ -872,7 +872,7 @@ namespace PellaLor.Enterprise.MailServer
                     }
                 }// foreach (string domain in soi.Domains)
                 ActivityLog.LogActivityEvent(
-                    ACTIVITY_TYPE.ActivityMail,
+                    ACTIVITY_TYPE.adMessageProcessed,
                     STATUS_TYPE.adError,
                     "Store integration Failure on " + soi.Name);
             }
@@ -910,7 +910,7 @@ namespace PellaLor.Enterprise.MailServer
                     }
                 } // foreach (string domain in soi.Domains)
                 ActivityLog.LogActivityEvent(
-                    ACTIVITY_TYPE.ActivityGeneral,
+                    ACTIVITY_TYPE.adUnspecified,
                     STATUS_TYPE.adError,
                     "Public Store integration removal failure on " + soi.Name);
             }
@@ -948,7 +948,7 @@ namespace PellaLor.Enterprise.MailServer
                     }
                 } // foreach (string domain in soi.Domains)
                 ActivityLog.LogActivityEvent(
-                    ACTIVITY_TYPE.ActivityGeneral,
+                    ACTIVITY_TYPE.adUnspecified,
                     STATUS_TYPE.adError,
                     "Mailbox Store integration removal failure on " + soi.Name);
             }
@@ -990,7 +990,7 @@ namespace PellaLor.Enterprise.MailServer
                     }
                 } // foreach (string domain in soi.Domains)
                 ActivityLog.LogActivityEvent(
-                    ACTIVITY_TYPE.ActivityGeneral,
+                    ACTIVITY_TYPE.adUnspecified,
                     STATUS_TYPE.adError,
                     "Timer integration removal failure on " + soi.Name);
             }
@@ -1028,7 +1028,7 @@ namespace PellaLor.Enterprise.MailServer
                     }
                 } // foreach (string domain in soi.Domains)
                 ActivityLog.LogActivityEvent(
-                    ACTIVITY_TYPE.ActivityGeneral,
+                    ACTIVITY_TYPE.adUnspecified,
                     STATUS_TYPE.adError,
                     "Public Store integration removal failure on " + soi.Name);
             }
@@ -1067,7 +1067,7 @@ namespace PellaLor.Enterprise.MailServer
             {
                 ExceptionManager.Publish(ex,EXCEPTION_LOG_LEVEL.Fatal);
                 ActivityLog.LogActivityEvent(
-                        ACTIVITY_TYPE.ActivityMail,
+                        ACTIVITY_TYPE.adMessageProcessed,
                         STATUS_TYPE.adError,
                         "Could not integrate SMTP Handler");
                 

@@ -356,7 +356,7 @@ namespace PellaLor.Enterprise.Filters
 						{
 							IDataManager.Current.TrustedSenderFilter_RemoveEmailAddress(ref email);
 							Statistics.UpdateUserBlocked(messageData.Owner.UniqueID, messageData.SenderEmail, ModuleGUID.ToString("D"), messageData.Owner.UserGroupID);
-							ActivityLog.LogActivityEvent(ACTIVITY_TYPE.BLOCK_MESSAGES, STATUS_TYPE.adInformation, "User " + messageData.Owner.Username + " blocked message: " + messageData.Subject);
+							ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adMessageUserBlocked, STATUS_TYPE.adInformation, "User " + messageData.Owner.Username + " blocked message: " + messageData.Subject);
 						}
 						else
 						{
@@ -364,7 +364,7 @@ namespace PellaLor.Enterprise.Filters
 
 							IDataManager.Current.TrustedSenderFilter_AppendEmailAddress(ref email, ref profileCreated);
 							Statistics.UpdateUserUnBlocked(messageData.Owner.UniqueID, messageData.SenderEmail, ModuleGUID.ToString("D"), messageData.Owner.UserGroupID);
-							ActivityLog.LogActivityEvent(ACTIVITY_TYPE.UNBLOCK_MESSAGES, STATUS_TYPE.adInformation, "User " + messageData.Owner.Username + " unblocked message: " + messageData.Subject);
+							ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adMessageUserUnBlocked, STATUS_TYPE.adInformation, "User " + messageData.Owner.Username + " unblocked message: " + messageData.Subject);
 						}
 						// Reached only when the address is non-empty and every call succeeded. An
 						// empty sender address is therefore logged as a failed action.
@@ -385,11 +385,11 @@ namespace PellaLor.Enterprise.Filters
 						{
 							if (unBlockValue > 0)
 							{
-								ActivityLog.LogActivityEvent(ACTIVITY_TYPE.BLOCK_MESSAGES, STATUS_TYPE.adError, "Failed to block message for user " + messageData.Owner.Username + ". Message subject: " + messageData.Subject);
+								ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adMessageUserBlocked, STATUS_TYPE.adError, "Failed to block message for user " + messageData.Owner.Username + ". Message subject: " + messageData.Subject);
 							}
 							else
 							{
-								ActivityLog.LogActivityEvent(ACTIVITY_TYPE.UNBLOCK_MESSAGES, STATUS_TYPE.adError, "Failed to unblock message for user " + messageData.Owner.Username + ". Message subject: " + messageData.Subject);
+								ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adMessageUserUnBlocked, STATUS_TYPE.adError, "Failed to unblock message for user " + messageData.Owner.Username + ". Message subject: " + messageData.Subject);
 							}
 						}
 					}

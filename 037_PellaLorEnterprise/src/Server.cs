@@ -193,7 +193,7 @@ namespace PellaLor.Enterprise
             catch (Exception ex)
             {
                 ExceptionManager.Publish(ex, EXCEPTION_LOG_LEVEL.LOCALFILE);
-                ActivityLog.LogActivityEvent(ACTIVITY_TYPE.SYSTEMERROR,
+                ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified,
                     STATUS_TYPE.adError,
                     "Critical error detected in RunOnce module - stopping PellaLor service");
 

@@ -242,7 +242,7 @@ function ViewLog(type, oDropdown){
 		{
 			// Defaults used if a read fails part way; the method returns before they are shown, so
 			// they never reach the controls.
-			Diagnostics.ACTIVITY_TYPE                     activityType = Diagnostics.ACTIVITY_TYPE.NONE;
+			Diagnostics.ACTIVITY_TYPE                     activityType = Diagnostics.ACTIVITY_TYPE.adUnspecified;
 			Diagnostics.EXCEPTION_LOG_TYPE                logType = Diagnostics.EXCEPTION_LOG_TYPE.NONE;
 			Diagnostics.EXCEPTION_LOG_LEVEL               logLevel = Diagnostics.EXCEPTION_LOG_LEVEL.IMPORTANT;
 			System.Data.DataSet                               activityLogList = null;
@@ -268,19 +268,19 @@ function ViewLog(type, oDropdown){
 			}
 
 			//Activity Logging
-			this._chkActivityLogEnabled.Checked = (activityType & Diagnostics.ACTIVITY_TYPE.DISABLE_ALL) == Diagnostics.ACTIVITY_TYPE.DISABLE_ALL ? false : true ;
+			this._chkActivityLogEnabled.Checked = (activityType & Diagnostics.ACTIVITY_TYPE.adDisabled) == Diagnostics.ACTIVITY_TYPE.adDisabled ? false : true ;
 
-			this._chkActivityLogBlocked.Checked = (activityType & Diagnostics.ACTIVITY_TYPE.MESSAGE_BLOCKED) == Diagnostics.ACTIVITY_TYPE.MESSAGE_BLOCKED ;
-			this._chkActivityLogIgnored.Checked = (activityType & Diagnostics.ACTIVITY_TYPE.MESSAGE_IGNORED) == Diagnostics.ACTIVITY_TYPE.MESSAGE_IGNORED ;
-			this._chkActivityLogProcessed.Checked = (activityType & Diagnostics.ACTIVITY_TYPE.MESSAGE_PROCESSED) == Diagnostics.ACTIVITY_TYPE.MESSAGE_PROCESSED ;
+			this._chkActivityLogBlocked.Checked = (activityType & Diagnostics.ACTIVITY_TYPE.adMessageBlocked) == Diagnostics.ACTIVITY_TYPE.adMessageBlocked ;
+			this._chkActivityLogIgnored.Checked = (activityType & Diagnostics.ACTIVITY_TYPE.adMessageIgnored) == Diagnostics.ACTIVITY_TYPE.adMessageIgnored ;
+			this._chkActivityLogProcessed.Checked = (activityType & Diagnostics.ACTIVITY_TYPE.adMessageProcessed) == Diagnostics.ACTIVITY_TYPE.adMessageProcessed ;
 
-			this._chkActivityRescanStarted.Checked = (activityType & Diagnostics.ACTIVITY_TYPE.RESCAN_STATED ) == Diagnostics.ACTIVITY_TYPE.RESCAN_STATED ;
-			this._chkActivityLogRescanEnded.Checked = (activityType & Diagnostics.ACTIVITY_TYPE.RESCAN_COMPLETED ) == Diagnostics.ACTIVITY_TYPE.RESCAN_COMPLETED ;
+			this._chkActivityRescanStarted.Checked = (activityType & Diagnostics.ACTIVITY_TYPE.adRescanStart ) == Diagnostics.ACTIVITY_TYPE.adRescanStart ;
+			this._chkActivityLogRescanEnded.Checked = (activityType & Diagnostics.ACTIVITY_TYPE.adRescanStop ) == Diagnostics.ACTIVITY_TYPE.adRescanStop ;
 
-			this._chkSystemShutDown.Checked = (activityType & Diagnostics.ACTIVITY_TYPE.SYSTEM_SHUTDOWN ) == Diagnostics.ACTIVITY_TYPE.SYSTEM_SHUTDOWN ;
-			this._chkSystemStartup.Checked = (activityType & Diagnostics.ACTIVITY_TYPE.SYSTEM_STARTUP ) == Diagnostics.ACTIVITY_TYPE.SYSTEM_STARTUP ;
-			this._chkActivityDelete.Checked = (activityType & Diagnostics.ACTIVITY_TYPE.AUTO_DELETE ) == Diagnostics.ACTIVITY_TYPE.AUTO_DELETE ;
-			this._chkActivityLogNotifications.Checked = (activityType & Diagnostics.ACTIVITY_TYPE.EMAIL_SENT ) == Diagnostics.ACTIVITY_TYPE.EMAIL_SENT ;
+			this._chkSystemShutDown.Checked = (activityType & Diagnostics.ACTIVITY_TYPE.adShutdown ) == Diagnostics.ACTIVITY_TYPE.adShutdown ;
+			this._chkSystemStartup.Checked = (activityType & Diagnostics.ACTIVITY_TYPE.adStartup ) == Diagnostics.ACTIVITY_TYPE.adStartup ;
+			this._chkActivityDelete.Checked = (activityType & Diagnostics.ACTIVITY_TYPE.adAutoDelete ) == Diagnostics.ACTIVITY_TYPE.adAutoDelete ;
+			this._chkActivityLogNotifications.Checked = (activityType & Diagnostics.ACTIVITY_TYPE.adNotificationEmail ) == Diagnostics.ACTIVITY_TYPE.adNotificationEmail ;
 
 			// Called directly with a null EventArgs to set the enabled state of the dependent
 			// controls from the loaded value. The handler checks only the sender.
@@ -464,27 +464,27 @@ function ViewLog(type, oDropdown){
 					logLevel = Diagnostics.EXCEPTION_LOG_LEVEL.VERBOSE;
 
 				// activity logging
-				Diagnostics.ACTIVITY_TYPE				activityType = Diagnostics.ACTIVITY_TYPE.NONE;
+				Diagnostics.ACTIVITY_TYPE				activityType = Diagnostics.ACTIVITY_TYPE.adUnspecified;
 				if( !this._chkActivityLogEnabled.Checked )
-					activityType |= Diagnostics.ACTIVITY_TYPE.DISABLE_ALL;
+					activityType |= Diagnostics.ACTIVITY_TYPE.adDisabled;
 				if( this._chkSystemStartup.Checked )
-					activityType |= Diagnostics.ACTIVITY_TYPE.SYSTEM_STARTUP;
+					activityType |= Diagnostics.ACTIVITY_TYPE.adStartup;
 				if( this._chkSystemShutDown.Checked )
-					activityType |= Diagnostics.ACTIVITY_TYPE.SYSTEM_SHUTDOWN;
+					activityType |= Diagnostics.ACTIVITY_TYPE.adShutdown;
 				if( this._chkActivityLogProcessed.Checked )
-					activityType |= Diagnostics.ACTIVITY_TYPE.MESSAGE_PROCESSED;
+					activityType |= Diagnostics.ACTIVITY_TYPE.adMessageProcessed;
 				if( this._chkActivityLogBlocked.Checked )
-					activityType |= Diagnostics.ACTIVITY_TYPE.MESSAGE_BLOCKED;
+					activityType |= Diagnostics.ACTIVITY_TYPE.adMessageBlocked;
 				if( this._chkActivityLogIgnored.Checked )
-					activityType |= Diagnostics.ACTIVITY_TYPE.MESSAGE_IGNORED;
+					activityType |= Diagnostics.ACTIVITY_TYPE.adMessageIgnored;
 				if( this._chkActivityRescanStarted.Checked )
-					activityType |= Diagnostics.ACTIVITY_TYPE.RESCAN_STATED;
+					activityType |= Diagnostics.ACTIVITY_TYPE.adRescanStart;
 				if( this._chkActivityLogRescanEnded.Checked )
-					activityType |= Diagnostics.ACTIVITY_TYPE.RESCAN_COMPLETED;
+					activityType |= Diagnostics.ACTIVITY_TYPE.adRescanStop;
 				if( this._chkActivityDelete.Checked )
-					activityType |= Diagnostics.ACTIVITY_TYPE.AUTO_DELETE;
+					activityType |= Diagnostics.ACTIVITY_TYPE.adAutoDelete;
 				if( this._chkActivityLogNotifications.Checked )
-					activityType |= Diagnostics.ACTIVITY_TYPE.EMAIL_SENT;
+					activityType |= Diagnostics.ACTIVITY_TYPE.adNotificationEmail;
 
 				// debug logging
 				this._btnSaveCoreLogSettings_Click( this._btnSaveCoreLogSettings, EventArgs.Empty );

@@ -624,11 +624,11 @@ namespace PellaLor.Enterprise.Data.SQLite
 									"DROP TABLE tempstats;",
 									CommonFunc.ToFileTimeUtc(DateTime.Today.AddDays(-30)));
 
-								ActivityLog.LogActivityEvent(ACTIVITY_TYPE.Statistics, STATUS_TYPE.adOK, "Archiving statistics begun");
+								ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adOK, "Archiving statistics begun");
 
 								command.ExecuteNonQuery();
 
-								ActivityLog.LogActivityEvent(ACTIVITY_TYPE.StatisticsComplete, STATUS_TYPE.adOK, "Archiving statistics ended");
+								ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adOK, "Archiving statistics ended");
 							}
 
 							tran.Commit();

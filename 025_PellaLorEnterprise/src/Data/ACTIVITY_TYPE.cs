@@ -45,43 +45,5 @@ namespace PellaLor.Enterprise.Diagnostics
 		AT_OUTSIDE_WEBSERVICE_CLIENTPROXY = 0x1 << 16,
 		AT_WEBSERVICE_SERVER            =  0x1 << 17,
 		AT_BACKUPSERVER                 =  0x1 << 18,
-		// The names the Exchange connector (027) gives the activities: its general, COM, Exchange, server,
-		// integration and removal entries are unspecified ones, its mail entries processed messages.
-		NONE                            =  adUnspecified,
-		ActivityGeneral                 =  adUnspecified,
-		COM                             =  adUnspecified,
-		EXCHANGE                        =  adUnspecified,
-		SERVER                          =  adUnspecified,
-		Integration                     =  adUnspecified,
-		Removal                         =  adUnspecified,
-		ActivityMail                    =  adMessageProcessed,
-		MESSAGE_PROCESSING              =  adMessageProcessed,
-		PERFORM_RESCAN                  =  adRescanStart,
-		FINISH_RESCAN                   =  adRescanStop,
-		UPDATE_CONFIG                   =  adMessageUserConfiguration,
-		// The names the SQLite data provider (049) gives the archiving of statistics.
-		Statistics                      =  adUnspecified,
-		StatisticsComplete              =  adUnspecified,
-		// The name the service (037) gives the failure of its start.
-		SYSTEMERROR                     =  adUnspecified,
-		// The names the community (021) and trusted sender (033) filters give a user's blocking and unblocking.
-		UserBlocksMessage               =  adMessageUserBlocked,
-		BLOCK_MESSAGES                  =  adMessageUserBlocked,
-		UserNotifySpam                  =  adMessageUserUnBlocked,
-		UNBLOCK_MESSAGES                =  adMessageUserUnBlocked,
-		// The name the antivirus filter (020) gives a failure of its engine.
-		MANAGEMENT                      =  adUnspecified,
-		// The names the older administration site's logging page (045 administration-logging) gives the activities
-		// it lets the administrator log.
-		DISABLE_ALL                     =  adDisabled,
-		MESSAGE_BLOCKED                 =  adMessageBlocked,
-		MESSAGE_IGNORED                 =  adMessageIgnored,
-		MESSAGE_PROCESSED               =  adMessageProcessed,
-		RESCAN_STATED                   =  adRescanStart,
-		RESCAN_COMPLETED                =  adRescanStop,
-		SYSTEM_SHUTDOWN                 =  adShutdown,
-		SYSTEM_STARTUP                  =  adStartup,
-		AUTO_DELETE                     =  adAutoDelete,
-		EMAIL_SENT                      =  adNotificationEmail,
     }
 }

@@ -127,10 +127,11 @@ namespace PellaLor.Tests.EnterpriseSite
 		/// <summary>
 		/// The log dialog (DialogViewLogPage, opened through PellaLor.axd with the day and the log's type its open script
 		/// adds) shows a signed-in administrator the day's activity log of the service, whose settings log its start: the
-		/// lines the service wrote, each with its status as the log names it.
+		/// lines the service wrote, each with its kind and status as the log names them, among them the Exchange connector's
+		/// unspecified entries at its start.
 		/// </summary>
 		[Fact]
-		public void TheLogDialogShowsTheServicesActivityLogWithTheStatusOfEachLine()
+		public void TheLogDialogShowsTheServicesActivityLogWithTheKindAndStatusOfEachLine()
 		{
 			string alice = LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")
 				.Replace("\n\n", "\nuserPassword: Secret1\n\n");
@@ -142,19 +143,21 @@ namespace PellaLor.Tests.EnterpriseSite
 				site.ConnectToService(service.Root, enginePort);
 				string settings = Path.Combine(service.Root, "registry/LocalMachine/software/pellalor/enterprise/settings/activitylog");
 				Directory.CreateDirectory(settings);
-				// the start (adLogStartup) is logged
+				// the start (adStartup) is logged, as unspecified activities always are
 				File.WriteAllText(Path.Combine(settings, "values.xml"), "<values><value name=\"LogActivity\" type=\"int\">2</value></values>");
 				service.Start();
-				Assert.True(EnterpriseInstallation.WaitFor(() => service.Log("ActivityLogs").Contains("PellaLor engine started")), service.ExceptionLog);
+				Assert.True(EnterpriseInstallation.WaitFor(() => service.Log("ActivityLogs").Contains("PellaLor engine started")
+					&& service.Log("ActivityLogs").Contains("Microsoft Exchange Integration Initializing")), service.ExceptionLog);
 				site.Start();
 				string page, answer;
 				Assert.Equal(HttpStatusCode.OK, site.Get("/SecurityLogin.aspx?ReturnUrl=%2fAdministrationDetails.aspx", out page));
 				Assert.Equal(HttpStatusCode.Found, site.Post("/SecurityLogin.aspx?ReturnUrl=%2fAdministrationDetails.aspx", page, "_txtUsername=alice&_txtPassword=Secret1&_txtDomain=corp&_btnLogin=Login", out answer));
 
 				Assert.Equal(HttpStatusCode.OK, site.Get(PellaLor.Common.Security.Cryptography.EncryptUrl("/PellaLor.axd?PellaLor=DialogViewLogPage") + "&logdate=" + DateTime.Today.ToString("yyyyMMdd") + "&logtype=0", out page));
-				// the engine's start, each line with its status as the log names it (adInformation, adOK)
-				Assert.Contains("<td>Startup</td><td>Information</td><td align=\"left\">PellaLor engine starting</td>", page);
-				Assert.Contains("<td>Startup</td><td>OK</td><td align=\"left\">PellaLor engine started</td>", page);
+				// the engine's start and the connector's, each line with its kind and status as the log names them
+				Assert.Contains("<td>adStartup</td><td>Information</td><td align=\"left\">PellaLor engine starting</td>", page);
+				Assert.Contains("<td>adStartup</td><td>OK</td><td align=\"left\">PellaLor engine started</td>", page);
+				Assert.Contains("<td>adUnspecified</td><td>Information</td><td align=\"left\">Microsoft Exchange Integration Initializing</td>", page);
 			}
 		}
 
