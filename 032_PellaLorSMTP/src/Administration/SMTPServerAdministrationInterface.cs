@@ -264,17 +264,17 @@ namespace PellaLor.SMTP.Administration
                 // whether or not it produced a row.
                 foreach (Guid guid in PluginManager.Current.PluginOrder)
                 {
-                    // The policy actions of the plug-in generation name no administration control of their
-                    // own: the row gives the action's assembly and no administration type.
+                    // As for filters, the version, path and type name come from the assembly of the
+                    // action's administration type (its information provider's WebAdministration).
                     IPolicyAction pluginAdminInfo = PluginManager.Current.NewPolicyActionInstance(guid);
-                    if ((pluginAdminInfo != null) && (pluginAdminInfo.PluginAllowed))
+                    if ((pluginAdminInfo != null) && (pluginAdminInfo.InformationProvider.WebAdministration != null) && (pluginAdminInfo.PluginAllowed))
                     {
                         data.PolicyActions.AddPolicyActionsRow(((IPluginModule)pluginAdminInfo).GetModuleFullName(2057),
-                                                               System.Reflection.Assembly.GetAssembly(pluginAdminInfo.GetType()).GetName().Version.ToString(4),
+                                                               System.Reflection.Assembly.GetAssembly(pluginAdminInfo.InformationProvider.WebAdministration).GetName().Version.ToString(4),
                                                                ((IPluginModule)pluginAdminInfo).GetModuleDescription(2057),
                                                                ((IPluginModule)pluginAdminInfo).ModuleGUID,
-                                                               System.Reflection.Assembly.GetAssembly(pluginAdminInfo.GetType()).Location,
-                                                               null,
+                                                               System.Reflection.Assembly.GetAssembly(pluginAdminInfo.InformationProvider.WebAdministration).Location,
+                                                               pluginAdminInfo.InformationProvider.WebAdministration.FullName,
                                                                ((IPolicyAction)pluginAdminInfo).ActionOrder,
                                                                pluginAdminInfo is ISystemPlugin);
                     }
@@ -1008,6 +1008,11 @@ namespace PellaLor.SMTP.Administration
                                 }
                             }
                         }
+
+                        // the changed settings are written back into the stored policy list and saved, as the filter settings are
+                        PolicySettingsListEx policyList = PolicyManager.Current.GetPolicyList();
+                        ((Policy)policy).UpdatePolicyInPolicyList(policyList);
+                        PolicyManager.Current.SetPolicyList(policyList);
                     }
                 }
             }
@@ -1055,6 +1060,11 @@ namespace PellaLor.SMTP.Administration
                     if (policy != null)
                     {
                         ((Policy)policy).SetPolicyActionRangeSettings(policyActionRangeGuid, type, settings, MailDirectionEnum.Inbound);
+
+                        // the changed range is written back into the stored policy list and saved, as the filter settings are
+                        PolicySettingsListEx policyList = PolicyManager.Current.GetPolicyList();
+                        ((Policy)policy).UpdatePolicyInPolicyList(policyList);
+                        PolicyManager.Current.SetPolicyList(policyList);
                     }
                 }
             }
@@ -1077,6 +1087,11 @@ namespace PellaLor.SMTP.Administration
                         {
                             ((Policy)policy).DeletePolicyActionRange(policyActionRangeGuid, type, MailDirectionEnum.Inbound);
                         }
+
+                        // the deletion is written back into the stored policy list and saved, as the filter settings are
+                        PolicySettingsListEx policyList = PolicyManager.Current.GetPolicyList();
+                        ((Policy)policy).UpdatePolicyInPolicyList(policyList);
+                        PolicyManager.Current.SetPolicyList(policyList);
                     }
                 }
             }
@@ -1125,6 +1140,11 @@ namespace PellaLor.SMTP.Administration
                                 ((Policy)policy).DeleteAdvancedPolicyAction(policyActionGUID, type, policyActionRangeGuid, MailDirectionEnum.Inbound);
                             }
                         }
+
+                        // the deletion is written back into the stored policy list and saved, as the filter settings are
+                        PolicySettingsListEx policyList = PolicyManager.Current.GetPolicyList();
+                        ((Policy)policy).UpdatePolicyInPolicyList(policyList);
+                        PolicyManager.Current.SetPolicyList(policyList);
                     }
                 }
             }
@@ -1147,6 +1167,11 @@ namespace PellaLor.SMTP.Administration
                         {
                             ((Policy)policy).DeleteMailFilter(mailFilterGUID, MailDirectionEnum.Inbound);
                         }
+
+                        // the deletion is written back into the stored policy list and saved, as the filter settings are
+                        PolicySettingsListEx policyList = PolicyManager.Current.GetPolicyList();
+                        ((Policy)policy).UpdatePolicyInPolicyList(policyList);
+                        PolicyManager.Current.SetPolicyList(policyList);
                     }
                 }
             }

@@ -341,6 +341,11 @@ namespace PellaLor.Enterprise.Administration
 					if (policy != null)
 					{
 						((Policy)policy).SetPolicyActionRangeSettings(policyActionRangeGuid, type, settings, mailDirection);
+
+						// The changed range is written back into the stored policy list and saved, as the changed settings are
+						PolicySettingsListEx policyConfig = PolicyManager.Current.GetPolicyList();
+						(policy as Policy).UpdatePolicyInPolicyList(policyConfig);
+						PolicyManager.Current.SetPolicyList(policyConfig);
 					}
 				}
 			}
@@ -372,6 +377,11 @@ namespace PellaLor.Enterprise.Administration
 						{
 							((Policy)policy).DeletePolicyActionRange(policyActionRangeGuid, type, mailDirection);
 						}
+
+						// The deletion is written back into the stored policy list and saved, as the changed settings are
+						PolicySettingsListEx policyConfig = PolicyManager.Current.GetPolicyList();
+						(policy as Policy).UpdatePolicyInPolicyList(policyConfig);
+						PolicyManager.Current.SetPolicyList(policyConfig);
 					}
 				}
 			}

@@ -59,16 +59,7 @@ namespace PellaLor.Tests.SMTPEdition
 			// the routings and the domains in the installation's database, as the administration saves them (in an application
 			// domain of its own: the SMTP edition's data manager is made once in a domain)
 			int receiverPort = TestEnvironment.FreePort();
-			AppDomain domain = AppDomain.CreateDomain("SYNENOR database", null, AppDomain.CurrentDomain.SetupInformation);
-			try
-			{
-				((SYNENORDatabase)domain.CreateInstanceAndUnwrap(typeof(SYNENORDatabase).Assembly.FullName, typeof(SYNENORDatabase).FullName))
-					.Write(programs, Path.Combine(Root, "db", "SQLite"), SmtpPort, receiverPort, save);
-			}
-			finally
-			{
-				AppDomain.Unload(domain);
-			}
+			SYNENORDatabase.InDomain(database => database.Write(programs, Path.Combine(Root, "db", "SQLite"), SmtpPort, receiverPort, save));
 
 			// the installation's registry: the engine's IPC port, one that is free here; the licence server stand-in of its
 			// settings on a port of this run
@@ -206,6 +197,25 @@ namespace PellaLor.Tests.SMTPEdition
 					save(dataManager);
 				}
 			});
+		}
+
+		/// <summary>Runs the call on a database writer in an application domain of its own.</summary>
+		internal static void InDomain(Action<SYNENORDatabase> call)
+		{
+			AppDomain domain = AppDomain.CreateDomain("SYNENOR database", null, AppDomain.CurrentDomain.SetupInformation);
+			try
+			{
+				call((SYNENORDatabase)domain.CreateInstanceAndUnwrap(typeof(SYNENORDatabase).Assembly.FullName, typeof(SYNENORDatabase).FullName));
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+			}
+		}
+
+		public void Write(string programs, string databasePath, Action<SMTPDataManager> save)
+		{
+			Save(programs, databasePath, save);
 		}
 
 		/// <summary>

@@ -122,10 +122,11 @@ namespace PellaLor.Tests.SMTPEditionSite
 			get { return Path.Combine(Site, "bin"); }
 		}
 
-		/// <summary>Saves settings into the installation's database through the service's data manager, before it starts.</summary>
+		/// <summary>Saves settings into the installation's database through the service's data manager, while it does not run.</summary>
 		public void SaveSettings(Action<SMTPDataManager> save)
 		{
-			SYNENORDatabase.Save(Programs, Path.Combine(Root, "db", "SQLite"), save);
+			string programs = Programs, databasePath = Path.Combine(Root, "db", "SQLite");
+			SYNENORDatabase.InDomain(database => database.Write(programs, databasePath, save));
 		}
 
 		private Process Start(string program, string arguments)
@@ -140,6 +141,21 @@ namespace PellaLor.Tests.SMTPEditionSite
 		{
 			Process service = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(Root, assembly + ".lock") + "\" SFService.exe Launch " + assembly);
 			TestEnvironment.WaitUntilListening(service, assembly, port);
+		}
+
+		/// <summary>
+		/// Stops SYNENOR's engine and starts it again, as a restart of the service does; with what save writes into its
+		/// database meanwhile.
+		/// </summary>
+		public void RestartSYNENOR(Action<SMTPDataManager> save = null)
+		{
+			_synenor.Dispose();
+			_synenor = null;
+			if (save != null)
+			{
+				SaveSettings(save);
+			}
+			_synenor = new PellaLor.Tests.MailGateway.GatewayBehindLogin("SYNENORBehindLogin", Programs, Root);
 		}
 
 		public void Dispose()
@@ -282,8 +298,9 @@ namespace PellaLor.Tests.SMTPEditionSite
 
 		/// <summary>
 		/// Posts the page back as a click on the control whose ID ends the name of the postback's target: its hidden fields,
-		/// its ticked boxes, the given fields (by the end of their names) and the secure text boxes' values (by the end of their names,
-		/// encrypted into their hidden fields). The location a redirecting answer names, else null.
+		/// its ticked boxes, the given fields (by the end of their names, or whole, as __EVENTARGUMENT) and the secure text
+		/// boxes' values (by the end of their names, encrypted into their hidden fields). The location a redirecting answer
+		/// names, else null.
 		/// </summary>
 		public HttpStatusCode PostBack(string path, string page, string target, IDictionary<string, string> fields, IDictionary<string, string> secureFields,
 			out string body, out string location)
@@ -301,10 +318,10 @@ namespace PellaLor.Tests.SMTPEditionSite
 					form[Attribute(input.Value, "name")] = Attribute(input.Value, "value") ?? "on";
 				}
 			}
-			form["__EVENTTARGET"] = Regex.Match(page, "__doPostBack\\((?:'|&#39;)([^'&]*\\$" + Regex.Escape(target) + ")(?:'|&#39;)").Groups[1].Value;
+			form["__EVENTTARGET"] = Regex.Match(page, "(?:__doPostBack|WebForm_DoPostback)\\((?:'|&#39;|&quot;)([^'&]*\\$" + Regex.Escape(target) + ")(?:'|&#39;|&quot;)").Groups[1].Value;
 			foreach (KeyValuePair<string, string> field in fields)
 			{
-				form[Regex.Match(page, "name=\"([^\"]*\\$" + Regex.Escape(field.Key) + ")\"").Groups[1].Value] = field.Value;
+				form[Regex.Match(page, "name=\"((?:[^\"]*\\$)?" + Regex.Escape(field.Key) + ")\"").Groups[1].Value] = field.Value;
 			}
 			string exponent = Regex.Match(page, "_rsa_E='(\\w+)'").Groups[1].Value;
 			string modulus = Regex.Match(page, "_rsa_N='(\\w+)'").Groups[1].Value;

@@ -3,8 +3,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
+using PellaLor.Common.Plugin.v1;
+using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.UserDirectory;
+using PellaLor.Common.Policy.Filter.Sender;
+using PellaLor.Common.Policy.Settings;
 using Xunit;
+
+using InboundSenderFilter = PellaLor.Common.Policy.Filter.Sender.Inbound.SenderFilter;
 
 namespace PellaLor.Tests.SMTPEditionSite
 {
@@ -214,6 +220,56 @@ namespace PellaLor.Tests.SMTPEditionSite
 		}
 
 		[Fact]
+		public void AnActionAddedAndConfiguredInItsDialogStandsInThePolicyAfterARestartOfTheService()
+		{
+			// the accept actions' tab offers the prefix subject action; its dialog saved with a prefix
+			SMTPSiteClient client = SignedIn();
+			string page, dialog, body, location;
+			client.PostBack("/Policies.aspx", client.Get("/Policies.aspx"), "_tabPolicy", new Dictionary<string, string> { { "__EVENTARGUMENT", "1" } },
+				new Dictionary<string, string>(), out page, out location);
+			string action = Regex.Match(page, "<option value=\"([^\"]+)\">PellaLor Prefix Subject Policy Action</option>").Groups[1].Value;
+			client.PostBack("/Policies.aspx", page, "_btnAdd", new Dictionary<string, string> { { "_ddlPolicyActions", action } },
+				new Dictionary<string, string>(), out dialog, out location);
+			client.PostBack("/Policies.aspx", dialog, "_btnSaveChanges", new Dictionary<string, string> { { "_txtPrefixSubject", "[saved-1]" } },
+				new Dictionary<string, string>(), out page, out location);
+			// the policy read again from the service lists it
+			Assert.Contains("<b>PellaLor Prefix Subject Policy Action</b>", page);
+
+			// SYNENOR started again: the action's dialog shows the prefix saved
+			_site.RestartSYNENOR();
+			string button = Regex.Match(page, "__doPostBack\\('[^']*\\$(_repAcceptActions\\$ctl\\d+\\$ctl\\d+)','" + action + "'\\)").Groups[1].Value;
+			client.PostBack("/Policies.aspx", page, button, new Dictionary<string, string>(), new Dictionary<string, string>(), out body, out location);
+			Assert.Contains("value=\"[saved-1]\"", body);
+		}
+
+		[Fact]
+		public void AFilterDeletedInItsDialogStaysDeletedAfterARestartOfTheService()
+		{
+			// the default policy (saved by the service once the page has asked for it) with the inbound sender filter, as
+			// the administration saves it
+			SMTPSiteClient client = SignedIn();
+			client.Get("/Policies.aspx");
+			_site.RestartSYNENOR(delegate(PellaLor.SMTP.Data.SMTPDataManager dataManager)
+			{
+				PolicySettingsListEx policies = (PolicySettingsListEx)dataManager.GetConfigurationValue("Configuration\\Policy", "Policies");
+				policies.Policies.Find(policy => policy.IsDefault).GetMailFilterSettings(MailDirectionEnum.Inbound).Add(
+					new PolicyMailFilterSettings(InboundSenderFilter.MODULE_GUID, MailFilterLicenseTypeRequiredEnum.SenderFilter, new SenderFilterSettings()));
+				dataManager.SetConfigurationValue("Configuration\\Policy", "Policies", policies);
+			});
+			string page = ClearCache(client).Get("/Policies.aspx");
+			Assert.Contains("<b>PellaLor Sender Filter</b>", page);
+
+			// its dialog deletes it: the policy read again from the service lists it no more, nor after a restart
+			string dialog, body, location;
+			string button = Regex.Match(page, "__doPostBack\\('[^']*\\$(_repFilters\\$ctl\\d+\\$ctl\\d+)','" + InboundSenderFilter.MODULE_GUID + "'\\)").Groups[1].Value;
+			client.PostBack("/Policies.aspx", page, button, new Dictionary<string, string>(), new Dictionary<string, string>(), out dialog, out location);
+			client.PostBack("/Policies.aspx", dialog, "_btnDelete", new Dictionary<string, string>(), new Dictionary<string, string>(), out body, out location);
+			Assert.DoesNotContain("<b>PellaLor Sender Filter</b>", body);
+			_site.RestartSYNENOR();
+			Assert.DoesNotContain("<b>PellaLor Sender Filter</b>", ClearCache(client).Get("/Policies.aspx"));
+		}
+
+		[Fact]
 		public void TheHostedUserGroupPageShowsTheUserGroupsTimeZone()
 		{
 			// 064's generated user group page of the hosted folder: the default user group's time zone
@@ -227,6 +283,15 @@ namespace PellaLor.Tests.SMTPEditionSite
 			client.Get("/Frontpage.aspx");
 			client.Redirect("/SecureLogout.aspx");
 			Assert.Contains("SecureLogin.aspx", client.Redirect("/Frontpage.aspx"));
+		}
+
+		/// <summary>Clears the site's cache of what it read from the service, as the advanced page's button does.</summary>
+		private static SMTPSiteClient ClearCache(SMTPSiteClient client)
+		{
+			string body, location;
+			client.PostBack("/AdministrationAdvanced.aspx", client.Get("/AdministrationAdvanced.aspx"), "_btnClearCache", new Dictionary<string, string>(),
+				new Dictionary<string, string>(), out body, out location);
+			return client;
 		}
 
 		private SMTPSiteClient SignedIn()

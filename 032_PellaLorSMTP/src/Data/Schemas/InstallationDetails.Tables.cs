@@ -142,7 +142,7 @@ namespace PellaLor.SMTP.Data.Schemas
                 Columns.Add("PolicyActionGUID", typeof(Guid));
                 Columns.Add("PolicyActionFilename", typeof(string));
                 Columns.Add("PolicyActionAdminTypeName", typeof(string));
-                Columns.Add("PolicyActionOrder", typeof(int));
+                Columns.Add("PolicyActionDefaultOrder", typeof(int));
                 Columns.Add("IsSystemPlugin", typeof(bool));
             }
 
@@ -151,10 +151,10 @@ namespace PellaLor.SMTP.Data.Schemas
                 get { return (PolicyActionsRow)Rows[index]; }
             }
 
-            public PolicyActionsRow AddPolicyActionsRow(string policyActionName, string policyActionVersion, string policyActionDescription, Guid policyActionGUID, string policyActionFilename, string policyActionAdminTypeName, int policyActionOrder, bool isSystemPlugin)
+            public PolicyActionsRow AddPolicyActionsRow(string policyActionName, string policyActionVersion, string policyActionDescription, Guid policyActionGUID, string policyActionFilename, string policyActionAdminTypeName, int policyActionDefaultOrder, bool isSystemPlugin)
             {
                 PolicyActionsRow row = (PolicyActionsRow)NewRow();
-                row.ItemArray = new object[] { policyActionName, policyActionVersion, policyActionDescription, policyActionGUID, policyActionFilename, policyActionAdminTypeName, policyActionOrder, isSystemPlugin };
+                row.ItemArray = new object[] { policyActionName, policyActionVersion, policyActionDescription, policyActionGUID, policyActionFilename, policyActionAdminTypeName, policyActionDefaultOrder, isSystemPlugin };
                 Rows.Add(row);
                 return row;
             }
@@ -183,7 +183,7 @@ namespace PellaLor.SMTP.Data.Schemas
             public Guid PolicyActionGUID { get { return (Guid)this["PolicyActionGUID"]; } set { this["PolicyActionGUID"] = value; } }
             public string PolicyActionFilename { get { return this["PolicyActionFilename"] as string; } set { this["PolicyActionFilename"] = value; } }
             public string PolicyActionAdminTypeName { get { return this["PolicyActionAdminTypeName"] as string; } set { this["PolicyActionAdminTypeName"] = value; } }
-            public int PolicyActionOrder { get { return (int)this["PolicyActionOrder"]; } set { this["PolicyActionOrder"] = value; } }
+            public int PolicyActionDefaultOrder { get { return (int)this["PolicyActionDefaultOrder"]; } set { this["PolicyActionDefaultOrder"] = value; } }
             public bool IsSystemPlugin { get { return (bool)this["IsSystemPlugin"]; } set { this["IsSystemPlugin"] = value; } }
         }
 
