@@ -85,15 +85,18 @@ namespace PellaLor.Tests.Exchange
 
 		/// <summary>
 		/// The tools that restart the service run under its name (-n:SFSEM), LogSettingsManipulator and then
-		/// IpcTcpPortConfiguration: each stopping service writes into the installation's registry that it no longer runs,
-		/// and the values the tools wrote stand, so that the service listens on the new port.
+		/// IpcTcpPortConfiguration, in an installation that knows this machine's Exchange server (the directory's EX1,
+		/// forced by the configuration), which each start integrates into: each stopping service writes into the
+		/// installation's registry that it no longer runs, and the values the tools wrote stand, so that the service listens
+		/// on the new port.
 		/// </summary>
 		[Fact]
 		public void TheValuesThatTheToolsWriteOutlastTheServicesRestarts()
 		{
-			using (LdapServer directory = new LdapServer(LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")))
+			using (LdapServer directory = new LdapServer(ExchangeTools.ExchangeIntegrationManagerConsoleTests.Directory))
 			using (ExchangeInstallation installation = new ExchangeInstallation(directory.Server, false))
 			{
+				installation.ForceExchangeServer("EX1");
 				installation.StartService("SFSEM");
 				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(installation.IpcPort)), "the engine's IPC port does not answer: " + installation.ErrorLog);
 				int port = TestEnvironment.FreePort();

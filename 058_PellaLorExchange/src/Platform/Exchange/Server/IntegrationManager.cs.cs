@@ -250,6 +250,9 @@ namespace PellaLor.Exchange.Platform.Exchange.Server
                                 }
                             }
 
+                            if (installationKey != null)
+                                installationKey.Close();
+
                             retValue = server.Register();
 
                             if (retValue == true)
