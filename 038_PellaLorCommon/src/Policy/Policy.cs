@@ -178,18 +178,14 @@ namespace PellaLor.Common.Policy
         }
 
         /// <summary>
-        /// Unbinds the filters from the policy when the policy leaves the policy manager.
+        /// Releases the filters of the policy (unbound from it) when the policy leaves the policy manager.
         /// </summary>
         internal void UninitializeMailFilters()
         {
             foreach (List<IMailFilter> filters in _filters)
             {
                 foreach (IMailFilter filter in filters)
-                {
-                    MailFilter mailFilter = filter as MailFilter;
-                    if (mailFilter != null)
-                        mailFilter.UninitializeMailFilter();
-                }
+                    PluginManager.Current.ReleaseInstanceOf(filter);
             }
         }
 

@@ -49,6 +49,8 @@ namespace PellaLor.Common.Policy
 
         private PolicyManager()
         {
+            // disposed with the process's singletons, which releases the filters of its policies
+            SingletonDisposer.Current.Register(this);
         }
 
         /// <summary>
@@ -171,7 +173,7 @@ namespace PellaLor.Common.Policy
         }
 
         /// <summary>
-        /// Unbinds the filters of the policies that leave the manager.
+        /// Releases the filters of the policies that leave the manager.
         /// </summary>
         private void UninitializePolicies()
         {
@@ -395,7 +397,7 @@ namespace PellaLor.Common.Policy
         }
 
         /// <summary>
-        /// Drops the policies, so the next use builds them again from the stored settings.
+        /// Drops the policies (releasing their filters), so the next use builds them again from the stored settings.
         /// </summary>
         public void Dispose()
         {

@@ -207,8 +207,8 @@ namespace PellaLor.Tests.MailGateway
 			throw new InvalidOperationException("No mail was received in " + folder);
 		}
 
-		/// <summary>Sends a mail to the gateway's inbound connector over SMTP; the answer to its data.</summary>
-		public string SendMail(string sender, string recipient, string subject)
+		/// <summary>Sends a mail (of the body) to the gateway's inbound connector over SMTP; the answer to its data.</summary>
+		public string SendMail(string sender, string recipient, string subject, string body = "A mail through the gateway.")
 		{
 			using (TcpClient client = new TcpClient())
 			{
@@ -222,7 +222,7 @@ namespace PellaLor.Tests.MailGateway
 				SmtpCommand(stream, reader, "RCPT TO:<" + recipient + ">");
 				SmtpCommand(stream, reader, "DATA");
 				string answer = SmtpCommand(stream, reader, "From: " + sender + "\r\nTo: " + recipient + "\r\nSubject: " + subject
-					+ "\r\nMessage-ID: <" + Guid.NewGuid().ToString("N") + "@sender.test>\r\n\r\nA mail through the gateway.\r\n.");
+					+ "\r\nMessage-ID: <" + Guid.NewGuid().ToString("N") + "@sender.test>\r\n\r\n" + body + "\r\n.");
 				SmtpCommand(stream, reader, "QUIT");
 				return answer;
 			}
@@ -277,6 +277,9 @@ namespace PellaLor.Tests.MailGateway
 	{
 		private readonly Process _process;
 
+		/// <summary>The exit code of the engine's process, once it has ended.</summary>
+		public int ExitCode { get; private set; }
+
 		public GatewayBehindLogin(GatewayInstallation installation) : this("GatewayBehindLogin", installation.Programs, installation.Root)
 		{
 		}
@@ -311,6 +314,7 @@ namespace PellaLor.Tests.MailGateway
 			{
 				TestEnvironment.Kill(_process);
 			}
+			ExitCode = _process.ExitCode;
 			_process.Dispose();
 		}
 	}

@@ -10,6 +10,7 @@ using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.Client.Service;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Platform.IPC.Client;
+using PellaLor.Common.Policy.Filter.Fenvonix.Antivirus;
 using PellaLor.Common.Policy.Filter.Language;
 using PellaLor.Common.Policy.Filter.Sender;
 using PellaLor.Common.Policy.PolicyAction;
@@ -17,6 +18,7 @@ using PellaLor.Common.Policy.Settings;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Common.Web.Administration;
 using PellaLor.Common.Web.Administration.Client;
+using PellaLor.Enterprise.Administration;
 using PellaLor.MailGateway.Administration.Client;
 using PellaLor.MailGateway.Net.Routing;
 using PellaLor.MailGateway.UserDirectory;
@@ -24,6 +26,7 @@ using PellaLor.MailGateway.UserDirectory.DatabaseDirectory;
 using PellaLor.Tests.WebAdministration;
 using Xunit;
 
+using InboundAntivirusFilter = PellaLor.Common.Policy.Filter.Fenvonix.Antivirus.Inbound.AntivirusFilter;
 using InboundLanguageFilter = PellaLor.Common.Policy.Filter.Language.Inbound.LanguageFilter;
 using InboundSenderFilter = PellaLor.Common.Policy.Filter.Sender.Inbound.SenderFilter;
 
@@ -58,7 +61,7 @@ namespace PellaLor.Tests.MailGateway
 					false, false, false, PluginUsergroupConstants.DEFAULT_USERGROUPID));
 				ClusterAwareDataList<IMailGatewayDatabaseUser> users = new ClusterAwareDataList<IMailGatewayDatabaseUser>(1, "test");
 				users.Add(new MailGatewayDatabaseUser(_userID, "bob", "Bob", "secret", Mailbox, new string[0], PluginUsergroupConstants.DEFAULT_USERGROUPID,
-					UserStateEnum.FilterEnabled, UserTypeEnum.NormalUser, _policyGuid, Guid.Empty, 1033, SecurityTypeEnum.Normal));
+					UserStateEnum.AnyFilteringEnabled, UserTypeEnum.NormalUser, _policyGuid, Guid.Empty, 1033, SecurityTypeEnum.Normal));
 				dataManager.SetUserInformation(users, false);
 
 				SenderFilterSettings senderFilter = new SenderFilterSettings();
@@ -243,6 +246,38 @@ namespace PellaLor.Tests.MailGateway
 				{
 				}
 				Assert.Equal(defaultPolicy, StoredDefaultPolicy(installation));
+			}
+		}
+
+		[Fact]
+		public void TheEngineEndsCleanlyAfterItsAntivirusFilterRanAndThePolicyListWasSaved()
+		{
+			using (GatewayInstallation installation = Install(new PolicyMailFilterSettings(InboundAntivirusFilter.MODULE_GUID,
+				MailFilterLicenseTypeRequiredEnum.AntiVirus, new AntivirusFilterSettings())))
+			{
+				string received = DeliverCompanyMail(installation);
+				GatewayBehindLogin engine = new GatewayBehindLogin(installation);
+				using (engine)
+				{
+					// the antivirus filter replaces the content of a mail that carries the EICAR test text
+					Assert.StartsWith("250", installation.SendMail("friend@good.test", Mailbox, "Test file",
+						@"X5O!P%@AP[4\PZX54(P^)7CC)7}$EICAR-STANDARD-ANTIVIRUS-TEST-FILE!$H+H*"));
+					Assert.DoesNotContain("EICAR-STANDARD-ANTIVIRUS-TEST-FILE", GatewayInstallation.WaitForMail(received));
+
+					// the administration saves the policy list: the service builds its policies (and their filters) anew
+					IEnterpriseAdminInteraction administration = (IEnterpriseAdminInteraction)IPCClientInteractionFactory<IAdminInteraction, IPCAdministrationClientInteractionConfiguration,
+						MailGatewayClientAdministrationInterface>.GetCurrent(() => Configuration.IpcTcpCompressionType, () => Configuration.IpcTcpServerAddress, () => installation.IpcPort);
+					try
+					{
+						administration.SetPolicyList(administration.GetPolicyList());
+					}
+					finally
+					{
+						IPCClientInteractionFactory<IAdminInteraction, IPCAdministrationClientInteractionConfiguration, MailGatewayClientAdministrationInterface>.ReleaseObject();
+					}
+				}
+				// neither the replaced policy's filter nor the current one's was left to a finaliser after the engine's end
+				Assert.Equal(0, engine.ExitCode);
 			}
 		}
 
