@@ -216,6 +216,26 @@ namespace PellaLor.Tests.Webserver
 		}
 
 		[Fact]
+		public void TheStopReturnsOnceTheSitesDomainIsUnloaded()
+		{
+			// a domain left to unload while the process ends may keep it from ending; this site's domain takes a while
+			string unloaded = Path.Combine(_root, "unloaded");
+			File.WriteAllText(Path.Combine(_root, "App", "Unload.aspx"), "<%@ Page Language=\"C#\" %><% System.AppDomain.CurrentDomain.DomainUnload += delegate "
+				+ "{ System.Threading.Thread.Sleep(500); System.IO.File.WriteAllText(@\"" + unloaded + "\", \"\"); }; %>");
+			WriteWebserverSection(0, "");
+			WebserverService service = StartService();
+			try
+			{
+				Assert.StartsWith("HTTP/1.1 200", Get("/Unload.aspx"));
+			}
+			finally
+			{
+				service.StopApplication();
+			}
+			Assert.True(File.Exists(unloaded));
+		}
+
+		[Fact]
 		public void AnAddressTheAccessListDeniesIsRefused()
 		{
 			// AccessRestrictionType 1: the listed addresses are denied.

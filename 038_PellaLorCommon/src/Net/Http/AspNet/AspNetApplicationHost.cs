@@ -23,11 +23,11 @@ namespace PellaLor.Common.Net.Http.AspNet
 		}
 
 		/// <summary>
-		/// Lets ASP.NET unload the web application's domain once its requests are done
+		/// The web application's domain
 		/// </summary>
-		public void Shutdown()
+		public AppDomain Domain
 		{
-			HttpRuntime.UnloadAppDomain();
+			get { return AppDomain.CurrentDomain; }
 		}
 
 		/// <summary>

@@ -14,6 +14,7 @@ namespace PellaLor.Common.Net.Http.AspNet
 		private readonly AspNetHttpApplicationConfiguration _httpApplicationConfiguration;
 		private readonly object _hostLock = new object();
 		private AspNetApplicationHost _host;
+		private bool _disposed;
 
 		public AspNetRequestHandler(AspNetHttpApplicationConfiguration httpApplicationConfiguration)
 		{
@@ -29,6 +30,11 @@ namespace PellaLor.Common.Net.Http.AspNet
 		{
 			lock (_hostLock)
 			{
+				// a request cut off by the unload at the server's stop starts no web application anew
+				if (_disposed)
+				{
+					throw new ObjectDisposedException(GetType().Name);
+				}
 				if (_host == null || renew)
 				{
 					_host = (AspNetApplicationHost)ApplicationHost.CreateApplicationHost(typeof(AspNetApplicationHost),
@@ -61,13 +67,17 @@ namespace PellaLor.Common.Net.Http.AspNet
 		}
 
 		/// <summary>
-		/// Unloads the web application when the server stops. The unload aborts the threads that are in the web
-		/// application's domain then, so the call into that domain is made by a thread of its own, not the stopping one
+		/// Unloads the web application when the server stops, and returns once its domain is gone. The unload aborts the
+		/// threads that are in the web application's domain then, so the call into that domain is made by a thread of its
+		/// own, not the stopping one. That thread unloads the domain from outside it: a domain that unloads itself from a
+		/// thread of its pool, as ASP.NET's own unload does, waits for the jobs of its pool, that one among them, and at
+		/// times waits for ever, which keeps the process from ending
 		/// </summary>
 		public void Dispose()
 		{
 			lock (_hostLock)
 			{
+				_disposed = true;
 				if (_host != null)
 				{
 					AspNetApplicationHost host = _host;
@@ -75,10 +85,14 @@ namespace PellaLor.Common.Net.Http.AspNet
 					{
 						try
 						{
-							host.Shutdown();
+							AppDomain.Unload(host.Domain);
 						}
 						catch (AppDomainUnloadedException)
 						{
+						}
+						catch (CannotUnloadAppDomainException)
+						{
+							// ASP.NET unloads it already
 						}
 					});
 					shutdown.Start();
