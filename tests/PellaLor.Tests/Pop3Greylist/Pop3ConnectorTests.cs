@@ -126,8 +126,9 @@ namespace PellaLor.Tests.Pop3Greylist
 			_server.AddMessage("uid-1", Message("first"));
 			SetMailbox("wrong", true);
 
+			// (the collection that the service's start runs may meet the mailbox too: each reports the refusal)
 			_service.PluginMethodInvocation("ForceRetrieveAll", new object[0], false);
-			WaitFor(() => _host.Errors.Count == 1);
+			WaitFor(() => _host.Errors.Count >= 1);
 			Assert.IsType<Pop3Exception>(_host.Errors[0]);
 			Assert.Contains("invalid login", _host.Errors[0].Message);
 			Assert.Empty(_host.Mails);
