@@ -175,7 +175,7 @@ namespace PellaLor.Common.UserDirectory
     public Guid[] PluginsAllowed
     {
       get { return _pluginsAllowed; }
-      set { _pluginsAllowed = value; Changed(); }
+      set { _pluginsAllowed = value; Array.Sort(_pluginsAllowed); Changed(); }
     }
 
     /// <summary>

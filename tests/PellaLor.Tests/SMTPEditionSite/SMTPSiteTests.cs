@@ -168,11 +168,17 @@ namespace PellaLor.Tests.SMTPEditionSite
 			SMTPSiteClient client = SignedIn();
 			string page = client.Get("/Policies.aspx");
 			Assert.Contains("Current policy :: Default policy", page);
+			// every filter the user group allows is offered, as the accept actions' tab offers every action
+			Assert.Contains(">PellaLor Sender Filter</option>", page);
+			string actions, location;
+			client.PostBack("/Policies.aspx", page, "_tabPolicy", new Dictionary<string, string> { { "__EVENTARGUMENT", "1" } },
+				new Dictionary<string, string>(), out actions, out location);
+			Assert.Contains(">PellaLor Quarantine E-mail Policy Action</option>", actions);
 			string filter = Regex.Match(page, "<option value=\"([^\"]+)\">PellaLor Caps Lock Filter</option>").Groups[1].Value;
 
 			// a filter to add: the filter dialog shows the plug-in's own administration control (a generic
 			// MailFilterAdministration of the plug-in's assembly) with its settings
-			string body, location;
+			string body;
 			client.PostBack("/Policies.aspx", page, "_btnAddNewMailFilter", new Dictionary<string, string> { { "_ddlAddNewMailFilter", filter } },
 				new Dictionary<string, string>(), out body, out location);
 			Assert.Contains("Percentage of capitalized words", body);
