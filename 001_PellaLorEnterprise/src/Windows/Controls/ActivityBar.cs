@@ -392,6 +392,12 @@ namespace PellaLor.Enterprise.Windows.Controls
 				{
 					backgroundBrush.Dispose();
 				}
+				if(timer != null)
+				{
+					timer.Stop();
+					timer.Tick -= new EventHandler(TimerEventProcessor);
+					timer.Dispose();
+				}
 			}
 			base.Dispose(disposing);
 		}
