@@ -86,7 +86,21 @@ namespace PellaLor.Enterprise.Windows.Controls
 			SuspendLayout();
 
 			/// Destroy all children.
+			Control[] removed = new Control[Controls.Count];
+			for (int i = 0; i < removed.Length; i++)
+			{
+				removed[i] = Controls[i];
+			}
 			Controls.Clear();
+			foreach (Control c in removed)
+			{
+				ReportPanelItem item = c as ReportPanelItem;
+				if (item != null)
+				{
+					item.OnControlResize -= new EventHandler(RecalculateLocations);
+					item.Dispose();
+				}
+			}
 
 			/// Clean up scroll state.
 			AutoScrollMinSize = new Size(0, 0);

@@ -72,7 +72,18 @@ namespace PellaLor.Enterprise.Windows.Controls
 			// index 0.
 			_scrollNotificationDisabled = true;
 			SuspendLayout();
+			Control[] removed = new Control[Controls.Count];
+			Controls.CopyTo(removed, 0);
 			Controls.Clear();
+			foreach (Control c in removed)
+			{
+				ReportPanelItem item = c as ReportPanelItem;
+				if (item != null)
+				{
+					item.OnControlResize -= new EventHandler(RecalculateLocations);
+					item.Dispose();
+				}
+			}
 			AutoScrollMinSize = new System.Drawing.Size(0,0);
 			InitializeComponent();
 			Invalidate();
