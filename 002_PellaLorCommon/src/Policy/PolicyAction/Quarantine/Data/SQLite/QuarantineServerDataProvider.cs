@@ -934,6 +934,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Data.SQLite
                 {
                     ExceptionLog.Publish(exc);
                 }
+                throw;
             }
             finally
             {
