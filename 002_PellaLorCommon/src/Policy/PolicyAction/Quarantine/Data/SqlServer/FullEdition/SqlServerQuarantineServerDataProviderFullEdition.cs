@@ -774,6 +774,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Data.SqlServer.FullEdit
 					{
 						ExceptionLog.Publish(ex, ExceptionLevelEnum.Error);
 					}
+					throw;
 				}
 				finally
 				{
