@@ -95,14 +95,17 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Data.SqlServer
 				// taken, so a page can hold fewer rows than the snapshot has.
 				cmd.CommandText = "SELECT t.entryID,q.mailID,q.createTimeUtc,q.mailSubject,q.mailExtract,q.mailFrom,q.mailTo,q.notificationState FROM " +
 				                  tableName + " t, [" + _tablePrefix +
-				                  "QuarantinedEmailsEx] q WHERE t.mailID=q.mailID ORDER BY t.entryID;";
+				                  "QuarantinedEmailsEx] q WHERE t.mailID=q.mailID AND t.entryID>@lastSeenEntryId ORDER BY t.entryID;";
+				cmd.Parameters.Add(new SqlServerParameter("@lastSeenEntryId", SqlDbType.BigInt, connection) {Value = lastSeenEntryId});
 
 				using (SqlServerDataReader reader = cmd.ExecuteReader() as SqlServerDataReader)
 				{
 					if (reader != null)
 					{
-						while (reader.Read())
+						int entryCount = 0;
+						while (entryCount < numberOfEntries && reader.Read())
 						{
+							++entryCount;
 							emailList.Add(new QuarantinedEmailListEntry(reader.GetInt64(0),
 							                                            uniqueUserId, reader.GetGuid(1), DateTime.FromFileTimeUtc(reader.GetInt64(2)),
 							                                            reader.GetString(3), reader.GetString(4), reader.GetString(5), reader.GetString(6),
