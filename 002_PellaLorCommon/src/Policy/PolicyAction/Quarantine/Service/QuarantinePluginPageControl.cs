@@ -530,8 +530,11 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
 
             // Clear quarantine list
             QuarantinedEmailList qi = QuarantinedEmailList;
-            qi.Clear();
-            QuarantinedEmailList = qi;
+            if (qi != null)
+            {
+                qi.Clear();
+                QuarantinedEmailList = qi;
+            }
 
             // Update cache
             _dataGrid.CurrentPageIndex = 0;
