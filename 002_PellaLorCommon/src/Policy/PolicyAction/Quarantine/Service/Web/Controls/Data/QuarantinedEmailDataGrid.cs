@@ -15,7 +15,7 @@ using PellaLor.Common.Web.Controls.Data;
 namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service.Web.Controls.Data {
     public sealed class QuarantinedEmailDataGrid : ExDataGrid {
         private const Int32 MAX_SUBJECT_LENGTH = 50;
-        private const Int32 MAIL_CHECKED_COLUMN = 2;
+        private const Int32 MAIL_CHECKED_COLUMN = 1;
 
         public event ImageClickEventHandler UnblockMail;
         public event ImageClickEventHandler DeleteMail;
