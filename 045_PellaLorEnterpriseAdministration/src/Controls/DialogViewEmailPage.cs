@@ -147,6 +147,18 @@ setTimeout('UnblockMessage()',250);</script>";
 
 				body = Regex.Replace( body, "(<object>).*?(</object>)", string.Empty, RegexOptions.IgnoreCase | RegexOptions.Compiled );
 
+				body = Regex.Replace( body, @"<\s*style[^>]*>.*?<\s*/\s*style\s*>", string.Empty, RegexOptions.IgnoreCase );
+				string previous;
+				do
+				{
+					previous = body;
+					body = Regex.Replace( body, @"<\s*/?\s*(script|iframe|frame|frameset|object|embed|applet|form|meta|base|link|style|svg|math|area|map)\b[^>]*>", string.Empty, RegexOptions.IgnoreCase );
+				}
+				while ( body != previous );
+
+				body = Regex.Replace( body, @"(?<=[\s/""'])on\w+\s*=", "data-$0", RegexOptions.IgnoreCase );
+				body = Regex.Replace( body, @"(java|vb)script\s*:", "${1}script-", RegexOptions.IgnoreCase );
+
 																
 				Regex r = new Regex("<img[^>]*src=['\"](?<Src>[^'\"]*)['\"]", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 				Match m;
@@ -162,7 +174,7 @@ setTimeout('UnblockMessage()',250);</script>";
 			} 
 			catch 
 			{
-				return contents;
+				return FormatTextBody(contents);
 			}
 		}
 

@@ -359,6 +359,20 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service.Web
                         formattedcontent = System.Text.RegularExpressions.Regex.Replace(formattedcontent, @"(<( )*(/)( )*object( )*>)", "</object>", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Compiled);
                         formattedcontent = System.Text.RegularExpressions.Regex.Replace(formattedcontent, "(<object>).*?(</object>)", string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Compiled);
 
+                        // remove style blocks and remaining active tags
+                        formattedcontent = System.Text.RegularExpressions.Regex.Replace(formattedcontent, @"<\s*style[^>]*>.*?<\s*/\s*style\s*>", string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                        string previouscontent;
+                        do
+                        {
+                            previouscontent = formattedcontent;
+                            formattedcontent = System.Text.RegularExpressions.Regex.Replace(formattedcontent, @"<\s*/?\s*(script|iframe|frame|frameset|object|embed|applet|form|meta|base|link|style|svg|math|area|map)\b[^>]*>", string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                        }
+                        while (formattedcontent != previouscontent);
+
+                        // disable event handler attributes and script urls
+                        formattedcontent = System.Text.RegularExpressions.Regex.Replace(formattedcontent, @"(?<=[\s/""'])on\w+\s*=", "data-$0", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                        formattedcontent = System.Text.RegularExpressions.Regex.Replace(formattedcontent, @"(java|vb)script\s*:", "${1}script-", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+
                         // replace 'src' image link
                         string strImageLink = ResourceExtractionHttpHandler.BuildResourceUrl(
                             this,
@@ -390,7 +404,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service.Web
                     }
                     catch
                     {
-                        return content;
+                        return this.FormatPlainBody(content);
                     }
                 }
 

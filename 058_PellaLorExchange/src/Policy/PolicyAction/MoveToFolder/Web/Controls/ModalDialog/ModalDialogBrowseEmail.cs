@@ -243,6 +243,20 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.Web.Controls.ModalD
 					tm = Regex.Replace(tm, "(<( )*(/)( )*object( )*>)", "</object>", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 					tm = Regex.Replace(tm, "(<object>).*?(</object>)", String.Empty, RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
+					//Remove style blocks and remaining active tags
+					tm = Regex.Replace(tm, @"<\s*style[^>]*>.*?<\s*/\s*style\s*>", String.Empty, RegexOptions.IgnoreCase);
+					string previous;
+					do
+					{
+						previous = tm;
+						tm = Regex.Replace(tm, @"<\s*/?\s*(script|iframe|frame|frameset|object|embed|applet|form|meta|base|link|style|svg|math|area|map)\b[^>]*>", String.Empty, RegexOptions.IgnoreCase);
+					}
+					while (tm != previous);
+
+					//Disable event handler attributes and script urls
+					tm = Regex.Replace(tm, @"(?<=[\s/""'])on\w+\s*=", "data-$0", RegexOptions.IgnoreCase);
+					tm = Regex.Replace(tm, @"(java|vb)script\s*:", "${1}script-", RegexOptions.IgnoreCase);
+
 					string url = ResourceExtractionHttpHandler.BuildResourceUrl(this, "PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.Resources.Images.Web.SecurityInformation.gif", "image/gif");
 
 					Regex renderHidden = new Regex("<[^>]*src=['\"](?<Src>[^'\"]*)['\"]", RegexOptions.Compiled | RegexOptions.IgnoreCase);
@@ -262,7 +276,7 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.Web.Controls.ModalD
 					return tm;
 				}
 				catch
-				{ return content; }
+				{ return this.FormatPlainBody(content); }
 			}
 			else
 			{ return MoveToFolderPolicyActionTextResource.GetText(base.LanguageID, ResourceID.Common.MsgProxyErrWhenConnectingWithService); }
