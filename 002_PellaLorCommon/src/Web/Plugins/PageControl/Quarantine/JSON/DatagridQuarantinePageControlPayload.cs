@@ -54,7 +54,7 @@ namespace PellaLor.Common.Web.Plugins.PageControl.Quarantine.JSON
         );
 
       int pageNumberZeroIndex = ddr.PageNumber;
-      int startIndex = ddr.PageSize != -1 ? ((pageNumberZeroIndex - 1) * ddr.PageSize) : 0;
+      int startIndex = ddr.PageSize != -1 ? Math.Min((pageNumberZeroIndex - 1) * ddr.PageSize, emailList.Count) : 0;
       int stopIndex = ddr.PageSize != -1 ? Math.Min((pageNumberZeroIndex) * ddr.PageSize, emailList.Count) : emailList.Count;
 
       DatagridQuarantinePageControlPayload result = new DatagridQuarantinePageControlPayload();
