@@ -60,7 +60,10 @@ namespace PellaLor.Enterprise.Resources
             try
             {
                 resourceStream = GetAssemblyResourceStream(resourceName, assembly);
-                result = new Bitmap(resourceStream);
+                MemoryStream copy = new MemoryStream();
+                resourceStream.CopyTo(copy);
+                copy.Position = 0;
+                result = new Bitmap(copy);
             }
             catch (Exception)
             {

@@ -58,7 +58,10 @@ namespace PellaLor.Enterprise.Resources
             try
             {
                 stream = ResourceExtractor.GetAssemblyResourceStream(resourceName, assembly);
-                bitmap = new Bitmap(stream);
+                MemoryStream copy = new MemoryStream();
+                stream.CopyTo(copy);
+                copy.Position = 0;
+                bitmap = new Bitmap(copy);
             }
             catch (Exception) {}
 			finally

@@ -20,8 +20,8 @@ namespace PellaLor.Common.Resources
         }
 
         /// <summary>
-        /// Returns null when the resource is missing or is not a readable image. The stream is
-        /// closed once the Bitmap is built.
+        /// Returns null when the resource is missing or is not a readable image. The resource
+        /// stream is closed once the Bitmap is built; the Bitmap keeps an in-memory copy open.
         /// </summary>
         public static Bitmap LoadBitmap(string resourceName, Assembly assembly)
         {
@@ -29,10 +29,13 @@ namespace PellaLor.Common.Resources
             System.IO.Stream STRM = null;
             try
             {
-                // A missing resource yields a null stream, which makes the Bitmap constructor
+                // A missing resource yields a null stream, which makes the copy below
                 // throw; the catch turns that into a null result.
                 STRM = GetAssemblyResourceStream(resourceName, assembly);
-                BIMG = new Bitmap(STRM);
+                MemoryStream copy = new MemoryStream();
+                STRM.CopyTo(copy);
+                copy.Position = 0;
+                BIMG = new Bitmap(copy);
             }
             catch (Exception exc)
             {
