@@ -1123,11 +1123,14 @@ namespace PellaLor.Common.Resources.Text
             // "MAIN$12".
             var key = section.ToUpperInvariant() + "$" + id.ToString(CultureInfo.InvariantCulture);
             string resultText;
-            if(_phraseMap.TryGetText(languageID, key, out resultText))
-                return resultText;
+            lock(SyncObject)
+            {
+                if(_phraseMap.TryGetText(languageID, key, out resultText))
+                    return resultText;
+            }
 
-            // The map is read without the lock but written only under it; the second lookup covers
-            // a thread that added the same key between the first lookup and taking the lock.
+            // The map is read and written only under the lock; the second lookup covers a thread
+            // that added the same key between the first lookup and taking the lock again.
             lock(SyncObject)
             {
                 // Check once again into another thread was so fast in this using Lock
