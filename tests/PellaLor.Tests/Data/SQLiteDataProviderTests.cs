@@ -266,6 +266,35 @@ namespace PellaLor.Tests.Data
 		}
 
 		[Fact]
+		public void TopMailboxesOfAPolicyCountOnlyTheMailsOfThatPolicy()
+		{
+			Guid alice = Guid.NewGuid();
+			Guid bob = Guid.NewGuid();
+			Guid policy = Guid.NewGuid();
+			Guid otherPolicy = Guid.NewGuid();
+			DateTime nine = DateTime.Today.AddHours(9);
+			List<IPair<Guid, MailFilterResponseEnum>> spam = new List<IPair<Guid, MailFilterResponseEnum>>
+			{
+				new Pair<Guid, MailFilterResponseEnum>(ContentFilter, MailFilterResponseEnum.IsSpam)
+			};
+			List<IStatisticsContainer> mails = new List<IStatisticsContainer>
+			{
+				new StatisticsContainer(alice, spam, MailDirectionEnum.Inbound, policy, Guid.Empty, Guid.Empty, nine),
+				new StatisticsContainer(bob, spam, MailDirectionEnum.Inbound, otherPolicy, Guid.Empty, Guid.Empty, nine.AddMinutes(1)),
+				new StatisticsContainer(bob, spam, MailDirectionEnum.Inbound, otherPolicy, Guid.Empty, Guid.Empty, nine.AddMinutes(2))
+			};
+			mails.Sort();
+			using (TestDataProvider provider = new TestDataProvider("server1", "policies.dat"))
+			{
+				provider.IncrementStatistics(mails.ToArray());
+
+				TopMailboxesStatistics top = Assert.Single(provider.GetTopMailboxStatistics(DateTime.Today, DateTime.Today.AddDays(1), policy, Guid.Empty, MailDirectionEnum.Inbound, 1));
+				Assert.Equal(alice, top.BlockingUniqueID);
+				Assert.Equal(1UL, top.BlockingTotal);
+			}
+		}
+
+		[Fact]
 		public void DaysMoreThan32DaysAgoAreFoldedIntoTheTotalsAndLeaveThePeriods()
 		{
 			Guid alice = Guid.NewGuid();

@@ -245,6 +245,7 @@ namespace PellaLor.Enterprise.Data.SqlServer.FullEdition
                             "AND s.createtime>=" + startDateFileTime + " " +
                             "AND s.createtime<=" + endDateFileTime + " " +
                             (usergroupId != Guid.Empty ? "AND s.usergroupID=" + _dataProviderStub.GetGuidMapId(usergroupId, connection, transaction) + " " : string.Empty) +
+                            (policyGuid != Guid.Empty ? "AND s.policyGUID=" + _dataProviderStub.GetGuidMapId(policyGuid, connection, transaction) + " " : string.Empty) +
                             "GROUP BY gmUniqueID.guid, u.username, gmFilterGUID.guid;";
 
                         // Collapses the per-filter rows to one row per mailbox, keeping its

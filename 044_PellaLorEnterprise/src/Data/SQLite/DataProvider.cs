@@ -1210,6 +1210,7 @@ namespace PellaLor.Enterprise.Data.SQLite
                     cmd.Parameters.Add(new SQLiteParameter("@startTime", DbType.Int64)).Value = Conversion.ToFileTimeUtc(startDate);
                     cmd.Parameters.Add(new SQLiteParameter("@endTime", DbType.Int64)).Value = Conversion.ToFileTimeUtc(endDate);
                     cmd.Parameters.Add(new SQLiteParameter("@usergroupID", DbType.String)).Value = Functions.GuidToString(usergroupID);
+                    cmd.Parameters.Add(new SQLiteParameter("@policyGUID", DbType.String)).Value = Functions.GuidToString(policyGuid);
                     // LIMIT -1 is no limit
                     cmd.Parameters.Add(new SQLiteParameter("@limit", DbType.Int64)).Value = numberOfEntries == ulong.MaxValue ? -1L : (long)Math.Min(numberOfEntries, long.MaxValue);
 
@@ -1221,6 +1222,7 @@ namespace PellaLor.Enterprise.Data.SQLite
                                           "FROM UserStatistics AS s JOIN GuidMap AS gmUniqueID ON s.uniqueID=gmUniqueID.id LEFT JOIN Users AS u ON gmUniqueID.guid=u.uniqueID " +
                                           "WHERE s.mailDirection=@mailDirection AND s.createTime>=@startTime AND s.createTime<=@endTime" +
                                           (usergroupID != Guid.Empty ? " AND s.usergroupID=(SELECT id FROM GuidMap WHERE guid=@usergroupID)" : string.Empty) +
+                                          (policyGuid != Guid.Empty ? " AND s.policyGUID=(SELECT id FROM GuidMap WHERE guid=@policyGUID)" : string.Empty) +
                                           " GROUP BY gmUniqueID.guid, u.username, s.filterGUID) " +
                                           "GROUP BY uniqueID, username ORDER BY total DESC LIMIT @limit;";
                         using (SQLiteDataReaderEx reader = new SQLiteDataReaderEx(cmd.ExecuteReader()))
