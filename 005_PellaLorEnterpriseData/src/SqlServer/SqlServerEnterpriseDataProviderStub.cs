@@ -138,6 +138,7 @@ namespace PellaLor.Enterprise.Data.SqlServer
                         if (dataStatCont.Timestamp != DateTime.Today)
                         {
                             dataStatCont.GlobalStatisticsCache = null;
+                            dataStatCont.UserGlobalStatisticsCache = null;
                             dataStatCont.Timestamp = DateTime.Today;
 
                             if (uniqueId != Guid.Empty)
@@ -263,6 +264,12 @@ namespace PellaLor.Enterprise.Data.SqlServer
                         }
                         strSQL.AppendFormat("{0} GROUP BY filterGUID, policyGUID) t", (sqlCondition.Length > 0 ? " WHERE " + sqlCondition : string.Empty));
                     }
+                    else
+                    {
+                        // A group and direction that are not cached are read from the tables directly.
+                        return GetPeriodStatistics(startDate, endDate, isGlobal, false, usergroupId, policyGUID,
+                                                   uniqueId, mailDirection, globalStatCache, connection, transaction);
+                    }
                 }
                 else
                 {
@@ -323,6 +330,13 @@ namespace PellaLor.Enterprise.Data.SqlServer
                                                   GetGuidMapId(policyGUID, connection, transaction));
                     }
 
+                    if (mailDirection != MailDirectionEnum.Both)
+                    {
+                        sqlCondition1.AppendFormat("{0}mailDirection={1}",
+                                                  (sqlCondition1.Length > 0 ? " AND " : String.Empty),
+                                                  MailDirectionEnumIndexMapper.GetIndex(mailDirection));
+                    }
+
                     // Only uniqueID is filtered here. The table was already switched to
                     // UserStatistics above when uniqueId is set.
                     if (uniqueId != Guid.Empty)
@@ -365,13 +379,13 @@ namespace PellaLor.Enterprise.Data.SqlServer
                         if (dataReader != null)
                         {
                             // Reader columns are licenseType 0 and createTime 1, then hour at 2
-                            // when it is a full period, then uniqueID when it is a user request.
+                            // when it is a full period, then uniqueID when it is an uncached user request.
                             // The filter GUID follows those and the counters follow the policy
                             // GUID. For example, a full period for one user puts the filter at 4,
                             // the policy at 5 and processed at 6.
                             int addIndex = isFullPeriod ? 3 : 2;
                             int addIndex2 = isFullPeriod ? 3 : 2;
-                            if (uniqueId != Guid.Empty)
+                            if (uniqueId != Guid.Empty && !(isGlobal && useCachedValues))
                             {
                                 addIndex2 = addIndex + 1;
                             }
