@@ -197,18 +197,28 @@ namespace PellaLor.Common.Platform.Process.Win32
 				StringBuilder sb = new StringBuilder( 260 + 1 );
 				CProcessModuleIterator moduleIterator = new CProcessModuleIterator( pid );
 				IntPtr hModule = moduleIterator.First();
-				if( IntPtr.Zero != hModule )
+				try
 				{
-					// Processes that cannot be opened with query and read rights give no module
-					// and are skipped.
-					EnumProcNative.GetModuleBaseName( moduleIterator.GetProcessHandle(), hModule, sb, 260 );
-					if( Functions.StringCompareIgnoreCase( modname, sb.ToString() ) )
+					if( IntPtr.Zero != hModule )
 					{
-						return pid;
+						// Processes that cannot be opened with query and read rights give no module
+						// and are skipped.
+						EnumProcNative.GetModuleBaseName( moduleIterator.GetProcessHandle(), hModule, sb, 260 );
+						if( Functions.StringCompareIgnoreCase( modname, sb.ToString() ) )
+						{
+							return pid;
+						}
+						else if( ( 0 != bAddExe ) && Functions.StringCompareIgnoreCase( modname + ".exe", sb.ToString() ) )
+						{
+							return pid;
+						}
 					}
-					else if( ( 0 != bAddExe ) && Functions.StringCompareIgnoreCase( modname + ".exe", sb.ToString() ) )
+				}
+				finally
+				{
+					if( IntPtr.Zero != moduleIterator.GetProcessHandle() )
 					{
-						return pid;
+						Win32Kernel.CloseHandle( moduleIterator.GetProcessHandle() );
 					}
 				}
 			}
@@ -359,21 +369,23 @@ namespace PellaLor.Common.Platform.Process.Win32
 				m_current = uint.MaxValue;
 				m_count = 0;
 
+				UInt32 nAlloc = 0;
 				do
 				{
+					nAlloc += 1024;
 					m_pids = null;
-					m_pids = new UInt32[1024];
+					m_pids = new UInt32[nAlloc];
 					UInt32 cb_needed;
-					// The buffer holds 1024 ids (4096 bytes); a full buffer repeats the call
+					// The buffer grows by 1024 ids on each pass; a full buffer repeats the call
 					// because more processes may exist.
-					if( 1 == EnumProcNative.EnumProcesses( m_pids, 4096, out cb_needed ) )
+					if( 1 == EnumProcNative.EnumProcesses( m_pids, nAlloc * sizeof( UInt32 ), out cb_needed ) )
 					{
 						m_count = cb_needed / sizeof( UInt32 );
 						// Index 0 is skipped, so the first reported id is never returned.
 						m_current = 1;
 					}
 				}
-				while( 1024 <= m_count );
+				while( nAlloc <= m_count );
 
 				return Next();
 			}
@@ -475,8 +487,8 @@ namespace PellaLor.Common.Platform.Process.Win32
 					return false;
 				}
 
-				// 0xF060 is SC_CLOSE, posted without waiting so the window can close itself.
-				EnumProcNative.PostMessage( hWnd, 0xF060, 0, 0 );
+				// 0x0112 is WM_SYSCOMMAND with 0xF060 (SC_CLOSE), posted without waiting so the window can close itself.
+				EnumProcNative.PostMessage( hWnd, 0x0112, 0xF060, 0 );
 			}
 
 			// A process that cannot be opened, for example already gone, counts as killed.

@@ -125,7 +125,7 @@ namespace PellaLor.Common.Platform.Process.Win32
           | EnumProcNative.SendMessageTimeoutFlags.SMTO_NOTIMEOUTIFNOTHUNG, 100, out iRes);
         if (iRes.ToUInt32() == 0)
           return false;
-        EnumProcNative.PostMessage(hWnd, 0xF060, 0, 0);
+        EnumProcNative.PostMessage(hWnd, 0x0112, 0xF060, 0);
         hWnd = iter.Next();
       }
 
