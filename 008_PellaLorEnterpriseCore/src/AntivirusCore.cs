@@ -254,7 +254,7 @@ namespace PellaLor.Enterprise.Core
             {
                 try
                 {
-                    if (_instance == null)
+                    if (_instance == null || _instance._disposed)
                         _instance = new AntivirusCore();
 
                     Interlocked.Increment(ref _instance._referenceCounter);

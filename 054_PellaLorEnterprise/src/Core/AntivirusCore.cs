@@ -176,7 +176,7 @@ namespace PellaLor.Enterprise.Core
 			{
 				try
 				{
-					if (_instance == null)
+					if (_instance == null || _instance._disposed)
 					{
 						_instance = new AntivirusCore();
 					}
