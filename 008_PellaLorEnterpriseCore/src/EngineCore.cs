@@ -317,8 +317,8 @@ namespace PellaLor.Enterprise.Core
 				{
 					versionSb.Length = (int) versionSize;
 					buildSb.Length = (int) buildSize;
-					version = versionSb.ToString();
-					build = buildSb.ToString();
+					version = versionSb.ToString().TrimEnd('\0');
+					build = buildSb.ToString().TrimEnd('\0');
 				}	// if
 			}
 			catch (Exception)
@@ -371,7 +371,7 @@ namespace PellaLor.Enterprise.Core
 		private void Dispose(bool disposing) 
 		{
 			// Lock object access
-			lock(typeof(EngineCore))
+			lock(StaticSyncObject)
 			{
 				// Only perform cleanup if not already disposed and disposing is true.
 				// (If disposing is false then it is because the finalizer called this method, we do not manipuilate managed objects from there.)

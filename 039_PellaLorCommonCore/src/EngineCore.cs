@@ -265,8 +265,8 @@ namespace PellaLor.Common.Core
 					versionSBTmp.Length = Convert.ToInt32( versionSizeTmp );
 					buildSBTmp.Length = Convert.ToInt32( buildSizeTmp );
 
-					version = versionSBTmp.ToString();
-					build = buildSBTmp.ToString();
+					version = versionSBTmp.ToString().TrimEnd('\0');
+					build = buildSBTmp.ToString().TrimEnd('\0');
 				}
 			}
 			catch (System.Exception ex) {

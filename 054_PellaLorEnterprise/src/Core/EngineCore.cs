@@ -241,8 +241,8 @@ namespace PellaLor.Enterprise.Core
 					//
 					versionSb.Length = Convert.ToInt32(versionSize);
 					buildSb.Length = Convert.ToInt32(buildSize);
-					version = versionSb.ToString();
-					build = buildSb.ToString();
+					version = versionSb.ToString().TrimEnd('\0');
+					build = buildSb.ToString().TrimEnd('\0');
 				}
 			}
 			catch (Exception)
@@ -297,7 +297,7 @@ namespace PellaLor.Enterprise.Core
 		/// <summary>IDisposable implementation that performs the I/O only once.</summary>
 		private void Dispose(bool disposing)
 		{
-			lock (typeof(EngineCore))
+			lock (StaticSyncObject)
 			{
 				// Only the release that takes the counter to zero shuts the engine down and clears
 				// _instance, so the next Current builds a fresh engine. A counter already at zero
