@@ -130,7 +130,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings.JSON
             var pageNumber = ddr.PageNumber;
 
             // Calculate the lower index.
-            var lowerIndex = ddr.PageSize != -1 ? (pageNumber - 1) * ddr.PageSize : 0;
+            var lowerIndex = ddr.PageSize != -1 ? Math.Min((pageNumber - 1) * ddr.PageSize, list.Count) : 0;
 
             // Calculate the upper index.
             var upperIndex = ddr.PageSize != -1
