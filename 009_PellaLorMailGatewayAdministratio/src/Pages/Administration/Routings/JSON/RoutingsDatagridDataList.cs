@@ -119,6 +119,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings.JSON
 
             // Calculate the upper index.
             var upperIndex = ddr.PageSize != -1 ? Math.Min(pageNumber * ddr.PageSize, routingList.Count) : routingList.Count;
+            lowerIndex = Math.Min(lowerIndex, upperIndex);
 
             var ret = new RoutingsDatagridDataList
                           {
