@@ -954,7 +954,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings {
         private static HttpErrorCodeEnum UpdateConnector(EnterpriseWebMethodContext handlerContext)
         {
             RoutingEntry entry = JSONHelper.FromJSON<RoutingEntry>(handlerContext);
-            if (entry.Validate())
+            if (entry.Validate() && (entry.Type != RoutingTypeEnum.LocalDelivery || ValidateOutboundRouteDomains(entry)))
             {
                 RoutingList routingList = MailGatewayCacheManager.GetRoutingList(true);
                 RoutingEntry existing = routingList.GetByUniqueID(entry.UniqueID);
