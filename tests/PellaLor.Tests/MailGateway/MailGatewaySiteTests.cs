@@ -48,6 +48,18 @@ namespace PellaLor.Tests.MailGateway
 		}
 
 		[Fact]
+		public void ADomainsPageBeyondTheLastIsEmpty()
+		{
+			SiteClient browser = _site.SignedIn();
+			Assert.Equal(HttpStatusCode.NoContent, browser.Send("POST", "/wm/domain",
+				"{\"DomainName\":\"paged.test\",\"DomainType\":0,\"UsergroupID\":\"" + PluginUsergroupConstants.DEFAULT_USERGROUPID + "\"}"));
+
+			string page;
+			Assert.Equal(HttpStatusCode.OK, browser.Send("GET", "/wm/domains?pageNumber=50&pageSize=10", null, out page));
+			Assert.DoesNotContain("paged.test", page);
+		}
+
+		[Fact]
 		public void AMailboxAddedIsFound()
 		{
 			SiteClient browser = _site.SignedIn();

@@ -86,14 +86,13 @@ namespace PellaLor.Enterprise.Administration.Pages.Notifications.JSON
             var pageNumber = ddr.PageNumber;
             // A PageSize of -1 means no paging. For example, page 3 with size 10 gives offset 20
             // and maxOffset min(30, length).
-            var offset = ddr.PageSize != -1 ? (pageNumber - 1) * ddr.PageSize : 0;
+            var offset = ddr.PageSize != -1 ? Math.Min((pageNumber - 1) * ddr.PageSize, reg.Length) : 0;
             var maxOffset = ddr.PageSize != -1 ? Math.Min(pageNumber * ddr.PageSize, reg.Length) : reg.Length;
             var ret2 = new DatagridNotificationsPayload(canEdit);
             ret2.TotalCount = reg.Length;
             ret2.PageNumber = pageNumber;
 
-            // A page past the end makes maxOffset smaller than offset, so the array length is
-            // negative and this throws.
+            // A page past the end has offset and maxOffset both at the end, so the array is empty.
             ret2.Data = new NotificationEntry[maxOffset - offset];
 
             // Insert data

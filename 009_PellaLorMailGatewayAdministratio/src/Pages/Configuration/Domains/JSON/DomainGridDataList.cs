@@ -61,9 +61,8 @@ namespace PellaLor.MailGateway.Administration.Pages.Configuration.Domains.JSON
 
             int pageNumber = ddr.PageNumber;
             // Example: with PageNumber 3 and PageSize 10 over 25 rows, rows 20 to 24 are copied
-            // (startIndex 20, endIndex 25). A page past the end would make startIndex exceed
-            // endIndex and the array size negative.
-            int startIndex = ddr.PageSize != -1 ? (pageNumber - 1) * ddr.PageSize : 0;
+            // (startIndex 20, endIndex 25). A page past the end yields an empty page.
+            int startIndex = ddr.PageSize != -1 ? Math.Min((pageNumber - 1) * ddr.PageSize, dddl.Count) : 0;
             int endIndex = ddr.PageSize != -1 ? Math.Min(pageNumber * ddr.PageSize, dddl.Count) : dddl.Count;
 
             DomainGridDataList dgdl = new DomainGridDataList();

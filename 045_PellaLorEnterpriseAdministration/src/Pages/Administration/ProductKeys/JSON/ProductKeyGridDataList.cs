@@ -90,15 +90,15 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys.JS
             });
 
             // Calculate index of start and end of page
-            var startIndex = ddr.PageSize != -1 ? (ddr.PageNumber - 1) * ddr.PageSize : 0;
+            var startIndex = ddr.PageSize != -1 ? Math.Min((ddr.PageNumber - 1) * ddr.PageSize, productKeys.Count) : 0;
             // Clamping to Count keeps the last page short instead of indexing past the list.
             var endIndex = ddr.PageSize != -1 ? Math.Min(ddr.PageNumber * ddr.PageSize, productKeys.Count) : productKeys.Count;
 
             var instance = new ProductKeyGridDataList(activeSpamLicenseCount, activeSpamFiltered, activeVirusLicenseCount, activeVirusFiltered, virusfighterInstalled);
             instance.TotalCount = productKeys.Count;
             instance.PageNumber = ddr.PageNumber;
-            // The array length is endIndex - startIndex, so a page number beyond the data gives a
-            // start past the end and a negative length, which throws.
+            // The array length is endIndex - startIndex, so a page number beyond the data gives an
+            // empty page.
             instance.Data = new ProductKeyData[endIndex - startIndex];
             var j = 0;
             for (var i = startIndex; i < endIndex; i++)

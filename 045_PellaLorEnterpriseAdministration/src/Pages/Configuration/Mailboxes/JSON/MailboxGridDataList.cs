@@ -107,10 +107,9 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Mailboxes.JSON
 		{
 			// A page size of -1 means no paging: every mailbox goes on one page, whatever the page
 			// number.
-			int startIndex = ddr.PageSize != -1 ? ( pageNumber - 1) * ddr.PageSize : 0;
+			int startIndex = ddr.PageSize != -1 ? Math.Min( ( pageNumber - 1) * ddr.PageSize, userList.Count ) : 0;
 			// The last page is cut at the list end, e.g. 23 mailboxes, size 10, page 3 gives
-			// indexes 20 to 22. A page past the end makes endIndex smaller than startIndex, and
-			// the array size below turns negative.
+			// indexes 20 to 22. A page past the end has both indexes at the list end and is empty.
 			int endIndex = ddr.PageSize != -1 ? Math.Min( pageNumber * ddr.PageSize, userList.Count ) : userList.Count;
 
 

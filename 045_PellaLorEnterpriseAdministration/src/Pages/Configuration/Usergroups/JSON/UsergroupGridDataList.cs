@@ -53,9 +53,8 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Usergroups.JSON
 			});
 
 			// A PageSize of -1 returns every row. PageNumber is 1-based: with PageSize 10 and 25
-			// groups, page 3 covers indices 20 to 24. A page past the end gives a negative array
-			// size and throws.
-			int startIndex = (ddr.PageSize != -1) ? (ddr.PageNumber - 1) * ddr.PageSize : 0;
+			// groups, page 3 covers indices 20 to 24. A page past the end gives an empty page.
+			int startIndex = (ddr.PageSize != -1) ? Math.Min((ddr.PageNumber - 1) * ddr.PageSize, usergroupList.Count) : 0;
 			int endIndex = (ddr.PageSize != -1) ? Math.Min(ddr.PageNumber * ddr.PageSize, usergroupList.Count) : usergroupList.Count;
 
 			UsergroupGridDataList uldl = new UsergroupGridDataList(userDirectoryType);

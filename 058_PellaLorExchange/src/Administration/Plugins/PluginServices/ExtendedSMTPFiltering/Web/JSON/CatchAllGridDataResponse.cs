@@ -30,9 +30,9 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFi
 
 			// This means "unlimited rows" and then we send all available
 			int pageNumber = ddr.PageNumber;
-			// If PageNumber is past the last page, startIndex can exceed endIndex and the array
-			// size becomes negative, which throws.
-			int startIndex = ddr.PageSize == -1 ? 0 : (pageNumber - 1) * ddr.PageSize;
+			// If PageNumber is past the last page, startIndex stops at the list end and the page
+			// is empty.
+			int startIndex = ddr.PageSize == -1 ? 0 : Math.Min((pageNumber - 1) * ddr.PageSize, list.Count);
 			// end index
 			int endIndex = ddr.PageSize == -1 ? list.Count : Math.Min(pageNumber * ddr.PageSize, list.Count);
 

@@ -30,9 +30,8 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFi
 
 			// This means "unlimited rows" and then we send all available
 			int pageNumber = ddr.PageNumber;
-			// A page number past the end makes endIndex less than startIndex, and the array
-			// allocation then throws.
-			int startIndex = ddr.PageSize == -1 ? 0 : (pageNumber - 1) * ddr.PageSize;
+			// A page number past the end starts at the list end and gives an empty page.
+			int startIndex = ddr.PageSize == -1 ? 0 : Math.Min((pageNumber - 1) * ddr.PageSize, list.Count);
 			// end index
 			int endIndex = ddr.PageSize == -1 ? list.Count : Math.Min(pageNumber * ddr.PageSize, list.Count);
 

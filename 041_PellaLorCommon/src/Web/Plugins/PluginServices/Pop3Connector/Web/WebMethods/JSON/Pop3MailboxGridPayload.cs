@@ -57,7 +57,7 @@ namespace PellaLor.Common.Web.Plugins.PluginServices.Pop3Connector.Web.WebMethod
             });
             {
                 int pageNumber = request.PageNumber;
-                int startIndex = (request.PageSize != -1) ? (pageNumber - 1) * request.PageSize : 0;
+                int startIndex = (request.PageSize != -1) ? Math.Min((pageNumber - 1) * request.PageSize, mailboxList.Count) : 0;
                 int endIndex = (request.PageSize != -1) ? Math.Min(pageNumber * request.PageSize, mailboxList.Count) : mailboxList.Count;
                 Pop3MailboxGridPayload result = new Pop3MailboxGridPayload(canEdit);
                 result.TotalCount = mailboxList.Count;
