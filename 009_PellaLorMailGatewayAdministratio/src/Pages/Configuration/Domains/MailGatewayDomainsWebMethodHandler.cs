@@ -166,7 +166,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Configuration.Domains
                 existingDomain.GuardAgainstDictionaryAttacks = domain.GuardAgainstDictionaryAttacks;
                 existingDomain.GreylistingEnabled = domain.GreylistingEnabled;
 
-                (ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current as IMailGatewayAdminInteraction).UpdateDomain(domain);
+                (ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current as IMailGatewayAdminInteraction).UpdateDomain(existingDomain);
             }
 
             MailGatewayCacheManager.ClearDomainList();
@@ -198,7 +198,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Configuration.Domains
                             // UniqueID is the record being edited.
                             IDomain duplicateDomain = MailGatewayCacheManager.GetDomainList(false).GetDomain(domain.DomainName, false);
 
-                            if (duplicateDomain == null || duplicateDomain.UniqueID.Equals(domain.UniqueID))
+                            if (duplicateDomain == null || (!isCreate && duplicateDomain.UniqueID.Equals(domain.UniqueID)))
                             {
                                 if (MailStrategy.ValidateWildcardDomain(domain.DomainName))
                                 {
