@@ -307,6 +307,15 @@ namespace PellaLor.MailGateway.Administration.Pages.Configuration.Mailboxes
                         PluginUserList userList = GetMergeMailboxUserList(request);
                         if (userList.Count >= 2)
                         {
+                            if (handlerContext.UserSecurityType == SecurityTypeEnum.LocalAdministrator)
+                            {
+                                foreach (IMailGatewayUser user in userList)
+                                {
+                                    if (user.UsergroupID != handlerContext.UserUsergroupID)
+                                        return false;
+                                }
+                            }
+
                             foreach (IMailGatewayUser user in userList)
                             {
                                 user.UserType = user.UniqueID == request.PrimaryUniqueID ? UserTypeEnum.Primary : UserTypeEnum.Alias;
