@@ -234,6 +234,9 @@ namespace PellaLor.MailGateway.Administration.Resources.Text
 									languageID,
 									TextIDAddNewConnector) + "\"");
 							break;
+						case TextIDPageDescription:
+							text = string.Format(text, Common.WhitelabelConfiguration.ProductName, Common.WhitelabelConfiguration.ProductName);
+							break;
 						case TextIDSecurity:
 							text = string.Format(
 								text,
