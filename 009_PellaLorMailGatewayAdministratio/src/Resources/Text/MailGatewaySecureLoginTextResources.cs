@@ -67,9 +67,9 @@ namespace PellaLor.MailGateway.Administration.Resources.Text
 
 		internal static string GetText(int languageID, int textID)
 		{
-			// TEXT[textID] is evaluated for every ID, including Int32.MinValue, before
-			// TextResource is called.
-			string ret = TextResource.GetText(languageID, TEXT_SECTION, textID, TEXT[textID], textID == TextIDPageHelpDescription);
+			// TEXT[textID] is evaluated for every ID except TextIDPageHelpDescription, which has
+			// no default and falls back to an empty text, before TextResource is called.
+			string ret = TextResource.GetText(languageID, TEXT_SECTION, textID, textID == TextIDPageHelpDescription ? String.Empty : TEXT[textID], textID == TextIDPageHelpDescription);
 
 			switch (textID)
 			{

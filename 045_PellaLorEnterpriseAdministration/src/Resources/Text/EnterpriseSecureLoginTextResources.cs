@@ -36,13 +36,13 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
         internal const int TextIDPageHelpDescription = -2147483648;
 
         /// <summary>
-        /// TextIDPageHelpDescription is int.MinValue, so TEXT[textID] throws for it; that case is
-        /// reached only if TEXT grows an entry at that index, which an array cannot hold.
+        /// TextIDPageHelpDescription is int.MinValue and has no entry in TEXT, so its default is an
+        /// empty text.
         /// </summary>
         internal static string GetText(int languageID, int textID)
         {
             // The final argument is true only for the help description id.
-            string text = TextResource.GetText(languageID, TEXT_SECTION, textID, TEXT[textID], textID == TextIDPageHelpDescription);
+            string text = TextResource.GetText(languageID, TEXT_SECTION, textID, textID == TextIDPageHelpDescription ? string.Empty : TEXT[textID], textID == TextIDPageHelpDescription);
 
             switch (textID)
             {
