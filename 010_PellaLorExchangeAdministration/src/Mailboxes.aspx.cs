@@ -283,6 +283,10 @@ namespace PellaLor.Exchange.Administration
                 HttpContext.Current.Cache.Add( cacheKey, results, null, System.Web.Caching.Cache.NoAbsoluteExpiration, new TimeSpan( 0, 5, 0 ), System.Web.Caching.CacheItemPriority.Normal, null );
             }
 
+            // a new result list starts on its first page
+            _dgMailboxesSearchResult.CurrentPageIndex = 0;
+            _pagerMailboxesSearchResult.CurrentIndex = 1;
+
             // data rebind
             DoDataBind = true;
         }

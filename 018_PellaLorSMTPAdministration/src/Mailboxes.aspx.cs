@@ -521,6 +521,9 @@ namespace PellaLor.SMTP.Administration
 				// grid keeps being paged, and drop out five minutes after the last access.
 				HttpContext.Current.Cache.Add(key, results, null, System.Web.Caching.Cache.NoAbsoluteExpiration, new TimeSpan(0, 5,0), CacheItemPriority.Normal, null);
 			}
+			// a new result list starts on its first page
+			this._dgMailboxesSearchResult.CurrentPageIndex = 0;
+			this._pagerMailboxesSearchResult.CurrentIndex = 1;
 			DoDataBind = true;
 		}
 
