@@ -146,6 +146,10 @@ namespace PellaLor.Exchange.Administration.Resources.Text
 				// successfull|Integration failed".
 				textResult = String.Format(textResult, "|");
 			}
+			else if (textID == TextIDPageDescription)
+			{
+				textResult = String.Format(textResult, WhitelabelConfiguration.ProductName);
+			}
 
 			// IDs not handled above are returned as looked up, with no formatting.
 			return textResult;
