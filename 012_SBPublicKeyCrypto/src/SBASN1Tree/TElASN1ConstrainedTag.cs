@@ -286,6 +286,11 @@ namespace SBASN1Tree
 						((TElASN1SimpleTag)xField).FTagOffset + FLastHeaderLen,
 						((TElASN1SimpleTag)xField).FTagSize - FLastHeaderLen);
 				}
+				if ((FSingleLoad) && (FStack.Count == 0))
+				{
+					FDataProcessed = true;
+					FSizeLeft = 0;
+				}
 			}
 		}
 
