@@ -375,7 +375,7 @@ public
                 SimpleTag = NewTag.GetField(NewTag.AddField(false)) as SBASN1Tree.TElASN1SimpleTag;
                 SimpleTag.TagId = 5;
             }
-            if (HashAlgorithm != SBConstants.__Global.SB_ALGORITHM_DGST_SHA1)
+            if (FMGFHashAlgorithm != SBConstants.__Global.SB_ALGORITHM_DGST_SHA1)
             {
                 NewTag = Tag.GetField(Tag.AddField(true)) as SBASN1Tree.TElASN1ConstrainedTag;
                 NewTag.TagId = 161;
@@ -388,7 +388,7 @@ public
                 NewTag.TagId = 48;
                 SimpleTag = NewTag.GetField(NewTag.AddField(false)) as SBASN1Tree.TElASN1SimpleTag;
                 SimpleTag.TagId = 6;
-                SimpleTag.Content = SBUtils.__Global.GetOIDByHashAlgorithm(FHashAlgorithm);
+                SimpleTag.Content = SBUtils.__Global.GetOIDByHashAlgorithm(FMGFHashAlgorithm);
                 SimpleTag = NewTag.GetField(NewTag.AddField(false)) as SBASN1Tree.TElASN1SimpleTag;
                 SimpleTag.TagId = 5;
             }
