@@ -74,12 +74,13 @@ namespace SB3DES
 
 			for (i = 0; i < InSize; i++)
 			{
-				OutBuf[i] = (byte)(Chunk[i] ^ Context.Vector[0]);
+				byte CipherByte = Chunk[i];
+				OutBuf[i] = (byte)(CipherByte ^ Context.Vector[0]);
 				for (j = 0; j <= 6; j += 1)
 				{
 					Context.Vector[j] = Context.Vector[j + 1];
 				}
-				Context.Vector[7] = Chunk[i];
+				Context.Vector[7] = CipherByte;
 				Context.BytesLeft -= 1;
 				if (Context.BytesLeft == 0)
 				{

@@ -420,7 +420,8 @@ namespace SBCAST128
             I = 0;
             while (I < BufferSize)
             {
-                OutBuffer[((int)(I))] = (byte)(InBuffer[((int)(I))] ^ Context.Vector[0]);
+                byte CipherByte = InBuffer[((int)(I))];
+                OutBuffer[((int)(I))] = (byte)(CipherByte ^ Context.Vector[0]);
 
                 int _stop2 = 6;
                 for (J = 0; J <= _stop2; J += 1)
@@ -431,7 +432,7 @@ namespace SBCAST128
                 // Decryption feeds back the incoming ciphertext byte, not the recovered plaintext.
                 // This keeps the register identical to the one used by EncryptCFB8, so the
                 // keystream matches.
-                Context.Vector[7] = InBuffer[((int)(I))];
+                Context.Vector[7] = CipherByte;
                 Context.BytesLeft -= 1;
                 if (Context.BytesLeft == 0)
                 {
