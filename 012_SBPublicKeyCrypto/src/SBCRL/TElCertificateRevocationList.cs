@@ -178,11 +178,13 @@ namespace SBCRL
 			}
 			if (Idx >= Tag.Count)
 				return Result;
-			// An error from ParseRevokedCertificates is returned only when no field follows the
-			// entry list; if extensions follow, their outcome decides the result.
+			// An error from ParseRevokedCertificates ends parsing and is returned; if extensions
+			// follow, their outcome decides the result.
 			if (Tag.GetField(Idx).IsConstrained && (Tag.GetField(Idx).TagId == SB_ASN1_SEQUENCE))
 			{
 				Result = ParseRevokedCertificates((TElASN1ConstrainedTag) (Tag.GetField(Idx)));
+				if (Result != 0)
+					return Result;
 				Idx = Idx + 1;
 			}
 			if (Idx >= Tag.Count)
@@ -195,11 +197,11 @@ namespace SBCRL
 					Result = SB_ERROR_UNKNOWN_VERSION;
 					return Result;
 				}
-				FExtensions.LoadFromTag((TElASN1ConstrainedTag) (Tag.GetField(Idx)));
+				Result = FExtensions.LoadFromTag((TElASN1ConstrainedTag) (Tag.GetField(Idx)));
 			}
 			else
 				return Result;
-			return 0;
+			return Result;
 		}
 		
         protected int ParseRevokedCertificates(TElASN1ConstrainedTag Tag)
@@ -675,12 +677,15 @@ namespace SBCRL
 					SBUtils.__Global.Move(Buffer, 0, arr, 0, Size);
 				}
 			}
+			SBUtils.__Global.SetLength(ref arr, Size);
 			TElASN1ConstrainedTag CRLTag = new TElASN1ConstrainedTag();
 			TElAlgorithmIdentifier SignatureAlgorithmActual;
 			Result = SB_CERT_ERROR_UNEXPECTED_CERTIFICATE_CONTENT;
 			if (!CRLTag.LoadFromBuffer(arr))
 				return Result;
 			if (CRLTag.Count != 1)
+				return Result;
+			if (!CRLTag.GetField(0).IsConstrained)
 				return Result;
 			TElASN1ConstrainedTag tbsCertList = (TElASN1ConstrainedTag) (CRLTag.GetField(0));
 			// The outer list must be exactly three elements: the signed part, the signature
