@@ -682,7 +682,6 @@ namespace SBCertValidator
       TElX509Certificate CACertificate, ref TSBCertificateValidity Validity, ref int Reason,
       ref Boolean DoContinue)
     {
-      DoContinue = true;
       if (FOnAfterCertificateValidation != null)
       {
         FOnAfterCertificateValidation(this, Certificate, CACertificate, ref Validity, ref Reason, ref DoContinue);
@@ -767,7 +766,7 @@ namespace SBCertValidator
           // A delegated responder must be issued by this CA and carry an extended key usage list
           // whose only entry is OCSP signing.
           if (CACertificate.Equals(Signer)
-            || ((SBRDN.__Global.CompareRDN(Signer.IssuerRDN, CACertificate.SubjectRDN)
+            || (Signer != null && (SBRDN.__Global.CompareRDN(Signer.IssuerRDN, CACertificate.SubjectRDN)
                 && (Signer.Extensions.Included & (int)TSBExtension.eeExtendedKeyUsage) == (int)TSBExtension.eeExtendedKeyUsage)
                 && Signer.Extensions.ExtendedKeyUsage.OCSPSigning
                 && Signer.Extensions.ExtendedKeyUsage.TotalUsageCount == 1))
@@ -860,6 +859,8 @@ namespace SBCertValidator
                       {
                         CRL = Retriever.GetCRL(Certificate, CACertificate, GenName.NameType, Where);
                       }
+                      else
+                        CRL = null;
                       if (CRL != null)
                       {
                         TriggerCRLRetrieved(Certificate, CACertificate, GenName.NameType, Where, CRL);
