@@ -195,14 +195,14 @@ namespace SBCryptoProv
 		{
 		    TElCustomCryptoProvider Prov;
 		
-		    // Returns early when the default is already of the requested type, so no instance is
-		    // created.
-		    if (FDefaultProvider.GetMetaClass() == Value)
-		        return;
-		
 		    FLock.WaitToWrite();
 		    try
 		    {
+		        // Returns early when the default is already of the requested type, so no instance is
+		        // created.
+		        if ((FDefaultProvider != null) && (FDefaultProvider.GetMetaClass() == Value))
+		            return;
+		
 		        bool Found = false;
 				// An enabled state is not checked here; the first provider of the matching type
 				// wins.
