@@ -172,7 +172,7 @@ namespace SBCryptoProvBuiltIn
 		{
 			TElBuiltInCryptoContext ctx = (object)Context as TElBuiltInCryptoContext;
 			if (ctx.FContextType == TSBBuiltInCryptoContextType.cctPKICrypto)
-				ctx.FPKICrypto.VerifyInit(SigSize == 0, SigBuffer, SigStartIndex, SigSize);
+				ctx.FPKICrypto.VerifyInit(SigSize != 0, SigBuffer, SigStartIndex, SigSize);
 			else
 				throw new EElBuiltInCryptoProviderError("Invalid algorithm");
 			// A SigSize of 0 means no signature is given up front and the operation is recorded as
@@ -1184,7 +1184,9 @@ namespace SBCryptoProvBuiltIn
 			FRandomAccess.WaitToWrite();
 			try
 			{
-				FRandom.Generate(ref Buffer, Size);
+				byte[] tmp = new byte[Size];
+				FRandom.Generate(ref tmp, Size);
+				SBUtils.__Global.Move(tmp, 0, Buffer, StartIndex, Size);
 			}
 			finally
 			{
