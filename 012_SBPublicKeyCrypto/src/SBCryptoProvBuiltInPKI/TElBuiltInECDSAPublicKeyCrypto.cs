@@ -465,8 +465,8 @@ namespace SBCryptoProvBuiltInPKI
 		}
 		
 		/// <summary>
-		/// Verification yields no output, so 0. For signing the estimate doubles the integer read
-		/// from the curve order property and adds 16 for encoding overhead, e.g. 32 gives 80. A
+		/// Verification yields no output, so 0. For signing the estimate doubles the byte length
+		/// of the curve order property and adds 16 for encoding overhead, e.g. 32 gives 80. A
 		/// non-positive value is returned unchanged.
 		/// </summary>
 		public override long EstimateOutputSize(byte[] InBuffer, long InIndex, long InSize, SBCryptoProvBuiltInPKI.TSBBuiltInPublicKeyOperation Operation)
@@ -487,7 +487,8 @@ namespace SBCryptoProvBuiltInPKI
 			{
 				throw new SBCryptoProvBuiltIn.EElBuiltInCryptoProviderError("Bad key material");
 			}
-			result = SBCryptoProvUtils.__Global.GetIntegerPropFromBuffer(FKeyMaterial.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_EC_N, null), 0);
+			byte[] KeyN = FKeyMaterial.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_EC_N, null);
+			result = (KeyN != null) ? ((System.Array)KeyN).Length : 0;
 			if (result > 0)
 			{
 				result = (result << 1) + 16;
