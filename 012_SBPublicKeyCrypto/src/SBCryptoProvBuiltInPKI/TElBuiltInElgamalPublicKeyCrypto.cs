@@ -125,7 +125,7 @@ public class TElBuiltInElgamalPublicKeyCrypto : TElBuiltInPublicKeyCrypto
         {
             throw new SBCryptoProvBuiltIn.EElBuiltInCryptoProviderError("Bad key material");
         }
-        if (! FKeyMaterial.IsPublic)
+        if (! FKeyMaterial.IsSecret)
         {
             throw new SBCryptoProvBuiltIn.EElBuiltInCryptoProviderError("Bad key material");
         }
