@@ -322,7 +322,11 @@ namespace SBCryptoProvBuiltInPKI {
             // When the caller supplies a ready digest, no hash object is created. The input is
             // spooled as-is instead.
             if (!FInputIsHash) {
-                FHashFunction = new SBCryptoProvBuiltInHash.TElBuiltInHashFunction(GetUsedHashFunction(), (SBCryptoProv.TElCPParameters)null, (SBCryptoProv.TElCustomCryptoKey)null);
+                if ((FHashFuncOID != null ? FHashFuncOID.Length : 0) > 0) {
+                    FHashFunction = new SBCryptoProvBuiltInHash.TElBuiltInHashFunction(FHashFuncOID, (SBCryptoProv.TElCPParameters)null, (SBCryptoProv.TElCustomCryptoKey)null);
+                } else {
+                    FHashFunction = new SBCryptoProvBuiltInHash.TElBuiltInHashFunction(GetUsedHashFunction(), (SBCryptoProv.TElCPParameters)null, (SBCryptoProv.TElCustomCryptoKey)null);
+                }
             }
         }
         public override void SignUpdate(byte[] Buffer, int Index, int Size) {
@@ -674,8 +678,8 @@ namespace SBCryptoProvBuiltInPKI {
             } else {
                 throw new SBCryptoProvBuiltIn.EElBuiltInCryptoProviderError("Encryption type");
             }
-            // The hash object is built from an OID here, unlike in SignInit, so a hash recovered
-            // from the signature can be used.
+            // The hash object is built from hashAlgOID here, so a hash recovered from the
+            // signature can be used.
             if (!FInputIsHash) {
                 FHashFunction = new SBCryptoProvBuiltInHash.TElBuiltInHashFunction(hashAlgOID, (SBCryptoProv.TElCPParameters)null, (SBCryptoProv.TElCustomCryptoKey)null);
             }
