@@ -330,6 +330,10 @@ namespace SBCryptoProvBuiltInSym {
 					}
 				}
 			}
+			// GCM and CCM encryption also write the tag.
+			if ((Encrypt && ((FMode == TSBBuiltInSymmetricCryptoMode.cmGCM) || (FMode == TSBBuiltInSymmetricCryptoMode.cmCCM)))) {
+				result = (result + FTagSize);
+			}
 			return result;
 		}
 
@@ -651,11 +655,12 @@ namespace SBCryptoProvBuiltInSym {
 				for (i = 0; i < Count; i++) {
 					DecryptBlock(Buffer, BytesCopied, ref DecryptTemporaryBlock, 0);
 					for (j = 0; j < FBlockSize; j++) {
-						OutBuffer[BlockOffset + j] = ((byte)((FVector[j] ^ DecryptTemporaryBlock[j])));
+						DecryptTemporaryBlock[j] = ((byte)((FVector[j] ^ DecryptTemporaryBlock[j])));
 					}
 					// The next CBC chaining value is this ciphertext block, taken from the input
 					// before it can be overwritten.
 					SBUtils.__Global.Move(Buffer, BytesCopied, FVector, 0, FBlockSize);
+					SBUtils.__Global.Move(DecryptTemporaryBlock, 0, OutBuffer, BlockOffset, FBlockSize);
 					BlockOffset = (BlockOffset + FBlockSize);
 					BytesCopied = (BytesCopied + FBlockSize);
 				}
@@ -1029,6 +1034,8 @@ namespace SBCryptoProvBuiltInSym {
 				// With no associated data the object is already in the payload phase.
 				FAssociatedData = false;
 			}
+			FAEADASize = 0;
+			FAEADPSize = 0;
 			SBUtils.__Global.SetLength(ref FAEADY, 16);
 			EncryptBlock(B0, 0, ref FAEADY, 0);
 			SBUtils.__Global.SetLength(ref FAEADCtr0, 16);
@@ -1182,7 +1189,11 @@ namespace SBCryptoProvBuiltInSym {
 					throw new EElSymmetricCryptoError("Interrupted by user");
 				}
 			}
+			int FinalAvailable = OutSize;
 			FinalizeEncryption(ref OutBuffer, BlockOffset, ref OutSize);
+			if ((OutSize > FinalAvailable)) {
+				throw new EElSymmetricCryptoError("Buffer too small");
+			}
 			BlockOffset = (BlockOffset + OutSize);
 			OutSize = (BlockOffset - OutIndex);
 		}
