@@ -280,6 +280,7 @@ namespace SBCryptoProvBuiltInSym
 			// The copy goes through the Value and IV setters, which clone the arrays, so the clone
 			// shares no buffers with this key.
 			result = new TElBuiltInSymmetricCryptoKey(FCryptoProvider);
+			((TElBuiltInSymmetricCryptoKey)result).FAlgorithm = FAlgorithm;
 			((TElBuiltInSymmetricCryptoKey)result).Mode = this.Mode;
 			((TElBuiltInSymmetricCryptoKey)result).IV = FIV;
 			((TElBuiltInSymmetricCryptoKey)result).Value = ne;
