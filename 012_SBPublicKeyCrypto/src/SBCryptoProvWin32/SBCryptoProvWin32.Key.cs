@@ -1413,7 +1413,7 @@ namespace SBCryptoProvWin32
 			{
 				throw new EElCertStorageError("Invalid key format");
 			}
-			SBUtils.__Global.SetLength(ref PubKeyBlob_, Size);
+			SBUtils.__Global.SetLength(ref PubKeyBlob_, BlobLen);
 			Prov = FProv;
 			Key = 0;
 			GH = GCHandle.Alloc(PubKeyBlob_, GCHandleType.Pinned);
@@ -1500,7 +1500,7 @@ namespace SBCryptoProvWin32
 			{
 				throw new EElCertStorageError("Invalid key format");
 			}
-			SBUtils.__Global.SetLength(ref PubKeyBlob_, Size);
+			SBUtils.__Global.SetLength(ref PubKeyBlob_, BlobLen);
 			Prov = FProv;
 			Key = 0;
 			GH = GCHandle.Alloc(PubKeyBlob_, GCHandleType.Pinned);
@@ -1887,7 +1887,7 @@ namespace SBCryptoProvWin32
 			}
 			if (Algorithm == ALGORITHM_RSA)
 			{
-				Result = (Result) && ((GetKeyProp((byte[])SB_KEYPROP_MGF_ALGORITHM) == Source.GetKeyProp((byte[])SB_KEYPROP_MGF_ALGORITHM))) && ((GetKeyProp((byte[])SB_KEYPROP_KEYFORMAT) == Source.GetKeyProp((byte[])SB_KEYPROP_KEYFORMAT)));
+				Result = (Result) && (SBUtils.__Global.CompareContent(GetKeyProp((byte[])SB_KEYPROP_MGF_ALGORITHM) ?? SBUtils.__Global.EmptyBuffer, Source.GetKeyProp((byte[])SB_KEYPROP_MGF_ALGORITHM) ?? SBUtils.__Global.EmptyBuffer)) && (SBUtils.__Global.CompareContent(GetKeyProp((byte[])SB_KEYPROP_KEYFORMAT) ?? SBUtils.__Global.EmptyBuffer, Source.GetKeyProp((byte[])SB_KEYPROP_KEYFORMAT) ?? SBUtils.__Global.EmptyBuffer));
 				tmp = Source.GetKeyProp((byte[])SB_KEYPROP_RSA_M);
 				// Each value must match in both length and bytes; an earlier mismatch keeps Result
 				// false for the rest.
@@ -1904,7 +1904,7 @@ namespace SBCryptoProvWin32
 					Result = false;
 				tmp = Source.GetKeyProp((byte[])SB_KEYPROP_RSA_D);
 				tmp2 = GetKeyProp((byte[])SB_KEYPROP_RSA_D);
-				if ((Result) && ((tmp?.Length ?? 0) == (tmp2?.Length ?? 0)) && ((SBUtils.__Global.CompareMem(tmp2, 0, tmp, 0, tmp2?.Length ?? 0))))
+				if ((PublicOnly) || ((Result) && ((tmp?.Length ?? 0) == (tmp2?.Length ?? 0)) && ((SBUtils.__Global.CompareMem(tmp2, 0, tmp, 0, tmp2?.Length ?? 0)))))
 				{
 				}
 				else
@@ -1932,7 +1932,7 @@ namespace SBCryptoProvWin32
 					Result = false;
 				tmp = Source.GetKeyProp((byte[])SB_KEYPROP_DSA_X);
 				tmp2 = GetKeyProp((byte[])SB_KEYPROP_DSA_X);
-				if ((Result) && ((tmp?.Length ?? 0) == (tmp2?.Length ?? 0)) && ((SBUtils.__Global.CompareMem(tmp2, 0, tmp, 0, tmp2?.Length ?? 0))))
+				if ((PublicOnly) || ((Result) && ((tmp?.Length ?? 0) == (tmp2?.Length ?? 0)) && ((SBUtils.__Global.CompareMem(tmp2, 0, tmp, 0, tmp2?.Length ?? 0)))))
 				{
 				}
 				else
