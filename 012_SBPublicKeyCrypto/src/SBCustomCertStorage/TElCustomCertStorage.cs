@@ -465,15 +465,17 @@ namespace SBCustomCertStorage
             if ((SBPEM.__Global.IsBase64UnicodeSequence(Buffer)))
             {
                 // The decoded output is never longer than the encoded input, so the input length
-                // is enough. len is updated to the decoded length, but p7encoded keeps its full
-                // length.
+                // is enough. len is updated to the decoded length, and p7encoded is then cut to
+                // that length.
                 SBUtils.__Global.SetLength(ref p7encoded, len);
                 SBUtils.__Global.Base64UnicodeDecode(Buffer, ref p7encoded, ref len);
+                SBUtils.__Global.SetLength(ref p7encoded, len);
             }
             else if ((SBPEM.__Global.IsBase64Sequence(Buffer)))
             {
                 SBUtils.__Global.SetLength(ref p7encoded, len);
                 SBUtils.__Global.Base64Decode(Buffer, ref p7encoded, ref len);
+                SBUtils.__Global.SetLength(ref p7encoded, len);
             }
             else
             {
@@ -669,6 +671,8 @@ namespace SBCustomCertStorage
                         }
                     }
                 }
+                else
+                    _loadfrombufferjks_result = false;
             }
 
             finally
@@ -735,6 +739,8 @@ namespace SBCustomCertStorage
                 }
                 i = 0;
                 _savetobufferjksex_result = jks.SaveToBuffer(ref Buffer, Size, ref i, Pass) == 0;
+                if (_savetobufferjksex_result)
+                    Size = i;
             }
 
             finally
