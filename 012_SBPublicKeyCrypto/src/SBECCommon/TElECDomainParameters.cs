@@ -601,7 +601,7 @@ public class TElECDomainParameters {
 				A = __Global.HexStrToFieldElement("07", false, FP == null ? 0 : FP.Length);
 				B = __Global.HexStrToFieldElement("5FBFF498AA938CE739B8E022FBAFEF40563F6E6A3472FC2A514C0CE9DAE23B7E", false, FP == null ? 0 : FP.Length);
 				N = __Global.HexStrToFieldElement("8000000000000000000000000000000150FE8A1892976154C59CFC193ACCF5B3", false, 0);
-				H = 2;
+				H = 1;
 				// A base point coordinate may be a small value padded with leading zeros. It is
 				// still passed P's length like the other elements.
 				X = __Global.HexStrToFieldElement("0000000000000000000000000000000000000000000000000000000000000002", false, FP == null ? 0 : FP.Length);
@@ -616,7 +616,7 @@ public class TElECDomainParameters {
 				A = __Global.HexStrToFieldElement("FFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFD94", false, FP == null ? 0 : FP.Length);
 				B = __Global.HexStrToFieldElement("A6", false, FP == null ? 0 : FP.Length);
 				N = __Global.HexStrToFieldElement("FFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFF6C611070995AD10045841B09B761B893", false, 0);
-				H = 2;
+				H = 1;
 				X = __Global.HexStrToFieldElement("0000000000000000000000000000000000000000000000000000000000000001", false, FP == null ? 0 : FP.Length);
 				Y = __Global.HexStrToFieldElement("8D91E471E0989CDA27DF505A453F2B7635294F2DDF23E3B122ACC99C9E9F1E14", false, FP == null ? 0 : FP.Length);
 			}
@@ -629,7 +629,7 @@ public class TElECDomainParameters {
 				A = __Global.HexStrToFieldElement("8000000000000000000000000000000000000000000000000000000000000C96", false, FP == null ? 0 : FP.Length);
 				B = __Global.HexStrToFieldElement("3E1AF419A269A5F866A7D3C25C3DF80AE979259373FF2B182F49D4CE7E1BBC8B", false, FP == null ? 0 : FP.Length);
 				N = __Global.HexStrToFieldElement("800000000000000000000000000000015F700CFFF1A624E5E497161BCC8A198F", false, 0);
-				H = 2;
+				H = 1;
 				X = __Global.HexStrToFieldElement("0000000000000000000000000000000000000000000000000000000000000001", false, FP == null ? 0 : FP.Length);
 				Y = __Global.HexStrToFieldElement("3FA8124359F96680B83D1C3EB2C070E5C545C9858D03ECFB744BF8D717717EFC", false, FP == null ? 0 : FP.Length);
 			}
@@ -642,7 +642,7 @@ public class TElECDomainParameters {
 				A = __Global.HexStrToFieldElement("9B9F605F5A858107AB1EC85E6B41C8AACF846E86789051D37998F7B9022D7598", false, FP == null ? 0 : FP.Length);
 				B = __Global.HexStrToFieldElement("805A", false, FP == null ? 0 : FP.Length);
 				N = __Global.HexStrToFieldElement("9B9F605F5A858107AB1EC85E6B41C8AA582CA3511EDDFB74F02F3A6598980BB9", false, 0);
-				H = 2;
+				H = 1;
 				X = __Global.HexStrToFieldElement("0000000000000000000000000000000000000000000000000000000000000000", false, FP == null ? 0 : FP.Length);
 				Y = __Global.HexStrToFieldElement("41ECE55743711A8C3CBF3783CD08C0EE4D4DC440D4641A8F366E550DFDB3BB67", false, FP == null ? 0 : FP.Length);
 			}
@@ -655,7 +655,7 @@ public class TElECDomainParameters {
 				A = __Global.HexStrToFieldElement("FFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFD94", false, FP == null ? 0 : FP.Length);
 				B = __Global.HexStrToFieldElement("A6", false, FP == null ? 0 : FP.Length);
 				N = __Global.HexStrToFieldElement("FFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFF6C611070995AD10045841B09B761B893", false, 0);
-				H = 2;
+				H = 1;
 				X = __Global.HexStrToFieldElement("0000000000000000000000000000000000000000000000000000000000000001", false, FP == null ? 0 : FP.Length);
 				Y = __Global.HexStrToFieldElement("8D91E471E0989CDA27DF505A453F2B7635294F2DDF23E3B122ACC99C9E9F1E14", false, FP == null ? 0 : FP.Length);
 			}
@@ -668,7 +668,7 @@ public class TElECDomainParameters {
 				A = __Global.HexStrToFieldElement("9B9F605F5A858107AB1EC85E6B41C8AACF846E86789051D37998F7B9022D7598", false, FP == null ? 0 : FP.Length);
 				B = __Global.HexStrToFieldElement("805A", false, FP == null ? 0 : FP.Length);
 				N = __Global.HexStrToFieldElement("9B9F605F5A858107AB1EC85E6B41C8AA582CA3511EDDFB74F02F3A6598980BB9", false, 0);
-				H = 2;
+				H = 1;
 				X = __Global.HexStrToFieldElement("0000000000000000000000000000000000000000000000000000000000000000", false, FP == null ? 0 : FP.Length);
 				Y = __Global.HexStrToFieldElement("41ECE55743711A8C3CBF3783CD08C0EE4D4DC440D4641A8F366E550DFDB3BB67", false, FP == null ? 0 : FP.Length);
 			}
