@@ -126,7 +126,7 @@ namespace SBCryptoProvBuiltInPKI
 			{
 				throw new SBCryptoProvBuiltIn.EElBuiltInCryptoProviderError("Bad key material");
 			}
-			if (!FKeyMaterial.IsPublic)
+			if (!FKeyMaterial.IsSecret)
 			{
 				throw new SBCryptoProvBuiltIn.EElBuiltInCryptoProviderError("Bad key material");
 			}
