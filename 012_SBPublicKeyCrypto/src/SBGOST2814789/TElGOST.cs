@@ -191,6 +191,14 @@ namespace SBGOST2814789
             GetMetaClass().UInt_To_Buf(N2, ref fWork_IV, 4);
         }
 
+        private static int ReadFull(System.IO.Stream Source, byte[] Buf, int Count)
+        {
+            int done = 0, n;
+            while (done < Count && (n = Source.Read(Buf, done, Count - done)) > 0)
+                done += n;
+            return done;
+        }
+
         /// <summary>
         /// Reset runs first, so every stream starts from the IV; a Count of 0 means the whole
         /// Source length, cast to uint.
@@ -214,9 +222,8 @@ namespace SBGOST2814789
             uint j = 0;
             while (j < Count)
             {
-                // The return value of Read is not checked, so a short read still processes
-                // blockSize bytes.
-                Source.Read(inBuf, 0, blockSize);
+                // Reads until blockSize bytes have arrived or the stream ends.
+                ReadFull(Source, inBuf, blockSize);
                 int outSize;
                 if (IsEncrypt)
                     Encrypt_Block(inBuf, 0, blockSize, ref outBuf, out outSize, 0);
@@ -348,13 +355,15 @@ namespace SBGOST2814789
         }
 
         /// <summary>
-        /// Out_Len from the block call is overwritten by the finalize call, which sets it to 0.
+        /// Out_Len is the block output length plus the finalize output length.
         /// </summary>
         public void EncryptBuf(byte[] InBuf, int In_StartIdx, int In_Len, ref byte[] OutBuf, out int Out_Len, int Out_StartIdx)
         {
             Reset();
             Encrypt_Block(InBuf, In_StartIdx, In_Len, ref OutBuf, out Out_Len, Out_StartIdx);
-            Encrypt_Finalize(ref OutBuf, out Out_Len, Out_StartIdx);
+            int tailLen;
+            Encrypt_Finalize(ref OutBuf, out tailLen, Out_StartIdx + Out_Len);
+            Out_Len += tailLen;
         }
 
         /// <summary>
@@ -369,13 +378,15 @@ namespace SBGOST2814789
         }
 
         /// <summary>
-        /// Out_Len is likewise overwritten with the finalize result of 0.
+        /// Out_Len is likewise the block output length plus the finalize output length.
         /// </summary>
         public void DecryptBuf(byte[] InBuf, int In_StartIdx, int In_Len, ref byte[] OutBuf, out int Out_Len, int Out_StartIdx)
         {
             Reset();
             Decrypt_Block(InBuf, In_StartIdx, In_Len, ref OutBuf, out Out_Len, Out_StartIdx);
-            Decrypt_Finalize(ref OutBuf, out Out_Len, Out_StartIdx);
+            int tailLen;
+            Decrypt_Finalize(ref OutBuf, out tailLen, Out_StartIdx + Out_Len);
+            Out_Len += tailLen;
         }
 
         public void DecryptBuf(byte[] InBuf, ref byte[] OutBuf)
@@ -438,8 +449,8 @@ namespace SBGOST2814789
                 // block through Process_Data.
                 MAC_Block(fTail, fTailLen, 8 - fTailLen);
             }
-            Size = Qnt_Bits >> 3;
-            if (Size >= 8)
+            Size = (Qnt_Bits + 7) >> 3;
+            if (Qnt_Bits >= 64)
             {
                 Size = 8;
                 k = 0;
@@ -482,7 +493,7 @@ namespace SBGOST2814789
             uint i = 0;
             while (i < Count)
             {
-                Source.Read(inBuf, 0, (int)blockSize);
+                ReadFull(Source, inBuf, (int)blockSize);
                 MAC_Block(inBuf, 0, (int)blockSize);
                 i += blockSize;
                 if ((i + 0x4000) > Count)
