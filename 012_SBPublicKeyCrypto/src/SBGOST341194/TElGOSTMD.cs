@@ -146,7 +146,7 @@ namespace SBGOST341194
 				{
 					break;
 				}
-				Source.Read(buffer, 0, (int)chunk); Update(buffer, 0, chunk); processed += chunk; if (processed + 16384 > Count)
+				int got = Source.Read(buffer, 0, (int)chunk); if (got <= 0) { break; } Update(buffer, 0, (uint)got); processed += (uint)got; if (processed + 16384 > Count)
 				{
 					chunk = Count - processed;
 				}
