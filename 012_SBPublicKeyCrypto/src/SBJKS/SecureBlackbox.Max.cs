@@ -81,9 +81,8 @@ public class __Global
 	
 	internal static int MilliSecondOfTheDay(System.DateTime ADate)
 	{
-		// Returns only the millisecond component, 0 to 999, not the milliseconds elapsed since
-		// midnight.
-		return ADate.Millisecond;
+		// Returns the milliseconds elapsed since midnight.
+		return (int)(ADate.TimeOfDay.Ticks / System.TimeSpan.TicksPerMillisecond);
 	}
 	
 	/// <summary>
@@ -157,10 +156,10 @@ public class __Global
 			}
 			else
 			{
-				// Bytes above 127 become a two-byte pair of the form 110xxxxx 10xxxxxx, taking the
-				// low five bits of the byte's upper part, so 0xE9 gives 0xC3 0xA9.
-				Res[(I - 1) * 2] = (byte) (192 | (S[I - 1] >> 6) & 31);
-				Res[(I - 1) * 2 + 1] = (byte) (128 | S[I - 1] & 63);
+				// Bytes above 127 are also stored low byte first with a zero high byte, so 0xE9
+				// gives 0xE9 0x00.
+				Res[(I - 1) * 2] = S[I - 1];
+				Res[(I - 1) * 2 + 1] = 0;
 			}
 		}
 		
