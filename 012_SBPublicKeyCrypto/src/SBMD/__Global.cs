@@ -123,8 +123,8 @@ namespace SBMD
             Hash.C = 0x98badcfe;
             Hash.D = 0x10325476;
 
-            // The bit count is cast through int before widening to long.
-            ms = (int)(Size * 8);
+            // The byte count is widened to long before it is converted to bits.
+            ms = (long)Size * 8;
 
             x2 = new byte[128];
             SBUtils.__Global.ZeroMemory(x2, 0, x2.Length);
