@@ -355,8 +355,11 @@ namespace SBMessages
 		protected Stream CreateEncryptingStream(Stream Source, long SourceCount,
 			byte[] Key, byte[] IV)
 		{
-			// SourceCount is narrowed to int here, so a count above int.MaxValue does not reach
-			// the stream intact.
+			// SourceCount is narrowed to int here, so a count above int.MaxValue is rejected.
+			if (SourceCount > int.MaxValue)
+			{
+				throw new ArgumentOutOfRangeException("SourceCount");
+			}
 			Stream Result = new TElChunkedEncryptingStream(Source, FAlgorithm, 
 				Key, IV, (int)SourceCount, FCryptoProviderManager);
             ((TElChunkedEncryptingStream)(Result)).OnProgress += new SBUtils.TSBProgressEvent(this.OnEncStreamProgress);
