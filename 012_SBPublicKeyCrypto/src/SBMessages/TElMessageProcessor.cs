@@ -340,7 +340,7 @@ namespace SBMessages
 
             if (!Certificate.GetRSAParams(ref Exponent, ref ExponentSize, ref Modulus, ref ModulusSize))
                 return false;
-            RawBufferSize = ExponentSize;
+            RawBufferSize = ModulusSize;
             SBUtils.__Global.SetLength(ref RawBuffer, RawBufferSize);
             if (!SBRSA.__Global.Decrypt(Signer.EncryptedDigest, Exponent, Modulus, ref RawBuffer, ref RawBufferSize))
                 return false;
