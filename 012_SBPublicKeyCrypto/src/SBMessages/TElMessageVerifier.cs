@@ -203,9 +203,9 @@ namespace SBMessages
 					return Result;
 				}
 
-				// For PSS the already computed value is hashed once more with the signer's digest
-				// algorithm before verification. An empty result means the hash is not available.
-				DigestValue = CalculateDigest(CalcValue, 0, ((CalcValue) == null) ? (0) : (((System.Array)CalcValue).Length), HashAlgorithm, null, null, false);
+				// For PSS the already computed value is passed to verification as it is. An empty
+				// value means the hash is not available.
+				DigestValue = CalcValue;
 				if (((DigestValue) == null) || (((System.Array)DigestValue).Length == 0))
 				{
 					FAlgorithm = 32767;
@@ -512,6 +512,7 @@ namespace SBMessages
 				catch
 				{
 					Result = 8200;
+					return Result;
 				}
 			}
 
