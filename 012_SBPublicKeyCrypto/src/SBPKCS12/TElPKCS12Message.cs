@@ -2604,6 +2604,7 @@ namespace SBPKCS12
 			FCertEncryptionAlgorithm = 29189;
 			FCRLEncryptionAlgorithm = 29189;
 			FKeyEncryptionAlgorithm = 29187;
+			FIterations = 1;
 			FCryptoProviderManager = null;
 		}
     
