@@ -659,8 +659,9 @@ namespace SBPKCS5
 				FPseudoRandomFunction = SB_ALGORITHM_MAC_HMACSHA1;
 				FPseudoRandomFunctionSize = 20;
 				FHashFunction = SB_ALGORITHM_DGST_SHA1;
-				Global.SetLength(ref FIV, 8);
-				Global.SBRndGenerate(FIV, 0, 8);
+				int ivLen = (FAlgorithm == SB_ALGORITHM_CNT_AES128CBC || FAlgorithm == SB_ALGORITHM_CNT_AES192CBC || FAlgorithm == SB_ALGORITHM_CNT_AES256CBC) ? 16 : 8;
+				Global.SetLength(ref FIV, ivLen);
+				Global.SBRndGenerate(FIV, 0, ivLen);
 				FVersion = TSBPKCS5Version.sbP5v2;
 			}
 			else
