@@ -337,7 +337,11 @@ namespace SBPKCS7
 			}
 			else
 			{
-			    FData = ((TElASN1SimpleTag)Tag).Content;
+			    int o = 0;
+			    Tag.SaveToBuffer(ref FData, ref o);
+			    SBUtils.__Global.SetLength(ref FData, o);
+			    Tag.SaveToBuffer(ref FData, ref o);
+			    SBUtils.__Global.SetLength(ref FData, o);
 			}
 
 			return 0;
@@ -350,6 +354,11 @@ namespace SBPKCS7
 
 			FSignedData.FEncodedCertificates = SBUtils.__Global.EmptyBuffer;
 			FSignedData.FEncodedCRLs = SBUtils.__Global.EmptyBuffer;
+
+			if (Tag == null)
+			{
+				return E_INVALID_SIGNED_DATA_STRUCTURE;
+			}
 
 			if (!(Tag.IsConstrained 
                 && (Tag.TagId == SB_ASN1_SEQUENCE)))
@@ -533,7 +542,7 @@ namespace SBPKCS7
     	protected internal virtual int ProcessEnvelopedData(TElASN1CustomTag Tag)
     	{
 			int i;
-			if (!(Tag.IsConstrained
+			if (Tag == null || !(Tag.IsConstrained
                 && (Tag.TagId == SB_ASN1_SEQUENCE)))
             {
                 int resultRef0;
@@ -608,6 +617,10 @@ namespace SBPKCS7
             }
 
 			i = this.ProcessEncryptedContentInfo(((TElASN1ConstrainedTag)Tag).GetField(j) as TElASN1ConstrainedTag, FEnvelopedData.EncryptedContent);
+			if (i != 0)
+			{
+				return i;
+			}
             j++;
             // Unprotected attributes are optional; when they are absent, the result of the
             // encrypted content info step is returned.
@@ -629,7 +642,7 @@ namespace SBPKCS7
     	protected internal virtual int ProcessSignedEnvelopedData(TElASN1CustomTag Tag)
     	{
     		int i;
-    		if (!(Tag.IsConstrained
+    		if (Tag == null || !(Tag.IsConstrained
                 && (Tag.TagId == SB_ASN1_SEQUENCE)))
             {
                 int resultRef0;
@@ -754,7 +767,7 @@ namespace SBPKCS7
     	{
     		int ResidBufSize;
 			byte[] contentType = null, residBuf;
-			if (!(Tag.IsConstrained
+			if (Tag == null || !(Tag.IsConstrained
                 && (Tag.TagId == SB_ASN1_SEQUENCE)))
             {
                 int resultRef0;
@@ -798,8 +811,10 @@ namespace SBPKCS7
 			SBUtils.__Global.SetLength(ref residBuf, ResidBufSize);
 			__Global.ProcessContentInfo(((TElASN1ConstrainedTag)Tag).GetField(2) as TElASN1ConstrainedTag, ref residBuf, ref ResidBufSize, ref contentType);
 
-			// The final digest must be a primitive OCTET STRING. Its value is checked for shape
-			// only and is not stored.
+			FDigestedData.FContent = residBuf;
+
+			// The final digest must be a primitive OCTET STRING; its value is stored as the
+			// digest.
 			if (((TElASN1ConstrainedTag)Tag).GetField(3).IsConstrained || 
 				(((TElASN1ConstrainedTag)Tag).GetField(3).TagId != SB_ASN1_OCTETSTRING))
 			{
@@ -807,12 +822,14 @@ namespace SBPKCS7
                 return (resultRef0 = E_INVALID_DIGESTED_DATA_STRUCTURE);
 			}
 
+			FDigestedData.FDigest = ((TElASN1SimpleTag)((TElASN1ConstrainedTag)Tag).GetField(3)).Content;
+
 			return 0;
     	}
     	
     	protected internal virtual int ProcessEncryptedData(TElASN1CustomTag Tag)
     	{
-    		if (!(Tag.IsConstrained
+    		if (Tag == null || !(Tag.IsConstrained
                 && (Tag.TagId == SB_ASN1_SEQUENCE)))
             {
                 int resultRef0;
@@ -849,7 +866,7 @@ namespace SBPKCS7
     	
     	protected internal virtual int ProcessAuthenticatedData(TElASN1CustomTag Tag)
     	{
-    		if (!(Tag.IsConstrained
+    		if (Tag == null || !(Tag.IsConstrained
                 && (Tag.TagId == SB_ASN1_SEQUENCE)))
             {
                 int resultRef0;
@@ -1004,6 +1021,7 @@ namespace SBPKCS7
                 return (resultRef0 = E_INVALID_RECIPIENT_INFOS_STRUCTURE);
             }
 
+			RecipientList.Clear();
 			int recipMax = ((TElASN1ConstrainedTag)Tag).Count - 1;
 			
 			TElPKCS7Recipient Recipient;
@@ -1241,6 +1259,7 @@ namespace SBPKCS7
 			}
 
 			int Result = 0;
+			SignerList.Clear();
 			int signerMax = ((TElASN1ConstrainedTag)Tag).Count-1;
 			TElPKCS7Signer Signer;
 			int i;
@@ -1509,6 +1528,25 @@ namespace SBPKCS7
 				_Tag.TagId = SB_ASN1_CONSTRAINED_TAG_0;
 			}
 
+			if (FSignedData.FCRLStorage.Count > 0)
+			{
+				_Tag = Tag.GetField(Tag.AddField(true)) as TElASN1ConstrainedTag;
+				_Tag.TagId = SB_ASN1_CONSTRAINED_TAG_1;
+				int crlMax = FSignedData.FCRLStorage.Count - 1;
+				for (i = 0; i <= (int)crlMax; i++)
+				{
+					int o = 0;
+					byte[] crl = null;
+					FSignedData.FCRLStorage[i].SaveToBuffer(ref crl, ref o);
+					SBUtils.__Global.SetLength(ref crl, o);
+					FSignedData.FCRLStorage[i].SaveToBuffer(ref crl, ref o);
+					SBUtils.__Global.SetLength(ref crl, o);
+					STag = _Tag.GetField(_Tag.AddField(false)) as TElASN1SimpleTag;
+					STag.WriteHeader = false;
+					STag.Content = crl;
+				}
+			}
+
 			_Tag = Tag.GetField(Tag.AddField(true)) as TElASN1ConstrainedTag;
 			SaveSignerInfos(_Tag, FSignedData.FSignerList);
     	}
@@ -1656,9 +1694,9 @@ namespace SBPKCS7
 			Tag.UndefSize = FUseUndefSize;
 			STag = Tag.GetField(Tag.AddField(false)) as TElASN1SimpleTag;
 			STag.TagId = SB_ASN1_INTEGER;
-			// The version written here is taken from the signed-and-enveloped data object, not
-			// from the authenticated data.
-			STag.Content = SBUtils.__Global.GetByteArrayFromByte((byte)FSignedAndEnvelopedData.FVersion);
+			// Authenticated data is always written as version 0, the only version the parser
+			// accepts.
+			STag.Content = SBUtils.__Global.GetByteArrayFromByte(0);
 			
 			_Tag = Tag.GetField(Tag.AddField(true)) as TElASN1ConstrainedTag;
 			SaveRecipientInfos(_Tag, FAuthenticatedData.FRecipientList);
@@ -2049,9 +2087,9 @@ namespace SBPKCS7
 			}
 			else
 			{
-				// A definite-length inner tag is treated as a simple tag here, and its header
-				// length comes from the size of its data source.
-				Prefix = ConcatBuffers(Prefix, SBASN1Tree.__Global.ASN1WriteTagAndLength(insideTag.TagId, ((TElASN1SimpleTag)insideTag).DataSource.Size));
+				// For a definite-length inner tag the header length comes from its content size
+				// when constructed, or from the size of its data source when simple.
+				Prefix = ConcatBuffers(Prefix, SBASN1Tree.__Global.ASN1WriteTagAndLength(insideTag.TagId, insideTag.IsConstrained ? insideTag.TagContentSize : ((TElASN1SimpleTag)insideTag).DataSource.Size));
 			}
 		}
 	}
