@@ -590,11 +590,11 @@ namespace SBPublicKeyCrypto
 		}
 
 		/// <summary>
-		/// This constructor uses algorithm 23, which must pass IsAlgorithmSupported for
+		/// This constructor uses algorithm 29700, which must pass IsAlgorithmSupported for
 		/// construction to succeed.
 		/// </summary>
 		public TElGOST94PublicKeyCrypto(TElCustomCryptoProvider CryptoProvider)
-			: this(23, CryptoProvider)
+			: this(29700, CryptoProvider)
 		{
 		}
 
