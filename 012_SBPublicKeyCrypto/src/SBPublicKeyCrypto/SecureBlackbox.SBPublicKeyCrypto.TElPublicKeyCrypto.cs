@@ -254,15 +254,15 @@ namespace SBPublicKeyCrypto
 			FAsyncOperationError = (FWorkingThread as TElPublicKeyCryptoWorkingThread).ErrorMessage;
 			FVerificationResult = (FWorkingThread as TElPublicKeyCryptoWorkingThread).VerificationResult;
 			
-			// The event handler runs before the finished flag is set, so a handler that calls an
-			// End method here would wait for a flag that is not yet set.
+			// The finished flag is set before the event handler runs, so a handler may call an
+			// End method here to collect the result.
+			FWorkingThread = null;
+			FAsyncOperationFinished = true;
+			
 			if (FOnAsyncOperationFinished != null)
 			{
 				FOnAsyncOperationFinished(this, FAsyncOperationSucceeded);
 			}
-			
-			FAsyncOperationFinished = true;
-			FWorkingThread = null;
 		}
 
 		/// <summary>
@@ -650,6 +650,10 @@ namespace SBPublicKeyCrypto
 					// Reads at most the buffer size or the bytes that remain. For example, with
 					// 10000 bytes this gives reads of 4096, 4096 and 1808.
 					ReadCount = InStream.Read(Buffer, 0, (int)Min((Buffer == null ? 0 : Buffer.Length), Count));
+					if (ReadCount <= 0)
+					{
+						break;
+					}
 					if (FInputEncoding == TSBPublicKeyCryptoEncoding.pkeBase64)
 					{
 						lDecSize = 0;
@@ -669,8 +673,8 @@ namespace SBPublicKeyCrypto
 						SignUpdate(Buffer, 0, ReadCount);
 					}
 					
-					// If the stream ends early and Read returns 0, Count does not change and the
-					// loop keeps calling Read.
+					// If the stream ends early and Read returns 0, the loop stops with the bytes
+					// read so far.
 					Count -= ReadCount;
 				}
 				
@@ -754,6 +758,10 @@ namespace SBPublicKeyCrypto
 				while (Count > 0)
 				{
 					ReadCount = InStream.Read(Buffer, 0, (int)Min((Buffer == null ? 0 : Buffer.Length), Count));
+					if (ReadCount <= 0)
+					{
+						break;
+					}
 					if (!FInputIsHash && FInputEncoding == TSBPublicKeyCryptoEncoding.pkeBase64)
 					{
 						lDecSize = 0;
@@ -844,6 +852,10 @@ namespace SBPublicKeyCrypto
 				while (Count > 0)
 				{
 					ReadCount = InStream.Read(Buffer, 0, (int)Min((Buffer == null ? 0 : Buffer.Length), Count));
+					if (ReadCount <= 0)
+					{
+						break;
+					}
 					if (FInputEncoding == TSBPublicKeyCryptoEncoding.pkeBase64)
 					{
 						lDecSize = 0;
@@ -947,6 +959,10 @@ namespace SBPublicKeyCrypto
 				while (InCount > 0)
 				{
 					ReadCount = InStream.Read(Buffer, 0, (int)Min((Buffer == null ? 0 : Buffer.Length), InCount));
+					if (ReadCount <= 0)
+					{
+						break;
+					}
 					if (!FInputIsHash && FInputEncoding == TSBPublicKeyCryptoEncoding.pkeBase64)
 					{
 						lDecSize = 0;
@@ -1984,7 +2000,15 @@ namespace SBPublicKeyCrypto
 				throw new EElPublicKeyCryptoError("Secret key not found");
 			}
 			
-			DecodeInput(InBuffer, InIndex, InSize);
+			if (!FInputIsHash)
+			{
+				DecodeInput(InBuffer, InIndex, InSize);
+			}
+			else
+			{
+				SetLength(ref FInputSpool, InSize);
+				Move(InBuffer, InIndex, FInputSpool, 0, InSize);
+			}
 			EstimateOutputSize(FInputSpool, 0, (FInputSpool == null ? 0 : FInputSpool.Length), TSBPublicKeyOperation.pkoSignDetached);
 			FBusy = true;
 			FOutputIsStream = false;
