@@ -229,12 +229,12 @@ namespace SBPublicKeyCrypto
 		{
 			FAsyncOperationSucceeded = (FWorkingThread as TElPublicKeyMaterialWorkingThread).Success;
 			FAsyncOperationError = (FWorkingThread as TElPublicKeyMaterialWorkingThread).ErrorMessage;
+			// Set before the handler runs, so a handler may call EndGenerate to collect the
+			// result, or start a new generation.
+			FWorkingThread = null;
+			FAsyncOperationFinished = true;
 			if (FOnAsyncOperationFinished != null)
 				FOnAsyncOperationFinished(this, FAsyncOperationSucceeded);
-			// Set after the handler runs, so EndGenerate and CancelAsyncOperation keep waiting
-			// until the event has been raised.
-			FAsyncOperationFinished = true;
-			FWorkingThread = null;
 		}
 
 		protected internal virtual bool GetAsyncOperationFinished()
@@ -318,10 +318,10 @@ namespace SBPublicKeyCrypto
 		/// </param>
 		public override void Generate(int Bits)
 		{
-			// A generation started by BeginGenerate is still running; a synchronous request is
-			// ignored silently rather than raising an error.
+			// A generation started by BeginGenerate is still running; a synchronous request
+			// raises an error.
 			if (FBusy)
-				return;
+				throw new EElPublicKeyCryptoError("Async operation pending");
 			InternalGenerate(Bits);
 		}
 		
