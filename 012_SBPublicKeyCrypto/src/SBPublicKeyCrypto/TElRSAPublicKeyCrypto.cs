@@ -45,6 +45,14 @@ namespace SBPublicKeyCrypto
 					{
 						case TSBRSAPublicKeyCryptoType.rsapktOAEP:
 							Params.Add(SBCryptoProv.__Global.SB_CTXPROP_ALGORITHM_SCHEME, __Global.SB_ALGSCHEME_OAEP, 0);
+							if (!string.IsNullOrEmpty(FStrLabel))
+							{
+								Params.Add(SBCryptoProv.__Global.SB_CTXPROP_STR_LABEL, SBUtils.__Global.BytesOfString(FStrLabel), 0);
+							}
+							if (FMGFAlgorithm != 0)
+							{
+								Params.Add(SBCryptoProv.__Global.SB_CTXPROP_MGF_ALGORITHM, SBUtils.__Global.GetOIDByAlgorithm(FMGFAlgorithm), 0);
+							}
 							break;
 						case TSBRSAPublicKeyCryptoType.rsapktPSS:
 							Params.Add(SBCryptoProv.__Global.SB_CTXPROP_ALGORITHM_SCHEME, __Global.SB_ALGSCHEME_PSS, 0);
