@@ -56,17 +56,18 @@ namespace SBSSH3DES {
 			bool Result = true;
 			// OutSize is a value parameter, so the length computed here never reaches the caller.
 			OutSize = (uint)(InBuffer == null ? 0 : InBuffer.Length);
+			byte[] TempA = new byte[(int)OutSize];
 			if (!SBDES.__Global.EncryptCBC(ref Context.Context1, InBuffer, ref OutBuffer, ref OutSize)) {
 				Result = false;
 				return Result;
 			}
-			// The middle stage writes back into InBuffer, so the caller's input array is
-			// overwritten with intermediate data.
-			if (!SBDES.__Global.DecryptCBC(ref Context.Context2, OutBuffer, ref InBuffer, ref OutSize)) {
+			// The middle stage writes into a scratch buffer, so the caller's input array is
+			// left untouched.
+			if (!SBDES.__Global.DecryptCBC(ref Context.Context2, OutBuffer, ref TempA, ref OutSize)) {
 				Result = false;
 				return Result;
 			}
-			if (!SBDES.__Global.EncryptCBC(ref Context.Context3, InBuffer, ref OutBuffer, ref OutSize)) {
+			if (!SBDES.__Global.EncryptCBC(ref Context.Context3, TempA, ref OutBuffer, ref OutSize)) {
 				Result = false;
 				return Result;
 			}
