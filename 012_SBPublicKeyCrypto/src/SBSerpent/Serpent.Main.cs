@@ -61,7 +61,7 @@ namespace SBSerpent
                 OutSize = (UInt32)InSize;
                 return;
             }
-            else if (InSize < OutSize)
+            else if ((OutSize < InSize) || (InSize == 0))
             {
                 OutSize = (UInt32)0;
                 return;
@@ -92,7 +92,7 @@ namespace SBSerpent
                 OutSize = (UInt32)InSize;
                 return;
             }
-            else if (InSize < OutSize)
+            else if ((OutSize < InSize) || (InSize == 0))
             {
                 OutSize = (UInt32)0;
                 return;
@@ -121,7 +121,7 @@ namespace SBSerpent
                 OutSize = (UInt32)InSize;
                 return;
             }
-            else if (InSize < OutSize)
+            else if ((OutSize < InSize) || (InSize == 0))
             {
                 OutSize = (UInt32)0;
                 return;
@@ -150,7 +150,7 @@ namespace SBSerpent
                 OutSize = (UInt32)InSize;
                 return;
             }
-            else if (InSize < OutSize)
+            else if ((OutSize < InSize) || (InSize == 0))
             {
                 OutSize = (UInt32)0;
                 return;
@@ -1546,11 +1546,12 @@ namespace SBSerpent
             // and writing straight into it would destroy the ciphertext that becomes the next IV.
             DecryptBlock(Input, InIndex, ref TMP, 0, Context.ExpandedKey);
             for (i = 0; i <= 15; i++)
-                Output[i + OutIndex] = (byte)((int)TMP[i] ^ Context.IV[i]);
+                TMP[i] = (byte)((int)TMP[i] ^ Context.IV[i]);
             // Save the ciphertext block as the next IV before returning. It must come from Input,
             // not Output, so that decryption still chains when Input and Output are the same
             // buffer and the ciphertext there has just been overwritten.
             SBUtils.__Global.Move(Input as Array, InIndex, Context.IV as Array, 0, 16);
+            SBUtils.__Global.Move(TMP as Array, 0, Output as Array, OutIndex, 16);
             return true;
         }
     }
