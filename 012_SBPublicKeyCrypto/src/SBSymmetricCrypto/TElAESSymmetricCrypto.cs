@@ -52,6 +52,7 @@ namespace SBSymmetricCrypto
 		
 		public TElAESSymmetricCrypto(TSBSymmetricCryptoMode Mode, TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider CryptoProvider) : base(Mode, Manager, CryptoProvider)
 		{
+			FAlgID = 28677;
 		}
 		
 		/// <summary>

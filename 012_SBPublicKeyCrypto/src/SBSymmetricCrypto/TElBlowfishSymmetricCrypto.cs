@@ -51,6 +51,7 @@ namespace SBSymmetricCrypto
 		
 		public TElBlowfishSymmetricCrypto(TSBSymmetricCryptoMode Mode, TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider CryptoProvider) : base(Mode, Manager, CryptoProvider)
 		{
+			FAlgID = 28688;
 		}
 		
 		/// <summary>

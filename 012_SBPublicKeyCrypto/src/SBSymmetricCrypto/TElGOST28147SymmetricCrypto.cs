@@ -104,6 +104,7 @@ namespace SBSymmetricCrypto
 		
 		public TElGOST28147SymmetricCrypto(TSBSymmetricCryptoMode Mode, TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider CryptoProvider) : base(Mode, Manager, CryptoProvider)
 		{
+			FAlgID = 28707;
 		}
 		
 		
