@@ -79,6 +79,8 @@ namespace SBSymmetricCrypto
 		
 		public TElRC4SymmetricCrypto(TSBSymmetricCryptoMode Mode, TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider CryptoProvider) : base(Mode, Manager, CryptoProvider)
 		{
+			FAlgID = 28673;
+			FMode = TSBSymmetricCryptoMode.cmDefault;
 		}
 		
 		
