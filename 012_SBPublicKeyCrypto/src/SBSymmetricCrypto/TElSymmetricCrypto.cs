@@ -433,6 +433,10 @@ namespace SBSymmetricCrypto
 
 		internal TSBSymmetricCryptoMode GetMode()
 		{
+			if (FContext == null)
+			{
+				return FMode;
+			}
 			return __Global.ConvertSymmetricCryptoMode(FContext.Mode);
 		}
 
