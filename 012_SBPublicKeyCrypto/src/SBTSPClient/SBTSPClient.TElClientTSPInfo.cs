@@ -79,7 +79,7 @@ namespace SBTSPClient {
         public TElClientTSPInfo() : base()
         {
             FVerifier = new SBMessages.TElMessageVerifier((Component)null);
-            FIgnoreBadSignature = true;
+            FIgnoreBadSignature = false;
             FLastValidationResult = 0;
         }
 
