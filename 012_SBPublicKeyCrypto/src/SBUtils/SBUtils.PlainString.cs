@@ -70,9 +70,8 @@ namespace SBUtils
 
 		public TBufferTypeConst(string AData)
 		{
-			// ASCII encoding replaces characters above 127 with '?'. The implicit string
-			// conversion instead keeps the low 8 bits of each char.
-			Data = System.Text.Encoding.ASCII.GetBytes(AData);
+			// Like the implicit string conversion, this keeps the low 8 bits of each char.
+			Data = ((TBufferTypeConst)AData).Data;
 		}
 
 		public TBufferTypeConst(byte[] AData)
@@ -204,7 +203,8 @@ namespace SBUtils
 			SrcLen = Left.Length();
 			// Always allocates Length + 1 bytes. The char is stored as its low byte.
 			Result.Data = new byte[SrcLen + 1];
-			System.Array.Copy(Left.Data, 0, Result.Data, 0, SrcLen);
+			if (SrcLen > 0)
+				System.Array.Copy(Left.Data, 0, Result.Data, 0, SrcLen);
             Result.Data[SrcLen] = (byte)Right;
 			return Result;
 		}
