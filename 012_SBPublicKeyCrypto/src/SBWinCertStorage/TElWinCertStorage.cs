@@ -1008,7 +1008,7 @@ namespace SBWinCertStorage
 							cnt++;
 						}
 
-						if (cnt == i)
+						if (k < FPhysicalStores.Count)
 						{
 							break;
 						}
