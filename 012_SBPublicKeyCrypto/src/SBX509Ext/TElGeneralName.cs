@@ -208,7 +208,7 @@ namespace SBX509Ext
                         Result = SBUtils.__Global.CompareBufferType(OtherName.OID, Other.OtherName.OID) && SBUtils.__Global.CompareBufferType(OtherName.Value, Other.OtherName.Value);
                         break;
                     case TSBGeneralName.gnPermanentIdentifier: 
-                        Result = (PermanentIdentifier.Assigner == Other.PermanentIdentifier.Assigner) && (PermanentIdentifier.PermanentIdentifier == Other.PermanentIdentifier.PermanentIdentifier);
+                        Result = SBUtils.__Global.CompareBufferType(PermanentIdentifier.Assigner, Other.PermanentIdentifier.Assigner) && SBUtils.__Global.CompareBufferType(PermanentIdentifier.PermanentIdentifier, Other.PermanentIdentifier.PermanentIdentifier);
                         break;
                 }
             }
