@@ -61,9 +61,8 @@ namespace PellaLor.Common
         {
             try
             {
-                // Inside an ASP.NET request the registry key is opened read-only.
-                bool isReadOnly = (System.Web.HttpContext.Current != null);
-                _installationData = new ConfigurationSection(WhitelabelConfiguration.RegistryRootPath + "Installation", isReadOnly, false);
+                // The registry key is only read here, so it is opened read-only.
+                _installationData = new ConfigurationSection(WhitelabelConfiguration.RegistryRootPath + "Installation", true, false);
 
                 _webResourcesPath = "/Resources/SFSMTP/" + WhitelabelConfiguration.PartnerID + "/";
 

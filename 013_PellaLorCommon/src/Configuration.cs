@@ -54,9 +54,9 @@ namespace PellaLor.Common
             try
             {
                 Boolean is_web_application = !(HttpContext.Current == null);
-                // It is read-only inside a web application and writable otherwise, which needs
-                // administrative rights to open under HKLM.
-                _installationData = new ConfigurationSection(WhitelabelConfiguration.RegistryRootPath+"Installation", is_web_application, false);
+                // It is opened read-only, as only reads are made from it, so no administrative
+                // rights are needed to open it under HKLM.
+                _installationData = new ConfigurationSection(WhitelabelConfiguration.RegistryRootPath+"Installation", true, false);
 
                 _webResourcesPath = "/Resources/SFEXSRV/" + WhitelabelConfiguration.PartnerID + "/";
 
@@ -151,7 +151,7 @@ namespace PellaLor.Common
                         // request context instead.
                         if (IsRunningAsWebApplication)
                         {
-                            _assemblyPath = HttpContext.Current.Server.MapPath("/bin");
+                            _assemblyPath = HttpContext.Current.Server.MapPath("~/bin");
                         }
                         else
                         {

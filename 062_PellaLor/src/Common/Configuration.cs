@@ -254,10 +254,8 @@ namespace PellaLor.Common
 		{
 			try
 			{
-				// Inside an ASP.NET request the installation key is opened read-only.
-				bool readOnlyCache = (global::System.Web.HttpContext.Current != null);
-
-				_installationData = new ConfigurationSection(WhitelabelConfiguration.RegistryRootPath + "Installation", readOnlyCache, false);
+				// The installation key is only read here, so it is opened read-only.
+				_installationData = new ConfigurationSection(WhitelabelConfiguration.RegistryRootPath + "Installation", true, false);
 
 				// Web path of the resources uses the built-in partner id, while ResourcesPath uses
 				// the registry-overridable one.
@@ -372,9 +370,9 @@ namespace PellaLor.Common
 					{
 						if (IsRunningAsWebApplication)
 						{
-							// Under a web request the site's /bin folder is used, because a hosted
+							// Under a web request the application's bin folder is used, because a hosted
 							// site has no entry assembly to locate.
-							_assemblyPath = global::System.Web.HttpContext.Current.Server.MapPath("/bin");
+							_assemblyPath = global::System.Web.HttpContext.Current.Server.MapPath("~/bin");
 						}
 						else
 						{
