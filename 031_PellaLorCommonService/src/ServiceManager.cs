@@ -92,7 +92,7 @@ namespace PellaLor.Common.Service
         public static void ValidateEmailAddress([Required] string emailAddress)
         {
             int returnValue = 0;
-            string emailRegex = "^(?:\\w(?:[\\.\\-\\w]*\\w)?)@(?:\\w(?:[\\.\\-\\w]*\\w)?)+\\.(?:[a-z]{2}|aero|biz|cat|com|coop|edu|gov|info|int|jobs|mil|mobi|museum|name|net|org|travel)$";
+            string emailRegex = "^(?:\\w(?:[\\.\\-\\w]*\\w)?)@(?:\\w(?:[\\.\\-\\w]*\\w)?)\\.(?:[a-z]{2}|aero|biz|cat|com|coop|edu|gov|info|int|jobs|mil|mobi|museum|name|net|org|travel)$";
 
             Regex regx = new Regex( emailRegex, RegexOptions.IgnoreCase );
             var concat = regx.Match( emailAddress );
@@ -390,10 +390,10 @@ namespace PellaLor.Common.Service
                 // The child reruns this executable with /-isWindowApp, so it takes the in-process
                 // branch below instead of spawning again. waitForExit is passed on, and each
                 // parameter becomes a separate /parameters: switch.
-                string arguments = "StartApplicationEx " + applicationName + " " + assemblyName + " /-isWindowApp " + (waitForExit ? "/waitForExit" : "/-waitForExit");
+                string arguments = "StartApplicationEx \"" + applicationName + "\" \"" + assemblyName + "\" /-isWindowApp " + (waitForExit ? "/waitForExit" : "/-waitForExit");
                 foreach( string parameter in parameters )
                 {
-                    arguments += " /parameters:" + parameter;
+                    arguments += " \"/parameters:" + parameter + "\"";
                 }
 
                 // UseShellExecute must be false for CreateNoWindow to apply. The child is started

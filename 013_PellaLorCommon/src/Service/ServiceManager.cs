@@ -109,7 +109,7 @@ namespace PellaLor.Common.Service
             int returnCode = 0;
             // The top-level domain must be a two-letter code or one of the listed generic names,
             // so a valid address under any other TLD gets code 1. IgnoreCase lets "COM" match.
-            Regex re = new Regex(@"^(?:\w(?:[\.\-\w]*\w)?)@(?:\w(?:[\.\-\w]*\w)?)+\.(?:[a-z]{2}|aero|biz|cat|com|coop|edu|gov|info|int|jobs|mil|mobi|museum|name|net|org|travel)$", RegexOptions.IgnoreCase);
+            Regex re = new Regex(@"^(?:\w(?:[\.\-\w]*\w)?)@(?:\w(?:[\.\-\w]*\w)?)\.(?:[a-z]{2}|aero|biz|cat|com|coop|edu|gov|info|int|jobs|mil|mobi|museum|name|net|org|travel)$", RegexOptions.IgnoreCase);
             if (re.Match(emailAddress).Success)
             {
                 returnCode = 0;
@@ -504,12 +504,12 @@ namespace PellaLor.Common.Service
             {
                 // waitForExit is passed on explicitly so the child gets the same value. languageID
                 // is not passed, so the child falls back to 2057.
-                string executeString = "StartApplicationEx " + applicationName + " " + assemblyName + " /-isWindowApp " + (waitForExit ? "/waitForExit" : "/-waitForExit");
+                string executeString = "StartApplicationEx \"" + applicationName + "\" \"" + assemblyName + "\" /-isWindowApp " + (waitForExit ? "/waitForExit" : "/-waitForExit");
                 foreach (string parameter in parameters)
                 {
                     // Each parameter becomes its own /parameters: switch, which NConsoler gathers
                     // back into the array.
-                    executeString += " /parameters:" + parameter;
+                    executeString += " \"/parameters:" + parameter + "\"";
                 }
 
                 // proc is never disposed, so its handle stays open until the process exits.

@@ -182,7 +182,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog {
       }
       // Accepts only two-letter or listed top-level domains, case-insensitively; the address is
       // trimmed before matching.
-      Regex emailRegex = new Regex("^(?:\\w(?:[\\.\\-\\w]*\\w)?)@(?:\\w(?:[\\.\\-\\w]*\\w)?)+\\.(?:[a-z]{2}|aero|biz|cat|com|coop|edu|gov|info|int|jobs|mil|mobi|museum|name|net|org|travel)$", RegexOptions.IgnoreCase);
+      Regex emailRegex = new Regex("^(?:\\w(?:[\\.\\-\\w]*\\w)?)@(?:\\w(?:[\\.\\-\\w]*\\w)?)\\.(?:[a-z]{2}|aero|biz|cat|com|coop|edu|gov|info|int|jobs|mil|mobi|museum|name|net|org|travel)$", RegexOptions.IgnoreCase);
       if (_txtEmail.IsEmpty || !emailRegex.Match(_txtEmail.Text.Trim()).Success) {
         WriteErrorMessage(GetText(TextIdPleaseEnterAValidEmailAddress));
         return;

@@ -152,7 +152,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.Advanced.JSON
 			return !String.IsNullOrEmpty(_company) &&
 			       !String.IsNullOrEmpty(_contact) &&
 			       !String.IsNullOrEmpty(_email) &&
-			       Regex.Match(_email, "^(?:\\w(?:[\\.\\-\\w]*\\w)?)@(?:\\w(?:[\\.\\-\\w]*\\w)?)+\\.(?:[a-z]{2}|aero|biz|cat|com|coop|edu|gov|info|int|jobs|mil|mobi|museum|name|net|org|travel)$",
+			       Regex.Match(_email, "^(?:\\w(?:[\\.\\-\\w]*\\w)?)@(?:\\w(?:[\\.\\-\\w]*\\w)?)\\.(?:[a-z]{2}|aero|biz|cat|com|coop|edu|gov|info|int|jobs|mil|mobi|museum|name|net|org|travel)$",
 				            RegexOptions.IgnoreCase | RegexOptions.CultureInvariant).Success;
 		}
 	}
