@@ -81,9 +81,9 @@ namespace PellaLor.Common.Policy.Filter.AddressCount
 
             var mail = transaction.Mail;
 
-            // Only the raw To count is compared; distribution groups are not expanded here,
-            // whatever ExpandDistributionGroups says.
-            int totalAddressCount = mail.To.Count;
+            // With ExpandDistributionGroups set, the To count includes the members of any
+            // distribution groups that a handler expands; otherwise the raw count is compared.
+            int totalAddressCount = _settings.ExpandDistributionGroups ? ExpandDistributionGroups(mail.To) : mail.To.Count;
 
             // First check If To exceeds the max threshold limit
             if (totalAddressCount > _settings.MailToThresholdCount)
