@@ -188,10 +188,11 @@ namespace PellaLor.Common.Policy.Filter.Community
 							else
 							{
 								_retryInbondTransactionIDMap.Add(transaction.TransactionID, RETRY_TIME_TO_LIVE);
+								retryCount = RETRY_TIME_TO_LIVE;
 							} // End of: transaction unknown - min to live
 						} // End of: lock thread
-						// On the first failure retryCount is left at 0 by TryGetValue, so that
-						// call accepts the mail rather than retrying.
+						// On the first failure retryCount holds the stored count, so that
+						// call retries the mail as well.
 						if(retryCount>0)
 						{
 							transaction.FilterResult.Result = MailFilterResponseEnum.RetryFilter;
