@@ -292,14 +292,15 @@ namespace PellaLor.Common.Policy.Filter.Content
 		}
 
 		/// <summary>
-		/// Only the first hit from position 0 is examined. If that hit sits inside a word, the
-		/// result is false even when a later whole-word hit exists.
+		/// Every hit is examined in turn. A hit that sits inside a word is skipped and the search
+		/// goes on after it, so a later whole-word hit is still found.
 		/// </summary>
 		private static bool PhraseSearch(WuManberSearcher searcher, string body,
 			out int foundPatternIndex)
 		{
 			int foundIndex;
-			if (searcher.Search(body, 0, out foundIndex, out foundPatternIndex))
+			int startIndex = 0;
+			while (searcher.Search(body, startIndex, out foundIndex, out foundPatternIndex))
 			{
 				int bodyLength = body.Length;
 				// A hit counts only when bounded by non-alphanumerics or the ends of the body.
@@ -312,6 +313,8 @@ namespace PellaLor.Common.Policy.Filter.Content
 				{
 					return true;
 				}
+
+				startIndex = foundIndex + 1;
 			}
 
 			return false;

@@ -246,10 +246,11 @@ namespace PellaLor.Common.Policy.Filter.Content
 		private static bool _PhraseSearch(WuManberSearcher searcher, string body, out int foundPatternIndex)
 		{
 			int foundIndex;
+			int startIndex = 0;
 
-			// Only the first match is tested for word boundaries. If it fails, false is returned
-			// without searching further.
-			if (searcher.Search(body, 0, out foundIndex, out foundPatternIndex))
+			// Each match is tested for word boundaries. If it fails, the search goes on after
+			// that match.
+			while (searcher.Search(body, startIndex, out foundIndex, out foundPatternIndex))
 			{
 				int bodyLength = body.Length;
 				int foundEndIndex = foundIndex + searcher.Patterns[foundPatternIndex].Length;
@@ -261,6 +262,8 @@ namespace PellaLor.Common.Policy.Filter.Content
 					// HINT: The phrase stands on word boundaries.
 					return true;
 				}
+
+				startIndex = foundIndex + 1;
 			}
 
 			return false;

@@ -94,6 +94,18 @@ namespace PellaLor.Tests.Filters
 		}
 
 		[Fact]
+		public void APhraseIsFoundAsAWholeWordAfterItStoodInsideAnotherWord()
+		{
+			using (ContentFilter filter = ContentFilterBlocking("cat"))
+			using (FilterMailTransaction transaction = new FilterMailTransaction(
+				FilterMailTransaction.TextMail("anna@example.org", "<bob@example.net>", "Pets", "Please concatenate the notes about our cat, Tom.")))
+			{
+				filter.FilterMessage(transaction);
+				Assert.Equal(MailFilterResponseEnum.Deny, transaction.FilterResult.Result);
+			}
+		}
+
+		[Fact]
 		public void AnExecutableUnderAnInnocentNameIsFoundByItsContent()
 		{
 			using (ContentFilter filter = ContentFilterBlocking("cheap pills"))
