@@ -129,12 +129,12 @@ namespace PellaLor.Common.Policy.Filter.Content
 		}
 
 		/// <summary>
-		/// Fails for any entry whose phrase had no markup, because the setter turned PlainString to
-		/// null.
+		/// A null PlainString is accepted, since the setter uses null to mean "same as the
+		/// original".
 		/// </summary>
 		internal bool Validate()
 		{
-			return this._originalString != null && this._plainString != null;
+			return this._originalString != null;
 		}
 
 		private string _originalString = string.Empty;
