@@ -1138,8 +1138,8 @@ namespace PellaLor.Common.Policy.Filter.Content.Web
 
 
 		/// <summary>
-		/// Removes both the list entry and its row at the same index, which keeps the list and the
-		/// rows aligned by position.
+		/// Removes the list entry at the index and rebuilds the rows, so that every row's index
+		/// again matches its position in the list.
 		/// </summary>
 		private void btnDeleteWhitelistResource_Click(object sender, EventArgs e) {
 			ExImageButton btnDeleteWhitelistResource = sender as ExImageButton;
@@ -1151,7 +1151,8 @@ namespace PellaLor.Common.Policy.Filter.Content.Web
 					if(wliste.Count > idx) {
 						wliste.RemoveAt(idx);
 						WhitelistAttachmentList = wliste;
-						_plcWhitelistResourceList.Controls.RemoveAt(idx);
+						_plcWhitelistResourceList.Controls.Clear();
+						BuildWhitelistResourceList();
 					}
 				}
 			}
