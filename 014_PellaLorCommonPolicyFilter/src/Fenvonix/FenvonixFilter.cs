@@ -258,6 +258,8 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
 					{
 						ExceptionLog.Publish(exception, ExceptionLevelEnum.Error, false);
 					}
+
+					throw;
 				}
 				finally
 				{
