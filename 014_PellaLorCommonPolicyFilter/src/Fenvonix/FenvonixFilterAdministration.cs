@@ -204,6 +204,7 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
 		protected override void SetControlAdministrationStatusCallback(bool administrationAllowed)
 		{
 			_rdbCleanTypeReplaceEmail.Enabled = administrationAllowed;
+			_rdbCleanTypeReplaceEmailAndAttach.Enabled = administrationAllowed;
 			_rdbCleanTypeLeaveEmailIntact.Enabled = administrationAllowed;
 			_rdbCleanTypeDeleteEmail.Enabled = administrationAllowed;
 			_sliderHeuristicsLevel.Enabled = administrationAllowed;
