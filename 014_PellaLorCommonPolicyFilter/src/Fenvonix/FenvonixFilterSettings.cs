@@ -108,7 +108,12 @@ namespace PellaLor.Common.Policy.Filter.Fenvonix
         public DetectionTypeEnum DetectionType
         {
             get { return this._detectionType; }
-            set { this._detectionType = value; }
+            set
+            {
+                this._detectionType = value;
+                this._scanSpyware = (value & DetectionTypeEnum.Spyware) == DetectionTypeEnum.Spyware;
+                this._scanVirus = (value & DetectionTypeEnum.Virus) == DetectionTypeEnum.Virus;
+            }
         }
         public ScanTypeEnum ScanType
         {
