@@ -104,17 +104,17 @@ namespace PellaLor.Common.Policy.Filter.IPAddress.Datatypes
             {
                 List<IExIPAddressEntry> entries = new List<IExIPAddressEntry>();
 
-                foreach (ExIPAddress item in _ipAddresses)
+                foreach (ExIPAddress item in _ipAddresses ?? Enumerable.Empty<ExIPAddress>())
                 {
                     entries.Add(item);
                 }
 
-                foreach (ExIPAddressRange item in _ipAddressRanges)
+                foreach (ExIPAddressRange item in _ipAddressRanges ?? Enumerable.Empty<ExIPAddressRange>())
                 {
                     entries.Add(item);
                 }
 
-                foreach (ExIPAdressDomainName item in _ipAddressDomanNames)
+                foreach (ExIPAdressDomainName item in _ipAddressDomanNames ?? Enumerable.Empty<ExIPAdressDomainName>())
                 {
                     entries.Add(item);
                 }
