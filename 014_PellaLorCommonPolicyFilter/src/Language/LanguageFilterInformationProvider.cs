@@ -86,9 +86,8 @@ namespace PellaLor.Common.Policy.Filter.Language
         public override IMailFilterSettings CreateDefaultGlobalSettings()
         {
             LanguageFilterSettings retVal = new LanguageFilterSettings();
-            // This reads the field directly, so it is null until SupportedLanguages has filled the
-            // cache.
-            retVal.SupportedLanguages = _supportedLanguages;
+            // This reads through SupportedLanguages, which fills the cache on first use.
+            retVal.SupportedLanguages = SupportedLanguages;
             return retVal;
         }
 
