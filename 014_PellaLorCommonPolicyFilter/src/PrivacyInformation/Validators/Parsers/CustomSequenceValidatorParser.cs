@@ -46,8 +46,8 @@ namespace PellaLor.Common.Policy.Filter.PrivacyInformation.Validators.Parsers
 		{
 			int charCount = 0;
 			long offset = scanner.Offset;
-			// If the input ends partway through the sequence, the loop exits and Parse still
-			// returns true even though only part of the sequence was read.
+			// If the input ends partway through the sequence, the loop exits and Parse restores
+			// the offset and returns false.
 			while (!scanner.AtEnd)
 			{
 				char peek = scanner.Peek();
@@ -64,6 +64,11 @@ namespace PellaLor.Common.Policy.Filter.PrivacyInformation.Validators.Parsers
 					scanner.Offset = offset;
 					return false;
 				}
+			}
+			if (charCount < _charSequenceCount)
+			{
+				scanner.Offset = offset;
+				return false;
 			}
 			// Unlike the other segments, the end parser does no boundary lookahead here.
 			if (!_isEndParser && !scanner.AtEnd && CheckSeparator(scanner.Peek()))
