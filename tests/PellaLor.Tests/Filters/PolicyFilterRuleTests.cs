@@ -7,6 +7,7 @@ using PellaLor.Common.Platform;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Policy.Filter.IPAddress.Datatypes;
+using PellaLor.Common.Policy.Filter.PrivacyInformation;
 using PellaLor.Common.Policy.Filter.Sender;
 using Xunit;
 
@@ -24,6 +25,9 @@ namespace PellaLor.Tests.Filters
 	[Collection("Process state")]
 	public class PolicyFilterRuleTests
 	{
+		/// <summary>The United Arab Emirates ID numbers of the privacy filter, which begin with 784.</summary>
+		private static readonly Guid UAE_ID_VALIDATOR = new Guid("{5D15B8D0-2E07-425A-8E1F-C55AB5782D54}");
+
 		/// <summary>
 		/// The settings as the host stores and loads them (written and read back).
 		/// </summary>
@@ -57,6 +61,23 @@ namespace PellaLor.Tests.Filters
 				filter.FilterMessage(transaction);
 				Assert.Equal(MailFilterResponseEnum.Positive, transaction.FilterResult.Result);
 				Assert.Null(transaction.FilterResult.Reason);
+			}
+		}
+
+		[Fact]
+		public void AnEmiratesIDNumberStartingWithItsFixedPrefixIsCaught()
+		{
+			PrivacyInformationFilterSettings settings = new PrivacyInformationFilterSettings();
+			settings.SocialSecurityNumberValidatorGuidList.Add(UAE_ID_VALIDATOR);
+			settings.CleanType = PrivacyInformationFilterSettings.CleanTypeEnum.DeleteEmail;
+			using (PrivacyInformationFilter filter = new PrivacyInformationFilter())
+			using (FilterMailTransaction transaction = new FilterMailTransaction(
+				FilterMailTransaction.TextMail("anna@example.org", "<bob@example.net>", "Details", "My Emirates ID is 784-1985-1234567-1, thanks."), direction: MailDirectionEnum.Outbound))
+			{
+				filter.SetSettings(Stored(settings));
+				filter.FilterMessage(transaction);
+				Assert.Equal(MailFilterResponseEnum.Negative, transaction.FilterResult.Result);
+				Assert.Contains("(Social Security Number) information found", transaction.FilterResult.Reason);
 			}
 		}
 

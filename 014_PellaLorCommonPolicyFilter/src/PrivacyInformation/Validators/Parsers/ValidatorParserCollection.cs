@@ -32,7 +32,8 @@ namespace PellaLor.Common.Policy.Filter.PrivacyInformation.Validators.Parsers
 
             // A parser is "numeric" only if its first segment accepts all ten digits, and "alpha"
             // only if it accepts all 52 ASCII letters. Everything else goes into other, including
-            // alphanumeric segments and fixed sequences.
+            // alphanumeric segments and fixed sequences; those are also added to the numeric and
+            // alpha groups so they are tried at every position.
             for (int i = 0; i != parsers.Length; i++)
             {
                 ISegmentValidatorParser firstSegment = parsers[i].SegmentValidatorParsers[0];
@@ -69,6 +70,8 @@ namespace PellaLor.Common.Policy.Filter.PrivacyInformation.Validators.Parsers
                 else
                 {
                     parsersOther.Add(parsers[i]);
+                    parsersBeginsWithNumeric.Add(parsers[i]);
+                    parsersBeginWithAlpha.Add(parsers[i]);
                 }
             }
             _parsersWhichBeginsWithNumeric = parsersBeginsWithNumeric.ToArray();
