@@ -78,6 +78,10 @@ namespace PellaLor.Common.Policy.Filter.Sender.Data
                         {
                             _instance = new SenderFilterTrustedSenderManager();
                         }
+                        else
+                        {
+                            _instance.AddReference();
+                        }
                     }
                 }
                 else
