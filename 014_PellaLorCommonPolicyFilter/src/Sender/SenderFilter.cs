@@ -55,7 +55,7 @@ namespace PellaLor.Common.Policy.Filter.Sender
 		{
 			// Tear-down mirrors the activation in LoadSettingsCallback, and is only needed when
 			// trusted senders were switched on.
-			if (_whitelistOutboundEmailAddresses)
+			if (_whitelistOutboundEmailAddresses && (_trustedSenderManager != null))
 			{
 				SolutionEventPool.Current.Unsubscribe("ADDTRUSTSENDER", AddTrustSender);
 				_trustedSenderManager.UnRegister(PolicyGUID);
