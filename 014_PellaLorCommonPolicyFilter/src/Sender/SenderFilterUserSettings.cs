@@ -114,19 +114,19 @@ namespace PellaLor.Common.Policy.Filter.Sender {
         public override void DeserializeObjectDataCallback(SerializationReaderProxy reader, UInt32 version) {
             switch (version) {
                 case VERSION:
-                    _userWhiteListEmails = reader.ReadStringArray(EMPTY_LIST);
-                    _userWhiteListDomains = reader.ReadStringArray(EMPTY_LIST);
-                    _userBlackListEmails = reader.ReadStringArray(EMPTY_LIST);
-                    _userBlackListDomains = reader.ReadStringArray(EMPTY_LIST);
+                    UserWhiteListEmails = reader.ReadStringArray(EMPTY_LIST);
+                    UserWhiteListDomains = reader.ReadStringArray(EMPTY_LIST);
+                    UserBlackListEmails = reader.ReadStringArray(EMPTY_LIST);
+                    UserBlackListDomains = reader.ReadStringArray(EMPTY_LIST);
 
                     _whitelistEmailAddressOnUnblock = reader.ReadBoolean(DEFAULT_WHITELISTEMAILADDRESSONUNBLOCK);
                     break;
 
                 case 1:
-                    _userWhiteListEmails = reader.ReadStringArray(EMPTY_LIST);
-                    _userWhiteListDomains = reader.ReadStringArray(EMPTY_LIST);
-                    _userBlackListEmails = reader.ReadStringArray(EMPTY_LIST);
-                    _userBlackListDomains = reader.ReadStringArray(EMPTY_LIST);
+                    UserWhiteListEmails = reader.ReadStringArray(EMPTY_LIST);
+                    UserWhiteListDomains = reader.ReadStringArray(EMPTY_LIST);
+                    UserBlackListEmails = reader.ReadStringArray(EMPTY_LIST);
+                    UserBlackListDomains = reader.ReadStringArray(EMPTY_LIST);
                     break;
             }
         }
