@@ -1091,9 +1091,9 @@ namespace PellaLor.Common.Policy.Filter.Sender.Web
                 _btnAddWhiteListDomain.OnClickScript = "var re=new RegExp('" + ValidateDomainAllowWildcards.Replace("\\", "\\\\") + "');if(document.getElementById('" + _txtAddWhiteListDomain.ClientID + "').value.match(re)){SfCJS.OnButtonClickWaitDialog();" + ASPNetHelper.GetPostBackEventReference(Page, _btnAddWhiteListDomain, _btnAddWhiteListDomain.CommandArgument) + ";return false;}else{" + _dlgAddWhiteListDomainWarningMsgBox.GetModalDialogOpenScript() + ";return false;}";
 
                 // The warning dialogs must be visible to be rendered, so the open script built
-                // above has a target on the client.
-                _dlgAddWhiteListEmailWarningMsgBox.Visible = true;
-                _dlgAddWhiteListDomainWarningMsgBox.Visible = true;
+                // above has a target on the client; they stay hidden when adding is not allowed.
+                _dlgAddWhiteListEmailWarningMsgBox.Visible = _btnAddWhiteListEmail.Enabled;
+                _dlgAddWhiteListDomainWarningMsgBox.Visible = _btnAddWhiteListDomain.Enabled;
             }
             else if (_tabCtrl.SelectedIndex == TabID_BlackList)
             {
@@ -1102,8 +1102,8 @@ namespace PellaLor.Common.Policy.Filter.Sender.Web
                 
                 _btnAddBlackListEmail.OnClickScript = "var re=new RegExp('" + ValidateEmailAllowWildcards.Replace("\\", "\\\\") + "');if(document.getElementById('" + _txtAddBlackListEmail.ClientID + "').value.match(re)){SfCJS.OnButtonClickWaitDialog();" + ASPNetHelper.GetPostBackEventReference(Page, _btnAddBlackListEmail, _btnAddBlackListEmail.CommandArgument) + ";return false;}else{" + _dlgAddBlackListEmailWarningMsgBox.GetModalDialogOpenScript() + ";return false;}";
                 _btnAddBlackListDomain.OnClickScript = "var re=new RegExp('" + ValidateDomainAllowWildcards.Replace("\\", "\\\\") + "');if(document.getElementById('" + _txtAddBlackListDomain.ClientID + "').value.match(re)){SfCJS.OnButtonClickWaitDialog();" + ASPNetHelper.GetPostBackEventReference(Page, _btnAddBlackListDomain, _btnAddBlackListDomain.CommandArgument) + ";return false;}else{" + _dlgAddBlackListDomainWarningMsgBox.GetModalDialogOpenScript() + ";return false;}";
-                _dlgAddBlackListEmailWarningMsgBox.Visible = true;
-                _dlgAddBlackListDomainWarningMsgBox.Visible = true;
+                _dlgAddBlackListEmailWarningMsgBox.Visible = _btnAddBlackListEmail.Enabled;
+                _dlgAddBlackListDomainWarningMsgBox.Visible = _btnAddBlackListDomain.Enabled;
             }
         }
 

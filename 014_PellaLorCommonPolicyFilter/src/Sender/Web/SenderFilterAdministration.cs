@@ -1066,10 +1066,10 @@ namespace PellaLor.Common.Policy.Filter.Sender.Web
 					"if(document.getElementById('" + _txtAddWhiteListDomain.ClientID + "').value.match(re)){SfCJS.OnButtonClickWaitDialog();" + ASPNetHelper.GetPostBackEventReference(Page, _btnAddWhiteListDomain, _btnAddWhiteListDomain.CommandArgument) + ";return false;}" +
 					"else{" + _dlgAddWhiteListDomainWarningMsgBox.GetModalDialogOpenScript() + ";return false;}";
 
-				// Set visible again here because SetControlAdministrationStatusCallback may have
-				// hidden them, and the client script needs the dialogs on the page to open them.
-				_dlgAddWhiteListEmailWarningMsgBox.Visible = true;
-				_dlgAddWhiteListDomainWarningMsgBox.Visible = true;
+				// Set visible again here only when adding is allowed, because the client script
+				// needs the dialogs on the page to open them.
+				_dlgAddWhiteListEmailWarningMsgBox.Visible = _btnAddWhiteListEmail.Enabled;
+				_dlgAddWhiteListDomainWarningMsgBox.Visible = _btnAddWhiteListDomain.Enabled;
 			}
 			else if (_tabCtrl.SelectedIndex == TabID_BlackList)
 			{
@@ -1085,8 +1085,8 @@ namespace PellaLor.Common.Policy.Filter.Sender.Web
 					"if(document.getElementById('" + _txtAddBlackListDomain.ClientID + "').value.match(re)){SfCJS.OnButtonClickWaitDialog();" + ASPNetHelper.GetPostBackEventReference(Page, _btnAddBlackListDomain, _btnAddBlackListDomain.CommandArgument) + ";return false;}" +
 					"else{" + _dlgAddBlackListDomainWarningMsgBox.GetModalDialogOpenScript() + ";return false;}";
 
-				_dlgAddBlackListEmailWarningMsgBox.Visible = true;
-				_dlgAddBlackListDomainWarningMsgBox.Visible = true;
+				_dlgAddBlackListEmailWarningMsgBox.Visible = _btnAddBlackListEmail.Enabled;
+				_dlgAddBlackListDomainWarningMsgBox.Visible = _btnAddBlackListDomain.Enabled;
 			}
 		}
 		#endregion
