@@ -235,10 +235,13 @@ namespace PellaLor.Common.Policy.Filter.TrustedSender.Outbound
             transaction.CacheFilterResult = MailFilterCacheFilterResultEnum.NeverCache;
             if (_whitelistOutboundEmailAddresses)
             {
-                // Only the first recipient is recorded; the payload order is user ID then address,
+                // Every recipient is recorded; the payload order is user ID then address,
                 // which the add-trust-sender handler must match.
-                ObjectEventArgs e2 = new ObjectEventArgs(new object[] { transaction.User.UniqueID, transaction.MailTo[0] });
-                SolutionEventPool.Current.FireEvent(SenderFilter.GetEventTagAddTrustSender(PolicyGUID), e2);
+                foreach (var recipient in transaction.MailTo)
+                {
+                    ObjectEventArgs e2 = new ObjectEventArgs(new object[] { transaction.User.UniqueID, recipient });
+                    SolutionEventPool.Current.FireEvent(SenderFilter.GetEventTagAddTrustSender(PolicyGUID), e2);
+                }
             }
         }
 
