@@ -143,8 +143,8 @@ namespace PellaLor.Exchange.Administration {
 					FileVersionInfo fileVersionInfo = Util.GetFileVersionInfo(exeFile);
 					IEnumerator platformTypeGUIDListEnum = platformTypeGUIDList.GetEnumerator();
 					string guid;
-					// Every GUID with a valid row index writes to the same literals and panels, so
-					// the last matching platform in the list is what gets shown.
+					// Every GUID with a valid row index writes to the same literals and panels; the
+					// loop stops at the first platform whose transport version matches.
 					while(platformTypeGUIDListEnum.MoveNext()) {
 						guid = platformTypeGUIDListEnum.Current as string;
 						int platformRowIndex = this.Data.GetPlatformIndexBasedOnGUID(guid);
@@ -170,6 +170,7 @@ namespace PellaLor.Exchange.Administration {
 								this._pnlExchangeVersions.PanelBodyControl = this._litExchangeVersionsSimple;
 								this._pnlExchangeVersions.DefaultCollapsed = false;
 								this._pnlExchangeVersions.PanelHeaderText = "Exchange release history"; 
+								break;
 							} else {
 								this._litExchangeServerTypeName.Text = this.Data.GetPlatformNameBasedOnGUID(guid);
 								this._litExchangeServerTypeVersion.Text = this.Data.GetPlatformVersionNameBasedOnGUID(guid);
@@ -198,7 +199,7 @@ namespace PellaLor.Exchange.Administration {
 		}
 
 		private void InitializeControls() {
-			_litRecommendedActions.EnableViewState = false;
+			_litRecommendedActions.EnableViewState = true;
 			_ctrlContentTitle .OnContentTitleControlClientItemClicked = "CTCheckTestInTestSpamMail";
 		    this._ctrlContentTitle.ContentTitle = "Help and diagnostics";
 
