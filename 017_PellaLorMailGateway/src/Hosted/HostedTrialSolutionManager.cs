@@ -254,9 +254,10 @@ namespace PellaLor.MailGateway.Hosted
             }
             catch (Exception ex)
             {
-                // An exception here writes no error message. The returned flag and the XML reflect
-                // only the messages written before it was thrown.
+                // An exception here writes the default error message, so the returned flag
+                // reports an error.
                 LogMessage(LogLevelEnum.CriticalError, CLASS_NAME, "SO FATAL ERROR THAT I HOPE I'LL NEVER GET ONE :: " + ex.Message);
+                xmlResponse.WriteErrorMsg(ERROR_CODE_DEFAULT, string.Empty);
             }
             finally
             {
@@ -342,6 +343,7 @@ namespace PellaLor.MailGateway.Hosted
             catch (Exception ex)
             {
                 LogMessage(LogLevelEnum.CriticalError, CLASS_NAME, "FATAL ERROR " + ex.Message);
+                xmlResponse.WriteErrorMsg(ERROR_CODE_NO_VALID_DOMAIN_FROM_EMAIL, email);
             }
         }
 
@@ -605,7 +607,7 @@ namespace PellaLor.MailGateway.Hosted
             catch (Exception ex)
             {
                 // Rollback covers only what got created. The user is written back through
-                // SetUserList when it was built, reacquiring the writer lock if it had already
+                // SetUserList marked as removed when it was built, reacquiring the writer lock if it had already
                 // been released. The usergroup is deleted when its GUID is known. Domains and
                 // notices added before the exception are not touched here.
                 if (databaseUser != null)
@@ -617,6 +619,7 @@ namespace PellaLor.MailGateway.Hosted
                     }
 
                     PluginUserList tempList = new PluginUserList(1);
+                    databaseUser.UserType = UserTypeEnum.Empty;
                     tempList.Add(databaseUser);
                     userDirectory.SetUserList(tempList);
                 }

@@ -294,6 +294,7 @@ namespace PellaLor.SMTP.Hosted
 				LogMessage(LogLevelEnum.CriticalError,
 					CLASS_NAME, "SO FATAL ERROR THAT I HOPE I'LL NEVER GET ONE :: "
 					+ e.Message);
+				xmlResponse.WriteErrorMsg(ERROR_CODE_DEFAULT, string.Empty);
 			}
 			finally
 			{
@@ -316,7 +317,7 @@ namespace PellaLor.SMTP.Hosted
 
 		/// <summary>
 		/// Checks only the contact email's own domain. It writes either one valid domain entry or
-		/// one error, and any exception is swallowed.
+		/// one error, also when an exception is thrown.
 		/// </summary>
 		private static void TryToDiscoverMXRecordsFromEmail(string email,
 			IUsergroupList usergroupList, HostedTrialSolutionXmlResponse xmlResponse)
@@ -390,6 +391,7 @@ namespace PellaLor.SMTP.Hosted
 			{
 				LogMessage(LogLevelEnum.CriticalError,
 					CLASS_NAME, "FATAL ERROR " + e.Message);
+				xmlResponse.WriteErrorMsg(ERROR_CODE_NO_VALID_DOMAIN_FROM_EMAIL, email);
 			}
 		}
 
