@@ -572,7 +572,7 @@ namespace PellaLor.MailGateway.Net.Distributed.Messaging
 					
 					// The evict request always names this machine, not the clientID argument, so
 					// this method only takes this machine out of the grid.
-					if( DistributedEventPool.Current.DistributeCommand( EVENTTAG_EVICT_CLIENT, DistributedClientID, CommandTypeEnum.ServerOnly | CommandTypeEnum.ResultExpected ) == true )
+					if( DistributedEventPool.Current.DistributeCommand( EVENTTAG_EVICT_CLIENT, new object[] { DistributedClientID, lockID }, CommandTypeEnum.ServerOnly | CommandTypeEnum.ResultExpected ) == true )
 					{
 						if (Monitor.Wait(lockObject, new TimeSpan(0, 2, 0)) == true)
 						{
@@ -720,14 +720,14 @@ namespace PellaLor.MailGateway.Net.Distributed.Messaging
 			}
 			else if (e is ObjectEventArgs)
 			{
-				object[] eventData = ((ObjectEventArgs)e as GenericEventArgs<object>).Result as object[];
+				object eventData = ((ObjectEventArgs)e as GenericEventArgs<object>).Result;
 
 				object myLock = null;
 				try
 				{
-					// For eviction the returned value itself is the lockID, so it is read from the
-					// first element rather than the second used by the join reply.
-					int lockID = Convert.ToInt32(eventData[0]);
+					// For eviction the returned value itself is the lockID, so it is read directly
+					// rather than from the second element used by the join reply.
+					int lockID = Convert.ToInt32(eventData);
 					myLock = _lockMap[lockID];
 
 					Monitor.Enter(myLock);

@@ -459,7 +459,7 @@ namespace PellaLor.SMTP.Net.Distributed.Messaging
                 try
                 {
                     Monitor.Enter(myLockObject);
-                    if(DistributedEventPool.Current.DistributeCommand(EVENTTAG_EVICT_CLIENT,this.DistributedClientID,CommandTypeEnum.adServerOnly|CommandTypeEnum.adResultExpected))
+                    if(DistributedEventPool.Current.DistributeCommand(EVENTTAG_EVICT_CLIENT,new object[]{this.DistributedClientID,lockID},CommandTypeEnum.adServerOnly|CommandTypeEnum.adResultExpected))
                     {
                         if(Monitor.Wait(myLockObject,new TimeSpan(0,2,0)))
                         {
@@ -582,11 +582,11 @@ namespace PellaLor.SMTP.Net.Distributed.Messaging
             }
             else if(e is ObjectEventArgs)
             {
-                object[] feedBack=((ObjectEventArgs)e).Result as object[];
+                object feedBack=((ObjectEventArgs)e).Result;
                 object myLockObject=null;
                 try
                 {
-                    int lockID=Convert.ToInt32(feedBack[0]);
+                    int lockID=Convert.ToInt32(feedBack);
                     myLockObject=_lockMap[lockID];
                     Monitor.Enter(myLockObject);
                     Monitor.Pulse(myLockObject);                
