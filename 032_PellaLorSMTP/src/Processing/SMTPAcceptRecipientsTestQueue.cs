@@ -259,7 +259,10 @@ namespace PellaLor.SMTP.Processing
 			{
 				if (++item.RetryCount < DEFAULT_RETRY_COUNT)
 				{
-					_pauseQueue.Enqueue(item);
+					lock (SyncObject)
+					{
+						_pauseQueue.Enqueue(item);
+					}
 				}
 				else
 				{

@@ -621,7 +621,10 @@ namespace PellaLor.SMTP.Processing
             if (item != null)
             {
                 item.ReleaseTransactionFromMemory();
-                _pauseQueue.Enqueue(item);
+                lock (SyncObject)
+                {
+                    _pauseQueue.Enqueue(item);
+                }
             }
         }
 

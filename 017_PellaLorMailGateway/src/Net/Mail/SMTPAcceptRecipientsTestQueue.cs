@@ -307,7 +307,10 @@ namespace PellaLor.MailGateway.Net.Mail
 				{
 					// Items wait here until PulseQueueThread moves them back once at least one
 					// minute has passed since LastTry.
-					_pauseQueue.Enqueue(item);
+					lock (this.SyncObject)
+					{
+						_pauseQueue.Enqueue(item);
+					}
 				}
 				#endregion
 				else // Error on call
