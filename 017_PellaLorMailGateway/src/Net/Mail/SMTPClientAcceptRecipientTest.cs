@@ -10,8 +10,17 @@ namespace PellaLor.MailGateway.Net.Mail
 		/// <summary>
 		/// The same empty mail is shared by all probes because only the envelope is tested.
 		/// </summary>
-		static readonly IMail EMPTY_MAIL = ObjectContainer.ResolveSingleton<MailFactory>(true).CreatePlainMail();
+		static readonly IMail EMPTY_MAIL = InitializeEmptyMail();
 		TriState _testResult = TriState.Unknown;
+
+		private static IMail InitializeEmptyMail()
+		{
+			IMail result = ObjectContainer.ResolveSingleton<MailFactory>(true).CreatePlainMail();
+
+			// The extra reference keeps the shared mail alive when a failed connection releases it.
+			((IReferenceCounter)result.Eml).AddReference();
+			return result;
+		}
 
 		internal SMTPClientAcceptRecipientTest(IPAddress address, int port)
 			: base(address, port)

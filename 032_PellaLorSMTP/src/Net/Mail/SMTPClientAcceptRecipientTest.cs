@@ -90,8 +90,9 @@ namespace PellaLor.SMTP.Net.Mail
 
         static SMTPClientAcceptRecipientTest()
         {
-            // All probes share one empty plain mail, created once.
+            // All probes share one empty plain mail, created once; it should never release its eml.
             EMPTY_MAIL = ObjectContainer.ResolveSingleton<MailFactory>().CreatePlainMail();
+            EMPTY_MAIL.Eml.AddReference();
         }
     }
 }
