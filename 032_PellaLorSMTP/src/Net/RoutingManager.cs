@@ -153,7 +153,7 @@ namespace PellaLor.SMTP.Net
 			{
 				foreach(InboundRouteEntry e in _inboundConnectors)
 				{
-					if(e.RoutingEntry.Enabled)
+					if(e.RoutingEntry.Enabled && e.SMTPServer != null)
 					{
 						// Inbound routes use only the first address. Its state records whether the
 						// listener started.
@@ -383,9 +383,6 @@ namespace PellaLor.SMTP.Net
 
                                                     // Add the domain
                                                     route.Domains.Add(domain);
-
-                                                    // Add the new entry to the list
-                                                    _outboundConnectors.Add(route);
 
                                                     // setSettings will check if we are listening
                                                     SetSettings((RoutingList)GetSettings(), SetSettingsTypeEnum.ConfigurationAndDistribute);

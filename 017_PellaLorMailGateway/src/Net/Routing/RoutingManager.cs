@@ -542,11 +542,10 @@ namespace PellaLor.MailGateway.Net.Routing
                                                     {
                                                         bool reloadDiscovered;
                                                         route.Domains.Add(domain);
-                                                        // The updated route is added to the outbound list,
-                                                        // then the list is rebuilt and saved. The recursive
+                                                        // The updated route is already in the outbound list,
+                                                        // so the list is rebuilt and saved. The recursive
                                                         // call runs while the reader lock is still held, and
                                                         // it reloads the route that was just saved.
-                                                        this._outboundConnectors.Add(route);
                                                         this.SetSettings(GetSettings() as RoutingList, SetSettingsTypeEnum.LocalAndDistribute);
                                                         GetOutboundRouteConfiguration(domain, routingSetting, out route, out reloadDiscovered);
                                                     }
@@ -613,7 +612,7 @@ namespace PellaLor.MailGateway.Net.Routing
 
         /// <summary>
         /// Sets the listening flag before taking the lock, so a concurrent LoadSettings may take
-        /// the refresh path. An enabled entry whose SMTP server failed to build would fail here
+        /// the refresh path. An enabled entry whose SMTP server failed to build is skipped here
         /// because its server is null.
         /// </summary>
         public bool BeginListening()
@@ -624,7 +623,7 @@ namespace PellaLor.MailGateway.Net.Routing
             {
                 foreach (InboundRouteEntry entry in this._inboundConnectors)
                 {
-                    if (entry.RoutingEntry.Enabled)
+                    if (entry.RoutingEntry.Enabled && entry.SMTPServer != null)
                     {
                         entry.RoutingEntry.AddressList[0].State = entry.SMTPServer.BeginListening()
                             ? RoutingStateEnum.Ok : RoutingStateEnum.Error;
@@ -1327,7 +1326,10 @@ namespace PellaLor.MailGateway.Net.Routing
 
                 _firstCall = false;
 
-                this.Start();
+                if (!this.IsDisposed)
+                {
+                    this.Start();
+                }
             }
 
             protected override void Dispose(bool disposing)
