@@ -93,14 +93,17 @@ namespace PellaLor.SMTP.Processing
             public void LoadConfigurationSection()
             {
                 // The processing defaults from Configuration are applied first. If the
-                // configuration file is missing, the method returns with these values, and the
-                // path fields keep whatever they held before.
+                // configuration file is missing, the method returns with these values, the queue
+                // path takes its default, and the other path fields keep whatever they held before.
                 ThreadCount = Convert.ToByte(Configuration.DefaultProcessingThreadCount);
                 ThreadPriority = Configuration.DefaultProcessingThreadPriority;
 
                 string path = Path.Combine(Configuration.ConfigurationPath, Configuration.AppSettings["ConfigurationFile"]);
                 if (FileHelper.FileExists(path) == false)
+                {
+                    QueuePath = Path.Combine(Configuration.WorkPath, SMTPInboundQueue.PATH_QUEUE_INBOUND);
                     return;
+                }
 
                 using (ConfigurationFileManager config = new ConfigurationFileManager(path))
                 {

@@ -77,7 +77,8 @@ using PellaLor.MailGateway.Algorithms.ExtendedSMTPFiltering;
 
             /// <summary>
             /// Defaults come from the common configuration first. If the configuration file is
-            /// missing, the paths stay null and the thread values keep those defaults.
+            /// missing, the queue path takes its default, the other paths stay null and the thread
+            /// values keep those defaults.
             /// </summary>
             public void LoadConfigurationSection()
             {
@@ -132,6 +133,10 @@ using PellaLor.MailGateway.Algorithms.ExtendedSMTPFiltering;
                             this.QueuePath = Path.Combine(Common.Configuration.WorkPath, InboundQueue.PATH_QUEUE_INBOUND);
                         }
                     }
+                }
+                else
+                {
+                    this.QueuePath = Path.Combine(Common.Configuration.WorkPath, InboundQueue.PATH_QUEUE_INBOUND);
                 }
             }
 
