@@ -132,6 +132,7 @@ namespace PellaLor.SMTP.Processing
 
                 //Reinitialize Queue
                 _enqueued.Clear();
+                _pauseQueue.Clear();
 
                 //Load files
                 DirectoryInfo di = new DirectoryInfo(_settings.QueuePath);
@@ -951,10 +952,11 @@ namespace PellaLor.SMTP.Processing
             public void LoadConfigurationSection()
             {
                 // Thread count and priority begin from the global processing defaults. If the
-                // configuration file is missing, the remaining fields keep their constructor
-                // defaults and QueuePath stays unset.
+                // configuration file is missing, QueuePath is Queue\Outbound under WorkPath and the
+                // remaining fields keep their constructor defaults.
                 ThreadCount = Convert.ToByte(Configuration.DefaultProcessingThreadCount);
                 ThreadPriority = Configuration.DefaultProcessingThreadPriority;
+                QueuePath = Path.Combine(Configuration.WorkPath, PATH_QUEUE_OUTBOUND);
 
                 string filePath = Path.Combine(Configuration.ConfigurationPath, Configuration.AppSettings["ConfigurationFile"]);
                 if (FileHelper.FileExists(filePath))

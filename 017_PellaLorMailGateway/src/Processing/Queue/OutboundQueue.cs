@@ -128,6 +128,7 @@ namespace PellaLor.MailGateway.Processing.Queue
                 // The live queue is rebuilt from the files on disk, so in-memory items from any
                 // earlier run are discarded first.
                 _enqueued.Clear();
+                _pauseQueue.Clear();
 
 
                 // detect any WRK (work) files that need to be resumed:
@@ -1011,14 +1012,16 @@ namespace PellaLor.MailGateway.Processing.Queue
 
 
             /// <summary>
-            /// Thread settings fall back to the process defaults. All other values keep their field
-            /// initializers when the configuration file does not exist.
+            /// Thread settings fall back to the process defaults and QueuePath to Queue\Outbound under
+            /// WorkPath. All other values keep their field initializers when the configuration file
+            /// does not exist.
             /// </summary>
             public void LoadConfigurationSection()
             {
                 // Load settings from App.config/ ConfigurationFileManager
                 ThreadCount = Convert.ToByte(Configuration.DefaultProcessingThreadCount);
                 ThreadPriority = Configuration.DefaultProcessingThreadPriority;
+                QueuePath = Path.Combine(Configuration.WorkPath, PATH_QUEUE_OUTBOUND);
 
 
                 String configurationFileName = Path.Combine(Configuration.ConfigurationPath, Configuration.AppSettings["ConfigurationFile"]);
