@@ -508,7 +508,9 @@ namespace PellaLor.MailGateway.Processing
 				else {
 					mail.AddReference();
 				}
-				SetMail(mailTo, mail);
+				if (processingTransaction.MailDirection != MailDirectionEnum.Outbound) {
+					SetMail(mailTo, mail);
+				}
 				// Guards the setter, which would dispose the mail if handed the instance SetMail
 				// already stored on this entry.
 				if (processingTransaction.Mail != mail) {
@@ -655,6 +657,9 @@ namespace PellaLor.MailGateway.Processing
 		private void DisposeProcessingTransactions<T>(List<T> list)
 				where T : ProcessingTransactionBase<T>
 		{
+			if (list == null) {
+				return;
+			}
 			for (int index = 0, length = list.Count; index != length; index++) {
 				T entity = list[index];
 				entity.Dispose();
