@@ -232,10 +232,10 @@ namespace PellaLor.MailGateway.Processing.Transaction
 		#region Private methods
 		private void WriteString(string data)
 		{
-            // The prefix counts UTF-16 characters, but the bytes that follow are UTF-8. For "é"
-            // the prefix is 1 and 2 bytes follow.
-            _writer.Write(data.Length);
+            // The prefix counts the UTF-8 bytes that follow. For "é"
+            // the prefix is 2 and 2 bytes follow.
             var buffer = StorageEncoding.GetBytes(data);
+            _writer.Write(buffer.Length);
             WriteBytes(buffer);
 		}
 
