@@ -248,7 +248,7 @@ namespace PellaLor.MailGateway.Security
                         new System.Security.Cryptography.CspParameters(
                             1, // We're assuming PROV_RSA_FULL
                             "Microsoft Strong Cryptographic Provider", // Well known RSA provider name
-                            new Guid().ToString(), // Key container name
+                            Guid.NewGuid().ToString(), // Key container name
                             new System.Security.AccessControl.CryptoKeySecurity(), // No apecial security needed
                             null // No special password needed
                         )
@@ -260,6 +260,7 @@ namespace PellaLor.MailGateway.Security
                 }
                 catch (Exception exc)
                 {
+                    certificate2 = null;
                     if (ExceptionLog.Enabled)
                     {
                         ExceptionLog.Publish(exc, ExceptionLevelEnum.Error);

@@ -548,7 +548,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings {
                                                                         // blob so the certificate carries a private key that
                                                                         // can be exported into the PKCS#12 data built
                                                                         // further down.
-                                                                        var cpsp = new System.Security.Cryptography.CspParameters(1, "Microsoft Strong Cryptographic Provider", new Guid().ToString(), new System.Security.AccessControl.CryptoKeySecurity(), null);
+                                                                        var cpsp = new System.Security.Cryptography.CspParameters(1, "Microsoft Strong Cryptographic Provider", Guid.NewGuid().ToString(), new System.Security.AccessControl.CryptoKeySecurity(), null);
                                                                         var newPrivateKey = new System.Security.Cryptography.RSACryptoServiceProvider(cpsp);
                                                                         newPrivateKey.ImportCspBlob(oldPrivateKey.ExportCspBlob(true));
                                                                         x509Certificate2.PrivateKey = newPrivateKey;
@@ -599,7 +599,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings {
                                             var keyPair = SslCertificateManager.PemReadData<Org.BouncyCastle.Crypto.AsymmetricCipherKeyPair>(certificateKeyInfo.PrivateKey);
                                             var oldPrivateKey = (System.Security.Cryptography.RSACryptoServiceProvider)Org.BouncyCastle.Security.DotNetUtilities.ToRSA((Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters)keyPair.Private);
 
-                                            var cpsp = new System.Security.Cryptography.CspParameters(1, "Microsoft Strong Cryptographic Provider", new Guid().ToString(), new System.Security.AccessControl.CryptoKeySecurity(), null);
+                                            var cpsp = new System.Security.Cryptography.CspParameters(1, "Microsoft Strong Cryptographic Provider", Guid.NewGuid().ToString(), new System.Security.AccessControl.CryptoKeySecurity(), null);
                                             var newPrivateKey = new System.Security.Cryptography.RSACryptoServiceProvider(cpsp);
                                             newPrivateKey.ImportCspBlob(oldPrivateKey.ExportCspBlob(true));
                                             selectedCert.PrivateKey = newPrivateKey;
