@@ -347,12 +347,14 @@ namespace PellaLor.MailGateway.Security
                             case "O":
                                 // Organization and organizational unit keep every value, in the
                                 // order the name lists them.
+                                info.OrganizationalName.Clear();
                                 foreach (string value in attributeList)
                                 {
                                     info.OrganizationalName.Add(value);
                                 }
                                 break;
                             case "OU":
+                                info.OrganizationalUnitName.Clear();
                                 foreach (string value in attributeList)
                                 {
                                     info.OrganizationalUnitName.Add(value);
@@ -428,11 +430,11 @@ namespace PellaLor.MailGateway.Security
             {
                 if (sb.Length != 0)
                 {
-                    // The comma separator is written without escaping, so a value that itself
-                    // contains a comma or equals sign changes how the string is parsed back.
                     sb.Append(',');
                 }
-                sb.Append(attributeName).Append('=').Append(attributeValue);
+                // Separator characters inside values are escaped with a backslash so the
+                // string parses back into the same attributes.
+                sb.Append(attributeName).Append('=').Append(attributeValue.Replace("\\", "\\\\").Replace(",", "\\,").Replace("+", "\\+").Replace("\"", "\\\""));
             }
         }
 

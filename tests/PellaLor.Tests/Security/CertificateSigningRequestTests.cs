@@ -20,5 +20,19 @@ namespace PellaLor.Tests.Security
 			Assert.Equal("DE", read.Country);
 			Assert.Equal(new[] { "Example Ltd" }, read.OrganizationalName);
 		}
+
+		[Fact]
+		public void AnOrganisationNameWithACommaIsKeptWholeInTheRequest()
+		{
+			CertificateSigningRequestInfo info = new CertificateSigningRequestInfo("DE", "Berlin", "Berlin", "Example, Ltd", "Mail", "mail.example.com", "postmaster@example.com");
+			info.KeyLength = 1024;
+
+			CertificateKeyInfo keyInfo;
+			Assert.True(SslCertificateManager.CreateCertificateSigningRequest(info, out keyInfo));
+
+			CertificateSigningRequestInfo read = keyInfo.CertificateSigningRequestInfo;
+			Assert.Equal(new[] { "Example, Ltd" }, read.OrganizationalName);
+			Assert.Equal("mail.example.com", read.CommonName);
+		}
 	}
 }
