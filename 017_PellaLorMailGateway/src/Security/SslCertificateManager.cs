@@ -81,10 +81,10 @@ namespace PellaLor.MailGateway.Security
                         }
 
                         Int32 activeCertificatePolicyIndex = reader.ReadInt32(Int32.MinValue);
-                        // Int32.MinValue means no active policy. The bound is checked against the
-                        // stored count, not against the filtered list.
-                        if (activeCertificatePolicyIndex != Int32.MinValue &&
-                            activeCertificatePolicyIndex < count)
+                        // Int32.MinValue means no active policy. The index must fall inside the
+                        // filtered list.
+                        if (activeCertificatePolicyIndex >= 0 &&
+                            activeCertificatePolicyIndex < this._certificatePolicyList.Count)
                         {
                             this._activeCertificatePolicy = this._certificatePolicyList[activeCertificatePolicyIndex];
                         }
@@ -207,7 +207,7 @@ namespace PellaLor.MailGateway.Security
             // The index is only trusted if it falls inside the deserialized list. Otherwise there
             // is no active policy.
             this._activeCertificatePolicy = (
-                (activeCertificatePolicyIndex != Int32.MinValue &&
+                (activeCertificatePolicyIndex >= 0 &&
                  activeCertificatePolicyIndex < this._certificatePolicyList.Count) ?
                  this._certificatePolicyList[activeCertificatePolicyIndex] :
                  null);
@@ -551,7 +551,38 @@ namespace PellaLor.MailGateway.Security
 
         internal static Boolean RemoveCertificateFromStore(X509Certificate2 certificate)
         {
-            return RemoveCertificateFromStore(certificate.Subject);
+            X509Store store = null;
+
+            try
+            {
+                store = OpenCertificateStore(
+                    OpenFlags.ReadWrite |
+                    OpenFlags.OpenExistingOnly
+                    );
+
+                if (store.Certificates.Contains(certificate))
+                {
+                    store.Remove(certificate);
+                    return true;
+                }
+            }
+            catch (Exception ex)
+            {
+                if (ExceptionLog.Enabled)
+                {
+                    ExceptionLog.Publish(ex, ExceptionLevelEnum.High);
+                }
+            }
+            finally
+            {
+                if (store != null)
+                {
+                    store.Close();
+                    store = null;
+                }
+            }
+
+            return false;
         }
 
         internal static Boolean RemoveCertificateFromStore(X509Name subject)
