@@ -67,6 +67,7 @@ namespace PellaLor.MailGateway.Security
 			{
                 // A stored value that is not a CertificateKeyInfo becomes null through the cast.
                 _certificateKeyInfo = reader.ReadObject(null) as CertificateKeyInfo;
+                _certificate = null;
 			}
         }
         
@@ -103,6 +104,7 @@ namespace PellaLor.MailGateway.Security
             // Cleared first so that JSON without the attribute leaves no key info from an earlier
             // state.
             _certificateKeyInfo = null;
+            _certificate = null;
             
             reader.Deserialize(
                 GetJsonAttributeDeserializers(reader),
@@ -142,7 +144,7 @@ namespace PellaLor.MailGateway.Security
         public CertificateKeyInfo CertificateKeyInfo
         {
             get { return _certificateKeyInfo; }
-            set { _certificateKeyInfo = value; }
+            set { _certificateKeyInfo = value; _certificate = null; }
         }
         #endregion //Public
         #endregion //Properties
