@@ -125,7 +125,7 @@ namespace PellaLor.MailGateway.Security
         public string Subject
         {
             get { return _certificateSubject; }
-            set { _certificateSubject = value; }
+            set { _certificateSubject = value; _certificate = null; }
         }
 
         /// <summary>
