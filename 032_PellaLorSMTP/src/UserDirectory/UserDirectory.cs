@@ -706,8 +706,8 @@ namespace PellaLor.SMTP.UserDirectory
                 // also reported. For example, ["a","a"] with no prior owner returns ["a"].
                 foreach (string s in smtpAddresses)
                 {
-                    // check if this is already present in the container
-                    if (allAddreses.Contains(s))
+                    // check if this is already present in the container, whatever the case
+                    if (allAddreses.Exists(delegate(string a) { return Functions.StringCompareIgnoreCase(a, s); }))
                         existing.Add(s);
                     else
                         // add this thing to the container..

@@ -156,9 +156,9 @@ namespace PellaLor.MailGateway.UserDirectory.DatabaseDirectory
 
             foreach (string smtpAddr in smtpAddresses)
             {
-                // List<string>.Contains compares ordinally and case-sensitively, so addresses
-                // differing only in case are not reported.
-                if (allSMTPAddresses.Contains(smtpAddr))
+                // Addresses are compared through StringCompareIgnoreCase, so addresses
+                // differing only in case are reported.
+                if (allSMTPAddresses.Exists(delegate(string a) { return Common.Functions.StringCompareIgnoreCase(a, smtpAddr); }))
                 {
                     alreadyExist.Add(smtpAddr);
                 }
