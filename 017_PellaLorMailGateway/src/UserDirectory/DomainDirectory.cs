@@ -376,8 +376,8 @@ namespace PellaLor.MailGateway.UserDirectory
 
         /// <summary>
         /// When a user who is a catch-all mailbox leaves the domain's user group, that domain's
-        /// catch-all is cleared. Only the first matching domain is changed, and the change is not
-        /// saved or distributed here.
+        /// catch-all is cleared. Only the first matching domain is changed, and the change is
+        /// saved and distributed.
         /// </summary>
         private void OnUserChangeFired(object sender, EventArgs e)
         {
@@ -398,6 +398,7 @@ namespace PellaLor.MailGateway.UserDirectory
                             {
                                 _domain.CatchAllMailboxID = Guid.Empty;
                                 _update_domain = true;
+                                UpdateDomainInternal(_domain, SetSettingsTypeEnum.Both);
                                 break;
                             }
                         }
@@ -408,7 +409,7 @@ namespace PellaLor.MailGateway.UserDirectory
 
         /// <summary>
         /// Accepts either one Guid or an array of them. For each deleted user, the first domain
-        /// using that user as its catch-all is cleared in memory.
+        /// using that user as its catch-all is cleared, saved and distributed.
         /// </summary>
         private void OnUserDeleteFired(object sender, EventArgs e)
         {
@@ -440,6 +441,7 @@ namespace PellaLor.MailGateway.UserDirectory
                                 {
                                     _domain.CatchAllMailboxID = Guid.Empty;
                                     _update_domain = true;
+                                    UpdateDomainInternal(_domain, SetSettingsTypeEnum.Both);
                                     break;
                                 }
                             }

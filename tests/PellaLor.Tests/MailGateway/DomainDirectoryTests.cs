@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
+using PellaLor.Common.Threading;
 using PellaLor.MailGateway.Data;
 using PellaLor.MailGateway.UserDirectory;
 using Xunit;
@@ -62,6 +63,24 @@ namespace PellaLor.Tests.MailGateway
 			Assert.True(read.HoneypotEnabled);
 			Assert.False(read.GuardAgainstDictionaryAttacks);
 			Assert.True(read.GreylistingEnabled);
+		}
+
+		[Fact]
+		public void TheCatchAllOfADeletedUserIsClearedInTheDatabase()
+		{
+			Guid catchAll = Guid.NewGuid();
+			Domain domain = new Domain(Guid.NewGuid(), "example.test", DomainTypeEnum.UseCatchAllMailbox, catchAll, DateTime.MinValue, false, false, false, Guid.NewGuid());
+			new DomainDirectory().AddDomain(domain);
+
+			// the user directory's notice of the deleted users
+			SolutionEventPool.Current.FireEvent("USERDIRECTORYDELETEUSERS", new ObjectEventArgs(new Guid[] { catchAll }));
+
+			CloseDataManager();
+			_dataManager = new MailGatewayDataManager();
+			IDomain read = new DomainDirectory().GetDomain(domain.UniqueID);
+
+			Assert.NotNull(read);
+			Assert.Equal(Guid.Empty, read.CatchAllMailboxID);
 		}
 
 		[Fact]
