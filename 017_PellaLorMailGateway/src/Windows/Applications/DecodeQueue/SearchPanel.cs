@@ -510,7 +510,7 @@ namespace PellaLor.MailGateway.Windows.Applications.DecodeQueue
         /// </summary>
         private void _dgTransactionView_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
         {
-            if (e.ColumnIndex != 0)
+            if (e.ColumnIndex != 0 && e.RowIndex >= 0)
             {
                 using (EmlViewForm viewForm = new EmlViewForm())
                 {
