@@ -341,7 +341,7 @@ namespace PellaLor.MailGateway.Windows.Applications.WebServiceSecurityConfigurat
                             {
                                 this._cbSecuredAccessType.SelectedIndex = TOKEN_INDEX;
                             }
-                            else if (_settingsList[i].SecureAccessType == WebServiceSecuredAccessType.Pki)
+                            else if (_settingsList[i].SecureAccessType == WebServiceSecuredAccessType.Pki && this._cbSecuredAccessType.Items.Count > PKI_INDEX)
                             {
                                 this._cbSecuredAccessType.SelectedIndex = PKI_INDEX;
                             }

@@ -757,7 +757,7 @@ namespace PellaLor.SMTP.Windows.Applications.WebServiceSecurityConfiguration
                                 // which sets HasBeenChanged.
                                 _cbSecuredAccessType.SelectedIndex = TOKEN_INDEX;
                             }
-                            else if (_settingsList[i].SecureAccessType == WebServiceSecuredAccessType.PKI)
+                            else if (_settingsList[i].SecureAccessType == WebServiceSecuredAccessType.PKI && _cbSecuredAccessType.Items.Count > PKI_INDEX)
                             {
                                 _cbSecuredAccessType.SelectedIndex = PKI_INDEX;
                             }
