@@ -42,12 +42,24 @@ namespace PellaLor.SMTP.Administration.Controls.Data
                 if(SetColumnHeaders)
                 {
                     // _columnStates is indexed by logical column (0..5), and the three mailbox
-                    // columns are logical slots 0, 2 and 4.
-                    if(_columnStates[0] != ColumnState.CS_Removed)this.Columns[0].HeaderText = GetText(MailboxStatisticsType==MailboxStatisticsTypeEnum.Top10 ? TextIDTop10ProcessingMailboxes : TextIDTopProcessingMailboxes );
-                    if(_columnStates[2] != ColumnState.CS_Removed)this.Columns[2].HeaderText = GetText(MailboxStatisticsType==MailboxStatisticsTypeEnum.Top10 ? TextIDTop10BlockingMailboxes : TextIDTopBlockingMailboxes );
-                    if(_columnStates[4] != ColumnState.CS_Removed)this.Columns[4].HeaderText = GetText(MailboxStatisticsType==MailboxStatisticsTypeEnum.Top10 ? TextIDTop10IgnoringMailboxes : TextIDTopIgnoringMailboxes );
+                    // columns are logical slots 0, 2 and 4. PhysicalColumnIndex maps a slot to its
+                    // place in Columns.
+                    if(_columnStates[0] != ColumnState.CS_Removed)this.Columns[PhysicalColumnIndex(0)].HeaderText = GetText(MailboxStatisticsType==MailboxStatisticsTypeEnum.Top10 ? TextIDTop10ProcessingMailboxes : TextIDTopProcessingMailboxes );
+                    if(_columnStates[2] != ColumnState.CS_Removed)this.Columns[PhysicalColumnIndex(2)].HeaderText = GetText(MailboxStatisticsType==MailboxStatisticsTypeEnum.Top10 ? TextIDTop10BlockingMailboxes : TextIDTopBlockingMailboxes );
+                    if(_columnStates[4] != ColumnState.CS_Removed)this.Columns[PhysicalColumnIndex(4)].HeaderText = GetText(MailboxStatisticsType==MailboxStatisticsTypeEnum.Top10 ? TextIDTop10IgnoringMailboxes : TextIDTopIgnoringMailboxes );
                 }
             }
+        }
+
+        private int PhysicalColumnIndex(int logicalIndex)
+        {
+            // Columns[0] is the left edge column that the base grid inserts before these columns.
+            int physical = 1;
+            for(int i = 0; i < logicalIndex; i++)
+            {
+                if(_columnStates[i] != ColumnState.CS_Removed) physical++;
+            }
+            return physical;
         }
 
         public event EventHandler MailboxClick;
