@@ -160,7 +160,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
                 {
                     if (htmlBuilder.Length > 0)
                         htmlBuilder.Append("<br/>");
-                    htmlBuilder.Append(domain);
+                    htmlBuilder.Append(Functions.HtmlEncode(domain));
                 }
                 string text = htmlBuilder.ToString();
                 int pos = text.IndexOf("<br/>");
