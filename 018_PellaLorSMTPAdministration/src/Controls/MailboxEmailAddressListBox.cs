@@ -197,16 +197,16 @@ namespace PellaLor.SMTP.Administration.Controls
 			        "{this._shiftDown=isShiftDown;},ToggleEmailAddress:function(obj,multipleSelect,hdnID)" +
 			        "{var objList=obj.parent().children('div');if(typeof(document.selection)!='undefined') " +
 			        "document.selection.empty();else if(window.getSelection) window.getSelection().removeAllRanges()" +
-			        ";var hdn=jQuery('#'+hdnID);var hdnVal=hdn.val();var currentIdx=objList.index(obj);" +
+			        ";var hdn=jQuery('#'+hdnID);var hdnVal=';'+hdn.val();var currentIdx=objList.index(obj);" +
 			        "var currentObj=null,key=null,currentColor=null;var stateValue;var state=new Array(objList.length);" +
-			        "var idx;for(idx=0;idx!=objList.length;++idx){currentObj=jQuery(objList[idx]);key=currentObj.text() " +
-			        "+ '\u00a4' + currentObj.attr('addressType');currentColor=currentObj.css('background-color');" +
+			        "var idx;for(idx=0;idx!=objList.length;++idx){currentObj=jQuery(objList[idx]);key=';'+currentObj.text() " +
+			        "+ '\u00a4' + currentObj.attr('addressType');currentColor=objList[idx].style.backgroundColor;" +
 			        "if(this._ctrlDown) stateValue=(idx==currentIdx && currentColor!='navy') || (idx!=currentIdx && " +
 			        "currentColor=='navy');else if(this._shiftDown) stateValue=((currentIdx<=this._lastSelectedIdx && " +
 			        "idx<=this._lastSelectedIdx && idx>=currentIdx) || (currentIdx>=this._lastSelectedIdx && " +
 			        "idx>=this._lastSelectedIdx && idx<=currentIdx));else stateValue=(idx==currentIdx);state[idx]" +
 			        "=new Array(objList[idx],stateValue);if(stateValue) hdnVal=hdnVal.replace(key+'\u00a40',key+'" +
-			        "\u00a41');else hdnVal=hdnVal.replace(key+'\u00a41',key+'\u00a40');}hdn.val(hdnVal);if(!this" +
+			        "\u00a41');else hdnVal=hdnVal.replace(key+'\u00a41',key+'\u00a40');}hdn.val(hdnVal.substring(1));if(!this" +
 			        "._shiftDown) this._lastSelectedIdx=objList.index(obj);for(idx=0;idx!=state.length;++idx){if" +
 			        "(state[idx][1]) jQuery(state[idx][0]).css('background-color','navy').css('color','white');" +
 			        "else jQuery(state[idx][0]).css('background-color','white').css('color','black');}},RgbToHex:" +

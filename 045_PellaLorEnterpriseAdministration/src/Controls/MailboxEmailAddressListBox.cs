@@ -304,7 +304,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 																" else if(window.getSelection)" +
 																	" window.getSelection().removeAllRanges();" +
 																"var hdn=jQuery('#'+hdnID);" +
-																"var hdnVal=hdn.val();" +
+																"var hdnVal=';'+hdn.val();" +
 																"var currentIdx=objList.index(obj);" +
 																"var currentObj=null;" +
 																"var key=null;" +
@@ -315,8 +315,8 @@ namespace PellaLor.Enterprise.Administration.Controls
 																"for(idx=0;idx!=objList.length;++idx)" +
 																"{" +
 																	"currentObj=jQuery(objList[idx]);" +
-																	"key=currentObj.text()+'¤'+currentObj.attr('addressType');" +
-																	"currentColor=currentObj.css('background-color');" +
+																	"key=';'+currentObj.text()+'¤'+currentObj.attr('addressType');" +
+																	"currentColor=objList[idx].style.backgroundColor;" +
 																	"if(this._ctrlDown)" +
 																		" stateValue=(idx==currentIdx && currentColor!='navy') || (idx!=currentIdx && currentColor=='navy');" +
 																	"else if(this._shiftDown)" +
@@ -329,7 +329,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 																	" else" +
 																		" hdnVal=hdnVal.replace(key+'¤1',key+'¤0');" +
 																"}" +
-																"hdn.val(hdnVal);" +
+																"hdn.val(hdnVal.substring(1));" +
 																"if(!this._shiftDown) this._lastSelectedIdx=objList.index(obj);" +
 																"for(idx=0;idx!=state.length;++idx)" +
 																"{" +
