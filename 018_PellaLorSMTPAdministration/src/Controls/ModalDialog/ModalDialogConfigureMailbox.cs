@@ -1176,7 +1176,8 @@ function EncryptPasswordField(postBackFunction){if(passwordChanged){SfCJS.Toggle
 
                 // Non-database directories cannot delete users here, so the delete button is
                 // hidden.
-                _btnDelete.Visible = false;
+                if (_btnDelete != null)
+                    _btnDelete.Visible = false;
             }
 
             if (ShowUserSpecificPlaceHolders)
