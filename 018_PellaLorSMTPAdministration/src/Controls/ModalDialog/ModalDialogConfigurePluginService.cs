@@ -259,7 +259,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
             // settings.
             _pluginServiceSettings = this.PluginServiceSettings;
 
-            // The caller is only posted back on close when the cancel path finds the state dirty.
+            // The caller is only posted back on close when the close or cancel path finds the state dirty.
             this.DoPostBackOnClose = false;
 
             // create our adminctrl place holder
@@ -345,6 +345,8 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 
         void _btnClose_Click(object sender, EventArgs e)
         {
+            // Signal to calling object that something might have been changed
+            DoPostBackOnClose = IsDirty;
             Close();
         }
 

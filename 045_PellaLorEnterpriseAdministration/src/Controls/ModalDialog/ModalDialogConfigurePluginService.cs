@@ -223,8 +223,8 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
             }
             _pluginServiceSettings = PluginServiceSettings;
 
-            // Closing reloads the parent only when a cancel follows a start/stop toggle; see
-            // _btnCancel_Click.
+            // Closing reloads the parent only when a close or cancel follows a start/stop toggle;
+            // see _btnClose_Click and _btnCancel_Click.
             DoPostBackOnClose = false;
 
             _plcAdminControl = new PluginServiceDynamicControlsPlaceHolder(this);
@@ -313,6 +313,9 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 
         void _btnClose_Click(object sender, EventArgs e)
         {
+            // The parent page is refreshed only if the service state was toggled during this
+            // dialog session.
+            DoPostBackOnClose = IsDirty;
             Close();
         }
 
