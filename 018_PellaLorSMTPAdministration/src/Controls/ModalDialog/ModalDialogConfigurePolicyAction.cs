@@ -494,6 +494,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 			this.ViewState["PolicyGUID"]		= null;
 			this.ViewState["PolicyActionGUID"]	= null;
 			this.ViewState["PolicyActionType"]	= null;
+			this.ViewState["PARG"]				= null;
 			this.ViewState["usergroupID"]		= null;
 			
 			// Clearing the controls drops the dynamically built plugin panel so a later postback

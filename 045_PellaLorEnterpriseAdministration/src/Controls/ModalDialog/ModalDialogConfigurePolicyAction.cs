@@ -456,7 +456,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 
         /// <summary>
         /// Clears the stored state so reusing the dialog does not carry over the previous action.
-        /// The "PARG" and "MailDirection" entries are left in ViewState.
+        /// The "MailDirection" entry is left in ViewState.
         /// </summary>
         public override void Close(string result)
         {
@@ -465,6 +465,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
             this.ViewState["PolicyGUID"] = null;
             this.ViewState["PolicyActionGUID"] = null;
             this.ViewState["PolicyActionType"] = null;
+            this.ViewState["PARG"] = null;
             this.ViewState["usergroupID"] = null;
             this.Controls.Clear();
             base.Close(result);
