@@ -405,7 +405,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 
 			// Content Area
 			Controls.Add(new LiteralControl("<table cellpadding=\"0\" cellspacing=\"0\" style=\"width:100%;border-width:0px;\"><tr><td class=\"WorkSpaceHeaderTxt\" style=\"padding:4px;\">"));
-			Controls.Add(new LiteralControl(CreateNew ? Title : Title + " :: " + _routing.Name));
+			Controls.Add(new LiteralControl(CreateNew ? Title : Title + " :: " + HttpUtility.HtmlEncode(_routing.Name)));
 			Controls.Add(new LiteralControl("</td></tr><tr><td style=\"padding:0px 4px;\">"));
 			Controls.Add(_tabCtrl);
 			Controls.Add(new LiteralControl("</td></tr><tr><td height=\"9\" style=\"height:9px;background-image:url('/images/hdot.gif');background-repeat:repeat-x;\"><img height=\"9\" src=\"/images/tdot.gif\" style=\"border-width:0px;\"/></td></tr>"));
