@@ -638,12 +638,9 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 
 				foreach ( IUsergroup usergroup in CacheManager.GetUsergroups( true ) )
 				{
-					if ( CreateNewUsergroup == false )
+					if ( CreateNewUsergroup == true || usergroup.UsergroupID.Equals( UsergroupID ) == false )
 					{
-						if ( usergroup.UsergroupID.Equals( UsergroupID ) == false )
-						{
-							topDomains.AddRange( usergroup.TopDomains );
-						}
+						topDomains.AddRange( usergroup.TopDomains );
 					}
 				}
 				if ( newTopDomain != "*" && topDomains.Contains( newTopDomain ) == true )
@@ -779,7 +776,9 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 			if ( Convert.ToByte( installationDetail.Installation[ 0 ][ "UserDirectoryType" ] )
 				== (byte) UserDirectoryTypeConstants.UserDirectoryType.ActiveDirectory )
 			{
-				ActiveDirectoryUsergroupCriteriaEx criteria = usergroup.Criteria as ActiveDirectoryUsergroupCriteriaEx;
+				ActiveDirectoryUsergroupCriteriaEx criteria = ( usergroup != null )
+					? usergroup.Criteria as ActiveDirectoryUsergroupCriteriaEx
+					: null;
 
 				_checkboxTreeOrganizationalUnits.Criteria = criteria;
 
