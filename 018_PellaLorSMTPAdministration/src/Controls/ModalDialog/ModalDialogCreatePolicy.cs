@@ -130,9 +130,9 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog {
 			_plcConfiguration.Controls.Add(_btnCancel);
 			_plcConfiguration.Controls.Add(new LiteralControl("</td></tr></table>"));
 
-			// The error label built above is never added to the control tree, so any message set
-			// on it is not rendered.
+			// The error label built above is rendered as the first row of the outer table.
 			Controls.Add(new LiteralControl("<table cellspacing=\"0\" cellpadding=\"0\" style=\"width:100%;border-width:0px;\">"));
+			Controls.Add(_lblErrorMessage);
 			Controls.Add(new LiteralControl("<tr><td class=\"WorkSpaceHeaderTxt\" style=\"padding:0px 4px;\">" + Title + "</td></tr>" +
 				"<tr><td style=\"padding:8px;\"><table cellpadding=\"0\" cellspacing=\"0\" style=\"border-width:0px;width:100%;\"><tr><td>"));
 			Controls.Add(_tabCtrl);
@@ -167,10 +167,10 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog {
 			}
 			_ddlPolicyList.Sort();
 
-			// Defaults to creating with default settings, so the policy list starts disabled on
-			// the server side as well.
+			// Defaults to creating with default settings, so the policy list starts disabled in
+			// the browser as well.
 			_rdbCreateWithDefaultSettings.Checked = true;
-			_ddlPolicyList.Enabled = false;
+			_ddlPolicyList.Attributes["disabled"] = "disabled";
 		}
 
 		/// In case an Exception occures set error message.
@@ -220,7 +220,12 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog {
 			if(_rdbCopySettingsFromPolicy.Checked) {
 				// new Guid throws a FormatException if nothing is selected, for example when the
 				// list is empty and SelectedValue is an empty string.
-				copyFromPolicyID = new Guid(_ddlPolicyList.SelectedValue);
+				try {
+					copyFromPolicyID = new Guid(_ddlPolicyList.SelectedValue);
+				} catch(FormatException ex) {
+					SetErrorMessage(ex);
+					return;
+				}
 			}
 
 			// Surrounding whitespace is trimmed from the name before saving. A result of

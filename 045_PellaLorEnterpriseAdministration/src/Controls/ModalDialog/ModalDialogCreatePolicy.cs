@@ -187,6 +187,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
                                                               "</table>"));
 
             this.Controls.Add(new LiteralControl("<table cellspacing=\"0\" cellpadding=\"0\" style=\"width:100%;border-width:0px;\">"));
+            this.Controls.Add(_lblErrorMessage);
             this.Controls.Add(new LiteralControl("<tr>" +
                                                  "<td class=\"WorkSpaceHeaderTxt\" style=\"padding:0px 4px;\">" + base.Title + "</td>" +
                                                  "</tr>" +
@@ -231,14 +232,13 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 
             /* select default configuration */
             _rdbCreateWithDefaultSettings.Checked = true;
-            // Matches the default radio selection. The onclick scripts re-enable the list on the
-            // client when copying is chosen.
-            _ddlPolicyList.Enabled = false;
+            // Matches the default radio selection. The list is disabled in the browser only, so
+            // the onclick scripts can re-enable it and its selection is posted back.
+            _ddlPolicyList.Attributes["disabled"] = "disabled";
         }
 
         /// <summary>
-        /// The markup is a table row, but _lblErrorMessage is never added to the control tree, so
-        /// the message is not rendered.
+        /// The markup is a table row, rendered as the first row of the outer table.
         /// </summary>
         private void SetErrorMessage(string msg) {
             _lblErrorMessage.Text = "<tr><td style=\"color:red;\">" + msg + "</td></tr>";
@@ -274,7 +274,15 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
             {
                 // Guid throws FormatException if nothing is selected, for example when the copy
                 // option is checked but the list is empty.
-                policyGuidForConfiguration = new Guid(_ddlPolicyList.SelectedValue);
+                try
+                {
+                    policyGuidForConfiguration = new Guid(_ddlPolicyList.SelectedValue);
+                }
+                catch (FormatException ex)
+                {
+                    SetErrorMessage(ex.Message);
+                    return;
+                }
             }
 
             /* create new policy */
