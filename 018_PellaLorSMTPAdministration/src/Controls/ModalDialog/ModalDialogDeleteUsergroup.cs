@@ -194,6 +194,10 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 		{
 			// The list holds usergroup GUIDs as item values, so SelectedValue parses as a Guid
 			// whenever an item is selected.
+			if (string.IsNullOrEmpty(_lstUsergroups.SelectedValue))
+			{
+				return;
+			}
 			Guid newUsergroupID							= new Guid(_lstUsergroups.SelectedValue);
 			PluginUserList usersBefore					= CacheManager.GetUserList(true).GetUsergroupUsers(UsergroupID);
 			PluginUserList usersCurrent					= CacheManager.GetUserList(true).GetUsergroupUsers(newUsergroupID);
