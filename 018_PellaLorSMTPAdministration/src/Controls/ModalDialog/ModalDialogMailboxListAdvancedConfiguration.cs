@@ -167,7 +167,9 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
             base.SetPageAdministrationState(adminAllowed);
 
             // Import and merge stay disabled for the global user group even for administrators,
-            // since both need a concrete group. Delete is not restricted here.
+            // since both need a concrete group. Delete only needs administration rights.
+            this._btnDeleteMailboxes.Enabled = adminAllowed;
+
             this._btnImportMailboxes.Enabled = adminAllowed
                 && this.UsergroupID != PluginUsergroupConstants.GLOBAL_USERGROUPID;
 
