@@ -285,7 +285,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
             {
                 UpdateSelectedMailbox();
                 Guid mm = SelectedMailbox;
-                if (mm == Guid.Empty)
+                if (mm == Guid.Empty || !GenerateSelectCommand().Contains(mm))
                 {
                     SetErrorMessage("No mailbox selected, please select 1 mailbox.");
                     return;
@@ -298,8 +298,8 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
                 PluginUserList lstUserList = CacheManager.GetUserList(true).GetUniqueIDUsers(usIDs);
                 foreach (ISMTPUser user in lstUserList)
                 {
-                    // A chosen mailbox that is not among the checked users gets no primary type.
-                    // In that case every loaded user is saved as merged.
+                    // The chosen mailbox is among the checked users, so exactly one loaded user
+                    // becomes the primary mailbox.
                     if (user.UniqueID == mm)
                     {
                         user.UserType = PellaLor.Common.UserDirectory.UserTypeEnum.ePrimaryMailbox;
