@@ -268,13 +268,13 @@ namespace PellaLor.SMTP.Administration.Controls
 					name = Common.Functions.HtmlEncode(user.Name);
 					username = Common.Functions.HtmlEncode(user.Username);
 					StringBuilder sb = new StringBuilder(128);
-					sb.Append(user.PrimarySMTPAddress);
+					sb.Append(Common.Functions.HtmlEncode(user.PrimarySMTPAddress));
 					foreach (string address in user.SecondarySMTPAddresses)
 					{
 						// Addresses are separated by line breaks. If the primary address is empty,
 						// no leading break is written.
 						if (sb.Length != 0) sb.Append("<br/>");
-						sb.Append(address);
+						sb.Append(Common.Functions.HtmlEncode(address));
 					}
 					addresses = sb.ToString();
 				}

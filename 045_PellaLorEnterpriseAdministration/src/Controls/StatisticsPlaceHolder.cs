@@ -226,11 +226,11 @@ namespace PellaLor.Enterprise.Administration.Controls
 				IEnterpriseUser user = EnterpriseCacheManager.GetUserList(true).GetUser(this.UniqueUserID) as IEnterpriseUser;
 				if (user != null)
 				{
-					// Name and username are HTML-encoded before being written into markup.
+					// Name, username and addresses are HTML-encoded before being written into markup.
 					name = Functions.HtmlEncode(user.Name);
 					username = Functions.HtmlEncode(user.Username);
 					StringBuilder builder = new StringBuilder(128);
-					builder.Append(user.PrimarySMTPAddress);
+					builder.Append(Functions.HtmlEncode(user.PrimarySMTPAddress));
 					foreach (string address in user.SecondarySMTPAddresses)
 					{
 						// Each secondary address after the first written line gets a break, so
@@ -240,7 +240,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 							builder.Append("<br/>");
 						}
 
-						builder.Append(address);
+						builder.Append(Functions.HtmlEncode(address));
 					}
 					userAddresses = builder.ToString();
 				}
