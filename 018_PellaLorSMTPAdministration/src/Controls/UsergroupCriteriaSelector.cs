@@ -116,6 +116,11 @@ namespace PellaLor.SMTP.Administration.Controls
                 EnsureChildControls();
 
                 _hdnSelectedValues.Value = String.Empty;
+                foreach (KeyValuePair<Node, HtmlInputCheckBox> kvp in _map)
+                {
+                    kvp.Key.Checked = false;
+                    kvp.Value.Checked = false;
+                }
                 if (value != null)
                 {
                     foreach (ActiveDirectoryUnitInformation unitInfo in value.LDAPCriterias)
@@ -207,7 +212,7 @@ namespace PellaLor.SMTP.Administration.Controls
             checkbox.Disabled = !enabled;
             _rootUlTag.Controls.Add(new LiteralControl("<li>"));
             _rootUlTag.Controls.Add(checkbox);
-            _rootUlTag.Controls.Add(new LiteralControl("<label for=\"" + checkbox.ClientID + "\">" + node.Value.Name + "</label>"));
+            _rootUlTag.Controls.Add(new LiteralControl("<label for=\"" + checkbox.ClientID + "\">" + HttpUtility.HtmlEncode(node.Value.Name) + "</label>"));
             _map.Add(node, checkbox);
 
             if (node.Children.Count != 0)
