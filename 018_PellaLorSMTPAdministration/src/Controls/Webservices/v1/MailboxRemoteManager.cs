@@ -124,6 +124,7 @@ namespace PellaLor.SMTP.Administration.Controls.Webservices.v1
             public Guid UniqueUserID
             {
                 get { return _uniqueUserID; }
+                set { _uniqueUserID = value; }
             }
             /// <summary>
             /// The Level of Security the User will have.
@@ -616,10 +617,37 @@ namespace PellaLor.SMTP.Administration.Controls.Webservices.v1
             List<Guid> attributeIDs = new List<Guid>(attributes.Length);
 
             PluginUserList users = new PluginUserList(attributes.Length);
+            Dictionary<string, bool> batchUserNames = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
+            Dictionary<string, bool> batchEmails = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
             foreach (MailboxAttributes attribute in attributes)
             {
                 // Validate that the input created is valid.
                 ValidateInputs(attribute, ActionTypeEnum.CreateMailbox);
+                // Validate that no earlier mailbox in this batch uses the username and/or the SMTP Addresses.
+                if (batchUserNames.ContainsKey(attribute.UserName))
+                {
+                    throw new Exception(MailboxRemoteManager.GetTextWithParameters(TextIDUsernameExists, attribute.UserName));
+                }
+                if (batchEmails.ContainsKey(attribute.PrimarySMTPAddress))
+                {
+                    throw new Exception(MailboxRemoteManager.GetTextWithParameters(TextIDPrimaryEmailExists, attribute.PrimarySMTPAddress));
+                }
+                if (attribute.SecondarySMTPAddresses != null)
+                {
+                    foreach (string secondary in attribute.SecondarySMTPAddresses)
+                    {
+                        if (batchEmails.ContainsKey(secondary))
+                        {
+                            throw new Exception(MailboxRemoteManager.GetTextWithParameters(TextIDSecondaryEmailExists, secondary));
+                        }
+                    }
+                    foreach (string secondary in attribute.SecondarySMTPAddresses)
+                    {
+                        batchEmails[secondary] = true;
+                    }
+                }
+                batchUserNames[attribute.UserName] = true;
+                batchEmails[attribute.PrimarySMTPAddress] = true;
                 // Validate that no other mailbox already uses the username and/or the SMTP Addresses.
                 string[] emails;
                 WebServiceValidationManager.CheckOutUsername(attribute.UserName, attribute.UniqueUserID);
