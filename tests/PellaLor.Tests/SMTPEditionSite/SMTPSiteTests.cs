@@ -151,6 +151,38 @@ namespace PellaLor.Tests.SMTPEditionSite
 		}
 
 		[Fact]
+		public void TheWebServicesUpdateAUserGroupUnderItsUnchangedNameAndAMailboxByItsUniqueID()
+		{
+			// a user group of the test's own (its creation answers a fault without the licence data the refused licence
+			// server did not send, once the group stands in the service)
+			SMTPSiteClient client = new SMTPSiteClient(_site);
+			string group = "<UsergroupName>Updated group</UsergroupName><StatisticalCurrencySymbol>$</StatisticalCurrencySymbol><CompanyName>Company</CompanyName>"
+				+ "<CompanyContactFullName>Contact</CompanyContactFullName><CompanyContactEmail>contact@" + SMTPSite.LocalDomain + "</CompanyContactEmail>"
+				+ "<EnableNewPluginsAutomatically>true</EnableNewPluginsAutomatically>";
+			client.Soap("/WebServices/UserGroupManager.asmx", "CreateUsergroup", "<attributes>" + group + "<DomainMxRecordData /></attributes>");
+			string usergroupID = Regex.Match(client.Soap("/WebServices/UserGroupManager.asmx", "GetAllUsergroupNameGuidList", "<attributes />"),
+				"<First>Updated group</First>\\s*<Second>([^<]+)<").Groups[1].Value;
+
+			// updated under its unchanged name with a domain of its own
+			Assert.Contains("<UpdateUsergroupResponse", client.Soap("/WebServices/UserGroupManager.asmx", "UpdateUsergroup", "<attributes>" + group
+				+ "<DomainMxRecordData><DomainData><DomainName>group.test</DomainName></DomainData></DomainMxRecordData></attributes><usergroupID>" + usergroupID + "</usergroupID>"));
+
+			// a mailbox of the group in its domain, updated by its unique ID to another address
+			string mailbox = "<Name>Mailbox</Name><UserName>mailbox</UserName><Password>Secret-1</Password><PrimarySMTPAddress>mailbox@group.test</PrimarySMTPAddress>"
+				+ "<UsergroupID>" + usergroupID + "</UsergroupID><LanguageID>2057</LanguageID>";
+			string mailboxID = Regex.Match(client.Soap("/WebServices/MailboxManager.asmx", "CreateMailbox", "<attributes>" + mailbox + "</attributes>"),
+				"<CreateMailboxResult>([^<]+)<").Groups[1].Value;
+			Assert.Contains("<UpdateMailboxResponse", client.Soap("/WebServices/MailboxManager.asmx", "UpdateMailbox", "<attributes>" + mailbox.Replace("mailbox@", "renamed@")
+				+ "<UniqueUserID>" + mailboxID + "</UniqueUserID></attributes>"));
+
+			// SYNENOR holds the new address: the mailbox is deleted by it, and the group with it
+			Assert.Contains("<DeleteMailboxByPrimarySMTPAddressResponse", client.Soap("/WebServices/MailboxManager.asmx", "DeleteMailboxByPrimarySMTPAddress",
+				"<attributes /><primarySMTPAddress>renamed@group.test</primarySMTPAddress>"));
+			Assert.Contains("<RemoveUsergroupResponse", client.Soap("/WebServices/UserGroupManager.asmx", "RemoveUsergroup",
+				"<attributes /><usergroupID>" + usergroupID + "</usergroupID><removeIfNotEmpty>true</removeIfNotEmpty>"));
+		}
+
+		[Fact]
 		public void TheAdvancedPageShowsTheServicesUserDirectoryAndTheSupportPageItsContacts()
 		{
 			// 064's generated advanced page: SYNENOR's user directory (its database), its default language

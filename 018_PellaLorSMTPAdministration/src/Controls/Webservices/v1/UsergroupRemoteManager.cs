@@ -513,6 +513,8 @@ namespace PellaLor.SMTP.Administration.Controls.Webservices.v1
 
             SMTPAdministrationFactory.Current.LogActivity(LoggingTypes.prioHigh, processId.ToString() + " Validation data starts :: " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff"));
             ValidateInputs(attributes);
+            // A new group's name must not be taken by any existing group.
+            ValidateUsergroupName(attributes);
             SMTPAdministrationFactory.Current.LogActivity(LoggingTypes.prioHigh, processId.ToString() + " Validation data ends :: " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff"));
 
             SMTPAdministrationFactory.Current.LogActivity(LoggingTypes.prioHigh, processId.ToString() + " Setting usergroup data starts :: " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff"));
@@ -602,6 +604,16 @@ namespace PellaLor.SMTP.Administration.Controls.Webservices.v1
 
             ValidateInputs(attributes);
             WebServiceValidationManager.CheckOutUsergroupName(attributes.UsergroupName);
+            // The name is only checked as taken when it differs from the group's current name.
+            Usergroup currentUsergroup = CacheManager.GetUsergroups(true).GetUsergroup( usergroupID ) as Usergroup;
+            if (currentUsergroup == null || String.IsNullOrEmpty(attributes.UsergroupName) || attributes.UsergroupName.Trim() != currentUsergroup.Name)
+            {
+                ValidateUsergroupName(attributes);
+            }
+            else
+            {
+                attributes.UsergroupName = attributes.UsergroupName.Trim();
+            }
 
             // The object comes from the cache and is changed in place before saving. A group
             // missing from the cache is reported as unknown.
@@ -956,9 +968,6 @@ namespace PellaLor.SMTP.Administration.Controls.Webservices.v1
             ValidateAddress(attributes);
             ValidateZipCode(attributes);
             ValidateState(attributes);
-            // Runs for both create and update. It throws whenever CheckOutUsergroupName reports
-            // the name as taken.
-            ValidateUsergroupName(attributes);
             // Runs before ValidateCompanyContactEmail. If no from-address was sent, the derived
             // one is built from the contact e-mail as it arrived, before that e-mail is trimmed or
             // checked.
