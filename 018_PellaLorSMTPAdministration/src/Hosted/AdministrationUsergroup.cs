@@ -537,11 +537,11 @@ namespace PellaLor.SMTP.Administration.Hosted
           usergroup.CompanyContactEmail = emailstring;
 
           emailstring = _txtStatisticalMoney.Text.Trim();
-          // Every dot becomes a comma before parsing. For example, "1.5" is parsed as "1,5" under
-          // the current thread culture's number rules.
-          emailstring = emailstring.Replace(".", ",");
+          // Every comma becomes a dot before parsing. For example, "1,5" is parsed as "1.5" under
+          // invariant number rules.
+          emailstring = emailstring.Replace(",", ".");
           float res;
-          if (!float.TryParse(emailstring, out res))
+          if (!float.TryParse(emailstring, NumberStyles.Float, CultureInfo.InvariantCulture, out res))
           {
             throw new Exception(ConfigureUsergroupTextResources.GetText(39, LanguageID));
           }

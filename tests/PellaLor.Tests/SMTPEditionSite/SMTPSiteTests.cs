@@ -315,6 +315,21 @@ namespace PellaLor.Tests.SMTPEditionSite
 		}
 
 		[Fact]
+		public void TheHostedUserGroupPageSavesAStatisticalMoneyRatioWithADecimalPoint()
+		{
+			// the user group's details saved with a ratio of one and a half
+			SMTPSiteClient client = SignedIn();
+			string body, location;
+			client.PostBack("/Hosted/AdministrationUsergroup.aspx", client.Get("/Hosted/AdministrationUsergroup.aspx"), "_btnSaveUsergroupDetails",
+				new Dictionary<string, string> { { "_txtCompanyName", "Company" }, { "_txtCompanyContact", "Contact" },
+					{ "_txtCompanyContactEmail", "contact@" + SMTPSite.LocalDomain }, { "_txtStatisticalMoney", "1.5" } },
+				new Dictionary<string, string>(), out body, out location);
+
+			// SYNENOR holds it: another browser sees the ratio saved
+			Assert.Matches("value=\"1.5\"[^>]*_txtStatisticalMoney\"", SignedIn().Get("/Hosted/AdministrationUsergroup.aspx"));
+		}
+
+		[Fact]
 		public void TheLogoutSignsTheUserOut()
 		{
 			SMTPSiteClient client = SignedIn();
