@@ -131,14 +131,17 @@ namespace PellaLor.SMTP.Administration
                     TextIDPageTitle,
                     TEXT[TextIDPageTitle]);
 
-            // The product name goes in as format argument 0, for translations that use {0}.
+            // The product name goes in as format argument 0, and arguments 1 and 2 supply line
+            // breaks, for translations that use {0}, {1} or {2}.
             pageDescription = string.Format(
                 TextResource.GetText(
                     languageID,
                     TEXT_SECTION,
                     TextIDPageDescription,
                     TEXT[TextIDPageDescription]),
-                "PellaLor Mail Gateway"
+                "PellaLor Mail Gateway",
+                "<br/><br/>",
+                "<br/>"
             );
         }
 

@@ -75,7 +75,9 @@ namespace PellaLor.Enterprise.Administration {
 		public override void GetPageInformation(int languageID, out string pageTitle, out string pageDescription) {
 			pageTitle = EnterpriseLatestNewsTextResources.GetText(languageID, 0);
 			pageDescription = String.Format(EnterpriseLatestNewsTextResources.GetText(languageID, 1),
-			                                WhitelabelConfiguration.ProductName);
+			                                WhitelabelConfiguration.ProductName,
+			                                "<br/><br/>",
+			                                "<br/>");
 		}
 		
 		protected override PageAccessListEnum PageAccessList {
