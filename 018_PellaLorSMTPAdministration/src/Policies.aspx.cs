@@ -1208,7 +1208,7 @@ namespace PellaLor.SMTP.Administration
                 this._btnDeletePolicy.Enabled = (this.UsergroupID != PluginUsergroupConstants.GLOBAL_USERGROUPID);
             }
 
-            if (this._btnChangeMultipleUsersPolicy.Visible && this.UsergroupID != PluginUsergroupConstants.GLOBAL_USERGROUPID)
+            if (this.AdministrationAllowed && this._btnChangeMultipleUsersPolicy.Visible && this.UsergroupID != PluginUsergroupConstants.GLOBAL_USERGROUPID)
             {
                 this._btnChangeMultipleUsersPolicy.Enabled = true;
             }
