@@ -168,12 +168,16 @@ namespace PellaLor.Enterprise.PostInstallation
 					"\"";
 				
 				// start a console
-				WShellType.InvokeMember(
+				object exitCode = WShellType.InvokeMember(
 					"Run", 
 					System.Reflection.BindingFlags.InvokeMethod, 
 					null, 
 					WShell, 
 					new Object[3] {strCommLine, 0, true});				
+				if (Convert.ToInt32(exitCode) != 0)
+				{
+					throw new Exception("RegSvcs exited with code " + exitCode);
+				}
 			}
 			catch (Exception ex)
 			{

@@ -72,11 +72,8 @@ namespace PellaLor.Exchange.Platform.ComPlus
                         Type t_shell = Type.GetTypeFromProgID("WScript.Shell");
                         object o_shell = Activator.CreateInstance(t_shell);
                         // Run is called with window style 0 (hidden) and wait set to true, so the
-                        // call blocks until RegSvcs ends; its exit code is discarded and true is
-                        // returned whatever the tool reported.
-                        t_shell.InvokeMember("Run", System.Reflection.BindingFlags.InvokeMethod, null, o_shell, new object[] { cmdline, 0, true });
-
-                        return true;
+                        // call blocks until RegSvcs ends and returns its exit code; only 0 is success.
+                        return Convert.ToInt32(t_shell.InvokeMember("Run", System.Reflection.BindingFlags.InvokeMethod, null, o_shell, new object[] { cmdline, 0, true })) == 0;
                     }
                     // Unlike the start, stop and identity methods, this path throws rather than
                     // returning false when the framework path or COM+ system is unavailable.

@@ -56,12 +56,10 @@ namespace PellaLor.Exchange.Platform.ComPlus {
                     if (string.IsNullOrEmpty(frameworkPath) == false) {
                         string command = string.Format("{0} {1}\"{2}\"", System.IO.Path.Combine(frameworkPath, "RegSvcs.exe"), (string.IsNullOrEmpty(parameters) == false ? parameters + " " : string.Empty), filepath);
                         // WScript.Shell Run with window style 0 and wait set to true blocks until
-                        // RegSvcs exits. Its exit code is not read, so true only means the tool
-                        // was started and finished.
+                        // RegSvcs exits and returns its exit code; only 0 is success.
                         Type t = Type.GetTypeFromProgID("WScript.Shell");
                         Object shell = Activator.CreateInstance(t);
-                        t.InvokeMember("Run", System.Reflection.BindingFlags.InvokeMethod, null, shell, new object[] { command, 0, true });
-                        return true;
+                        return Convert.ToInt32(t.InvokeMember("Run", System.Reflection.BindingFlags.InvokeMethod, null, shell, new object[] { command, 0, true })) == 0;
                     }
 
                     throw new Exception("Failed to acquire framework 4.0 path");
