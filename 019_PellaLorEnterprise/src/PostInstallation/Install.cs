@@ -34,6 +34,8 @@ namespace PellaLor.Enterprise.PostInstallation
     private BeginWorkDelegate _beginDelegate;
     private FinishedWorkDelegate _endDelegate;
     private bool _configureUserAccount;
+    private delegate void ProgressRangeHandler(int fromPos, int toPos, string message);
+    private delegate void ProgressStepHandler(int step, string message);
 		/// <summary>
 		/// Initializes a new instance of Install.
 		/// </summary>
@@ -386,14 +388,14 @@ namespace PellaLor.Enterprise.PostInstallation
 				do
 				{
 					// Each failed attempt hides the wait form before asking, and shows it again on
-					// Retry. Cancel throws from this worker thread, which skips _endDelegate.
+					// Retry. Cancel marks the work as not done and leaves the loop.
 					if(!(connected = AdminInterface.EnsureConnection()))
 					{
 						HideWaitForm();
 						retry = MessageBox.Show(TextResourceHelper.GetTextResource(TEXT_RESOURCE, 57, "Could not establish connection to SEM server."), "Warning", MessageBoxButtons.RetryCancel) == DialogResult.Retry;
 						if(!retry)
 						{
-							throw new Exception(TextResourceHelper.GetTextResource(TEXT_RESOURCE, 57, "Could not establish connection to SEM server."));
+							workDone = false;
 						}
 						ShowWaitForm(TextResourceHelper.GetTextResource(PellaLor.Enterprise.PostInstallation.Configuration.TEXT_RESOURCE, 12, PellaLor.Enterprise.PostInstallation.Configuration.TEXT[12]));
 					}
@@ -425,6 +427,11 @@ namespace PellaLor.Enterprise.PostInstallation
     
     private void PerformProgressStep(int fromPos, int toPos, string message)
     {
+      if(InvokeRequired)
+      {
+        Invoke(new ProgressRangeHandler(PerformProgressStep), new object[] {fromPos, toPos, message});
+        return;
+      }
 	    // Each call starts the bar moving between fromPos and toPos, given in percent of 0 to 100.
 	    // DoEvents then lets the new label and bar repaint while work goes on.
 	    _progressBar.StartProgress(fromPos, toPos);
@@ -434,6 +441,11 @@ namespace PellaLor.Enterprise.PostInstallation
     }
     private void PerformProgressStep(int step, string message)
     {
+      if(InvokeRequired)
+      {
+        Invoke(new ProgressStepHandler(PerformProgressStep), new object[] {step, message});
+        return;
+      }
 		  // Animation is stopped before the fixed position is set, so the final value, e.g. 100
 		  // giving "100 %", is not moved again.
 		  _progressBar.StopProgress();
