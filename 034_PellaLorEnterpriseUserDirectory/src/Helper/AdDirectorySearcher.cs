@@ -233,11 +233,11 @@ namespace PellaLor.Enterprise.UserDirectory.Helper
 
 				foreach (byte[] groupSID in (Array)groups.Value)
 				{
-					// Returns null when no group matches the SID, and Contains then throws on the
-					// null. The check keeps each group only once by domain\name.
+					// Returns null when no group matches the SID, and such a SID is skipped. The
+					// check keeps each group only once by domain\name.
 					group = GetGroupInfo(groupSID, helper.LDAPPath);
 
-					if (!user.MemberOf.Contains(group))
+					if (group != null && !user.MemberOf.Contains(group))
 					{
 						user.MemberOf.Add(group);
 					}

@@ -283,7 +283,7 @@ namespace PellaLor.Enterprise.UserDirectory.Helper
                 {
                     AdGroup group = GetGroupInfo(sidBytes, helper.LDAPPath);
                     // only add group if it does not already exist.
-                    if (!user.MemberOf.Contains(group))
+                    if (group != null && !user.MemberOf.Contains(group))
                     {
                         user.MemberOf.Add(group);
                     }

@@ -298,8 +298,8 @@ namespace PellaLor.Enterprise.UserDirectory.Helper
 					// One directory search per SID. GetGroupInfo returns null for a SID with no
 					// matching group under ldapPath.
 					AdGroup entryGroup = GetGroupInfo(entry, helper.LDAPPath);
-					// Contains keeps a group from being listed twice.
-					if (!user.MemberOf.Contains(entryGroup))
+					// A SID with no group is skipped, and Contains keeps a group from being listed twice.
+					if (entryGroup != null && !user.MemberOf.Contains(entryGroup))
 					{
 						user.MemberOf.Add(entryGroup);
 					}
