@@ -85,14 +85,14 @@ namespace PellaLor.Enterprise.UserDirectory.Helper
 		}
 
 		/// <summary>
-		/// Overrides only the getter, returning the value taken from adspath. Assigning Domain
-		/// still runs the base setter.
+		/// Overrides only the getter, returning the value taken from adspath, or the domain parsed
+		/// from the distinguished name when there is none. Assigning Domain still runs the base setter.
 		/// </summary>
 		public override string Domain
 		{
 			get
 			{
-				return _domain;
+				return string.IsNullOrEmpty(_domain) ? base.Domain : _domain;
 			}
 		}
 

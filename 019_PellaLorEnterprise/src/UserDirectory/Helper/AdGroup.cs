@@ -49,9 +49,9 @@ namespace PellaLor.Enterprise.UserDirectory.Helper
 		{
 			get
 			{
-				// Returns only the value from the ADS path; the domain parsed from the
-				// distinguished name is still used for comparison but not shown here.
-				return _domain;
+				// Returns the value from the ADS path when present; otherwise the domain
+				// parsed from the distinguished name.
+				return string.IsNullOrEmpty(_domain) ? base.Domain : _domain;
 			}
 		}
 
