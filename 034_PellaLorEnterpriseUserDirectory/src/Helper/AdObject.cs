@@ -139,8 +139,8 @@ namespace PellaLor.Enterprise.UserDirectory.Helper
 		}
 
 		/// <summary>
-		/// A non-AdObject argument throws instead of returning false. The hash code is the default
-		/// one and does not follow this equality.
+		/// A non-AdObject argument throws instead of returning false. The hash code is that of
+		/// uniqueName without case, so it follows this equality.
 		/// </summary>
 		public override bool Equals(object obj)
 		{
@@ -154,7 +154,7 @@ namespace PellaLor.Enterprise.UserDirectory.Helper
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			return StringComparer.CurrentCultureIgnoreCase.GetHashCode(uniqueName);
 		}
 		#endregion
 

@@ -184,10 +184,10 @@ namespace PellaLor.Enterprise.UserDirectory.Helper
 		/// <summary>
 		/// Returns the hashcode of this instance. It's overriden since we used Equals method.
 		/// </summary>
-		/// <returns>The standard hashcode.</returns>
+		/// <returns>The case insensitive hashcode of the unique name.</returns>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			return StringComparer.CurrentCultureIgnoreCase.GetHashCode(this.uniqueName);
 		}
 
 		/// <summary>
