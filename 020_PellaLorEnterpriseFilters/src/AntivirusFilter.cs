@@ -144,9 +144,10 @@ namespace PellaLor.Enterprise.Filters {
 					Configuration.VIRUSfighterDefinitions = "";
 					Configuration.VIRUSfighterVersion = "";
 					Configuration.VIRUSfighterOutboundCheck = false;
-				} else {
-					Interlocked.Increment(ref _referenceCounter);
 				}
+			}
+			if (_virusCore != null) {
+				Interlocked.Increment(ref _referenceCounter);
 			}
 			if (!_initialized) {
 				LoadSettings();
@@ -462,6 +463,10 @@ namespace PellaLor.Enterprise.Filters {
 
 			} catch (Exception e) {
 				ExceptionManager.Publish(e, EXCEPTION_LOG_LEVEL.ERROR);
+				using (Mail safeMail = new Mail()) {
+					safeMail.TextBody = newTxtBody;
+					modifiedMessage = safeMail.RFC822;
+				}
 			} finally {
 				if (tempZipFileName != null) {
 					FileUtilities.DeleteFile(tempZipFileName);
