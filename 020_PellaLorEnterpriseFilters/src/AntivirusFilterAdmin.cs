@@ -101,9 +101,9 @@ namespace PellaLor.Enterprise.Filters
                     result = AntivirusFilterConfiguration.CreateDataSet();
                 }
                 System.Data.DataRow dr = null;
-                // Rows are read from base.FilterSettings, not from result, so a fresh set built
-                // when there are no tables is never written to; with no tables this index throws.
-                System.Data.DataTable dt = base.FilterSettings.Tables[0];
+                // Rows are read from result, so a fresh set built when there are no tables is
+                // the one written to and returned.
+                System.Data.DataTable dt = result.Tables[0];
                 if (dt.Rows.Count == 0)
                 {
                     AntivirusFilterConfiguration.SetDefaultSettings(ref result);
@@ -163,7 +163,7 @@ namespace PellaLor.Enterprise.Filters
                 // will not see these edits as pending changes.
                 dr.AcceptChanges();
 
-                return base.FilterSettings;
+                return result;
             }
         }
 
