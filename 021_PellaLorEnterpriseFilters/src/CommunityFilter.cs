@@ -418,7 +418,7 @@ namespace PellaLor.Enterprise.Filters
 					string identity = Configuration.Identity;
 					// Credentials must be set on the handle before Report, and both run under the
 					// message lock.
-					if (_communityCore.SetCommunityCredentials(handle, Convert.ToUInt32(accountID), identity))
+					if (_communityCore != null && _communityCore.SetCommunityCredentials(handle, Convert.ToUInt32(accountID), identity))
 					{
 						// Block message
 						if (_communityCore.Report(handle, messageData.MessageID))
@@ -464,7 +464,7 @@ namespace PellaLor.Enterprise.Filters
 				if (messageData.Owner.GetToolbarUserCredentials(toolbarType, out accountID, out expiryDateTime))
 				{
 					string identity = Configuration.Identity;
-					if (_communityCore.SetCommunityCredentials(handle, Convert.ToUInt32(accountID), identity))
+					if (_communityCore != null && _communityCore.SetCommunityCredentials(handle, Convert.ToUInt32(accountID), identity))
 					{
 						// Revoke is the counterpart of Report; the same credential steps come
 						// first.
