@@ -393,7 +393,7 @@ namespace PellaLor.Enterprise.Filters
 			// The stored value is inverted back here: stored 10 (Very Low) gives 90 and stored 90
 			// (Very High) gives 10. Throws if the first table has no row.
 			FilterThreshold = 100 - Convert.ToInt32(data.Tables[0].Rows[0]["FilterThreshold"]);
-			if (FilterThreshold == 0) 
+			if (FilterThreshold == 100 - DEFAULT_DISABLED) 
 			{
 				DoFilterMessage = false;
 				DoPostFilterMessage = false;
