@@ -247,7 +247,7 @@ namespace PellaLor.Enterprise.MailServer
 											throw new Exception("Could not save message");
 									}
 									catch
-									{}
+									{ throw; }
 									finally
 									{
 										ADOHelper.CloseStream(ref replaceStm, false);
