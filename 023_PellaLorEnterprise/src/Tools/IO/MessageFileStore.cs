@@ -240,7 +240,7 @@ namespace PellaLor.Enterprise.Tools.IO
 
 		/// <summary>
 		/// Reads from the stream's current position. The file is pre-sized to messageSize, and the
-		/// loop runs once per started 64 KB of messageSize, so 100000 gives two reads.
+		/// loop reads until messageSize bytes have arrived or the stream ends.
 		/// </summary>
 		public static bool SaveMessage(ref System.IO.Stream stream, string filename, long messageSize, bool doObscurificate)
 		{
@@ -258,6 +258,10 @@ namespace PellaLor.Enterprise.Tools.IO
 					while (len > 0)
 					{
 						int nRead = stream.Read(buffer, 0, axBlockSize);
+						if (nRead <= 0)
+						{
+							break;
+						}
 
 						if (doObscurificate)
 						{
@@ -266,7 +270,7 @@ namespace PellaLor.Enterprise.Tools.IO
 						}
 
 						fsMessage.Write(buffer, 0, nRead);
-						len -= axBlockSize;
+						len -= nRead;
 					}
 
 					fsMessage.Flush();
