@@ -123,7 +123,7 @@ namespace PellaLor.Enterprise.Tools
                     ++this._writeWaiters;
                     // The owning thread passes straight through and only raises the count, so each
                     // acquire needs its own release.
-                    while ( (this._writerThreadWriterCount != 0) &&
+                    while ( (this._writerThreadWriterCount != 0 || this._readerThreadList.Count != 0) &&
                         ( (object)this._writerThread != (object)Thread.CurrentThread ))
                     {
                         this.wQ.Wait();

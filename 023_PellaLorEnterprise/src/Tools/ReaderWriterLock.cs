@@ -107,7 +107,7 @@ namespace PellaLor.Enterprise.Tools
 					_writeWaiters++;
 					// The thread that already holds the write lock does not wait; it only raises
 					// the count.
-					while (_writerThreadWriterCount != 0 && _writerThread != System.Threading.Thread.CurrentThread)
+					while (_writerThread != System.Threading.Thread.CurrentThread && (_writerThreadWriterCount != 0 || _readerThreadList.Count != 0))
 					{
 						wQ.Wait();
 					}
