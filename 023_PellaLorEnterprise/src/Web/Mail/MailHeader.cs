@@ -104,15 +104,17 @@ namespace PellaLor.Enterprise.Web.Mail
 
         /// <summary>
         /// Steps through the enum from 0 and stops at UNKNOWN, so members must stay contiguous from
-        /// 0 with UNKNOWN last. A name matches only if it equals a member name, ignoring case under
-        /// the current culture's rules, as "message_id" does. Anything else yields UNKNOWN.
+        /// 0 with UNKNOWN last. A name matches only if it equals a member name, or the member name with
+        /// hyphens in place of underscores, ignoring case under the current culture's rules, as
+        /// "message_id" and "Message-ID" do. Anything else yields UNKNOWN.
         /// </summary>
         private static MailHeaderTypeEnum GetHeaderType(string name)
         {
             MailHeaderTypeEnum type = 0;
             while (true)
             {
-                if (String.Compare(type.ToString(), name, true, System.Globalization.CultureInfo.CurrentCulture) == 0)
+                if (String.Compare(type.ToString(), name, true, System.Globalization.CultureInfo.CurrentCulture) == 0
+                    || String.Compare(type.ToString().Replace('_', '-'), name, true, System.Globalization.CultureInfo.CurrentCulture) == 0)
                 {
                     return type;
                 }
