@@ -92,8 +92,8 @@ namespace PellaLor.Enterprise.Web.Mail
         }
         /// <summary>
         /// Finds the first CR or LF at or after startPos. index is its position. markerCount is 1,
-        /// or 2 when the next byte is also CR or LF, so "\r\n", "\n\n" and "\r\r" each count as one
-        /// break. Returns false, with index and markerCount 0, when no marker lies before endPos.
+        /// or 2 when a CR is followed by LF, so "\r\n" counts as one break while "\n\n" and "\r\r"
+        /// are two breaks. Returns false, with index and markerCount 0, when no marker lies before endPos.
         /// </summary>
         public static bool IndexOfNewLine(byte[] buffer, int startPos, int endPos, out int index, out byte markerCount)
         {
@@ -114,13 +114,16 @@ namespace PellaLor.Enterprise.Web.Mail
 
                 if (isEol)
                 {
-                    markerCount++;
-
                     if (isPrevEndOfLineMarker)
                     {
+                        if (buffer[index - 1] == 13 && buffer[index] == 10)
+                        {
+                            markerCount++;
+                        }
                         break;
                     }
 
+                    markerCount++;
                     isPrevEndOfLineMarker = true;
                 }
                 index++;
