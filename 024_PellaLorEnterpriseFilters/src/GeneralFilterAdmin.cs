@@ -44,7 +44,7 @@ namespace PellaLor.Enterprise.Filters
 
 		/// <summary>
 		/// Writes the current control values into the first row of the settings table and returns
-		/// it. The text box must hold an integer, or Convert.ToInt32 throws.
+		/// it. A non-empty text box must hold an integer, or Convert.ToInt32 throws.
 		/// </summary>
 		public override DataSet FilterSettings
 		{
@@ -56,9 +56,8 @@ namespace PellaLor.Enterprise.Filters
 				{
 					ds = GeneralFilterConfiguration.CreateDataSet();
 				}
-				// The table is taken from base.FilterSettings again, so a data set created just
-				// above is not the one edited here.
-				DataTable dataTable = base.FilterSettings.Tables[0];
+				// The table is taken from ds, which may have been created just above.
+				DataTable dataTable = ds.Tables[0];
 				if (dataTable.Rows.Count == 0)
 				{
 					GeneralFilterConfiguration.SetDefaultSettings(ref ds);
@@ -70,13 +69,16 @@ namespace PellaLor.Enterprise.Filters
 				// Storage codes: 0 means every mail is processed and 1 means only mails below the
 				// size.
 				dataRow["mailProcessType"] = _rdbMailTypeProcessAll.Checked ? 0 : 1;
-				dataRow["mailMaxSize"] = Convert.ToInt32(_txtMailMaxSize.Text);
+				if (_txtMailMaxSize.Text.Trim().Length != 0)
+				{
+					dataRow["mailMaxSize"] = Convert.ToInt32(_txtMailMaxSize.Text);
+				}
 				dataRow.EndEdit();
 				// AcceptChanges marks the edited row as unchanged, so callers see no pending row
 				// edits.
 				dataRow.AcceptChanges();
 
-				return base.FilterSettings;
+				return ds;
 			}
 		}
 
@@ -203,16 +205,16 @@ namespace PellaLor.Enterprise.Filters
 		}
 
 		/// <summary>
-		/// Fills the controls from stored settings only when InitializeFilterAdmin is set. Each
-		/// read of FilterSettings copies the current control values into the data set first.
+		/// Fills the controls from stored settings only when InitializeFilterAdmin is set. The
+		/// settings are read through base.FilterSettings, so no control value is copied into them first.
 		/// </summary>
 		private void GeneralFilterAdmin_Load(object sender, EventArgs e)
 		{
 			if (InitializeFilterAdmin && 
-				FilterSettings != null &&
-				FilterSettings.Tables.Count != 0)
+				base.FilterSettings != null &&
+				base.FilterSettings.Tables.Count != 0)
 			{
-				DataSet ds = FilterSettings;
+				DataSet ds = base.FilterSettings;
 				DataTable dataTable = ds.Tables[0];
 				if (dataTable.Rows.Count == 0)
 				{
