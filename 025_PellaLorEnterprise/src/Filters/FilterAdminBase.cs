@@ -157,7 +157,7 @@ namespace PellaLor.Enterprise.Filters
    userFilterTable.Rows.Clear();
 	
    userFilterTable.BeginLoadData();
-   foreach (string key in userSettings)
+   foreach (string key in userSettings.Keys)
    {
     userFilterTable.Rows.Add(new object[] {key, userSettings[key]} );
    }
