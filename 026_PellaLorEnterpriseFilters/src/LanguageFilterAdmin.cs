@@ -150,7 +150,7 @@ namespace PellaLor.Enterprise.Filters
 
 				DataSet ds = base.FilterSettings;
 
-				if ( ds.Tables.Count == 0 )
+				if ( ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0 )
 				{
 					// we cannot do anything, so we create an fool proof answer
 					ds = LanguageFilterConfiguration.CreateDataSet();
@@ -189,7 +189,7 @@ namespace PellaLor.Enterprise.Filters
 				// edit.
 				dr.AcceptChanges();
 
-				return base.FilterSettings;
+				return ds;
 			} 
 		}
 		#endregion Properties
