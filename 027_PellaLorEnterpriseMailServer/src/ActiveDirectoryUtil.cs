@@ -42,9 +42,10 @@ namespace PellaLor.Enterprise.MailServer
 			// Null and an empty array both mean no property list is given. Both branches search
 			// the whole subtree below the start entry.
 			if ( propertiesToLoad == null || propertiesToLoad.Length == 0 ) {
+				using ( DirectoryEntry rootEntry = new DirectoryEntry(fromLDAPPath) )
 				using (
 					DirectorySearcher searcher = new DirectorySearcher(
-					new DirectoryEntry(fromLDAPPath),
+					rootEntry,
 					LDAPFilter
 				)
 				) {
@@ -54,9 +55,10 @@ namespace PellaLor.Enterprise.MailServer
 				}
 			}
 			else {
+				using ( DirectoryEntry rootEntry = new DirectoryEntry(fromLDAPPath) )
 				using (
 					DirectorySearcher searcher = new DirectorySearcher(
-						new DirectoryEntry(fromLDAPPath),
+						rootEntry,
 						LDAPFilter,
 						propertiesToLoad,
 						SearchScope.Subtree

@@ -58,10 +58,11 @@ namespace PellaLor.Enterprise.MailServer
         {
             if (propertiesToLoad == null || propertiesToLoad.Length == 0)
             {
-                // With no property list, the searcher loads all properties. Only the searcher is
-                // disposed here; the DirectoryEntry passed to it is not.
+                // With no property list, the searcher loads all properties. The searcher and the
+                // DirectoryEntry passed to it are both disposed here.
+                using (DirectoryEntry rootEntry = new DirectoryEntry(fromLDAPPath))
                 using (DirectorySearcher retrieveADObjectSearcher =
-                   new DirectorySearcher(new DirectoryEntry(fromLDAPPath), LDAPFilter))
+                   new DirectorySearcher(rootEntry, LDAPFilter))
                 {
                     retrieveADObjectSearcher.CacheResults = true;
                     retrieveADObjectSearcher.SearchScope = SearchScope.Subtree;
@@ -76,8 +77,9 @@ namespace PellaLor.Enterprise.MailServer
             {
                 // This branch sets Subtree scope in the constructor, which matches the other
                 // branch.
+                DirectoryEntry rootEntry = new DirectoryEntry(fromLDAPPath);
                 DirectorySearcher retrieveADObjectSearcher =
-                    new DirectorySearcher(new DirectoryEntry(fromLDAPPath), LDAPFilter, propertiesToLoad,
+                    new DirectorySearcher(rootEntry, LDAPFilter, propertiesToLoad,
                         SearchScope.Subtree);
                 try
                 {
@@ -90,6 +92,7 @@ namespace PellaLor.Enterprise.MailServer
                     {
                         ((IDisposable)retrieveADObjectSearcher).Dispose();
                     }
+                    rootEntry.Dispose();
                 }
             }
         }

@@ -72,7 +72,8 @@ namespace PellaLor.Exchange.Platform.Exchange.Sink {
          if (propertiesToLoad == null || propertiesToLoad.Length == 0) {
             // With no properties to load, the searcher returns all properties of each object. The
             // scope is set to subtree to match the other branch.
-            using (DirectorySearcher searcher = new DirectorySearcher(new DirectoryEntry(fromLDAPPath), LDAPFilter)) {
+            using (DirectoryEntry rootEntry = new DirectoryEntry(fromLDAPPath))
+            using (DirectorySearcher searcher = new DirectorySearcher(rootEntry, LDAPFilter)) {
                searcher.CacheResults = true;
                searcher.SearchScope = SearchScope.Subtree;
 
@@ -81,7 +82,8 @@ namespace PellaLor.Exchange.Platform.Exchange.Sink {
                return searcher.FindAll();
             }
          } else {
-            using (DirectorySearcher searcher = new DirectorySearcher(new DirectoryEntry(fromLDAPPath), LDAPFilter, propertiesToLoad, SearchScope.Subtree)) {
+            using (DirectoryEntry rootEntry = new DirectoryEntry(fromLDAPPath))
+            using (DirectorySearcher searcher = new DirectorySearcher(rootEntry, LDAPFilter, propertiesToLoad, SearchScope.Subtree)) {
                searcher.CacheResults = true;
 
                return searcher.FindAll();
