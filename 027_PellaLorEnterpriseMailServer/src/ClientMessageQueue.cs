@@ -41,6 +41,7 @@ namespace PellaLor.Enterprise.MailServer
 		private PellaLor.Enterprise.Tools.StringFormatter _stringFormatter = new PellaLor.Enterprise.Tools.StringFormatter();
 		private Queue itemQueue = Queue.Synchronized(new Queue(10));
 		private Hashtable activeUsers = Hashtable.Synchronized(new Hashtable(new CaseInsensitiveHashCodeProvider (), new CaseInsensitiveComparer()));
+		private Hashtable pendingUsers = Hashtable.Synchronized(new Hashtable(new CaseInsensitiveHashCodeProvider (), new CaseInsensitiveComparer()));
 		#endregion
 
 		#region Constructors
@@ -105,20 +106,17 @@ namespace PellaLor.Enterprise.MailServer
 						ExceptionManager.Publish(new NullReferenceException("Unable to process client message - User " + domainame + "\\" + username + " not found"), EXCEPTION_LOG_LEVEL.ERROR);
 						return;
 					}
-					// A user who already has a queued or running entry is skipped; that worker
-					// will pick up this message too, since it rescans the whole folder.
+					// A user who already has a queued or running entry is only noted; that worker
+					// queues the noted URI again instead of releasing the user.
 					if (this.activeUsers.ContainsKey(user.MailboxDomainName.Trim()+"\\"+user.MailboxUsername.Trim()))
 					{
+						this.pendingUsers[user.MailboxDomainName.Trim()+"\\"+user.MailboxUsername.Trim()] = messageURI;
 						return;
 					}
 					this.activeUsers.Add(user.MailboxDomainName.Trim()+"\\"+user.MailboxUsername.Trim(), user);
 					this.itemQueue.Enqueue(messageURI);
-					// Workers wait only while the queue is empty, so a pulse is sent only when the
-					// queue goes from empty to one item, and it wakes a single worker.
-					if (this.itemQueue.Count == 1)
-					{
-						Monitor.Pulse(syncObject);
-					}
+					// A pulse is sent for every item added, and each wakes a single worker.
+					Monitor.Pulse(syncObject);
 				}
 			}
 		}
@@ -229,7 +227,7 @@ namespace PellaLor.Enterprise.MailServer
 				connection.Provider = "ExOLEDB.DataSource";
 				connection.Open(toPath, "", "", -1);
 				bool nonEMpty=true;
-				// The folder is rescanned until a pass finds no marked item, so messages dropped
+				// The folder is rescanned until a pass opens no marked item, so messages dropped
 				// in during processing are handled before the user is released.
 				while (nonEMpty)
 				{
@@ -245,12 +243,12 @@ namespace PellaLor.Enterprise.MailServer
 						{
 							if (mItemName.Name.IndexOf(@"SF{542B1694-52FE-457d-AE04-28119274CAB6}")!=-1)
 							{
-								nonEMpty = true;
 								//if this is a client message
 								IMailMessage message = null;
 								try 
 								{
 									message = new ExchangeMailMessageEx(user, mItemName.Path);
+									nonEMpty = true;
 									if (user.FilterEnabled)
 									{
 										string messageText = message.BodyPlainText;
@@ -308,8 +306,21 @@ namespace PellaLor.Enterprise.MailServer
 			if (user != null) 
 			{
 				// The user is released only after everything else is done, so a new Enqueue for
-				// the same user is dropped until this point.
-				this.activeUsers.Remove(user.MailboxDomainName.Trim()+"\\"+user.MailboxUsername.Trim());
+				// the same user is only noted until this point, and a noted one queues the folder again.
+				lock(syncObject)
+				{
+					string userKey = user.MailboxDomainName.Trim()+"\\"+user.MailboxUsername.Trim();
+					if (this.pendingUsers.ContainsKey(userKey))
+					{
+						this.itemQueue.Enqueue(this.pendingUsers[userKey]);
+						this.pendingUsers.Remove(userKey);
+						Monitor.Pulse(syncObject);
+					}
+					else
+					{
+						this.activeUsers.Remove(userKey);
+					}
+				}
 			}
 		}
 
@@ -350,10 +361,10 @@ namespace PellaLor.Enterprise.MailServer
 				#endregion
 
 				ADODB.Connection connection = ADOObjectPool.Current.GetConnectionObject();
-				connection.Provider = "ExOLEDB.DataSource";
-				connection.Open(toPath, "", "", -1);
 				try 
 				{
+					connection.Provider = "ExOLEDB.DataSource";
+					connection.Open(toPath, "", "", -1);
 					MailboxItem[] messageQueues = this.GetSubFolders(toPath, ref connection);
 					// Cleared once the folder list is read, so errors after this point are logged
 					// at DEBUG and not INFO, and no other path is tried.
@@ -434,15 +445,24 @@ namespace PellaLor.Enterprise.MailServer
 			}
 			// When any message was found, the URI goes back on the queue and the user stays
 			// reserved, so the folders are scanned again for late arrivals. The user is released
-			// only after a pass finds nothing.
-			if (messageProcessed) 
+			// only after a pass finds nothing and no URI of the user was noted meanwhile.
+			lock(syncObject)
 			{
-				//need to requeue this message
-				this.itemQueue.Enqueue(msg);
-			} 
-			else 
-			{
-				this.activeUsers.Remove(domainame.Trim()+"\\"+username.Trim());
+				string userKey = domainame.Trim()+"\\"+username.Trim();
+				if (messageProcessed) 
+				{
+					//need to requeue this message
+					this.itemQueue.Enqueue(msg);
+				} 
+				else if (this.pendingUsers.ContainsKey(userKey))
+				{
+					this.itemQueue.Enqueue(this.pendingUsers[userKey]);
+					this.pendingUsers.Remove(userKey);
+				}
+				else 
+				{
+					this.activeUsers.Remove(userKey);
+				}
 			}
 		}
 		#endregion
