@@ -725,7 +725,7 @@ namespace PellaLor.Enterprise.MailServer
 						ADOHelper.CloseConnection(ref cnn, true);
 					}
 				}
-				return _msgInfo.Message;
+				return _msgInfo != null ? _msgInfo.Message : null;
 			}
 			// Replaces the whole stored message with the given text. Position 0 followed by SetEOS
 			// cuts off the old content before the write, and the text is written as ASCII. A null
@@ -988,6 +988,7 @@ namespace PellaLor.Enterprise.MailServer
 		
 		public void Dispose() 
 		{ 
+			ADOHelper.CloseConnection(ref StoreConnection, true);
 		}
 
 	//########################################################################################
