@@ -280,8 +280,8 @@ namespace PellaLor.Enterprise.MailServer
 				}
 
 				// These fields are indexed directly, with no null check on the field. When a field
-				// is missing, or its value is null, _to, _bcc or _cc stays null, and ToEmail,
-				// BccEmail or CcEmail will throw on Split.
+				// is missing, or its value is null, _to, _bcc or _cc stays null, and ToEmail
+				// will throw on Split.
 				if((value = fields["urn:schemas:httpmail:to"].Value) != null)
 				{
 					this._to = value.ToString();
@@ -997,7 +997,7 @@ namespace PellaLor.Enterprise.MailServer
 		{
 			get
 			{
-				return this._bcc.Split(new char[] {';'});
+				return (this._bcc == null ? new string[] {} : this._bcc.Split(new char[] {';'}));
 			}
 		}		
 
@@ -1005,7 +1005,7 @@ namespace PellaLor.Enterprise.MailServer
 		{
 			get
 			{
-				return this._cc.Split(new char[] {';'});
+				return (this._cc == null ? new string[] {} : this._cc.Split(new char[] {';'}));
 			}
 		}
 
@@ -1142,9 +1142,8 @@ namespace PellaLor.Enterprise.MailServer
 						ADOHelper.CloseConnection(ref adoConnection, true);
 					}
 				}
-				// If loading failed, _msgInfo can still be null here, and this line then throws
-				// NullReferenceException.
-				return this._msgInfo.Message;
+				// If loading failed, _msgInfo can still be null here, and null is returned.
+				return (this._msgInfo != null ? this._msgInfo.Message : null);
 			}
 			set
 			{
