@@ -234,7 +234,8 @@ namespace PellaLor.Enterprise.MailServer
             }
             else
             {
-                uri = pMailboxPrefixPath + "/" + pRelativeItemPath;
+                uri = _stringFormatterStatic.Format(EXCHANGE_PF_ITEMPATH_EX65,
+                    pDomainName, pMailboxPrefixPath, pPublicFolderName, pRelativeItemPath);
             }
 
             // Only http URIs containing a space are encoded. After encoding, ':' and '/' are
@@ -386,12 +387,12 @@ namespace PellaLor.Enterprise.MailServer
                     rec = ADOObjectPool.Current.GetRecordObject();
                     try
                     {
-                        // With adCreateOverwrite, if the first open failed for a reason other than
-                        // absence, an existing folder at this path may be replaced.
+                        // Without adCreateOverwrite, an existing folder at this path is never
+                        // replaced; the open fails instead.
                         rec.Open(path,
                                         connection,
                                         ConnectModeEnum.adModeReadWrite,
-                                        RecordCreateOptionsEnum.adCreateCollection | RecordCreateOptionsEnum.adCreateOverwrite,
+                                        RecordCreateOptionsEnum.adCreateCollection,
                                         RecordOpenOptionsEnum.adOpenRecordUnspecified,
                                         "",
                                         "");

@@ -371,10 +371,9 @@ namespace PellaLor.Enterprise.MailServer
                     record = ADOObjectPool.Current.GetRecordObject();
                     try
                     {
-                        // adCreateOverwrite replaces anything already at the path. This is reached
-                        // only when the read-write open above failed, which also happens for
-                        // reasons other than absence.
-                        record.Open(path, connection, ConnectModeEnum.adModeReadWrite, RecordCreateOptionsEnum.adCreateCollection | RecordCreateOptionsEnum.adCreateOverwrite, RecordOpenOptionsEnum.adOpenRecordUnspecified, "", "");
+                        // Without adCreateOverwrite, an existing folder at this path is never
+                        // replaced; the open fails instead.
+                        record.Open(path, connection, ConnectModeEnum.adModeReadWrite, RecordCreateOptionsEnum.adCreateCollection, RecordOpenOptionsEnum.adOpenRecordUnspecified, "", "");
                         fields = record.Fields;
                         fields["DAV:contentclass"].Value = "urn:content-classes:folder";
                         // "IPF.Note" makes the new folder a mail folder.

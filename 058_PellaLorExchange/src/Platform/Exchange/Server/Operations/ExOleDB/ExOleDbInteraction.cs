@@ -384,10 +384,9 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
 								record = ADOObjectPool.Current.GetRecordObject();
 								try
 								{
-									// adCreateOverwrite replaces anything already at the path.
-									// This step is reached only after opening the path with
-									// adFailIfNotExists has failed.
-									record.Open(fullpath, connection, ConnectModeEnum.adModeReadWrite, RecordCreateOptionsEnum.adCreateCollection | RecordCreateOptionsEnum.adCreateOverwrite, RecordOpenOptionsEnum.adOpenRecordUnspecified);
+									// Without adCreateOverwrite, an existing folder at the path
+									// is never replaced; the open fails instead.
+									record.Open(fullpath, connection, ConnectModeEnum.adModeReadWrite, RecordCreateOptionsEnum.adCreateCollection, RecordOpenOptionsEnum.adOpenRecordUnspecified);
 
 									// setup folder fields for exchange compliance
 									fields = record.Fields;

@@ -367,12 +367,12 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
 					rec = ADOObjectPool.Current.GetRecordObject();
 					try
 					{
-						// adCreateOverwrite replaces anything already at this path, so an item
-						// that failed to open above is overwritten, not kept.
+						// Without adCreateOverwrite, an item that failed to open above is kept;
+						// the open fails instead.
 						rec.Open(path,
 							connection,
 							ConnectModeEnum.adModeReadWrite,
-							RecordCreateOptionsEnum.adCreateCollection | RecordCreateOptionsEnum.adCreateOverwrite,
+							RecordCreateOptionsEnum.adCreateCollection,
 							RecordOpenOptionsEnum.adOpenRecordUnspecified,
 							String.Empty, String.Empty);
 
