@@ -1717,7 +1717,7 @@ namespace PellaLor.Enterprise.MailServer
 				}
 				else if(mRescanTimePeriodStartIndex > mRescanTimePeriodEndIndex)
 				{
-					doRescan		= (mRescanTimePeriodStartIndex >= dt.Hour && dt.Hour > mRescanTimePeriodEndIndex);
+					doRescan		= (mRescanTimePeriodStartIndex <= dt.Hour || dt.Hour < mRescanTimePeriodEndIndex);
 				}
 				else if(mRescanTimePeriodStartIndex == mRescanTimePeriodEndIndex)
 				{
