@@ -209,6 +209,7 @@ namespace PellaLor.Enterprise.MailServer
                 }
             }
 
+            mLastExcludeState = ex;
             return ex;
         }
 
@@ -309,9 +310,11 @@ namespace PellaLor.Enterprise.MailServer
                 this.mRescanTimePeriodEndIndex = section.GetInt16("RescanPeriodEnd", this.mRescanTimePeriodEndIndex);
 
                 // The auto-delete count is read only when AutoDelete is on. When it is off,
-                // mAutoDeleteAfter keeps its previous value, which starts at -1.
+                // mAutoDeleteAfter is set back to -1, its starting value.
                 if (section.GetBoolean("AutoDelete", false))
                     this.mAutoDeleteAfter = section.GetInt32("AutoDeleteCount", 10);
+                else
+                    this.mAutoDeleteAfter = -1;
 
                 this.mExcludeScan = section.GetBoolean("ExcludeScan", this.mExcludeScan);
                 this.mExcludeScanTimePeriodStartIndex = section.GetInt16("ExcludeScanBeginHour", this.mExcludeScanTimePeriodStartIndex);

@@ -299,9 +299,8 @@ namespace PellaLor.Enterprise.MailServer
             if ((scanExcluded == false) && mLastExcludeState)
             {
                 // A rescan starts only on the first call after an excluded period ends, so
-                // messages that arrived during the pause get processed. The flag is cleared only
-                // inside this branch and is never set to true in this class, so derived classes
-                // have to set mLastExcludeState to arm it.
+                // messages that arrived during the pause get processed. The flag keeps the result
+                // of the last call.
                 mLastExcludeState = scanExcluded;
                 try
                 {
@@ -315,6 +314,7 @@ namespace PellaLor.Enterprise.MailServer
                 }
             }
 
+            mLastExcludeState = scanExcluded;
             return scanExcluded;
         }
 
@@ -442,6 +442,8 @@ namespace PellaLor.Enterprise.MailServer
                 // autodelete option
                 if (config.GetBoolean("AutoDelete", false))
                     mAutoDeleteAfter = config.GetInt32("AutoDeleteCount", 10);
+                else
+                    mAutoDeleteAfter = -1;
 
                 // Exclude processing during time period option
                 mExcludeScan = config.GetBoolean("ExcludeScan", mExcludeScan);
