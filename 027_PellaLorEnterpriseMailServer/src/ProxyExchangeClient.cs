@@ -54,7 +54,15 @@ namespace PellaLor.Enterprise.MailServer
       {
         if (this._pellalorServerAddress == null || this._pellalorServerAddress.Length == 0)
         {
-          this._pellalorServerAddress = BuildPellaLorServerAddress(this.PellaLorServer, this.MailServerRemotingPort);
+          string server = this.PellaLorServer;
+          string address = BuildPellaLorServerAddress(server, this.MailServerRemotingPort);
+
+          if (server == null || server.Length == 0)
+          {
+            return address;
+          }
+
+          this._pellalorServerAddress = address;
         }
 
         return this._pellalorServerAddress;
@@ -1016,6 +1024,7 @@ namespace PellaLor.Enterprise.MailServer
       byte returnValue = (byte) 1;
       
       Configuration.ProxyServerEngineServerName = servername;
+      this._pellalorServerAddress = null;
 
       if (Configuration.SEMVersion != versionnumber)
       {
