@@ -115,11 +115,11 @@ namespace PellaLor.Enterprise.MailServer
                 }
                 else
                 {
-                    _messageID = CreateMessageID();
+                    _messageID = messageID != null ? messageID : CreateMessageID();
                 }
 
-				// A caller-supplied ID must match the message's own Message-ID header, or a
-				// generated one when the header is missing. A mismatch fails construction; a null
+				// A caller-supplied ID must match the message's own Message-ID header; when the
+				// header is missing the supplied ID is kept. A mismatch fails construction; a null
 				// ID skips the check.
 				if (messageID != null
 				    && messageID != _messageID )
