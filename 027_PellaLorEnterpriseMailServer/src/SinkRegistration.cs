@@ -983,10 +983,9 @@ namespace PellaLor.Enterprise.MailServer
                                                  EXCEPTION_LOG_LEVEL.Warning,
                                                  ExceptionManager.GenerateCollection(new[] {"Owner"},
                                                                                      new[] {soi.Name}));
-                        // Unlike the other removal methods, a failure here stops trying further
-                        // domains of this owner and goes on to the next owner, so only the first
-                        // domain of each owner is ever tried.
-                        break;
+                        // As in the other removal methods, a failure here goes on to the next
+                        // domain of this owner, so every domain of each owner is tried.
+                        continue;
                     }
                 } // foreach (string domain in soi.Domains)
                 ActivityLog.LogActivityEvent(
@@ -1538,7 +1537,7 @@ namespace PellaLor.Enterprise.MailServer
                                 // Unlike the mailbox case, a COM failure on one public store is
                                 // rethrown and ends the scan of the whole storage group through
                                 // the group catch.
-                                throw new ExternalException("External failure while accessing PublicStorage Data for " + pfdb.ToString(), ex);
+                                throw new COMException("External failure while accessing PublicStorage Data for " + pfdb.ToString(), ex);
                             }
                             catch (Exception)
                             {

@@ -891,9 +891,9 @@ namespace PellaLor.Enterprise.MailServer
                     catch (Exception exr)
                     {
                         ExceptionManager.Publish(exr, EXCEPTION_LOG_LEVEL.Medium, ExceptionManager.GenerateCollection(new string[] { "Owner" }, new string[] { owner.Name }));
-                        // Unlike the other removals, a failure here stops trying further domains
-                        // for this owner and moves straight on to the next owner.
-                        break;
+                        // As in the other removals, a failure here goes on to the next domain of
+                        // this owner.
+                        continue;
                     }
                 }
                 ActivityLog.LogActivityEvent(ACTIVITY_TYPE.adUnspecified, STATUS_TYPE.adWarning, "Timer integration removal failure on " + owner.Name);
