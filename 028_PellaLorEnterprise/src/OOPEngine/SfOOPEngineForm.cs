@@ -122,13 +122,14 @@ namespace PellaLor.Enterprise.OOPEngine
 
             else if(args.Length >= 2 && p.GetArgument("/rc"))
             {
-               // The service stays stopped while the file runs. RunFile catches its own failures,
-               // so the start below still runs when the file cannot be launched.
-               ServiceHelper.StopPellaLorService();
                // The file path and the three values forwarded after /ic are read by position from
                // args[1] to args[4].
                string path = args[1];
-               RunFile(path,new string[] { "/ic",args[2],args[3], args[4]},true);
+               string[] rcArguments = new string[] { "/ic",args[2],args[3], args[4]};
+               // The service stays stopped while the file runs. RunFile catches its own failures,
+               // so the start below still runs when the file cannot be launched.
+               ServiceHelper.StopPellaLorService();
+               RunFile(path,rcArguments,true);
                ServiceHelper.StartPellaLorService();
 
             }

@@ -49,6 +49,24 @@ namespace PellaLor.Tests.EnterprisePrograms
 		}
 
 		/// <summary>
+		/// /rc given a file path alone (none of the three values it hands on after /ic) stops nothing: the service runs on.
+		/// </summary>
+		[Fact]
+		public void RcWithAFilePathAloneLeavesTheServiceRunning()
+		{
+			using (LdapServer directory = new LdapServer(LdapServer.User(Guid.NewGuid(), "alice", "Alice", "Smith", "alice@corp.test")))
+			using (EnterpriseInstallation installation = new EnterpriseInstallation(directory.Server))
+			{
+				installation.Start("PellaLor");
+				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(installation.RemotingPort)), installation.ExceptionLog);
+
+				Run(installation, "/rc setup.exe");
+				Assert.False(installation.Service.WaitForExit(10000));
+				Assert.True(EnterpriseInstallation.Listens(installation.RemotingPort));
+			}
+		}
+
+		/// <summary>
 		/// /cluster:checkstate on a server that is no cluster node (no cluster key in the registry, the cluster service's
 		/// stand-in cannot be opened): the exit code has no cluster bit and the active node is unknown (8), as 055's
 		/// cluster administration reports a failed lookup.
