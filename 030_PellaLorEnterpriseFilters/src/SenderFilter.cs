@@ -388,7 +388,7 @@ namespace PellaLor.Enterprise.Filters
 					}
 
 					// lockdown: no rules fired => SPAM
-					if (config.IsLockedDowned)
+					if (config.IsLockedDowned && i == ccCount - 1)
 					{
 						filterResult.SetHeader("X-SEM-SENDERFILTER", "LockDownEnabled", true);
 						filterResult.Result = FILTER_RESPONSE.SPAM;

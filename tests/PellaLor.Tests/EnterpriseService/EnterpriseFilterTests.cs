@@ -43,6 +43,26 @@ namespace PellaLor.Tests.EnterpriseService
 		}
 
 		/// <summary>
+		/// With its lock-down on, the sender filter (030) lets a mail through whose From is on no list but whose Reply-To is
+		/// on its global white list, and blocks one whose addresses are on no list.
+		/// </summary>
+		[Fact]
+		public void InLockDownTheSenderFilterLetsThroughAMailWithAWhiteListedAddressAfterItsFrom()
+		{
+			using (LdapServer directory = new LdapServer(LdapServer.User(Alice, "alice", "Alice", "Smith", "alice@corp.test")))
+			using (EnterpriseInstallation installation = new EnterpriseInstallation(directory.Server))
+			{
+				Configure(installation, probe => probe.SetFilterSettings(-1, "{6A87ADB0-C5AD-48CF-963D-C14F71732C5F}", new string[] { "GWLE", "GWLD", "GBLE", "GBLD", "LockDown", "IgnoreInternalEmails" },
+					new string[] { "friend@example.test", "", "", "", "True", "True" }));
+				installation.Start();
+				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(installation.RemotingPort)), installation.ExceptionLog);
+
+				Assert.Equal(new string[] { "1", "" }, Send(installation, "stranger@example.test", "Photos", "Here they are.", headers: "Reply-To: friend@example.test\r\n"));
+				Assert.Contains("X-SEM-SENDERFILTER: LockDownEnabled", Send(installation, "stranger@example.test", "Offer", "Buy now.")[1]);
+			}
+		}
+
+		/// <summary>
 		/// The language filter (026) of a group that lets all languages through but German blocks a German mail (the
 		/// stand-in engine finds its language) and lets an English one through; a user whose own settings block all
 		/// languages but German has the English mail blocked and the German one let through.
@@ -113,11 +133,11 @@ namespace PellaLor.Tests.EnterpriseService
 			}
 		}
 
-		/// <summary>A mail from the sender to alice (or another) handed to the connector: the SMTP check's answer and the verdict's.</summary>
-		private static string[] Send(EnterpriseInstallation installation, string from, string subject, string body, string to = "alice@corp.test")
+		/// <summary>A mail from the sender to alice (or another), with the headers given, handed to the connector: the SMTP check's answer and the verdict's.</summary>
+		private static string[] Send(EnterpriseInstallation installation, string from, string subject, string body, string to = "alice@corp.test", string headers = "")
 		{
 			string messageID = "<" + Guid.NewGuid().ToString("N") + "@example.test>";
-			string mail = "Message-ID: " + messageID + "\r\nFrom: " + from + "\r\nTo: " + to + "\r\nSubject: " + subject + "\r\n\r\n" + body + "\r\n";
+			string mail = "Message-ID: " + messageID + "\r\nFrom: " + from + "\r\nTo: " + to + "\r\nSubject: " + subject + "\r\n" + headers + "\r\n" + body + "\r\n";
 			return EnterpriseInstallation.Probe(installation.BinPath, false).HandToConnector("tcp://127.0.0.1:" + installation.RemotingPort + "/PellaLorExServer",
 				messageID, mail, installation.Root, from, new string[] { to });
 		}
