@@ -479,7 +479,10 @@ namespace PellaLor.SMTP.Data
                 }
                 // Dispose runs after the lock is released, so a slow teardown does not hold up
                 // creation of the replacement.
-                current.Dispose();
+                if (current != null)
+                {
+                    current.Dispose();
+                }
                 current = null;
             }
         }
