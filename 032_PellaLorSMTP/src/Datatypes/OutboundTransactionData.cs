@@ -354,6 +354,10 @@ namespace PellaLor.SMTP.Datatypes
                         }
                     }
                 }
+                else
+                {
+                    sw.WriteLine();
+                }
                 // Casting to byte means only values that fit in 8 bits survive a save and load.
                 sw.WriteLine(Convert.ToString((byte)_routingSettings));
                 sw.WriteLine(Convert.ToString((byte)_transactionType));

@@ -413,6 +413,8 @@ internal sealed class InboundTransactionData: TransactionData, IInboundTransacti
 
 				writer.Write(writer.NewLine);
 			}
+			else
+				writer.WriteLine();
 
 			writer.WriteLine((byte)_mailDirection);
 			writer.WriteLine(_senderData.HeloName);
