@@ -363,9 +363,8 @@ namespace PellaLor.SMTP.Datatypes
                 sw.WriteLine(Convert.ToString((byte)_transactionType));
                 sw.WriteLine(_utcCreateTime.ToBinary());
 
-                FileHelper.FileSave(path, sw.ToString(), _obfuscate, Encoding.UTF8);
+                return FileHelper.FileSave(path, sw.ToString(), _obfuscate, Encoding.UTF8);
             }
-            return true;
         }
 
         internal bool LoadMailFromStore(string path)

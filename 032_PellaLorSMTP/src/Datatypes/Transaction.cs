@@ -421,10 +421,8 @@ internal sealed class InboundTransactionData: TransactionData, IInboundTransacti
 			writer.WriteLine(_senderData.SenderIPAddress);
 			writer.WriteLine(_senderData.MailFrom == MailStrategy.EmailAddressData.Empty ? string.Empty : _senderData.MailFrom.EmailAddress);
 
-			FileHelper.FileSave(path, writer.ToString(), _obfuscate, Encoding.UTF8);
+			return FileHelper.FileSave(path, writer.ToString(), _obfuscate, Encoding.UTF8);
 		}
-
-		return true;
 	}
 
 	internal bool LoadMailFromStore(string path)

@@ -84,10 +84,10 @@ namespace PellaLor.SMTP.Datatypes
             {
                 // The .dat file is written only after the .wrk file was saved, so this method
                 // never leaves a transaction without its mail.
-                outTransactionData.SaveTransactionToStore(CreateTransactionStoragePath(destinationPath, transaction.TransactionGUID));
+                return outTransactionData.SaveTransactionToStore(CreateTransactionStoragePath(destinationPath, transaction.TransactionGUID));
             }
 
-            return true;
+            return false;
         }
 
         /// <summary>
@@ -196,10 +196,10 @@ namespace PellaLor.SMTP.Datatypes
             if (inTransactionData.SaveMailToStore(CreateMailStoragePath(destinationPath, transaction.TransactionGUID) ))
             {
                 // Written only when the mail save succeeded, as in the outbound case.
-                inTransactionData.SaveTransactionToStore(CreateTransactionStoragePath(destinationPath, transaction.TransactionGUID) );
+                return inTransactionData.SaveTransactionToStore(CreateTransactionStoragePath(destinationPath, transaction.TransactionGUID) );
             }
 
-            return true;
+            return false;
         }
 
         /// <summary>
