@@ -975,18 +975,25 @@ namespace PellaLor.SMTP.Net.Distributed.Messaging.Data.SQLite
                 string sql = String.Empty;
                 try
                 {
+                    // Single quotes are doubled because the path is placed inside a quoted
+                    // SQL literal.
+                    string tempDbPath = Path.Combine(PellaLor.Common.Configuration.DefaultDatabasePath , "smtp.dat");
+
+                    //attach SMTP
+                    using (IDbCommand attachCommand = connection.CreateCommand())
+                    {
+                        sql = "ATTACH DATABASE '" + tempDbPath.Replace("'", "''") + "' AS SMTP; ";
+                        attachCommand.CommandText = sql;
+                        attachCommand.ExecuteNonQuery();
+                    }
+
                     using (IDbTransaction transaction = connection.BeginTransaction())
                     {
                         using (IDbCommand command = connection.CreateCommand())
                         {
                             command.Transaction = transaction;
 
-                            // Single quotes are doubled because the path is placed inside a quoted
-                            // SQL literal.
-                            string tempDbPath = Path.Combine(PellaLor.Common.Configuration.DefaultDatabasePath , "smtp.dat");
-                            
-                            //attach SMTP
-                            sql = "ATTACH DATABASE '" + tempDbPath.Replace("'", "''") + "' AS SMTP; CREATE TEMP TABLE TempInvalidGuidIds (id INTEGER); INSERT INTO TempInvalidGuidIds SELECT DISTINCT HSA.uniqueGuidID FROM HistoricalStatisticsArchive as HSA INNER JOIN GuidMap as GM ON HSA.uniqueGuidID = GM.id WHERE HSA.uniqueGuidID <> 0 AND GM.guid NOT IN ( SELECT SMTP.Users.uniqueID FROM SMTP.Users ); UPDATE HistoricalStatisticsArchive SET uniqueGuidID = 0 WHERE uniqueGuidID IN (     SELECT id FROM TempInvalidGuidIds ); DROP TABLE TempInvalidGuidIds; DETACH DATABASE SMTP; ";
+                            sql = "CREATE TEMP TABLE TempInvalidGuidIds (id INTEGER); INSERT INTO TempInvalidGuidIds SELECT DISTINCT HSA.uniqueGuidID FROM HistoricalStatisticsArchive as HSA INNER JOIN GuidMap as GM ON HSA.uniqueGuidID = GM.id WHERE HSA.uniqueGuidID <> 0 AND GM.guid NOT IN ( SELECT SMTP.Users.uniqueID FROM SMTP.Users ); UPDATE HistoricalStatisticsArchive SET uniqueGuidID = 0 WHERE uniqueGuidID IN (     SELECT id FROM TempInvalidGuidIds ); DROP TABLE TempInvalidGuidIds; ";
                             command.CommandText = sql;
                             command.ExecuteNonQuery();
 
@@ -1001,6 +1008,13 @@ namespace PellaLor.SMTP.Net.Distributed.Messaging.Data.SQLite
                         }
 
                         transaction.Commit();
+                    }
+
+                    using (IDbCommand detachCommand = connection.CreateCommand())
+                    {
+                        sql = "DETACH DATABASE SMTP; ";
+                        detachCommand.CommandText = sql;
+                        detachCommand.ExecuteNonQuery();
                     }
                 }
                 catch (Exception ex)
