@@ -870,7 +870,7 @@ namespace PellaLor.SMTP.Plugin.v1.Client.Service.NotificationManager
 				_readerWriterLock.AcquireReaderLock();
 
 				__template = new ASCIIStringBuffer();
-				FileHelper.FileLoad(Path.Combine(Configuration.ResourcesPath, "Emails\\" + LATEST_NEWS_NOTIFICATION_MAIL_FILENAME), __template, false);
+				FileHelper.FileLoad(Path.Combine(Configuration.ResourcesPath, "Emails\\" + UPDATE_AVAILABLE_NOTIFICATION_MAIL_FILENAME), __template, false);
 
 				// Settings come from the update manager module through the plugin host; when null,
 				// nothing is sent but the task is still rescheduled.
