@@ -689,12 +689,11 @@ namespace PellaLor.SMTP.Plugin.v1.Server
 						}
 						if ((processType & PluginHostCallbackProcessingTypeEnum.DisableSpfVerification) == PluginHostCallbackProcessingTypeEnum.DisableSpfVerification)
 						{
-							// Subtracting the flag equals clearing that bit only because the bit
-							// was just tested as set; subtracting an unset bit would borrow from
-							// and change other bits.
-							if ((otd.RoutingSetting & RoutingSettingEnum.IgnoreSpfVerification) == RoutingSettingEnum.IgnoreSpfVerification)
+							// OR adds the ignore-SPF bit and leaves every other routing bit as it
+							// is.
+							if ((otd.RoutingSetting & RoutingSettingEnum.IgnoreSpfVerification) != RoutingSettingEnum.IgnoreSpfVerification)
 							{
-								otd.RoutingSetting -= (byte) RoutingSettingEnum.IgnoreSpfVerification;
+								otd.RoutingSetting = (RoutingSettingEnum)(otd.RoutingSetting | RoutingSettingEnum.IgnoreSpfVerification);
 							}
 						}
 						if ((processType & PluginHostCallbackProcessingTypeEnum.ApplyHeaderModifications) == PluginHostCallbackProcessingTypeEnum.ApplyHeaderModifications)
