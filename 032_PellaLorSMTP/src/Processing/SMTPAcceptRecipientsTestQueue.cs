@@ -183,6 +183,10 @@ namespace PellaLor.SMTP.Processing
 									ActivityLog.LogActivityEvent(Common.Diagnostics.ActivityTypeEnum.Unspecified, Common.Diagnostics.ActivityStatusEnum.Success, "Auto-create mailbox <" + item.EmailData.EmailAddress + ">");
 								}
 							}
+							else
+							{
+								RemoveKey(GenerateKey(item.MailFrom, item.EmailData.EmailAddress));
+							}
 						}
 						else
 						{
