@@ -257,9 +257,10 @@ namespace PellaLor.SMTP.Processing
                 this.ThreadCount = _settings.ThreadCount;
                 this.ThreadPriority = _settings.ThreadPriority;
 
-                // The in-memory queue is emptied before the directory scan. Items still in memory
+                // The in-memory queues are emptied before the directory scan. Items still in memory
                 // are also on disk, so keeping them would enqueue them twice.
                 _enqueued.Clear(); // Clear the queue before loading queued work
+                _retryQueue.Clear();
 
                 // Load work from files
                 DirectoryInfo info = new DirectoryInfo(_settings.QueuePath);
@@ -506,7 +507,10 @@ namespace PellaLor.SMTP.Processing
             if (item != null)
             {
                 item.ReleaseTransactionFromMemory();
-                _retryQueue.Enqueue(item);
+                lock (SyncObject)
+                {
+                    _retryQueue.Enqueue(item);
+                }
             }
         }
         #endregion

@@ -617,6 +617,7 @@ using PellaLor.MailGateway.Algorithms.ExtendedSMTPFiltering;
 
                 // Ensure that we start with an empty enqueued list
                 this._enqueued.Clear();
+                this._retryQueue.Clear();
 
                 // Load any items from the source directory
                 DirectoryInfo queueDirectoryInfo = new DirectoryInfo(this._settings.QueuePath);
@@ -888,7 +889,10 @@ using PellaLor.MailGateway.Algorithms.ExtendedSMTPFiltering;
             if (item != null)
             {
                 item.ReleaseTransactionFromMemory();
-                this._retryQueue.Enqueue(item);
+                lock (this.SyncObject)
+                {
+                    this._retryQueue.Enqueue(item);
+                }
             }
         }
 
