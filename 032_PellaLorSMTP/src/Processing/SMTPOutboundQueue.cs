@@ -279,12 +279,14 @@ namespace PellaLor.SMTP.Processing
                     error = new StringWriter();
 
                     SMTPOutboundRouteInformationList routeList = new SMTPOutboundRouteInformationList();
+                    int recipientsUnrouted = 0;
 
                     //Sort recipients into routes
                     foreach (string emailAddress in transaction.MailTo)
                     {
                         if (routeList.IdentifyRoute(emailAddress, transaction.RoutingSetting) == false)
                         {
+                            recipientsUnrouted++;
                             error.WriteLine("Could not find route to destination server managing domain \""
                                 + MailStrategy.SplitEmailAddress(MailStrategy.ConvertToEmailAddress(emailAddress)).Domain +
                                 "\"");
@@ -293,7 +295,7 @@ namespace PellaLor.SMTP.Processing
 
                     {
                         SMTPClientStatusEnum status = SMTPClientStatusEnum.OperationOk;
-                        int recipientsHandled = 0;
+                        int recipientsHandled = recipientsUnrouted;
                         SMTPOutboundTransactionClientEx smtpClient = null;
 
                         if (routeList.Count != 0)
@@ -420,8 +422,8 @@ namespace PellaLor.SMTP.Processing
 
                         {
                             // recipientsHandled counts failures, not successes. Zero means every
-                            // route reached a server and no recipient was rejected, so the
-                            // transaction is finished and deleted.
+                            // recipient had a route, every route reached a server and no recipient
+                            // was rejected, so the transaction is finished and deleted.
                             if (recipientsHandled == 0)
                             {
                                 if (ActivityLog.Enabled)
@@ -1047,6 +1049,8 @@ namespace PellaLor.SMTP.Processing
                     node.SetValue("SendDelayMessageAfterRetriesCount", SendDelayMessageAfterRetriesCount);
                     node.SetValue("SocketSendTimeout", SocketSendTimeout);
                     node.SetValue("SocketReceiveTimeout", SocketReceiveTimeout);
+                    node.SetValue("UseSMTPQueue", UseSMTPQueue);
+                    node.SetValue("SendNDR", SendNDR);
                 }
             }
 

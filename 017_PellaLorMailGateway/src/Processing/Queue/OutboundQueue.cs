@@ -344,11 +344,13 @@ namespace PellaLor.MailGateway.Processing.Queue
                     processingErrorWriter = new StringWriter();
                     var smtpOutboundRouteInformationList = new SMTPOutboundRouteInformationList();
                     // Recipients are grouped per route by domain. A recipient whose domain has no
-                    // route is only noted in the error text and gets no route entry.
+                    // route is noted in the error text, gets no route entry and counts as a failure.
+                    var unroutedRecipients = 0;
                     foreach (var mailTo in transaction.MailTo)
                     {
                         if (!smtpOutboundRouteInformationList.IdentifyRoute(mailTo, transaction.RoutingSetting))
                         {
+                            unroutedRecipients++;
                             processingErrorWriter.WriteLine("Could not find route to destination server managing domain \"" + MailStrategy.SplitEmailAddress(MailStrategy.ConvertToEmailAddress(mailTo))
                                                                                                                                        .Domain + "\"");
                         }
@@ -357,7 +359,7 @@ namespace PellaLor.MailGateway.Processing.Queue
 
                     var status = SMTPClientStatusEnum.GENERALFAILURE;
 
-                    var failedSMTPAttempts = 0;
+                    var failedSMTPAttempts = unroutedRecipients;
                     SMTPOutboundTransactionClientEx smtpCLient = null;
                     if (smtpOutboundRouteInformationList.Count != 0)
                     {
