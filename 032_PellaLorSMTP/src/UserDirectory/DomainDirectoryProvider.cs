@@ -261,7 +261,7 @@ namespace PellaLor.SMTP.UserDirectory
                 if (distribute == SetSettingsTypeEnum.LocalAndDistribute
                     || distribute == SetSettingsTypeEnum.Distribute)
                 {
-                    DistributedEventPool.Current.DistributeCommand(EVENTTAG_DOMAINDIRECTORY_ADDDOMAIN, domain, CommandTypeEnum.adServerAndClients);
+                    DistributedEventPool.Current.DistributeCommand(EVENTTAG_DOMAINDIRECTORY_UPDATEDOMAIN, domain, CommandTypeEnum.adServerAndClients);
                 }
             }
 
@@ -392,6 +392,7 @@ namespace PellaLor.SMTP.UserDirectory
                                     {
                                         domain.CatchAllMailboxID = Guid.Empty;
                                         hasChanges = true;
+                                        UpdateDomainInternal(domain, SetSettingsTypeEnum.LocalAndDistribute);
                                         break;
                                     }
                                 }
@@ -432,6 +433,7 @@ namespace PellaLor.SMTP.UserDirectory
                                     {
                                         domain.CatchAllMailboxID = Guid.Empty;
                                         hasChanges = true;
+                                        UpdateDomainInternal(domain, SetSettingsTypeEnum.LocalAndDistribute);
                                         break; // each userID is associated with unique catchall
                                     }
                                 }
