@@ -482,7 +482,7 @@ namespace PellaLor.SMTP.UserDirectory
 				{
 					ActiveDirectoryContextInformation _info;
 					if (ActiveDirectoryHelper.DetectActiveDirectoryServer(
-						string.Empty, string.Empty, string.Empty, string.Empty, false, out _info))
+						this._settings.Server, this._settings.Username, this._settings.Password, this._settings.Domain, this._settings.LookupTrustedDomains, out _info))
 					{
 						this._contextInformation = _info;
 					}
@@ -786,8 +786,9 @@ namespace PellaLor.SMTP.UserDirectory
 							else
 							{
 								// Any other outcome takes the evaluated group silently. If it
-								// evaluates to empty here, no user object is built below.
-								_determinedUsergroupID = _usergroupID;
+								// evaluates to empty here, the user keeps the current group.
+								if (_usergroupID != Guid.Empty)
+									_determinedUsergroupID = _usergroupID;
 							}
 
 							methodStage = 26;
@@ -1075,7 +1076,7 @@ namespace PellaLor.SMTP.UserDirectory
 				
 				// Any user the data manager knows of that this pass did not put back into the
 				// cache is deleted. Users marked DeletedUser are never cached, so they end up here
-				// too, as do users skipped during shutdown.
+				// too. Nothing is deleted once shutdown has begun, as users may have been skipped.
 				List<Guid> _usersToDelete = new List<Guid>();
 				foreach (Guid _knownUserId in _knownUserIDs)
 				{
@@ -1085,7 +1086,7 @@ namespace PellaLor.SMTP.UserDirectory
 					}
 				}
 
-				if (_usersToDelete.Count != 0)
+				if (_usersToDelete.Count != 0 && !Configuration.ShutdownFlag)
 				{
 					SMTPDataManager.Current.DeleteUsers(_usersToDelete, false);
 					SolutionEventPool.Current.FireEvent("USERDIRECTORYDELETEUSERS",
