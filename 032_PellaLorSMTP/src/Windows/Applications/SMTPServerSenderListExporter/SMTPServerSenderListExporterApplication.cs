@@ -218,8 +218,9 @@ namespace PellaLor.SMTP.Windows.Applications.SMTPServerSenderListExporter
         }
 
       }
-      catch
+      catch (Exception ex)
       {
+        MessageBox.Show(this, ex.Message, "Export failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
       }
       finally
       {
