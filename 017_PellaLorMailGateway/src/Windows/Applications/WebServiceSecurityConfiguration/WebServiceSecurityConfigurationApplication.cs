@@ -382,9 +382,9 @@ namespace PellaLor.MailGateway.Windows.Applications.WebServiceSecurityConfigurat
                 {
                     newSettings.ServiceEnabled = true;
 
-                    // None is chosen from the two protection ticks, not from the None box. If
-                    // neither is ticked, the service is saved with SecurityType_None.
-                    if (!_chbSecuredAccess.Checked && !this._chbIPAccess.Checked)
+                    // With None ticked, or neither protection ticked, the service is saved with
+                    // SecurityType_None.
+                    if (this._chbNone.Checked || (!_chbSecuredAccess.Checked && !this._chbIPAccess.Checked))
                     {
                         newSettings.SecurityType = WebServiceSecurityTypeEnum.SecurityType_None;
                     }

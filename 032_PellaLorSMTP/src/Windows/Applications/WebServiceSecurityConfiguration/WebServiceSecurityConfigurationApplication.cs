@@ -800,7 +800,7 @@ namespace PellaLor.SMTP.Windows.Applications.WebServiceSecurityConfiguration
                 if (_chbServiceEnabled.Checked)
                 {
                     actualSetting.ServiceEnabled = true;
-                    if (_chbSecuredAccess.Checked == false && _chbIPAccess.Checked == false)
+                    if (_chbNone.Checked || (_chbSecuredAccess.Checked == false && _chbIPAccess.Checked == false))
                     {
                         actualSetting.SecurityType = WebServiceSecurityTypeEnum.Open;
                     }
