@@ -70,7 +70,7 @@ namespace PellaLor.Enterprise.Filters
 		public override DataSet FilterSettings
 		{
 			// Control values are copied into the settings row only when all three range validators
-			// pass. Otherwise the row keeps its stored values.
+			// pass and all three boxes hold a value. Otherwise the row keeps its stored values.
 			get
 			{
 				DataSet filterSettings = base.FilterSettings;
@@ -82,7 +82,7 @@ namespace PellaLor.Enterprise.Filters
 
 				DataRow dr = null;
 
-				DataTable dt = base.FilterSettings.Tables["TrustedSenderFilterSettings"];
+				DataTable dt = filterSettings.Tables["TrustedSenderFilterSettings"] ?? filterSettings.Tables[0];
 
 				if (dt.Rows.Count==0)
 				{
@@ -94,7 +94,8 @@ namespace PellaLor.Enterprise.Filters
 				_rngNoEmailsBeforeTrustValidator.Validate();
 				_rngStandbyHoursValidator.Validate();
 				_rngStandbyMinutesValidator.Validate();
-				if (_rngNoEmailsBeforeTrustValidator.IsValid && _rngStandbyHoursValidator.IsValid && _rngStandbyMinutesValidator.IsValid)
+				if (_rngNoEmailsBeforeTrustValidator.IsValid && _rngStandbyHoursValidator.IsValid && _rngStandbyMinutesValidator.IsValid
+					&& _txtNoEmailsBeforeTrust.Text.Length > 0 && _txtStandbyHours.Text.Length > 0 && _txtStandbyMinutes.Text.Length > 0)
 				{
 					dr.BeginEdit();
 					if (_rdbDisabled.Checked)
@@ -118,7 +119,7 @@ namespace PellaLor.Enterprise.Filters
 					dr.AcceptChanges();
 				}
 
-				return base.FilterSettings;
+				return filterSettings;
 			}
 		}
 
@@ -283,7 +284,7 @@ namespace PellaLor.Enterprise.Filters
 			{
 				DataSet filterSettings = this.FilterSettings;
 
-				DataTable dt = filterSettings.Tables["TrustedSenderFilterSettings"];
+				DataTable dt = filterSettings.Tables["TrustedSenderFilterSettings"] ?? filterSettings.Tables[0];
 				if(dt.Rows.Count == 0)
 				{
 					TrustedSenderFilterConfiguration.SetDefaultSettings(ref filterSettings);
