@@ -250,9 +250,6 @@ namespace PellaLor.Enterprise.Filters
                 DoFilterMessage = true;
                 DoPostFilterMessage = true;
             }
-
-            DoFilterMessage = false;
-            DoPostFilterMessage = false;
 		}
 
 		#endregion

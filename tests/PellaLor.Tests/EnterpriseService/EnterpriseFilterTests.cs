@@ -63,6 +63,28 @@ namespace PellaLor.Tests.EnterpriseService
 		}
 
 		/// <summary>
+		/// The trusted sender filter (033), on for all users, lets a sender it has learned more often than its settings ask,
+		/// and longer ago than its standby time, through before the general filter's size limit.
+		/// </summary>
+		[Fact]
+		public void TheTrustedSenderFilterLetsASenderItHasLearnedThrough()
+		{
+			using (LdapServer directory = new LdapServer(LdapServer.User(Alice, "alice", "Alice", "Smith", "alice@corp.test")))
+			using (EnterpriseInstallation installation = new EnterpriseInstallation(directory.Server))
+			{
+				Configure(installation, probe => probe.SetFilterSettings(-1, "{C8D043F0-9B95-4556-9DFB-C7371EC947A4}", new string[] { "filterEnableStatus", "noEmailsBeforeTrust", "standbyMinutes" },
+					new string[] { "2", "1", "0" }));
+				Configure(installation, probe => probe.LearnTrustedSender("carol@example.test", DateTime.Now.AddHours(-1)));
+				installation.Start();
+				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(installation.RemotingPort)), installation.ExceptionLog);
+
+				string[] answers = Send(installation, "carol@example.test", "Photos", string.Join("\r\n", Enumerable.Repeat(new string('x', 998), 300)));
+				Assert.Equal(new string[] { "1", "" }, answers);
+				Assert.Equal(1, Statistics(installation, "b5913849-9333-4b35-8bc0-52d04ce19dd1", "ignored"));
+			}
+		}
+
+		/// <summary>
 		/// The language filter (026) of a group that lets all languages through but German blocks a German mail (the
 		/// stand-in engine finds its language) and lets an English one through; a user whose own settings block all
 		/// languages but German has the English mail blocked and the German one let through.
