@@ -216,10 +216,16 @@ namespace PellaLor.Enterprise.UserDirectory.Helper
 					builder.Insert(0, ".");
 
 					index--;
-					dc = items[index].Split(splitter);
+					if (index > -1)
+					{
+						dc = items[index].Split(splitter);
+					}
 				}
 				// remove the first dot
-				fqdn = builder.ToString(1,builder.Length - 1);
+				if (builder.Length > 0)
+				{
+					fqdn = builder.ToString(1,builder.Length - 1);
+				}
 			}
 			// Kept in step with domain and name, because CompareTo reads this field directly.
 			uniqueName = domain + "\\" + name;
