@@ -77,7 +77,7 @@ namespace PellaLor.Enterprise.UserDirectory
                     {
                         // Only add non-default domains...
                         if ((Convert.ToInt32(row[4]) != 1)
-                            && (Convert.ToInt32(row[5]) != -1)) // Exclude default domains/user groups
+                            && (Convert.ToInt32(row[5]) != 1)) // Exclude default domains/user groups
                         {// Exclude default domains/user groups
                             int userGroupID = Convert.ToInt32(row[0]);
 

@@ -88,7 +88,7 @@ namespace PellaLor.Enterprise.UserDirectory
 				ActiveDirectoryUser converted_user;
 				foreach (DataRow row in ds.Tables[0].Rows)
 				{
-					if (Convert.ToInt32(row[4]) != 1 && Convert.ToInt32(row[5]) != -1)
+					if (Convert.ToInt32(row[4]) != 1 && Convert.ToInt32(row[5]) != 1)
 					{
 						i = Convert.ToInt32(row[0]);
 						domains = Convert.ToString(row[2]).ToLower().Split(';');
