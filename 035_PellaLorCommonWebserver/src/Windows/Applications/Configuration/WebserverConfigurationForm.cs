@@ -271,6 +271,8 @@ namespace PellaLor.Common.Webserver.Windows.Applications.Configuration
 			_chkErrorLogging.Checked									= _configFacade.ErrorLoggingEnabled;
 			_chkAutoDelete.Checked										= _configFacade.AutoDeleteLogFiles;
 
+			_configHasChanged											= false;
+			_btnApplyConfiguration.Enabled								= false;
 		}
 		
 		private void SaveConfiguration()
@@ -367,10 +369,14 @@ namespace PellaLor.Common.Webserver.Windows.Applications.Configuration
 
 		private void _btnOk_Click(object sender, EventArgs e)
 		{
-			// OK saves and restarts only when something changed, then closes the form.
+			// OK saves and restarts only when something changed, then closes the form once
+			// nothing is left unsaved.
 			_btnApplyConfiguration_Click(sender, e);
 			
-			this.Close();
+			if(_configHasChanged == false)
+			{
+				this.Close();
+			}
 		}
 
 		private void _btnCancelConfiguration_Click(object sender, EventArgs e)
@@ -382,6 +388,13 @@ namespace PellaLor.Common.Webserver.Windows.Applications.Configuration
 		{
 			if(_configHasChanged == true)
 			{
+				int	port;
+				if(int.TryParse(_txtNetworkPort.Text.Trim(), out port) == false || port < 1 || port > 65535)
+				{
+					_txtNetworkPort.Focus();
+					return;
+				}
+				
 				SaveConfiguration();
 				
 				if(ServiceInstalled == true && ServiceRunning == true)
