@@ -47,7 +47,7 @@ namespace DalveNia
             string connectionString, string commandText, SQLiteParameter[] parameters)
             where T : struct
         {
-            // If the query returns no row, the caller gets default(T).
+            // If the query returns no row or a null value, the caller gets default(T).
             T result = new T();
             DbProviderFactory factory;
             factory = DbProviderFactories.GetFactory(providerInvariantName);
@@ -69,7 +69,7 @@ namespace DalveNia
                         command.Transaction = transaction;
 
                         object returnedObj = command.ExecuteScalar();
-                        if (returnedObj != null)
+                        if (returnedObj != null && returnedObj != DBNull.Value)
                         {
                             Type type = typeof(T);
                             // For a primitive T the value is unboxed directly, so the provider's
@@ -122,7 +122,7 @@ namespace DalveNia
         public static int Get(string providerInvariantName,
             string connectionString, string commandText)
         {
-            // If the query returns no row, the caller gets 1 rather than 0. Any other scalar is
+            // If the query returns no row or a null value, the caller gets 1 rather than 0. Any other scalar is
             // turned into text and then parsed as an int.
             int result = 1;
             DbProviderFactory factory;
@@ -141,7 +141,7 @@ namespace DalveNia
                         command.Transaction = transaction;
 
                         object returnedObj = command.ExecuteScalar();
-                        if (returnedObj != null)
+                        if (returnedObj != null && returnedObj != DBNull.Value)
                             result = int.Parse(returnedObj.ToString());
                     }
                     transaction.Commit();
