@@ -168,9 +168,9 @@ namespace PellaLor.Common.Data
         }
 
         /// <summary>
-        /// Changes are written back only for writable instances: the old file is deleted, then the
-        /// document is saved. The mutex is released after that, so the write happens while it is
-        /// still held.
+        /// Changes are written back only for writable instances: the old file is copied to ".backup"
+        /// and deleted, then the document is saved, and the copy is restored if the save fails. The
+        /// mutex is released after that, so the write happens while it is still held.
         /// </summary>
         private void Dispose(bool disposing)
         {
@@ -178,8 +178,20 @@ namespace PellaLor.Common.Data
             {
                 if (_hasBeenChanged && !_readonly)
                 {
+                    bool hasBackup = FileHelper.FileExists(_filename) && FileHelper.FileCopy(_filename, _filename + ".backup", true);
                     FileHelper.FileDelete(_filename);
-                    _document.Save(_filename);
+                    try
+                    {
+                        _document.Save(_filename);
+                    }
+                    catch (Exception)
+                    {
+                        if (hasBackup)
+                        {
+                            FileHelper.FileCopy(_filename + ".backup", _filename, true);
+                        }
+                        throw;
+                    }
                 }
                 _mutex.Dispose();
                 _mutex = null;

@@ -196,9 +196,25 @@ namespace PellaLor.Common.Data
 			{
 				if (_hasBeenChanged && !_readonly)
 				{
-					// The old file is removed before saving.
+					// The old file is removed before saving; its ".backup" copy is restored if the save fails.
+					bool hasBackup = FileHelper.FileExists(_filename);
+					if (hasBackup)
+					{
+						System.IO.File.Copy(_filename, _filename + ".backup", true);
+					}
 					FileHelper.FileDelete(_filename);
-					_document.Save(_filename);
+					try
+					{
+						_document.Save(_filename);
+					}
+					catch (Exception)
+					{
+						if (hasBackup)
+						{
+							System.IO.File.Copy(_filename + ".backup", _filename, true);
+						}
+						throw;
+					}
 				}
 				_mutex.Dispose();
 				_mutex = null;

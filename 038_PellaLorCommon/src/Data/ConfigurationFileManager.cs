@@ -292,9 +292,21 @@ namespace PellaLor.Common.Data
                 {
                     if (!_readonly)
                     {
-                        // Save before dispose
+                        // Save before dispose, keeping a copy of the previous file to restore if the save fails
+                        bool hasBackup = FileHelper.FileExists(_filename) && FileHelper.FileCopy(_filename, _filename + ".backup", true);
                         FileHelper.FileDelete(_filename);
-                        _document.Save(_filename);
+                        try
+                        {
+                            _document.Save(_filename);
+                        }
+                        catch (Exception)
+                        {
+                            if (hasBackup)
+                            {
+                                FileHelper.FileCopy(_filename + ".backup", _filename, true);
+                            }
+                            throw;
+                        }
                     }
                 }
 

@@ -128,9 +128,25 @@ namespace PellaLor.Common.Data
 				//save if changed
 				if (_hasBeenChanged && !_readonly)
 				{
+					bool hasBackup = System.IO.File.Exists(_filename);
+					if (hasBackup)
+					{
+						System.IO.File.Copy(_filename, _filename + ".backup", true);
+					}
 					// just in case we dont overwrite ...
 					FileHelper.FileDelete(_filename);
-					_document.Save(_filename);
+					try
+					{
+						_document.Save(_filename);
+					}
+					catch (Exception)
+					{
+						if (hasBackup)
+						{
+							System.IO.File.Copy(_filename + ".backup", _filename, true);
+						}
+						throw;
+					}
 				}
 				_mutex.Dispose();
 				_mutex = null;

@@ -292,10 +292,22 @@ namespace PellaLor.Common.Data
 			{
 				if (_hasBeenChanged && !_readonly)
 				{
-					// The old file is deleted before the save, so a failed save leaves no file;
-					// only the ".backup" copy can restore it.
+					// The old file is copied to ".backup" before the save and restored from it if the
+					// save fails.
+					bool hasBackup = FileHelper.FileExists(_filename) && FileHelper.FileCopy(_filename, _filename + ".backup", true);
 					FileHelper.FileDelete(_filename);
-					_document.Save(_filename);
+					try
+					{
+						_document.Save(_filename);
+					}
+					catch (Exception)
+					{
+						if (hasBackup)
+						{
+							FileHelper.FileCopy(_filename + ".backup", _filename, true);
+						}
+						throw;
+					}
 				}
 
 				_mutex.Dispose();
