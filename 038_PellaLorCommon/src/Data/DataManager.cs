@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Windows.Forms;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
@@ -56,12 +57,12 @@ namespace PellaLor.Common.Data
         }
 
         /// <summary>
-        /// Clears the shared instance, so Current throws until another subclass is constructed.
+        /// Clears the shared instance when it is this one, so Current throws until another subclass is constructed.
         /// </summary>
         protected override void DisposeReference(bool disposing)
         {
             // All other resources should relinquish when they are removed from config table
-            _instance = null;
+            Interlocked.CompareExchange(ref _instance, null, this);
         }
 
         /// <summary>
