@@ -942,8 +942,10 @@ namespace PellaLor.Common.Data.SqlServer
         protected override void Dispose(bool disposing)
         {
             // dispose managed resources
+            if (_sqlDataReader == null)
+                return;
             base.Dispose(disposing); // disposes managed resources
-            // The null check makes a second Dispose call do nothing. After the field is cleared,
+            // The first null check makes a second Dispose call do nothing. After the field is cleared,
             // the implicit conversion to SqlDataReader returns null.
             if (_sqlDataReader != null)
             {
