@@ -362,7 +362,7 @@ namespace PellaLor.Common.Net.Http
 				{
 					string myS						= ERROR_PAGE
 						.Replace("{ERRORCODE}", ex.StatusCode.ToString(CultureInfo.InvariantCulture))
-						.Replace("{ERROR MESSAGE}", ex.Message);
+						.Replace("{ERROR MESSAGE}", System.Security.SecurityElement.Escape(ex.Message));
 					try
 					{
 						error						= HttpServer.OutputErrorMessage(ex, rVersion, myS);
