@@ -269,7 +269,7 @@ namespace PellaLor.Common.Net
             if (ipv6.AddressFamily == AddressFamily.InterNetworkV6)
             {
                 byte[] ipv4Bytes = new byte[4];
-                System.Buffer.BlockCopy(ipv6.GetAddressBytes(), 0, ipv4Bytes, 0, 4);
+                System.Buffer.BlockCopy(ipv6.GetAddressBytes(), 12, ipv4Bytes, 0, 4);
                 return new IPAddress(ipv4Bytes);
             }
             else
@@ -284,10 +284,12 @@ namespace PellaLor.Common.Net
             {
                 byte[] ipv4Bytes = ipv4.GetAddressBytes();
                 byte[] ipv6Bytes = new byte[16];
-                ipv6Bytes[0] = ipv4Bytes[0];
-                ipv6Bytes[1] = ipv4Bytes[1];
-                ipv6Bytes[2] = ipv4Bytes[2];
-                ipv6Bytes[3] = ipv4Bytes[3];
+                ipv6Bytes[10] = 0xff;
+                ipv6Bytes[11] = 0xff;
+                ipv6Bytes[12] = ipv4Bytes[0];
+                ipv6Bytes[13] = ipv4Bytes[1];
+                ipv6Bytes[14] = ipv4Bytes[2];
+                ipv6Bytes[15] = ipv4Bytes[3];
                 return new IPAddress(ipv6Bytes);
             }
             else
@@ -364,7 +366,7 @@ namespace PellaLor.Common.Net
         }
 
         [DllImport("Iphlpapi.dll", EntryPoint = "GetNetworkParams",
-            CallingConvention=CallingConvention.Cdecl,
+            CallingConvention=CallingConvention.StdCall,
             CharSet=CharSet.Ansi)]
         static extern int GetNetworkParams(IntPtr pFixedInfo, ref UInt32 pBufOutLen);
     }

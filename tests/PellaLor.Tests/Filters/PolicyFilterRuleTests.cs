@@ -95,6 +95,16 @@ namespace PellaLor.Tests.Filters
 		}
 
 		[Fact]
+		public void AnIPv4AddressEntryCatchesTheSenderOfADualStackListener()
+		{
+			// such a listener gives an IPv4 sender as ::ffff:a.b.c.d
+			IExIPAddressEntry entry = Assert.Single(ExIPAddressEntryParser.Parse("10.0.0.10"));
+
+			Assert.True(entry.CheckIPAddress(IPAddress.Parse("::ffff:10.0.0.10")));
+			Assert.False(entry.CheckIPAddress(IPAddress.Parse("::ffff:10.0.0.11")));
+		}
+
+		[Fact]
 		public void APhraseIsFoundOnlyAsAWholeWord()
 		{
 			using (ContentFilter filter = ContentFilterBlocking("cat"))
