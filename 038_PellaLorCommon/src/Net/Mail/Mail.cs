@@ -1145,16 +1145,16 @@ namespace PellaLor.Common.Net.Mail
             IASCIIStringBuffer ascii = null;
             try
             {
-                // An unmodified mail serializes its original raw bytes. AddReference balances the
+                // An unmodified mail with a raw buffer serializes its original raw bytes. AddReference balances the
                 // Dispose in the finally block, so the shared Eml buffer survives serialization.
-                if (!Modified)
+                if (!Modified && Eml != null)
                 {
                     ascii = Eml;
                     ascii.AddReference();
                 }
                 else
                 {
-                    // A modified mail is written out again. Math.Max guards against the
+                    // Otherwise the mail is written out again. Math.Max guards against the
                     // long.MinValue marker, as in GetMailBuffer.
                     ascii = new ASCIIStringBuffer(Convert.ToInt32(Math.Max(_length, 0)));
                     stream = ascii.GetStream();
