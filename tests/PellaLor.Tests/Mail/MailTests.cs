@@ -191,6 +191,19 @@ namespace PellaLor.Tests.Mail
 			}
 		}
 
+		[Fact]
+		public void APlainMailWithoutContentTypeIsConvertedToMultipartMixedAroundItsText()
+		{
+			byte[] eml = Encoding.ASCII.GetBytes("From: anna@example.org\r\nSubject: Hallo\r\n\r\nplain text\r\n");
+			using (PluginMail mail = new PluginMail(eml))
+			using (IPluginMail mixed = new MailFactory().ConvertToMultipartMixed(mail))
+			{
+				Assert.Equal(EntityTypeEnum.MultipartMixed, ((PluginMail)mixed).RootEntity.EntityType);
+				Assert.Equal("Hallo", mixed.Subject);
+				Assert.Equal("plain text\r\n", mixed.TextBody);
+			}
+		}
+
 		private static void WriteTnefAttribute(BinaryWriter writer, byte level, uint id, byte[] data)
 		{
 			writer.Write(level);

@@ -452,17 +452,20 @@ namespace PellaLor.Common.Net.Mail
                 // NOTE: Generate boundary using Guid. Setup MIME header.
                 string boundary = GenerateBoundary();
                 // Top-level headers move to the new root in their original order. Content-Type is
-                // replaced in place by multipart/mixed with the new boundary.
+                // replaced in place by multipart/mixed with the new boundary, or added last when the
+                // root has none.
                 // Content-Transfer-Encoding is dropped because it describes the old body, and the
                 // cloned body keeps its own copy through CloneEntityHelper. All other headers are
                 // cloned, so the input mail's header items are left as they were.
                 MailHeaderCollection mailHeaders = new MailHeaderCollection(rootEntity.Headers.Count);
+                bool contentTypeAdded = false;
                 foreach (MailHeaderItem item in rootEntity.Headers)
                 {
                     switch (item.MailHeaderType)
                     {
                         case MailHeaderTypeEnum.CONTENT_TYPE:
                             mailHeaders.Add(new MailHeaderItem("Content-Type", "multipart/mixed;\r\n    boundary=\"" + boundary + "\""));
+                            contentTypeAdded = true;
                             break;
                         case MailHeaderTypeEnum.CONTENT_TRANSFER_ENCODING:
                             break;
@@ -470,6 +473,11 @@ namespace PellaLor.Common.Net.Mail
                             mailHeaders.Add(item.Clone());
                             break;
                     }
+                }
+
+                if (!contentTypeAdded)
+                {
+                    mailHeaders.Add(new MailHeaderItem("Content-Type", "multipart/mixed;\r\n    boundary=\"" + boundary + "\""));
                 }
 
                 // NOTE: Create a multipart/mixed MIME based structure.
