@@ -133,7 +133,7 @@ namespace PellaLor.Enterprise.Web.Mail
             return mh;
         }
         /// <summary>
-        /// Compares against the raw Name, ignoring case under the current culture, so "reply-to"
+        /// Compares against the raw Name, ignoring case by ordinal comparison, so "reply-to"
         /// matches "Reply-To".
         /// </summary>
         public MailHeaderCollection GetMailHeaderByType(string headerName)
@@ -143,7 +143,7 @@ namespace PellaLor.Enterprise.Web.Mail
             for (int i = 0, size = Count; i != size; i++)
             {
                 MailHeader tmp = (MailHeader)this[i];
-                if (String.Compare(tmp.Name, headerName, true, System.Globalization.CultureInfo.CurrentCulture) == 0)
+                if (String.Compare(tmp.Name, headerName, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     mh.Add(tmp);
                 }

@@ -9,7 +9,6 @@ using PellaLor.Common.Datatypes;
 using PellaLor.Common.Net.Mail.Mime;
 
 using FP = System.Text.Encoding;
-using GC = System.Globalization.CultureInfo;
 #endregion
 
 namespace PellaLor.Common.Net.Mail
@@ -95,10 +94,10 @@ namespace PellaLor.Common.Net.Mail
             {
                 MailHeaderItem item = this[index];
 
-                // Names match case-insensitively under the current culture, so the outcome can
-                // vary with the thread's culture. matchFunc runs only for items whose name
+                // Names match case-insensitively by ordinal comparison, independent of the
+                // thread's culture. matchFunc runs only for items whose name
                 // matches, in list order, and the search stops at the first true.
-                if (String.Compare(item.Name, headerName, true, GC.CurrentCulture) == 0
+                if (String.Compare(item.Name, headerName, StringComparison.OrdinalIgnoreCase) == 0
                     && matchFunc(item))
                 {
                     return true;
@@ -163,8 +162,8 @@ namespace PellaLor.Common.Net.Mail
             {
                 MailHeaderItem header = this[index];
 
-                // Uses the same culture-dependent, case-insensitive name match as FindHeader.
-                if (String.Compare(header.Name, headerName, true, GC.CurrentCulture) == 0)
+                // Uses the same ordinal, case-insensitive name match as FindHeader.
+                if (String.Compare(header.Name, headerName, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     return true;
                 }
@@ -208,7 +207,7 @@ namespace PellaLor.Common.Net.Mail
         /// <returns>The headers of that name; empty if there is none.</returns>
         public System.Collections.ObjectModel.ReadOnlyCollection<MailHeaderItem> GetMailHeaderByName(string headerName)
         {
-            return this.FindAll(item => String.Compare(item.Name, headerName, true, GC.CurrentCulture) == 0).AsReadOnly();
+            return this.FindAll(item => String.Compare(item.Name, headerName, StringComparison.OrdinalIgnoreCase) == 0).AsReadOnly();
         }
 
         /// <summary>
