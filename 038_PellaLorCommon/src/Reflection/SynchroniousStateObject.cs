@@ -25,7 +25,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
 
@@ -42,7 +42,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
 
@@ -59,7 +59,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
 
@@ -76,7 +76,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
     }

@@ -39,6 +39,19 @@ namespace PellaLor.Common.Reflection
                 _done = null;
             }
         }
+
+        /// <summary>
+        /// Signals the waiter. A callback that ends after the waiter gave up and disposed this
+        /// object finds the event closed or cleared, and does nothing.
+        /// </summary>
+        protected void SetDone()
+        {
+            var done = _done;
+            if (done != null)
+            {
+                try { done.Set(); } catch (ObjectDisposedException) { }
+            }
+        }
     }
 
     /// <summary>
@@ -93,7 +106,7 @@ namespace PellaLor.Common.Reflection
             {
                 // Set runs in finally so the waiter wakes on success and failure alike. Without
                 // it, a failing work would be reported as unresponsive after the full wait.
-                _done.Set();
+                SetDone();
             }
         }
 
@@ -110,7 +123,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
 
@@ -127,7 +140,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
 
@@ -144,7 +157,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
 
@@ -161,7 +174,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
 
@@ -178,7 +191,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
 
@@ -195,7 +208,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
 
@@ -212,7 +225,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
     }
@@ -270,7 +283,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
 
@@ -287,7 +300,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
 
@@ -304,7 +317,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
 
@@ -321,7 +334,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
 
@@ -338,7 +351,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
 
@@ -355,7 +368,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
 
@@ -372,7 +385,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
 
@@ -389,7 +402,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
     }
@@ -493,7 +506,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
 
@@ -510,7 +523,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
 
@@ -527,7 +540,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
 
@@ -544,7 +557,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
     }
@@ -604,7 +617,7 @@ namespace PellaLor.Common.Reflection
             }
             finally
             {
-                _done.Set();
+                SetDone();
             }
         }
     }

@@ -2,10 +2,12 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Remoting;
+using System.Threading;
 using PellaLor.Common;
 using PellaLor.Common.IO.Compression;
 using PellaLor.Common.Platform.IPC.Client;
 using PellaLor.Common.Platform.IPC.Server;
+using PellaLor.Common.Reflection;
 using PellaLor.Common.Web.Administration.Client;
 using Xunit;
 
@@ -15,6 +17,7 @@ namespace PellaLor.Tests.IPC
 	public interface IEchoInteraction : IIPCClientInteractionObject
 	{
 		string Echo(string text);
+		string SlowEcho(string text);
 	}
 
 	/// <summary>A service's server object, published by the product's engine on a free port.</summary>
@@ -37,6 +40,12 @@ namespace PellaLor.Tests.IPC
 		{
 			return "echo: " + text;
 		}
+
+		public string SlowEcho(string text)
+		{
+			Thread.Sleep(1000);
+			return Echo(text);
+		}
 	}
 
 	/// <summary>The client's wrapper of the proxy, as the administration clients have.</summary>
@@ -45,6 +54,12 @@ namespace PellaLor.Tests.IPC
 		public string Echo(string text)
 		{
 			return IPCClientInteractionRemoteObject.Echo(text);
+		}
+
+		/// <summary>Waits a fifth of the server's time for the answer.</summary>
+		public string SlowEcho(string text)
+		{
+			return (string)RemoteInvoke((Func<string, string>)IPCClientInteractionRemoteObject.SlowEcho, new object[] { text }, 200);
 		}
 	}
 
@@ -104,6 +119,28 @@ namespace PellaLor.Tests.IPC
 				try
 				{
 					Assert.Equal("echo: " + message, Connect(port, compressionType).Echo(message));
+				}
+				finally
+				{
+					Release();
+				}
+			}
+		}
+
+		[Fact]
+		public void ACallThatOutlastsItsWaitFailsAndItsLateAnswerLeavesTheClientWorking()
+		{
+			int port = TestEnvironment.FreePort();
+			using (EchoServer server = new EchoServer(port))
+			{
+				server.Start();
+				try
+				{
+					IEchoInteraction client = Connect(port, CompressionTypeEnum.LZ4);
+					Assert.Throws<PellaLorUnresponsiveException>(() => client.SlowEcho("1"));
+					// the answer comes after the caller has stopped waiting
+					Thread.Sleep(1500);
+					Assert.Equal("echo: 2", client.Echo("2"));
 				}
 				finally
 				{

@@ -80,7 +80,11 @@ namespace PellaLor.Common.Reflection
             {
                 // The event is set in finally, so the waiter is released whether the call returned
                 // or threw.
-                _done.Set();
+                var done = _done;
+                if (done != null)
+                {
+                    try { done.Set(); } catch (ObjectDisposedException) { }
+                }
             }
         }
     }
