@@ -247,8 +247,8 @@ namespace PellaLor.Common.Security
             string[] pk
             )
         {
-            byte[] exponent = Encoding.UTF8.GetBytes(pk[0]);
-            byte[] modulus = Encoding.UTF8.GetBytes(pk[1]);
+            byte[] exponent = Conversion.ConvertHexToBytes(pk[0]);
+            byte[] modulus = Conversion.ConvertHexToBytes(pk[1]);
             return AsymmetricEncryptString(data, exponent, modulus);
         }
 
