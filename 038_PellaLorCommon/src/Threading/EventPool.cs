@@ -269,10 +269,11 @@ namespace PellaLor.Common.Threading
                 if (eventTagToDelegateMap.Contains(tag))
                 {
                     Delegate del = (Delegate)eventTagToDelegateMap[tag];
-                    // Rebuilt the same way as in Subscribe, so the two delegates compare equal.
+                    // Instance handlers are rebuilt the same way as in Subscribe, and static ones
+                    // are used as passed, so the two delegates compare equal.
                     // Removing the last handler leaves null in the map and the tag stays
                     // published.
-                    Delegate remove = Delegate.CreateDelegate(eventHandler.GetType(), eventHandler.Target, eventHandler.Method.Name);
+                    Delegate remove = eventHandler.Target == null ? (Delegate)eventHandler : Delegate.CreateDelegate(eventHandler.GetType(), eventHandler.Target, eventHandler.Method.Name);
                     eventTagToDelegateMap[tag] = Delegate.Remove(del, remove);
                 }
             }
