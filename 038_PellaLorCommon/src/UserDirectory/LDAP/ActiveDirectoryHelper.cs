@@ -452,15 +452,15 @@ namespace PellaLor.Common.UserDirectory.LDAP
         /// The formatting string to use for each pair is "\xy", where xy represents the ASCII hexadecimal 
         /// representation of the two-digit hex-decimal. Hence, the \ must be escaped as \5c. For example, 
         /// 00111001-1010-1101-1001-00000111010011 would be represented as "\39\10\DA\92\07\4E". 
-        /// Also note that AD doesn't seem to care about the ordering of the bytes, which is why I say 
-        /// you cannot use a straight byte-for-byte representation of the Guid.
+        /// Also note that the bytes are taken in the order given by Guid.ToByteArray(), which is the
+        /// binary order in which AD stores the objectGUID.
         /// </summary>
         /// <param name="guid"></param>
         /// <returns></returns>
 
         public static string ConvertGuidToSearchableGuid(Guid guid)
         {
-            string guidAsString = guid.ToString();
+            string guidAsString = BitConverter.ToString(guid.ToByteArray()).Replace("-", string.Empty);
             StringBuilder sb = new StringBuilder(guidAsString.Length * 2);
 
             for (int i = 0, l = guidAsString.Length; i != l; i += 2)
@@ -766,7 +766,7 @@ namespace PellaLor.Common.UserDirectory.LDAP
             ActiveDirectoryGroupObject ret = null;
             try
             {
-                SearchResult result = SearchSingleObject(contextInfo, string.Format(LDAPQUERY_SEARCH_GROUP, groupName));
+                SearchResult result = SearchSingleObject(contextInfo, string.Format(LDAPQUERY_SEARCH_GROUP, EscapeLDAPAttribute(groupName)));
 
                 if (result != null)
                 {
@@ -791,11 +791,11 @@ namespace PellaLor.Common.UserDirectory.LDAP
 
                 if (status != UserAccountErrorEnum.Success)
                 {
-                    SearchResult searchResultUser = SearchSingleObject(contextInfo, string.Format(LDAPQUERY_SEARCH_USER, logonName, contextInfo.LocalDomain));
+                    SearchResult searchResultUser = SearchSingleObject(contextInfo, string.Format(LDAPQUERY_SEARCH_USER, EscapeLDAPAttribute(logonName), contextInfo.LocalDomain));
 
                     if (searchResultUser != null)
                     {
-                        SearchResult searchResultGroup = SearchSingleObject(contextInfo, string.Format(LDAPQUERY_SEARCH_GROUP, groupName));
+                        SearchResult searchResultGroup = SearchSingleObject(contextInfo, string.Format(LDAPQUERY_SEARCH_GROUP, EscapeLDAPAttribute(groupName)));
 
                         if (searchResultGroup != null)
                         {
