@@ -356,10 +356,10 @@ namespace PellaLor.Common.UserDirectory
                 }
                 else
                 {
-                    // An unknown ID goes through Add, which assigns a new Guid. The caller's ID is
-                    // not kept, and a create event fires in addition to the update event from
-                    // Update.
-                    this.Add(current);
+                    // An unknown ID is inserted with the caller's ID kept, and no create event
+                    // fires.
+                    (current as Usergroup).OnUpdate += new Usergroup.OnUsergroupUpdated(OnUpdateUsergroupData);
+                    this.CreateUsergroup(current, distribute);
                 }
             }
         }
