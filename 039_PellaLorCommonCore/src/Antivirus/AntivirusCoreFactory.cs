@@ -69,8 +69,10 @@ namespace PellaLor.Common.Core.Antivirus
                 switch (Configuration.AntivirusEngineForceOutOfProcess)
                 {
                     case Configuration.AntivirusEngineOutOfProcessEnum.Enabled:
-                    case Configuration.AntivirusEngineOutOfProcessEnum.EnabledOnWin9x:
                         return true;
+
+                    case Configuration.AntivirusEngineOutOfProcessEnum.EnabledOnWin9x:
+                        return Environment.OSVersion.Platform == PlatformID.Win32Windows;
 
                     case Configuration.AntivirusEngineOutOfProcessEnum.Disabled:
                         return false;
