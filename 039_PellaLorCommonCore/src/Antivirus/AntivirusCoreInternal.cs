@@ -463,7 +463,15 @@ namespace PellaLor.Common.Core.Antivirus
                     IntPtr ptrUpdateSettings = Marshal.AllocHGlobal(Marshal.SizeOf(update_Settings));
                     Marshal.StructureToPtr(update_Settings, ptrUpdateSettings, false);
                 
-                    error = AVDE_update(_engineHandle, ptrUpdateSettings);
+                    try
+                    {
+                        error = AVDE_update(_engineHandle, ptrUpdateSettings);
+                    }
+                    finally
+                    {
+                        Marshal.DestroyStructure(ptrUpdateSettings, typeof(AVE_Update_Settings_t));
+                        Marshal.FreeHGlobal(ptrUpdateSettings);
+                    }
                     if (error == AntivirusCore.AVE_Engine_error_t.AVE_success)
                     {
                         // Get and store the version and definition of the applied definitions
@@ -475,7 +483,9 @@ namespace PellaLor.Common.Core.Antivirus
                         {
                             if ((newEngineVersion != oldEngineVersion) || (newDefinitionVersion != oldDefinitionVersion) || (newEngineDefinitionDate != oldEngineDefinitionDate))
                             {
-                                SetAntivirusDefinitionDate(DateTime.Now);
+                                newDefinitionDate = DateTime.Now;
+                                SetAntivirusDefinitionDate(newDefinitionDate);
+                                _definitionDate = newDefinitionDate;
                                 _logger.LogActivity(ActivityTypeEnum.Unspecified, 
                                                     ActivityStatusEnum.Success, 
                                                     "New malware definitions applied: engineVersion=" + newEngineVersion + " ; definitionVersion=" + newDefinitionVersion);
