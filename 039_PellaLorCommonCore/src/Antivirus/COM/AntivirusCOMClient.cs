@@ -119,9 +119,9 @@ namespace PellaLor.Common.Core.Antivirus.COM {
                 if (_comObj != null) {
                     try {
                         result = _comObj.GetScanHandle(detectSpyware, detectViruses, (byte)scanType, (byte)heuristicLevel, out mScanHandler);
-                        // When the call fails, the handle carries long.MinValue rather than
-                        // whatever value the server wrote.
-                        scannerHandle = new IntPtr(result ? mScanHandler : long.MinValue);
+                        // When the call fails, the handle is zero rather than whatever value the
+                        // server wrote.
+                        scannerHandle = result ? new IntPtr(mScanHandler) : IntPtr.Zero;
 
                         // Any successful round trip clears the error streak, even when the server
                         // itself returns false.
@@ -221,12 +221,16 @@ namespace PellaLor.Common.Core.Antivirus.COM {
         public bool Scan(byte[] buffer, uint length, IntPtr scannerHandle, out string infectionInfo) {
             var result = false;
             infectionInfo = null;
-            if (_comObj != null) {
+            var comObj = _comObj;
+            if (comObj != null) {
                 try {
                     // The length is passed through as given and is not checked against
                     // buffer.Length.
-                    result = _comObj.Scan(buffer, length, scannerHandle.ToInt64(), out infectionInfo);
+                    result = comObj.Scan(buffer, length, scannerHandle.ToInt64(), out infectionInfo);
                     _successiveErrorCount = 0;
+                } catch (InvalidComObjectException icoe) {
+                    // The object was released by a concurrent rebuild or dispose.
+                    _logger.LogException(icoe, ExceptionLevelEnum.Critical);
                 } catch (InvalidCastException ice) {
                     _logger.LogException(ice, ExceptionLevelEnum.Critical);
                     this.HandleMissingCOMServer();
