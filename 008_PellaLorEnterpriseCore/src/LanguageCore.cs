@@ -85,6 +85,8 @@ namespace PellaLor.Enterprise.Core
 		{
 			get
 			{
+				lock(typeof(AntivirusCore))
+				{
 				// Initialize
 				try
 				{
@@ -110,6 +112,7 @@ namespace PellaLor.Enterprise.Core
 
 				// Return instance
 				return _instance;
+				}	// lock
 			}	// get
 		}	// Current
 

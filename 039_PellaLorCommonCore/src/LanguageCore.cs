@@ -63,6 +63,7 @@ namespace PellaLor.Common.Core
 		/// </summary>
 		public static LanguageCore Current {
 			get {
+				lock (SyncObject) {
 				try {
 					if (null == _instance) {
 						_instance = new LanguageCore();
@@ -83,6 +84,7 @@ namespace PellaLor.Common.Core
 				}
 
 				return _instance;
+				}
 			}
 		}
 		#endregion

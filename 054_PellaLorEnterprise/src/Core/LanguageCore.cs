@@ -62,6 +62,8 @@ namespace PellaLor.Enterprise.Core
 		{
 			get
 			{
+				lock (typeof(AntivirusCore))
+				{
 				try
 				{
 					if (_instance == null)
@@ -82,6 +84,7 @@ namespace PellaLor.Enterprise.Core
 				}
 
 				return _instance;
+				}
 			}
 		}
 		#endregion Properties
