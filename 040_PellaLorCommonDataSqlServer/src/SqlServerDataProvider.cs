@@ -403,10 +403,13 @@ namespace PellaLor.Common.Data.SqlServer
                     cmd.Transaction = trans;
 
                     Dictionary<String, Int64> remoteUpdateKeys = new Dictionary<String, Int64>();
-                    // One row is returned per updateKey, carrying the highest counter. Rows whose
-                    // machine name equals the local cluster name are ignored, so only changes
-                    // announced by other machines are reported.
-                    cmd.CommandText = "SELECT MAX(updateNumber), clusterMachineName, updateKey FROM ClusterUpdateKeys GROUP BY updateKey;";
+                    // One row is returned per updateKey whose highest counter from other machines
+                    // exceeds this machine's counter, so only changes announced by other machines
+                    // are reported.
+                    SqlServerParameter nameParam = new SqlServerParameter("@clusterMachineName", System.Data.SqlDbType.NVarChar, 128, cmd.SqlServerType);
+                    nameParam.Value = _clusterName;
+                    cmd.Parameters.Add(nameParam);
+                    cmd.CommandText = String.Format("SELECT MAX(k.updateNumber), MAX(k.clusterMachineName), k.updateKey FROM {0}ClusterUpdateKeys k WHERE k.clusterMachineName<>@clusterMachineName GROUP BY k.updateKey HAVING MAX(k.updateNumber) > COALESCE((SELECT MAX(l.updateNumber) FROM {0}ClusterUpdateKeys l WHERE l.updateKey=k.updateKey AND l.clusterMachineName=@clusterMachineName), -1);", TablePrefix);
                     using (SqlServerDataReader reader = cmd.ExecuteReader() as SqlServerDataReader)
                     {
                         while (reader.Read())
@@ -423,6 +426,8 @@ namespace PellaLor.Common.Data.SqlServer
                             }
                         }
                     }
+
+                    cmd.Parameters.Clear();
 
                     if (remoteUpdateKeys.Count > 0)
                     {
@@ -442,12 +447,12 @@ namespace PellaLor.Common.Data.SqlServer
                             // The remote counter is copied into this machine's row, updating it or
                             // inserting it if none exists. This records locally that the change
                             // has been seen.
-                            cmd.CommandText = "UPDATE ClusterUpdateKeys SET updateNumber=@updateNumber WHERE updateKey=@updateKey AND clusterMachineName=@clusterMachineName;";
+                            cmd.CommandText = String.Format("UPDATE {0}ClusterUpdateKeys SET updateNumber=@updateNumber WHERE updateKey=@updateKey AND clusterMachineName=@clusterMachineName;", TablePrefix);
                             keyParam.Value = keyNumberPair.Key;
                             numberParam.Value = keyNumberPair.Value;
                             if (cmd.ExecuteNonQuery() == 0)
                             {
-                                cmd.CommandText = "INSERT INTO ClusterUpdateKeys (updateKey, clusterMachineName, updateNumber) VALUES (@updateKey, @clusterMachineName, @updateNumber);";
+                                cmd.CommandText = String.Format("INSERT INTO {0}ClusterUpdateKeys (updateKey, clusterMachineName, updateNumber) VALUES (@updateKey, @clusterMachineName, @updateNumber);", TablePrefix);
                                 cmd.ExecuteNonQuery();
                             }
 
@@ -594,7 +599,11 @@ namespace PellaLor.Common.Data.SqlServer
                 // The new number is written only to this machine's row for the key. Other
                 // machines' rows keep their counters.
                 cmd.CommandText = String.Format("UPDATE {0}ClusterUpdateKeys SET updateNumber=@updateNumber WHERE updateKey=@updateKey AND clusterMachineName=@clusterMachineName;", TablePrefix);
-                cmd.ExecuteNonQuery();
+                if (cmd.ExecuteNonQuery() == 0)
+                {
+                    cmd.CommandText = String.Format("INSERT INTO {0}ClusterUpdateKeys (updateKey, clusterMachineName, updateNumber) VALUES (@updateKey, @clusterMachineName, @updateNumber);", TablePrefix);
+                    cmd.ExecuteNonQuery();
+                }
             }
         }
 
