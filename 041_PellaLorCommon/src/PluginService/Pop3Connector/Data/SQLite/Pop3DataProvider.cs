@@ -284,7 +284,7 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Data.SQLite {
         /// <summary>
         /// Replaces the whole Users table with the given list in one transaction. After the insert,
         /// message IDs belonging to accounts no longer in the list are deleted. On any error
-        /// nothing is committed and no exception reaches the caller.
+        /// nothing is committed and the exception is passed on to the caller.
         /// </summary>
         public void SetUserList(SqlitePopData.UserList list) {
 
@@ -399,6 +399,7 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Data.SQLite {
                     }
                 }
                 catch (Exception) {
+                    throw;
                 }
             }
             finally {
@@ -487,8 +488,8 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Data.SQLite {
         }
 
         /// <summary>
-        /// Returns the downloaded message IDs of one account. On any error the list is returned
-        /// empty or partly filled.
+        /// Returns the downloaded message IDs of one account. On any error the exception is passed
+        /// on to the caller.
         /// </summary>
         public SqlitePopData.UIDLList GetUIDLList(Guid uniqueUserId) {
 
@@ -541,6 +542,7 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Data.SQLite {
                     }
                 }
                 catch (Exception) {
+                    throw;
                 }
             }
             finally {
