@@ -248,8 +248,17 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Service
 
 		private void PopMails(bool forceRetrieval)
 		{
-			// Extract fresh userlist
-			UserList userList = DataManager.Current.GetUserList();
+			// Extract fresh userlist; a failed read skips this pass and the loop goes on
+			UserList userList;
+			try
+			{
+				userList = DataManager.Current.GetUserList();
+			}
+			catch (Exception ex)
+			{
+				this.PluginHost.PublishToErrorLog(this, ex);
+				return;
+			}
 
 			// Iterate users
 			for (int i=0, count=userList.User.Rows.Count; i!=count; i++)

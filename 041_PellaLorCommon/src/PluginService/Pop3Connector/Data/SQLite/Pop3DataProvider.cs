@@ -201,9 +201,9 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Data.SQLite {
         }
 
         /// <summary>
-        /// Reads every account. Any error is swallowed, so a failed read returns an empty or partly
-        /// filled list instead of throwing. Ports are read as unsigned and deleteMessagesDays as
-        /// signed, so stored values must fit those ranges.
+        /// Reads every account. On any error the exception is passed on to the caller. Ports are
+        /// read as unsigned and deleteMessagesDays as signed, so stored values must fit those
+        /// ranges.
         /// </summary>
         public SqlitePopData.UserList GetUserList() {
 
@@ -229,8 +229,7 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Data.SQLite {
                 // create connection
                 connection = base.CreateConnection();
 
-                // Errors are caught inside the locked section, so the lock is released and the
-                // list is returned whatever happens.
+                // Errors are passed on to the caller; the finally below releases the lock.
                 try {
                     // create command
                     using (IDbCommand command = connection.CreateCommand()) {
@@ -261,6 +260,7 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Data.SQLite {
                     }
                 }
                 catch (Exception) {
+                    throw;
                 }
             }
             finally {
@@ -476,6 +476,7 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Data.SQLite {
                     }
                 }
                 catch (Exception) {
+                    throw;
                 }
             }
             finally {

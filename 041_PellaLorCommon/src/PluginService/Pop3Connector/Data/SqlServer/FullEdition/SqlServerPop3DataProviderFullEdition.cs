@@ -153,8 +153,7 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Data.SqlServer.FullEdition
 
             // open connection
             using (SqlServerConnection connection = base.CreateConnection()) {
-                // Any error is logged when logging is enabled and then swallowed, so callers may
-                // get an empty or partly filled list.
+                // Any error is logged when logging is enabled and then passed on to the caller.
                 try {
                     // delegate responsibility
                     this._dataProviderStub.GetUserList(ref list, connection);
@@ -163,6 +162,7 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Data.SqlServer.FullEdition
                     // log
                     if (ExceptionLog.Enabled)
                         ExceptionLog.Publish(exception, ExceptionLevelEnum.Error);
+                    throw;
                 }
                 finally {
                     // close connection
@@ -204,6 +204,7 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Data.SqlServer.FullEdition
                     // log
                     if (ExceptionLog.Enabled)
                         ExceptionLog.Publish(exception, ExceptionLevelEnum.Error);
+                    throw;
                 }
                 finally {
                     // close connection
@@ -239,6 +240,7 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Data.SqlServer.FullEdition
 
                     if (ExceptionLog.Enabled)
                         ExceptionLog.Publish(exception, ExceptionLevelEnum.Error, nvc);
+                    throw;
                 }
                 finally {
                     // close connection
@@ -272,6 +274,7 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Data.SqlServer.FullEdition
 
                     if (ExceptionLog.Enabled)
                         ExceptionLog.Publish(exception, ExceptionLevelEnum.Error, nvc);
+                    throw;
                 }
                 finally {
                     // close connection
