@@ -322,6 +322,13 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Datatypes
 				// Clears the caller's reference, since the parameter is passed by ref.
 				user = null;
 			}
+			else
+			{
+				lock (_currentlyProcessing)
+				{
+					_currentlyProcessing.Remove(user.uniqueID);
+				}
+			}
 		}
 		#endregion ProcessQueueObject() implementation
 
