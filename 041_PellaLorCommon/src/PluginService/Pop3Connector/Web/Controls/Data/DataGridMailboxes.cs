@@ -64,7 +64,7 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Web.Controls.Data
 
             /// <summary>
             /// Renders "server:port" from the row, e.g. server "mail.local" and port 110 give
-            /// "mail.local:110". The text is not HTML-encoded.
+            /// "mail.local:110". The text is HTML-encoded.
             /// </summary>
             private static void OnDataBinding(object sender, EventArgs e)
             {
@@ -72,7 +72,7 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Web.Controls.Data
                 DataGridItem container = (DataGridItem)lbl.NamingContainer;
                 DataRowView dr = container.DataItem as DataRowView;
 
-                lbl.Text = Convert.ToString(dr["server"]) + ":" + Convert.ToString(dr["port"]);
+                lbl.Text = Functions.HtmlEncode(Convert.ToString(dr["server"]) + ":" + Convert.ToString(dr["port"]));
             }
         } // CTemplaceServerAndPort
 
