@@ -259,8 +259,8 @@ namespace PellaLor.Common.PluginService.Pop3Connector.Web.Controls
       _plcConfigureMailbox.SetControlAdministrationStatus(administrationAllowed);
       //Hides Advanced tab. MailboxAdmin not allowed to make changes in Advanced tab
       _tabCtrl.TabVisibleState(Pop3ConnectorAdministration.TabID_Advanced,
-                               SecurityType == Common.Plugin.v1.UserDirectory.SecurityTypeEnum.MailAdmin&&
-                               UsergroupID!=Common.Plugin.v1.UserDirectory.PluginUsergroupConstants.GLOBAL_USERGROUPID);
+                               !(SecurityType == Common.Plugin.v1.UserDirectory.SecurityTypeEnum.MailAdmin&&
+                               UsergroupID!=Common.Plugin.v1.UserDirectory.PluginUsergroupConstants.GLOBAL_USERGROUPID));
     }
 
     /// <summary>
