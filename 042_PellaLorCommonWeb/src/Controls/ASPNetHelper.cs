@@ -320,7 +320,7 @@ namespace PellaLor.Common.Web.Controls
             // sorts just before focus scripts registered at Int32.MaxValue.
             if (!ASPNetHelper.IsClientScriptBlockRegistered(ctrl.Page, "SFTabIndexInitialize"))
             {
-                RegisterClientScriptBlock(ctrl.Page, "SFTabIndexInitialize", "jQuery(document).ready(function(){" + "SfCJS.InitializeTabIndex();" + "});", Int32.MaxValue - 1);
+                RegisterClientScriptBlock(ctrl.Page, "SFTabIndexInitialize", JS_SCRIPT_BEGIN + "jQuery(document).ready(function(){" + "SfCJS.InitializeTabIndex();" + "});" + JS_SCRIPT_END, Int32.MaxValue - 1);
             }
 
             // For an ExSecureTextBox the inner text box is targeted, because that is the element
@@ -330,7 +330,7 @@ namespace PellaLor.Common.Web.Controls
             if (!ASPNetHelper.IsClientScriptBlockRegistered(ctrl.Page, setTabScriptName))
             {
                 // This control succeeds the corresponding HTML from the XmlControlCreator. This will work even if control is in a table.
-                ASPNetHelper.RegisterClientScriptBlock(ctrl.Page, setTabScriptName, "jQuery(document).ready(function(){" + "SfCJS.SetTabIndex('" + singleTagWithID + "'," + index + ");" + "});");
+                ASPNetHelper.RegisterClientScriptBlock(ctrl.Page, setTabScriptName, JS_SCRIPT_BEGIN + "jQuery(document).ready(function(){" + "SfCJS.SetTabIndex('" + singleTagWithID + "'," + index + ");" + "});" + JS_SCRIPT_END);
             }
         }
 
