@@ -253,13 +253,13 @@ namespace PellaLor.Common.Web.Controls
 					"\nfunction CodeDispatchPump()" +
 						"{" +
 						"var i, obj, n;" +
-						"for( i=0; i<_dispatchArray.length; ++i )" +
+						"for( i=0; _dispatchArray.length>0; ++i )" +
 						"{" +
 						"obj = _dispatchArray.shift();" +
 						"if( obj.Timeout!=0 )" +
 						"{" +
 						"setTimeout(obj.Code+';CodeDispatchPump();', obj.Timeout);" +
-						"for( n=i+1; n<_dispatchArray.length; ++n)" +
+						"for( n=0; n<_dispatchArray.length; ++n)" +
 						"{" +
 						"if( _dispatchArray[n].Timeout-obj.Timeout<0 ) _dispatchArray[n].Timeout=0; else _dispatchArray[n].Timeout-=obj.Timeout;" +
 						"}" +
