@@ -393,6 +393,7 @@ namespace PellaLor.Common.Web.Controls
         /// </summary>
         public void PerformSearch()
         {
+            EnsureChildControls();
             // An empty search box raises no search and no SearchComplete event.
             if (!_txtSearchFor.IsEmpty)
             {
