@@ -98,6 +98,23 @@ namespace PellaLor.Tests.Web
 		}
 	}
 
+	/// <summary>A request of a browser that sends back the cookie the site set.</summary>
+	public sealed class CookieWorkerRequest : SimpleWorkerRequest
+	{
+		private readonly string _cookie;
+
+		public CookieWorkerRequest(string page, HttpCookie cookie)
+			: base("/", Path.GetTempPath(), page, string.Empty, new StringWriter())
+		{
+			_cookie = cookie.Name + "=" + cookie.Value;
+		}
+
+		public override string GetKnownRequestHeader(int index)
+		{
+			return index == HeaderCookie ? _cookie : base.GetKnownRequestHeader(index);
+		}
+	}
+
 	/// <summary>A site's web-method manager: the framework's own handlers and the site's settings handler.</summary>
 	public sealed class TestWebMethodManager : WebMethodManager<TestRequestHandlerContext, IAdminInteraction>
 	{
@@ -196,6 +213,20 @@ namespace PellaLor.Tests.Web
 			Assert.Equal(HttpErrorCodeEnum.OK, Handle(handler, etag, HttpStrategy.ConvertDateTimeToWebClientDateTime(DateTime.UtcNow.AddHours(-2))));
 			Assert.Equal(HttpErrorCodeEnum.OK, Handle(handler, null, null));
 			Assert.Equal(3, handler.Built);
+		}
+
+		[Fact]
+		public void TheAddressAskedForBeforeTheLoginIsReadBackFromTheBrowsersCookie()
+		{
+			// the console keeps the address a browser asked for without a login, for after it
+			const string address = "/reports?period=2024-01-01~2024-01-31";
+			HttpContext first = new HttpContext(new SimpleWorkerRequest("/", Path.GetTempPath(), "reports", string.Empty, new StringWriter()));
+			new ClientCookieDataManager(first).WriteString("LoginRedirectUrl", address, false);
+			HttpCookie cookie = first.Response.Cookies[ClientCookieDataManager.CLIENT_DATA_COOKIE_NAME];
+			Assert.Contains("+", cookie.Value);
+
+			HttpContext next = new HttpContext(new CookieWorkerRequest("login", cookie));
+			Assert.Equal(address, new ClientCookieDataManager(next).GetString("LoginRedirectUrl"));
 		}
 
 		private static HttpErrorCodeEnum Handle(StyleSheetRequestHandler handler, string ifNoneMatch, string ifModifiedSince)

@@ -541,7 +541,7 @@ namespace PellaLor.Common.Web.Controls.ClientCookieData {
 				if (!String.IsNullOrEmpty(value)) {
 					// Reverses WriteCookie: URL-decode, then Base64, then ASCII, then JSON.
 					// Malformed values throw instead of giving an empty map.
-					value = Encoding.ASCII.GetString(Convert.FromBase64String(HttpUtility.UrlDecode(value)));
+					value = Encoding.ASCII.GetString(Convert.FromBase64String(HttpUtility.UrlDecode(value).Replace(' ', '+')));
 					return JSONSerializerConfiguration.Deserialize<Dictionary<String, String>>(value, true);
 				}
 			}
