@@ -194,7 +194,7 @@ namespace PellaLor.Common.Web.Controls.Data
         {
             // The array is changed in place first and then assigned back through ColumnStates so
             // that the new state is also written to ViewState.
-            _columnStates[idx] = state;
+            ColumnStates[idx] = state;
             ColumnStates = _columnStates;
             if (_columnsCreated)
             {
