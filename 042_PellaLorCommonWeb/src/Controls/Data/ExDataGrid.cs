@@ -171,7 +171,7 @@ namespace PellaLor.Common.Web.Controls.Data {
         public void SetColumnState(int idx, ColumnState state) {
             // Writes into the current array and then stores it again so the change reaches
             // ViewState.
-            _columnStates[idx] = state;
+            ColumnStates[idx] = state;
             ColumnStates = _columnStates;
 
             if (_columnsCreated) {
