@@ -199,17 +199,17 @@ namespace PellaLor.Common.Web.Controls
 				// change upload button to fileupload helper
 				_btnUpload.OnClickScript = "javascript:return false;";
 
-				if (!ASPNetHelper.IsStartupScriptRegistered(Page, "RESOURCEUPLOADJS"))
+				if (!ASPNetHelper.IsStartupScriptRegistered(Page, "RESOURCEUPLOADJS" + ClientID))
 				{
 					ASPNetHelper.RegisterStartupScript(
 						Page,
-						"RESOURCEUPLOADJS",
+						"RESOURCEUPLOADJS" + ClientID,
 						"<script type=\"text/javascript\">\n" +
 						"<!--\n" +
-						"var uploadFinishedCallback=\"" + PostBackEventReference + "\";" +
-						"var filesAdded=false;" +
 						"jQuery(document).ready(function(){" +
 						"'use strict';" +
+						"var uploadFinishedCallback=\"" + PostBackEventReference + "\";" +
+						"var filesAdded=false;var fileData=null;" +
 						"var btnUpload=jQuery('#" + _btnUpload.ClientID + "').parent().hide();" +
 						"var inputFile=jQuery('#" + ClientID + "');" +
 						"inputFile.fileupload({" +
@@ -226,7 +226,7 @@ namespace PellaLor.Common.Web.Controls
 						"jQuery.each(data.files, function(index, file){" +
 						"jQuery('#" + ClientID + "FileName').val(file.name);" +
 						"});" +
-						"if (!filesAdded){filesAdded=true;btnUpload.show().on('click',function(){data.submit();});}" +
+						"fileData=data;if (!filesAdded){filesAdded=true;btnUpload.show().on('click',function(){fileData.submit();});}" +
 						"})" +
 						".on('fileuploaddone', function(e,data){eval(uploadFinishedCallback);})" +
 						".on('fileuploadfail', function(e,data){eval(uploadFinishedCallback);})" +
