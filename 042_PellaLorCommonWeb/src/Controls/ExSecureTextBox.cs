@@ -99,8 +99,8 @@ namespace PellaLor.Common.Web.Controls
     {
       get
       {
-        // This reads the hidden field directly without EnsureChildControls, so it throws if the
-        // children have not been created yet.
+        // This reads the hidden field, creating the children first if they do not exist yet.
+        EnsureChildControls();
         return String.IsNullOrEmpty(_hidSecure.Value);
       }
     }
