@@ -140,14 +140,17 @@ namespace PellaLor.Common.Web.Controls
         List<ImageData> list = new List<ImageData>();
 
         // Only images whose GUID still appears in the text are returned, so images deleted in the
-        // editor are dropped. An expired cache entry leaves pair null and throws here.
+        // editor are dropped. An expired cache entry leaves pair null and its image is skipped.
         foreach (Guid id in ImageCacheKeys)
         {
           if (txt.Contains(id.ToString()))
           {
             Pair<byte[], string> pair = ASPNetHelper.GetCacheItem(id.ToString()) as Pair<byte[], string>;
 
-            list.Add(new ImageData(id, pair.First, pair.Second));
+            if (pair != null)
+            {
+              list.Add(new ImageData(id, pair.First, pair.Second));
+            }
 
             // Turns the HTML-encoded handler URL back into the bare GUID, the storable form that
             // the setter expands again.
