@@ -48,8 +48,14 @@ namespace PellaLor.Common.Web.Controls
       context.Response.Cache.SetLastModified(DateTime.Now);
       context.Response.Cache.SetETag(strETag);
 
-      // Throws if the id is missing or its cache entry has expired, because pair is then null.
+      // pair is null if the id is missing or its cache entry has expired; a not-found response is returned then.
       PellaLor.Common.Datatypes.Pair<byte[], string> pair = PellaLor.Common.Plugin.v1.Client.Web.Controls.PluginCacheManager.GetFromCache(idString) as PellaLor.Common.Datatypes.Pair<byte[], string>;
+      if (pair == null)
+      {
+        context.Response.Cache.SetCacheability(HttpCacheability.NoCache);
+        context.Response.StatusCode = 404;
+        return;
+      }
 
       context.Response.ContentType = pair.Second;
 
