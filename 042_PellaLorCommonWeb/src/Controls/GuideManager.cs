@@ -354,7 +354,7 @@ namespace PellaLor.Common.Web.Controls
                     // bracket is always written.
                     for (i = 0; i != CurrentCommandNumber; ++i)
                     {
-                        commands += "\"" + _commands[i];
+                        commands += "\"" + EscapeJsString(_commands[i]);
                         if (i != CurrentCommandNumber - 1)
                         {
                             commands += "\",";
@@ -396,6 +396,12 @@ _hiddenEndCommandNumber.ClientID +
         }
 
 	    #endregion
+
+        private static string EscapeJsString(string value)
+        {
+            return value.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r")
+                        .Replace("\n", "\\n").Replace("\u2028", "\\u2028").Replace("\u2029", "\\u2029");
+        }
 
         #region member variables
         private ExInputHidden _hiddenGuideNo;
