@@ -32,7 +32,7 @@ namespace PellaLor.Common.Web.Controls
             System.Drawing.Font font = new System.Drawing.Font("Verdana", 12, System.Drawing.FontStyle.Regular,
                 System.Drawing.GraphicsUnit.Point);
             System.Drawing.SolidBrush foreBrush = new System.Drawing.SolidBrush(
-                System.Drawing.Color.White);
+                System.Drawing.Color.Black);
 
             // prepare image
             System.Drawing.Bitmap bmp2 = new System.Drawing.Bitmap(15, 200,
@@ -47,7 +47,7 @@ namespace PellaLor.Common.Web.Controls
             System.Drawing.SizeF textSize = g2.MeasureString(text, font);
             g2.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
             // Drawing at x = 100 - width ends the text at 100 above the origin, the top edge of
-            // the 200-pixel image. The text is white on a white background.
+            // the 200-pixel image. The text is black on a white background.
             g2.DrawString(text, font, foreBrush, 100 - textSize.Width, -textSize.Height / 2);
 
             g2.Dispose();
