@@ -68,16 +68,16 @@ namespace PellaLor.Common.Web.Controls {
 			base.CreateChildControls();
 			string script =
 				"<script type=\"text/javascript\">\n<!--\n"
-					+ "function HtmlTextEditorEncode(){var obj=jQuery('#" + ClientID + "');var value=obj.val();"
+					+ "function HtmlTextEditorEncode" + ClientID + "(){var obj=jQuery('#" + ClientID + "');var value=obj.val();"
 					+ "obj.val(value.replace(/</g, '[!['"
 					+ ").replace(/>/g, ']!]').replace(/\"/g,'%&%'));}"
-					+ "function HtmlTextEditorDecode(){var obj=jQuery('#" + ClientID + "');var value=obj.val();"
+					+ "function HtmlTextEditorDecode" + ClientID + "(){var obj=jQuery('#" + ClientID + "');var value=obj.val();"
 					+ "obj.val(value.replace(/\\[!\\[/g, '<'"
 					+ ").replace(/\\]!\\]/g, '>').replace(/%&%/g,'\"'));}"
-					+ "jQuery(document).ready(function(){HtmlTextEditorDecode();jQuery('form').submit(function(){"
-					+ "HtmlTextEditorEncode();});});"
+					+ "jQuery(document).ready(function(){HtmlTextEditorDecode" + ClientID + "();jQuery('form').submit(function(){"
+					+ "HtmlTextEditorEncode" + ClientID + "();});});"
 					+ "\n// -->\n</script>";
-			ASPNetHelper.RegisterClientScriptBlock(Page, "JS_HtmlTextEditorGlobal", script);
+			ASPNetHelper.RegisterClientScriptBlock(Page, "JS_HtmlTextEditorGlobal" + ClientID, script);
 		}
 	}
 }
