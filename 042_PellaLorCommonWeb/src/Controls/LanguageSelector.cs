@@ -40,6 +40,8 @@ namespace PellaLor.Common.Web.Controls
                     // An unsupported value checks nothing and leaves the current choice unchanged.
                     if (Convert.ToInt32(radio.ID) == value)
                     {
+                        foreach (RadioButton other in this._rdbLanguages)
+                            other.Checked = false;
                         radio.Checked = true;
                         break;
                     }
