@@ -7,6 +7,7 @@ using System.Web.SessionState;
 using System.Xml;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Net.Http;
+using PellaLor.Common.Resources.Text;
 using System.Threading;
 using System.Globalization;
 
@@ -195,7 +196,12 @@ namespace PellaLor.Common.Web.Controls.Menu
             {
                 result = BuildMenu(LoadMenu(context), languageID, userSecurityType);
 
-                if (useCacheMenu)
+                // Only defined security types and available languages are stored, so the number
+                // of cached menus stays bounded.
+                if (useCacheMenu &&
+                    Enum.IsDefined(typeof(SecurityTypeEnum), userSecurityType) &&
+                    TextResource.AvailableLanguages != null &&
+                    Array.IndexOf(TextResource.AvailableLanguages, languageID) != -1)
                 {
                     using (var rwLock = new Threading.ReaderWriterLockManager(SyncObject, Threading.ReaderWriterLockTypeEnum.Write, Timeout.Infinite))
                     {
