@@ -266,9 +266,9 @@ namespace PellaLor.Common.Web.Controls
                 return;
             }
 
-            // PostedFile is null when no file was posted, which makes this check throw instead of
-            // showing the empty-file message.
-            if (_ctrlInputFile.PostedFile.ContentLength == 0)
+            // PostedFile is null when no file was posted; that case also shows the empty-file
+            // message.
+            if (_ctrlInputFile.PostedFile == null || _ctrlInputFile.PostedFile.ContentLength == 0)
             {
                 this.SetErrorMessage(Resources.Text.ModalDialogImportFileTextResource.GetText(
                     this.LanguageID, Resources.Text.ModalDialogImportFileTextResource.IMPORT_EMPTY_FILE));
