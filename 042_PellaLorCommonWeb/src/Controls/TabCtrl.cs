@@ -210,11 +210,11 @@ namespace PellaLor.Common.Web.Controls {
 		/// </summary>
 		public void Clear() {
 			TabContainer.Clear();
-			TabCtrlEventHandler[] td = null;
+			Delegate[] td = null;
 			if (Click != null) {
-				if ((td = Click.GetInvocationList() as TabCtrlEventHandler[]) != null) {
+				if ((td = Click.GetInvocationList()) != null) {
 					for (int i = 0, l = td.Length; i != l; ++i) {
-						Click -= td[i];
+						Click -= (TabCtrlEventHandler)td[i];
 					}
 				}
 			}
@@ -427,16 +427,12 @@ namespace PellaLor.Common.Web.Controls {
 			output.Append("<table cellspacing=\"0\" cellpadding=\"0\" class=\"tabMenu\"><tr>");
 			_selectedIndex = SelectedIndex;
 			List<Pair<int, TabData>> visible = new List<Pair<int, TabData>>();
-			Pair<int, TabData> sel = null;
 			int i = 0;
 			Pair<int, TabData> temp;
 			foreach (TabData tab in TabContainer) {
 				temp = new Pair<int, TabData>(i++, tab);
 				if (tab.Visible) {
 					visible.Add(temp);
-				}
-				if ((i - 1) == _selectedIndex) {
-					sel = temp;
 				}
 			}
 
@@ -461,9 +457,9 @@ namespace PellaLor.Common.Web.Controls {
 							if (pair.Second.Url.Length != 0) {
 								output.AppendFormat("<a href=\"javascript:SfCJS.OnButtonClickWaitDialog(null);SfCJS.RedirectPage('{0}');\" style=\"vertical-align:-3px;\">{1}</a>", EncodeUrlForScriptHref(pair.Second.Url), HttpUtility.HtmlEncode(pair.Second.Text));
 							} else {
-								output.AppendFormat("<a href=\"javascript:{2}{0};\" style=\"vertical-align:-3px;\">{1}</a>", GetPostBackEventReference(sel.Second, Convert.ToString(pair.First)),
+								output.AppendFormat("<a href=\"javascript:{2}{0};\" style=\"vertical-align:-3px;\">{1}</a>", GetPostBackEventReference(pair.Second, Convert.ToString(pair.First)),
 									HttpUtility.HtmlEncode(pair.Second.Text),
-									sel.Second.CausesValidation ? string.Empty : "SfCJS.OnButtonClickWaitDialog(null);");
+									pair.Second.CausesValidation ? string.Empty : "SfCJS.OnButtonClickWaitDialog(null);");
 							}
 							if (pair.First == _selectedIndex) {
 								output.AppendFormat("<img src=\"" + Configuration.WebResourcesPath + "web/img/{0}.gif\" style=\"border-width:0px;border-style:none;vertical-align:text-top;\"/></td>",
