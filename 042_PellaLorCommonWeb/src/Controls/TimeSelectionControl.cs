@@ -161,11 +161,11 @@ namespace PellaLor.Common.Web.Controls
                     }
                 }
 
-                for (Int32 i = 0; i != DAYS_IN_A_WEEK; i++)
+                for (Int32 i = 0; i <= DAYS_IN_A_WEEK; i++)
                 {
-                    for (Int32 j = i == 0 ? hoursLeftInToday : 0; j != HOURS_IN_A_DAY; j++)
+                    for (Int32 j = i == 0 ? hoursLeftInToday : 0; j != (i == DAYS_IN_A_WEEK ? hoursLeftInToday : HOURS_IN_A_DAY); j++)
                     {
-                        if (ts[i, j])
+                        if (ts[i % DAYS_IN_A_WEEK, j])
                         {
                             // Built from date parts plus hour j, so the minutes and seconds of
                             // currentDay are dropped.
@@ -185,9 +185,9 @@ namespace PellaLor.Common.Web.Controls
                             {
                                 lst.Add(p);
                             }
-                            // Setting i to the last day and breaking ends both loops at the first
+                            // Setting i to the final index and breaking ends both loops at the first
                             // hit. Each key therefore yields at most one time, its earliest.
-                            i = DAYS_IN_A_WEEK - 1;
+                            i = DAYS_IN_A_WEEK;
                             break;
                         }
                     }

@@ -190,6 +190,20 @@ namespace PellaLor.Tests.PolicyAction
 		}
 
 		[Fact]
+		public void AReportHourEarlierOnTodaysWeekdayIsNextSentAWeekLater()
+		{
+			// the policy's report goes out on Mondays at 8:00 only
+			bool[,] hours = new bool[7, 24];
+			hours[0, 8] = true;
+			var times = new System.Collections.Generic.Dictionary<Guid, bool[,]> { { _user.PolicyGUID, hours } };
+
+			// the service plans it on Monday 15 January 2024 at 10:00
+			var next = PellaLor.Common.Web.Controls.TimeSelectionControl.SortTimeSelections(times, PellaLor.Common.Web.Controls.TimeSelectionControl.ViewTypeEnum.SystemTime, new DateTime(2024, 1, 15, 10, 0, 0));
+
+			Assert.Equal(new DateTime(2024, 1, 22, 8, 0, 0), Assert.Single(next).Second);
+		}
+
+		[Fact]
 		public void ABlockedDeliveryThatDeletesEndsTheListAndOneThatDoesNotLetsTheNextActionsRun()
 		{
 			AddHeaderPolicyActionSettings header = new AddHeaderPolicyActionSettings();
