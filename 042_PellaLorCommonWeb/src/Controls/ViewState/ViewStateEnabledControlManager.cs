@@ -92,7 +92,12 @@ namespace PellaLor.Common.Web.Controls.ViewState
         /// <returns>The value of the view state item, defaultValue if not exists.</returns>
         public DateTime GetDateTimeViewState(string name, DateTime defaultValue)
         {
-            return DateTime.FromFileTime(this.GetInt64ViewState(name, defaultValue.ToFileTime()));
+            if (_viewState[name] == null)
+            {
+                return defaultValue;
+            }
+
+            return DateTime.FromFileTime(this.GetInt64ViewState(name));
         }
 
         /// <summary>
