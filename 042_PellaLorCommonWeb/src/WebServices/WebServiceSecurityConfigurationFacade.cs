@@ -199,7 +199,9 @@ namespace PellaLor.Common.Web.WebServices
 
         private static Triplet<string, string, int>[] _methodsDescription = null;
 
-        private static WebServiceSecurityConfigurationFacade _instance = null;
+        private static volatile WebServiceSecurityConfigurationFacade _instance = null;
+
+        private static readonly object _instanceLock = new object();
 
         #endregion
 
@@ -211,12 +213,18 @@ namespace PellaLor.Common.Web.WebServices
         {
             get
             {
-                // Lazy creation is not synchronized; concurrent first access can build and load
-                // more than one instance.
+                // A lock ensures only one thread creates and loads the instance.
                 if (_instance == null)
                 {
-                    _instance = new WebServiceSecurityConfigurationFacade();
-                    _instance.LoadConfigurationSection();
+                    lock (_instanceLock)
+                    {
+                        if (_instance == null)
+                        {
+                            WebServiceSecurityConfigurationFacade facade = new WebServiceSecurityConfigurationFacade();
+                            facade.LoadConfigurationSection();
+                            _instance = facade;
+                        }
+                    }
                 }
 
                 return _instance;

@@ -69,7 +69,9 @@ namespace PellaLor.Common.Web.Controls.WebServices {
 
         private readonly WebServiceInspector _inspector;
 
-        private static WebServiceSecurityConfigurationFacade _instance;
+        private static volatile WebServiceSecurityConfigurationFacade _instance;
+
+        private static readonly object _instanceLock = new object();
 
         private bool _discoverAll = false;
 
@@ -85,13 +87,18 @@ namespace PellaLor.Common.Web.Controls.WebServices {
 
         /// <summary>
         /// The first access builds the inspector, which runs plugin discovery, and then loads the
-        /// file. Nothing here guards against two threads creating the instance at the same time.
+        /// file. A lock ensures only one thread creates and loads the instance.
         /// </summary>
         public static WebServiceSecurityConfigurationFacade Current {
             get {
                 if (_instance == null) {
-                    _instance = new WebServiceSecurityConfigurationFacade();
-                    _instance.LoadConfigurationSection();
+                    lock (_instanceLock) {
+                        if (_instance == null) {
+                            WebServiceSecurityConfigurationFacade facade = new WebServiceSecurityConfigurationFacade();
+                            facade.LoadConfigurationSection();
+                            _instance = facade;
+                        }
+                    }
                 }
 
                 return _instance;
@@ -164,6 +171,8 @@ namespace PellaLor.Common.Web.Controls.WebServices {
                                 sec = null;
                             } else if (sec == null && _discoverAll) { // if the list was not filled by the methodsDescription.xml
                                 sec = new WebServiceSecuritySettings();
+                                sec.Name = webServiceName;
+                                _settingsList.Add(sec);
                             }
 
                             if (sec != null) {
@@ -176,10 +185,10 @@ namespace PellaLor.Common.Web.Controls.WebServices {
                                 // split on ';' and empty entries are dropped, so "a;;b" gives two
                                 // addresses.
                                 if ((sec.SecurityType & WebServiceSecurityTypeEnum.IP) == WebServiceSecurityTypeEnum.IP) {
-                                    sec.IpAddressList = new List<string>(allowedIPaddresses.Split(new char[] { IP_ADDRESSES_SEPERATOR }, StringSplitOptions.RemoveEmptyEntries));
+                                    sec.IpAddressList = new List<string>((allowedIPaddresses ?? string.Empty).Split(new char[] { IP_ADDRESSES_SEPERATOR }, StringSplitOptions.RemoveEmptyEntries));
                                 }
 
-                                if (enabled) {
+                                if (enabled && _inspector._webServiceNamesMethodsDescriptions != null) {
                                     foreach (Triplet<string, string, int> triplet in _inspector._webServiceNamesMethodsDescriptions) {
                                         if (Functions.StringCompareIgnoreCase(triplet.First, sec.Name)) {
                                             availableMethodsList.Add(triplet);
@@ -249,7 +258,7 @@ namespace PellaLor.Common.Web.Controls.WebServices {
                         }
                     }
                 }
-            } catch (Exception) { }
+            } catch (Exception) { throw; }
         }
 
         /// <summary>
