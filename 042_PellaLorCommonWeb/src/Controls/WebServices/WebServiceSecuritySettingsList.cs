@@ -38,8 +38,7 @@ namespace PellaLor.Common.Web.Controls.WebServices {
         }
 
         /// <summary>
-        /// Serialization errors are only written to the debug output, so a partial stream can
-        /// result without any failure being reported.
+        /// Serialization errors are written to the debug output and then rethrown to the caller.
         /// </summary>
         public override void SerializeObjectData(SerializationWriter writer) {
             try {
@@ -48,6 +47,7 @@ namespace PellaLor.Common.Web.Controls.WebServices {
                 writer.Write(_secureWord);
             } catch (Exception ex) {
                 System.Diagnostics.Debug.WriteLine(ex.Message);
+                throw;
             }
         }
         public override void DeserializeObjectData(SerializationReader reader) {
@@ -56,6 +56,7 @@ namespace PellaLor.Common.Web.Controls.WebServices {
                 _secureWord = reader.ReadString();
             } catch (Exception ex) {
                 System.Diagnostics.Debug.WriteLine(ex.Message);
+                throw;
             }
         }
 	}
