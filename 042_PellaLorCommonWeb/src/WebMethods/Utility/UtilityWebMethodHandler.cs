@@ -111,9 +111,12 @@ namespace PellaLor.Common.Web.WebMethods.Utility
 									index++;
 								}
 
-								handlerContext.Response.AddHeader("Content-Length", Conversion.ToStringLookup(builder.Length));
-								handlerContext.Response.AddHeader("Content-Disposition", "attachment; filename=" + QuoteFilename(data.Filename) + "; size=" + Conversion.ToStringLookup(builder.Length));
-								handlerContext.Response.Write(builder.ToString());
+								string content = builder.ToString();
+								int byteCount = handlerContext.Response.ContentEncoding.GetByteCount(content);
+
+								handlerContext.Response.AddHeader("Content-Length", Conversion.ToStringLookup(byteCount));
+								handlerContext.Response.AddHeader("Content-Disposition", "attachment; filename=" + QuoteFilename(data.Filename) + "; size=" + Conversion.ToStringLookup(byteCount));
+								handlerContext.Response.Write(content);
 							}
 							else if(data is BinaryFileData)
 							{
