@@ -53,7 +53,11 @@ namespace PellaLor.Common.Web.WebServices
                             WebServiceSecuritySettings webServiceSettings = _settingsList[webServiceName.ToLowerInvariant()];
                             if (webServiceSettings == null && _discoverAll == false) continue;
                             if (webServiceSettings == null && _discoverAll == true)
+                            {
                                 webServiceSettings = new WebServiceSecuritySettings();
+                                webServiceSettings.Name = webServiceName;
+                                _settingsList.Add(webServiceSettings);
+                            }
 
                             if (webServiceSettings != null)
                             {
@@ -65,14 +69,13 @@ namespace PellaLor.Common.Web.WebServices
                                 // Bit value 2 of the security type turns on the IP list; otherwise
                                 // the list keeps its current value.
                                 if (((byte)webServiceSettings.SecurityType & 2) == 2)
-                                    webServiceSettings.IpAddressList = new List<string>(allowedIPAddresses.Split(new[] { IP_ADDRESSES_SEPERATOR }, StringSplitOptions.RemoveEmptyEntries));
+                                    webServiceSettings.IpAddressList = new List<string>((allowedIPAddresses ?? String.Empty).Split(new[] { IP_ADDRESSES_SEPERATOR }, StringSplitOptions.RemoveEmptyEntries));
 
                                 // Get Method description (XmlPath = <Webservice Name>/<MethodName>
-                                if (isWebServiceEnabled)
+                                if (isWebServiceEnabled && _inspector._webServiceNamesMethodsDescriptions != null)
                                 {
-                                    // Throws if inspection found no described methods, because the
-                                    // array stays null; the outer catch then ends loading before
-                                    // the secure word is read.
+                                    // The array stays null if inspection found no described
+                                    // methods; then no descriptions are collected.
                                     foreach (Triplet<string, string, int> methodDescription in _inspector._webServiceNamesMethodsDescriptions)
                                     {
                                         if (Functions.StringCompareIgnoreCase(methodDescription.First, webServiceSettings.Name))
@@ -158,6 +161,7 @@ namespace PellaLor.Common.Web.WebServices
             }
             catch (Exception)
             {
+                throw;
             }
             
         }
