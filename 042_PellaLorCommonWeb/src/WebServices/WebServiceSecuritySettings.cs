@@ -199,6 +199,7 @@ namespace PellaLor.Common.Web.WebServices
             catch (Exception ex)
             {
                 string ss = ex.Message;
+                throw;
             }
         }
 
@@ -207,12 +208,13 @@ namespace PellaLor.Common.Web.WebServices
             try
             {
                 base.DeserializeObjectData(reader);
-                // Errors while reading are swallowed, leaving the list partly read.
+                // Errors while reading are passed on to the caller.
                 _secureWord = reader.ReadString();
             }
             catch (Exception ex)
             {
                 String str = ex.Message;
+                throw;
             }
         }
 
