@@ -45,10 +45,14 @@ namespace PellaLor.Common.Windows.Applications.AntivirusDefinitionUpdater
 
         private string _currentText = null;
 
+        private bool _fullUpdate = false;
+
+        private static volatile bool _serviceStopped = false;
+
         /// <summary>
         /// The base constructor has already called InitializeLanguageResources, and that calls
-        /// InitializeComponent, so the controls exist here. The update thread starts inside the
-        /// constructor, before Execute and before the message loop.
+        /// InitializeComponent, so the controls exist here. The update thread is created here and
+        /// started in Execute, before the message loop.
         /// </summary>
         public AntivirusDefinitionUpdaterApplication() : base(APPLICATION_NAME, ApplicationTypeEnum.CommandLineApplication)
         {
@@ -62,7 +66,6 @@ namespace PellaLor.Common.Windows.Applications.AntivirusDefinitionUpdater
             // This is a foreground thread, so it keeps the process alive until it finishes or
             // Environment.Exit is called.
             _updateThread.IsBackground = false;
-            _updateThread.Start();
         }
 
         /// <summary>
@@ -105,12 +108,12 @@ namespace PellaLor.Common.Windows.Applications.AntivirusDefinitionUpdater
             {
                 if (Functions.StringCompareIgnoreCase(args[0], "/full"))
                 {
-                    // This runs while the update thread is already started. It overlaps that
-                    // thread's initial one-second sleep.
-                    PrepareFullUpdate(Configuration.AntivirusDefinitionPath);
+                    // The update thread runs PrepareFullUpdate after it has stopped the service.
+                    _fullUpdate = true;
                 }
             }
 
+            _updateThread.Start();
             return base.Execute(args);
         }
 
@@ -178,10 +181,16 @@ namespace PellaLor.Common.Windows.Applications.AntivirusDefinitionUpdater
                 {
                     SetProgressText(AntivirusDefinitionUpdaterTextResources.GetText(this.LanguageID, AntivirusDefinitionUpdaterTextResources.TextIDStoppingSolutionName));
                     ServiceHelper.StopService(WhitelabelConfiguration.SolutionServiceName);
+                    _serviceStopped = true;
                 }
 
                 // Update progressbar
                 StartProgress(5, 25);
+
+                if (_fullUpdate)
+                {
+                    PrepareFullUpdate(Configuration.AntivirusDefinitionPath);
+                }
 
 				// Get instances of singletons
                 antivirus = AntivirusCore.Current;
@@ -248,6 +257,7 @@ namespace PellaLor.Common.Windows.Applications.AntivirusDefinitionUpdater
                     string progressText = this.GetProgressText();
                     SetProgressText(AntivirusDefinitionUpdaterTextResources.GetText(this.LanguageID, AntivirusDefinitionUpdaterTextResources.TextIDStartingSolutionName));
                     ServiceHelper.StartService(WhitelabelConfiguration.SolutionServiceName);
+                    _serviceStopped = false;
 
                     if (hasProblem)
                     {
@@ -382,10 +392,15 @@ namespace PellaLor.Common.Windows.Applications.AntivirusDefinitionUpdater
         #region UI Events
 
         /// <summary>
-        /// Environment.Exit ends the process immediately, including the foreground update thread.
+        /// Environment.Exit ends the process immediately, including the foreground update thread;
+        /// a service that the update has stopped is started again first.
         /// </summary>
         private static void _btnCancel_Click(object sender, EventArgs e)
         {
+            if (_serviceStopped)
+            {
+                ServiceHelper.StartService(WhitelabelConfiguration.SolutionServiceName);
+            }
             Environment.Exit(0);
         }
 
