@@ -210,10 +210,8 @@ namespace PellaLor.Common.Windows.Applications.ConnectivityTest
 								// Successful sub-tests are collapsed so that failures stay visible
 								// in the progress list.
 								reportPanelItem.Collapse = true;
-								// Any end event marks the run complete. The result page is then
-								// shown at the bottom of this handler, after the item has been
-								// resized.
-								_testComplete = true;
+								// The run is marked complete once all tests have returned, see
+								// RunTest.
 							}
 							break;
 						case UnitTestProgressTypeEnum.SubTestEndError:
@@ -229,7 +227,6 @@ namespace PellaLor.Common.Windows.Applications.ConnectivityTest
 
 								reportPanelItem.SetProgressBar(stepFrom, stepTo);
 								reportPanelItem.Status = ReportPanelItem.ItemStatusEnum.Warning;
-								_testComplete = true;
 							}
 							break;
 
@@ -249,7 +246,6 @@ namespace PellaLor.Common.Windows.Applications.ConnectivityTest
 								// A fatal end hides the progress bar, leaving only the error text
 								// and status.
 								reportPanelItem.ShowProgressBar = false;
-								_testComplete = true;
 							}
 							break;
 					}
@@ -502,6 +498,20 @@ namespace PellaLor.Common.Windows.Applications.ConnectivityTest
 				}
 			}
 			catch { }
+
+			// All tests have returned, so the run is complete.
+			try
+			{
+				if (!this.IsDisposed && _wrkThread != null)
+					this.BeginInvoke(new MethodInvoker(OnTestRunComplete));
+			}
+			catch { }
+		}
+
+		private void OnTestRunComplete()
+		{
+			_testComplete = true;
+			ShowPage(PageIDTestResult);
 		}
 
 		#endregion Functions
