@@ -77,7 +77,7 @@ namespace PellaLor.Common.Windows.Applications.ContactMailSender
             // brace in them makes string.Format throw FormatException.
             if (textID == TextIDEmptySubjectMessage || textID == TextIDEmptyMessageBodyMessage)
             {
-                resultText = string.Format(resultText, "\n");
+                resultText = string.Format(resultText, "\n").Replace("|BR|", "\n");
             }
             return resultText;
         }
