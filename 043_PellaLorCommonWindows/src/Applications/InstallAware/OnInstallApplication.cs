@@ -47,7 +47,7 @@ namespace PellaLor.Common.Windows.Applications.InstallAware
                 if (!String.IsNullOrEmpty(identifier))
                 {
                     FrameWorkHelper.GetInstallPathAndConfigureAspNetIfNeeded();
-                    // Allow users full control of the registry subkey of the whitelabel.
+                    // Allow users read and write access to the registry subkey of the whitelabel.
                     try
                     {
                         SecurityIdentifier users = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
@@ -57,8 +57,8 @@ namespace PellaLor.Common.Windows.Applications.InstallAware
                             RegistryKey rk = Registry.LocalMachine.OpenSubKey(WhitelabelConfiguration.RegistryRootPath, true);
                             if (rk != null)
                             {
-                                RegistrySecurity rs = new RegistrySecurity();
-                                RegistryAccessRule rar = new RegistryAccessRule(usersNtAccount.ToString(), RegistryRights.FullControl, InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit, PropagationFlags.None, AccessControlType.Allow);
+                                RegistrySecurity rs = rk.GetAccessControl(AccessControlSections.Access);
+                                RegistryAccessRule rar = new RegistryAccessRule(usersNtAccount.ToString(), RegistryRights.ReadKey | RegistryRights.WriteKey, InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit, PropagationFlags.None, AccessControlType.Allow);
                                 rs.AddAccessRule(rar);
                                 rk.SetAccessControl(rs);
                                 rk.Close();
