@@ -126,8 +126,12 @@ namespace PellaLor.Common.Windows.Applications.NETFrameworkInstaller
                         }
                         foreach (String dir in directoriesWhereNGenPerformed)
                         {
-                            // A directory that does not exist throws out of Directory.GetFiles.
-                            // This throw is outside the per-file try, so it ends the whole run.
+                            // A directory that does not exist is skipped, so the queue is still
+                            // resumed below.
+                            if (!Directory.Exists(dir))
+                            {
+                                continue;
+                            }
                             foreach (String dllFilePath in Directory.GetFiles(dir, "*.dll"))
                             {
                                 try
