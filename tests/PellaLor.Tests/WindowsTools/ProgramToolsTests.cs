@@ -26,6 +26,18 @@ namespace PellaLor.Tests.WindowsTools
 		}
 
 		[Fact]
+		public void TheRegistryLocatorWritesTheKeyForAUserWhoNeverRanTheRegistryEditor()
+		{
+			using (ToolsInstallation installation = new ToolsInstallation())
+			{
+				Assert.Equal(0, installation.RunApplication("RegistryLocator"));
+
+				string regedit = Path.Combine(installation.Home, ".mono", "registry", "CurrentUser", "software", "microsoft", "windows", "currentversion", "applets", "regedit");
+				Assert.Contains("Installation", File.ReadAllText(Path.Combine(regedit, "values.xml")));
+			}
+		}
+
+		[Fact]
 		public void TheFrameworkToolsRunWithoutNgenWhereNoFrameworkFolderIsFoundAndTheNGenProcessorWantsOneVerb()
 		{
 			using (ToolsInstallation installation = new ToolsInstallation())

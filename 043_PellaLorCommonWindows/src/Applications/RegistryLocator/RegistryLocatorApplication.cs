@@ -49,8 +49,8 @@ namespace PellaLor.Common.Windows.Applications.RegistryLocator
                     regeditPath = "regedit.exe";
                 }
             }
-            RegistryKey regeditApplets = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Applets\\Regedit", true);
-            // If the Applets\Regedit key does not exist yet, regedit is not launched at all.
+            RegistryKey regeditApplets = Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Applets\\Regedit");
+            // If the Applets\Regedit key cannot be opened or created, regedit is not launched at all.
             if (regeditApplets != null)
             {
                 regeditApplets.SetValue("Lastkey", "Computer\\HKEY_LOCAL_MACHINE\\" + WhitelabelConfiguration.RegistryRootPath + "Installation");
