@@ -295,7 +295,7 @@ namespace PellaLor.Common.Windows.Controls
                         }
 
                         // Unlock
-                        SyncObject.ReleaseReaderLock();
+                        SyncObject.ReleaseWriterLock();
                     }
                 }
 
@@ -612,8 +612,8 @@ namespace PellaLor.Common.Windows.Controls
         {
             Boolean result = false;
 
-            // These are bit tests. A combined keyData matches any branch whose flags it contains,
-            // and the earlier branches win, so the order matters.
+            // The Home, End and Down tests are bit tests. A combined keyData matches any such
+            // branch whose flags it contains, and the earlier branches win, so the order matters.
             if ((keyData & (Keys.Control | Keys.Home)) == (Keys.Control | Keys.Home))
             {
                 result = true;
@@ -630,7 +630,7 @@ namespace PellaLor.Common.Windows.Controls
                 AutoScrollPosition = new Point(Math.Abs(AutoScrollPosition.X), (this.DisplayRectangle.Height - ClientRectangle.Height));
                 InternalRefresh();
             }
-            else if ((keyData & Keys.Up) == Keys.Up)
+            else if ((keyData & Keys.KeyCode) == Keys.Up)
             {
                 result = true;
                 // scroll up one line
@@ -655,7 +655,7 @@ namespace PellaLor.Common.Windows.Controls
                     AutoScrollPosition = new Point(Math.Abs(AutoScrollPosition.X), LinesToScroll);
                 InternalRefresh();
             }
-            else if ((keyData & Keys.PageUp) == Keys.PageUp)
+            else if ((keyData & Keys.KeyCode) == Keys.PageUp)
             {
                 result = true;
                 // scroll up one page
@@ -663,7 +663,7 @@ namespace PellaLor.Common.Windows.Controls
                 AutoScrollPosition = new Point(Math.Abs(AutoScrollPosition.X), Math.Max(Math.Abs(AutoScrollPosition.Y) - ClientRectangle.Height, 0));
                 InternalRefresh();
             }
-            else if ((keyData & Keys.PageDown) == Keys.PageDown)
+            else if ((keyData & Keys.KeyCode) == Keys.PageDown)
             {
                 result = true;
                 // scroll down one page
