@@ -613,11 +613,14 @@ namespace PellaLor.Common.Windows.Controls
                                     break;
 
                                 case ElementType.Image:
-                                    // Draw the image now as stacking an image inline with text is not feasible.
-                                    RenderImage((StackItem)stack.Peek(), g, ref offsetX, ref offsetY);
+                                    if (((StackItem)stack.Peek()).IsImage)
+                                    {
+                                        // Draw the image now as stacking an image inline with text is not feasible.
+                                        RenderImage((StackItem)stack.Peek(), g, ref offsetX, ref offsetY);
 
-                                    // The Pop can be done immediately as there are no child nodes in images.
-                                    stack.Pop();
+                                        // The Pop can be done immediately as there are no child nodes in images.
+                                        stack.Pop();
+                                    }
                                     break;
 
                                 case ElementType.Break:
@@ -670,6 +673,7 @@ namespace PellaLor.Common.Windows.Controls
                             {
                                 case ElementType.Anchor:
                                     linkRegion.InnerHtml = buffer.ToString();
+                                    buffer.Length = 0;
                                     // The width is measured from where the anchor started to the
                                     // current pen position, so it is only correct when the link
                                     // text stays on one line. After a wrap, offsetX has gone back
@@ -887,9 +891,8 @@ namespace PellaLor.Common.Windows.Controls
                                 if (xmlReader.ReadAttributeValue() == true)
                                 {
                                     // Enum.Parse ignores case but throws on an unknown type name.
-                                    // The gradient angle below falls back to 0 on a parse failure,
-                                    // but offset does not, so a bad offset value throws out of the
-                                    // paint.
+                                    // The gradient angle and offset below fall back to 0 on a parse
+                                    // failure.
                                     stackItem.BrushType = (BrushType)System.Enum.Parse(typeof(BrushType), xmlReader.Value, true);
                                 }
                                 break;
@@ -932,7 +935,14 @@ namespace PellaLor.Common.Windows.Controls
                             case "offset":
                                 if (xmlReader.ReadAttributeValue() == true)
                                 {
-                                    stackItem.Offset = float.Parse(xmlReader.Value, CultureInfo.InvariantCulture);
+                                    try
+                                    {
+                                        stackItem.Offset = float.Parse(xmlReader.Value, CultureInfo.InvariantCulture);
+                                    }
+                                    catch (FormatException)
+                                    {
+                                        stackItem.Offset = 0;
+                                    }
                                 }
                                 break;
                         }
@@ -1041,8 +1051,8 @@ namespace PellaLor.Common.Windows.Controls
                                         stackItem.Source = xmlReader.Value;
                                         stackItem.IsImage = true;
                                         // The item is pushed only once a src value is read. An img
-                                        // tag without src pushes nothing, and the Pop in Render
-                                        // then removes the enclosing item instead.
+                                        // tag without src pushes nothing, and Render then draws
+                                        // and pops nothing.
                                         stack.Push(stackItem);
                                     }
                                 }
@@ -1191,7 +1201,7 @@ namespace PellaLor.Common.Windows.Controls
                 int length = stackItem.Text.Length;
 
                 // If nothing fits, for example when offsetX is already at or past the right edge,
-                // charactersFilled is 0 and index never advances, so this loop does not end.
+                // drawing moves to the next line, and at the margin at least one character is drawn.
                 while(index!=length)
                 {
                     textSubstring = stackItem.Text.Substring(index, length-index);
@@ -1199,6 +1209,16 @@ namespace PellaLor.Common.Windows.Controls
                     // after offsetX, so charactersFilled is how much of the text fits on the
                     // current line, broken at a word boundary.
                     SizeF sizeF = g.MeasureString(textSubstring, stackItem.Font, new SizeF(this.ClientRectangle.Width - offsetX, (float)stackItem.Font.Height), stringFormat, out charactersFilled, out linesFilled);
+                    if (charactersFilled == 0)
+                    {
+                        if (offsetX > _paddingX)
+                        {
+                            offsetX = _paddingX;
+                            offsetY += (stackItem.Font.Height + 1);
+                            continue;
+                        }
+                        charactersFilled = 1;
+                    }
                     if (index + charactersFilled != length)
                     {
                         textSubstring = stackItem.Text.Substring(index, charactersFilled);
@@ -1250,7 +1270,7 @@ namespace PellaLor.Common.Windows.Controls
             // The text is wrapped in a single root element because an XML reader rejects fragments
             // with more than one top-level node; the same wrapper is stripped again when the
             // result is stored.
-            XmlTextReader xmlReader = new XmlTextReader(new StringReader("<html>" + this.Text + "</html>"), this.HtmlNameTable);
+            XmlTextReader xmlReader = new XmlTextReader(new StringReader("<html>" + this.Text.Replace("&nbsp;", " ") + "</html>"), this.HtmlNameTable);
             XmlTextWriter xmlWriter = new XmlTextWriter(new StringWriter(buffer, CultureInfo.InvariantCulture));
 
             xmlReader.WhitespaceHandling = WhitespaceHandling.None;
@@ -1287,18 +1307,22 @@ namespace PellaLor.Common.Windows.Controls
                                     if (string.Compare(xmlReader.Name, "id", true, CultureInfo.InvariantCulture) == 0 && xmlReader.Value == id)
                                     {
                                         foundTags = true;
-                                        if (method == WriteMethod.WriteString)
-                                        {
-                                            // Write the replacement text (s)
-                                            xmlWriter.WriteString(s);
-                                        }
-                                        else if (method == WriteMethod.WriteHtml)
-                                        {
-                                            // Write the replacement text (s)
-                                            xmlWriter.WriteRaw(s);
-                                        }
                                     }
                                 } while (xmlReader.MoveToNextAttribute());
+                            }
+
+                            if (foundTags == true)
+                            {
+                                if (method == WriteMethod.WriteString)
+                                {
+                                    // Write the replacement text (s)
+                                    xmlWriter.WriteString(s);
+                                }
+                                else if (method == WriteMethod.WriteHtml)
+                                {
+                                    // Write the replacement text (s)
+                                    xmlWriter.WriteRaw(s);
+                                }
                             }
 
                             if (isEmptyElement == true)

@@ -1043,11 +1043,13 @@ namespace PellaLor.Enterprise.Windows.Controls
                                     break;
 
                                 case ElementType.Image:
-                                    RenderImage((StackItem)stack.Peek(), g, ref offsetX, ref offsetY);
-                                    // This pops the entry pushed by RenderElementImage. It removes
-                                    // the src entry, which only exists when the image had a src
-                                    // attribute.
-                                    stack.Pop();
+                                    if (((StackItem)stack.Peek()).IsImage)
+                                    {
+                                        RenderImage((StackItem)stack.Peek(), g, ref offsetX, ref offsetY);
+                                        // This pops the entry pushed by RenderElementImage, which
+                                        // only exists when the image had a src attribute.
+                                        stack.Pop();
+                                    }
                                     break;
 
                                 case ElementType.Break:
@@ -1096,10 +1098,10 @@ namespace PellaLor.Enterprise.Windows.Controls
                             switch (endElementType)
                             {
                                 case ElementType.Anchor:
-                                    // innerHtml holds everything written for all links so far.
-                                    // Each link's InnerHtml is therefore the whole buffer up to
-                                    // its own closing tag.
+                                    // innerHtml holds what was written since the link's start
+                                    // tag; it is cleared for the next link.
                                     current.InnerHtml = innerHtml.ToString();
+                                    innerHtml.Length = 0;
 
                                     // The link ends where the text ends, and its width is the
                                     // horizontal distance covered since the start tag. If the link
@@ -1346,8 +1348,8 @@ namespace PellaLor.Enterprise.Windows.Controls
                                     }
                                     catch (FormatException)
                                     {
-                                        // An unparsable angle falls back to zero. Overflow is not
-                                        // caught here, and neither is a bad offset value below.
+                                        // An unparsable angle falls back to zero, as does an
+                                        // unparsable offset below. Overflow is not caught.
                                         stackItem.GradientAngle = 0;
                                     }
                                 }
@@ -1358,7 +1360,14 @@ namespace PellaLor.Enterprise.Windows.Controls
                                 {
                                     if (xmlReader.ReadAttributeValue())
                                     {
-                                        stackItem.Offset = float.Parse(xmlReader.Value, CultureInfo.InvariantCulture);
+                                        try
+                                        {
+                                            stackItem.Offset = float.Parse(xmlReader.Value, CultureInfo.InvariantCulture);
+                                        }
+                                        catch (FormatException)
+                                        {
+                                            stackItem.Offset = 0;
+                                        }
                                     }
                                 }
                             }
@@ -1463,8 +1472,8 @@ namespace PellaLor.Enterprise.Windows.Controls
                                         stackItem.IsImage = true;
 
                                         // An image is pushed only when src is plain text. Render
-                                        // pops after every img tag, so an img without a usable src
-                                        // pops an entry belonging to an enclosing tag.
+                                        // draws and pops only such an entry, so an img without a
+                                        // usable src draws nothing.
                                         stack.Push(stackItem);
                                     }
                                 }
@@ -1601,6 +1610,19 @@ namespace PellaLor.Enterprise.Windows.Controls
                         new SizeF(ClientRectangle.Width - offsetX, stackItem.Font.Height),
                         format, out charsFitted, out linesFilled);
 
+                    // Where nothing fits, the text moves to the next line; at the left padding at
+                    // least one character is drawn.
+                    if (charsFitted == 0)
+                    {
+                        if (offsetX > this._paddingX)
+                        {
+                            offsetX = this._paddingX;
+                            offsetY = offsetY + (stackItem.Font.Height + 1);
+                            continue;
+                        }
+                        charsFitted = 1;
+                    }
+
                     // When everything fits, s is left as the full remainder, and its measured
                     // width advances offsetX so that the next run continues on the same line.
                     if (i + charsFitted != length)
@@ -1646,7 +1668,7 @@ namespace PellaLor.Enterprise.Windows.Controls
             // tag.
             StringBuilder sb = new StringBuilder(Text.Length + s.Length);
             XmlTextReader xmlReader = new XmlTextReader(new StringReader(
-                "<html>" + Text + "</html>"), HtmlNameTable);
+                "<html>" + Text.Replace("&nbsp;", " ") + "</html>"), HtmlNameTable);
             XmlTextWriter xmlWriter = new XmlTextWriter(new StringWriter(sb,
                 CultureInfo.InvariantCulture));
 
@@ -1681,16 +1703,19 @@ namespace PellaLor.Enterprise.Windows.Controls
                                     if (string.Compare(xmlReader.Name, "id", true, CultureInfo.InvariantCulture) == 0 && xmlReader.Value == id)
                                     {
                                         replaced = true;
-                                        if (method == WriteMethod.WriteString)
-                                        {
-                                            xmlWriter.WriteString(s);
-                                        }
-                                        else if (method == WriteMethod.WriteHtml)
-                                        {
-                                            xmlWriter.WriteRaw(s);
-                                        }
                                     }
                                 } while (xmlReader.MoveToNextAttribute());
+                            } // if
+                            if (replaced)
+                            {
+                                if (method == WriteMethod.WriteString)
+                                {
+                                    xmlWriter.WriteString(s);
+                                }
+                                else if (method == WriteMethod.WriteHtml)
+                                {
+                                    xmlWriter.WriteRaw(s);
+                                }
                             } // if
                             if (empty)
                             {
