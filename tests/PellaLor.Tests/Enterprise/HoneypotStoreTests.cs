@@ -168,5 +168,24 @@ namespace PellaLor.Tests.Enterprise
 			Assert.False(manager.IsDeprecatedEmailAddress("kept@example.org"));
 			Assert.False(manager.IsDeprecatedEmailAddress("never@example.org"));
 		}
+
+		[Fact]
+		public void EveryAddressOfAUserIsKnownAndOneTheUserNoLongerHasStaysDeprecated()
+		{
+			TestHoneypotDataManager manager = _store.Manager;
+			Guid user = Guid.NewGuid();
+			manager.UpdateKnownEmailAddresses(new List<Pair<Guid, string>> { new Pair<Guid, string>(user, "old@example.org") });
+			manager.UpdateKnownEmailAddresses(new List<Pair<Guid, string>>
+			{
+				new Pair<Guid, string>(user, "new@example.org"),
+				new Pair<Guid, string>(user, "alias@example.org")
+			});
+			Assert.True(manager.IsDeprecatedEmailAddress("old@example.org"));
+
+			// the user's second address was stored too, so it is known as deprecated once it is gone
+			manager.UpdateKnownEmailAddresses(new List<Pair<Guid, string>> { new Pair<Guid, string>(user, "alias@example.org") });
+			Assert.True(manager.IsDeprecatedEmailAddress("new@example.org"));
+			Assert.False(manager.IsDeprecatedEmailAddress("alias@example.org"));
+		}
 	}
 }

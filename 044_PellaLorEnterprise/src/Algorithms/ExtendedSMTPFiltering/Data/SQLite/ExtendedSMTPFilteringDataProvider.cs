@@ -555,9 +555,9 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data.SQLite
                 SQLiteParameter parameter = null;
                 cmd.Parameters.Clear();
 
-                // A real user ID updates every address row of that user at once. The address is
-                // used only when a new row has to be inserted.
-                if (uniqueUserID.Equals(Guid.Empty) == false)
+                // A real user ID without an address updates every address row of that user at
+                // once. Given with an address, the match is on ID and address together.
+                if (uniqueUserID.Equals(Guid.Empty) == false && string.IsNullOrEmpty(emailAddress))
                 {
                     sql = "UPDATE KnownEmailAddresses SET isDeprecated=@isDeprecated WHERE uniqueUserID=@uniqueUserID;";
                     cmd.CommandText = sql;
@@ -570,22 +570,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data.SQLite
                     parameter.Value = (isDeprecated == true) ? (1) : (0);
                     cmd.Parameters.Add(parameter);
 
-                    // Zero affected rows means the user is unknown. The INSERT reuses the
-                    // parameters already bound, plus the address.
-                    if (cmd.ExecuteNonQuery() == 0)
-                    {
-                        if (string.IsNullOrEmpty(emailAddress) == false)
-                        {
-                            sql = "INSERT INTO KnownEmailAddresses (uniqueUserID, emailAddress, isDeprecated) VALUES (@uniqueUserID, @emailAddress, @isDeprecated);";
-                            cmd.CommandText = sql;
-
-                            parameter = new SQLiteParameter("@emailAddress", DbType.String);
-                            parameter.Value = emailAddress;
-                            cmd.Parameters.Add(parameter);
-
-                            cmd.ExecuteNonQuery();
-                        }
-                    }
+                    cmd.ExecuteNonQuery();
 
                     return;
                 }

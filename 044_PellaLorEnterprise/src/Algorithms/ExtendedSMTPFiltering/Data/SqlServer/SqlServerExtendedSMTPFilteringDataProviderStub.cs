@@ -245,15 +245,15 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data.SqlServer
 		}
 		
 		/// <summary>
-		/// A user ID that is not empty updates all of that user's rows. A new row is inserted only
-		/// when none matched and an address is given. With an empty ID, the match is on ID and
-		/// address together.
+		/// A user ID that is not empty, given with no address, updates all of that user's rows. A
+		/// new row is inserted only when none matched and an address is given. When an address is
+		/// given, the match is on ID and address together.
 		/// </summary>
 		private void UpdateKnownEmailAddress(Guid uniqueUserID, string emailAddress, bool isDeprecated, SqlServerCommand cmd)
 		{
 			cmd.Parameters.Clear();
 			SqlServerParameter param;
-			if (!uniqueUserID.Equals(Guid.Empty))
+			if (!uniqueUserID.Equals(Guid.Empty) && string.IsNullOrEmpty(emailAddress))
 			{
 				cmd.CommandText = "UPDATE [" + this._tablePrefix + "KnownEmailAddresses] SET isDeprecated=@isDeprecated WHERE uniqueUserID=@uniqueUserID;";
 				param = new SqlServerParameter("@uniqueUserID", SqlDbType.UniqueIdentifier, this._sqlServerType);
@@ -262,15 +262,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data.SqlServer
 				param = new SqlServerParameter("@isDeprecated", SqlDbType.TinyInt, this._sqlServerType);
 				param.Value = isDeprecated ? 1 : 0;
 				cmd.Parameters.Add(param);
-				// With no matching user rows and no address, nothing is written.
-				if (cmd.ExecuteNonQuery() == 0 && !string.IsNullOrEmpty(emailAddress))
-				{
-					cmd.CommandText = "INSERT INTO [" + this._tablePrefix + "KnownEmailAddresses] (uniqueUserID, emailAddress, isDeprecated) VALUES (@uniqueUserID, @emailAddress, @isDeprecated);";
-					param = new SqlServerParameter("@emailAddress", SqlDbType.NVarChar, 256, this._sqlServerType);
-					param.Value = emailAddress;
-					cmd.Parameters.Add(param);
-					cmd.ExecuteNonQuery();
-				}
+				cmd.ExecuteNonQuery();
 			}
 			else if (!string.IsNullOrEmpty(emailAddress))
 			{
@@ -456,7 +448,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data.SqlServer
 				sbCommand.Append(" FROM [" + this._tablePrefix + "RoutingStatistics] ");
 				if (!string.IsNullOrEmpty(routedRecipientAddress))
 				{
-					sbWhere.Append("WHERE redirectaddress=@redirectaddress");
+					sbWhere.Append("WHERE redirectaddress=@redirectaddress ");
 					SqlServerParameter param = new SqlServerParameter("@redirectaddress", SqlDbType.NVarChar, 256, connection);
 					param.Value = routedRecipientAddress;
 					cmd.Parameters.Add(param);
@@ -541,7 +533,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data.SqlServer
 			using (SqlServerCommand cmd = new SqlServerCommand(connection))
 			{
 				cmd.Transaction = transaction as System.Data.Common.DbTransaction;
-				cmd.CommandText = "SELECT acceptTimeUTC FROM [" + this._tablePrefix + "Greylisting] WHERE greylistingID=@greylistingID LIMIT 1";
+				cmd.CommandText = "SELECT TOP 1 acceptTimeUTC FROM [" + this._tablePrefix + "Greylisting] WHERE greylistingID=@greylistingID";
 				SqlServerParameter param = new SqlServerParameter("@greylistingID", SqlDbType.NVarChar, 32, connection);
 				param.Value = greylistingID;
 				cmd.Parameters.Add(param);
