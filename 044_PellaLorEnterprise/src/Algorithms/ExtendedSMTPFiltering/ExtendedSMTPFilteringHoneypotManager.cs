@@ -208,6 +208,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
         /// </summary>
         private void HoneypotMonitor_Callback()
         {
+            bool readerLockHeld = false;
             try
             {
                 StopHoneypotMonitoring();
@@ -217,6 +218,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
                 UpdateKnownEmailAddresses();
 
                 SyncObject.AcquireReaderLock();
+                readerLockHeld = true;
 
                 if (_eSMTPServiceDataManager != null)
                 {
@@ -243,10 +245,12 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
             }
             finally
             {
-                // The reader lock is released here even if the exception came before it was taken
-                // at the acquire call above, because acquisition happens inside the try.
+                // The reader lock is released here only if it was taken at the acquire call above.
                 StartHoneypotMonitoring();
-                SyncObject.ReleaseReaderLock();
+                if (readerLockHeld)
+                {
+                    SyncObject.ReleaseReaderLock();
+                }
             }
         }
 
