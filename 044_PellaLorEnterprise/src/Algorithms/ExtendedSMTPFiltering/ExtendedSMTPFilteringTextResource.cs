@@ -468,7 +468,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
 				case TextIDPageHelp_CatchAll_AddNew:
 					
 					/* START -> TextIDPageHelp_CatchAll_AddNew */ 
-					text = GetText(languageID, TextIDHowToCreateDynamicAddress); // GETTING THE CORRECT TEXT
+					text = PellaLor.Common.Resources.Text.TextResource.GetText(languageID, TEXT_SECTION, TextIDHowToCreateDynamicAddress, TEXT[TextIDHowToCreateDynamicAddress]); // GETTING THE CORRECT TEXT
 					// The template fills three positions: tab name, button text, tab name again.
 					// Both the first and the third are the italic, quoted Catch-all tab name.
 					text = String.Format(text, "\"<i>" + GetMultipleEntryText(languageID, TextIDTabAreas)[2] + "</i>\"", "\"" + GetText(languageID, TextIDAddNewCatchAllMailbox) + "\"", "\"<i>" + GetMultipleEntryText(languageID, TextIDTabAreas)[2] + "</i>\"");
@@ -556,7 +556,8 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
 				case TextIDPageHelp_HeuristicsHeader:
 					
 					/* START -> TextIDPageHelp_HeuristicsHeader */ 
-					text = GetText(languageID, TextIDHeuristicsHeader); // GETTING THE CORRECT TEXT
+					text = PellaLor.Common.Resources.Text.TextResource.GetText(languageID, TEXT_SECTION, TextIDHeuristicsHeader, TEXT[TextIDHeuristicsHeader]); // GETTING THE CORRECT TEXT
+					text = String.Format(text, "<b>", "</b>");
 					// Extracts the bold title from the heuristics header. "<b>" is 3 characters,
 					// so adding 3 starts right after the tag. The search ignores case so "<B>" in
 					// a translation is still found.
@@ -569,7 +570,8 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
 				case TextIDPageHelp_IntelligentRouting_UserStatesHeader:
 					
 					/* START -> TextIDPageHelp_IntelligentRouting_UserStatesHeader */ 
-					text = GetText(languageID, TextIDRestrictToUserStatesHeader); // GETTING THE CORRECT TEXT
+					text = PellaLor.Common.Resources.Text.TextResource.GetText(languageID, TEXT_SECTION, TextIDRestrictToUserStatesHeader, TEXT[TextIDRestrictToUserStatesHeader]); // GETTING THE CORRECT TEXT
+					text = String.Format(text, "<b>", "</b>");
 					// Same extraction as above, applied to the user states header.
 					posStart = text.IndexOf("<b>", StringComparison.InvariantCultureIgnoreCase) + 3;
 					posEnd = text.IndexOf("</b>", posStart, StringComparison.InvariantCultureIgnoreCase);
