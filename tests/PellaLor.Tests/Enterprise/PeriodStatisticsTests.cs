@@ -43,6 +43,21 @@ namespace PellaLor.Tests.Enterprise
 		}
 
 		[Fact]
+		public void ATotalRowAfterTwoFilterRowsIsNotSummedIntoThePeriod()
+		{
+			DateTime nine = new DateTime(2026, 12, 1, 9, 0, 0, DateTimeKind.Utc);
+			PeriodStatisticsList list = new PeriodStatisticsList();
+			list.Add(Counts(nine, SenderFilter, 10, 3));
+			list.Add(Counts(nine, ContentFilter, 10, 1));
+			list.Add(Counts(nine, Guid.Empty, 10, 4));
+
+			PeriodStatistics period = Assert.Single(list.ConcatByTimeperiod());
+
+			Assert.Equal(20, period.Processed);
+			Assert.Equal(4, period.Blocked);
+		}
+
+		[Fact]
 		public void RowsOfOneFilterInOnePeriodAreGroupedAndTheListSelectsByFilterAndTime()
 		{
 			DateTime nine = new DateTime(2026, 12, 1, 9, 0, 0, DateTimeKind.Utc);

@@ -354,11 +354,11 @@ namespace PellaLor.Enterprise.Data.Statistics
         public PeriodStatisticsList ConcatByTimeperiod(MailFilterLicenseTypeRequiredEnum licenseType = MailFilterLicenseTypeRequiredEnum.AnyFilter, bool excludeTotalPeriodStatistics = true)
         {
             bool hasTotalPeriodStatistics = false;
-            // The comparison also marks whether a Guid.Empty row exists; it only checks p1, and a
+            // The comparison also marks whether a Guid.Empty row exists; it checks both rows, and a
             // list of one item is never compared, so such a lone total row is not flagged.
             this.Sort((p1, p2) =>
             {
-                if (!hasTotalPeriodStatistics && excludeTotalPeriodStatistics && p1.FilterGUID == Guid.Empty)
+                if (!hasTotalPeriodStatistics && excludeTotalPeriodStatistics && (p1.FilterGUID == Guid.Empty || p2.FilterGUID == Guid.Empty))
                 {
                     hasTotalPeriodStatistics = true;
                 }
