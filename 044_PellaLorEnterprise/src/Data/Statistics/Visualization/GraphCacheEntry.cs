@@ -214,7 +214,7 @@ namespace PellaLor.Enterprise.Data.Statistics.Visualization
 				{
 					urlParameters.Append("&").Append(PARAM_POLICYGUID).Append("=").Append(PolicyGUID);
 				}
-				if (ShowRatio)
+				if (ShowRatio != (GraphType == GraphTypeEnum.Area))
 				{
 					urlParameters.Append("&").Append(PARAM_SHOWRATIO).Append("=").Append(ShowRatio ? "1" : "0");
 				}
