@@ -136,7 +136,10 @@ namespace PellaLor.SMTP.Data
                 lockID = Interlocked.Increment(ref this._historicalStatLockID);
 
                 lockObj = new Object();
-                this._historicalStatLockMap.Add(lockID, lockObj);
+                lock (this._historicalStatLockMap)
+                {
+                    this._historicalStatLockMap.Add(lockID, lockObj);
+                }
 
                 // The lock is held before the request is sent. The reply handler must Enter before
                 // it can Pulse, so it cannot pulse before this thread is waiting.
@@ -158,12 +161,18 @@ namespace PellaLor.SMTP.Data
             {
                 // After the pulse, the entry holds the reply instead of the lock object. The "as"
                 // cast yields null for any other type.
-                periodStatistics = this._historicalStatLockMap[lockID] as PeriodStatisticsEx;
+                lock (this._historicalStatLockMap)
+                {
+                    periodStatistics = this._historicalStatLockMap[lockID] as PeriodStatisticsEx;
+                }
             }
 
             Monitor.Exit(lockObj);
             // Removing the entry after every request keeps the map from growing.
-            this._historicalStatLockMap.Remove(lockID);
+            lock (this._historicalStatLockMap)
+            {
+                this._historicalStatLockMap.Remove(lockID);
+            }
 
             return periodStatistics;
         }
@@ -181,7 +190,10 @@ namespace PellaLor.SMTP.Data
                 lockID = Interlocked.Increment(ref this._historicalStatLockID);
 
                 lockObj = new Object();
-                this._historicalStatLockMap.Add(lockID, lockObj);
+                lock (this._historicalStatLockMap)
+                {
+                    this._historicalStatLockMap.Add(lockID, lockObj);
+                }
 
                 try
                 {
@@ -194,7 +206,10 @@ namespace PellaLor.SMTP.Data
 
                     if (Monitor.Wait(lockObj, new TimeSpan(0, 2, 0)))
                     {
-                        periodStatistics = this._historicalStatLockMap[lockID] as TopMailboxStatisticsEx;
+                        lock (this._historicalStatLockMap)
+                        {
+                            periodStatistics = this._historicalStatLockMap[lockID] as TopMailboxStatisticsEx;
+                        }
                     }
                 }
                 catch (Exception ex)
@@ -212,7 +227,10 @@ namespace PellaLor.SMTP.Data
                     if (lockObj != null)
                     {
                         Monitor.Exit(lockObj);
-                        this._historicalStatLockMap.Remove(lockID);
+                        lock (this._historicalStatLockMap)
+                        {
+                            this._historicalStatLockMap.Remove(lockID);
+                        }
                     }
                 }
 
@@ -429,10 +447,13 @@ namespace PellaLor.SMTP.Data
                     Int32 key = Convert.ToInt32(o[1]);
                     // If the waiter already timed out and removed its entry, this indexer throws.
                     // The exception is logged and the reply is dropped.
-                    lockObje = this._historicalStatLockMap[key];
-                    // The result is stored before the pulse, so the woken waiter finds it in the
-                    // map.
-                    this._historicalStatLockMap[key] = o[0];
+                    lock (this._historicalStatLockMap)
+                    {
+                        lockObje = this._historicalStatLockMap[key];
+                        // The result is stored before the pulse, so the woken waiter finds it in
+                        // the map.
+                        this._historicalStatLockMap[key] = o[0];
+                    }
                     // Enter succeeds only once the waiter is inside Wait, so the pulse is not
                     // lost.
                     Monitor.Enter(lockObje);
@@ -482,7 +503,10 @@ namespace PellaLor.SMTP.Data
                 try
                 {
                     Int32 key = Convert.ToInt32(o[1]);
-                    lockObj = this._historicalStatLockMap[key];
+                    lock (this._historicalStatLockMap)
+                    {
+                        lockObj = this._historicalStatLockMap[key];
+                    }
                     tms = o[0] as TopMailboxStatisticsEx;
                     // Fills in usernames from this server's user directory. Each row is checked
                     // against every user for its processing, blocking and ignoring IDs.
@@ -508,7 +532,10 @@ namespace PellaLor.SMTP.Data
                         }
                     }
 
-                    this._historicalStatLockMap[key] = tms;
+                    lock (this._historicalStatLockMap)
+                    {
+                        this._historicalStatLockMap[key] = tms;
+                    }
                     Monitor.Enter(lockObj);
                     Monitor.Pulse(lockObj);
                 }

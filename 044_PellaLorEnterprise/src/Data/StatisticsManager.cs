@@ -163,7 +163,10 @@ namespace PellaLor.Enterprise.Data
                     // so the reply handler can find it when the result arrives.
                     int lockID = Interlocked.Increment(ref _historicalStatLockID);
                     object lockObject = new object();
-                    _historicalStatLockMap.Add(lockID, lockObject);
+                    lock (_historicalStatLockMap)
+                    {
+                        _historicalStatLockMap.Add(lockID, lockObject);
+                    }
 
                     // The lock is taken before the command is sent, so a pulse from a fast reply
                     // cannot arrive before this thread is waiting.
@@ -178,12 +181,18 @@ namespace PellaLor.Enterprise.Data
                     {
                         // After a pulse the map entry holds the result list rather than the wait
                         // object.
-                        psl = _historicalStatLockMap[lockID] as PeriodStatisticsList;
+                        lock (_historicalStatLockMap)
+                        {
+                            psl = _historicalStatLockMap[lockID] as PeriodStatisticsList;
+                        }
                     }
 
                     Monitor.Exit(lockObject);
                     
-                    _historicalStatLockMap.Remove(lockID);
+                    lock (_historicalStatLockMap)
+                    {
+                        _historicalStatLockMap.Remove(lockID);
+                    }
                     return psl;
                 }
             }
@@ -206,7 +215,10 @@ namespace PellaLor.Enterprise.Data
                     // here yields an empty list instead of propagating.
                     int lockID = Interlocked.Increment(ref _historicalStatLockID);
                     object lockObject = new object();
-                    _historicalStatLockMap.Add(lockID, lockObject);
+                    lock (_historicalStatLockMap)
+                    {
+                        _historicalStatLockMap.Add(lockID, lockObject);
+                    }
 
                     try
                     {
@@ -218,7 +230,10 @@ namespace PellaLor.Enterprise.Data
 
                         if (Monitor.Wait(lockObject, TimeSpan.FromMinutes(2)))
                         {
-                            tmbsl = _historicalStatLockMap[lockID] as TopMailboxesStatisticsList;
+                            lock (_historicalStatLockMap)
+                            {
+                                tmbsl = _historicalStatLockMap[lockID] as TopMailboxesStatisticsList;
+                            }
                         }
                     }
                     catch(Exception ex)
@@ -235,7 +250,10 @@ namespace PellaLor.Enterprise.Data
                         if (lockObject != null)
                         {
                             Monitor.Exit(lockObject);
-                            _historicalStatLockMap.Remove(lockID);
+                            lock (_historicalStatLockMap)
+                            {
+                                _historicalStatLockMap.Remove(lockID);
+                            }
                         }
                     }
                     
@@ -430,10 +448,13 @@ namespace PellaLor.Enterprise.Data
                 try
                 {
                     int lockID = Convert.ToInt32(result[1]);
-                    lockObject = _historicalStatLockMap[lockID];
-                    // The result replaces the wait object in the map before the pulse, so the
-                    // waiting thread reads the list when it wakes.
-                    _historicalStatLockMap[lockID] = result[0];
+                    lock (_historicalStatLockMap)
+                    {
+                        lockObject = _historicalStatLockMap[lockID];
+                        // The result replaces the wait object in the map before the pulse, so the
+                        // waiting thread reads the list when it wakes.
+                        _historicalStatLockMap[lockID] = result[0];
+                    }
                     // The waiter only wakes once this thread releases the lock in finally.
                     Monitor.Enter(lockObject);
                     Monitor.Pulse(lockObject);
@@ -479,7 +500,10 @@ namespace PellaLor.Enterprise.Data
                 try
                 {
                     int lockID = Convert.ToInt32(result[1]);
-                    lockObject = _historicalStatLockMap[lockID];
+                    lock (_historicalStatLockMap)
+                    {
+                        lockObject = _historicalStatLockMap[lockID];
+                    }
 
                     tmbsl = result[0] as TopMailboxesStatisticsList;
 
@@ -508,7 +532,10 @@ namespace PellaLor.Enterprise.Data
                         }
                     }
 
-                    _historicalStatLockMap[lockID] = tmbsl;
+                    lock (_historicalStatLockMap)
+                    {
+                        _historicalStatLockMap[lockID] = tmbsl;
+                    }
                     
                     Monitor.Enter(lockObject);
                     Monitor.Pulse(lockObject);
