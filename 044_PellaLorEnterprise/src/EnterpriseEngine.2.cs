@@ -638,7 +638,7 @@ namespace PellaLor.Enterprise
                     {
                         Configuration.AntivirusEngineForceOutOfProcess = Configuration.AntivirusEngineForceOutOfProcess | Configuration.AntivirusEngineOutOfProcessEnum.EnabledByMasterService;
 
-                        if (!EnumHelper<Enum>.CheckFlag(currentOutOfProcessValue, Configuration.AntivirusEngineOutOfProcessEnum.EnabledByMasterService) ||
+                        if (!EnumHelper<Enum>.CheckFlag(currentOutOfProcessValue, Configuration.AntivirusEngineOutOfProcessEnum.EnabledByMasterService) &&
                             !EnumHelper<Enum>.CheckFlag(currentOutOfProcessValue, Configuration.AntivirusEngineOutOfProcessEnum.EnabledByUser))
                             restartService = true;
                     }
