@@ -396,10 +396,10 @@ namespace PellaLor.Enterprise
                     {
                         Configuration.AntivirusEngineForceOutOfProcess |= Configuration.AntivirusEngineOutOfProcessEnum.External;
                         // With ForceOutOfProcess true, External is always set. A restart is
-                        // requested when the old value lacked External or lacked Default. Example:
-                        // old = Default only gives a restart, and old = Default|External gives
+                        // requested only when the old value had neither External nor Default.
+                        // Example: old = Default only gives none, and old = External only gives
                         // none.
-                        if ((!EnumHelper<Enum>.CheckFlag(oldConfig, Configuration.AntivirusEngineOutOfProcessEnum.External)) || !EnumHelper<Enum>.CheckFlag(oldConfig, Configuration.AntivirusEngineOutOfProcessEnum.Default))
+                        if ((!EnumHelper<Enum>.CheckFlag(oldConfig, Configuration.AntivirusEngineOutOfProcessEnum.External)) && !EnumHelper<Enum>.CheckFlag(oldConfig, Configuration.AntivirusEngineOutOfProcessEnum.Default))
                             restart = true;
                     }
                     else
