@@ -190,9 +190,9 @@ namespace PellaLor.Enterprise.Net.Distributed.Messaging.Data.SqlServer
             if ( policyGUID != Guid.Empty )
                sqlString.AppendFormat( "{0}policyGuidID={1}", sqlString.Length == 0 ? String.Empty : " AND ", GetGuidMapId( policyGUID, connection, transaction ) );
             
-            // Always appended, so the WHERE clause is never empty. It joins filter ids to their
-            // GUIDs and limits the rows to one mail direction.
-            sqlString.AppendFormat( "{0}filterGuidID=gmFilterID.id AND mailDirection={1}", (sqlString.Length == 0) ? String.Empty : " AND ", MailDirectionEnumIndexMapper.GetIndex( mailDirection ) );
+            // Always appended, so the WHERE clause is never empty. It joins filter and policy ids to
+            // their GUIDs and limits the rows to one mail direction.
+            sqlString.AppendFormat( "{0}filterGuidID=gmFilterID.id AND policyGuidID=gmPolicyID.id AND mailDirection={1}", (sqlString.Length == 0) ? String.Empty : " AND ", MailDirectionEnumIndexMapper.GetIndex( mailDirection ) );
 
             queryString.Append( $" WHERE {sqlString}" );
             queryString.Append( " GROUP BY licenseType, createTime" );
