@@ -245,17 +245,16 @@ namespace PellaLor.Enterprise.Platform.IIS.SMTP.Datatypes
         }
 
         /// <summary>
-        /// When the list is null (no headers) this throws NullReferenceException instead of
-        /// returning an empty enumerator.
+        /// When the list is null (no headers) this returns an empty enumerator.
         /// </summary>
         public IEnumerator<ISimpleMailHeader> GetEnumerator()
         {
-            return this._modifiedHeaders.GetEnumerator();
+            return (this._modifiedHeaders ?? new List<ISimpleMailHeader>()).GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return this._modifiedHeaders.GetEnumerator();
+            return (this._modifiedHeaders ?? new List<ISimpleMailHeader>()).GetEnumerator();
         }
 
         #endregion
