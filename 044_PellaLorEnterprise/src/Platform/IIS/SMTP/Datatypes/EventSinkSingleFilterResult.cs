@@ -145,8 +145,8 @@ namespace PellaLor.Enterprise.Platform.IIS.SMTP.Datatypes
         }
 
         /// <summary>
-        /// True only when headers, EML and move path are all untouched and MarkAsRead is exactly
-        /// True; the default DoNotCare state counts as modified.
+        /// True only when headers, EML and move path are all untouched and MarkAsRead is still
+        /// at its default DoNotCare state; any other MarkAsRead value counts as modified.
         /// </summary>
         public Boolean Unmodified
         {
@@ -155,7 +155,7 @@ namespace PellaLor.Enterprise.Platform.IIS.SMTP.Datatypes
                 return !this.HeadersHasBeenModified &&
                     this._eml == null &&
                     this._moveMailToPath == null &&
-                    this._markAsRead == TriState.True;
+                    this._markAsRead == TriState.DoNotCare;
             }
         }
 
