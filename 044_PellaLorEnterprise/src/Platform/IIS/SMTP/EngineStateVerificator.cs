@@ -122,9 +122,9 @@ namespace PellaLor.Enterprise.Platform.IIS.SMTP
                 // position in the ID, so this only matches when the ID is single-byte text.
                 Byte[] bytes = Encoding.UTF8.GetBytes(headerValue);
                 int length = bytes.Length;
-                // This throws if no ID has been cached yet, because _uniqueProcessingID is then
-                // null.
-                if (length == _uniqueProcessingID.Length)
+                // If no ID has been cached yet, _uniqueProcessingID is null and nothing
+                // matches.
+                if (_uniqueProcessingID != null && length == _uniqueProcessingID.Length)
                 {
                     for (int i = 0; i != length; i++)
                     {
