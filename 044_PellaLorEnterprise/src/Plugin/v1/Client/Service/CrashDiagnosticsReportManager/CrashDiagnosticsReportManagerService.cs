@@ -141,12 +141,12 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.CrashDiagnosticsReportMan
 								if (legacyOs)
 								{
 									// For a legacy stem, the part after the last backslash is used
-									// as a file mask. This picks up both the .txt and the .cab of
+									// with ".*" as a file mask. This picks up both the .txt and the .cab of
 									// that report.
 									lastBackslashIndex = diagnosticsDirectoryPath.LastIndexOf('\\');
 									if (lastBackslashIndex != -1)
 									{
-										diagnosticsDirectoryFileInfos = new DirectoryInfo(diagnosticsDirectoryPath.Substring(0, lastBackslashIndex)).GetFiles(diagnosticsDirectoryPath.Substring(lastBackslashIndex + 1));
+										diagnosticsDirectoryFileInfos = new DirectoryInfo(diagnosticsDirectoryPath.Substring(0, lastBackslashIndex)).GetFiles(diagnosticsDirectoryPath.Substring(lastBackslashIndex + 1) + ".*");
 									}
 								}
 								else diagnosticsDirectoryFileInfos = new DirectoryInfo(diagnosticsDirectoryPath).GetFiles();
