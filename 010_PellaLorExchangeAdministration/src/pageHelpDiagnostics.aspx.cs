@@ -626,7 +626,7 @@ namespace PellaLor.Exchange.Administration {
                 {
                     // One StringBuilder is passed for every entry; how it is reused depends on
                     // BuildWindowsUpdateInformationContent.
-                    this._ctrlWindowsUpdateEntries.AddHTMLContent(entry.Title, WindowsUpdateMonitorServiceAdministration.BuildWindowsUpdateInformationContent(entry, content, headers), false);
+                    this._ctrlWindowsUpdateEntries.AddHTMLContent(PellaLor.Common.Functions.HtmlEncode(entry.Title), WindowsUpdateMonitorServiceAdministration.BuildWindowsUpdateInformationContent(entry, content, headers), false);
                 }
             }
             else //no entries

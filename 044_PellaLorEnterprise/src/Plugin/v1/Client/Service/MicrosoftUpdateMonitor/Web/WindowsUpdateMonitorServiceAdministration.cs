@@ -261,6 +261,7 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor.We
 
             _dlgMessageBox.Message = WindowsUpdateMonitorServiceTextResource.GetText(LanguageID, (int)TextID.CheckStarted);
             _dlgMessageBox.MessageBoxType = ModalDialogMessageBox.MessageBoxTypeEnum.Message;
+            _dlgMessageBox.ButtonType = ModalDialogMessageBox.ButtonTypeEnum.Ok;
             _dlgMessageBox.Visible = true;
             _dlgMessageBox.InitializeDialog = true;
         }
@@ -363,7 +364,7 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor.We
                 StringBuilder sb = new StringBuilder(2048); //2KB
                 foreach (WindowsUpdateEntry winUpdateEntry in entryList)
                 {
-                    _ctrlWindowsUpdateEntries.AddHTMLContent(winUpdateEntry.Title,
+                    _ctrlWindowsUpdateEntries.AddHTMLContent(Functions.HtmlEncode(winUpdateEntry.Title),
                                                               BuildWindowsUpdateInformationContent(winUpdateEntry, sb, headers),
                                                               false);
                 }
@@ -408,22 +409,22 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor.We
             html.Append("<tr><td style=\"width:1px;white-space:nowrap;font-weight:bold;\">");
             html.Append(headers[HEADER_TITLE]);
             html.Append(":</td><td>");
-            html.Append(entry.Title);
+            html.Append(Functions.HtmlEncode(entry.Title));
             html.Append("</td></tr>");
 
             // Description
             html.Append("<tr><td style=\"width:1px;white-space:nowrap;font-weight:bold;\" colspan=\"2\">");
             html.Append(headers[HEADER_DESCRIPTION]);
             html.Append(":</td></tr><tr><td colspan=\"2\">");
-            html.Append(entry.Description);
+            html.Append(Functions.HtmlEncode(entry.Description));
             html.Append("</td></tr>");
 
             // Support URL
             html.Append("<tr><td style=\"width:1px;white-space:nowrap;font-weight:bold;\">");
             html.Append(headers[HEADER_SUPPORTURL]);
             html.Append(":</td><td>");
-            // The URL is encoded for the visible link text.
-            html.AppendFormat("<a href=\"{0}\" target=\"_blank\">{1}</a>", entry.SupportUrl, Functions.HtmlEncode(entry.SupportUrl));
+            // The URL is encoded for the link target and the visible link text.
+            html.AppendFormat("<a href=\"{0}\" target=\"_blank\">{1}</a>", Functions.HtmlEncode(entry.SupportUrl), Functions.HtmlEncode(entry.SupportUrl));
             html.Append("</td></tr>");
 
             // Severity (optional, hence it may be null or empty)
@@ -434,7 +435,7 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor.We
                 html.Append("<tr><td style=\"width:1px;white-space:nowrap;font-weight:bold;\">");
                 html.Append(headers[HEADER_SEVERITY]);
                 html.Append(":</td><td>");
-                html.Append(entry.Severity);
+                html.Append(Functions.HtmlEncode(entry.Severity));
                 html.Append("</td></tr>");
             }
 
