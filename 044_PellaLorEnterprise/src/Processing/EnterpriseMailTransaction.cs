@@ -165,20 +165,21 @@ namespace PellaLor.Enterprise.Processing
         public IMailFilterResult FilterResult
         {
             get { return _filterResult; }
-            // The old result's reference is released before the new one is referenced; setting the
-            // same object again drops a reference before adding one back.
+            // The new result is referenced before the old one's reference is released; setting the
+            // same object again adds a reference before dropping one.
             set 
             {
+                if (value != null)
+                {
+                    value.AddReference();
+                }
+
                 if (_filterResult != null)
                 {
                     _filterResult.Dispose();
                 }
 
                 _filterResult = value; 
-                if (_filterResult != null)
-                {
-                    _filterResult.AddReference();
-                }
             }
         }
 
