@@ -269,6 +269,13 @@ namespace PellaLor.Enterprise.Processing
           // storeItem is false, so a reloaded item is not written to a second file.
           EnqueueWithoutPulse(item, false);
         }
+        catch (Exception ex)
+        {
+          // An unreadable file is skipped, so the remaining files are still loaded.
+          if (ActivityLog.Enabled)
+            ActivityLog.LogActivityEvent(ActivityTypeEnum.Startup, ActivityStatusEnum.Information,
+                                         "Retry Queue :: could not load " + fileInfo.Name + " :: " + ex.Message);
+        }
         finally
         {
           if (obfuscatorStream != null)
