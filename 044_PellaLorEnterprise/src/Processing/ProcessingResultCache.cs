@@ -146,15 +146,15 @@ namespace PellaLor.Enterprise.Processing
       try
       {
         // The writer lock is held across both the search and the removal, so no other thread can
-        // change the entries in between. Only the single key captured by the predicate is removed
-        // per call.
+        // change the entries in between. The search is repeated until no key captured by the
+        // predicate remains.
         _processingResultCache.SyncObject.AcquireWriterLock();
         // Key contains message signature + filter GUID .Compare the GUID part only
         // to clear out the cache
         CacheKey key = default(CacheKey);
         // The predicate records the matching key as a side effect, because ContainsKey only
         // reports whether a match exists.
-        if (_processingResultCache.ContainsKey(current =>{
+        while (_processingResultCache.ContainsKey(current =>{
                                                            if (current.CompareGuids(filterGUID))
                                                            {
                                                              key = current;
