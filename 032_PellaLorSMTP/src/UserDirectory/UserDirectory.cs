@@ -135,11 +135,9 @@ namespace PellaLor.SMTP.UserDirectory
                             // load cannot survive the rebuild.
                             ClearCache();
 
+                            // A successful retrieval sets the flag when it finishes, so a
+                            // concurrent reader never sees it set over a half-filled cache.
                             RetrieveAllUsers();
-                            
-                            // The flag is set only after retrieval finishes, so a concurrent
-                            // reader never sees it set over a half-filled cache.
-                            this.UseCachedValues = true;
                         }
                     }
                 return _userList;

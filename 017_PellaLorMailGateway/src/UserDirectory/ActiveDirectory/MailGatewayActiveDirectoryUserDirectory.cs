@@ -482,10 +482,9 @@ namespace PellaLor.MailGateway.UserDirectory.ActiveDirectory
                     {
                         // Retrieve all users
                         ClearCache();
-                        // Reloads the full user set only when the cache is marked stale.
-                        // Afterwards it is marked valid again.
+                        // Reloads the full user set only when the cache is marked stale. A
+                        // successful retrieval marks it valid again.
                         RetrieveAllUsers(Guid.Empty, false);
-                        UseCachedValues = true;
                     }
 
                     EnterpriseMailEnabledEntityList userList = new EnterpriseMailEnabledEntityList(_userList.Count);

@@ -613,7 +613,7 @@ namespace PellaLor.Enterprise.UserDirectory.ActiveDirectory {
           }
           if (deleteUsers.Count > 0) {
             // Safetybelt against deleting all if AD communication failed
-            if ((_userList.Count == 0) && (deleteUsers.Count == oldUserList.Count)) {
+            if ((_userList.Count == 0) && (deleteUsers.Count == knownUserIDs.Count)) {
               // When AD returns no users and every stored user would be deleted, this is taken as
               // a failed lookup rather than an empty directory; the catch block then restores the
               // previous cache and the deletes never reach the store.
@@ -709,7 +709,6 @@ namespace PellaLor.Enterprise.UserDirectory.ActiveDirectory {
             if (!this.UseCachedValues) {
               ClearCache();
               RetrieveAllUsers(Guid.Empty, false);
-              this.UseCachedValues = true;
             }
           }
         }

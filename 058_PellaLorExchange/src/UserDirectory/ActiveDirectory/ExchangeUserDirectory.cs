@@ -795,8 +795,6 @@ namespace PellaLor.Exchange.UserDirectory.ActiveDirectory
                     {
                         this.ClearCache();
                         this.RetrieveAllUsers(Guid.Empty, false);
-
-                        base.UseCachedValues = true;
                     }
 
                     // Build list of mail enabled entities
