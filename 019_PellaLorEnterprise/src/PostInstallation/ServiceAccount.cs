@@ -827,8 +827,8 @@ namespace PellaLor.Enterprise.PostInstallation {
 				// The group name returned by the helper may carry a terminating NUL and trailing
 				// data. Everything from the first NUL onward is cut off before the name is used
 				// for lookups.
-				if(groupname.IndexOf("\0") > -1) {
-					groupname = groupname.Substring(0, groupname.IndexOf("\0"));
+				if(groupname.IndexOf("\0", StringComparison.Ordinal) > -1) {
+					groupname = groupname.Substring(0, groupname.IndexOf("\0", StringComparison.Ordinal));
 				}
 				// Each membership is checked first so that running the setup again does not try to
 				// add the user to a group it already belongs to.

@@ -167,7 +167,7 @@ namespace PellaLor.Enterprise.UserDirectory.ActiveDirectory
 			{
 				// The name can come back with a trailing NUL and padding; everything from the
 				// first NUL on is cut off before lookup.
-				int nullIndex = computerName.IndexOf("\0", StringComparison.InvariantCulture);
+				int nullIndex = computerName.IndexOf("\0", StringComparison.Ordinal);
 				if(nullIndex != -1)
 					computerName = computerName.Substring(0, nullIndex);
 			}

@@ -808,9 +808,9 @@ End Function
                             // The name returned for the well-known SID is cut at its first NUL
                             // character, if it has one. The cut value is then used as the group
                             // name in AddUserToGroup.
-                            if (referencedDomainName.IndexOf("\0", StringComparison.InvariantCulture) != -1)
+                            if (referencedDomainName.IndexOf("\0", StringComparison.Ordinal) != -1)
                             {
-                                referencedDomainName = referencedDomainName.Substring(0, referencedDomainName.IndexOf("\0", StringComparison.InvariantCulture));
+                                referencedDomainName = referencedDomainName.Substring(0, referencedDomainName.IndexOf("\0", StringComparison.Ordinal));
                             }
                             // The account is added to that group first and to "Exchange Domain
                             // Servers" second. If the first add fails, the second is never tried.
