@@ -157,6 +157,7 @@ namespace PellaLor.Enterprise.UserDirectory.DatabaseDirectory
                     {
                         using (ReaderWriterLockManager rwlock = new ReaderWriterLockManager(_syncObject, ReaderWriterLockTypeEnum.WriterLock))
                         {
+                            if (_users.ContainsKey(uniqueUserId)) return _users[uniqueUserId];
                             _users.Add(uniqueUserId, user);
                             _userEmails.Add(user.PrimarySMTPAddress, uniqueUserId);
                             foreach (string add in user.SecondarySMTPAddresses)
