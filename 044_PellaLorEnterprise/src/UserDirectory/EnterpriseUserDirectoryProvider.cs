@@ -122,11 +122,11 @@ namespace PellaLor.Enterprise.UserDirectory
 					EnterpriseConfiguration.UserDirectoryType = type;
 
 					// Recreate user directory - to reinitialize provider
-					_currentUserDirectory.Dispose();
-					_currentUserDirectory = default(TUserDirectory);
+					TUserDirectory previousUserDirectory = _currentUserDirectory;
 					// The replacement is created after the new type is stored, so it is built for
 					// the new type.
 					_currentUserDirectory = CreateEnterpriseDirectory();
+					previousUserDirectory.Dispose();
 				}
 			}
 		}
