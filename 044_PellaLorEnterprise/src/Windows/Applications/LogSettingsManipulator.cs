@@ -91,12 +91,16 @@ namespace PellaLor.Enterprise.Windows.Applications
 		/// <param name="args">The application arguments.</param>
 		private void ProcessCrashDiagnostics(string[] args)
 		{
-			// A second argument "disable" forces disabling. Otherwise the command toggles: it
-			// enables when Default is set or Enabled is missing, and disables when the value is
-			// exactly Enabled.
+			// A second argument "disable" forces disabling and "enable" forces enabling. Otherwise
+			// the command toggles: it enables when Default is set or Enabled is missing, and
+			// disables when the value is exactly Enabled.
 			if (args.Length >= 2 && ParseArgument(args[1]) == "disable")
 			{
 				DisableCrashDiagnostics();
+			}
+			else if (args.Length >= 2 && ParseArgument(args[1]) == "enable")
+			{
+				EnableCrashDiagnostics();
 			}
 			else if (EnumHelper<Enum>.CheckFlag(EnterpriseConfiguration.CrashDiagnosticsReportManagerEnabled, EnterpriseConfiguration.CrashDiagnosticsReportManagerEnabledEnum.Default) ||
 				!EnumHelper<Enum>.CheckFlag(EnterpriseConfiguration.CrashDiagnosticsReportManagerEnabled, EnterpriseConfiguration.CrashDiagnosticsReportManagerEnabledEnum.Enabled))
