@@ -104,7 +104,10 @@ namespace PellaLor.Enterprise.Administration
                 {
                     // Port 0 lets the system pick a free local port for the channel's listening
                     // side.
-                    channel = new TcpChannel(0);
+                    IDictionary props = new Hashtable();
+                    props["name"] = String.Empty;
+                    props["port"] = 0;
+                    channel = new TcpChannel(props, null, null);
                     ChannelServices.RegisterChannel(channel);
                 }
                 else if (compressionMethod == 1)
