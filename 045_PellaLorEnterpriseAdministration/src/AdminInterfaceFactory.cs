@@ -30,6 +30,8 @@ namespace PellaLor.Enterprise.Administration
 		{
 			get
 			{
+				lock( typeof( AdminInterfaceFactory ) )
+				{
 				// try to get a remote object
 				int leftTries = 10;
 				do
@@ -75,6 +77,7 @@ namespace PellaLor.Enterprise.Administration
 				while( --leftTries > 0 );
 
 				return refObject.InteractionObject;
+				}
 			}		
 		}
 

@@ -41,6 +41,8 @@ namespace PellaLor.Enterprise.Administration
 			{
                 // Up to 10 attempts 500 ms apart, about 4.5 seconds of sleeping in all before the
                 // last exception is rethrown.
+                lock(typeof(AdminInterfaceFactory))
+                {
                 int tryCount = 10;
                 do
                 {
@@ -77,6 +79,7 @@ namespace PellaLor.Enterprise.Administration
                     }
                 } while(--tryCount > 0);
 				return refObject.InteractionObject;
+                }
 			}
 		}
 
