@@ -90,8 +90,8 @@ namespace PellaLor.SMTP.Administration.Controls
         }
 
         /// <summary>
-        /// Emits the items as a client-side array. Double quotes in names are escaped so they
-        /// cannot end the string literal. The result limit equals the item count, so the whole list
+        /// Emits the items as a client-side array. Backslashes, double quotes and "</" in names are
+        /// escaped so they cannot end the string literal or the script block. The result limit equals the item count, so the whole list
         /// can show with zero typed characters.
         /// </summary>
         private void GenerateList()
@@ -107,15 +107,14 @@ namespace PellaLor.SMTP.Administration.Controls
             script.Append("jQuery(document).ready(function(){var acl = [];");
             foreach (ListItem li in _itemCollection)
             {
-                script.Append("acl.push([\"" + li.Text.Replace("\"", "\\\"") + "\", \"" + li.Value + "\"]);");
+                script.Append("acl.push([\"" + li.Text.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("</", "<\\/") + "\", \"" + li.Value + "\"]);");
             }
             script.Append("jQuery('#" + _searchBox.ClientID + "').autocomplete( acl, {minChars: 0, max: " + _itemCollection.Count.ToString() + "}).result(function(evt, data, formatted){ __doPostBack('" + _searchBox.ClientID + "', data[1]) });});");
 
             script.Append("\n// -->\n</script>");
 
-            // The fixed script key means only one script block is registered per page, so a second
-            // selector on the same page would not get its own list.
-            ASPNetHelper.RegisterClientScriptBlock(Page, "JAVASCRIPT_ACL", script.ToString());
+            // The script is registered under a key per control, so each selector emits its own block.
+            ASPNetHelper.RegisterClientScriptBlock(Page, "JAVASCRIPT_ACL_" + ClientID, script.ToString());
         }
 
         protected override void ClearItems()

@@ -105,16 +105,16 @@ namespace PellaLor.Enterprise.Administration.Controls {
       js.Append("<script type=\"text/javascript\">\n<!--\n");
       js.Append("jQuery(document).ready(function(){var acl = [];");
       foreach (ListItem item in this._itemCollection) {
-        // Only double quotes in the group name are escaped before it is placed in the script
-        // string.
-        js.Append("acl.push([\"" + item.Text.Replace("\"", "\\\"") + "\", \"" + item.Value + "\"]);");
+        // Backslashes, double quotes and "</" in the group name are escaped before it is placed in
+        // the script string.
+        js.Append("acl.push([\"" + item.Text.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("</", "<\\/") + "\", \"" + item.Value + "\"]);");
       }
       // minChars 0 lists entries on empty input, and max equal to the item count keeps any group
       // from being cut off. data[1] is the item value, the group ID.
       js.Append("jQuery('#" + this._searchBox.ClientID + "').autocomplete( acl, {minChars: 0, max: " + this._itemCollection.Count.ToString(CultureInfo.InvariantCulture) + "}).result(function(evt, data, formatted){ __doPostBack('" + this._searchBox.ClientID + "', data[1]) });});");
       js.Append("\n// -->\n</script>");
-      // The script is registered under a fixed key, so only one such block is emitted per page.
-      ASPNetHelper.RegisterClientScriptBlock(this.Page, "JAVASCRIPT_ACL", js.ToString());
+      // The script is registered under a key per control, so each selector emits its own block.
+      ASPNetHelper.RegisterClientScriptBlock(this.Page, "JAVASCRIPT_ACL_" + this.ClientID, js.ToString());
     }
 
     protected override void ClearItems() {
