@@ -179,6 +179,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 
 			//Dispose
 			imgBackground.Dispose();
+			imgTemp.Dispose();
 			context.Response.ContentType = "image/jpeg";
 			imgNew.Save(context.Response.OutputStream, System.Drawing.Imaging.ImageFormat.Jpeg);
 			imgNew.Dispose();
