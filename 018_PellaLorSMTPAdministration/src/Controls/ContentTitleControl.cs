@@ -154,9 +154,9 @@ namespace PellaLor.SMTP.Administration.Controls
             
 			if (this.Page is PellaLor.Common.Web.Controls.IGuideProvider)
 			{
-				// Cuts the request URL at its last slash to get the page's directory. Both guide
-				// link forms start from this path.
-				string controlPath = Page.Request.Url.ToString().Substring(0, Page.Request.Url.ToString().LastIndexOf("/"));
+				// Cuts the request URL, without its query, at its last slash to get the page's
+				// directory. Both guide link forms start from this path.
+				string controlPath = Page.Request.Url.GetLeftPart(UriPartial.Path).Substring(0, Page.Request.Url.GetLeftPart(UriPartial.Path).LastIndexOf("/"));
 				IGuideProvider guideService = (this.Page as PellaLor.Common.Web.Controls.IGuideProvider);
 
 				int noOfGuides = guideService.GuideList.Length;

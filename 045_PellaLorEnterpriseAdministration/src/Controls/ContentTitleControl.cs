@@ -143,7 +143,7 @@ namespace PellaLor.Enterprise.Administration.Controls {
 
       if (this.Page is IGuideProvider) {
 
-        string url = this.Page.Request.Url.ToString().Substring(0, this.Page.Request.Url.ToString().LastIndexOf("/", StringComparison.InvariantCulture));
+        string url = this.Page.Request.Url.GetLeftPart(UriPartial.Path).Substring(0, this.Page.Request.Url.GetLeftPart(UriPartial.Path).LastIndexOf("/", StringComparison.InvariantCulture));
 
         IGuideProvider guideProvider = this.Page as IGuideProvider;
 
