@@ -192,7 +192,7 @@ namespace PellaLor.Enterprise.Administration.Controls.Data {
 			}
 			public virtual void OnDataBinding(object sender, EventArgs e) {
 				ExImageButton btn = (ExImageButton)sender;
-				btn.Enabled = ParentDataGrid.AdministrationState;
+				btn.Enabled = _enabled && ParentDataGrid.AdministrationState;
 				DataGridItem dgi = (DataGridItem)btn.NamingContainer;
 				DataRow dr = (DataRow)dgi.DataItem;
 				btn.CommandArgument = GetCommandArgument(ref dr);
