@@ -358,14 +358,14 @@ namespace PellaLor.Enterprise.Administration.Controls
 			templateColumn.ItemTemplate = new CTemplateCheckboxUserColumn();
 			_dataGrid.Columns.Add(templateColumn);
 
-			column = new BoundColumn();
+			column = new Data.DataGridMailboxes.EncodedBoundColumn();
 			column.DataField = "Username";
 			column.HeaderText = TextResourceBase.GetText( LanguageID, TEXT_SECTION, 0, TEXT[0] );
 			// The leading non-breaking space pads the cell text away from the grid border.
 			column.DataFormatString = "&nbsp;{0}";
 			_dataGrid.Columns.Add(column);
 
-			column = new BoundColumn();
+			column = new Data.DataGridMailboxes.EncodedBoundColumn();
 			column.DataField = "Fullname";
 			column.HeaderText = TextResourceBase.GetText( LanguageID, TEXT_SECTION, 1, TEXT[1] );
 			column.DataFormatString = "&nbsp;{0}";

@@ -310,14 +310,14 @@ namespace PellaLor.Enterprise.Administration.Controls
                 tmpCol.ItemTemplate = new CTemplateChooseUserColumn();
                 _dataGrid.Columns.Add(tmpCol);
 
-				col = new BoundColumn();
+				col = new Data.DataGridMailboxes.EncodedBoundColumn();
 				col.DataField = "Username";
 				col.HeaderText = TextResourceBase.GetText(LanguageID, 
 					TEXT_SECTION, 0, TEXT[0]);
 				col.DataFormatString = "&nbsp;{0}";
 				_dataGrid.Columns.Add(col);
 
-				col = new BoundColumn();
+				col = new Data.DataGridMailboxes.EncodedBoundColumn();
 				col.DataField = "Fullname";
 				col.HeaderText = TextResourceBase.GetText(LanguageID, 
 					TEXT_SECTION, 1, TEXT[1]);

@@ -205,6 +205,21 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
         }
 
         /// <summary>
+        /// Bound column that HTML-encodes the data value before applying DataFormatString.
+        /// </summary>
+        internal class EncodedBoundColumn : BoundColumn
+        {
+            protected override string FormatDataValue(object dataValue)
+            {
+                if (dataValue == null || dataValue == DBNull.Value)
+                {
+                    return base.FormatDataValue(dataValue);
+                }
+                return base.FormatDataValue(HttpUtility.HtmlEncode(Convert.ToString(dataValue)));
+            }
+        }
+
+        /// <summary>
         /// Eight slots, one for each column block in CreateColumns.
         /// </summary>
         public DataGridMailboxes() : base(new ColumnState[8])
@@ -271,11 +286,11 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
 
             if (this._columnStates[i++] != ColumnState.HIDDEN)
             {
-                BoundColumn _column = new BoundColumn();
+                EncodedBoundColumn _column = new EncodedBoundColumn();
                 _column.DataField = "Username";
                 _column.HeaderText = TextResourceBase.GetText(this._languageID, TEXT_SECTION, 0, TEXT[0]);
-                // DataFormatString is applied without HTML encoding, so the value is written as it
-                // stands.
+                // The value is HTML-encoded before DataFormatString is applied, so the format's
+                // markup is written as it stands.
                 _column.DataFormatString = "&nbsp;{0}";
                 _column.ItemStyle.VerticalAlign = VerticalAlign.Middle;
 
@@ -284,7 +299,7 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
 
             if (this._columnStates[i++] != ColumnState.HIDDEN)
             {
-                BoundColumn _column = new BoundColumn();
+                EncodedBoundColumn _column = new EncodedBoundColumn();
                 _column.DataField = "Fullname";
                 _column.HeaderText = TextResourceBase.GetText(this._languageID, TEXT_SECTION, 1, TEXT[1]);
                 _column.DataFormatString = "&nbsp;{0}";
