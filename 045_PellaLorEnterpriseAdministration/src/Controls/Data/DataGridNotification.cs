@@ -190,7 +190,7 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
                 DataGridItem dgi = lit.NamingContainer as DataGridItem;
                 NotificationEntry ne = dgi.DataItem as NotificationEntry;
 
-		        lit.Text = ne.EmailAddress;
+		        lit.Text = System.Web.HttpUtility.HtmlEncode(ne.EmailAddress);
 		    }
 		}
 
