@@ -158,7 +158,7 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
 
             if (this._columnStates[i++] != ColumnState.HIDDEN)
             {
-                BoundColumn _column = new BoundColumn();
+                BoundColumn _column = new DataGridMailboxes.EncodedBoundColumn();
                 _column.HeaderText = TextResourceBase.GetText(this._languageID, TEXT_SECTION, 0, TEXT[0]);
                 _column.ItemStyle.HorizontalAlign = HorizontalAlign.Left;
                 _column.DataField = "email";
@@ -286,8 +286,9 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
                     if (_i == 2)
                     {
                         // This is the rendered cell text, so characters HTML-encoded by the
-                        // BoundColumn come back in encoded form.
-                        _email = _item.Cells[_i].Text;
+                        // BoundColumn are decoded; an empty value is rendered as &nbsp;.
+                        string _cellText = _item.Cells[_i].Text;
+                        _email = _cellText == "&nbsp;" ? "" : HttpUtility.HtmlDecode(_cellText);
                         continue;
                     }
 
