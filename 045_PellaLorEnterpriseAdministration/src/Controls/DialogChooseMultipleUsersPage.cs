@@ -72,7 +72,15 @@ namespace PellaLor.Enterprise.Administration.Controls
 
 				if (querystring != null)
 				{
-					return (StringCollection)querystring;
+					StringCollection ids = new StringCollection();
+					foreach( string id in Convert.ToString( querystring ).Split( ';' ) )
+					{
+						if( id.Length != 0 )
+						{
+							ids.Add( id );
+						}
+					}
+					return ids;
 				}
 				// With no stored or passed selection, the dialog opens with nothing ticked.
 				return new StringCollection();
@@ -525,7 +533,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 			foreach( DataGridItem ite in _dataGrid.Items )
 			{
 				string id = (string)_dataGrid.DataKeys[ite.ItemIndex];
-				if( newUsers != null && newUsers.IndexOf( id ) != -1 )
+				if( newUsers != null && Array.IndexOf( newUsers.Split( ',' ), id ) != -1 )
 				{
 					if( !users.Contains( id ) )
 					{

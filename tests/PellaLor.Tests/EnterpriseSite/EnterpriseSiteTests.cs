@@ -125,6 +125,36 @@ namespace PellaLor.Tests.EnterpriseSite
 		}
 
 		/// <summary>
+		/// The dialog that chooses several users (DialogChooseMultipleUsersPage), opened with the users already chosen, lists
+		/// the mailboxes of the service's directory with those users ticked.
+		/// </summary>
+		[Fact]
+		public void TheMultipleUsersDialogTicksTheUsersItIsOpenedWith()
+		{
+			string alice = LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")
+				.Replace("\n\n", "\nuserPassword: Secret1\n\n");
+			using (LdapServer directory = new LdapServer(alice))
+			using (EnterpriseInstallation service = new EnterpriseInstallation(directory.Server))
+			using (EnterpriseSiteInstallation site = new EnterpriseSiteInstallation())
+			{
+				int enginePort = TestEnvironment.FreePort();
+				site.ConnectToService(service.Root, enginePort);
+				service.Start();
+				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(enginePort)), service.ExceptionLog);
+				site.Start();
+				string page, answer;
+				Assert.Equal(HttpStatusCode.OK, site.Get("/SecurityLogin.aspx?ReturnUrl=%2fAdministrationDetails.aspx", out page));
+				Assert.Equal(HttpStatusCode.Found, site.Post("/SecurityLogin.aspx?ReturnUrl=%2fAdministrationDetails.aspx", page, "_txtUsername=alice&_txtPassword=Secret1&_txtDomain=corp&_btnLogin=Login", out answer));
+
+				Assert.Equal(HttpStatusCode.OK, site.Get(PellaLor.Common.Security.Cryptography.EncryptUrl("/PellaLor.axd?PellaLor=DialogChooseMultipleUsersPage&userGroupID=-1"), out page));
+				string uid = System.Text.RegularExpressions.Regex.Match(page, "<input type=\"checkbox\" value=\"([^\"]+)\"  name=\"chkUserID\"").Groups[1].Value;
+				Assert.NotEqual("", uid);
+				Assert.Equal(HttpStatusCode.OK, site.Get(PellaLor.Common.Security.Cryptography.EncryptUrl("/PellaLor.axd?PellaLor=DialogChooseMultipleUsersPage&userGroupID=-1&userids=" + uid), out page));
+				Assert.Contains("<input type=\"checkbox\" value=\"" + uid + "\" checked name=\"chkUserID\"", page);
+			}
+		}
+
+		/// <summary>
 		/// The log dialog (DialogViewLogPage, opened through PellaLor.axd with the day and the log's type its open script
 		/// adds) shows a signed-in administrator the day's activity log of the service, whose settings log its start: the
 		/// lines the service wrote, each with its kind and status as the log names them, among them the Exchange connector's
