@@ -225,7 +225,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 			sb.Append( HttpUtility.UrlEncode( CancelButtonText ) );
 
 			sb.Append("&usergroupID=");
-			sb.Append( _userGroupID );
+			sb.Append( UserGroupID );
 
 			sb.Append("&userid=");
 			sb.Append( HttpUtility.UrlEncode( UserID ));
