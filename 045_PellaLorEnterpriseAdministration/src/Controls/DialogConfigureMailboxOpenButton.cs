@@ -81,7 +81,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 					}
 				}
 			// Now tag on the <IMG> and <A> tags.
-			Text = String.Format(@"<a href=""#"" onclick=""javascript:{0};""><img src=""images/userinfo.gif"" border=""0""{1}/></a>", fTL, (_alt!="")?" alt=\""+_alt+"\"":"");
+			Text = String.Format(@"<a href=""#"" onclick=""javascript:{0};""><img src=""images/userinfo.gif"" border=""0""{1}/></a>", fTL, (_alt!="")?" alt=\""+HttpUtility.HtmlAttributeEncode(_alt)+"\"":"");
 			base.OnPreRender (e);
 		}
 

@@ -125,11 +125,11 @@ namespace PellaLor.Enterprise.Administration.Controls
                 openDialogScript = dlg.GetDialogOpenScript() + ";" + openDialogScript;
             }
 
-            // The trailing "return false" stops the "#" href from navigating. Alt is inserted into
-            // the attribute as it is, without encoding.
+            // The trailing "return false" stops the "#" href from navigating. Alt is attribute-encoded
+            // before it is inserted into the attribute.
             this.Text = string.Format("<a href=\"#\" onclick=\"javascript:{0};\"><img src=\"images/userinfo.gif\" border=\"0\"{1}/></a>",
                 openDialogScript,
-                (_alt != "" ? " alt=\"" + _alt + "\"" : ""));
+                (_alt != "" ? " alt=\"" + HttpUtility.HtmlAttributeEncode(_alt) + "\"" : ""));
 
             base.OnPreRender (e);
         }
