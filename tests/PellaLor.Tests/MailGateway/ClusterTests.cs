@@ -71,6 +71,32 @@ namespace PellaLor.Tests.MailGateway
 		}
 
 		[Fact]
+		public void AnInstanceEvictedFromTheGridLeavesItsConfigurationAndTheOtherInstancesStay()
+		{
+			int port = TestEnvironment.FreePort();
+			Guid member = Guid.NewGuid();
+			DistributedServerConfigurationEx configuration = new DistributedServerConfigurationEx();
+			configuration.Server.AddServerRow(_manager.DistributedClientID, "127.0.0.1", port, typeof(BinaryCommandTransportHandler).ToString(), false, true, "hub");
+			configuration.Client.AddClientRow(_manager.DistributedClientID, true, "hub");
+			configuration.Client.AddClientRow(member, true, "member");
+			_manager.SetSettings(new DistributedServerConfigurationSetting { ServerConfiguration = configuration });
+			_manager.Start();
+
+			Assert.True(_manager.EvictInstanceFromGrid(member));
+			// the server writes the changed configuration ten seconds after it answers
+			List<Guid> clients = new List<Guid>();
+			for (DateTime end = DateTime.Now.AddSeconds(30); DateTime.Now < end; System.Threading.Thread.Sleep(500))
+			{
+				clients.Clear();
+				foreach (DistributedServerConfiguration.ClientRow row in ((DistributedServerConfigurationSetting)_manager.GetSettings()).ServerConfiguration.Client.Rows)
+					clients.Add(row.clientID);
+				if (clients.Count != 2)
+					break;
+			}
+			Assert.Equal(new List<Guid> { _manager.DistributedClientID }, clients);
+		}
+
+		[Fact]
 		public void TheGridsHistoricalStatisticsCountAFiltersMailsAndKeepThoseOfADeletedMailboxUnderNoUser()
 		{
 			Guid mailbox = Guid.NewGuid(), filter = Guid.NewGuid(), policy = Guid.NewGuid(), usergroup = Guid.NewGuid();

@@ -570,9 +570,7 @@ namespace PellaLor.MailGateway.Net.Distributed.Messaging
 				{
 					Monitor.Enter( lockObject );
 					
-					// The evict request always names this machine, not the clientID argument, so
-					// this method only takes this machine out of the grid.
-					if( DistributedEventPool.Current.DistributeCommand( EVENTTAG_EVICT_CLIENT, new object[] { DistributedClientID, lockID }, CommandTypeEnum.ServerOnly | CommandTypeEnum.ResultExpected ) == true )
+					if( DistributedEventPool.Current.DistributeCommand( EVENTTAG_EVICT_CLIENT, new object[] { clientID, lockID }, CommandTypeEnum.ServerOnly | CommandTypeEnum.ResultExpected ) == true )
 					{
 						if (Monitor.Wait(lockObject, new TimeSpan(0, 2, 0)) == true)
 						{

@@ -459,7 +459,7 @@ namespace PellaLor.SMTP.Net.Distributed.Messaging
                 try
                 {
                     Monitor.Enter(myLockObject);
-                    if(DistributedEventPool.Current.DistributeCommand(EVENTTAG_EVICT_CLIENT,new object[]{this.DistributedClientID,lockID},CommandTypeEnum.adServerOnly|CommandTypeEnum.adResultExpected))
+                    if(DistributedEventPool.Current.DistributeCommand(EVENTTAG_EVICT_CLIENT,new object[]{clientID,lockID},CommandTypeEnum.adServerOnly|CommandTypeEnum.adResultExpected))
                     {
                         if(Monitor.Wait(myLockObject,new TimeSpan(0,2,0)))
                         {
