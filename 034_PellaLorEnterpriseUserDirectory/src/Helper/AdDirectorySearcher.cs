@@ -231,7 +231,7 @@ namespace PellaLor.Enterprise.UserDirectory.Helper
 				PropertyValueCollection groups = entry.Properties["TokenGroups"];
 				AdGroup group;
 
-				foreach (byte[] groupSID in (Array)groups.Value)
+				foreach (byte[] groupSID in groups)
 				{
 					// Returns null when no group matches the SID, and such a SID is skipped. The
 					// check keeps each group only once by domain\name.
@@ -258,7 +258,7 @@ namespace PellaLor.Enterprise.UserDirectory.Helper
 				string[] groupNames = new string[groups.Count];
 				int index =0;
 
-				foreach (byte[] groupSID in (Array)groups.Value)
+				foreach (byte[] groupSID in groups)
 				{
 					groupNames[index++] = GetGroupName(groupSID, helper.LDAPPath);
 				}

@@ -279,7 +279,7 @@ namespace PellaLor.Enterprise.UserDirectory.Helper
  
                 // TokenGroups holds the SID of every group the user is in, including groups
                 // reached through nesting. Each SID costs one more directory search.
-                foreach (byte[] sidBytes in propertyValueCollection.Value as Array)
+                foreach (byte[] sidBytes in propertyValueCollection)
                 {
                     AdGroup group = GetGroupInfo(sidBytes, helper.LDAPPath);
                     // only add group if it does not already exist.
@@ -310,7 +310,7 @@ namespace PellaLor.Enterprise.UserDirectory.Helper
                 string[] groups = new string[propertyValueCollection.Count];
 
                 int i = 0;
-                foreach (byte[] sidBytes in propertyValueCollection.Value as Array)
+                foreach (byte[] sidBytes in propertyValueCollection)
                 {
                     groups[i++] = GetGroupName(sidBytes, helper.LDAPPath);
                 }

@@ -293,7 +293,7 @@ namespace PellaLor.Enterprise.UserDirectory.Helper
 				de.RefreshCache(new string[] {"TokenGroups"});
 				PropertyValueCollection col = de.Properties["TokenGroups"];
 
-				foreach (byte[] entry in (Array)col.Value)
+				foreach (byte[] entry in col)
 				{
 					// One directory search per SID. GetGroupInfo returns null for a SID with no
 					// matching group under ldapPath.
@@ -326,7 +326,7 @@ namespace PellaLor.Enterprise.UserDirectory.Helper
 				// Sized by the SID count; a SID with no matching group leaves an empty string.
 				string[] strRet = new string[col.Count];
 				int i = 0;
-				foreach (byte[] entry in (Array)col.Value)
+				foreach (byte[] entry in col)
 				{
 					strRet[i++] = GetGroupName(entry, helper.LDAPPath);
 				}	
