@@ -75,7 +75,7 @@ namespace PellaLor.Enterprise.Administration.Controls
             this._btnCancel.Click += new System.EventHandler(this.button_Click);
 
             _btnUploadFile = new HtmlInputFile();
-            _btnUploadFile.Accept = "image/jpg,image/gif,image/bmp,image/emf,image/png,image/tiff,image/pjpeg";
+            _btnUploadFile.Accept = "image/jpeg,image/jpg,image/gif,image/bmp,image/emf,image/png,image/tiff,image/pjpeg";
             _btnUploadFile.Size = 40;
             _btnUploadFile.ID = "_btnUploadFile";
 

@@ -225,6 +225,16 @@ namespace PellaLor.Tests.EnterpriseSite
 				string dialog = System.Net.WebUtility.HtmlDecode(open.Groups[1].Value), dialogPage;
 				Assert.Equal(HttpStatusCode.OK, site.Get(dialog, out dialogPage));
 				Assert.Contains("_btnUploadFile", dialogPage);
+				// a JPEG, sent with the content type browsers give it, is taken as well
+				byte[] jpeg;
+				using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(1, 1))
+				using (MemoryStream stream = new MemoryStream())
+				{
+					bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Jpeg);
+					jpeg = stream.ToArray();
+				}
+				Assert.Equal(HttpStatusCode.OK, site.PostFile(dialog, dialogPage, "_btnSave", "_btnUploadFile", "image/jpeg", jpeg, out answer));
+				Assert.Contains("PellaLor_DialogWindow_Close('OK')", answer);
 				byte[] png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
 				Assert.Equal(HttpStatusCode.OK, site.PostFile(dialog, dialogPage, "_btnSave", "_btnUploadFile", "image/png", png, out answer));
 				Assert.Contains("PellaLor_DialogWindow_Close('OK')", answer);
