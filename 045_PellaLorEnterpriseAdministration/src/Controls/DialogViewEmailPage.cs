@@ -167,7 +167,8 @@ setTimeout('UnblockMessage()',250);</script>";
 				{
 					Group g = m.Groups["Src"];
 
-					body = body.Replace( g.Value, "images/SecurityInformation.gif" );
+					if ( g.Value.Length > 0 )
+						body = body.Replace( g.Value, "images/SecurityInformation.gif" );
 				}
 
 				return body;
