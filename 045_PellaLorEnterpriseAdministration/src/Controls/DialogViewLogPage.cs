@@ -280,6 +280,8 @@ namespace PellaLor.Enterprise.Administration.Controls
       {
         // The first table of the returned set is the one shown and exported.
         this._dvLog.Table = ds.Tables[0];
+        if (ViewState["SORT"] != null)
+          this._dvLog.Sort = this._sort;
         this._dgLogFile.DataSource = this._dvLog;
         this._dgLogFile.DataBind ();
       }
