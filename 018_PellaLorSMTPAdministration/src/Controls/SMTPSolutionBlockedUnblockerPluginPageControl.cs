@@ -142,6 +142,7 @@ namespace PellaLor.SMTP.Administration.Controls
 
                 Thread.Sleep(2000);
                 bool keepOnTrying = true;
+                DateTime restartDeadline = DateTime.UtcNow.AddMinutes(2);
 
                 try
                 {
@@ -168,7 +169,7 @@ namespace PellaLor.SMTP.Administration.Controls
                             Thread.Sleep(500);
                         }
                     }
-                    while (keepOnTrying);
+                    while (keepOnTrying && DateTime.UtcNow < restartDeadline);
                 }
                 catch (Exception) { }
                 

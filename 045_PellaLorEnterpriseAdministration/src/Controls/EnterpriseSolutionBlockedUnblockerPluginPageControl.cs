@@ -87,6 +87,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 			{
 				ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current.RestartService();
 				bool needsSleep = true;
+				DateTime restartDeadline = DateTime.UtcNow.AddMinutes(2);
 				try
 				{
 					do
@@ -113,7 +114,7 @@ namespace PellaLor.Enterprise.Administration.Controls
                             Thread.Sleep(500);
                         }
 					}
-					while (needsSleep);
+					while (needsSleep && DateTime.UtcNow < restartDeadline);
 				}
 				catch (Exception)
 				{
