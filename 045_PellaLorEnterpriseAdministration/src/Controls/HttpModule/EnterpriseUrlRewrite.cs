@@ -50,11 +50,15 @@ namespace PellaLor.Enterprise.Administration.Controls.HttpModule
                             if (urlRewriteConfigList != null)
                             {
                                 // A type that fails to load or does not implement
-                                // IUrlRewriteConfig is added as null.
+                                // IUrlRewriteConfig is skipped.
                                 _urlRewriteConfigList = new List<IUrlRewriteConfig>(urlRewriteConfigList.Count);
                                 foreach (PellaLor.Common.Plugin.v1.Server.Web.HttpHandler.UrlRewriteConfigList.UrlRewriteConfigInfo urlRewriteConfigInfo in urlRewriteConfigList)
                                 {
-                                    _urlRewriteConfigList.Add(AssemblyInspector.CreateInstance(urlRewriteConfigInfo.TypeName, urlRewriteConfigInfo.FileName, new object[0]) as IUrlRewriteConfig);
+                                    IUrlRewriteConfig urlRewriteConfigInstance = AssemblyInspector.CreateInstance(urlRewriteConfigInfo.TypeName, urlRewriteConfigInfo.FileName, new object[0]) as IUrlRewriteConfig;
+                                    if (urlRewriteConfigInstance != null)
+                                    {
+                                        _urlRewriteConfigList.Add(urlRewriteConfigInstance);
+                                    }
                                 }
                             }
                             // If the plug-in list came back null, nothing is cached, so loading is
