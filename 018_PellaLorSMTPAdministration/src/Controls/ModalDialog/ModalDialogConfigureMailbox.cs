@@ -761,6 +761,12 @@ function EncryptPasswordField(postBackFunction){if(passwordChanged){SfCJS.Toggle
 
         private void _btnChangeUsergroup_Click(object sender, EventArgs e)
         {
+            if (!_btnChangeUsergroup.Enabled)
+            {
+                SMTPSecurityManager.Logout();
+                return;
+            }
+
             _dlgChangeUsergroup.UsergroupID = UserUsergroupID;
             _dlgChangeUsergroup.UniqueUserID = _user.UniqueID;
 
@@ -830,7 +836,7 @@ function EncryptPasswordField(postBackFunction){if(passwordChanged){SfCJS.Toggle
 
                 if (!MailStrategy.ValidateEmail(newEmailAddress))
                     errorUserMessage = GetText(TextIDNotAValidEmailAddress);
-                else if (!CacheManager.GetUsergroups().GetUsergroup(UsergroupID).TopDomains.Contains(MailStrategy.SplitEmailAddress(newEmailAddress).Domain))
+                else if (!CacheManager.GetUsergroups().GetUsergroup(UserUsergroupID).TopDomains.Contains(MailStrategy.SplitEmailAddress(newEmailAddress).Domain))
                     errorUserMessage = GetText(TextIDThisUsergroupDoesNotAllowThisDomainName);
                 else
                 {

@@ -753,6 +753,12 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 
         private void _btnChangeUsergroup_Click(object sender, EventArgs e)
         {
+            if (!this._btnChangeUsergroup.Enabled)
+            {
+                EnterpriseSecurityManager.Logout();
+                return;
+            }
+
             this._dlgChangeUsergroup.UsergroupID = this.UserUsergroupID;
             this._dlgChangeUsergroup.Visible = this._dlgChangeUsergroup.InitializeDialog = true;
         }
@@ -843,7 +849,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
                 {
                     userMessage = EnterpriseMailboxesTextResources.GetText(this.LanguageID, EnterpriseMailboxesTextResources.MalformedEmailAddress);
                 }
-                else if (!EnterpriseCacheManager.GetUsergroups(true).GetUsergroup(this.UsergroupID).TopDomains.Contains(MailStrategy.SplitEmailAddress(tmp).Domain))
+                else if (!EnterpriseCacheManager.GetUsergroups(true).GetUsergroup(this.UserUsergroupID).TopDomains.Contains(MailStrategy.SplitEmailAddress(tmp).Domain))
                 {
                     userMessage = EnterpriseMailboxesTextResources.GetText(this.LanguageID, EnterpriseMailboxesTextResources.EmailAddressNotInTopDomain);
                 }
