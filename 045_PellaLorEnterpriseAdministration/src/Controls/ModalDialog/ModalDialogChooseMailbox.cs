@@ -166,10 +166,10 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
             // shown.
             this.UpdateSelectedMailbox();
 
-            // An empty selection gives the all-zero guid string, which is not empty, so this
-            // branch is taken even when no mailbox was picked.
+            // An empty selection gives the all-zero guid, so the dialog stays open until a
+            // mailbox is picked.
             string updatedMailbox = this.SelectedMailbox.ToString();
-            if (updatedMailbox.Length != 0)
+            if (this.SelectedMailbox != Guid.Empty)
             {
                 base.Close(updatedMailbox);
                 return;
