@@ -236,7 +236,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
             EnsureChildControls(); //always good to have the child controls initialized
 			
 			// Nothing is saved and the dialog stays open if the plugin's own validation fails.
-			if (_plcAdminControl.AdminControl.ValidateSettings())
+			if (_plcAdminControl.AdminControl != null && _plcAdminControl.AdminControl.ValidateSettings())
 			{
                 //save settings
                 SMTPAdministrationFactory.Current.SetFilterSettings(this.PolicyGUID, this.FilterModuleGUID, this._plcAdminControl.AdminControl.PluginSettings);

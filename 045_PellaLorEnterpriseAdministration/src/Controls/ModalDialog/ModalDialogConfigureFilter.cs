@@ -262,7 +262,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
             // Makes sure the plugin admin control has been created before its settings are
             // validated and read.
             this.EnsureChildControls();
-            if (this._plcAdminControl.AdminControl.ValidateSettings())
+            if (this._plcAdminControl.AdminControl != null && this._plcAdminControl.AdminControl.ValidateSettings())
             {
                 PellaLor.Common.Web.Administration.Client.ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current.SetFilterSettings(
                     this.PolicyGUID,
@@ -389,6 +389,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
             this.ViewState["PolicyGUID"] = null;
             this.ViewState["FilterModuleGUID"] = null;
             this.ViewState["usergroupID"] = null;
+            this.ViewState["createNew"] = null;
 
             // The child controls are removed so the plugin control is not rendered again after
             // closing.
