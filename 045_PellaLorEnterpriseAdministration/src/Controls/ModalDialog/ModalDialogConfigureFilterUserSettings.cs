@@ -233,7 +233,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 			// control would not exist yet on this postback.
 			EnsureChildControls();
 			// validate the settings
-			if (this._plcAdminControl.AdminControl.ValidateSettings())
+			if (this._plcAdminControl.AdminControl != null && this._plcAdminControl.AdminControl.ValidateSettings())
 			{
 				// save the filter settings
 				ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current.SetFilterUserSettings(this.UniqueUserID, this.FilterModuleGUID, this._plcAdminControl.AdminControl.PluginSettings as IMailFilterUserSettings);
