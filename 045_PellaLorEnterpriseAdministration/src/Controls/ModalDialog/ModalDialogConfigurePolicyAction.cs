@@ -360,7 +360,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
             }
             EnterpriseCacheManager.ClearPolicyList();
             // The result format is DELETE:policyGuid:actionGuid:typeByte, which the caller parses.
-            base.Close("DELETE:" + this.PolicyGUID.ToString() + ":" + this.PolicyActionGUID.ToString() + ":" + Convert.ToByte(this.PolicyActionType));
+            this.Close("DELETE:" + this.PolicyGUID.ToString() + ":" + this.PolicyActionGUID.ToString() + ":" + Convert.ToByte(this.PolicyActionType));
         }
         
         private void btnCancel_Click(object sender, System.EventArgs e)
@@ -392,7 +392,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
                 // result.
                 if (this.CreateNew)
                 {
-                    base.Close("SAVE:" + this.PolicyGUID.ToString() + ":" + this.PolicyActionGUID.ToString() + ":" + Convert.ToByte(this.PolicyActionType));
+                    this.Close("SAVE:" + this.PolicyGUID.ToString() + ":" + this.PolicyActionGUID.ToString() + ":" + Convert.ToByte(this.PolicyActionType));
                 }
                 else
                 {
