@@ -492,7 +492,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 
             // Applied again on every render, so only the filter panel is visible while its tab is
             // selected.
-            if (_tabCtrl.SelectedIndex == FILTER_ORDER_TAB_ID)
+            if (_tabCtrl != null && _tabCtrl.SelectedIndex == FILTER_ORDER_TAB_ID)
             {
                 // Re-set visible tabs
                 SetVisibleTab(FILTER_ORDER_TAB_ID);

@@ -203,8 +203,8 @@ public sealed class ModalDialogConfigurePolicySettings : SecureModalDialog
     /*___________________________________________________ End of Private Properties ___*/
     protected override void BuildPage()
     {
-        // Without a policy no controls are created, and the other members that use the control
-        // fields assume this method returned after building them.
+        // Without a policy no controls are created, and PreRender then leaves the tabs as they
+        // are.
         if ( PolicyGUID == Guid.Empty )
         {
             return;
@@ -450,7 +450,7 @@ public sealed class ModalDialogConfigurePolicySettings : SecureModalDialog
         }
         // Only the filter tab is re-shown here. The About tab becomes visible through the tab
         // click handler.
-        if ( _tabCtrl.SelectedIndex == FILTER_ORDER_TAB_ID )
+        if ( _tabCtrl != null && _tabCtrl.SelectedIndex == FILTER_ORDER_TAB_ID )
         {
             SetVisibleTab( FILTER_ORDER_TAB_ID );
         }
