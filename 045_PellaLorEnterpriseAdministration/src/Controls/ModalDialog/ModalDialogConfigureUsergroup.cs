@@ -588,16 +588,13 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 					lstTopDomains.Add(item.Text);
 				}
 
-				// The existing-domain list only includes other groups' domains when editing; for a
-				// new group only the domains already in this list are checked for duplicates.
+				// The existing-domain list includes other groups' domains; when editing, the
+				// group's own stored domains are skipped.
 				foreach (IUsergroup ug in EnterpriseCacheManager.GetUsergroups(true))
 				{
-					if (this.CreateNewUsergroup == false)
+					if (this.CreateNewUsergroup || ug.UsergroupID.Equals(this.UsergroupID) == false)
 					{
-						if (ug.UsergroupID.Equals(this.UsergroupID) == false)
-						{
-							lstTopDomains.AddRange(ug.TopDomains);
-						}
+						lstTopDomains.AddRange(ug.TopDomains);
 					}
 				}
 
@@ -933,14 +930,13 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 		private void _dlgActiveDirectoryUpdateUsersBasedOnCriteria_OnModalDialogClose(object sender, ModalDialogResultEventArgs e)
 		{
 			// Yes saves and then re-evaluates membership, clearing the cached user list so it is
-			// reloaded; any other answer, including Cancel, still saves but without the membership
-			// update.
+			// reloaded; No saves without the membership update, and Cancel saves nothing.
 			if (e.Result == ModalDialogMessageBox.MB_YES)
 			{
 				this.SaveChanges(true, false);
 				EnterpriseCacheManager.ClearUserList();
 			}
-			else
+			else if (e.Result == ModalDialogMessageBox.CMD_NO)
 			{
 				this.SaveChanges(false, false);
 			}
