@@ -180,12 +180,18 @@ namespace PellaLor.Enterprise.Administration.Controls
 		{
 			get
 			{
-				return Page.Cache["SEARCHER_LASTRESULTS"] as System.Data.DataTable;
+				return Page.Cache[GetLastResultsKey()] as System.Data.DataTable;
 			}
 			set
 			{
-				Page.Cache["SEARCHER_LASTRESULTS"] = value;
+				Page.Cache[GetLastResultsKey()] = value;
 			}
+		}
+		//
+		// cache key of the last results for the current user
+		private string GetLastResultsKey()
+		{
+			return "SEARCHER_LASTRESULTS_" + (Page.User != null ? Page.User.Identity.Name : "");
 		}
 		//
 		// show title property
@@ -256,7 +262,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 				_dlgChooseUser.UserGroupID = this.UserGroupID;
 			}
 			
-			base.OnInit(e);
+			base.OnPreRender(e);
 
 			// List items are only built on first load; on postback they come back from view state,
 			// so adding them again would duplicate every entry.
@@ -413,8 +419,8 @@ namespace PellaLor.Enterprise.Administration.Controls
 
 				// Removed first because Cache.Add does not replace an existing entry. The new
 				// entry expires after five minutes without access.
-				Page.Cache.Remove("SEARCHER_LASTRESULTS");
-				Page.Cache.Add("SEARCHER_LASTRESULTS", ds.Tables["User"], null, System.Web.Caching.Cache.NoAbsoluteExpiration, new TimeSpan(0,5,0), System.Web.Caching.CacheItemPriority.Normal, null);
+				Page.Cache.Remove(GetLastResultsKey());
+				Page.Cache.Add(GetLastResultsKey(), ds.Tables["User"], null, System.Web.Caching.Cache.NoAbsoluteExpiration, new TimeSpan(0,5,0), System.Web.Caching.CacheItemPriority.Normal, null);
 				if (SearchComplete != null)
 					SearchComplete(this, rows.Length, ds.Tables["User"]);
 			} 
