@@ -76,11 +76,9 @@ namespace PellaLor.SMTP.Administration.Controls
                     {
                         // Each path is wrapped in separators on both sides, so a match is a whole
                         // path and never part of a longer one that contains it.
-                        if (_hdnSelectedValues.Value.IndexOf(HIDDEN_SEPARATOR + kvp.Key.Value.AdsPath + HIDDEN_SEPARATOR) != -1)
-                        {
-                            kvp.Key.Checked = true;
-                            kvp.Value.Checked = true;
-                        }
+                        Boolean selected = _hdnSelectedValues.Value.IndexOf(HIDDEN_SEPARATOR + kvp.Key.Value.AdsPath + HIDDEN_SEPARATOR) != -1;
+                        kvp.Key.Checked = selected;
+                        kvp.Value.Checked = selected;
                     }
                     // Insert selected nodes in result
                     List<ActiveDirectoryUnitInformation> allCheckedNodeValues = new List<ActiveDirectoryUnitInformation>();
@@ -323,11 +321,9 @@ namespace PellaLor.SMTP.Administration.Controls
                 // This runs at PreRender, after both the Criteria setter and LoadPostData have had
                 // a chance to fill the hidden field, so the rendered checks reflect the latest
                 // choice.
-                if (_hdnSelectedValues.Value.IndexOf(HIDDEN_SEPARATOR + kvp.Key.Value.AdsPath + HIDDEN_SEPARATOR) != -1)
-                {
-                    kvp.Key.Checked = true;
-                    kvp.Value.Checked = true;
-                }
+                Boolean selected = _hdnSelectedValues.Value.IndexOf(HIDDEN_SEPARATOR + kvp.Key.Value.AdsPath + HIDDEN_SEPARATOR) != -1;
+                kvp.Key.Checked = selected;
+                kvp.Value.Checked = selected;
                 // Enabled is applied to each checkbox here as well, because a checkbox can be
                 // re-enabled in LoadPostData.
                 kvp.Value.Disabled = !Enabled;

@@ -150,13 +150,11 @@ namespace PellaLor.Enterprise.Administration.Controls
                 {
                     foreach (KeyValuePair<Node, HtmlInputCheckBox> kvp in _map)
                     {
-                        // Only marks nodes checked. A node already checked by posted data stays
-                        // checked even if it is missing from the hidden value.
-                        if (_hdnSelectedValues.Value.IndexOf(HIDDEN_SEPARATOR + kvp.Key.Value.AdsPath + HIDDEN_SEPARATOR, StringComparison.InvariantCulture) != -1)
-                        {
-                            kvp.Key.Checked = true;
-                            kvp.Value.Checked = true;
-                        }
+                        // Each node is set to match the hidden value, so a node missing from it
+                        // is unchecked.
+                        bool selected = _hdnSelectedValues.Value.IndexOf(HIDDEN_SEPARATOR + kvp.Key.Value.AdsPath + HIDDEN_SEPARATOR, StringComparison.InvariantCulture) != -1;
+                        kvp.Key.Checked = selected;
+                        kvp.Value.Checked = selected;
                     }
 
                     List<ActiveDirectoryUnitInformation> newGroups = new List<ActiveDirectoryUnitInformation>();
@@ -300,8 +298,8 @@ namespace PellaLor.Enterprise.Administration.Controls
 
             _rootUlTag.Controls.Add(new LiteralControl(@"<li>"));
             _rootUlTag.Controls.Add(chk);
-            // The unit name is written into the label as it stands.
-            _rootUlTag.Controls.Add(new LiteralControl(@"<label for=""" + chk.ClientID + @""">" + node.Value.Name + @"</label>"));
+            // The unit name is written into the label HTML-encoded.
+            _rootUlTag.Controls.Add(new LiteralControl(@"<label for=""" + chk.ClientID + @""">" + System.Web.HttpUtility.HtmlEncode(node.Value.Name) + @"</label>"));
 
             _map.Add(node, chk);
 
@@ -420,11 +418,9 @@ namespace PellaLor.Enterprise.Administration.Controls
             bool enabled = Enabled;
             foreach (KeyValuePair<Node, HtmlInputCheckBox> kvp in _map)
             {
-                if (_hdnSelectedValues.Value.IndexOf(HIDDEN_SEPARATOR + kvp.Key.Value.AdsPath + HIDDEN_SEPARATOR, StringComparison.InvariantCulture) != -1)
-                {
-                    kvp.Key.Checked = true;
-                    kvp.Value.Checked = true;
-                }
+                bool selected = _hdnSelectedValues.Value.IndexOf(HIDDEN_SEPARATOR + kvp.Key.Value.AdsPath + HIDDEN_SEPARATOR, StringComparison.InvariantCulture) != -1;
+                kvp.Key.Checked = selected;
+                kvp.Value.Checked = selected;
 
                 kvp.Value.Disabled = !enabled;
             }
