@@ -151,7 +151,7 @@ namespace PellaLor.Enterprise.Administration
 		public static void SetInstallationDetails(InstallationDetailsEx dsValue)
 		{
 			bool shallow = false;
-			string key = CACHEKEY_INSTALLATION_DETAILS + (shallow ? "0" : "1");
+			string key = shallow ? CACHEKEY_INSTALLATION_DETAILS_SHALLOW : CACHEKEY_INSTALLATION_DETAILS;
 
 			AdminInterfaceFactory.Current.SetInstallationDetails(dsValue);
 
@@ -579,7 +579,7 @@ namespace PellaLor.Enterprise.Administration
 		#region Toolbar
 		public static byte[] GetSEMToolbarImage(int userGroupID)
 		{
-			string key = CACHE_SEMTOOLBAR_IMAGE_KEY;
+			string key = CACHE_SEMTOOLBAR_IMAGE_KEY + "_" + userGroupID;
 
 			byte[] toolbarImage = HttpContext.Current.Cache.Get(key) as byte[];
 			if (toolbarImage == null)
@@ -592,7 +592,7 @@ namespace PellaLor.Enterprise.Administration
 
 		public static void SetToolbarImage(byte[] data, int userGroupID)
 		{
-			string key = CACHE_SEMTOOLBAR_IMAGE_KEY;
+			string key = CACHE_SEMTOOLBAR_IMAGE_KEY + "_" + userGroupID;
 
 			AdminInterfaceFactory.Current.SetSEMToolbarImage(data, userGroupID);
 
@@ -797,7 +797,7 @@ namespace PellaLor.Enterprise.Administration
 				hash = HttpContext.Current.Cache.Get(key) as Hashtable;
 				if (hash == null || !shallow)
 				{
-					DataSet userList = GetUserList(shallow);
+					DataSet userList = GetUserList(shallow, !shallow);
 					if (userList != null)
 					{
 						hash = new Hashtable();
