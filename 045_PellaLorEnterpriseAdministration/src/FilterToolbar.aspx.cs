@@ -192,9 +192,9 @@ namespace PellaLor.Enterprise.Administration
 				}
 				if(this._btnInstallOWAToolbar.Enabled == false)
 				{
-					// Remove is only considered when install is disabled, and it is never switched
-					// off here; its state from BindData stays as it is.
-					if(adminAllowed == true && this._btnRemoveOWAToolbar.Enabled != false)
+					// Remove is only considered when install is disabled; a remove button left
+					// enabled by BindData follows the administration rights.
+					if(this._btnRemoveOWAToolbar.Enabled != false)
 					{
 						this._btnRemoveOWAToolbar.Enabled = adminAllowed;
 					}
