@@ -57,7 +57,8 @@ namespace PellaLor.Enterprise.Administration.HttpModules
         public bool ProcessRequest(System.Web.HttpContext context)
         {
             ISolutionHttpHandler handler;
-            if (!_httpHandlerMap.TryGetValue(DetermineHandlerName(context.Request), out handler))
+            string handlerName = DetermineHandlerName(context.Request);
+            if (handlerName == null || !_httpHandlerMap.TryGetValue(handlerName, out handler))
             {
                 return false;
             }
