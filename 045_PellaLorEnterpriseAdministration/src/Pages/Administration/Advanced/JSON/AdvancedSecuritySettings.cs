@@ -77,8 +77,12 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.Advanced.JSON
 				reader.CreateAttributeDeserializer<Guid>("DefaultUsergroupAdministratoGroups",
 				                                                                   v => { _defaultUsergroupAdministratorGroups = v; }));
 			
-			// An absent key may leave a list null. These two are set to empty, but
-			// ActiveDirectoryGroups is not, so it can still be null here.
+			// An absent key may leave a list null. Each list is set to empty in that case.
+			if (_activeDirectoryGroups == null)
+			{
+				_activeDirectoryGroups = new List<EnterpriseActiveDirectoryGroup>(0);
+			}
+			
 			if (_defaultSolutionAdministratorGroups == null)
 			{
 				_defaultSolutionAdministratorGroups = new List<Guid>(0);
