@@ -110,10 +110,10 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.Update
                         if (updateSetting.UpdateType == ProductUpdateTypeEnum.Product)
                             EnterpriseCacheManager.IsUpdateInProgress = true;
                         ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current.InitiateUpdate(updateGuid, true);
+                        return HttpErrorCodeEnum.No_Content;
                     }
 
-                    // Reached on both paths: after a successful initiation and when no update is
-                    // found, the client receives 304 Not Modified.
+                    // Reached when no update is found: the client receives 304 Not Modified.
                     throw new JSONException("No update found", HttpErrorCodeEnum.Not_Modified);
                 }
             }
