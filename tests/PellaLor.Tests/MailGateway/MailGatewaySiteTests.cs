@@ -2,9 +2,19 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
+using PellaLor.Common;
+using PellaLor.Common.Platform.IPC.Client;
+using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.UserDirectory;
+using PellaLor.Common.Web.Administration;
+using PellaLor.Common.Web.Administration.Client;
+using PellaLor.Enterprise.Administration;
+using PellaLor.MailGateway.Administration.Client;
 using Xunit;
+
+using InboundSenderFilter = PellaLor.Common.Policy.Filter.Sender.Inbound.SenderFilter;
 
 namespace PellaLor.Tests.MailGateway
 {
@@ -141,6 +151,22 @@ namespace PellaLor.Tests.MailGateway
 			Assert.Equal(HttpStatusCode.NonAuthoritativeInformation, groupAdministrator.Send("DELETE", "/wm/domain?uniqueID=" + globalDomain, null));
 			// the solution administrator's every usergroup is
 			Assert.Equal(HttpStatusCode.NoContent, administrator.Send("DELETE", "/wm/domain?uniqueID=" + globalDomain, null));
+
+			// nor is the filter order of the global usergroup's policy, though the query names their own policy
+			string ownPolicy = Regex.Match(groupAdministrator.Get("/wm/getpolicies"), "\"PolicyGuid\":\"([^\"]+)\"").Groups[1].Value;
+			Guid globalPolicy;
+			IEnterpriseAdminInteraction service = (IEnterpriseAdminInteraction)IPCClientInteractionFactory<IAdminInteraction, IPCAdministrationClientInteractionConfiguration, MailGatewayClientAdministrationInterface>.GetCurrent(
+				() => Configuration.IpcTcpCompressionType, () => Configuration.IpcTcpServerAddress, () => _site.Installation.IpcPort);
+			try
+			{
+				globalPolicy = service.CreateNewPolicy("Global", PluginUsergroupConstants.GLOBAL_USERGROUPID, new Guid(ownPolicy));
+			}
+			finally
+			{
+				IPCClientInteractionFactory<IAdminInteraction, IPCAdministrationClientInteractionConfiguration, MailGatewayClientAdministrationInterface>.ReleaseObject();
+			}
+			Assert.Equal(HttpStatusCode.Forbidden, groupAdministrator.Send("POST", "/wm/filterorder?policyGuid=" + MailGatewayPolicyTests.Base64(new Guid(ownPolicy)),
+				"{\"PolicyGuid\":\"" + globalPolicy + "\",\"FilterGuids\":[\"" + InboundSenderFilter.MODULE_GUID + "\"],\"MailDirection\":" + (int)MailDirectionEnum.Inbound + "}"));
 		}
 
 		/// <summary>

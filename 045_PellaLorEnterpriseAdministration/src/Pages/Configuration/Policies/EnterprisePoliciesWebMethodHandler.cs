@@ -306,6 +306,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies
             SetPolicyFilterOrderRequestData requestData = JSONHelper.FromJSON<SetPolicyFilterOrderRequestData>(handlerContext);
             if (requestData.Validate() == true)
             {
+                EnsurePolicyAdministrationAllowed(handlerContext, requestData.PolicyGuid);
                 EnterpriseCacheManager.SetPolicyFilterOrder(requestData.PolicyGuid, requestData.FilterGuids.ToArray(), requestData.MailDirection);
 
                 return HttpErrorCodeEnum.No_Content;
