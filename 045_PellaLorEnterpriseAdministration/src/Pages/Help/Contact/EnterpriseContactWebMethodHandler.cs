@@ -17,8 +17,10 @@ namespace PellaLor.Enterprise.Administration.Pages.Help.Contact
 
 			if (contactEmailData != null && contactEmailData.IsValid)
 			{
+				// The contact page is open without signing in; a copy to the given sender address is
+				// sent for a signed-in user only.
 				ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current.SendEmail(contactEmailData.ContactType, 
-                    contactEmailData.FromEmail, contactEmailData.Subject, contactEmailData.Body, contactEmailData.SendCopy);
+                    contactEmailData.FromEmail, contactEmailData.Subject, contactEmailData.Body, contactEmailData.SendCopy && handlerContext.IsAuthenticated);
 				return HttpErrorCodeEnum.No_Content;
 			}
 
