@@ -322,9 +322,16 @@ namespace PellaLor.Enterprise.Administration.WebMethods.Resources
                     PolyFillEnum polyFillValue;
                     int ieVersion;
                     GetRequestValues(handlerContext, out polyFillValue, out ieVersion);
-                    // The ETag covers the method name, the polyfill bits and ieVersion. The css
-                    // and js output depends on the User-Agent, which is not part of it.
-                    etag = new EtagBuilder((int)polyFillValue).Append(handlerContext.ContextName).Append(ieVersion).ToString();
+                    // The ETag covers the method name, the polyfill bits, ieVersion and the legacy
+                    // browser version that the css and js output depends on.
+                    int majorVersion;
+                    int browserVersion = IsLegacyBrowser(handlerContext, out majorVersion) ? majorVersion : Int32.MaxValue;
+                    etag = new EtagBuilder((int)polyFillValue).Append(handlerContext.ContextName).Append(ieVersion).Append(browserVersion).ToString();
+                    if (handlerContext.ContextName == METHOD_CSS || handlerContext.ContextName == METHOD_JS)
+                    {
+                        // The output varies by User-Agent, so shared proxies must not cache it.
+                        cacheability = HttpCacheability.Private;
+                    }
                     secondsInCache = BROWSER_CACHE_TIME_SECONDS;
                     break;
             }
