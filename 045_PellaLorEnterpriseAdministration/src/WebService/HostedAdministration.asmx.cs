@@ -108,7 +108,7 @@ namespace PellaLor.Enterprise.Administration.WebService
 							else
 							{
 								domains = domains.Trim();
-								if( domains.Length == 0 && CommonFunc.Split( domains, ";" ).Length == 0 )
+								if( domains.Replace( ";", "" ).Trim().Length == 0 )
 								{
 									rc = ReturnCodes.DOMAIN_INVALID;
 								}
@@ -129,7 +129,7 @@ namespace PellaLor.Enterprise.Administration.WebService
 										{
 											if( dataRow.deleted == 0 )
 											{
-												string[] domListFromRow = dataRow.domains.Split( ';' );
+												string[] domListFromRow = dataRow.domains.ToLower().Split( ';' );
 												int lt = testDomains.Length;
 
 												for( int i = 0 ; i != lt && rc == ReturnCodes.OK ; i++ )
@@ -157,7 +157,7 @@ namespace PellaLor.Enterprise.Administration.WebService
 											{
 												if( dataRow.userGroupID >= newId )
 												{
-													newId++;
+													newId = dataRow.userGroupID + 1;
 												}
 											}
 
