@@ -124,10 +124,10 @@ namespace PellaLor.Enterprise.Collections.Specialized
         private class SyncSPAMfilterList : SPAMfilterList, IDeserializationCallback
         {
             /// <summary>
-            /// A zero timeout makes AcquireReaderLock and AcquireWriterLock throw
-            /// ApplicationException at once if the lock is held elsewhere, instead of waiting.
+            /// An infinite timeout makes AcquireReaderLock and AcquireWriterLock wait until the
+            /// lock is free.
             /// </summary>
-            private const int timeout = 0;
+            private const int timeout = Timeout.Infinite;
 
             private SPAMfilterList collection;
 
@@ -763,9 +763,9 @@ namespace PellaLor.Enterprise.Collections.Specialized
         {
             // The copy holds the same element references, so it is a shallow copy. It also takes
             // over the version number.
-            SPAMfilterList newCol = new SPAMfilterList(m_count);
-            Array.Copy(m_array, 0, newCol.m_array, 0, m_count); 
-            newCol.m_count = m_count; 
+            SPAMfilterList newCol = new SPAMfilterList(Count);
+            CopyTo(newCol.m_array, 0);
+            newCol.m_count = newCol.m_array.Length;
             newCol.m_version = m_version;
             return (newCol);
         }
@@ -959,7 +959,7 @@ namespace PellaLor.Enterprise.Collections.Specialized
             // original elements.
             if (m_count + x.Count >= m_array.Length)
                 EnsureCapacity(m_count + x.Count);
-            Array.Copy(x.m_array, 0, m_array, m_count, x.Count);
+            x.CopyTo(m_array, m_count);
             m_count += x.Count;
             ++m_version;
             return (m_count);
