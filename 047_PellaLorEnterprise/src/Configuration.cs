@@ -1238,7 +1238,7 @@ namespace PellaLor.Enterprise {
 						if ( mySectionRow.RowState == DataRowState.Added || mySectionRow.RowState == DataRowState.Modified || mySectionRow.RowState == DataRowState.Unchanged ) {
 							SetObject( mySectionRow[0].ToString(), mySectionRow[1] );
 						} else if ( mySectionRow.RowState == DataRowState.Deleted ) {
-							SetObject( mySectionRow[0].ToString(), null );
+							SetObject( mySectionRow[0, DataRowVersion.Original].ToString(), null );
 						}
 					}
 					AcceptChanges();
