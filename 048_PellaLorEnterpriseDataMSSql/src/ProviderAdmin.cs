@@ -341,8 +341,9 @@ namespace PellaLor.Enterprise.Data.MSSql
                 string strDatabase = "";
                 try { strDatabase = GetProperty("DataBase"); }
                 catch { }
-                // Preselect the stored database, but only when the stored value is non-empty.
-                if (strDatabase != "")
+                // Preselect the stored database, but only when the stored value is non-empty and
+                // listed on this server.
+                if (strDatabase != "" && ddlDatabases.Items.FindByValue(strDatabase) != null)
                     ddlDatabases.SelectedValue = strDatabase;
             }
         }
@@ -442,6 +443,14 @@ namespace PellaLor.Enterprise.Data.MSSql
                 cbAlllowPooling.Checked = GetProperty("pooling").ToLower().Trim() == "true";
                 ddlDatabases.SelectedValue = GetProperty("database");
             }
+
+            // A password box posts nothing while step 1 is hidden and keeps no view state of its
+            // own, so its text is kept in encrypted view state between steps.
+            Page.RegisterRequiresViewStateEncryption();
+            if (!Page.IsPostBack || (Step == 1 && txtPassword.Text != ""))
+                ViewState[UniqueID + ":PASSWORD"] = txtPassword.Text;
+            else if (ViewState[UniqueID + ":PASSWORD"] != null)
+                txtPassword.Text = (string)ViewState[UniqueID + ":PASSWORD"];
         }
 
 
