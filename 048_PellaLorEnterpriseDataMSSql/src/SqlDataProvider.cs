@@ -238,7 +238,7 @@ namespace PellaLor.Enterprise.Data.MSSql
                             sb.Append("GROUP BY FilterGUID ORDER BY Processed DESC;");
                             sb.AppendFormat("SELECT {0} UniqueID, SUM(Processed) AS Processed ", (count != -1 ? "TOP " + count : ""));
                             sb.Append("FROM SEM_Statistic ");
-                            sb.AppendFormat("WHERE [createtime]>='{0}' AND [createtime]<='{1}' ", pStartDate.ToString("yyyy-MM-dd"), pEndDate.ToString("yyyy-MM-dd"));
+                            sb.AppendFormat("WHERE [createtime]>='{0}' AND [createtime]<='{1}' AND usergroupID={2} ", pStartDate.ToString("yyyy-MM-dd"), pEndDate.ToString("yyyy-MM-dd"), usergroupID);
                             sb.Append("AND FilterGUID IN (SELECT FilterGUID FROM #tempstats) GROUP BY UniqueID ORDER BY Processed DESC;");
                             sb.Append("DROP TABLE #tempstats;");
 
@@ -675,7 +675,7 @@ namespace PellaLor.Enterprise.Data.MSSql
                 {
                     if (pEndDate == DateTime.Today.AddDays(1))
                     {
-                        query = "SELECT [createtime], [Hour], [UniqueID], [FilterGUID], [Processed], [Blocked], [Ignored], [UserBlocked], [UserUnBlocked], [UserGroupID] FROM SEM_Statistic (NOLOCK)";
+                        query = "SELECT [createtime], [Hour], [UniqueID], [FilterGUID], SUM([Processed]) as Processed, SUM([Blocked]) as Blocked, SUM([Ignored]) as Ignored, SUM([UserBlocked]) as UserBlocked, SUM([UserUnBlocked]) as UserUnBlocked, [UserGroupID] FROM SEM_Statistic (NOLOCK)";
                         query += " WHERE [UniqueId] = @uniqueId AND [createtime] = '" + DateTime.Today.ToString("yyyyMMdd") + "'";
                         query += " GROUP By [createtime], [Hour],  [UniqueId], [FilterGUID], [UserGroupID]";
                         hourly = true;
@@ -1028,6 +1028,11 @@ namespace PellaLor.Enterprise.Data.MSSql
                     ReloadUserCache();
                 }
 
+                if (mAllUsersCache == null)
+                {
+                    return mailboxType;
+                }
+
                 DataRow[] dr = mAllUsersCache.Tables[0].Select("uniqueID='" + FormatDBString(pUniqueUserID) + "'");
                 if (dr.Length > 0)
                 {
@@ -1054,7 +1059,7 @@ namespace PellaLor.Enterprise.Data.MSSql
                     ReloadUserCache();
                 }
 
-                DataRow[] dr = mAllUsersCache.Tables[0].Select("uniqueID='" + FormatDBString(pUniqueUserId) + "'");
+                DataRow[] dr = mAllUsersCache == null ? new DataRow[0] : mAllUsersCache.Tables[0].Select("uniqueID='" + FormatDBString(pUniqueUserId) + "'");
                 if (dr.Length > 0)
                 {
                     if ((bool)dr[0]["FilterEnabled"])
@@ -1105,7 +1110,7 @@ namespace PellaLor.Enterprise.Data.MSSql
                     ReloadUserCache();
                 }
 
-                DataRow[] dr = mAllUsersCache.Tables[0].Select("Email='" + FormatDBString(pEmail.ToLower()) + "'");
+                DataRow[] dr = mAllUsersCache == null ? new DataRow[0] : mAllUsersCache.Tables[0].Select("Email='" + FormatDBString(pEmail.ToLower()) + "'");
                 if (dr.Length > 0)
                 {
                     if ((bool)dr[0]["FilterEnabled"])
@@ -1153,6 +1158,11 @@ namespace PellaLor.Enterprise.Data.MSSql
                 if (mAllUsersCache == null)
                 {
                     ReloadUserCache();
+                }
+
+                if (mAllUsersCache == null)
+                {
+                    return "";
                 }
 
                 DataRow[] dr = mAllUsersCache.Tables[0].Select("Email='" + FormatDBString(pEmail.ToLower()) + "'");
@@ -1230,6 +1240,11 @@ namespace PellaLor.Enterprise.Data.MSSql
                 if (mAllUsersCache == null)
                 {
                     ReloadUserCache();
+                }
+
+                if (mAllUsersCache == null)
+                {
+                    return -1;
                 }
 
                 DataRow[] dr = mAllUsersCache.Tables[0].Select("uniqueID='" + FormatDBString(ref pUniqueUserId) + "'");
@@ -1460,6 +1475,11 @@ namespace PellaLor.Enterprise.Data.MSSql
                     ReloadUserCache();
                 }
 
+                if (mAllUsersCache == null)
+                {
+                    return lUniqueIDs;
+                }
+
                 string uniqueID;
                 foreach (DataRow dr in mAllUsersCache.Tables[0].Rows)
                 {
@@ -1666,7 +1686,7 @@ namespace PellaLor.Enterprise.Data.MSSql
                         using (SqlCommand cmd = new SqlCommand("", conn))
                         {
                             cmd.CommandType = CommandType.Text;
-                            cmd.CommandText = "SELECT email, receivedCount, firstReceivedTimestamp FROM SEM_TrustedSenderFilter_EmailAddress WHERE email=@email;";
+                            cmd.CommandText = "SELECT email, receivedCount, firstReceived FROM SEM_TrustedSenderFilter_EmailAddress WHERE email=@email;";
                             AddParameter(cmd, "@email", emailAddress.ToLower());
 
                             using (SqlDataReader reader = cmd.ExecuteReader())
@@ -1805,14 +1825,20 @@ namespace PellaLor.Enterprise.Data.MSSql
         {
             RSAParameters rsaParams = new RSAParameters();
 
-            string key = GetSEMSetting("pk");
+            bool failed;
+            string key = GetSEMSetting("pk", out failed);
+            if (failed)
+            {
+                throw new InvalidOperationException("The RSA parameters could not be read");
+            }
+
             if ((key == null) || (key.Length == 0))
             {
                 // generate new keys
                 RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider(1024);
                 rsaParams = rsaProvider.ExportParameters(true);
                 SetRSAPameters(rsaParams);
-                return GetRSAParameters(); // the keys are first known after we set the rsaparams
+                return rsaParams; // the generated keys
             }
             else
             {
@@ -1908,7 +1934,21 @@ namespace PellaLor.Enterprise.Data.MSSql
         /// <returns>value of the setting</returns>
         public string GetSEMSetting(string name)
         {
+            bool failed;
+            return GetSEMSetting(name, out failed);
+        }
+
+
+        /// <summary>
+        /// Gets the PellaLor Enterprise setting value
+        /// </summary>
+        /// <param name="name">name of setting</param>
+        /// <param name="failed">True if the setting could not be read</param>
+        /// <returns>value of the setting</returns>
+        private string GetSEMSetting(string name, out bool failed)
+        {
             string semValue = null;
+            failed = true;
 
             using (SqlConnection conn = new SqlConnection(sConnectionString))
             {
@@ -1925,6 +1965,7 @@ namespace PellaLor.Enterprise.Data.MSSql
                             try
                             {
                                 object value = cmd.ExecuteScalar();
+                                failed = false;
                                 if (value != null)
                                 {
                                     semValue = Convert.ToString(value);
@@ -2176,7 +2217,7 @@ namespace PellaLor.Enterprise.Data.MSSql
                 {
                     if (OpenConnection(conn))
                     {
-                        using (SqlDataAdapter da = new SqlDataAdapter("SELECT l.createtime, l.type, l.logtext, l.userID FROM Log l WHERE l.type=" + logType + ";", conn))
+                        using (SqlDataAdapter da = new SqlDataAdapter("SELECT l.createtime, l.type, l.logtext, l.userID FROM SEM_Log l WHERE l.type=" + logType + ";", conn))
                         {
                             da.Fill(ds);
                         }
@@ -2334,7 +2375,7 @@ namespace PellaLor.Enterprise.Data.MSSql
 
                                     foreach (string name in sc)
                                     {
-                                        dr[name] = this.GetConfigurationValue(key, name, conn);
+                                        dr[name] = this.GetConfigurationValue(currentTableKey, name, conn);
                                     }
 
                                     dt.BeginLoadData();

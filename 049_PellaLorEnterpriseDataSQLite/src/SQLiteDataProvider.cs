@@ -2629,7 +2629,12 @@ namespace PellaLor.Enterprise.Data.SQLite
       // "pk" holds all eight RSA parameters as hex, joined by '~' in the order D, DP, DQ,
       // Exponent, InverseQ, Modulus, P, Q. GetRSAParameters and SetRSAPameters must keep the same
       // order.
-      string strRsaParams=GetSEMSetting("pk");
+      bool failed;
+      string strRsaParams=GetSEMSetting("pk", out failed);
+      if(failed)
+      {
+        throw new InvalidOperationException("The RSA parameters could not be read");
+      }
 
       if(strRsaParams==null || strRsaParams.Length==0)
       {
@@ -2719,7 +2724,17 @@ namespace PellaLor.Enterprise.Data.SQLite
     /// </summary>
     public string GetSEMSetting(string name)
     {
+      bool failed;
+      return GetSEMSetting(name, out failed);
+    }
+
+    /// <summary>
+    /// failed tells a read that failed from a name that is missing.
+    /// </summary>
+    private string GetSEMSetting(string name, out bool failed)
+    {
       string result=null;
+      failed=true;
 
       if(!sIsValidated)
         ValidateDatabase();
@@ -2740,6 +2755,7 @@ namespace PellaLor.Enterprise.Data.SQLite
                 command.CommandText=String.Format("SELECT value FROM SEMSettings WHERE name='{0}';", FormatDBString(name));
           
                 object cvalue=command.ExecuteScalar();
+                failed=false;
                 if(cvalue!=null)
                 {
                   result=Convert.ToString(cvalue);
