@@ -724,7 +724,7 @@ namespace PellaLor.Enterprise.Data.MSSql
                                         ds.PeriodStatistics.AddPeriodStatisticsRow(reader["UniqueId"].ToString(), "", "", "", Convert.ToInt32(reader["UserGroupID"]));
                                     }
 
-                                    ds.StatisticsData.AddStatisticsDataRow((DateTime)reader["createtime"],
+                                    ds.StatisticsData.AddStatisticsDataRow(((DateTime)reader["createtime"]).AddHours(reader.FieldCount == 10 ? (int)reader["Hour"] : 0),
                                         reader["FilterGUID"].ToString(),
                                         Convert.ToInt64(reader["Processed"]),
                                         Convert.ToInt64(reader["Blocked"]),
@@ -2615,7 +2615,7 @@ namespace PellaLor.Enterprise.Data.MSSql
                 string v = null;
                 DataType dataType = DataType.String;
 
-                if (value == null)
+                if (value == null || value is DBNull)
                 {
                     dataType = DataType.NULL;
                     v = "[NULL]";
@@ -2658,6 +2658,10 @@ namespace PellaLor.Enterprise.Data.MSSql
                 else if (value is Boolean)
                 {
                     dataType = DataType.Boolean;
+                    v = Convert.ToString(value);
+                }
+                else
+                {
                     v = Convert.ToString(value);
                 }
 

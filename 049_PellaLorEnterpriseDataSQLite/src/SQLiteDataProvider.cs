@@ -986,7 +986,7 @@ namespace PellaLor.Enterprise.Data.SQLite
                               fileTimeEnd + "' AND usergroupID=" + userGroupID + " GROUP BY filterGUID;" +
                               "INSERT INTO tempstats SELECT filterGuid, processed FROM tempstats3 ORDER BY processed DESC LIMIT 1;" + 
                               "INSERT INTO tempstats2 SELECT uniqueID, SUM(processed) AS processed, filterGUID FROM Statistic WHERE createtime >= '" +
-                              fileTimeStart + "' AND createtime <= '" + fileTimeEnd + "' AND filterGUID IN (SELECT filterGUID FROM tempstats) GROUP BY uniqueID;";
+                              fileTimeStart + "' AND createtime <= '" + fileTimeEnd + "' AND usergroupID=" + userGroupID + " AND filterGUID IN (SELECT filterGUID FROM tempstats) GROUP BY uniqueID;";
 
         // A count of -1 means no LIMIT, so every user is returned.
         if(count!=-1)
@@ -1143,10 +1143,10 @@ namespace PellaLor.Enterprise.Data.SQLite
           // summed per day and filter.
           if(pStartDate==DateTime.Today && pEndDate==DateTime.Today.AddDays(1))
 					{
-						sqlGetPeriodUserStatistics="SELECT createtime, hour, uniqueId, filterGUID, processed, blocked, ignored, userBlocked, userUnBlocked, userGroupID FROM Statistic";
+						sqlGetPeriodUserStatistics="SELECT createtime, hour, uniqueId, filterGUID, SUM(processed) AS processed, SUM(blocked) AS blocked, SUM(ignored) AS ignored, SUM(userBlocked) AS userBlocked, SUM(userUnBlocked) AS userUnBlocked, userGroupID FROM Statistic";
 						sqlGetPeriodUserStatistics+=" WHERE uniqueId = '" + FormatDBString(pUniqueUserId) + "' AND"+
 																	" createtime = '" + CommonFunc.ToFileTimeUtc(DateTime.Today) + "'";
-						sqlGetPeriodUserStatistics+=" GROUP By createtime, hour, createtime, userGroupID";
+						sqlGetPeriodUserStatistics+=" GROUP By createtime, hour, filterGUID, userGroupID";
 					}
 					else
 					{
@@ -1194,7 +1194,7 @@ namespace PellaLor.Enterprise.Data.SQLite
                   }
 
                   resultSet.StatisticsData.AddStatisticsDataRow(
-                    CommonFunc.FromFileTimeUtc(Convert.ToInt64(reader["createtime"])), 
+                    CommonFunc.FromFileTimeUtc(Convert.ToInt64(reader["createtime"])).AddHours(reader.FieldCount == 10 ? Convert.ToInt32(reader["hour"]) : 0), 
                     Convert.ToString(reader["filterGUID"]), 
                     Convert.ToInt64(reader[FIELD_PROCESSED]),
                     Convert.ToInt64(reader[FIELD_BLOCKED]),
@@ -1609,18 +1609,17 @@ namespace PellaLor.Enterprise.Data.SQLite
 					if(rows.Length>0)
 					{
 
-						// The direct (int) cast assumes the column is loaded as Int32. A value of
-						// any other type throws, and the method then falls back to the defaults
-						// below.
-						if(1==(int)rows[0]["filterEnabled"])
+						// The flags are compared as numbers, whatever integer type the column is
+						// loaded as.
+						if(1==Convert.ToInt32(rows[0]["filterEnabled"]))
 						{
 							userState|=USER_STATE.MailboxEnabled;
 						}
-						if(1==(int)rows[0]["toolbarEnabled"])
+						if(1==Convert.ToInt32(rows[0]["toolbarEnabled"]))
 						{
 							userState|=USER_STATE.ToolbarEnabled;
 						}
-            if (1 == (int)rows[0]["antivirusEnabled"])
+            if (1 == Convert.ToInt32(rows[0]["antivirusEnabled"]))
             {
               userState |= USER_STATE.AntivirusEnabled;
             }
@@ -1675,17 +1674,17 @@ namespace PellaLor.Enterprise.Data.SQLite
 					DataRow[] rows=mAllUsersCache.Tables[0].Select(sql);
 					if(rows.Length>0)
 					{
-						// These column names differ from the ones GetUserStateById reads. If they
-						// are not in the cache, the lookup throws and the defaults apply.
-						if(1==(int)rows[0]["FldFilterEnabled"])
+						// These are the same column names GetUserStateById reads. If the lookup
+						// throws, the defaults apply.
+						if(1==Convert.ToInt32(rows[0]["filterEnabled"]))
 						{
 							userState|=USER_STATE.MailboxEnabled;
 						}
-						if(1==(int)rows[0]["FldToolbarEnabled"])
+						if(1==Convert.ToInt32(rows[0]["toolbarEnabled"]))
 						{
 							userState|=USER_STATE.ToolbarEnabled;
 						}
-            if (1 == (int)rows[0]["antivirusEnabled"])
+            if (1 == Convert.ToInt32(rows[0]["antivirusEnabled"]))
             {
               userState |= USER_STATE.AntivirusEnabled;
             }
@@ -2642,9 +2641,8 @@ namespace PellaLor.Enterprise.Data.SQLite
         RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider(1024);
         rsaParams = rsaProvider.ExportParameters(true);
         SetRSAPameters(rsaParams);
-        // This call returns through the parse below only if the key was stored. If SetSEMSetting
-        // fails silently, this recurses again.
-        return GetRSAParameters();
+        // The generated key is returned directly, even if storing it failed.
+        return rsaParams;
       }
 
       //get rsa parameters from string
@@ -3219,7 +3217,7 @@ namespace PellaLor.Enterprise.Data.SQLite
 
                 foreach(string name in collectedValues)
                 {
-                  value = GetConfigurationValue(key, name, conn);
+                  value = GetConfigurationValue(keyTmp, name, conn);
                   row[name] = value == null ? DBNull.Value : value;
                 }
 
@@ -3479,8 +3477,7 @@ namespace PellaLor.Enterprise.Data.SQLite
     }
 
     /// <summary>
-    /// Values of any type other than those listed below keep svalue null, and svalue.Length then
-    /// throws, so the caller's transaction is not committed.
+    /// Values of any type other than those listed below are stored as strings.
     /// </summary>
     private void SetConfigurationValue(string key, string name, object value, IDbConnection connection)
     {
@@ -3489,7 +3486,7 @@ namespace PellaLor.Enterprise.Data.SQLite
       {
         string svalue=null;
         DataType dt=DataType.String;
-        if(value==null)
+        if(value==null || value is DBNull)
         {
           dt=DataType.NULL;
           // NULL is stored as the text "[NULL]" with type NULL, and reading it back gives null
@@ -3537,6 +3534,10 @@ namespace PellaLor.Enterprise.Data.SQLite
         {
           dt=DataType.Boolean;
           svalue=Convert.ToString(value);
+        }
+        else
+        {
+          svalue=FormatDBString(Convert.ToString(value));
         }
         //split insert into multiple inserts if lenth is to large
         int seqcounter=0;

@@ -47,6 +47,28 @@ namespace PellaLor.Tests.EnterpriseService
 		}
 
 		/// <summary>
+		/// Records today a blocked message of a user by one filter and a processed one by another, and returns what the data
+		/// manager then reads: his state found by his address, and today's statistics by the hour (of each row its time,
+		/// filter, processed and blocked count, in the order of the filters).
+		/// </summary>
+		public string[] ReadTodaysStatistics(string user, string address, string[] filters)
+		{
+			new DataManager();
+			IDataManager data = IDataManager.Current;
+			data.SetUserState(user, USER_STATE.adToolbarEnabled);
+			data.SetUserEmails(user, new string[] { address });
+			data.IncrementStatistics(STATISTICS_TYPE.adBlocked, user, "sender@example.test", filters[0], 1);
+			data.IncrementStatistics(STATISTICS_TYPE.adProcessed, user, "sender@example.test", filters[1], 1);
+			System.Collections.Generic.List<string> read = new System.Collections.Generic.List<string>();
+			read.Add(((int)data.GetUserStateByEmail(address)).ToString());
+			foreach (DataRow row in data.GetPeriodUserStatistics(user, DateTime.Today, DateTime.Today.AddDays(1), 1).StatisticsData.Select("", "FilterGUID"))
+			{
+				read.Add(((DateTime)row["TimeStamp"]).ToString("yyyy-MM-dd HH:mm") + " " + row["FilterGUID"] + " " + row["Processed"] + " " + row["Blocked"]);
+			}
+			return read.ToArray();
+		}
+
+		/// <summary>
 		/// Records a sender twice through the data manager as the trusted sender filter (033) learns one, the second time
 		/// later, and returns what the filter then reads: whether he is found, his count and his first time (round-trip text).
 		/// </summary>

@@ -20,6 +20,27 @@ namespace PellaLor.Tests.EnterpriseService
 		}
 
 		/// <summary>
+		/// A user's state is found by his address, and his statistics of today are read by the hour, one row for each filter
+		/// with its own counts.
+		/// </summary>
+		[Fact]
+		public void TodaysStatisticsOfAUserAreReadByTheHourForEachFilter()
+		{
+			string hour = DateTime.Today.AddHours(DateTime.Now.Hour).ToString("yyyy-MM-dd HH:mm");
+
+			string[] read = InAnInstallation(probe => probe.ReadTodaysStatistics("0a1b2c3d-0000-4000-8000-00000000abce", "dave@corp.test",
+				new string[] { "{0E80578D-63BA-4308-964C-D19335BC25B6}", "{7B1C4D2E-0000-4000-8000-0000000000A1}" }));
+
+			// the hour the statistics were written in, when the run crossed into the next one
+			string hourAfter = DateTime.Today.AddHours(DateTime.Now.Hour).ToString("yyyy-MM-dd HH:mm");
+			if (read.Length > 1 && read[1].StartsWith(hourAfter))
+				hour = hourAfter;
+
+			// the state as its value (the toolbar on: 2)
+			Assert.Equal(new string[] { "2", hour + " {0E80578D-63BA-4308-964C-D19335BC25B6} 0 1", hour + " {7B1C4D2E-0000-4000-8000-0000000000A1} 1 0" }, read);
+		}
+
+		/// <summary>
 		/// A sender the trusted sender filter (033) records is found again whatever the case of his address, counted
 		/// each time, with the time he was first seen (kept as a file time by 049, read back as the time it was).
 		/// </summary>
