@@ -576,8 +576,8 @@ namespace PellaLor.Enterprise
 				// case, surrounding spaces or no braces still matches the running provider. A
 				// value in another GUID format would count as a change and reload the provider. If
 				// this branch runs before any CurrentProvider access, _currentProvider is null
-				// here and the comparison throws.
-				if (providerKey[0]["Value"].ToString().ToLower().Trim() != DataManager._currentProvider.ModuleGUID.ToString("D").ToLower().Trim())
+				// here and nothing is reloaded; the next access creates it from the saved settings.
+				if (DataManager._currentProvider != null && providerKey[0]["Value"].ToString().ToLower().Trim() != DataManager._currentProvider.ModuleGUID.ToString("D").ToLower().Trim())
 				{
 					// Close current provider object and reinit.
 					lock(DataManager._currentProvider)
