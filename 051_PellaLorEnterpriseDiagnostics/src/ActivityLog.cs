@@ -300,9 +300,9 @@ namespace PellaLor.Enterprise.Diagnostics{
 		{
 			try
 			{
-				// This first read discards one message: the entry queued by Restart's startup
-				// LogEvent is taken here and never written to the file.
-				string message = GetNextMessage();
+				// Every queued message, including the entry queued by Restart's startup
+				// LogEvent, is taken in the loop below and written to the file.
+				string message;
 				while(true)
 				{
 					// Get next message
@@ -367,12 +367,11 @@ namespace PellaLor.Enterprise.Diagnostics{
 								try
 								{
 									string path = GetLogFilename();
-									FileInfo[] files = new FileInfo(path).Directory.GetFiles();
+									FileInfo[] files = new FileInfo(path).Directory.GetFiles("*.log");
 									foreach(FileInfo file in files)
 									{
-										// With today 10 Jan, any file in the log directory last
-										// written before 5 Jan 00:00 is deleted, whatever its
-										// extension.
+										// With today 10 Jan, any .log file in the log directory last
+										// written before 5 Jan 00:00 is deleted.
 										if(file.LastWriteTime < DateTime.Today.AddDays(-5))
 										{
 											file.Delete();
