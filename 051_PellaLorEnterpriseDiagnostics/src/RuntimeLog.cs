@@ -506,9 +506,8 @@ namespace PellaLor.Enterprise.Diagnostics
       /// <returns>A shallow copy of the LogEntryQueue.</returns>
       public virtual object Clone()
       {
-        // The clone's array is exactly _count long and its items start at index 0. Tail then
-        // equals the length, which only happens while the queue is full, and the next Enqueue
-        // resizes first, which resets tail.
+        // The clone's array is exactly _count long and its items start at index 0. The clone is
+        // therefore full, so tail wraps to 0, the same slot as head.
         LogEntryQueue queue = new LogEntryQueue(_count);
 
         for (int i = 0; i < _count; i++)
@@ -516,7 +515,8 @@ namespace PellaLor.Enterprise.Diagnostics
           queue._array[i] = GetByIndex(i);
         }
 
-        queue._tail = queue._count = _count;
+        queue._tail = 0;
+        queue._count = _count;
         // The version is copied, but enumerators stay tied to the queue they were created from.
         queue._version = _version;
         return queue;
