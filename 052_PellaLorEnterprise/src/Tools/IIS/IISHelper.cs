@@ -145,7 +145,7 @@ namespace PellaLor.Enterprise.Tools.IIS
 
 		        if (Cont == true)
 		        {
-			        string appRoot = child2.Properties["AppRoot"].Value.ToString();
+			        string appRoot = Convert.ToString(child2.Properties["AppRoot"].Value);
 			        // parsedApplicationRoots is only read here and never filled, so this check
 			        // rules out nothing as the code stands.
 			        if ((parsedApplicationRoots.ContainsKey(appRoot) == false) && (appRoot != String.Empty) && (name != null) && name.ToLower() == sWebsiteName.ToLower())

@@ -149,7 +149,7 @@ namespace PellaLor.Enterprise.Tools.IIS
 				}
 				if (useChild)
 				{
-					string appRoot = tmpEntry.Properties["AppRoot"].Value.ToString();
+					string appRoot = Convert.ToString(tmpEntry.Properties["AppRoot"].Value);
 					if (!parsedApplicationRoots.ContainsKey(appRoot) && appRoot != String.Empty && sWebsiteNameCandidate != null && sWebsiteNameCandidate.ToLower() == sWebsiteName.ToLower())
 					{
 						sWebSite = tmpEntry.Path;
