@@ -265,7 +265,7 @@ namespace PellaLor.Enterprise.Tools.Service
             {
                 using (ServiceController ctrl = new ServiceController(serviceName))
                 {
-                    StartService(ctrl, wait);
+                    ret = StartService(ctrl, wait);
                 }
             }
             catch(Exception)
