@@ -36,6 +36,11 @@ namespace PellaLor.Tests.EnterpriseService
 				Assert.Contains("delivered to alice@corp.test", large);
 				Assert.Contains("X-SEM-SMTP: 2", large);
 
+				// a mail without a Message-ID is given one, under which it is handed on
+				string unnamed = installation.Transport(head + "Subject: Lunch\r\n\r\nAt one?\r\n", "bob@example.test", "alice@corp.test");
+				Assert.Contains("X-SEM-SMTP: 1", unnamed);
+				Assert.Contains("Message-ID: <SEM-", unnamed);
+
 				// a mail that the line has handled already (stamped) goes on untouched, whatever its size
 				string stamped = installation.Transport("Message-ID: <t3@example.test>\r\nX-SEM-SMTP: 1\r\n" + head + "Subject: Photos\r\n\r\n" +
 					string.Join("\r\n", Enumerable.Repeat(new string('x', 998), 300)) + "\r\n", "bob@example.test", "alice@corp.test");

@@ -72,7 +72,8 @@ namespace PellaLor.Enterprise.Exchange.v8
                         string id = mailItem.Message.MessageId;
                         if (id == null || id.Length == 0)
                         {
-                            mailItem.Message.MessageId = String.Format("<SEM-{0}@PELLALOR.COM>", Guid.NewGuid().ToString("D"));
+                            id = String.Format("<SEM-{0}@PELLALOR.COM>", Guid.NewGuid().ToString("D"));
+                            mailItem.Message.MessageId = id;
                         }
 
                         string filename = _baseEventHandler.GenerateFilename();
