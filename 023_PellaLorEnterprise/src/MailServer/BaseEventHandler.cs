@@ -440,9 +440,9 @@ namespace PellaLor.Enterprise.MailServer
 		{
 			get
 			{
-				// Both values are false by default, so monitoring must be on and fewer than 10
-				// consecutive failures recorded.
-				return _doServiceMonitoring && (_serviceCallFailures<10);
+				// With monitoring off no failures are counted and the handler stays enabled;
+				// with it on, fewer than 10 consecutive failures must be recorded.
+				return !_doServiceMonitoring || (_serviceCallFailures<10);
 			}
 		}
  

@@ -397,7 +397,7 @@ namespace PellaLor.Enterprise.MailServer
             {
                 // Once 10 consecutive service calls have failed this reports disabled until a
                 // success or RestartService resets the counter.
-                return _doServiceMonitoring && (_serviceCallFailures < 10);
+                return !_doServiceMonitoring || (_serviceCallFailures < 10);
             }
         }
         
