@@ -193,6 +193,8 @@ namespace PellaLor.Enterprise.Core
 		{
 			get
 			{
+				lock(typeof(CommunityCore))
+				{
 				// Initialize
 				try
 				{
@@ -222,6 +224,7 @@ namespace PellaLor.Enterprise.Core
 
 				// Return instance
 				return _instance;
+				}	// lock
 			}	// get
 		}	// Current
 

@@ -109,6 +109,8 @@ namespace PellaLor.Enterprise.Core
 		{
 			get
 			{
+				lock(typeof(CommunityCore))
+				{
 				try
 				{
 					if (_instance == null)
@@ -143,6 +145,7 @@ namespace PellaLor.Enterprise.Core
 				}
 
 				return _instance;
+				}
 			}
 		}
 		#endregion
