@@ -167,6 +167,8 @@ namespace PellaLor.Enterprise.Core
 		{
 			get
 			{
+				lock(typeof(SessionHandler))
+				{
 				// Ensure creation of static instance
 				if(_instance == null)
 				{
@@ -181,6 +183,7 @@ namespace PellaLor.Enterprise.Core
 
 				// Return instance
 				return _instance;
+				}	// lock
 			}	// get
 		}	// get Current
 

@@ -88,6 +88,7 @@ namespace PellaLor.Enterprise.Core {
         /// </summary>
         public static SessionHandler Current {
             get {
+                lock (typeof(SessionHandler)) {
                 //in line with Singleton
                 if (_instance == null) {
                     // After the last Dispose, _instance is null, so the next read builds a new
@@ -103,6 +104,7 @@ namespace PellaLor.Enterprise.Core {
                 }//if check to tracking
 
                 return _instance;
+                }//locking on the type
             }//get
         }//_instance, singleton
 
