@@ -254,7 +254,7 @@ namespace PellaLor.Enterprise.Data.SQLite
 
                 // The processed list first finds the one filter with the highest processed total
                 // for the group. It then ranks users by processed count for that filter. That
-                // second step does not filter by group, so it covers all groups.
+                // second step is limited to the same group.
                 sqlTopCreatePopulateUserSQL =
                     string.Concat("CREATE TEMP TABLE tempstats (filterGUID VARCHAR(200), processed INTEGER);",
                                   "CREATE TEMP TABLE tempstats2 (uniqueID VARCHAR(200), processed INTEGER, filterGUID VARCHAR(200));",
@@ -265,7 +265,7 @@ namespace PellaLor.Enterprise.Data.SQLite
                                   "INSERT INTO tempstats SELECT filterGuid, processed FROM tempstats3 ORDER BY processed DESC LIMIT 1;",
                                   "INSERT INTO tempstats2 SELECT uniqueID, SUM(processed) AS processed, filterGUID FROM Statistic WHERE createtime >= '",
                                   lStartTime, "' AND createtime <= '", lEndTime,
-                                  "' AND filterGUID IN (SELECT filterGUID FROM tempstats) GROUP BY uniqueID;");
+                                  "' AND usergroupID=", userGroupID, " AND filterGUID IN (SELECT filterGUID FROM tempstats) GROUP BY uniqueID;");
 
                 // Only -1 means no limit.
                 if (count != -1)
@@ -1113,10 +1113,10 @@ namespace PellaLor.Enterprise.Data.SQLite
                     if (pStartDate == DateTime.Today && pEndDate == DateTime.Today.AddDays(1))
                     {
                         sqlPeriodUserStatement =
-                            "SELECT createtime, hour, uniqueId, filterGUID, processed, blocked, ignored, userBlocked, userUnBlocked, userGroupID FROM Statistic";
+                            "SELECT createtime, hour, uniqueId, filterGUID, SUM(processed) AS processed, SUM(blocked) AS blocked, SUM(ignored) AS ignored, SUM(userBlocked) AS userBlocked, SUM(userUnBlocked) AS userUnBlocked, userGroupID FROM Statistic";
                         sqlPeriodUserStatement += " WHERE uniqueId = '" + EscapeDBString(pUniqueUserId) + "' AND createtime = '" +
                                                   CommonFunc.ToFileTimeUtc(DateTime.Today) + "'";
-                        sqlPeriodUserStatement += " GROUP By createtime, hour, createtime, userGroupID";
+                        sqlPeriodUserStatement += " GROUP By createtime, hour, filterGUID, userGroupID";
                     }
                     else
                     {
@@ -1164,7 +1164,7 @@ namespace PellaLor.Enterprise.Data.SQLite
                                     }
 
                                     ds.StatisticsData.AddStatisticsDataRow(
-                                        CommonFunc.FromFileTimeUtc(Convert.ToInt64(dr["createtime"])),
+                                        CommonFunc.FromFileTimeUtc(Convert.ToInt64(dr["createtime"])).AddHours(dr.FieldCount == 10 ? Convert.ToInt32(dr["hour"]) : 0),
                                         Convert.ToString(dr["filterGUID"]),
                                         Convert.ToInt64(dr[FIELD_PROCESSED]),
                                         Convert.ToInt64(dr[FIELD_BLOCKED]),
@@ -1619,7 +1619,7 @@ namespace PellaLor.Enterprise.Data.SQLite
 
                                             // Compare existing tables from sqlite_master with DBStructure.xml
                                             DBStructure.TableSchemaRow table = GetTable(ref dv, ref str_tbl_name);
-                                            DBStructure.columnRow[] dbcolumns = table.GetcolumnRows();
+                                            DBStructure.columnRow[] dbcolumns = (table != null) ? table.GetcolumnRows() : null;
 
                                             if (dbcolumns != null)
                                             {
@@ -3239,18 +3239,29 @@ namespace PellaLor.Enterprise.Data.SQLite
         public RSAParameters GetRSAParameters()
         {
             // On first use a 1024-bit key pair, including the private parts, is created, stored
-            // and then read back through the same path.
+            // and then returned.
             RSAParameters rsParams = new RSAParameters();
 
-            string keys = GetSEMSetting("pk");
+            string keys;
+            bool readFailed;
+            lock (_syncObject)
+            {
+                keys = GetSEMSetting("pk");
+                readFailed = _semSettingReadFailed;
+            }
 
             if (keys == null || keys.Length == 0)
             {
+                if (readFailed)
+                {
+                    throw new InvalidOperationException("The stored RSA parameters could not be read.");
+                }
+
                 RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(1024);
                 rsParams = rsa.ExportParameters(true);
                 SetRSAPameters(rsParams);
 
-                return GetRSAParameters();
+                return rsParams;
             }
 
             // The order of the eight "~" separated hex fields must match SetRSAPameters: D, DP,
@@ -3337,6 +3348,11 @@ namespace PellaLor.Enterprise.Data.SQLite
 
 
         /// <summary>
+        /// Set by GetSEMSetting when its last read failed, as opposed to finding no row.
+        /// </summary>
+        private bool _semSettingReadFailed = false;
+
+        /// <summary>
         /// Returns null when the name is not stored or the read fails.
         /// </summary>
         public string GetSEMSetting(string name)
@@ -3349,6 +3365,7 @@ namespace PellaLor.Enterprise.Data.SQLite
             }
             lock (_syncObject)
             {
+                _semSettingReadFailed = false;
                 using (IDbConnection conn = CreateConnection())
                 {
                     try
@@ -3370,6 +3387,7 @@ namespace PellaLor.Enterprise.Data.SQLite
                             catch (Exception)
                             {
                                 str = null;
+                                _semSettingReadFailed = true;
                             }
                         }
                     }
@@ -3377,6 +3395,7 @@ namespace PellaLor.Enterprise.Data.SQLite
                     {
                         ExceptionManager.Publish(ex);
                         str = null;
+                        _semSettingReadFailed = true;
                     }
                     finally
                     {
@@ -4108,7 +4127,7 @@ namespace PellaLor.Enterprise.Data.SQLite
                 DataType type = DataType.String;
                 // Only the listed types are recognised. The typeID stays String unless one of the
                 // branches matches.
-                if (value == null)
+                if (value == null || value is DBNull)
                 {
                     type = DataType.NULL;
                     // A null value is stored as the marker text with typeID NULL. The reader
@@ -4154,6 +4173,10 @@ namespace PellaLor.Enterprise.Data.SQLite
                 else if (value is bool)
                 {
                     type = DataType.Boolean;
+                    stringValue = Convert.ToString(value);
+                }
+                else
+                {
                     stringValue = Convert.ToString(value);
                 }
 
