@@ -413,9 +413,9 @@ namespace PellaLor.Enterprise
 			DataRow[] dr = pNewSettings.Tables[0].Select("Property='DataProviderGUID'");
 			if ( dr.Length > 0)
 			{
-				// The check reads _currentProvider directly, so it throws if no provider has been
-				// created yet.
-				if ( dr[0]["Value"].ToString().ToLower().Trim() != _currentProvider.ModuleGUID.ToString("D").ToLower().Trim() )
+				// The check reads _currentProvider directly; if no provider has been created yet,
+				// nothing is swapped and lazy creation later reads the saved settings.
+				if ( _currentProvider != null && dr[0]["Value"].ToString().ToLower().Trim() != _currentProvider.ModuleGUID.ToString("D").ToLower().Trim() )
 				{
 					// This locks the old provider object, not the one used by CurrentProvider, so
 					// it does not exclude lazy creation there. Other threads can still see the
