@@ -1407,7 +1407,7 @@ namespace PellaLor.Enterprise.MailServer
                             }
                         }
                     }
-                    catch (COMException COMex)
+                    catch (ExternalException COMex)
                     {
                         ExternalException ex = new ExternalException("External failure while accessing Storage Data for " + oGroup.ToString(), COMex);
                         ExceptionManager.Publish(ex, EXCEPTION_LOG_LEVEL.Important);
@@ -1602,7 +1602,7 @@ namespace PellaLor.Enterprise.MailServer
                 string sql = string.Format("SELECT \"DAV:displayname\" FROM SCOPE('SHALLOW TRAVERSAL OF \"{0}\"') WHERE \"DAV:displayname\"='{1}'", path, item.Replace("'", "''"));
 
                 recopen = Tools.COM.ADO.ADOObjectPool.Current.GetRecordSetObject();
-                recopen.Open(sql, conn, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1);
+                recopen.Open(sql, conn, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockOptimistic, -1);
                 // Delete acts on the current row only, so when the query returns more than one
                 // match, only the first is removed. When nothing matches, the delete fails and the
                 // empty catch below hides it, so the caller cannot tell a removed registration
