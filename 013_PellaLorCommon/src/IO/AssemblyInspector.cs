@@ -492,10 +492,8 @@ namespace PellaLor.Common.IO
                             {
                                 if (_includeAbstractClasses || !type.IsAbstract)
                                 {
-                                    // IsAssignableFrom is called on the candidate with the search
-                                    // type as argument, so it matches the search type itself and
-                                    // its base types; IsSubclassOf matches derived types.
-                                    if (type.IsAssignableFrom(validType) || type.IsSubclassOf(validType))
+                                    // The search type itself and the types derived from it match.
+                                    if (type == validType || type.IsSubclassOf(validType))
                                     {
                                         types.Add(type.FullName);
                                     }

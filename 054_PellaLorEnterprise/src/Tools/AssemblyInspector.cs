@@ -200,7 +200,7 @@ namespace PellaLor.Enterprise.Tools
 							}
 							else if(lSearchType.IsAbstract || lSearchType.IsClass)
 							{
-								if(lType.IsAssignableFrom(lSearchType))
+								if(lType == lSearchType)
 								{
 									lList.Add(lType.FullName);
 								}
