@@ -136,7 +136,10 @@ namespace PellaLor.Enterprise.Tools
                 {        
                     TargetInfo ti = new TargetInfo(callInfo.IsVoid, callInfo.D, callInfo.arguments);
                     Thread thread = new Thread(new ThreadStart(ti.CallService));
-                    _threadList.Add(threadID, thread);
+                    lock (_threadList)
+                    {
+                        _threadList.Add(threadID, thread);
+                    }
                     thread.Start(); 
                     // Yields the rest of the time slice so the new worker can get started.
                     Thread.Sleep(0);
@@ -173,7 +176,10 @@ namespace PellaLor.Enterprise.Tools
             {
                 // The entry is removed as soon as Invoke returns, including for async calls whose
                 // thread is still running.
-                _threadList.Remove(threadID);
+                lock (_threadList)
+                {
+                    _threadList.Remove(threadID);
+                }
             }
 
             return returnInfo;
@@ -210,12 +216,15 @@ namespace PellaLor.Enterprise.Tools
                 _disposed = true;
                 
                 //clean up threads   
-                foreach (Thread t in _threadList.Values)
+                lock (_threadList)
                 {
-                    t.Abort();
-                }
+                    foreach (Thread t in _threadList.Values)
+                    {
+                        t.Abort();
+                    }
 
-                _threadList.Clear();
+                    _threadList.Clear();
+                }
 
                 //let the GC know that this has been disposed explicitly 
                 GC.SuppressFinalize(this);
