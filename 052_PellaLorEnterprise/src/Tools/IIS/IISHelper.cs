@@ -155,12 +155,16 @@ namespace PellaLor.Enterprise.Tools.IIS
 			        }
 			        else
 			        {
-				        // The result of the recursive call is discarded, so a match deeper than
-				        // the direct children of parent is not returned to the caller.
-				        LocateWebSite(child2, sWebsiteName, ref parsedApplicationRoots);
+				        // A match deeper than the direct children of parent is returned to the
+				        // caller.
+				        sAppRoot = LocateWebSite(child2, sWebsiteName, ref parsedApplicationRoots);
 				        // Only the node used for the recursion is disposed; child itself is
 				        // disposed here only when it was not swapped for a virtual directory.
 				        child2.Dispose();
+				        if (sAppRoot.Length > 0)
+				        {
+					        return sAppRoot;
+				        }
 			        }
 		        }
 	        }

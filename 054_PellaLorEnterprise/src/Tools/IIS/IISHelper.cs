@@ -155,8 +155,12 @@ namespace PellaLor.Enterprise.Tools.IIS
 						sWebSite = tmpEntry.Path;
 						return sWebSite;
 					}
-					LocateWebSite(tmpEntry, sWebsiteName, ref parsedApplicationRoots);
+					sWebSite = LocateWebSite(tmpEntry, sWebsiteName, ref parsedApplicationRoots);
 					tmpEntry.Dispose();
+					if (sWebSite.Length > 0)
+					{
+						return sWebSite;
+					}
 				}
 			}
 			return sWebSite;
