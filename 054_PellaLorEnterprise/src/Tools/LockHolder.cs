@@ -134,7 +134,7 @@ namespace PellaLor.Enterprise.Tools
                         // is taken over.
                         while (!(acquired = !File.Exists(_clusterLockFilePath))
                             && --triesLeft > 0)
-                            Thread.Sleep(timeout);
+                            System.Threading.Monitor.Wait(_clusterLockContext, timeout);
 
                         // if timeout is elapsed, take it anyway (but delete old file first)
                         if (!acquired)
