@@ -60,7 +60,7 @@ namespace PellaLor.Enterprise.Tools.Network
 				get
 				{
 					// A zero DomainSid means the entry has no SID, and the property returns null.
-					if (DomainSid.ToInt32() > 0)
+					if (DomainSid != IntPtr.Zero)
 					{
 					string _str;
 					IntPtr _sid;
@@ -172,11 +172,11 @@ namespace PellaLor.Enterprise.Tools.Network
 		/// Entries lie back to back in the buffer. With a struct size of S, entry 2 starts at the
 		/// buffer address plus 2S. Returns -1 when index is not below Count.
 		/// </summary>
-		private int OffSet(int index)
+		private long OffSet(int index)
 		{
 			if (index < dwItems)
 			{
-				int _offset = pTrusts.ToInt32();
+				long _offset = pTrusts.ToInt64();
 				_offset += Marshal.SizeOf(m_Trust) * index;
 				return _offset;
 			}
@@ -230,7 +230,7 @@ namespace PellaLor.Enterprise.Tools.Network
 				{
 					IntPtr _ps = new IntPtr(OffSet(xi));
 					m_Trust = (DS_DOMAIN_TRUSTS)Marshal.PtrToStructure (_ps, typeof (DS_DOMAIN_TRUSTS));
-					if (_sidstr.StartsWith(m_Trust.SDDLSID))
+					if (m_Trust.SDDLSID != null && _sidstr.StartsWith(m_Trust.SDDLSID))
 						return m_Trust.DnsDomainName;
 				}
 				return null;
@@ -253,7 +253,7 @@ namespace PellaLor.Enterprise.Tools.Network
 			{
 				// The disposed flag ensures the buffer is freed at most once, whether Dispose or
 				// the finalizer runs first.
-				if(this.pTrusts.ToInt32() != 0) 
+				if(this.pTrusts != IntPtr.Zero) 
 				{
 					// Release the memory that was allocated by DsEnumerateDomainTrusts.
 					DomainTrusts.NetApiBufferFree(this.pTrusts);
