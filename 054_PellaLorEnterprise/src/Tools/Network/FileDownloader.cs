@@ -59,7 +59,7 @@ namespace PellaLor.Enterprise.Tools.Network
                 // FileMode.Append keeps any partial local copy, so counting starts from StartPoint
                 // and the new bytes extend that copy.
                 totalSize = data.StartPoint;
-                while ((Count = data.DownloadStream.Read(bytRead, 0, downloadBlockSize)) > 0)
+                while (!HasUserCancelled() && (Count = data.DownloadStream.Read(bytRead, 0, downloadBlockSize)) > 0)
                 {
                     totalSize += Count;                    
                     downloadFile.Write(bytRead, 0, Count);
