@@ -212,15 +212,19 @@ namespace PellaLor.Enterprise.Tools
         public string Format(ref string format, ref string[] args)
         {
             //  Main functionality -  check for format in cache, if not, create new StringFormatterInfo node and insert it...
-            StringFormatterInfo sfi = _sfi.GetByKey(format);
+            StringFormatterInfo sfi;
+            lock (_sfi.SyncRoot)
+            {
+                sfi = _sfi.GetByKey(format);
 
-            if (sfi == null)
-            {//  there's no informtion about this format so parse it and create a node in cache
-                sfi = new StringFormatterInfo(ref format);
-                // Nothing removes entries from the cache. Each distinct template string stays
-                // parsed for the life of this formatter, including templates built from data at
-                // run time.
-                _sfi.Add(format, sfi);
+                if (sfi == null)
+                {//  there's no informtion about this format so parse it and create a node in cache
+                    sfi = new StringFormatterInfo(ref format);
+                    // Nothing removes entries from the cache. Each distinct template string stays
+                    // parsed for the life of this formatter, including templates built from data at
+                    // run time.
+                    _sfi.Add(format, sfi);
+                }
             }
             //  format and return argumented string
             return sfi.FormatString(args);
@@ -2170,7 +2174,7 @@ namespace PellaLor.Enterprise.Tools
                         if (format[i+1] != '{')// if not opening parenthesis except format parameter
                         {
                             // add new parameters to cache
-                            stage = format.Substring(searchIdx, i - searchIdx);
+                            stage = format.Substring(searchIdx, i - searchIdx).Replace("{{", "{").Replace("}}", "}");
                             // skip curly bracket '{'
                             int paramNameEndIdx = format.IndexOf('}', ++i);
                             // add param (without parenthesis)	
@@ -2217,7 +2221,7 @@ namespace PellaLor.Enterprise.Tools
                 }
                 // This is the text after the last placeholder. For "a{0}b{1}" it is empty and is
                 // not added.
-                stage = format.Substring(searchIdx);
+                stage = format.Substring(searchIdx).Replace("{{", "{").Replace("}}", "}");
                 if (stage.Length != 0)
                 {
                     arg.Add(stage);
