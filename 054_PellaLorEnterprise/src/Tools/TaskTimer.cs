@@ -122,7 +122,7 @@ namespace PellaLor.Enterprise.Tools
 					timeOut = CalculateTimeOut();
 					// The delay is converted to whole milliseconds and the period of -1 means the
 					// timer fires only once; rescheduling needs another Start.
-					_timer = new System.Threading.Timer(_handler, null, Convert.ToInt64(timeOut), -1);
+					_timer = new System.Threading.Timer(state => TimedOut(state, null), null, Convert.ToInt64(timeOut), -1);
 				}
 			}
 		}
@@ -259,10 +259,9 @@ namespace PellaLor.Enterprise.Tools
 						#endregion
 
 						short fireValue = days[nowValue, recurrenceValue];
-						// Same weekday with the hour already reached moves 6 days ahead; the
-						// 24-hour step below then makes it 7.
+						// Same weekday with the hour already reached moves 7 days ahead.
 						if (fireValue == 0 && now.Hour >= _hour)
-							fireValue += 6;
+							fireValue += 7;
 
 						DateTime triggered = new DateTime(now.Year, now.Month, now.Day, _hour, _minute, 0).AddDays(fireValue);
 						TimeSpan span;
