@@ -59,18 +59,19 @@ namespace PellaLor.Enterprise
 		}
 
 		/// <summary>
-		/// Builds the settings for a new group from the default group. Every assignment goes
-		/// through a property setter, so each copied value is also written under the new group's
-		/// key.
+		/// Builds the settings for a new group from the default group. Only values that the group
+		/// has not stored yet are copied; every assignment goes through a property setter, so each
+		/// copied value is also written under the new group's key.
 		/// </summary>
 		private static IUserGroupConfiguration Copy ( int userGroupID , IUserGroupConfiguration copySettingsFromThisConfiguration )
 		{
-			IUserGroupConfiguration userGroupConfiguration ;
+			UserGroupConfiguration userGroupConfiguration ;
 			userGroupConfiguration = new UserGroupConfiguration ( userGroupID ) ;
 
-			userGroupConfiguration.DefaultLanguage				=	copySettingsFromThisConfiguration.DefaultLanguage ;
+			if ( !userGroupConfiguration.IsStored ( "defaultlanguage" ) )
+				userGroupConfiguration.DefaultLanguage				=	copySettingsFromThisConfiguration.DefaultLanguage ;
 			//PostProcessing
-			if ( ( copySettingsFromThisConfiguration.PostProcessingAction & POSTPROCESSING_ACTION.POSTPROCESSING_ENABLED ) !=
+			if ( !userGroupConfiguration.IsStored ( "PostProcessing" ) && ( copySettingsFromThisConfiguration.PostProcessingAction & POSTPROCESSING_ACTION.POSTPROCESSING_ENABLED ) !=
 				copySettingsFromThisConfiguration.PostProcessingAction )
 			{
 				// Copied only when the action has bits outside POSTPROCESSING_ENABLED. Otherwise
@@ -78,14 +79,14 @@ namespace PellaLor.Enterprise
 				userGroupConfiguration.PostProcessingAction			=	copySettingsFromThisConfiguration.PostProcessingAction ;
 				userGroupConfiguration.PostProcessingRedirectMailboxUserID	=	copySettingsFromThisConfiguration.PostProcessingRedirectMailboxUserID ;
 			}
-			if ( ( copySettingsFromThisConfiguration.Pop3PostProcessingAction & POSTPROCESSING_ACTION.POSTPROCESSING_ENABLED ) !=
+			if ( !userGroupConfiguration.IsStored ( "Pop3PostProcessing" ) && ( copySettingsFromThisConfiguration.Pop3PostProcessingAction & POSTPROCESSING_ACTION.POSTPROCESSING_ENABLED ) !=
 				copySettingsFromThisConfiguration.Pop3PostProcessingAction )
 			{
 				userGroupConfiguration.Pop3PostProcessingAction		=	copySettingsFromThisConfiguration.Pop3PostProcessingAction ;
 				userGroupConfiguration.Pop3PostProcessingRedirectMailboxUserID	=	copySettingsFromThisConfiguration.Pop3PostProcessingRedirectMailboxUserID ;
 			}
 			//Mobile
-			if ( ( copySettingsFromThisConfiguration.MobilePostProcessingAction & POSTPROCESSING_ACTION.POSTPROCESSING_ENABLED ) !=
+			if ( !userGroupConfiguration.IsStored ( "MobilePostProcessing" ) && ( copySettingsFromThisConfiguration.MobilePostProcessingAction & POSTPROCESSING_ACTION.POSTPROCESSING_ENABLED ) !=
 				copySettingsFromThisConfiguration.MobilePostProcessingAction )
 			{
 				userGroupConfiguration.MobilePostProcessingAction				= copySettingsFromThisConfiguration.MobilePostProcessingAction ;
@@ -93,10 +94,18 @@ namespace PellaLor.Enterprise
 			}
 
 			//MoneySaved
-			userGroupConfiguration.MoneySaveRatio				= copySettingsFromThisConfiguration.MoneySaveRatio ;
-			userGroupConfiguration.MoneySavedCurrencySymbol		= copySettingsFromThisConfiguration.MoneySavedCurrencySymbol ;
+			if ( !userGroupConfiguration.IsStored ( "moneySavedRatio" ) )
+				userGroupConfiguration.MoneySaveRatio				= copySettingsFromThisConfiguration.MoneySaveRatio ;
+			if ( !userGroupConfiguration.IsStored ( "moneySavedCurrencySymbol" ) )
+				userGroupConfiguration.MoneySavedCurrencySymbol		= copySettingsFromThisConfiguration.MoneySavedCurrencySymbol ;
 
 			return userGroupConfiguration ;
+		}
+
+		// True when this group has its own value for the key under "Settings".
+		private bool IsStored ( string key )
+		{
+			return IDataManager.Current.GetConfigurationValue ( @"UserGroup\" + _userGroupID + @"\Settings" , key ) != null ;
 		}
 
 		/// <summary>

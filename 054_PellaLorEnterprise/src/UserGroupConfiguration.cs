@@ -77,38 +77,46 @@ namespace PellaLor.Enterprise
 		}
 
 		/// <summary>
-		/// Builds a group's configuration from the top one. Because the constructor first loads the
-		/// group's own stored values and every setter here writes back to the store, the copied
-		/// values replace what was stored for this group whenever it is first requested in this
-		/// process.
+		/// Builds a group's configuration from the top one. The constructor first loads the
+		/// group's own stored values, and only values that the group has not stored yet are
+		/// copied, so what was stored for this group is kept.
 		/// </summary>
 		private static IUserGroupConfiguration Copy (int userGroupID, IUserGroupConfiguration copySettingsFromThisConfiguration)
 		{
 			// Copy and replace userGroupID.
-			IUserGroupConfiguration conf = new UserGroupConfiguration (userGroupID);
+			UserGroupConfiguration conf = new UserGroupConfiguration (userGroupID);
 
-			conf.DefaultLanguage = copySettingsFromThisConfiguration.DefaultLanguage;
+			if (!conf.IsStored ("defaultlanguage"))
+				conf.DefaultLanguage = copySettingsFromThisConfiguration.DefaultLanguage;
 			// An action is copied only when it has bits other than adMoveToDedicatedMailbox. An
 			// action that is exactly that flag, or zero, is left at the group's own stored value,
 			// and so is its redirect mailbox.
-			if ((copySettingsFromThisConfiguration.PostProcessingAction & MailServer.POSTPROCESSING_ACTION.adMoveToDedicatedMailbox) !=
+			if (!conf.IsStored ("PostProcessing") && (copySettingsFromThisConfiguration.PostProcessingAction & MailServer.POSTPROCESSING_ACTION.adMoveToDedicatedMailbox) !=
 			    copySettingsFromThisConfiguration.PostProcessingAction) {
 				conf.PostProcessingAction = copySettingsFromThisConfiguration.PostProcessingAction;
 				conf.PostProcessingRedirectMailboxUserID = copySettingsFromThisConfiguration.PostProcessingRedirectMailboxUserID;
 			}
-			if ((copySettingsFromThisConfiguration.Pop3PostProcessingAction & MailServer.POSTPROCESSING_ACTION.adMoveToDedicatedMailbox) !=
+			if (!conf.IsStored ("Pop3PostProcessing") && (copySettingsFromThisConfiguration.Pop3PostProcessingAction & MailServer.POSTPROCESSING_ACTION.adMoveToDedicatedMailbox) !=
 			    copySettingsFromThisConfiguration.Pop3PostProcessingAction) {
 				conf.Pop3PostProcessingAction = copySettingsFromThisConfiguration.Pop3PostProcessingAction;
 				conf.Pop3PostProcessingRedirectMailboxUserID = copySettingsFromThisConfiguration.Pop3PostProcessingRedirectMailboxUserID;
 			}
-			if ((copySettingsFromThisConfiguration.MobilePostProcessingAction & MailServer.POSTPROCESSING_ACTION.adMoveToDedicatedMailbox) !=
+			if (!conf.IsStored ("MobilePostProcessing") && (copySettingsFromThisConfiguration.MobilePostProcessingAction & MailServer.POSTPROCESSING_ACTION.adMoveToDedicatedMailbox) !=
 			    copySettingsFromThisConfiguration.MobilePostProcessingAction) {
 				conf.MobilePostProcessingAction = copySettingsFromThisConfiguration.MobilePostProcessingAction;
 				conf.MobilePostProcessingRedirectMailboxUserID = copySettingsFromThisConfiguration.MobilePostProcessingRedirectMailboxUserID;
 			}
-			conf.MoneySaveRatio = copySettingsFromThisConfiguration.MoneySaveRatio;
-			conf.MoneySavedCurrencySymbol = copySettingsFromThisConfiguration.MoneySavedCurrencySymbol;
+			if (!conf.IsStored ("moneySavedRatio"))
+				conf.MoneySaveRatio = copySettingsFromThisConfiguration.MoneySaveRatio;
+			if (!conf.IsStored ("moneySavedCurrencySymbol"))
+				conf.MoneySavedCurrencySymbol = copySettingsFromThisConfiguration.MoneySavedCurrencySymbol;
 			return conf;
+		}
+
+		// True when this group has its own value for the key under "Settings".
+		private bool IsStored (string key)
+		{
+			return IDataManager.Current.GetConfigurationValue (CONFIGURATION_ROOT_PATH + "Settings", key) != null;
 		}
 
 
@@ -173,7 +181,7 @@ namespace PellaLor.Enterprise
 					// The top configuration is loaded from the store as it is.
 					conf = new UserGroupConfiguration (-1);
 				} else {
-					// If this is a userGroup, we copy all settings of the top configuration.
+					// If this is a userGroup, we copy the settings of the top configuration that it has not stored.
 					conf = UserGroupConfiguration.Copy (userGroupID, GetUserGroupConfiguration (-1));
 				}
 				// Caching is done only after construction and copying have finished, so every

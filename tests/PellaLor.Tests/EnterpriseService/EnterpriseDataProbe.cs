@@ -100,6 +100,24 @@ namespace PellaLor.Tests.EnterpriseService
 			UserGroupConfiguration.GetUserGroupConfiguration(userGroupID).SetFilterConfiguration(moduleGuid, settings);
 		}
 
+		/// <summary>
+		/// Sets a user group's language through its configuration, as its administration does, and returns the folder of
+		/// the installation's programs, where a probe of another domain finds the same database.
+		/// </summary>
+		public string SetUserGroupLanguage(int userGroupID, int language)
+		{
+			new DataManager();
+			UserGroupConfiguration.GetUserGroupConfiguration(userGroupID).DefaultLanguage = language;
+			return AppDomain.CurrentDomain.BaseDirectory;
+		}
+
+		/// <summary>A user group's language as its configuration reads it.</summary>
+		public int UserGroupLanguage(int userGroupID)
+		{
+			new DataManager();
+			return UserGroupConfiguration.GetUserGroupConfiguration(userGroupID).DefaultLanguage;
+		}
+
 		/// <summary>Stores a user's own settings of a filter (as his toolbar's "updatecfg" saves them) through the data manager.</summary>
 		public void SetUserSettings(string user, string filterGuid, string[] keys, string[] values)
 		{

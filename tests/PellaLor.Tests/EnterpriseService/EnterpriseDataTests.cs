@@ -54,6 +54,18 @@ namespace PellaLor.Tests.EnterpriseService
 			Assert.Equal(new string[] { "True", "2", first.ToString("o") }, read);
 		}
 
+		/// <summary>
+		/// A user group's own language stays its own when its configuration is built again from the top one in a new
+		/// domain (as when the service starts again), instead of the top configuration's (2057) replacing it.
+		/// </summary>
+		[Fact]
+		public void AUserGroupsOwnLanguageIsKeptWhenItsConfigurationIsBuiltAgain()
+		{
+			string[] read = InAnInstallation(probe => new string[] { EnterpriseInstallation.Probe(probe.SetUserGroupLanguage(5, 1031), true).UserGroupLanguage(5).ToString() });
+
+			Assert.Equal(new string[] { "1031" }, read);
+		}
+
 		/// <summary>The probe's work in a fresh installation (its own registry and sem.dat), and what it returns.</summary>
 		private static string[] InAnInstallation(Func<EnterpriseDataProbe, string[]> work)
 		{
