@@ -250,8 +250,8 @@ namespace PellaLor.Common.Web.Controls
         }
 
         /// <summary>
-        /// On the first visit the cookie is only added to the response, so this returns null for
-        /// that request; only later requests see the value.
+        /// On the first visit the cookie is added to the response, and its new value is returned
+        /// for that request too.
         /// </summary>
         public static string SessionID
         {
@@ -262,6 +262,7 @@ namespace PellaLor.Common.Web.Controls
                 {
                     HttpCookie cookie = new HttpCookie("sfuid", System.Guid.NewGuid().ToString("D"));
                     HttpContext.Current.Response.Cookies.Add(cookie);
+                    userID = cookie.Value;
                 }
                 else
                 {

@@ -25,6 +25,7 @@ namespace PellaLor.Enterprise.Web.Controls
                 {
                     HttpCookie cki = new HttpCookie("sfuid",Guid.NewGuid().ToString("D"));
                     HttpContext.Current.Response.Cookies.Add(cki);
+                    rtn = cki.Value;
                 }
                 else
                 {
