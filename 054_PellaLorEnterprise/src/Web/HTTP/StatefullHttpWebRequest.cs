@@ -58,13 +58,9 @@ namespace PellaLor.Enterprise.Web.HTTP
 			
 			if(response.StatusCode == HttpStatusCode.Found && iteration < maxIterations)
 			{
-				// Rebuilds the URL from the Location header with the current scheme, host and
-				// port, so the new URL is relative to the root of the current host.
-				_url = string.Format("{0}://{1}:{2}/{3}",
-					_request.RequestUri.Scheme,
-					_request.RequestUri.Host,
-					_request.RequestUri.Port,
-					response.Headers["Location"]);
+				// Resolves the Location header against the current request URI, so absolute,
+				// root-relative and relative forms all yield a full URL.
+				_url = new Uri(_request.RequestUri, response.Headers["Location"]).ToString();
 
 				foreach (string header in response.Headers.Keys)
 				{
@@ -89,6 +85,7 @@ namespace PellaLor.Enterprise.Web.HTTP
 						break;
 					}
 				}
+				response.Close();
 				return GetResponse(++iteration, maxIterations);
 			}
 			else
