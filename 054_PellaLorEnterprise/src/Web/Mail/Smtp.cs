@@ -115,8 +115,9 @@ namespace PellaLor.Enterprise.Web.Mail
                 // InvalidCastException here.
                 CDO.IMessage message1 = ((Mail)mail).MailObject;
                 fields = message1.Configuration.Fields;
-                // Only the authenticated, non-pickup combination writes sendusing 2. Every other
-                // combination goes to the branch below, which writes 1, CDO's pickup code.
+                // Only the authenticated, non-pickup combination takes this branch. Every other
+                // combination goes to the branch below, which writes 1, CDO's pickup code, for
+                // pickup and 2 otherwise.
                 if (this._useAuthentication && this._sendMethod != SendMethod.SendUsingPickup)
                 {
                     fields["http://schemas.microsoft.com/cdo/configuration/sendemailaddress"].Value = mail.FromEmail;
@@ -141,7 +142,7 @@ namespace PellaLor.Enterprise.Web.Mail
                 else
                 {
                     fields["http://schemas.microsoft.com/cdo/configuration/sendemailaddress"].Value = mail.FromEmail;
-                    fields["http://schemas.microsoft.com/cdo/configuration/sendusing"].Value = 1;
+                    fields["http://schemas.microsoft.com/cdo/configuration/sendusing"].Value = (this._sendMethod != SendMethod.SendUsingPickup) ? 2 : 1;
                     fields["http://schemas.microsoft.com/cdo/configuration/smtpserverport"].Value = this._smtpPort;
                     fields["http://schemas.microsoft.com/cdo/configuration/smtpserver"].Value = this._smtpHost;
                     fields["http://schemas.microsoft.com/cdo/configuration/smtpusessl"].Value = false;
