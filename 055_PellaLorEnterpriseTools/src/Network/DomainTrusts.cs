@@ -59,7 +59,7 @@ namespace PellaLor.Enterprise.Tools.Network
             {
                 get
                 {
-                    if (DomainSid.ToInt32() > 0)
+                    if (DomainSid != IntPtr.Zero)
                     {
                         string sSDDLSID;
                         IntPtr strPtr;
@@ -229,12 +229,12 @@ namespace PellaLor.Enterprise.Tools.Network
         /// 40-byte entry, index 2 sits at base + 80. Returns -1 when out of range, and every caller
         /// checks the range first.
         /// </summary>
-        private int OffSet(Int32 index)
+        private long OffSet(Int32 index)
         {
-            int rValue;
+            long rValue;
             if (index < dwItems)
             {
-                rValue = this.pTrusts.ToInt32();
+                rValue = this.pTrusts.ToInt64();
                 rValue += (Marshal.SizeOf(m_Trust) * index);
             }
             else
@@ -307,7 +307,8 @@ namespace PellaLor.Enterprise.Tools.Network
                 {
                     IntPtr pData = new IntPtr(OffSet(i));
                     m_Trust = (DS_DOMAIN_TRUSTS)Marshal.PtrToStructure(pData, typeof(DS_DOMAIN_TRUSTS));
-                    if (sString.StartsWith(m_Trust.SDDLSID))
+                    string trustSid = m_Trust.SDDLSID;
+                    if (trustSid != null && sString.StartsWith(trustSid))
                     {
                         return (m_Trust.DnsDomainName);
                     }
@@ -335,7 +336,7 @@ namespace PellaLor.Enterprise.Tools.Network
         {
             if(!disposed)
             {
-                if (pTrusts.ToInt32() != 0)
+                if (pTrusts != IntPtr.Zero)
                 {
                     DomainTrusts.NetApiBufferFree(pTrusts);
                 }
