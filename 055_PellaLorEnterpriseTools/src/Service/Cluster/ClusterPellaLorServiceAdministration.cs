@@ -184,8 +184,18 @@ namespace PellaLor.Enterprise.Tools.Service.Cluster
             // written back through the same method, which removes SQLiteDBPath again if that flag
             // was false. Folders already created stay.
             bool isClusterActive = GetClusterActiveValue();
-            SetClusterActiveValue(true);
-            bool retVal = base.CreateClusterResource();
+            bool retVal = false;
+            try
+            {
+                SetClusterActiveValue(true);
+                retVal = base.CreateClusterResource();
+            }
+            catch
+            {
+                if (isClusterActive == false)
+                    SetClusterActiveValue(false);
+                throw;
+            }
             if (retVal == false)
                 SetClusterActiveValue(isClusterActive);
             return retVal;
