@@ -61,12 +61,19 @@ namespace PellaLor.Enterprise.Web.Controls
 			// from server".
 			if ((ifModifiedSince != null) && (!String.Equals(ifModifiedSince, "")))
 			{
-				// The header must parse as an RFC1123 date ("r"), or ParseExact throws
-				// FormatException. Both must hold: the header time plus secondsInCache is later
+				// The header must parse as an RFC1123 date ("r"); otherwise the resource is
+				// served from server. Both must hold: the header time plus secondsInCache is later
 				// than UtcNow, and If-None-Match equals etag exactly (ordinal, case-sensitive).
 				// For example, a header of 10:00:00 GMT with secondsInCache 300 stays cached until
 				// 10:05:00 UTC.
-				useCachedResource = DateTime.ParseExact(ifModifiedSince, "r", null).AddSeconds(secondsInCache) > DateTime.UtcNow && String.Equals(context.Request.Headers["If-None-Match"], etag); 
+				try
+				{
+					useCachedResource = DateTime.ParseExact(ifModifiedSince, "r", null).AddSeconds(secondsInCache) > DateTime.UtcNow && String.Equals(context.Request.Headers["If-None-Match"], etag); 
+				}
+				catch (FormatException)
+				{
+					useCachedResource = false;
+				}
 			}
 			return useCachedResource;
 		}
