@@ -350,11 +350,36 @@ namespace PellaLor.Common.Web.Controls
 
 		#region member variables
 		/// <summary>
-		/// Static fields, so they are shared by every ExImageButton in the process. OnPreRender
-		/// fills them, and Render emits them once per page and then clears them.
+		/// Static properties kept in the current request's items, so they are shared by every
+		/// ExImageButton in that request. OnPreRender fills them, and Render emits them once per
+		/// page and then clears them.
 		/// </summary>
-		private static StringCollection _imgSrcToPreLoad = new StringCollection();
-		private static StringDictionary _imgIDsToPreLoad = new StringDictionary();
+		private static StringCollection _imgSrcToPreLoad
+		{
+			get
+			{
+				StringCollection list = (StringCollection)HttpContext.Current.Items["ExImageButton_ImgSrcToPreLoad"];
+				if (list == null)
+				{
+					list = new StringCollection();
+					HttpContext.Current.Items["ExImageButton_ImgSrcToPreLoad"] = list;
+				}
+				return list;
+			}
+		}
+		private static StringDictionary _imgIDsToPreLoad
+		{
+			get
+			{
+				StringDictionary ids = (StringDictionary)HttpContext.Current.Items["ExImageButton_ImgIDsToPreLoad"];
+				if (ids == null)
+				{
+					ids = new StringDictionary();
+					HttpContext.Current.Items["ExImageButton_ImgIDsToPreLoad"] = ids;
+				}
+				return ids;
+			}
+		}
 		private bool _disabled;
 		private string _text;
 		private string _imageUrl;
@@ -497,7 +522,6 @@ namespace PellaLor.Common.Web.Controls
 		protected override void OnPreRender(EventArgs ea)
 		{
 			base.OnPreRender(ea);
-			string encText = Page.Server.UrlEncode(_text);
 			string alignAttrStr = (_imgAlign == System.Web.UI.WebControls.ImageAlign.NotSet) ? "" : String.Format(" align=\"{0}\"", Enum.GetName(typeof(System.Web.UI.WebControls.ImageAlign), _imgAlign));
 			
 			string preLoadImageJS = @"PreLoadImage('{0}');";
@@ -507,7 +531,7 @@ namespace PellaLor.Common.Web.Controls
 			if (_disabled)
 			{
 				string srcUrl;
-				srcUrl = AppendAttributeToUrl(_disabledImageUrl, "txt", encText);
+				srcUrl = AppendAttributeToUrl(_disabledImageUrl, "txt", _text);
 				_jsOutput = String.Format(preLoadImageJS, srcUrl);
 				_output = String.Format("<img src=\"{0}\" border=\"0\"{1}>", srcUrl, alignAttrStr);
 				ExImageButton._imgSrcToPreLoad.Add(srcUrl);
