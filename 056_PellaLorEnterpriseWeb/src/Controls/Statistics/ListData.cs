@@ -529,24 +529,24 @@ namespace PellaLor.Enterprise.Web.Controls.Statistics
 
 		private void CreateBoundData() 
 		{
-            // Labels are reloaded from the text resources on every bind, replacing any values
-            // assigned through the matching Txt properties beforehand. The third argument must
+            // Labels still holding their default text are loaded from the text resources on bind;
+            // values assigned through the matching Txt properties are kept. The third argument must
             // equal the index into TEXT, and weeks sit at 11, after years.
-            _txtProcessed = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 0, TEXT[0] );
-            _txtBlocked = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 1, TEXT[1] );
-            _txtIgnored = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 2, TEXT[2] );
-            _txtSpamRatio = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 3, TEXT[3] );
-            _txtTimeSaved = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 4, TEXT[4] );
+            if( _txtProcessed == TEXT[0] ) _txtProcessed = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 0, TEXT[0] );
+            if( _txtBlocked == TEXT[1] ) _txtBlocked = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 1, TEXT[1] );
+            if( _txtIgnored == TEXT[2] ) _txtIgnored = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 2, TEXT[2] );
+            if( _txtSpamRatio == TEXT[3] ) _txtSpamRatio = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 3, TEXT[3] );
+            if( _txtTimeSaved == TEXT[4] ) _txtTimeSaved = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 4, TEXT[4] );
 
-            _txtSeconds = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 5, TEXT[5] );
-            _txtMinutes = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 6, TEXT[6] );
-            _txtHours = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 7, TEXT[7] );
-            _txtDays = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 8, TEXT[8] );
-            _txtMonths = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 9, TEXT[9] );
-            _txtYears = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 10, TEXT[10] );
-            _txtWeeks = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 11, TEXT[11] );
+            if( _txtSeconds == TEXT[5] ) _txtSeconds = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 5, TEXT[5] );
+            if( _txtMinutes == TEXT[6] ) _txtMinutes = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 6, TEXT[6] );
+            if( _txtHours == TEXT[7] ) _txtHours = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 7, TEXT[7] );
+            if( _txtDays == TEXT[8] ) _txtDays = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 8, TEXT[8] );
+            if( _txtMonths == TEXT[9] ) _txtMonths = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 9, TEXT[9] );
+            if( _txtYears == TEXT[10] ) _txtYears = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 10, TEXT[10] );
+            if( _txtWeeks == TEXT[11] ) _txtWeeks = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 11, TEXT[11] );
 
-            _txtMoneySaved = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 12, TEXT[12] );
+            if( _txtMoneySaved == TEXT[12] ) _txtMoneySaved = PellaLor.Enterprise.Web.Text.TextResourceBase.GetText( _langID, TEXT_SECTION, 12, TEXT[12] );
 
 			// Returns before the builder is cleared, so with no data source InnerHtml and Render
 			// keep what an earlier bind of this instance produced, or nothing.
