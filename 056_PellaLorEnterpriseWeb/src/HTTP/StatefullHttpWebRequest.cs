@@ -45,7 +45,7 @@ namespace PellaLor.Enterprise.Web.HTTP
 
 			if (response.StatusCode == HttpStatusCode.Redirect && iteration < maxIterations) 
 			{
-				_url = string.Format("{0}://{1}:{2}/{3}", _request.RequestUri.Scheme, _request.RequestUri.Host, _request.RequestUri.Port, response.Headers["Location"]);
+				_url = new Uri(_request.RequestUri, response.Headers["Location"]).ToString();
 
                 foreach (string akis in response.Headers.Keys)
                 {
@@ -54,15 +54,15 @@ namespace PellaLor.Enterprise.Web.HTTP
                         string[] splitted = CommonFunc.Split(response.Headers[akis], ",");
                         for (int i = 0, count = splitted.Length; i != count; ++i)
                         {
-                            string cookie = splitted[i];
+                            string cookie = splitted[i].Trim();
                             int firstSemiColon = cookie.IndexOf(";");
                             if (firstSemiColon != -1)
                             {
                                 cookie = cookie.Substring(0, firstSemiColon);
-                                string[] nameValue = CommonFunc.Split(cookie, "=");
-                                if (nameValue.Length == 2)
+                                int firstEquals = cookie.IndexOf("=");
+                                if (firstEquals > 0)
                                 {
-                                    _cookieContainer.Add(response.ResponseUri, new Cookie(nameValue[0], nameValue[1]));
+                                    _cookieContainer.Add(response.ResponseUri, new Cookie(cookie.Substring(0, firstEquals).Trim(), cookie.Substring(firstEquals + 1).Trim()));
                                 }
                             }
                         }
@@ -70,6 +70,7 @@ namespace PellaLor.Enterprise.Web.HTTP
                     }
                 }
 
+                response.Close();
                 return GetResponse(iteration += 1, maxIterations);
             }
             else
