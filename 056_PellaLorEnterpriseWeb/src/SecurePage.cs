@@ -98,7 +98,13 @@ namespace PellaLor.Enterprise.Web.Controls
 				System.Web.HttpContext.Current.Response.Cookies.Remove(COOKIE_ADMINSTATUS);
 
 				if(value == ADMINISTRATION_STATUS.UNKNOWN)
+				{
+					HttpCookie expiredCookie = new HttpCookie(COOKIE_ADMINSTATUS, "");
+					expiredCookie.Expires = DateTime.Now.AddDays(-1);
+					System.Web.HttpContext.Current.Response.Cookies.Add(expiredCookie);
+					System.Web.HttpContext.Current.Request.Cookies.Remove(COOKIE_ADMINSTATUS);
 					return;
+				}
 
 				string strCookie = "<cookie-prefix>" + (int)value + "<cookie-suffix>";
 				strCookie = Cryptography.SymmetricEncryptString(strCookie, "<cookie-encryption-key>");
