@@ -38,7 +38,7 @@ namespace PellaLor.Common.Diagnostics
 
 		public static void Publish(Exception pException)
 		{
-            ExceptionLog.Publish(pException, true);
+            Instance.PublishInternal(pException, ExceptionLevelEnum.Any, null, Assembly.GetCallingAssembly().GetName().Name, true);
 		}
         /// <summary>
         /// GetCallingAssembly is read here so the caller's assembly, not this one, is named in the

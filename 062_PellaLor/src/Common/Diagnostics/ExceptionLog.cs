@@ -112,22 +112,22 @@ namespace PellaLor.Common.Diagnostics
 		/// </summary>
 		public static void Publish(string message)
 		{
-			Publish(new Exception(message));
+			Instance.PublishInternal(new Exception(message), ExceptionLevelEnum.Any, null, Assembly.GetCallingAssembly().GetName().Name, true);
 		}
 
 		public static void Publish(string message, ExceptionLevelEnum logLevel)
 		{
-			Publish(message, logLevel, true);
+			Instance.PublishInternal(new Exception(message), logLevel, null, Assembly.GetCallingAssembly().GetName().Name, true);
 		}
 
 		public static void Publish(string message, ExceptionLevelEnum logLevel, bool includeExtendedCallstack)
 		{
-			Publish(new Exception(message), logLevel, includeExtendedCallstack);
+			Instance.PublishInternal(new Exception(message), logLevel, null, Assembly.GetCallingAssembly().GetName().Name, includeExtendedCallstack);
 		}
 
 		public static void Publish(Exception pException)
 		{
-			Publish(pException, true);
+			Instance.PublishInternal(pException, ExceptionLevelEnum.Any, null, Assembly.GetCallingAssembly().GetName().Name, true);
 		}
 
 		public static void Publish(Exception pException, bool includeExtededCallstack)
@@ -137,7 +137,7 @@ namespace PellaLor.Common.Diagnostics
 
 		public static void Publish(Exception pException, ExceptionLevelEnum logLevel)
 		{
-			Publish(pException, logLevel, true);
+			Instance.PublishInternal(pException, logLevel, null, Assembly.GetCallingAssembly().GetName().Name, true);
 		}
 
 		public static void Publish(Exception pException, ExceptionLevelEnum logLevel, bool includeExtededCallstack)
