@@ -341,7 +341,7 @@ namespace PellaLor.Exchange.Platform.Environment.TestCases
             if (ipcType == IPCTypeEnum.TCPIP)
             { // The required IPC method is TCP/IP
 
-                bool engineServiceWasRunning, engineServiceStopped;
+                bool engineServiceWasRunning = false, engineServiceStopped = false;
                 int numberOfTries;
                 bool hasSucceeded;
                 try
@@ -469,10 +469,19 @@ namespace PellaLor.Exchange.Platform.Environment.TestCases
                 }
                 catch (Exception)
                 {
-                    // If an exception happens after the stop, the restart step is skipped, so the
-                    // engine may stay stopped.
+                    // If an exception happens after the stop, the engine is started again here.
                     ReportProgress(UnitTestProgressTypeEnum.Error, null, GetText(28), currentStep, STEP_70); currentStep++;
                     retValue = UnitTestResultEnum.FailWarning;
+                    if (engineServiceStopped)
+                    {
+                        try
+                        {
+                            ServiceHelper.StartService(WhitelabelConfiguration.SolutionServiceName);
+                        }
+                        catch (Exception)
+                        {
+                        }
+                    }
                     //an unexpected error occurred
                 }
 
@@ -480,10 +489,10 @@ namespace PellaLor.Exchange.Platform.Environment.TestCases
                 IWebserverConfiguration webserverConfiguration = WebserverConfigurationFactory.Current.GetWebserverConfiguration();
                 int webPort = webserverConfiguration.GetSolutionWebsitePort();
                 ReportProgress(UnitTestProgressTypeEnum.Running, null, String.Format(GetText(29), webPort), currentStep, STEP_70); currentStep++;
+                bool webserverServiceStopped = false;
                 try
                 {
                     bool webserverServiceWasRunning = false;
-                    bool webserverServiceStopped = false;
 
                     // A webserver that is not installed is never stopped or started. Only its port
                     // is checked.
@@ -565,10 +574,19 @@ namespace PellaLor.Exchange.Platform.Environment.TestCases
                 }
                 catch (Exception)
                 {
-                    // If an exception happens after the stop, the restart step is skipped, so the
-                    // webserver may stay stopped.
+                    // If an exception happens after the stop, the webserver is started again here.
                     ReportProgress(UnitTestProgressTypeEnum.Error, null, GetText(39), currentStep, STEP_70); currentStep++;
                     retValue = UnitTestResultEnum.FailWarning;
+                    if (webserverServiceStopped)
+                    {
+                        try
+                        {
+                            ServiceHelper.StartService(WhitelabelConfiguration.WebserverServiceName);
+                        }
+                        catch (Exception)
+                        {
+                        }
+                    }
                     //an unexpected error occurred
                 }
             }
