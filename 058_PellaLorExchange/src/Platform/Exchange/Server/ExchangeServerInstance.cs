@@ -352,37 +352,37 @@ namespace PellaLor.Exchange.Platform.Exchange.Server
                 #region NormalWithoutSendUsingAccount
 
                 case SMTPSendMailTypeEnum.NormalWithoutSendUsingAccount:
-                    return stripped.SendEmail(mail, fromAddress, recipientAddresses);
+                    return stripped.SendEmail(mail, fromAddress, recipientAddresses, (SystemUserAccount)null);
 
                 case SMTPSendMailTypeEnum.NormalWithoutSendUsingAccountUseExplicitTLS:
                     return Configuration.UseExplicitTLS == Configuration.UseExplicitTLSEnum.Yes &&
-                        stripped.SendEmail(mail, fromAddress, recipientAddresses, Net.Sockets.SSL.SSLSecurityTypeEnum.Explicit);
+                        stripped.SendEmail(mail, fromAddress, recipientAddresses, (SystemUserAccount)null, Net.Sockets.SSL.SSLSecurityTypeEnum.Explicit);
 
                 case SMTPSendMailTypeEnum.NormalWithoutSendUsingAccountUseExplicitTLS_UseDefaultTLSPort:
                     return Configuration.UseExplicitTLS == Configuration.UseExplicitTLSEnum.Yes &&
                         ShouldAttemptSecureSend(smtpInstance, Configuration.DefaultTlsSocketPort) &&
-                        stripped.SendEmail(mail, fromAddress, recipientAddresses, smtpInstance.Address, Configuration.DefaultTlsSocketPort, Net.Sockets.SSL.SSLSecurityTypeEnum.Explicit);
+                        stripped.SendEmail(mail, fromAddress, recipientAddresses, null, smtpInstance.Address, Configuration.DefaultTlsSocketPort, Net.Sockets.SSL.SSLSecurityTypeEnum.Explicit);
 
                 case SMTPSendMailTypeEnum.NormalWithoutSendUsingAccountUseExplicitTLS_UseDefaultSSLPort:
                     return Configuration.UseExplicitTLS == Configuration.UseExplicitTLSEnum.Yes &&
                         ShouldAttemptSecureSend(smtpInstance, Configuration.DefaultSslSocketPort) &&
-                        stripped.SendEmail(mail, fromAddress, recipientAddresses, smtpInstance.Address, Configuration.DefaultSslSocketPort, Net.Sockets.SSL.SSLSecurityTypeEnum.Explicit);
+                        stripped.SendEmail(mail, fromAddress, recipientAddresses, null, smtpInstance.Address, Configuration.DefaultSslSocketPort, Net.Sockets.SSL.SSLSecurityTypeEnum.Explicit);
 
                 case SMTPSendMailTypeEnum.NormalWithoutSendUsingAccountDoNotUseExplicitTLS:
-                    return stripped.SendEmail(mail, fromAddress, recipientAddresses, Net.Sockets.SSL.SSLSecurityTypeEnum.None);
+                    return stripped.SendEmail(mail, fromAddress, recipientAddresses, (SystemUserAccount)null, Net.Sockets.SSL.SSLSecurityTypeEnum.None);
 
                 case SMTPSendMailTypeEnum.NormalWithoutSendUsingAccountUseImplicitTLS:
-                    return Configuration.UseImplicitTLS == Configuration.UseImplicitTLSEnum.Yes && stripped.SendEmail(mail, fromAddress, recipientAddresses, Net.Sockets.SSL.SSLSecurityTypeEnum.Implicit);
+                    return Configuration.UseImplicitTLS == Configuration.UseImplicitTLSEnum.Yes && stripped.SendEmail(mail, fromAddress, recipientAddresses, (SystemUserAccount)null, Net.Sockets.SSL.SSLSecurityTypeEnum.Implicit);
 
                 case SMTPSendMailTypeEnum.NormalWithoutSendUsingAccountUseImplicitTLS_UseDefaultTLSPort:
                     return Configuration.UseImplicitTLS == Configuration.UseImplicitTLSEnum.Yes &&
                         ShouldAttemptSecureSend(smtpInstance, Configuration.DefaultTlsSocketPort) &&
-                        stripped.SendEmail(mail, fromAddress, recipientAddresses, smtpInstance.Address, Configuration.DefaultTlsSocketPort, Net.Sockets.SSL.SSLSecurityTypeEnum.Implicit);
+                        stripped.SendEmail(mail, fromAddress, recipientAddresses, null, smtpInstance.Address, Configuration.DefaultTlsSocketPort, Net.Sockets.SSL.SSLSecurityTypeEnum.Implicit);
 
                 case SMTPSendMailTypeEnum.NormalWithoutSendUsingAccountUseImplicitTLS_UseDefaultSSLPort:
                     return Configuration.UseImplicitTLS == Configuration.UseImplicitTLSEnum.Yes &&
                         ShouldAttemptSecureSend(smtpInstance, Configuration.DefaultSslSocketPort) &&
-                        stripped.SendEmail(mail, fromAddress, recipientAddresses, smtpInstance.Address, Configuration.DefaultSslSocketPort, Net.Sockets.SSL.SSLSecurityTypeEnum.Implicit);
+                        stripped.SendEmail(mail, fromAddress, recipientAddresses, null, smtpInstance.Address, Configuration.DefaultSslSocketPort, Net.Sockets.SSL.SSLSecurityTypeEnum.Implicit);
 
                 #endregion
 
