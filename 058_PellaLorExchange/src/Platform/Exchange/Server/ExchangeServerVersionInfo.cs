@@ -367,7 +367,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server
                 }
             }
 
-            if (numberSeparators != 3)
+            if (numberSeparators < 3)
             {
                 StringBuilder newVersion = new StringBuilder(versionNumber.Length + 10);
                 newVersion.Append(versionNumber);
