@@ -309,7 +309,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server {
 			lock (this.SyncObject) {
 				if (current != null) {
 					long currentLongVersionNumber = current.LongVersionNumber;
-					foreach (ExchangeServerVersionInfo exchangeServerVersionInfo in this._list) {
+					foreach (ExchangeServerVersionInfo exchangeServerVersionInfo in this.List) {
 						if (exchangeServerVersionInfo.ExchangeServerVersion == current.ExchangeServerVersion &&
 							currentLongVersionNumber < exchangeServerVersionInfo.LongVersionNumber) {
 							// An update applies when it has no prerequisite, or when its
