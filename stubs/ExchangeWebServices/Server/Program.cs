@@ -134,7 +134,7 @@ namespace ExchangeWebServices
 					break;
 				case "DeleteItem":
 					foreach (XmlElement id in operation.SelectNodes("m:ItemIds/*", _namespaces))
-						messages.Append(Respond(name, () => { File.Delete(Item(id)); Console.WriteLine("DeleteItem " + Relative(Item(id))); return ""; }));
+						messages.Append(Respond(name, () => { string mail = Item(id); File.Delete(mail); Console.WriteLine("DeleteItem " + Relative(mail)); return ""; }));
 					break;
 				case "MoveItem":
 					XmlElement to = (XmlElement)operation.SelectSingleNode("m:ToFolderId/*", _namespaces);

@@ -100,6 +100,40 @@ namespace PellaLor.Tests.ExchangeMail
 		}
 
 		/// <summary>
+		/// The site's button that empties the action's folder of a mailbox: the folder loses all its mails, also those
+		/// beyond the first batch of 500 deletions.
+		/// </summary>
+		[Fact]
+		public void TheFolderOfTheMailboxIsEmptiedFromTheSiteBeyondTheFirstBatchOfDeletions()
+		{
+			using (LdapServer directory = Directory())
+			using (ExchangeMailInstallation installation = new ExchangeMailInstallation(directory, Mailbox))
+			{
+				PolicySettings policy = Policy(new PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.MoveToFolderPolicyActionSettings());
+				installation.SavePolicy(policy);
+				installation.SaveMailbox(MailboxID, Mailbox, policy.PolicyGuid);
+				using (installation.BehindLogin())
+				{
+					installation.Deliver(Mail("offers@spam.test", "Cheap watches"), "offers@spam.test", Mailbox);
+					for (int i = 0; i != 520; i++)
+						System.IO.File.WriteAllText(System.IO.Path.Combine(installation.Store, Mailbox, "PellaLor", "older-" + i + ".eml"), Mail("offers@spam.test", "Offer " + i));
+
+					IAdminInteraction administration = IPCClientInteractionFactory<IAdminInteraction, IPCAdministrationClientInteractionConfiguration, ClientAdministrationInterface>.GetCurrent(
+						() => PellaLor.Common.Configuration.IpcTcpCompressionType, () => PellaLor.Common.Configuration.IpcTcpServerAddress, () => installation.IpcPort);
+					try
+					{
+						administration.PolicyPluginMethodInvocation(policy.PolicyGuid, InboundMoveToFolderPolicyAction.MODULEGUID, MailDirectionEnum.Inbound, "EmptyMoveToFolder", new object[] { MailboxID });
+						Assert.Empty(installation.Mails(Mailbox, "PellaLor"));
+					}
+					finally
+					{
+						IPCClientInteractionFactory<IAdminInteraction, IPCAdministrationClientInteractionConfiguration, ClientAdministrationInterface>.ReleaseObject();
+					}
+				}
+			}
+		}
+
+		/// <summary>
 		/// The action's settings: a custom folder is looked for in the Inbox by its name whatever its case (the folder of the
 		/// mailbox is used, none is made), the mail is marked read when the settings say so, and the next mail goes there too.
 		/// </summary>

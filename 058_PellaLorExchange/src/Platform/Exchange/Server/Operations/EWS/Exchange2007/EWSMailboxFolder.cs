@@ -1166,11 +1166,11 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2007
                 }
 
                 // Queued IDs are flushed once 500 or more have built up, or at the end of the
-                // folder. The next page then uses the advanced offset. Because hard-deleted items
-                // shrink the result set, the messages that slid into the skipped offsets are not
-                // seen on this run.
+                // folder. Because hard-deleted items shrink the result set, the offset is pulled
+                // back by the number of deleted items before the next page is read.
                 if (rootFolder.IncludesLastItemInRange || tmpItemIDs.Count >= 500)
                 {
+                    int deletedCount = 0;
                     if (tmpItemIDs.Count != 0)
                     {
                         DeleteItemType deleteItem = new DeleteItemType();
@@ -1180,9 +1180,15 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2007
                         deleteItem.ItemIds = tmpItemIDs.ToArray();
 
                         DeleteItemResponseType tmpDeleteItemResp = WrappedBinding.Item.DeleteItem(deleteItem);
-                        // The result of the delete response is read but never checked, so a failed
-                        // delete does not raise.
-                        ResponseMessageType tmpItemDeleteResp = tmpDeleteItemResp.ResponseMessages.Items[0];
+                        // A failed delete does not raise; the item stays in the folder and is not
+                        // counted as deleted.
+                        foreach (ResponseMessageType tmpItemDeleteResp in tmpDeleteItemResp.ResponseMessages.Items)
+                        {
+                            if (tmpItemDeleteResp.ResponseClass == ResponseClassType.Success)
+                            {
+                                deletedCount++;
+                            }
+                        }
                     }
 
                     if (rootFolder.IncludesLastItemInRange)
@@ -1191,6 +1197,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2007
                     }
                     else
                     {
+                        offsetStep -= deletedCount;
                         tmpItemIDs.Clear();
                     }
                 }
