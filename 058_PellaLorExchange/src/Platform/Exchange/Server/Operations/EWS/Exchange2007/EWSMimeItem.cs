@@ -146,7 +146,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2007
 
             // The moved item gets a new id. When the response carries it, the cached id and folder
             // are replaced. Otherwise they keep their pre-move values.
-            if(respMess != null && respMess.Items != null && respMess.Items.Items != null)
+            if(respMess != null && respMess.Items != null && respMess.Items.Items != null && respMess.Items.Items.Length != 0 && respMess.Items.Items[0] is T)
             {
                T	newItem = (resp.ResponseMessages.Items[0] as ItemInfoResponseMessageType).Items.Items[0] as T;
 
