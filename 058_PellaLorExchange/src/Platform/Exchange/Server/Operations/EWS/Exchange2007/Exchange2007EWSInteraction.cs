@@ -363,10 +363,10 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2007
 
 			// Recovered entry IDs go through a second hex-to-EWS conversion. The results are
 			// appended after the directly converted IDs, so the output order need not follow the
-			// input order. The public folder list is empty, so this path suits only
-			// non-public-folder users.
+			// input order. The public folder list holds one null folder ID per entry ID, as in
+			// ConvertOWAidToEWSid.
 			if(entryIDs != null && entryIDs.Count > 0)
-				ewsIDs.AddRange(this.ConvertOutlookEntryidToEWSid(user, entryIDs.ToArray(), new string[] { }));
+				ewsIDs.AddRange(this.ConvertOutlookEntryidToEWSid(user, entryIDs.ToArray(), new string[entryIDs.Count]));
 
 			return ewsIDs.ToArray();
 		}
