@@ -938,6 +938,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2010
                 // then cleared so the next batch starts empty.
                 if (root.IncludesLastItemInRange || itemIDs.Count >= 500)
                 {
+                    int deleted = 0;
                     if (itemIDs.Count != 0)
                     {
                         var request = new DeleteItemType();
@@ -945,17 +946,25 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2010
                         request.DeleteType = DisposalType.HardDelete;
                         request.ItemIds = itemIDs.ToArray();
 
-                        // The response is not inspected, so a failed hard delete does not throw
-                        // here.
+                        // A failed hard delete does not throw here; the item stays in the folder
+                        // and is not counted as deleted.
                         DeleteItemResponseType response = WrappedBinding.Item.DeleteItem(request);
+                        foreach (ResponseMessageType message in response.ResponseMessages.Items)
+                        {
+                            if (message.ResponseClass == ResponseClassType.Success)
+                            {
+                                deleted++;
+                            }
+                        }
                     }
                     if (root.IncludesLastItemInRange)
                     {
                         return;
                     }
+                    offset -= deleted;
                     itemIDs.Clear();
                 }
-                // The offset grows by 20, the page size set above, whatever number of items were
+                // The offset grows by 20, the page size set above, less the number of items
                 // deleted in the batch.
                 offset += 20; // check the next rows
             }
