@@ -333,7 +333,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2010
 				// Ids recovered by the retry are appended after all the direct successes. The
 				// result therefore does not keep the input order, and it can be shorter than the
 				// input when conversions fail.
-				retVal.AddRange(ConvertOutlookEntryidToEWSid(user, retryIds.ToArray(), new string[0]));
+				retVal.AddRange(ConvertOutlookEntryidToEWSid(user, retryIds.ToArray(), new string[retryIds.Count]));
 			}
 			return retVal.ToArray();
 		}
