@@ -1149,6 +1149,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2013
                 {
                     // Yes, delete
                     // Build the delete request.
+                    int deletedCount = 0;
                     if (deleteItemIds.Count > 0)
                     {
                         DeleteItemType deleteItem = new DeleteItemType();
@@ -1163,17 +1164,27 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2013
 
                         deleteItem.ItemIds = deleteItemIds.ToArray();
                         
-                        WrappedBinding.Item.DeleteItem(deleteItem);
+                        DeleteItemResponseType deleteItemResponse = WrappedBinding.Item.DeleteItem(deleteItem);
+                        foreach (ResponseMessageType deleteResponseMessage in deleteItemResponse.ResponseMessages.Items)
+                        {
+                            if (deleteResponseMessage.ResponseClass == ResponseClassType.Success)
+                            {
+                                deletedCount++;
+                            }
+                        }
                     }
                     if (rootFolder.IncludesLastItemInRange)
                     {
                         return;
                     }
+                    // The deleted items no longer occupy positions, so the offset moves back by
+                    // their count and continues after the items that remain.
+                    offset -= deletedCount;
                     deleteItemIds.Clear();
                 }
                 // Deletion only happens once 500 ids are gathered or the range ends, so between
                 // two delete batches the offset keeps advancing over still-present items; after a
-                // batch is deleted the remaining items shift down while the offset does not reset.
+                // batch is deleted the offset is moved back by the number of deleted items.
                 offset += 20;
             }
             throw new Exception("EWSMailboxFolder :: GetMailsOlderThanDays : Failed ; \"" + findItemResponse.ResponseMessages.Items[0].MessageText + "\"");
