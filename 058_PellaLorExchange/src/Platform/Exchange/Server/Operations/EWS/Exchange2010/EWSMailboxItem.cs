@@ -48,7 +48,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2010
         #region Protected methods
 
         /// <summary>
-        /// Only drops this item's references; after this, ID returns null.
+        /// Releases this item's reference to the shared binding; after this, ID returns null.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
@@ -56,6 +56,10 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2010
 
             if (_wrappedBinding != null)
             {
+                if (disposing)
+                {
+                    _wrappedBinding.Dispose();
+                }
                 _wrappedBinding = null;
             }
         }

@@ -59,6 +59,10 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2013
             _id = null;
             if (_wrappedBinding != null)
             {
+                if (disposing)
+                {
+                    _wrappedBinding.Dispose();
+                }
                 _wrappedBinding = null;
             }
         }
