@@ -276,11 +276,12 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2007
 			request.DeleteType = DisposalType.HardDelete;
 			request.ItemIds = itemIds;
 			DeleteItemResponseType response = this._wrappedbinding.Item.DeleteItem(request);
-			// Only the first response message is checked. A true result proves only that the first
-			// ID was deleted.
-			if(response.ResponseMessages.Items[0].ResponseClass == ResponseClassType.Success)
-				return true;
-			return false;
+			// Every ID has its own response message; one failure makes the result false.
+			foreach(ResponseMessageType responseMessage in response.ResponseMessages.Items) {
+				if(responseMessage.ResponseClass != ResponseClassType.Success)
+					return false;
+			}
+			return true;
 		}
 
 		/// <exclude />

@@ -207,13 +207,15 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2010
 
 			DeleteItemResponseType r = _wrappedbinding.Item.DeleteItem(item);
 
-			// Only the first response message decides the result. The outcome for the other ids is
-			// not reported.
-			if (r.ResponseMessages.Items[0].ResponseClass == ResponseClassType.Success)
+			// Every id has its own response message; one failure makes the result false.
+			foreach (ResponseMessageType responseMessage in r.ResponseMessages.Items)
 			{
-				return true;
+				if (responseMessage.ResponseClass != ResponseClassType.Success)
+				{
+					return false;
+				}
 			}
-			return false;
+			return true;
 		}
 
 		public string[] ConvertOutlookEntryidToEWSid(IExchangeUser user, string[] hexEntryIDs, string[] hexPublicFolderEntryIDs)

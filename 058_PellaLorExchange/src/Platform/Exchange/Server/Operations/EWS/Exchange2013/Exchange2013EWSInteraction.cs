@@ -324,12 +324,15 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2013
             deleteItemResponse = _wrappedbinding.Item.DeleteItem(tempDeleteItemType);
             
             // Deleted?
-            if (deleteItemResponse.ResponseMessages.Items[0].ResponseClass == ResponseClassType.Success)
+            foreach (ResponseMessageType responseMessage in deleteItemResponse.ResponseMessages.Items)
             {
-                return true;
+                if (responseMessage.ResponseClass != ResponseClassType.Success)
+                {
+                    return false;
+                }
             }
             
-            return false;
+            return true;
         }
         
         

@@ -222,14 +222,14 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2016
             request.ItemIds = itemIds;
 
             DeleteItemResponseType response = this._wrappedbinding.Item.DeleteItem(request);
-            if (response.ResponseMessages.Items[0].ResponseClass == ResponseClassType.Success)
+            foreach (ResponseMessageType responseMessage in response.ResponseMessages.Items)
             {
-                return true;
+                if (responseMessage.ResponseClass != ResponseClassType.Success)
+                {
+                    return false;
+                }
             }
-            else
-            {
-                return false;
-            }
+            return true;
         }
 
         public string[] ConvertOutlookEntryidToEWSid(UserDirectory.IExchangeUser user, string[] hexEntryIDs, string[] hexPublicFolderEntryIDs)

@@ -199,7 +199,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2019
         }
 
         /// <summary>
-        /// The return value comes from the first response message.
+        /// True only when every response message reports success.
         /// </summary>
         public bool DeleteMails(string[] msgIDs)
         {
@@ -217,7 +217,14 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2019
             request.ItemIds = itemIDs;
 
             DeleteItemResponseType response = _wrappedbinding.Item.DeleteItem(request);
-            return response.ResponseMessages.Items[0].ResponseClass == ResponseClassType.Success;
+            foreach (ResponseMessageType responseMessage in response.ResponseMessages.Items)
+            {
+                if (responseMessage.ResponseClass != ResponseClassType.Success)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
         #endregion
 
