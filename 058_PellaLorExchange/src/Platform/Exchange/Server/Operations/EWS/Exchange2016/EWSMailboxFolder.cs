@@ -1200,6 +1200,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2016
 					// 20.
 					if (parent.IncludesLastItemInRange || itemIds.Count >= 500)
 					{
+						int deleted = 0;
 						if (itemIds.Count > 0)
 						{
 							var deleteRequest = new DeleteItemType();
@@ -1211,7 +1212,12 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2016
 
 							deleteRequest.ItemIds = itemIds.ToArray();
 
-							WrappedBinding.Item.DeleteItem(deleteRequest);
+							DeleteItemResponseType deleteResponse = WrappedBinding.Item.DeleteItem(deleteRequest);
+							foreach (ResponseMessageType deleteMessage in deleteResponse.ResponseMessages.Items)
+							{
+								if (deleteMessage.ResponseClass == ResponseClassType.Success)
+									deleted++;
+							}
 						}
 
 						// After a batch is sent, the list is cleared so the next batch never
@@ -1219,11 +1225,13 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2016
 						if (parent.IncludesLastItemInRange)
 							return;
 
+						offset -= deleted;
+
 						itemIds.Clear();
 					}
 
-					// The offset moves forward by the page size even after deleting. Paging still
-					// works from the server's current view of the folder.
+					// The offset moves forward by the page size, less any items just deleted, so
+					// paging follows the server's current view of the folder.
 					offset += 20;
 
 					continue;
