@@ -139,10 +139,13 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2016
 			if ( moveResponse.ResponseMessages.Items[ 0 ].ResponseClass == ResponseClassType.Success )
 			{
 				// The server returns a new item id after a move. The old id stops being valid, so
-				// the id and parent folder are copied back into _item.
-				T movedItem = ( moveResponse.ResponseMessages.Items[ 0 ] as ItemInfoResponseMessageType ).Items.Items[ 0 ] as T;
-				_item.ItemId = movedItem.ItemId;
-				_item.ParentFolderId = movedItem.ParentFolderId;
+				// when the caller asks for it the id and parent folder are copied back into _item.
+				if ( updateItemIdAfterMove )
+				{
+					T movedItem = ( moveResponse.ResponseMessages.Items[ 0 ] as ItemInfoResponseMessageType ).Items.Items[ 0 ] as T;
+					_item.ItemId = movedItem.ItemId;
+					_item.ParentFolderId = movedItem.ParentFolderId;
+				}
 			}
 			else
 			{
