@@ -1071,6 +1071,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2019
 				// we are ready if IncludesLastItemInRange equals true
 				if (findItemParent.IncludesLastItemInRange || nextSearch.Count >= 500)
 				{
+					int deletedCount = 0;
 					if (nextSearch.Count != 0)
 					{
 						DeleteItemType deleteItemType = new DeleteItemType();
@@ -1082,12 +1083,20 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2019
 
 						DeleteItemResponseType deleteItemResponse = WrappedBinding.Item.DeleteItem(deleteItemType);
 
-						ResponseMessageType responseMessage = deleteItemResponse.ResponseMessages.Items[0];
+						foreach (ResponseMessageType responseMessage in deleteItemResponse.ResponseMessages.Items)
+						{
+							if (responseMessage.ResponseClass == ResponseClassType.Success)
+								deletedCount++;
+						}
 					}
 
 					if (findItemParent.IncludesLastItemInRange)
 						return;
 					
+					// Deleted items no longer occupy positions in the view, so the offset moves
+					// back by the number of deleted items.
+					offset -= deletedCount;
+
 					// The list is cleared only after a batch has been sent, so IDs from the next
 					// pages start a fresh batch.
 					nextSearch.Clear();
