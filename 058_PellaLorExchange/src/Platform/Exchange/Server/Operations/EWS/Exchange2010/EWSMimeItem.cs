@@ -132,10 +132,16 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2010
             if (response.ResponseMessages.Items[0].ResponseClass == ResponseClassType.Success)
             {
                 // The move gives the item a new ID and parent folder, so both are taken from the
-                // returned item.
-                T i = (response.ResponseMessages.Items[0] as ItemInfoResponseMessageType).Items.Items[0] as T;
-                _item.ItemId = i.ItemId;
-                _item.ParentFolderId = i.ParentFolderId;
+                // returned item when the caller asks for it and the response carries the item.
+                ItemInfoResponseMessageType infoMessage = response.ResponseMessages.Items[0] as ItemInfoResponseMessageType;
+                T i = (updateItemIdAfterMove && infoMessage != null && infoMessage.Items != null
+                    && infoMessage.Items.Items != null && infoMessage.Items.Items.Length > 0)
+                    ? infoMessage.Items.Items[0] as T : null;
+                if (i != null)
+                {
+                    _item.ItemId = i.ItemId;
+                    _item.ParentFolderId = i.ParentFolderId;
+                }
             }
             else
                 throw new Exception("EWSMimeItem :: MoveToFolder :: Failed ; \""

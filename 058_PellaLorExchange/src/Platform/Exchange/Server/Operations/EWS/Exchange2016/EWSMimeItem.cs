@@ -139,10 +139,14 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2016
 			if ( moveResponse.ResponseMessages.Items[ 0 ].ResponseClass == ResponseClassType.Success )
 			{
 				// The server returns a new item id after a move. The old id stops being valid, so
-				// when the caller asks for it the id and parent folder are copied back into _item.
-				if ( updateItemIdAfterMove )
+				// when the caller asks for it and the response carries the item, the id and parent
+				// folder are copied back into _item.
+				ItemInfoResponseMessageType infoMessage = moveResponse.ResponseMessages.Items[ 0 ] as ItemInfoResponseMessageType;
+				T movedItem = ( updateItemIdAfterMove && infoMessage != null && infoMessage.Items != null
+					&& infoMessage.Items.Items != null && infoMessage.Items.Items.Length > 0 )
+					? infoMessage.Items.Items[ 0 ] as T : null;
+				if ( movedItem != null )
 				{
-					T movedItem = ( moveResponse.ResponseMessages.Items[ 0 ] as ItemInfoResponseMessageType ).Items.Items[ 0 ] as T;
 					_item.ItemId = movedItem.ItemId;
 					_item.ParentFolderId = movedItem.ParentFolderId;
 				}

@@ -135,14 +135,19 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2019
             Ex2019WebServices.MoveItemResponseType response = this.WrappedBinding.Item.MoveItem(request);
             if (response.ResponseMessages.Items[0].ResponseClass == Ex2019WebServices.ResponseClassType.Success)
             {
-                T movedItem = ((response.ResponseMessages.Items[0]
-                    as Ex2019WebServices.ItemInfoResponseMessageType).Items.Items[0]
-                    as T);
+                Ex2019WebServices.ItemInfoResponseMessageType infoMessage = response.ResponseMessages.Items[0]
+                    as Ex2019WebServices.ItemInfoResponseMessageType;
+                T movedItem = (updateItemIdAfterMove && infoMessage != null && infoMessage.Items != null
+                    && infoMessage.Items.Items != null && infoMessage.Items.Items.Length > 0)
+                    ? infoMessage.Items.Items[0] as T : null;
                 // Copy the new id and parent folder onto the existing object, because the server
                 // can assign a new id to a moved item and the old one then no longer addresses it.
-                // This happens whatever updateItemIdAfterMove is.
-                Item.ItemId = movedItem.ItemId;
-                Item.ParentFolderId = movedItem.ParentFolderId;
+                // This happens only when updateItemIdAfterMove is set and the response carries the item.
+                if (movedItem != null)
+                {
+                    Item.ItemId = movedItem.ItemId;
+                    Item.ParentFolderId = movedItem.ParentFolderId;
+                }
 
             }
             else
