@@ -258,6 +258,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
       }
       catch(Exception)
       {
+        managedStream = null;
         if (null != stringBuffer)
         {
           stringBuffer.Dispose();
