@@ -336,13 +336,13 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
                     }
                     return list;
                 }
-                // Keyed by the base64 search key. Two entries with the same key make
-                // Dictionary.Add throw, which aborts the whole search.
+                // Keyed by the base64 search key. A later entry with the same key replaces
+                // the earlier one.
                 Dictionary<string, PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4.UserOutlookToolbarMailActionInformation> dictionary = new Dictionary<string, PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4.UserOutlookToolbarMailActionInformation>(count);
                 Stack<string> stack = new Stack<string>(count);
                 foreach (PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4.UserOutlookToolbarMailActionInformation information2 in mailInformationList)
                 {
-                    dictionary.Add(Convert.ToBase64String(information2.SearchKey), information2);
+                    dictionary[Convert.ToBase64String(information2.SearchKey)] = information2;
                 }
                 // Depth-first walk of the folder tree. It starts at this folder, and each folder's
                 // visible subfolders are pushed after that folder has been searched.
@@ -466,9 +466,9 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
                 int num = 0;
                 // The capacity is only a size hint: maxRescanCount, or 20 when it is int.MaxValue.
                 AutoDisposableList<IMailboxMail> list = new AutoDisposableList<IMailboxMail>((maxRescanCount != 0x7fffffff) ? maxRescanCount : 20);
-                // num is raised before it is compared. For example, with maxMailCount 3 the loop
-                // reads rows while num becomes 1 and 2, and stops when num reaches 3.
-                while (!recordset.EOF && ((maxMailCount == 0x7fffffff) || (++num < maxMailCount)))
+                // num is compared before it is raised. For example, with maxMailCount 3 the loop
+                // reads rows while num is 0, 1 and 2, and stops when num reaches 3.
+                while (!recordset.EOF && ((maxMailCount == 0x7fffffff) || (num++ < maxMailCount)))
                 {
                     ADODB.Fields fields = null;
                     try
