@@ -329,6 +329,10 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
 						objectSID = objectSID + tempSid[i].ToString("X2");
 					}
 
+					// Set once the folder is opened and its ID read; only a failure before this
+					// point leads to the create branch below.
+					objidRetrieved = true;
+
 					// If the folder is not hidden and we are supposed to create a hidden one
 					// lets hide it
 					if (Convert.ToBoolean(fields["DAV:ishidden"].Value) != isHidden)
@@ -340,10 +344,6 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
 					}
 
 					rec.Close();
-
-					// Set only after the whole open-and-update path succeeds; any earlier failure
-					// leads to the create branch below.
-					objidRetrieved = true;
 				}
 				catch (Exception)
 				{
@@ -413,6 +413,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
 
 							fields = rec.Fields;
 							byte[] tempSid = (byte[]) fields[ExOleDbMapiPropertyDefinitions.PropEntryID].Value;
+							objectSID = string.Empty;
 							for (int i = 0; i < tempSid.Length; i++)
 							{
 								objectSID = objectSID + tempSid[i].ToString("X2");
