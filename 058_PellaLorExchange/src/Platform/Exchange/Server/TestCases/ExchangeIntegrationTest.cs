@@ -198,6 +198,8 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.TestCases {
          // Reset first so that an exception, or a skipped branch, reports failure for this run
          // rather than the outcome of an earlier run.
          _repairSuccessfull = false;
+         bool serviceWasStopped = false;
+         bool serviceWasStarted = false;
 
          try {
             // The provider is registered before the server lookup and the registration below run.
@@ -208,8 +210,6 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.TestCases {
                // Remember the prior state so the service is only restarted if this repair stopped
                // it. A service that was already stopped stays stopped.
                bool serviceWasRunning = ServiceHelper.IsServiceRunning(WhitelabelConfiguration.SolutionServiceName);
-               bool serviceWasStopped = false;
-               bool serviceWasStarted = false;
                bool integrationSucceeded = false;
                bool ghostRegistrationsRemovedSucceeded = false;
 
@@ -256,6 +256,16 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.TestCases {
             // the exception log is enabled.
             if (ExceptionLog.Enabled) {
                ExceptionLog.Publish(ex, ExceptionLevelEnum.ErrorCaseRecoverable, false);
+            }
+            // Bring the scanning service back if this method stopped it.
+            if (serviceWasStopped && !serviceWasStarted) {
+               try {
+                  ServiceHelper.StartService(WhitelabelConfiguration.SolutionServiceName);
+               } catch (Exception restartEx) {
+                  if (ExceptionLog.Enabled) {
+                     ExceptionLog.Publish(restartEx, ExceptionLevelEnum.ErrorCaseRecoverable, false);
+                  }
+               }
             }
          }
       }
@@ -346,14 +356,14 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.TestCases {
       public void RunRepair() {
          // Reset first so that an exception, or a skipped branch, reports failure for this run.
          _repairSuccessfull = false;
+         bool serviceWasStopped = false;
+         bool serviceWasStarted = false;
          
          try {
             using (ExchangeUserDirectoryProvider localProvider = new ExchangeUserDirectoryProvider()) {
                localProvider.RegisterEnterpriseUserDirectorySettingsProvider();
 
                bool serviceWasRunning = ServiceHelper.IsServiceRunning(WhitelabelConfiguration.SolutionServiceName);
-               bool serviceWasStopped = false;
-               bool serviceWasStarted = false;
                bool integrationSucceeded = false;
 
                if (serviceWasRunning) {
@@ -382,6 +392,16 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.TestCases {
             // the exception log is enabled.
             if (ExceptionLog.Enabled) {
                ExceptionLog.Publish(ex, ExceptionLevelEnum.ErrorCaseRecoverable, false);
+            }
+            // Bring the scanning service back if this method stopped it.
+            if (serviceWasStopped && !serviceWasStarted) {
+               try {
+                  ServiceHelper.StartService(WhitelabelConfiguration.SolutionServiceName);
+               } catch (Exception restartEx) {
+                  if (ExceptionLog.Enabled) {
+                     ExceptionLog.Publish(restartEx, ExceptionLevelEnum.ErrorCaseRecoverable, false);
+                  }
+               }
             }
          }
       }
