@@ -598,9 +598,9 @@ namespace PellaLor.Exchange.Platform.Exchange.Sink
                             itemContentClass = null;
                         }
 
-                        processMessage = itemContentClass == null ||
+                        processMessage = processMessage && (itemContentClass == null ||
                                          itemContentClass.StringCompareIgnoreCase(
-                                             "urn:content-classes:message");
+                                             "urn:content-classes:message"));
 
                         procLocation = 5;
                         string senderAddress;
