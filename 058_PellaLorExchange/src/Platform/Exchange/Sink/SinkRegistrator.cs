@@ -736,7 +736,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Sink
                             }
                         }
                     }
-                    catch (COMException ex)
+                    catch (ExternalException ex)
                     {
                         ExternalException deEx = new ExternalException("External failure while accessing Storage Data for " +
                                                                       storageGroupPath.ToString(), ex);
