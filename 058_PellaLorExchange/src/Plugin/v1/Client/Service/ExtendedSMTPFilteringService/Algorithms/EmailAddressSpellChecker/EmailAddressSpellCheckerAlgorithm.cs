@@ -56,7 +56,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
                 splits.Add(tempBuilder.ToString()); // Deletion, a one char shorter copy
             }
 
-            for (int i = 0, l = emailAddressWithoutTopLevelDomain.Length - 1; i != l; ++i)
+            for (int i = 0, l = emailAddressWithoutTopLevelDomain.Length - 1; i < l; ++i)
             {
                 tempBuilder.Length = 0;
 
