@@ -2,6 +2,12 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text.RegularExpressions;
+using PellaLor.Common;
+using PellaLor.Common.Platform.IPC.Client;
+using PellaLor.Common.Web.Administration;
+using PellaLor.Common.Web.Administration.Client;
+using PellaLor.Enterprise.Administration;
+using PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringService;
 using PellaLor.Tests.EnterpriseService;
 using PellaLor.Tests.Exchange;
 using PellaLor.Tests.UserDirectory;
@@ -76,6 +82,47 @@ namespace PellaLor.Tests.ExchangeAgents
 				Assert.Contains("delivered to bob@corp.test", output);
 				Assert.DoesNotContain("X-SEM-EXTENDED-SMTP-FILTERING-STATE", output);
 				Assert.DoesNotContain("SEM-EXTENDED-SMTP-FILTERING-REPORT-EMAIL-DATA", output);
+			}
+		}
+
+		/// <summary>
+		/// Behind the licence login, on a machine whose registry holds Exchange's setup key (so the extended SMTP filtering
+		/// runs), its intelligent routing without heuristics, as the site saves it: an unknown recipient one letter off a
+		/// mailbox of the directory goes to that mailbox.
+		/// </summary>
+		[Fact]
+		public void WithoutHeuristicsTheIntelligentRoutingRoutesAMistypedRecipientToTheNearestMailbox()
+		{
+			using (LdapServer directory = new LdapServer(LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")))
+			using (ExchangeInstallation installation = new ExchangeInstallation(directory.Server, "<value name=\"EventSinkServiceRunning\" type=\"int\">1</value>", true, delegate(ExchangeInstallation prepared)
+			{
+				string exchange = Path.Combine(prepared.Root, "registry", "LocalMachine", "software", "microsoft", "exchangeserver", "v15", "setup");
+				Directory.CreateDirectory(exchange);
+				File.WriteAllText(Path.Combine(exchange, "values.xml"), "<values><value name=\"MsiProductMajor\" type=\"int\">15</value><value name=\"MsiProductMinor\" type=\"int\">1</value></values>");
+				TestEnvironment.CopyFolder(Path.Combine(TestEnvironment.BinPath, "Exchange", "Transport"), Path.Combine(prepared.Root, "Transport"), false);
+			}))
+			{
+				Assert.True(EnterpriseInstallation.WaitFor(() => EnterpriseInstallation.Listens(installation.IpcPort)), "the engine's IPC port does not answer: " + installation.ErrorLog);
+				IEnterpriseAdminInteraction site = (IEnterpriseAdminInteraction)IPCClientInteractionFactory<IAdminInteraction, IPCAdministrationClientInteractionConfiguration, ExchangeServices.RescanServiceTests.SiteAdministration>.GetCurrent(
+					() => Configuration.IpcTcpCompressionType, () => Configuration.IpcTcpServerAddress, () => installation.IpcPort);
+				try
+				{
+					ExtendedSMTPFilteringServiceSettings settings = new ExtendedSMTPFilteringServiceSettings();
+					settings.IntelligentRoutingEnabled = true;
+					settings.IntelligentRoutingGreyListingEnabled = false;
+					settings.IntelligentRoutingUserStates = ExtendedSMTPFilteringIntelligentRoutingUserStateEnum.AllUsers;
+					settings.IntelligentRoutingHeuristicsLevel = ExtendedSMTPFilteringHeuristicsEnum.Off;
+					site.SetPluginServiceSettings(ExtendedSMTPFilteringServiceConstants.MODULE_GUID, settings);
+
+					string output = RunHost(installation, "--to alicf@corp.test");
+					// the state the agent keeps is the intelligent routing's, which the agent asks about alicf
+					Assert.Contains("property X-SEM-EXTENDED-SMTP-FILTERING-STATE = 4", output);
+					Assert.Contains("delivered to alice@corp.test", output);
+				}
+				finally
+				{
+					IPCClientInteractionFactory<IAdminInteraction, IPCAdministrationClientInteractionConfiguration, ExchangeServices.RescanServiceTests.SiteAdministration>.ReleaseObject();
+				}
 			}
 		}
 

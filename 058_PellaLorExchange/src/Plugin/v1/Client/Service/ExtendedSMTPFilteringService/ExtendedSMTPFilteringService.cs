@@ -977,42 +977,42 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
 		#region Membership
 		private void OnUserDirectoryUpdated(object sender, EventArgs args)
 		{
+			IReaderWriterLock directorySyncObject = null;
+
 			try
 			{
-				// This service's writer lock is taken before the directory reader lock; the build
-				// methods then re-acquire this writer lock, which relies on the lock being
-				// re-entrant.
-				this.SyncObject.AcquireWriterLock();
+				IExchangeUserDirectory exchangeDirectory = ObjectContainer
+					.ResolveSingleton<EnterpriseUserDirectoryProvider<IExchangeUserDirectory, IExchangeUser>>(
+					true)
+					.Current;
 
-				IReaderWriterLock directorySyncObject = null;
-
-				try
+				if (exchangeDirectory != null)
 				{
-					IExchangeUserDirectory exchangeDirectory = ObjectContainer
-						.ResolveSingleton<EnterpriseUserDirectoryProvider<IExchangeUserDirectory, IExchangeUser>>(
-						true)
-						.Current;
+					directorySyncObject = exchangeDirectory.SyncObject;
+					directorySyncObject.AcquireReaderLock();
 
-					if (exchangeDirectory != null)
+					try
 					{
-						directorySyncObject = exchangeDirectory.SyncObject;
-						directorySyncObject.AcquireReaderLock();
+						// The directory reader lock is taken before this service's writer lock, as
+						// in the other builders; the build methods then re-acquire this writer
+						// lock, which relies on the lock being re-entrant.
+						this.SyncObject.AcquireWriterLock();
 						IntelligentRouting_BuildExistingEmailAddressInfoList(exchangeDirectory);
 						WildcardAddress_BuildExistingEmailAddressInfoList(exchangeDirectory);
 					}
-				}
-				finally
-				{
-					if (directorySyncObject != null)
+					finally
 					{
-						directorySyncObject.ReleaseReaderLock();
-						directorySyncObject = null;
+						this.SyncObject.ReleaseWriterLock();
 					}
 				}
 			}
 			finally
 			{
-				this.SyncObject.ReleaseWriterLock();
+				if (directorySyncObject != null)
+				{
+					directorySyncObject.ReleaseReaderLock();
+					directorySyncObject = null;
+				}
 			}
 		}
 		#endregion
@@ -1723,8 +1723,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
 						this._settings.IntelligentRoutingHeuristicsLevel >= ExtendedSMTPFilteringHeuristicsEnum.High
 						? new EmailAddressSpellCheckerAlgorithm() : null;
 
-					this._intelligentRouting_existingEmailAddressInfoList = this._intelligentRoutingEnabled &&
-						this._settings.IntelligentRoutingHeuristicsLevel >= ExtendedSMTPFilteringHeuristicsEnum.Normal
+					this._intelligentRouting_existingEmailAddressInfoList = this._intelligentRoutingEnabled
 						? new List<ExistingEmailAddressInfo>() : null;
 
 					if (this._intelligentRouting_existingEmailAddressInfoList != null)
