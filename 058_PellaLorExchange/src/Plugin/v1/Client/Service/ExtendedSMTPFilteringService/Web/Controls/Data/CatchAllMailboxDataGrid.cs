@@ -58,8 +58,8 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
                             lbl.Text += "<br/>";
                         }
 
-                        // Domain text is written into the Literal as is, with no HTML encoding.
-                        lbl.Text += domainList[i];
+                        // Domain text is HTML encoded before it is written into the Literal.
+                        lbl.Text += System.Web.HttpUtility.HtmlEncode(domainList[i]);
                     }
                     lbl.Text += "</span>";
                 }
