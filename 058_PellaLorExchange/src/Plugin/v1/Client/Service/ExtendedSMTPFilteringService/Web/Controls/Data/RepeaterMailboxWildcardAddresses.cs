@@ -125,7 +125,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
         Literal lit = sender as Literal;
         RepeaterItem item = lit.NamingContainer as RepeaterItem;
         // A data item that is not a string leaves the text null and shows nothing.
-        lit.Text = item.DataItem as string;
+        lit.Text = System.Web.HttpUtility.HtmlEncode(item.DataItem as string);
       }
     }
 

@@ -166,7 +166,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
 				if (count != 0)
 				{
 					lbl.Text = "<span style=\"white-space:nowrap;\">";
-					// Patterns go into the cell as raw HTML, one per line via br; the span keeps a
+					// Patterns go into the cell HTML-encoded, one per line via br; the span keeps a
 					// single pattern from wrapping.
 					for (int index = 0; index != count; index++)
 					{
@@ -174,7 +174,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
 						{
 							lbl.Text += "<br/>";
 						}
-						lbl.Text += wildcardEmailAddresses[index];
+						lbl.Text += System.Web.HttpUtility.HtmlEncode(wildcardEmailAddresses[index]);
 					}
 					lbl.Text += "</span>";
 				}
