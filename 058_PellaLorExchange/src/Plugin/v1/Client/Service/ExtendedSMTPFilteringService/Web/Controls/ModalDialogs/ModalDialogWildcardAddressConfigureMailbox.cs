@@ -488,18 +488,23 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
 		/// <returns><b>True</b> if the wildcard address is valid: otherwise <b>False</b>.</returns>
 		private bool ValidateWildcardAddress(string wildcardAddress, ExtendedSMTPFilteringWildcardAddressInfo wildcardInfo)
 		{
+            if (wildcardInfo.WildcardEmailAddresses.Contains(wildcardAddress))
+			{
+				return false;
+			}
+
             foreach (ExtendedSMTPFilteringWildcardAddressInfo info in _parent.WildcardAddresses)
 			{
                 // Entries belonging to the same mailbox (equal UniqueUserID) are skipped, so the
                 // dialog never rejects a mailbox against its own stored entry.
-                if (info.UniqueUserID != wildcardInfo.UniqueUserID && info.WildcardEmailAddresses == wildcardInfo.WildcardEmailAddresses)
+                if (info.UniqueUserID != wildcardInfo.UniqueUserID && info.WildcardEmailAddresses.Contains(wildcardAddress))
 				{
 					return false;
 				}
 			}
 
 			// The parse check runs only after the loop above finds no other user's entry that
-			// conflicts with this mailbox's list.
+			// already lists this address.
 			try
 			{
                 // The call only needs to get the pattern parsed. An invalid pattern makes the
