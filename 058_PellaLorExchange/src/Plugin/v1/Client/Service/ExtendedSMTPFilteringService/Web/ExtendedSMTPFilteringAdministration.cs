@@ -998,8 +998,8 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
                             _dgStatisticsMailboxes.CurrentPageIndex = 0;
                         }
                         // Grouping runs on a clone, so the cached statistics list is not changed.
-                        _dgStatisticsMailboxes.DataSource =
-                            filterStats.Clone().GroupByMailEnabledEntity(mailboxes);
+                        _dgStatisticsMailboxes.DataSource = mailboxes != null
+                            ? filterStats.Clone().GroupByMailEnabledEntity(mailboxes) : new ExtendedSMTPFilteringServiceStatisticList();
                         _dgStatisticsMailboxes.DataBind();
                         _pagerStatisticsMailboxes.PageCount = _dgStatisticsMailboxes.PageCount;
                         
@@ -1014,7 +1014,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
                         _dgStatisticsDetailed.Visible = true;
 
                         IPluginMailEnabledEntity mailEnabledEntity =
-                            mailboxes.GetUniqueMailEnabledEntity(UniqueMailEnabledEntityID);
+                            mailboxes != null ? mailboxes.GetUniqueMailEnabledEntity(UniqueMailEnabledEntityID) : null;
                         if (mailEnabledEntity != null)
                         {
                             _lblStatisticsDetailedMailbox.Text = mailEnabledEntity.Name;
