@@ -247,6 +247,10 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.RescanService
             {
                 _settings.SetUsergroupSetting(usergroupSettings);
                 SetSettings(_settings);
+                if (null != _taskItem)
+                {
+                    TaskTimer.Current.RemoveTaskItem(ref _taskItem, true);
+                }
                 CalculateNextRescan();
             }
         }
@@ -537,14 +541,21 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.RescanService
         }
 
         /// <summary>
-        /// Dequeues without taking _bkgRescanSyncObject. If the queue is empty at this point,
-        /// Dequeue throws InvalidOperationException.
+        /// Dequeues under _bkgRescanSyncObject and returns if the queue is already empty at this
+        /// point.
         /// </summary>
         private void BackgroundRescanMailbox()
         {
             if (IsStarted && !Configuration.ShutdownFlag)
             {
-                var userGuid = _rescanUserQueue.Dequeue();
+                Guid userGuid;
+                using (new ReaderWriterLockManager(_bkgRescanSyncObject, ReaderWriterLockTypeEnum.Writer))
+                {
+                    if (_rescanUserQueue.Count == 0)
+                        return;
+
+                    userGuid = _rescanUserQueue.Dequeue();
+                }
                 var exchangeUser = PluginHost.GetUser(userGuid) as IExchangeUser;
                 RescanServiceUsergroupSetting usergroupSetting = null;
 
