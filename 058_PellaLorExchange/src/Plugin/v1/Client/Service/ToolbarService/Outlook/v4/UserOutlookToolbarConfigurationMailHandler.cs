@@ -649,7 +649,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4 {
 
                             noErrors = ParseConfigurationMailToolbarInternal(attachmentData,
                                 offset + LENGTH_OF_SMTP_ADDRESSES_DATA_LENGTH,
-                                commandLength, out parsedCommand);
+                                commandLength, out parsedCommand) && (i == 0 || noErrors);
                             offset += CONFIGURATION_HEADER_LENGTH + LENGTH_OF_SMTP_ADDRESSES_DATA_LENGTH + commandLength;
                             parsedData.Add(parsedCommand);
                         }
