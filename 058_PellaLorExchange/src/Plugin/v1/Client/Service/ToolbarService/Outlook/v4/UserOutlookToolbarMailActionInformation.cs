@@ -176,10 +176,9 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4
         /// </summary>
         internal static List<UserOutlookToolbarMailActionInformation> ParseMailActionInformation(string str)
         {
-            // RemoveEmptyEntries drops the empty token after the trailing '|'. It would also drop
-            // an empty field, which would shift every later field, so each field must hex-encode
-            // to at least one character.
-            var split = str.Split(new[] { '|' }, System.StringSplitOptions.RemoveEmptyEntries);
+            // Empty tokens are kept so an empty field stays in place; the empty token after the
+            // trailing '|' is never read by the loop below.
+            var split = str.Split(new[] { '|' }, System.StringSplitOptions.None);
 
             int lc;
             if (int.TryParse(split[0], out lc) && 0 != lc)
