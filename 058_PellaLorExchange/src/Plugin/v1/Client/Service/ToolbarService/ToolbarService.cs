@@ -521,7 +521,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService
             }
             finally
             {
-                if (destFolder != null)
+                if (isAsync && destFolder != null)
                 {
                     destFolder.Dispose();
                     destFolder = null;
