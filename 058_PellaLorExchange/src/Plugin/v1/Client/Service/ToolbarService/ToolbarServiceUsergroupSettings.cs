@@ -297,6 +297,10 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService
         {
             compressed = CompressorFactory.GetCompressor(CompressionTypeEnum.GZip).CompressBuffer(data, out logoBitmap);
             compressed = compressed && logoBitmap.Length < data.Length;
+            if (!compressed)
+            {
+                logoBitmap = data;
+            }
         }
 
         internal byte[] GetLogoForMailClient()
