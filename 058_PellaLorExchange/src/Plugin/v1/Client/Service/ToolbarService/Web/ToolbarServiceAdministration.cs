@@ -247,8 +247,8 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Web
 
 			this._plcHelp = new Control();
 			this._plcHelp.ID = "_plcHelp";
-			// The help text is rebuilt on every request, so it has no state to persist.
-			this._plcHelp.EnableViewState = false;
+			// The help text is rebuilt on every request, but the placeholder's visibility must persist.
+			this._plcHelp.EnableViewState = true;
 
 			this._tabCtrl = new TabCtrl();
 			this._tabCtrl.ID = "_tabCtrl";
