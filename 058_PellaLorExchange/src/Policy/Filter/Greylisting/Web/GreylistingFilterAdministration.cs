@@ -224,7 +224,7 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting.Web
 
         protected override void OnInitializePluginControl()
         {
-            GreylistingFilterSettings settings = PluginSettings as GreylistingFilterSettings;
+            GreylistingFilterSettings settings = base.PluginSettings as GreylistingFilterSettings;
             if (settings != null)
             {
                 _txtAcceptSenderMinutes.Text                  = Convert.ToString(settings.AcceptSenderMinutes);
