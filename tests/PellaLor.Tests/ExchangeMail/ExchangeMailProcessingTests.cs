@@ -85,6 +85,8 @@ namespace PellaLor.Tests.ExchangeMail
 						// and deletes it there
 						administration.DeleteQuarantinedEmails(new[] { blocked[0].MailID }, MailboxID, MailDirectionEnum.Inbound);
 						Assert.Empty(installation.Mails(Mailbox, "PellaLor"));
+						// where it is no longer found, its content is none
+						Assert.Null(administration.GetQuarantinedEmailContent(blocked[0].MailID, MailboxID, MailDirectionEnum.Inbound));
 					}
 					finally
 					{

@@ -732,9 +732,13 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder
 		
 		public QuarantinedEmailContent GetQuarantinedEmailContent(string mailID, Guid uniqueUserID, MailDirectionEnum mailDirection)
 		{
-			// GetMailContent returns null on an unknown user or error, so this dereference then
-			// throws a NullReferenceException.
+			// GetMailContent returns null on an unknown user or error; null is then returned here
+			// as well.
 			MailItemPrimitiveContent content = GetMailContent(mailID, uniqueUserID);
+			if (content == null)
+			{
+				return null;
+			}
 			return new QuarantinedEmailContent(mailID, content.HtmlBody, content.PlainBody, content.Header);
 		}
 	

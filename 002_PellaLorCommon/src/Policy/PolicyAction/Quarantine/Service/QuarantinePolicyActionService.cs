@@ -1451,6 +1451,10 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
         {
             var mid = new Guid(mailID);
             var contents = GetMailContent(mid);
+            if (contents == null)
+            {
+                return null;
+            }
             return new QuarantinedEmailContent(mid.ToString("N"), contents[MAILCONTENT_HTMLBODY_INDEX], contents[MAILCONTENT_PLAINBODY_INDEX], contents[MAILCONTENT_HEADER_INDEX]);
         }
 
