@@ -284,11 +284,10 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.Operations.ExOleDb
                     }
                 }
                 // little hack for Exchange 2003 support
-                else if (_settings.MailboxMoveToFolderType == FolderTypeEnum.JunkEmail)
+                else if (moveToFolderType == FolderTypeEnum.JunkEmail)
                 {
-                    // This branch tests the mailbox setting instead of the moveToFolderType
-                    // argument, so it also applies to contacts and public folders whose mailbox
-                    // setting is JunkEmail.
+                    // This branch tests the moveToFolderType argument, so it follows the
+                    // setting chosen for the recipient's own user type.
                     moveToFolder = _interactionObject.GetFolder(MailboxFolderTypeEnum.JunkMailFolder, false);
                 }
                 
