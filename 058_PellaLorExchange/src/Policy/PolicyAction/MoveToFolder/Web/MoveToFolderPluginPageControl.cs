@@ -215,7 +215,8 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.Web
             string pid = Page.Request.QueryString["p"];
             if (!string.IsNullOrEmpty(uid))
             {
-                MoveToFolderUserID = new Guid(uid);
+                Guid requestedUserID = new Guid(uid);
+                MoveToFolderUserID = (AdministrationAllowed || CurrentUserID == requestedUserID) ? requestedUserID : Guid.Empty;
             }
 
             if (!string.IsNullOrEmpty(pid))
