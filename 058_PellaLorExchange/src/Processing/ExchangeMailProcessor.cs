@@ -1323,7 +1323,7 @@ namespace PellaLor.Exchange.Processing
                     if (abortDelivery == true)
                     {
                         // Abort delivery fo the given recipient
-                        eventSinkFilterResult.AbortRecipientIndex.Add(recipientIndex);
+                        eventSinkFilterResult.AbortRecipientIndex.Add(recipient.Index);
                     }
 
                     if (forwardEmail == true)
