@@ -77,12 +77,16 @@ namespace PellaLor.Exchange.Processing
 
         /// <summary>
         /// The mailbox reference is dropped so a pooled transaction never carries a stale item into
-        /// its next use. Read flag, move path and stamp are not reset here.
+        /// its next use. Read flag, move path and stamp are reset as well.
         /// </summary>
         public override void ReleasedToPool()
         {
             base.ReleasedToPool();
             _mailboxMail = null;
+            _mailReadFlag = TriState.NotSet;
+            _moveMailToPath = null;
+            _junkEmailMoveStamp = unchecked((int)0x80000000);
+            _junkEmailMoveStampDefined = false;
         }
 
         /// <summary>
