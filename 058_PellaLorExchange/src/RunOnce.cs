@@ -296,12 +296,12 @@ namespace PellaLor.Exchange
 							try
 							{
 								// Waits for the migration tool. If launching it throws, iExitCode
-								// stays 0 and the rest of the step runs as if the tool had
-								// succeeded, including the old uninstall at the end.
+								// is set to -1, so the old uninstall at the end is skipped.
 								iExitCode = ProcessHelper.LaunchProcess(Path.Combine(Configuration.InstallationPath, "Migration\\DalveNia.exe"), String.Format("\"{0}\" \"{1}\"", dbFileName, Path.Combine(Configuration.InstallationPath, "db\\SQLite\\sem.dat")), true);
 							}//try
 							catch(Exception ex)
 							{
+								iExitCode = -1;
 								if(ExceptionLog.Enabled == true)
 								{
 									ExceptionLog.Publish(ex, ExceptionLevelEnum.Warning);
