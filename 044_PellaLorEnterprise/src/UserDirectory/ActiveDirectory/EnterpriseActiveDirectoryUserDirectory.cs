@@ -132,7 +132,7 @@ namespace PellaLor.Enterprise.UserDirectory.ActiveDirectory {
     /// </summary>
     /// <param name="value">Value.</param>
     /// <returns>Escaped value.</returns>
-    private static string EscapeLdapFilterValue(string value) {
+    protected static string EscapeLdapFilterValue(string value) {
       if (String.IsNullOrEmpty(value)) {
         return value;
       }

@@ -267,7 +267,7 @@ namespace PellaLor.Exchange.UserDirectory.ActiveDirectory
             {
                 // Uses the LDAP matching-rule-in-chain OID 1.2.840.113556.1.4.1941, so the search
                 // returns transitive members, including members of nested groups, in one query.
-                if (!ActiveDirectoryHelper.TrySearchObjectsEx(base.ContextInformation, String.Format("(memberof:1.2.840.113556.1.4.1941:={0})", group.DistinguishedName), this.LDAP_SEARCH_DISTRIBUTION_GROUP_MEMBERS_PROPERTIES, out searchResult))
+                if (!ActiveDirectoryHelper.TrySearchObjectsEx(base.ContextInformation, String.Format("(memberof:1.2.840.113556.1.4.1941:={0})", EscapeLdapFilterValue(group.DistinguishedName)), this.LDAP_SEARCH_DISTRIBUTION_GROUP_MEMBERS_PROPERTIES, out searchResult))
                 {
                     return false;
                 }
@@ -1333,14 +1333,12 @@ namespace PellaLor.Exchange.UserDirectory.ActiveDirectory
                                     href = href.Remove(firstVirgulPos, startPos - firstVirgulPos);
                                 }
 
-                                // Drops a fixed-length prefix (24 characters for http, 25 for
-                                // https) from the lowered, port-stripped href, and the remainder
-                                // becomes the key. The length is fixed, so hrefs whose server or
-                                // directory segment differs in length from the one this offset was
-                                // sized for give shifted keys. Lookups in
-                                // GetUserFromPublicFolderPath strip everything up to "/public
-                                // folders/" and must produce the same key.
-                                href = href.Substring(isHttp ? 24 : 25);
+                                // Drops the protocol, server and directory segments from the
+                                // lowered, port-stripped href, and the remainder becomes the key.
+                                // Lookups in GetUserFromPublicFolderPath strip everything up to
+                                // "/public folders/" and must produce the same key.
+                                Int32 directoryEndPos = href.IndexOf('/', href.IndexOf('/', isHttp ? 7 : 8) + 1);
+                                href = href.Substring(directoryEndPos + 1);
 
                                 // Dictionary.Add throws on a duplicate key. The outer catch then
                                 // logs it and abandons the rest of this recordset level, leaving
