@@ -999,8 +999,23 @@ namespace PellaLor.Exchange.Windows.Applications.SystemDiagnostics
                             this.ShowPage(PAGE_ID_TEST_RESULT);
                         });
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                if (!this.IsDisposed)
+                {
+                    this.ReportProgress(
+                        UnitTestProgressTypeEnum.EndError,
+                        null,
+                        ex.Message,
+                        0,
+                        100);
+
+                    this.SyncInvoke(
+                            delegate
+                            {
+                                this.ShowPage(PAGE_ID_TEST_RESULT);
+                            });
+                }
             }
         }
 
