@@ -184,17 +184,20 @@ namespace PellaLor.Exchange.Windows.Applications.SystemDiagnostics
 				// first host that reports success ends the attempts for that recipient.
 				foreach (MailboxData destAddress in mail.To)
 				{
+					bool sent = false;
 					foreach (MXRecord dns in MXLookup.GetMXRecords(MailStrategy.SplitEmailAddress(MailStrategy.ConvertToEmailAddress(destAddress.EmailAddress)).Domain))
 					{
 						if (SMTPClientEx.QuickSend(dns, fromAddress, destAddress.EmailAddress, mail).CheckFlag(SMTPClientStatusEnum.OperationSucceed))
 						{
+							sent = true;
 							break;
 						}
 					}
+					if (!sent)
+					{
+						throw new InvalidOperationException("The report could not be delivered to " + destAddress.EmailAddress);
+					}
 				}
-			}
-			catch (Exception)
-			{
 			}
 			finally
 			{
@@ -212,12 +215,18 @@ namespace PellaLor.Exchange.Windows.Applications.SystemDiagnostics
 		}
 
 		/// <summary>
-		/// Runs on the UI thread after DoWork returns; the dialog always closes with OK here.
+		/// Runs on the UI thread after DoWork returns; the dialog closes with OK only when the send succeeded.
 		/// </summary>
 		private void _bkgWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			this._progressBar.StopProgress();
 			this._progressBar.Visible = false;
+
+			if (e.Error != null)
+			{
+				MessageBox.Show(this, "The diagnostics report could not be sent: " + e.Error.Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				return;
+			}
 
 			this.DialogResult = DialogResult.OK;
 			this.Close();
