@@ -349,7 +349,7 @@ namespace PellaLor.Exchange.Data.SQLite
 				}
 			finally
 				{
-				ReleaseReaderLock();
+				ReleaseWriterLock();
 				}
 			return config;
 			}
