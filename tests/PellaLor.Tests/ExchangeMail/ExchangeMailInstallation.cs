@@ -102,13 +102,13 @@ namespace PellaLor.Tests.ExchangeMail
 			return Directory.Exists(path) ? Array.ConvertAll(Directory.GetFiles(path, "*.eml"), File.ReadAllText) : new string[0];
 		}
 
-		/// <summary>Keeps the policy as the default policy of the default usergroup in the store, as the administration saves it.</summary>
-		public void SavePolicy(PolicySettings policy)
+		/// <summary>Keeps the policies of the default usergroup in the store, as the administration saves them.</summary>
+		public void SavePolicy(params PolicySettings[] policies)
 		{
 			Installation.WithStore(store =>
 			{
 				PolicySettingsListEx list = new PolicySettingsListEx();
-				list.Policies.Add(policy);
+				list.Policies.AddRange(policies);
 				((PellaLor.Exchange.Data.ExchangeDataManager)store).SetConfigurationValue(Policies, "Policies", list);
 			});
 		}

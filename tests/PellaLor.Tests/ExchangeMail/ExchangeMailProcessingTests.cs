@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using PellaLor.Common.Platform.IPC.Client;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Service;
@@ -7,6 +8,7 @@ using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Policy.Filter.Sender;
 using PellaLor.Common.Policy.PolicyAction;
+using PellaLor.Common.Policy.PolicyAction.Prefix;
 using PellaLor.Common.Policy.Settings;
 using PellaLor.Tests.ExchangeTools;
 using PellaLor.Tests.UserDirectory;
@@ -48,10 +50,16 @@ namespace PellaLor.Tests.ExchangeMail
 		/// <summary>The policy's sender filter, which blocks spam.test, and its move-to-folder action with the settings given.</summary>
 		private static PolicySettings Policy(IPolicyActionSettings moveToFolderSettings)
 		{
+			return Policy(InboundMoveToFolderPolicyAction.MODULEGUID, moveToFolderSettings);
+		}
+
+		/// <summary>The policy's sender filter, which blocks spam.test, and its block action with the settings given.</summary>
+		private static PolicySettings Policy(Guid blockAction, IPolicyActionSettings settings)
+		{
 			SenderFilterSettings senderFilter = new SenderFilterSettings();
 			senderFilter.GlobalBlackListDomains = new[] { "spam.test" };
 			return ExchangeMailInstallation.Policy(new PolicyMailFilterSettings(InboundSenderFilter.MODULE_GUID, MailFilterLicenseTypeRequiredEnum.SenderFilter, senderFilter),
-				new PolicyActionSettings(InboundMoveToFolderPolicyAction.MODULEGUID, PolicyActionTypeEnum.Block, moveToFolderSettings));
+				new PolicyActionSettings(blockAction, PolicyActionTypeEnum.Block, settings));
 		}
 
 		[Fact]
@@ -165,6 +173,36 @@ namespace PellaLor.Tests.ExchangeMail
 					Assert.All(moved, file => Assert.EndsWith(".read.eml", file));
 					Assert.DoesNotContain("CreateFolder", installation.EwsOperations);
 					Assert.Empty(installation.Mails(Mailbox, "PellaLor"));
+				}
+			}
+		}
+
+		/// <summary>
+		/// A mail whose subject alice's policy prefixes (its block action), and that carol's policy lets pass: the agents split
+		/// it, so that carol's copy stays as it came.
+		/// </summary>
+		[Fact]
+		public void AMailChangedForOneMailboxOnlyReachesTheOtherUnchanged()
+		{
+			Guid carolID = new Guid("63636363-6262-6363-6464-656566666767");
+			using (LdapServer directory = new LdapServer(ExchangeIntegrationManagerConsoleTests.Directory + LdapServer.User(MailboxID, "alice", "Alice", "Smith", Mailbox)
+				+ LdapServer.User(carolID, "carol", "Carol", "Jones", "carol@corp.test")))
+			using (ExchangeMailInstallation installation = new ExchangeMailInstallation(directory, Mailbox, "carol@corp.test"))
+			{
+				PrefixSubjectPolicyActionSettings prefix = new PrefixSubjectPolicyActionSettings();
+				prefix.Prefix = "[SPAM]";
+				PolicySettings tagging = Policy(new Guid(PellaLor.Common.Policy.PolicyAction.Prefix.Inbound.PrefixSubjectPolicyAction.SW_MODULE_GUID), prefix);
+				PolicySettings passing = ExchangeMailInstallation.Policy(new PolicyMailFilterSettings(InboundSenderFilter.MODULE_GUID, MailFilterLicenseTypeRequiredEnum.SenderFilter, new SenderFilterSettings()),
+					new PolicyActionSettings(InboundMoveToFolderPolicyAction.MODULEGUID, PolicyActionTypeEnum.Block, new PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.MoveToFolderPolicyActionSettings()));
+				installation.SavePolicy(tagging, passing);
+				installation.SaveMailbox(MailboxID, Mailbox, tagging.PolicyGuid);
+				installation.SaveMailbox(carolID, "carol@corp.test", passing.PolicyGuid);
+				using (installation.BehindLogin())
+				{
+					string output = installation.Deliver(Mail("offers@spam.test", "Cheap watches"), "offers@spam.test", Mailbox, "carol@corp.test");
+
+					Assert.True(Regex.IsMatch(output, "delivered to " + Mailbox + "\n(.*\n)*?Subject: \\[SPAM\\] Cheap watches"), output);
+					Assert.True(Regex.IsMatch(output, "delivered to carol@corp.test\n(.*\n)*?Subject: Cheap watches"), output);
 				}
 			}
 		}

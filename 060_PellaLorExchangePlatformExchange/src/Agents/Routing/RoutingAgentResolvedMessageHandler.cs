@@ -105,10 +105,9 @@ namespace PellaLor.Exchange.Platform.Exchange.Transport.Agents.Routing
                                     mailItem.Properties.Remove("X-SEM-RECIPIENT-ADDRESS" + i);
                                     mailItem.Properties.Remove("X-SEM-RECIPIENT-ADDRESS-EML-INDEX" + i);
                                     mailItem.Properties.Remove("X-SEM-RECIPIENT-EML" + i);
-                                    // With a single version the whole message already belongs to
-                                    // those recipients, so no fork is needed and the content is
-                                    // replaced in place.
-                                    if (j != 1)
+                                    // When these are all the recipients on the item, no fork is
+                                    // needed and the content is replaced in place.
+                                    if (recipients.Count != mailItem.Recipients.Count)
                                     {
                                         source.Fork(recipients);
                                     }
@@ -375,16 +374,15 @@ namespace PellaLor.Exchange.Platform.Exchange.Transport.Agents.Routing
                                                     int fildterResultCount = filterResult.FilterResult.Count;
                                                     if (fildterResultCount != 0)
                                                     {
-                                                        // These lists are created once and shared by every
-                                                        // index, so index k stores the recipients of
-                                                        // versions 0..k; the fork-time match keeps only
-                                                        // those still on the item.
-                                                        List<RoutingAddress> recipientRoutingAddress =
-                                                            new List<RoutingAddress>(fildterResultCount);
-                                                        List<int> recipientEmailIndex =
-                                                            new List<int>(fildterResultCount);
+                                                        // New lists are made for each index, so index k
+                                                        // stores only the recipients of version k; the
+                                                        // fork-time match keeps only those still on the item.
                                                         for (int index = 0; index != fildterResultCount; index++)
                                                         {
+                                                            List<RoutingAddress> recipientRoutingAddress =
+                                                                new List<RoutingAddress>();
+                                                            List<int> recipientEmailIndex =
+                                                                new List<int>();
                                                             mailItem.Properties.Add(
                                                                 "X-SEM-RECIPIENT-EML" + index,
                                                                 filterResult.FilterResult[index].Eml);

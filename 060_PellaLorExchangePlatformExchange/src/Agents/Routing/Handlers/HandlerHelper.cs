@@ -544,9 +544,9 @@ namespace PellaLor.Exchange.Platform.Exchange.Transport.Agents.Routing.Handlers
                                     // index 1.
                                     mailProperties["X-SEM-RECIPIENT-ADDRESS-COUNT"] = --recipientCount;
 
-                                    // Group 0 is never forked. Its variant is written to the item
-                                    // that still holds the remaining recipients.
-                                    if (i != 0)
+                                    // A group that holds every recipient left on the item is not
+                                    // forked; its variant is written to the item itself.
+                                    if (envelopeRecipientList.Count != mailItem.Recipients.Count)
                                     {
                                         source.Fork(envelopeRecipientList);
                                     }
