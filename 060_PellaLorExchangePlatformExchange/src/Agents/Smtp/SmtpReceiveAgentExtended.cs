@@ -299,7 +299,8 @@ namespace PellaLor.Exchange.Platform.Exchange.Transport.Agents.Smtp
 
 								foreach (var recipient in mailItem.Recipients)
 								{
-									if (recipientFilters.Contains(HandlerHelper.ToSMTPAddress(recipient.Address)))
+									var recipientSmtpAddress = HandlerHelper.ToSMTPAddress(recipient.Address);
+									if (recipientFilters.Contains(recipientSmtpAddress) || recipientFilters.Contains(recipientSmtpAddress.ToLowerInvariant()))
 										removeRecipients.Add(recipient);
 								}
 
