@@ -201,8 +201,8 @@ namespace PellaLor.SMTP.Administration.Controls
 			        "var currentObj=null,key=null,currentColor=null;var stateValue;var state=new Array(objList.length);" +
 			        "var idx;for(idx=0;idx!=objList.length;++idx){currentObj=jQuery(objList[idx]);key=';'+currentObj.text() " +
 			        "+ '\u00a4' + currentObj.attr('addressType');currentColor=objList[idx].style.backgroundColor;" +
-			        "if(this._ctrlDown) stateValue=(idx==currentIdx && currentColor!='navy') || (idx!=currentIdx && " +
-			        "currentColor=='navy');else if(this._shiftDown) stateValue=((currentIdx<=this._lastSelectedIdx && " +
+			        "if(multipleSelect && this._ctrlDown) stateValue=(idx==currentIdx && currentColor!='navy') || (idx!=currentIdx && " +
+			        "currentColor=='navy');else if(multipleSelect && this._shiftDown) stateValue=((currentIdx<=this._lastSelectedIdx && " +
 			        "idx<=this._lastSelectedIdx && idx>=currentIdx) || (currentIdx>=this._lastSelectedIdx && " +
 			        "idx>=this._lastSelectedIdx && idx<=currentIdx));else stateValue=(idx==currentIdx);state[idx]" +
 			        "=new Array(objList[idx],stateValue);if(stateValue) hdnVal=hdnVal.replace(key+'\u00a40',key+'" +

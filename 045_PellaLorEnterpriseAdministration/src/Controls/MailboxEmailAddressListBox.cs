@@ -267,8 +267,8 @@ namespace PellaLor.Enterprise.Administration.Controls
 			_hdnSelected.Value = string.Empty;
 
 			Controls.Add(new LiteralControl("<div style=\"border-bottom:#D4D4D4 1px solid;border-left:#808080 1px solid;border-right:#D4D4D4 1px solid;border-top:#808080 1px solid;\">"));
-			// Width is written without a "width:" prefix, unlike height.
-			Controls.Add(new LiteralControl("<div style=\"overflow:auto;"+Width+";height:"+Height+";border-bottom:0px;border-left:#000000 1px solid;border-right:0px;border-top:#000000 1px solid;\">"));
+			// Width and height are written as style properties.
+			Controls.Add(new LiteralControl("<div style=\"overflow:auto;width:"+Width+";height:"+Height+";border-bottom:0px;border-left:#000000 1px solid;border-right:0px;border-top:#000000 1px solid;\">"));
 			Controls.Add(_pnlAddresses);
 			Controls.Add(_hdnSelected);
 			Controls.Add(new LiteralControl("</div>"));
@@ -317,9 +317,9 @@ namespace PellaLor.Enterprise.Administration.Controls
 																	"currentObj=jQuery(objList[idx]);" +
 																	"key=';'+currentObj.text()+'¤'+currentObj.attr('addressType');" +
 																	"currentColor=objList[idx].style.backgroundColor;" +
-																	"if(this._ctrlDown)" +
+																	"if(multipleSelect && this._ctrlDown)" +
 																		" stateValue=(idx==currentIdx && currentColor!='navy') || (idx!=currentIdx && currentColor=='navy');" +
-																	"else if(this._shiftDown)" +
+																	"else if(multipleSelect && this._shiftDown)" +
 																		" stateValue=((currentIdx<=this._lastSelectedIdx && idx<=this._lastSelectedIdx && idx>=currentIdx) || (currentIdx>=this._lastSelectedIdx && idx>=this._lastSelectedIdx && idx<=currentIdx));" +
 																	"else" +
 																		" stateValue=(idx==currentIdx);" +
