@@ -252,6 +252,8 @@ namespace PellaLor.Enterprise.Core
         {
             get
             {
+                lock (SyncObject)
+                {
                 try
                 {
                     if (_instance == null || _instance._disposed)
@@ -270,6 +272,7 @@ namespace PellaLor.Enterprise.Core
                 }
 
                 return _instance;
+                }
             }
         }
         #endregion

@@ -174,6 +174,8 @@ namespace PellaLor.Enterprise.Core
 		{
 			get
 			{
+				lock (SyncObject)
+				{
 				try
 				{
 					if (_instance == null || _instance._disposed)
@@ -198,6 +200,7 @@ namespace PellaLor.Enterprise.Core
 				}
 
 				return _instance;
+				}
 			}
 		}
 		#endregion
