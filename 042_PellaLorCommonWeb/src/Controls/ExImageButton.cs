@@ -356,30 +356,27 @@ namespace PellaLor.Common.Web.Controls
 		/// </summary>
 		private static StringCollection _imgSrcToPreLoad
 		{
-			get
-			{
-				StringCollection list = (StringCollection)HttpContext.Current.Items["ExImageButton_ImgSrcToPreLoad"];
-				if (list == null)
-				{
-					list = new StringCollection();
-					HttpContext.Current.Items["ExImageButton_ImgSrcToPreLoad"] = list;
-				}
-				return list;
-			}
+			get { return GetRequestItem<StringCollection>("ExImageButton_ImgSrcToPreLoad"); }
 		}
 		private static StringDictionary _imgIDsToPreLoad
 		{
-			get
-			{
-				StringDictionary ids = (StringDictionary)HttpContext.Current.Items["ExImageButton_ImgIDsToPreLoad"];
-				if (ids == null)
-				{
-					ids = new StringDictionary();
-					HttpContext.Current.Items["ExImageButton_ImgIDsToPreLoad"] = ids;
-				}
-				return ids;
-			}
+			get { return GetRequestItem<StringDictionary>("ExImageButton_ImgIDsToPreLoad"); }
 		}
+
+		/// <summary>
+		/// The current request's item of the key, created on first use.
+		/// </summary>
+		private static T GetRequestItem<T>(string key) where T : class, new()
+		{
+			T item = (T)HttpContext.Current.Items[key];
+			if (item == null)
+			{
+				item = new T();
+				HttpContext.Current.Items[key] = item;
+			}
+			return item;
+		}
+
 		private bool _disabled;
 		private string _text;
 		private string _imageUrl;
