@@ -172,11 +172,11 @@ namespace PellaLor.Exchange.Security {
 					var directoryInfo = new DirectoryInfo (Configuration.WorkPath);
 					var directorySecurity = directoryInfo.GetAccessControl ();
 
-					// The rule applies only to child folders and files (InheritOnly). The
-					// directory itself gets no entry.
+					// The rule applies to the directory itself and is inherited by child
+					// folders and files.
 					directorySecurity.AddAccessRule (new FileSystemAccessRule (_domain + '\\' + _username,
 						FileSystemRights.FullControl, InheritanceFlags.ContainerInherit |
-						InheritanceFlags.ObjectInherit, PropagationFlags.InheritOnly,
+						InheritanceFlags.ObjectInherit, PropagationFlags.None,
 						AccessControlType.Allow));
 
 					directoryInfo.SetAccessControl (directorySecurity);
@@ -187,7 +187,7 @@ namespace PellaLor.Exchange.Security {
 
 					directorySecurity.AddAccessRule (new FileSystemAccessRule (_domain + '\\' + _username,
 						FileSystemRights.FullControl, InheritanceFlags.ContainerInherit |
-						InheritanceFlags.ObjectInherit, PropagationFlags.InheritOnly,
+						InheritanceFlags.ObjectInherit, PropagationFlags.None,
 						AccessControlType.Allow));
 
 					directoryInfo.SetAccessControl (directorySecurity);
