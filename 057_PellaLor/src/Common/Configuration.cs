@@ -919,7 +919,9 @@ namespace PellaLor.Common
 				}
 				else
 				{
-					mMyKey = Registry.LocalMachine.OpenSubKey(mMyPath, !mIsReadOnly);
+					// Opened for reading only, so that a process without administrative rights gets it too;
+					// AcceptChanges opens a writable handle of its own
+					mMyKey = Registry.LocalMachine.OpenSubKey(mMyPath);
 					// Mono keeps a process's copy of a key's values while a handle of it is open, and a write through
 					// any handle of the key writes that whole copy over what other processes wrote since: the handle
 					// only tells that the key exists, and each read and write opens the key as it then stands

@@ -266,7 +266,7 @@ namespace PellaLor.Common
 
 				// Every read below falls back to its default when the registry value is missing or
 				// cannot be converted.
-				SslProtocolsSupported = (SslProtocols)_installationData.GetInt32("SslProtocolsSupported", (int)SslProtocols.Default);
+				SslProtocolsSupported = (SslProtocols)_installationData.GetInt32("SslProtocolsSupported", (int)(SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12));
 				Supports_SIO_LOOPBACK_FAST_PATH = _installationData.GetBoolean("Supports_SIO_LOOPBACK_FAST_PATH", false);
 
 				// The value is cut to a byte before becoming the enum, so only the low 8 bits of
