@@ -24,6 +24,7 @@ namespace PellaLor.Common.IO.Serialization
         public override Type BindToType(string assemblyName, string typeName)
         {
             Type type = null;
+            string originalAssemblyName = assemblyName;
 
             // Only the first matching entry rewrites the assembly name. List order therefore
             // decides which rule wins when several match.
@@ -56,7 +57,7 @@ namespace PellaLor.Common.IO.Serialization
             {
                 // The second lookup passes throwOnError, so an unresolvable type ends in an
                 // exception instead of a null return.
-                type = GetType(String.Format("{0}, {1}", typeName, assemblyName), true);
+                type = GetType(String.Format("{0}, {1}", typeName, originalAssemblyName), true);
             }
 
 

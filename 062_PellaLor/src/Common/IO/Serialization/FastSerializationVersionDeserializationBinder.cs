@@ -26,6 +26,7 @@ namespace PellaLor.Common.IO.Serialization
 		public override Type BindToType(string assemblyName, string typeName)
 		{
 			Type type = null;
+			string originalAssemblyName = assemblyName;
 
 			// Rules are tried in list order. Only the first rule whose type matches, or is
 			// ANYTYPE, and whose search regex matches the assembly name is applied. The type name
@@ -60,7 +61,7 @@ namespace PellaLor.Common.IO.Serialization
 			{
 				// The fallback runs the rules again and can also replace the type name. It throws
 				// if nothing resolves.
-				type = GetType(string.Format("{0}, {1}", typeName, assemblyName), true);
+				type = GetType(string.Format("{0}, {1}", typeName, originalAssemblyName), true);
 			}
 
 			return type;
