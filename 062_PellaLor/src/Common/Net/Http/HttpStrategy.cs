@@ -13,10 +13,10 @@ namespace PellaLor.Common.Net.Http
 	public static class HttpStrategy
 	{
 		/// <summary>
-		/// Defines a standard user selected culture for the WebClient headers presumably not to agitate advanced logging.
-		/// This one has the 24h format we require for the header
+		/// Defines the culture for the WebClient headers: the invariant one, whose English day and month names follow
+		/// neither locale data nor user overrides, as the header requires
 		/// </summary>
-		private static readonly CultureInfo _defaultWebClientHeaderCulture = CultureInfo.CreateSpecificCulture("en-GB");
+		private static readonly CultureInfo _defaultWebClientHeaderCulture = CultureInfo.InvariantCulture;
 		
 		/// <summary>
 		/// To create a web-client modified datetime header

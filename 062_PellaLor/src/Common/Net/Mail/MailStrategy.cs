@@ -67,7 +67,7 @@ namespace PellaLor.Common.Net.Mail
 		/// </summary>
 		static MailStrategy()
 		{
-			_defaultMailHeaderCulture = InitializeDefaultMailHeaderCulture();
+			_defaultMailHeaderCulture = CultureInfo.InvariantCulture;
 			DATETIME_FORMATS = InitializeDateTimeFormats();
 
 			_fullemailValidatorRegEx = InitializeRegularExpression(@"^([a-zA-Z0-9_]+(?:[a-zA-Z0-9-._=+]*[a-zA-Z0-9_=+])?)@([a-zA-Z0-9_]+(?:[a-zA-Z0-9-._]*[a-zA-Z0-9])?)\.([a-zA-Z0-9_]+[a-zA-Z0-9-._]*[a-zA-Z0-9])$", (RegexOptions.Compiled));
@@ -77,40 +77,6 @@ namespace PellaLor.Common.Net.Mail
 			
 			_generateMessageID_Prefix = InitializeGenerateMessageID(true);
 			_generateMessageID_Postfix = InitializeGenerateMessageID(false);	
-		}
-		
-		/// <summary>
-		/// Tries creating the culture by name and then by LCID, British first and then US English.
-		/// It only throws when all three attempts fail.
-		/// </summary>
-		private static CultureInfo InitializeDefaultMailHeaderCulture()
-		{
-			try
-			{
-				return CultureInfo.CreateSpecificCulture("en-GB");
-			}
-			catch
-			{
-				// fall back - 1: English - Great Britain
-				try
-				{
-					return new CultureInfo(0x809);
-				}
-				catch
-				{
-					// fall back - 2: English - United States
-					try
-					{
-						return new CultureInfo(0x409);
-					}
-					catch (Exception ex)
-					{
-						// fall back - 3: exception
-						TraceManager.ForceEventTrace(TraceEventType.Critical, 0, "MailStrategy.InitializeDefaultMailHeaderCulture failed ; {0} : {1}", ex.Message, ex.StackTrace);
-						throw;
-					}
-				}
-			}
 		}
 		
 		private static string[] InitializeDateTimeFormats()
