@@ -126,6 +126,12 @@ namespace PellaLor.Tests.Mail
 				Assert.DoesNotContain("K=F6ln", written);
 				Assert.Equal(written.Length, mail.Length);
 			}
+
+			// the Date header is read past a zone comment of any length after its offset
+			using (PluginMail dated = new PluginMail(Encoding.ASCII.GetBytes("Date: Tue, 5 Mar 2024 14:07:09 +0100 (W. Europe Standard Time)\r\nSubject: x\r\n\r\nbody\r\n")))
+			{
+				Assert.Equal(new DateTime(2024, 3, 5, 13, 7, 9), dated.Date.ToUniversalTime());
+			}
 		}
 
 		[Fact]

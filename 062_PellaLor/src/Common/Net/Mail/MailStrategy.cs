@@ -211,7 +211,7 @@ namespace PellaLor.Common.Net.Mail
 			DateTime returnTime = DateTime.MinValue;
 
 			// preparse date string: remove ( UTC_XXXX), fill :: in GMT offset, and shift GMT offset when it's XXXXXX+- instead of XXXXXX-+.
-			if (dateTime.EndsWith(")", StringComparison.InvariantCulture)) dateTime = dateTime.Substring(0, dateTime.Length - 6);
+			if (dateTime.EndsWith(")", StringComparison.InvariantCulture) && dateTime.LastIndexOf('(') >= 0) dateTime = dateTime.Substring(0, dateTime.LastIndexOf('(')).TrimEnd();
 			// Turns a numeric offset ending in 0 into the colon form that zzz expects. For
 			// example, "+0100" becomes "+01:00".
 			if (dateTime.EndsWith("0", StringComparison.InvariantCulture) && dateTime[dateTime.Length - 3] != ':') dateTime = dateTime.Insert(dateTime.Length - 2, ":");
