@@ -565,7 +565,7 @@ namespace PellaLor.Common.Platform.IIS.W3C
             try
             {
                 System.Security.Principal.NTAccount acc = new System.Security.Principal.NTAccount(accountName);
-                System.Security.AccessControl.FileSystemAccessRule fsAccessRule = new System.Security.AccessControl.FileSystemAccessRule(acc, System.Security.AccessControl.FileSystemRights.ReadAndExecute, System.Security.AccessControl.AccessControlType.Allow);
+                System.Security.AccessControl.FileSystemAccessRule fsAccessRule = new System.Security.AccessControl.FileSystemAccessRule(acc, System.Security.AccessControl.FileSystemRights.ReadAndExecute, System.Security.AccessControl.InheritanceFlags.ContainerInherit | System.Security.AccessControl.InheritanceFlags.ObjectInherit, System.Security.AccessControl.PropagationFlags.None, System.Security.AccessControl.AccessControlType.Allow);
 
                 System.Security.AccessControl.DirectorySecurity dirSecurity = System.IO.Directory.GetAccessControl(directory);
                 try
