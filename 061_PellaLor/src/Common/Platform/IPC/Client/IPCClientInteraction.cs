@@ -268,13 +268,14 @@ namespace PellaLor.Common.Platform.IPC.Client
         }
 
         /// <summary>
-        /// Dispose() passes false, so isDisposed stays false and every later call releases again.
+        /// Only the first call releases the channel; later calls, the finalizer's among them, do
+        /// nothing.
         /// </summary>
         void Dispose(bool disposing)
         {
             if (!isDisposed)
             {
-                isDisposed = disposing;
+                isDisposed = true;
                 ReleaseObject();
             }
         }

@@ -60,8 +60,8 @@ namespace PellaLor.Common.Platform.IPC.Client
         /// </summary>
         ~IPCClientInteraction()
         {
-            // Dispose(false) leaves isDisposed false, so each call still releases the channel
-            // again.
+            // Dispose releases the channel only on its first call, so after an earlier Dispose
+            // the finaliser does nothing.
             this.Dispose();
         }
 
@@ -497,7 +497,7 @@ namespace PellaLor.Common.Platform.IPC.Client
         {
             if (!this.isDisposed)
             {
-                this.isDisposed = disposing;
+                this.isDisposed = true;
                 this.ReleaseObject();
             }
         }
