@@ -58,22 +58,25 @@ namespace PellaLor.Common.Platform.IPC.Client
             {
                 try
                 {
-                    // Reading InteractionObject opens a remote connection, so a healthy path
-                    // connects twice per call.
-                    if (IPCClientInteractionFactory<T, C, W>._refObject == null || IPCClientInteractionFactory<T, C, W>._refObject.InteractionObject == null)
+                    lock (SyncObject)
                     {
-                        if (IPCClientInteractionFactory<T, C, W>._refObject != null)
+                        // Reading InteractionObject opens a remote connection, so a healthy path
+                        // connects twice per call.
+                        if (IPCClientInteractionFactory<T, C, W>._refObject == null || IPCClientInteractionFactory<T, C, W>._refObject.InteractionObject == null)
                         {
-                            IPCClientInteractionFactory<T, C, W>._refObject.ReleaseObject();
-                            IPCClientInteractionFactory<T, C, W>._refObject = null;
-                        }
+                            if (IPCClientInteractionFactory<T, C, W>._refObject != null)
+                            {
+                                IPCClientInteractionFactory<T, C, W>._refObject.Dispose();
+                                IPCClientInteractionFactory<T, C, W>._refObject = null;
+                            }
 
-                        // Any earlier instance is released first, so only one shared client exists
-                        // per T, C, W.
-                        IPCClientInteractionFactory<T, C, W>._refObject = addressAndPortDefined ? new IPCClientInteraction<T, C, W>(getServerAddress, getServerPort, getServerCompressionType) : new IPCClientInteraction<T, C, W>();
-                        IPCClientInteractionFactory<T, C, W>._refObject.HookObject();
+                            // Any earlier instance is released first, so only one shared client
+                            // exists per T, C, W.
+                            IPCClientInteractionFactory<T, C, W>._refObject = addressAndPortDefined ? new IPCClientInteraction<T, C, W>(getServerAddress, getServerPort, getServerCompressionType) : new IPCClientInteraction<T, C, W>();
+                            IPCClientInteractionFactory<T, C, W>._refObject.HookObject();
+                        }
+                        return IPCClientInteractionFactory<T, C, W>._refObject.InteractionObject;
                     }
-                    return IPCClientInteractionFactory<T, C, W>._refObject.InteractionObject;
                 }
                 catch (Exception)
                 {
@@ -81,11 +84,14 @@ namespace PellaLor.Common.Platform.IPC.Client
                     // exception is rethrown.
                     if (attempts == 1)
                     {
-                        if (IPCClientInteractionFactory<T, C, W>._refObject != null)
+                        lock (SyncObject)
                         {
-                            IPCClientInteractionFactory<T, C, W>._refObject.ReleaseObject();
-                            IPCClientInteractionFactory<T, C, W>._refObject.Dispose();
-                            IPCClientInteractionFactory<T, C, W>._refObject = null;
+                            if (IPCClientInteractionFactory<T, C, W>._refObject != null)
+                            {
+                                IPCClientInteractionFactory<T, C, W>._refObject.ReleaseObject();
+                                IPCClientInteractionFactory<T, C, W>._refObject.Dispose();
+                                IPCClientInteractionFactory<T, C, W>._refObject = null;
+                            }
                         }
                         throw;
                     }
@@ -123,12 +129,12 @@ namespace PellaLor.Common.Platform.IPC.Client
         /// </summary>
         public static void ReleaseObject()
         {
-            // Only this method takes the lock; GetCurrent does not.
+            // GetCurrent takes the same lock.
             lock (SyncObject)
             {
                 if (IPCClientInteractionFactory<T, C, W>._refObject != null)
                 {
-                    IPCClientInteractionFactory<T, C, W>._refObject.ReleaseObject();
+                    IPCClientInteractionFactory<T, C, W>._refObject.Dispose();
                     IPCClientInteractionFactory<T, C, W>._refObject = null;
                 }
             }
