@@ -199,14 +199,14 @@ namespace PellaLor.Common.Platform.Process
 						System.Threading.Thread.Sleep( 1000 );
 					}
 
-					// After up to 59 seconds of waiting, repeated kill attempts follow, also
-					// capped at 59.
+					// After up to 59 seconds of waiting, kill attempts follow until one succeeds,
+					// also capped at 59.
 					if( forceExit )
 					{
 						helper = new ProcessHelperNative();
 						watchdog = 60;
 						// Now the process should be finished. Just wait until the process exits and then kill it if necessary
-						while( helper.KillProcess( processID ) && ( 0 != ( --watchdog ) ) )
+						while( !helper.KillProcess( processID ) && ( 0 != ( --watchdog ) ) )
 						{
 							System.Threading.Thread.Sleep( 1000 );
 						}

@@ -70,9 +70,9 @@ namespace PellaLor.Common.Platform.Process
           {
             nativeHelper = new ProcessHelperNative();
             cnt = 60;
-            // KillProcess is repeated while it keeps returning true, at most 59 times one second
+            // KillProcess is repeated while it keeps returning false, at most 59 times one second
             // apart.
-            while (nativeHelper.KillProcess(processID) && ((--cnt) != 0))
+            while (!nativeHelper.KillProcess(processID) && ((--cnt) != 0))
             {
               Thread.Sleep(1000);
             }
