@@ -250,9 +250,10 @@ namespace PellaLor.Common.Threading
                 // Cleared so that a later error log does not name an item that was not run.
                 item = null;
 
-                // A wait with a timeout wakes on the due time or on a pulse; after a pulse the
-                // loop reads the list head again, because an earlier item may have been added.
-                Monitor.Wait(SyncObject, waitTime);
+                // A wait with a timeout wakes on the due time (or after the longest wait allowed) or
+                // on a pulse; after a pulse the loop reads the list head again, because an earlier
+                // item may have been added.
+                Monitor.Wait(SyncObject, waitTime.TotalMilliseconds > int.MaxValue ? TimeSpan.FromMilliseconds(int.MaxValue) : waitTime);
 
                 CheckCalendarChange(waitTime);
               }

@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using PellaLor.Common.Diagnostics;
+using PellaLor.Common.IO;
+using PellaLor.Common.Threading;
+using Xunit;
+
+namespace PellaLor.Tests.Framework
+{
+	/// <summary>
+	/// The task timer that the services schedule their jobs on (a monthly statistics mail, a weekly
+	/// compacting): it waits for the first task of its list, also one due a month from now, and
+	/// writes an error to the program's exception log only when a pass of its worker fails.
+	/// </summary>
+	[Collection("Process state")]
+	public class TaskTimerTests
+	{
+		private sealed class ErrorLines : List<string>, ILogger
+		{
+			public void LogData(string line) { lock (this) { Add(line); } }
+			public void Dispose() { }
+		}
+
+		private sealed class ProgramExceptionLog : ExceptionLog
+		{
+			public ProgramExceptionLog() { SetSettings(new ExceptionLogSettings { Enabled = true, LogType = DiagnosticsLogTypeEnum.adFile, LogLevel = ExceptionLevelEnum.Medium }); }
+			public ErrorLines Lines { get { return (ErrorLines)DataLogger; } }
+			protected override ILogger InitializeDataLogger() { return new ErrorLines(); }
+		}
+
+		[Fact]
+		public void ATaskAMonthAheadIsWaitedForWithoutErrors()
+		{
+			ErrorLines errors;
+			using (ProgramExceptionLog log = new ProgramExceptionLog())
+			{
+				errors = log.Lines;
+				TaskItem task = new TaskItem(DateTime.UtcNow.AddDays(31), delegate { });
+				TaskTimer.Current.AddTaskItem(task);
+				try
+				{
+					Thread.Sleep(500);
+				}
+				finally
+				{
+					TaskTimer.Current.RemoveTaskItem(task);
+					task.Dispose();
+				}
+			}
+			Assert.DoesNotContain(errors, error => error.Contains("TaskTimer ::"));
+		}
+	}
+}
