@@ -18,7 +18,8 @@ namespace PellaLor.Tests.WindowsTools
 				string regedit = Path.Combine(installation.Home, ".mono", "registry", "CurrentUser", "software", "microsoft", "windows", "currentversion", "applets", "regedit");
 				Directory.CreateDirectory(regedit);
 
-				Assert.Equal(0, installation.RunApplication("RegistryLocator"));
+				// no registry editor can be started here: the tool writes the key, then reports the failed start
+				Assert.Equal(1, installation.RunApplication("RegistryLocator"));
 
 				XElement lastKey = System.Linq.Enumerable.Single(XDocument.Load(Path.Combine(regedit, "values.xml")).Root.Elements("value"), v => (string)v.Attribute("name") == "Lastkey");
 				Assert.Matches(@"^Computer\\HKEY_LOCAL_MACHINE\\Software\\.+\\Installation$", lastKey.Value);
@@ -30,7 +31,7 @@ namespace PellaLor.Tests.WindowsTools
 		{
 			using (ToolsInstallation installation = new ToolsInstallation())
 			{
-				Assert.Equal(0, installation.RunApplication("RegistryLocator"));
+				Assert.Equal(1, installation.RunApplication("RegistryLocator"));
 
 				string regedit = Path.Combine(installation.Home, ".mono", "registry", "CurrentUser", "software", "microsoft", "windows", "currentversion", "applets", "regedit");
 				Assert.Contains("Installation", File.ReadAllText(Path.Combine(regedit, "values.xml")));

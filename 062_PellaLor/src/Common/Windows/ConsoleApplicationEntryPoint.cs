@@ -115,8 +115,8 @@ namespace PellaLor.Common.Windows
         if (ShowSplashScreen)
           SplashscreenForm.ShowSplashScreen();
 
-        // An exception is written to the console and Execute then returns 0, so callers cannot
-        // tell that failure apart from success.
+        // An exception is written to the console and Execute then returns a non-zero code to
+        // signal failure.
         int returnCode = ExecuteConsoleApplication(args);
         return returnCode;
       }
@@ -136,7 +136,7 @@ namespace PellaLor.Common.Windows
         Dispose();
       }
 
-      return 0;
+      return 1;
     }
 
     /// <summary>
