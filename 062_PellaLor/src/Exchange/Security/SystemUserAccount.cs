@@ -178,14 +178,14 @@ namespace PellaLor.Exchange.Security
                 {
                     DirectoryInfo workspacePath = new DirectoryInfo(PellaLor.Common.Configuration.WorkPath);
                     System.Security.AccessControl.DirectorySecurity workspaceSecurity = workspacePath.GetAccessControl();
-                    // InheritOnly means the rule applies to child folders and files only, not to
-                    // the folder itself.
+                    // The rule applies to the folder itself and is inherited by its child folders
+                    // and files.
                     workspaceSecurity.AddAccessRule(
                         new System.Security.AccessControl.FileSystemAccessRule(
                             String.Concat(_domain, '\\', _username),
                             System.Security.AccessControl.FileSystemRights.FullControl,
                             System.Security.AccessControl.InheritanceFlags.ContainerInherit | System.Security.AccessControl.InheritanceFlags.ObjectInherit,
-                            System.Security.AccessControl.PropagationFlags.InheritOnly,
+                            System.Security.AccessControl.PropagationFlags.None,
                             System.Security.AccessControl.AccessControlType.Allow));
                     workspacePath.SetAccessControl(workspaceSecurity);
 
@@ -196,7 +196,7 @@ namespace PellaLor.Exchange.Security
                               String.Concat(_domain, '\\', _username),
                               System.Security.AccessControl.FileSystemRights.FullControl,
                               System.Security.AccessControl.InheritanceFlags.ContainerInherit | System.Security.AccessControl.InheritanceFlags.ObjectInherit,
-                              System.Security.AccessControl.PropagationFlags.InheritOnly,
+                              System.Security.AccessControl.PropagationFlags.None,
                               System.Security.AccessControl.AccessControlType.Allow));
                     workspacePath.SetAccessControl(workspaceSecurity);
                 }
