@@ -111,7 +111,7 @@ namespace PellaLor.Exchange.Toolbar.OWA.Processing
             {
                 if (_httpContext != null)
                 {
-                    return _httpContext.Request.Headers;
+                    return _httpContext.Response.Headers;
                 }
                 else if (_isapiContext != null)
                 {
