@@ -299,9 +299,10 @@ namespace PellaLor.MailGateway.Data.SqlServer.FullEdition
 				{
 					using (var transaction = connection.BeginTransaction())
 					{
-						// Unlike the other domain writes, no cluster update key is set here, so
-						// other nodes are not marked for this delete.
+						// As with the other domain writes, the cluster update key is set in the
+						// same transaction, so other nodes are marked for this delete.
 						DataProviderStub.DeleteDomain(domain, connection, transaction);
+						SetClusterAwareUpdateKey(domain, connection, transaction);
 						transaction.Commit();
 					}
 				}
