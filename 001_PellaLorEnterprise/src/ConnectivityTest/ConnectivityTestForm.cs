@@ -758,6 +758,7 @@ namespace PellaLor.Enterprise.ConnectivityTest
 					_pnlTestFeedback.Clear();
 					_pnlResultFeedback.Clear();
 					_pnlTest.Visible = true;
+					_progressBar.Position = 0;
 
 					_wrkTimer = new System.Windows.Forms.Timer();
 					_wrkTimer.Interval = 100;
@@ -789,8 +790,6 @@ namespace PellaLor.Enterprise.ConnectivityTest
 		private void RunTest()
 		{
 			_testResults.Clear();
-
-			this._progressBar.Position = 0;
 
 			_beginDelegate.Invoke();
 
@@ -829,8 +828,14 @@ namespace PellaLor.Enterprise.ConnectivityTest
 			_endDelegate.Invoke(true);
 		}
 
+		private delegate void ProgressRangeDelegate(int fromPos, int toPos, int max);
 		private void PerformProgressStep(int fromPos, int toPos, int max)
 		{
+			if(InvokeRequired)
+			{
+				Invoke(new ProgressRangeDelegate(PerformProgressStep), new object[] {fromPos, toPos, max});
+				return;
+			}
 			// Integer division scales unit positions to percent. With max 6, unit 2 becomes
 			// 2*100/6 = 33.
 			_progressBar.StartProgress(fromPos * 100 / max, toPos * 100 / max);
@@ -838,8 +843,14 @@ namespace PellaLor.Enterprise.ConnectivityTest
 			Application.DoEvents();
 		}
 
+		private delegate void ProgressPosDelegate(int pos, int max);
 		private void PerformProgressStep(int pos, int max)
 		{
+			if(InvokeRequired)
+			{
+				Invoke(new ProgressPosDelegate(PerformProgressStep), new object[] {pos, max});
+				return;
+			}
 			_progressBar.StopProgress();
 			_progressBar.Position = pos * 100 / max;
 			_progressBar.Refresh();

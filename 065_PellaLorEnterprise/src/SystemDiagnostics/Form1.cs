@@ -29,6 +29,8 @@ namespace PellaLor.Enterprise.SystemDiagnostics {
 
         public delegate void BeginWorkDelegate();
         public delegate void FinishedWorkDelegate(bool retval);
+        private delegate void ProgressRangeDelegate(int fromPos,int toPos,int max);
+        private delegate void ProgressPosDelegate(int pos,int max);
 
         private Label lblPanel1Header1;
 
@@ -1014,6 +1016,10 @@ namespace PellaLor.Enterprise.SystemDiagnostics {
         /// percent with integer division, so step 3 of 8 gives 37 %. max must be greater than zero.
         /// </summary>
         private void PerformProgressStep(int fromPos,int toPos,int max) {
+            if(InvokeRequired) {
+                Invoke(new ProgressRangeDelegate(PerformProgressStep),new object[] {fromPos,toPos,max});
+                return;
+            }
             _progressBar.StartProgress(fromPos * 100 / max,toPos * 100 / max);
             _progressBar.Refresh();
             Application.DoEvents();
@@ -1024,6 +1030,10 @@ namespace PellaLor.Enterprise.SystemDiagnostics {
         /// as above.
         /// </summary>
         private void PerformProgressStep(int pos,int max) {
+            if(InvokeRequired) {
+                Invoke(new ProgressPosDelegate(PerformProgressStep),new object[] {pos,max});
+                return;
+            }
             _progressBar.StopProgress();
             _progressBar.Position = pos * 100 / max;
             _progressBar.Refresh();
@@ -1046,7 +1056,8 @@ namespace PellaLor.Enterprise.SystemDiagnostics {
         private void _wrkTimer_Tick(object sender, EventArgs e) {
             // The timer is stopped here, but the drain below still runs in this tick. So messages
             // queued before FinishedWork are shown before the results are evaluated.
-            if(!_isTestRunning) {
+            bool runFinished = !_isTestRunning;
+            if(runFinished) {
                 _wrkTimer.Stop();
                 _wrkTimer.Enabled = false;
                 _wrkTimer.Dispose();
@@ -1115,7 +1126,7 @@ namespace PellaLor.Enterprise.SystemDiagnostics {
                 _unitTestMessages.Clear();
             }
 
-            if(!_isTestRunning) {
+            if(runFinished) {
                 bool hasError = false;
                 _pnlWork.AutoScrollToBottom = false;
                 int count = _pnlWork.Count;
