@@ -321,9 +321,9 @@ namespace PellaLor.Enterprise.SystemDiagnostics
 
 		private void _btnSend_Click(object sender, System.EventArgs e)
 		{
-            // One worker thread per form. The IsAlive check keeps a second click from starting it
-            // again while a send is still in progress.
-            if (this._wrkThread == null)
+            // One worker thread at a time. The IsAlive check keeps a second click from starting
+            // another while a send is still in progress.
+            if (this._wrkThread == null || !this._wrkThread.IsAlive)
             {
                 this._wrkThread = new Thread(new ThreadStart(BuildAndSendEmail));
             } 
@@ -334,6 +334,12 @@ namespace PellaLor.Enterprise.SystemDiagnostics
         }
         private void BuildAndSendEmail()
         {
+            // Controls and dialogs belong to the UI thread, so the work runs there.
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new ThreadStart(BuildAndSendEmail));
+                return;
+            }
             try
             {
                 string error = "";
@@ -565,12 +571,16 @@ namespace PellaLor.Enterprise.SystemDiagnostics
                     this._btnCancel.Enabled = true;
                 }
             }
-            catch {}
+            catch (Exception err)
+            {
+                MessageBox.Show(this, "An unknown error occured during sending of mail"+System.Environment.NewLine+err.Message);
+            }
             finally
             {
-                // The form closes after every run of this method, whether validation failed, the
-                // mail was sent, or sending failed.
-                this.CloseForm();
+                // The form closes once the mail was sent. After a failed validation or send it
+                // stays open so the input can be corrected.
+                if (this.DialogResult == DialogResult.OK)
+                    this.CloseForm();
             }
         }
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -17,8 +18,9 @@ namespace PellaLor.Tests.EnterprisePrograms
 		private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 
 		/// <summary>
-		/// The path of the ZIP the run wrote (null when none came within the time), the run's progress log and the headers of
-		/// the result page's rows ("Result: " and the header).
+		/// The path of the ZIP the run wrote (null when none came within the time), the run's progress log, the headers of
+		/// the result page's rows ("Result: " and the header) and the message the mail form answered the send with, and
+		/// whether the form stayed open ("Mail: ").
 		/// </summary>
 		public string[] RunAndSend(string registryPath, int[] testGroups)
 		{
@@ -57,27 +59,51 @@ namespace PellaLor.Tests.EnterprisePrograms
 
 				Type mailType = program.GetType("PellaLor.Enterprise.SystemDiagnostics.MailForm");
 				string zip = Path.Combine(installation, "logs/SystemDiagnosticsResult.zip");
-				// (the form is not disposed: its Dispose aborts the sending thread, which by then shows its message box, and an
-				// abort in the middle of a window's native call ends Mono; the probe's process ends with the thread instead)
 				Form mail = (Form)Activator.CreateInstance(mailType);
 				((TextBox)mailType.GetField("_txtFrom", Private).GetValue(mail)).Text = "admin@example.test";
 				((TextBox)mailType.GetField("_txtTo", Private).GetValue(mail)).Text = "helpdesk@example.test";
 				((TextBox)mailType.GetField("_txtSubject", Private).GetValue(mail)).Text = "Diagnostics";
 				((TextBox)mailType.GetField("_txtDescription", Private).GetValue(mail)).Text = "The result of a diagnostics run.";
 				mail.Show();
+				// the message box the send ends with (no mail server answers) is answered as a user does, by a thread of the
+				// probe (Mono's message box keeps its text in its field msgbox_text)
+				string answer = null;
+				Thread user = new Thread(() =>
+				{
+					for (DateTime last = DateTime.Now.AddMinutes(1); answer == null && DateTime.Now < last; Thread.Sleep(50))
+					{
+						Form box = null;
+						try
+						{
+							box = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.GetType().Name.Contains("MessageBox"));
+						}
+						catch (InvalidOperationException)
+						{
+							// the forms changed while they were read: read them again
+						}
+						if (box != null)
+						{
+							answer = (string)box.GetType().GetField("msgbox_text", Private).GetValue(box);
+							box.Invoke(new MethodInvoker(box.Close));
+						}
+					}
+				});
+				user.Start();
 				mailType.GetMethod("_btnSend_Click", Private).Invoke(mail, new object[] { null, EventArgs.Empty });
+				Thread sending = (Thread)mailType.GetField("_wrkThread", Private).GetValue(mail);
 				end = DateTime.Now.AddMinutes(1);
-				while (!File.Exists(zip) && DateTime.Now < end)
+				while ((!File.Exists(zip) || sending.IsAlive || user.IsAlive) && DateTime.Now < end)
 				{
 					Application.DoEvents();
 					Thread.Sleep(50);
 				}
+				Application.DoEvents();
 				Type unitTest = program.GetType("PellaLor.Enterprise.SystemDiagnostics.UnitTest");
 				object current = unitTest.GetProperty("Current").GetValue(null, null);
 				System.Collections.Specialized.StringCollection log = (System.Collections.Specialized.StringCollection)unitTest.GetMethod("GetProgressLog").Invoke(current, null);
 				object results = formType.GetField("_pnlResult", Private).GetValue(form);
 				int rows = (int)results.GetType().GetProperty("Count").GetValue(results, null);
-				string[] lines = new string[log.Count + 1 + rows];
+				string[] lines = new string[log.Count + 1 + rows + 1];
 				lines[0] = File.Exists(zip) ? zip : null;
 				log.CopyTo(lines, 1);
 				for (int row = 0; row != rows; row++)
@@ -85,6 +111,8 @@ namespace PellaLor.Tests.EnterprisePrograms
 					object item = results.GetType().GetMethod("GetItem").Invoke(results, new object[] { row });
 					lines[log.Count + 1 + row] = "Result: " + item.GetType().GetProperty("Header").GetValue(item, null);
 				}
+				lines[lines.Length - 1] = "Mail: " + answer + (mail.Visible ? " (the form stays open)" : " (the form closed)");
+				mail.Dispose();
 				return lines;
 			}
 		}

@@ -41,6 +41,8 @@ namespace PellaLor.Tests.EnterprisePrograms
 				Assert.Contains("ProgressLog.txt", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(result[0])));
 				Assert.True(File.Exists(Path.Combine(installation.Root, "Logs/SystemDiagnosticsResult.zip")));
 				Assert.Equal("live", File.ReadAllText(database));
+				// no mail server answers: the form asks for the credentials and stays open for them
+				Assert.Contains("Mail: Mail could not be send. Please enter your username and password (the form stays open)", result);
 			}
 		}
 	}
