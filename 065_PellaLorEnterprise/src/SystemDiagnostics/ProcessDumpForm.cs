@@ -311,8 +311,7 @@ namespace PellaLor.Enterprise.SystemDiagnostics
 
 			SetProcessText(_lblProgress, "Retrieving PellaLor process details....");
 			
-			_progressBar.SleepPeriod = 1000;
-			_progressBar.StartProgress(0, 100);
+			StartProgress(_progressBar, 1000);
 
 			// int.MinValue is the sentinel for "no process found"; a real process id is never
 			// negative.
@@ -349,8 +348,7 @@ namespace PellaLor.Enterprise.SystemDiagnostics
 				_dumpFiles.Clear();
 			}
 			
-			_progressBar.StopProgress();
-			_progressBar.Position = _progressBar.PositionMax;
+			SetProgress(_progressBar, _progressBar.PositionMax);
 
 			// With no dump there is nothing to send, so every input on the result panel is
 			// disabled.
@@ -379,7 +377,7 @@ namespace PellaLor.Enterprise.SystemDiagnostics
 			// replaces the working panel.
 			Thread.Sleep(1000);
 
-			_sendProgressBar.Position = 0;
+			SetProgress(_sendProgressBar, 0);
 			SetVisibility(_pnlWorking, false);
 			SetVisibility(_pnlResult, true);
 		}
@@ -426,6 +424,49 @@ namespace PellaLor.Enterprise.SystemDiagnostics
 			ctrl.Enabled = enabled;
 		}
 
+		private delegate string GetTextDelegate(Control ctrl);
+		private string GetText(Control ctrl) {
+			if(InvokeRequired) {
+				return (string)Invoke(new GetTextDelegate(GetText), new object[]{ ctrl });
+			}
+			return ctrl.Text;
+		}
+
+		private delegate bool GetCheckedDelegate(CheckBox chk);
+		private bool GetChecked(CheckBox chk) {
+			if(InvokeRequired) {
+				return (bool)Invoke(new GetCheckedDelegate(GetChecked), new object[]{ chk });
+			}
+			return chk.Checked;
+		}
+
+		private delegate void StartProgressDelegate(Windows.Controls.XpProgressBar bar, int sleepPeriod);
+		/// <summary>
+		/// Moves the bar on by itself from 0 towards 100, one step each sleepPeriod milliseconds. The
+		/// bar's timer runs on the thread that created the controls, so the change is invoked there.
+		/// </summary>
+		private void StartProgress(Windows.Controls.XpProgressBar bar, int sleepPeriod) {
+			if(InvokeRequired) {
+				Invoke(new StartProgressDelegate(StartProgress), new object[]{ bar, sleepPeriod });
+				return;
+			}
+			bar.SleepPeriod = sleepPeriod;
+			bar.StartProgress(0, 100);
+		}
+
+		private delegate void SetProgressDelegate(Windows.Controls.XpProgressBar bar, int position);
+		/// <summary>
+		/// Stops the bar's moving and sets it to position.
+		/// </summary>
+		private void SetProgress(Windows.Controls.XpProgressBar bar, int position) {
+			if(InvokeRequired) {
+				Invoke(new SetProgressDelegate(SetProgress), new object[]{ bar, position });
+				return;
+			}
+			bar.StopProgress();
+			bar.Position = position;
+		}
+
 		private System.Collections.Specialized.StringCollection
 			_dumpFiles = new System.Collections.Specialized.StringCollection();
 
@@ -466,9 +507,7 @@ namespace PellaLor.Enterprise.SystemDiagnostics
 
 			try {
 				//send text info
-				_sendProgressBar.SleepPeriod = 1500;
-				_sendProgressBar.Position = 0;
-				_sendProgressBar.StartProgress(0, 100);
+				StartProgress(_sendProgressBar, 1500);
 
 				using(StreamWriter writer = new StreamWriter(dataFile, false)) {
 					writer.WriteLine("Identity: " + Configuration.Identity);
@@ -477,10 +516,10 @@ namespace PellaLor.Enterprise.SystemDiagnostics
 					writer.WriteLine("Core version: " + Configuration.CoreVersion);
 					writer.WriteLine("Windows version: " + Tools.OSInfo.GetOSName());
 					writer.WriteLine("Is 64 bit: " + Configuration.Is64Bit);
-					writer.WriteLine("Contact email: " + _txtEmail.Text);
-					writer.WriteLine("Filter problem: " + _chkFilterProblem.Checked);
-					writer.WriteLine("Shutdown problem: " + _chkShutdownProblem.Checked);
-					writer.WriteLine("Problem description: " + _txtProblemDescription.Text);
+					writer.WriteLine("Contact email: " + GetText(_txtEmail));
+					writer.WriteLine("Filter problem: " + GetChecked(_chkFilterProblem));
+					writer.WriteLine("Shutdown problem: " + GetChecked(_chkShutdownProblem));
+					writer.WriteLine("Problem description: " + GetText(_txtProblemDescription));
 					writer.Flush();
 					writer.Close();
 				}
@@ -507,10 +546,7 @@ namespace PellaLor.Enterprise.SystemDiagnostics
 				zip = null;
 
 				//transfer stuff
-				_sendProgressBar.SleepPeriod = 500;
-				_sendProgressBar.StopProgress();
-				_sendProgressBar.Position = 0;
-				_sendProgressBar.StartProgress(0, 100);
+				StartProgress(_sendProgressBar, 500);
 			
 				long totalSize = new FileInfo(miniDumpFile).Length;
 				// 2 MB is 2,097,152 bytes per chunk.
@@ -545,8 +581,7 @@ namespace PellaLor.Enterprise.SystemDiagnostics
 							throw new Exception("Could not send data");
 					}
 				}
-				_sendProgressBar.StopProgress();
-				_sendProgressBar.Position = _sendProgressBar.PositionMax;
+				SetProgress(_sendProgressBar, _sendProgressBar.PositionMax);
 				MessageBox.Show(this, "Data successfully transfered." + Environment.NewLine +
 					Environment.NewLine + "Thank you very much for the information. PellaLor's" +
 					" technicians have received the data and will analyse it as soon as possible." +
@@ -556,8 +591,7 @@ namespace PellaLor.Enterprise.SystemDiagnostics
 					MessageBoxIcon.Information
 					);
 			} catch(Exception) {
-				_sendProgressBar.StopProgress();
-				_sendProgressBar.Position = _sendProgressBar.PositionMax;
+				SetProgress(_sendProgressBar, _sendProgressBar.PositionMax);
 				// Tells License.Current to abandon the transfer started under this identifier.
 				License.Current.CancelMiniDumpTransfer(identifier);
 				MessageBox.Show(this, "Data failed to be transfered - please run test again", 
@@ -572,11 +606,11 @@ namespace PellaLor.Enterprise.SystemDiagnostics
 				foreach(string str in _dumpFiles) {
 					FileUtilities.DeleteFile(str);
 				}
-				_sendProgressBar.StopProgress();
+				SetProgress(_sendProgressBar, _sendProgressBar.Position);
 			}
 
 			// Closing the form runs ProcessDumpForm_Closing, which ends the application.
-			Close();
+			Invoke(new MethodInvoker(Close));
 		}
 
 		/// <summary>
