@@ -16,13 +16,13 @@ namespace PellaLor.Enterprise.Windows.Controls
 		public Image Image
 		{
 			get { return _image; }
-			set { _image = value; }
+			set { _image = value; Invalidate(); }
 		}
 
 		public HorizontalAlignmentEnum HorizontalAlignment
 		{
 			get { return _horizontalAlignment; }
-			set { _horizontalAlignment = value; }
+			set { _horizontalAlignment = value; Invalidate(); }
 		}
 
 		/// <summary>
@@ -31,7 +31,7 @@ namespace PellaLor.Enterprise.Windows.Controls
 		public VerticalAlignmentEnum VerticalAlignment
 		{
 			get { return _verticalAlignment; }
-			set { _verticalAlignment = value; }
+			set { _verticalAlignment = value; Invalidate(); }
 		}
         
         public PictureBox()
