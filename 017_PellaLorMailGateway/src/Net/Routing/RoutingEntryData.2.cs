@@ -1,3 +1,0 @@
-namespace PellaLor.MailGateway.Net.Routing
-{
-}
