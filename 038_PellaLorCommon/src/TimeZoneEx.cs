@@ -258,9 +258,9 @@ namespace PellaLor.Common
             JsonReaderExtensions.Deserialize(reader, new JsonAttributeDeserializer[]
             {
                 JsonReaderExtensions.CreateAttributeDeserializer(reader, "TimeZoneType", new Action<int>(v => _timeZoneType = (TimeZoneTypeEnum)v), 83, true),
-                JsonReaderExtensions.CreateAttributeDeserializer(reader, "ID", new Action<string>(v => _id = v), (string)null, true),
-                JsonReaderExtensions.CreateAttributeDeserializer(reader, "DisplayName", new Action<string>(v => _displayName = v), (string)null, true),
-                JsonReaderExtensions.CreateAttributeDeserializer(reader, "TZI", new Action<string>(v => _tzi.SetBytes(Convert.FromBase64String(v))), (string)null, true)
+                JsonReaderExtensions.CreateAttributeDeserializer(reader, "ID", new Action<string>(v => _id = v), null, true),
+                JsonReaderExtensions.CreateAttributeDeserializer(reader, "DisplayName", new Action<string>(v => _displayName = v), null, true),
+                JsonReaderExtensions.CreateAttributeDeserializer(reader, "TZI", new Action<string>(v => _tzi.SetBytes(Convert.FromBase64String(v))), null, true)
             });
         }
 

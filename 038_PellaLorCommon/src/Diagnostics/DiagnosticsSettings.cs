@@ -99,9 +99,9 @@ namespace PellaLor.Common.Diagnostics
             // ExceptionLogSettings and stored in the exception field.
             reader.Deserialize(
                 GetJsonAttributeDeserializers(reader),
-                reader.CreateAttributeDeserializer<ActivityLogSettings>(@"Activity", (v) => { _activityLogSettings = (ISettings)v; }, null, true),
-                reader.CreateAttributeDeserializer<ExceptionLogSettings>(@"Error", (v) => { _exceptionLogSettings = (ISettings)v; }, null, true),
-                reader.CreateAttributeDeserializer<CoreLogSettings>(@"Core", (v) => { _coreLogSettings = (ISettings)v; }, null, true)
+                reader.CreateAttributeDeserializer<ActivityLogSettings>(@"Activity", (v) => { _activityLogSettings = v; }, null, true),
+                reader.CreateAttributeDeserializer<ExceptionLogSettings>(@"Error", (v) => { _exceptionLogSettings = v; }, null, true),
+                reader.CreateAttributeDeserializer<CoreLogSettings>(@"Core", (v) => { _coreLogSettings = v; }, null, true)
                 );
         }
 

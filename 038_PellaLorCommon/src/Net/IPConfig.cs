@@ -41,7 +41,7 @@ namespace PellaLor.Common.Net
                 _domainName = fixedInfo.DomainName;
                 // The first DNS server entry is embedded in FIXED_INFO, and further entries are
                 // chained through Next pointers into the same buffer.
-                IP_ADDR_STRING tmpAddresses = (IP_ADDR_STRING)fixedInfo.DnsServerList;
+                IP_ADDR_STRING tmpAddresses = fixedInfo.DnsServerList;
                 // With no DNS servers the embedded address string is empty, so GetIP returns null
                 // and nothing is added.
                 IPAddress tmpIP = GetIP(tmpAddresses.IpAddress.Address);

@@ -273,7 +273,7 @@ namespace PellaLor.Common.Threading
                     // are used as passed, so the two delegates compare equal.
                     // Removing the last handler leaves null in the map and the tag stays
                     // published.
-                    Delegate remove = eventHandler.Target == null ? (Delegate)eventHandler : Delegate.CreateDelegate(eventHandler.GetType(), eventHandler.Target, eventHandler.Method.Name);
+                    Delegate remove = eventHandler.Target == null ? eventHandler : Delegate.CreateDelegate(eventHandler.GetType(), eventHandler.Target, eventHandler.Method.Name);
                     eventTagToDelegateMap[tag] = Delegate.Remove(del, remove);
                 }
             }

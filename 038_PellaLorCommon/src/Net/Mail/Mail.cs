@@ -269,7 +269,7 @@ namespace PellaLor.Common.Net.Mail
                         StringBuilder recipients = new StringBuilder(80);
                         for (int i = 0, n = value.Count; i != n; i++)
                         {
-                            MailStrategy.MailboxData mailbox = (MailStrategy.MailboxData)value[i];
+                            MailStrategy.MailboxData mailbox = value[i];
                             if (mailbox != MailStrategy.MailboxData.Empty)
                             {
                                 if (recipients.Length != 0)
@@ -316,7 +316,7 @@ namespace PellaLor.Common.Net.Mail
                         StringBuilder recipients = new StringBuilder(80);
                         for (int i = 0, n = value.Count; i != n; i++)
                         {
-                            MailStrategy.MailboxData mailbox = (MailStrategy.MailboxData)value[i];
+                            MailStrategy.MailboxData mailbox = value[i];
                             if (mailbox != MailStrategy.MailboxData.Empty)
                             {
                                 if (recipients.Length != 0)
@@ -347,7 +347,7 @@ namespace PellaLor.Common.Net.Mail
         private static string GenerateUnknownMessageID()
         {
             _unknownMessageIDCounter++;
-            return "<UNKNOWN_MESSAGEID_" + _unknownMessageIDCounter.ToString((IFormatProvider)CultureInfo.InvariantCulture) + ">";
+            return "<UNKNOWN_MESSAGEID_" + _unknownMessageIDCounter.ToString(CultureInfo.InvariantCulture) + ">";
         }
 
         /// <summary>
@@ -996,7 +996,7 @@ namespace PellaLor.Common.Net.Mail
             {
                 for (int i = 0, n = _attachmentList.Count; i != n; i++)
                 {
-                    IMailAttachment attachment = (IMailAttachment)_attachmentList[i];
+                    IMailAttachment attachment = _attachmentList[i];
                     if (attachment != null)
                     {
                         attachment.Dispose();
@@ -1161,7 +1161,7 @@ namespace PellaLor.Common.Net.Mail
                     WriteToStream(stream);
                 }
 
-                ((BinaryWriter)writer).Write(ascii.Length);
+                writer.Write(ascii.Length);
                 // The length prefix written just above must match the ReadInt32 in
                 // DeserializeObjectData, which reads exactly that many bytes back.
                 writer.WriteBytesDirect(ascii.InternalBuffer, 0, ascii.Length);

@@ -51,10 +51,10 @@ namespace PellaLor.Common.Net.Mail
         public TMAIL CreateMail<TMAIL>(string template) where TMAIL : PluginMail
         {
             // The pooled copy lives only for this call and is disposed once the buffer-based
-            // overload returns. The cast selects that overload explicitly.
+            // overload returns.
             using (ASCIIStringBuffer pooledTemplate = new ASCIIStringBuffer(template))
             {
-                return this.CreateMail<TMAIL>((IASCIIStringBuffer)pooledTemplate);
+                return this.CreateMail<TMAIL>(pooledTemplate);
             }
         }
 

@@ -20,7 +20,7 @@ namespace PellaLor.Common.UserDirectory.LDAP
         public const long ADS_GROUP_TYPE_DOMAIN_LOCAL_GROUP = 0x00000004;
         public const long ADS_GROUP_TYPE_LOCAL_GROUP = 0x00000004;
         public const long ADS_GROUP_TYPE_UNIVERSAL_GROUP = 0x00000008; // Universal groups only
-        public const long ADS_GROUP_TYPE_SECURITY_ENABLED = ((long)0x80000000); // Mask
+        public const long ADS_GROUP_TYPE_SECURITY_ENABLED = 0x80000000; // Mask
 
         private const string LDAPQUERY_SEARCH_USER = "(&(objectCategory=person)(objectClass=user)(|(userPrincipalName={0}@{1})(sAMaccountName={0})))"; // args(logonname, domain)
         private const string LDAPQUERY_SEARCH_GROUP = "(&(objectCategory=group)(name={0}))"; // args(groupname)
