@@ -424,8 +424,7 @@ namespace PellaLor.Common.Reflection
                     del);
                 // This overwrites p2 with the work's out value. On a timeout or a failure of the
                 // work, WaitForCompletion throws before assigning it.
-                var retval = stateObject.WaitForCompletion(waitTimeMilliseconds, out p2);
-                return retval;
+                return stateObject.WaitForCompletion(waitTimeMilliseconds, out p2);
             }
         }
 
@@ -449,11 +448,10 @@ namespace PellaLor.Common.Reflection
                     del);
                 // p1 and p2 are replaced by the values the work produced, and only after a
                 // successful wait.
-                TRETVAL retval = stateObject.WaitForCompletion(
+                return stateObject.WaitForCompletion(
                     waitTimeMilliseconds,
                     out p1,
                     out p2);
-                return retval;
             }
         }
 
@@ -503,11 +501,10 @@ namespace PellaLor.Common.Reflection
                     stateObject.EndInvoke_3Param<PARAM1, PARAM2, PARAM3>,
                     del);
                 // The order of p2 and p3 here must match the state object's type arguments.
-                TRETVAL retval = stateObject.WaitForCompletion(
+                return stateObject.WaitForCompletion(
                     waitTimeMilliseconds,
                     out p2,
                     out p3);
-                return retval;
             }
         }
 
