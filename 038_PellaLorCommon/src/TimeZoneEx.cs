@@ -257,7 +257,7 @@ namespace PellaLor.Common
         {
             JsonReaderExtensions.Deserialize(reader, new JsonAttributeDeserializer[]
             {
-                JsonReaderExtensions.CreateAttributeDeserializer(reader, "TimeZoneType", new Action<int>(v => _timeZoneType = (TimeZoneTypeEnum)v), 83, true),
+                JsonReaderExtensions.CreateAttributeDeserializer(reader, "TimeZoneType", new Action<int>(v => _timeZoneType = (TimeZoneTypeEnum)v), (int)TimeZoneTypeEnum.UTC, true),
                 JsonReaderExtensions.CreateAttributeDeserializer(reader, "ID", new Action<string>(v => _id = v), null, true),
                 JsonReaderExtensions.CreateAttributeDeserializer(reader, "DisplayName", new Action<string>(v => _displayName = v), null, true),
                 JsonReaderExtensions.CreateAttributeDeserializer(reader, "TZI", new Action<string>(v => _tzi.SetBytes(Convert.FromBase64String(v))), null, true)
