@@ -1,6 +1,6 @@
-// Stands in for the BigInteger of Mono.Security (Mono.Math), of which this folder holds a part:
-// only the members the product calls (a non-negative number from big-endian bytes, and its
-// comparison), handing the arithmetic on to System.Numerics.BigInteger.
+// The BigInteger of Mono.Security (Mono.Math), of which this folder holds a part, with the
+// members the product calls (a non-negative number from big-endian bytes, and its comparison);
+// the arithmetic is that of System.Numerics.BigInteger.
 using System;
 
 namespace PellaLor.Common.Security.Mono.Math
