@@ -170,10 +170,10 @@ namespace PellaLor.Common.Net.Http
 		#region Eventhandlers
 		private void _socket_OnDataWrite()
 		{
-            string str;
+            string connection;
 			if((_currentRequest.HttpVersion == HttpVersionEnum.Version_10)
-				|| (!_currentRequest.Headers.TryGetValue("Connection", out str))
-				|| str != "Keep-Alive")
+				|| (!_currentRequest.Headers.TryGetValue("Connection", out connection))
+				|| connection != "Keep-Alive")
 			{
 				_socket.Close();
 			}
@@ -360,12 +360,12 @@ namespace PellaLor.Common.Net.Http
 				ASCIIStringBuffer error		= null;
 				try
 				{
-					string myS						= ERROR_PAGE
+					string errorPage						= ERROR_PAGE
 						.Replace("{ERRORCODE}", ex.StatusCode.ToString(CultureInfo.InvariantCulture))
 						.Replace("{ERROR MESSAGE}", System.Security.SecurityElement.Escape(ex.Message));
 					try
 					{
-						error						= HttpServer.OutputErrorMessage(ex, rVersion, myS);
+						error						= HttpServer.OutputErrorMessage(ex, rVersion, errorPage);
 						_socket.Write(error.InternalBuffer, 0, error.Length);
 					} finally
 					{
@@ -423,13 +423,13 @@ namespace PellaLor.Common.Net.Http
 		{
 			if(_currentRequest != null)
 			{
-string myMRSD				= System.IO.Path.GetFullPath(
+string rootDirectory				= System.IO.Path.GetFullPath(
 	_server.PhysicalDirectory.Length == 0 ? "." : _server.PhysicalDirectory).TrimEnd('\\', '/');
-string myCRPDC				= System.IO.Path.GetFullPath(
+string requestedPath				= System.IO.Path.GetFullPath(
 	System.IO.Path.Combine(_server.PhysicalDirectory,
 	_currentRequest.Page.Remove(0, 1).Replace('/', System.IO.Path.DirectorySeparatorChar))).TrimEnd('\\', '/');
-				if(!String.Equals(myCRPDC, myMRSD, StringComparison.OrdinalIgnoreCase)
-					&& !myCRPDC.StartsWith(myMRSD + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+				if(!String.Equals(requestedPath, rootDirectory, StringComparison.OrdinalIgnoreCase)
+					&& !requestedPath.StartsWith(rootDirectory + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
 				{
 					throw new HttpException(HttpErrorCodeEnum.Not_Found);
 				}
@@ -678,29 +678,29 @@ string myCRPDC				= System.IO.Path.GetFullPath(
 			/// <param name="inputSocket">Socket connected to a client</param>
 			public RequestData(Socket inputSocket)
 			{
-				StringBuilder myS		= new StringBuilder(32);
+				StringBuilder address		= new StringBuilder(32);
 				foreach(byte seg in ((IPEndPoint)inputSocket.RemoteEndPoint).Address.GetAddressBytes())
 				{
-					if(myS.Length > 0)
+					if(address.Length > 0)
 					{
-						myS.Append('.');
+						address.Append('.');
 					}
-					myS.Append(Convert.ToString(seg));
+					address.Append(Convert.ToString(seg));
 				}
-				_remoteAddress			= myS.ToString();
+				_remoteAddress			= address.ToString();
 				_remotePort				= ((IPEndPoint)inputSocket.RemoteEndPoint).Port;
 
-				myS.Length				= 0;
-				myS						= new StringBuilder(32);
+				address.Length				= 0;
+				address						= new StringBuilder(32);
 				foreach(byte seg in ((IPEndPoint)inputSocket.LocalEndPoint).Address.GetAddressBytes())
 				{
-					if(myS.Length > 0)
+					if(address.Length > 0)
 					{
-						myS.Append('.');
+						address.Append('.');
 					}
-					myS.Append(Convert.ToString(seg));
+					address.Append(Convert.ToString(seg));
 				}
-				_localAddress			= myS.ToString();
+				_localAddress			= address.ToString();
 				_localPort				= ((IPEndPoint)inputSocket.LocalEndPoint).Port;
 			}
 
