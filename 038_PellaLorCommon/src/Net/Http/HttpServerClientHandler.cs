@@ -223,22 +223,22 @@ namespace PellaLor.Common.Net.Http
 
 		private void _socket_OnError(Exception ex)
 		{
-			HttpException myH
+			HttpException httpException
 				= ex as HttpException ?? new HttpException(HttpErrorCodeEnum.Internal_Server_Error, ex);
 			if (_socket != null && _socket.ConnectionValid)
 			{
-				OutputErrorMessage(myH);
+				OutputErrorMessage(httpException);
 			}
 			if (ActivityLog.Enabled)
 			{
 				ActivityLog.LogActivityEvent(HttpActivityTypeEnum.adHttpCode,
-					ActivityStatusEnum.Error, myH.StatusCode.ToString(CultureInfo.InvariantCulture)
-					+ " :: " + myH.Message + (_currentRequest != null ? " :: " + _currentRequest.RemoteAddress : String.Empty));
+					ActivityStatusEnum.Error, httpException.StatusCode.ToString(CultureInfo.InvariantCulture)
+					+ " :: " + httpException.Message + (_currentRequest != null ? " :: " + _currentRequest.RemoteAddress : String.Empty));
 			}
 
 			if (ExceptionLog.Enabled)
 			{
-				ExceptionLog.Publish(myH, ExceptionLevelEnum.Medium);
+				ExceptionLog.Publish(httpException, ExceptionLevelEnum.Medium);
 			}
 		}
 		#endregion
@@ -485,9 +485,9 @@ string requestedPath				= System.IO.Path.GetFullPath(
 		{
 			string line;
 			bool foundVerb				= false;
-			using(ASCIIStringStream str	= _receiveBuffer.GetStream() as ASCIIStringStream)
+			using(ASCIIStringStream stream	= _receiveBuffer.GetStream() as ASCIIStringStream)
 			{
-				line					= str.ReadLine();
+				line					= stream.ReadLine();
 
 				//=============================================================
 					#region Determine HttpVerb
@@ -542,11 +542,11 @@ string requestedPath				= System.IO.Path.GetFullPath(
 				#endregion Determine Request URI
 
 				#region Headers
-				while((line = str.ReadLine()) != null)
+				while((line = stream.ReadLine()) != null)
 				{
 					if(line[0] == '\r' && line[1] == '\n')
 					{
-						_receiveBuffer.Remove(0, Convert.ToInt32(str.Position));
+						_receiveBuffer.Remove(0, Convert.ToInt32(stream.Position));
 						_headerReceived		= true;
 						break;
 					}
@@ -620,22 +620,22 @@ string requestedPath				= System.IO.Path.GetFullPath(
 
 		private void OnError(Exception ex)
 		{
-			HttpException myH
+			HttpException httpException
 				= ex as HttpException ?? new HttpException(HttpErrorCodeEnum.Internal_Server_Error, ex);
 			if (_socket != null && _socket.ConnectionValid)
 			{
-				OutputErrorMessage(myH);
+				OutputErrorMessage(httpException);
 			}
 			if (ActivityLog.Enabled)
 			{
 				ActivityLog.LogActivityEvent(HttpActivityTypeEnum.adHttpCode,
-					ActivityStatusEnum.Error, myH.StatusCode.ToString(CultureInfo.InvariantCulture)
-					+ " :: " + myH.Message + (_currentRequest != null ? " :: " + _currentRequest.RemoteAddress : String.Empty));
+					ActivityStatusEnum.Error, httpException.StatusCode.ToString(CultureInfo.InvariantCulture)
+					+ " :: " + httpException.Message + (_currentRequest != null ? " :: " + _currentRequest.RemoteAddress : String.Empty));
 			}
 
 			if (ExceptionLog.Enabled)
 			{
-				ExceptionLog.Publish(myH, ExceptionLevelEnum.Medium);
+				ExceptionLog.Publish(httpException, ExceptionLevelEnum.Medium);
 			}
 		}
 		#endregion Error handling
