@@ -478,8 +478,8 @@ namespace PellaLor.Common.UserDirectory.LDAP
 
         public static List<string> GetDomainList()
         {
-            List<string> ret = new List<string>();
-            List<string> retUpper = new List<string>();
+            List<string> lowerCaseDomains = new List<string>();
+            List<string> domains = new List<string>();
 
             //Support local domains
             DirectoryEntry localRoot = null;
@@ -488,8 +488,8 @@ namespace PellaLor.Common.UserDirectory.LDAP
                 localRoot = new DirectoryEntry("WinNT:");
                 foreach (DirectoryEntry localChild in localRoot.Children)
                 {
-                    retUpper.Add(localChild.Name);
-                    ret.Add(localChild.Name.ToLowerInvariant());
+                    domains.Add(localChild.Name);
+                    lowerCaseDomains.Add(localChild.Name.ToLowerInvariant());
                     localChild.Dispose();
                 }
             }
@@ -521,10 +521,10 @@ namespace PellaLor.Common.UserDirectory.LDAP
                 {
                     foreach (string domain in ResultPropertyHelper.GetStringArray(current.Properties, "name"))
                     {
-                        if (!ret.Contains(domain.ToLowerInvariant()))
+                        if (!lowerCaseDomains.Contains(domain.ToLowerInvariant()))
                         {
-                            retUpper.Add(domain);
-                            ret.Add(domain.ToLowerInvariant());
+                            domains.Add(domain);
+                            lowerCaseDomains.Add(domain.ToLowerInvariant());
                         }
                     }
                 }
@@ -564,18 +564,18 @@ namespace PellaLor.Common.UserDirectory.LDAP
                 // Get root domains first
                 for (int i = 0, l = System.Convert.ToInt32(trusts.Count); i != l; i++)
                 {
-                    string Domain = trusts.DnsDomainName(i);
-                    if (!ret.Contains(Domain.ToLowerInvariant()))
+                    string trustedDomain = trusts.DnsDomainName(i);
+                    if (!lowerCaseDomains.Contains(trustedDomain.ToLowerInvariant()))
                     {
-                        retUpper.Add(Domain);
-                        ret.Add(Domain.ToLowerInvariant());
+                        domains.Add(trustedDomain);
+                        lowerCaseDomains.Add(trustedDomain.ToLowerInvariant());
                     }
 
-                    Domain = trusts.NetbiosDomainName(i);
-                    if (!ret.Contains(Domain.ToLowerInvariant()))
+                    trustedDomain = trusts.NetbiosDomainName(i);
+                    if (!lowerCaseDomains.Contains(trustedDomain.ToLowerInvariant()))
                     {
-                        retUpper.Add(Domain);
-                        ret.Add(Domain.ToLowerInvariant());
+                        domains.Add(trustedDomain);
+                        lowerCaseDomains.Add(trustedDomain.ToLowerInvariant());
                     }
                 }
             }
@@ -591,7 +591,7 @@ namespace PellaLor.Common.UserDirectory.LDAP
                     trusts = null;
                 }
             }
-            return retUpper;
+            return domains;
         }
         #endregion
 
