@@ -20,21 +20,21 @@ namespace PellaLor.Common.Plugin.v1.Client.Web.Controls
         {
             get
             {
-                int IDX = 0;
+                int index = 0;
                 switch (MailDirection)
                 {
                     case MailDirectionEnum.Inbound:
-                        IDX = 0;
+                        index = 0;
                         break;
                     case MailDirectionEnum.Outbound:
-                        IDX = 1;
+                        index = 1;
                         break;
                     case MailDirectionEnum.InternalMail:
-                        IDX = 2;
+                        index = 2;
                         break;
                 }
 
-                return ModuleFullName + " (" + CommonPhrases.GetMultipleEntryText(LanguageID, 201)[IDX] + ")";
+                return ModuleFullName + " (" + CommonPhrases.GetMultipleEntryText(LanguageID, 201)[index] + ")";
             }
         }
 
