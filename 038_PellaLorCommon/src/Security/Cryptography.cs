@@ -449,7 +449,7 @@ namespace PellaLor.Common.Security
                 RijndaelManaged rijndael = null;
                 Rfc2898DeriveBytes keyGenerator = null;
                 ICryptoTransform encryptor = null;
-                System.IO.MemoryStream memoryStram = null;
+                System.IO.MemoryStream memoryStream = null;
                 CryptoStream cryptoStream = null;
 
                 try
@@ -463,17 +463,17 @@ namespace PellaLor.Common.Security
                     encryptor = rijndael.CreateEncryptor(keyGenerator.GetBytes(32), keyGenerator.GetBytes(16));
 
                     // Create the streams used for encryption.
-                    memoryStram = new System.IO.MemoryStream();
-                    cryptoStream = new CryptoStream(memoryStram, encryptor, CryptoStreamMode.Write);
+                    memoryStream = new System.IO.MemoryStream();
+                    cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write);
 
                     // Write all data to the stream.
                     cryptoStream.Write(data, 0, data.Length);
                     cryptoStream.FlushFinalBlock();
 
-                    encryptedData = memoryStram.ToArray();
+                    encryptedData = memoryStream.ToArray();
 
                     cryptoStream.Close();
-                    memoryStram.Close();
+                    memoryStream.Close();
                 }
                 finally
                 {
@@ -483,10 +483,10 @@ namespace PellaLor.Common.Security
                         cryptoStream = null;
                     }
 
-                    if (memoryStram != null)
+                    if (memoryStream != null)
                     {
-                        memoryStram.Dispose();
-                        memoryStram = null;
+                        memoryStream.Dispose();
+                        memoryStream = null;
                     }
 
                     if (encryptor != null)
@@ -580,7 +580,7 @@ namespace PellaLor.Common.Security
                 RijndaelManaged rijndael = null;
                 Rfc2898DeriveBytes keyGenerator = null;
                 ICryptoTransform decryptor = null;
-                System.IO.MemoryStream memoryStram = null;
+                System.IO.MemoryStream memoryStream = null;
                 CryptoStream cryptoStream = null;
 
                 try
@@ -594,15 +594,15 @@ namespace PellaLor.Common.Security
                     decryptor = rijndael.CreateDecryptor(keyGenerator.GetBytes(32), keyGenerator.GetBytes(16));
 
                     // Create the streams used for encryption.
-                    memoryStram = new System.IO.MemoryStream(data);
-                    cryptoStream = new CryptoStream(memoryStram, decryptor, CryptoStreamMode.Read);
+                    memoryStream = new System.IO.MemoryStream(data);
+                    cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read);
 
                     // Read all data from the stream.
                     decryptedData = new Byte[data.Length];
                     int numOfReadBytes = cryptoStream.Read(decryptedData, 0, decryptedData.Length); // Returns number of bytes readed
 
                     cryptoStream.Close();
-                    memoryStram.Close();
+                    memoryStream.Close();
 
                     if (numOfReadBytes != decryptedData.Length)
                     {
@@ -620,10 +620,10 @@ namespace PellaLor.Common.Security
                         cryptoStream = null;
                     }
 
-                    if (memoryStram != null)
+                    if (memoryStream != null)
                     {
-                        memoryStram.Dispose();
-                        memoryStram = null;
+                        memoryStream.Dispose();
+                        memoryStream = null;
                     }
 
                     if (decryptor != null)
