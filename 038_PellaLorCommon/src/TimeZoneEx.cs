@@ -444,14 +444,14 @@ namespace PellaLor.Common
         {
             if (AvailableTimeZones == null)
             {
-                Microsoft.Win32.RegistryKey m = null;
+                Microsoft.Win32.RegistryKey timeZonesKey = null;
                 try
                 {
-                    m = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Time Zones", false);
-                    if (m != null)
+                    timeZonesKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Time Zones", false);
+                    if (timeZonesKey != null)
                     {
-                        string[] keyNames = m.GetSubKeyNames();
-                        List<TimeZoneEx> l = new List<TimeZoneEx>(keyNames.Length); TimeZoneTypeEnum timeZoneType; TimeZoneEx zoneEx;
+                        string[] keyNames = timeZonesKey.GetSubKeyNames();
+                        List<TimeZoneEx> zones = new List<TimeZoneEx>(keyNames.Length); TimeZoneTypeEnum timeZoneType; TimeZoneEx zoneEx;
                         foreach (string keyName in keyNames)
                         {
                             // Whether the enumeration map contains included all of the built-in time zones.
@@ -463,19 +463,19 @@ namespace PellaLor.Common
                                     zoneEx._id = keyName;
                                      zoneEx._timeZoneType = timeZoneType;
                                     zoneEx.SetValues();
-                                    l.Add(zoneEx);
+                                    zones.Add(zoneEx);
                                 }
                                 catch (Exception) { }
                             }
                         }
-                        Sort(l);
-                        AvailableTimeZones = new TimeZoneEx.TimeZoneExList(l);
+                        Sort(zones);
+                        AvailableTimeZones = new TimeZoneEx.TimeZoneExList(zones);
                     }
                     else
                     {
                         // Without the time zone database of the Windows registry (under Mono on Linux), the zones are
                         // those of the system's own time zone database that it knows under the same names.
-                        List<TimeZoneEx> l = new List<TimeZoneEx>();
+                        List<TimeZoneEx> zones = new List<TimeZoneEx>();
                         foreach (KeyValuePair<string, TimeZoneTypeEnum> entry in TimeZoneMap)
                         {
                             if (FindSystemTimeZone(entry.Key) != null)
@@ -484,23 +484,23 @@ namespace PellaLor.Common
                                 zoneEx._id = entry.Key;
                                 zoneEx._timeZoneType = entry.Value;
                                 zoneEx.SetValues();
-                                l.Add(zoneEx);
+                                zones.Add(zoneEx);
                             }
                         }
-                        if (l.Count == 0)
+                        if (zones.Count == 0)
                         {
                             throw new KeyNotFoundException("Cannot find the windows registry key (Time Zone).");
                         }
-                        Sort(l);
-                        AvailableTimeZones = new TimeZoneEx.TimeZoneExList(l);
+                        Sort(zones);
+                        AvailableTimeZones = new TimeZoneEx.TimeZoneExList(zones);
                     }
                 }
                 finally
                 {
-                    if (m != null)
+                    if (timeZonesKey != null)
                     {
-                        m.Close();
-                        m = null;
+                        timeZonesKey.Close();
+                        timeZonesKey = null;
                     }
                 }
             }
@@ -523,23 +523,23 @@ namespace PellaLor.Common
         public DaylightTime GetDaylightChanges(int year)
         {
             Win32Kernel.TimeZoneInformation tzi = new Win32Kernel.TimeZoneInformation();
-            Microsoft.Win32.RegistryKey m = null, zK = null, yK = null;
+            Microsoft.Win32.RegistryKey timeZonesKey = null, zoneKey = null, dynamicDstKey = null;
             try
             {
-                m = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Time Zones", false);
-                if (m != null)
+                timeZonesKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Time Zones", false);
+                if (timeZonesKey != null)
                 {
-                    zK = m.OpenSubKey(_id, false);
-                    if (zK != null)
+                    zoneKey = timeZonesKey.OpenSubKey(_id, false);
+                    if (zoneKey != null)
                     {
-                        yK = zK.OpenSubKey("Dynamic DST", false);
-                        if (yK != null)
+                        dynamicDstKey = zoneKey.OpenSubKey("Dynamic DST", false);
+                        if (dynamicDstKey != null)
                         {
                             // Invariant formatting keeps the value name in plain digits, for
                             // example 2024.
-                            if (Array.IndexOf(yK.GetValueNames(), year.ToString("d", CultureInfo.InvariantCulture)) != -1)
+                            if (Array.IndexOf(dynamicDstKey.GetValueNames(), year.ToString("d", CultureInfo.InvariantCulture)) != -1)
                             {
-                                tzi.SetBytes((byte[])yK.GetValue(year.ToString("d", CultureInfo.InvariantCulture)));
+                                tzi.SetBytes((byte[])dynamicDstKey.GetValue(year.ToString("d", CultureInfo.InvariantCulture)));
                             }
                             else
                             {
@@ -567,20 +567,20 @@ namespace PellaLor.Common
             }
             finally
             {
-                if (yK != null)
+                if (dynamicDstKey != null)
                 {
-                    yK.Close();
-                    yK = null;
+                    dynamicDstKey.Close();
+                    dynamicDstKey = null;
                 }
-                if (zK != null)
+                if (zoneKey != null)
                 {
-                    zK.Close();
-                    zK = null;
+                    zoneKey.Close();
+                    zoneKey = null;
                 }
-                if (m != null)
+                if (timeZonesKey != null)
                 {
-                    m.Close();
-                    m = null;
+                    timeZonesKey.Close();
+                    timeZonesKey = null;
                 }
             }
 
@@ -739,20 +739,20 @@ namespace PellaLor.Common
         /// </summary>
         private void SetValues()
         {
-            Microsoft.Win32.RegistryKey m = null, zK = null;
+            Microsoft.Win32.RegistryKey timeZonesKey = null, zoneKey = null;
             try
             {
-                m = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Time Zones", false);
-                if (m != null)
+                timeZonesKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Time Zones", false);
+                if (timeZonesKey != null)
                 {
-                    zK = m.OpenSubKey(_id, false);
-                    if (zK != null)
+                    zoneKey = timeZonesKey.OpenSubKey(_id, false);
+                    if (zoneKey != null)
                     {
-                        _displayName = Convert.ToString(zK.GetValue("Display"));
+                        _displayName = Convert.ToString(zoneKey.GetValue("Display"));
 
-                        _tzi.daylightName = Convert.ToString(zK.GetValue("Dlt"));
-                        _tzi.standardName = Convert.ToString(zK.GetValue("Std"));
-                        _tzi.SetBytes((byte[])zK.GetValue("Tzi"));
+                        _tzi.daylightName = Convert.ToString(zoneKey.GetValue("Dlt"));
+                        _tzi.standardName = Convert.ToString(zoneKey.GetValue("Std"));
+                        _tzi.SetBytes((byte[])zoneKey.GetValue("Tzi"));
                     }
                     else
                     {
@@ -766,15 +766,15 @@ namespace PellaLor.Common
             }
             finally
             {
-                if (zK != null)
+                if (zoneKey != null)
                 {
-                    zK.Close();
-                    zK = null;
+                    zoneKey.Close();
+                    zoneKey = null;
                 }
-                if (m != null)
+                if (timeZonesKey != null)
                 {
-                    m.Close();
-                    m = null;
+                    timeZonesKey.Close();
+                    timeZonesKey = null;
                 }
             }
         }
@@ -850,35 +850,35 @@ namespace PellaLor.Common
         {
             if (!string.IsNullOrEmpty(standardName))
             {
-                Microsoft.Win32.RegistryKey m = null, zK = null;
+                Microsoft.Win32.RegistryKey timeZonesKey = null, zoneKey = null;
                 try
                 {
-                    m = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Time Zones", false);
-                    if (m != null)
+                    timeZonesKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Time Zones", false);
+                    if (timeZonesKey != null)
                     {
                         TimeZoneTypeEnum timeZoneType; string value;
-                        foreach (string keyName in m.GetSubKeyNames())
+                        foreach (string keyName in timeZonesKey.GetSubKeyNames())
                         {
                             // Whether the enumeration map contains included all of the built-in time zones.
                             if (TimeZoneMap.TryGetValue(keyName, out timeZoneType))
                             {
-                                zK = m.OpenSubKey(keyName, false);
-                                if (zK != null)
+                                zoneKey = timeZonesKey.OpenSubKey(keyName, false);
+                                if (zoneKey != null)
                                 {
-                                    if ((value = (string)zK.GetValue("Std")) != null && Functions.StringCompareIgnoreCase(value, standardName))
+                                    if ((value = (string)zoneKey.GetValue("Std")) != null && Functions.StringCompareIgnoreCase(value, standardName))
                                     {
                                         _id = keyName;
                                         _timeZoneType = timeZoneType;
 
-                                        _displayName = (string)zK.GetValue("Display");
+                                        _displayName = (string)zoneKey.GetValue("Display");
 
-                                        _tzi.daylightName = (string)zK.GetValue("Dlt");
-                                        _tzi.standardName = (string)zK.GetValue("Std");
-                                        _tzi.SetBytes((byte[])zK.GetValue("Tzi"));
+                                        _tzi.daylightName = (string)zoneKey.GetValue("Dlt");
+                                        _tzi.standardName = (string)zoneKey.GetValue("Std");
+                                        _tzi.SetBytes((byte[])zoneKey.GetValue("Tzi"));
                                         return;
                                     }
-                                    zK.Close();
-                                    zK = null;
+                                    zoneKey.Close();
+                                    zoneKey = null;
                                 }
                             }
                         }
@@ -890,15 +890,15 @@ namespace PellaLor.Common
                 }
                 finally
                 {
-                    if (zK != null)
+                    if (zoneKey != null)
                     {
-                        zK.Close();
-                        zK = null;
+                        zoneKey.Close();
+                        zoneKey = null;
                     }
-                    if (m != null)
+                    if (timeZonesKey != null)
                     {
-                        m.Close();
-                        m = null;
+                        timeZonesKey.Close();
+                        timeZonesKey = null;
                     }
                 }
                 throw new ArgumentException("Unknown time zone.", "standardName=\"" + standardName + "\"");
