@@ -170,25 +170,25 @@ namespace PellaLor.Common
                 // Nearest-offset search. An exact match stops at once; otherwise the smallest
                 // difference in seconds wins. Example: a machine offset of +05:45 against +05:30
                 // and +06:00 gives 900 for both. With an empty list MachineTimeZone stays null.
-                TimeZoneEx delta = null; int diff = int.MaxValue; int i;
+                TimeZoneEx nearestZone = null; int smallestDifference = int.MaxValue; int difference;
                 foreach (TimeZoneEx zone in AvailableTimeZones)
                 {
-                    i = Convert.ToInt32(Math.Abs(zone.CurrentUtcOffset.TotalSeconds - utc.TotalSeconds));
+                    difference = Convert.ToInt32(Math.Abs(zone.CurrentUtcOffset.TotalSeconds - utc.TotalSeconds));
                     // There may be more than one time zone using the same bias.
-                    if (i == 0)
+                    if (difference == 0)
                     {
-                        delta = zone;
+                        nearestZone = zone;
                         break;
                     }
                     // If we find multiple time zones with the same offset, 
                     // the first one is preferred.
-                    else if (i < diff)
+                    else if (difference < smallestDifference)
                     {
-                        delta = zone;
-                        diff = i;
+                        nearestZone = zone;
+                        smallestDifference = difference;
                     }
                 }
-                MachineTimeZone = delta;
+                MachineTimeZone = nearestZone;
             }
         }
 #endregion
