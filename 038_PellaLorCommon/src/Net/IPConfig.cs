@@ -22,19 +22,19 @@ namespace PellaLor.Common.Net
 
         private void GetParms()
         {
-            uint l = 0;
+            uint size = 0;
             List<IPAddress> tempDnsServers = new List<IPAddress>();
             List<IPAddress> tempMachineIPAddresses = new List<IPAddress>();
-            // NOTE: step 1 of 2 calls to get required struct size (in "l").
-            if (GetNetworkParams(IntPtr.Zero, ref l) != 111 /*ERROR_BUFFER_OVERFLOW*/)
+            // NOTE: step 1 of 2 calls to get required struct size (in "size").
+            if (GetNetworkParams(IntPtr.Zero, ref size) != 111 /*ERROR_BUFFER_OVERFLOW*/)
             {
                 // Any code other than ERROR_BUFFER_OVERFLOW on the sizing call means the call
                 // failed; a zero length would leave nothing to allocate.
                 throw new ApplicationException("Error calling GetNetworkParams().");
             }
-            IntPtr ptr = Marshal.AllocHGlobal( (int)l );
-            // The second call fills the buffer at the size set in l; only zero means success.
-            if (GetNetworkParams(ptr, ref l) == 0)
+            IntPtr ptr = Marshal.AllocHGlobal( (int)size );
+            // The second call fills the buffer at the size the first one set; only zero means success.
+            if (GetNetworkParams(ptr, ref size) == 0)
             {
                 FIXED_INFO fixedInfo = (FIXED_INFO)Marshal.PtrToStructure(ptr, typeof(FIXED_INFO));
                 _hostName = fixedInfo.HostName;
@@ -300,9 +300,9 @@ namespace PellaLor.Common.Net
 
         public static bool CompareIPAddresses(IPAddress ip1, IPAddress ip2)
         {
-            byte[] IP1 = ip1.GetAddressBytes();
-            byte[] IP2 = ip2.GetAddressBytes();
-            return Functions.BlockCompare(IP1, 0, IP1.Length, IP2, 0);
+            byte[] bytes1 = ip1.GetAddressBytes();
+            byte[] bytes2 = ip2.GetAddressBytes();
+            return Functions.BlockCompare(bytes1, 0, bytes1.Length, bytes2, 0);
         }
 
         public static bool CompareSubnet(IPAddress ip1, IPAddress ip2, IPAddress subnetMask)
