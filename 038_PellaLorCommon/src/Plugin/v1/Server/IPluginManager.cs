@@ -59,9 +59,9 @@ namespace PellaLor.Common.Plugin.v1.Server
         /// <summary>
         /// Create new instance of a plugin service object.
         /// </summary>
-        /// <param name="policyActionGuid">Unique plugin GUID.</param>
+        /// <param name="pluginServiceGuid">Unique plugin GUID.</param>
         /// <returns>Plugin service instance.</returns>
-        IPluginService NewPluginServiceInstance(Guid policyActionGuid);
+        IPluginService NewPluginServiceInstance(Guid pluginServiceGuid);
         
         /// <summary>
         /// Counterpart to NewInstanceOf and the New...Instance factories. The overload with a GUID

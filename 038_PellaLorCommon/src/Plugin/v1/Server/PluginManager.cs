@@ -432,9 +432,9 @@ namespace PellaLor.Common.Plugin.v1.Server
             return NewInstanceOf<IPolicyAction, IPolicyActionSettings>(policyActionGuid);
         }
 
-        public IPluginService NewPluginServiceInstance(Guid policyActionGuid)
+        public IPluginService NewPluginServiceInstance(Guid pluginServiceGuid)
         {
-            return NewInstanceOf<IPluginService, IPluginServiceSettings>(policyActionGuid);
+            return NewInstanceOf<IPluginService, IPluginServiceSettings>(pluginServiceGuid);
         }
 
         /// <summary>
