@@ -6,7 +6,7 @@ namespace PellaLor.Common.Data
 {
     /// <summary>
     /// Finds the data provider of a kind (an interface such as IDataProvider) among the
-    /// assemblies of a folder, such as bin/Data or bin/Plugins, and creates it. Where a folder
+    /// assemblies of a folder, such as the program's Data or Plugins folder, and creates it. Where a folder
     /// holds providers of the kind for several database types, the one of the database type
     /// (Configuration.DatabaseType unless given) is chosen.
     /// </summary>
