@@ -630,7 +630,7 @@ namespace PellaLor.Common
 			EnabledByMasterService	= 1 << 4,
 			DeactivateExternal		= 1 << 5,
 			Forced					= 1 << 6,
-			// how the antivirus COM server's object (039 AntivirusCOMCoreFactory) runs the engine
+			// how the antivirus COM server's object (AntivirusCOMCoreFactory) runs the engine
 			ComAntivirusEngineEnabled		= 1 << 7,
 			RpcAntivirusEngineEnabled		= 1 << 8,
 			InprocessAntivirusEngineEnabled	= 1 << 9
@@ -1172,7 +1172,7 @@ namespace PellaLor.Common
 							}
 							catch
 							{
-								// as the registry sections of 047: a value that cannot be written stays staged only; but a
+								// as the old engine's registry sections: a value that cannot be written stays staged only; but a
 								// writable handle of the key that was opened and closed beside this one leaves this one
 								// unusable, so the key is opened again for one more try
 							}
