@@ -93,24 +93,24 @@ namespace PellaLor.Common.Platform
         /// </summary>
         Windows2019,
 		/// <summary>
-		/// The name the global master service settings of 044 give Windows 2000 (Professional)
+		/// The name the enterprise engine's global master service settings give Windows 2000 (Professional)
 		/// </summary>
 		Windows2000 = Windows2000_Workstation,
 		/// <summary>
-		/// The names the Exchange edition (058) gives Vista, the 2003 server class (Small Business Server 2003) and no known
+		/// The names the Exchange edition gives Vista, the 2003 server class (Small Business Server 2003) and no known
 		/// system (the machine ID of an uninstall)
 		/// </summary>
 		Vista = WindowsVista,
 		OperatingSystemClassMicrosoftVer2003 = Windows2003,
 		Off = Unknown,
 		/// <summary>
-		/// The names the SMTP edition's firewall configurator (032) gives Windows Vista, Server 2008, Seven and Server 2008 R2
+		/// The names the SMTP edition's firewall configurator gives Windows Vista, Server 2008, Seven and Server 2008 R2
 		/// </summary>
 		Server2008 = Windows2008,
 		Win7 = Windows7,
 		Server2008R2 = Windows2008R2,
 		/// <summary>
-		/// The names the Exchange edition's firewall configurator (058) gives Windows 8 and 8.1
+		/// The names the Exchange edition's firewall configurator gives Windows 8 and 8.1
 		/// </summary>
 		Win8 = Windows8,
 		Win81 = Windows8_1,
