@@ -302,7 +302,7 @@ namespace PellaLor.Common
     /// </summary>
     public static readonly int _defaultMaxSMTPMessageSize;
     /// <summary>
-    /// Gets the default maximum SMTP message size (the name the SMTP connectors of 017 read).
+    /// Gets the default maximum SMTP message size (the name the Mail Gateway's SMTP connectors read).
     /// </summary>
     public static int DefaultMaxSMTPMessageSize { get { return _defaultMaxSMTPMessageSize; } }
 

@@ -12,7 +12,7 @@ namespace PellaLor.Common.Datatypes
 		False = 0,
 		True = 1,
 		/// <summary>
-		/// The name the Windows Update list of 044 gives <see cref="Unknown"/>.
+		/// The name the enterprise engine's Windows Update list gives <see cref="Unknown"/>.
 		/// </summary>
 		Unassigned = Unknown,
 		/// <summary>
@@ -21,43 +21,43 @@ namespace PellaLor.Common.Datatypes
 		Undefined = Unknown,
 		NA = Unknown,
 		/// <summary>
-		/// The name the cluster object manager of 044 and the content filter give <see cref="Unknown"/>: not read yet.
+		/// The name the enterprise engine's cluster object manager and the content filter give <see cref="Unknown"/>: not read yet.
 		/// </summary>
 		Unset = Unknown,
 		/// <summary>
-		/// The name the client cookie data of 042 gives <see cref="Unknown"/>: neither the session nor the persistent
+		/// The name the web controls' client cookie data gives <see cref="Unknown"/>: neither the session nor the persistent
 		/// store is chosen, so both are looked at.
 		/// </summary>
 		UseDefault = Unknown,
 		/// <summary>
-		/// The name the search control of 042 gives <see cref="Unknown"/>: not set by the page, so the default applies.
+		/// The name the web controls' search control gives <see cref="Unknown"/>: not set by the page, so the default applies.
 		/// </summary>
 		NotSet = Unknown,
 		/// <summary>
-		/// The name the routing entries of 017 give <see cref="Unknown"/>: the JSON attribute was not read.
+		/// The name the Mail Gateway's routing entries give <see cref="Unknown"/>: the JSON attribute was not read.
 		/// </summary>
 		TriStateNotSet = Unknown,
 		/// <summary>
-		/// The name the request context of 045 gives <see cref="Unknown"/> when it reads the client cookie data:
+		/// The name the enterprise administration's request context gives <see cref="Unknown"/> when it reads the client cookie data:
 		/// neither store is chosen, so both are looked at (as <see cref="UseDefault"/>).
 		/// </summary>
 		NotSpecified = Unknown,
 		/// <summary>
-		/// The name the Exchange integration manager (058) gives <see cref="Unknown"/>: the local Exchange server's
+		/// The name the Exchange integration manager gives <see cref="Unknown"/>: the local Exchange server's
 		/// registration could not be retrieved.
 		/// </summary>
 		Null = Unknown,
 		/// <summary>
-		/// The name the queue decoder of 017 gives <see cref="Unknown"/>: neither kind of queue file is decided yet, so
+		/// The name the Mail Gateway's queue decoder gives <see cref="Unknown"/>: neither kind of queue file is decided yet, so
 		/// both are searched.
 		/// </summary>
 		Both = Unknown,
 		/// <summary>
-		/// The name the event sink's filter result of 044 gives <see cref="Unknown"/>: the sink keeps the mail's read state as it is.
+		/// The name the enterprise event sink's filter result gives <see cref="Unknown"/>: the sink keeps the mail's read state as it is.
 		/// </summary>
 		DoNotCare = Unknown,
 		/// <summary>
-		/// The names the Exchange edition (058) gives the three states: not determined yet, yes or supported, no or not supported.
+		/// The names the Exchange edition gives the three states: not determined yet, yes or supported, no or not supported.
 		/// </summary>
 		Undetermined = Unknown,
 		Yes = True,
@@ -65,14 +65,14 @@ namespace PellaLor.Common.Datatypes
 		No = False,
 		NotSupported = False,
 		/// <summary>
-		/// The names of the SMTP edition (032): its recipient test's results and its cluster manager's answer whether
+		/// The names of the SMTP edition: its recipient test's results and its cluster manager's answer whether
 		/// this machine is the cluster's server.
 		/// </summary>
 		eUnknown = Unknown,
 		eFalse = False,
 		eTrue = True,
 		/// <summary>
-		/// The SMTP edition's answer for a recipient whose test at its mail server was queued (032): not known yet.
+		/// The SMTP edition's answer for a recipient whose test at its mail server was queued: not known yet.
 		/// </summary>
 		Dynamic = Unknown
 	}

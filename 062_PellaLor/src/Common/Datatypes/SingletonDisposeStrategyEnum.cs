@@ -22,7 +22,7 @@ namespace PellaLor.Common.Datatypes
         NeverDispose = SelfMaintained,
         Last = DisposeAsLast,
         LastReferenceBeforeReferenceCounterDispose = DisposeAsLast,
-        /// <summary>The name the Windows Update pieces of 044 give <see cref="Normal"/>.</summary>
+        /// <summary>The name the enterprise engine's Windows Update pieces give <see cref="Normal"/>.</summary>
         Default = Normal,
         // and the names of the enterprise singletons (user directory providers, extended SMTP filtering data,
         // the gateway's domain directory provider): disposed by the singleton disposer among the ordinary ones
@@ -30,18 +30,18 @@ namespace PellaLor.Common.Datatypes
         Dispose = Normal,
         NoReferences = Normal,
         Throw = Normal,
-        // and the cluster object manager of 044: disposed by the singleton disposer at run time, among the ordinary ones
+        // and the enterprise engine's cluster object manager: disposed by the singleton disposer at run time, among the ordinary ones
         RuntimeSingletonDisposer = Normal,
-        // and the video guides of 044, whose list is loaded when first asked for: disposed among the ordinary ones
+        // and the enterprise engine's video guides, whose list is loaded when first asked for: disposed among the ordinary ones
         LazyDestroy = Normal,
-        // and the Active Directory settings provider of 044: disposed by the singleton disposer among the ordinary ones
+        // and the enterprise engine's Active Directory settings provider: disposed by the singleton disposer among the ordinary ones
         ExplicitDispose = Normal,
-        // and the Mail Gateway's distributed manager, SMTP client provider and routing manager (017): disposed among the
+        // and the Mail Gateway's distributed manager, SMTP client provider and routing manager: disposed among the
         // ordinary ones
         DisposeOnExit = Normal,
         SelfRegisterOnSingletonConstruction = Normal,
         OnAppDomainShutdown = Normal,
-        // and the names of the SMTP edition's singletons (032): the statistics and distributed managers keep themselves (Manual), the others are disposed among the ordinary ones
+        // and the names of the SMTP edition's singletons: the statistics and distributed managers keep themselves (Manual), the others are disposed among the ordinary ones
         Manual = SelfMaintained,
         DisposeOnShutdown = Normal,
         NonDeterministicDispose = Normal,
@@ -49,7 +49,7 @@ namespace PellaLor.Common.Datatypes
         adExplicit = Normal,
         iDisposeWithContainer = Normal,
         CallOnceATexitExecutionAborting = Normal,
-        // and the names of the Exchange edition's singletons (058): disposed among the ordinary ones
+        // and the names of the Exchange edition's singletons: disposed among the ordinary ones
         ImmediateDispose = Normal,
         ManagedSingleton = Normal,
         NonSharedInstance = Normal,
@@ -59,10 +59,10 @@ namespace PellaLor.Common.Datatypes
         Unbound = Normal,
         EAGER = Normal,
         DisposeOnlyWhenLastUnreferenced = Normal,
-        // and the system diagnostics' full log (058): disposed among the ordinary ones
+        // and the Exchange edition's system diagnostics' full log: disposed among the ordinary ones
         Synchronous = Normal,
         UserSpecified = Normal,
-        // and the SMTP edition's database conversion log (032): disposed among the ordinary ones
+        // and the SMTP edition's database conversion log: disposed among the ordinary ones
         OnApplicationExit = Normal
     }
 }

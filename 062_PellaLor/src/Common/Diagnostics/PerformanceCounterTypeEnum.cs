@@ -67,7 +67,7 @@ namespace PellaLor.Common.Diagnostics
 		#region Methods
 
 		/// <summary>
-		/// The counter of a value, as the administration hands it over (the SMTP edition's, 032): an edition's own values
+		/// The counter of a value, as the administration hands it over (the SMTP edition's): an edition's own values
 		/// get an instance equal to the edition's by value.
 		/// </summary>
 		public static explicit operator PerformanceCounterTypeEnum(byte value)

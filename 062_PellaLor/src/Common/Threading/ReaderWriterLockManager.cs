@@ -33,7 +33,7 @@ namespace PellaLor.Common.Threading
         }
 
         /// <summary>
-        /// The lock without a type, as the SMTP edition (032) takes it: the writer lock, which nobody else holds
+        /// The lock without a type, as the SMTP edition takes it: the writer lock, which nobody else holds
         /// meanwhile.
         /// </summary>
         public ReaderWriterLockManager(IReaderWriterLock lockObject)

@@ -30,7 +30,7 @@ namespace PellaLor.Common.Threading
 		MonitorReader = ReaderLock,
 		ReaderWriterLock = WriterLock,
 		/// <summary>
-		/// The name the update manager of 044 gives the reader lock.
+		/// The name the enterprise engine's update manager gives the reader lock.
 		/// </summary>
 		Lock = ReaderLock,
 
@@ -45,7 +45,7 @@ namespace PellaLor.Common.Threading
 		Writer = WriterLock,
 
 		/// <summary>
-		/// The name the user directories of 044 give the upgradeable read (taken as the writer lock).
+		/// The name the enterprise engine's user directories give the upgradeable read (taken as the writer lock).
 		/// </summary>
 		UpgradeableReaderLock = WriterLock,
 
@@ -56,11 +56,11 @@ namespace PellaLor.Common.Threading
 		Write = WriterLock,
 		UpgradableReaderLock = WriterLock,
 		/// <summary>
-		/// The names the Mail Gateway's SMTP client provider and database directory (017) give the upgradeable read (taken as the writer lock).
+		/// The names the Mail Gateway's SMTP client provider and database directory give the upgradeable read (taken as the writer lock).
 		/// </summary>
 		UpgradableReader = WriterLock,
 		UpgradeableReader = WriterLock,
-		// and the upgradable reader of the SMTP edition's keep-alive (032)
+		// and the upgradable reader of the SMTP edition's keep-alive
 		UpgradableRead = WriterLock
 	}
 }

@@ -7,7 +7,7 @@ namespace PellaLor.Common.Threading
   public sealed partial class TaskTimer
   {
     /// <summary>
-    /// The task item of the older callers (the SMTP edition, 032): a callback of any delegate type, called with the
+    /// The task item of the older callers (the SMTP edition): a callback of any delegate type, called with the
     /// state given when the item is made, or with no argument when none is given.
     /// </summary>
     [ComVisible(false)]

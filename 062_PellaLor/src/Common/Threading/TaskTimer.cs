@@ -329,7 +329,7 @@ namespace PellaLor.Common.Threading
     }
 
     /// <summary>
-    /// The next time after the given now (the SMTP edition's notification manager, 032, gives a usergroup's own clock):
+    /// The next time after the given now (the SMTP edition's notification manager gives a usergroup's own clock):
     /// daily at the given time, or monthly on the given day at it.
     /// </summary>
     public static DateTime CalculateExecutionTime(RecurrenceEnum recurrence, int dayOfMonth, int hour, int minute, int second, DateTime now)

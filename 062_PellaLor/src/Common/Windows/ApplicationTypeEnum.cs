@@ -80,7 +80,7 @@ namespace PellaLor.Common.Windows
 		EmailBrowser = GUI,
 		/// <summary>A windowed tool.</summary>
 		OpenAdministrationModule = GUI,
-		/// <summary>A windowed tool (the web service security configuration of 017).</summary>
+		/// <summary>A windowed tool (the Mail Gateway's web service security configuration).</summary>
 		AT_WindowsApplication = GUI
 	}
 }

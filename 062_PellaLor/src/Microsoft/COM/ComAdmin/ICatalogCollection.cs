@@ -18,8 +18,8 @@ namespace Microsoft.COM.ComAdmin
         [DispId(-4), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), TypeLibFunc((short)(1))][return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalType="System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler")]
         new System.Collections.IEnumerator GetEnumerator();
         /// <summary>
-        /// the item at an index and the number of items, next in the interface's order, which 058's
-        /// ComPlusHelper reads.
+        /// the item at an index and the number of items, next in the interface's order, which the Exchange
+        /// edition's ComPlusHelper reads.
         /// </summary>
         [DispId(1)]
         object this[int lIndex] { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)][return: MarshalAs(UnmanagedType.IDispatch)] get; }

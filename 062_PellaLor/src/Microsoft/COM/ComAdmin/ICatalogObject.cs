@@ -10,7 +10,7 @@ namespace Microsoft.COM.ComAdmin
     [ComImport, Guid("6eb22871-8a19-11d0-81b6-00a0c9231c29"), TypeLibType(TypeLibTypeFlags.FDual|TypeLibTypeFlags.FDispatchable), ComVisible(false)]
     public interface ICatalogObject
     {
-        // the members before IsPropertyReadOnly in the interface's order, which 058's ComPlusHelper calls: a
+        // the members before IsPropertyReadOnly in the interface's order, which the Exchange edition's ComPlusHelper calls: a
         // property's value by its name, the object's key and name
         [DispId(0), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         object get_Value([MarshalAs(UnmanagedType.BStr), In] string bstrPropName);
