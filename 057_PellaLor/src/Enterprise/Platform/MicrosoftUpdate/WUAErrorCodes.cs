@@ -1022,11 +1022,11 @@ namespace PellaLor.Enterprise.Platform.MicrosoftUpdate
             // unchecked cast keeps the same 32 bits instead of throwing or changing the value. For
             // example, -2147024891 becomes 0x80070005, the key used for ERROR_ACCESS_DENIED, and
             // -1 becomes 0xFFFFFFFF, the key used for "Cancel".
-            uint ui = unchecked((uint)ex.ErrorCode);
+            uint errorCode = unchecked((uint)ex.ErrorCode);
             string errorText;
             // Only an exact 32-bit match counts. No facility or severity bits are masked off, so
             // 0x00000643 and 0x80070643 are looked up as separate keys.
-            if (codeTable.TryGetValue(ui, out errorText) == false)
+            if (codeTable.TryGetValue(errorCode, out errorText) == false)
             {
                 // A missing key is not an error here. The caller still gets a formatted string,
                 // and the hex part below keeps the raw code visible.
@@ -1037,7 +1037,7 @@ namespace PellaLor.Enterprise.Platform.MicrosoftUpdate
             // The same unchecked cast is repeated so the hex text shows the exact bits that were
             // looked up. Entries whose name is the literal text "NULL" come out as "NULL (…)", not
             // as "Unknown error code".
-            return string.Format((IFormatProvider)CultureInfo.CurrentCulture, (string)"{0} ({1})", (object)errorText, (object)Conversion.ConvertToHexString(unchecked((uint)ex.ErrorCode)));
+            return string.Format(CultureInfo.CurrentCulture, "{0} ({1})", errorText, Conversion.ConvertToHexString(unchecked((uint)ex.ErrorCode)));
         }
     }
 }
