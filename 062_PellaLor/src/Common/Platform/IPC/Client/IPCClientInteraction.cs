@@ -169,7 +169,7 @@ namespace PellaLor.Common.Platform.IPC.Client
 
                 // Inside a web request the response is cleared and null is returned; outside one,
                 // the failure throws.
-                if ((object)retVal == null)
+                if (retVal == null)
                 {
                     if (HttpContext.Current != null)
                     {
