@@ -117,8 +117,7 @@ namespace PellaLor.Common.Windows
 
         // An exception is written to the console and Execute then returns a non-zero code to
         // signal failure.
-        int returnCode = ExecuteConsoleApplication(args);
-        return returnCode;
+        return ExecuteConsoleApplication(args);
       }
       catch (Exception ex)
       {
