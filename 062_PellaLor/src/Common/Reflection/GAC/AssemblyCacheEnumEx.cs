@@ -19,10 +19,10 @@ namespace PellaLor.Common.Reflection.GAC
         /// </summary>
         public static Assembly GetAssembly(string assemblySimpleName)
         {
-            Assembly _precompiledAssembly = GetAlreadyLoadedAssembly(assemblySimpleName);
-            if (_precompiledAssembly != null)
+            Assembly assembly = GetAlreadyLoadedAssembly(assemblySimpleName);
+            if (assembly != null)
             {
-                return _precompiledAssembly;
+                return assembly;
             }
 
             try
@@ -31,14 +31,14 @@ namespace PellaLor.Common.Reflection.GAC
             }
             catch (Exception)
             {
-                _precompiledAssembly = GetAssemblyInternal(assemblySimpleName);
+                assembly = GetAssemblyInternal(assemblySimpleName);
 
-                if (_precompiledAssembly == null)
+                if (assembly == null)
                 {
                     throw new Exception("Failed to locate " + assemblySimpleName);
                 }
 
-                return _precompiledAssembly;
+                return assembly;
             }
         }
 
