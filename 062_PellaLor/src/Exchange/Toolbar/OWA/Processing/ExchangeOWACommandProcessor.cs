@@ -261,7 +261,7 @@ namespace PellaLor.Exchange.Toolbar.OWA.Processing
                             {
                                 if (settingsResponse.CommandVersion == 1)
                                 {
-                                    var _settingsResponse = settingsResponse as OWAGetUsergroupSettingsCommandResponse;
+                                    var usergroupSettings = settingsResponse as OWAGetUsergroupSettingsCommandResponse;
 
                                     returnValue = new StringBuilder()
                                         .Append("1:")
@@ -269,11 +269,11 @@ namespace PellaLor.Exchange.Toolbar.OWA.Processing
                                         .Append(":")
                                         .Append(response.UsergroupID.ToString())
                                         .Append(":")
-                                        .Append(_settingsResponse.LogoUrl != null ? (_settingsResponse.LogoUrl.Replace(":", "~#~")) : string.Empty)
+                                        .Append(usergroupSettings.LogoUrl != null ? (usergroupSettings.LogoUrl.Replace(":", "~#~")) : string.Empty)
                                         .Append(":")
-                                        .Append(_settingsResponse.MessageUrl != null ? (_settingsResponse.MessageUrl.Replace(":", "~#~")) : string.Empty)
+                                        .Append(usergroupSettings.MessageUrl != null ? (usergroupSettings.MessageUrl.Replace(":", "~#~")) : string.Empty)
                                         .Append(":")
-                                        .Append(_settingsResponse.Message != null ? (_settingsResponse.Message.Replace(":", "~#~")) : string.Empty)
+                                        .Append(usergroupSettings.Message != null ? (usergroupSettings.Message.Replace(":", "~#~")) : string.Empty)
                                         .ToString();
 
                                     // build version: 1:windowsUserSID:usergroupID:logoAddress:messageAddress:messageText
