@@ -64,8 +64,8 @@ namespace PellaLor.Common.Threading
     {
       // The token keeps a recursion count for the current thread on this lock; a nonzero count
       // means this thread already owns it and skips the spin.
-      ReaderWriterLockToken cont = new ReaderWriterLockToken(this);
-      if (cont.WriterLockCount == 0)
+      ReaderWriterLockToken token = new ReaderWriterLockToken(this);
+      if (token.WriterLockCount == 0)
       {
         // Timeout.Infinite maps to DateTime.MaxValue; otherwise a timeout of 500 gives a deadline
         // of now plus 500 ms in UTC.
@@ -101,7 +101,7 @@ namespace PellaLor.Common.Threading
       }
       // The count goes up on both the first entry and re-entry, so each acquire needs exactly one
       // matching release.
-      cont.IncrementWriterLockCount();
+      token.IncrementWriterLockCount();
       return true;
     }
 
@@ -126,11 +126,11 @@ namespace PellaLor.Common.Threading
     /// </summary>
     public void ReleaseWriterLock()
     {
-      ReaderWriterLockToken cont = new ReaderWriterLockToken(this);
+      ReaderWriterLockToken token = new ReaderWriterLockToken(this);
       // The flag is cleared only when the count returns to zero, so nested acquires keep the lock
       // held until the outermost release.
-      cont.DecrementWriterLockCount();
-      if (0 == cont.WriterLockCount)
+      token.DecrementWriterLockCount();
+      if (0 == token.WriterLockCount)
       {
         //Try to release the lock.
         Interlocked.CompareExchange(ref this._isEntered, 0, 1);
