@@ -80,10 +80,10 @@ namespace PellaLor.Enterprise.Platform.MicrosoftUpdate.Process
 			Environment.Exit(0);
 		}
 
-		private static string ProcessGetUpdateList(string command)
+		private static string ProcessGetUpdateList(string operand)
 		{
 			uint languageID;
-			if (uint.TryParse(command, out languageID))
+			if (uint.TryParse(operand, out languageID))
 			{
 				var updateList = WUAManager.GetUpdateList(languageID);
 				byte[] buffer = ObjectSerializer.SerializeObjectToBytes(updateList);
@@ -106,10 +106,10 @@ namespace PellaLor.Enterprise.Platform.MicrosoftUpdate.Process
 				+ (WUAManager.IsMicrosoftUpdateEnabled ? "1" : "0");
 		}
 
-		private static string ProcessSetIsMicrosoftUpdateEnabled(string command)
+		private static string ProcessSetIsMicrosoftUpdateEnabled(string operand)
 		{
 			// Any value other than "1" turns Microsoft Update off.
-			WUAManager.IsMicrosoftUpdateEnabled = (command == "1");
+			WUAManager.IsMicrosoftUpdateEnabled = (operand == "1");
 			// The reply is always "4 1", whatever the argument was.
 			return WUAProcessCommandConstants.SetIsMicrosoftUpdateEnabledCommand + " 1";
 		}
