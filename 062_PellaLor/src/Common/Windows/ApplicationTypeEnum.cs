@@ -31,7 +31,7 @@ namespace PellaLor.Common.Windows
 		/// </summary>
 		WindowsUIComponentRequired = WindowsFormsApplication,
 
-		// The names under which the tools of the parts give their kind: a form (or a tool that shows
+		// The names under which the product's tools give their kind: a form (or a tool that shows
 		// windows) is a Windows Forms application, a tool without windows a console application.
 
 		/// <summary>A console tool that shows a window (the antivirus definition updater).</summary>
