@@ -1,7 +1,7 @@
 namespace PellaLor.Exchange.Resources.Text
 {
 	/// <summary>
-	/// The names 010's older diagnostics page gives the entries of the menu's texts
+	/// The names the administration site's older diagnostics page (pageHelpDiagnostics) gives the entries of the menu's texts
 	/// (<see cref="MenuDefinitionTextResources"/>).
 	/// </summary>
 	public enum MenuDefinition

@@ -19,7 +19,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server
         Exchange2013 = 6,
         Exchange2016 = 7,
         Exchange2019 = 8,
-        // the names the transport agents' registration (060) gives them
+        // the names the transport agents' registration provider (TransportRegistrationProvider) gives them
         ExchangeEx2007 = Exchange2007,
         ExchangeEx2010 = Exchange2010,
         ExchangeEx2013 = Exchange2013,

@@ -25,7 +25,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Sink
 
 		public void RunBootstrapper()
 		{
-			// Get asm to bind to (the enterprise line's classes, which this build holds in PellaLor.Common.dll).
+			// Get asm to bind to (the assembly that holds the enterprise line's classes).
 			System.Reflection.Assembly asm = PellaLor.Common.IO.AssemblyLoader.GetAssembly(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), System.IO.Path.GetFileName(typeof(PellaLor.Enterprise.Platform.IIS.SMTP.EngineStateVerificator).Assembly.Location)), true); 
 
 			// Assembly binding asm relocation.

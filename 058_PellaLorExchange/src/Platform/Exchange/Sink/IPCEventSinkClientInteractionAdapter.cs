@@ -5,7 +5,7 @@ using PellaLor.Enterprise.Platform.IIS.SMTP.IPC.Client;
 namespace PellaLor.Exchange.Platform.Exchange.Sink
 {
 	/// <summary>
-	/// The store event sink's way to the service: the IPC client of the event sinks (044's IPCEventSinkClientInteraction
+	/// The store event sink's way to the service: the IPC client of the event sinks (the enterprise line's IPCEventSinkClientInteraction
 	/// over the event sinks' IPC configuration), as the engine's state check of the sinks reaches it.
 	/// </summary>
 	internal static class IPCEventSinkClientInteractionAdapter

@@ -25,7 +25,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Transport
         NotIntegrated = 1,
         IntegratedSuccessfully = 2,
         InvalidRegistration = 3,
-        // the names the transport agents' registration (060) gives them: integrated, and agents installed from another factory
+        // the names the transport agents' registration provider (TransportRegistrationProvider) gives them: integrated, and agents installed from another factory
         Integrated = IntegratedSuccessfully,
         FactoryMismatch = InvalidRegistration
     }

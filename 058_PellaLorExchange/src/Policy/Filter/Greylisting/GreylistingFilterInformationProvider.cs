@@ -6,7 +6,7 @@ using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.UserDirectory;
 using PellaLor.Exchange.Policy.Filter.Greylisting.Web;
-// the settings of the greylisting filter are those of the enterprise line (044 maps this edition's older serialized type to them)
+// the settings of the greylisting filter are those of the enterprise line (the enterprise bootstrapper maps this edition's older serialized type to them)
 using GreylistingFilterSettings = PellaLor.Enterprise.Policy.Filter.Greylisting.GreylistingFilterSettings;
 
 namespace PellaLor.Exchange.Policy.Filter.Greylisting

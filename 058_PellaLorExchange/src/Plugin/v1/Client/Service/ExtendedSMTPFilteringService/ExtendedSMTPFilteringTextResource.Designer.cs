@@ -572,7 +572,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
 			return (TextResource.GetMultipleEntryText(languageID, TEXT_SECTION, textID, TEXT[textID], splitter));
 		}
 
-		/// <summary>The name 010's WebForms mailboxes page gives the names of the service's tabs.</summary>
+		/// <summary>The name the administration site's WebForms mailboxes page (Mailboxes) gives the names of the service's tabs.</summary>
 		internal const int TabNames = TextIDTabAreas;
 	}
 }
