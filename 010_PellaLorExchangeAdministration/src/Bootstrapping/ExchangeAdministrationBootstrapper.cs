@@ -19,7 +19,7 @@ namespace PellaLor.Exchange.Administration.Bootstrapping
                 new ExchangeAdministrationFactory());
             // The site's exception log: the edition's, as its engine registers it (the site runs in an
             // application domain of its own, where nothing else creates one, and every published error needs it).
-            ObjectContainer.RegisterSingleton<ExceptionLog>((ExceptionLog)ExchangeExceptionLog.CreateLogger());
+            ObjectContainer.RegisterSingleton<ExceptionLog>(ExchangeExceptionLog.CreateLogger());
         }
     }
 }
