@@ -88,9 +88,9 @@ namespace PellaLor.Exchange.Administration
 
 		public override void GetPageInformation(int languageID, out string pageTitle, out string pageDescription)
 		{
-			pageTitle = ExchangeSecureLoginTextResources.GetText(this.LanguageID, 0);
+			pageTitle = ExchangeSecureLoginTextResources.GetText(this.LanguageID, ExchangeSecureLoginTextResources.TextIDPageTitle);
 		    pageDescription =
-		        string.Format(ExchangeSecureLoginTextResources.GetText(this.LanguageID, 1),
+		        string.Format(ExchangeSecureLoginTextResources.GetText(this.LanguageID, ExchangeSecureLoginTextResources.TextIDPageDescription),
 		                      WhitelabelConfiguration.ProductName);
 		}
 
@@ -168,17 +168,17 @@ namespace PellaLor.Exchange.Administration
 
 			_lblProductCase.Text = "<img src=\"" + ASPNetHelper.GetSolutionWebImage("solutionpackageGreyBkg.jpg") + "\" style=\"border-width:0px;padding:0px 40px 25px 40px;\"/>";
 			_lblUseWindowsCredentialsInfo.Text = "<b>" + ExchangeSecureLoginTextResources.GetText(this.LanguageID, 12) + "</b>";
-			_lblMicrosoftGoldPartner.Text = WhitelabelConfiguration.IsMicrosoftGoldPartner ?  string.Format("<a title=\"{0}\" href=\"{1}\" target=\"_blank\"><img src=\"img/GoldLogo.jpg\" style=\"border-width:0px;\"/></a>", ExchangeSecureLoginTextResources.GetText(this.LanguageID, 4), PellaLor.Common.License.GotoPageManager.GetUrl("SFEXSRV", this.LanguageID)) : String.Empty;
+			_lblMicrosoftGoldPartner.Text = WhitelabelConfiguration.IsMicrosoftGoldPartner ?  string.Format("<a title=\"{0}\" href=\"{1}\" target=\"_blank\"><img src=\"img/GoldLogo.jpg\" style=\"border-width:0px;\"/></a>", ExchangeSecureLoginTextResources.GetText(this.LanguageID, ExchangeSecureLoginTextResources.TextIDMicrosoftGoldPartner), PellaLor.Common.License.GotoPageManager.GetUrl("SFEXSRV", this.LanguageID)) : String.Empty;
 
 			_lblUsergroup.Text = CommonPhrases.GetText(this.LanguageID, 62) + ":";
-			_lblUsername.Text = ExchangeSecureLoginTextResources.GetText(this.LanguageID, 6) + ":";
-			_lblPassword.Text = ExchangeSecureLoginTextResources.GetText(this.LanguageID, 7) + ":";
+			_lblUsername.Text = ExchangeSecureLoginTextResources.GetText(this.LanguageID, ExchangeSecureLoginTextResources.TextIDUsername) + ":";
+			_lblPassword.Text = ExchangeSecureLoginTextResources.GetText(this.LanguageID, ExchangeSecureLoginTextResources.TextIDPassword) + ":";
 			_lblRememberMe.Text = CommonPhrases.GetText(this.LanguageID, 170) + ":";
 
-			_btnLogin.Text = ExchangeSecureLoginTextResources.GetText(this.LanguageID, 8);
+			_btnLogin.Text = ExchangeSecureLoginTextResources.GetText(this.LanguageID, ExchangeSecureLoginTextResources.TextIDLogin);
 			_btnLogin.Click += new EventHandler(_btnLogin_Click);
 
-			string strDescription = ExchangeSecureLoginTextResources.GetText(this.LanguageID, 2);
+			string strDescription = ExchangeSecureLoginTextResources.GetText(this.LanguageID, ExchangeSecureLoginTextResources.TextIDSolutionDescription);
 			// The description resource must contain "<br/><br/>". If it is missing, IndexOf
 			// returns -1 and Substring throws.
 			int iSplitIndex = strDescription.IndexOf("<br/><br/>");
@@ -194,7 +194,7 @@ namespace PellaLor.Exchange.Administration
 			_txtPassword.Style["visibility"] = "visible";
 			_chkRememberMe.Style["visibility"] = "visible";
 			#region content title
-			_ctrlContentTitle.Initialize(WhitelabelConfiguration.ProductName + " :: " + ExchangeSecureLoginTextResources.GetText(this.LanguageID, 0), HELPID, this.LanguageID);
+			_ctrlContentTitle.Initialize(WhitelabelConfiguration.ProductName + " :: " + ExchangeSecureLoginTextResources.GetText(this.LanguageID, ExchangeSecureLoginTextResources.TextIDPageTitle), HELPID, this.LanguageID);
 			#endregion
 
 			_icoEasyToUse.Text = "<img src=\"" + ASPNetHelper.GetSolutionWebImage("icon_easy-to-use.png") + "\" style=\"vertical-align:middle;\"/>";
@@ -228,7 +228,7 @@ namespace PellaLor.Exchange.Administration
 			catch (Exception)
 			{
 				//suppress!
-				this._lblLoginError.Text = "<span style=\"color:red;\">" + ExchangeSecureLoginTextResources.GetText(this.LanguageID, 10) + "</span>";
+				this._lblLoginError.Text = "<span style=\"color:red;\">" + ExchangeSecureLoginTextResources.GetText(this.LanguageID, ExchangeSecureLoginTextResources.TextIDLoginFailed) + "</span>";
 				this._lblLoginError.Visible = true;
 				LoginFailedCount++;
 			}

@@ -49,8 +49,8 @@ namespace PellaLor.Exchange.Administration
 		/// <param name="pageDescription">Description of this page.</param>
 		public override void GetPageInformation(int languageID, out string pageTitle, out string pageDescription)
 		{
-			pageTitle = ExchangeFrontPageTextResources.GetText(languageID, 4);
-			pageDescription = string.Format(ExchangeFrontPageTextResources.GetText(languageID, 5), WhitelabelConfiguration.ProductName);
+			pageTitle = ExchangeFrontPageTextResources.GetText(languageID, ExchangeFrontPageTextResources.TextIDPageTitle);
+			pageDescription = string.Format(ExchangeFrontPageTextResources.GetText(languageID, ExchangeFrontPageTextResources.TextIDPageDescription), WhitelabelConfiguration.ProductName);
 		}
 		/// <summary>
 		/// Setup page access rules

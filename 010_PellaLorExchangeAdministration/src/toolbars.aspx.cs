@@ -62,8 +62,8 @@ namespace PellaLor.Exchange.Administration
 		/// <param name="pageDescription">Description of this page.</param>
 		public override void GetPageInformation(int languageID, out string pageTitle, out string pageDescription)
 		{
-			pageTitle = ExchangeToolbarTextResources.GetText(languageID, 0);
-			pageDescription = string.Format(ExchangeToolbarTextResources.GetText(languageID, 1), WhitelabelConfiguration.ProductName);
+			pageTitle = ExchangeToolbarTextResources.GetText(languageID, ExchangeToolbarTextResources.TextIDPageTitle);
+			pageDescription = string.Format(ExchangeToolbarTextResources.GetText(languageID, ExchangeToolbarTextResources.TextIDPageDescription), WhitelabelConfiguration.ProductName);
 		}
 		/// <summary>
 		/// OWA Toolbar Controls
@@ -95,8 +95,8 @@ namespace PellaLor.Exchange.Administration
 				// get selected usergroup
 				_autocompleteUsergroupSelector.UsergroupID = UsergroupID;
 				// load the tab
-				_tabCtrl.AddTab(ExchangeToolbarTextResources.GetText(LanguageID, 2));
-				_tabCtrl.AddTab(ExchangeToolbarTextResources.GetText(LanguageID, 3));
+				_tabCtrl.AddTab(ExchangeToolbarTextResources.GetText(LanguageID, ExchangeToolbarTextResources.TextIDOutlookToolbar));
+				_tabCtrl.AddTab(ExchangeToolbarTextResources.GetText(LanguageID, ExchangeToolbarTextResources.TextIDOWAToolbar));
 
                 _tabCtrl.AddTab(CommonPhrases.GetText(LanguageID, 37));
 
@@ -144,22 +144,22 @@ namespace PellaLor.Exchange.Administration
 			_tabCtrl.Click += new TabCtrl.TabCtrlEventHandler(_tabCtrl_Click);
 
 			// general
-			_litOutlookDescription.Text = ExchangeToolbarTextResources.GetText(LanguageID, 4);
-			_litOWADescription.Text = ExchangeToolbarTextResources.GetText(LanguageID, 6);
+			_litOutlookDescription.Text = ExchangeToolbarTextResources.GetText(LanguageID, ExchangeToolbarTextResources.TextIDOutlookToolbarDescription);
+			_litOWADescription.Text = ExchangeToolbarTextResources.GetText(LanguageID, ExchangeToolbarTextResources.TextIDOWAToolbarDescription);
 
 			// setup content title
-			_ctrlContentTitle.Initialize(new PellaLor.Exchange.Resources.Text.MenuDefinitionTextResources().GetText(LanguageID, 0) + " :: " + ExchangeToolbarTextResources.GetText(LanguageID, 0), HelpID, LanguageID);
+			_ctrlContentTitle.Initialize(new PellaLor.Exchange.Resources.Text.MenuDefinitionTextResources().GetText(LanguageID, 0) + " :: " + ExchangeToolbarTextResources.GetText(LanguageID, ExchangeToolbarTextResources.TextIDPageTitle), HelpID, LanguageID);
 
 			// outlook toolbar
-			_btnDownloadOutlookToolbar.Text = ExchangeToolbarTextResources.GetText(LanguageID, 5);
+			_btnDownloadOutlookToolbar.Text = ExchangeToolbarTextResources.GetText(LanguageID, ExchangeToolbarTextResources.TextIDDownloadOutlookToolbar);
 			// The download link is resolved through the goto-page manager by the "SEMOT" key
 			// rather than a fixed path.
 			_btnDownloadOutlookToolbar.Href = GotoPageManager.GetUrl("SEMOT", LanguageID);
 		
 			// owa toolbar
-			_btnInstallOWAToolbar.Text = ExchangeToolbarTextResources.GetText(LanguageID, 8);
+			_btnInstallOWAToolbar.Text = ExchangeToolbarTextResources.GetText(LanguageID, ExchangeToolbarTextResources.TextIDInstallOWAToolbar);
 			_btnInstallOWAToolbar.Click += new EventHandler(_btnInstallOWAToolbar_Click);
-			_btnUninstallOWAToolbar.Text = ExchangeToolbarTextResources.GetText(LanguageID, 10);
+			_btnUninstallOWAToolbar.Text = ExchangeToolbarTextResources.GetText(LanguageID, ExchangeToolbarTextResources.TextIDUninstallOWAToolbar);
 			_btnUninstallOWAToolbar.Click += new EventHandler(_btnUninstallOWAToolbar_Click);
 			_dlgInstallOWAToolbarMsgBox.OnModalDialogClose += new ModalDialogResultEventHandler(_dlgInstallOWAToolbarMsgBox_OnModalDialogClose);
             _litOWANotSupported.Text = "<font color=\"red\">OWA Toolbar is not yet supported for Exchange 2013. PellaLor is working hard to add support for this - and will release an update when ready.</font><br/><br/>";
@@ -179,7 +179,7 @@ namespace PellaLor.Exchange.Administration
 				ModalDialogMessageBox resultMsg = new ModalDialogMessageBox();
 				resultMsg.LanguageID = LanguageID;
 				resultMsg.UsergroupID = UsergroupID;
-				resultMsg.Title = ExchangeToolbarTextResources.GetText(LanguageID, 8);
+				resultMsg.Title = ExchangeToolbarTextResources.GetText(LanguageID, ExchangeToolbarTextResources.TextIDInstallOWAToolbar);
 				resultMsg.ButtonType = ModalDialogMessageBox.ButtonTypeEnum.Ok;
 				resultMsg.Visible = true;
 				resultMsg.InitializeDialog = true;
@@ -190,12 +190,12 @@ namespace PellaLor.Exchange.Administration
 				object result = ((IPluginRemoting)ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current).PluginMethodInvocation(ToolbarServiceConstants.MODULE_GUID, "InstallOWAToolbar", null, true);
 				if (result == null || !Convert.ToBoolean(result))
 				{
-					resultMsg.Message = ExchangeToolbarTextResources.GetText(LanguageID, 11);
+					resultMsg.Message = ExchangeToolbarTextResources.GetText(LanguageID, ExchangeToolbarTextResources.TextIDAnErrorOccurredDuringInstallation);
 					resultMsg.MessageBoxType = ModalDialogMessageBox.MessageBoxTypeEnum.Error;
 				}
 				else
 				{
-					resultMsg.Message = ExchangeToolbarTextResources.GetText(LanguageID, 13);
+					resultMsg.Message = ExchangeToolbarTextResources.GetText(LanguageID, ExchangeToolbarTextResources.TextIDOWAToolbarHasBeenSuccessfullyInstalled);
 					resultMsg.MessageBoxType = ModalDialogMessageBox.MessageBoxTypeEnum.Info;
 					_btnInstallOWAToolbar.Visible = false;
 					_btnUninstallOWAToolbar.Visible = true;
@@ -221,7 +221,7 @@ namespace PellaLor.Exchange.Administration
 			ModalDialogMessageBox resultMsg = new ModalDialogMessageBox();
 			resultMsg.LanguageID = LanguageID;
 			resultMsg.UsergroupID = UsergroupID;
-			resultMsg.Title = ExchangeToolbarTextResources.GetText(LanguageID, 10);
+			resultMsg.Title = ExchangeToolbarTextResources.GetText(LanguageID, ExchangeToolbarTextResources.TextIDUninstallOWAToolbar);
 			resultMsg.ButtonType = ModalDialogMessageBox.ButtonTypeEnum.Ok;
 			resultMsg.Visible = true;
 			resultMsg.InitializeDialog = true;
@@ -231,12 +231,12 @@ namespace PellaLor.Exchange.Administration
 			object result = ((IPluginRemoting)ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current).PluginMethodInvocation(ToolbarServiceConstants.MODULE_GUID, "UninstallOWAToolbar", null, true);
 			if (result == null || !Convert.ToBoolean(result))
 			{
-				resultMsg.Message = ExchangeToolbarTextResources.GetText(LanguageID, 12);
+				resultMsg.Message = ExchangeToolbarTextResources.GetText(LanguageID, ExchangeToolbarTextResources.TextIDAnErrorOccurredDuringUninstallation);
 				resultMsg.MessageBoxType = ModalDialogMessageBox.MessageBoxTypeEnum.Error;
 			}
 			else
 			{
-				resultMsg.Message = ExchangeToolbarTextResources.GetText(LanguageID, 14);
+				resultMsg.Message = ExchangeToolbarTextResources.GetText(LanguageID, ExchangeToolbarTextResources.TextIDOWAToolbarHasBeenRemovedSuccessfully);
 				resultMsg.MessageBoxType = ModalDialogMessageBox.MessageBoxTypeEnum.Info;
 				_btnInstallOWAToolbar.Visible = true;
 				_btnUninstallOWAToolbar.Visible = false;
@@ -260,8 +260,8 @@ namespace PellaLor.Exchange.Administration
 			// close handler.
 			_dlgInstallOWAToolbarMsgBox.LanguageID = LanguageID;
 			_dlgInstallOWAToolbarMsgBox.UsergroupID = UsergroupID;
-			_dlgInstallOWAToolbarMsgBox.Title = ExchangeToolbarTextResources.GetText(LanguageID, 8);
-			_dlgInstallOWAToolbarMsgBox.Message = ExchangeToolbarTextResources.GetText(LanguageID, 9);
+			_dlgInstallOWAToolbarMsgBox.Title = ExchangeToolbarTextResources.GetText(LanguageID, ExchangeToolbarTextResources.TextIDInstallOWAToolbar);
+			_dlgInstallOWAToolbarMsgBox.Message = ExchangeToolbarTextResources.GetText(LanguageID, ExchangeToolbarTextResources.TextIDInstallOWAToolbarMessageBoxText);
 			_dlgInstallOWAToolbarMsgBox.MessageBoxType = ModalDialogMessageBox.MessageBoxTypeEnum.Error;
 			_dlgInstallOWAToolbarMsgBox.ButtonType = ModalDialogMessageBox.ButtonTypeEnum.YesNo;
 			_dlgInstallOWAToolbarMsgBox.Visible = true;

@@ -183,8 +183,8 @@ namespace PellaLor.Exchange.Administration.Controls
                         {
                             if (updateExchangeServerVersionInfos.Length != 0)
                             {
-                                string popUpHead = ExchangeHelpDiagnosticsTextResources.GetText(page.LanguageID, 7);
-                                string popUpText = ExchangeHelpDiagnosticsTextResources.GetText(page.LanguageID, 8);
+                                string popUpHead = ExchangeHelpDiagnosticsTextResources.GetText(page.LanguageID, ExchangeHelpDiagnosticsTextResources.TextIDExchangeDiagnostics);
+                                string popUpText = ExchangeHelpDiagnosticsTextResources.GetText(page.LanguageID, ExchangeHelpDiagnosticsTextResources.TextIDMicrosoftExchangeVersionUpdateInfo);
                                 string img = ASPNetHelper.GetSolutionWebImage("warningicon.png");
                                 popUpManager.CreatePopUpBox("ExchangeVersionUpdate", popUpHead, popUpText, img, true);
                             }

@@ -12,7 +12,7 @@ namespace PellaLor.Exchange.Administration.Pages.Login
         {
             // Empty pieces are dropped, so leading, trailing or doubled separators do not shift
             // the indexes; fewer than two pieces makes the next lines throw.
-            String[] delimiters = ExchangeSecureLoginTextResources.GetText(languageID, 2).Split(new String[] { "<br/><br/>" }, StringSplitOptions.RemoveEmptyEntries);
+            String[] delimiters = ExchangeSecureLoginTextResources.GetText(languageID, ExchangeSecureLoginTextResources.TextIDSolutionDescription).Split(new String[] { "<br/><br/>" }, StringSplitOptions.RemoveEmptyEntries);
 
             easyToUse = delimiters[0];
             poweredBy = delimiters[1];

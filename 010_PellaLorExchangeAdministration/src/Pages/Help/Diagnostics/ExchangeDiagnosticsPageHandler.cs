@@ -32,39 +32,39 @@ namespace PellaLor.Exchange.Administration.Pages.Help.Diagnostics
 
         protected override String GetSendTestSpamEmailTabText(Int32 languageID)
         {
-            return ExchangeHelpDiagnosticsTextResources.GetText(languageID, 0);
+            return ExchangeHelpDiagnosticsTextResources.GetText(languageID, ExchangeHelpDiagnosticsTextResources.TextIDSendTestSpam);
         }
 
         protected override String GetSendTestSpamMailDescription(Int32 languageID)
         {
-            return ExchangeHelpDiagnosticsTextResources.GetText(languageID, 3);
+            return ExchangeHelpDiagnosticsTextResources.GetText(languageID, ExchangeHelpDiagnosticsTextResources.TextIDSendTestSpamDescription);
         }
 
         protected override String GetChooseExistingUser(Int32 languageID)
         {
-            return ExchangeHelpDiagnosticsTextResources.GetText(languageID, 1);
+            return ExchangeHelpDiagnosticsTextResources.GetText(languageID, ExchangeHelpDiagnosticsTextResources.TextIDChooseExistingUser);
         }
 
         protected override String GetSendTestSpamEmail(Int32 languageID)
         {
-            return ExchangeHelpDiagnosticsTextResources.GetText(languageID, 2);
+            return ExchangeHelpDiagnosticsTextResources.GetText(languageID, ExchangeHelpDiagnosticsTextResources.TextIDSendTestSpamEmail);
         }
 
         protected override string GetTestSpamEmailSendMessage(int languageID)
         {
-            return PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.GetText(languageID, 6);
+            return PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.GetText(languageID, PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.TextIDTestSPAMEmailSentToEmailAddress);
         }
 
         protected override string GetTestSpamEmailSendTitle(int languageID)
         {
             // Uses the same resource entry as the tab text, so the dialog title and the tab read
             // alike.
-            return PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.GetText(languageID, 0);
+            return PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.GetText(languageID, PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.TextIDSendTestSpam);
         }
 
         protected override String GetTestSpamEmailNotFilterEnabled(Int32 languageID)
         {
-            return ExchangeHelpDiagnosticsTextResources.GetText(languageID, 5);
+            return ExchangeHelpDiagnosticsTextResources.GetText(languageID, ExchangeHelpDiagnosticsTextResources.TextIDSendTestSpamNotFilterEnabled);
         }
 
         protected override String GetPageHeader(Int32 languageID)
@@ -77,7 +77,7 @@ namespace PellaLor.Exchange.Administration.Pages.Help.Diagnostics
         /// </summary>
         protected override Boolean TryGetExchangeDiagnosticsTabText(Int32 languageID, out String phrase)
         {
-            phrase = ExchangeHelpDiagnosticsTextResources.GetText(languageID, 7);
+            phrase = ExchangeHelpDiagnosticsTextResources.GetText(languageID, ExchangeHelpDiagnosticsTextResources.TextIDExchangeDiagnostics);
 
             return true;
         }
@@ -97,8 +97,8 @@ namespace PellaLor.Exchange.Administration.Pages.Help.Diagnostics
                     headerTexts[ExchangeDiagnosticsPageHandler.HEADER_NAME],
                     headerTexts[ExchangeDiagnosticsPageHandler.HEADER_VERSION],
                     headerTexts[ExchangeDiagnosticsPageHandler.HEADER_RELEASE_DATE],
-                    PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.GetText(languageID, 11),
-                    PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.GetText(languageID, 13));
+                    PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.GetText(languageID, PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.TextIDRecommendedActions),
+                    PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.GetText(languageID, PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.TextIDReleaseHistory));
 
             return true;
         }
@@ -117,12 +117,12 @@ namespace PellaLor.Exchange.Administration.Pages.Help.Diagnostics
             i18.Add("ReadMore", headerTexts[ExchangeDiagnosticsPageHandler.HEADER_READ_MORE]);
             i18.Add("UpdateType", headerTexts[ExchangeDiagnosticsPageHandler.HEADER_UPDATE_TYPE]);
             i18.Add("Download", headerTexts[ExchangeDiagnosticsPageHandler.HEADER_DOWNLOAD]);
-            i18.Add("RequiresManualDownloadAndInstallation", PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.GetText(languageID, 16));
-            i18.Add("CanBeUpdatedUsingMicrosoftUpdate", PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.GetText(languageID, 17));
-            i18.Add("StepNumberOfNumber", PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.GetText(languageID, 12));
-            i18.Add("DownloadAndInstallTheFollowingUpdate", PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.GetText(languageID, 15));
-            i18.Add("ExchangeRecommendedActionsDescription", PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.GetText(languageID, 18));
-            i18.Add("ExchangeNoRecommendedActions", PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.GetText(languageID, 14));
+            i18.Add("RequiresManualDownloadAndInstallation", PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.GetText(languageID, PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.TextIDRequiresManualDownloadAndInstallation));
+            i18.Add("CanBeUpdatedUsingMicrosoftUpdate", PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.GetText(languageID, PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.TextIDCanBeUpdatedUsingMicrosoftUpdate));
+            i18.Add("StepNumberOfNumber", PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.GetText(languageID, PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.TextIDStepNumberOfNumber));
+            i18.Add("DownloadAndInstallTheFollowingUpdate", PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.GetText(languageID, PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.TextIDDownloadAndInstallTheFollowingUpdate));
+            i18.Add("ExchangeRecommendedActionsDescription", PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.GetText(languageID, PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.TextIDRecommendedActionsDescription));
+            i18.Add("ExchangeNoRecommendedActions", PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.GetText(languageID, PellaLor.Exchange.Administration.Resources.Text.ExchangeHelpDiagnosticsTextResources.TextIDNoActionsRequired));
         }
     }
 }

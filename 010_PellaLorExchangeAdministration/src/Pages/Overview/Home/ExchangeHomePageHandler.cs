@@ -20,8 +20,8 @@ namespace PellaLor.Exchange.Administration.Pages.Overview.Home
             dialogTemplate = base.PostProcessContentTemplate(dialogTemplate, languageID);
 
             // Both helpers must return at least four entries, since indexes 0 to 3 are read below.
-            String[] LicenseInfo = FormatDescription(languageID, ExchangeFrontPageTextResources.GetText(languageID, 0));
-            String[] registeredInfo = FormatRegisteredInfo(languageID, ExchangeFrontPageTextResources.GetText(languageID, 7));
+            String[] LicenseInfo = FormatDescription(languageID, ExchangeFrontPageTextResources.GetText(languageID, ExchangeFrontPageTextResources.TextIDSolutionDescription));
+            String[] registeredInfo = FormatRegisteredInfo(languageID, ExchangeFrontPageTextResources.GetText(languageID, ExchangeFrontPageTextResources.TextIDRegisteredTo));
 
             // Argument order must follow the placeholder order in the template; the three literal
             // placeholders stay in the output for the next formatting step.

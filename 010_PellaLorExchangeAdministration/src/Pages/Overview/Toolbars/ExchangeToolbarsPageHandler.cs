@@ -46,10 +46,10 @@ namespace PellaLor.Exchange.Administration.Pages.Overview.Toolbars
         {
             NameValueCollection variables = new NameValueCollection();
 
-            variables.Add("OutlookToolbar", ExchangeToolbarTextResources.GetText(languageID, 2));
-            variables.Add("OWAToolbar", ExchangeToolbarTextResources.GetText(languageID, 3));
-            variables.Add("OWAToolbarInstalled", ExchangeToolbarTextResources.GetText(languageID, 13));
-            variables.Add("OWAToolbarUninstalled", ExchangeToolbarTextResources.GetText(languageID, 14));
+            variables.Add("OutlookToolbar", ExchangeToolbarTextResources.GetText(languageID, ExchangeToolbarTextResources.TextIDOutlookToolbar));
+            variables.Add("OWAToolbar", ExchangeToolbarTextResources.GetText(languageID, ExchangeToolbarTextResources.TextIDOWAToolbar));
+            variables.Add("OWAToolbarInstalled", ExchangeToolbarTextResources.GetText(languageID, ExchangeToolbarTextResources.TextIDOWAToolbarHasBeenSuccessfullyInstalled));
+            variables.Add("OWAToolbarUninstalled", ExchangeToolbarTextResources.GetText(languageID, ExchangeToolbarTextResources.TextIDOWAToolbarHasBeenRemovedSuccessfully));
 
             return variables;
         }
@@ -61,14 +61,14 @@ namespace PellaLor.Exchange.Administration.Pages.Overview.Toolbars
             // 24 characters.
             return String.Format(
                 dialogTemplate,
-                ExchangeToolbarTextResources.GetText(languageID, 2),
-                ExchangeToolbarTextResources.GetText(languageID, 4),
+                ExchangeToolbarTextResources.GetText(languageID, ExchangeToolbarTextResources.TextIDOutlookToolbar),
+                ExchangeToolbarTextResources.GetText(languageID, ExchangeToolbarTextResources.TextIDOutlookToolbarDescription),
                 GotoPageManager.GetUrl("SEMOT", languageID),
-                ExchangeToolbarTextResources.GetText(languageID, 5),
-                ExchangeToolbarTextResources.GetText(languageID, 3),
-                ExchangeToolbarTextResources.GetText(languageID, 6),
-                ExchangeToolbarTextResources.GetText(languageID, 8),
-                ExchangeToolbarTextResources.GetText(languageID, 10),
+                ExchangeToolbarTextResources.GetText(languageID, ExchangeToolbarTextResources.TextIDDownloadOutlookToolbar),
+                ExchangeToolbarTextResources.GetText(languageID, ExchangeToolbarTextResources.TextIDOWAToolbar),
+                ExchangeToolbarTextResources.GetText(languageID, ExchangeToolbarTextResources.TextIDOWAToolbarDescription),
+                ExchangeToolbarTextResources.GetText(languageID, ExchangeToolbarTextResources.TextIDInstallOWAToolbar),
+                ExchangeToolbarTextResources.GetText(languageID, ExchangeToolbarTextResources.TextIDUninstallOWAToolbar),
                 Convert.ToBase64String(ToolbarServiceConstants.MODULE_GUID.ToByteArray()),
                 PellaLor.Common.Configuration.WebResourcesPath);
         }

@@ -138,7 +138,7 @@ namespace PellaLor.Exchange.Administration.Pages.Overview.Toolbars
                     // instead.
                     if (result == null || !Convert.ToBoolean(result))
                     {
-                        throw new JSONException(ExchangeToolbarTextResources.GetText(handlerContext.LanguageID, 11), HttpErrorCodeEnum.Internal_Server_Error, false);
+                        throw new JSONException(ExchangeToolbarTextResources.GetText(handlerContext.LanguageID, ExchangeToolbarTextResources.TextIDAnErrorOccurredDuringInstallation), HttpErrorCodeEnum.Internal_Server_Error, false);
                     }
 
                     // Clears the cached details so the next status query reads the new toolbar
@@ -155,7 +155,7 @@ namespace PellaLor.Exchange.Administration.Pages.Overview.Toolbars
 
                     if (result == null || !Convert.ToBoolean(result))
                     {
-                        throw new JSONException(ExchangeToolbarTextResources.GetText(handlerContext.LanguageID, 12), HttpErrorCodeEnum.Internal_Server_Error, false);
+                        throw new JSONException(ExchangeToolbarTextResources.GetText(handlerContext.LanguageID, ExchangeToolbarTextResources.TextIDAnErrorOccurredDuringUninstallation), HttpErrorCodeEnum.Internal_Server_Error, false);
                     }
 
                     // Clears the cache for the same reason after uninstalling.
