@@ -304,7 +304,7 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
 		/// <returns>The description for the filter.</returns>
 		public override string GetModuleDescription(int languageID)
 		{
-			return GreylistingFilterTextResource.GetText(languageID, 1);
+			return GreylistingFilterTextResource.GetText(languageID, GreylistingFilterTextResource.TextIDModuleDescription);
 		}
 		/// <summary>
 		///		Gets the full name of the filter.
@@ -313,7 +313,7 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
 		/// <returns>The full name for the filter.</returns>
 		public override string GetModuleFullName(int languageID)
 		{
-			return GreylistingFilterTextResource.GetText(languageID, 0);
+			return GreylistingFilterTextResource.GetText(languageID, GreylistingFilterTextResource.TextIDModuleFullName);
 		}
 		#endregion
 

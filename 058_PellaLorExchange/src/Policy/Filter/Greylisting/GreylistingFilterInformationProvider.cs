@@ -113,12 +113,12 @@ namespace PellaLor.Exchange.Policy.Filter.Greylisting
 
         public override string GetMailFilterTitle(int languageID)
         {
-            return GreylistingFilterTextResource.GetText(languageID, 0);
+            return GreylistingFilterTextResource.GetText(languageID, GreylistingFilterTextResource.TextIDModuleFullName);
         }
 
         public override string GetMailFilterDescription(int languageID)
         {
-            return GreylistingFilterTextResource.GetText(languageID, 1);
+            return GreylistingFilterTextResource.GetText(languageID, GreylistingFilterTextResource.TextIDModuleDescription);
         }
 
         public override MailFilterProcessingResultTypeEnum ProcessingResultTypes

@@ -447,13 +447,13 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder
         public override string GetModuleDescription(
             int languageID)
         {
-            return MoveToFolderPolicyActionTextResource.GetText(languageID, 1);
+            return MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextIDModuleDescription);
         }
 
         public override string GetModuleFullName(
             int languageID)
         {
-            return MoveToFolderPolicyActionTextResource.GetText(languageID, 0);
+            return MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextIDModuleFullName);
         }
 
         public override Guid ModuleGUID

@@ -430,7 +430,7 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder
 		
 		public override string GetModuleDescription(int languageID)
 		{
-			return MoveToFolderPolicyActionTextResource.GetText(languageID, 1);
+			return MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextIDModuleDescription);
 		}
 		#endregion
 		
@@ -438,7 +438,7 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder
 		
 		public override string GetModuleFullName(int languageID)
 		{
-			return MoveToFolderPolicyActionTextResource.GetText(languageID, 0);
+			return MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextIDModuleFullName);
 		}
 		#endregion
 		

@@ -132,7 +132,7 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder
         public override string GetPolicyActionTitle(int languageID)
         {
             // Text resource index 0 holds the title.
-            return MoveToFolderPolicyActionTextResource.GetText(languageID, 0);
+            return MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextIDModuleFullName);
         }
 
         /// <summary>
@@ -142,7 +142,7 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder
         public override string GetPolicyActionDescription(int languageID)
         {
             // Text resource index 1 holds the description.
-            return MoveToFolderPolicyActionTextResource.GetText(languageID, 1);
+            return MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextIDModuleDescription);
         }
 
         /// <summary>

@@ -78,7 +78,7 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.Web
         {
             get
             {
-                return MoveToFolderPolicyActionTextResource.GetText(LanguageID, 29);
+                return MoveToFolderPolicyActionTextResource.GetText(LanguageID, MoveToFolderPolicyActionTextResource.TextIDBlockedContentAdministration);
             }
         }
 
@@ -86,7 +86,7 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.Web
         {
             get
             {
-                return MoveToFolderPolicyActionTextResource.GetText(LanguageID, 0);
+                return MoveToFolderPolicyActionTextResource.GetText(LanguageID, MoveToFolderPolicyActionTextResource.TextIDModuleFullName);
             }
         }
 
@@ -257,7 +257,7 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.Web
             _tabCtrl = new TabCtrl();
             _tabCtrl.ID = "_tabCtrl";
 
-            _tabCtrl.AddTab(MoveToFolderPolicyActionTextResource.GetText(LanguageID, 44));
+            _tabCtrl.AddTab(MoveToFolderPolicyActionTextResource.GetText(LanguageID, MoveToFolderPolicyActionTextResource.TextIDBlockedContent));
             _tabCtrl.Click += new TabCtrl.TabCtrlEventHandler(_tabCtrl_Click);
 
             _dataGrid = new MoveToFolderMailItemPrimitiveDataGrid();
@@ -274,17 +274,17 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.Web
 
             _btnDeleteSelected = new ExImageButton();
             _btnDeleteSelected.ID = "_btnDeleteSelected";
-            _btnDeleteSelected.Text = MoveToFolderPolicyActionTextResource.GetText(LanguageID, 36);
+            _btnDeleteSelected.Text = MoveToFolderPolicyActionTextResource.GetText(LanguageID, MoveToFolderPolicyActionTextResource.TextIDDeleteSelectedEmails);
             _btnDeleteSelected.Click += new EventHandler(_btnDeleteSelected_Click);
 
             _btnEmptyMoveToFolder = new ExImageButton();
             _btnEmptyMoveToFolder.ID = "_btnEmptyQuarantine";
-            _btnEmptyMoveToFolder.Text = MoveToFolderPolicyActionTextResource.GetText(LanguageID, 35);
+            _btnEmptyMoveToFolder.Text = MoveToFolderPolicyActionTextResource.GetText(LanguageID, MoveToFolderPolicyActionTextResource.TextIDEmptyFolder);
             _btnEmptyMoveToFolder.Click += new EventHandler(_btnEmptyMoveToFolder_Click);
 
             _btnUnblockSelected = new ExImageButton();
             _btnUnblockSelected.ID = "_btnUnblockSelected";
-            _btnUnblockSelected.Text = MoveToFolderPolicyActionTextResource.GetText(LanguageID, 37);
+            _btnUnblockSelected.Text = MoveToFolderPolicyActionTextResource.GetText(LanguageID, MoveToFolderPolicyActionTextResource.TextIDUnblockSelectedEmails);
             _btnUnblockSelected.Click += new EventHandler(_btnUnblockSelected_Click);
 
             _dlgBrowseEmail = new Controls.ModalDialog.ModalDialogBrowseEmail();

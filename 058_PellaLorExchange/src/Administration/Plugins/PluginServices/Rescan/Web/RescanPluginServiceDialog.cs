@@ -56,7 +56,7 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.Rescan.Web
         /// </summary>
         protected override string InitializeTitleTemplate(int languageID)
         {
-            return RescanServiceTextResource.GetText(languageID, 0);
+            return RescanServiceTextResource.GetText(languageID, RescanServiceTextResource.TextIDModuleFullName);
         }
 
         /// <summary>
@@ -70,14 +70,14 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.Rescan.Web
                 dialogTemplate,
                 CommonPhrases.GetText(languageID, 37),
                 CommonPhrases.GetText(languageID, 31),
-                RescanServiceTextResource.GetText(languageID, 0),
-                RescanServiceTextResource.GetText(languageID, 4),
+                RescanServiceTextResource.GetText(languageID, RescanServiceTextResource.TextIDModuleFullName),
+                RescanServiceTextResource.GetText(languageID, RescanServiceTextResource.TextIDConfigurationDescription),
                 CommonPhrases.GetText(languageID, 25),
-                RescanServiceTextResource.GetText(languageID, 2),
-                RescanServiceTextResource.GetText(languageID, 8),
-                RescanServiceTextResource.GetText(languageID, 6),
-                RescanServiceTextResource.GetText(languageID, 5),
-                RescanServiceTextResource.GetText(languageID, 7),
+                RescanServiceTextResource.GetText(languageID, RescanServiceTextResource.TextIDOnlyRescanUnreadEmails),
+                RescanServiceTextResource.GetText(languageID, RescanServiceTextResource.TextIDRescanSchedule),
+                RescanServiceTextResource.GetText(languageID, RescanServiceTextResource.TextIDStartRescanProcess),
+                RescanServiceTextResource.GetText(languageID, RescanServiceTextResource.TextIDRescanSelectiveUsers),
+                RescanServiceTextResource.GetText(languageID, RescanServiceTextResource.TextIDHelpDescription),
                 CommonPhrases.GetText(languageID, 173));
         }
     }

@@ -38,9 +38,9 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ToolbarService
         {
             return new NameValueCollection 
             {            
-                { "Logo", ToolbarServiceTextResource.GetText(languageID, 3) },
-                { "UploadLogoDescription", ToolbarServiceTextResource.GetText(languageID, 8) },
-                { "UploadErrorMessage", ToolbarServiceTextResource.GetText(languageID, 7) }                
+                { "Logo", ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDLogo) },
+                { "UploadLogoDescription", ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDUploadDescription) },
+                { "UploadErrorMessage", ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDFailedToUploadFile) }                
             }; 
         }
 
@@ -49,7 +49,7 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ToolbarService
         /// </summary>
         protected override string InitializeTitleTemplate(int languageID)
         {
-            return ToolbarServiceTextResource.GetText(languageID, 0);
+            return ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDModuleFullName);
         }
 
         /// <summary>
@@ -64,17 +64,17 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ToolbarService
                 dialogTemplate,
                 CommonPhrases.GetText(languageID, 37),
                 CommonPhrases.GetText(languageID, 31),
-                ToolbarServiceTextResource.GetText(languageID, 0),
-                ToolbarServiceTextResource.GetText(languageID, 2),
+                ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDModuleFullName),
+                ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDConfigurationDescription),
                 CommonPhrases.GetText(languageID, 173),
-                ToolbarServiceTextResource.GetText(languageID, 3),
+                ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDLogo),
                 CommonPhrases.GetText(languageID, 190),
-                ToolbarServiceTextResource.GetText(languageID, 4),
+                ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDLogoUrl),
                 CommonPhrases.GetText(languageID, 194),
 
 
                 // Button color.
-                ToolbarServiceTextResource.GetText(languageID, 19),
+                ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDUsersCanUpdateToolbarThemselves),
                 1,
                 ToolbarServiceTextResource.GetText(languageID, int.MinValue + 6),
                 2,
@@ -82,7 +82,7 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ToolbarService
                 3,
                 ToolbarServiceTextResource.GetText(languageID, int.MinValue + 8),
 
-                ToolbarServiceTextResource.GetText(languageID, 21),
+                ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDUsersCanSynchronizeToolbarThemselves),
 
                 // Enabled buttons.
                 1,
@@ -98,7 +98,7 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ToolbarService
                 6,
                 ToolbarServiceTextResource.GetText(languageID, int.MinValue + 5),
 
-                ToolbarServiceTextResource.GetText(languageID, 18)
+                ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDHelpDescription)
                 );
         }
     }

@@ -43,7 +43,7 @@ namespace PellaLor.Exchange.Administration.Plugins.PolicyActions.MoveToFolder.We
 
         protected override string InitializeTitleTemplate(int languageID)
         {
-            return MoveToFolderPolicyActionTextResource.GetText(languageID, 0);
+            return MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextIDModuleFullName);
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace PellaLor.Exchange.Administration.Plugins.PolicyActions.MoveToFolder.We
         protected override NameValueCollection InitializeI18(int languageID)
         {
             NameValueCollection fieldNameBinding = new NameValueCollection();
-            fieldNameBinding.Add("chooseredirectmailbox", MoveToFolderPolicyActionTextResource.GetText(languageID, 22));
+            fieldNameBinding.Add("chooseredirectmailbox", MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextChooseRedirectMailbox));
             FormValidationTextManager.AddCustomI18(fieldNameBinding, languageID, FormValidationFieldValidatorTypeEnum.CustomText);
             return fieldNameBinding;
         }
@@ -67,31 +67,31 @@ namespace PellaLor.Exchange.Administration.Plugins.PolicyActions.MoveToFolder.We
         {
             return String.Format(dialogTemplate, new object[]
                 {
-                    MoveToFolderPolicyActionTextResource.GetMultipleEntryText(languageID, 12)[0],
-                    MoveToFolderPolicyActionTextResource.GetMultipleEntryText(languageID, 12)[1],
-                    MoveToFolderPolicyActionTextResource.GetMultipleEntryText(languageID, 12)[2],
+                    MoveToFolderPolicyActionTextResource.GetMultipleEntryText(languageID, MoveToFolderPolicyActionTextResource.TextIDMailboxPublicFolderContacts)[0],
+                    MoveToFolderPolicyActionTextResource.GetMultipleEntryText(languageID, MoveToFolderPolicyActionTextResource.TextIDMailboxPublicFolderContacts)[1],
+                    MoveToFolderPolicyActionTextResource.GetMultipleEntryText(languageID, MoveToFolderPolicyActionTextResource.TextIDMailboxPublicFolderContacts)[2],
                     CommonPhrases.GetText(languageID, 31),
                     MoveToFolderPolicyActionTextResource.GetText(languageID, int.MinValue),
                     MoveToFolderPolicyActionTextResource.GetText(languageID, int.MinValue + 1),
-                    MoveToFolderPolicyActionTextResource.GetText(languageID, 9),
+                    MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextIDWhereShouldTheEmailBeMovedTo),
                     1,
-                    MoveToFolderPolicyActionTextResource.GetText(languageID, 3),
+                    MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextIDMoveToPellaLorFolder),
                     2,
-                    MoveToFolderPolicyActionTextResource.GetText(languageID, 4),
+                    MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextIDMoveToJunkEmailFolder),
                     3,
-                    MoveToFolderPolicyActionTextResource.GetText(languageID, 5),
-                    MoveToFolderPolicyActionTextResource.GetText(languageID, 8),
-                    MoveToFolderPolicyActionTextResource.GetText(languageID, 11),
-                    MoveToFolderPolicyActionTextResource.GetText(languageID, 25),
-                    MoveToFolderPolicyActionTextResource.GetText(languageID, 23),
-                    MoveToFolderPolicyActionTextResource.GetText(languageID, 22),
-                    MoveToFolderPolicyActionTextResource.GetText(languageID, 24),
-                    MoveToFolderPolicyActionTextResource.GetText(languageID, 10),
+                    MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextIDMoveToCustomFolder),
+                    MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextIDFolderName),
+                    MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextIDPleaseSpecifyAFolderName),
+                    MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextIDMoveToOtherUsersMailbox),
+                    MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextIDPlaceEmailInDedicatedMailbox),
+                    MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextChooseRedirectMailbox),
+                    MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextIDAddOriginalRecipientToEmailHeader),
+                    MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextIDMarkTheEmailAsRead),
                     MoveToFolderPolicyActionTextResource.GetText(languageID, int.MinValue + 2),
                     MoveToFolderPolicyActionTextResource.GetText(languageID, int.MinValue + 3),
-                    MoveToFolderPolicyActionTextResource.GetText(languageID, 13),
-                    MoveToFolderPolicyActionTextResource.GetText(languageID, 17),
-                    MoveToFolderPolicyActionTextResource.GetText(languageID, 28)
+                    MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextIDContactsDescription),
+                    MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextIDHelpDescription),
+                    MoveToFolderPolicyActionTextResource.GetText(languageID, MoveToFolderPolicyActionTextResource.TextIDHelpDescriptionContacts)
                 });
         }
     } // end of sealed class MoveToFolderPolicyActionDialog<TREQUESTCONTEXT> : PolicyActionConfigurationDialog<TREQUESTCONTEXT>

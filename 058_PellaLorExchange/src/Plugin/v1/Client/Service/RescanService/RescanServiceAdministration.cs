@@ -96,7 +96,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.RescanService
         {
             get
             {
-                return RescanServiceTextResource.GetText(this.LanguageID, 1);
+                return RescanServiceTextResource.GetText(this.LanguageID, RescanServiceTextResource.TextIDModuleDescription);
             }
         }
 
@@ -104,7 +104,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.RescanService
         {
             get
             {
-                return RescanServiceTextResource.GetText(this.LanguageID, 0);
+                return RescanServiceTextResource.GetText(this.LanguageID, RescanServiceTextResource.TextIDModuleFullName);
             }
         }
 
@@ -139,17 +139,17 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.RescanService
             this._chkEnabled.CheckedChanged += new EventHandler(this._chkEnabled_CheckedChanged);
             this._chkOnlyScanUnread = new CheckBox();
             this._chkOnlyScanUnread.ID = "_chkOnlyScanUnread";
-            this._chkOnlyScanUnread.Text = RescanServiceTextResource.GetText(this.LanguageID, 2);
+            this._chkOnlyScanUnread.Text = RescanServiceTextResource.GetText(this.LanguageID, RescanServiceTextResource.TextIDOnlyRescanUnreadEmails);
             this._rescanTimeCtrl = new TimeSelectionControl(TimeSelectionControl.ViewTypeEnum.TimeSelection);
             this._rescanTimeCtrl.ID = "_rescanTimeCtrl";
             this._rescanTimeCtrl.LanguageID = this.LanguageID;
             this._btnRescanUser = new ExImageButton();
             this._btnRescanUser.ID = "_btnRescanUser";
-            this._btnRescanUser.Text = RescanServiceTextResource.GetText(this.LanguageID, 5);
+            this._btnRescanUser.Text = RescanServiceTextResource.GetText(this.LanguageID, RescanServiceTextResource.TextIDRescanSelectiveUsers);
             this._btnRescanUser.Click += new EventHandler(this._btnRescanUser_Click);
             this._btnRescanUsergroup = new ExImageButton();
             this._btnRescanUsergroup.ID = "_btnRescanUsergroup";
-            this._btnRescanUsergroup.Text = RescanServiceTextResource.GetText(this.LanguageID, 6);
+            this._btnRescanUsergroup.Text = RescanServiceTextResource.GetText(this.LanguageID, RescanServiceTextResource.TextIDStartRescanProcess);
             this._btnRescanUsergroup.Click += new EventHandler(this._btnRescanUsergroup_Click);
             this._btnSaveChanges = new ExImageButton();
             this._btnSaveChanges.ID = "_btnSaveChanges";
@@ -171,11 +171,11 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.RescanService
             this.Controls.Add(this._plcConfiguration);
             this.Controls.Add(this._plcHelp);
             this.Controls.Add(new LiteralControl("</table>"));
-            this._plcConfiguration.Controls.Add(new LiteralControl("<tr><td colspan=\"2\">" + RescanServiceTextResource.GetText(this.LanguageID, 4) + "<br/><br/>"));
+            this._plcConfiguration.Controls.Add(new LiteralControl("<tr><td colspan=\"2\">" + RescanServiceTextResource.GetText(this.LanguageID, RescanServiceTextResource.TextIDConfigurationDescription) + "<br/><br/>"));
             this._plcConfiguration.Controls.Add(this._chkEnabled);
             this._plcConfiguration.Controls.Add(new LiteralControl("<br/>"));
             this._plcConfiguration.Controls.Add(this._chkOnlyScanUnread);
-            this._plcConfiguration.Controls.Add(new LiteralControl("<br/><br/>" + RescanServiceTextResource.GetText(this.LanguageID, 8) + ":<br/>"));
+            this._plcConfiguration.Controls.Add(new LiteralControl("<br/><br/>" + RescanServiceTextResource.GetText(this.LanguageID, RescanServiceTextResource.TextIDRescanSchedule) + ":<br/>"));
             this._plcConfiguration.Controls.Add(this._rescanTimeCtrl);
             this._plcConfiguration.Controls.Add(new LiteralControl("<br/></td></tr>"));
             this._plcConfiguration.Controls.Add(new LiteralControl("<tr><td style=\"vertical-align:top;\">"));
@@ -185,7 +185,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.RescanService
             this._plcConfiguration.Controls.Add(this._btnRescanUsergroup);
             this._plcConfiguration.Controls.Add(new LiteralControl("</td><td>"));
             this._plcConfiguration.Controls.Add(new LiteralControl("</td></tr></table></td></tr>"));
-            this._plcHelp.Controls.Add(new LiteralControl("<tr><td style=\"vertical-align:top;\">" + RescanServiceTextResource.GetText(this.LanguageID, 7) + "</td></tr>"));
+            this._plcHelp.Controls.Add(new LiteralControl("<tr><td style=\"vertical-align:top;\">" + RescanServiceTextResource.GetText(this.LanguageID, RescanServiceTextResource.TextIDHelpDescription) + "</td></tr>"));
         }
 
         /// <summary>
@@ -281,7 +281,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.RescanService
                 modalDialogMessageBox.MessageBoxType = ModalDialogMessageBox.MessageBoxTypeEnum.Warning;
                 modalDialogMessageBox.Width = Unit.Pixel(450);
                 modalDialogMessageBox.Height = Unit.Pixel(250);
-                modalDialogMessageBox.Message = RescanServiceTextResource.GetText(this.LanguageID, 3);
+                modalDialogMessageBox.Message = RescanServiceTextResource.GetText(this.LanguageID, RescanServiceTextResource.TextIDPleaseSelectAUsergroup);
                 modalDialogMessageBox.InitializeDialog = (modalDialogMessageBox.Visible = true);
                 base.Controls.Add(modalDialogMessageBox);
             }

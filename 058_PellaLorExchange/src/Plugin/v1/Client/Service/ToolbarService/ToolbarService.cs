@@ -179,12 +179,12 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService
 
         public override string GetModuleDescription(int languageID)
         {
-            return ToolbarServiceTextResource.GetText(languageID, 1);
+            return ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDModuleDescription);
         }
 
         public override string GetModuleFullName(int languageID)
         {
-            return ToolbarServiceTextResource.GetText(languageID, 0);
+            return ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDModuleFullName);
         }
 
         public override Guid ModuleGUID

@@ -92,7 +92,7 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.Web.Controls.Data {
 			// Create the from column.
 			if (_columnStates[iColCnt++] != ColumnState.Invisible) {
 				TemplateColumn tmplColumn = new TemplateColumn();
-				tmplColumn.HeaderText = MoveToFolderPolicyActionTextResource.GetText(base.LanguageID, 30);
+				tmplColumn.HeaderText = MoveToFolderPolicyActionTextResource.GetText(base.LanguageID, MoveToFolderPolicyActionTextResource.TextIDFrom);
 				tmplColumn.ItemStyle.Wrap = false;
 				tmplColumn.ItemTemplate = new CTemplateFromColumn();
 				Columns.Add(tmplColumn);
@@ -101,7 +101,7 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.Web.Controls.Data {
 			// Create the subject column.
 			if (_columnStates[iColCnt++] != ColumnState.Invisible) {
 				TemplateColumn tmplColumn = new TemplateColumn();
-				tmplColumn.HeaderText = MoveToFolderPolicyActionTextResource.GetText(base.LanguageID, 31);
+				tmplColumn.HeaderText = MoveToFolderPolicyActionTextResource.GetText(base.LanguageID, MoveToFolderPolicyActionTextResource.TextIDSubject);
 				tmplColumn.ItemTemplate = new CTemplateSubjectColumn();
 				tmplColumn.ItemStyle.Width = Unit.Percentage(90.0);
 				Columns.Add(tmplColumn);
@@ -110,7 +110,7 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.Web.Controls.Data {
 			// Create the received column.
 			if (_columnStates[iColCnt++] != ColumnState.Invisible) {
 				TemplateColumn tmplColumn = new TemplateColumn();
-				tmplColumn.HeaderText = MoveToFolderPolicyActionTextResource.GetText(base.LanguageID, 43);
+				tmplColumn.HeaderText = MoveToFolderPolicyActionTextResource.GetText(base.LanguageID, MoveToFolderPolicyActionTextResource.TextIDDate);
 				tmplColumn.ItemTemplate = new CTemplateCreatetimeColumn();
 				tmplColumn.ItemStyle.Wrap = false;
 				Columns.Add(tmplColumn);
@@ -119,7 +119,7 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.Web.Controls.Data {
 			// Create the Unblock Mail button column.
 			if (_columnStates[iColCnt++] != ColumnState.Invisible) {
 				TemplateColumn tmplColumn = new TemplateColumn();
-				tmplColumn.HeaderText = MoveToFolderPolicyActionTextResource.GetText(base.LanguageID, 32);
+				tmplColumn.HeaderText = MoveToFolderPolicyActionTextResource.GetText(base.LanguageID, MoveToFolderPolicyActionTextResource.TextIDUnblockEmail);
 				tmplColumn.HeaderStyle.HorizontalAlign = System.Web.UI.WebControls.HorizontalAlign.Center;
 				tmplColumn.HeaderStyle.Wrap = false;
 				tmplColumn.ItemStyle.HorizontalAlign = System.Web.UI.WebControls.HorizontalAlign.Center;
@@ -138,7 +138,7 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.Web.Controls.Data {
 			// Create the DeleteMail button column
 			if (_columnStates[iColCnt++] != ColumnState.Invisible) {
 				TemplateColumn tmplColumn = new TemplateColumn();
-				tmplColumn.HeaderText = MoveToFolderPolicyActionTextResource.GetText(base.LanguageID, 33);
+				tmplColumn.HeaderText = MoveToFolderPolicyActionTextResource.GetText(base.LanguageID, MoveToFolderPolicyActionTextResource.TextIDDeleteEmail);
 				tmplColumn.HeaderStyle.Wrap = false;
 				tmplColumn.HeaderStyle.HorizontalAlign = System.Web.UI.WebControls.HorizontalAlign.Center;
 				tmplColumn.ItemStyle.HorizontalAlign = System.Web.UI.WebControls.HorizontalAlign.Center;
@@ -156,7 +156,7 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder.Web.Controls.Data {
 			// Create the ViewMail button column.
 			if (_columnStates[iColCnt++] != ColumnState.Invisible) {
 				TemplateColumn tmplColumn = new TemplateColumn();
-				tmplColumn.HeaderText = MoveToFolderPolicyActionTextResource.GetText(base.LanguageID, 34);
+				tmplColumn.HeaderText = MoveToFolderPolicyActionTextResource.GetText(base.LanguageID, MoveToFolderPolicyActionTextResource.TextIDViewEmail);
 				tmplColumn.HeaderStyle.Wrap = false;
 				tmplColumn.HeaderStyle.HorizontalAlign = System.Web.UI.WebControls.HorizontalAlign.Center;
 				tmplColumn.ItemStyle.HorizontalAlign = System.Web.UI.WebControls.HorizontalAlign.Center;

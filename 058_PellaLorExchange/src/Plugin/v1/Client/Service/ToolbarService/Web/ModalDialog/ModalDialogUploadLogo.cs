@@ -78,7 +78,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Web.ModalDia
             // SetErrorMessage becomes the first row. It renders nothing until an error is set.
             Controls.Add(_litErrorMessage);
             // The prompt text and the file picker share one cell, separated by two line breaks.
-            Controls.Add(new LiteralControl("<tr><td style=\"vertical-align:top;\">" + ToolbarServiceTextResource.GetText(LanguageID, 8) + "<br/><br/>"));
+            Controls.Add(new LiteralControl("<tr><td style=\"vertical-align:top;\">" + ToolbarServiceTextResource.GetText(LanguageID, ToolbarServiceTextResource.TextIDUploadDescription) + "<br/><br/>"));
             Controls.Add(_ctrlInputFile);
             Controls.Add(new LiteralControl("</td></tr><tr><td style=\"padding-top:5px;padding-bottom:5px;padding-right:40px;float:right;\">"));
             // Cancel is added before Upload, so it renders on the left, with a non-breaking space
@@ -107,14 +107,14 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Web.ModalDia
         private void _btnUpload_Click(object sender, System.EventArgs e)
         {
             if(_ctrlInputFile == null) {
-                SetErrorMessage(ToolbarServiceTextResource.GetText(LanguageID, 7));
+                SetErrorMessage(ToolbarServiceTextResource.GetText(LanguageID, ToolbarServiceTextResource.TextIDFailedToUploadFile));
                 return;
             }
             
             // A posted file with zero bytes gets the same message as a missing control, so an
             // empty file is never accepted as a logo.
             if(_ctrlInputFile.PostedFile.ContentLength == 0) {
-                SetErrorMessage(ToolbarServiceTextResource.GetText(LanguageID, 7));
+                SetErrorMessage(ToolbarServiceTextResource.GetText(LanguageID, ToolbarServiceTextResource.TextIDFailedToUploadFile));
                 return;
             }
 
