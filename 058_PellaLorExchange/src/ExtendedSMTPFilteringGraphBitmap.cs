@@ -312,9 +312,9 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.
 		{
 			// Offset 0 uses the multi-entry text; 24 fills in "24"; any other offset is shown in
 			// whole days, for example 72 gives 3.
-			if (offsetHours == 0) return ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 2)[0];
-			if (offsetHours == 24) return string.Format(ExtendedSMTPFilteringTextResource.GetText(languageID, 33), "24");
-			return string.Format(ExtendedSMTPFilteringTextResource.GetText(languageID, 34), offsetHours / 24);
+			if (offsetHours == 0) return ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, ExtendedSMTPFilteringTextResource.TextIDTabAreas)[0];
+			if (offsetHours == 24) return string.Format(ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDIntelligentRoutingHoursAgo), "24");
+			return string.Format(ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDIntelligentRoutingDaysAgo), offsetHours / 24);
 		}
 		/// <summary>
 		/// Returns the default string.
@@ -333,9 +333,9 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.
 		/// <returns>String.</returns>
 		private static string TextWildcardAddressing(int languageID, int offsetHours)
 		{
-			if (offsetHours == 0) return ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 2)[1];
-			if (offsetHours == 24) return string.Format(ExtendedSMTPFilteringTextResource.GetText(languageID, 35), "24");
-			return string.Format(ExtendedSMTPFilteringTextResource.GetText(languageID, 36), offsetHours / 24);
+			if (offsetHours == 0) return ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, ExtendedSMTPFilteringTextResource.TextIDTabAreas)[1];
+			if (offsetHours == 24) return string.Format(ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDDynamicAddressingHoursAgo), "24");
+			return string.Format(ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDDynamicAddressingDaysAgo), offsetHours / 24);
 		}
 		/// <summary>
 		/// Returns the default string.
@@ -354,9 +354,9 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.
 		/// <returns>String.</returns>
 		private static string TextCatchAll(int languageID, int offsetHours)
 		{
-			if (offsetHours == 0) return ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 2)[2];
-			if (offsetHours == 24) return string.Format(ExtendedSMTPFilteringTextResource.GetText(languageID, 37), "24");
-			return string.Format(ExtendedSMTPFilteringTextResource.GetText(languageID, 38), offsetHours / 24);
+			if (offsetHours == 0) return ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, ExtendedSMTPFilteringTextResource.TextIDTabAreas)[2];
+			if (offsetHours == 24) return string.Format(ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDCatchAllHoursAgo), "24");
+			return string.Format(ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDCatchAllDaysAgo), offsetHours / 24);
 		}
 		/// <summary>
 		/// Returns the default string.
@@ -376,9 +376,9 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.
 		private static string TextHoneypot(int languageID, int offsetHours)
 		{
 			// Index 3 of the multi-entry text; the other three texts use 0 to 2.
-			if (offsetHours == 0) return ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 2)[3];
-			if (offsetHours == 24) return string.Format(ExtendedSMTPFilteringTextResource.GetText(languageID, 39), "24");
-			return string.Format(ExtendedSMTPFilteringTextResource.GetText(languageID, 40), offsetHours / 24);
+			if (offsetHours == 0) return ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, ExtendedSMTPFilteringTextResource.TextIDTabAreas)[3];
+			if (offsetHours == 24) return string.Format(ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDHoneypotHoursAgo), "24");
+			return string.Format(ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDHoneypotDaysAgo), offsetHours / 24);
 		}
 		#endregion Language Related
 	}

@@ -124,15 +124,15 @@ namespace PellaLor.Exchange.Administration.Resources.Text
 					// Entries 0, 1 and 2 of text 2 in the extended SMTP filtering resource serve
 					// intelligent routing, wildcard address and catch-all. Indexing fails if that
 					// text has fewer entries in the requested language.
-					return ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 2)[0];
+					return ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, ExtendedSMTPFilteringTextResource.TextIDTabAreas)[0];
 				case TextIDCatchAll:
-					return ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 2)[2];
+					return ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, ExtendedSMTPFilteringTextResource.TextIDTabAreas)[2];
 				case TextIDGreylist:
 					// The greylisting text is fetched with this class's TextIDErrorLogging value,
 					// 11. Renumbering that constant changes which greylisting text appears.
 					return GreylistingFilterTextResource.GetText(languageID, TextIDErrorLogging);
 				case TextIDWildcardAddress:
-					return ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 2)[1];
+					return ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, ExtendedSMTPFilteringTextResource.TextIDTabAreas)[1];
 				default:
 					// An ID below 0 or past the last TEXT entry throws here, since TEXT[textID] is
 					// evaluated before the lookup.

@@ -50,12 +50,12 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFi
 		/// </summary>
 		protected override NameValueCollection InitializeI18(int languageID)
 		{
-			string[] mailboxTitles = ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 2);
+			string[] mailboxTitles = ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, ExtendedSMTPFilteringTextResource.TextIDTabAreas);
 			NameValueCollection nvc = new NameValueCollection();
 			nvc.Add("intelligentrouting", mailboxTitles[0]);
 			nvc.Add("catchallrouting", mailboxTitles[2]);
 			nvc.Add("honeypotrouting", mailboxTitles[3]);
-			nvc.Add("intelligentrouting_choose_mailboxes_title", ExtendedSMTPFilteringTextResource.GetText(languageID, 12));
+			nvc.Add("intelligentrouting_choose_mailboxes_title", ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDRestrictIntelligentRoutingToTheFollowingMailboxes));
 			nvc.Add("choosemailbox", MailboxSearchControlTextResource.GetText(languageID, 0));
 			UserTypeTextManager.AddCustomI18(nvc, languageID);
 			ExtendedSMTPFilteringDataGridTextResourceManager.AddCustomI18(nvc, languageID);
@@ -67,7 +67,7 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFi
 		/// </summary>
 		protected override string InitializeTitleTemplate(int languageID)
 		{
-			return ExtendedSMTPFilteringTextResource.GetText(languageID, 0);
+			return ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDModuleFullName);
 		}
 
 		/// <summary>
@@ -77,7 +77,7 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFi
 		/// </summary>
 		protected override string PostProcessContentTemplate(string dialogTemplate, int languageID)
 		{
-			string[] mailboxTitles = ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 2);
+			string[] mailboxTitles = ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, ExtendedSMTPFilteringTextResource.TextIDTabAreas);
 			// The literals 0, 1 and 2 are written into the template as option values, each
 			// followed by its label from text set 3. The label at index 4 of set 10 comes before
 			// the one at index 3, so keep that order when editing.
@@ -89,45 +89,45 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFi
 				mailboxTitles[3],
 				ExchangeMenuDefinitionTextResources.GetTextStatic(languageID, 2),
 				mailboxTitles[4],
-				ExtendedSMTPFilteringTextResource.GetText(languageID, 4),
-				ExtendedSMTPFilteringTextResource.GetText(languageID, 8),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDIntelligentRoutingHeader),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDIntelligentRoutingEnableHeader),
 				ExtendedSMTPFilteringTextResource.GetText(languageID, int.MinValue),
-				ExtendedSMTPFilteringTextResource.GetText(languageID, 6),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDHeuristicsHeader),
 				ExtendedSMTPFilteringTextResource.GetText(languageID, -2147483647),
 				0,
-				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 3)[0],
+				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, ExtendedSMTPFilteringTextResource.TextIDHeuristicLevels)[0],
 				1,
-				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 3)[1],
+				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, ExtendedSMTPFilteringTextResource.TextIDHeuristicLevels)[1],
 				2,
-				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 3)[2],
-				ExtendedSMTPFilteringTextResource.GetText(languageID, 7),
+				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, ExtendedSMTPFilteringTextResource.TextIDHeuristicLevels)[2],
+				ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDGreylistingHeader),
 				ExtendedSMTPFilteringTextResource.GetText(languageID, -2147483646),
-				ExtendedSMTPFilteringTextResource.GetText(languageID, 9),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDRestrictToUserStatesHeader),
 				ExtendedSMTPFilteringTextResource.GetText(languageID, -2147483645),
-				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 10)[0],
-				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 10)[1],
-				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 10)[2],
-				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 10)[4],
-				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 10)[3],
+				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, ExtendedSMTPFilteringTextResource.TextIDUserTypes)[0],
+				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, ExtendedSMTPFilteringTextResource.TextIDUserTypes)[1],
+				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, ExtendedSMTPFilteringTextResource.TextIDUserTypes)[2],
+				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, ExtendedSMTPFilteringTextResource.TextIDUserTypes)[4],
+				ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, ExtendedSMTPFilteringTextResource.TextIDUserTypes)[3],
 				CommonPhrases.GetText(languageID, 70),
-				ExtendedSMTPFilteringTextResource.GetText(languageID, 22),
-				ExtendedSMTPFilteringTextResource.GetText(languageID, 23),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDHoneypotHeader),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDHoneypotEnableHeader),
 				ExtendedSMTPFilteringTextResource.GetText(languageID, -2147483644),
-				ExtendedSMTPFilteringTextResource.GetText(languageID, 24),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDSuppressNDREnableHeader),
 				ExtendedSMTPFilteringTextResource.GetText(languageID, -2147483643),
-				ExtendedSMTPFilteringTextResource.GetText(languageID, 30),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDWildcardAddressHeader),
 				ExtendedSMTPFilteringTextResource.GetText(languageID, 2147483645),
 				ExtendedSMTPFilteringTextResource.GetText(languageID, -2147483642),
 				ExtendedSMTPFilteringTextResource.GetText(languageID, int.MaxValue),
 				ExtendedSMTPFilteringTextResource.GetText(languageID, 2147483646),
-				ExtendedSMTPFilteringTextResource.GetText(languageID, 13),
-				ExtendedSMTPFilteringTextResource.GetText(languageID, 14),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDCatchAllHeader),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDCatchAllEnableHeader),
 				ExtendedSMTPFilteringTextResource.GetText(languageID, -2147483641),
-				ExtendedSMTPFilteringTextResource.GetText(languageID, 18),
-				ExtendedSMTPFilteringTextResource.GetText(languageID, 16),
-				ExtendedSMTPFilteringTextResource.GetText(languageID, 25),
-				ExtendedSMTPFilteringTextResource.GetText(languageID, 26),
-				ExtendedSMTPFilteringTextResource.GetText(languageID, 27)
+				ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDConfigureCatchAllMailbox),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDAddNewCatchAllMailbox),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDIntelligentRoutingHelp),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDCatchAllHelp),
+				ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDHoneypotHelp)
 				);
 		}
 

@@ -919,7 +919,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
 		/// <returns>A localized description of this plugin.</returns>
 		public override String GetModuleDescription(int languageID)
 		{
-			return ExtendedSMTPFilteringTextResource.GetText(languageID, 1);
+			return ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDModuleDescription);
 		}
 
 		/// <summary>
@@ -929,7 +929,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
 		/// <returns></returns>
 		public override string GetModuleFullName(int languageID)
 		{
-			return ExtendedSMTPFilteringTextResource.GetText(languageID, 0);
+			return ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDModuleFullName);
 		}
 
 		/// <summary>

@@ -11,8 +11,8 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFi
             i18.Add("dgextendedsmtp_username", CommonPhrases.GetText(languageID, 178));
             // Index 1 of multiple-entry text 2 is also the caption the dynamic addressing dialog
             // uses.
-            i18.Add("dgextendedsmtp_dynamicaddressing", ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 2)[1]);
-            i18.Add("dgextendedsmtp_domainstobemonitored", ExtendedSMTPFilteringTextResource.GetText(languageID, 17));
+            i18.Add("dgextendedsmtp_dynamicaddressing", ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, ExtendedSMTPFilteringTextResource.TextIDTabAreas)[1]);
+            i18.Add("dgextendedsmtp_domainstobemonitored", ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDDomains));
             i18.Add("dgextendedsmtp_configure", CommonPhrases.GetText(languageID, 70));
             i18.Add("dgextendedsmtp_delete", CommonPhrases.GetText(languageID, 2));
         }

@@ -75,7 +75,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
         {
             get
             {
-                return ExtendedSMTPFilteringTextResource.GetText(LanguageID, 1);
+                return ExtendedSMTPFilteringTextResource.GetText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDModuleDescription);
             }
         }
 
@@ -83,7 +83,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
         {
             get
             {
-                return ExtendedSMTPFilteringTextResource.GetText(LanguageID, 0);
+                return ExtendedSMTPFilteringTextResource.GetText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDModuleFullName);
             }
         }
 
@@ -144,7 +144,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
             _tabCtrl.Click += new TabCtrl.TabCtrlEventHandler(_tabCtrl_Click);
             _tabCtrl.QueryStringIdentifyer = "eSmtpTabID";
 
-            string[] allTabHeaderText = ExtendedSMTPFilteringTextResource.GetMultipleEntryText(LanguageID, 2);
+            string[] allTabHeaderText = ExtendedSMTPFilteringTextResource.GetMultipleEntryText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDTabAreas);
 
             _tabCtrl.AddTab(allTabHeaderText[0]);
             _tabCtrl.AddTab(allTabHeaderText[1]);
@@ -434,7 +434,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
             _dlgConfigureWildcardAddressMailbox.Visible = false;
 
             ControlCollectionExtensionHelper.Add(_plcWildcardAddress.Controls,
-                                                 "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, 30) + "<br/><br/></td></tr>");
+                                                 "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDWildcardAddressHeader) + "<br/><br/></td></tr>");
 
             ControlCollectionExtensionHelper.Add(_plcWildcardAddress.Controls,
                                                  "<tr><td>" +
@@ -442,7 +442,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
                                                  "<br/><br/></td></tr>");
 
             ControlCollectionExtensionHelper.Add(_plcWildcardAddress.Controls,
-                                                "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, 7) + ":&nbsp;", _chkWildcardAddressGreylistingEnabled,
+                                                "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDGreylistingHeader) + ":&nbsp;", _chkWildcardAddressGreylistingEnabled,
                                                 "<br/><br/></td></tr>");
 
             ControlCollectionExtensionHelper.Add(_plcWildcardAddress.Controls,
@@ -645,7 +645,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
 
             // The help tabs reuse header entries 0, 2 and 3, which match the TABID_HELP constants
             // for routing, catch-all and honeypot.
-            string[] allTabHeaderText = ExtendedSMTPFilteringTextResource.GetMultipleEntryText(LanguageID, 2);
+            string[] allTabHeaderText = ExtendedSMTPFilteringTextResource.GetMultipleEntryText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDTabAreas);
 
             _tabHelpCtrl.AddTab(allTabHeaderText[0]);
             _tabHelpCtrl.AddTab(allTabHeaderText[2]);
@@ -672,15 +672,15 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
                                                  "</tr>");
 
             ControlCollectionExtensionHelper.Add(_plcHelpIntelligentRouting,
-                                                 "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, 25) +
+                                                 "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDIntelligentRoutingHelp) +
                                                  "</td></tr>");
 
             ControlCollectionExtensionHelper.Add(_plcHelpCatchAll,
-                                                 "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, 26) +
+                                                 "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDCatchAllHelp) +
                                                  "</td></tr>");
 
             ControlCollectionExtensionHelper.Add(_plcHelpHoneypot,
-                                                 "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, 27) +
+                                                 "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDHoneypotHelp) +
                                                  "</td></tr>");
 
 
@@ -1188,7 +1188,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
             _sliderIntelligentRoutingHeuristics.Width = Unit.Percentage(100.0);
 
             string[] allSliderTexts =
-                ExtendedSMTPFilteringTextResource.GetMultipleEntryText(LanguageID, 3);
+                ExtendedSMTPFilteringTextResource.GetMultipleEntryText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDHeuristicLevels);
             _litIntelligentRoutingHeuristicLevelOff = new LiteralControl(allSliderTexts[0]);
             _litIntelligentRoutingHeuristicLevelNormal = new LiteralControl(allSliderTexts[1]);
             _litIntelligentRoutingHeuristicLevelHigh = new LiteralControl(allSliderTexts[2]);
@@ -1232,16 +1232,16 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
             _btnIntelligentRoutingMarkRoutingEnabledMailboxes.Text = CommonPhrases.GetText(LanguageID, 70);
 
             ControlCollectionExtensionHelper.Add(_plcIntelligentRouting.Controls,
-                                                 "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, 4) + "<br/><br/></td></tr>");
+                                                 "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDIntelligentRoutingHeader) + "<br/><br/></td></tr>");
 
             ControlCollectionExtensionHelper.Add(_plcIntelligentRouting.Controls,
-                                                 "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, 8) + ":&nbsp;",
+                                                 "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDIntelligentRoutingEnableHeader) + ":&nbsp;",
                                                  _chkIntelligentRoutingEnabled, "<br/><br/></td>" +
                                                  "</tr>");
 
             ControlCollectionExtensionHelper.Add(_plcIntelligentRouting.Controls,
                                                  "<tr><td>" +
-                                                 ExtendedSMTPFilteringTextResource.GetText(LanguageID, 6) +
+                                                 ExtendedSMTPFilteringTextResource.GetText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDHeuristicsHeader) +
                                                  ":<br/>" +
                                                  "<table cellpadding=\"0\" cellspacing=\"4\" style=\"border-width:0px;width:300px;\"><tr>" +
                                                  "<td style=\"text-align:left;width:33%;\">");
@@ -1267,13 +1267,13 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
                                                  "</td></tr></table><br/></td></tr>");
 
             ControlCollectionExtensionHelper.Add(_plcIntelligentRouting.Controls,
-                                                 "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, 7) + ":&nbsp;",
+                                                 "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDGreylistingHeader) + ":&nbsp;",
                                                  _chkIntelligentRoutingGreylistingEnabled,
                                                  "<br/><br/></td></tr>");
 
-            string[] userTypeTexts = ExtendedSMTPFilteringTextResource.GetMultipleEntryText(LanguageID, 10);
+            string[] userTypeTexts = ExtendedSMTPFilteringTextResource.GetMultipleEntryText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDUserTypes);
             ControlCollectionExtensionHelper.Add(_plcIntelligentRouting.Controls,
-                                                 "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, 9) + ":<br/>" +
+                                                 "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDRestrictToUserStatesHeader) + ":<br/>" +
                                                  "<table cellpadding=\"2\" cellspacing=\"2\" border=\"0\" style=\"border-width:0px;\">" +
                                                  "<tr><td>" + userTypeTexts[0] + ":</td><td colspan=\"2\">");
 
@@ -1533,15 +1533,15 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
             _chkHoneypotSuppressNDR.ID = "_chkHoneypotSuppressNDR";
 
             ControlCollectionExtensionHelper.Add(_plcHoneypot.Controls,
-                "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, 22) + "<br/><br/></td></tr>");
+                "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDHoneypotHeader) + "<br/><br/></td></tr>");
 
             ControlCollectionExtensionHelper.Add(_plcHoneypot.Controls,
-                "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, 23) + ":&nbsp;",
+                "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDHoneypotEnableHeader) + ":&nbsp;",
                 _chkHoneypotEnabled, "<br/><br/></td>" +
                 "</tr>");
 
             ControlCollectionExtensionHelper.Add(_plcHoneypot.Controls,
-                "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, 24) + ":&nbsp;",
+                "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDSuppressNDREnableHeader) + ":&nbsp;",
                 _chkHoneypotSuppressNDR, "<br/><br/></td>" +
                 "</tr>");
         }
@@ -1623,7 +1623,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
 
             _btnCatchAllAddMailbox = new ExImageButton();
             _btnCatchAllAddMailbox.ID = "_btnCatchAllChooseExistingMailbox";
-            _btnCatchAllAddMailbox.Text = ExtendedSMTPFilteringTextResource.GetText(LanguageID, 16);
+            _btnCatchAllAddMailbox.Text = ExtendedSMTPFilteringTextResource.GetText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDAddNewCatchAllMailbox);
             _btnCatchAllAddMailbox.Click += _btnCatchAllAddMailbox_Click;
 
             _dlgCatchAllChooseMailbox = new ModalDialogChooseMailbox();
@@ -1637,22 +1637,22 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
             _dlgConfigureCatchAllMailbox.Visible = false;
 
             ControlCollectionExtensionHelper.Add(_plcCatchAll.Controls,
-                                                 "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, 13) + "<br/><br/></td></tr>");
+                                                 "<tr><td>" + ExtendedSMTPFilteringTextResource.GetText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDCatchAllHeader) + "<br/><br/></td></tr>");
 
             ControlCollectionExtensionHelper.Add(_plcCatchAll.Controls,
                                                  "<tr><td>" +
-                                                 ExtendedSMTPFilteringTextResource.GetText(LanguageID, 14) + ":&nbsp;", _chkCatchAllEnabled,
+                                                 ExtendedSMTPFilteringTextResource.GetText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDCatchAllEnableHeader) + ":&nbsp;", _chkCatchAllEnabled,
                                                  "<br/><br/></td></tr>");
 
             ControlCollectionExtensionHelper.Add(_plcCatchAll.Controls,
                                                  "<tr><td>" +
-                                                 ExtendedSMTPFilteringTextResource.GetText(LanguageID, 7) + ":&nbsp;",
+                                                 ExtendedSMTPFilteringTextResource.GetText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDGreylistingHeader) + ":&nbsp;",
                                                  _chkCatchAllGreylistingEnabled,
                                                  "<br/><br/></td></tr>");
 
             ControlCollectionExtensionHelper.Add(_plcCatchAll.Controls,
                                                  "<tr><td>" +
-                                                 ExtendedSMTPFilteringTextResource.GetText(LanguageID, 15) + ":<br/>" +
+                                                 ExtendedSMTPFilteringTextResource.GetText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDConfigureCatchAllMailboxes) + ":<br/>" +
                                                  "</td><tr>" +
                                                  "<tr><td>", _dgCatchAllMailboxes, "</td></tr>");
 

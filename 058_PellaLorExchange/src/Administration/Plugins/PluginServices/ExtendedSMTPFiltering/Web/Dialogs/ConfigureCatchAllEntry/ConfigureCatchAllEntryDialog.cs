@@ -19,7 +19,7 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFi
         }
 
         protected override string InitializeTitleTemplate(int languageID) {
-            return ExtendedSMTPFilteringTextResource.GetText(languageID, 18);
+            return ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDConfigureCatchAllMailbox);
         }
 
         public override bool RequiresAuthentication {
@@ -32,14 +32,14 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFi
         protected override NameValueCollection InitializeI18(int languageID) {
             NameValueCollection i18 = new NameValueCollection();
             FormValidationTextManager.AddCustomI18(i18, languageID, FormValidationFieldValidatorTypeEnum.RequiredField);
-            i18.Add("invalidentry", ExtendedSMTPFilteringTextResource.GetText(languageID, 20));
+            i18.Add("invalidentry", ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDPleaseEnterAValidDomainName));
             return i18;
         }
 
         protected override string PostProcessContentTemplate(string dialogTemplate, int languageID) {
             // The arguments fill placeholders {0} to {6} of the dialog template in this order, so
             // the order must match the template.
-            return String.Format(dialogTemplate, CommonPhrases.GetText(languageID, 178), CommonPhrases.GetText(languageID, 197), DataGridMailboxesTextResources.GetText(languageID, 1), ExtendedSMTPFilteringTextResource.GetText(languageID, 17), ExtendedSMTPFilteringTextResource.GetText(languageID, 19), CommonPhrases.GetText(languageID, 3), CommonPhrases.GetText(languageID, 34));
+            return String.Format(dialogTemplate, CommonPhrases.GetText(languageID, 178), CommonPhrases.GetText(languageID, 197), DataGridMailboxesTextResources.GetText(languageID, 1), ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDDomains), ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDEnterDomainMonitoredByThisCatchAllMailbox), CommonPhrases.GetText(languageID, 3), CommonPhrases.GetText(languageID, 34));
         }
     }
 }

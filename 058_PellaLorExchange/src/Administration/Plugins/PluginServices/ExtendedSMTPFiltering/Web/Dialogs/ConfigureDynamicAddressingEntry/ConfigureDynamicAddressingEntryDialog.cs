@@ -30,14 +30,14 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFi
             NameValueCollection i18 = new NameValueCollection();
             FormValidationTextManager.AddCustomI18(i18, languageID, FormValidationFieldValidatorTypeEnum.RequiredField);
             // Message shown when the entered pattern is not a valid regular expression.
-            i18.Add("notvalidregex", ExtendedSMTPFilteringTextResource.GetText(languageID, 28));
+            i18.Add("notvalidregex", ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDPleaseEnterAValidRegularExpression));
             return i18;
         }
 
         protected override string PostProcessContentTemplate(string dialogTemplate, int languageID) {
             // Arguments fill template placeholders {0} to {9} in order; text 31 is formatted
             // twice, once with "A-Z" and once with "0-9", into separate placeholders.
-            return String.Format(dialogTemplate, CommonPhrases.GetText(languageID, 178), CommonPhrases.GetText(languageID, 197), DataGridMailboxesTextResources.GetText(languageID, 1), ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, 2)[1], ExtendedSMTPFilteringTextResource.GetText(languageID, 29), CommonPhrases.GetText(languageID, 3), String.Format(ExtendedSMTPFilteringTextResource.GetText(languageID, 31), "A-Z"), String.Format(ExtendedSMTPFilteringTextResource.GetText(languageID, 31), "0-9"), ExtendedSMTPFilteringTextResource.GetText(languageID, 32), CommonPhrases.GetText(languageID, 34));
+            return String.Format(dialogTemplate, CommonPhrases.GetText(languageID, 178), CommonPhrases.GetText(languageID, 197), DataGridMailboxesTextResources.GetText(languageID, 1), ExtendedSMTPFilteringTextResource.GetMultipleEntryText(languageID, ExtendedSMTPFilteringTextResource.TextIDTabAreas)[1], ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDEnterARegularExpressionThatConfirmsAnEmailAddress), CommonPhrases.GetText(languageID, 3), String.Format(ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDAddRegexCharacter), "A-Z"), String.Format(ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDAddRegexCharacter), "0-9"), ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDAddRegexAnyCharacter), CommonPhrases.GetText(languageID, 34));
         }
     }
 }

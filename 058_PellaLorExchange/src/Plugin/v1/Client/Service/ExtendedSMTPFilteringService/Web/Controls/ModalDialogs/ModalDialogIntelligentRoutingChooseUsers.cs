@@ -146,7 +146,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
 
         protected override void CreateChildControls()
         {
-            Title = ExtendedSMTPFilteringTextResource.GetText(LanguageID, 12);
+            Title = ExtendedSMTPFilteringTextResource.GetText(LanguageID, ExtendedSMTPFilteringTextResource.TextIDRestrictIntelligentRoutingToTheFollowingMailboxes);
             base.CreateChildControls();
             ChildControlsCreated = true;
         }
