@@ -24,7 +24,7 @@ namespace PellaLor.Exchange.Administration.Client
         /// </summary>
         private IExchangeAdminInteraction StrongIPCClientInteractionRemoteObject
         {
-            get { return (object)this.IPCClientInteractionRemoteObject as IExchangeAdminInteraction; }
+            get { return this.IPCClientInteractionRemoteObject as IExchangeAdminInteraction; }
         }
 
         #region IExchangeAdminInteraction Members
