@@ -68,7 +68,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
         {
             get
             {
-                string str = PellaLor.Common.Datatypes.StringFormatter.SharedInstance.Format("SELECT \"DAV:displayname\", \"http://schemas.microsoft.com/exchange/permanenturl\", \"DAV:contentclass\" FROM SCOPE('SHALLOW TRAVERSAL OF \"{0}\"') WHERE \"DAV:ishidden\"=FALSE AND \"DAV:isfolder\"=FALSE ", new object[] { this._fullPath });
+                string query = PellaLor.Common.Datatypes.StringFormatter.SharedInstance.Format("SELECT \"DAV:displayname\", \"http://schemas.microsoft.com/exchange/permanenturl\", \"DAV:contentclass\" FROM SCOPE('SHALLOW TRAVERSAL OF \"{0}\"') WHERE \"DAV:ishidden\"=FALSE AND \"DAV:isfolder\"=FALSE ", new object[] { this._fullPath });
                 ADODB.Connection connection = null;
                 ADODB.Recordset recordset = null;
                 try
@@ -77,8 +77,8 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
                     connection.Provider = "ExOLEDB.DataSource";
                     connection.Open(this._fullPath, string.Empty, string.Empty, -1);
                     recordset = ADOObjectPool.Current.GetRecordSetObject();
-                    recordset.Open(str, connection, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1);
-                    uint num = 0;
+                    recordset.Open(query, connection, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1);
+                    uint count = 0;
                     while (!recordset.EOF)
                     {
                         ADODB.Fields fields = null;
@@ -89,7 +89,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
                             // one unreadable item cannot stop the count.
                             if (Functions.StringCompareIgnoreCase(ADOHelper.GetString(fields, "DAV:contentclass"), "urn:content-classes:message"))
                             {
-                                num++;
+                                count++;
                             }
                         }
                         catch (Exception)
@@ -103,7 +103,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
                         // the loop cannot repeat a failing row.
                         recordset.MoveNext();
                     }
-                    return num;
+                    return count;
                 }
                 finally
                 {
@@ -119,7 +119,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
         /// </summary>
         public MailItemPrimitiveList GetMailItemPrimitives()
         {
-            string str = PellaLor.Common.Datatypes.StringFormatter.SharedInstance.Format("SELECT \"http://schemas.microsoft.com/exchange/permanenturl\", \"DAV:contentclass\", \"urn:schemas:mailheader:subject\", \"urn:schemas:httpmail:fromemail\", \"urn:schemas:httpmail:datereceived\", \"urn:schemas:httpmail:hasattachment\" FROM SCOPE('SHALLOW TRAVERSAL OF \"{0}\"') WHERE \"DAV:ishidden\"=FALSE AND \"DAV:isfolder\"=FALSE", new object[] { this._fullPath });
+            string query = PellaLor.Common.Datatypes.StringFormatter.SharedInstance.Format("SELECT \"http://schemas.microsoft.com/exchange/permanenturl\", \"DAV:contentclass\", \"urn:schemas:mailheader:subject\", \"urn:schemas:httpmail:fromemail\", \"urn:schemas:httpmail:datereceived\", \"urn:schemas:httpmail:hasattachment\" FROM SCOPE('SHALLOW TRAVERSAL OF \"{0}\"') WHERE \"DAV:ishidden\"=FALSE AND \"DAV:isfolder\"=FALSE", new object[] { this._fullPath });
             ADODB.Connection connection = null;
             ADODB.Recordset recordset = null;
             try
@@ -128,7 +128,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
                 connection.Provider = "ExOLEDB.DataSource";
                 connection.Open(this._fullPath, string.Empty, string.Empty, -1);
                 recordset = ADOObjectPool.Current.GetRecordSetObject();
-                recordset.Open(str, connection, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1);
+                recordset.Open(query, connection, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1);
                 MailItemPrimitiveList list = new MailItemPrimitiveList(20);
                 while (!recordset.EOF)
                 {
@@ -153,9 +153,9 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
                                 {
                                     emailAddress = "<>";
                                 }
-                                string s = ADOHelper.GetString(fields, "urn:schemas:httpmail:datereceived");
+                                string dateReceived = ADOHelper.GetString(fields, "urn:schemas:httpmail:datereceived");
                                 DateTime receivedTime;
-                                if ((s == null) || !DateTime.TryParse(s, out receivedTime))
+                                if ((dateReceived == null) || !DateTime.TryParse(dateReceived, out receivedTime))
                                 {
                                     // A missing or unparsable received date becomes
                                     // DateTime.MinValue rather than failing the item.
@@ -296,8 +296,8 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
                             PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4.UserOutlookToolbarMailActionInformation information = mailInformationList[i];
                             // A search key can match more than one item, so the message ID is also
                             // compared. Only the first row with the same ID is taken.
-                            string str2 = PellaLor.Common.Datatypes.StringFormatter.SharedInstance.Format("SELECT \"urn:schemas:mailheader:message-id\", \"http://schemas.microsoft.com/exchange/permanenturl\" FROM SCOPE ('SHALLOW TRAVERSAL OF \"{0}\"') WHERE \"DAV:isfolder\"=FALSE AND \"DAV:ishidden\"=FALSE AND \"" + ExOleDbMapiPropertyDefinitions.PropSearchKey + "\"=CAST(\"{1}\" AS 'bin.base64')", new object[] { this._fullPath, Convert.ToBase64String(information.SearchKey) });
-                            recordset.Open(str2, connection, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1);
+                            string query = PellaLor.Common.Datatypes.StringFormatter.SharedInstance.Format("SELECT \"urn:schemas:mailheader:message-id\", \"http://schemas.microsoft.com/exchange/permanenturl\" FROM SCOPE ('SHALLOW TRAVERSAL OF \"{0}\"') WHERE \"DAV:isfolder\"=FALSE AND \"DAV:ishidden\"=FALSE AND \"" + ExOleDbMapiPropertyDefinitions.PropSearchKey + "\"=CAST(\"{1}\" AS 'bin.base64')", new object[] { this._fullPath, Convert.ToBase64String(information.SearchKey) });
+                            recordset.Open(query, connection, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1);
                             while (!recordset.EOF)
                             {
                                 fields = recordset.Fields;
@@ -340,9 +340,9 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
                 // the earlier one.
                 Dictionary<string, PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4.UserOutlookToolbarMailActionInformation> dictionary = new Dictionary<string, PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4.UserOutlookToolbarMailActionInformation>(count);
                 Stack<string> stack = new Stack<string>(count);
-                foreach (PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4.UserOutlookToolbarMailActionInformation information2 in mailInformationList)
+                foreach (PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4.UserOutlookToolbarMailActionInformation information in mailInformationList)
                 {
-                    dictionary[Convert.ToBase64String(information2.SearchKey)] = information2;
+                    dictionary[Convert.ToBase64String(information.SearchKey)] = information;
                 }
                 // Depth-first walk of the folder tree. It starts at this folder, and each folder's
                 // visible subfolders are pushed after that folder has been searched.
@@ -352,7 +352,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
                     string fullpath = stack.Pop();
                     connection = null;
                     recordset = null;
-                    ADODB.Fields fields2 = null;
+                    ADODB.Fields fields = null;
                     try
                     {
                         connection = ADOObjectPool.Current.GetConnectionObject();
@@ -364,14 +364,14 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
                         // therefore only look for mails not found yet.
                         foreach (KeyValuePair<string, PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4.UserOutlookToolbarMailActionInformation> pair in new IterationIsolate<KeyValuePair<string, PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4.UserOutlookToolbarMailActionInformation>>(dictionary))
                         {
-                            string str4 = PellaLor.Common.Datatypes.StringFormatter.SharedInstance.Format("SELECT \"urn:schemas:mailheader:message-id\", \"http://schemas.microsoft.com/exchange/permanenturl\" FROM SCOPE ('SHALLOW TRAVERSAL OF \"{0}\"') WHERE \"DAV:isfolder\"=FALSE AND \"DAV:ishidden\"=FALSE AND \"" + ExOleDbMapiPropertyDefinitions.PropSearchKey + "\"=CAST(\"{1}\" AS 'bin.base64')", new object[] { fullpath, Convert.ToBase64String(pair.Value.SearchKey) });
-                            recordset.Open(str4, connection, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1);
+                            string query = PellaLor.Common.Datatypes.StringFormatter.SharedInstance.Format("SELECT \"urn:schemas:mailheader:message-id\", \"http://schemas.microsoft.com/exchange/permanenturl\" FROM SCOPE ('SHALLOW TRAVERSAL OF \"{0}\"') WHERE \"DAV:isfolder\"=FALSE AND \"DAV:ishidden\"=FALSE AND \"" + ExOleDbMapiPropertyDefinitions.PropSearchKey + "\"=CAST(\"{1}\" AS 'bin.base64')", new object[] { fullpath, Convert.ToBase64String(pair.Value.SearchKey) });
+                            recordset.Open(query, connection, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1);
                             while (!recordset.EOF)
                             {
-                                fields2 = recordset.Fields;
-                                if (ADOHelper.GetString(fields2, "urn:schemas:mailheader:message-id") == pair.Value.MessageID)
+                                fields = recordset.Fields;
+                                if (ADOHelper.GetString(fields, "urn:schemas:mailheader:message-id") == pair.Value.MessageID)
                                 {
-                                    list.Add(new ExOleDbMailboxMail(ADOHelper.GetString(fields2, "http://schemas.microsoft.com/exchange/permanenturl"), false));
+                                    list.Add(new ExOleDbMailboxMail(ADOHelper.GetString(fields, "http://schemas.microsoft.com/exchange/permanenturl"), false));
                                     dictionary.Remove(pair.Key);
                                     break;
                                 }
@@ -383,7 +383,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
                             {
                                 return list;
                             }
-                            fields2 = null;
+                            fields = null;
                             try
                             {
                                 recordset.Close();
@@ -397,7 +397,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
                     }
                     finally
                     {
-                        fields2 = null;
+                        fields = null;
                         ADOHelper.CloseRecordSet(ref recordset, true);
                         ADOHelper.CloseConnection(ref connection, true);
                     }
@@ -405,26 +405,26 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
                     {
                         // Subfolders are listed on a second connection, opened after the mail
                         // search for this folder has been closed.
-                        string str5 = PellaLor.Common.Datatypes.StringFormatter.SharedInstance.Format("SELECT \"http://schemas.microsoft.com/exchange/permanenturl\" FROM SCOPE ('SHALLOW TRAVERSAL OF \"{0}\"') WHERE \"DAV:isfolder\"=TRUE AND \"DAV:ishidden\"=FALSE", new object[] { fullpath });
+                        string query = PellaLor.Common.Datatypes.StringFormatter.SharedInstance.Format("SELECT \"http://schemas.microsoft.com/exchange/permanenturl\" FROM SCOPE ('SHALLOW TRAVERSAL OF \"{0}\"') WHERE \"DAV:isfolder\"=TRUE AND \"DAV:ishidden\"=FALSE", new object[] { fullpath });
                         connection = ADOObjectPool.Current.GetConnectionObject();
                         connection.Provider = "ExOLEDB.DataSource";
                         connection.Open(fullpath, string.Empty, string.Empty, -1);
                         recordset = ADOObjectPool.Current.GetRecordSetObject();
-                        recordset.Open(str5, connection, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1);
+                        recordset.Open(query, connection, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1);
                         while (!recordset.EOF)
                         {
-                            fields2 = recordset.Fields;
-                            string str6 = ADOHelper.GetString(fields2, "http://schemas.microsoft.com/exchange/permanenturl");
-                            if (!string.IsNullOrEmpty(str6))
+                            fields = recordset.Fields;
+                            string subfolderPath = ADOHelper.GetString(fields, "http://schemas.microsoft.com/exchange/permanenturl");
+                            if (!string.IsNullOrEmpty(subfolderPath))
                             {
-                                stack.Push(str6);
+                                stack.Push(subfolderPath);
                             }
                             recordset.MoveNext();
                         }
                     }
                     finally
                     {
-                        fields2 = null;
+                        fields = null;
                         ADOHelper.CloseRecordSet(ref recordset, true);
                         ADOHelper.CloseConnection(ref connection, true);
                     }
@@ -438,21 +438,21 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
         /// </summary>
         public AutoDisposableList<IMailboxMail> GetMailsForRescan(bool onlyUnread, int maxMailCount, int maxRescanCount, bool isPublicFolder, bool onlyExternalEmails)
         {
-            string str;
+            string query;
             // int.MaxValue for maxMailCount switches modes. With it, the query takes everything
             // created in the last 10 days (UTC, truncated to the minute) and ignores the rescan
             // counter and the unread filter. Without it, the query takes items whose counter is
             // missing or below maxRescanCount.
-            if (maxMailCount != 0x7fffffff)
+            if (maxMailCount != int.MaxValue)
             {
                 // Placeholders: {1} is the optional unread filter, {2} the rescan limit, and
                 // {3}/{4} the optional column and filter for isinternal. The filter keeps only
                 // rows where isinternal is not set.
-                str = PellaLor.Common.Datatypes.StringFormatter.SharedInstance.Format("SELECT \"DAV:displayname\", \"http://schemas.microsoft.com/exchange/permanenturl\", \"http://www.pellalor.com/SEM/rescan/count\", \"DAV:contentclass\"{3} FROM SCOPE('SHALLOW TRAVERSAL OF \"{0}\"') WHERE {1}\"DAV:ishidden\"=FALSE AND \"DAV:isfolder\"=FALSE AND (\"http://www.pellalor.com/SEM/rescan/count\" IS NULL OR CAST(\"http://www.pellalor.com/SEM/rescan/count\" AS 'int')<{2}) {4}ORDER BY \"DAV:creationdate\" DESC", new object[] { this._fullPath, onlyUnread ? "\"urn:schemas:httpmail:read\"=FALSE AND " : string.Empty, maxRescanCount, onlyExternalEmails ? ", \"http://www.pellalor.com/SEM/received/isinternal\"" : string.Empty, onlyExternalEmails ? "AND \"http://www.pellalor.com/SEM/received/isinternal\" IS NULL " : string.Empty });
+                query = PellaLor.Common.Datatypes.StringFormatter.SharedInstance.Format("SELECT \"DAV:displayname\", \"http://schemas.microsoft.com/exchange/permanenturl\", \"http://www.pellalor.com/SEM/rescan/count\", \"DAV:contentclass\"{3} FROM SCOPE('SHALLOW TRAVERSAL OF \"{0}\"') WHERE {1}\"DAV:ishidden\"=FALSE AND \"DAV:isfolder\"=FALSE AND (\"http://www.pellalor.com/SEM/rescan/count\" IS NULL OR CAST(\"http://www.pellalor.com/SEM/rescan/count\" AS 'int')<{2}) {4}ORDER BY \"DAV:creationdate\" DESC", new object[] { this._fullPath, onlyUnread ? "\"urn:schemas:httpmail:read\"=FALSE AND " : string.Empty, maxRescanCount, onlyExternalEmails ? ", \"http://www.pellalor.com/SEM/received/isinternal\"" : string.Empty, onlyExternalEmails ? "AND \"http://www.pellalor.com/SEM/received/isinternal\" IS NULL " : string.Empty });
             }
             else
             {
-                str = PellaLor.Common.Datatypes.StringFormatter.SharedInstance.Format("SELECT \"DAV:displayname\", \"http://schemas.microsoft.com/exchange/permanenturl\", \"DAV:contentclass\"{2} FROM SCOPE('SHALLOW TRAVERSAL OF \"{0}\"') WHERE \"DAV:ishidden\"=FALSE AND \"DAV:isfolder\"=FALSE AND \"DAV:creationdate\">=CAST(\"{1}\" AS 'datetime') {3}ORDER BY \"DAV:creationdate\" DESC", new object[] { this._fullPath, DateTime.UtcNow.AddDays(-10.0).ToString("yyyy-MM-ddTHH:mm:00Z"), onlyExternalEmails ? ", \"http://www.pellalor.com/SEM/received/isinternal\"" : string.Empty, onlyExternalEmails ? "AND \"http://www.pellalor.com/SEM/received/isinternal\" IS NULL " : string.Empty });
+                query = PellaLor.Common.Datatypes.StringFormatter.SharedInstance.Format("SELECT \"DAV:displayname\", \"http://schemas.microsoft.com/exchange/permanenturl\", \"DAV:contentclass\"{2} FROM SCOPE('SHALLOW TRAVERSAL OF \"{0}\"') WHERE \"DAV:ishidden\"=FALSE AND \"DAV:isfolder\"=FALSE AND \"DAV:creationdate\">=CAST(\"{1}\" AS 'datetime') {3}ORDER BY \"DAV:creationdate\" DESC", new object[] { this._fullPath, DateTime.UtcNow.AddDays(-10.0).ToString("yyyy-MM-ddTHH:mm:00Z"), onlyExternalEmails ? ", \"http://www.pellalor.com/SEM/received/isinternal\"" : string.Empty, onlyExternalEmails ? "AND \"http://www.pellalor.com/SEM/received/isinternal\" IS NULL " : string.Empty });
             }
             ADODB.Connection connection = null;
             ADODB.Recordset recordset = null;
@@ -462,13 +462,13 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
                 connection.Provider = "ExOLEDB.DataSource";
                 connection.Open(this._fullPath, string.Empty, string.Empty, -1);
                 recordset = ADOObjectPool.Current.GetRecordSetObject();
-                recordset.Open(str, connection, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1);
-                int num = 0;
+                recordset.Open(query, connection, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1);
+                int mailCount = 0;
                 // The capacity is only a size hint: maxRescanCount, or 20 when it is int.MaxValue.
-                AutoDisposableList<IMailboxMail> list = new AutoDisposableList<IMailboxMail>((maxRescanCount != 0x7fffffff) ? maxRescanCount : 20);
-                // num is compared before it is raised. For example, with maxMailCount 3 the loop
-                // reads rows while num is 0, 1 and 2, and stops when num reaches 3.
-                while (!recordset.EOF && ((maxMailCount == 0x7fffffff) || (num++ < maxMailCount)))
+                AutoDisposableList<IMailboxMail> list = new AutoDisposableList<IMailboxMail>((maxRescanCount != int.MaxValue) ? maxRescanCount : 20);
+                // mailCount is compared before it is raised. For example, with maxMailCount 3 the loop
+                // reads rows while mailCount is 0, 1 and 2, and stops when mailCount reaches 3.
+                while (!recordset.EOF && ((maxMailCount == int.MaxValue) || (mailCount++ < maxMailCount)))
                 {
                     ADODB.Fields fields = null;
                     try
@@ -488,10 +488,10 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
                                 // is appended with value 1; afterwards it is read and raised by
                                 // one. Because the query skips counts at or above the limit, this
                                 // caps how often one mail is rescanned.
-                                object obj2 = ADOHelper.GetObject(fields, "http://www.pellalor.com/SEM/rescan/count");
-                                if (obj2 != null)
+                                object rescanCount = ADOHelper.GetObject(fields, "http://www.pellalor.com/SEM/rescan/count");
+                                if (rescanCount != null)
                                 {
-                                    ADOHelper.SetInt32(fields, "http://www.pellalor.com/SEM/rescan/count", Convert.ToInt32(obj2) + 1);
+                                    ADOHelper.SetInt32(fields, "http://www.pellalor.com/SEM/rescan/count", Convert.ToInt32(rescanCount) + 1);
                                 }
                                 else
                                 {
@@ -529,7 +529,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
         /// </summary>
         public void DeleteMailsOlderThanDays(int days)
         {
-            string str = PellaLor.Common.Datatypes.StringFormatter.SharedInstance.Format("SELECT \"http://schemas.microsoft.com/exchange/permanenturl\", \"urn:schemas:httpmail:read\" FROM SCOPE ('shallow traversal of \"{0}\"') WHERE \"DAV:isfolder\"=FALSE AND \"DAV:ishidden\"=FALSE AND \"DAV:creationdate\"<CAST(\"{1}T00:00:00Z\" AS 'dateTime')", new object[] { this._fullPath, DateTime.Today.AddDays((double)(days * -1)).ToString("yyyy-MM-dd") });
+            string query = PellaLor.Common.Datatypes.StringFormatter.SharedInstance.Format("SELECT \"http://schemas.microsoft.com/exchange/permanenturl\", \"urn:schemas:httpmail:read\" FROM SCOPE ('shallow traversal of \"{0}\"') WHERE \"DAV:isfolder\"=FALSE AND \"DAV:ishidden\"=FALSE AND \"DAV:creationdate\"<CAST(\"{1}T00:00:00Z\" AS 'dateTime')", new object[] { this._fullPath, DateTime.Today.AddDays(days * -1).ToString("yyyy-MM-dd") });
             ADODB.Connection connection = null;
             ADODB.Recordset recordset = null;
             try
@@ -538,7 +538,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
                 connection.Provider = "ExOLEDB.DataSource";
                 connection.Open(this._fullPath, string.Empty, string.Empty, -1);
                 recordset = ADOObjectPool.Current.GetRecordSetObject();
-                recordset.Open(str, connection, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1);
+                recordset.Open(query, connection, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1);
                 while (!recordset.EOF)
                 {
                     try
