@@ -1390,8 +1390,7 @@ namespace PellaLor.Exchange
 				}
 			}
 			
-			Guid convertedGuid = new Guid(ConvertBuilder.ToString());
-			return convertedGuid;
+			return new Guid(ConvertBuilder.ToString());
 		}
 		
 		private static void RunOnce_3()

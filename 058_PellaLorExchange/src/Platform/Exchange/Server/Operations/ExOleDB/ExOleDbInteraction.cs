@@ -305,8 +305,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
 				// to the null return.
 				if (!string.IsNullOrEmpty(folderPath))
 				{
-					ExOleDbMailboxFolder folder = new ExOleDbMailboxFolder(this._user, fields, folderPath, entryIdRequired);
-					return folder;
+					return new ExOleDbMailboxFolder(this._user, fields, folderPath, entryIdRequired);
 				}
 			}
 			catch (Exception ex)
@@ -771,8 +770,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
 						if (!string.IsNullOrEmpty(mailPath))
 						{
 							mailPath = mailPath.Replace("'", @"\'"); // ESCAPE Quotatations, otherwise query string arg will fail
-							ExOleDbMailboxMail foundMail = new ExOleDbMailboxMail(mailPath, false);
-							return foundMail;
+							return new ExOleDbMailboxMail(mailPath, false);
 						}
 					}
 					recordset.MoveNext();

@@ -773,8 +773,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService
                 }
                 else
                 {
-                    var responseData = UserOutlookToolbarConfigurationMailHandler.FormatServerUserDisableNoficationForTransfer_WithAttachment(SEM_VERSION);
-                    return responseData;
+                    return UserOutlookToolbarConfigurationMailHandler.FormatServerUserDisableNoficationForTransfer_WithAttachment(SEM_VERSION);
                 }
             }
             catch (Exception e)

@@ -34,8 +34,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2010
 
             if (_item != null && _item.MimeContent != null)
             {
-                ExchMail mail = new ExchMail(Convert.FromBase64String(_item.MimeContent.Value));
-                return mail;
+                return new ExchMail(Convert.FromBase64String(_item.MimeContent.Value));
             }
 
             return null;

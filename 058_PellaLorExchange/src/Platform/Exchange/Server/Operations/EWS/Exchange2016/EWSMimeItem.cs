@@ -39,8 +39,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2016
 			{
 				// MimeContent holds the raw message as base64. It is decoded back to bytes here,
 				// so a value that is not valid base64 throws FormatException.
-				ExchMail mail = new ExchMail( Convert.FromBase64String( _item.MimeContent.Value ) );
-				return mail;
+				return new ExchMail( Convert.FromBase64String( _item.MimeContent.Value ) );
 			}
 
 			return null;

@@ -32,8 +32,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2019
             {
                 // The service returns the raw message base64 encoded, so it is decoded before
                 // building the mail.
-                Net.Mail.ExchMail retMail = new Net.Mail.ExchMail(Convert.FromBase64String(_item.MimeContent.Value));
-                return retMail;
+                return new Net.Mail.ExchMail(Convert.FromBase64String(_item.MimeContent.Value));
             }
             return null;
         }
