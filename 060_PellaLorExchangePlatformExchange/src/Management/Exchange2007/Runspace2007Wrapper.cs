@@ -25,8 +25,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Transport.Management.Exchange2007
         private PipelineWrapper CreatePipeline()
         {
             MethodInfo mi = GetMethodInfo("CreatePipeline", Type.EmptyTypes);
-            PipelineWrapper pipelineWrapper = new PipelineWrapper(Invoke(mi));
-            return pipelineWrapper;
+            return new PipelineWrapper(Invoke(mi));
         }
 
         public CommandWrapper CreateCommand(String command)
