@@ -478,7 +478,7 @@ jQuery(document).ready(function(){PellaLor.SMTP.JavaScript.RestartCluster();});
         private void btnSaveUserGroupDefaultLanguage_Click(System.Object sender, System.EventArgs e)
 		{
             // The handler acts only when raised by its own button.
-            if (sender == (object) _btnSaveUserGroupDefaultLanguage) 
+            if (sender == _btnSaveUserGroupDefaultLanguage) 
 			{
                 PellaLor.Common.UserDirectory.IUsergroupList usergroups = EnterpriseCacheManager.GetUsergroups(true);
                 PellaLor.Common.UserDirectory.IUsergroup usergroup      = usergroups.GetUsergroup(PellaLor.Common.Plugin.v1.UserDirectory.PluginUsergroupConstants.GLOBAL_USERGROUPID);
@@ -490,7 +490,7 @@ jQuery(document).ready(function(){PellaLor.SMTP.JavaScript.RestartCluster();});
 
 		private void btnSavePerformanceSettings_Click(System.Object sender, System.EventArgs e)
 		{
-			if (sender == (object) this._btnSavePerformanceSettings) 
+			if (sender == this._btnSavePerformanceSettings) 
 			{
                 // The engine settings are read fresh, changed in the two flags, and written back,
                 // so every other engine setting keeps its stored value.

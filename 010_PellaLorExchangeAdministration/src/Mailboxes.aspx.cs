@@ -311,7 +311,7 @@ namespace PellaLor.Exchange.Administration
 
             foreach ( Exchange.UserDirectory.IExchangeUser user in users )
             {
-                if ( (object)user != null )
+                if ( user != null )
                 {
                     // The state is rebuilt from zero on every save. Any flag not listed in the two
                     // checkbox lists is cleared, including flags other than the two set here.
@@ -464,7 +464,7 @@ namespace PellaLor.Exchange.Administration
         #region modal dialog configuration mailbox event handling
         private void _dlgConfigureMailbox_OnModalDialogClose( object sender, ModalDialogResultEventArgs e )
         {
-            if ( (object)e != null && e.Result != null )
+            if ( e != null && e.Result != null )
             {
                 // The dialog result has the form "TAG:guid", for example "SAVE:75a8…". Only the
                 // first colon splits it, so everything after it is treated as the user ID.
@@ -522,7 +522,7 @@ namespace PellaLor.Exchange.Administration
         {
             ExImageButton button = sender as ExImageButton;
 
-            if ( (object)button != null )
+            if ( button != null )
             {
                 _dlgConfigureMailbox.UsergroupID = UsergroupID;
                 _dlgConfigureMailbox.LanguageID = LanguageID;
@@ -541,7 +541,7 @@ namespace PellaLor.Exchange.Administration
         {
             ExImageButton button = sender as ExImageButton;
 
-            if ( (object)button != null )
+            if ( button != null )
             {
                 _dlgConfigureUsergroup.LanguageID = LanguageID;
                 _dlgConfigureUsergroup.CreateNewUsergroup = false;
@@ -630,7 +630,7 @@ namespace PellaLor.Exchange.Administration
         {
             ExImageButton button = sender as ExImageButton;
 
-            if ( (object)button != null )
+            if ( button != null )
             {
                 Guid usergroupID = new Guid( button.CommandArgument );
 
@@ -790,7 +790,7 @@ namespace PellaLor.Exchange.Administration
 
             // A missing or expired cache entry binds an empty list instead of failing, so the grid
             // renders with no rows.
-            if ( (object)searchResults == null )
+            if ( searchResults == null )
             {
                 searchResults = new PluginUserList();
             }
