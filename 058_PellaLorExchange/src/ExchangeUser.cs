@@ -193,8 +193,8 @@ namespace PellaLor.Exchange
                     // absent state byte yields FilterDisabled, and the language falls back to
                     // 2057.
                     _userState                   = (UserStateEnum)reader.ReadByte((Byte)UserStateEnum.FilterDisabled);
-                    _userType                    = (UserTypeEnum)reader.ReadByte((Byte)1);
-                    _securityType                = (SecurityTypeEnum)reader.ReadByte((Byte)4);
+                    _userType                    = (UserTypeEnum)reader.ReadByte((Byte)UserTypeEnum.User);
+                    _securityType                = (SecurityTypeEnum)reader.ReadByte((Byte)SecurityTypeEnum.User);
                     _usergroupID                 = reader.ReadGuid(Guid.Empty);
                     _policyGUID                  = reader.ReadGuid(Guid.Empty);
                     _userConfigurationPolicyGUID = reader.ReadGuid(Guid.Empty);
@@ -204,7 +204,7 @@ namespace PellaLor.Exchange
                     // The count is written first so the loop below knows how many strings follow;
                     // a negative count from damaged data makes the array allocation throw, and
                     // zero yields an empty array rather than null.
-                    Int32 len                    = reader.ReadInt32((int)0);
+                    Int32 len                    = reader.ReadInt32(0);
                     _secondarySMTPAddresses      = new String [len];
 
                     for (int i = 0; i != len; i++)
