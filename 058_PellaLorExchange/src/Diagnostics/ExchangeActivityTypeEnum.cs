@@ -22,7 +22,7 @@ namespace PellaLor.Exchange.Diagnostics
         /// <summary>
         /// Gets an instance of the class ExchangeActivityTypeEnum in the status TransportRegistration.
         /// </summary>
-        public static readonly ActivityTypeEnum TransportRegistration = new ExchangeActivityTypeEnum((uint)32768, "TransportRegistration");
+        public static readonly ActivityTypeEnum TransportRegistration = new ExchangeActivityTypeEnum(32768, "TransportRegistration");
 
         /// <summary>
         /// Gets an instance of the class ActivityTypeEnum in the status: FullLog.
@@ -62,7 +62,7 @@ namespace PellaLor.Exchange.Diagnostics
             switch(value) {
                 // 32768 is 0x8000, bit 15 alone. It must equal the value given to
                 // TransportRegistration, or 32768 falls through to the base resolver.
-                case (uint)32768:
+                case 32768:
                     return TransportRegistration;
                 default:
                     return EnterpriseActivityTypeEnum.ResolveType(value);

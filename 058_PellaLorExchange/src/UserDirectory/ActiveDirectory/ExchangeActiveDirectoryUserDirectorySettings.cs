@@ -73,7 +73,7 @@ namespace PellaLor.Exchange.UserDirectory.ActiveDirectory
 				}
 
 				// V2 version 2 - new property
-				_defaultSecurityType = (SecurityTypeEnum)reader.ReadByte((byte)DEFAULT_SECURITY_TYPE);
+				_defaultSecurityType = (SecurityTypeEnum)reader.ReadByte(DEFAULT_SECURITY_TYPE);
 
 				// read version of EnterpriseActiveDirectoryUserDirectorySettings class
 				uint enterpriseActiveDirectoryUserDirectorySettingsVersion = reader.ReadUInt32(base.Version);

@@ -293,7 +293,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server
                     }
 
                     // Exchange 2007 and 2010 HAS the Major.Minor.Build.Revision Version schema.
-                    this.ServicePackLevel = (Int32)(this.VersionNumber.Minor);
+                    this.ServicePackLevel = this.VersionNumber.Minor;
                     return;
                     
                 case ExchangeServerVersionEnum.Exchange2013:

@@ -111,7 +111,7 @@ namespace PellaLor.Exchange.Policy.PolicyAction.MoveToFolder
 
 		internal static IExchangeUser GetRedelegateUser(Guid uniqueUserID)
 		{
-			return (IExchangeUser)ObjectContainer.ResolveSingleton<EnterpriseUserDirectoryProvider<IExchangeUserDirectory, IExchangeUser>>().Current.GetUserFromUniqueID(uniqueUserID, true);
+			return ObjectContainer.ResolveSingleton<EnterpriseUserDirectoryProvider<IExchangeUserDirectory, IExchangeUser>>().Current.GetUserFromUniqueID(uniqueUserID, true);
 		}
 
 		private IExchangeUser GetRedelegateUser(IExchangeUser user)

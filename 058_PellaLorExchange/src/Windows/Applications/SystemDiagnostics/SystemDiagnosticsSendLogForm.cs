@@ -37,7 +37,7 @@ namespace PellaLor.Exchange.Windows.Applications.SystemDiagnostics
 		{
 			InitializeComponent();
 
-			this._picPaperclip.Image = (System.Drawing.Image)ResourceExtractor.LoadBitmap("PellaLor.Common.Windows.Resources.Windows.Images." + @"paperclip_16x16.png", ResourcePathDefinitions.ResourceAssembly);
+			this._picPaperclip.Image = ResourceExtractor.LoadBitmap("PellaLor.Common.Windows.Resources.Windows.Images." + @"paperclip_16x16.png", ResourcePathDefinitions.ResourceAssembly);
 			this._txtToAddress.Text = "support@vendor.example";
 			this._lblAttachmentName.Text = ATTACHMENT_NAME;
 		}

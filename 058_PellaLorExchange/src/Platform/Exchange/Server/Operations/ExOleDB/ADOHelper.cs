@@ -388,7 +388,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
 
         if (doObscurificate)
         {
-          using (FileStream fs = new FileStream(filename, FileMode.Create, FileAccess.Write, FileShare.None, (int)BUFFERSIZE))
+          using (FileStream fs = new FileStream(filename, FileMode.Create, FileAccess.Write, FileShare.None, BUFFERSIZE))
           {
             messageSize = stream.Size;
             int numBytes = (int)messageSize;
@@ -396,7 +396,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
 
             // The file is pre-sized to the stream size. If the loop stops early on an empty read,
             // the tail keeps the zeroed, preallocated length.
-            fs.SetLength((long)numBytes);
+            fs.SetLength(numBytes);
             while (numBytes > 0)
             {
               if (streamType == StreamTypeEnum.adTypeText)

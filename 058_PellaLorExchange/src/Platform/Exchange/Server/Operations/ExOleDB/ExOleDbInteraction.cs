@@ -471,7 +471,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.ExOleDB
 			ExOleDbMailboxFolder folder = null;
 			try
 			{
-				folder = (ExOleDbMailboxFolder)this.GetFolder(folderType, false);
+				folder = this.GetFolder(folderType, false);
 
 				if (folder == null)
 				{
