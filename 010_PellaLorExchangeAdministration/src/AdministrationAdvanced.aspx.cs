@@ -186,8 +186,8 @@ namespace PellaLor.Exchange.Administration
         /// <param name="pageDescription">Returnas the page description in this paramter</param>
         public override void GetPageInformation(int languageID, out string pageTitle, out string pageDescription)
         {
-            pageTitle = ExchangeAdministrationAdvancedTextSection.GetText(languageID, 27);
-            pageDescription = ExchangeAdministrationAdvancedTextSection.GetText(languageID, 28);
+            pageTitle = ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDPageTitle);
+            pageDescription = ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDPageDescription);
         }
 
         /// <summary>
@@ -214,10 +214,10 @@ namespace PellaLor.Exchange.Administration
                 
                 // register tabs
                 this._tabCtrl.AddTab(ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, TabIDAdvanced));
-                this._tabCtrl.AddTab(ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 29));
-                this._tabCtrl.AddTab(ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 14));
-                this._tabCtrl.AddTab(ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 2));
-                this._tabCtrl.AddTab(ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 3));
+                this._tabCtrl.AddTab(ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDInstallation));
+                this._tabCtrl.AddTab(ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDCluster));
+                this._tabCtrl.AddTab(ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDSecurity));
+                this._tabCtrl.AddTab(ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDDataStorage));
 
                 // hide cluster control (no read-only rights)
                 this._tabCtrl.TabVisibleState(TabIDCluster, false);
@@ -226,24 +226,24 @@ namespace PellaLor.Exchange.Administration
                 this._tabCtrl.TabVisibleState(TabIDDataStorage, false);
 
                 // register plugin information tabs
-                this._tabPlugins.AddTab(ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 47));
-                this._tabPlugins.AddTab(ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 48));
+                this._tabPlugins.AddTab(ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDBasicInformation));
+                this._tabPlugins.AddTab(ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDDeveloperInformation));
 
                 // setup texts
-                this._chkPerformanceCounters.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 6);
-                this._chkKeepAlive.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 7);
-                this._btnSavePerformanceSettings.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 8);
-                this._btnSaveUserGroupDefaultLanguage.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 10);
-                this._btnServiceRestart.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 13);
-                this._btnClearCache.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 18);
-                this._btnEditProductRegistration.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 35);
+                this._chkPerformanceCounters.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDPublishPerformanceCounters);
+                this._chkKeepAlive.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDKeepAdministrationModuleAlive);
+                this._btnSavePerformanceSettings.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDSavePerformanceSettings);
+                this._btnSaveUserGroupDefaultLanguage.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDSaveDefaultLanguage);
+                this._btnServiceRestart.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDRestartPellaLorService);
+                this._btnClearCache.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDClearCache);
+                this._btnEditProductRegistration.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDEditRegistrationDetails);
 
                 // The cluster buttons are hidden and disabled on first load. Their texts are still
                 // set, so making them visible needs no further setup.
                 this._btnAddClusterServer.Visible   = this._btnAddClusterServer.Enabled   = false;
                 this._btnClusterRestartBtnTwo.Visible = this._btnClusterRestartBtnTwo.Enabled = false;
-                this._btnAddClusterServer.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 24);
-                this._btnClusterRestart.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 25);
+                this._btnAddClusterServer.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDAddServerToCluster);
+                this._btnClusterRestart.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDRestartAllClusterServers);
 				this._btnClusterRestart.Visible   = false;
                 this._btnClusterRestart.Enabled   = false;
                 this._btnClusterRestartBtnTwo.Text = _btnClusterRestart.Text;
@@ -297,62 +297,62 @@ namespace PellaLor.Exchange.Administration
 
         protected override void CreateChildControls()
         {
-            this._lblStaticServiceInfoSubject.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 11);
+            this._lblStaticServiceInfoSubject.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDServiceHeading);
             // Labels are set here on every request, including postbacks, rather than only on first
             // load.
-            this._lblStaticServiceInfo.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 12) + ":";
-            this._lblStaticRestartManually.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 15);
+            this._lblStaticServiceInfo.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDServiceStatus) + ":";
+            this._lblStaticRestartManually.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDRestartServiceManuallyDescription);
 
             // performance
-            this._lblStaticPerformanceSubject.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 5);
+            this._lblStaticPerformanceSubject.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDPerformanceSettings);
 
             // user group default language
-            this._lblStaticDefaultLanguageSubject.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 1);
-            this._lblStaticUserGroupDefaultLanguageInfo.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 9);
+            this._lblStaticDefaultLanguageSubject.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDDefaultLanguage);
+            this._lblStaticUserGroupDefaultLanguageInfo.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDDefaultLanguageDescription);
 
             // msg store
-            this._lblStaticCacheSubject.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 16);
-            this._lblStaticCacheInfo.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 17);
+            this._lblStaticCacheSubject.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDCacheSettings);
+            this._lblStaticCacheInfo.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDCacheSettingsDescription);
 
             // cluster configuration
-            this._lblStaticClusterSubject.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 21);
-            this._lblStaticClusterSubjectInfo.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 22);
-            this._lblStaticClusterInstancesSubject.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 23);
+            this._lblStaticClusterSubject.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDClusterConfiguration);
+            this._lblStaticClusterSubjectInfo.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDClusterDescription);
+            this._lblStaticClusterInstancesSubject.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDClusterServers);
 
             // installation
-            this._lblProductRegistration.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 30);
-            this._lblCompanyHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 31) + ":";
-            this._lblCompanyContactHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 32) + ":";
-            this._lblCompanyEmailHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 33) + ":";
-            this._lblInstallationIDHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 34) + ":";
+            this._lblProductRegistration.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDProductRegistration);
+            this._lblCompanyHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDCompanyHeader) + ":";
+            this._lblCompanyContactHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDCompanyContact) + ":";
+            this._lblCompanyEmailHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDCompanyEmail) + ":";
+            this._lblInstallationIDHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDInstallationID) + ":";
             this._lblToolkitUserIDHeader.Text = CommonPhrases.GetText(base.LanguageID, 196) + ":";
 
-            this._lblInstallationPlatform.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 36);
-            this._lblPlatformNameHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 37) + ":";
-            this._lblPlatformTypeHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 38) + ":";
+            this._lblInstallationPlatform.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDInstallationPlatform);
+            this._lblPlatformNameHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDPlatformName) + ":";
+            this._lblPlatformTypeHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDPlatformType) + ":";
 
-            this._lblVersionInfoDetails.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 39);
-            this._lblPlugins.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 40);
-            this._lblEngineVersionHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 41) + ":";
-            this._lblCoreVersionHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 42) + ":";
-            this._lblAntivirusEngineVersionHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 43) + ":";
-            this._lblAntivirusDefinitionVersionHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 44) + ":";
-            this._lblAntivirusDefinitionDateHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 45) + ":";
-            this._lblExchangeVersionHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 53) + ":";
-            this._lblExchangeNameHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 54) + ":";
-            this._lblExchangeIsIntegratedHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 55) + ":";
+            this._lblVersionInfoDetails.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDVersionInfo);
+            this._lblPlugins.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDPlugins);
+            this._lblEngineVersionHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDProductEngineVersion) + ":";
+            this._lblCoreVersionHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDProductCoreVersion) + ":";
+            this._lblAntivirusEngineVersionHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDAntivirusEngineVersion) + ":";
+            this._lblAntivirusDefinitionVersionHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDAntivirusDefinitionVersion) + ":";
+            this._lblAntivirusDefinitionDateHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDAntivirusDefinitionDate) + ":";
+            this._lblExchangeVersionHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDExchangeServerVersion) + ":";
+            this._lblExchangeNameHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDExchangeServerName) + ":";
+            this._lblExchangeIsIntegratedHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDExchangeServerIntegrationStatus) + ":";
 
-            this._lblSecurityGroupsSolutionAdministrationHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 61);
-            this._lblSecurityGroupsSolutionAdministrationDescription.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 60);
-            this._lstSecurityGroupsSolutionAdministration.AddListBoxHeader = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 57);
-            this._lstSecurityGroupsSolutionAdministration.RemoveListBoxHeader = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 58);
+            this._lblSecurityGroupsSolutionAdministrationHeader.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDSecurityHeader);
+            this._lblSecurityGroupsSolutionAdministrationDescription.Text = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDSecurityDescription);
+            this._lstSecurityGroupsSolutionAdministration.AddListBoxHeader = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDActiveDirectoryUserGroups);
+            this._lstSecurityGroupsSolutionAdministration.RemoveListBoxHeader = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDGroupMembershipsThatDefaultsToSolutionAdministrationSecurity);
             // The arrows point toward the list the selection moves into: right removes a group and
             // left adds one.
             this._lstSecurityGroupsSolutionAdministration.RemoveButtonText = @" >> ";
             this._lstSecurityGroupsSolutionAdministration.AddButtonText = @" << ";
             this._lstSecurityGroupsSolutionAdministration.SelectionMode = ListSelectionMode.Multiple;            
-            this._lstSecurityGroupsUsergroupAdministration.AddListBoxHeader = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 57);
-            this._lstSecurityGroupsUsergroupAdministration.RemoveListBoxHeader = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 59);            
+            this._lstSecurityGroupsUsergroupAdministration.AddListBoxHeader = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDActiveDirectoryUserGroups);
+            this._lstSecurityGroupsUsergroupAdministration.RemoveListBoxHeader = ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDGroupMembershipsThatDefaultsToUsergroupAdministrationSecurity);            
             this._lstSecurityGroupsUsergroupAdministration.RemoveButtonText = @" >> ";
             this._lstSecurityGroupsUsergroupAdministration.AddButtonText = @" << ";
             this._lstSecurityGroupsUsergroupAdministration.SelectionMode = ListSelectionMode.Multiple;            
@@ -752,11 +752,11 @@ jQuery(document).ready(function(){PellaLor.SMTP.JavaScript.RestartCluster();});
             {
                 // Entry 56 holds two texts: index 0 is shown when the server is integrated, and
                 // index 1, wrapped in red, when it is not.
-                this._lblExchangeIsIntegrated.Text = ExchangeAdministrationAdvancedTextSection.GetMultipleEntryText(base.LanguageID, 56)[0];
+                this._lblExchangeIsIntegrated.Text = ExchangeAdministrationAdvancedTextSection.GetMultipleEntryText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDIntegrationStatusText)[0];
             }
             else
             {
-                this._lblExchangeIsIntegrated.Text = @"<span style=""color:red;"">" + ExchangeAdministrationAdvancedTextSection.GetMultipleEntryText(base.LanguageID, 56)[1] + "</span>";
+                this._lblExchangeIsIntegrated.Text = @"<span style=""color:red;"">" + ExchangeAdministrationAdvancedTextSection.GetMultipleEntryText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDIntegrationStatusText)[1] + "</span>";
             }
 
             // Installed Plugins and resulting information
@@ -774,10 +774,10 @@ jQuery(document).ready(function(){PellaLor.SMTP.JavaScript.RestartCluster();});
                     if (!UniqueIDList.Contains(item.PolicyPluginGroupGuid))
                     {
                         // Basic information
-                        this._plcPluginInfo.Controls.Add(new LiteralControl(String.Format(@"<tr><td style=""padding-bottom:10px;""><b>{0}</b><br/>{1}<br/>{2}: {3}</td></tr>", item.Name, item.Description, ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 46), item.Version)));
+                        this._plcPluginInfo.Controls.Add(new LiteralControl(String.Format(@"<tr><td style=""padding-bottom:10px;""><b>{0}</b><br/>{1}<br/>{2}: {3}</td></tr>", item.Name, item.Description, ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDVersion), item.Version)));
 
                         // Extended information
-                        this._plcPluginExtendedInfo.Controls.Add(new LiteralControl(String.Format(@"<tr><td style=""padding-bottom:10px;""><b>{0}</b><br/>{1}<br/>{2}: {3}<br/>ModuleGUID: {4}</td></tr>", item.Name, item.Description, ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 46), item.Version, item.FilterGuid.ToString("D"))));
+                        this._plcPluginExtendedInfo.Controls.Add(new LiteralControl(String.Format(@"<tr><td style=""padding-bottom:10px;""><b>{0}</b><br/>{1}<br/>{2}: {3}<br/>ModuleGUID: {4}</td></tr>", item.Name, item.Description, ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDVersion), item.Version, item.FilterGuid.ToString("D"))));
 
                         UniqueIDList.Add(item.PolicyPluginGroupGuid);
                     }
@@ -789,10 +789,10 @@ jQuery(document).ready(function(){PellaLor.SMTP.JavaScript.RestartCluster();});
             foreach (InstallationDetails.PluginServiceInformation item in details.PluginServices)
             {
                 // Basic information
-                this._plcPluginInfo.Controls.Add(new LiteralControl(String.Format(@"<tr><td style=""padding-bottom:10px;""><b>{0}</b><br/>{1}<br/>{2}: {3}</td></tr>", item.Name, item.Description, ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 46), item.Version)));
+                this._plcPluginInfo.Controls.Add(new LiteralControl(String.Format(@"<tr><td style=""padding-bottom:10px;""><b>{0}</b><br/>{1}<br/>{2}: {3}</td></tr>", item.Name, item.Description, ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDVersion), item.Version)));
 
                 // Extended information
-                this._plcPluginExtendedInfo.Controls.Add(new LiteralControl(String.Format(@"<tr><td style=""padding-bottom:10px;""><b>{0}</b><br/>{1}<br/>{2}: {3}<br/>ModuleGUID: {4}</td></tr>", item.Name, item.Description, ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 46), item.Version, item.PluginGuid.ToString("D"))));
+                this._plcPluginExtendedInfo.Controls.Add(new LiteralControl(String.Format(@"<tr><td style=""padding-bottom:10px;""><b>{0}</b><br/>{1}<br/>{2}: {3}<br/>ModuleGUID: {4}</td></tr>", item.Name, item.Description, ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDVersion), item.Version, item.PluginGuid.ToString("D"))));
             }
 
             foreach (PellaLor.Common.Plugin.v1.MailDirectionEnum direction in PellaLor.Common.Plugin.v1.MailDirectionEnumIndexMapper.GetMailDirectionEnumerator())
@@ -802,10 +802,10 @@ jQuery(document).ready(function(){PellaLor.SMTP.JavaScript.RestartCluster();});
                     if (!UniqueIDList.Contains(item.PolicyPluginGroupGuid))
                     {
                         // Basic information
-                        this._plcPluginInfo.Controls.Add(new LiteralControl(String.Format(@"<tr><td style=""padding-bottom:10px;""><b>{0}</b><br/>{1}<br/>{2}: {3}</td></tr>", item.Name, item.Description, ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 46), item.Version)));
+                        this._plcPluginInfo.Controls.Add(new LiteralControl(String.Format(@"<tr><td style=""padding-bottom:10px;""><b>{0}</b><br/>{1}<br/>{2}: {3}</td></tr>", item.Name, item.Description, ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDVersion), item.Version)));
 
                         // Extended information
-                        this._plcPluginExtendedInfo.Controls.Add(new LiteralControl(String.Format(@"<tr><td style=""padding-bottom:10px;""><b>{0}</b><br/>{1}<br/>{2}: {3}<br/>ModuleGUID: {4}</td></tr>", item.Name, item.Description, ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 46), item.Version, item.PolicyActionGuid.ToString("D"))));
+                        this._plcPluginExtendedInfo.Controls.Add(new LiteralControl(String.Format(@"<tr><td style=""padding-bottom:10px;""><b>{0}</b><br/>{1}<br/>{2}: {3}<br/>ModuleGUID: {4}</td></tr>", item.Name, item.Description, ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDVersion), item.Version, item.PolicyActionGuid.ToString("D"))));
 
                         UniqueIDList.Add(item.PolicyPluginGroupGuid);
                     }
@@ -844,7 +844,7 @@ jQuery(document).ready(function(){PellaLor.SMTP.JavaScript.RestartCluster();});
 
 			// The title is built on every request from the currently selected tab, for example
 			// "Advanced :: Security".
-			this._ctrlContentTitle.Initialize( String.Format("{0} :: {1}", ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, 26), this._tabCtrl.SelectedText), this.HelpID, base.LanguageID);
+			this._ctrlContentTitle.Initialize( String.Format("{0} :: {1}", ExchangeAdministrationAdvancedTextSection.GetText(base.LanguageID, ExchangeAdministrationAdvancedTextSection.TextIDAdministration), this._tabCtrl.SelectedText), this.HelpID, base.LanguageID);
 
 			// Builds a JavaScript array of [key, text] pairs. The English keys are what client
 			// scripts look up, and the second element of each pair is the localized text.

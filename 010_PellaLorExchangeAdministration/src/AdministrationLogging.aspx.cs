@@ -124,7 +124,7 @@ namespace PellaLor.Exchange.Administration
 
                 // Literal text-section ids are used here, where the other labels use named
                 // constants.
-                this._chkActivityLogEnabled.Text = ExchangeAdministrationLoggingTextSection.GetText(LanguageID, 1);
+                this._chkActivityLogEnabled.Text = ExchangeAdministrationLoggingTextSection.GetText(LanguageID, ExchangeAdministrationLoggingTextSection.TextIDEnableActivityLogging);
                 this._chkSystemStartup.Text = ExchangeAdministrationLoggingTextSection.GetText(LanguageID,
                     ExchangeAdministrationLoggingTextSection.SECTION_ENABLE_STARTUP);
                 this._chkSystemShutDown.Text = ExchangeAdministrationLoggingTextSection.GetText(LanguageID,
@@ -155,7 +155,7 @@ namespace PellaLor.Exchange.Administration
                 this._chkActivityLogWildcardAddress.Text = ExchangeAdministrationLoggingTextSection.GetText(LanguageID,
                     ExchangeAdministrationLoggingTextSection.SECTION_LOG_WILDCARD_ADDRESS);
 
-                this._chkErrorLogEnabled.Text = ExchangeAdministrationLoggingTextSection.GetText(LanguageID, 12);
+                this._chkErrorLogEnabled.Text = ExchangeAdministrationLoggingTextSection.GetText(LanguageID, ExchangeAdministrationLoggingTextSection.TextIDEnableErrorLogging);
                 this._chkErrorLogFile.Text = ExchangeAdministrationLoggingTextSection.GetText(LanguageID,
                     ExchangeAdministrationLoggingTextSection.SECTION_LOG_TO_FILE);
                 this._chkErrorLogEvent.Text = ExchangeAdministrationLoggingTextSection.GetText(LanguageID,

@@ -23,7 +23,7 @@ namespace PellaLor.Exchange.Administration.Pages.Administration.Advanced
 
         protected override string GetPageTitle(int languageID)
         {
-            return ExchangeAdministrationAdvancedTextSection.GetText(languageID, 27);
+            return ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDPageTitle);
         }
 
         protected override void GetTabPhrases(
@@ -32,9 +32,9 @@ namespace PellaLor.Exchange.Administration.Pages.Administration.Advanced
             out string installation,
             out string security)
         {
-            advanced = ExchangeAdministrationAdvancedTextSection.GetText(languageID, 0);
-            installation = ExchangeAdministrationAdvancedTextSection.GetText(languageID, 29);
-            security = ExchangeAdministrationAdvancedTextSection.GetText(languageID, 2);
+            advanced = ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDAdvanced);
+            installation = ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDInstallation);
+            security = ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDSecurity);
         }
 
         protected override bool TryGetVersionDetails(
@@ -44,18 +44,18 @@ namespace PellaLor.Exchange.Administration.Pages.Administration.Advanced
             out string iconCss, 
             out string contentBody)
         {
-            title = ExchangeAdministrationAdvancedTextSection.GetText(languageID, 39);
+            title = ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDVersionInfo);
             iconCss = "site-icon-version";
 
             // Five arguments fill {0} to {4}. A template placeholder above {4} makes string.Format
             // throw FormatException.
             contentBody = string.Format(
                 bodyTemplate,
-                ExchangeAdministrationAdvancedTextSection.GetText(languageID, 41),
-                ExchangeAdministrationAdvancedTextSection.GetText(languageID, 42),
-                ExchangeAdministrationAdvancedTextSection.GetText(languageID, 43),
-                ExchangeAdministrationAdvancedTextSection.GetText(languageID, 44),
-                ExchangeAdministrationAdvancedTextSection.GetText(languageID, 45));
+                ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDProductEngineVersion),
+                ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDProductCoreVersion),
+                ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDAntivirusEngineVersion),
+                ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDAntivirusDefinitionVersion),
+                ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDAntivirusDefinitionDate));
 
             return true;
         }
@@ -67,7 +67,7 @@ namespace PellaLor.Exchange.Administration.Pages.Administration.Advanced
             out string iconCss, 
             out string contentBody)
         {
-            title = ExchangeAdministrationAdvancedTextSection.GetText(languageID, 36);
+            title = ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDInstallationPlatform);
             iconCss = "site-icon-platform";
             // Three Exchange rows are inserted right after the template's last closing div; nPos +
             // 6 moves past the six characters of "</div>". If no "</div>" is found, nPos is -1 and
@@ -81,11 +81,11 @@ namespace PellaLor.Exchange.Administration.Pages.Administration.Advanced
             // labels. Entries 37 and 38 fill those, and 53 to 55 fill the Exchange rows.
             contentBody = string.Format(
                 bodyTemplate,
-                ExchangeAdministrationAdvancedTextSection.GetText(languageID, 37),
-                ExchangeAdministrationAdvancedTextSection.GetText(languageID, 38),
-                ExchangeAdministrationAdvancedTextSection.GetText(languageID, 53),
-                ExchangeAdministrationAdvancedTextSection.GetText(languageID, 54),
-                ExchangeAdministrationAdvancedTextSection.GetText(languageID, 55));
+                ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDPlatformName),
+                ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDPlatformType),
+                ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDExchangeServerVersion),
+                ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDExchangeServerName),
+                ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDExchangeServerIntegrationStatus));
 
             return true;
         }
@@ -97,17 +97,17 @@ namespace PellaLor.Exchange.Administration.Pages.Administration.Advanced
             out string iconCss, 
             out string contentBody)
         {
-            title = ExchangeAdministrationAdvancedTextSection.GetText(languageID, 30);
+            title = ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDProductRegistration);
             iconCss = "site-icon-registration";
 
             // Six arguments, {0} to {5}. The last two come from CommonPhrases rather than the
             // advanced text section.
             contentBody = string.Format(
                 bodyTemplate,
-                ExchangeAdministrationAdvancedTextSection.GetText(languageID, 31),
-                ExchangeAdministrationAdvancedTextSection.GetText(languageID, 32),
-                ExchangeAdministrationAdvancedTextSection.GetText(languageID, 33),
-                ExchangeAdministrationAdvancedTextSection.GetText(languageID, 34),
+                ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDCompanyHeader),
+                ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDCompanyContact),
+                ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDCompanyEmail),
+                ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDInstallationID),
                 CommonPhrases.GetText(languageID, 196),
                 CommonPhrases.GetText(languageID, 0));
 
@@ -139,42 +139,42 @@ namespace PellaLor.Exchange.Administration.Pages.Administration.Advanced
             out string iconCss, 
             out string contentBody)
         {
-            title = ExchangeAdministrationAdvancedTextSection.GetText(languageID, 11);
+            title = ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDServiceHeading);
             iconCss = "site-icon-service";
 
             contentBody = string.Format(
                 bodyTemplate,
-                ExchangeAdministrationAdvancedTextSection.GetText(languageID, 12),
-                ExchangeAdministrationAdvancedTextSection.GetText(languageID, 13),
-                ExchangeAdministrationAdvancedTextSection.GetText(languageID, 15));
+                ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDServiceStatus),
+                ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDRestartPellaLorService),
+                ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDRestartServiceManuallyDescription));
         }
 
         protected override void GetPerformanceContent(int languageID, string bodyTemplate, out string title, out string iconCss, out string contentBody)
         {
-            title = ExchangeAdministrationAdvancedTextSection.GetText(languageID, 5);
+            title = ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDPerformanceSettings);
             iconCss = "site-icon-performance";
             contentBody = string.Format(
                 bodyTemplate,
-                ExchangeAdministrationAdvancedTextSection.GetText(languageID, 6),
-                ExchangeAdministrationAdvancedTextSection.GetText(languageID, 7));
+                ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDPublishPerformanceCounters),
+                ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDKeepAdministrationModuleAlive));
         }
 
         protected override void GetLanguageContent(int languageID, string bodyTemplate, out string title, out string iconCss, out string contentBody)
         {
-            title = ExchangeAdministrationAdvancedTextSection.GetText(languageID, 1);
+            title = ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDDefaultLanguage);
             iconCss = "site-icon-globe";
             contentBody = string.Format(
                 bodyTemplate,
-                ExchangeAdministrationAdvancedTextSection.GetText(languageID, 9));
+                ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDDefaultLanguageDescription));
         }
 
         protected override void GetCacheContent(int languageID, string bodyTemplate, out string title, out string iconCss, out string contentBody)
         {
-            title = ExchangeAdministrationAdvancedTextSection.GetText(languageID, 16);
+            title = ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDCacheSettings);
             iconCss = "site-icon-cache";
             contentBody = string.Format(bodyTemplate,
-                    ExchangeAdministrationAdvancedTextSection.GetText(languageID, 17),
-                    ExchangeAdministrationAdvancedTextSection.GetText(languageID, 18));
+                    ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDCacheSettingsDescription),
+                    ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDClearCache));
         }
 
         /// <summary>
@@ -183,8 +183,8 @@ namespace PellaLor.Exchange.Administration.Pages.Administration.Advanced
         /// </summary>
         protected override bool TryGetUserDirectoryTypeChangeWarning(int languageID, out string title, out string message)
         {
-            title = ExchangeAdministrationAdvancedTextSection.GetText(languageID, 51);
-            message = ExchangeAdministrationAdvancedTextSection.GetText(languageID, 52);
+            title = ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDChangeUserDirectoryType);
+            message = ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDChangeUserDirectoryTypeWarningDescription);
             return true;
         }
 
@@ -197,9 +197,9 @@ namespace PellaLor.Exchange.Administration.Pages.Administration.Advanced
             out string solutionAdministratorGroupsTitle, 
             out string usergroupAdministratorGroupsTitle)
         {
-            activeDirectoryGroupsTitle = ExchangeAdministrationAdvancedTextSection.GetText(languageID, 57);
-            solutionAdministratorGroupsTitle = ExchangeAdministrationAdvancedTextSection.GetText(languageID, 58);
-            usergroupAdministratorGroupsTitle = ExchangeAdministrationAdvancedTextSection.GetText(languageID, 59);
+            activeDirectoryGroupsTitle = ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDActiveDirectoryUserGroups);
+            solutionAdministratorGroupsTitle = ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDGroupMembershipsThatDefaultsToSolutionAdministrationSecurity);
+            usergroupAdministratorGroupsTitle = ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDGroupMembershipsThatDefaultsToUsergroupAdministrationSecurity);
             return true;
         }
 
@@ -210,12 +210,12 @@ namespace PellaLor.Exchange.Administration.Pages.Administration.Advanced
             out string iconCss, 
             out string contentBody)
         {
-            title = ExchangeAdministrationAdvancedTextSection.GetText(languageID, 61);
+            title = ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDSecurityHeader);
             // Unlike the other panels, the icon class is null, so this panel gets no icon class.
             iconCss = null;
             contentBody = string.Format(
                 bodyTemplate,
-                ExchangeAdministrationAdvancedTextSection.GetText(languageID, 60));
+                ExchangeAdministrationAdvancedTextSection.GetText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDSecurityDescription));
 
             return true;
         }
@@ -227,10 +227,10 @@ namespace PellaLor.Exchange.Administration.Pages.Administration.Advanced
             // present gains a second value rather than being replaced.
             i18.Add(
                 "ExchangeIntegrationSuccessfull",
-                ExchangeAdministrationAdvancedTextSection.GetMultipleEntryText(languageID, 56)[0]);
+                ExchangeAdministrationAdvancedTextSection.GetMultipleEntryText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDIntegrationStatusText)[0]);
             i18.Add(
                 "ExchangeIntegrationFailed",
-                ExchangeAdministrationAdvancedTextSection.GetMultipleEntryText(languageID, 56)[1]);
+                ExchangeAdministrationAdvancedTextSection.GetMultipleEntryText(languageID, ExchangeAdministrationAdvancedTextSection.TextIDIntegrationStatusText)[1]);
             i18.Add(
                 "Unknown",
                 CommonPhrases.GetText(languageID, 23));

@@ -26,7 +26,7 @@ namespace PellaLor.Exchange.Administration.Pages.Administration.Logging
     /// Label indexes refer to entries in the Exchange logging text section and must stay in step
     /// with that resource table.
     /// </summary>
-    protected override string GetAutoDeleteOldLogFilesTitle(Int32 languageID) { return ExchangeAdministrationLoggingTextSection.GetText(languageID, 9); }
+    protected override string GetAutoDeleteOldLogFilesTitle(Int32 languageID) { return ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDAutoDeleteOldLogFiles); }
 
     /// <summary>
     /// The array order sets the order in which activity types appear on the page.
@@ -34,47 +34,47 @@ namespace PellaLor.Exchange.Administration.Pages.Administration.Logging
     protected override LoggingType[] GetActivityLoggingTypes(Int32 languageID, out String activityLoggingSettingsTitle, out String enableActivityLoggingTitle,
       out String logActivitiesTitle)
     {
-      activityLoggingSettingsTitle = ExchangeAdministrationLoggingTextSection.GetText(languageID, 0);
-      enableActivityLoggingTitle = ExchangeAdministrationLoggingTextSection.GetText(languageID, 1);
-      logActivitiesTitle = ExchangeAdministrationLoggingTextSection.GetText(languageID, 2);
+      activityLoggingSettingsTitle = ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDActivityLoggingSettings);
+      enableActivityLoggingTitle = ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDEnableActivityLogging);
+      logActivitiesTitle = ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDLogActivities);
       // Some entries use base activity types and others use enterprise-only types; every label
       // index must have a text entry in each language.
-      return new LoggingType[] { new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, 3), ActivityTypeEnum.Startup),
-        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, 4), ActivityTypeEnum.Shutdown),
-        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, 5), ActivityTypeEnum.MessageProcessed),
-        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, 6), ActivityTypeEnum.MessageBlocked),
-        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, 7), ActivityTypeEnum.MessageIgnored),
-        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, 29), EnterpriseActivityTypeEnum.MessageRetry),
-        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, 28), ActivityTypeEnum.Plugin),
-        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, 8), EnterpriseActivityTypeEnum.NotificationEmail),
-        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, 2147483645), EnterpriseActivityTypeEnum.Greylist),
-        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, 2147483646), EnterpriseActivityTypeEnum.CatchAll),
-        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, Int32.MaxValue),
+      return new LoggingType[] { new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDSystemStartup), ActivityTypeEnum.Startup),
+        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDSystemShutdown), ActivityTypeEnum.Shutdown),
+        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDMessageProcessed), ActivityTypeEnum.MessageProcessed),
+        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDMessageBlocked), ActivityTypeEnum.MessageBlocked),
+        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDMessageIgnored), ActivityTypeEnum.MessageIgnored),
+        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDMessageRetry), EnterpriseActivityTypeEnum.MessageRetry),
+        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDPlugin), ActivityTypeEnum.Plugin),
+        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDEmailNotificationsSent), EnterpriseActivityTypeEnum.NotificationEmail),
+        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDGreylist), EnterpriseActivityTypeEnum.Greylist),
+        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDCatchAll), EnterpriseActivityTypeEnum.CatchAll),
+        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDIntelligentRouting),
           EnterpriseActivityTypeEnum.IntelligentRouting),
-        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, 2147483644),
+        new LoggingType(ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDWildcardAddress),
           EnterpriseActivityTypeEnum.WildcardAddress), };
     }
 
     protected override void GetErrorLoggingTitles(Int32 languageID, out String errorLoggingTitle, out String enableErrorLogging, out String logActivities,
       out String logErrorsToFile, out String errorLevel, out String important, out String medium, out String verbose, out String any)
     {
-      errorLoggingTitle = ExchangeAdministrationLoggingTextSection.GetText(languageID, 11);
-      enableErrorLogging = ExchangeAdministrationLoggingTextSection.GetText(languageID, 12);
+      errorLoggingTitle = ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDErrorLogging);
+      enableErrorLogging = ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDEnableErrorLogging);
       // Index 2 is also used as the log-activities title in the activity section, so changing that
       // text affects both.
-      logActivities = ExchangeAdministrationLoggingTextSection.GetText(languageID, 2);
-      logErrorsToFile = ExchangeAdministrationLoggingTextSection.GetText(languageID, 13);
-      errorLevel = ExchangeAdministrationLoggingTextSection.GetText(languageID, 15);
-      important = ExchangeAdministrationLoggingTextSection.GetText(languageID, 16);
-      medium = ExchangeAdministrationLoggingTextSection.GetText(languageID, 17);
-      verbose = ExchangeAdministrationLoggingTextSection.GetText(languageID, 18);
-      any = ExchangeAdministrationLoggingTextSection.GetText(languageID, 19);
+      logActivities = ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDLogActivities);
+      logErrorsToFile = ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDLogErrorsToFile);
+      errorLevel = ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDErrorLevel);
+      important = ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDImportant);
+      medium = ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDMedium);
+      verbose = ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDVerbose);
+      any = ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDAny);
     }
 
     protected override void GetCoreLoggingTitles(Int32 languageID, out String coreLoggingTitle, out String enableCoreLogging)
     {
-      coreLoggingTitle = ExchangeAdministrationLoggingTextSection.GetText(languageID, 21);
-      enableCoreLogging = ExchangeAdministrationLoggingTextSection.GetText(languageID, 22);
+      coreLoggingTitle = ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDCoreLoggingSettings);
+      enableCoreLogging = ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDEnableCoreLogging);
     }
 
     /// <summary>
@@ -82,6 +82,6 @@ namespace PellaLor.Exchange.Administration.Pages.Administration.Logging
     /// </summary>
     protected override string GetSolutionSpecificLoggingHtml(Int32 languageID) { return string.Empty; }
 
-    protected override string GetPageTitle(Int32 languageID) { return ExchangeAdministrationLoggingTextSection.GetText(languageID, 25); }
+    protected override string GetPageTitle(Int32 languageID) { return ExchangeAdministrationLoggingTextSection.GetText(languageID, ExchangeAdministrationLoggingTextSection.TextIDLogging); }
   }
 }
