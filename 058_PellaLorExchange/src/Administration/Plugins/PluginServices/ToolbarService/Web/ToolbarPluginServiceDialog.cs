@@ -76,27 +76,27 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ToolbarService
                 // Button color.
                 ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDUsersCanUpdateToolbarThemselves),
                 1,
-                ToolbarServiceTextResource.GetText(languageID, int.MinValue + 6),
+                ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDAskUserFirst),
                 2,
-                ToolbarServiceTextResource.GetText(languageID, int.MinValue + 7),
+                ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDUpdateAutomatically),
                 3,
-                ToolbarServiceTextResource.GetText(languageID, int.MinValue + 8),
+                ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDNeverUpdate),
 
                 ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDUsersCanSynchronizeToolbarThemselves),
 
                 // Enabled buttons.
                 1,
-                ToolbarServiceTextResource.GetText(languageID, int.MinValue),
+                ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDNeverSynchronize),
                 2,
-                ToolbarServiceTextResource.GetText(languageID, int.MinValue + 1),
+                ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDEvery10Minutes),
                 3,
-                ToolbarServiceTextResource.GetText(languageID, int.MinValue + 2),
+                ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDEvery20Minutes),
                 4,
-                ToolbarServiceTextResource.GetText(languageID, int.MinValue + 3),
+                ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDEvery30Minutes),
                 5,
-                ToolbarServiceTextResource.GetText(languageID, int.MinValue + 4),
+                ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDEveryHour),
                 6,
-                ToolbarServiceTextResource.GetText(languageID, int.MinValue + 5),
+                ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDEvery2Hours),
 
                 ToolbarServiceTextResource.GetText(languageID, ToolbarServiceTextResource.TextIDHelpDescription)
                 );
