@@ -69,7 +69,7 @@ namespace PellaLor.Exchange.Administration.Pages.Help.Diagnostics
 
         protected override String GetPageHeader(Int32 languageID)
         {
-            return ExchangeMenuDefinitionTextResources.GetTextStatic(languageID, 24);
+            return ExchangeMenuDefinitionTextResources.GetTextStatic(languageID, ExchangeMenuDefinitionTextResources.TextIDDiagnostics);
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace PellaLor.Exchange.Administration.Pages.Help.Diagnostics
         {
             // Indexes up to HEADER_UPDATE_TYPE (5) are read below, so this resource must split
             // into at least six parts or indexing throws.
-            String[] headerTexts = ExchangeHelpDiagnosticsTextResources.GetMultipleText(languageID, 10);
+            String[] headerTexts = ExchangeHelpDiagnosticsTextResources.GetMultipleText(languageID, ExchangeHelpDiagnosticsTextResources.TextIDExchangeVersionInfoHeaders);
 
             // The element ids and panel classes in this markup are where the page script writes
             // data; renaming them breaks that script. Placeholders {0} to {5} must stay in step
@@ -109,7 +109,7 @@ namespace PellaLor.Exchange.Administration.Pages.Help.Diagnostics
         /// </summary>
         protected override void InitializeProductSpecificI18(NameValueCollection i18, Int32 languageID)
         {
-            String[] headerTexts = ExchangeHelpDiagnosticsTextResources.GetMultipleText(languageID, 10);
+            String[] headerTexts = ExchangeHelpDiagnosticsTextResources.GetMultipleText(languageID, ExchangeHelpDiagnosticsTextResources.TextIDExchangeVersionInfoHeaders);
 
             i18.Add("Name", headerTexts[ExchangeDiagnosticsPageHandler.HEADER_NAME]);
             i18.Add("Version", headerTexts[ExchangeDiagnosticsPageHandler.HEADER_VERSION]);

@@ -26,7 +26,7 @@ namespace PellaLor.Exchange.Administration.Pages.Overview.Home
             // Argument order must follow the placeholder order in the template; the three literal
             // placeholders stay in the output for the next formatting step.
             return String.Format(dialogTemplate,
-                ExchangeMenuDefinitionTextResources.GetTextStatic(languageID, 5), // panel name
+                ExchangeMenuDefinitionTextResources.GetTextStatic(languageID, ExchangeMenuDefinitionTextResources.TextIDFrontPage), // panel name
                 registeredInfo[0], //labelForRegistered
                 registeredInfo[1], //labelTypeOfLicense
                 "{0}", // license type

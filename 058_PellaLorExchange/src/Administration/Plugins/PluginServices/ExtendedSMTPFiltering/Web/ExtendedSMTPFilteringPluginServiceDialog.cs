@@ -87,7 +87,7 @@ namespace PellaLor.Exchange.Administration.Plugins.PluginServices.ExtendedSMTPFi
 				mailboxTitles[1],
 				mailboxTitles[2],
 				mailboxTitles[3],
-				ExchangeMenuDefinitionTextResources.GetTextStatic(languageID, 2),
+				ExchangeMenuDefinitionTextResources.GetTextStatic(languageID, ExchangeMenuDefinitionTextResources.TextIDStatistics),
 				mailboxTitles[4],
 				ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDIntelligentRoutingHeader),
 				ExtendedSMTPFilteringTextResource.GetText(languageID, ExtendedSMTPFilteringTextResource.TextIDIntelligentRoutingEnableHeader),

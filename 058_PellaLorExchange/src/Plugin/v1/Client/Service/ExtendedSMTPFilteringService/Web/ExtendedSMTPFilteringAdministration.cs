@@ -150,7 +150,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
             _tabCtrl.AddTab(allTabHeaderText[1]);
             _tabCtrl.AddTab(allTabHeaderText[2]);
             _tabCtrl.AddTab(allTabHeaderText[3]);
-            _tabCtrl.AddTab(MenuDefinitionTextResources.GetTextStatic(LanguageID, 2));
+            _tabCtrl.AddTab(MenuDefinitionTextResources.GetTextStatic(LanguageID, MenuDefinitionTextResources.TextIDStatistics));
             _tabCtrl.AddTab(allTabHeaderText[4]);
 
             _btnSaveChanges = new ExImageButton();
