@@ -17,8 +17,8 @@ namespace PellaLor.Exchange.Platform.Exchange.Transport.Factory.Agent
             // For example, if this file loads from X\Factories, the path becomes
             // X\App\bin\PellaLor.Exchange.Platform.Exchange.Transport.dll.
             string baseEntryPath = Path.GetDirectoryName(typeof(BaseAgentFactory).Assembly.Location);
-            DirectoryInfo inetsrvPath = Directory.GetParent(baseEntryPath);
-            _agentAssemblyPath = Path.Combine(inetsrvPath.FullName, "App\\bin\\PellaLor.Exchange.Platform.Exchange.Transport.dll");
+            DirectoryInfo installationDirectory = Directory.GetParent(baseEntryPath);
+            _agentAssemblyPath = Path.Combine(installationDirectory.FullName, "App\\bin\\PellaLor.Exchange.Platform.Exchange.Transport.dll");
         }
         
         /// <summary>
