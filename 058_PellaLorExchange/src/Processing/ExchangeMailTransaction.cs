@@ -38,7 +38,7 @@ namespace PellaLor.Exchange.Processing
         /// Starts at int.MinValue, which is only a placeholder. JunkEmailMoveStampDefined, not this
         /// value, tells whether a stamp was set.
         /// </summary>
-        private int _junkEmailMoveStamp = unchecked((int)0x80000000);
+        private int _junkEmailMoveStamp = int.MinValue;
         private bool _junkEmailMoveStampDefined;
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace PellaLor.Exchange.Processing
             _mailboxMail = null;
             _mailReadFlag = TriState.NotSet;
             _moveMailToPath = null;
-            _junkEmailMoveStamp = unchecked((int)0x80000000);
+            _junkEmailMoveStamp = int.MinValue;
             _junkEmailMoveStampDefined = false;
         }
 
