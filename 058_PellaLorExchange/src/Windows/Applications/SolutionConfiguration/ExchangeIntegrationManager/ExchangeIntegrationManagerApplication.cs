@@ -55,7 +55,7 @@ namespace PellaLor.Exchange.Windows.Applications.SolutionConfiguration.ExchangeI
         /// This starts at the lowest int value and is replaced only when a stored service account
         /// exists. Otherwise SetUserAccountCredentialsAsync passes it on unchanged.
         /// </summary>
-        private int _powerShellAuthenticationType = -2147483648;
+        private int _powerShellAuthenticationType = int.MinValue;
 
         #endregion
 
