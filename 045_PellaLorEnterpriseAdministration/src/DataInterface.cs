@@ -236,8 +236,7 @@ namespace PellaLor.Enterprise.Administration
 		{
 			string key = CACHEKEY_MAILBOXES_GROUPLIST;
 
-			DataSet ds = HttpContext.Current.Cache.Get(key) as DataSet;
-			return ds;
+			return HttpContext.Current.Cache.Get(key) as DataSet;
 		}
         
 		public static void SetGroupList(DataSet dsValue)
@@ -250,8 +249,7 @@ namespace PellaLor.Enterprise.Administration
 		{
 			string key = "MAILBOXES_SEARCH_" + field + "_" + fieldSearchType + "_" + searchProperty;
 
-			DataSet ds = HttpContext.Current.Cache.Get(key) as DataSet;
-			return ds;
+			return HttpContext.Current.Cache.Get(key) as DataSet;
 		}
 		#endregion
 
@@ -260,8 +258,7 @@ namespace PellaLor.Enterprise.Administration
 		{
 			string key = CACHEKEY_MAILBOXES_ADVANCED;
 
-			DataSet ds = HttpContext.Current.Cache.Get(key) as DataSet;
-			return ds;
+			return HttpContext.Current.Cache.Get(key) as DataSet;
 		}
 
 		public static void SetMailboxesAdvanced()
@@ -275,8 +272,7 @@ namespace PellaLor.Enterprise.Administration
 		{
 			string key = CACHEKEY_FILTERS_LIST;
 
-			DataSet ds = HttpContext.Current.Cache.Get(key) as DataSet;
-			return ds;
+			return HttpContext.Current.Cache.Get(key) as DataSet;
 		}
 		#endregion
 
@@ -285,8 +281,7 @@ namespace PellaLor.Enterprise.Administration
 		{
 			string key = CACHEKEY_FILTERS_ADVANCED;
 
-			DataSet ds = HttpContext.Current.Cache.Get(key) as DataSet;
-			return ds;
+			return HttpContext.Current.Cache.Get(key) as DataSet;
 		}
 
 		public static void SetFiltersAdvanced(DataSet dsValue)
@@ -300,32 +295,28 @@ namespace PellaLor.Enterprise.Administration
 		{
 			string key = "STATISTICS_P" + startDate.ToUniversalTime() + "_" + endDate.ToUniversalTime();
 
-			DataSet ds = HttpContext.Current.Cache.Get(key) as DataSet;
-			return ds;
+			return HttpContext.Current.Cache.Get(key) as DataSet;
 		}
 
         public static DataSet GetPeriodUserStatistics(string userId, DateTime startDate, DateTime endDate)
 		{
 			string key = "STATISTCS_PU"+userId+"_"+startDate.ToUniversalTime()+"_"+endDate.ToUniversalTime();
 
-			DataSet ds = HttpContext.Current.Cache.Get(key) as DataSet;
-			return ds;
+			return HttpContext.Current.Cache.Get(key) as DataSet;
 		}
 
         public static DataSet GetPeriodGroupStatistics(string groupId, DateTime startDate, DateTime endDate)
 		{
 			string key = "STATISTICS_PG" + groupId + "_" + startDate.ToUniversalTime() + "_" + endDate.ToUniversalTime();
 
-			DataSet ds = HttpContext.Current.Cache.Get(key) as DataSet;
-			return ds;
+			return HttpContext.Current.Cache.Get(key) as DataSet;
 		}
 
 		public static DataSet GetTop10Statistics()
 		{
 			string key = "STATUSTICS_TOP10";
 
-			DataSet ds = HttpContext.Current.Cache.Get(key) as DataSet;
-			return ds;
+			return HttpContext.Current.Cache.Get(key) as DataSet;
 		}
 		#endregion
 
@@ -353,8 +344,7 @@ namespace PellaLor.Enterprise.Administration
 		{
 			string key = CACHEKEY_LOGGING;
 
-			DataSet ds = HttpContext.Current.Cache.Get(key) as DataSet;
-			return ds;
+			return HttpContext.Current.Cache.Get(key) as DataSet;
 		}
         
 		public static void SetLoggingData(DataSet loggingData)
@@ -367,8 +357,7 @@ namespace PellaLor.Enterprise.Administration
 		{
 			string key = CACHEKEY_UPDATE;
 
-			DataSet ds = HttpContext.Current.Cache.Get(key) as DataSet;
-			return ds;
+			return HttpContext.Current.Cache.Get(key) as DataSet;
 		}
 		#endregion
 
