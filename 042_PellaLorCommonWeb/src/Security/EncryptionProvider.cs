@@ -126,8 +126,7 @@ namespace PellaLor.Common.Web.Security
 		{
 			RSAParameters parameters = GetRSAParameters().ExportParameters(false);
 			
-			string[] str = {Conversion.ConvertToHexString(parameters.Exponent), Conversion.ConvertToHexString(parameters.Modulus)};
-			return str;
+			return new string[] {Conversion.ConvertToHexString(parameters.Exponent), Conversion.ConvertToHexString(parameters.Modulus)};
 		}
 
 		/// <summary>

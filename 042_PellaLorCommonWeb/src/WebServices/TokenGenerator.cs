@@ -112,8 +112,7 @@ namespace PellaLor.Common.Web.WebServices
                 // Expects the hex salt produced by GenerateAuthorizationString; any decoding or
                 // decryption error returns null.
                 salt = Conversion.ConvertHexToString(salt);
-                string decryptedString = Cryptography.SymmetricDecryptString(auth, secretWord, salt);
-                return decryptedString;
+                return Cryptography.SymmetricDecryptString(auth, secretWord, salt);
             }
             catch
             { }

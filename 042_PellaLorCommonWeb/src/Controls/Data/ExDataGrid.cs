@@ -1020,8 +1020,7 @@ namespace PellaLor.Common.Web.Controls.Data {
 
             protected TClassType GetDataObject(TControl ctrl) {
                 DataGridItem dataGridItem = ctrl.NamingContainer as DataGridItem;
-                TClassType data = GetObject<TClassType>(dataGridItem);
-                return data;
+                return GetObject<TClassType>(dataGridItem);
             }
 
             protected TPropertyValue GetPropertyValue(TClassType data) {

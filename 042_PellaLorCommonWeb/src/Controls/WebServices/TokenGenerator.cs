@@ -90,8 +90,7 @@ namespace PellaLor.Common.Web.Controls.WebServices
             try
             {
                 salt = Conversion.ConvertHexToString(salt);
-                string key = Cryptography.SymmetricDecryptString(auth, secretWord, salt);
-                return key;
+                return Cryptography.SymmetricDecryptString(auth, secretWord, salt);
             }
             catch
             { }
