@@ -932,8 +932,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 			if (sfContainer != null)
 			{
 				sfContainer = sfContainer.Controls[0];
-				ParsingContainer errorMessage = (ParsingContainer) sfContainer.FindControl("_parseCntErr");
-				return errorMessage;
+				return (ParsingContainer) sfContainer.FindControl("_parseCntErr");
 			}
 			return null;
 		}

@@ -88,10 +88,7 @@ namespace PellaLor.Enterprise.Administration.Controls {
 
     public string HelpUrl {
       get {
-
-        string helpUrl = string.Empty;
-
-        return helpUrl;
+        return string.Empty;
       }
     }
 

@@ -182,8 +182,7 @@ namespace PellaLor.Enterprise.Administration.Controls {
       PluginUserList allUsersInUsergroup = EnterpriseCacheManager.GetUserList(true).GetUsergroupUsers(usergroupID);
       // The WhereFieldEnum value is narrowed to a byte, so its members must stay within 0..255.
       Common.Plugin.v1.UserDirectory.IPluginUser[] rList = allUsersInUsergroup.PerformSearch(searchInFieldIndex, (byte)whereField, criteria, true);
-      PluginUserList fin = new PluginUserList(rList);
-      return fin;
+      return new PluginUserList(rList);
     }
   }
 }

@@ -65,9 +65,7 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
         {
             // The default text is used as the fallback when no localized text exists; the final
             // false keeps the lookup on the same path as the other sections.
-            string text = TextResource.GetText(languageID, TEXT_SECTION, textID, TEXT[textID], false);
-			
-            return text;
+            return TextResource.GetText(languageID, TEXT_SECTION, textID, TEXT[textID], false);
         }
 
         /// <summary>

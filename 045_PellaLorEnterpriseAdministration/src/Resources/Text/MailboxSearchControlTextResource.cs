@@ -38,9 +38,7 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
 		{
 			// textID must be between 0 and 4; the default text is the fallback when no
 			// localization exists.
-			string text = PellaLor.Common.Resources.Text.TextResource.GetText(languageID, TEXT_SECTION, textID, TEXT[textID]);
-			
-			return text;
+			return PellaLor.Common.Resources.Text.TextResource.GetText(languageID, TEXT_SECTION, textID, TEXT[textID]);
 		}
 
 		private static readonly string[] TEXT = new string[] 
