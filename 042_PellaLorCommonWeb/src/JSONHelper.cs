@@ -6,7 +6,7 @@ namespace PellaLor.Common.Web
     /// <summary>
     /// Reads and writes JSON through the request's input stream and output stream.
     /// The request's own reading and writing can be called on its context too (handlerContext.OutputJSON(data),
-    /// handlerContext.FromJSON&lt;T&gt;()), as 009's domain web methods do.
+    /// handlerContext.FromJSON&lt;T&gt;()), as the Mail Gateway site's domain web methods do.
     /// </summary>
     public static class JSONHelper
     {

@@ -13,7 +13,7 @@ namespace PellaLor.Common.Web
         SolutionAdministration = 4,
 
         /// <summary>
-        /// The names the SMTP edition's site (018) gives its pages' access lists. Its base page lets every user in unless a
+        /// The names the SMTP edition's site gives its pages' access lists. Its base page lets every user in unless a
         /// page's list holds <see cref="SolutionAdministrator"/> (the solution administrator alone); each name is joined to
         /// the level its page shows.
         /// </summary>
@@ -49,7 +49,7 @@ namespace PellaLor.Common.Web
 
         /// <summary>
         /// The solution administrator alone (the routing and the advanced installation settings of the gateway); the
-        /// administrator of a hosted customer, whom 018's base page lets in where it lets in the solution administrator:
+        /// administrator of a hosted customer, whom the SMTP edition site's base page lets in where it lets in the solution administrator:
         /// <see cref="SolutionAdministration"/>.
         /// </summary>
         SolutionAdministrator = SolutionAdministration,
@@ -58,7 +58,7 @@ namespace PellaLor.Common.Web
         PageAccessGlobalAdministrators = SolutionAdministration,
 
         /// <summary>
-        /// The names the Enterprise sites' pages (045, 010) give their access lists on EnterpriseBasePage, joined by meaning:
+        /// The names the Enterprise sites' pages (the enterprise administration's and the Exchange edition's) give their access lists on EnterpriseBasePage, joined by meaning:
         /// the login page and the help pages, the latest news (every user); the product keys, plug-ins, logging, front,
         /// toolbar and mailbox pages (an administrator); the advanced settings and the plug-in page container (a member of
         /// the system administrators' group or the solution administrator).

@@ -12,7 +12,7 @@ namespace PellaLor.Common.Web.Administration
 		Support,
 
 		/// <summary>
-		/// The name the Mail Gateway's administration (017) gives <see cref="Support"/>.
+		/// The name the Mail Gateway's administration gives <see cref="Support"/>.
 		/// </summary>
 		Technical = Support,
 	}

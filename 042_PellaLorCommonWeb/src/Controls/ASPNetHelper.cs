@@ -739,7 +739,7 @@ namespace PellaLor.Common.Web.Controls
         public static class RegisterClientScriptHint
         {
             /// <summary>
-            /// A block that calls jQuery: after the blocks registered without a place (002's quarantine dialog gives its own this one).
+            /// A block that calls jQuery: after the blocks registered without a place (the quarantine dialog gives its own this one).
             /// </summary>
             public const int JQuery = int.MaxValue - 10;
         }

@@ -18,12 +18,12 @@ namespace PellaLor.Common.Web.Controls
         {
             Existing,
             New,
-            // the names the SMTP edition's dialogs (018) give the sections: the one shown again on a postback, and a
+            // the names the SMTP edition's dialogs give the sections: the one shown again on a postback, and a
             // section new to the place holder (a plug-in chosen anew), whose settings they load again
             PlaceHolder = Existing,
             Sub = New,
             PolicyActionSection = New,
-            // the names 045's older configure dialogs give the section of a plug-in's administration control built anew,
+            // the names the enterprise administration's older configure dialogs give the section of a plug-in's administration control built anew,
             // whose settings they read again
             AdminControl = New,
             Child = New,

@@ -532,7 +532,7 @@ namespace PellaLor.Common.Web.Controls
 				_jsOutput = String.Format(preLoadImageJS, srcUrl);
 				_output = String.Format("<img src=\"{0}\" border=\"0\"{1}>", srcUrl, alignAttrStr);
 				ExImageButton._imgSrcToPreLoad.Add(srcUrl);
-				// a button without an ID of its own (018's plug-in service list) has none before its client ID is asked for,
+				// a button without an ID of its own (the SMTP edition site's plug-in service list) has none before its client ID is asked for,
 				// which the disabled button's markup never does: the key is its client ID then
 				ExImageButton._imgIDsToPreLoad[ID ?? ClientID] = srcUrl;
 				return;

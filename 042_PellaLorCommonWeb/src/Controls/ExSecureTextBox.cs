@@ -19,7 +19,7 @@ namespace PellaLor.Common.Web.Controls
     {
       Normal = 1,
       Password = 2,
-      // the name the SMTP edition's reset-password dialog (018) gives a box shown as typed
+      // the name the SMTP edition's reset-password dialog gives a box shown as typed
       EditBox = Normal
     }
 

@@ -229,7 +229,7 @@ namespace PellaLor.Common.Web.Controls
             HideAsDefault = 2,
 
             /// <summary>
-            /// The names the plug-ins' administration controls (014) give <see cref="HideAsDefault"/>: a message box
+            /// The names the plug-ins' administration controls give <see cref="HideAsDefault"/>: a message box
             /// that stands ready, hidden, for the page's script to open
             /// </summary>
             ShowOnLoad = HideAsDefault,

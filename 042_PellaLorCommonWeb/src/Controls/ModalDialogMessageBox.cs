@@ -16,25 +16,25 @@ namespace PellaLor.Common.Web.Controls
         /// OK is the name the plug-ins' administration controls give <see cref="ButtonTypeEnum.Ok"/>.
         /// </summary>
         public enum ButtonTypeEnum : byte { OkCancel, YesNo, Ok, Cancel, OK = Ok,
-            // the name 045's WebForms usergroup dialog gives the text buttons of its question: yes and no (the
+            // the name the enterprise administration's WebForms usergroup dialog gives the text buttons of its question: yes and no (the
             // dialog's own close is its cancel)
             Text = YesNo,
-            // the names the SMTP edition's dialogs (018) give the single OK button
+            // the names the SMTP edition's dialogs give the single OK button
             OkButton = Ok,
             OkayButton = Ok,
-            // the name the Exchange edition's toolbar administration (058) gives it
+            // the name the Exchange edition's toolbar administration gives it
             OKOnly = Ok }
         /// <summary>
-        /// The plug-ins' administration controls (014, 044) name a question to confirm <see cref="MessageBoxTypeEnum.Warning"/>
+        /// The plug-ins' administration controls name a question to confirm <see cref="MessageBoxTypeEnum.Warning"/>
         /// and a plain message <see cref="MessageBoxTypeEnum.Information"/>.
         /// </summary>
         public enum MessageBoxTypeEnum : byte { Information, Warning, Error, Question = Warning, Message = Information,
-            // the name the SMTP edition's forgot-password dialog (018) gives an information box, and the one its user group
-            // page (064) gives a question to confirm
+            // the name the SMTP edition's forgot-password dialog gives an information box, and the one its user group
+            // page gives a question to confirm
             Info = Information, ConfirmCancel = Warning,
-            // the name 045's mailbox count dialog gives a box with an OK button
+            // the name the enterprise administration's mailbox count dialog gives a box with an OK button
             OK = Information,
-            // the name 045's WebForms usergroup dialog gives its question of yes, no or cancel
+            // the name the enterprise administration's WebForms usergroup dialog gives its question of yes, no or cancel
             YesNoCancel = Warning }
 
         #region const
@@ -267,7 +267,7 @@ namespace PellaLor.Common.Web.Controls
         }
 
         /// <summary>
-        /// The name 045's WebForms usergroup dialog gives the result of the yes button.
+        /// The name the enterprise administration's WebForms usergroup dialog gives the result of the yes button.
         /// </summary>
         public const string MB_YES = CMD_YES;
     }

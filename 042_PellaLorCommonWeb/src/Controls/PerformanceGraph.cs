@@ -343,7 +343,7 @@ namespace PellaLor.Common.Web.Controls
 			History,
 			Usage,
 			/// <summary>
-			/// The name the SMTP edition's performance page (018) gives the usage graph.
+			/// The name the SMTP edition's performance page gives the usage graph.
 			/// </summary>
 			Bandwidth = Usage
 		}

@@ -226,26 +226,26 @@ namespace PellaLor.Common.Web.Controls
             /// </summary>
             SystemTime = 2,
 
-            /// <summary>The name the update manager of 044 uses for <see cref="WeekView"/>.</summary>
+            /// <summary>The name the enterprise engine's update manager uses for <see cref="WeekView"/>.</summary>
             Daily = WeekView,
 
-            /// <summary>The grid of the week as a large table of hours (044's greylisting office hours).</summary>
+            /// <summary>The grid of the week as a large table of hours (the enterprise engine's greylisting office hours).</summary>
             LargeTable = 3,
 
-            /// <summary>The grid of the week's days and their hours (044's Windows Update check times).</summary>
+            /// <summary>The grid of the week's days and their hours (the enterprise engine's Windows Update check times).</summary>
             WeekdaysTimes = 4,
 
-            /// <summary>The name the SMTP edition's product update dialog (018) gives <see cref="Daily"/> (one time of the day).</summary>
+            /// <summary>The name the SMTP edition's product update dialog gives <see cref="Daily"/> (one time of the day).</summary>
             Compact = Daily,
 
-            /// <summary>The names the Exchange edition (058) gives the grid of the week (its greylisting and rescan
+            /// <summary>The names the Exchange edition gives the grid of the week (its greylisting and rescan
             /// times, and the rescan's next 24 hours of it) and the hours chosen one by one.</summary>
             Weekly = WeekView,
             Next24Hours = WeekView,
             TimeSelection = Advanced,
-            /// <summary>The name the SMTP edition's update manager (032) gives <see cref="Daily"/>, as 044's update manager sorts its times.</summary>
+            /// <summary>The name the SMTP edition's update manager gives <see cref="Daily"/>, as the enterprise engine's update manager sorts its times.</summary>
             CompressedDouble = Daily,
-            /// <summary>The name 045's legacy product update dialog gives <see cref="Daily"/> (the update times, as 044's update manager sorts them).</summary>
+            /// <summary>The name the enterprise administration's legacy product update dialog gives <see cref="Daily"/> (the update times, as the enterprise engine's update manager sorts them).</summary>
             METRO = Daily
         }
         #endregion // Types

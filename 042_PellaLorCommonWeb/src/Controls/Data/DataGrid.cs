@@ -43,7 +43,7 @@ namespace PellaLor.Common.Web.Controls.Data
 			HIDDEN = 2,
 			INVISIBLE = 3,
 
-			// The names the SMTP edition's grids (018) give the states: a column shown and usable (its first, fixed
+			// The names the SMTP edition's grids give the states: a column shown and usable (its first, fixed
 			// column among them), one shown but not usable, and one left out of the grid.
 			Enabled = ENABLED,
 			Visible = ENABLED,
@@ -58,7 +58,7 @@ namespace PellaLor.Common.Web.Controls.Data
 			NoAccess = HIDDEN,
 			Hide = HIDDEN,
 			Invisible = INVISIBLE,
-			// the name the SMTP edition's mailboxes page (018) gives a column left out with its header
+			// the name the SMTP edition's mailboxes page gives a column left out with its header
 			InvisibleRemoveHeader = HIDDEN
 		}
 

@@ -1107,27 +1107,27 @@ namespace PellaLor.Common.Web.Controls.Data {
             /// DISABLED and HIDDEN.
             /// </summary>
             INVISIBLE, // don't use the invisible, use the HIDDEN
-            /// <summary>The name 045's grids give <see cref="HIDDEN"/>.</summary>
+            /// <summary>The name the enterprise administration's grids give <see cref="HIDDEN"/>.</summary>
             Hidden = HIDDEN,
-            /// <summary>The name the older site's product key grid (045) gives a column it leaves out of the grid (<see cref="INVISIBLE"/>).</summary>
+            /// <summary>The name the older site's product key grid gives a column it leaves out of the grid (<see cref="INVISIBLE"/>).</summary>
             Deactivated = INVISIBLE,
-            /// <summary>The name 045's user group grid gives a column that is shown unless set <see cref="HIDDEN"/> (<see cref="ENABLED"/>).</summary>
+            /// <summary>The name the enterprise administration's user group grid gives a column that is shown unless set <see cref="HIDDEN"/> (<see cref="ENABLED"/>).</summary>
             Optional = ENABLED,
-            /// <summary>The names the plug-ins' grids (002, 041) give <see cref="ENABLED"/> and <see cref="DISABLED"/>, a column shown
+            /// <summary>The names the plug-ins' grids give <see cref="ENABLED"/> and <see cref="DISABLED"/>, a column shown
             /// whose controls may be used or not.</summary>
             Enabled = ENABLED,
             Default = ENABLED,
             Editable = ENABLED,
             Disabled = DISABLED,
             ReadOnly = DISABLED,
-            /// <summary>The names the POP3 connector's grids (041) give a column that the grid leaves out (<see cref="INVISIBLE"/>).</summary>
+            /// <summary>The names the POP3 connector's grids give a column that the grid leaves out (<see cref="INVISIBLE"/>).</summary>
             None = INVISIBLE,
             NonExisting = INVISIBLE,
-            /// <summary>The name 045's mailbox grids give a column they leave out of the grid (<see cref="INVISIBLE"/>).</summary>
+            /// <summary>The name the enterprise administration's mailbox grids give a column they leave out of the grid (<see cref="INVISIBLE"/>).</summary>
             Removed = INVISIBLE,
-            /// <summary>The name 045's grid of the mailboxes of a policy change gives a column it leaves to its base, which leaves it out (<see cref="INVISIBLE"/>).</summary>
+            /// <summary>The name the enterprise administration's grid of the mailboxes of a policy change gives a column it leaves to its base, which leaves it out (<see cref="INVISIBLE"/>).</summary>
             Ignore = INVISIBLE,
-            /// <summary>The names the Exchange edition's extended SMTP filtering grids (058) give a column shown
+            /// <summary>The names the Exchange edition's extended SMTP filtering grids give a column shown
             /// (<see cref="ENABLED"/>), one hidden (<see cref="HIDDEN"/>) and one left out of the grid (<see cref="INVISIBLE"/>).</summary>
             Visible = ENABLED,
             AlwaysVisible = ENABLED,

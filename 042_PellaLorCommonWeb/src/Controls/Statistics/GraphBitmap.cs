@@ -8,7 +8,7 @@ namespace PellaLor.Common.Web.Controls.Statistics
 {
     /// <summary>
     /// Draws the statistics of a period as a bitmap, as the SMTP edition's notification manager puts it into its
-    /// statistics mails (032): a bar per day of the mails processed, blocked and ignored, in the usergroup's clock.
+    /// statistics mails: a bar per day of the mails processed, blocked and ignored, in the usergroup's clock.
     /// </summary>
     public static class GraphBitmap
     {

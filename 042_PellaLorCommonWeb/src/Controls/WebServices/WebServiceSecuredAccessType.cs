@@ -9,7 +9,7 @@ namespace PellaLor.Common.Web.Controls.WebServices
 		Token,
 		PKI,
 		/// <summary>
-		/// The name the Mail Gateway's web service security tool (017) gives <see cref="PKI"/>.
+		/// The name the Mail Gateway's web service security tool gives <see cref="PKI"/>.
 		/// </summary>
 		Pki = PKI,
     }

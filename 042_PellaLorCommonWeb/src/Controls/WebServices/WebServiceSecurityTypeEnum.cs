@@ -19,23 +19,23 @@ namespace PellaLor.Common.Web.Controls.WebServices
 		/// </summary>
 		IP = IPRestrictedAccess,
 		/// <summary>
-		/// The names the Mail Gateway's web service security tool (017) gives the flags.
+		/// The names the Mail Gateway's web service security tool gives the flags.
 		/// </summary>
 		SecurityType_None = None,
 		SecurityType_SecuredAccess = SecuredAccess,
 		SecurityType_IPAccess = IPRestrictedAccess,
 		/// <summary>
-		/// The name the SMTP edition's web service handler (018) gives <see cref="IPRestrictedAccess"/>.
+		/// The name the SMTP edition's web service handler gives <see cref="IPRestrictedAccess"/>.
 		/// </summary>
 		AllowIpAddress = IPRestrictedAccess,
 		/// <summary>
-		/// The names the SMTP edition's web service security tool (032) gives the flags.
+		/// The names the SMTP edition's web service security tool gives the flags.
 		/// </summary>
 		Open = None,
 		Secured = SecuredAccess,
 		IPChecked = IPRestrictedAccess,
 		/// <summary>
-		/// The name the SMTP edition's web services' security attributes (018) give <see cref="SecuredAccess"/>: the
+		/// The name the SMTP edition's web services' security attributes give <see cref="SecuredAccess"/>: the
 		/// token of their SOAP request is checked.
 		/// </summary>
 		Soap = SecuredAccess

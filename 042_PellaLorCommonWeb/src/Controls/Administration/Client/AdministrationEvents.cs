@@ -1,7 +1,7 @@
 namespace PellaLor.Common.Web.Controls.Administration.Client
 {
     /// <summary>
-    /// The tags of the administration's events as 045's WebForms dialogs fire them on the solution's event pool.
+    /// The tags of the administration's events as the enterprise administration's WebForms dialogs fire them on the solution's event pool.
     /// </summary>
     public static class AdministrationEvents
     {

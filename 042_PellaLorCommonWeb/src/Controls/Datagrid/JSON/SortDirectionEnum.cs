@@ -9,13 +9,13 @@ namespace PellaLor.Common.Web.Controls.Datagrid.JSON
 		Descending = 2,
 
 		/// <summary>
-		/// The names 045's usergroup grid and 009's domain grid give <see cref="Ascending"/> and <see cref="Descending"/>
+		/// The names the enterprise administration's usergroup grid and the Mail Gateway site's domain grid give <see cref="Ascending"/> and <see cref="Descending"/>
 		/// </summary>
 		ASC = Ascending,
 		DESC = Descending,
 
 		/// <summary>
-		/// The name the quarantine page's grid (002) gives <see cref="Descending"/>
+		/// The name the quarantine page's grid gives <see cref="Descending"/>
 		/// </summary>
 		desc = Descending
 	}

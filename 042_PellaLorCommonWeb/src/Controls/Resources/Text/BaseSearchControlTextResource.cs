@@ -15,7 +15,7 @@ namespace PellaLor.Common.Web.Controls.Resources.Text
 		internal const int TextIDContains = 6;
 		internal const int TextIDEnterSearchCriteria = 7;
 
-		// The names the search control of 042's Controls gives the same texts (by the dialog item they fill).
+		// The names the search control of the common web controls gives the same texts (by the dialog item they fill).
 		internal const int D0_SearchInText = TextIDSearchInField;
 		internal const int D1_WhereText = TextIDWhereField;
 		internal const int D2_SearchForText = TextIDSearchFor;

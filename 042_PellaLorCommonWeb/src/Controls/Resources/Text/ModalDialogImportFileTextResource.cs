@@ -22,7 +22,7 @@ namespace PellaLor.Common.Web.Controls.Resources.Text
         internal const int TextIDPleaseSelectAFileToImport = 7;
         internal const int TextIDFileIsEmptyFaildToImport = 8; 
 
-        // The names the import dialog of 042's Controls gives the same texts (by the part of the dialog they fill).
+        // The names the import dialog of the common web controls gives the same texts (by the part of the dialog they fill).
         internal const int COMMON_BUTTON_IMPORT = TextIDImportFile;
         internal const int IMPORT_SEPARATOR_HEADER = TextIDTypeOfSeparator;
         internal const int IMPORT_SEPARATOR = TextIDSeparatorChoices;

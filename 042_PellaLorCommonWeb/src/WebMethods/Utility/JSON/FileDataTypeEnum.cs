@@ -28,7 +28,7 @@ namespace PellaLor.Common.Web.WebMethods.Utility.JSON
 		Custom = 4,
 
 		/// <summary>
-		/// The name 009's MailGateway site gives <see cref="Binary"/>: an uploaded certificate or signed certificate
+		/// The name the Mail Gateway's site gives <see cref="Binary"/>: an uploaded certificate or signed certificate
 		/// file, read as it is.
 		/// </summary>
 		File = Binary,
