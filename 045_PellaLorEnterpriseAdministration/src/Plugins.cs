@@ -12,7 +12,7 @@ using PellaLor.Common.Web.Controls;
 using PellaLor.Enterprise.Administration.Controls;
 using PellaLor.Enterprise.Administration.Controls.Data;
 using PellaLor.Common.Web.Controls.Administration.Client;
-using PellaLor.Common.Web.Administration.Client; // (the factory of the interaction, 042)
+using PellaLor.Common.Web.Administration.Client; // (the factory of the interaction)
 using PellaLor.Enterprise.Data;
 using PellaLor.Common.Net.Http;
 using PellaLor.Common.Policy;

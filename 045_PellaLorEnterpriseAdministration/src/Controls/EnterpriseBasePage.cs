@@ -20,8 +20,8 @@ using PellaLor.Enterprise.Data;
 namespace PellaLor.Enterprise.Administration.Controls
 {
 	/// <summary>
-	/// The WebForms page base of the Enterprise administration sites (045's product keys, latest news and plug-in pages,
-	/// 010's ExchangeBasePage): it lets in the users the page's access list names, loads the page (SFPage_Load) for them,
+	/// The WebForms page base of the Enterprise administration sites (the enterprise administration's product keys, latest news and plug-in pages,
+	/// the Exchange edition's ExchangeBasePage): it lets in the users the page's access list names, loads the page (SFPage_Load) for them,
 	/// and before rendering shows the licence pop-ups, the checks of the site's pre-render checker
 	/// (<see cref="EnterpriseTypeProvider.BASEPAGE_PRE_RENDER_CHECKER"/>) and the pop-ups of the page's controls that
 	/// provide them (<see cref="IEnterpriseBasePagePopupProvider"/>). The user is the one of the console's authentication

@@ -179,7 +179,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 		}
 
 		/// <summary>
-		/// Reads a login assistant cookie of the current request (010's older login page, SecureLogin).
+		/// Reads a login assistant cookie of the current request (the Exchange edition's older login page, SecureLogin).
 		/// </summary>
 		public static bool GetLoginAssistantCookie(out string username, out Guid usergroupID, string cookieName)
 		{
@@ -187,7 +187,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 		}
 
 		/// <summary>
-		/// Sets a login assistant cookie on the current response (010's older login page, SecureLogin).
+		/// Sets a login assistant cookie on the current response (the Exchange edition's older login page, SecureLogin).
 		/// </summary>
 		public static void SetLoginAssistantCookie(string username, Guid usergroupID, string cookieName, DateTime expiration)
 		{
@@ -195,7 +195,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 		}
 
 		/// <summary>
-		/// Signs the user in on the current request, as the login web method does (010's older login page, SecureLogin).
+		/// Signs the user in on the current request, as the login web method does (the Exchange edition's older login page, SecureLogin).
 		/// </summary>
 		public static void WriteAuthenticationTicketCookie(Guid uniqueID, SecurityTypeEnum securityType, Guid usergroupID, int languageID, string username)
 		{
@@ -222,14 +222,14 @@ namespace PellaLor.Enterprise.Administration.Controls
 		}
 
 		/// <summary>
-		/// Whether the console serves a hosted solution, whose mailboxes count only in a usergroup (045's mailbox
-		/// grids read it): the current engine has no hosted mode, so never, as the SMTP edition's site (018) answers.
+		/// Whether the console serves a hosted solution, whose mailboxes count only in a usergroup (the enterprise administration's mailbox
+		/// grids read it): the current engine has no hosted mode, so never, as the SMTP edition's site answers.
 		/// </summary>
 		public static bool IsHostedSolution { get { return false; } }
 
 		/// <summary>
-		/// The key of the logged-in user's session under which 010's WebForms mailboxes page caches its search: the
-		/// user's unique ID, a new one (found by no later request) without a login, as the SMTP edition's site (018) does.
+		/// The key of the logged-in user's session under which the Exchange edition's WebForms mailboxes page caches its search: the
+		/// user's unique ID, a new one (found by no later request) without a login, as the SMTP edition's site does.
 		/// </summary>
 		public static Guid GetAuthenticationSessionID()
 		{

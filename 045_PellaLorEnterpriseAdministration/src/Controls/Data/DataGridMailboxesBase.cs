@@ -45,7 +45,7 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
 			IntelligentRoutingCount,
 			WildcardAddressCount,
 			CatchAllCount,
-			// the names the Exchange edition's extended SMTP filtering grids and administration (058) give the
+			// the names the Exchange edition's extended SMTP filtering grids and administration give the
 			// columns above
 			Selector = ChooseUserCheckbox,
 			SelectCheck = ChooseUserCheckbox,
@@ -78,7 +78,7 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
 			DataGridSelectMailbox = Search,
 			// and the grid of the mailboxes whose policy changes (a check box a row)
 			ChangeMultipleUsersPolicy = MultipleSelect,
-			// and the grid of the mailboxes intelligent routing may route to (058, a check box a row)
+			// and the grid of the mailboxes intelligent routing may route to (the Exchange edition's, a check box a row)
 			IntelligentRoutingChooseUsers = MultipleSelect
 		}
 		/// <summary>
@@ -984,7 +984,7 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
 		}
 
 		/// <summary>
-		/// The names the Exchange edition's grid of the wildcard addresses (058) gives the columns of a mailbox's
+		/// The names the Exchange edition's grid of the wildcard addresses gives the columns of a mailbox's
 		/// wildcard addresses, its configure button and its delete button.
 		/// </summary>
 		protected const ColumnTypeEnum ColumnTypeWildcardAddresses = ColumnTypeEnum.WildcardAddresses;

@@ -7,7 +7,7 @@ using PellaLor.Enterprise.Administration.Controls.Plugin;
 
 using PellaLor.Common.Web.Controls.Administration;
 using PellaLor.Common.Web.Controls.Administration.Client;
-using PellaLor.Common.Web.Administration.Client; // (the factory of the interaction, 042)
+using PellaLor.Common.Web.Administration.Client; // (the factory of the interaction)
 using PellaLor.Enterprise.License;
 
 namespace PellaLor.Enterprise.Administration.Controls.ModalDialog

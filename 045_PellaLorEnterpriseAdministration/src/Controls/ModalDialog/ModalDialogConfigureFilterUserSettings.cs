@@ -9,7 +9,7 @@ using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web.Controls.Administration.Client;
-using PellaLor.Common.Web.Administration.Client; // (the factory of the interaction, 042)
+using PellaLor.Common.Web.Administration.Client; // (the factory of the interaction)
 using PellaLor.Enterprise;
 
 namespace PellaLor.Enterprise.Administration.Controls.ModalDialog

@@ -10,7 +10,7 @@ using PellaLor.Common.Web;
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Resources.Text;
 using PellaLor.Common.Web.Controls.Administration.Client;
-using PellaLor.Common.Web.Administration.Client; // (the factory of the interaction, 042)
+using PellaLor.Common.Web.Administration.Client; // (the factory of the interaction)
 using PellaLor.Enterprise.Resources.Text;
 using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Administration.Controls.Plugin;

@@ -13,7 +13,7 @@ using PellaLor.Common.Plugin.v1.Client.Web.Controls;
 using PellaLor.Common.Policy;
 using PellaLor.Common.Policy.PolicyAction;
 using PellaLor.Common.Web.Controls.Administration.Client;
-using PellaLor.Common.Web.Administration.Client; // (the factory of the interaction, 042)
+using PellaLor.Common.Web.Administration.Client; // (the factory of the interaction)
 using PellaLor.Enterprise.Resources.Text;
 using PellaLor.Enterprise.Administration.Controls;
 using PellaLor.Enterprise.Administration.Controls.Plugin;

@@ -34,7 +34,7 @@ namespace PellaLor.Enterprise.Administration.Resources.Text {
         public const Int32 Username = TextIDUsername;
         public const Int32 FullnameDisplayName = TextIDFullName;
         public const Int32 MailboxAddresses = TextIDEmailAddresses;
-        // and the names the Exchange edition's extended SMTP filtering grid and dialog (058) give them
+        // and the names the Exchange edition's extended SMTP filtering grid and dialog give them
         public const Int32 DataGridEmailAddresses = TextIDEmailAddresses;
         public static class TextID {
             public const Int32 DisplayNameTitle = TextIDFullName;

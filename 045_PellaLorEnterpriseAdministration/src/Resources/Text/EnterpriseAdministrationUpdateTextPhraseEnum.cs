@@ -1,7 +1,7 @@
 namespace PellaLor.Enterprise.Administration.Resources.Text
 {
 	/// <summary>
-	/// The texts of 045's legacy product update dialog (ModalDialogConfigureProductUpdate) under the names it gives them: each
+	/// The texts of the enterprise administration's legacy product update dialog (ModalDialogConfigureProductUpdate) under the names it gives them: each
 	/// is the text ID of <see cref="EnterpriseAdministrationUpdateTextResources"/> it reads (the captions of the product, of
 	/// its initiation types and of the update times that follow them).
 	/// </summary>

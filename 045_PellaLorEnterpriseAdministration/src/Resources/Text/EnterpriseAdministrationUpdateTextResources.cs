@@ -137,7 +137,7 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
         }
 
         /// <summary>
-        /// Get a text resource by the name 045's legacy product update dialog gives it.
+        /// Get a text resource by the name the enterprise administration's legacy product update dialog gives it.
         /// </summary>
         internal static string GetText(int languageID, EnterpriseAdministrationUpdateTextPhraseEnum text)
         {

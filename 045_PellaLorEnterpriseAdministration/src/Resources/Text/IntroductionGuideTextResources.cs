@@ -54,7 +54,7 @@ namespace PellaLor.Enterprise.Administration.Resources.Text
         // the names the WebForms mailbox dialog gives its guide's name and the page the guide starts on
         public const int GuideBasicTour = TextIDGuideName;
         public const int GuideBasicTourHowToMake1 = TextIDStartPage;
-        // and the names 010's WebForms mailboxes page gives the guide's texts on its page
+        // and the names the Exchange edition's WebForms mailboxes page gives the guide's texts on its page
         public const int GuideTitle = TextIDGuideName;
         public const int GuideDescription_Mailboxes = TextIDStartPage;
         public const int Exchange_Mailboxes_InGlobal_ToBeContinued = TextIDWelcomeOnMailboxPage;

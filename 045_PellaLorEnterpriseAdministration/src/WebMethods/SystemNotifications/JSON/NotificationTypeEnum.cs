@@ -13,11 +13,11 @@ namespace PellaLor.Enterprise.Administration.WebMethods.SystemNotifications.JSON
         Confirm = 6,
 
         /// <summary>
-        /// The name the Mail Gateway's site (009) gives Alert, the gravest type (missing or failing
+        /// The name the Mail Gateway's site gives Alert, the gravest type (missing or failing
         /// connectors, as a blocked installation), kept apart from Error.
         /// </summary>
         Critical = Alert,
-        // the name the Exchange edition's site (010) gives its notice of an available Exchange update
+        // the name the Exchange edition's site gives its notice of an available Exchange update
         UpdateAvailable = Information
     }
 }
