@@ -4,7 +4,7 @@ using System.Web;
 namespace PellaLor.Enterprise.Web.Controls
 {
 	/// <summary>
-	/// The handler factory of the streamed images (the buttons' and toolbars' pictures: 042's ExImageButton asks
+	/// The handler factory of the streamed images (the buttons' and toolbars' pictures: the common web controls' ExImageButton asks
 	/// PellaLor_Image.axd?PellaLor_Image=ButtonDraw), mapped in web.config beside PellaLor.axd; a subclass creates the
 	/// handlers it knows and hands the rest to this base.
 	/// </summary>

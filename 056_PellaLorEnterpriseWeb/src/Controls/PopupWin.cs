@@ -7,7 +7,7 @@ using System.Web.UI.WebControls;
 namespace PellaLor.Enterprise.Web.Controls
 {
 	/// <summary>
-	/// A pop-up message window docked in a corner of the page (the licence and warning pop-ups of 045's BasePage): a
+	/// A pop-up message window docked in a corner of the page (the licence and warning pop-ups of the enterprise administration's BasePage): a
 	/// title, a message and a close link. With AutoShow or the OnLoad action it shows itself when the page loads;
 	/// HideAfter milliseconds later it hides again (-1: it stays until closed). OffsetY stacks several pop-ups.
 	/// </summary>

@@ -10,7 +10,7 @@ namespace PellaLor.Enterprise.Web.Controls
     RaiseEvents = 0,
     MessageWindow = 1,
     OpenLink = 2,
-    // the pop-up that shows itself when the page loads (045 BasePage's licence and warning pop-ups)
+    // the pop-up that shows itself when the page loads (the licence and warning pop-ups of the enterprise administration's BasePage)
     OnLoad = 3
   }
 
@@ -29,7 +29,7 @@ namespace PellaLor.Enterprise.Web.Controls
     Green,
     Violet,
     Custom,
-    // the warning colours of 045 BasePage's pop-ups
+    // the warning colours of the pop-ups of the enterprise administration's BasePage
     highlight
   }
 
