@@ -8,7 +8,6 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
 	using PellaLor.Common.Web.Controls;
 	using PellaLor.Common.Plugin.v1;
 	using PellaLor.Common.Plugin.v1.Client.Web.Controls;
-	// using PellaLor.Enterprise.Administration.Common; (a namespace defined nowhere: nothing here is taken from it)
 	using PellaLor.Enterprise.Administration.Controls;
 	using PellaLor.Enterprise.Administration.Controls.Data;
 	using PellaLor.Enterprise.Data;

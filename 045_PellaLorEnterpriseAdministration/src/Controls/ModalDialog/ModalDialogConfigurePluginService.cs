@@ -14,7 +14,6 @@ using PellaLor.Common.Web.Administration.Client; // (the factory of the interact
 using PellaLor.Enterprise.Resources.Text;
 using PellaLor.Enterprise.Data;
 using PellaLor.Enterprise.Administration.Controls.Plugin;
-// using PellaLor.Enterprise.Common; (the older line's namespace of 019: nothing here is taken from it, and PellaLor.Common.dll holds no such namespace)
 
 
 namespace PellaLor.Enterprise.Administration.Controls.ModalDialog

@@ -1,7 +1,6 @@
 using System;
 using PellaLor.Common.Plugin.v1.Client.Web.Controls;
 using PellaLor.Common.Plugin.v1;
-// using PellaLor.Enterprise.Common; (the older line's namespace of 019: nothing here is taken from it, and PellaLor.Common.dll holds no such namespace)
 using PellaLor.Common.Web.Controls;
 using PellaLor.Common.Web;
 using PellaLor.Enterprise.Data;
