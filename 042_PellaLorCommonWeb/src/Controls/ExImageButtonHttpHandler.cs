@@ -9,7 +9,7 @@ namespace PellaLor.Common.Web.Controls
 	/// <summary>
 	/// Streams the image of a text button ("PellaLor.axd?sfh=ExImageButton&amp;txt=...", see <see cref="ExFileUpload"/>):
 	/// a button face sized to its text, drawn enabled, highlighted ("mouseOver") or disabled ("disabled").
-	/// The newer form of the enterprise administration's ButtonImageStreamer, whose button-face bitmaps are not part of this product: the faces are drawn.
+	/// The newer form of the enterprise administration's ButtonImageStreamer: the faces are drawn, not read from bitmaps.
 	/// </summary>
 	public sealed class ExImageButtonHttpHandler : IHttpHandler
 	{

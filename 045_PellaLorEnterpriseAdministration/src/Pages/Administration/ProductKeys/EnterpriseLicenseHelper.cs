@@ -11,8 +11,8 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys
         private readonly LicenseKeyTypeEnum[] _licenseTypes;
 
         /// <summary>
-        /// The icons of the license types, in the order of the types (the WebForms pages' helpers, joined from the older
-        /// copy in Controls); none where the helper gives no icons.
+        /// The icons of the license types, in the order of the types, for the WebForms pages' product key dialogs and
+        /// grid; none where the helper gives no icons.
         /// </summary>
         private readonly string[] _licenseKeyTypeIcons;
 
