@@ -132,7 +132,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
                             IEnterpriseUser userRow = this.UserRow;
                             if (userRow != null)
                             {
-                                bool tmp = false;
+                                bool hasMoveToFolderAction = false;
 
                                 PolicySettings po = EnterpriseCacheManager.GetPolicyList(true).GetPolicy(userRow.PolicyGUID);
                                 if (po != null)
@@ -140,14 +140,14 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
                                     // The tab is shown when the user's policy has the folder-move
                                     // action among either its inbound accept actions or its
                                     // inbound block actions.
-                                    tmp = po.GetAcceptActionsSettings(MailDirectionEnum.Inbound).FindIndex(delegate(PolicyActionSettings pas)
+                                    hasMoveToFolderAction = po.GetAcceptActionsSettings(MailDirectionEnum.Inbound).FindIndex(delegate(PolicyActionSettings pas)
                                     {
                                         return (pas.PolicyActionGuid == LOCAL_MOVETOFOLDER_POLICY_GUID);
                                     }
                                         ) != -1;
-                                    if (!tmp)
+                                    if (!hasMoveToFolderAction)
                                     {
-                                        tmp = po.GetBlockActionsSettings(MailDirectionEnum.Inbound).FindIndex(delegate(PolicyActionSettings pas)
+                                        hasMoveToFolderAction = po.GetBlockActionsSettings(MailDirectionEnum.Inbound).FindIndex(delegate(PolicyActionSettings pas)
                                         {
                                             return (pas.PolicyActionGuid == LOCAL_MOVETOFOLDER_POLICY_GUID);
                                         }
@@ -155,8 +155,8 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
                                     }
                                 }
 
-                                this.ShowMoveToFolderTab = tmp;
-                                return tmp;
+                                this.ShowMoveToFolderTab = hasMoveToFolderAction;
+                                return hasMoveToFolderAction;
                             }
                             else
                             {
@@ -189,7 +189,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
                         IEnterpriseUser userRow = this.UserRow;
                         if (userRow != null)
                         {
-                            bool tmp = false;
+                            bool hasQuarantineAction = false;
 
                             Guid QUARANTINE_POLICY_GUID = new Guid("724CF6BF-06F9-4398-A31F-493E39B0927F");
                             PolicySettings po = EnterpriseCacheManager.GetPolicyList(true).GetPolicy(userRow.PolicyGUID);
@@ -197,14 +197,14 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
                             {
                                 // The quarantine tab is shown under the same rule, using the
                                 // quarantine action's GUID.
-                                tmp = po.GetAcceptActionsSettings(MailDirectionEnum.Inbound).FindIndex(delegate(PolicyActionSettings pas)
+                                hasQuarantineAction = po.GetAcceptActionsSettings(MailDirectionEnum.Inbound).FindIndex(delegate(PolicyActionSettings pas)
                                 {
                                     return (pas.PolicyActionGuid == QUARANTINE_POLICY_GUID);
                                 }
                                 ) != -1;
-                                if (!tmp)
+                                if (!hasQuarantineAction)
                                 {
-                                    tmp = po.GetBlockActionsSettings(MailDirectionEnum.Inbound).FindIndex(delegate(PolicyActionSettings pas)
+                                    hasQuarantineAction = po.GetBlockActionsSettings(MailDirectionEnum.Inbound).FindIndex(delegate(PolicyActionSettings pas)
                                       {
                                           return (pas.PolicyActionGuid == QUARANTINE_POLICY_GUID);
                                       }
@@ -212,8 +212,8 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
                                 }
                             }
 
-                            this.ShowQuarantineTab = tmp;
-                            return tmp;
+                            this.ShowQuarantineTab = hasQuarantineAction;
+                            return hasQuarantineAction;
                         }
                         else
                         {
@@ -241,18 +241,18 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
         {
             get
             {
-                object tmp = this.ViewState["createNew"];
-                if (tmp != null)
+                object createNew = this.ViewState["createNew"];
+                if (createNew != null)
                 {
-                    return Convert.ToBoolean(tmp);
+                    return Convert.ToBoolean(createNew);
                 }
                 else
                 {
-                    tmp = this.SecureQueryString["createNew"];
-                    if (tmp != null)
+                    createNew = this.SecureQueryString["createNew"];
+                    if (createNew != null)
                     {
-                        this.CreateNew = Convert.ToBoolean(tmp);
-                        return Convert.ToBoolean(tmp);
+                        this.CreateNew = Convert.ToBoolean(createNew);
+                        return Convert.ToBoolean(createNew);
                     }
                     else
                     {
@@ -270,20 +270,20 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
         {
             get
             {
-                Guid tmp = Guid.Empty;
+                Guid uniqueUserID = Guid.Empty;
                 // Stored as bytes in view state. An ID in the query string is parsed once and then
                 // kept.
                 byte[] bytes = this.ViewState["uniqueUserID"] as byte[];
                 if (bytes != null)
                 {
-                    tmp = new Guid(bytes);
+                    uniqueUserID = new Guid(bytes);
                 }
                 else if (!string.IsNullOrEmpty(this.SecureQueryString["uniqueUserID"]))
                 {
-                    tmp = new Guid(this.SecureQueryString["uniqueUserID"]);
-                    this.UniqueUserID = tmp;
+                    uniqueUserID = new Guid(this.SecureQueryString["uniqueUserID"]);
+                    this.UniqueUserID = uniqueUserID;
                 }
-                return tmp;
+                return uniqueUserID;
             }
             set
             {
@@ -840,16 +840,16 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 
             // Addresses are trimmed and lower-cased before they are validated and stored. The
             // duplicate checks below compare without regard to case as well.
-            string tmp = this._txtNewEmailAddress.Text.Trim().ToLower();
-            if (tmp.Length > 0)
+            string emailAddress = this._txtNewEmailAddress.Text.Trim().ToLower();
+            if (emailAddress.Length > 0)
             {
                 string userMessage = null;
 
-                if (!MailStrategy.ValidateEmail(tmp))
+                if (!MailStrategy.ValidateEmail(emailAddress))
                 {
                     userMessage = EnterpriseMailboxesTextResources.GetText(this.LanguageID, EnterpriseMailboxesTextResources.MalformedEmailAddress);
                 }
-                else if (!EnterpriseCacheManager.GetUsergroups(true).GetUsergroup(this.UserUsergroupID).TopDomains.Contains(MailStrategy.SplitEmailAddress(tmp).Domain))
+                else if (!EnterpriseCacheManager.GetUsergroups(true).GetUsergroup(this.UserUsergroupID).TopDomains.Contains(MailStrategy.SplitEmailAddress(emailAddress).Domain))
                 {
                     userMessage = EnterpriseMailboxesTextResources.GetText(this.LanguageID, EnterpriseMailboxesTextResources.EmailAddressNotInTopDomain);
                 }
@@ -860,22 +860,22 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
                     // secondaries after a check for duplicates against both lists.
                     if (this._lstSMTPAddresses.PrimarySMTPAddress == null)
                     {
-                        this._lstSMTPAddresses.PrimarySMTPAddress = tmp;
+                        this._lstSMTPAddresses.PrimarySMTPAddress = emailAddress;
                     }
                     else
                     {
-                        if (string.Compare(this._lstSMTPAddresses.PrimarySMTPAddress, tmp, true, CultureInfo.CurrentCulture) == 0)
+                        if (string.Compare(this._lstSMTPAddresses.PrimarySMTPAddress, emailAddress, true, CultureInfo.CurrentCulture) == 0)
                         {
-                            userMessage = string.Format(EnterpriseMailboxesTextResources.GetText(this.LanguageID, EnterpriseMailboxesTextResources.EmailAddressAlreadyExists), tmp);
+                            userMessage = string.Format(EnterpriseMailboxesTextResources.GetText(this.LanguageID, EnterpriseMailboxesTextResources.EmailAddressAlreadyExists), emailAddress);
                         }
 
                         if (string.IsNullOrEmpty(userMessage))
                         {
                             foreach (string s in this._lstSMTPAddresses.SecondarySMTPAddress)
                             {
-                                if (string.Compare(s, tmp, true, CultureInfo.CurrentCulture) == 0)
+                                if (string.Compare(s, emailAddress, true, CultureInfo.CurrentCulture) == 0)
                                 {
-                                    userMessage = string.Format(EnterpriseMailboxesTextResources.GetText(this.LanguageID, EnterpriseMailboxesTextResources.EmailAddressAlreadyExists), tmp);
+                                    userMessage = string.Format(EnterpriseMailboxesTextResources.GetText(this.LanguageID, EnterpriseMailboxesTextResources.EmailAddressAlreadyExists), emailAddress);
                                     break;
                                 }
                             }
@@ -884,7 +884,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
                         if (string.IsNullOrEmpty(userMessage))
                         {
                             List<string> lst = new List<string>(this._lstSMTPAddresses.SecondarySMTPAddress);
-                            lst.Add(tmp);
+                            lst.Add(emailAddress);
                             this._lstSMTPAddresses.SecondarySMTPAddress = lst.ToArray();
                         }
                     }
