@@ -102,8 +102,8 @@ namespace PellaLor.Enterprise.Administration
 					if (regKey!=null)
 					{
                         string coreVersion = regKey.GetValue("CoreVersion", "").ToString();
-                        string directory2 = regKey.GetValue("Directory", "").ToString();
-                        if ((directory2.Length != 0) && (File.Exists(Path.Combine(regKey.GetValue("Directory", "").ToString(), @"bin\sfse.dll"))))
+                        string directory = regKey.GetValue("Directory", "").ToString();
+                        if ((directory.Length != 0) && (File.Exists(Path.Combine(regKey.GetValue("Directory", "").ToString(), @"bin\sfse.dll"))))
                         {
                             coreVersion = FileVersionInfo.GetVersionInfo(Path.Combine(regKey.GetValue("Directory", "").ToString(), @"bin\sfse.dll")).FileVersion.Replace(", ", ".");
                         }

@@ -145,12 +145,12 @@ namespace PellaLor.Enterprise.Administration.WebMethods.Plugins
                     {
                         // Every plugin type in the configured plugin paths is created with no
                         // arguments, just to read its defaults.
-                        object tmp = AssemblyInspector.CreateInstance(typeName, assemblyInformation.Filename, new object[] {});
-                        disposable = tmp as IDisposable;
+                        object plugin = AssemblyInspector.CreateInstance(typeName, assemblyInformation.Filename, new object[] {});
+                        disposable = plugin as IDisposable;
 
-                        if (tmp is IMailFilter)
+                        if (plugin is IMailFilter)
                         {
-                            IMailFilter filter = tmp as IMailFilter;
+                            IMailFilter filter = plugin as IMailFilter;
                             MailFilterInformationProviderBase informationProvider = filter.InformationProvider;
                             IMailFilterSettings globalSettings = informationProvider.CreateDefaultGlobalSettings();
                             IMailFilterUserSettings userSettings = informationProvider.CreateDefaultUserSettings();
@@ -185,9 +185,9 @@ namespace PellaLor.Enterprise.Administration.WebMethods.Plugins
                                 _userMailFilterSettingsTypeMap.Add(filter.ModuleGUID, data);
                             }
                         }
-                        else if (tmp is IPolicyAction)
+                        else if (plugin is IPolicyAction)
                         {
-                            IPolicyAction policyAction = tmp as IPolicyAction;
+                            IPolicyAction policyAction = plugin as IPolicyAction;
                             PolicyActionInformationProviderBase informationProvider = policyAction.InformationProvider;
                             IPolicyActionSettings accept = informationProvider.CreateDefaultSettings(PolicyActionTypeEnum.Accept);
                             IPolicyActionSettings block  = informationProvider.CreateDefaultSettings(PolicyActionTypeEnum.Block);
@@ -217,9 +217,9 @@ namespace PellaLor.Enterprise.Administration.WebMethods.Plugins
                                 _globalPolicyActionSettingsTypeMap.Add(policyAction.ModuleGUID, data);
                             }
                         }
-                        else if (tmp is IPluginService)
+                        else if (plugin is IPluginService)
                         {
-                            IPluginService pluginService = tmp as IPluginService;
+                            IPluginService pluginService = plugin as IPluginService;
                             IPluginServiceSettings globalSettings = pluginService.CreateDefaultSettings();
 
                             // Global settings

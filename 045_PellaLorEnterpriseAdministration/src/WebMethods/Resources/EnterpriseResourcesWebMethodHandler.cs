@@ -151,10 +151,10 @@ namespace PellaLor.Enterprise.Administration.WebMethods.Resources
 
                 case METHOD_JS:
                     handlerContext.ContentType = "text/javascript";
-                    int tmp;
+                    int browserMajorVersion;
                     // This checks only whether the browser is legacy, not which version, so every
                     // legacy MSIE gets the same script.
-                    return StreamResource(handlerContext, Path.Combine(JavaScriptPath, IsLegacyBrowser(handlerContext, out tmp) ? "site.legacy.js": "site.latest.js"));
+                    return StreamResource(handlerContext, Path.Combine(JavaScriptPath, IsLegacyBrowser(handlerContext, out browserMajorVersion) ? "site.legacy.js": "site.latest.js"));
 
                 case METHOD_POLYFILL:
                     handlerContext.ContentType = "text/javascript";

@@ -88,18 +88,18 @@ namespace PellaLor.Enterprise.Administration.Pages.Notifications.JSON
             // and maxOffset min(30, length).
             var offset = ddr.PageSize != -1 ? Math.Min((pageNumber - 1) * ddr.PageSize, reg.Length) : 0;
             var maxOffset = ddr.PageSize != -1 ? Math.Min(pageNumber * ddr.PageSize, reg.Length) : reg.Length;
-            var ret2 = new DatagridNotificationsPayload(canEdit);
-            ret2.TotalCount = reg.Length;
-            ret2.PageNumber = pageNumber;
+            var payload = new DatagridNotificationsPayload(canEdit);
+            payload.TotalCount = reg.Length;
+            payload.PageNumber = pageNumber;
 
             // A page past the end has offset and maxOffset both at the end, so the array is empty.
-            ret2.Data = new NotificationEntry[maxOffset - offset];
+            payload.Data = new NotificationEntry[maxOffset - offset];
 
             // Insert data
             for(int dataOffset = 0, i = offset; i < maxOffset; dataOffset++, i++)
-                ret2.Data[dataOffset] = reg[i];
+                payload.Data[dataOffset] = reg[i];
 
-            return ret2;
+            return payload;
         }
 
         protected override JsonAttributeSerializer[] GetAttributeSerializers(JsonWriter writer)
