@@ -460,17 +460,17 @@ namespace PellaLor.Enterprise.Web.Text
 
                         foreach (string line in lines)
                         {
-                            string lx = line.Trim();
-                            if (lx.Length == 0 || lx[0] == '#')
+                            string trimmedLine = line.Trim();
+                            if (trimmedLine.Length == 0 || trimmedLine[0] == '#')
                             {
                                 continue;
                             }
 
-                            if (lx[0] == '[')
+                            if (trimmedLine[0] == '[')
                             {
                                 // Assumes the line ends with ']' and drops the last character
                                 // whatever it is.
-                                section = lx.Substring(1, lx.Length - 2);
+                                section = trimmedLine.Substring(1, trimmedLine.Length - 2);
                             }
                             else
                             {
@@ -478,14 +478,14 @@ namespace PellaLor.Enterprise.Web.Text
                                 char[] trimchr = new char[] { '\t', ' ' };
 
                                 // Extract id
-                                int x = lx.IndexOf('=');
+                                int equalsIndex = trimmedLine.IndexOf('=');
                                 // Lines without '=' make Substring throw, and the load is left
                                 // unfinished. Entries before the first header get an empty
                                 // section.
-                                string key = string.Format("{0}${1}${2}", lcid, section, lx.Substring(0, x).Trim(trimchr));
+                                string key = string.Format("{0}${1}${2}", lcid, section, trimmedLine.Substring(0, equalsIndex).Trim(trimchr));
 
                                 // A later line with the same key overwrites an earlier one.
-                                _text[string.Intern(key)] = string.Intern(PrepareText(lx.Substring(x + 1).Trim(trimchr)));
+                                _text[string.Intern(key)] = string.Intern(PrepareText(trimmedLine.Substring(equalsIndex + 1).Trim(trimchr)));
                             }
                         }
                     }
