@@ -384,7 +384,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 					{
 						LanguageID = Convert.ToInt32(val);
 					}
-					else if ((object)System.Web.HttpContext.Current.Request.Cookies["SFLanguageID"] != null)
+					else if (System.Web.HttpContext.Current.Request.Cookies["SFLanguageID"] != null)
 					{
 						_langID = Convert.ToInt32(System.Web.HttpContext.Current.Request.Cookies["SFLanguageID"].Value);
 					}

@@ -16,7 +16,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 		{
 			get 
 			{
-				object value = (object)this.ViewState["href"];
+				object value = this.ViewState["href"];
 				if (value != null)
 					return (string)value;
 				return "";
@@ -28,7 +28,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 		{
 			get 
 			{
-				object value = (object)this.ViewState["uniqueID"];
+				object value = this.ViewState["uniqueID"];
 				if (value != null)
 					return (string)value;
 				return "";
