@@ -71,10 +71,10 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings
             nvc.Add("Security", MailGatewayAdministrationRoutingTextSection.GetText(languageID, 6));
 
             // General
-            nvc.Add("Delete", CommonPhrases.GetText(languageID, 2));
+            nvc.Add("Delete", CommonPhrases.GetText(languageID, CommonPhrases.Delete));
             // The confirmation text is given line breaks in HTML as its first argument and empty
             // strings for the other two, so the phrase must have exactly three placeholders.
-            nvc.Add("DeleteAreYouSure", string.Format(CommonPhrases.GetText(languageID, 461), "<br/><br/>", string.Empty, string.Empty));
+            nvc.Add("DeleteAreYouSure", string.Format(CommonPhrases.GetText(languageID, CommonPhrases.DeleteAreYouSure), "<br/><br/>", string.Empty, string.Empty));
 
             // Certificates
             nvc.Add("Certificates", MailGatewayAdministrationRoutingTextSection.GetMultipleEntryText(languageID, 7)[0]);

@@ -39,7 +39,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Configuration.Domains
             i18.Add("DeleteDomain", MailGatewayConfigurationDomainTextResources.GetText(languageID, 0));
             // The first argument inserts two line breaks into the warning text; the other two
             // placeholders are filled with empty strings.
-            i18.Add("DeleteDomainWarning", string.Format(CommonPhrases.GetText(languageID, 461), "<br/><br/>", string.Empty, string.Empty));
+            i18.Add("DeleteDomainWarning", string.Format(CommonPhrases.GetText(languageID, CommonPhrases.DeleteAreYouSure), "<br/><br/>", string.Empty, string.Empty));
 
             return i18;
         }

@@ -29,7 +29,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Configuration.Mailboxes {
 		protected override NameValueCollection InitializeI18(int languageID) {
 			NameValueCollection texts = base.InitializeI18(languageID);
 			texts.Add("DeleteMailboxes", EnterpriseMailboxesTextResources.GetText(languageID, 14));
-			texts.Add("DeleteAreYouSure", String.Format(CommonPhrases.GetText(languageID, 461), "<br/><br/>", "", ""));
+			texts.Add("DeleteAreYouSure", String.Format(CommonPhrases.GetText(languageID, CommonPhrases.DeleteAreYouSure), "<br/><br/>", "", ""));
 			return texts;
 		}
 

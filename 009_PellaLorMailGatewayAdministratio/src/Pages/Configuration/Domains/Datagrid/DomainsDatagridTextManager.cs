@@ -24,7 +24,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Configuration.Domains.Datagr
             i18.Add("dgdomains_rejectunknown", GetDomainType(DomainTypeEnum.RejectUnknownRecipients, languageID));
             i18.Add("dgdomains_passthrough", GetDomainType(DomainTypeEnum.PassThroughAll, languageID));
             i18.Add("dgdomains_configure", CommonPhrases.GetText(languageID, 70));
-            i18.Add("dgdomains_delete", CommonPhrases.GetText(languageID, 2));
+            i18.Add("dgdomains_delete", CommonPhrases.GetText(languageID, CommonPhrases.Delete));
         }
 
         /// <summary>

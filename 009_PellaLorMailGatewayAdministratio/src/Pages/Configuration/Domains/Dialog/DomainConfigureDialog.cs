@@ -52,11 +52,11 @@ namespace PellaLor.MailGateway.Administration.Pages.Configuration.Domains.Dialog
         {
             return "<div class='modal-footer site_modal_dialog_footer_bothsides_buttons'>"
                 + "<div class='pull-left text-left'>"
-                + "<button type='button' class='btn btn-default site-btn-delete' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, 2) + "</button>"
+                + "<button type='button' class='btn btn-default site-btn-delete' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, CommonPhrases.Delete) + "</button>"
                 + "</div>"
                 + "<div class='pull-right text-right'>"
-                + "<button type='button' class='btn btn-primary site-btn-save'>" + CommonPhrases.GetText(languageID, 0) + "</button>"
-                + "<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, 1) + "</button>"
+                + "<button type='button' class='btn btn-primary site-btn-save'>" + CommonPhrases.GetText(languageID, CommonPhrases.Save) + "</button>"
+                + "<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, CommonPhrases.Cancel) + "</button>"
                 + "</div>"
                 + "</div>";
         }
@@ -91,7 +91,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Configuration.Domains.Dialog
                 MailGatewayConfigurationDomainTextResources.GetText(languageID, 17),
                 MailGatewayConfigurationDomainTextResources.GetText(languageID, 0),
                 MailGatewayConfigurationDomainTextResources.GetText(languageID, 20),
-                CommonPhrases.GetText(languageID, 31),
+                CommonPhrases.GetText(languageID, CommonPhrases.Help),
                 ExtendedSMTPFilteringTextResource.GetText(languageID, 23),
                 ExtendedSMTPFilteringTextResource.GetText(languageID, 7),
                 MailGatewayConfigurationDomainTextResources.GetText(languageID, 21),

@@ -25,7 +25,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Login.Dialog.ForgotPassword 
 			return "<div class='modal-footer site_modal_dialog_footer_bothsides_buttons'>"
 				+ "<div class='pull-right text-right'>"
 				+ "<button type='button' class='btn btn-primary site-btn-save'>" + MailGatewayForgotPasswordTextResource.GetText(languageID, 1) + "</button>"
-				+ "<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, 1) + "</button>"
+				+ "<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, CommonPhrases.Cancel) + "</button>"
 				+ "</div>"
 				+ "</div>";
 		}

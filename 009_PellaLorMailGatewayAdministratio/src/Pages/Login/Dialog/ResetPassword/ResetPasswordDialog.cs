@@ -23,8 +23,8 @@ namespace PellaLor.MailGateway.Administration.Pages.Login.Dialog.ResetPassword {
 		protected override String InitializeFooterTemplate(Int32 languageID) {
 			return "<div class='modal-footer site_modal_dialog_footer_bothsides_buttons'>"
 				+ "<div class='pull-right text-right'>"
-				+ "<button type='button' class='btn btn-primary site-btn-save'>" + CommonPhrases.GetText(languageID, 0) + "</button>"
-				+ "<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, 1) + "</button>"
+				+ "<button type='button' class='btn btn-primary site-btn-save'>" + CommonPhrases.GetText(languageID, CommonPhrases.Save) + "</button>"
+				+ "<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, CommonPhrases.Cancel) + "</button>"
 				+ "</div>"
 				+ "</div>";
 		}
@@ -66,8 +66,8 @@ namespace PellaLor.MailGateway.Administration.Pages.Login.Dialog.ResetPassword {
 				MailGatewayResetPasswordTextSection.GetText(languageID, 2),
 				CommonPhrases.GetText(languageID, 62),
 				CommonPhrases.GetText(languageID, 62),
-				CommonPhrases.GetText(languageID, 178),
-				CommonPhrases.GetText(languageID, 178),
+				CommonPhrases.GetText(languageID, CommonPhrases.USERNAME),
+				CommonPhrases.GetText(languageID, CommonPhrases.USERNAME),
 				MailGatewayResetPasswordTextSection.GetText(languageID, 1),
 				MailGatewayResetPasswordTextSection.GetText(languageID, 1));
 		}

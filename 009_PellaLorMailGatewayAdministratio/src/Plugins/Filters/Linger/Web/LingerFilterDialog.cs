@@ -43,13 +43,13 @@ namespace PellaLor.MailGateway.Administration.Plugins.Filters.Linger.Web
             // CommonPhrases IDs 39 to 45 give the weekdays in order, Monday to Sunday. The client
             // looks up the day names by these lowercase keys.
             NameValueCollection i18 = new NameValueCollection();
-            i18["monday"] = CommonPhrases.GetText(languageID, 39);
-            i18["tuesday"] = CommonPhrases.GetText(languageID, 40);
-            i18["wednesday"] = CommonPhrases.GetText(languageID, 41);
-            i18["thursday"] = CommonPhrases.GetText(languageID, 42);
-            i18["friday"] = CommonPhrases.GetText(languageID, 43);
-            i18["saturday"] = CommonPhrases.GetText(languageID, 44);
-            i18["sunday"] = CommonPhrases.GetText(languageID, 45);
+            i18["monday"] = CommonPhrases.GetText(languageID, CommonPhrases.MON);
+            i18["tuesday"] = CommonPhrases.GetText(languageID, CommonPhrases.TUE);
+            i18["wednesday"] = CommonPhrases.GetText(languageID, CommonPhrases.WED);
+            i18["thursday"] = CommonPhrases.GetText(languageID, CommonPhrases.THU);
+            i18["friday"] = CommonPhrases.GetText(languageID, CommonPhrases.FRI);
+            i18["saturday"] = CommonPhrases.GetText(languageID, CommonPhrases.SAT);
+            i18["sunday"] = CommonPhrases.GetText(languageID, CommonPhrases.SUN);
 
             // Adds the client text for the Mandatory field validator to the same collection.
             FormValidationTextManager.AddCustomI18(i18, languageID, FormValidationFieldValidatorTypeEnum.Mandatory);

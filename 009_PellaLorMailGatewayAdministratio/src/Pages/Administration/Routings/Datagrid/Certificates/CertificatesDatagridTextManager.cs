@@ -23,8 +23,8 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings.Data
 			i18.Add("dgcertificates_validto", MailGatewayAdministrationRoutingTextSection.GetMultipleEntryText(languageID, 8)[3]);
 			i18.Add("dgcertificates_setasactivecertificate", MailGatewayAdministrationRoutingTextSection.GetText(languageID, 15));
 			i18.Add("dgcertificates_removeasactivecertificate", MailGatewayAdministrationRoutingTextSection.GetText(languageID, 16));
-			i18.Add("dgcertificates_export", CommonPhrases.GetText(languageID, 33));
-			i18.Add("dgcertificates_delete", CommonPhrases.GetText(languageID, 2));
+			i18.Add("dgcertificates_export", CommonPhrases.GetText(languageID, CommonPhrases.Common_Export));
+			i18.Add("dgcertificates_delete", CommonPhrases.GetText(languageID, CommonPhrases.Delete));
 		}
 	}
 }

@@ -20,7 +20,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings.Data
 			i18.Add("dgroutings_address", MailGatewayConfigureRouteTextResource.GetText(languageID, 7));
 			i18.Add("dgroutings_domains", MailGatewayConfigureRouteTextResource.GetText(languageID, 4));
 			i18.Add("dgroutings_configure", CommonPhrases.GetText(languageID, 70));
-			i18.Add("dgroutings_delete", CommonPhrases.GetText(languageID, 2));
+			i18.Add("dgroutings_delete", CommonPhrases.GetText(languageID, CommonPhrases.Delete));
 			i18.Add("dgroutings_checkconnection", MailGatewayConfigureRouteTextResource.GetText(languageID, 13));
 			// Shares text 9 with the inbound dialog's "AllNetworkInterfaces" entry, so both show
 			// the same wording.

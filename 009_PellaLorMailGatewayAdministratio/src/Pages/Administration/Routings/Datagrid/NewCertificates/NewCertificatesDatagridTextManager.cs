@@ -15,9 +15,9 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings.Data
 			// label the subject column alike.
 			i18.Add("dgnewcertificates_subject", MailGatewayAdministrationRoutingTextSection.GetMultipleEntryText(languageID, 8)[1]);
 			i18.Add("dgnewcertificates_createtime", CommonPhrases.GetText(languageID, 211));
-			i18.Add("dgnewcertificates_export", CommonPhrases.GetText(languageID, 33));
+			i18.Add("dgnewcertificates_export", CommonPhrases.GetText(languageID, CommonPhrases.Common_Export));
 			i18.Add("dgnewcertificates_configure", CommonPhrases.GetText(languageID, 70));
-			i18.Add("dgnewcertificates_delete", CommonPhrases.GetText(languageID, 2));
+			i18.Add("dgnewcertificates_delete", CommonPhrases.GetText(languageID, CommonPhrases.Delete));
 		}
 	}
 }

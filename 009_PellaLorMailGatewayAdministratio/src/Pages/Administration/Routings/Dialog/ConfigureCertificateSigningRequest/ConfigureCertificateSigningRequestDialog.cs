@@ -27,7 +27,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings.Dial
 		/// </summary>
 		protected override string InitializeFooterTemplate(int languageID)
 		{
-			return "<div class='modal-footer site_modal_dialog_footer_bothsides_buttons'><div class='pull-left text-left'><button type='button' class='btn btn-default site-btn-delete'>" + CommonPhrases.GetText(languageID, 2) + "</button></div><div class='pull-right text-right'><button type='button' class='btn btn-primary site-btn-save'>" + CommonPhrases.GetText(languageID, 0) + "</button><button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, 1) + "</button></div></div>";
+			return "<div class='modal-footer site_modal_dialog_footer_bothsides_buttons'><div class='pull-left text-left'><button type='button' class='btn btn-default site-btn-delete'>" + CommonPhrases.GetText(languageID, CommonPhrases.Delete) + "</button></div><div class='pull-right text-right'><button type='button' class='btn btn-primary site-btn-save'>" + CommonPhrases.GetText(languageID, CommonPhrases.Save) + "</button><button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, CommonPhrases.Cancel) + "</button></div></div>";
 		}
 		protected override string InitializeTitleTemplate(int languageID)
 		{
@@ -45,13 +45,13 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings.Dial
 			i18.Add("EmailAddressValidationFailed", String.Format(MailGatewayAdministrationRoutingTextSection.GetText(languageID, 27), MailGatewayAdministrationRoutingTextSection.GetCertificatesigningRequestHeader(languageID, 25)));
 			i18.Add("CountryValidationFailed", String.Format(MailGatewayAdministrationRoutingTextSection.GetText(languageID, 27), MailGatewayAdministrationRoutingTextSection.GetCertificatesigningRequestHeader(languageID, 24)));
 
-			i18.Add("SaveChanges", CommonPhrases.GetText(languageID, 0));
-			i18.Add("Export", CommonPhrases.GetText(languageID, 33));
+			i18.Add("SaveChanges", CommonPhrases.GetText(languageID, CommonPhrases.Save));
+			i18.Add("Export", CommonPhrases.GetText(languageID, CommonPhrases.Common_Export));
 			i18.Add("UploadErrorMessage", TextResource.GetText(languageID, "CommonMailFilterContentFilter", 26, "Failed to upload file"));
-			i18.Add("Delete", CommonPhrases.GetText(languageID, 2));
+			i18.Add("Delete", CommonPhrases.GetText(languageID, CommonPhrases.Delete));
 			// Text 461 takes three arguments: a double line break for {0} and empty strings for
 			// {1} and {2}.
-			i18.Add("DeleteAreYouSure", String.Format(CommonPhrases.GetText(languageID, 461), "<br/><br/>", "", ""));
+			i18.Add("DeleteAreYouSure", String.Format(CommonPhrases.GetText(languageID, CommonPhrases.DeleteAreYouSure), "<br/><br/>", "", ""));
 
 			// This dialog validates with the ImmediatelyAttentionDependentOnValidation mode,
 			// unlike the route dialogs, which use InvalidImmediately.

@@ -23,7 +23,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings.Dial
 
 		protected override string InitializeFooterTemplate(int languageID)
 		{
-			return "<div class='modal-footer site_modal_dialog_footer_bothsides_buttons'><div class='pull-left text-left'><button type='button' class='btn btn-default site-btn-delete'>" + CommonPhrases.GetText(languageID, 2) + "</button></div><div class='pull-right text-right'><button type='button' class='btn btn-primary site-btn-save'>" + CommonPhrases.GetText(languageID, 0) + "</button><button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, 1) + "</button></div></div>";
+			return "<div class='modal-footer site_modal_dialog_footer_bothsides_buttons'><div class='pull-left text-left'><button type='button' class='btn btn-default site-btn-delete'>" + CommonPhrases.GetText(languageID, CommonPhrases.Delete) + "</button></div><div class='pull-right text-right'><button type='button' class='btn btn-primary site-btn-save'>" + CommonPhrases.GetText(languageID, CommonPhrases.Save) + "</button><button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, CommonPhrases.Cancel) + "</button></div></div>";
 		}
 		protected override string InitializeTitleTemplate(int languageID)
 		{
@@ -46,10 +46,10 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings.Dial
 			i18.Add("AllNetworkInterfaces", MailGatewayConfigureRouteTextResource.GetText(languageID, 9));
 			i18.Add("InvalidSMTPGreetingPhrase", MailGatewayConfigureRouteTextResource.GetText(languageID, 35));
 			i18.Add("PleaseSelectANetworkInterface", MailGatewayConfigureRouteTextResource.GetText(languageID, 29));
-			i18.Add("Delete", CommonPhrases.GetText(languageID, 2));
+			i18.Add("Delete", CommonPhrases.GetText(languageID, CommonPhrases.Delete));
 			// The same delete confirmation as the other dialogs: a double line break and two empty
 			// arguments.
-			i18.Add("DeleteAreYouSure", String.Format(CommonPhrases.GetText(languageID, 461), "<br/><br/>", "", ""));
+			i18.Add("DeleteAreYouSure", String.Format(CommonPhrases.GetText(languageID, CommonPhrases.DeleteAreYouSure), "<br/><br/>", "", ""));
 
 			FormValidationTextManager.AddCustomI18(i18, languageID, FormValidationFieldValidatorTypeEnum.InvalidImmediately);
 
@@ -64,7 +64,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings.Dial
 		protected override string PostProcessContentTemplate(string dialogTemplate, int languageID)
 		{
 			return String.Format(dialogTemplate,
-								CommonPhrases.GetText(languageID, 37),
+								CommonPhrases.GetText(languageID, CommonPhrases.Configuration),
 								MailGatewayConfigureRouteTextResource.GetText(languageID, 6),
 								MailGatewayConfigureRouteTextResource.GetText(languageID, 17),
 								MailGatewayConfigureRouteTextResource.GetText(languageID, 7),

@@ -24,7 +24,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings.Dial
 
 		protected override string InitializeFooterTemplate(int languageID)
 		{
-			return "<div class='modal-footer site_modal_dialog_footer_bothsides_buttons'><div class='pull-left text-left'><button type='button' class='btn btn-default site-btn-delete'>" + CommonPhrases.GetText(languageID, 2) + "</button></div><div class='pull-right text-right'><button type='button' class='btn btn-primary site-btn-save'>" + CommonPhrases.GetText(languageID, 0) + "</button><button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, 1) + "</button></div></div>";
+			return "<div class='modal-footer site_modal_dialog_footer_bothsides_buttons'><div class='pull-left text-left'><button type='button' class='btn btn-default site-btn-delete'>" + CommonPhrases.GetText(languageID, CommonPhrases.Delete) + "</button></div><div class='pull-right text-right'><button type='button' class='btn btn-primary site-btn-save'>" + CommonPhrases.GetText(languageID, CommonPhrases.Save) + "</button><button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, CommonPhrases.Cancel) + "</button></div></div>";
 		}
 		protected override string InitializeTitleTemplate(int languageID)
 		{
@@ -41,8 +41,8 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings.Dial
 			i18.Add("ConnectionStateErrorInConnector", MailGatewayConfigureRouteTextResource.GetText(languageID, 28));
 			// Only this dialog adds the IP address validation message.
 			i18.Add("DataIsNotAValidIPAddress", MailGatewayConfigureRouteTextResource.GetText(languageID, 41));
-			i18.Add("Delete", CommonPhrases.GetText(languageID, 2));
-			i18.Add("DeleteAreYouSure", String.Format(CommonPhrases.GetText(languageID, 461), "<br/><br/>", "", ""));
+			i18.Add("Delete", CommonPhrases.GetText(languageID, CommonPhrases.Delete));
+			i18.Add("DeleteAreYouSure", String.Format(CommonPhrases.GetText(languageID, CommonPhrases.DeleteAreYouSure), "<br/><br/>", "", ""));
 
 			FormValidationTextManager.AddCustomI18(i18, languageID, FormValidationFieldValidatorTypeEnum.InvalidImmediately);
 
@@ -71,7 +71,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings.Dial
 								MailGatewayConfigureRouteTextResource.GetText(languageID, 30),
 								MailGatewayConfigureRouteTextResource.GetText(languageID, 4),
 								MailGatewayConfigureRouteTextResource.GetText(languageID, 21),
-								CommonPhrases.GetText(languageID, 3),
+								CommonPhrases.GetText(languageID, CommonPhrases.Add),
 								CommonPhrases.GetText(languageID, 34),
 								MailGatewayConfigureRouteTextResource.GetText(languageID, 24),
 								MailGatewayConfigureRouteTextResource.GetText(languageID, 5),
@@ -84,7 +84,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings.Dial
 								MailGatewayConfigureRouteTextResource.GetText(languageID, 39),
 								MailGatewayConfigureRouteTextResource.GetText(languageID, Int32.MinValue),
 								MailGatewayConfigureRouteTextResource.GetText(languageID, Int32.MinValue + 1),
-								CommonPhrases.GetText(languageID, 3),
+								CommonPhrases.GetText(languageID, CommonPhrases.Add),
 								MailGatewayConfigureRouteTextResource.GetText(languageID, 40),
 								MailGatewayConfigureRouteTextResource.GetText(languageID, 13)
 								);

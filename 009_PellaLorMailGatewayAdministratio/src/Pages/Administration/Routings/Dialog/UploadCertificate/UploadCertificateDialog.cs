@@ -23,7 +23,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Administration.Routings.Dial
 
 		protected override string InitializeFooterTemplate(int languageID)
 		{
-			return "<div class='modal-footer site_modal_dialog_footer_bothsides_buttons'><div class='pull-right text-right'><button type='button' class='btn btn-primary site-btn-upload'>" + CommonPhrases.GetText(languageID, 190) + "</button><button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, 1) + "</button></div></div>";
+			return "<div class='modal-footer site_modal_dialog_footer_bothsides_buttons'><div class='pull-right text-right'><button type='button' class='btn btn-primary site-btn-upload'>" + CommonPhrases.GetText(languageID, 190) + "</button><button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, CommonPhrases.Cancel) + "</button></div></div>";
 		}
 		protected override string InitializeTitleTemplate(int languageID)
 		{

@@ -34,8 +34,8 @@ namespace PellaLor.MailGateway.Administration.Pages.Configuration.Mailboxes.Dial
         {
             return "<div class='modal-footer site_modal_dialog_footer_bothsides_buttons'>" +
                     "<div class='pull-right text-right'>" +
-                    "<button type='button' class='btn btn-primary site-btn-save'>" + PellaLor.Common.Resources.Text.CommonPhrases.GetText(languageID, 0) + "</button>" +
-                    "<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + PellaLor.Common.Resources.Text.CommonPhrases.GetText(languageID, 1) + "</button>" +
+                    "<button type='button' class='btn btn-primary site-btn-save'>" + PellaLor.Common.Resources.Text.CommonPhrases.GetText(languageID, PellaLor.Common.Resources.Text.CommonPhrases.Save) + "</button>" +
+                    "<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + PellaLor.Common.Resources.Text.CommonPhrases.GetText(languageID, PellaLor.Common.Resources.Text.CommonPhrases.Cancel) + "</button>" +
                     "</div>" +
                     "</div>";
         }

@@ -34,9 +34,9 @@ namespace PellaLor.MailGateway.Administration.Pages.Configuration.Mailboxes.Dial
         {
             return "<div class='modal-footer site_modal_dialog_footer_bothsides_buttons'>" +
                     "<div class='pull-right text-right'>" +
-                    "<button type='button' class='btn btn-default site-btn-back disabled'>"+PellaLor.Common.Resources.Text.CommonPhrases.GetText(languageID, 168) + "</button>" +
-                    "<button type='button' class='btn btn-default site-btn-save'>"+PellaLor.Common.Resources.Text.CommonPhrases.GetText(languageID, 11) + "</button>" +
-                    "<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>"+PellaLor.Common.Resources.Text.CommonPhrases.GetText(languageID, 1) + "</button>" +
+                    "<button type='button' class='btn btn-default site-btn-back disabled'>"+PellaLor.Common.Resources.Text.CommonPhrases.GetText(languageID, PellaLor.Common.Resources.Text.CommonPhrases.PHRASE_ID_BACK) + "</button>" +
+                    "<button type='button' class='btn btn-default site-btn-save'>"+PellaLor.Common.Resources.Text.CommonPhrases.GetText(languageID, PellaLor.Common.Resources.Text.CommonPhrases.PHRASE_ID_NEXT) + "</button>" +
+                    "<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>"+PellaLor.Common.Resources.Text.CommonPhrases.GetText(languageID, PellaLor.Common.Resources.Text.CommonPhrases.Cancel) + "</button>" +
                     "</div>" +
                     "</div>";
         }
@@ -46,7 +46,7 @@ namespace PellaLor.MailGateway.Administration.Pages.Configuration.Mailboxes.Dial
             System.Collections.Specialized.NameValueCollection i18Collection = new System.Collections.Specialized.NameValueCollection();
 
             i18Collection.Add("Merge", PellaLor.MailGateway.Administration.Resources.Text.MailGatewayMergeMultipleMailboxesTextSection.GetText(languageID, 1));
-            i18Collection.Add("Next", PellaLor.Common.Resources.Text.CommonPhrases.GetText(languageID, 11));
+            i18Collection.Add("Next", PellaLor.Common.Resources.Text.CommonPhrases.GetText(languageID, PellaLor.Common.Resources.Text.CommonPhrases.PHRASE_ID_NEXT));
             i18Collection.Add("NotEnoughMailboxesSelected", "Not enough mailboxes selected, please select at least 2 mailboxes.");
             i18Collection.Add("NoMailboxSelected", "No mailbox selected, please select 1 mailbox.");
 
