@@ -179,13 +179,13 @@ namespace PellaLor.Common.Web.Controls
                 ExImageButton btnOk = new ExImageButton();
                 btnOk.ID = "btnOk";
                 btnOk.CommandArgument = CMD_OK;
-                btnOk.Text = CommonPhrases.GetText(LanguageID, 5); //"Ok";
+                btnOk.Text = CommonPhrases.GetText(LanguageID, CommonPhrases.OK); //"Ok";
                 btnOk.Click += new EventHandler(btn_Click);
 
                 ExImageButton btnCancel = new ExImageButton();
                 btnCancel.ID = "btnCancel";
                 btnCancel.CommandArgument = CMD_CANCEL;
-                btnCancel.Text = CommonPhrases.GetText(LanguageID, 1);//"Cancel";
+                btnCancel.Text = CommonPhrases.GetText(LanguageID, CommonPhrases.Cancel);//"Cancel";
                 btnCancel.Click += new EventHandler(btn_Click);
 
                 Controls.Add(new LiteralControl("<tr><td colspan=\"2\" align=\"center\">"));
@@ -219,7 +219,7 @@ namespace PellaLor.Common.Web.Controls
                 ExImageButton btnOk = new ExImageButton();
                 btnOk.ID = "btnOk";
                 btnOk.CommandArgument = CMD_OK;
-                btnOk.Text = CommonPhrases.GetText(LanguageID, 5); //"Ok";
+                btnOk.Text = CommonPhrases.GetText(LanguageID, CommonPhrases.OK); //"Ok";
                 btnOk.Click += new EventHandler(btn_Click);
 
                 Controls.Add(new LiteralControl("<tr><td colspan=\"2\" align=\"center\">"));
@@ -231,7 +231,7 @@ namespace PellaLor.Common.Web.Controls
                 ExImageButton btnCancel = new ExImageButton();
                 btnCancel.ID = "btnCancel";
                 btnCancel.CommandArgument = CMD_CANCEL;
-                btnCancel.Text = CommonPhrases.GetText(LanguageID, 1);//"Cancel";
+                btnCancel.Text = CommonPhrases.GetText(LanguageID, CommonPhrases.Cancel);//"Cancel";
                 btnCancel.Click += new EventHandler(btn_Click);
 
                 Controls.Add(new LiteralControl("<tr><td colspan=\"2\" align=\"center\">"));

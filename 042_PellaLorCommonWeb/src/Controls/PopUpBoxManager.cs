@@ -297,7 +297,7 @@ namespace PellaLor.Common.Web.Controls
                     string	script	=
                     "<script type=\"text/javascript\">\n" +
                     "<!--\n" +
-                    "jQuery(document).ready(function(){PellaLor.Common.JavaScript.UI.PopUpBox.BuildPopUp('" + HttpUtility.JavaScriptStringEncode(this.ClientID) + "',{title:\"" + HttpUtility.JavaScriptStringEncode(Title) + "\",body:\"" + HttpUtility.JavaScriptStringEncode(Body) + "\",closeImg:\"" + HttpUtility.JavaScriptStringEncode(ASPNetHelper.GetSolutionWebImage("popupclose.gif")) + "\",closeText:\"" + HttpUtility.JavaScriptStringEncode(CommonPhrases.GetText(_languageID,13)) + "\"" + (IconUrl == null ? "" : ",iconUrl:'"+HttpUtility.JavaScriptStringEncode(IconUrl)+"'") + ",sticky:" + (Sticky ? "true" : "false") + ",width:" + Width.Value + ",height:" + Height.Value + "});});\n" +
+                    "jQuery(document).ready(function(){PellaLor.Common.JavaScript.UI.PopUpBox.BuildPopUp('" + HttpUtility.JavaScriptStringEncode(this.ClientID) + "',{title:\"" + HttpUtility.JavaScriptStringEncode(Title) + "\",body:\"" + HttpUtility.JavaScriptStringEncode(Body) + "\",closeImg:\"" + HttpUtility.JavaScriptStringEncode(ASPNetHelper.GetSolutionWebImage("popupclose.gif")) + "\",closeText:\"" + HttpUtility.JavaScriptStringEncode(CommonPhrases.GetText(_languageID,CommonPhrases.Close)) + "\"" + (IconUrl == null ? "" : ",iconUrl:'"+HttpUtility.JavaScriptStringEncode(IconUrl)+"'") + ",sticky:" + (Sticky ? "true" : "false") + ",width:" + Width.Value + ",height:" + Height.Value + "});});\n" +
                     "// -->\n" +
                     "</script>";
                     // The key includes ClientID, so each visible box registers one block. All

@@ -12,13 +12,13 @@ namespace PellaLor.Common.Web.Controls.TimeSelection {
 		public static void AddCustomI18(NameValueCollection i18, Int32 languageID) {
 			// The indexer sets each key, replacing any earlier value rather than adding a second
 			// one.
-			i18["monday"] = CommonPhrases.GetText(languageID, 39);
-			i18["tuesday"] = CommonPhrases.GetText(languageID, 40);
-			i18["wednesday"] = CommonPhrases.GetText(languageID, 41);
-			i18["thursday"] = CommonPhrases.GetText(languageID, 42);
-			i18["friday"] = CommonPhrases.GetText(languageID, 43);
-			i18["saturday"] = CommonPhrases.GetText(languageID, 44);
-			i18["sunday"] = CommonPhrases.GetText(languageID, 45);
+			i18["monday"] = CommonPhrases.GetText(languageID, CommonPhrases.MON);
+			i18["tuesday"] = CommonPhrases.GetText(languageID, CommonPhrases.TUE);
+			i18["wednesday"] = CommonPhrases.GetText(languageID, CommonPhrases.WED);
+			i18["thursday"] = CommonPhrases.GetText(languageID, CommonPhrases.THU);
+			i18["friday"] = CommonPhrases.GetText(languageID, CommonPhrases.FRI);
+			i18["saturday"] = CommonPhrases.GetText(languageID, CommonPhrases.SAT);
+			i18["sunday"] = CommonPhrases.GetText(languageID, CommonPhrases.SUN);
 		}
 	}
 }

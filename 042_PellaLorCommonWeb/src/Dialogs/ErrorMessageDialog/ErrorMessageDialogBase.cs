@@ -31,7 +31,7 @@ namespace PellaLor.Common.Web.Dialogs.ErrorMessageDialog
         protected override string InitializeFooterTemplate(int languageID)
         {
             // Uses the same button phrase as the Ok message box, but with the cancel button class.
-            return "<div class='modal-footer'><button type='button' class='btn btn-default site-btn-cancel' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, 5) + "</button></div>";
+            return "<div class='modal-footer'><button type='button' class='btn btn-default site-btn-cancel' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, CommonPhrases.OK) + "</button></div>";
         }
 
         protected override NameValueCollection InitializeI18(int languageID)

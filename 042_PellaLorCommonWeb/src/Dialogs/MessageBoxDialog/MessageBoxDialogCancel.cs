@@ -22,7 +22,7 @@ namespace PellaLor.Common.Web.Dialogs.MessageBoxDialog
         {
             // The button uses the cancel class and phrase 1, the same phrase used for Cancel in
             // the other footers.
-            return "<div class='modal-footer'><button type='button' class='btn btn-default site-btn-cancel' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, 1) + "</button></div>";
+            return "<div class='modal-footer'><button type='button' class='btn btn-default site-btn-cancel' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, CommonPhrases.Cancel) + "</button></div>";
         }
 
         #endregion

@@ -23,7 +23,7 @@ namespace PellaLor.Common.Web.Dialogs.MessageBoxDialog
         {
             // The button uses the ok class and phrase 5, which is also the OK phrase in the
             // OkCancel footer.
-            return "<div class='modal-footer'><button type='button' class='btn btn-default site-btn-ok' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, 5) + "</button></div>";
+            return "<div class='modal-footer'><button type='button' class='btn btn-default site-btn-ok' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, CommonPhrases.OK) + "</button></div>";
         }
 
         #endregion

@@ -22,7 +22,7 @@ namespace PellaLor.Common.Web.Dialogs.MessageBoxDialog
         {
             // OK comes first, and Cancel carries the margin class so there is space between the
             // two buttons.
-            return "<div class='modal-footer'><button type='button' class='btn btn-default site-btn-ok' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, 5) + "</button><button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, 1) + "</button></div>";
+            return "<div class='modal-footer'><button type='button' class='btn btn-default site-btn-ok' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, CommonPhrases.OK) + "</button><button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, CommonPhrases.Cancel) + "</button></div>";
         }
 
         #endregion

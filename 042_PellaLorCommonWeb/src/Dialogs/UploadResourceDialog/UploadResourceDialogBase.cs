@@ -47,7 +47,7 @@ namespace PellaLor.Common.Web.Dialogs.UploadResourceDialog
 
         protected override string InitializeFooterTemplate(int languageID)
         {
-            return "<div class='modal-footer'><button type='button' class='btn btn-default site-btn-upload' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, 190) + "</button><button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, 1) + "</button></div>";
+            return "<div class='modal-footer'><button type='button' class='btn btn-default site-btn-upload' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, 190) + "</button><button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, CommonPhrases.Cancel) + "</button></div>";
         }
 
         public override SecurityTypeEnum RequiredSecurityType

@@ -37,8 +37,8 @@ namespace PellaLor.Common.Web.Plugins.PluginServices
 					"<button type='button' class='btn btn-default site-btn-toggleservicestate' data-dismiss='modal'></button>" +
 					"</div>" +
 					"<div class='pull-right text-right'>" +
-					"<button type='button' class='btn btn-primary site-btn-save' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, 0) + "</button>" +
-					"<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, 1) + "</button>" +
+					"<button type='button' class='btn btn-primary site-btn-save' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, CommonPhrases.Save) + "</button>" +
+					"<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, CommonPhrases.Cancel) + "</button>" +
 					"</div>" +
 					"</div>";
 		}
