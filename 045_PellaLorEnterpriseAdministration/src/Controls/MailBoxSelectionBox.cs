@@ -122,7 +122,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 			_btnUpdate = new ExImageButton();
 			_btnUpdate.ID = "_btnUpdate";
 			_btnUpdate.Click += new EventHandler(this._btnUpdate_Click);
-			_btnUpdate.Text = CommonPhrases.GetText(base.LanguageID, 5);
+			_btnUpdate.Text = CommonPhrases.GetText(base.LanguageID, CommonPhrases.OK);
 			
 			Controls.Add(new LiteralControl("<table cellspacing=\"0\" cellpadding=\"0\" style=\"border-width:0px;\">"));
 			Controls.Add(new LiteralControl("<tr><td style=\"white-space:nowrap;vertical-align:middle;\">"));

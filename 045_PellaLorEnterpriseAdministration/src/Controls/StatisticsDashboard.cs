@@ -346,7 +346,7 @@ namespace PellaLor.Enterprise.Administration.Controls
                     _plcPoliciesSelector.Visible = true;
                     // The first item carries Guid.Empty, so the selection handler always gets a
                     // value it can parse.
-                    _ddlPolicies.Items.Add(new ListItem(CommonPhrases.GetText(LanguageID, 203), Guid.Empty.ToString("D")));
+                    _ddlPolicies.Items.Add(new ListItem(CommonPhrases.GetText(LanguageID, CommonPhrases.TextIDAllPolicies), Guid.Empty.ToString("D")));
 
                     foreach (PolicySettings policySettings in policyList)
                     {

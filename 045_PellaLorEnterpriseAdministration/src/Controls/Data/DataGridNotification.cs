@@ -566,7 +566,7 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
 				tmCol.ItemStyle.VerticalAlign = VerticalAlign.Top;
                 // The button text comes from the shared phrase table in the current language.
                 // Clicks go through OnDeleteNotificationAddressClick before reaching subscribers.
-                tmCol.ItemTemplate = new DeleteButtonTemplate(this, CommonPhrases.GetText(LanguageID, 2), OnDeleteNotificationAddressClick);
+                tmCol.ItemTemplate = new DeleteButtonTemplate(this, CommonPhrases.GetText(LanguageID, CommonPhrases.Delete), OnDeleteNotificationAddressClick);
 
 				Columns.Add(tmCol);
 			}

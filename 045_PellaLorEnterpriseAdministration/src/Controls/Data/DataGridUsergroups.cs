@@ -141,7 +141,7 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
                 TemplateColumn templateColumn = new TemplateColumn();
                 templateColumn.ItemStyle.HorizontalAlign = HorizontalAlign.Center;
                 templateColumn.ItemStyle.VerticalAlign = VerticalAlign.Middle;
-                templateColumn.HeaderText = CommonPhrases.GetText(LanguageID, 61);
+                templateColumn.HeaderText = CommonPhrases.GetText(LanguageID, CommonPhrases.Configure);
                 // The header text is also passed in as the button text.
                 templateColumn.ItemTemplate =
                     new CTemplateUsergroupButton(templateColumn.HeaderText, OnConfigureUsergroupClick);
@@ -154,7 +154,7 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
                 TemplateColumn templateColumn = new TemplateColumn();
                 templateColumn.ItemStyle.HorizontalAlign = HorizontalAlign.Center;
                 templateColumn.ItemStyle.VerticalAlign = VerticalAlign.Middle;
-                templateColumn.HeaderText = CommonPhrases.GetText(LanguageID, 2);
+                templateColumn.HeaderText = CommonPhrases.GetText(LanguageID, CommonPhrases.Delete);
                 templateColumn.ItemTemplate =
                     new CTemplateDeleteUsergroupButton(templateColumn.HeaderText, OnDeleteUsergroupClick);
 

@@ -123,7 +123,7 @@ namespace PellaLor.Enterprise.Administration.Controls.Data
                 IUsergroup usergroup = usergroupList.GetUsergroup(settings.UsergroupID);
 
                 // The default policy shows a shared phrase instead of its stored name.
-                string strPolicyName = settings.IsDefault ? CommonPhrases.GetText(_parent.LanguageID, 35) : settings.Name;
+                string strPolicyName = settings.IsDefault ? CommonPhrases.GetText(_parent.LanguageID, CommonPhrases.DefaultPolicyTextLink) : settings.Name;
                 string strUsergroup = string.Empty;
                 if (usergroup != null)
                 {

@@ -101,12 +101,12 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 
 			_btnSaveChanges         = new PellaLor.Common.Web.Controls.ExImageButton();
 			_btnSaveChanges.ID      = "_btnSaveChanges";
-			_btnSaveChanges.Text    = CommonPhrases.GetText(LanguageID, 0);
+			_btnSaveChanges.Text    = CommonPhrases.GetText(LanguageID, CommonPhrases.Save);
 			_btnSaveChanges.Click  += new EventHandler(_btnSaveChanges_Click);
 
 			_btnCancel         = new PellaLor.Common.Web.Controls.ExImageButton();
 			_btnCancel.ID      = "_btnCancel";
-			_btnCancel.Text    = CommonPhrases.GetText(LanguageID, 1);
+			_btnCancel.Text    = CommonPhrases.GetText(LanguageID, CommonPhrases.Cancel);
 			_btnCancel.Click  += new EventHandler(_btnCancel_Click);
 
 			_txtIPAddress = new ExTextBox();

@@ -104,7 +104,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 
 			_btnCancelChances = new PellaLor.Common.Web.Controls.ExImageButton();
 			_btnCancelChances.ID   = "_btnCancelChances";
-			_btnCancelChances.Text = CommonPhrases.GetText(LanguageID, 1);
+			_btnCancelChances.Text = CommonPhrases.GetText(LanguageID, CommonPhrases.Cancel);
 			_btnCancelChances.Click += new EventHandler(_btnCancelChances_Click);
 
 			_ctrlProductKey = new ProductKeyCtrl();

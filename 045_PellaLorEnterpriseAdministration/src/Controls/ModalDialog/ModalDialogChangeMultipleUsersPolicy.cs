@@ -182,17 +182,17 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 
       _pagerMailboxes = new DataPager();
       _pagerMailboxes.ID = "_pagerMailboxes";
-      _pagerMailboxes.PageInfoText = CommonPhrases.GetText(LanguageID, 59);
+      _pagerMailboxes.PageInfoText = CommonPhrases.GetText(LanguageID, CommonPhrases.PAGE);
       _pagerMailboxes.Command += new CommandEventHandler(PagerMailboxes_PageChanged);
 
       _btnSave = new ExImageButton();
       _btnSave.ID = "_btnSave";
-      _btnSave.Text = CommonPhrases.GetText(LanguageID, 0);
+      _btnSave.Text = CommonPhrases.GetText(LanguageID, CommonPhrases.Save);
       _btnSave.Click += new EventHandler(_btnSave_Click);
 
       _btnCancel = new ExImageButton();
       _btnCancel.ID = "_btnCancel";
-      _btnCancel.Text = CommonPhrases.GetText(LanguageID, 1);
+      _btnCancel.Text = CommonPhrases.GetText(LanguageID, CommonPhrases.Cancel);
       _btnCancel.Click += new EventHandler(_btnCancel_Click);
 
       Controls.Add(new LiteralControl("<table cellpadding=\"0\" cellspacing=\"0\" style=\"border-width:0px;width:100%;\">"));

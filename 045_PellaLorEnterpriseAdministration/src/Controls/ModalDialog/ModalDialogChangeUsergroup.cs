@@ -115,12 +115,12 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 
 			_btnSaveChanges = new PellaLor.Common.Web.Controls.ExImageButton();
 			_btnSaveChanges.ID = "_btnSaveChanges";
-			_btnSaveChanges.Text = CommonPhrases.GetText(base.LanguageID, 0);
+			_btnSaveChanges.Text = CommonPhrases.GetText(base.LanguageID, CommonPhrases.Save);
 			_btnSaveChanges.Click += new EventHandler(_btnSaveChanges_Click);
 
 			_btnCancel = new PellaLor.Common.Web.Controls.ExImageButton();
 			_btnCancel.ID = "_btnCancel";
-			_btnCancel.Text = CommonPhrases.GetText(base.LanguageID, 1);
+			_btnCancel.Text = CommonPhrases.GetText(base.LanguageID, CommonPhrases.Cancel);
 			_btnCancel.Click += new EventHandler(_btnCancel_Click);
 
 			this._lstUsergroups = new PellaLor.Common.Web.Controls.SortableListBox();

@@ -197,12 +197,12 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 
             this._btnSaveChanges = new ExImageButton();
             this._btnSaveChanges.ID = "_btnSaveChanges";
-            this._btnSaveChanges.Text = PellaLor.Common.Resources.Text.CommonPhrases.GetText(this.LanguageID, 0);
+            this._btnSaveChanges.Text = PellaLor.Common.Resources.Text.CommonPhrases.GetText(this.LanguageID, PellaLor.Common.Resources.Text.CommonPhrases.Save);
             this._btnSaveChanges.Click += new EventHandler(this.btnSaveChanges_Click);
 
             this._btnCancel = new ExImageButton();
             this._btnCancel.ID = "_btnCancel";
-            this._btnCancel.Text = PellaLor.Common.Resources.Text.CommonPhrases.GetText(this.LanguageID, 1);
+            this._btnCancel.Text = PellaLor.Common.Resources.Text.CommonPhrases.GetText(this.LanguageID, PellaLor.Common.Resources.Text.CommonPhrases.Cancel);
             this._btnCancel.Click += new EventHandler(this.btnCancel_Click);
 
             // Delete is offered only for an existing filter, so _btnDelete stays null when
@@ -211,7 +211,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
             {
                 this._btnDelete = new ExImageButton();
                 this._btnDelete.ID = "_btnDelete";
-                this._btnDelete.Text = PellaLor.Common.Resources.Text.CommonPhrases.GetText(this.LanguageID, 2);
+                this._btnDelete.Text = PellaLor.Common.Resources.Text.CommonPhrases.GetText(this.LanguageID, PellaLor.Common.Resources.Text.CommonPhrases.Delete);
                 this._btnDelete.Click += new EventHandler(this.btnDelete_Click);
             }
 

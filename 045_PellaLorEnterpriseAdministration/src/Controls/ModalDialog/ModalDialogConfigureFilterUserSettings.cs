@@ -166,13 +166,13 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 			// Add the save button
 			this._btnSaveChanges = new ExImageButton();
 			this._btnSaveChanges.ID = "_btnSaveChanges";
-			this._btnSaveChanges.Text = CommonPhrases.GetText(LanguageID, 0);
+			this._btnSaveChanges.Text = CommonPhrases.GetText(LanguageID, CommonPhrases.Save);
 			this._btnSaveChanges.Click += new EventHandler(btnSaveChanges_Click);
 
 			// Add the cancel button
 			this._btnCancel = new ExImageButton();
 			this._btnCancel.ID = "_btnCancel";
-			this._btnCancel.Text = CommonPhrases.GetText(LanguageID, 1);
+			this._btnCancel.Text = CommonPhrases.GetText(LanguageID, CommonPhrases.Cancel);
 			this._btnCancel.Click += new EventHandler(btnCancel_Click);
 
 			// Add the revert to default button

@@ -281,12 +281,12 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 
             _btnSaveChanges = new ExImageButton();
             _btnSaveChanges.ID = nameof(_btnSaveChanges);
-            _btnSaveChanges.Text = CommonPhrases.GetText(base.LanguageID, 0);
+            _btnSaveChanges.Text = CommonPhrases.GetText(base.LanguageID, CommonPhrases.Save);
             _btnSaveChanges.Click += this.btnSaveChanges_Click;
 
             _btnCancel = new ExImageButton();
             _btnCancel.ID = nameof(_btnCancel);
-            _btnCancel.Text = CommonPhrases.GetText(base.LanguageID, 1);
+            _btnCancel.Text = CommonPhrases.GetText(base.LanguageID, CommonPhrases.Cancel);
             _btnCancel.Click += this.btnCancel_Click;
             
             // Only existing actions can be deleted. _btnDelete stays null for new ones, and later
@@ -295,7 +295,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
             {
                 _btnDelete = new ExImageButton();
                 _btnDelete.ID = nameof(_btnDelete);
-                _btnDelete.Text = CommonPhrases.GetText(base.LanguageID, 2);
+                _btnDelete.Text = CommonPhrases.GetText(base.LanguageID, CommonPhrases.Delete);
                 _btnDelete.Click += this.btnDelete_Click;
             }
             

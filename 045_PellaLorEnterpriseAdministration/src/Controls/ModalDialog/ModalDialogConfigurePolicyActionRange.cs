@@ -412,21 +412,21 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 
             _tabCtrl = new TabCtrl();
             _tabCtrl.ID = "_tabCtrl";
-            _tabCtrl.AddTab(Common.Resources.Text.CommonPhrases.GetText(LanguageID, 37));
+            _tabCtrl.AddTab(Common.Resources.Text.CommonPhrases.GetText(LanguageID, Common.Resources.Text.CommonPhrases.Configuration));
 
             this._btnSaveChanges = new ExImageButton();
             this._btnSaveChanges.ID = "_btnSaveChanges";
-            this._btnSaveChanges.Text = PellaLor.Common.Resources.Text.CommonPhrases.GetText(LanguageID, 0);
+            this._btnSaveChanges.Text = PellaLor.Common.Resources.Text.CommonPhrases.GetText(LanguageID, PellaLor.Common.Resources.Text.CommonPhrases.Save);
             this._btnSaveChanges.Click += new EventHandler(this._btnSaveChanges_Click);
 
             this._btnCancel = new ExImageButton();
             this._btnCancel.ID = "_btnCancel";
-            this._btnCancel.Text = PellaLor.Common.Resources.Text.CommonPhrases.GetText(LanguageID, 1);
+            this._btnCancel.Text = PellaLor.Common.Resources.Text.CommonPhrases.GetText(LanguageID, PellaLor.Common.Resources.Text.CommonPhrases.Cancel);
             this._btnCancel.Click += new EventHandler(this._btnCancel_Click);
 
             this._btnDelete = new ExImageButton();
             this._btnDelete.ID = "_btnDelete";
-            this._btnDelete.Text = PellaLor.Common.Resources.Text.CommonPhrases.GetText(LanguageID, 2);
+            this._btnDelete.Text = PellaLor.Common.Resources.Text.CommonPhrases.GetText(LanguageID, PellaLor.Common.Resources.Text.CommonPhrases.Delete);
             this._btnDelete.Click += new EventHandler(this._btnDelete_Click);
 
             this._txtMinSpamScore = new TextBox();

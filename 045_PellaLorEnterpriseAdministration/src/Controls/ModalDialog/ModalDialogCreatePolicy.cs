@@ -114,7 +114,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
             
             // Only the configuration tab is added. TabIDHelp has no tab, so
             // SetTabSelection(TabIDHelp) would hide the configuration panel and show nothing.
-            _tabCtrl.AddTab(CommonPhrases.GetText(LanguageID, 37));
+            _tabCtrl.AddTab(CommonPhrases.GetText(LanguageID, CommonPhrases.Configuration));
 
             _txtPolicyName = new ExTextBox();
             _txtPolicyName.ID = nameof(_txtPolicyName);
@@ -124,12 +124,12 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
             _btnSaveChanges = new ExImageButton();
             _btnSaveChanges.ID = nameof(_btnSaveChanges);
             _btnSaveChanges.Click += this._btnSaveChanges_Click;
-            _btnSaveChanges.Text = CommonPhrases.GetText(LanguageID, 0);
+            _btnSaveChanges.Text = CommonPhrases.GetText(LanguageID, CommonPhrases.Save);
 
             _btnCancel = new ExImageButton();
             _btnCancel.ID = nameof(_btnCancel);
             _btnCancel.Click += this._btnCancel_Click;
-            _btnCancel.Text = CommonPhrases.GetText(LanguageID, 1);
+            _btnCancel.Text = CommonPhrases.GetText(LanguageID, CommonPhrases.Cancel);
 
             _rdbCreateWithDefaultSettings = new RadioButton();
             _rdbCreateWithDefaultSettings.ID = nameof(_rdbCreateWithDefaultSettings);

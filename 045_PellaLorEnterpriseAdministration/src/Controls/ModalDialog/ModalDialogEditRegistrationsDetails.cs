@@ -97,13 +97,13 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog {
       // Save button
       _btnSave = new ExImageButton();
       _btnSave.ID = "_btnSave";
-      _btnSave.Text = CommonPhrases.GetText(this.LanguageID, 0);
+      _btnSave.Text = CommonPhrases.GetText(this.LanguageID, CommonPhrases.Save);
       _btnSave.Click += new EventHandler(_btnSave_Click);
 
       // Cancel button
       _btnCancel = new ExImageButton();
       _btnCancel.ID = "_btnCancel";
-      _btnCancel.Text = CommonPhrases.GetText(this.LanguageID, 1);
+      _btnCancel.Text = CommonPhrases.GetText(this.LanguageID, CommonPhrases.Cancel);
       _btnCancel.Click += new EventHandler(_btnCancel_Click);
 
       this.Controls.Add(new LiteralControl(

@@ -91,7 +91,7 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
 
             this._btnCancel = new ExImageButton();
             this._btnCancel.ID = "_btnCancel";
-            this._btnCancel.Text = PellaLor.Common.Resources.Text.CommonPhrases.GetText(this.LanguageID, 1);    // Cancel label
+            this._btnCancel.Text = PellaLor.Common.Resources.Text.CommonPhrases.GetText(this.LanguageID, PellaLor.Common.Resources.Text.CommonPhrases.Cancel);    // Cancel label
             this._btnCancel.Click += new EventHandler(this._btnCancel_Click);
 
             // The header markup opens a table that is closed only by the last literal added below,

@@ -59,7 +59,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Notifications
             return string.Format(dialogTemplate, 
                 EnterpriseAdministrationNotificationTextResources.GetText(languageID, 1), //0                
                 EnterpriseAdministrationNotificationTextResources.GetText(languageID, 18), // 1
-                CommonPhrases.GetText(languageID, 3), //2
+                CommonPhrases.GetText(languageID, CommonPhrases.Add), //2
                 EnterpriseAdministrationNotificationTextResources.GetText(languageID, 17)); // 3
         }
 

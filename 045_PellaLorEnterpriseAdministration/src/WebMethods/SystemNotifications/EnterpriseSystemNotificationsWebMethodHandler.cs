@@ -139,7 +139,7 @@ namespace PellaLor.Enterprise.Administration.WebMethods.SystemNotifications
 
                 if (isMissingValidLicense)
                 {
-                    string message = "<h5>" + CommonPhrases.GetText(handlerContext.LanguageID, 169) + "</h5>" + EnterpriseBasePageTextResources.GetText(handlerContext.LanguageID, 5, Guid.Empty);
+                    string message = "<h5>" + CommonPhrases.GetText(handlerContext.LanguageID, CommonPhrases.WarningCaption) + "</h5>" + EnterpriseBasePageTextResources.GetText(handlerContext.LanguageID, 5, Guid.Empty);
 
                     list.Add(new SystemNotificationInfo(
                                                         EnterpriseMessageTypeEnum.MissingValidLicenses,
@@ -150,7 +150,7 @@ namespace PellaLor.Enterprise.Administration.WebMethods.SystemNotifications
 
                 if (hasExpired)
                 {
-                    string message = "<h5>" + CommonPhrases.GetText(handlerContext.LanguageID, 169) + "</h5>" + EnterpriseBasePageTextResources.GetText(handlerContext.LanguageID, 3, Guid.Empty);
+                    string message = "<h5>" + CommonPhrases.GetText(handlerContext.LanguageID, CommonPhrases.WarningCaption) + "</h5>" + EnterpriseBasePageTextResources.GetText(handlerContext.LanguageID, 3, Guid.Empty);
 
                     list.Add(new SystemNotificationInfo(
                                                         EnterpriseMessageTypeEnum.LicenseExpired,
@@ -161,7 +161,7 @@ namespace PellaLor.Enterprise.Administration.WebMethods.SystemNotifications
 
                 if (isAboutToExpire)
                 {
-                    string message = "<h5>" + CommonPhrases.GetText(handlerContext.LanguageID, 169) + "</h5>" + EnterpriseBasePageTextResources.GetText(handlerContext.LanguageID, 4, Guid.Empty);
+                    string message = "<h5>" + CommonPhrases.GetText(handlerContext.LanguageID, CommonPhrases.WarningCaption) + "</h5>" + EnterpriseBasePageTextResources.GetText(handlerContext.LanguageID, 4, Guid.Empty);
 
                     list.Add(new SystemNotificationInfo(
                                                         EnterpriseMessageTypeEnum.LicenseAboutToExpire,

@@ -50,7 +50,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Mailboxes
             // Indexer assignment replaces any earlier value, whereas the Add calls in the managers
             // below append to a key.
             i18["PageEntryCount"] = CommonPhrases.GetText(languageID, 174); // {0} - {1}
-            i18["PageNumberOfTotalNumber"] = CommonPhrases.GetText(languageID, 59); // {0} of {1}
+            i18["PageNumberOfTotalNumber"] = CommonPhrases.GetText(languageID, CommonPhrases.PAGE); // {0} of {1}
             i18["All"] = CommonPhrases.GetText(languageID, 74); // All
 
             MailboxesDatagridTextManager.AddCustomI18(i18, languageID);

@@ -50,22 +50,22 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies
 			i18.Add("ConfigureFilter", CommonPhrases.GetText(languageID, 26));
 			i18.Add("ConfigurePolicyAction", CommonPhrases.GetText(languageID, 468));
 			i18.Add("ConfigurePolicy", CommonPhrases.GetText(languageID, 467));
-			i18.Add("DefaultPolicy", CommonPhrases.GetText(languageID, 35));
+			i18.Add("DefaultPolicy", CommonPhrases.GetText(languageID, CommonPhrases.DefaultPolicyTextLink));
 			i18.Add("Policy", Resources.Text.EnterpriseMailboxesTextResources.GetText(languageID, 23));
 			i18.Add("MutuallyExclusivePolicyActionsWarning", Resources.Text.EnterprisePoliciesTextResources.GetText(languageID, 42));
-			i18.Add("ConfigPolicyTitle", CommonPhrases.GetText(languageID, 37));
+			i18.Add("ConfigPolicyTitle", CommonPhrases.GetText(languageID, CommonPhrases.Configuration));
 			// Fills the first placeholder with two HTML line breaks and empties the other two, so
 			// the warning is shown as HTML, not plain text.
-			i18.Add("DeletePolicyWarning", string.Format(CommonPhrases.GetText(languageID, 461), "<br/><br/>", "", ""));
+			i18.Add("DeletePolicyWarning", string.Format(CommonPhrases.GetText(languageID, CommonPhrases.DeleteAreYouSure), "<br/><br/>", "", ""));
 			i18.Add("DeleteCurrentPolicy", Resources.Text.EnterprisePoliciesTextResources.GetText(languageID, 1));
 
-			i18.Add("PleaseSelectAUsergroup", CommonPhrases.GetText(languageID, 173));
+			i18.Add("PleaseSelectAUsergroup", CommonPhrases.GetText(languageID, CommonPhrases.CREATE_NEW_DOMAIN_SELECT_USERGROUP_WARNING));
 			// Formats the phrase with the literal text "{0}" so the placeholder survives for the
 			// client to fill in later with the result count.
-			i18.Add("DisplayingTheFirstResult", string.Format(CommonPhrases.GetText(languageID, 463), "{0}"));
+			i18.Add("DisplayingTheFirstResult", string.Format(CommonPhrases.GetText(languageID, CommonPhrases.TextIDDisplayingTheFirstResult), "{0}"));
 			// Keeps "{0}" for the count and lower-cases the inserted noun so it reads naturally
 			// mid-sentence.
-			i18.Add("FoundNumberMailboxes", string.Format(CommonPhrases.GetText(languageID, 462), "{0}", CommonPhrases.GetText(languageID, 464).ToLowerInvariant()));
+			i18.Add("FoundNumberMailboxes", string.Format(CommonPhrases.GetText(languageID, CommonPhrases.TextIDFoundNumberItems), "{0}", CommonPhrases.GetText(languageID, CommonPhrases.TextIDMailboxes).ToLowerInvariant()));
 
 			// Entry 200 is a multi-part phrase; index 0 is the Simple label and index 1 the
 			// Advanced label.

@@ -50,7 +50,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Help.Diagnostics
             i18.Add("DiagnosticsTabMicrosoftUpdate", GetMicrosoftUpdateTabText(languageID));
             // Fills the first placeholder of phrase 462 with a literal "{0}" so the client can
             // still substitute the mailbox count later.
-            i18.Add("FoundNumberMailboxes", string.Format(CommonPhrases.GetText(languageID, 462), "{0}", CommonPhrases.GetText(languageID, 464).ToLowerInvariant()));
+            i18.Add("FoundNumberMailboxes", string.Format(CommonPhrases.GetText(languageID, CommonPhrases.TextIDFoundNumberItems), "{0}", CommonPhrases.GetText(languageID, CommonPhrases.TextIDMailboxes).ToLowerInvariant()));
             i18.Add("MicrosoftUpdateNoUpdateEntriesPresent", WindowsUpdateMonitorServiceTextResource.GetText(languageID, 12));
             i18.Add("MicrosoftUpdateDiagnosticsHeader", WindowsUpdateMonitorServiceTextResource.GetText(languageID, 14));
 

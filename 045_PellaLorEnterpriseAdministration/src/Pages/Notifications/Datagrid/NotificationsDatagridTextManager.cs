@@ -47,7 +47,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Notifications.Datagrid
             i18.Add("dgnotifications_QuarantineCountTitle", EnterpriseAdministrationNotificationTextResources.GetText(languageID, 23));
             i18.Add("dgnotifications_QuarantineCountDescription", EnterpriseAdministrationNotificationTextResources.GetText(languageID, 22));
 
-            i18.Add("dgnotifications_Delete", CommonPhrases.GetText(languageID, 2));
+            i18.Add("dgnotifications_Delete", CommonPhrases.GetText(languageID, CommonPhrases.Delete));
             // Text for the option that selects all usergroups in the client filter.
             i18.Add("dgnotifications_AllUsergroups", EnterpriseUsergroupSelectorTextResources.GetText(languageID, 1));
         }

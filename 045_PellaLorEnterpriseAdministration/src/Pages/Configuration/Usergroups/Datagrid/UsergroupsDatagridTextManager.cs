@@ -22,7 +22,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Usergroups.Data
 			i18.Add("dgusergroups_name", EnterpriseDataGridUsergroupsTextResources.GetText(languageID, 0));
 			i18.Add("dgusergroups_company", EnterpriseDataGridUsergroupsTextResources.GetText(languageID, 2));
 			i18.Add("dgusergroups_SystemMailAddress", EnterpriseDataGridUsergroupsTextResources.GetText(languageID, 1));
-			i18.Add("dgusergroups_delete", CommonPhrases.GetText(languageID, 2));
+			i18.Add("dgusergroups_delete", CommonPhrases.GetText(languageID, CommonPhrases.Delete));
 			i18.Add("dgusergroups_configure", CommonPhrases.GetText(languageID, 70));
 		}
 	}

@@ -50,7 +50,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.ProductKeys.Di
 			// The client script finds the confirm button by the id btnAddProductKey.
 			return "<div class='modal-footer'>" +
                         "<button id='btnAddProductKey' type='button' class='btn btn-primary'>" + LicenseTextResources.GetText(languageID, 1) + "</button>" +
-                        "<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, 1) + "</button>" +
+                        "<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + CommonPhrases.GetText(languageID, CommonPhrases.Cancel) + "</button>" +
                     "</div>";
 		}
 

@@ -32,13 +32,13 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Mailboxes.Dialo
         protected override string InitializeFooterTemplate(int languageID)
         {
             return "<div class='modal-footer site_modal_dialog_footer_bothsides_buttons'><div class='pull-left text-left'><button type='button' class='btn btn-default site-btn-delete' data-dismiss='modal'>" +
-                    CommonPhrases.GetText(languageID, 2) +
+                    CommonPhrases.GetText(languageID, CommonPhrases.Delete) +
                     "</button><button id='btnChangeUsergroup' type='button' class='btn btn-default hidden site-btn-margin-left'>" +
                         EnterpriseMailboxesTextResources.GetText(languageID, 39) +
                         "</button></div><div class='pull-right text-right'><button type='button' class='btn btn-primary site-btn-save' data-dismiss='modal'>" +
-                    CommonPhrases.GetText(languageID, 0) +
+                    CommonPhrases.GetText(languageID, CommonPhrases.Save) +
                     "</button><button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" +
-                    CommonPhrases.GetText(languageID, 1) +
+                    CommonPhrases.GetText(languageID, CommonPhrases.Cancel) +
                     "</button></div></div>";
         }
 
@@ -48,9 +48,9 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Mailboxes.Dialo
             i18.Add("noemailaddress", EnterpriseMailboxesTextResources.GetText(languageID, 43));
             i18.Add("existingemailaddress", EnterpriseMailboxesTextResources.GetText(languageID, 44));
             i18.Add("notavalidemailaddress", EnterpriseMailboxesTextResources.GetText(languageID, 28));
-            i18.Add("Delete", CommonPhrases.GetText(languageID, 2));
+            i18.Add("Delete", CommonPhrases.GetText(languageID, CommonPhrases.Delete));
             // The first placeholder receives two line breaks, the other two receive empty strings.
-            i18.Add("DeleteAreYouSure", String.Format(CommonPhrases.GetText(languageID, 461), "<br/><br/>", "", ""));
+            i18.Add("DeleteAreYouSure", String.Format(CommonPhrases.GetText(languageID, CommonPhrases.DeleteAreYouSure), "<br/><br/>", "", ""));
 
             // Adds the email validator texts so the address fields can show validation messages.
             FormValidationTextManager.AddCustomI18(i18, languageID, FormValidationFieldValidatorTypeEnum.Email);
@@ -75,7 +75,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Mailboxes.Dialo
                 EnterpriseMailboxesTextResources.GetText(languageID, 31),//tabEmailAddressesText
                 EnterpriseMailboxesTextResources.GetText(languageID, 37),//tabQuarantineText
                 EnterpriseMailboxesTextResources.GetText(languageID, 48),//tabSecurityText
-                CommonPhrases.GetText(languageID, 31),//tittle
+                CommonPhrases.GetText(languageID, CommonPhrases.Help),//tittle
                 EnterpriseMailboxesTextResources.GetText(languageID, 18), //tabSpamfilteringText
                 EnterpriseMailboxesTextResources.GetText(languageID, 17), //tabVirusfilteringText
                 EnterpriseMailboxesTextResources.GetText(languageID, 22), //tabImageFilteringText
@@ -92,7 +92,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Mailboxes.Dialo
                 EnterpriseMailboxesTextResources.GetText(languageID, 36), //LanguageHeader
                 GetAvailableSecurityTypes(languageID),
                 EnterpriseMailboxesTextResources.GetText(languageID, 27),//unittype
-                CommonPhrases.GetText(languageID, 3));
+                CommonPhrases.GetText(languageID, CommonPhrases.Add));
         }
 
         private static string GetAvailableLanguageControls()

@@ -25,7 +25,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Mailboxes.Dialo
         protected override string InitializeFooterTemplate(int languageID)
         {
             return "<div class='modal-footer'><button type='button' class='btn btn-primary site-btn-close' data-dismiss='modal'>" +
-                   CommonPhrases.GetText(languageID, 13) +
+                   CommonPhrases.GetText(languageID, CommonPhrases.Close) +
                    "</button></div>";
         }
 

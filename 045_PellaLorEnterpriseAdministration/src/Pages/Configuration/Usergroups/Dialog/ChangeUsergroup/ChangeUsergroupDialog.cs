@@ -68,8 +68,8 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Usergroups.Dial
 			// uses to find the buttons.
 			return
 		"<div class='modal-footer'>" +
-			"<button type='button' class='btn btn-primary site-btn-save'>" + CommonPhrases.GetText(languageID, 0) + "</button>" +
-			"<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left'>" + CommonPhrases.GetText(languageID, 1) + "</button>" +
+			"<button type='button' class='btn btn-primary site-btn-save'>" + CommonPhrases.GetText(languageID, CommonPhrases.Save) + "</button>" +
+			"<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left'>" + CommonPhrases.GetText(languageID, CommonPhrases.Cancel) + "</button>" +
 		"</div>"
 				;
 		}

@@ -20,13 +20,13 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies.Policy
 			return
 				"<div class='modal-footer site_modal_dialog_footer_bothsides_buttons'><div class='pull-left text-left'>" +
 					"<button type='button' class='btn btn-default site-btn-delete'>" +
-					Common.Resources.Text.CommonPhrases.GetText(languageID, 2) +
+					Common.Resources.Text.CommonPhrases.GetText(languageID, Common.Resources.Text.CommonPhrases.Delete) +
 					"</button></div><div class='pull-right text-right'>" +
 					"<button type='button' class='btn btn-primary site-btn-save'>" +
-					Common.Resources.Text.CommonPhrases.GetText(languageID, 0) +
+					Common.Resources.Text.CommonPhrases.GetText(languageID, Common.Resources.Text.CommonPhrases.Save) +
 					"</button>" +
 					"<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" +
-					Common.Resources.Text.CommonPhrases.GetText(languageID, 1) +
+					Common.Resources.Text.CommonPhrases.GetText(languageID, Common.Resources.Text.CommonPhrases.Cancel) +
 					"</button></div></div>";
 		}
 
@@ -72,7 +72,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies.Policy
 		{
 			return string.Format(
 				dialogTemplate,
-				Common.Resources.Text.CommonPhrases.GetText(languageID, 37),
+				Common.Resources.Text.CommonPhrases.GetText(languageID, Common.Resources.Text.CommonPhrases.Configuration),
 				EnterprisePoliciesTextResources.GetText(languageID, 32),
 				EnterprisePoliciesTextResources.GetText(languageID, 29),
 				EnterprisePoliciesTextResources.GetText(languageID, 30),

@@ -17,8 +17,8 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies.Policy
 			// errors.
 			return
 				"<div class='modal-footer'>" +
-					"<button type='button' class='btn btn-primary site-btn-save' data-dismiss='modal'>" + Common.Resources.Text.CommonPhrases.GetText(languageID, 0) + "</button>" +
-					"<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + Common.Resources.Text.CommonPhrases.GetText(languageID, 1) + "</button>" +
+					"<button type='button' class='btn btn-primary site-btn-save' data-dismiss='modal'>" + Common.Resources.Text.CommonPhrases.GetText(languageID, Common.Resources.Text.CommonPhrases.Save) + "</button>" +
+					"<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + Common.Resources.Text.CommonPhrases.GetText(languageID, Common.Resources.Text.CommonPhrases.Cancel) + "</button>" +
 					"</div>";
 		}
 
@@ -40,7 +40,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies.Policy
 					Common.Resources.Text.CommonPhrases.GetMultipleEntryText(languageID, 201)[0],
 					Common.Resources.Text.CommonPhrases.GetMultipleEntryText(languageID, 201)[1],
 					Common.Resources.Text.CommonPhrases.GetMultipleEntryText(languageID, 201)[2],
-					Common.Resources.Text.CommonPhrases.GetText(languageID, 31),
+					Common.Resources.Text.CommonPhrases.GetText(languageID, Common.Resources.Text.CommonPhrases.Help),
 					EnterpriseModalDialogConfigurePolicySettingsTextResources.GetText(languageID, 1),
 					EnterpriseModalDialogConfigurePolicySettingsTextResources.GetText(languageID, 9),
 					EnterpriseModalDialogConfigurePolicySettingsTextResources.GetText(languageID, 3),

@@ -18,8 +18,8 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies.Policy
 		{
 			return
 				"<div class='modal-footer'>" +
-					"<button type='button' class='btn btn-primary site-btn-save' data-dismiss='modal'>" + Common.Resources.Text.CommonPhrases.GetText(languageID, 3) + "</button>" +
-					"<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + Common.Resources.Text.CommonPhrases.GetText(languageID, 1) + "</button>" +
+					"<button type='button' class='btn btn-primary site-btn-save' data-dismiss='modal'>" + Common.Resources.Text.CommonPhrases.GetText(languageID, Common.Resources.Text.CommonPhrases.Add) + "</button>" +
+					"<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + Common.Resources.Text.CommonPhrases.GetText(languageID, Common.Resources.Text.CommonPhrases.Cancel) + "</button>" +
 					"</div>";
 		}
 

@@ -21,8 +21,8 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies.Policy
 		{
 			return
 				"<div class='modal-footer'>" +
-					"<button type='button' class='btn btn-primary site-btn-save'>" + Common.Resources.Text.CommonPhrases.GetText(languageID, 0) + "</button>" +
-					"<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + Common.Resources.Text.CommonPhrases.GetText(languageID, 1) + "</button>" +
+					"<button type='button' class='btn btn-primary site-btn-save'>" + Common.Resources.Text.CommonPhrases.GetText(languageID, Common.Resources.Text.CommonPhrases.Save) + "</button>" +
+					"<button type='button' class='btn btn-default site-btn-cancel site-btn-margin-left' data-dismiss='modal'>" + Common.Resources.Text.CommonPhrases.GetText(languageID, Common.Resources.Text.CommonPhrases.Cancel) + "</button>" +
 					"</div>";
 		}
 
@@ -62,7 +62,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies.Policy
 				dialogTemplate,
 				EnterpriseModalDialogCreatePolicyTextResources.GetText(languageID, 1),
 				EnterpriseModalDialogCreatePolicyTextResources.GetText(languageID, 2),
-				Common.Resources.Text.CommonPhrases.GetText(languageID, 37),
+				Common.Resources.Text.CommonPhrases.GetText(languageID, Common.Resources.Text.CommonPhrases.Configuration),
 				EnterpriseModalDialogCreatePolicyTextResources.GetText(languageID, 3),
 				EnterpriseModalDialogCreatePolicyTextResources.GetText(languageID, 4)
 				);
