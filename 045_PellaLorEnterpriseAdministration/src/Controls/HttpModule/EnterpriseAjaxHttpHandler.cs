@@ -118,20 +118,20 @@ namespace PellaLor.Enterprise.Administration.Controls.HttpModule
 
 				switch (windowsStatusEnum)
 				{
-					case ServiceControllerStatus.Running         : return CommonPhrases.GetText(2057, 18);
-					case ServiceControllerStatus.StartPending    : return CommonPhrases.GetText(2057, 66);
-					case ServiceControllerStatus.StopPending     : return CommonPhrases.GetText(2057, 67);
-					case ServiceControllerStatus.Stopped         : return CommonPhrases.GetText(2057, 19);
-					case ServiceControllerStatus.Paused          : return CommonPhrases.GetText(2057, 64);
-					case ServiceControllerStatus.ContinuePending : return CommonPhrases.GetText(2057, 63);
-					case ServiceControllerStatus.PausePending    : return CommonPhrases.GetText(2057, 65);
+					case ServiceControllerStatus.Running         : return CommonPhrases.GetText(2057, CommonPhrases.CommonPhrasesEnum.ServiceControllerStatusRunning);
+					case ServiceControllerStatus.StartPending    : return CommonPhrases.GetText(2057, CommonPhrases.CommonPhrasesEnum.ServiceControllerStatusStartPending);
+					case ServiceControllerStatus.StopPending     : return CommonPhrases.GetText(2057, CommonPhrases.CommonPhrasesEnum.ServiceControllerStatusStopPending);
+					case ServiceControllerStatus.Stopped         : return CommonPhrases.GetText(2057, CommonPhrases.CommonPhrasesEnum.ServiceControllerStatusStopped);
+					case ServiceControllerStatus.Paused          : return CommonPhrases.GetText(2057, CommonPhrases.CommonPhrasesEnum.ServiceControllerStatusPaused);
+					case ServiceControllerStatus.ContinuePending : return CommonPhrases.GetText(2057, CommonPhrases.CommonPhrasesEnum.ServiceControllerStatusContinuePending);
+					case ServiceControllerStatus.PausePending    : return CommonPhrases.GetText(2057, CommonPhrases.CommonPhrasesEnum.ServiceControllerStatusPausePending);
 				}
 			}
 			catch (Exception)
 			{
 			}
 
-			return CommonPhrases.GetText(2057, 23);
+			return CommonPhrases.GetText(2057, CommonPhrases.CommonPhrasesEnum.ServiceControllerStatusUnknown);
 		}
 
 		private static string WebsiteSystemDiagnosticsTest()
