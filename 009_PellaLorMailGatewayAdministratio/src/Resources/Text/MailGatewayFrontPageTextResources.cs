@@ -44,11 +44,9 @@ namespace PellaLor.MailGateway.Administration.Resources.Text
         /// <summary>Please call <see cref="TextResource.GetText(int, string, int, string)"/>.</summary>
         internal static string GetText(int languageID, int textID)
         {
-            string ret = null;
             // An ID outside 0-8 throws IndexOutOfRangeException before any lookup, because the
             // default text is read first.
-            ret = TextResource.GetText(languageID, TEXT_SECTION, textID, TEXT[textID]);
-            return ret;
+            return TextResource.GetText(languageID, TEXT_SECTION, textID, TEXT[textID]);
         }
 	}
 }
