@@ -164,7 +164,7 @@ namespace PellaLor.Enterprise
             try
             {
                 int port;
-                using (Configuration.ConfigurationSection section = Configuration.GetSection(@"Software\PellaLor\Enterprise\Settings", true, false))
+                using (Configuration.ConfigurationSection section = Configuration.GetSection(SETTINGS_PATH, true, false))
                 {
                     port = section.GetInt32("engineport", 2412);
                 }
