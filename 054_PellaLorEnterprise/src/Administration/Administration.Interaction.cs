@@ -672,12 +672,12 @@ namespace PellaLor.Enterprise.Administration
 
         public DataSet GetMailServerSettings()
         {
-            return ((IConfigurable)Engine.MailServer).GetSettings();
+            return Engine.MailServer.GetSettings();
         }
 
         public void SetMailServerSettings(DataSet pNewSettings)
         {
-            ((IConfigurable)Engine.MailServer).SetSettings(pNewSettings);
+            Engine.MailServer.SetSettings(pNewSettings);
         }
 
         public string MailServerRescanStatus()

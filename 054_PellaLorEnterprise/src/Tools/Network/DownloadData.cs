@@ -45,7 +45,7 @@ namespace PellaLor.Enterprise.Tools.Network
 
 		public static DownloadData Create(string url, string file)
 		{
-			return Create(url, file, (IWebProxy)null);
+			return Create(url, file, null);
 		}
 
 		public static DownloadData Create(string url, string file, string proxyServer, int proxyPort, string username, string password, string domain)
