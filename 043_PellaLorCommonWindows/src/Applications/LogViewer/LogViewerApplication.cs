@@ -39,7 +39,7 @@ namespace PellaLor.Common.Windows.Applications.LogViewer
 
         public override int Execute(string[] args)
         {
-            foreach (string filePath in args.Length != 0 ? (IEnumerable<string>)args : GetNewestLogFiles(Configuration.LogPath))
+            foreach (string filePath in args.Length != 0 ? args : GetNewestLogFiles(Configuration.LogPath))
             {
                 this.OpenLog(filePath);
             }
