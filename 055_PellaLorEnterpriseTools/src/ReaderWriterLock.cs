@@ -124,7 +124,7 @@ namespace PellaLor.Enterprise.Tools
                     // The owning thread passes straight through and only raises the count, so each
                     // acquire needs its own release.
                     while ( (this._writerThreadWriterCount != 0 || this._readerThreadList.Count != 0) &&
-                        ( (object)this._writerThread != (object)Thread.CurrentThread ))
+                        ( this._writerThread != Thread.CurrentThread ))
                     {
                         this.wQ.Wait();
                     }
@@ -145,7 +145,7 @@ namespace PellaLor.Enterprise.Tools
                 this.CheckThreadState();
 
                 // A thread that holds the writer lock takes a read lock without waiting.
-                if ( (object)this._writerThread != (object)Thread.CurrentThread)
+                if ( this._writerThread != Thread.CurrentThread)
                 {
                     try
                     {
@@ -179,7 +179,7 @@ namespace PellaLor.Enterprise.Tools
 
             lock(this.SyncRoot)
             {
-                if ((object)this._writerThread == (object)Thread.CurrentThread)
+                if (this._writerThread == Thread.CurrentThread)
                 {
                     // def. we are a writer
                     if ((--this._writerThreadWriterCount) == 0)
@@ -187,7 +187,7 @@ namespace PellaLor.Enterprise.Tools
                 }
                 this.CheckThreadState();
                 if ((this._writerThreadWriterCount == 0) || 
-			       ((object)this._writerThread != (object)Thread.CurrentThread))
+			       (this._writerThread != Thread.CurrentThread))
                 {
                     // Waiting readers take precedence: all of them are woken, and a writer is
                     // pulsed only when no reader is waiting.
@@ -222,7 +222,7 @@ namespace PellaLor.Enterprise.Tools
                 {
                     Thread t = this._readerThreadList[i] as Thread;
 
-                    if ( (object)t == (object)Thread.CurrentThread)
+                    if ( t == Thread.CurrentThread)
                     {
                         this._readerThreadList.RemoveAt(i);
                         break;
