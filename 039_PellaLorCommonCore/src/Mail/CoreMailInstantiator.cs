@@ -16,20 +16,17 @@ namespace PellaLor.Common.Core.Mail
 
         public CoreMail Create(byte[] eml)
         {
-            CoreMail tmpMessageMail = new CoreMail(eml);
-            return tmpMessageMail;
+            return new CoreMail(eml);
         }
 
         public CoreMail Create(IASCIIStringBuffer eml)
         {
-            CoreMail tmpMessageMail = new CoreMail(eml);
-            return tmpMessageMail;
+            return new CoreMail(eml);
         }
 
         public CoreMail Create(Entity rootEntity)
         {
-            CoreMail tmpMessageMail = new CoreMail(rootEntity);
-            return tmpMessageMail;
+            return new CoreMail(rootEntity);
         }
 
         /// <summary>
