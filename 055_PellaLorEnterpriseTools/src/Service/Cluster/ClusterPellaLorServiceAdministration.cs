@@ -215,8 +215,7 @@ namespace PellaLor.Enterprise.Tools.Service.Cluster
         /// <returns>Boolean whether the procedure has completed successfully.</returns>
         public override bool PutOnline()
         {
-            bool retVal = base.PutOnline();
-            return retVal;
+            return base.PutOnline();
         }
 
         /// <summary>
