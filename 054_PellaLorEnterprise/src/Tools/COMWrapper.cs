@@ -54,18 +54,15 @@ namespace PellaLor.Enterprise.Tools {
 		public object getProperty(string strPropName) {
 			// InvokeMethod together with GetProperty lets the name be either a property or a
 			// parameterless method.
-			object oRet = _type.InvokeMember(strPropName, BindingFlags.InvokeMethod|BindingFlags.GetProperty, null, _oCOM, new object[] {});
-			return oRet;
+			return _type.InvokeMember(strPropName, BindingFlags.InvokeMethod|BindingFlags.GetProperty, null, _oCOM, new object[] {});
 		}
 
 		public object getProperty(string strPropName, string strPropType) {
-			object oRet = _type.InvokeMember(strPropName, BindingFlags.InvokeMethod|BindingFlags.GetProperty, null, _oCOM, new object[]{strPropType});
-			return oRet;
+			return _type.InvokeMember(strPropName, BindingFlags.InvokeMethod|BindingFlags.GetProperty, null, _oCOM, new object[]{strPropType});
 		}
 
 		public object getProperty(string strPropName, int iPropType) {
-			object oRet = _type.InvokeMember(strPropName, BindingFlags.InvokeMethod|BindingFlags.GetProperty, null, _oCOM, new object[]{iPropType});
-			return oRet;
+			return _type.InvokeMember(strPropName, BindingFlags.InvokeMethod|BindingFlags.GetProperty, null, _oCOM, new object[]{iPropType});
 		}
 
 		public void setProperty(string strPropName, object[] args) {
@@ -77,8 +74,7 @@ namespace PellaLor.Enterprise.Tools {
 		}
 
 		public object callMethod(string strMethodName, object[] args) {
-			object ret = _type.InvokeMember(strMethodName, BindingFlags.InvokeMethod, null, _oCOM, args);
-			return ret;
+			return _type.InvokeMember(strMethodName, BindingFlags.InvokeMethod, null, _oCOM, args);
 		}
 
 		/// <summary>
@@ -92,8 +88,7 @@ namespace PellaLor.Enterprise.Tools {
 				modifiers[0][i] = isOutParams[i];
 			}
 
-			object ret = _type.InvokeMember(strMethodName, BindingFlags.InvokeMethod, null, _oCOM, args, modifiers, null, null);
-			return ret;
+			return _type.InvokeMember(strMethodName, BindingFlags.InvokeMethod, null, _oCOM, args, modifiers, null, null);
 		}
 	}
 }
