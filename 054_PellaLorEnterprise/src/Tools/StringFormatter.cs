@@ -2261,8 +2261,7 @@ namespace PellaLor.Enterprise.Tools
                         _args[i] = arguments[val];		// set corresponding given value
                     }
                     //  concatenate string and return it...
-                    string result = string.Concat(_args);
-                    return result;
+                    return string.Concat(_args);
                 }
             }
         }
