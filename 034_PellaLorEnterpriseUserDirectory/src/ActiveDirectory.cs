@@ -352,11 +352,10 @@ namespace PellaLor.Enterprise.UserDirectory
 			if (userGroupID == -1 && EngineBase.Current != null && EngineBase.Current.UserGroupDirectory != null)
 				userGroupID = EngineBase.Current.UserGroupDirectory.GetUserGroupFromPrimaryEmail(primary);
 			string alias = Value(result, "mailNickname");
-			ActiveDirectoryUser user = new ActiveDirectoryUser(uniqueID, Value(result, "sAMAccountName"), Value(result, "cn"), Value(result, "displayName"),
+			return new ActiveDirectoryUser(uniqueID, Value(result, "sAMAccountName"), Value(result, "cn"), Value(result, "displayName"),
 				primary, (string[])addresses.ToArray(typeof(string)), alias.Length > 0 ? alias : primary.Split('@')[0],
 				USER_TYPE.adUser, false, IDataManager.Current.GetUserStateById(uniqueID), MAILBOX_TYPE.adExchange, userGroupID, disabled, "",
 				result.Path, true);
-			return user;
 		}
 
 		/// <summary>A value as it stands in an LDAP filter (RFC 4515).</summary>
@@ -429,8 +428,7 @@ namespace PellaLor.Enterprise.UserDirectory
 				searcher.Filter = "(objectClass=group)";
 				foreach (SearchResult result in searcher.FindAll())
 				{
-					string uniqueID = ObjectID(result);
-					groups.Add(new ActiveDirectoryGroup(uniqueID, Value(result, "cn"), Value(result, "sAMAccountName"), domain));
+					groups.Add(new ActiveDirectoryGroup(ObjectID(result), Value(result, "cn"), Value(result, "sAMAccountName"), domain));
 				}
 			}
 			return (IGroup[])groups.ToArray(typeof(IGroup));

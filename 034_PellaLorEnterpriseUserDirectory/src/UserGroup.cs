@@ -138,8 +138,7 @@ namespace PellaLor.Enterprise.UserDirectory
 				if (index != -1)
 				{
 					string mailDomain = primaryEmail.Substring(index + 1).ToLower();
-					int userGroupId = this.GetUserGroupFromDomain(mailDomain);
-					return userGroupId;
+					return this.GetUserGroupFromDomain(mailDomain);
 				}
 				else 
 				{
