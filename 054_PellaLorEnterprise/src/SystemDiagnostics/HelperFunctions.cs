@@ -1,5 +1,5 @@
 // the administration connection of the line's site (PellaLor.Enterprise.Administration.dll), under an alias: that assembly
-// builds CommonFunc too
+// defines a CommonFunc too
 extern alias administration;
 using System;
 using System.Data;
