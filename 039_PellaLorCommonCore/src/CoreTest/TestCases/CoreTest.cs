@@ -163,7 +163,7 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
             get
             {
                 // Localised through _languageId, like every other text in this class.
-                return GetText((int)CoreTestTextResources.TEXT_ID_CORE_TEST);
+                return GetText(CoreTestTextResources.TEXT_ID_CORE_TEST);
             }
         }
 
@@ -202,12 +202,12 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
             UnitTestResultEnum testResult           = UnitTestResultEnum.None;
             int                progressStepGoal     = STEP_0;
 
-            ReportProgress(UnitTestProgressTypeEnum.Header,         GetText((int)CoreTestTextResources.TEXT_ID_CORE_TEST),                                                                                             null,                                                                 progressStepGoal, STEP_10);
+            ReportProgress(UnitTestProgressTypeEnum.Header,         GetText(CoreTestTextResources.TEXT_ID_CORE_TEST),                                                                                                  null,                                                                 progressStepGoal, STEP_10);
             // Each report moves stepFrom on by 2. After the three opening reports it is 6.
             progressStepGoal += 2;
-            ReportProgress(UnitTestProgressTypeEnum.Result,         GetText((int)CoreTestTextResources.TEXT_ID_TESTING_CORE_MODULES),                                                                                  null,                                                                 progressStepGoal, STEP_10);
+            ReportProgress(UnitTestProgressTypeEnum.Result,         GetText(CoreTestTextResources.TEXT_ID_TESTING_CORE_MODULES),                                                                                       null,                                                                 progressStepGoal, STEP_10);
             progressStepGoal += 2;
-            ReportProgress(UnitTestProgressTypeEnum.Result,         null,                                                                                                                                              GetText((int)CoreTestTextResources.TEXT_ID_LOADING_MAIL_RESOURCES),  progressStepGoal, STEP_20);
+            ReportProgress(UnitTestProgressTypeEnum.Result,         null,                                                                                                                                              GetText(CoreTestTextResources.TEXT_ID_LOADING_MAIL_RESOURCES),       progressStepGoal, STEP_20);
             progressStepGoal += 2;
 
             // One buffer slot per resource path. A slot stays null if its resource could not be
@@ -223,7 +223,7 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
                 {
                     // The number shown is the array index of the failed resource, for example 5
                     // for the Virus mail. Loading continues with the next resource.
-                    ReportProgress(UnitTestProgressTypeEnum.Error, null, String.Format(GetText((int)CoreTestTextResources.TEXT_ID_AV_ENGINE_TEST_FAILED_FAILED_TO_LOAD_MAIL_RESOURCE_NUMBER_NUMBER), mailResourceIndex), progressStepGoal, STEP_30);
+                    ReportProgress(UnitTestProgressTypeEnum.Error, null, String.Format(GetText(CoreTestTextResources.TEXT_ID_AV_ENGINE_TEST_FAILED_FAILED_TO_LOAD_MAIL_RESOURCE_NUMBER_NUMBER), mailResourceIndex), progressStepGoal, STEP_30);
                     progressStepGoal += 2;
                     // A load failure marks the whole run Suspicious. Later steps still run and may
                     // touch the null slot, which ends up in their catch blocks.
@@ -245,7 +245,7 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
             // antivirus lines are reported and testResult is left unchanged.
             if (Configuration.AntivirusUpdateEnabled)
             {
-                ReportProgress(UnitTestProgressTypeEnum.Result, GetText((int)CoreTestTextResources.TEXT_ID_AV_ENGINE_TEST), null, progressStepGoal, STEP_40);
+                ReportProgress(UnitTestProgressTypeEnum.Result, GetText(CoreTestTextResources.TEXT_ID_AV_ENGINE_TEST), null, progressStepGoal, STEP_40);
                 progressStepGoal += 2;
 
                 IAntivirus antivirus  = null;
@@ -263,16 +263,16 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
                     // Get engine information
                     if (antivirus.GetEngineInformation(out String engineVersion, out String definitionVersion, out DateTime definitionDate))
                     {
-                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText((int)CoreTestTextResources.TEXT_ID_AV_ENGINE_VERSION_VERSION), engineVersion),         progressStepGoal, STEP_40);
+                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText(CoreTestTextResources.TEXT_ID_AV_ENGINE_VERSION_VERSION), engineVersion),         progressStepGoal, STEP_40);
                         progressStepGoal += 2;
-                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText((int)CoreTestTextResources.TEXT_ID_AV_DEFINITION_VERSION_VERSION), definitionVersion), progressStepGoal, STEP_40);
+                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText(CoreTestTextResources.TEXT_ID_AV_DEFINITION_VERSION_VERSION), definitionVersion), progressStepGoal, STEP_40);
                         progressStepGoal += 2;
-                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText((int)CoreTestTextResources.TEXT_ID_AV_DEFINITION_DATE_DATE), definitionDate),         progressStepGoal, STEP_40);
+                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText(CoreTestTextResources.TEXT_ID_AV_DEFINITION_DATE_DATE), definitionDate),         progressStepGoal, STEP_40);
                         progressStepGoal += 2;
                     }
                     else
                     {
-                        ReportProgress(UnitTestProgressTypeEnum.Warning, null, GetText((int)CoreTestTextResources.TEXT_ID_AV_ENGINE_INFORMATION_NOT_AVAILABLE), progressStepGoal, STEP_40);
+                        ReportProgress(UnitTestProgressTypeEnum.Warning, null, GetText(CoreTestTextResources.TEXT_ID_AV_ENGINE_INFORMATION_NOT_AVAILABLE), progressStepGoal, STEP_40);
                         progressStepGoal += 2;
                         // OR'd in, so missing engine information adds Warning without clearing
                         // earlier flags.
@@ -290,8 +290,8 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
                         byte[]   mailsToScan          = new byte[] { 0, 5 };
 
                         string[] currentProgress      = new String[mailsToScan.Length];
-                        currentProgress[0]            = GetText((int)CoreTestTextResources.TEXT_ID_AV_ENGINE_SCANNING_CLEAN_MAIL);
-                        currentProgress[1]            = GetText((int)CoreTestTextResources.TEXT_ID_AV_ENGINE_SCANNING_VIRUS_MAIL);
+                        currentProgress[0]            = GetText(CoreTestTextResources.TEXT_ID_AV_ENGINE_SCANNING_CLEAN_MAIL);
+                        currentProgress[1]            = GetText(CoreTestTextResources.TEXT_ID_AV_ENGINE_SCANNING_VIRUS_MAIL);
 
                         for (int mailsToScanIndex = 0; mailsToScanIndex < mailsToScan.Length; mailsToScanIndex++)
                         {
@@ -314,7 +314,7 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
                                     scanHandle,
                                     out String infectionsInfo))
                                 {
-                                    ReportProgress(UnitTestProgressTypeEnum.SubResult, null, GetText((int)CoreTestTextResources.TEXT_ID_AV_ENGINE_SCAN_SUCCESSFUL), progressStepGoal, STEP_40);
+                                    ReportProgress(UnitTestProgressTypeEnum.SubResult, null, GetText(CoreTestTextResources.TEXT_ID_AV_ENGINE_SCAN_SUCCESSFUL), progressStepGoal, STEP_40);
                                     progressStepGoal += 2;
                                     // Success depends only on the scan call returning true. The
                                     // result is not compared with what each sample should give.
@@ -324,18 +324,18 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
                                     // non-null string, even an empty one, is reported as infected.
                                     if (infectionsInfo != null)
                                     {
-                                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText((int)CoreTestTextResources.TEXT_ID_MAIL_INFECTED_WITH_VIRUS_INFECTIONS), infectionsInfo), progressStepGoal, STEP_40);
+                                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText(CoreTestTextResources.TEXT_ID_MAIL_INFECTED_WITH_VIRUS_INFECTIONS), infectionsInfo), progressStepGoal, STEP_40);
                                         progressStepGoal += 2;
                                     }
                                     else
                                     {
-                                        ReportProgress(UnitTestProgressTypeEnum.Result, null, GetText((int)CoreTestTextResources.TEXT_ID_MAIL_NOT_INFECTED_WITH_VIRUS), progressStepGoal, STEP_40);
+                                        ReportProgress(UnitTestProgressTypeEnum.Result, null, GetText(CoreTestTextResources.TEXT_ID_MAIL_NOT_INFECTED_WITH_VIRUS), progressStepGoal, STEP_40);
                                         progressStepGoal += 2;
                                     }
                                 }
                                 else
                                 {
-                                    ReportProgress(UnitTestProgressTypeEnum.Error, null, GetText((int) CoreTestTextResources.TEXT_ID_AV_ENGINE_TEST_FAILED_FAILED_TO_SCAN_MAIL), progressStepGoal, STEP_40);
+                                    ReportProgress(UnitTestProgressTypeEnum.Error, null, GetText(CoreTestTextResources.TEXT_ID_AV_ENGINE_TEST_FAILED_FAILED_TO_SCAN_MAIL), progressStepGoal, STEP_40);
                                     progressStepGoal += 2;
                                     // Assigned rather than OR'd, so any Success from an earlier
                                     // scan is cleared.
@@ -354,7 +354,7 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
                     }
                     else
                     {
-                        ReportProgress(UnitTestProgressTypeEnum.Error, null, GetText((int)CoreTestTextResources.TEXT_ID_AV_ENGINE_TEST_FAILED_FAILED_TO_CREATE_SCAN_HANDLE), progressStepGoal, STEP_40);
+                        ReportProgress(UnitTestProgressTypeEnum.Error, null, GetText(CoreTestTextResources.TEXT_ID_AV_ENGINE_TEST_FAILED_FAILED_TO_CREATE_SCAN_HANDLE), progressStepGoal, STEP_40);
                         progressStepGoal += 2;
                         testResult = UnitTestResultEnum.Suspicious;
                     }
@@ -366,7 +366,7 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
                     // Any exception ends the whole antivirus section. Mails not yet scanned are
                     // skipped, and the error goes in the header field instead of the message
                     // field.
-                    ReportProgress(UnitTestProgressTypeEnum.Error, GetText((int)CoreTestTextResources.TEXT_ID_AV_ENGINE_TEST_FAILED), null, progressStepGoal, STEP_40);
+                    ReportProgress(UnitTestProgressTypeEnum.Error, GetText(CoreTestTextResources.TEXT_ID_AV_ENGINE_TEST_FAILED), null, progressStepGoal, STEP_40);
                     progressStepGoal += 2;
                     testResult = UnitTestResultEnum.Suspicious;
                 }
@@ -392,7 +392,7 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
             }
 
             // The community section runs whatever the antivirus configuration is.
-            ReportProgress(UnitTestProgressTypeEnum.Result, GetText((int)CoreTestTextResources.TEXT_ID_COMMUNITY_MODULE_TEST), null, progressStepGoal, STEP_50);
+            ReportProgress(UnitTestProgressTypeEnum.Result, GetText(CoreTestTextResources.TEXT_ID_COMMUNITY_MODULE_TEST), null, progressStepGoal, STEP_50);
             progressStepGoal += 2;
 
             try
@@ -408,16 +408,16 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
                         out uint uUnreachableServerCount,
                         out uint uReachableServerCount))
                     {
-                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText((int)CoreTestTextResources.TEXT_ID_COMMUNITY_CORE_REACHABLE_SERVERS_NUMBER), uLatency),             progressStepGoal, STEP_60);
+                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText(CoreTestTextResources.TEXT_ID_COMMUNITY_CORE_REACHABLE_SERVERS_NUMBER), uLatency),             progressStepGoal, STEP_60);
                         progressStepGoal += 2;
-                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText((int)CoreTestTextResources.TEXT_ID_COMMUNITY_CORE_UNREACHABLE_SERVERS_NUMBER), uUnreachableServerCount), progressStepGoal, STEP_60);
+                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText(CoreTestTextResources.TEXT_ID_COMMUNITY_CORE_UNREACHABLE_SERVERS_NUMBER), uUnreachableServerCount), progressStepGoal, STEP_60);
                         progressStepGoal += 2;
-                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText((int)CoreTestTextResources.TEXT_ID_COMMUNITY_CORE_LATENCY_NUMBER_MSEC), uReachableServerCount),    progressStepGoal, STEP_60);
+                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText(CoreTestTextResources.TEXT_ID_COMMUNITY_CORE_LATENCY_NUMBER_MSEC), uReachableServerCount),    progressStepGoal, STEP_60);
                         progressStepGoal += 2;
                     }
                     else
                     {
-                        ReportProgress(UnitTestProgressTypeEnum.Warning, null, GetText((int)CoreTestTextResources.TEXT_ID_COMMUNITY_CORE_CONNECTION_FAILED), progressStepGoal, STEP_60);
+                        ReportProgress(UnitTestProgressTypeEnum.Warning, null, GetText(CoreTestTextResources.TEXT_ID_COMMUNITY_CORE_CONNECTION_FAILED), progressStepGoal, STEP_60);
                         progressStepGoal += 2;
                         // OR'd in, so the test goes on to classify mails even when the health
                         // check fails.
@@ -434,10 +434,10 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
                     
                     string[] mailTypesDescription = new String[]
                     {
-                        GetText((int)CoreTestTextResources.TEXT_ID_TRYING_TO_CLASSIFY_CLEAN_MAIL_RESOURCE_RESOURCE),
-                        GetText((int)CoreTestTextResources.TEXT_ID_TRYING_TO_CLASSIFY_SPAM_ANIMATED_IMAGE_MAIL_RESOURCE_RESOURCE),
-                        GetText((int)CoreTestTextResources.TEXT_ID_TRYING_TO_CLASSIFY_SPAM_IMAGE_MAIL_RESOURCE_RESOURCE),
-                        GetText((int)CoreTestTextResources.TEXT_ID_TRYING_TO_CLASSIFY_SPAM_PLAIN_MAIL_RESOURCE_RESOURCE)
+                        GetText(CoreTestTextResources.TEXT_ID_TRYING_TO_CLASSIFY_CLEAN_MAIL_RESOURCE_RESOURCE),
+                        GetText(CoreTestTextResources.TEXT_ID_TRYING_TO_CLASSIFY_SPAM_ANIMATED_IMAGE_MAIL_RESOURCE_RESOURCE),
+                        GetText(CoreTestTextResources.TEXT_ID_TRYING_TO_CLASSIFY_SPAM_IMAGE_MAIL_RESOURCE_RESOURCE),
+                        GetText(CoreTestTextResources.TEXT_ID_TRYING_TO_CLASSIFY_SPAM_PLAIN_MAIL_RESOURCE_RESOURCE)
                     };
 
                     for (int mailTypeToTestIndex = 0; mailTypeToTestIndex != mailTypesToTest.Length; mailTypeToTestIndex++)
@@ -466,7 +466,7 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
                                     out uint uScore,
                                     out bool bRetryMailLater))
                                 {
-                                    ReportProgress(UnitTestProgressTypeEnum.SubResult, null, GetText((int)CoreTestTextResources.TEXT_ID_COMMUNITY_CORE_CLASSIFICATION_SUCCESSFUL), progressStepGoal, STEP_70);
+                                    ReportProgress(UnitTestProgressTypeEnum.SubResult, null, GetText(CoreTestTextResources.TEXT_ID_COMMUNITY_CORE_CLASSIFICATION_SUCCESSFUL), progressStepGoal, STEP_70);
                                     progressStepGoal += 2;
                                     testResult |= UnitTestResultEnum.Success;
 
@@ -474,7 +474,7 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
                                     // testResult.
                                     if (bRetryMailLater)
                                     {
-                                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText((int)CoreTestTextResources.TEXT_ID_COMMUNITY_CORE_SPECIFIES_MAIL_DESTINED_TO_RETRY_FOR_MAIL_RESOURCE_RESOURCE), mailTypesToTest[mailTypeToTestIndex]), progressStepGoal, STEP_70);
+                                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText(CoreTestTextResources.TEXT_ID_COMMUNITY_CORE_SPECIFIES_MAIL_DESTINED_TO_RETRY_FOR_MAIL_RESOURCE_RESOURCE), mailTypesToTest[mailTypeToTestIndex]), progressStepGoal, STEP_70);
                                         progressStepGoal += 2;
                                     }
 
@@ -483,18 +483,18 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
                                     // testResult.
                                     if (uScore < 50)
                                     {
-                                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText((int)CoreTestTextResources.TEXT_ID_MAIL_RATED_WITH_A_COMMUNITY_SCORE_OF_SCORE_CLEAN_RATING), uScore), progressStepGoal, STEP_70);
+                                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText(CoreTestTextResources.TEXT_ID_MAIL_RATED_WITH_A_COMMUNITY_SCORE_OF_SCORE_CLEAN_RATING), uScore), progressStepGoal, STEP_70);
                                         progressStepGoal += 2;
                                     }
                                     else
                                     {
-                                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText((int)CoreTestTextResources.TEXT_ID_MAIL_RATED_WITH_A_COMMUNITY_SCORE_OF_SCORE_SPAM_RATING), uScore), progressStepGoal, STEP_70);
+                                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText(CoreTestTextResources.TEXT_ID_MAIL_RATED_WITH_A_COMMUNITY_SCORE_OF_SCORE_SPAM_RATING), uScore), progressStepGoal, STEP_70);
                                         progressStepGoal += 2;
                                     }
                                 }
                                 else
                                 {
-                                    ReportProgress(UnitTestProgressTypeEnum.Error, null, String.Format(GetText((int)CoreTestTextResources.TEXT_ID_COMMUNITY_MODULE_TEST_FAILED_FAILED_TO_CLASSIFY_MAIL_RESOURCE_RESOURCE), mailTypesToTest[mailTypeToTestIndex]), progressStepGoal, STEP_70);
+                                    ReportProgress(UnitTestProgressTypeEnum.Error, null, String.Format(GetText(CoreTestTextResources.TEXT_ID_COMMUNITY_MODULE_TEST_FAILED_FAILED_TO_CLASSIFY_MAIL_RESOURCE_RESOURCE), mailTypesToTest[mailTypeToTestIndex]), progressStepGoal, STEP_70);
                                     progressStepGoal += 2;
                                     // Assigned, clearing earlier Success or Warning. The loop
                                     // still goes on to the next mail.
@@ -503,7 +503,7 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
                             }
                             else
                             {
-                                ReportProgress(UnitTestProgressTypeEnum.Error, null, String.Format(GetText((int)CoreTestTextResources.TEXT_ID_COMMUNITY_MODULE_TEST_FAILED_FAILED_TO_SET_COMMUNITY_CREDENTIALS_ON_MAIL_RESOURCE_RESOURCE), mailTypesToTest[mailTypeToTestIndex]), progressStepGoal, STEP_70);
+                                ReportProgress(UnitTestProgressTypeEnum.Error, null, String.Format(GetText(CoreTestTextResources.TEXT_ID_COMMUNITY_MODULE_TEST_FAILED_FAILED_TO_SET_COMMUNITY_CREDENTIALS_ON_MAIL_RESOURCE_RESOURCE), mailTypesToTest[mailTypeToTestIndex]), progressStepGoal, STEP_70);
                                 progressStepGoal += 2;
                                 // A credentials failure skips classification for this mail only.
                                 // The loop continues with the next mail.
@@ -534,14 +534,14 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
             {
                 // Any exception, including one from a null mail buffer, ends the community section
                 // with Suspicious.
-                ReportProgress(UnitTestProgressTypeEnum.Error, GetText((int)CoreTestTextResources.TEXT_ID_COMMUNITY_MODULE_TEST_FAILED), null, progressStepGoal, STEP_70);
+                ReportProgress(UnitTestProgressTypeEnum.Error, GetText(CoreTestTextResources.TEXT_ID_COMMUNITY_MODULE_TEST_FAILED), null, progressStepGoal, STEP_70);
                 progressStepGoal += 2;
                 testResult = UnitTestResultEnum.Suspicious;
             }
 #pragma warning restore PH0008
 
             // The language section runs even if the earlier sections failed.
-            ReportProgress(UnitTestProgressTypeEnum.Result, GetText((int)CoreTestTextResources.TEXT_ID_LANGUAGE_MODULE_TEST), null, progressStepGoal, STEP_80);
+            ReportProgress(UnitTestProgressTypeEnum.Result, GetText(CoreTestTextResources.TEXT_ID_LANGUAGE_MODULE_TEST), null, progressStepGoal, STEP_80);
             progressStepGoal += 2;
 
             try
@@ -571,12 +571,12 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
                     // runs.
                     if (knownLanguages.Count > 0)
                     {
-                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText((int)CoreTestTextResources.TEXT_ID_LANGUAGE_MODULE_SUPPORTS_COUNT_LANGUAGES), knownLanguages.Count),               progressStepGoal, STEP_80);
+                        ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText(CoreTestTextResources.TEXT_ID_LANGUAGE_MODULE_SUPPORTS_COUNT_LANGUAGES), knownLanguages.Count),               progressStepGoal, STEP_80);
                         progressStepGoal += 2;
                     }
                     else
                     {
-                        ReportProgress(UnitTestProgressTypeEnum.Warning, null, GetText((int)CoreTestTextResources.TEXT_ID_LANGUAGE_MODULE_CONNECTION_FAILED_COULD_NOT_GET_NUMBER_OF_SUPPORTED_LANGUAGES), progressStepGoal, STEP_80);
+                        ReportProgress(UnitTestProgressTypeEnum.Warning, null, GetText(CoreTestTextResources.TEXT_ID_LANGUAGE_MODULE_CONNECTION_FAILED_COULD_NOT_GET_NUMBER_OF_SUPPORTED_LANGUAGES), progressStepGoal, STEP_80);
                         progressStepGoal += 2;
                         testResult |= UnitTestResultEnum.Warning;
                     }
@@ -584,7 +584,7 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
                     // A single-entry list, so the loop below runs exactly once, for the Language
                     // mail.
                     var mailTypesToTest = new byte[] { (byte)TestMailResourceType.Language };
-                    var mailTypesDescription = new String[] { GetText((int)CoreTestTextResources.TEXT_ID_TRYING_TO_CLASSIFY_THE_TEXT_CONTENTS_OF_THE_LANGUAGE_MAIL_RESOURCE_RESOURCE) };
+                    var mailTypesDescription = new String[] { GetText(CoreTestTextResources.TEXT_ID_TRYING_TO_CLASSIFY_THE_TEXT_CONTENTS_OF_THE_LANGUAGE_MAIL_RESOURCE_RESOURCE) };
                     for (int mailTypeToTestIndex = 0; mailTypeToTestIndex < mailTypesToTest.Length; mailTypeToTestIndex++)
                     {
                         using (CoreMail coreMail = new CoreMail(mailResourcePointer[mailTypesToTest[mailTypeToTestIndex]]))
@@ -620,7 +620,7 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
                                     break;
                                 }
 
-                                ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText((int)CoreTestTextResources.TEXT_ID_MAIL_WAS_TESTED_AGAINST_LCID_LCID_AND_WAS_RATED_WITH_A_WEIGHT_OF_WEIGHT), lcidSupportedLanguageCurrent, supportedLanguageCurrentWeight), progressStepGoal, STEP_100);
+                                ReportProgress(UnitTestProgressTypeEnum.Result, null, String.Format(GetText(CoreTestTextResources.TEXT_ID_MAIL_WAS_TESTED_AGAINST_LCID_LCID_AND_WAS_RATED_WITH_A_WEIGHT_OF_WEIGHT), lcidSupportedLanguageCurrent, supportedLanguageCurrentWeight), progressStepGoal, STEP_100);
                                 progressStepGoal += 2;
 
                                 // Track which language got the highest rating
@@ -639,20 +639,20 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
                             if (relevanceClassifyDidStoreResult &&
                                 lastHighestScoringCandidate != 0x00000000)
                             {
-                                ReportProgress(UnitTestProgressTypeEnum.SubResult, null, GetText((int)CoreTestTextResources.TEXT_ID_LANGUAGE_MODULE_RELEVANCE_CLASSIFICATION_SUCCESSFUL), progressStepGoal, STEP_100);
+                                ReportProgress(UnitTestProgressTypeEnum.SubResult, null, GetText(CoreTestTextResources.TEXT_ID_LANGUAGE_MODULE_RELEVANCE_CLASSIFICATION_SUCCESSFUL), progressStepGoal, STEP_100);
                                 progressStepGoal += 2;
                                 testResult |= UnitTestResultEnum.Success;
                                 // Always true here, because the enclosing condition already
                                 // requires it.
                                 if (lastHighestScoringCandidate != 0x00000000)
                                 {
-                                    ReportProgress(UnitTestProgressTypeEnum.SubResult, null, String.Format(GetText((int)CoreTestTextResources.TEXT_ID_THE_HIGHEST_LANGUAGE_RATING_WAS_LCID_LCID_WITH_A_WEIGHT_OF_WEIGHT), lastHighestScoringCandidate, highestCandidateRelevanceWeight), progressStepGoal, STEP_100);
+                                    ReportProgress(UnitTestProgressTypeEnum.SubResult, null, String.Format(GetText(CoreTestTextResources.TEXT_ID_THE_HIGHEST_LANGUAGE_RATING_WAS_LCID_LCID_WITH_A_WEIGHT_OF_WEIGHT), lastHighestScoringCandidate, highestCandidateRelevanceWeight), progressStepGoal, STEP_100);
                                     progressStepGoal += 2;
                                 }
                             }
                             else
                             {
-                                ReportProgress(UnitTestProgressTypeEnum.Error, null, GetText((int)CoreTestTextResources.TEXT_ID_LANGUAGE_MODULE_TEST_FAILED_FAILED_TO_RELEVANCE_CLASSIFY_LANGUAGE_MAIL_RESOURCE_RESOURCE), progressStepGoal, STEP_100);
+                                ReportProgress(UnitTestProgressTypeEnum.Error, null, GetText(CoreTestTextResources.TEXT_ID_LANGUAGE_MODULE_TEST_FAILED_FAILED_TO_RELEVANCE_CLASSIFY_LANGUAGE_MAIL_RESOURCE_RESOURCE), progressStepGoal, STEP_100);
                                 progressStepGoal += 2;
                                 // Assigned, clearing earlier Success or Warning flags.
                                 testResult = UnitTestResultEnum.Suspicious;
@@ -671,7 +671,7 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
 #pragma warning disable PH0008
             catch (Exception e)
             {
-                ReportProgress(UnitTestProgressTypeEnum.Error, GetText((int)CoreTestTextResources.TEXT_ID_LANGUAGE_MODULE_TEST_FAILED), null, progressStepGoal, STEP_100);
+                ReportProgress(UnitTestProgressTypeEnum.Error, GetText(CoreTestTextResources.TEXT_ID_LANGUAGE_MODULE_TEST_FAILED), null, progressStepGoal, STEP_100);
                 progressStepGoal += 2;
                 testResult = UnitTestResultEnum.Suspicious;
             }
@@ -683,15 +683,15 @@ namespace PellaLor.Common.Core.CoreTest.TestCases
             // neither flag is set, which includes a run that ends with None.
             if ((testResult & UnitTestResultEnum.Suspicious) == UnitTestResultEnum.Suspicious)
             {
-                ReportProgress(UnitTestProgressTypeEnum.Footer, GetText((int)CoreTestTextResources.TEXT_ID_CORE_TEST_FAILED), null, progressStepGoal, STEP_100);
+                ReportProgress(UnitTestProgressTypeEnum.Footer, GetText(CoreTestTextResources.TEXT_ID_CORE_TEST_FAILED), null, progressStepGoal, STEP_100);
             }
             else if ((testResult & UnitTestResultEnum.Warning) == UnitTestResultEnum.Warning)
             {
-                ReportProgress(UnitTestProgressTypeEnum.FooterWarning, GetText((int)CoreTestTextResources.TEXT_ID_CORE_TEST_WARNING), null, progressStepGoal, STEP_100);
+                ReportProgress(UnitTestProgressTypeEnum.FooterWarning, GetText(CoreTestTextResources.TEXT_ID_CORE_TEST_WARNING), null, progressStepGoal, STEP_100);
             }
             else
             {
-                ReportProgress(UnitTestProgressTypeEnum.FooterSuccess, GetText((int)CoreTestTextResources.TEXT_ID_ALL_CORE_TESTS_FINISHED_SUCCESSFULLY), null, progressStepGoal, STEP_100);
+                ReportProgress(UnitTestProgressTypeEnum.FooterSuccess, GetText(CoreTestTextResources.TEXT_ID_ALL_CORE_TESTS_FINISHED_SUCCESSFULLY), null, progressStepGoal, STEP_100);
             }
 
             return testResult;
