@@ -607,7 +607,7 @@ namespace PellaLor.Common.Windows.Controls
                                     // text run or the base item, not from the anchor's font. Width
                                     // starts at zero and is filled in when the closing tag is
                                     // reached.
-                                    linkRegion.Bounds = new RectangleF(offsetX, offsetY, 0, (float)((StackItem)stackItem).Font.Height);
+                                    linkRegion.Bounds = new RectangleF(offsetX, offsetY, 0, stackItem.Font.Height);
                                     linkRegion.InnerText = string.Empty;
                                     linkRegion.InnerHtml = string.Empty;
                                     break;
@@ -757,7 +757,7 @@ namespace PellaLor.Common.Windows.Controls
                     // Each style tag combines its flag with the inherited style, so
                     // <b><i>x</i></b> draws bold italic. This creates a new Font on every element
                     // during every paint.
-                    stackItem.Font = new Font(stackItem.Font, (FontStyle)(stackItem.Font.Style | FontStyle.Bold));
+                    stackItem.Font = new Font(stackItem.Font, stackItem.Font.Style | FontStyle.Bold);
                     stack.Push(stackItem);
                     break;
 
@@ -777,17 +777,17 @@ namespace PellaLor.Common.Windows.Controls
                     break;
 
                 case ElementType.Italic:
-                    stackItem.Font = new Font(stackItem.Font, (FontStyle)(stackItem.Font.Style | FontStyle.Italic));
+                    stackItem.Font = new Font(stackItem.Font, stackItem.Font.Style | FontStyle.Italic);
                     stack.Push(stackItem);
                     break;
 
                 case ElementType.Strikeout:
-                    stackItem.Font = new Font(stackItem.Font, (FontStyle)(stackItem.Font.Style | FontStyle.Strikeout));
+                    stackItem.Font = new Font(stackItem.Font, stackItem.Font.Style | FontStyle.Strikeout);
                     stack.Push(stackItem);
                     break;
 
                 case ElementType.Underline:
-                    stackItem.Font = new Font(stackItem.Font, (FontStyle)(stackItem.Font.Style | FontStyle.Underline));
+                    stackItem.Font = new Font(stackItem.Font, stackItem.Font.Style | FontStyle.Underline);
                     stack.Push(stackItem);
                     break;
             }
@@ -856,7 +856,7 @@ namespace PellaLor.Common.Windows.Controls
                                         // one it still pushes an item that looks the same as its
                                         // parent.
                                         stackItem.Color = LinkColor;
-                                        stackItem.Font = new Font(stackItem.Font, (FontStyle)(stackItem.Font.Style | FontStyle.Underline));
+                                        stackItem.Font = new Font(stackItem.Font, stackItem.Font.Style | FontStyle.Underline);
                                         stackItem.Id = xmlReader.Value;
                                         stackItem.IsLink = true;
                                     }
@@ -1208,7 +1208,7 @@ namespace PellaLor.Common.Windows.Controls
                     // The text is measured in a box one line high and as wide as the space left
                     // after offsetX, so charactersFilled is how much of the text fits on the
                     // current line, broken at a word boundary.
-                    SizeF sizeF = g.MeasureString(textSubstring, stackItem.Font, new SizeF(this.ClientRectangle.Width - offsetX, (float)stackItem.Font.Height), stringFormat, out charactersFilled, out linesFilled);
+                    SizeF sizeF = g.MeasureString(textSubstring, stackItem.Font, new SizeF(this.ClientRectangle.Width - offsetX, stackItem.Font.Height), stringFormat, out charactersFilled, out linesFilled);
                     if (charactersFilled == 0)
                     {
                         if (offsetX > _paddingX)

@@ -294,7 +294,7 @@ namespace PellaLor.Common.Windows.Controls
 						// call starts, not from the width it is about to be given.
 						item.Width = Size.Width - (_statusImage.Width + 10) - DEFAULT_ROW_SPACE;
 
-						SizeF tempSize = g.MeasureString(item.Line,_textFont, (int)item.Width, stringFormat);
+						SizeF tempSize = g.MeasureString(item.Line,_textFont, item.Width, stringFormat);
 
 						item.Height = (int)tempSize.Height;
 						totalSize.Height += tempSize.Height + DEFAULT_ROW_SPACE;
