@@ -1533,7 +1533,7 @@ namespace PellaLor.Enterprise.Windows.Controls
                 // caught.
                 if (stackItem.Source[0] == '#')
                 {
-                    img = (Image)this.ImageList.Images[int.Parse(stackItem.Source.Remove(0, 1), 
+                    img = this.ImageList.Images[int.Parse(stackItem.Source.Remove(0, 1), 
                         CultureInfo.InvariantCulture)];
                 }
                 else if (stackItem.Source[0] == '$')
@@ -1560,7 +1560,7 @@ namespace PellaLor.Enterprise.Windows.Controls
                 else
                 {
                     g.DrawImage(img, new PointF(offsetX, offsetY));
-                    width = (float)img.Width;
+                    width = img.Width;
                 }
             }
             catch (ArgumentException e)
