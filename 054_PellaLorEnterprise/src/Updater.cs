@@ -716,7 +716,7 @@ namespace PellaLor.Enterprise
                     break;
             }
 
-            timer = new TaskTimer(recurring, (int)updateHour, (int)updateMinute, false);
+            timer = new TaskTimer(recurring, updateHour, updateMinute, false);
             timer.Handler = handler;
             timer.Start();
         }
