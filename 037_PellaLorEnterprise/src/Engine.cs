@@ -279,7 +279,7 @@ namespace PellaLor.Enterprise
             FILTER_RESPONSE verdict = FILTER_RESPONSE.adUnspecified;
             IUser owner = pMessage.Owner;
             IFilterManager manager = Filters;
-            System.Collections.ArrayList ran = new System.Collections.ArrayList();
+            System.Collections.ArrayList postFilterRuns = new System.Collections.ArrayList();
 
             foreach (Guid filterGuid in manager.FilterProcessingOrder)
             {
@@ -314,7 +314,7 @@ namespace PellaLor.Enterprise
                     IDataManager.Current.IncrementStatistics(STATISTICS_TYPE.adProcessed, owner.UniqueID, pMessage.SenderEmail, filterID, owner.UserGroupID);
                     if (configuration.DoPostFilterMessage)
                     {
-                        ran.Add(new object[] { filterGuid, spamFilter, properties, configuration, result });
+                        postFilterRuns.Add(new object[] { filterGuid, spamFilter, properties, configuration, result });
                         keep = true;
                     }
 
@@ -346,7 +346,7 @@ namespace PellaLor.Enterprise
                 }
             }
 
-            foreach (object[] entry in ran)
+            foreach (object[] entry in postFilterRuns)
             {
                 ISPAMfilter spamFilter = (ISPAMfilter)entry[1];
                 StringDictionary properties = (StringDictionary)entry[2];
