@@ -35,7 +35,7 @@ namespace PellaLor.Enterprise
             GlobalMasterServiceSettingsDisabled = 4,
             ProcessDiagnosticsServiceInstalled = 8,
             /// <summary>
-            /// The name the Mail Gateway's install processor (017) gives <see cref="UserDisabled"/>.
+            /// The name the Mail Gateway's install processor gives <see cref="UserDisabled"/>.
             /// </summary>
             Disabled = UserDisabled,
         }

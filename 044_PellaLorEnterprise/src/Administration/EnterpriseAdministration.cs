@@ -279,7 +279,7 @@ namespace PellaLor.Enterprise.Administration
 		public abstract InstallationDetails GetInstallationDetails();
 
 		// The cluster members of IEnterpriseAdminInteraction, which each edition's administration implements
-		// over its own engine (as 032's SMTPServerAdministrationInterface does).
+		// over its own engine (as the SMTP gateway's SMTPServerAdministrationInterface does).
 		public abstract ISettings GetClusterConfiguration();
 
 		public abstract void SetClusterConfiguration(ISettings configuration);

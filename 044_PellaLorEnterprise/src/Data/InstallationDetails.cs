@@ -67,7 +67,7 @@ namespace PellaLor.Enterprise.Data
 
             public bool IsStarted { get { return _isStarted; } }
 
-            // The names 045's older plug-in screens read, taken from the information provider.
+            // The names the administration's older plug-in screens read, taken from the information provider.
 
             public Guid PluginGuid { get { return _informationProvider.PluginServiceGuid; } }
 
@@ -451,7 +451,7 @@ namespace PellaLor.Enterprise.Data
         #endregion Properties
 
         /// <summary>
-        /// A filter of the installation as 045's older screens name it: its information provider, with the file that holds
+        /// A filter of the installation as the administration's older screens name it: its information provider, with the file that holds
         /// its administration controls and their types.
         /// </summary>
         public sealed class FilterInformation
@@ -494,7 +494,7 @@ namespace PellaLor.Enterprise.Data
 
             /// <summary>
             /// The filter's name, description (in the administration's default language, 2057), the version of its plug-in
-            /// assembly and its plug-in group, as 010's older advanced page lists them.
+            /// assembly and its plug-in group, as the Exchange administration's older advanced page lists them.
             /// </summary>
             public string Name { get { return _informationProvider.GetMailFilterTitle(2057); } }
 
@@ -506,7 +506,7 @@ namespace PellaLor.Enterprise.Data
         }
 
         /// <summary>
-        /// A policy action of the installation as 045's older screens name it.
+        /// A policy action of the installation as the administration's older screens name it.
         /// </summary>
         public sealed class PolicyActionInformation : IComparable<PolicyActionInformation>
         {
@@ -540,7 +540,7 @@ namespace PellaLor.Enterprise.Data
 
             /// <summary>
             /// The action's name, description (in the administration's default language, 2057), the version of its plug-in
-            /// assembly and its plug-in group, as 010's older advanced page lists them.
+            /// assembly and its plug-in group, as the Exchange administration's older advanced page lists them.
             /// </summary>
             public string Name { get { return _informationProvider.GetPolicyActionTitle(2057); } }
 

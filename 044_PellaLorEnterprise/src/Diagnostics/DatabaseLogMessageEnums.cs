@@ -14,11 +14,11 @@ namespace PellaLor.Enterprise.Diagnostics
         Medium = 1,
         Important = 2,
         Fatal = 3,
-        // the names the Mail Gateway's licence managements (017) give the level of an important information: an error
+        // the names the Mail Gateway's licence managements give the level of an important information: an error
         // (all users disabled by a licence violation) and a message of the licence server
         Error = Fatal,
         MajorStateInformations = Important,
-        // the name the Exchange edition's licence management (058) gives the level of an error (users disabled, login failed)
+        // the name the Exchange edition's licence management gives the level of an error (users disabled, login failed)
         Ciritical = Fatal
     }
 }

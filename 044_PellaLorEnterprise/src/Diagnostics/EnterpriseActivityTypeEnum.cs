@@ -20,7 +20,7 @@ namespace PellaLor.Enterprise.Diagnostics
         public static readonly ActivityTypeEnum CatchAll = new EnterpriseActivityTypeEnum(1 << 12, "CatchAll");
         public static readonly ActivityTypeEnum Greylist = new EnterpriseActivityTypeEnum(1 << 13, "Greylist");
         public static readonly ActivityTypeEnum WildcardAddress = new EnterpriseActivityTypeEnum(1 << 14, "WildcardAddress");
-        // the names the Exchange site's older logging page (010) gives two of them
+        // the names the Exchange administration's older logging page gives two of them
         public static readonly ActivityTypeEnum adNotificationEmail = NotificationEmail;
         public static readonly ActivityTypeEnum adMessageRetry = MessageRetry;
 

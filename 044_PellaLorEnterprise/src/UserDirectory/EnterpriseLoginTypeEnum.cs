@@ -12,11 +12,11 @@ namespace PellaLor.Enterprise.UserDirectory
         EmailAddress = 0x4,
 
         /// <summary>
-        /// The name 045's login gives <see cref="Username"/>: the login with user name and password alone
+        /// The name the administration's login gives <see cref="Username"/>: the login with user name and password alone
         /// </summary>
         UsernameAndPassword = Username,
         /// <summary>
-        /// The names the Mail Gateway (017) gives the login types: not read yet, one customer usergroup beside the
+        /// The names the Mail Gateway gives the login types: not read yet, one customer usergroup beside the
         /// solution's (the user name alone), several (usergroup and user name), and the default that finds the usergroup
         /// from the user's email address
         /// </summary>
@@ -25,7 +25,7 @@ namespace PellaLor.Enterprise.UserDirectory
         MultiTenant = UsergroupAndUsername,
         Autodiscover = EmailAddress,
         /// <summary>
-        /// The names the Exchange edition (058) gives the login type not read yet and the login with the user name
+        /// The names the Exchange edition gives the login type not read yet and the login with the user name
         /// </summary>
         Undefined = Unknown,
         LoginWithUserName = Username,

@@ -1,7 +1,7 @@
 namespace PellaLor.Enterprise.UserDirectory
 {
 	/// <summary>
-	/// Constants of the usergroups of an Enterprise installation, as 010's WebForms mailboxes page reads them.
+	/// Constants of the usergroups of an Enterprise installation, as the Exchange administration's WebForms mailboxes page reads them.
 	/// </summary>
 	public static class EnterpriseUsergroupConstants
 	{

@@ -73,18 +73,18 @@ namespace PellaLor.Enterprise.UserDirectory
         ActiveDirectory = 2,
 
         /// <summary>
-        /// The name 045's legacy dialogs give <see cref="ActiveDirectory"/>
+        /// The name the administration's legacy dialogs give <see cref="ActiveDirectory"/>
         /// </summary>
         Active_Directory = ActiveDirectory,
 
         /// <summary>
-        /// The name 045's advanced page gives <see cref="DatabaseDirectory"/>: the directory that is not Active
+        /// The name the administration's advanced page gives <see cref="DatabaseDirectory"/>: the directory that is not Active
         /// Directory, the other choice of its user directory panel
         /// </summary>
         Ldap = DatabaseDirectory,
 
         /// <summary>
-        /// The names 045's console gives <see cref="DatabaseDirectory"/>: the product's own directory (the workgroup
+        /// The names the administration's console gives <see cref="DatabaseDirectory"/>: the product's own directory (the workgroup
         /// choice beside Active Directory, the single directory whose mailboxes may be deleted, the internal directory
         /// whose passwords can be reset)
         /// </summary>
@@ -92,12 +92,12 @@ namespace PellaLor.Enterprise.UserDirectory
         SingleLDAP = DatabaseDirectory,
         Internal = DatabaseDirectory,
         /// <summary>
-        /// The name the Mail Gateway's mail processor (017) gives <see cref="DatabaseDirectory"/>: the product's own directory
+        /// The name the Mail Gateway's mail processor gives <see cref="DatabaseDirectory"/>: the product's own directory
         /// </summary>
         PellaLor = DatabaseDirectory,
 
         /// <summary>
-        /// The names the Mail Gateway's site (009) gives <see cref="DatabaseDirectory"/>: the product's own directory,
+        /// The names the Mail Gateway's site gives <see cref="DatabaseDirectory"/>: the product's own directory,
         /// whose mailboxes may be imported and merged and whose passwords can be reset
         /// </summary>
         Database = DatabaseDirectory,

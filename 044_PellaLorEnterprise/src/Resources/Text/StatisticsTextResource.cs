@@ -99,7 +99,7 @@ namespace PellaLor.Enterprise.Resources.Text
     public const int TextIDNumberOfBlockedEmailsOverTime = 76;
 
     /// <summary>
-    /// The names 045's mailbox chart grid gives the column captions above.
+    /// The names the administration's mailbox chart grid gives the column captions above.
     /// </summary>
     public const int TextIDWord_Processed = TextIDProcessed;
     public const int TextIDWord_Blocked = TextIDBlocked;
@@ -110,7 +110,7 @@ namespace PellaLor.Enterprise.Resources.Text
     public const int TextIDWord_PleaseNote = TextIDNonSpam;
 
     /// <summary>
-    /// The names 045's statistics page gives the texts above, and the captions of its panels, period buttons and
+    /// The names the administration's statistics page gives the texts above, and the captions of its panels, period buttons and
     /// tables (77 to 83).
     /// </summary>
     public const int TextIDDialog_Statistics = TextIDStatisticsFromStartDateToEndDate;
@@ -486,7 +486,7 @@ namespace PellaLor.Enterprise.Resources.Text
       }
     }
 
-    // the name 045's WebForms mailbox dialog gives the caption of its graph of a mailbox's mails over time
+    // the name the administration's WebForms mailbox dialog gives the caption of its graph of a mailbox's mails over time
     public const int NoGenericText = TextIDNumberOfProcessedEmailsOverTime;
   }
 }

@@ -357,11 +357,11 @@ namespace PellaLor.Enterprise.UserDirectory.ActiveDirectory
 			None = 0,
 			Equals = 1,
 			EndsWith = 2,
-			// the name the Mail Gateway's upgrade (017 RunOnce) gives EndsWith: a user under one of the units
+			// the name the Mail Gateway's upgrade (RunOnce) gives EndsWith: a user under one of the units
 			UserInOneOf = EndsWith,
-			// and the Exchange edition's upgrade (058 RunOnce): a user in the subtree of the unit
+			// and the Exchange edition's upgrade (RunOnce): a user in the subtree of the unit
 			Subtree = EndsWith,
-			// and 045's WebForms usergroup dialog: every user of the domains (in the subtree of a domain's root),
+			// and the administration's WebForms usergroup dialog: every user of the domains (in the subtree of a domain's root),
 			// and the users of the organizational units chosen in its tree
 			FullDomain = EndsWith,
 			ContainerBased = Equals

@@ -5,14 +5,14 @@ namespace PellaLor.Enterprise.Data.Statistics.Visualization
 		Bar, StackedBar, StackedBar100, BarPerFilter, StackedBarPerFilter, StackedBar100PerFilter,
 		ColumnPerFilter, StackedColumnPerFilter, StackedColumn100PerFilter, RadarPerFilter, Radar, Spline, SplineCompare,
 		RatioCompare, RatioGauge,
-		// the graphs 045's statistics controls and their graph streamer name
+		// the graphs the administration's statistics controls and their graph streamer name
 		RangeGauge, SplineCombined, StackedColumnCombined,
 		StatisticSelectedMailFiltersPolicyProgress, StatisticSelectedMailFiltersPolicyProgressNumber,
 		StatisticSelectedMailFiltersProgress, StatisticSelectedMailFiltersProgressNumber,
 		StatisticSelectedMailFiltersDetailedProgress, StatisticSelectedMailFiltersDetailedProgressNumber,
 		StatisticSelectedMailFiltersTotal, StatisticSelectedMailFiltersTotalNumber,
 		StatisticSelectedMailFiltersDetailedTotal, StatisticSelectedMailFiltersDetailedTotalNumber,
-		// the graph 045's WebForms mailbox dialog shows of a mailbox's mails over a month: its mails a day, stacked
+		// the graph the administration's WebForms mailbox dialog shows of a mailbox's mails over a month: its mails a day, stacked
 		IncomingMail = StackedColumn
 	}
 }

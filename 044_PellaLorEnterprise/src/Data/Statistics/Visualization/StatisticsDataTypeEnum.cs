@@ -6,7 +6,7 @@ namespace PellaLor.Enterprise.Data.Statistics.Visualization
 		Processed,
 		Blocked,
 		Ignored,
-		// the blocked mails of the anti-spam and anti-virus filters, as 045's statistics dashboard shows them
+		// the blocked mails of the anti-spam and anti-virus filters, as the administration's statistics dashboard shows them
 		SpamAndVirus
 	}
 }

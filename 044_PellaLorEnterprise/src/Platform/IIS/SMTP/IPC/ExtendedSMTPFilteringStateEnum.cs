@@ -25,7 +25,7 @@ namespace PellaLor.Enterprise.Platform.IIS.SMTP.IPC
         // the report states the honeypot manager reads: a mail to report to the honeypot, and one whose report is withdrawn
         HoneypotResendRequest = HoneyPot,
         IsTerminate_AND_HoneypotResendRequest = HoneyPot | RevokeHoneypottedEmail,
-        // the names the Mail Gateway's SMTP client handler (017) gives the states it reports of a recipient: a honeypot,
+        // the names the Mail Gateway's SMTP client handler gives the states it reports of a recipient: a honeypot,
         // a greylisted one, an honeypotted mail the engine revokes, and one not to honeypot
         SpamHoneypot = HoneyPot,
         SpamGreylisting = GreyList,
@@ -39,7 +39,7 @@ namespace PellaLor.Enterprise.Platform.IIS.SMTP.IPC
         IsValidationProcess = IntelligentRouting,
         IsGuardAgainstDictionaryAttacksBounce = WildcardAddress,
         ShouldBeGreylisted = GreyList | HoneyPot,
-        // the names the Exchange edition's extended SMTP filtering (058) gives the states it hands the sinks
+        // the names the Exchange edition's extended SMTP filtering gives the states it hands the sinks
         Disabled = Unknown,
         HoneypotEnabled = HoneyPot,
         CatchAllEnabled = CatchAll,
@@ -49,7 +49,7 @@ namespace PellaLor.Enterprise.Platform.IIS.SMTP.IPC
         HoneypotDeprecateEnabled = RevokeHoneypottedEmail,
         HoneypotSuppressNDR = SuppressNDR,
         WildcardAddressEnabled = WildcardAddress,
-        // the names the Exchange transport agents (060) give them: no state, a honeypot, the routers that answer with an
+        // the names the Exchange transport agents give them: no state, a honeypot, the routers that answer with an
         // address (catch-all, intelligent routing, wildcard address), a greylisted recipient, a suppressed NDR, and a
         // deprecated honeypot address (not reported)
         None = Unknown,

@@ -13,8 +13,8 @@ using PellaLor.Enterprise.Platform.MicrosoftUpdate.Process;
 namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor
 {
 	/// <summary>
-	/// The Microsoft Update monitor: a plug-in service that asks the Windows Update Agent helper process (057's
-	/// PellaLor.Enterprise.WUA.Process.exe, through <see cref="WUAProcessCommandExecutor"/>) for the missing Windows
+	/// The Microsoft Update monitor: a plug-in service that asks the Windows Update Agent helper process
+	/// (PellaLor.Enterprise.WUA.Process.exe, through <see cref="WUAProcessCommandExecutor"/>) for the missing Windows
 	/// updates at the check hours of its settings, or when asked to (CheckNow), and keeps them in the
 	/// <see cref="WindowsUpdateEntryCache"/> that the notification manager and the administration read
 	/// (GetWindowsUpdates); EnableMicrosoftUpdate has the helper turn Microsoft Update on. It runs while the installation's

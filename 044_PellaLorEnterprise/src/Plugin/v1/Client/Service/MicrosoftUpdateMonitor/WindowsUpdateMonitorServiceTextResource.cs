@@ -131,7 +131,7 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor
 		#endregion Public Constructors
 
 		/// <summary>
-		/// The time of the last check for Windows updates (010's older diagnostics page).
+		/// The time of the last check for Windows updates (the Exchange administration's older diagnostics page).
 		/// </summary>
 		internal const int TextIDLastSynchronization = 16;
 	}

@@ -1,7 +1,7 @@
 namespace PellaLor.Enterprise.Plugin.v1.Client.Service.MicrosoftUpdateMonitor
 {
 	/// <summary>
-	/// The names 010's older diagnostics page gives the texts of <see cref="WindowsUpdateMonitorServiceTextResource"/>.
+	/// The names the Exchange administration's older diagnostics page gives the texts of <see cref="WindowsUpdateMonitorServiceTextResource"/>.
 	/// </summary>
 	public enum WindowsUpdateMonitorServiceTextResourceEntries
 	{

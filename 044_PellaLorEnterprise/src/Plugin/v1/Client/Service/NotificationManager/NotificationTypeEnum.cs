@@ -20,23 +20,23 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.NotificationManager
         SystemDiagnostics = 128,
 
         /// <summary>
-        /// The names 045's notifications grid gives <see cref="Nothing"/> and <see cref="QuarantinedEmailCount"/>
+        /// The names the administration's notifications grid gives <see cref="Nothing"/> and <see cref="QuarantinedEmailCount"/>
         /// </summary>
         None = Nothing,
         QuarantineCount = QuarantinedEmailCount,
 
         /// <summary>
-        /// The usergroup column of 045's notifications grid: it holds the entry's usergroup, no notification type,
+        /// The usergroup column of the administration's notifications grid: it holds the entry's usergroup, no notification type,
         /// so it names no flag (<see cref="Nothing"/>) and its entries sort as equal
         /// </summary>
         Usergroup = Nothing,
 
         /// <summary>
-        /// The name the Mail Gateway's hosted trial (017) gives the notice it registers for the contact of a new trial
+        /// The name the Mail Gateway's hosted trial gives the notice it registers for the contact of a new trial
         /// usergroup: the licence information of <see cref="ImportantInformation"/>.
         /// </summary>
         LicenseApproaching = ImportantInformation,
-        // the names the Exchange edition's upgrade (058 RunOnce) gives the immediate notices about its directory's users
+        // the names the Exchange edition's upgrade (RunOnce) gives the immediate notices about its directory's users
         Immediate_UserAdded = ImportantInformation,
         Immediate_UserDeleted = ImportantInformation,
         Immediate_UserRestored = ImportantInformation,
