@@ -2,7 +2,7 @@ using System.Text;
 
 namespace PellaLor.Enterprise.Tools.IO
 {
-    // The other half of the class, with its constructor and the string and whole-array overloads, stands in 023's
+    // The other half of the class, with its constructor and the string and whole-array overloads, stands in
     // MessageFileStore.cs.
     public partial class Obscurificator
     {
