@@ -741,7 +741,7 @@ namespace PellaLor.Enterprise.Collections.Specialized
                 EnsureCapacity(m_count + 1);
             }
 
-            m_array[m_count] = (ISPAMfilter)item;
+            m_array[m_count] = item;
             ++m_version;
             return m_count++;
         }
@@ -833,7 +833,7 @@ namespace PellaLor.Enterprise.Collections.Specialized
                 Array.Copy(m_array, index, m_array, index + 1, m_count - index);
             }
 
-            m_array[index] = (ISPAMfilter)item;
+            m_array[index] = item;
             ++m_count;
             ++m_version;
         }

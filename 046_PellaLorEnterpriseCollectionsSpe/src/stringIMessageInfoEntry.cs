@@ -43,7 +43,7 @@ namespace PellaLor.Enterprise.Collections.Specialized
           }
           public override bool Equals(object obj)
           {
-                  if (((object)obj) == null)
+                  if (obj == null)
                   {
                           return false;
                   }
@@ -62,13 +62,13 @@ namespace PellaLor.Enterprise.Collections.Specialized
                   {
                           return false;
                   }
-                  if (((object)this.Value) == null)
+                  if (this.Value == null)
                   {
-                          return ((object)pair.Value) == null;
+                          return pair.Value == null;
                   }
                   // Value equality is whatever the IMessageInfo implementation's Equals decides,
                   // often reference identity.
-                  return ((object)this.Value).Equals(pair.Value);
+                  return this.Value.Equals(pair.Value);
           }
           public static bool Equals(stringIMessageInfoEntry lhs, stringIMessageInfoEntry rhs)
           {
@@ -83,7 +83,7 @@ namespace PellaLor.Enterprise.Collections.Specialized
                   {
                           result = this.Key.GetHashCode();
                   }
-                  if (((object)this.Value) != null)
+                  if (this.Value != null)
                   {
                           // XOR of the key and value hashes keeps equal entries hashing equally; a
                           // null part contributes nothing.
