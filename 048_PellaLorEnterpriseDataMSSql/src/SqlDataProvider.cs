@@ -3115,7 +3115,7 @@ namespace PellaLor.Enterprise.Data.MSSql
         {
             IDbDataParameter parameter = command.CreateParameter();
             parameter.ParameterName = name;
-            parameter.Value = value ?? (object)string.Empty;
+            parameter.Value = value ?? string.Empty;
             command.Parameters.Add(parameter);
         }
 

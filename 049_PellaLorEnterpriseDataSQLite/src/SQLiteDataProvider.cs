@@ -1433,7 +1433,7 @@ namespace PellaLor.Enterprise.Data.SQLite
                       FormatDBString(pUniqueUserId),
                       FormatDBString(pFilterGuid),
                       FormatDBString(key),
-                      FormatDBString((string)pSettings[key]));
+                      FormatDBString(pSettings[key]));
                     command.ExecuteNonQuery();
                   }
                 }
