@@ -3149,19 +3149,19 @@ namespace PellaLor.Enterprise.Data.SQLite
 
                   // Check if we are entering a new key - then a new datatable must
                   // be created
-                  string tmpKey = reader.GetString(0);
+                  string currentTableKey = reader.GetString(0);
                   // The rows are ordered by key, so a change of key starts a new table.
-                  if(tmpKey != keyPresent)
+                  if(currentTableKey != keyPresent)
                   {
                     if(dt != null)
                     {
                       dt.EndInit();
                       dt.AcceptChanges();
                     }
-                    dt = resultset.Tables.Add(tmpKey);
+                    dt = resultset.Tables.Add(currentTableKey);
                     dt.BeginInit();
-                    keyPresent = tmpKey;
-                    tableColumns[tmpKey] = new StringCollection();
+                    keyPresent = currentTableKey;
+                    tableColumns[currentTableKey] = new StringCollection();
                   }
 
                   string fldName = reader.GetString(1);
@@ -3173,23 +3173,23 @@ namespace PellaLor.Enterprise.Data.SQLite
                   {
                     case DataType.Int16:
                       dt.Columns.Add(fldName, typeof(short));
-                      tableColumns[tmpKey].Add(fldName);
+                      tableColumns[currentTableKey].Add(fldName);
                       break;
                     case DataType.Int32:
                       dt.Columns.Add(fldName, typeof(int));
-                      tableColumns[tmpKey].Add(fldName);
+                      tableColumns[currentTableKey].Add(fldName);
                       break;
                     case DataType.Int64:
                       dt.Columns.Add(fldName, typeof(long));
-                      tableColumns[tmpKey].Add(fldName);
+                      tableColumns[currentTableKey].Add(fldName);
                       break;
                     case DataType.String:
                       dt.Columns.Add(fldName, typeof(string));
-                      tableColumns[tmpKey].Add(fldName);
+                      tableColumns[currentTableKey].Add(fldName);
                       break;
                     case DataType.Boolean:
                       dt.Columns.Add(fldName, typeof(bool));
-                      tableColumns[tmpKey].Add(fldName);
+                      tableColumns[currentTableKey].Add(fldName);
                       break;
                   }
                 }
@@ -3206,10 +3206,10 @@ namespace PellaLor.Enterprise.Data.SQLite
             if(resultset != null)
             {
               // Iterate through the collected keys and fetch values and insert into datatables
-              foreach(string keyTmp in tableColumns.Keys)
+              foreach(string currentTableKey in tableColumns.Keys)
               {
-                dt = resultset.Tables[keyTmp];
-                StringCollection collectedValues = tableColumns[keyTmp];
+                dt = resultset.Tables[currentTableKey];
+                StringCollection collectedValues = tableColumns[currentTableKey];
 
                 // add new row which will contain all values.
                 DataRow row = dt.NewRow();
@@ -3217,7 +3217,7 @@ namespace PellaLor.Enterprise.Data.SQLite
 
                 foreach(string name in collectedValues)
                 {
-                  value = GetConfigurationValue(keyTmp, name, conn);
+                  value = GetConfigurationValue(currentTableKey, name, conn);
                   row[name] = value == null ? DBNull.Value : value;
                 }
 
