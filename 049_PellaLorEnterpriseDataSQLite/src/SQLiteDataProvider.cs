@@ -1825,8 +1825,7 @@ namespace PellaLor.Enterprise.Data.SQLite
           DataRow[] rows=mAllUsersCache.Tables[0].Select(sql);
           if(rows.Length>0)
           {
-            int usergroupID=Convert.ToInt32(rows[0]["usergroupID"]);
-            return usergroupID;
+            return Convert.ToInt32(rows[0]["usergroupID"]);
           }
         }
         catch(Exception ex)
