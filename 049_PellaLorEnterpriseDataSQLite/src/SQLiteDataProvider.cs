@@ -4093,13 +4093,13 @@ namespace PellaLor.Enterprise.Data.SQLite
                 DataView tableSchemaDv=new DataView(dbStructure.TableSchema);
                 while(reader.Read())
                 {
-                  string tmpName = reader.GetString(0);
+                  string tableName = reader.GetString(0);
                   // we don't parse anything else.
-                  if(!tmpName.StartsWith("sqlite_"))
+                  if(!tableName.StartsWith("sqlite_"))
                   {
-                    string tmpSQL = reader.GetString(1);
-                    collectTableInformation.Add(tmpName, tmpName);
-                    DBStructure.TableSchemaRow tableSchemaRow = GetTable(ref tableSchemaDv, ref tmpName);
+                    string tableSQL = reader.GetString(1);
+                    collectTableInformation.Add(tableName, tableName);
+                    DBStructure.TableSchemaRow tableSchemaRow = GetTable(ref tableSchemaDv, ref tableName);
                     DBStructure.columnRow[] columnRows = tableSchemaRow != null ? tableSchemaRow.GetcolumnRows() : null;
                     if(columnRows != null)
                     {
@@ -4110,9 +4110,9 @@ namespace PellaLor.Enterprise.Data.SQLite
                       // between the first '(' and the last ')' is split on commas, and each part
                       // gives a name and a type. A type or constraint that contains a comma or a
                       // further space would be split wrongly.
-                      int startIndex = tmpSQL.IndexOf('(');
-                      int endIndex = tmpSQL.LastIndexOf(')');
-                      string[] colmumnsStr = tmpSQL.Substring(startIndex + 1, endIndex - startIndex - 1).Split(',');
+                      int startIndex = tableSQL.IndexOf('(');
+                      int endIndex = tableSQL.LastIndexOf(')');
+                      string[] colmumnsStr = tableSQL.Substring(startIndex + 1, endIndex - startIndex - 1).Split(',');
                       foreach(string str in colmumnsStr)
                       {
                         string[] c_details = str.Trim().Split(' ');
@@ -4134,7 +4134,7 @@ namespace PellaLor.Enterprise.Data.SQLite
                       {
                         // The rebuild drops and recreates the table, which also drops its indexes,
                         // so they are recreated right after.
-                        BuildAppendColumnSQL(ref strSQLCommand, ref tmpName, ref columnRows, ref existingcolumns);
+                        BuildAppendColumnSQL(ref strSQLCommand, ref tableName, ref columnRows, ref existingcolumns);
 
                         DBStructure.indexRow[] indexRows=tableSchemaRow.GetindexRows();
                         if(indexRows.Length>0)
