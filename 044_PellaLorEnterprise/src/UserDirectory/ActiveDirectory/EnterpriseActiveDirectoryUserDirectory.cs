@@ -229,13 +229,13 @@ namespace PellaLor.Enterprise.UserDirectory.ActiveDirectory {
     protected static void ExpandProxyAddresses(string primarySMTPAddress, string[] proxyAddresses, out List<string> secondarySMTPAddresses) {
       secondarySMTPAddresses = new List<string>();
       if (proxyAddresses != null) {
-        string temp;
+        string address;
         foreach (string proxyAddress in proxyAddresses) {
-          temp = proxyAddress.ToLowerInvariant();
-          if (temp.StartsWith("smtp:", StringComparison.Ordinal)) {
-            temp = temp.Substring(5 /*5 = length of "smtp:"*/);
-            if (!temp.Equals(primarySMTPAddress)) {
-              secondarySMTPAddresses.Add(temp);
+          address = proxyAddress.ToLowerInvariant();
+          if (address.StartsWith("smtp:", StringComparison.Ordinal)) {
+            address = address.Substring(5 /*5 = length of "smtp:"*/);
+            if (!address.Equals(primarySMTPAddress)) {
+              secondarySMTPAddresses.Add(address);
             }
           }
         }
