@@ -222,18 +222,18 @@ namespace PellaLor.Enterprise.Data.Help
 
                 // The count is read first and sizes the list; the same order as in
                 // SerializeObjectDataCallback must be kept.
-                int tempInt = reader.ReadInt32(DEFAULT_AREA_ID);
-                _areaIDList = new List<int>(tempInt);
+                int count = reader.ReadInt32(DEFAULT_AREA_ID);
+                _areaIDList = new List<int>(count);
 
-                for (int i = 0; i != tempInt; ++i)
+                for (int i = 0; i != count; ++i)
                 {
                     _areaIDList.Add(reader.ReadInt32(DEFAULT_AREA_ID));
                 }
 
-                tempInt = reader.ReadInt32(DEFAULT_AREA_ID);
-                _entryList = new List<VideoGuideLanguageEntry>(tempInt);
+                count = reader.ReadInt32(DEFAULT_AREA_ID);
+                _entryList = new List<VideoGuideLanguageEntry>(count);
 
-                for (int i = 0; i != tempInt; ++i)
+                for (int i = 0; i != count; ++i)
                 {
                     // Entries that deserialize as null or as another type are dropped, so the list
                     // can be shorter than the stored count.
