@@ -4298,7 +4298,7 @@ namespace PellaLor.Enterprise.Data.SQLite
       // sbExisting carries the old columns with their types, for the temp copy. sbExistingReversed
       // carries the names only, for the SELECT.
       StringBuilder sbExisting = new StringBuilder(128), sbExistingReversed = new StringBuilder(128);
-      StringCollection existingColumns = new StringCollection();
+      StringCollection existingColumnNames = new StringCollection();
       foreach(DictionaryEntry existingcolumn in existingcolumns)
       {
         if(multiple)
@@ -4312,7 +4312,7 @@ namespace PellaLor.Enterprise.Data.SQLite
         sbExisting.Append(' ');
         sbExisting.Append(existingcolumn.Value);
         sbExistingReversed.Append(existingcolumn.Key);
-        existingColumns.Add(Convert.ToString(existingcolumn.Key));
+        existingColumnNames.Add(Convert.ToString(existingcolumn.Key));
       }
       multiple = false;
       StringBuilder sbNew = new StringBuilder(128);
@@ -4333,15 +4333,15 @@ namespace PellaLor.Enterprise.Data.SQLite
       StringBuilder columnsToStore=new StringBuilder(128);
       // Only columns present in both the old and the new definition are copied back, compared
       // case-insensitively. Dropped columns lose their data, and new columns start empty.
-      foreach(string s1 in existingColumns)
+      foreach(string columnName in existingColumnNames)
       {
-        if(newColumns.Contains(s1.ToLower()))
+        if(newColumns.Contains(columnName.ToLower()))
         {
           if(multiple)
             columnsToStore.Append(',');
           else
             multiple=true;
-          columnsToStore.Append(s1);
+          columnsToStore.Append(columnName);
         }
       }
 
