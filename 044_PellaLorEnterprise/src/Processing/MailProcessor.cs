@@ -179,7 +179,7 @@ namespace PellaLor.Enterprise.Processing
 
 				ReadOnlyCollection<String> recipients = new ReadOnlyCollection<string>(transaction.MailTo);
 
-				long y = PerformanceCounterContainer.GetTickTime();
+				long startTick = PerformanceCounterContainer.GetTickTime();
 				this._performanceMonitor.PerformanceCounters.IncrementPerformanceCounter(PerformanceCounterTypeEnum.TotalCurrentlyProcessing,
 					PerformanceCounterContainer.TOTAL_PERFORMANCE_COUNTER);
 
@@ -289,7 +289,7 @@ namespace PellaLor.Enterprise.Processing
 							if (processingResult == MailFilterResponseEnum.ACCEPTED ||
 								processingResult == MailFilterResponseEnum.UNKNOWN_ERROR)
 							{
-								this._performanceMonitor.PerformanceCounters.IncrementPerformanceCounter(PerformanceCounterTypeEnum.FilterProcessed, mailFilter.ModuleGUID, y);
+								this._performanceMonitor.PerformanceCounters.IncrementPerformanceCounter(PerformanceCounterTypeEnum.FilterProcessed, mailFilter.ModuleGUID, startTick);
 
 								switch (filterResult.Result)
 								{
@@ -386,7 +386,7 @@ namespace PellaLor.Enterprise.Processing
 					// TotalCurrentlyProcessing increment above is not undone on the
 					// STOP_PROCESSING path.
 					this._performanceMonitor.PerformanceCounters.IncrementPerformanceCounter(PerformanceCounterTypeEnum.TotalProcessed,
-						PerformanceCounterContainer.TOTAL_PERFORMANCE_COUNTER, y);
+						PerformanceCounterContainer.TOTAL_PERFORMANCE_COUNTER, startTick);
 					this._performanceMonitor.PerformanceCounters.DecrementPerformanceCounter(PerformanceCounterTypeEnum.TotalCurrentlyProcessing,
 						PerformanceCounterContainer.TOTAL_PERFORMANCE_COUNTER);
 
