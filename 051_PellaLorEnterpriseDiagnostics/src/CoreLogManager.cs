@@ -249,17 +249,17 @@ namespace PellaLor.Enterprise.Diagnostics
 
       private string GetLogFilename()
       {
-         string s = DateTime.Today.ToString("yyyyMMdd");
+         string dateString = DateTime.Today.ToString("yyyyMMdd");
          // The file name is rebuilt only when the day changes, and the directory is recreated if
          // it was removed. Names take the form yyyyMMdd.log, so they sort by date.
-         if (_lastLogFileDateString == null || s.CompareTo(_lastLogFileDateString) != 0 || _logFileName == null)
+         if (_lastLogFileDateString == null || dateString.CompareTo(_lastLogFileDateString) != 0 || _logFileName == null)
          {
-            _lastLogFileDateString = s;
+            _lastLogFileDateString = dateString;
             if (!Directory.Exists(_logfilePath))
             {
                Directory.CreateDirectory(_logfilePath);
             }
-            _logFileName = System.IO.Path.Combine(_logfilePath, s + ".log");
+            _logFileName = System.IO.Path.Combine(_logfilePath, dateString + ".log");
          }
          return _logFileName;
       }
@@ -476,12 +476,12 @@ namespace PellaLor.Enterprise.Diagnostics
             foreach (System.IO.FileInfo FileInfo in Files)
             {
                DataRow dr = dt.NewRow();
-               string s = FileInfo.Name;
+               string name = FileInfo.Name;
                // Drops only the last extension, so "a.b.log" lists as "a.b".
-               int i = s.LastIndexOf(".");
+               int i = name.LastIndexOf(".");
                if (i != -1)
-                  s = s.Substring(0, i);
-               dr[0] = s;
+                  name = name.Substring(0, i);
+               dr[0] = name;
                // The Extension column receives FileInfo.Exists, stored as text.
                dr[1] = FileInfo.Exists;
                dt.Rows.Add(dr);
