@@ -4112,10 +4112,10 @@ namespace PellaLor.Enterprise.Data.SQLite
                       // further space would be split wrongly.
                       int startIndex = tableSQL.IndexOf('(');
                       int endIndex = tableSQL.LastIndexOf(')');
-                      string[] colmumnsStr = tableSQL.Substring(startIndex + 1, endIndex - startIndex - 1).Split(',');
-                      foreach(string str in colmumnsStr)
+                      string[] columnDefinitions = tableSQL.Substring(startIndex + 1, endIndex - startIndex - 1).Split(',');
+                      foreach(string columnDefinition in columnDefinitions)
                       {
-                        string[] c_details = str.Trim().Split(' ');
+                        string[] c_details = columnDefinition.Trim().Split(' ');
                         existingcolumns.Add(c_details[0], c_details[1]);
                       }
                       
