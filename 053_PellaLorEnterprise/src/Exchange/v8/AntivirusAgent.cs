@@ -64,10 +64,10 @@ namespace PellaLor.Enterprise.Exchange.v8
                     DoSMTPCheckDelegate del;
                     del = new DoSMTPCheckDelegate(server.DoSMTPCheck);
                     
-                    int rv =(int) bHandler.CallAndWait(excHandler, excProcess, del, toAddrs, fromAddr);
+                    int checkResult =(int) bHandler.CallAndWait(excHandler, excProcess, del, toAddrs, fromAddr);
 
-                    if (rv == (int) MailServer.SMTPCheckResult.Local ||
-                        rv == (int) MailServer.SMTPCheckResult.LocalFiltered)
+                    if (checkResult == (int) MailServer.SMTPCheckResult.Local ||
+                        checkResult == (int) MailServer.SMTPCheckResult.LocalFiltered)
                     {
                         string id = mailItem.Message.MessageId;
                         if (id == null || id.Length == 0)
@@ -87,15 +87,15 @@ namespace PellaLor.Enterprise.Exchange.v8
                             ProcessSMTPMessageDelegate pdel;
                             pdel = new ProcessSMTPMessageDelegate(server.ProcessSMTPMessage);
 
-                            string str = (string)bHandler.CallAndWait(excHandler, excProcess, pdel, id, filename, fromAddr, toAddrs);
+                            string processResult = (string)bHandler.CallAndWait(excHandler, excProcess, pdel, id, filename, fromAddr, toAddrs);
                             
-                            if (str.Length != 0)
+                            if (processResult.Length != 0)
                             {
-                                if (rv != (int)MailServer.SMTPCheckResult.LocalFiltered)
+                                if (checkResult != (int)MailServer.SMTPCheckResult.LocalFiltered)
                                 {
-                                    if (rv == (int)MailServer.SMTPCheckResult.Local)
+                                    if (checkResult == (int)MailServer.SMTPCheckResult.Local)
                                     {
-                                        if (str == "{C020D21D-B871-4940-9975-1CAA75C9F36D}{DeleteMessage}")
+                                        if (processResult == "{C020D21D-B871-4940-9975-1CAA75C9F36D}{DeleteMessage}")
                                             action = 3;
                                         else
                                         {
@@ -104,7 +104,7 @@ namespace PellaLor.Enterprise.Exchange.v8
                                             System.IO.Stream outputstream = mailItem.GetMimeWriteStream();
                                             try
                                             {
-                                                byte[] replacement = Encoding.ASCII.GetBytes(str);
+                                                byte[] replacement = Encoding.ASCII.GetBytes(processResult);
                                                 outputstream.Write(replacement, 0, replacement.Length);
                                                 outputstream.Flush();
                                             }
