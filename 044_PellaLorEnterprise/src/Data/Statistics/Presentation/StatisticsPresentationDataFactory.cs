@@ -648,16 +648,16 @@ namespace PellaLor.Enterprise.Data.Statistics.Presentation
 
         public static PeriodStatisticsDataResponse GetPeriodStatistics<TUserDirectory, TUser>(StatisticsPeriodRequestData requestData, IUsergroup usergroup, int languageID) where TUserDirectory : IEnterpriseUserDirectory<TUser> where TUser : IEnterpriseUser
         {
-            PeriodStatisticsList pd1 = StatisticsManager<TUserDirectory, TUser>.Current.GetPeriodStatistics(
+            PeriodStatisticsList periodStatisticsList = StatisticsManager<TUserDirectory, TUser>.Current.GetPeriodStatistics(
                 requestData.StartDate, requestData.EndDate, usergroup.UsergroupID, requestData.PolicyGuid, requestData.UniqueUserID, requestData.MailDirection);
-            pd1.TimeShiftPeriodStatistics(usergroup.TimeZoneType);
+            periodStatisticsList.TimeShiftPeriodStatistics(usergroup.TimeZoneType);
             // TimeShiftPeriodStatistics can move entries past one another, so the list is
             // re-sorted to restore chronological order before totals and line charts are built
             // from it.
-            pd1.Sort(); // Because the timeshift, which is based on timezones in minutes in generated wrongly may not be sorted
+            periodStatisticsList.Sort(); // Because the timeshift, which is based on timezones in minutes in generated wrongly may not be sorted
 
             //retrive total
-            PeriodStatistics totalStatistics = PeriodStatisticsList.CreateTotalStatistics(pd1, requestData.StartDate, requestData.UsergroupID, requestData.MailDirection, MailFilterLicenseTypeRequiredEnum.Normal);
+            PeriodStatistics totalStatistics = PeriodStatisticsList.CreateTotalStatistics(periodStatisticsList, requestData.StartDate, requestData.UsergroupID, requestData.MailDirection, MailFilterLicenseTypeRequiredEnum.Normal);
             // This totals the whole stored history, from DateTime.MinValue to DateTime.MaxValue,
             // for the same group, policy, user and direction, regardless of the requested period.
             PeriodStatistics totalStatisticsConcat = PeriodStatisticsList.CreateTotalStatistics(
@@ -671,7 +671,7 @@ namespace PellaLor.Enterprise.Data.Statistics.Presentation
             // The all-time total is passed in the third argument slot, which is named
             // periodStatisticsConcat, and the period total goes into the fourth, named
             // totalStatistics. Swapping them changes which total feeds which block.
-            return StatisticsPresentationDataFactory.GetPeriodStatistics(requestData, pd1, totalStatistics, totalStatisticsConcat, communityStatistics, usergroup, languageID);
+            return StatisticsPresentationDataFactory.GetPeriodStatistics(requestData, periodStatisticsList, totalStatistics, totalStatisticsConcat, communityStatistics, usergroup, languageID);
         }
         
         public static PeriodStatisticsDataResponse GetPeriodStatistics(StatisticsPeriodRequestData requestData, PeriodStatisticsList periodStatisticsList, PeriodStatistics periodStatisticsConcat, PeriodStatistics totalStatistics, GlobalCommunityStatisticsContainer globalCommunityStatistics, IUsergroup usergroup, int languageID)
