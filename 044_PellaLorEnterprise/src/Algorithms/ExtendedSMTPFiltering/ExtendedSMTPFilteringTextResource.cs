@@ -424,7 +424,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
 					text = PellaLor.Common.Resources.Text.TextResource.GetText(languageID, TEXT_SECTION, TextIDHoneypotEnableHeader, TEXT[TextIDHoneypotEnableHeader]); // GETTING THE CORRECT TEXT
 					// This header takes four arguments. The "|" separator is the third, and the
 					// honeypot tab name (tab entry 3) is the fourth.
-					text = String.Format(text, string.Empty, string.Empty, "|", GetMultipleEntryText(languageID, TextIDTabAreas)[3]);
+					text = String.Format(text, string.Empty, string.Empty, "|", GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_HONEYPOT]);
 					posStart = text.IndexOf("|", StringComparison.InvariantCulture) + 1;
 					text = text.Substring(posStart);
 					break;
@@ -448,7 +448,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
 					text = PellaLor.Common.Resources.Text.TextResource.GetText(languageID, TEXT_SECTION, TextIDCatchAllEnableHeader, TEXT[TextIDCatchAllEnableHeader]); // GETTING THE CORRECT TEXT
 					// Uses the catch-all enable template with the Dynamic Addressing tab name (tab
 					// entry 1), keeping only the description after "|".
-					text = String.Format(text, string.Empty, string.Empty, "|", GetMultipleEntryText(languageID, TextIDTabAreas)[1]);
+					text = String.Format(text, string.Empty, string.Empty, "|", GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_WILDCARD_ADDRESS]);
 					posStart = text.IndexOf("|", StringComparison.InvariantCulture) + 1;
 					text = text.Substring(posStart);
 					break;
@@ -459,7 +459,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
 					/* START -> TextIDShouldCatchAllBeUsed */ 
 					text = PellaLor.Common.Resources.Text.TextResource.GetText(languageID, TEXT_SECTION, TextIDCatchAllEnableHeader, TEXT[TextIDCatchAllEnableHeader]); // GETTING THE CORRECT TEXT
 					// Same template as above, with the Catch-all tab name (tab entry 2).
-					text = String.Format(text, string.Empty, string.Empty, "|", GetMultipleEntryText(languageID, TextIDTabAreas)[2]);
+					text = String.Format(text, string.Empty, string.Empty, "|", GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_CATCHALL]);
 					posStart = text.IndexOf("|", StringComparison.InvariantCulture) + 1;
 					text = text.Substring(posStart);
 					break;
@@ -471,7 +471,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
 					text = PellaLor.Common.Resources.Text.TextResource.GetText(languageID, TEXT_SECTION, TextIDHowToCreateDynamicAddress, TEXT[TextIDHowToCreateDynamicAddress]); // GETTING THE CORRECT TEXT
 					// The template fills three positions: tab name, button text, tab name again.
 					// Both the first and the third are the italic, quoted Catch-all tab name.
-					text = String.Format(text, "\"<i>" + GetMultipleEntryText(languageID, TextIDTabAreas)[2] + "</i>\"", "\"" + GetText(languageID, TextIDAddNewCatchAllMailbox) + "\"", "\"<i>" + GetMultipleEntryText(languageID, TextIDTabAreas)[2] + "</i>\"");
+					text = String.Format(text, "\"<i>" + GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_CATCHALL] + "</i>\"", "\"" + GetText(languageID, TextIDAddNewCatchAllMailbox) + "\"", "\"<i>" + GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_CATCHALL] + "</i>\"");
 					break;
 					/* END */
 				
@@ -696,7 +696,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
 					text = PellaLor.Common.Resources.Text.TextResource.GetText(languageID, TEXT_SECTION, TextIDCatchAllEnableHeader, TEXT[TextIDCatchAllEnableHeader]); // GETTING THE CORRECT TEXT
 					// Reuses the catch-all enable template with the Dynamic Addressing tab name
 					// and cuts at "|" to keep only the bold title.
-					text = String.Format(text, string.Empty, GetMultipleEntryText(languageID, TextIDTabAreas)[1], "|", string.Empty);
+					text = String.Format(text, string.Empty, GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_WILDCARD_ADDRESS], "|", string.Empty);
 					posEnd = text.IndexOf("|", StringComparison.InvariantCulture);
 					text = text.Substring(0, posEnd);
 					break;
@@ -708,7 +708,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
 					text = PellaLor.Common.Resources.Text.TextResource.GetText(languageID, TEXT_SECTION, TextIDAddNewCatchAllMailbox, TEXT[TextIDAddNewCatchAllMailbox]); // GETTING THE CORRECT TEXT
 					// Reuses the "Add new" template with the Dynamic Addressing tab name in place
 					// of the catch-all name.
-					text = String.Format(text, GetMultipleEntryText(languageID, TextIDTabAreas)[1]);
+					text = String.Format(text, GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_WILDCARD_ADDRESS]);
 					break;
 					/* END */
 					
@@ -718,7 +718,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
 					text = PellaLor.Common.Resources.Text.TextResource.GetText(languageID, TEXT_SECTION, TextIDConfigureCatchAllMailboxes, TEXT[TextIDConfigureCatchAllMailboxes]); // GETTING THE CORRECT TEXT
 					// Arguments are the opening bold tag, the Dynamic Addressing tab name and the
 					// closing bold tag.
-					text = String.Format(text, "<b>", GetMultipleEntryText(languageID, TextIDTabAreas)[1], "</b>");
+					text = String.Format(text, "<b>", GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_WILDCARD_ADDRESS], "</b>");
 					break;
 					/* END */
 				
@@ -751,20 +751,20 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
 							// misspelled and the correct example address, a double break, and the
 							// greylisting link. The double break is what the derived header cases
 							// above cut at.
-							text = String.Format(text, "<b>" + GetMultipleEntryText(languageID, TextIDTabAreas)[0] + "</b><br/>", "\"suport@domain.com\"", "\"support@domain.com\"", "<br/><br/>", GREYLISTINGText);
+							text = String.Format(text, "<b>" + GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_INTELLIGENT_ROUTING] + "</b><br/>", "\"suport@domain.com\"", "\"support@domain.com\"", "<br/><br/>", GREYLISTINGText);
 							break;
 						
 						case TextIDCatchAllHeader:
 							// The arguments are: bold tab title, quoted catch-all name, the double
 							// break before the greylisting sentence, and the link.
-							text = String.Format(text, "<b>" + GetMultipleEntryText(languageID, TextIDTabAreas)[2] + "</b><br/>", "\"" + GetMultipleEntryText(languageID, TextIDTabAreas)[2] + "\"", "<br/><br/>", GREYLISTINGText);
+							text = String.Format(text, "<b>" + GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_CATCHALL] + "</b><br/>", "\"" + GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_CATCHALL] + "\"", "<br/><br/>", GREYLISTINGText);
 							break;
 						
 						// The title comes first, then "|" as the separator. Cutting before the
 						// first "|" keeps only the bold title, with the catch-all tab name filled
 						// in.
 						case TextIDCatchAllEnableHeader:
-							text = String.Format(text, string.Empty, GetMultipleEntryText(languageID, TextIDTabAreas)[2], "|", string.Empty);
+							text = String.Format(text, string.Empty, GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_CATCHALL], "|", string.Empty);
 							posEnd = text.IndexOf("|", StringComparison.InvariantCulture);
 							text = text.Substring(0, posEnd);
 							break;
@@ -772,7 +772,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
 						case TextIDConfigureCatchAllMailboxes:
 							// Arguments are the opening bold tag, the Catch-all tab name and the
 							// closing bold tag.
-							text = String.Format(text, "<b>", GetMultipleEntryText(languageID, TextIDTabAreas)[2], "</b>");
+							text = String.Format(text, "<b>", GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_CATCHALL], "</b>");
 							break;
 						
 						// Each of these texts has a single position for the catch-all name.
@@ -780,7 +780,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
 						case TextIDConfigureCatchAllMailbox:
 						case TextIDEnterDomainMonitoredByThisCatchAllMailbox:
 						case TextIDPleaseEnterAValidDomainName:
-							text = String.Format(text, GetMultipleEntryText(languageID, TextIDTabAreas)[2]);
+							text = String.Format(text, GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_CATCHALL]);
 							break;
 						
 						// For these headers the separator "|" is the second argument. Cutting
@@ -818,13 +818,13 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
 							// Arguments, in order: bold honeypot title, the quoted routing and
 							// catch-all names, a double break, the honeypot name and the partner
 							// name.
-							text = String.Format(text, "<b>" + GetMultipleEntryText(languageID, TextIDTabAreas)[3] + "</b><br/>", "\"" + GetMultipleEntryText(languageID, TextIDTabAreas)[0] + "\"", "\"" + GetMultipleEntryText(languageID, TextIDTabAreas)[2] + "\"", "<br/><br/>", GetMultipleEntryText(languageID, TextIDTabAreas)[3], PellaLor.Common.WhitelabelConfiguration.PartnerShortName);
+							text = String.Format(text, "<b>" + GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_HONEYPOT] + "</b><br/>", "\"" + GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_INTELLIGENT_ROUTING] + "\"", "\"" + GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_CATCHALL] + "\"", "<br/><br/>", GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_HONEYPOT], PellaLor.Common.WhitelabelConfiguration.PartnerShortName);
 							break;
 
 						case TextIDHoneypotEnableHeader:
 							// The honeypot tab name fills the title, and the text is cut before
 							// "|" to keep only the title.
-							text = String.Format(text, string.Empty, GetMultipleEntryText(languageID, TextIDTabAreas)[3], "|", string.Empty);
+							text = String.Format(text, string.Empty, GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_HONEYPOT], "|", string.Empty);
 							posEnd = text.IndexOf("|", StringComparison.InvariantCulture);
 							text = text.Substring(0, posEnd);
 							break;
@@ -854,8 +854,8 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
 						case TextIDCatchAllHelp:
 							// Starts with the full catch-all header and a double break. The
 							// example domains are "mydomain.com" and "*".
-							text = String.Format(text, GetText(languageID, TextIDCatchAllHeader) + "<br/><br/>", "<i>&quot;" + GetMultipleEntryText(languageID, TextIDTabAreas)[2] + "&quot;</i>", "<i>&quot;" + GetMultipleEntryText(languageID,
-								TextIDTabAreas)[2] + "&quot;</i>", "<i>&quot;" + GetMultipleEntryText(languageID, TextIDTabAreas)[2] + "&quot;</i>", "<br/><br/>", "&quot;mydomain.com&quot;", "&quot;*&quot;", "<br/><br/>", GREYLISTINGText);
+							text = String.Format(text, GetText(languageID, TextIDCatchAllHeader) + "<br/><br/>", "<i>&quot;" + GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_CATCHALL] + "&quot;</i>", "<i>&quot;" + GetMultipleEntryText(languageID,
+								TextIDTabAreas)[TABID_CATCHALL] + "&quot;</i>", "<i>&quot;" + GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_CATCHALL] + "&quot;</i>", "<br/><br/>", "&quot;mydomain.com&quot;", "&quot;*&quot;", "<br/><br/>", GREYLISTINGText);
 							break;
 							
 						case TextIDHoneypotHelp:
@@ -867,9 +867,9 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
 							// Fourteen arguments. Four "<br/><br/>" markers separate five
 							// sections, and the derived WildcardAddress_Header cases count them.
 							// The first section starts after the bold title's single "<br/>".
-							text = String.Format(text, "<b>" + GetMultipleEntryText(languageID, TextIDTabAreas)[1] + "</b><br/>", "<br/><br/>", "\"product_A_support@domain.com\"", "\"product_B_support@domain.com\"", "<br/><br/>", "\"Product B\"", "\"product_B_support@domain.com\"",
+							text = String.Format(text, "<b>" + GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_WILDCARD_ADDRESS] + "</b><br/>", "<br/><br/>", "\"product_A_support@domain.com\"", "\"product_B_support@domain.com\"", "<br/><br/>", "\"Product B\"", "\"product_B_support@domain.com\"",
 								"\"product_A_support@domain.com\"", "\"product_B_support@domain.com\"", "<br/><br/>", "\"product_[a-z]_support@domain.com\"", GetMultipleEntryText(languageID,
-								TextIDTabAreas)[1], "<br/><br/>", GREYLISTINGText);
+								TextIDTabAreas)[TABID_WILDCARD_ADDRESS], "<br/><br/>", GREYLISTINGText);
 							break;
 
 						case TextIDWildcardAddressHelp:
@@ -892,7 +892,7 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering
 						
 						case TextIDPleaseEnterAValidRegularExpression:
 							// The single position receives the Dynamic Addressing tab name.
-							text = String.Format(text, GetMultipleEntryText(languageID, TextIDTabAreas)[1]);
+							text = String.Format(text, GetMultipleEntryText(languageID, TextIDTabAreas)[TABID_WILDCARD_ADDRESS]);
 							break;
 					}
 					break;
