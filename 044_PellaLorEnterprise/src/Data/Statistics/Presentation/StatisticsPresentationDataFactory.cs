@@ -1325,7 +1325,7 @@ namespace PellaLor.Enterprise.Data.Statistics.Presentation
             }
         }
         
-	private static void SaveChartToStream(this Chart chart, System.IO.Stream outputStream, long quality = 95)
+	private static void SaveChartToStream(this Chart chart, System.IO.Stream outputStream, long quality = DEFAULT_GRAPH_QUALITY)
         {
             System.IO.MemoryStream chartOutputStream = null;
             System.Drawing.Bitmap chartImage = null;
@@ -1369,7 +1369,7 @@ namespace PellaLor.Enterprise.Data.Statistics.Presentation
             }
         }
 
-        private static byte[] GetChartAsBytes(this Chart chart, long quality = 95)
+        private static byte[] GetChartAsBytes(this Chart chart, long quality = DEFAULT_GRAPH_QUALITY)
         {
             System.IO.MemoryStream chartStream = null;
             try
