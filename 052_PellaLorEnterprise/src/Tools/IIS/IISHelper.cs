@@ -261,22 +261,22 @@ namespace PellaLor.Enterprise.Tools.IIS
             }
             else if (!(System.Environment.OSVersion.Version.Major == 5 && System.Environment.OSVersion.Version.Minor == 0))
             {
-                DirectoryEntry IsInstalled = null;
+                DirectoryEntry appPoolsRoot = null;
                 DirectoryEntry appPool = null;
                 try
                 {
                     // iis://localhost
-                    IsInstalled = new DirectoryEntry("IIS://localhost/W3SVC/AppPools");
+                    appPoolsRoot = new DirectoryEntry("IIS://localhost/W3SVC/AppPools");
 
-                    if (IsInstalled != null)
+                    if (appPoolsRoot != null)
                     {
                         // locate application pool
-                        string webURL = LocateAppPool(poolName);
+                        string appPoolPath = LocateAppPool(poolName);
 
-                        if (webURL != null && webURL.Length != 0)
+                        if (appPoolPath != null && appPoolPath.Length != 0)
                         {
                             // Recycle app pool
-                            appPool = new DirectoryEntry(webURL);
+                            appPool = new DirectoryEntry(appPoolPath);
                             // Invoking with null arguments passes no parameters to the ADSI
                             // Recycle method.
                             appPool.Invoke("Recycle", null);
@@ -292,10 +292,10 @@ namespace PellaLor.Enterprise.Tools.IIS
                         appPool.Dispose();
                         appPool = null;
                     }
-                    if (IsInstalled != null)
+                    if (appPoolsRoot != null)
                     {
-                        IsInstalled.Dispose();
-                        IsInstalled = null;
+                        appPoolsRoot.Dispose();
+                        appPoolsRoot = null;
                     }
                 }
             }
@@ -312,11 +312,11 @@ namespace PellaLor.Enterprise.Tools.IIS
             string sAppPool = "";
 
             // iis://localhost
-            DirectoryEntry IsInstalled = null;
+            DirectoryEntry appPoolsRoot = null;
             try
             {
-                IsInstalled = new DirectoryEntry("IIS://localhost/W3SVC/AppPools");
-                foreach(DirectoryEntry child in IsInstalled.Children)
+                appPoolsRoot = new DirectoryEntry("IIS://localhost/W3SVC/AppPools");
+                foreach(DirectoryEntry child in appPoolsRoot.Children)
                 {
                     if (child.Name == poolName)
                     {
@@ -327,10 +327,10 @@ namespace PellaLor.Enterprise.Tools.IIS
             catch(Exception) { sAppPool = ""; }
 			finally
 			{
-				if (IsInstalled != null)
+				if (appPoolsRoot != null)
 				{
-					IsInstalled.Dispose();
-					IsInstalled = null;
+					appPoolsRoot.Dispose();
+					appPoolsRoot = null;
 				}
 			}
 
@@ -361,22 +361,22 @@ namespace PellaLor.Enterprise.Tools.IIS
             }
             else if (!(System.Environment.OSVersion.Version.Major == 5 && System.Environment.OSVersion.Version.Minor == 0))
             {
-                DirectoryEntry IsInstalled = null;
+                DirectoryEntry appPoolsRoot = null;
                 DirectoryEntry appPool = null;
                 try
                 {
                     // iis://localhost
-                    IsInstalled = new DirectoryEntry("IIS://localhost/W3SVC/AppPools");
+                    appPoolsRoot = new DirectoryEntry("IIS://localhost/W3SVC/AppPools");
 
-                    if (IsInstalled != null)
+                    if (appPoolsRoot != null)
                     {
                         // locate application pool
-                        string webURL = LocateAppPool(poolName);
+                        string appPoolPath = LocateAppPool(poolName);
 
-                        if (webURL != null && webURL.Length != 0)
+                        if (appPoolPath != null && appPoolPath.Length != 0)
                         {
                             // Delete App Pool tree
-                            appPool = new DirectoryEntry(webURL);
+                            appPool = new DirectoryEntry(appPoolPath);
                             appPool.DeleteTree();
                         }
                     }
@@ -389,10 +389,10 @@ namespace PellaLor.Enterprise.Tools.IIS
                         appPool.Dispose();
                         appPool = null;
                     }
-                    if (IsInstalled != null)
+                    if (appPoolsRoot != null)
                     {
-                        IsInstalled.Dispose();
-                        IsInstalled = null;
+                        appPoolsRoot.Dispose();
+                        appPoolsRoot = null;
                     }
                 }
             }
