@@ -561,7 +561,7 @@ namespace PellaLor.Enterprise.MailServer
                         string tmp_sfOOPEngine_exe = String.Format(@"{0}\SEMRestart-CF35351B-C70A-4a8c-B8F2-BBB28D46D66C.exe", System.Environment.GetEnvironmentVariable("TEMP"));
                         string tmp_sfOOPEngine_config = String.Format(@"{0}\SEMRestart-CF35351B-C70A-4a8c-B8F2-BBB28D46D66C.exe.config", System.Environment.GetEnvironmentVariable("TEMP"));
                         string tmp_SFProcessDLL = String.Format(@"{0}\SFProcess.dll", System.Environment.GetEnvironmentVariable("TEMP"));
-                        string tmp_COMCluterDLL = String.Format(@"{0}\Microsoft.COM.Cluster.dll", System.Environment.GetEnvironmentVariable("TEMP"));
+                        string tmp_COMClusterDLL = String.Format(@"{0}\Microsoft.COM.Cluster.dll", System.Environment.GetEnvironmentVariable("TEMP"));
 
                         bool extracted = false;
                         // The helper executable and its config are the same on both architectures.
@@ -574,14 +574,14 @@ namespace PellaLor.Enterprise.MailServer
                             extracted = (PellaLor.Enterprise.Resources.ResourceExtractor.ExtractAssemblyResource("PellaLor.Enterprise.Exchange.Resource.sfOOPEngine.exe", @tmp_sfOOPEngine_exe)
                                         && PellaLor.Enterprise.Resources.ResourceExtractor.ExtractAssemblyResource("PellaLor.Enterprise.Exchange.Resource.sfOOPEngine.exe.config", @tmp_sfOOPEngine_config)
                                         && PellaLor.Enterprise.Resources.ResourceExtractor.ExtractAssemblyResource("PellaLor.Enterprise.Exchange.Resource.x64.SFProcess.dll", @tmp_SFProcessDLL)
-                                        && PellaLor.Enterprise.Resources.ResourceExtractor.ExtractAssemblyResource("PellaLor.Enterprise.Exchange.Resource.x64.Microsoft.COM.Cluster.dll", @tmp_COMCluterDLL));
+                                        && PellaLor.Enterprise.Resources.ResourceExtractor.ExtractAssemblyResource("PellaLor.Enterprise.Exchange.Resource.x64.Microsoft.COM.Cluster.dll", @tmp_COMClusterDLL));
                         }
                         else
                         {
                             extracted = (PellaLor.Enterprise.Resources.ResourceExtractor.ExtractAssemblyResource("PellaLor.Enterprise.Exchange.Resource.sfOOPEngine.exe", @tmp_sfOOPEngine_exe)
                                         && PellaLor.Enterprise.Resources.ResourceExtractor.ExtractAssemblyResource("PellaLor.Enterprise.Exchange.Resource.sfOOPEngine.exe.config", @tmp_sfOOPEngine_config)
                                         && PellaLor.Enterprise.Resources.ResourceExtractor.ExtractAssemblyResource("PellaLor.Enterprise.Exchange.Resource.x86.SFProcess.dll", @tmp_SFProcessDLL)
-                                        && PellaLor.Enterprise.Resources.ResourceExtractor.ExtractAssemblyResource("PellaLor.Enterprise.Exchange.Resource.x86.Microsoft.COM.Cluster.dll", @tmp_COMCluterDLL));
+                                        && PellaLor.Enterprise.Resources.ResourceExtractor.ExtractAssemblyResource("PellaLor.Enterprise.Exchange.Resource.x86.Microsoft.COM.Cluster.dll", @tmp_COMClusterDLL));
                         }
 
                         if (extracted)
@@ -670,7 +670,7 @@ namespace PellaLor.Enterprise.MailServer
                         string tmp_sfOOPEngine_exe = String.Format(@"{0}\SEMRestart-CF35351B-C70A-4a8c-B8F2-BBB28D46D66C.exe", System.Environment.GetEnvironmentVariable("TEMP"));
                         string tmp_sfOOPEngine_config = String.Format(@"{0}\SEMRestart-CF35351B-C70A-4a8c-B8F2-BBB28D46D66C.exe.config", System.Environment.GetEnvironmentVariable("TEMP"));
                         string tmp_SFProcessDLL = String.Format(@"{0}\SFProcess.dll", System.Environment.GetEnvironmentVariable("TEMP"));
-                        string tmp_COMCluterDLL = String.Format(@"{0}\Microsoft.COM.Cluster.dll", System.Environment.GetEnvironmentVariable("TEMP"));
+                        string tmp_COMClusterDLL = String.Format(@"{0}\Microsoft.COM.Cluster.dll", System.Environment.GetEnvironmentVariable("TEMP"));
 
                         bool extracted = false;
                         if (Is64Bit)
@@ -678,14 +678,14 @@ namespace PellaLor.Enterprise.MailServer
                             extracted = (PellaLor.Enterprise.Resources.ResourceExtractor.ExtractAssemblyResource("PellaLor.Enterprise.Exchange.Resource.sfOOPEngine.exe", @tmp_sfOOPEngine_exe)
                                         && PellaLor.Enterprise.Resources.ResourceExtractor.ExtractAssemblyResource("PellaLor.Enterprise.Exchange.Resource.sfOOPEngine.exe.config", @tmp_sfOOPEngine_config)
                                         && PellaLor.Enterprise.Resources.ResourceExtractor.ExtractAssemblyResource("PellaLor.Enterprise.Exchange.Resource.x64.SFProcess.dll", @tmp_SFProcessDLL)
-                                        && PellaLor.Enterprise.Resources.ResourceExtractor.ExtractAssemblyResource("PellaLor.Enterprise.Exchange.Resource.x64.Microsoft.COM.Cluster.dll", @tmp_COMCluterDLL));
+                                        && PellaLor.Enterprise.Resources.ResourceExtractor.ExtractAssemblyResource("PellaLor.Enterprise.Exchange.Resource.x64.Microsoft.COM.Cluster.dll", @tmp_COMClusterDLL));
                         }
                         else
                         {
                             extracted = (PellaLor.Enterprise.Resources.ResourceExtractor.ExtractAssemblyResource("PellaLor.Enterprise.Exchange.Resource.sfOOPEngine.exe", @tmp_sfOOPEngine_exe)
                                         && PellaLor.Enterprise.Resources.ResourceExtractor.ExtractAssemblyResource("PellaLor.Enterprise.Exchange.Resource.sfOOPEngine.exe.config", @tmp_sfOOPEngine_config)
                                         && PellaLor.Enterprise.Resources.ResourceExtractor.ExtractAssemblyResource("PellaLor.Enterprise.Exchange.Resource.x86.SFProcess.dll", @tmp_SFProcessDLL)
-                                        && PellaLor.Enterprise.Resources.ResourceExtractor.ExtractAssemblyResource("PellaLor.Enterprise.Exchange.Resource.x86.Microsoft.COM.Cluster.dll", @tmp_COMCluterDLL));
+                                        && PellaLor.Enterprise.Resources.ResourceExtractor.ExtractAssemblyResource("PellaLor.Enterprise.Exchange.Resource.x86.Microsoft.COM.Cluster.dll", @tmp_COMClusterDLL));
                         }
 
                         if (extracted)
