@@ -158,11 +158,11 @@ namespace PellaLor.MailGateway.Data.SQLite {
                                     // the last one read wins.
                                     switch( sr.GetByte(1) )
                                     {
-                                        case 1:
+                                        case (byte)UserData.EmailClass.Mail:
                                             // Primary mail address.
                                             tempUserPrimaryMailboxAddress = sr.GetString(0);
                                             break;
-                                        case 2:
+                                        case (byte)UserData.EmailClass.Alias:
                                             // Other mail addresses.
                                             mailboxList.Add(sr.GetString(0));
                                             break;
