@@ -89,8 +89,8 @@ namespace PellaLor.MailGateway.Net.Distributed.Messaging
 
 			SingletonDisposer.Current.Register(this);
 
-			DistributedEventPool.Current.Publish((object)"SETTINGSCHANGED");
-			DistributedEventPool.Current.Subscribe((object)"SETTINGSCHANGED", new EventHandler(SolutionSettingsChangedFired));
+			DistributedEventPool.Current.Publish("SETTINGSCHANGED");
+			DistributedEventPool.Current.Subscribe("SETTINGSCHANGED", new EventHandler(SolutionSettingsChangedFired));
 
 			object settingsVersion = MailGatewayDataManager.Current.GetConfigurationValue(@"Configuration\DistributedManager", "SettingsVersion");
 			if (settingsVersion != null)
@@ -109,29 +109,29 @@ namespace PellaLor.MailGateway.Net.Distributed.Messaging
 		                _isStarted == false)
 		            {
 		                // register event tags in the distributed system
-		                DistributedEventPool.Current.Publish((object)EVENTTAG_DISTRIBUTED_MANAGER);
-		                DistributedEventPool.Current.Publish((object)EVENTTAG_ADD_CLIENT);
-		                DistributedEventPool.Current.Publish((object)EVENTTAG_EVICT_CLIENT);
+		                DistributedEventPool.Current.Publish(EVENTTAG_DISTRIBUTED_MANAGER);
+		                DistributedEventPool.Current.Publish(EVENTTAG_ADD_CLIENT);
+		                DistributedEventPool.Current.Publish(EVENTTAG_EVICT_CLIENT);
 
-		                DistributedEventPool.Current.Publish((object)"GETALLSOLUTIONSETTINGS");
+		                DistributedEventPool.Current.Publish("GETALLSOLUTIONSETTINGS");
 
-		                DistributedEventPool.Current.Publish((object)EVENTTAG_CHECKSOLUTIONVERSION);
-		                DistributedEventPool.Current.Publish((object)EVENTTAG_CHECKPLUGINS);
-		                DistributedEventPool.Current.Publish((object)EVENTTAG_CHECKSETTINGSVERSION);
+		                DistributedEventPool.Current.Publish(EVENTTAG_CHECKSOLUTIONVERSION);
+		                DistributedEventPool.Current.Publish(EVENTTAG_CHECKPLUGINS);
+		                DistributedEventPool.Current.Publish(EVENTTAG_CHECKSETTINGSVERSION);
 
 		                // subscribe to our own events
-		                DistributedEventPool.Current.Subscribe((object)EVENTTAG_DISTRIBUTED_MANAGER,
+		                DistributedEventPool.Current.Subscribe(EVENTTAG_DISTRIBUTED_MANAGER,
 		                                                       new EventHandler(SetSettingsFired));
-		                DistributedEventPool.Current.Subscribe((object)EVENTTAG_ADD_CLIENT,
+		                DistributedEventPool.Current.Subscribe(EVENTTAG_ADD_CLIENT,
 		                                                       new EventHandler(AddClientFired));
-		                DistributedEventPool.Current.Subscribe((object)EVENTTAG_EVICT_CLIENT,
+		                DistributedEventPool.Current.Subscribe(EVENTTAG_EVICT_CLIENT,
 		                                                       new EventHandler(EvictClientFired));
 
-		                DistributedEventPool.Current.Subscribe((object)EVENTTAG_CHECKSOLUTIONVERSION,
+		                DistributedEventPool.Current.Subscribe(EVENTTAG_CHECKSOLUTIONVERSION,
 		                                                       new EventHandler(CheckVersionFired));
-		                DistributedEventPool.Current.Subscribe((object)EVENTTAG_CHECKPLUGINS,
+		                DistributedEventPool.Current.Subscribe(EVENTTAG_CHECKPLUGINS,
 		                                                       new EventHandler(CheckPluginsFired));
-		                DistributedEventPool.Current.Subscribe((object)EVENTTAG_CHECKSETTINGSVERSION,
+		                DistributedEventPool.Current.Subscribe(EVENTTAG_CHECKSETTINGSVERSION,
 		                                                       new EventHandler(CheckSettingsVersion));
 
 		                // The first server row is the hub. This machine runs the server only when
@@ -215,11 +215,11 @@ namespace PellaLor.MailGateway.Net.Distributed.Messaging
 						DistributedEventPool.Current.DistributedClient = null;
 
 						// unsubscribe to our own events
-						DistributedEventPool.Current.Unsubscribe((object)EVENTTAG_DISTRIBUTED_MANAGER,
+						DistributedEventPool.Current.Unsubscribe(EVENTTAG_DISTRIBUTED_MANAGER,
 																 new EventHandler(SetSettingsFired));
-						DistributedEventPool.Current.Unsubscribe((object)EVENTTAG_ADD_CLIENT,
+						DistributedEventPool.Current.Unsubscribe(EVENTTAG_ADD_CLIENT,
 																 new EventHandler(AddClientFired));
-						DistributedEventPool.Current.Unsubscribe((object)EVENTTAG_EVICT_CLIENT,
+						DistributedEventPool.Current.Unsubscribe(EVENTTAG_EVICT_CLIENT,
 																 new EventHandler(EvictClientFired));
 					}
 
@@ -418,7 +418,7 @@ namespace PellaLor.MailGateway.Net.Distributed.Messaging
 				        FileHelper.FileDelete(dataStoreFile);
 				        settings.ServerConfiguration.WriteXml(dataStoreFile, XmlWriteMode.IgnoreSchema);
 
-				        SolutionEventPool.Current.FireEvent((object) "SETTINGSCHANGED");
+				        SolutionEventPool.Current.FireEvent("SETTINGSCHANGED");
 
 				        // restart to apply settings
 				        if (_isStarted == true)
