@@ -245,12 +245,12 @@ namespace PellaLor.MailGateway.Net.Routing
 		
 		public IEnumerator<RoutingEntry> GetEnumerator()
 		{
-			return (IEnumerator<RoutingEntry>)_entries.GetEnumerator();
+			return _entries.GetEnumerator();
 		}
 		
 		IEnumerator IEnumerable.GetEnumerator()
 		{
-			return (IEnumerator)_entries.GetEnumerator();
+			return _entries.GetEnumerator();
 		}
 	}
 }

@@ -526,7 +526,7 @@ namespace PellaLor.MailGateway.Net.Routing
                                     // finish with no match, the variable still holds the last
                                     // connector examined, so the return value decides whether the
                                     // route can be used.
-                                    route = (this._outboundConnectors[j] as RoutingEntry);
+                                    route = this._outboundConnectors[j];
 
                                     foreach (RoutingEntry.RouteAddressInformation address in route.AddressList)
                                     {
@@ -712,7 +712,7 @@ namespace PellaLor.MailGateway.Net.Routing
             {
                 for (int i = 0, l = this._outboundConnectors.Count; i != l; ++i)
                 {
-                    RoutingEntry entry = (this._outboundConnectors[i] as RoutingEntry);
+                    RoutingEntry entry = this._outboundConnectors[i];
                     if (entry.UniqueID == uniqueID)
                     {
                         routingOk = this.CheckRouting(entry);
@@ -1291,7 +1291,7 @@ namespace PellaLor.MailGateway.Net.Routing
                     {
                         for (int i = 0, l = this._outboundConnectors.Count; !this.IsDisposed && i != l && !Configuration.ShutdownFlag; ++i)
                         {
-                            RoutingEntry entry = (this._outboundConnectors[i] as RoutingEntry);
+                            RoutingEntry entry = this._outboundConnectors[i];
                             if (entry != null && entry.Enabled)
                             {
                                 // Enqueue to prevent blocking the timer

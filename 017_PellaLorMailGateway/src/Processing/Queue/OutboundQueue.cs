@@ -1234,7 +1234,7 @@ namespace PellaLor.MailGateway.Processing.Queue
 
             System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
             {
-                return ((System.Collections.IEnumerator)(this._list.GetEnumerator()));
+                return this._list.GetEnumerator();
             }
 
 

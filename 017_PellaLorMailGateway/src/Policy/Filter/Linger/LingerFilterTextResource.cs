@@ -65,7 +65,7 @@ namespace PellaLor.MailGateway.Policy.Filter.Linger
 
             // TEXT[textID] is the fallback text, so textID must lie between 0 and 14. Any other
             // value throws before the lookup happens.
-            string text = TextResource.GetText(languageID, TEXT_SECTION, textID, (string)TEXT[textID]);
+            string text = TextResource.GetText(languageID, TEXT_SECTION, textID, TEXT[textID]);
 
             if (textID == TextIDLingerAbout_1)
             {
