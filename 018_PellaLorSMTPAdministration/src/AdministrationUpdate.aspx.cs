@@ -50,7 +50,7 @@ namespace PellaLor.SMTP.Administration
 		{
 			get
 			{
-				return (int)0;
+				return 0;
 			}
 		}
 

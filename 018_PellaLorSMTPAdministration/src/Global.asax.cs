@@ -95,7 +95,7 @@ namespace PellaLor.SMTP.Administration
 
                 // Create the identity and principle objects.
                 GenericIdentity id = new GenericIdentity(ticket.Name, "PellaLorFormsAuthentication");
-                GenericPrincipal principal = new GenericPrincipal((IIdentity)id, roles);
+                GenericPrincipal principal = new GenericPrincipal(id, roles);
 
                 // Attach the new principle object to the current HttpContext object.
                 Context.User = principal;

@@ -545,7 +545,7 @@ namespace PellaLor.SMTP.Administration
             this.CurrentPolicyGUID = Guid.Empty;
             if (results != null && results != null)
             {
-                PluginUserList users = results as PluginUserList;
+                PluginUserList users = results;
                 if (users.Count > 0)
                 {
                     this.CurrentPolicyGUID = users [0].PolicyGUID;

@@ -248,7 +248,7 @@ namespace PellaLor.SMTP.Administration
 
 			if( results != null )
 			{
-				PluginUserList users = (PluginUserList)results;
+				PluginUserList users = results;
 
 				if( users.Count > 0 )
 				{

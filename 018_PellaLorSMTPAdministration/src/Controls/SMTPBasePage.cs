@@ -114,8 +114,8 @@ namespace PellaLor.SMTP.Administration.Controls {
 					if ((CacheManager.GetUsergroups(true).Count == 2) && OverrideUsergroupID()) {
 						HttpCookie cookieUsergroup = Page.Request.Cookies["SFUsergroupID"];
 						if (cookieUsergroup != null) {
-							(cookieUsergroup as HttpCookie).Expires = DateTime.Now.AddDays(-1);
-							Page.Response.Cookies.Add(cookieUsergroup as HttpCookie);
+							cookieUsergroup.Expires = DateTime.Now.AddDays(-1);
+							Page.Response.Cookies.Add(cookieUsergroup);
 						}
 					}
 					else {
