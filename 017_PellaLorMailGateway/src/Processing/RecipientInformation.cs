@@ -668,7 +668,7 @@ namespace PellaLor.MailGateway.Processing
 
 		#region Variables
 
-		private const UserStateEnum ActiveUserState = (UserStateEnum)6;
+		private const UserStateEnum ActiveUserState = UserStateEnum.AnyFilteringEnabled;
 
 		private static readonly List<ProcessingTransactionKnownUser> EmptyKnownUsersList = new List<ProcessingTransactionKnownUser>(0);
 		private static readonly List<ProcessingTransactionUnknownUser> EmptyUnknownUserList = new List<ProcessingTransactionUnknownUser>(0);
