@@ -493,7 +493,7 @@ namespace PellaLor.SMTP.UserDirectory
                     {
                         // Each domain is deleted with Local only. DeleteDomainInternal also
                         // removes it from the store.
-                        Guid usergroupID = (Guid)((PellaLor.Common.ObjectEventArgs)e as PellaLor.Common.ObjectEventArgs).Result;
+                        Guid usergroupID = (Guid)((PellaLor.Common.ObjectEventArgs)e).Result;
                         foreach (IDomain domain in GetDomainsByUsergroup(usergroupID))
                         {
                             DeleteDomainInternal(domain, SetSettingsTypeEnum.Local);
