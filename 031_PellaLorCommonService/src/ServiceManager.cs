@@ -95,8 +95,8 @@ namespace PellaLor.Common.Service
             string emailRegex = "^(?:\\w(?:[\\.\\-\\w]*\\w)?)@(?:\\w(?:[\\.\\-\\w]*\\w)?)\\.(?:[a-z]{2}|aero|biz|cat|com|coop|edu|gov|info|int|jobs|mil|mobi|museum|name|net|org|travel)$";
 
             Regex regx = new Regex( emailRegex, RegexOptions.IgnoreCase );
-            var concat = regx.Match( emailAddress );
-            if (concat.Success)
+            var match = regx.Match( emailAddress );
+            if (match.Success)
                 returnValue=0;
             else
                 returnValue=1;
