@@ -81,7 +81,7 @@ namespace PellaLor.Common.Webserver.Net.Http.AspNet
     }
 
     /// <summary>
-    /// With OnlyLocalNetwork, the client IP must equal one of the addresses from IPConfig. If it
+    /// With OnlyLocalAllowed, the client IP must equal one of the addresses from IPConfig. If it
     /// passes, or that mode is off, the first matching entry in the IP list grants or denies
     /// access. No match means allowed. Denials are logged.
     /// </summary>
