@@ -102,8 +102,8 @@ namespace PellaLor.MailGateway.Windows.Applications.WebServiceSecurityConfigurat
             else
             {
                 MessageBox.Show(
-                    WebServiceSecurityConfigurationTextSection.GetText(LanguageID, 14),
-                    WebServiceSecurityConfigurationTextSection.GetText(LanguageID, 15),
+                    WebServiceSecurityConfigurationTextSection.GetText(LanguageID, WebServiceSecurityConfigurationTextSection.TextIDAdministratorOnly),
+                    WebServiceSecurityConfigurationTextSection.GetText(LanguageID, WebServiceSecurityConfigurationTextSection.TextIDAccessDenied),
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Error);
             }
@@ -141,20 +141,20 @@ namespace PellaLor.MailGateway.Windows.Applications.WebServiceSecurityConfigurat
 
         private void SetControlTexts()
         {
-            this._xpPanel.CaptionText = WebServiceSecurityConfigurationTextSection.GetText(LanguageID, 5);
-            this._grpServices.Text = WebServiceSecurityConfigurationTextSection.GetText(LanguageID, 6);
-            this._grpSettings.Text = WebServiceSecurityConfigurationTextSection.GetText(LanguageID, 7);
-            this._grpSecureWord.Text = WebServiceSecurityConfigurationTextSection.GetText(LanguageID, 11);
-            this._chbNone.Text = WebServiceSecurityConfigurationTextSection.GetText(LanguageID, 8);
-            this._chbSecuredAccess.Text = WebServiceSecurityConfigurationTextSection.GetText(LanguageID, 9);
-            this._chbIPAccess.Text = WebServiceSecurityConfigurationTextSection.GetText(LanguageID, 10);
-            this._chbServiceEnabled.Text = WebServiceSecurityConfigurationTextSection.GetText(LanguageID, 13);
+            this._xpPanel.CaptionText = WebServiceSecurityConfigurationTextSection.GetText(LanguageID, WebServiceSecurityConfigurationTextSection.TextIDPanelCaptionText);
+            this._grpServices.Text = WebServiceSecurityConfigurationTextSection.GetText(LanguageID, WebServiceSecurityConfigurationTextSection.TextIDWebServices);
+            this._grpSettings.Text = WebServiceSecurityConfigurationTextSection.GetText(LanguageID, WebServiceSecurityConfigurationTextSection.TextIDSettings);
+            this._grpSecureWord.Text = WebServiceSecurityConfigurationTextSection.GetText(LanguageID, WebServiceSecurityConfigurationTextSection.TextIDSecureWord);
+            this._chbNone.Text = WebServiceSecurityConfigurationTextSection.GetText(LanguageID, WebServiceSecurityConfigurationTextSection.TextIDNone);
+            this._chbSecuredAccess.Text = WebServiceSecurityConfigurationTextSection.GetText(LanguageID, WebServiceSecurityConfigurationTextSection.TextIDSecuredAccess);
+            this._chbIPAccess.Text = WebServiceSecurityConfigurationTextSection.GetText(LanguageID, WebServiceSecurityConfigurationTextSection.TextIDIPAccess);
+            this._chbServiceEnabled.Text = WebServiceSecurityConfigurationTextSection.GetText(LanguageID, WebServiceSecurityConfigurationTextSection.TextIDServiceEnabled);
 
             this._btnAddIP.Text = Common.Resources.Text.CommonPhrases.GetText(LanguageID, 3);
             this._btnRemoveIP.Text = Common.Resources.Text.CommonPhrases.GetText(LanguageID, 4);
             this._btnSave.Text = Common.Resources.Text.CommonPhrases.GetText(LanguageID, 5);
             this._btnCancel.Text = Common.Resources.Text.CommonPhrases.GetText(LanguageID, 1);
-            this._btnApply.Text = WebServiceSecurityConfigurationTextSection.GetText(LanguageID, 12);
+            this._btnApply.Text = WebServiceSecurityConfigurationTextSection.GetText(LanguageID, WebServiceSecurityConfigurationTextSection.TextIDApply);
         }
 
         /// <summary>
@@ -177,7 +177,7 @@ namespace PellaLor.MailGateway.Windows.Applications.WebServiceSecurityConfigurat
             {
                 MessageBox.Show(
                     this,
-                    WebServiceSecurityConfigurationTextSection.GetText(this.LanguageID, 2),
+                    WebServiceSecurityConfigurationTextSection.GetText(this.LanguageID, WebServiceSecurityConfigurationTextSection.TextIDConfigurationFailed),
                     Common.Resources.Text.CommonPhrases.GetText(LanguageID, 169),
                     MessageBoxButtons.OK, 
                     MessageBoxIcon.Warning);
@@ -270,7 +270,7 @@ namespace PellaLor.MailGateway.Windows.Applications.WebServiceSecurityConfigurat
                 {
                     MessageBox.Show(
                         this,
-                        WebServiceSecurityConfigurationTextSection.GetTextWithParamater(LanguageID, 3, ipAddress),
+                        WebServiceSecurityConfigurationTextSection.GetTextWithParamater(LanguageID, WebServiceSecurityConfigurationTextSection.TextIDIPAddressOnTheList, ipAddress),
                         Common.Resources.Text.CommonPhrases.GetText(LanguageID, 169),
                         MessageBoxButtons.OK, 
                         MessageBoxIcon.Warning);
@@ -280,7 +280,7 @@ namespace PellaLor.MailGateway.Windows.Applications.WebServiceSecurityConfigurat
             {
                 MessageBox.Show(
                     this,
-                    WebServiceSecurityConfigurationTextSection.GetTextWithParamater(LanguageID, 4, ipAddress),
+                    WebServiceSecurityConfigurationTextSection.GetTextWithParamater(LanguageID, WebServiceSecurityConfigurationTextSection.TextIDInvalidIPAddress, ipAddress),
                     Common.Resources.Text.CommonPhrases.GetText(LanguageID, 169),
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Warning);
