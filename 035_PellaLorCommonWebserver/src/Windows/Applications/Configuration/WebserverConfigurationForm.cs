@@ -101,28 +101,28 @@ namespace PellaLor.Common.Webserver.Windows.Applications.Configuration
 		private void InitializeTextResources()
 		{
 			this.Text																			= WhitelabelConfiguration.ProductName;
-			_pnlMainConfiguration.CaptionText													= WebserverConfigurationTextResources.GetText(LanguageID, 1);
+			_pnlMainConfiguration.CaptionText													= WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDWebServerConfiguration);
 			
 			
-			_grpNetworkInterfaces.Text															= WebserverConfigurationTextResources.GetText(LanguageID, 2);
-			_lblNetworkInterfaceHeading.Text													= WebserverConfigurationTextResources.GetText(LanguageID, 3) + ":";
-			_grpSecurity.Text																	= WebserverConfigurationTextResources.GetText(LanguageID, 4);
-			_rdbSecurityOnlyLocalAllowed.Text													= WebserverConfigurationTextResources.GetText(LanguageID, 5);
-			_rdbSecurityPublicAccess.Text														= WebserverConfigurationTextResources.GetText(LanguageID, 6);
-			_lblSecurityGrantOrDenyHeader.Text													= WebserverConfigurationTextResources.GetText(LanguageID, 7) + ":";
+			_grpNetworkInterfaces.Text															= WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDNetworkInterfaces);
+			_lblNetworkInterfaceHeading.Text													= WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDSelectWhichNetworkInterfaceTheWebServerShouldListenOn) + ":";
+			_grpSecurity.Text																	= WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDSecurity);
+			_rdbSecurityOnlyLocalAllowed.Text													= WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDOnlyLocalhostAllowedAccessToAdministrationModule);
+			_rdbSecurityPublicAccess.Text														= WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDPublicAccessAllowedToAdministrationModule);
+			_lblSecurityGrantOrDenyHeader.Text													= WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDGrantOrDenyAccessToAdministrationModuleUsingIPAddresses) + ":";
 			// Text resource 8 holds the OK, Cancel and Apply captions as one comma separated list,
 			// in that order. For example "Ok, Cancel, Apply" gives "Ok", "Cancel" and "Apply"
 			// after trimming.
-			_btnOk.Text																			= WebserverConfigurationTextResources.GetText(LanguageID, 8).Split(new char[] {','}, System.StringSplitOptions.RemoveEmptyEntries)[0].Trim();
-			_btnCancelConfiguration.Text														= WebserverConfigurationTextResources.GetText(LanguageID, 8).Split(new char[] {','}, System.StringSplitOptions.RemoveEmptyEntries)[1].Trim();
-			_btnApplyConfiguration.Text															= WebserverConfigurationTextResources.GetText(LanguageID, 8).Split(new char[] {','}, System.StringSplitOptions.RemoveEmptyEntries)[2].Trim();
+			_btnOk.Text																			= WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDOkCancelApply).Split(new char[] {','}, System.StringSplitOptions.RemoveEmptyEntries)[0].Trim();
+			_btnCancelConfiguration.Text														= WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDOkCancelApply).Split(new char[] {','}, System.StringSplitOptions.RemoveEmptyEntries)[1].Trim();
+			_btnApplyConfiguration.Text															= WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDOkCancelApply).Split(new char[] {','}, System.StringSplitOptions.RemoveEmptyEntries)[2].Trim();
 			
-			_grpLogging.Text																	= WebserverConfigurationTextResources.GetText(LanguageID, 10);
-			_chkActivityLogging.Text															= WebserverConfigurationTextResources.GetText(LanguageID, 11);
-			_chkErrorLogging.Text																= WebserverConfigurationTextResources.GetText(LanguageID, 12);
-			_chkAutoDelete.Text																	= WebserverConfigurationTextResources.GetText(LanguageID, 13);
+			_grpLogging.Text																	= WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDLogging);
+			_chkActivityLogging.Text															= WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDEnableActivityLogging);
+			_chkErrorLogging.Text																= WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDEnableErrorLogging);
+			_chkAutoDelete.Text																	= WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDAutoDeleteOldLogfiles);
 			
-			_lblNetworkPort.Text																= WebserverConfigurationTextResources.GetText(LanguageID, 14) + ":";
+			_lblNetworkPort.Text																= WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDPortToListenOn) + ":";
 		}
 
 		#region IApplicationEntryPoint Members
@@ -243,7 +243,7 @@ namespace PellaLor.Common.Webserver.Windows.Applications.Configuration
 			{
 				string	iface	= _lstNetworkInterfaces.Items[i] as string;
 				
-				if(iface == WebserverConfigurationTextResources.GetText(LanguageID, 0))	//"ANY"
+				if(iface == WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDAllNetworkInterfaces))	//"ANY"
 				{
 					iface	= "0.0.0.0";
 				}
@@ -279,7 +279,7 @@ namespace PellaLor.Common.Webserver.Windows.Applications.Configuration
 		{
 			string	iface	= _lstNetworkInterfaces.SelectedItem.ToString();
 			
-			if(iface == WebserverConfigurationTextResources.GetText(LanguageID, 0))	//"ANY"
+			if(iface == WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDAllNetworkInterfaces))	//"ANY"
 			{
 				iface	= "0.0.0.0";
 			}
@@ -316,7 +316,7 @@ namespace PellaLor.Common.Webserver.Windows.Applications.Configuration
 				
 				// The "ANY" entry is always index 0. ReadConfiguration and SaveConfiguration rely
 				// on this position and its text.
-				_lstNetworkInterfaces.Items.Add(WebserverConfigurationTextResources.GetText(LanguageID, 0));	//	any
+				_lstNetworkInterfaces.Items.Add(WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDAllNetworkInterfaces));	//	any
 				
 				IPConfig	ipConfig	= new IPConfig();
 				

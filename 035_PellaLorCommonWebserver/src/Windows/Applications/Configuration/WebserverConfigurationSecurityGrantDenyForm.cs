@@ -115,17 +115,17 @@ namespace PellaLor.Common.Webserver.Windows.Applications.Configuration
 		{
 			// Form caption
 			this.Text =
-				WebserverConfigurationTextResources.GetText(LanguageID, 4);
+				WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDSecurity);
 			// Panel caption
 			_pnlMain.CaptionText =
-				WebserverConfigurationTextResources.GetText(LanguageID, 9);
+				WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDGrantOrDenyAccess);
 			// OK Button
 			_btnOk.Text =
-				WebserverConfigurationTextResources.GetText(LanguageID, 8)
+				WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDOkCancelApply)
 				.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries)[0].Trim();
 			// Cancel Button
 			_btnCancel.Text =
-				WebserverConfigurationTextResources.GetText(LanguageID, 8)
+				WebserverConfigurationTextResources.GetText(LanguageID, WebserverConfigurationTextResources.TextIDOkCancelApply)
 				.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries)[1].Trim();
 		}
 
