@@ -60,7 +60,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
             #region DomainName column
             if (_columnStates[i++] != ColumnState.Deleted)
             {
-                SortableColumn ttlCol = new SortableColumn(Text.ConfigurationDomainTextResources.GetText(this.LanguageID, 0),
+                SortableColumn ttlCol = new SortableColumn(Text.ConfigurationDomainTextResources.GetText(this.LanguageID, Text.ConfigurationDomainTextResources.TextIDDomain),
                                                             "DomainName",
                                                             this.OnSortColumnImageClick,
                                                             this.SortableColumnsDictionary,
@@ -81,7 +81,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
                 TemplateColumn typeCol = new TemplateColumn();
                 typeCol.ItemStyle.HorizontalAlign = HorizontalAlign.Left;
                 typeCol.ItemStyle.VerticalAlign = System.Web.UI.WebControls.VerticalAlign.Top;
-                typeCol.HeaderText	 = Text.ConfigurationDomainTextResources.GetText(this.LanguageID, 10);
+                typeCol.HeaderText	 = Text.ConfigurationDomainTextResources.GetText(this.LanguageID, Text.ConfigurationDomainTextResources.TextIDDomainType);
                 typeCol.ItemTemplate = new CTemplateDomainType(this.LanguageID);
 
                 this.Columns.Add(typeCol);
@@ -94,7 +94,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
                 TemplateColumn typeCol = new TemplateColumn();
                 typeCol.ItemStyle.HorizontalAlign = HorizontalAlign.Left;
                 typeCol.ItemStyle.VerticalAlign = System.Web.UI.WebControls.VerticalAlign.Top;
-                typeCol.HeaderText = Text.ConfigurationDomainTextResources.GetText(this.LanguageID, 3);
+                typeCol.HeaderText = Text.ConfigurationDomainTextResources.GetText(this.LanguageID, Text.ConfigurationDomainTextResources.TextIDCatchAllMailbox);
                 typeCol.ItemTemplate = new CTemplateCatchAllMailbox();
 
                 this.Columns.Add(typeCol);
@@ -235,22 +235,22 @@ namespace PellaLor.SMTP.Administration.Controls.Data
                 switch( item.DomainType ) {
                     case DomainTypeEnum.BiDirectional:
                     {
-                        typeTxt = Text.ConfigurationDomainTextResources.GetText(_languageID, 11);
+                        typeTxt = Text.ConfigurationDomainTextResources.GetText(_languageID, Text.ConfigurationDomainTextResources.TextIDPassThrough);
                         break;
                     }
                     case DomainTypeEnum.Out:
                     {
-                        typeTxt = Text.ConfigurationDomainTextResources.GetText(_languageID, 14);
+                        typeTxt = Text.ConfigurationDomainTextResources.GetText(_languageID, Text.ConfigurationDomainTextResources.TextIDRejectUnknown);
                         break;
                     }
                     case DomainTypeEnum.In:
                     {
-                        typeTxt = Text.ConfigurationDomainTextResources.GetText(_languageID, 3);
+                        typeTxt = Text.ConfigurationDomainTextResources.GetText(_languageID, Text.ConfigurationDomainTextResources.TextIDCatchAllMailbox);
                         break;
                     }
                     case DomainTypeEnum.Communigate:
                     {
-                        typeTxt = Text.ConfigurationDomainTextResources.GetText(_languageID, 15);
+                        typeTxt = Text.ConfigurationDomainTextResources.GetText(_languageID, Text.ConfigurationDomainTextResources.TextIDAutoDetectMailboxes);
                         break;
                     }
                     // An unknown domain type leaves the cell empty instead of failing.

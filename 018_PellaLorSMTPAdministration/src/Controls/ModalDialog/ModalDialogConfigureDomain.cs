@@ -184,12 +184,12 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
         {
             if (this.CreateNew)
             {
-                base.Title = ConfigurationDomainTextResources.GetText(LanguageID, 1);
+                base.Title = ConfigurationDomainTextResources.GetText(LanguageID, ConfigurationDomainTextResources.TextIDCreateNewDomain);
             }
             else
             {
                 this._domain = this.Domain;
-                base.Title = string.Format("{0} :: {1}", ConfigurationDomainTextResources.GetText(LanguageID, 2), this._domain.DomainName);
+                base.Title = string.Format("{0} :: {1}", ConfigurationDomainTextResources.GetText(LanguageID, ConfigurationDomainTextResources.TextIDConfigureDomain), this._domain.DomainName);
             }
             base.CreateChildControls();
             base.ChildControlsCreated = true;
@@ -223,17 +223,17 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
             this._txtDomain = new ExTextBox();
             this._txtDomain.ID = "_txtDomain";
             this._txtDomain.Width = new Unit("100%");
-            this._txtDomain.WaterMarkText = ConfigurationDomainTextResources.GetText(LanguageID, 6);
+            this._txtDomain.WaterMarkText = ConfigurationDomainTextResources.GetText(LanguageID, ConfigurationDomainTextResources.TextIDEnterDomainName);
 
             this._btnChooseCatchAllMailbox = new ExImageButton();
             this._btnChooseCatchAllMailbox.ID = "_btnChooseCatchAllMailbox";
-            this._btnChooseCatchAllMailbox.Text = ConfigurationDomainTextResources.GetText(LanguageID, 4);
+            this._btnChooseCatchAllMailbox.Text = ConfigurationDomainTextResources.GetText(LanguageID, ConfigurationDomainTextResources.TextIDChooseCatchAllMailbox);
             this._btnChooseCatchAllMailbox.Click += new EventHandler(this._btnChooseCatchAllMailbox_Click);
 
             this._txtCatchAllMailbox = new ExTextBox();
             this._txtCatchAllMailbox.ID = "_txtCatchAllMailbox";
             this._txtCatchAllMailbox.Width = new Unit("100%");
-            this._txtCatchAllMailbox.WaterMarkText = ConfigurationDomainTextResources.GetText(LanguageID, 7);
+            this._txtCatchAllMailbox.WaterMarkText = ConfigurationDomainTextResources.GetText(LanguageID, ConfigurationDomainTextResources.TextIDSelectCatchAllMailbox);
             this._txtCatchAllMailbox.ReadOnly = true;
 
             this._dlgChooseMailbox = new ModalDialogChooseMailbox();
@@ -244,7 +244,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
             this._rdbPassThrough = new RadioButton();
             this._rdbPassThrough.ID = "_rdbPassThrough";
             this._rdbPassThrough.GroupName = RADIOBUTTON_DOMAINTYPE_GROUPNAME;
-            this._rdbPassThrough.Text = ConfigurationDomainTextResources.GetText(LanguageID, 11);
+            this._rdbPassThrough.Text = ConfigurationDomainTextResources.GetText(LanguageID, ConfigurationDomainTextResources.TextIDPassThrough);
             // Client-side toggling only: each radio button shows or hides the rows tagged with
             // this control's ClientID-prefixed classes, with no postback; OnPreRender sets the
             // same visibility on the initial load.
@@ -254,19 +254,19 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
             this._rdbUseCatchAll = new RadioButton();
             this._rdbUseCatchAll.ID = "_rdbUseCatchAll";
             this._rdbUseCatchAll.GroupName = RADIOBUTTON_DOMAINTYPE_GROUPNAME;
-            this._rdbUseCatchAll.Text = ConfigurationDomainTextResources.GetText(LanguageID, 12);
+            this._rdbUseCatchAll.Text = ConfigurationDomainTextResources.GetText(LanguageID, ConfigurationDomainTextResources.TextIDUseCatchAllMailbox);
             this._rdbUseCatchAll.Attributes.Add("onclick","javascript:jQuery('."+this.ClientID+"_catchAllTable').show();jQuery('."+this.ClientID+"_autoDetectMailboxesTable').hide();");
 
             this._rdbRejectAllUnknown = new RadioButton();
             this._rdbRejectAllUnknown.ID = "_rdbRejectAllUnknown";
             this._rdbRejectAllUnknown.GroupName = RADIOBUTTON_DOMAINTYPE_GROUPNAME;
-            this._rdbRejectAllUnknown.Text = ConfigurationDomainTextResources.GetText(LanguageID, 13);
+            this._rdbRejectAllUnknown.Text = ConfigurationDomainTextResources.GetText(LanguageID, ConfigurationDomainTextResources.TextIDRejectEmailsSentToUnknownRecipients);
             this._rdbRejectAllUnknown.Attributes.Add("onclick","javascript:jQuery('."+this.ClientID+"_catchAllTable').hide();jQuery('."+this.ClientID+"_autoDetectMailboxesTable').hide();");
 
             this._rdbAutoDetectMailboxes = new RadioButton();
             this._rdbAutoDetectMailboxes.ID = "_rdbAutoDetectMailboxes";
             this._rdbAutoDetectMailboxes.GroupName = RADIOBUTTON_DOMAINTYPE_GROUPNAME;
-            this._rdbAutoDetectMailboxes.Text = ConfigurationDomainTextResources.GetText(LanguageID, 15);
+            this._rdbAutoDetectMailboxes.Text = ConfigurationDomainTextResources.GetText(LanguageID, ConfigurationDomainTextResources.TextIDAutoDetectMailboxes);
             this._rdbAutoDetectMailboxes.Attributes.Add("onclick", "javascript:jQuery('." + this.ClientID + "_catchAllTable').hide();jQuery('." + this.ClientID + "_autoDetectMailboxesTable').show();");
 
             this._dateAutoDetectMailboxesExpirationDate = new DatePicker();
@@ -302,13 +302,13 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
             this.Controls.Add(this._errorMessage);
 
             this.Controls.Add(new LiteralControl("<tr>" +
-                                        "<td style=\"white-space:nowrap;width:" + 110 + "px;\">" + ConfigurationDomainTextResources.GetText(LanguageID, 0) + ": </td>" +
+                                        "<td style=\"white-space:nowrap;width:" + 110 + "px;\">" + ConfigurationDomainTextResources.GetText(LanguageID, ConfigurationDomainTextResources.TextIDDomain) + ": </td>" +
                                         "<td colspan=\"2\">"));
             this.Controls.Add(this._txtDomain);
             
             this.Controls.Add(new LiteralControl("</td></tr>" +
                                     "<tr>" +
-                                        "<td style=\"white-space:nowrap;vertical-align:top;width:" + 110 + "px;\">" + ConfigurationDomainTextResources.GetText(LanguageID, 10) + ": </td>" +
+                                        "<td style=\"white-space:nowrap;vertical-align:top;width:" + 110 + "px;\">" + ConfigurationDomainTextResources.GetText(LanguageID, ConfigurationDomainTextResources.TextIDDomainType) + ": </td>" +
                                         "<td colspan=\"2\">"));
             this.Controls.Add(this._rdbAutoDetectMailboxes);
             this.Controls.Add(new LiteralControl("<br/>"));
@@ -322,7 +322,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
             // the ready script target; renaming the class here breaks the show/hide logic.
             this.Controls.Add(new LiteralControl("</td></tr>" +
                                     "<tr class=\"" + this.ClientID + "_catchAllTable\">" +
-                                        "<td class=\"" + this.ClientID + "_catchAllTable\"" + " style=\"white-space:nowrap;vertical-align:top;width:" + 110 + "px;\">" + ConfigurationDomainTextResources.GetText(LanguageID, 3) + ": </td>" +
+                                        "<td class=\"" + this.ClientID + "_catchAllTable\"" + " style=\"white-space:nowrap;vertical-align:top;width:" + 110 + "px;\">" + ConfigurationDomainTextResources.GetText(LanguageID, ConfigurationDomainTextResources.TextIDCatchAllMailbox) + ": </td>" +
                                         "<td class=\"" + this.ClientID + "_catchAllTable\">"));
             this.Controls.Add(this._txtCatchAllMailbox);
 
@@ -336,14 +336,14 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 
             this.Controls.Add(new LiteralControl("</td></tr>" +
                                         "<tr class=\""+this.ClientID+"_autoDetectMailboxesTable\">" +
-                                        "<td class=\""+this.ClientID+"_autoDetectMailboxesTable\"" + " style=\"white-space:nowrap;vertical-align:top;width:" + 110 + "px;\">" + ConfigurationDomainTextResources.GetText(LanguageID, 16) + ": </td>" +
+                                        "<td class=\""+this.ClientID+"_autoDetectMailboxesTable\"" + " style=\"white-space:nowrap;vertical-align:top;width:" + 110 + "px;\">" + ConfigurationDomainTextResources.GetText(LanguageID, ConfigurationDomainTextResources.TextIDAutoDetectionExpiration) + ": </td>" +
                                                 "<td colspan=\"2\" class=\""+this.ClientID+"_autoDetectMailboxesTable\""+">"));
             
             this.Controls.Add(this._dateAutoDetectMailboxesExpirationDate);
             this.Controls.Add(new LiteralControl("&nbsp;"));
             this.Controls.Add(this._btnClearAutoDetectMailboxesExpirationDate);
 
-            this.Controls.Add(new LiteralControl("<br/><div style=\"font-size:9px;font-weight:bold;font-style:italic;margin-top:5px;\">" + ConfigurationDomainTextResources.GetText(LanguageID, 17) + "</div>"));
+            this.Controls.Add(new LiteralControl("<br/><div style=\"font-size:9px;font-weight:bold;font-style:italic;margin-top:5px;\">" + ConfigurationDomainTextResources.GetText(LanguageID, ConfigurationDomainTextResources.TextIDAutoDectionExpirationWarning) + "</div>"));
 
             this.Controls.Add(new LiteralControl("</td></tr></table>" +
                                     "</td>" +
