@@ -961,7 +961,7 @@ namespace PellaLor.SMTP.Administration
                 if (this.CurrentPolicyGUID != Guid.Empty)
                 {
                     PolicySettings ps = list.GetPolicy (this.CurrentPolicyGUID);
-                    this._lblPolicyName.Text = PoliciesTextResource.GetText(this.LanguageID, 2) + " :: " + (ps.IsDefault ? CommonPhrases.GetText(this.LanguageID, 35) : Functions.HtmlEncode (ps.Name));
+                    this._lblPolicyName.Text = PoliciesTextResource.GetText(this.LanguageID, PoliciesTextResource.TextIDCurrentPolicy) + " :: " + (ps.IsDefault ? CommonPhrases.GetText(this.LanguageID, 35) : Functions.HtmlEncode (ps.Name));
 
                     this._plcConfigurePolicy.Visible = this._btnDeletePolicy.Visible = true;
                     this._btnCreateNewPolicy.Enabled = true;
@@ -1019,13 +1019,13 @@ namespace PellaLor.SMTP.Administration
                     // no selection.
                     if (this._ddlAddNewMailFilter.Items.Count == 0)
                     {
-                        this._ddlAddNewMailFilter.Items.Add(new ListItem(PoliciesTextResource.GetText(this.LanguageID, 18), string.Empty));
+                        this._ddlAddNewMailFilter.Items.Add(new ListItem(PoliciesTextResource.GetText(this.LanguageID, PoliciesTextResource.TextIDNoMailFiltersAvailableToAdd), string.Empty));
                         this._btnAddNewMailFilter.Enabled = false;
                         this._ddlAddNewMailFilter.Enabled = false;
                     }
                     else
                     {
-                        this._ddlAddNewMailFilter.Items.Insert(0, new ListItem(PoliciesTextResource.GetText(this.LanguageID, 19), string.Empty));
+                        this._ddlAddNewMailFilter.Items.Insert(0, new ListItem(PoliciesTextResource.GetText(this.LanguageID, PoliciesTextResource.TextIDChooseMailFilterToAdd), string.Empty));
                         this._btnAddNewMailFilter.Enabled = this.AdministrationAllowed;
                         this._ddlAddNewMailFilter.Enabled = true;
                     }

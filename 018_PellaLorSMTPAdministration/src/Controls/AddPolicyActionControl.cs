@@ -196,14 +196,14 @@ namespace PellaLor.SMTP.Administration.Controls
             if (this._ddlPolicyActions.Items.Count == 0)
             {
                 // ...No policy action plugins available
-                this._ddlPolicyActions.Items.Add(new ListItem(PoliciesTextResource.GetText(LanguageID, 10), string.Empty));
+                this._ddlPolicyActions.Items.Add(new ListItem(PoliciesTextResource.GetText(LanguageID, PoliciesTextResource.TextIDNoPolicyActionsAvailableToAdd), string.Empty));
                 this._ddlPolicyActions.Enabled = false;
                 this._btnAdd.Enabled = false;
             }
             else
             {
                 // ...No policy action plugin selected
-                this._ddlPolicyActions.Items.Insert(0, new ListItem(PoliciesTextResource.GetText(LanguageID, 11), string.Empty));
+                this._ddlPolicyActions.Items.Insert(0, new ListItem(PoliciesTextResource.GetText(LanguageID, PoliciesTextResource.TextIDChoosePolicyActionToAdd), string.Empty));
                 this._ddlPolicyActions.Enabled = true;
             }
 		}

@@ -220,7 +220,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 				ExImageButton btnConfigurePolicyActionRange = new ExImageButton();
 				// This text is set again in btnMainPolicyActionRangeConfiguration_DataBinding for
 				// the other button using the same resource 34.
-				btnConfigurePolicyActionRange.Text = PoliciesTextResource.GetText(_parent.LanguageID, 34);
+				btnConfigurePolicyActionRange.Text = PoliciesTextResource.GetText(_parent.LanguageID, PoliciesTextResource.TextIDConfigureRange);
 				btnConfigurePolicyActionRange.DataBinding += new EventHandler(btnConfigurePolicyActionRange_DataBinding);
 				// Both configure buttons share one click handler. It rebuilds the range Guid from
 				// CommandArgument, so each button's DataBinding must set CommandArgument to
@@ -317,7 +317,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 				PolicyActionListRangeSettings policyActionListRange = repeaterItem.DataItem as PolicyActionListRangeSettings;
 
 				// Placeholder {0} receives RangeMin and {1} receives RangeMax.
-				litRangeDescription.Text = String.Format(PoliciesTextResource.GetText(_parent.LanguageID, 35), policyActionListRange.RangeMin,
+				litRangeDescription.Text = String.Format(PoliciesTextResource.GetText(_parent.LanguageID, PoliciesTextResource.TextIDSPamScoreRangeMinMax), policyActionListRange.RangeMin,
 					policyActionListRange.RangeMax);
 
 				// Guid.Empty means no mail filter is attached to the range. In that case the fixed
@@ -377,7 +377,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 				}
 				else
 				{
-					litRangeDescription.Text = litRangeDescription.Text + "<br/>" + PoliciesTextResource.GetText(_parent.LanguageID, 32);
+					litRangeDescription.Text = litRangeDescription.Text + "<br/>" + PoliciesTextResource.GetText(_parent.LanguageID, PoliciesTextResource.TextIDApplyToAllMailFilters);
 				}
 			}
 
@@ -422,7 +422,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 				RepeaterItem repeaterItem = (btnMainPolicyActionRangeConfiguration.NamingContainer as RepeaterItem);
 				PolicyActionListRangeSettings policyActionListRange = repeaterItem.DataItem as PolicyActionListRangeSettings;
 
-				btnMainPolicyActionRangeConfiguration.Text = PoliciesTextResource.GetText(_parent.LanguageID, 34);
+				btnMainPolicyActionRangeConfiguration.Text = PoliciesTextResource.GetText(_parent.LanguageID, PoliciesTextResource.TextIDConfigureRange);
 				btnMainPolicyActionRangeConfiguration.CommandArgument = policyActionListRange.RangeGuid.ToString();
 			}
 		}

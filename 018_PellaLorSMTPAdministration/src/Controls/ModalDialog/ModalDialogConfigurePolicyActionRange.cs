@@ -281,7 +281,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 		protected override void BuildPage()
 		{
 			//Setting Title
-			Title = PellaLor.SMTP.Administration.Resources.Text.PoliciesTextResource.GetText(LanguageID, 34);
+			Title = PellaLor.SMTP.Administration.Resources.Text.PoliciesTextResource.GetText(LanguageID, PellaLor.SMTP.Administration.Resources.Text.PoliciesTextResource.TextIDConfigureRange);
 							
 			//Creating tab control
 			_tabCtrl = new TabCtrl();
@@ -334,14 +334,14 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 			// cells around each control, so moving one control means moving the markup around it
 			// as well.
 			_plcConfiguration.Controls.Add(new LiteralControl("<table cellpadding=\"4\" cellspacing=\"4\" style=\"border-width:0px;\">" //html header start
-				+ "<tr><td colspan=\"2\" style=\"vertical-alignment:top;padding-top:15px;\">" + PellaLor.SMTP.Administration.Resources.Text.PoliciesTextResource.GetText(LanguageID, 28) + "</td></tr>"
-				+ "<tr><td colspan=\"2\">" + PellaLor.SMTP.Administration.Resources.Text.PoliciesTextResource.GetText(LanguageID, 25) + ":<br/><br/>"));
+				+ "<tr><td colspan=\"2\" style=\"vertical-alignment:top;padding-top:15px;\">" + PellaLor.SMTP.Administration.Resources.Text.PoliciesTextResource.GetText(LanguageID, PellaLor.SMTP.Administration.Resources.Text.PoliciesTextResource.TextIDPolicyActionRangeDescription) + "</td></tr>"
+				+ "<tr><td colspan=\"2\">" + PellaLor.SMTP.Administration.Resources.Text.PoliciesTextResource.GetText(LanguageID, PellaLor.SMTP.Administration.Resources.Text.PoliciesTextResource.TextIDSpamScoreRange) + ":<br/><br/>"));
 			_plcConfiguration.Controls.Add(_rangeSlider);
 			_plcConfiguration.Controls.Add(new LiteralControl("</td></tr>"
-				+ "<tr><td style=\"white-space:nowrap;\">" + PellaLor.SMTP.Administration.Resources.Text.PoliciesTextResource.GetText(LanguageID, 26) + ":</td><td style=\"width:99%;\">"));
+				+ "<tr><td style=\"white-space:nowrap;\">" + PellaLor.SMTP.Administration.Resources.Text.PoliciesTextResource.GetText(LanguageID, PellaLor.SMTP.Administration.Resources.Text.PoliciesTextResource.TextIDMinimumSpamScore) + ":</td><td style=\"width:99%;\">"));
 			_plcConfiguration.Controls.Add(_txtMinSpamScore);
 			_plcConfiguration.Controls.Add(new LiteralControl("</td></tr>"
-				+ "<tr><td style=\"white-space:nowrap;\">" + PellaLor.SMTP.Administration.Resources.Text.PoliciesTextResource.GetText(LanguageID, 27) + ":</td><td style=\"width:99%;\">"));
+				+ "<tr><td style=\"white-space:nowrap;\">" + PellaLor.SMTP.Administration.Resources.Text.PoliciesTextResource.GetText(LanguageID, PellaLor.SMTP.Administration.Resources.Text.PoliciesTextResource.TextIDMaximumSpamScore) + ":</td><td style=\"width:99%;\">"));
 			_plcConfiguration.Controls.Add(_txtMaxSpamScore);
 			// Text 30 is used for SpamLevel ranges and text 31 for every other action type.
 			_plcConfiguration.Controls.Add(new LiteralControl("</td></tr>"
