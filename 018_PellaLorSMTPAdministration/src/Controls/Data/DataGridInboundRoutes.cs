@@ -54,7 +54,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 			if (_columnStates[index++] != ColumnState.Hidden)
 			{
 				TemplateColumn tc = new TemplateColumn();
-				tc.HeaderText = ConfigureRouteTextResource.GetText(_languageID, 14);
+				tc.HeaderText = ConfigureRouteTextResource.GetText(_languageID, ConfigureRouteTextResource.TextIDState);
 				tc.ItemStyle.HorizontalAlign = HorizontalAlign.Center;
 				tc.ItemStyle.Width = Unit.Pixel(30);
 				tc.ItemStyle.VerticalAlign = VerticalAlign.Top;
@@ -65,7 +65,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 			if (_columnStates[index++] != ColumnState.Hidden)
 			{
 				SortableColumn tc = new SortableColumn(
-					ConfigureRouteTextResource.GetText(_languageID, 6),
+					ConfigureRouteTextResource.GetText(_languageID, ConfigureRouteTextResource.TextIDName),
 					"Name",
 					new SortColumnEventHandler(OnSortColumnImageClick),
 					SortableColumnsDictionary,
@@ -73,7 +73,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 				// Name is the sort column by default; its header is set again here from the same
 				// text as the constructor argument.
 				tc.DefaultSortColumn = true;
-				tc.HeaderText = ConfigureRouteTextResource.GetText(_languageID, 6);
+				tc.HeaderText = ConfigureRouteTextResource.GetText(_languageID, ConfigureRouteTextResource.TextIDName);
 				tc.ItemStyle.HorizontalAlign = HorizontalAlign.Left;
 				tc.ItemStyle.VerticalAlign = VerticalAlign.Top;
 				tc.ItemTemplate = new CTemplateRouteName();
@@ -83,7 +83,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 			if (_columnStates[index++] != ColumnState.Hidden)
 			{
 				TemplateColumn tc = new TemplateColumn();
-				tc.HeaderText = ConfigureRouteTextResource.GetText(_languageID, 7);
+				tc.HeaderText = ConfigureRouteTextResource.GetText(_languageID, ConfigureRouteTextResource.TextIDAddress);
 				tc.ItemStyle.HorizontalAlign = HorizontalAlign.Left;
 				tc.ItemStyle.VerticalAlign = VerticalAlign.Top;
 				tc.ItemTemplate = new CTemplateAddress(this);

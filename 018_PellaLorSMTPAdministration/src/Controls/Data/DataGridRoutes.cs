@@ -59,7 +59,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 				// fails here.
 				string address = routeEntry.AddressList[0].Address;
 				if ( address == "0.0.0.0" )
-					literal.Text = ConfigureRouteTextResource.GetText(ParentDataGrid.LanguageID, 9) + " : " + routeEntry.AddressList[0].Port;
+					literal.Text = ConfigureRouteTextResource.GetText(ParentDataGrid.LanguageID, ConfigureRouteTextResource.TextIDAllNetworkInterfaces) + " : " + routeEntry.AddressList[0].Port;
 				else
 					literal.Text = Functions.HtmlEncode(address) + " : " + routeEntry.AddressList[0].Port;
 			}
