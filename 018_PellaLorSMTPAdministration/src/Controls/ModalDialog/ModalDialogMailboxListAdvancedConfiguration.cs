@@ -42,7 +42,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
         #region BuildPage
         protected override void BuildPage()
         {
-            this.Title = Common.Resources.Text.CommonPhrases.GetText(this.LanguageID, 175) + " :: " + Administration.Resources.Text.MailboxesTextResources.GetText(this.LanguageID, 1);
+            this.Title = Common.Resources.Text.CommonPhrases.GetText(this.LanguageID, 175) + " :: " + Administration.Resources.Text.MailboxesTextResources.GetText(this.LanguageID, Administration.Resources.Text.MailboxesTextResources.TextIDMailboxes);
 
             this._dlgMergeMultipleMailboxes = new ModalDialogMergeMultipleMailboxes();
             this._dlgMergeMultipleMailboxes.ID = "_dlgMergeMultipleMailboxes";
@@ -69,17 +69,17 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
             
             this._btnMergeMultipleMailboxes = new ExImageButton();
             this._btnMergeMultipleMailboxes.ID = "_btnMergeMultipleMailboxes";
-            this._btnMergeMultipleMailboxes.Text = Administration.Resources.Text.MailboxesTextResources.GetText(this.LanguageID, 11);
+            this._btnMergeMultipleMailboxes.Text = Administration.Resources.Text.MailboxesTextResources.GetText(this.LanguageID, Administration.Resources.Text.MailboxesTextResources.TextIDMergeMultipleMailboxes);
             this._btnMergeMultipleMailboxes.Click += new EventHandler(_btnMergeMultipleMailboxes_Click);
 
             this._btnImportMailboxes = new ExImageButton();
             this._btnImportMailboxes.ID = "_btnImportMailboxes";
-            this._btnImportMailboxes.Text = Administration.Resources.Text.MailboxesTextResources.GetText(this.LanguageID, 13);
+            this._btnImportMailboxes.Text = Administration.Resources.Text.MailboxesTextResources.GetText(this.LanguageID, Administration.Resources.Text.MailboxesTextResources.TextIDImportMailboxes);
             this._btnImportMailboxes.Click += new EventHandler(_btnImportMailboxes_Click);
 
             this._btnDeleteMailboxes = new ExImageButton();
             this._btnDeleteMailboxes.ID = "_btnDeleteMailboxes";
-            this._btnDeleteMailboxes.Text = Administration.Resources.Text.MailboxesTextResources.GetText(this.LanguageID, 14);
+            this._btnDeleteMailboxes.Text = Administration.Resources.Text.MailboxesTextResources.GetText(this.LanguageID, Administration.Resources.Text.MailboxesTextResources.TextIDDeleteMailboxes);
             this._btnDeleteMailboxes.Click += new EventHandler(_btnDeleteMailboxes_Click);
 
             this._btnClose = new ExImageButton();
@@ -147,7 +147,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
         }
         private void _btnDeleteMailboxes_Click(object sender, EventArgs e)
         {
-            this._dlgChooseMultipleMailboxes.Title = Administration.Resources.Text.MailboxesTextResources.GetText(this.LanguageID, 14);
+            this._dlgChooseMultipleMailboxes.Title = Administration.Resources.Text.MailboxesTextResources.GetText(this.LanguageID, Administration.Resources.Text.MailboxesTextResources.TextIDDeleteMailboxes);
 
             this._dlgChooseMultipleMailboxes.LanguageID = this.LanguageID;
             this._dlgChooseMultipleMailboxes.UsergroupID = this.UsergroupID;
