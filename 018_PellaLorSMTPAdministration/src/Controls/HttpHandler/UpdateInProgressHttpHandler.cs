@@ -82,8 +82,8 @@ namespace PellaLor.SMTP.Administration.Controls.HttpHandler
                     {
                         new Pair<string, string>("{PRODUCT_NAME}", "PellaLor Mail Gateway"),
                         new Pair<string, string>("{VERSION}", EnvironmentEx.ProductVersion),
-                        new Pair<string, string>("{TITLE}", AdministrationUpdateTextResources.GetText(LanguageID, 16)),
-                        new Pair<string, string>("{CONTENT}", "<br/>" + AdministrationUpdateTextResources.GetText(LanguageID, 17)),
+                        new Pair<string, string>("{TITLE}", AdministrationUpdateTextResources.GetText(LanguageID, AdministrationUpdateTextResources.TextIDUpdateInProgress)),
+                        new Pair<string, string>("{CONTENT}", "<br/>" + AdministrationUpdateTextResources.GetText(LanguageID, AdministrationUpdateTextResources.TextIDUpdateInProgressDescription)),
                         new Pair<string, string>("{PELLALOR_HEADER_LOGO}", PellaLor.Common.Configuration.WebResourcesPath + "Web/images/PellaLorHeaderLogo.jpg"),
                         new Pair<string, string>("{PELLALOR_HEADER_CURVES}", PellaLor.Common.Configuration.WebResourcesPath + "Web/images/PellaLorHeaderCurves.jpg"),
                         new Pair<string, string>("{PELLALOR_HEADER_BACKGROUND}", PellaLor.Common.Configuration.WebResourcesPath + "Web/images/HeaderBackground.jpg")

@@ -120,7 +120,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
                 return;
             }
 
-            Title = AdministrationUpdateTextResources.GetText(this.LanguageID, 8);
+            Title = AdministrationUpdateTextResources.GetText(this.LanguageID, AdministrationUpdateTextResources.TextIDConfigureProductUpdate);
 
             _btnSaveChanges = new ExImageButton();
             _btnSaveChanges.ID = "_btnSave";
@@ -159,7 +159,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 
             _btnCheckForUpdate = new ExImageButton();
             _btnCheckForUpdate.ID = "_btnCheckForUpdate";
-            _btnCheckForUpdate.Text = AdministrationUpdateTextResources.GetText(this.LanguageID, 10);
+            _btnCheckForUpdate.Text = AdministrationUpdateTextResources.GetText(this.LanguageID, AdministrationUpdateTextResources.TextIDCheckForUpdate);
             _btnCheckForUpdate.Click += new EventHandler(this._btnCheckForUpdate_Click);
 
             _dlgUpdateEngine = new ModalDialogUpdateEngine();
@@ -173,7 +173,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 
             Controls.Add(new LiteralControl("<tr><td><table cellpadding=\"4\" cellspacing=\"4\" style=\"border-width:0px;width:100%;\">"));
 
-            Controls.Add(new LiteralControl("<tr><td style=\"font-weight:bold;vertical-align:top;white-space:nowrap;\">" + AdministrationUpdateTextResources.GetText(LanguageID, 5) + ":</td><td style=\"width:99%;\">"));
+            Controls.Add(new LiteralControl("<tr><td style=\"font-weight:bold;vertical-align:top;white-space:nowrap;\">" + AdministrationUpdateTextResources.GetText(LanguageID, AdministrationUpdateTextResources.TextIDProductUpdate) + ":</td><td style=\"width:99%;\">"));
             Controls.Add(_litProductUpdateName);
             Controls.Add(new LiteralControl("<br/><br/>"));
             Controls.Add(_litProductUpdateDescription);
@@ -184,7 +184,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
             Controls.Add(_dlgUpdateEngine);
             Controls.Add(new LiteralControl("<br/><br/></td></tr>"));
 
-            Controls.Add(new LiteralControl("<tr><td style=\"font-weight:bold;vertical-align:top;white-space:nowrap;\">" + AdministrationUpdateTextResources.GetText(LanguageID, 7) + ":</td><td style=\"width:99%;\">"));
+            Controls.Add(new LiteralControl("<tr><td style=\"font-weight:bold;vertical-align:top;white-space:nowrap;\">" + AdministrationUpdateTextResources.GetText(LanguageID, AdministrationUpdateTextResources.TextIDUpdateType) + ":</td><td style=\"width:99%;\">"));
             Controls.Add(_rdbAutomatic);
             Controls.Add(new LiteralControl("<br/>"));
             Controls.Add(_rdbManual);
@@ -192,7 +192,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
             Controls.Add(_rdbDisabled);
             Controls.Add(new LiteralControl("</td></tr>"));
 
-            Controls.Add(new LiteralControl("<tr><td style=\"font-weight:bold;vertical-align:top;white-space:nowrap;\">" + AdministrationUpdateTextResources.GetText(LanguageID, 9) + ":</td><td style=\"width:99%;\">&nbsp;</td></tr>"));
+            Controls.Add(new LiteralControl("<tr><td style=\"font-weight:bold;vertical-align:top;white-space:nowrap;\">" + AdministrationUpdateTextResources.GetText(LanguageID, AdministrationUpdateTextResources.TextIDUpdateSchedule) + ":</td><td style=\"width:99%;\">&nbsp;</td></tr>"));
             Controls.Add(new LiteralControl("<tr><td colspan=\"2\">"));
             Controls.Add(_timeCtrl);
             Controls.Add(new LiteralControl("</td></tr>"));
