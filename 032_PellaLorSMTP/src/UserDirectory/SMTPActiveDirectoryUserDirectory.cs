@@ -451,7 +451,7 @@ namespace PellaLor.SMTP.UserDirectory
 		/// <returns></returns>
 		public override string GetModuleDescription(int languageID)
 		{
-			return UserDirectoryTextResource.GetText(languageID, 2);
+			return UserDirectoryTextResource.GetText(languageID, UserDirectoryTextResource.TextIDActiveDirectoryModuleDescription);
 		}
 
 		/// <summary>
@@ -461,7 +461,7 @@ namespace PellaLor.SMTP.UserDirectory
 		/// <returns></returns>
 		public override string GetModuleFullName(int languageID)
 		{
-			return UserDirectoryTextResource.GetText(languageID, 3);
+			return UserDirectoryTextResource.GetText(languageID, UserDirectoryTextResource.TextIDActiveDirectoryModuleFullName);
 		}
 
 		#endregion

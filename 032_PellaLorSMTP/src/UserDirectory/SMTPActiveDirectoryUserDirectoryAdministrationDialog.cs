@@ -157,7 +157,7 @@ namespace PellaLor.SMTP.UserDirectory
 		{
 			get
 			{
-				return PellaLor.SMTP.UserDirectory.Resources.Text.UserDirectoryTextResource.GetText(LanguageID, 2);
+				return PellaLor.SMTP.UserDirectory.Resources.Text.UserDirectoryTextResource.GetText(LanguageID, PellaLor.SMTP.UserDirectory.Resources.Text.UserDirectoryTextResource.TextIDActiveDirectoryModuleDescription);
 			}
 		}
 
@@ -165,7 +165,7 @@ namespace PellaLor.SMTP.UserDirectory
 		{
 			get
 			{
-				return PellaLor.SMTP.UserDirectory.Resources.Text.UserDirectoryTextResource.GetText(LanguageID, 3);
+				return PellaLor.SMTP.UserDirectory.Resources.Text.UserDirectoryTextResource.GetText(LanguageID, PellaLor.SMTP.UserDirectory.Resources.Text.UserDirectoryTextResource.TextIDActiveDirectoryModuleFullName);
 			}
 		}
 

@@ -203,12 +203,12 @@ namespace PellaLor.SMTP.UserDirectory
 							StringBuilder emailBody = new StringBuilder(512);
 							emailBody.AppendFormat("{0}: {1}<br/>", Common.Resources.Text.CommonPhrases.GetText(user.LanguageID, 62), usergroup.Name);
 							emailBody.AppendFormat("{0}: {1}<br/><br/>", Common.Resources.Text.CommonPhrases.GetText(user.LanguageID, 178), user.Username);
-							emailBody.AppendFormat(UserDirectoryTextResource.GetText(user.LanguageID, 7), "<a href=\"" + SMTPResetPasswordAssistant.GetResetPasswordUrl(user) + "\">", "</a>");
+							emailBody.AppendFormat(UserDirectoryTextResource.GetText(user.LanguageID, UserDirectoryTextResource.TextIDClickHereToResetYourPasswordAndEnterTheDetailsAbove), "<a href=\"" + SMTPResetPasswordAssistant.GetResetPasswordUrl(user) + "\">", "</a>");
 
 							mail = ObjectContainer.ResolveSingleton<MailFactory>().CreateMail(emlTemplate);
 							mail.HtmlBody = mail.HtmlBody.Replace("{TITLE}", "PellaLor Mail Gateway").Replace("{CONTENT}", emailBody.ToString());
 							mail.TextBody = "The content of this e-mail is only available in HTML format";
-							mail.Subject = UserDirectoryTextResource.GetText(user.LanguageID, 4);
+							mail.Subject = UserDirectoryTextResource.GetText(user.LanguageID, UserDirectoryTextResource.TextIDLoginInformation);
 							mail.From = new MailboxData(MailStrategy.ConvertToEmailAddress(usergroup.SystemFromAddress));
 							List<MailboxData> tos = new List<MailboxData>(1);
 							tos.Add(new MailboxData(MailStrategy.ConvertToEmailAddress(user.PrimarySMTPAddress)));
@@ -239,12 +239,12 @@ namespace PellaLor.SMTP.UserDirectory
 
 		public override string GetModuleDescription(int languageID)
 		{
-			return UserDirectoryTextResource.GetText(languageID, 0);
+			return UserDirectoryTextResource.GetText(languageID, UserDirectoryTextResource.TextIDDatabaseDirectoryModuleDescription);
 		}
 
 		public override string GetModuleFullName(int languageID)
 		{
-			return UserDirectoryTextResource.GetText(languageID, 1);
+			return UserDirectoryTextResource.GetText(languageID, UserDirectoryTextResource.TextIDDatabaseDirectoryModuleFullName);
 		}
 
 		/// <summary>
