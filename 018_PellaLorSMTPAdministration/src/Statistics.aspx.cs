@@ -593,11 +593,11 @@ namespace PellaLor.SMTP.Administration
 			// end continues this same tour on the notification page.
 			if(guideGuid == GUIDE_BASIC_TOUR)
 			{
-				guideManager.ShowMessage( guideManager.HelpTextID, IntroductionGuideTextResources.GetText(LanguageID, 10), 5000);
+				guideManager.ShowMessage( guideManager.HelpTextID, IntroductionGuideTextResources.GetText(LanguageID, IntroductionGuideTextResources.TextIDWelcomeOnStatisticsPage), 5000);
                 guideManager.SetVisible(guideManager.ArrowID);
                 guideManager.MoveToAbsPosition(guideManager.ArrowID, 160, 300);
 
-				guideManager.ShowMessage( guideManager.HelpTextID, IntroductionGuideTextResources.GetText(LanguageID, 11), 5000);
+				guideManager.ShowMessage( guideManager.HelpTextID, IntroductionGuideTextResources.GetText(LanguageID, IntroductionGuideTextResources.TextIDPickDiffIntervals), 5000);
                 guideManager.MoveToAbsPosition(guideManager.ArrowID, 160, 380);
 				guideManager.Wait(1000);
                 guideManager.MoveToAbsPosition(guideManager.ArrowID, 160, 480);
@@ -605,8 +605,8 @@ namespace PellaLor.SMTP.Administration
 
                 guideManager.MoveToAbsPosition(guideManager.ArrowID, 160, 650);
 
-				guideManager.ShowMessage( guideManager.HelpTextID, IntroductionGuideTextResources.GetText(LanguageID, 12), 5000);
-				guideManager.ShowMessage( guideManager.HelpTextID, IntroductionGuideTextResources.GetText(LanguageID, 13), 5000);
+				guideManager.ShowMessage( guideManager.HelpTextID, IntroductionGuideTextResources.GetText(LanguageID, IntroductionGuideTextResources.TextIDStatisticsEmail), 5000);
+				guideManager.ShowMessage( guideManager.HelpTextID, IntroductionGuideTextResources.GetText(LanguageID, IntroductionGuideTextResources.TextIDClickOnTab), 5000);
 
                 guideManager.Redirect(GUIDE_BASIC_TOUR_REDIRECT_PAGE + GUIDE_BASIC_TOUR.ToString());
                 // Pop-ups are turned off after the tour has been queued on this page.
@@ -624,7 +624,7 @@ namespace PellaLor.SMTP.Administration
 			{
 				return new Triplet<Guid, string, string>[] 
 						{ 
-							new Triplet<Guid, string, string>( GUIDE_BASIC_TOUR, IntroductionGuideTextResources.GetText(LanguageID, 14), IntroductionGuideTextResources.GetText(LanguageID, 17))
+							new Triplet<Guid, string, string>( GUIDE_BASIC_TOUR, IntroductionGuideTextResources.GetText(LanguageID, IntroductionGuideTextResources.TextIDGuideName), IntroductionGuideTextResources.GetText(LanguageID, IntroductionGuideTextResources.TextIDStartPage))
 						};
 			}
 		}

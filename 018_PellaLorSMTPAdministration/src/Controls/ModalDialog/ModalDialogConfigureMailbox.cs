@@ -1374,7 +1374,7 @@ function EncryptPasswordField(postBackFunction){if(passwordChanged){SfCJS.Toggle
             get
             {
                 return new Triplet<Guid, string, string>[]{
-                    new Triplet<Guid, string, string>(GUIDE_BASIC_TOUR, SMTP.Administration.Resources.Text.IntroductionGuideTextResources.GetText(LanguageID, 14), SMTP.Administration.Resources.Text.IntroductionGuideTextResources.GetText(LanguageID, 17))
+                    new Triplet<Guid, string, string>(GUIDE_BASIC_TOUR, SMTP.Administration.Resources.Text.IntroductionGuideTextResources.GetText(LanguageID, SMTP.Administration.Resources.Text.IntroductionGuideTextResources.TextIDGuideName), SMTP.Administration.Resources.Text.IntroductionGuideTextResources.GetText(LanguageID, SMTP.Administration.Resources.Text.IntroductionGuideTextResources.TextIDStartPage))
                 };
             }
         }
