@@ -351,7 +351,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 
             if (_columnStates[columnIndex++] != ColumnState.Hidden)
             {
-                SortableColumn usernameColumn = new SortableColumn(DataGridMailboxesTextResources.GetText(LanguageID, 0), SORTABLE_COLUMN_USERNAME, new SortColumnEventHandler(OnSortColumnImageClick), SortableColumnsDictionary, LanguageID);
+                SortableColumn usernameColumn = new SortableColumn(DataGridMailboxesTextResources.GetText(LanguageID, DataGridMailboxesTextResources.TextIDUsername), SORTABLE_COLUMN_USERNAME, new SortColumnEventHandler(OnSortColumnImageClick), SortableColumnsDictionary, LanguageID);
                 usernameColumn.DefaultSortColumn = true;
                 usernameColumn.ItemStyle.Wrap = false;
                 usernameColumn.ItemStyle.VerticalAlign = VerticalAlign.Top;
@@ -361,7 +361,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 
             if (_columnStates[columnIndex++] != ColumnState.Hidden)
             {
-                SortableColumn fullnameColumn = new SortableColumn(DataGridMailboxesTextResources.GetText(LanguageID, 2), SORTABLE_COLUMN_FULLNAME, new SortColumnEventHandler(OnSortColumnImageClick), SortableColumnsDictionary, LanguageID);
+                SortableColumn fullnameColumn = new SortableColumn(DataGridMailboxesTextResources.GetText(LanguageID, DataGridMailboxesTextResources.TextIDFullName), SORTABLE_COLUMN_FULLNAME, new SortColumnEventHandler(OnSortColumnImageClick), SortableColumnsDictionary, LanguageID);
                 fullnameColumn.ItemStyle.Wrap = false;
                 fullnameColumn.ItemStyle.VerticalAlign = VerticalAlign.Top;
                 fullnameColumn.ItemTemplate = new CTemplateFullnameColumn();
@@ -373,7 +373,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
             {
                 if (_columnStates[columnIndex++] != ColumnState.Hidden)
                 {
-                    SortableColumn addressColumn = new SortableColumn(DataGridMailboxesTextResources.GetText(LanguageID, 1), SORTABLE_COLUMN_PRIMARY_SMTP_ADDRESS, new SortColumnEventHandler(OnSortColumnImageClick), SortableColumnsDictionary, LanguageID);
+                    SortableColumn addressColumn = new SortableColumn(DataGridMailboxesTextResources.GetText(LanguageID, DataGridMailboxesTextResources.TextIDEmailAddresses), SORTABLE_COLUMN_PRIMARY_SMTP_ADDRESS, new SortColumnEventHandler(OnSortColumnImageClick), SortableColumnsDictionary, LanguageID);
                     addressColumn.ItemStyle.HorizontalAlign = HorizontalAlign.Left;
                     addressColumn.ItemStyle.VerticalAlign = VerticalAlign.Top;
                     addressColumn.ItemStyle.Width = Unit.Pixel(250);

@@ -107,7 +107,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 			{
 				TemplateColumn usernameColumn = new TemplateColumn();
 
-				usernameColumn.HeaderText = "&nbsp;" + DataGridMailboxesTextResources.GetText(base.LanguageID, 0);
+				usernameColumn.HeaderText = "&nbsp;" + DataGridMailboxesTextResources.GetText(base.LanguageID, DataGridMailboxesTextResources.TextIDUsername);
 				usernameColumn.ItemStyle.HorizontalAlign = HorizontalAlign.Left;
 				usernameColumn.ItemStyle.VerticalAlign = VerticalAlign.Top;
 				usernameColumn.ItemTemplate = new CTemplateUsernameColumn();
@@ -122,7 +122,7 @@ namespace PellaLor.SMTP.Administration.Controls.Data
 			{
 				TemplateColumn fullnameColumn = new TemplateColumn();
             
-				fullnameColumn.HeaderText = "&nbsp;" + DataGridMailboxesTextResources.GetText(base.LanguageID, 2);
+				fullnameColumn.HeaderText = "&nbsp;" + DataGridMailboxesTextResources.GetText(base.LanguageID, DataGridMailboxesTextResources.TextIDFullName);
 				fullnameColumn.ItemStyle.HorizontalAlign = HorizontalAlign.Left;
 				fullnameColumn.ItemStyle.VerticalAlign = VerticalAlign.Top;
 				fullnameColumn.ItemTemplate = new CTemplateFullnameColumn();
