@@ -47,7 +47,7 @@ namespace PellaLor.MailGateway.Algorithms.ExtendedSMTPFiltering
 				mailProcessor
 			)
 		{
-			((EventPool)SolutionEventPool.Current).Subscribe("USERDIRECTORYDELETEUSERS", UserdirectoryDeleteUserFired);
+			SolutionEventPool.Current.Subscribe("USERDIRECTORYDELETEUSERS", UserdirectoryDeleteUserFired);
 
 			// Update the KnownEmailAddresses on a fired thread
 			AsynchroniousInvoke.FireAndForget(UpdateKnownEmailAddresses);
@@ -211,7 +211,7 @@ namespace PellaLor.MailGateway.Algorithms.ExtendedSMTPFiltering
 		{
 			if (disposing)
 			{
-				((EventPool)SolutionEventPool.Current).Unsubscribe("USERDIRECTORYDELETEUSERS", UserdirectoryDeleteUserFired);
+				SolutionEventPool.Current.Unsubscribe("USERDIRECTORYDELETEUSERS", UserdirectoryDeleteUserFired);
 
 				if (_eSMTPServiceDataManager != null)
 				{
