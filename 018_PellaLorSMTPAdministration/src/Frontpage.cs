@@ -157,7 +157,7 @@ namespace PellaLor.SMTP.Administration
             {
                 return new PellaLor.Common.Datatypes.Triplet<Guid, String, String>[] { new PellaLor.Common.Datatypes.Triplet<Guid, String, String>(
 					GUIDE_BASIC_TOUR, PellaLor.SMTP.Administration.Resources.Text.IntroductionGuideTextResources.GetText(LanguageID,
-					14), null) };
+					PellaLor.SMTP.Administration.Resources.Text.IntroductionGuideTextResources.TextIDGuideName), null) };
             }
         }
 
@@ -167,14 +167,14 @@ namespace PellaLor.SMTP.Administration
 			{
 				guideManager.SetInvisible(guideManager.ArrowID);
 				guideManager.ShowModalDialog(PellaLor.SMTP.Administration.Resources.Text.IntroductionGuideTextResources.GetText(this.LanguageID,
-					0));
+					PellaLor.SMTP.Administration.Resources.Text.IntroductionGuideTextResources.TextIDWelcomeMessage));
 				guideManager.ShowMessage(guideManager.HelpTextID, PellaLor.SMTP.Administration.Resources.Text.IntroductionGuideTextResources.GetText(this.LanguageID,
-					1), 10000);
+					PellaLor.SMTP.Administration.Resources.Text.IntroductionGuideTextResources.TextIDConfigureMailbox), 10000);
 				guideManager.SetVisible(guideManager.ArrowID);
 				guideManager.Wait(2000);
 				guideManager.MoveToAbsPosition(guideManager.ArrowID, 225, 70);
 				guideManager.ShowMessage(guideManager.HelpTextID, PellaLor.SMTP.Administration.Resources.Text.IntroductionGuideTextResources.GetText(this.LanguageID,
-					2), 5000);
+					PellaLor.SMTP.Administration.Resources.Text.IntroductionGuideTextResources.TextIDClickMailboxes), 5000);
 				guideManager.Redirect(GUIDE_BASIC_TOUR_REDIRECT_PAGE + GUIDE_BASIC_TOUR);
 				DisablePopUps = true;
 			}
