@@ -255,7 +255,7 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
 						// The default entry is inserted after the loop so that it always sits at
 						// index 0. Its value is Guid.Empty, which is what gets saved when it is
 						// chosen.
-						_ddlMailFilter.Items.Insert(0, new ListItem(PellaLor.SMTP.Administration.Resources.Text.PoliciesTextResource.GetText(LanguageID,32), System.Guid.Empty.ToString())); //add the default filter
+						_ddlMailFilter.Items.Insert(0, new ListItem(PellaLor.SMTP.Administration.Resources.Text.PoliciesTextResource.GetText(LanguageID,PellaLor.SMTP.Administration.Resources.Text.PoliciesTextResource.TextIDApplyToAllMailFilters), System.Guid.Empty.ToString())); //add the default filter
 						// When the stored filter is not among the listed ones, for example because
 						// its name lookup failed, the default entry is selected.
 						if(!selectedItemFound)
