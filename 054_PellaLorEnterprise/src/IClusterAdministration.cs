@@ -19,7 +19,7 @@ namespace PellaLor.Enterprise
 		/// Restarts the resource and notifies the cluster service
 		/// </summary>
 		RESTART = 2,
-		/// <summary>The names the cluster administration (055) gives the actions, those of the cluster interop.</summary>
+		/// <summary>The names the cluster administration gives the actions, those of the cluster interop.</summary>
 		ClusterResourceDontRestart = DONT_RESTART,
 		ClusterResourceRestartNoNotify = RESTART_NO_NOTIFY,
 		ClusterResourceRestartNotify = RESTART,

@@ -15,7 +15,7 @@ namespace PellaLor.Enterprise.Administration
     /// Reads mailbox users from the engine's user directory into a UserListEx and writes changed
     /// protection settings back to it.
     /// The engine's administration object that the service publishes over remoting at
-    /// tcp://&lt;machine&gt;:&lt;engine port&gt;/PellaLor/Administration for the administration site (045 AdminInterface):
+    /// tcp://&lt;machine&gt;:&lt;engine port&gt;/PellaLor/Administration for the administration site (AdminInterface):
     /// each call goes to the engine, its data manager, licence, filters and plug-ins (Administration.Interaction.cs).
     /// </summary>
     public partial class Administration : MarshalByRefObject, Exchange.IAdminInteraction

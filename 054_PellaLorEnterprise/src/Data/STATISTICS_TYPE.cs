@@ -17,7 +17,7 @@ namespace PellaLor.Enterprise.Data
 		adBlocked = 1 << 3,
 		adUserBlocked = 1 << 4,
 		adUserUnBlocked = 1 << 5,
-		// The names the data providers give the counters: SQL Server's (048) and SQLite's (049).
+		// The names the data providers give the counters: SQL Server's and SQLite's.
 		PROCESSED_MSGS = adProcessed,
 		BLOCKED_MSGS = adBlocked,
 		IGNORED_MSGS = adIgnored,

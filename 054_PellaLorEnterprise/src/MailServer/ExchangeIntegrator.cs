@@ -20,7 +20,7 @@ namespace PellaLor.Enterprise.MailServer
         Integrating = 1,
         Integrated = 2,
         RemovingIntegration = 3,
-        // The names the Exchange connector (027) gives the states.
+        // The names the Exchange connector gives the states.
         NotIntegrated = None,
         InProgress = Integrating,
         IntegrationOK = Integrated,

@@ -32,9 +32,9 @@ namespace PellaLor.Enterprise.MailServer
         adPrefixSubject = 64,
         // Note : Don't chage enum value of already defined services.
         adMarkAsRead = 1024, //0x400
-        // The name the user group configuration (047) copies settings by: an action with any bit set is one.
+        // The name the user group configuration copies settings by: an action with any bit set is one.
         POSTPROCESSING_ENABLED = adUndefined,
-        // The names the Exchange connector (027) gives the actions.
+        // The names the Exchange connector gives the actions.
         DELETE = adDelete,
         DELETE_MESSAGE = adDelete,
         MOVE_TO_PELLALOR_MAIL_FOLDER = adMoveToSPAMfolder,

@@ -17,7 +17,7 @@ namespace PellaLor.Enterprise.MailServer
         CREDENTIALS_OK, CREDENTIALS_UPDATE_NEEDED,
         VERSION_CHECK_OK, VERSION_CHECK_UPDATE_NEEDED,
         INTEGRATION_CHECK_OK, INTEGRATION_CHECK_INTEGRATION_STATE_NEEDED,
-        // The names the Exchange connector (027) gives the states a proxy client acknowledges.
+        // The names the Exchange connector gives the states a proxy client acknowledges.
         NeedConfig = CREDENTIALS_UPDATE_NEEDED,
         NeedUpdate = VERSION_CHECK_UPDATE_NEEDED,
         NeedIntegration = INTEGRATION_CHECK_INTEGRATION_STATE_NEEDED,

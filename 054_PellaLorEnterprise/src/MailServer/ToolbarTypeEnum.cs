@@ -13,7 +13,7 @@ namespace PellaLor.Enterprise.MailServer
         SEMToolbar_New = 1,
         OWAToolbar = 2,
         SEMEngine = 3,
-        // The names the community filter (021) gives the toolbars whose commands it reads: a message's (the toolbar
+        // The names the community filter gives the toolbars whose commands it reads: a message's (the toolbar
         // of today), an attachment's (the web access's) and one it cannot tell (the old toolbar's).
         ME = SEMToolbar_New,
         Attachment = OWAToolbar,

@@ -510,7 +510,7 @@ namespace PellaLor.Enterprise.SystemDiagnostics
 			/// </summary>
 			TestEndWarning,
 
-			/// <summary>The names the diagnostics program (065's Form1) gives the types.</summary>
+			/// <summary>The names the diagnostics program (Form1) gives the types.</summary>
 			Info = Information,
 			Task_Begin = TestBegin,
 			Task_Success = TestEndSuccessfull,

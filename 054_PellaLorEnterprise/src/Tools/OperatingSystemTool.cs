@@ -23,7 +23,7 @@ namespace PellaLor.Enterprise.Tools
         Windows2003,
         WindowsVista,
         Windows2008,
-        // the name the older administration site (045 AdminInterface) gives the first of the Vista generation
+        // the name the older administration site (AdminInterface) gives the first of the Vista generation
         WinVistaOrHigher = WindowsVista
     }
     #endregion
@@ -53,12 +53,12 @@ namespace PellaLor.Enterprise.MailServer
     /// </summary>
     public enum ExchangeServerVersion
     { Unknown = -1, Exchange_2000, Exchange_2003, Exchange_2007 , Exchange_2010,
-      // The name the Exchange server module (054) gives an unknown version, which it detects.
+      // The name the Exchange server module gives an unknown version, which it detects.
       Auto_Detection = Unknown,
-      // The names the Exchange environment (023) and the Exchange connector (027) give the versions (Exchange 12
+      // The names the Exchange environment and the Exchange connector give the versions (Exchange 12
       // and v8 are Exchange 2007).
       Exchange2000 = Exchange_2000, Exchange2003 = Exchange_2003, Exchange2007 = Exchange_2007, Exchange12 = Exchange_2007, EXV80 = Exchange_2007,
-      // The name the post-installation program (019) gives Exchange 2007.
+      // The name the post-installation program gives Exchange 2007.
       E2007 = Exchange_2007 }
     #endregion
 }

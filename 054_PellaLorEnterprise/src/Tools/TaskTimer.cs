@@ -22,7 +22,7 @@ namespace PellaLor.Enterprise.Tools
 			FIRE_ONCE,
 			FIRE_EVERY,
 			MONDAY,TUESDAY,WEDNESDAY,THURSDAY,FRIDAY,SATURDAY,SUNDAY,
-			// The name the Exchange connector (027) gives the next time of day (which it starts again each day).
+			// The name the Exchange connector gives the next time of day (which it starts again each day).
 			Daily = FIRE_ONCE
 		};
 

@@ -17,7 +17,7 @@ namespace PellaLor.Enterprise.UserDirectory
 		/// </summary>
 		BackEnd,
 		FrontEnd,
-		/// <summary>The name the Exchange connector (027) gives a back-end (mailbox) server.</summary>
+		/// <summary>The name the Exchange connector gives a back-end (mailbox) server.</summary>
 		Server = BackEnd
 	};
 

@@ -26,11 +26,11 @@ namespace PellaLor.Enterprise.UserDirectory
         adToolbarEnabled	= 2,
         adFilterEnabled		= 4,
         adAntivirusEnabled	= 8,
-        // The names the Active Directory user (034) gives the states.
+        // The names the Active Directory user gives the states.
         USER_STATE_TOOLBARENABLED	= adToolbarEnabled,
         USER_STATE_FILTERENABLED	= adFilterEnabled,
         USER_STATE_ANTIVIRUSENABLED	= adAntivirusEnabled,
-        // The names the data providers (048, 049) give the states.
+        // The names the data providers give the states.
         MAILBOX_FILTERING_ENABLED	= adFilterEnabled,
         MailboxEnabled				= adFilterEnabled,
         TOOLBAR_ENABLED				= adToolbarEnabled,
@@ -54,18 +54,18 @@ namespace PellaLor.Enterprise.UserDirectory
         adDistributionGroup		= 2,
         adPublicFolder			= 3,
         adSecurityGroup			= 4,
-        // The names the Active Directory user (034) gives the types; no directory of the line lists mail contacts.
+        // The names the Active Directory user gives the types; no directory of the line lists mail contacts.
         USER_EXCHANGE_UNKNOWN	= adUnspecified,
         USER_DISTRIBUTIONLIST	= adDistributionGroup,
         USER_CONTACT			= 8,
-        // The names the Exchange connector (027) gives the types: mailboxes are users; ALL, the lookup of any type.
+        // The names the Exchange connector gives the types: mailboxes are users; ALL, the lookup of any type.
         EXCHANGE2000_MAILBOX		= adUser,
         MAILBOX					= adUser,
         EXCHANGE2000_PUBLICFOLDER	= adPublicFolder,
         PublicFolder			= adPublicFolder,
         PUBLIC_FOLDER			= adPublicFolder,
         ALL						= adUser | adDistributionGroup | adPublicFolder | adSecurityGroup | USER_CONTACT,
-        // The name the antivirus filter (020) gives the lookup of a mail's recipient, of any type.
+        // The name the antivirus filter gives the lookup of a mail's recipient, of any type.
         MESSAGE_RECIPIENT		= ALL
     }
 
@@ -83,9 +83,9 @@ namespace PellaLor.Enterprise.UserDirectory
         adPOP3			= 1,
         adIMAP			= 2,
         adMobileDevice	= 3,
-        // The name the Active Directory user (034) gives the type of a user not yet read.
+        // The name the Active Directory user gives the type of a user not yet read.
         MAILBOX_TYPE_UNKNOWN	= adExchange,
-        // The names the Exchange connector (027) gives the types; no directory of the line gives a disabled one.
+        // The names the Exchange connector gives the types; no directory of the line gives a disabled one.
         OUTLOOK_MAILBOX		= adExchange,
         MOBILE_MAILBOX		= adMobileDevice,
         DISABLED_MAILBOX	= 4,
@@ -104,10 +104,10 @@ namespace PellaLor.Enterprise.UserDirectory
         /// </summary>
         adAdministrationDisabled	= 0,
         adAdministrationEnabled		= 1,
-        // The names the Active Directory group (034) gives the states.
+        // The names the Active Directory group gives the states.
         GROUP_STATE_DISABLED		= adAdministrationDisabled,
         GROUP_STATE_ACTIVE			= adAdministrationEnabled,
-        // The names the data providers (048, 049) give the states.
+        // The names the data providers give the states.
         IGNORE_ADMINISTRATION_ACCESS	= adAdministrationDisabled,
         Deactivated					= adAdministrationDisabled,
         INHERIT_ADMINISTRATION_ACCESS	= adAdministrationEnabled,

@@ -333,7 +333,7 @@ namespace PellaLor.Enterprise.Administration.Exchange
 		adContains = 1,						// "Does contain"
 		adStartsWith = 2,					// "Does start with"
 		adEndsWith = 3,						// "Does end with"
-		// the names the older administration site's mailbox search (045 Searcher) gives them
+		// the names the older administration site's mailbox search (Searcher) gives them
 		Equals = adExcact,
 		Contains = adContains,
 		StartsWith = adStartsWith,

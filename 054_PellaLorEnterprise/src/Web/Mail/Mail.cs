@@ -36,7 +36,7 @@ namespace PellaLor.Enterprise.Web.Mail
             }
         }
 
-        /// <summary>The copy recipients, as the system diagnostics (065's MailForm) set them: addresses separated by ';' or ','.</summary>
+        /// <summary>The copy recipients, as the system diagnostics (MailForm) set them: addresses separated by ';' or ','.</summary>
         public string CCEmail
         {
             get { return String.Join(";", _message.Cc.Mailboxes.Select(m => m.Address)); }

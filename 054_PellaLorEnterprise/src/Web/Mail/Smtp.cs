@@ -25,7 +25,7 @@ namespace PellaLor.Enterprise.Web.Mail
             /// </summary>
             SendUsingPickup = 0,
             SendUsingPort = 1,
-            /// <summary>The names the system diagnostics (065's MailForm) give the methods.</summary>
+            /// <summary>The names the system diagnostics (MailForm) give the methods.</summary>
             Smtp = SendUsingPort,
             PickUp = SendUsingPickup,
         }

@@ -5,7 +5,7 @@ namespace PellaLor.Enterprise.Tools.IO.Zip
 {
 	/// <summary>
 	/// Compresses and decompresses a block of bytes in memory (gzip); the older administration pages keep their
-	/// view state compressed with it (045 BasePage).
+	/// view state compressed with it (BasePage).
 	/// </summary>
 	public static class MemoryZip
 	{
