@@ -32,7 +32,7 @@ namespace PellaLor.SMTP.License
 		public static readonly LicenseKeyTypeEnum VIRUSfighterServer = new SMTPLicenseKeyTypeEnum(4, SMTP_AV_PRODUCT_CODE);
 
 		/// <summary>
-		/// The name the product key dialog of the site (018) gives the key of the second product, the antivirus.
+		/// The name the product key dialog of the site gives the key of the second product, the antivirus.
 		/// </summary>
 		public static readonly LicenseKeyTypeEnum GalneNoServer = VIRUSfighterServer;
 

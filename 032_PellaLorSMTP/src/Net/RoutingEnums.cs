@@ -10,7 +10,7 @@ namespace PellaLor.SMTP.Net
         Error = 0x02,
         // The name the routing entries' readers give a route that answers
         Online = Ok,
-        // The names the administration site (018) gives them: every route whatever its state (RoutingList.GetRouteEntries
+        // The names the administration site gives them: every route whatever its state (RoutingList.GetRouteEntries
         // takes Unknown for all), and a route that does not answer
         All = Unknown,
         Normal = Unknown,

@@ -25,7 +25,7 @@ namespace PellaLor.SMTP.UserDirectory
             None = 0,
             Equals = 1,
             EndsWith = 2,
-            // the names the administration's user group dialog (018) gives them: no automatic membership, membership by
+            // the names the administration's user group dialog gives them: no automatic membership, membership by
             // the units chosen (each unit itself, the default), and every new user (under the domains' roots)
             NoAutomaticUserMembershipDetermination = None,
             DetermineUserMembershipBasedOnOrganizationalUnits = Equals,

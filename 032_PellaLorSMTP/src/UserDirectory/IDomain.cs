@@ -25,7 +25,7 @@ namespace PellaLor.SMTP.UserDirectory
         TrialSolution = AutoDetectMailboxes,
         // The name the mail processor's recipient test gives a domain whose recipients pass through when the domain has a route
         KnownMailboxes = PassThrough,
-        // The names the administration site (018) gives the types: its domain dialog's choices, and its domain grid's
+        // The names the administration site gives the types: its domain dialog's choices, and its domain grid's
         // older names, each shown with the text of the type it stands for (pass through, reject unknown, catch-all
         // mailbox, auto-detect mailboxes)
         UseCatchAll = UseCatchAllMailbox,

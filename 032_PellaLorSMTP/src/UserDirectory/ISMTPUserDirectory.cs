@@ -33,7 +33,7 @@ namespace PellaLor.SMTP.UserDirectory
     {
         DatabaseDirectory = 0x01,
         ActiveDirectory = 0x02,
-        // The names the administration site (018) gives the directory whose mailboxes are kept by hand in the database
+        // The names the administration site gives the directory whose mailboxes are kept by hand in the database
         // (created, imported, deleted and given passwords there) and the Active Directory one
         Database = DatabaseDirectory,
         ManualDirectory = DatabaseDirectory,

@@ -11,7 +11,7 @@ namespace PellaLor.SMTP.Data.Schemas
     /// </summary>
     public partial class InstallationDetails
     {
-        // the names the site's mailboxes page (018) reads the installation's columns by
+        // the names the site's mailboxes page reads the installation's columns by
         public const string COLUMN_VIRUSFIGHTER_VERSION = "VIRUSfighterVersion";
         public const string COLUMN_USERDIRECTORYTYPE = "UserDirectoryType";
 
@@ -71,7 +71,7 @@ namespace PellaLor.SMTP.Data.Schemas
                 Columns.Add("UserDirectoryType", typeof(byte));
                 Columns.Add("Is64Bit", typeof(bool));
                 Columns.Add("IsTrial", typeof(bool));
-                // the name the site's pages (018 SMTPBasePage) read the blocked installation by
+                // the name the site's pages (SMTPBasePage) read the blocked installation by
                 Columns.Add("InstallationBlocked", typeof(bool));
                 Columns.Add("IsPro", typeof(bool));
                 Columns.Add("InstallationPath", typeof(string));
@@ -251,7 +251,7 @@ namespace PellaLor.SMTP.Data.Schemas
         [Serializable]
         public sealed class PluginServiceDataTable : DataTable
         {
-            // the number of rows, as the site's plug-in page (018) counts the services
+            // the number of rows, as the site's plug-in page counts the services
             public int Count { get { return Rows.Count; } }
 
             public PluginServiceDataTable()

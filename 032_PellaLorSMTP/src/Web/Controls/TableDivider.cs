@@ -29,7 +29,7 @@ namespace PellaLor.SMTP.Web.Controls
         {
             Dotted          = 0,
             Empty           = 1,
-            // The name the statistics page (018) gives the line the divider draws
+            // The name the statistics page gives the line the divider draws
             Solid           = Dotted
         }
         #endregion

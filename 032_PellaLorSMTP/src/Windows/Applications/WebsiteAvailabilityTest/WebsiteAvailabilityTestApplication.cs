@@ -38,7 +38,7 @@ namespace PellaLor.SMTP.Windows.Applications.WebsiteAvailabilityTest
         }
 
         /// <summary>
-        /// The site's availability answer: the administration site's (018) ajax handler, which asks the service.
+        /// The site's availability answer: the administration site's ajax handler, which asks the service.
         /// </summary>
         protected override string AjaxMethodName
         {
