@@ -20,7 +20,7 @@ namespace PellaLor.SMTP.Administration.Controls
 
     /// <summary>
     /// The user directory types under the names the user group dialog compares the installation's "UserDirectoryType"
-    /// column with (the values of 032's UserDirectoryTypeEnum, which the service writes there).
+    /// column with (the values of the SMTP edition's UserDirectoryTypeEnum, which the service writes there).
     /// </summary>
     internal static class UserDirectoryTypeConstants
     {

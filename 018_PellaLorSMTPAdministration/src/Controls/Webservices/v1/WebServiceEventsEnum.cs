@@ -2,7 +2,7 @@ namespace PellaLor.SMTP.Administration.Controls.Webservices.v1
 {
     /// <summary>
     /// The notifications the notification web service subscribes an address to: the important information of its
-    /// user group, as the hosted trial subscribes a new customer's contact (032's NotificationTypeEnum).
+    /// user group, as the hosted trial subscribes a new customer's contact (the SMTP edition's NotificationTypeEnum).
     /// </summary>
     internal enum WebServiceEventsEnum : ushort
     {
