@@ -5,7 +5,7 @@ using CommonTextResource = PellaLor.Common.Resources.Text.TextResource;
 namespace PellaLor.SMTP.Resources.Text.Windows.WebServices
 {
     /// <summary>
-    /// The texts of the SMTP edition's web-service security configuration tool (032); entries are looked up by the
+    /// The texts of the SMTP edition's web-service security configuration tool; entries are looked up by the
     /// TextID constants below.
     /// </summary>
     public sealed class WebServiceSecurityConfigurationTextSection : ISMTPTextSection
