@@ -19,7 +19,7 @@ namespace PellaLor.MailGateway.UserDirectory
         /// </summary>
         DiscardTemporarily = 4,
         /// <summary>
-        /// The names the domain pages of the web administration (009) give UseCatchAllMailbox and PassThrough.
+        /// The names the domain pages of the web administration give UseCatchAllMailbox and PassThrough.
         /// </summary>
         CatchAll = UseCatchAllMailbox,
         PassThroughAll = PassThrough,

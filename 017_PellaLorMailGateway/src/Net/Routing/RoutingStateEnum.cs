@@ -11,17 +11,17 @@ namespace PellaLor.MailGateway.Net.Routing
         /// <summary>
         /// No address state: the filter of RoutingList.GetRouteEntries that takes every entry of
         /// a type, whatever the states of its addresses; the state nothing has set, as the
-        /// connector grid of the web administration (009) asks for every connector by it.
+        /// connector grid of the web administration asks for every connector by it.
         /// </summary>
         All = Unknown,
         /// <summary>
-        /// The names the system notifications of the web administration (009) give All (a
+        /// The names the system notifications of the web administration give All (a
         /// connector is configured) and Error (a connector failed its check).
         /// </summary>
         Enabled = All,
         FailiureDetected = Error,
         /// <summary>
-        /// The names the connectors of the web administration (009) give Unknown (an address whose
+        /// The names the connectors of the web administration give Unknown (an address whose
         /// routing was never checked), Ok (the check reached it: routed) and Error (the connection
         /// test failed, which RoutingManager.CheckRouting counts as unreachable: unrouted).
         /// </summary>
@@ -30,8 +30,8 @@ namespace PellaLor.MailGateway.Net.Routing
         Unrouted = Error,
         Unreachable = Error,
         /// <summary>
-        /// A bad address: 009's connector grid ranks it before Unreachable in one switch, so it
-        /// cannot share Error's value. No check of 017 sets it.
+        /// A bad address: the web administration's connector grid ranks it before Unreachable in one switch, so it
+        /// cannot share Error's value. No check of the Mail Gateway sets it.
         /// </summary>
         Bad = 3,
     }

@@ -8,7 +8,7 @@ namespace PellaLor.MailGateway.Net.Routing
         Inbound = 0,
         Outbound = 1,
         /// <summary>
-        /// The names the web administration (009) gives Inbound (the connector that takes mail
+        /// The names the web administration gives Inbound (the connector that takes mail
         /// directly over SMTP) and Outbound (the connector that delivers the mail of its domains
         /// to the local mail server: the one type whose domains may not clash and whose routing
         /// RoutingManager.CheckRouting tests).

@@ -321,7 +321,7 @@ namespace PellaLor.MailGateway.UserDirectory.ActiveDirectory
         }
 
         /// <summary>
-        /// The gateway user of a directory entry, as the older gateway's SMTPActiveDirectoryUserDirectory (032) makes it:
+        /// The gateway user of a directory entry, as the older gateway's SMTPActiveDirectoryUserDirectory makes it:
         /// a user the database knows keeps its stored state, policy, language, security type and usergroup (its usergroup
         /// is evaluated again from the criteria when it has none, or when the criteria of its usergroup are applied again,
         /// or of another usergroup when includeUsersInOtherUsergroups is set); an unknown one becomes a user of the first

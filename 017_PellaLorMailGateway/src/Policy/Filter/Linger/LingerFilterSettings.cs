@@ -8,7 +8,7 @@ namespace PellaLor.MailGateway.Policy.Filter.Linger
 {
     /// <summary>
     /// Settings of the linger filter, the gateway's greylisting: the minutes a new sender is delayed in and out of office
-    /// hours, the office hours and the SPF check, as the greylisting filter of 044 keeps them. A type of its own, the one
+    /// hours, the office hours and the SPF check, as the greylisting filter of the enterprise engine keeps them. A type of its own, the one
     /// that the settings stored by earlier versions (PellaLor.Common.Policy.Filter.Linger.LingerFilterSettings) are read as.
     /// </summary>
     [Serializable]

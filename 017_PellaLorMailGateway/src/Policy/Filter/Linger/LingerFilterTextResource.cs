@@ -30,7 +30,7 @@ namespace PellaLor.MailGateway.Policy.Filter.Linger
         internal const int TextIDEmailsHeldBackForRescan = 14;
 
         /// <summary>
-        /// The names 009's Linger filter dialog gives its texts: the actions heading and the
+        /// The names the web administration's Linger filter dialog gives its texts: the actions heading and the
         /// tooltips of its two log buttons, the linger time heading, the tooltips of the minutes
         /// and the office days, and the statistics of the e-mails the filter held back.
         /// </summary>
