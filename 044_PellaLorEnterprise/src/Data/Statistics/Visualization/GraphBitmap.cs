@@ -11,7 +11,7 @@ using PellaLor.Enterprise.Resources.Text;
 namespace PellaLor.Enterprise.Data.Statistics.Visualization
 {
 	/// <summary>
-	/// Draws the mail statistics graph that a <see cref="GraphCacheEntry"/> describes (045's graph streamer and
+	/// Draws the mail statistics graph that a <see cref="GraphCacheEntry"/> describes (the enterprise administration's graph streamer and
 	/// statistics controls), as the extended SMTP filtering graph draws its own: a chart of <see cref="GraphBitmapHelper"/>
 	/// with one point per hour (24-hour view) or per day, saved as PNG into the output stream.
 	/// </summary>
