@@ -408,7 +408,7 @@ namespace PellaLor.Enterprise.SystemDiagnostics
 			/// </summary>
 			OWA_INTEGRATION_FAILED = 13000,
 
-			#region The names the diagnostics program (065's Form1) gives the codes
+			#region The names the diagnostics program (Form1) gives the codes
 			ADScanner_UnknownError = ACTIVEDIRECTORY_UNKNOWN,
 			UserDirClient_UnknownError = ACTIVEDIRECTORY_UserDirectory_FAILED,
 			GroupDirClient_Command_Communication_Error = ACTIVEDIRECTORY_GroupDirectory_FAILED,
