@@ -36,7 +36,7 @@ namespace PellaLor.Common.Data
         MicrosoftSQLServer2005 = SQLServer,
 
         /// <summary>
-        /// The name the Mail Gateway's upgrade (017 RunOnce 10) gives the database type it sets for the installations of
+        /// The name the Mail Gateway's upgrade (RunOnce 10) gives the database type it sets for the installations of
         /// the previous version, which had no such setting: their data is the SQLite data that the gateway's install
         /// processor upgrades with the SQLite providers (<see cref="SQLite"/>).
         /// </summary>
@@ -57,7 +57,7 @@ namespace PellaLor.Common.Data
         /// A further SQL Server database, configured like SQL Server (as the database conversion names it).
         /// </summary>
         WhatIf = 4,
-        // the names the Exchange edition (058) gives SQL Server (of its full edition)
+        // the names the Exchange edition gives SQL Server (of its full edition)
         MsSql = SQLServer,
         FullEdition = SQLServer
     }

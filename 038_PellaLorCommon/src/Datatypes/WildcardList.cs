@@ -99,7 +99,7 @@ namespace PellaLor.Common.Datatypes
 
         /// <summary>
         /// Orders two lists entry by entry (ordinal, so letter case counts), a list that is the start of the other
-        /// first: the domains column of the Mail Gateway's connector grid (009) sorts by it.
+        /// first: the domains column of the Mail Gateway's connector grid sorts by it.
         /// </summary>
         /// <param name="other">The other list; null comes first.</param>
         /// <returns>Less than zero, zero or more than zero as this list comes before, with or after the other.</returns>

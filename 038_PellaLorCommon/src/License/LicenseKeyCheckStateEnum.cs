@@ -68,7 +68,7 @@ namespace PellaLor.Common.License
     HasAboutToExpire = ActiveAndSoonExpires,
     RenewalTimeLeftZero = ActiveAndSoonExpires,
     MissingLicenseCount = TooManyMailboxesAdded,
-    // What the SMTP edition's filter list (018) marks a filter licensed by a trial key with; the check reports no
+    // What the SMTP edition's filter list marks a filter licensed by a trial key with; the check reports no
     // trial state, so no filter is marked.
     TrialValid = 0x40
   }

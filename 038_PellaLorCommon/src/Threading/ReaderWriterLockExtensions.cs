@@ -3,7 +3,7 @@ using System;
 namespace PellaLor.Common.Threading
 {
     /// <summary>
-    /// The wait of the older lock objects, as the SMTP edition's usergroup data checker (032) asks its plug-in's lock.
+    /// The wait of the older lock objects, as the SMTP edition's usergroup data checker asks its plug-in's lock.
     /// </summary>
     public static class ReaderWriterLockExtensions
     {

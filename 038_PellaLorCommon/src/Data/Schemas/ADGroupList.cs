@@ -6,7 +6,7 @@ namespace PellaLor.Common.Data.Schemas
 {
 	/// <summary>
 	/// The Active Directory groups the administration service hands the web administration
-	/// (IAdminInteraction.GetActiveDirectoryGroups); 032's ADGroupListEx derives from it. Its typed tables
+	/// (IAdminInteraction.GetActiveDirectoryGroups); the SMTP edition's ADGroupListEx derives from it. Its typed tables
 	/// come from a schema that the product does not hold, so it is a plain data set of the tables the service fills.
 	/// </summary>
 	[Serializable]

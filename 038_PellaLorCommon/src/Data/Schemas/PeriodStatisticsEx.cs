@@ -28,7 +28,7 @@ namespace PellaLor.Common.Data.Schemas
 
 		/// <summary>
 		/// Shifts every timestamp in place by the time zone's offset from the machine's time, as the SMTP edition's
-		/// notification manager (032) moves a usergroup's statistics into its own clock; calling it twice shifts twice.
+		/// notification manager moves a usergroup's statistics into its own clock; calling it twice shifts twice.
 		/// </summary>
 		public void TimeShiftPeriodStatistics(TimeZoneEx shiftToTimeZone)
 		{

@@ -41,9 +41,9 @@ namespace PellaLor.Common.Data.SqlServer
         /// The full edition of Microsoft SQL Server, as the Mail Gateway's distributed server provider names it.
         /// </summary>
         Full = SqlServer,
-        // the name the Exchange edition (058) gives SQL Server 2005 and later
+        // the name the Exchange edition gives SQL Server 2005 and later
         Sql2005 = SqlServer,
-        // the name the Exchange edition's SQL Server provider (059) gives Microsoft SQL Server
+        // the name the Exchange edition's SQL Server provider gives Microsoft SQL Server
         MsSql = SqlServer
     }
 }

@@ -124,7 +124,7 @@ namespace PellaLor.Common.Net.Http
 		}
 
 		/// <summary>
-		/// And the name the keep-alive of the SMTP edition (032) gives <see cref="DownloadFile(string, Stream)"/>: the
+		/// And the name the keep-alive of the SMTP edition gives <see cref="DownloadFile(string, Stream)"/>: the
 		/// answer written into the stream it hands in.
 		/// </summary>
 		public bool Get(string url, Stream output)

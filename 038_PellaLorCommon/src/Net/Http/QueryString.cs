@@ -73,7 +73,7 @@ namespace PellaLor.Common.Net.Http
 		#endregion
 
 		/// <summary>
-		/// Whether the query string holds the parameter (045's plug-ins page, which opens the dialog of the plug-in it names).
+		/// Whether the query string holds the parameter (the enterprise administration's plug-ins page, which opens the dialog of the plug-in it names).
 		/// </summary>
 		public bool HasParameter(string name)
 		{

@@ -478,7 +478,7 @@ namespace PellaLor.Common.Net.Mail
 		/// Finds the first CR or LF at or after startPos. index is its position. markerCount is 1,
 		/// or 2 when the next byte is also CR or LF, so "\r\n", "\n\n" and "\r\r" each count as one
 		/// break. Returns false, with index and markerCount 0, when no marker lies before endPos.
-		/// (joined from the older mail strategy of 023)
+		/// (joined from the older mail strategy of the older Enterprise line)
 		/// </summary>
 		public static bool IndexOfNewLine(byte[] buffer, int startPos, int endPos, out int index, out byte markerCount)
 		{

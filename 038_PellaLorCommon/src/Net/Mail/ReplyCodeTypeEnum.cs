@@ -10,9 +10,9 @@ namespace PellaLor.Common.Net.Mail
         PositiveIntermediate = 3,
         TransientNegative = 4,
         PermanentNegative = 5,
-        // The name of the SMTP edition's connection test (032)
+        // The name of the SMTP edition's connection test
         CompletionPositive = PositiveCompletion,
-        // and of its recipient test (032), which takes a transient failure for a transmit error, as 017's does
+        // and of its recipient test, which takes a transient failure for a transmit error, as the Mail Gateway's does
         ePositiveImmidiate = PositiveCompletion,
         eTransmitError = TransientNegative
     }

@@ -45,7 +45,7 @@ namespace PellaLor.Common.Net.Mail
 		/// </summary>
 		OperationSucceed = Successfull,
 		/// <summary>
-		/// The names the gateway's outbound queue (017) gives the results of a delivery: the mail was taken
+		/// The names the gateway's outbound queue gives the results of a delivery: the mail was taken
 		/// (<see cref="Successfull"/>), the transaction went through to its end and the refused recipients are listed
 		/// apart (FAILEDRECIPIENTS), the server refused the sender's authentication, the delivery failed before or in
 		/// the transaction (<see cref="UnknownError"/>), no recipient took the mail (<see cref="NotSend"/>), the
@@ -57,7 +57,7 @@ namespace PellaLor.Common.Net.Mail
 		GENERALFAILURE = UnknownError,
 		SENDFAIL = NotSend,
 		ConnectionClosed = Retry,
-		// The names of the SMTP edition's outbound client and queue (032): the mail was taken (ConnectionSuccessful, OperationOk), it was not sent (Failed), no recipient was taken (RelayDenied), retry for the recipients the server refused (RecipientRejected), do not retry (Canceled)
+		// The names of the SMTP edition's outbound client and queue: the mail was taken (ConnectionSuccessful, OperationOk), it was not sent (Failed), no recipient was taken (RelayDenied), retry for the recipients the server refused (RecipientRejected), do not retry (Canceled)
 		ConnectionSuccessful = Successfull,
 		OperationOk = Successfull,
 		Failed = NotSend,

@@ -20,10 +20,10 @@ namespace PellaLor.Common.Net.Mail
         Closed = 10,
         // the client logged on to the server (AUTH) after its greeting
         AuthCompleted = 11,
-        // The names of the SMTP edition's connection test (032): connected and greeted, the message sent
+        // The names of the SMTP edition's connection test: connected and greeted, the message sent
         Established = Connected,
         MailSent = MessageCompleted,
-        // and of its recipient test (032): the reply to the command has come
+        // and of its recipient test: the reply to the command has come
         tsExtendedHelloResponseReceived = EhloCompleted,
         tsHelloResponseReceived = HeloCompleted,
         tsMailFromResponseReceived = MailFromCompleted,

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace PellaLor.Common.Platform.Firewall
 {
     /// <summary>
-    /// Gives the firewall of this machine (the editions' firewall configurators, 032): the Windows Firewall.
+    /// Gives the firewall of this machine (the editions' firewall configurators, in the SMTP edition): the Windows Firewall.
     /// </summary>
     [ComVisible(false)]
     public sealed class FirewallFactory

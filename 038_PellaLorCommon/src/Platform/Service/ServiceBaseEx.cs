@@ -23,7 +23,7 @@ namespace PellaLor.Common.Platform.Service
 		}
 
 		/// <summary>
-		/// The older services (the SMTP edition's, 032) name no file: their assembly's own .config is loaded.
+		/// The older services (the SMTP edition's) name no file: their assembly's own .config is loaded.
 		/// </summary>
 		protected ServiceBaseEx()
 		{

@@ -12,7 +12,7 @@ namespace PellaLor.Common.Net.Mail.Mime
         REPLY_TO = 2,
         DATE = 3,
         TO = 4,
-        /// <summary>The name the notification manager of 044 gives <see cref="TO"/>.</summary>
+        /// <summary>The name the enterprise engine's notification manager gives <see cref="TO"/>.</summary>
         To = TO,
         CC = 5,
         BCC = 6,
@@ -36,7 +36,7 @@ namespace PellaLor.Common.Net.Mail.Mime
         RETURN_PATH = 20,
         RECEIVED = 21,
         Received = RECEIVED,
-        /// <summary>The name the SMTP edition's inbound queue gives the Received header of each hop, which it counts to find a mail loop (032).</summary>
+        /// <summary>The name the SMTP edition's inbound queue gives the Received header of each hop, which it counts to find a mail loop.</summary>
         XReceivedFrom = RECEIVED,
         MIME_VERSION = 22,
         CONTENT_TYPE = 23,
@@ -53,7 +53,7 @@ namespace PellaLor.Common.Net.Mail.Mime
         /// </summary>
         MdbSubject = SUBJECT,
         /// <summary>
-        /// The Delivered-To header, which the SMTP edition's notification manager takes off the mails it sends (032).
+        /// The Delivered-To header, which the SMTP edition's notification manager takes off the mails it sends.
         /// </summary>
         DELIVERED_TO = 28,
         Delivered = DELIVERED_TO,
@@ -61,7 +61,7 @@ namespace PellaLor.Common.Net.Mail.Mime
         /// <summary>
         /// Every header whose name is not one of the above.
         /// </summary>
-        // the names the Exchange transport agents (060) give the headers they set, and the headers they name beside
+        // the names the Exchange transport agents give the headers they set, and the headers they name beside
         From = FROM,
         Sender = SENDER,
         Reply_To = REPLY_TO,
