@@ -40,38 +40,38 @@ namespace PellaLor.Common.Plugin.v1
         /// </summary>
         Web = InternalMail,
         /// <summary>
-        /// The name 045's plug-in details give the internal direction among the supported ones.
+        /// The name the enterprise administration's plug-in details give the internal direction among the supported ones.
         /// </summary>
         InternalSpam = InternalMail,
         /// <summary>
-        /// The name 045's solution web methods give the direction of statistics read for every
+        /// The name the enterprise administration's solution web methods give the direction of statistics read for every
         /// direction at once (<see cref="InboundOrOutboundOrInternalMail"/>).
         /// </summary>
         Unassigned = InboundOrOutboundOrInternalMail,
         /// <summary>
-        /// The name the Exchange site's older keep-alive handler (010) gives the same.
+        /// The name the Exchange site's older keep-alive handler gives the same.
         /// </summary>
         Undefined = InboundOrOutboundOrInternalMail,
         /// <summary>
-        /// The name 005's SQL Server statistics give every direction at once.
+        /// The name the enterprise data layer's SQL Server statistics give every direction at once.
         /// </summary>
         Both = InboundOrOutboundOrInternalMail,
         /// <summary>
-        /// The names the Mail Gateway (017) gives the direction of a domain's mail: local to the usergroup (internal),
+        /// The names the Mail Gateway gives the direction of a domain's mail: local to the usergroup (internal),
         /// relayed for no known user (outbound), and the third of the directions its plug-ins support beside inbound
         /// and outbound, the mail both sent and received by local users (internal).
         /// </summary>
         Local = InternalMail,
         Relay = Outbound,
         Bidirectional = InternalMail,
-        // the names the Exchange edition (058) gives the directions: in, sent out, and every direction
+        // the names the Exchange edition gives the directions: in, sent out, and every direction
         IN = Inbound,
         INBOUND = Inbound,
         EmailIncoming = Inbound,
         Send = Outbound,
         EmailOutgoing = Outbound,
         AllDirections = InboundOrOutboundOrInternalMail,
-        // the name 045's add policy action control gives the incoming direction (its default)
+        // the name the enterprise administration's add policy action control gives the incoming direction (its default)
         IncomingMail = Inbound
     }
 }

@@ -151,7 +151,7 @@ namespace PellaLor.Common.Plugin.v1
 		Remote = DistributeOnly,
 		Distribute = DistributeOnly,
 		SetOnDistributedClients = DistributeOnly,
-		// and the names of the SMTP edition's user directory provider (032): applied here (eClient), applied and distributed (ePersistent), distributed (eServer)
+		// and the names of the SMTP edition's user directory provider: applied here (eClient), applied and distributed (ePersistent), distributed (eServer)
 		eClient = StoreOnly,
 		ePersistent = StoreAndDistribute,
 		eServer = DistributeOnly

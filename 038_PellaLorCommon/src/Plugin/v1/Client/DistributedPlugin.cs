@@ -153,7 +153,7 @@ namespace PellaLor.Common.Plugin.v1.Client
             }
         }
 
-        // the settings as plain ISettings, as the SMTP edition's administration (032) reads and sets a policy's filters and actions
+        // the settings as plain ISettings, as the SMTP edition's administration reads and sets a policy's filters and actions
         ISettings IPluginConfigurable.GetSettings() { return GetSettings(); }
         void IPluginConfigurable.SetSettings(ISettings settings) { SetSettings((TSETTINGS)settings); }
 

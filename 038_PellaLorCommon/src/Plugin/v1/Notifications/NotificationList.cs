@@ -69,7 +69,7 @@ namespace PellaLor.Common.Plugin.v1.Notifications
             public string emailAddress { get { return (string)this["emailAddress"]; } set { this["emailAddress"] = value; } }
             public ushort notificationType { get { return (ushort)this["notificationType"]; } set { this["notificationType"] = value; } }
             public Guid usergroupID { get { return (Guid)this["usergroupID"]; } set { this["usergroupID"] = value; } }
-            // the name the SMTP site's notification grid (018) gives the notification's ID
+            // the name the SMTP site's notification grid gives the notification's ID
             public Guid uniqueID { get { return notificationID; } }
         }
     }

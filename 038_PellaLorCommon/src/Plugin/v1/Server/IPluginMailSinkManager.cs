@@ -5,7 +5,7 @@ using PellaLor.Common.Plugin.v1.Client.MailSink;
 namespace PellaLor.Common.Plugin.v1.Server
 {
     /// <summary>
-    /// The mail sinks of a plug-in host (the SMTP edition's, 032), which releases them when the host is disposed.
+    /// The mail sinks of a plug-in host (the SMTP edition's), which releases them when the host is disposed.
     /// </summary>
     public interface IPluginMailSinkManager : IDisposable
     {

@@ -5,7 +5,7 @@ namespace PellaLor.Common.Plugin.v1.Server
 {
     /// <summary>
     /// Tells whether a plug-in is certified by the product's maker, as the SMTP edition's administration lists its plug-in
-    /// services and mail sinks (032): a plug-in is certified when its assembly is signed with the key the product's own
+    /// services and mail sinks: a plug-in is certified when its assembly is signed with the key the product's own
     /// framework assembly is signed with. An unsigned build certifies none.
     /// </summary>
     public sealed class PluginCertificationManager

@@ -76,14 +76,14 @@ namespace PellaLor.Common.Plugin.v1.Server
 		Synchronous = Outbound | DirectDelivery,
 		Direct = Outbound | DirectDelivery,
 		UseDnsForRouting = ForceDpsAutoDiscovery,
-		// The names of the SMTP edition's plug-in host (032), which reads neither mail-exchanger bit: the mails of plug-ins that go out (User, BeginSendMail), a mail that skips the SPF check, a mail that takes the outbound header changes
+		// The names of the SMTP edition's plug-in host, which reads neither mail-exchanger bit: the mails of plug-ins that go out (User, BeginSendMail), a mail that skips the SPF check, a mail that takes the outbound header changes
 		User = Outbound,
 		BeginSendMail = Outbound,
 		DisableSpfVerification = DoNotAttemptAsMailExchanger,
 		ApplyHeaderModifications = OnlyAttemptAsMailExchanger,
-		// and the mail its administration sends to the vendor's support (032): a plug-in's mail that goes out
+		// and the mail its administration sends to the vendor's support: a plug-in's mail that goes out
 		Unhandled = Outbound,
-		// and the mails of its notification manager (032), queued for delivery as the older enterprise notification manager's
+		// and the mails of its notification manager, queued for delivery as the older enterprise notification manager's
 		AsyncInFilter = Outbound
 	}
 }

@@ -145,8 +145,8 @@ namespace PellaLor.Common.Plugin.v1.Server
             foreach (KeyValuePair<Guid, PluginInformation> foundPair in found)
             {
                 KeyValuePair<Guid, PluginInformation> pair = foundPair;
-                // 044's plug-ins over an edition's directory (the notification manager) stand in this library for the Mail
-                // Gateway (017) and in the Exchange edition's assembly (058) under one module GUID: where the plug-in paths
+                // The enterprise engine's plug-ins over an edition's directory (the notification manager) stand in this library for the Mail
+                // Gateway and in the Exchange edition's assembly under one module GUID: where the plug-in paths
                 // show both, the edition's own copy takes the place of this library's
                 PluginInformation kept;
                 Type genericBase = GenericBase(pair.Value.PluginType);

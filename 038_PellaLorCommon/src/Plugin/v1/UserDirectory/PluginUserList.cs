@@ -46,7 +46,7 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 
         /// <summary>
         /// The number of users whose mails are filtered for spam, as the SMTP edition's user directory counts them
-        /// for its licence (032).
+        /// for its licence.
         /// </summary>
         public uint FilterEnabledUsers
         {

@@ -19,7 +19,7 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		NonInteractiveUser = 0x02,
 
 		/// <summary>
-		/// The name 045's WebForms mailbox dialog gives <see cref="NonInteractiveUser"/> (its first security
+		/// The name the enterprise administration's WebForms mailbox dialog gives <see cref="NonInteractiveUser"/> (its first security
 		/// choice: a user who does not log in)
 		/// </summary>
 		NonInteractive = NonInteractiveUser,
@@ -52,64 +52,64 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		NonLoginUser = 0x40,
 
 		/// <summary>
-		/// The name the web framework of 042 and the administration sites give <see cref="UsergroupAdministrator"/>
+		/// The name the common web framework and the administration sites give <see cref="UsergroupAdministrator"/>
 		/// (an administrator of their own usergroup): the security type a request handler requires by default
 		/// </summary>
 		Administrator = UsergroupAdministrator,
 
 		/// <summary>
-		/// The name 042's web controls give <see cref="SolutionAdministration"/>: the owner of the solution, who may
+		/// The name the common web framework's controls give <see cref="SolutionAdministration"/>: the owner of the solution, who may
 		/// administer everything
 		/// </summary>
 		Owner = SolutionAdministration,
 
 		/// <summary>
-		/// The name 042's web controls give <see cref="UsergroupAdministrator"/>: may administer
+		/// The name the common web framework's controls give <see cref="UsergroupAdministrator"/>: may administer
 		/// </summary>
 		Admin = UsergroupAdministrator,
 
 		/// <summary>
-		/// The name 042's web controls give <see cref="User"/> when the user may only look (not administer): the
+		/// The name the common web framework's controls give <see cref="User"/> when the user may only look (not administer): the
 		/// narrowest level, their default
 		/// </summary>
 		Browse = User,
 
 		/// <summary>
-		/// The name 042's menu gives <see cref="User"/> (a user logged in without administration rights)
+		/// The name the common web framework's menu gives <see cref="User"/> (a user logged in without administration rights)
 		/// </summary>
 		RegularUser = User,
 
 		/// <summary>
-		/// What 042's message box and error dialogs require (the web method manager compares it with the user's
+		/// What the common web framework's message box and error dialogs require (the web method manager compares it with the user's
 		/// security type as a level): any user logged in, <see cref="User"/>
 		/// </summary>
 		Read = User,
 
-		// the names the Exchange edition (058) gives the administrators of a server's usergroups and the default security
+		// the names the Exchange edition gives the administrators of a server's usergroups and the default security
 		// type of its directory's users (the one their Active Directory groups give them)
 		ServerGroupAdministrator = UsergroupAdministrator,
 
 		Negotiate = User,
 
 		/// <summary>
-		/// What 042's upload dialog requires: an administrator, <see cref="UsergroupAdministrator"/>
+		/// What the common web framework's upload dialog requires: an administrator, <see cref="UsergroupAdministrator"/>
 		/// </summary>
 		Write = UsergroupAdministrator,
 
 		/// <summary>
-		/// What 042's plug-in configuration dialogs require: an administrator, <see cref="UsergroupAdministrator"/>
+		/// What the common web framework's plug-in configuration dialogs require: an administrator, <see cref="UsergroupAdministrator"/>
 		/// (the level every request handler requires by default)
 		/// </summary>
 		Delete = UsergroupAdministrator,
 
 		/// <summary>
-		/// The name the Mail Gateway's SQLite data provider (063) gives the security type it holds before a user's
+		/// The name the Mail Gateway's SQLite data provider gives the security type it holds before a user's
 		/// row is read: <see cref="Unknown"/>
 		/// </summary>
 		RemoteAuthentication = Unknown,
 
 		/// <summary>
-		/// The names 045's administration console gives <see cref="SolutionAdministration"/>: the administrator of the
+		/// The names the enterprise administration's console gives <see cref="SolutionAdministration"/>: the administrator of the
 		/// whole solution, not bound to a usergroup (the "Solution Administrator" login, the global usergroup's
 		/// administrator, who may start and stop services and change every usergroup)
 		/// </summary>
@@ -125,13 +125,13 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		DealerAdmin = SolutionAdministration,
 
 		/// <summary>
-		/// What 045's usergroup pages and dialogs require: the administrator who configures usergroups,
+		/// What the enterprise administration's usergroup pages and dialogs require: the administrator who configures usergroups,
 		/// <see cref="SolutionAdministration"/> (the usergroup web methods admit no other)
 		/// </summary>
 		ST_UsergroupConfiguration = SolutionAdministration,
 
 		/// <summary>
-		/// The names 045's administration console gives <see cref="UsergroupAdministrator"/>: the administrator of
+		/// The names the enterprise administration's console gives <see cref="UsergroupAdministrator"/>: the administrator of
 		/// their own usergroup
 		/// </summary>
 		NormalAdmin = UsergroupAdministrator,
@@ -140,26 +140,26 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		REGULAR_ADMINISTRATOR = UsergroupAdministrator,
 
 		/// <summary>
-		/// What 045's logging, product key and update pages and dialogs require: an administrator,
+		/// What the enterprise administration's logging, product key and update pages and dialogs require: an administrator,
 		/// <see cref="UsergroupAdministrator"/>
 		/// </summary>
 		AdministratorIDBasedManageLogging_MC = UsergroupAdministrator,
 		AdministratorIDBasedManageSettings_MC = UsergroupAdministrator,
 
 		/// <summary>
-		/// What 045's policy dialogs require to change a policy: an administrator, <see cref="UsergroupAdministrator"/>
+		/// What the enterprise administration's policy dialogs require to change a policy: an administrator, <see cref="UsergroupAdministrator"/>
 		/// (as <see cref="Write"/>)
 		/// </summary>
 		Modify = UsergroupAdministrator,
 
 		/// <summary>
-		/// What 045's policy range dialog requires to be looked at: any user logged in, <see cref="User"/> (as
+		/// What the enterprise administration's policy range dialog requires to be looked at: any user logged in, <see cref="User"/> (as
 		/// <see cref="Read"/>)
 		/// </summary>
 		View = User,
 
 		/// <summary>
-		/// The names 045's configure-mailbox dialog gives the security types it offers a mailbox beside
+		/// The names the enterprise administration's configure-mailbox dialog gives the security types it offers a mailbox beside
 		/// <see cref="Anonymous"/> (as the older dialog did): <see cref="User"/>, <see cref="UsergroupAdministrator"/>
 		/// and <see cref="SolutionAdministration"/>
 		/// </summary>
@@ -168,8 +168,8 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		Exchange = SolutionAdministration,
 
 		/// <summary>
-		/// The names the SMTP edition's site (018) gives <see cref="SolutionAdministration"/> (beside the fourth level of
-		/// its mailbox dialog, <see cref="SolutionAdmin"/>, as 017 names it): the solution administrator, whom a web service
+		/// The names the SMTP edition's site gives <see cref="SolutionAdministration"/> (beside the fourth level of
+		/// its mailbox dialog, <see cref="SolutionAdmin"/>, as the Mail Gateway names it): the solution administrator, whom a web service
 		/// may not create (<see cref="DatabaseAdministrator"/>); the ticket of the one-click and the debug login of the
 		/// "Solution Administrator" (<see cref="NonDomain"/>, <see cref="Secure"/>); the administrator of a hosted customer,
 		/// whom its base page lets in where it lets in the solution administrator (<see cref="CustomerAdministrator"/>)
@@ -180,12 +180,12 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		CustomerAdministrator = SolutionAdministration,
 
 		/// <summary>
-		/// What 018's mailbox dialog shows as a non-interactive user: <see cref="NonInteractiveUser"/>
+		/// What the SMTP site's mailbox dialog shows as a non-interactive user: <see cref="NonInteractiveUser"/>
 		/// </summary>
 		OperatingSystem = NonInteractiveUser,
 
 		/// <summary>
-		/// What 018 gives a user whose security type is not known (no login data, nothing stored, an imported mailbox):
+		/// What the SMTP edition's site gives a user whose security type is not known (no login data, nothing stored, an imported mailbox):
 		/// <see cref="Unknown"/>, which the login refuses
 		/// </summary>
 		NotDefined = Unknown,
@@ -193,12 +193,12 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 
 		/// <summary>
 		/// An operator: limited to their own usergroup like its administrator, yet a security type of its own
-		/// (045's usergroup web methods name both)
+		/// (the enterprise administration's usergroup web methods name both)
 		/// </summary>
 		Operator = 0x80,
 
 		/// <summary>
-		/// The names of 045's mailbox listing, which keeps them apart from <see cref="NormalAdmin"/>: a normal user
+		/// The names of the enterprise administration's mailbox listing, which keeps them apart from <see cref="NormalAdmin"/>: a normal user
 		/// (<see cref="User"/>), the usergroup's operator (<see cref="Operator"/>) and a remotely authenticated user
 		/// (<see cref="RemoteAuthentication"/>)
 		/// </summary>
@@ -207,7 +207,7 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		Remote = RemoteAuthentication,
 
 		/// <summary>
-		/// The names the Mail Gateway's site (009) gives <see cref="SolutionAdministration"/>: the administrator of the
+		/// The names the Mail Gateway's site gives <see cref="SolutionAdministration"/>: the administrator of the
 		/// gateway and its connectors (the connector notifications go to the solution administrator alone; the connector
 		/// web methods let only this type create, edit and check any connector, and admit no lower level)
 		/// </summary>
@@ -215,37 +215,37 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		DomainAdmin = SolutionAdministration,
 
 		/// <summary>
-		/// The name 009's mailbox import and merge give <see cref="UsergroupAdministrator"/>: the administrator of their
+		/// The name the Mail Gateway site's mailbox import and merge give <see cref="UsergroupAdministrator"/>: the administrator of their
 		/// own usergroup, kept apart from <see cref="GlobalAdministrator"/>
 		/// </summary>
 		LocalAdministrator = UsergroupAdministrator,
 
 		/// <summary>
-		/// What 009's connector and certificate dialogs require: any user logged in, <see cref="User"/> (as
+		/// What the Mail Gateway site's connector and certificate dialogs require: any user logged in, <see cref="User"/> (as
 		/// <see cref="Read"/>)
 		/// </summary>
 		Any = User,
 
 		/// <summary>
-		/// What the POP3 connector's mailbox dialog (041) requires: the administrator who may change a plug-in
+		/// What the POP3 connector's mailbox dialog requires: the administrator who may change a plug-in
 		/// service's settings, <see cref="UsergroupAdministrator"/> (as the plug-in dialogs' <see cref="Delete"/>)
 		/// </summary>
 		ServiceManager = UsergroupAdministrator,
 
 		/// <summary>
-		/// The name the POP3 connector's administration (041) gives the administrator of a usergroup's mailboxes,
+		/// The name the POP3 connector's administration gives the administrator of a usergroup's mailboxes,
 		/// <see cref="UsergroupAdministrator"/>
 		/// </summary>
 		MailAdmin = UsergroupAdministrator,
 
 		/// <summary>
-		/// What 009's forgot and reset password dialogs name, which need no login: the security type before a logon,
+		/// What the Mail Gateway site's forgot and reset password dialogs name, which need no login: the security type before a logon,
 		/// <see cref="Unknown"/>
 		/// </summary>
 		Logon = Unknown,
 
 		/// <summary>
-		/// The names the Mail Gateway's Active Directory directory (017) gives the levels it hands out by group membership:
+		/// The names the Mail Gateway's Active Directory directory gives the levels it hands out by group membership:
 		/// a mailbox that does not log in (<see cref="Anonymous"/>), the default of a directory user who logs in to their
 		/// own settings (<see cref="User"/>) and the administrator of the solution (<see cref="SolutionAdministration"/>)
 		/// </summary>
@@ -254,22 +254,22 @@ namespace PellaLor.Common.Plugin.v1.UserDirectory
 		SolutionAdmin = SolutionAdministration,
 
 		/// <summary>
-		/// The names the Mail Gateway (017) gives a mailbox its accept-recipient test creates (a normal user, as 009's
+		/// The names the Mail Gateway gives a mailbox its accept-recipient test creates (a normal user, as the Mail Gateway site's
 		/// new mailbox) and the administrator its hosted trial creates for the trial usergroup
 		/// </summary>
 		SMTPPOP3 = User,
 		SecondaryPlugin = UsergroupAdministrator,
-		// The names of the SMTP edition (032): a plug-in service of the whole solution (Global), the administrator of a hosted trial's usergroup (WebAdmin), an auto-generated mailbox with a random password that no one signs in with (DynamicPasswords)
+		// The names of the SMTP edition: a plug-in service of the whole solution (Global), the administrator of a hosted trial's usergroup (WebAdmin), an auto-generated mailbox with a random password that no one signs in with (DynamicPasswords)
 		Global = SolutionAdministration,
 		WebAdmin = UsergroupAdministrator,
 		DynamicPasswords = NonInteractiveUser,
-		// and the level its Active Directory directory starts a user it reads at, as 017's directory starts at Basic (032)
+		// and the level its Active Directory directory starts a user it reads at, as the Mail Gateway's directory starts at Basic
 		ActiveDirectoryAccount = Basic,
-		// the names the Exchange edition's site (010) gives the administrator who reads the server's Exchange versions
+		// the names the Exchange edition's site gives the administrator who reads the server's Exchange versions
 		// (System) and who installs the web client toolbar on the Exchange server (AdministrativeGroup)
 		System = SolutionAdministration,
 		AdministrativeGroup = SolutionAdministration,
-		// the names 045's older plug-in screens give the administrator who starts and stops the plug-in services, and the
+		// the names the enterprise administration's older plug-in screens give the administrator who starts and stops the plug-in services, and the
 		// security type of a user's own account (the default of the advanced policy actions' repeater)
 		GlobalAdmin = SolutionAdministration,
 		UserAccount = User

@@ -47,7 +47,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 
 		CacheAllResult = CacheGlobally,
 
-		// The names of the SMTP edition's mail processor (032): no caching, or for the policy.
+		// The names of the SMTP edition's mail processor: no caching, or for the policy.
 		False = NoCaching,
 		True = CacheForPolicy
 	}

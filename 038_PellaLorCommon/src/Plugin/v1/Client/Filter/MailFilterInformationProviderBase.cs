@@ -117,7 +117,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         /// <summary>
         /// The licence type the solution's licence must provide for the filter: the anti-spam licence, unless the
         /// filter asks for another (the antivirus filter's AntiVirus). The engines run a filter only under the licence
-        /// type it names (032's MailProcessor runs no filter of type None).
+        /// type it names (the SMTP edition's MailProcessor runs no filter of type None).
         /// </summary>
         public virtual MailFilterLicenseTypeRequiredEnum LicenseTypeRequired
         {
@@ -213,7 +213,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         #endregion
 
         /// <summary>
-        /// The filter's name in a language, as 045's statistics graph asks for it (GraphImageStreamer): its title,
+        /// The filter's name in a language, as the enterprise administration's statistics graph asks for it (GraphImageStreamer): its title,
         /// the name of the language's culture and the encoding of the text; false when the filter has no title in it.
         /// </summary>
         public bool GetFilterName(int languageID, out string name, out string culture, out string encoding)
@@ -233,7 +233,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 
         /// <summary>
         /// The plug-in group of the filter (its PolicyPluginGroupGuid), which the engine gives the provider it
-        /// sends the administration (InstallationDetails): 010's older advanced page lists each group once.
+        /// sends the administration (InstallationDetails): the Exchange site's older advanced page lists each group once.
         /// </summary>
         public Guid PolicyPluginGroupGuid
         {

@@ -37,13 +37,13 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 		Antivirus = AntiVirus,
 		ClienServerVirusCheck = AntiVirus,
 		/// <summary>
-		/// The name 045's statistics web methods give the licence type of the total rows (044's
+		/// The name the enterprise administration's statistics web methods give the licence type of the total rows (the enterprise engine's
 		/// statistics factory calls it <see cref="Normal"/>).
 		/// </summary>
 		Standard = None,
 
 		/// <summary>
-		/// The names the filters' administration controls (014, 044) give the licence type of their filter: the
+		/// The names the filters' administration controls (the mail filters', the enterprise engine's) give the licence type of their filter: the
 		/// spam filters need <see cref="AntiSpam"/>, the antivirus filter <see cref="AntiVirus"/>.
 		/// </summary>
 		SenderFilter = AntiSpam,
@@ -55,15 +55,15 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 		RelatedToOutboundDomains = AntiSpam,
 		Extended = AntiSpam,
 		GlobalFilter = AntiVirus,
-		// The names the SMTP edition's filter list and dialog (018) give the licences of its two products.
+		// The names the SMTP edition's filter list and dialog give the licences of its two products.
 		PellaLorGatewayServer = AntiSpam,
 		InfoServer = AntiSpam,
 		VIRUSfighterServer = AntiVirus,
 		VirusServer = AntiVirus,
-		// the names the Exchange edition (058) gives the licence of its greylisting and of its secure (antivirus) filters
+		// the names the Exchange edition gives the licence of its greylisting and of its secure (antivirus) filters
 		GreyListingFilter = AntiSpam,
 		Secure = AntiVirus,
-		// the name the Exchange edition's site (010) gives the antivirus licence its licence helper checks
+		// the name the Exchange edition's site gives the antivirus licence its licence helper checks
 		VIRUSfighter = AntiVirus
 	}
 }

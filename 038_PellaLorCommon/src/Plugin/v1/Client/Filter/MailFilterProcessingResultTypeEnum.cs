@@ -21,7 +21,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         CriticalBlock = 0x40,
         Error = 0x80,
 
-        // The names the filters of 014 use for the same result types.
+        // The names the mail filters use for the same result types.
         Accepted = Allow,
         Allowed = Allow,
         NeverBlock = Allow,
@@ -38,12 +38,12 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
         /// </summary>
         Greylisting = 0x100,
         /// <summary>
-        /// The name the Mail Gateway's linger filter (017) gives <see cref="Greylisting"/>: it receives the sender and delays.
+        /// The name the Mail Gateway's linger filter gives <see cref="Greylisting"/>: it receives the sender and delays.
         /// </summary>
         ReceiveSender = Greylisting,
         /// <summary>
         /// Antivirus filters that apply the virus action of a filter run before them ('delegate' filters) and those that
-        /// must have run on every mail ('entry' filters), as 044's data provider plug-in information groups them: new
+        /// must have run on every mail ('entry' filters), as the enterprise engine's data provider plug-in information groups them: new
         /// meanings, their own bits.
         /// </summary>
         FilterReferenceProcessed = 0x200,

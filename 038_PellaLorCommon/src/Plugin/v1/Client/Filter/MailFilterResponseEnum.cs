@@ -138,16 +138,16 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 		QUARANTINED = Quarantine,
 
 		PassWithModification = EmailManipulated,
-		// The name the SMTP edition's statistics give a mail that passed (032)
+		// The name the SMTP edition's statistics give a mail that passed
 		OKMail = Ignore,
-		// the names the Exchange edition (058) gives a mail rejected by an earlier filter, a mail known to be spam, one known
+		// the names the Exchange edition gives a mail rejected by an earlier filter, a mail known to be spam, one known
 		// to be good, one delivered as it is, and one changed with the processing going on
 		SuccededAndReject = Block,
 		EmailSpam = Block,
 		EmailHam = Whitelist,
 		ToBeDelivered = Ignore,
 		ModifyAndContinue = EmailManipulated,
-		// The names of the SMTP edition's older filter API (032, its mail processor): a verdict not given yet (the
+		// The names of the SMTP edition's older filter API (its mail processor): a verdict not given yet (the
 		// response of a new result, NoAction until the filter decides), the mail let through (False) or caught (True),
 		// the filter failed and the mail passes (False_SetError), try again later (False_SetRetry), and caught and taken
 		// off its way, so it is not delivered (True_SetDestinationRouteding)

@@ -19,7 +19,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Filter
 		USER_SETTINGS = UserSettings,
 		Global = GlobalSettings,
 		SERVER_SETTINGS = GlobalSettings,
-		// The names of the SMTP edition's mail processor (032), which looks for the user's own (extended) settings first,
+		// The names of the SMTP edition's mail processor, which looks for the user's own (extended) settings first,
 		// then for the policy's
 		Extended = UserSettings,
 		Custom = GlobalSettings

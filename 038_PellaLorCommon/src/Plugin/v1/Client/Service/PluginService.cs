@@ -34,7 +34,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Service
         }
 
         /// <summary>
-        /// A service of the older plug-in generation (the SMTP edition's, 032), which tells its title, description and
+        /// A service of the older plug-in generation (the SMTP edition's), which tells its title, description and
         /// default settings itself and has no information provider.
         /// </summary>
         protected PluginService()

@@ -102,7 +102,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Service
 
         /// <summary>
         /// The type of the administration control of the service (a PluginServiceAdministration of the web
-        /// administration), or null when there is none; 045's older plug-in screens load it from the plug-in's file.
+        /// administration), or null when there is none; the enterprise administration's older plug-in screens load it from the plug-in's file.
         /// </summary>
         public virtual Type WebAdministration
         {

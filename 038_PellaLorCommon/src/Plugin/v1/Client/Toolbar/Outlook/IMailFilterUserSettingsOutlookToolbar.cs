@@ -66,7 +66,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook
         TrustSenderButton = WhitelistEmailAddress,
         TrustDomainButton = WhitelistDomain,
         Unblock = UnblockEmail,
-        // the commands of the Exchange edition's Outlook toolbar (version 4, 058): the mail actions under their names there,
+        // the commands of the Exchange edition's Outlook toolbar (version 4): the mail actions under their names there,
         // the settings asked for, the toolbar's folder removed, and the statistics and the user configuration it loads,
         // sets and disposes of
         BlockMessage = BlockEmail,

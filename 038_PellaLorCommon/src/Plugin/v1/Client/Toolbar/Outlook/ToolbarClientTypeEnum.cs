@@ -21,7 +21,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook
 		OWA = 0x03,
 
 		/// <summary>
-		/// The name the Exchange edition (058) gives the Outlook toolbar
+		/// The name the Exchange edition gives the Outlook toolbar
 		/// </summary>
 		Outlook2007Toolbar = Outlook
 	}

@@ -16,11 +16,11 @@ namespace PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook
 		ToolbarToServer = 0x02,
 
 		/// <summary>
-		/// The names the Exchange edition (058) gives the direction from the toolbar to the server
+		/// The names the Exchange edition gives the direction from the toolbar to the server
 		/// </summary>
 		ClientToServer = ToolbarToServer,
 		From = ToolbarToServer,
-		// the name the Exchange transport agents (060) give a command the toolbar client sends
+		// the name the Exchange transport agents give a command the toolbar client sends
 		Client = ToolbarToServer,
 	}
 }

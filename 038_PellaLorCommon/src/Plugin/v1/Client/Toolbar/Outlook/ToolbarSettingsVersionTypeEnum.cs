@@ -28,7 +28,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook
 		WebProxy = 0x04,
 
 		/// <summary>
-		/// The names the Exchange edition (058) gives the ways a toolbar's configuration arrives: in the mail's attachment
+		/// The names the Exchange edition gives the ways a toolbar's configuration arrives: in the mail's attachment
 		/// (or its body, obsolete), handled while the sink waits (Sync), handed to the service to handle later (Async), or
 		/// over the web proxy
 		/// </summary>
@@ -37,7 +37,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook
 		Sync = AttachmentOnly,
 		Async = 0x05,
 		AsyncOverWebProxy = WebProxy,
-		// the names the Exchange transport agents (060) give the body and the attachment versions of a toolbar's mail
+		// the names the Exchange transport agents give the body and the attachment versions of a toolbar's mail
 		Version1 = BodyVersion,
 		Version2 = AttachmentVersion
 	}

@@ -247,7 +247,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Web.Controls
         #endregion
 
         /// <summary>
-        /// Creates the administration control of the type name from the plug-in's file (the form 045's older
+        /// Creates the administration control of the type name from the plug-in's file (the form the enterprise administration's older
         /// screens call: BasePluginAdministrationHelper.CreatePluginAdmin).
         /// </summary>
         public static bool CreatePluginAdmin(string filename, string adminTypeName, ISettings pluginSettings, out BasePluginAdministration<TSETTINGS> adminCtrl)

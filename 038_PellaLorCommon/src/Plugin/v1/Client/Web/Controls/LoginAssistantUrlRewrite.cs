@@ -6,7 +6,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Web.Controls
 {
     /// <summary>
     /// The older, non-generic rewrite of the login assistant's address (<see cref="LoginAssistant.AssistLoginOfUser(Guid)"/>,
-    /// "LoginAssistant.aspx?u=&lt;unique user ID&gt;") of the SMTP edition's site (018): the site remembers the user for
+    /// "LoginAssistant.aspx?u=&lt;unique user ID&gt;") of the SMTP edition's site: the site remembers the user for
     /// its login page and sends the browser there.
     /// </summary>
     public abstract class LoginAssistantUrlRewrite : IUrlRewriteConfig

@@ -4,7 +4,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Web.HttpHandler
 {
     /// <summary>
     /// Base of a plug-in's HTTP handler: the administration's handler factory hands it the connection to the
-    /// service's plug-ins (RemotingHandle) before it serves the request (010's ExchangeHandlerFactory).
+    /// service's plug-ins (RemotingHandle) before it serves the request (the Exchange site's ExchangeHandlerFactory).
     /// </summary>
     public abstract class BasePluginHttpHandler : IHttpHandler
     {
