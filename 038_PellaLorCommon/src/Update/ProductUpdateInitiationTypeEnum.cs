@@ -13,22 +13,22 @@ namespace PellaLor.Common.Update
 		Automatic = 2,
 		/// <summary>The name the Enterprise line uses for <see cref="Automatic"/>.</summary>
 		Auto = Automatic,
-		/// <summary>The name 045's administration console gives <see cref="Off"/>.</summary>
+		/// <summary>The name the enterprise administration's console gives <see cref="Off"/>.</summary>
 		Disabled = Off,
-		/// <summary>The name 045's update dialog gives <see cref="Automatic"/> (installed at the scheduled time).</summary>
+		/// <summary>The name the enterprise administration's update dialog gives <see cref="Automatic"/> (installed at the scheduled time).</summary>
 		Scheduled = Automatic,
-		/// <summary>The name 045's update settings list gives <see cref="Automatic"/> (installed daily at the update time).</summary>
+		/// <summary>The name the enterprise administration's update settings list gives <see cref="Automatic"/> (installed daily at the update time).</summary>
 		Daily = Automatic,
-		/// <summary>The name the SMTP edition's update settings list (018) gives <see cref="Automatic"/> (installed at the
+		/// <summary>The name the SMTP edition's update settings list gives <see cref="Automatic"/> (installed at the
 		/// scheduled time, whose next run it shows).</summary>
 		Schedule = Automatic,
-		/// <summary>The names the SMTP edition's update settings list (018) gives <see cref="Manual"/>: the update is only
+		/// <summary>The names the SMTP edition's update settings list gives <see cref="Manual"/>: the update is only
 		/// fetched or announced, and the administrator installs it.</summary>
 		Download = Manual,
 		Notification = Manual,
-		/// <summary>The name 045's update settings list gives <see cref="Off"/>.</summary>
+		/// <summary>The name the enterprise administration's update settings list gives <see cref="Off"/>.</summary>
 		Never = Off,
-		/// <summary>The names 045's legacy product update dialog gives the three types.</summary>
+		/// <summary>The names the enterprise administration's legacy product update dialog gives the three types.</summary>
 		DISABLED = Off,
 		MANUAL = Manual,
 		AUTOMATIC = Automatic

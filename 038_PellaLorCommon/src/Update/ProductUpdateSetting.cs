@@ -101,7 +101,7 @@ namespace PellaLor.Common.Update
 		public abstract ProductUpdateEngine CreateProductUpdateEngine();
 
 		/// <summary>
-		/// How many updates of the product were missed, which the SMTP edition's notification manager (032) reports once
+		/// How many updates of the product were missed, which the SMTP edition's notification manager reports once
 		/// it passes <see cref="MissedUpdateCountNotificationThreshold"/>. Nothing counts them: none.
 		/// </summary>
 		public virtual int MissedUpdateCount
@@ -142,7 +142,7 @@ namespace PellaLor.Common.Update
 		public abstract string GetModuleDescription(int languageID);
 
 		/// <summary>
-		/// The setting holds nothing to release; 045's update dialog disposes the copy it has shown.
+		/// The setting holds nothing to release; the enterprise administration's update dialog disposes the copy it has shown.
 		/// </summary>
 		public void Dispose()
 		{

@@ -31,10 +31,10 @@ namespace PellaLor.Common.UserDirectory
     // filtered for spam by PellaLor (its sortable column "PellaLor") or scanned by VIRUSfighter (column "VIRUSfighter")
     PellaLorProtected = FilterEnabled,
     VIRUSfighterProtected = AntivirusEnabled,
-    // the names the MailGateway users of 017 give the state without filtering and the antivirus flag
+    // the names the Mail Gateway's users give the state without filtering and the antivirus flag
     Disabled = FilterDisabled,
     AntiVirusEnabled = AntivirusEnabled,
-    // the names the SMTP edition's site (018) gives the flags: none set (a usergroup's default before its boxes are
+    // the names the SMTP edition's site gives the flags: none set (a usergroup's default before its boxes are
     // ticked), the spam filtering of a mailbox or a usergroup's default (which its licence pages count against the
     // gateway licence, and a mailbox a web service creates has), and its antivirus scanning (counted against the
     // VIRUSfighter licence; a web service's mailbox has it where VIRUSfighter is installed)
@@ -55,22 +55,22 @@ namespace PellaLor.Common.UserDirectory
     VFRegistered = AntivirusEnabled,
     LicenseVIRUSfighterEnabled = AntivirusEnabled,
     SendSMTP = AntivirusEnabled,
-    // the names 045's product key page gives the flags it counts against the spam and the antivirus licences
+    // the names the enterprise administration's product key page gives the flags it counts against the spam and the antivirus licences
     Activated = FilterEnabled,
     DeActivated = AntivirusEnabled,
-    // the names 045's mailbox grid gives the flags of its first two sortable columns (as 042's grid: spam
+    // the names the enterprise administration's mailbox grid gives the flags of its first two sortable columns (as the common web framework's grid: spam
     // filtering, then antivirus)
     Enabled = FilterEnabled,
     Stealth = AntivirusEnabled,
-    // the name 045's WebForms product key page gives the flag it counts against the VIRUSfighter licences
+    // the name the enterprise administration's WebForms product key page gives the flag it counts against the VIRUSfighter licences
     EnabledForVIRUSfighter = AntivirusEnabled,
-    // the name 009's MailGateway licence helper gives the flag it counts against the gateway licence: the user's
+    // the name the Mail Gateway site's licence helper gives the flag it counts against the gateway licence: the user's
     // mails are analyzed (filtered for spam)
     AnalyzeRequired = FilterEnabled,
     // the names the Mail Gateway's SQL Server provider gives the flags a user gets from the default filtering settings
     EnableSpamFilter = FilterEnabled,
     EnableVirusFilter = AntivirusEnabled,
-    // the names the Mail Gateway (017) gives the two filtering flags in its licence management, its hosted licence management
+    // the names the Mail Gateway gives the two filtering flags in its licence management, its hosted licence management
     // and its Active Directory directory
     Filtering = FilterEnabled,
     Filter = FilterEnabled,
@@ -78,25 +78,25 @@ namespace PellaLor.Common.UserDirectory
     Antiviren = AntivirusEnabled,
     VirusCheck = AntivirusEnabled,
     /// <summary>
-    /// The Mail Gateway's upgrade (017 RunOnce): the user's policy may have new block list entries, so the user must be
+    /// The Mail Gateway's upgrade (RunOnce): the user's policy may have new block list entries, so the user must be
     /// authenticated again (<see cref="ReAuthenticate"/>) before the entries apply. New meanings, their own bits.
     /// </summary>
     MayHaveNewBlockListEntries = 8,
     ReAuthenticate = 16,
     /// <summary>
-    /// The state the Mail Gateway's hosted trial (017) gives the users of a trial usergroup: a new meaning, its own bit.
+    /// The state the Mail Gateway's hosted trial gives the users of a trial usergroup: a new meaning, its own bit.
     /// </summary>
     TrialException = 32,
     /// <summary>
-    /// The Mail Gateway's mail processor (017, as EnterpriseUserStateEnum) processes a sender's mail by the sender's policy
+    /// The Mail Gateway's mail processor (as EnterpriseUserStateEnum) processes a sender's mail by the sender's policy
     /// when the sender's filtering (<see cref="FilterEnabled"/>) or learning from the sender's mail is on: learning is a
     /// new meaning, its own bit.
     /// </summary>
     FilteringEnabled = FilterEnabled,
     LearningEnabled = 64,
-    // The name the SMTP edition's hosted trial gives its new usergroups' users (032): every filter on
+    // The name the SMTP edition's hosted trial gives its new usergroups' users: every filter on
     TrialSolution = AnyFilteringEnabled,
-    // the names the Exchange edition (058) gives the flags: none set (Unknown, NoProduct), the spam filtering of a mailbox
+    // the names the Exchange edition gives the flags: none set (Unknown, NoProduct), the spam filtering of a mailbox
     // (PellaLorActive, its greylisting and the inbound mails it filters, and, with the antivirus flag, the two flags of a
     // filtered user: Manual and Default), the antivirus scanning (VirusEnabled, its event monitoring, virus cleaning and the
     // outbound flag), the toolbar add-in (enabled, or installed with its blocking), the flags its licences count
@@ -120,23 +120,23 @@ namespace PellaLor.Common.UserDirectory
     Licensed = LicenseEnabled,
     Trial = TrialException,
     // The state the SMTP edition's Active Directory directory gives a user it reads before the stored user or the
-    // usergroup sets it (032): spam filtering
+    // usergroup sets it: spam filtering
     FilteringOnlyNotified = FilterEnabled,
-    // The name the SMTP edition's site (018) gives the flag it counts against the VIRUSfighter licence (TOPServer: the
+    // The name the SMTP edition's site gives the flag it counts against the VIRUSfighter licence (TOPServer: the
     // antivirus product's server)
     TOPServerEnabled = AntivirusEnabled,
-    // The names the Exchange edition's site (010) gives the flags its licence helper counts against the spam filter's
+    // The names the Exchange edition's site gives the flags its licence helper counts against the spam filter's
     // (SEMServer) and the antivirus' (VIRUSfighterServer) licences
     SEMServer = FilterEnabled,
     VIRUSfighterServer = AntivirusEnabled,
-    // the name the Exchange edition's SQL Server provider (059) gives the antivirus flag of a user without a stored state
+    // the name the Exchange edition's SQL Server provider gives the antivirus flag of a user without a stored state
     AVFilteringEnabled = AntivirusEnabled,
-    // the names 045's WebForms mailbox dialog gives the spam filtering and the antivirus scanning of a user
+    // the names the enterprise administration's WebForms mailbox dialog gives the spam filtering and the antivirus scanning of a user
     SPAMActive = FilterEnabled,
     VIRUSActive = AntivirusEnabled,
-    // and the name 010's WebForms mailboxes page gives the antivirus scanning it sets
+    // and the name the Exchange site's WebForms mailboxes page gives the antivirus scanning it sets
     VirusFilterEnabled = AntivirusEnabled,
-    // and the name 010's older diagnostics page gives the spam filtering of a mailbox it sends test spam to
+    // and the name the Exchange site's older diagnostics page gives the spam filtering of a mailbox it sends test spam to
     Mail_Enabled = FilterEnabled
   }
 
@@ -163,7 +163,7 @@ namespace PellaLor.Common.UserDirectory
     SharedMailbox = 14,
 
     MonitorUser = 15,      // the account that monitors the mail flow, not a user to report on
-    // the names the SMTP edition's site (018) gives a normal mailbox a web service creates, a (security) group, a
+    // the names the SMTP edition's site gives a normal mailbox a web service creates, a (security) group, a
     // deleted mailbox (as its web service deletes one), and, when it merges mailboxes, the user the others merge
     // into and the users merged into it
     Trusted = User,
@@ -193,22 +193,22 @@ namespace PellaLor.Common.UserDirectory
     Equipment = EquipmentMailbox,
     UnknownResource = LinkedMailbox,
 
-    // the name the Mail Gateway's SQLite data provider (063) gives the type it holds before a user's row is read
+    // the name the Mail Gateway's SQLite data provider gives the type it holds before a user's row is read
     Administrator = Unspecified,
 
-    // the names the Mail Gateway's site (009) gives a new or imported mailbox (a normal user) and, when it merges
+    // the names the Mail Gateway's site gives a new or imported mailbox (a normal user) and, when it merges
     // mailboxes, the user the others merge into and the users merged into it (as the database user directory takes them)
     Default = User,
     Primary = MergeOthersToThisUser,
     Alias = UserToBeMerged,
 
-    // the names the Mail Gateway (017) gives a normal mailbox (its accept-recipient test, its hosted trial, its Active
+    // the names the Mail Gateway gives a normal mailbox (its accept-recipient test, its hosted trial, its Active
     // Directory directory), a mail group, and the users of a usergroup that its data checker removes
     Normal = User,
     NormalUser = User,
     MailGroup = DistributionGroup,
     Status = DeletedUser,
-    // The names the SMTP edition's user directory gives the steps of a merge and a delete (032): a user to be deleted (OLDUnknown, and the users of a removed usergroup, BravoRoUser), a user to be merged into another (OLDKnown), the user the others are merged into (OLDKnownDested) and the merged result (LocalDested); a new mailbox of a hosted trial (VarCharge) and an auto-generated mailbox (Admin) are users
+    // The names the SMTP edition's user directory gives the steps of a merge and a delete: a user to be deleted (OLDUnknown, and the users of a removed usergroup, BravoRoUser), a user to be merged into another (OLDKnown), the user the others are merged into (OLDKnownDested) and the merged result (LocalDested); a new mailbox of a hosted trial (VarCharge) and an auto-generated mailbox (Admin) are users
     OLDUnknown = DeletedUser,
     BravoRoUser = DeletedUser,
     OLDKnown = UserToBeMerged,
@@ -216,7 +216,7 @@ namespace PellaLor.Common.UserDirectory
     LocalDested = MergedUser,
     VarCharge = User,
     Admin = User,
-    // The names the Exchange edition (058) gives the types it reads from the directory and the store: mailboxes (of the
+    // The names the Exchange edition gives the types it reads from the directory and the store: mailboxes (of the
     // directory, of the Exchange 2000/2003 store, mail-enabled users), disabled mailboxes, (dynamic) distribution groups and
     // usergroups, public folders (of the store, the global and the local ones), contacts, shared mailboxes, the operational
     // account of Exchange, no type, and all the domain's users
@@ -243,10 +243,10 @@ namespace PellaLor.Common.UserDirectory
     ManagementAccount = MonitorUser,
     HistoryAccount = MonitorUser,
     QuarantineAccount = MonitorUser,
-    // and the names its Active Directory directory gives an object of no known type and a public folder (032)
+    // and the names its Active Directory directory gives an object of no known type and a public folder
     Unknown = Unspecified,
     Publicfolder = PublicFolder,
-    // the names 045's WebForms mailbox grid gives the types it shows an icon for: a user (of the login), a
+    // the names the enterprise administration's WebForms mailbox grid gives the types it shows an icon for: a user (of the login), a
     // contact, a user whose mailbox is gone, a directory group, the product's usergroup, a disabled account, shared,
     // resource (equipment) and linked mailboxes
     AuthenticationUser = User,

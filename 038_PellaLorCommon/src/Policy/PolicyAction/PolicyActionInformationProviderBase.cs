@@ -156,7 +156,7 @@ namespace PellaLor.Common.Policy.PolicyAction
 
     /// <summary>
     /// The type of the administration control of the action (a PolicyActionAdministration of the web
-    /// administration), or null when there is none; 045's older plug-in screens load it from the plug-in's file.
+    /// administration), or null when there is none; the enterprise administration's older plug-in screens load it from the plug-in's file.
     /// </summary>
     public virtual Type WebAdministration
     {
@@ -165,7 +165,7 @@ namespace PellaLor.Common.Policy.PolicyAction
 
     /// <summary>
     /// The plug-in group of the action (its PolicyPluginGroupGuid), which the engine gives the provider it
-    /// sends the administration (InstallationDetails): 010's older advanced page lists each group once.
+    /// sends the administration (InstallationDetails): the Exchange site's older advanced page lists each group once.
     /// </summary>
     public Guid PolicyPluginGroupGuid
     {

@@ -38,10 +38,10 @@ namespace PellaLor.Common.Policy.PolicyAction
     BlockAction = Block,
     OUTGOING_MAIL_SPAM = Block,
 
-    // The name 045's legacy range dialog gives the block actions, whose advanced ranges it creates.
+    // The name the enterprise administration's legacy range dialog gives the block actions, whose advanced ranges it creates.
     AdvancedBlockList = Block,
 
-    // The names the SMTP edition's site (018) gives the sets: its policies page's accept and block tabs, the spam
+    // The names the SMTP edition's site gives the sets: its policies page's accept and block tabs, the spam
     // level ranges of the advanced block actions (whose dialog offers the filters that blocked the mail), and the
     // range repeater's default (Approval, the advanced block ranges it shows) and the set whose ranges it describes
     // by a filter that accepted the mail (Denial).
@@ -50,13 +50,13 @@ namespace PellaLor.Common.Policy.PolicyAction
     SpamLevel = Block,
     Approval = Block,
     Denial = Accept,
-    // the names the Exchange edition (058) gives the actions on filtered (accepted) mails, and the set of its move-to-folder
+    // the names the Exchange edition gives the actions on filtered (accepted) mails, and the set of its move-to-folder
     // action, which moves the mails the policy's filters blocked (its upgrade keeps a block action whose provider supports Block)
     Filter = Accept,
     FilterAllPolicy = Block,
-    // the name 045's legacy range dialog gives the set whose ranges apply to mail a chosen filter blocked (its default)
+    // the name the enterprise administration's legacy range dialog gives the set whose ranges apply to mail a chosen filter blocked (its default)
     ListPolicy = Block,
-    // the names 045's advanced action repeater gives the sets whose ranges apply when a filter accepted the mail (Inbound)
+    // the names the enterprise administration's advanced action repeater gives the sets whose ranges apply when a filter accepted the mail (Inbound)
     // or blocked it (Outbound, its default), and the add action control's default set
     Inbound = Accept,
     Outbound = Block,

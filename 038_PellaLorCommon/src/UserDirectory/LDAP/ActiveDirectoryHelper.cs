@@ -608,7 +608,7 @@ namespace PellaLor.Common.UserDirectory.LDAP
             GroupUnknown = 5,
             GroupMembershipFailed = 6,
             UserNotMember = 7,
-            // the names the Exchange edition (058) gives the success of the account operations
+            // the names the Exchange edition gives the success of the account operations
             UserAccountErrorOk = Success,
             NoError = Success
         }
@@ -1031,8 +1031,8 @@ namespace PellaLor.Common.UserDirectory.LDAP
         #region --> Advanced search
 
         /// <summary>
-        /// The search of every trusted domain of the context, as the SMTP edition's Active Directory directory asks for it
-        /// (032): the results, or null when the search failed.
+        /// The search of every trusted domain of the context, as the SMTP edition's Active Directory directory asks for it:
+        /// the results, or null when the search failed.
         /// </summary>
         public static SearchResultList SearchObjectsEx(ActiveDirectoryContextInformation contextInfo, string LDAPQuery, string[] properties)
         {
