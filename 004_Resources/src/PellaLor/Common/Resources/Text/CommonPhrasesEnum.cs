@@ -9,8 +9,8 @@ namespace PellaLor.Common.Resources.Text
         public const int RecipientListClarification = CommonPhrases.GreylistingRecipientsClarification;
         // and the SMTP edition's hosted product keys page (018): its update button, its pager's text and the warning
         // that every product key type of a user group is used up
-        public const int ButtonUpdate = 171;
-        public const int ButtonsControlPageInfoText = 59;
+        public const int ButtonUpdate = CommonPhrases.FindUpdates;
+        public const int ButtonsControlPageInfoText = CommonPhrases.PAGE;
         public const int DescriptionWarningAllProductKeyLicenceTypesAreOverused = 480;
     }
 }

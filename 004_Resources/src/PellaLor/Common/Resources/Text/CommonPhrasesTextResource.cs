@@ -7,6 +7,6 @@ namespace PellaLor.Common.Resources.Text
     public static class CommonPhrasesTextResource
     {
         public const int NTIdentity = 62;
-        public const int Username = 178;
+        public const int Username = CommonPhrases.USERNAME;
     }
 }
