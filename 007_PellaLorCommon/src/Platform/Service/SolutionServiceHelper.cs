@@ -21,10 +21,6 @@ namespace PellaLor.Common.Platform.Service
                 WhitelabelConfiguration.SolutionServiceName, processId);
         }
 
-        /// <summary>
-        /// Whether the PellaLor service runs (a service that is not installed reads as not running)
-        /// </summary>
-        /// <returns>bool - true if it runs</returns>
         public static bool StartPellaLorService()
         {
             return ServiceHelper.StartService(WhitelabelConfiguration.SolutionServiceName);
@@ -35,6 +31,10 @@ namespace PellaLor.Common.Platform.Service
             return ServiceHelper.StopService(WhitelabelConfiguration.SolutionServiceName, ServiceHelper.GetServicePid(WhitelabelConfiguration.SolutionServiceName));
         }
 
+        /// <summary>
+        /// Whether the PellaLor service runs (a service that is not installed reads as not running)
+        /// </summary>
+        /// <returns>bool - true if it runs</returns>
         public static bool IsPellaLorServiceRunning()
         {
             return ServiceHelper.IsServiceRunning(WhitelabelConfiguration.SolutionServiceName);
