@@ -53,7 +53,6 @@ namespace PellaLor.Common
         {
             try
             {
-                Boolean is_web_application = !(HttpContext.Current == null);
                 // It is opened read-only, as only reads are made from it, so no administrative
                 // rights are needed to open it under HKLM.
                 _installationData = new ConfigurationSection(WhitelabelConfiguration.RegistryRootPath+"Installation", true, false);
