@@ -87,34 +87,34 @@ namespace PellaLor.Common.Policy.Filter.Community
                     // Format argument 0 becomes empty and argument 1 becomes '|', so the formatted
                     // heading text must contain a '|' that separates the heading from its
                     // description.
-                    string tmp = string.Format(GetText(languageID,
+                    string headingAndDescription = string.Format(GetText(languageID,
                         TextIDMailSizeHeading), string.Empty, "|");
-                    int beginIndex = tmp.IndexOf('|');
+                    int beginIndex = headingAndDescription.IndexOf('|');
                     // For a formatted text "A|B", the heading is "A".
-                    return tmp.Substring(0, beginIndex);
+                    return headingAndDescription.Substring(0, beginIndex);
                 }
                 case TextIDMailSizeDescription:
                 {
-                    string tmp = string.Format(GetText(languageID,
+                    string headingAndDescription = string.Format(GetText(languageID,
                         TextIDMailSizeHeading), string.Empty, "|");
-                    int beginIndex = tmp.IndexOf('|');
+                    int beginIndex = headingAndDescription.IndexOf('|');
                     // For a formatted text "A|B", the description is "B", starting just after the
                     // first '|'.
-                    return tmp.Substring(beginIndex + 1);
+                    return headingAndDescription.Substring(beginIndex + 1);
                 }
                 case TextIDFilterThreshold:
                 {
-                    string tmp = string.Format(GetText(languageID,
+                    string headingAndDescription = string.Format(GetText(languageID,
                         TextFilterThresholdHeading), string.Empty, "|");
-                    int beginIndex = tmp.IndexOf('|');
-                    return tmp.Substring(0, beginIndex);
+                    int beginIndex = headingAndDescription.IndexOf('|');
+                    return headingAndDescription.Substring(0, beginIndex);
                 }
                 case TextIDFilterThresholdDescription:
                 {
-                    string tmp = string.Format(GetText(languageID,
+                    string headingAndDescription = string.Format(GetText(languageID,
                         TextFilterThresholdHeading), string.Empty, "|");
-                    int beginIndex = tmp.IndexOf('|');
-                    return tmp.Substring(beginIndex + 1);
+                    int beginIndex = headingAndDescription.IndexOf('|');
+                    return headingAndDescription.Substring(beginIndex + 1);
                 }
                 case TextIDAboutDescription:
                     string t = TextResource.GetText(languageID,

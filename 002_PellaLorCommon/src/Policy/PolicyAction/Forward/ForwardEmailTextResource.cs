@@ -63,18 +63,18 @@ namespace PellaLor.Common.Policy.PolicyAction.Forward
           {
             // The pipes act as markers: the text before the first '|' is returned as the header.
             // If the text contains no '|', IndexOf returns -1 and Substring throws.
-            string tmp = String.Format(TextResource.GetText(languageID, TEXT_SECTION, TextIDAdministrationDescription, TEXT[TextIDAdministrationDescription]), String.Empty, "|", "<br/><br/>");
-            int pos = tmp.IndexOf('|');
-            return tmp.Substring(0, pos);
+            string headerAndDescription = String.Format(TextResource.GetText(languageID, TEXT_SECTION, TextIDAdministrationDescription, TEXT[TextIDAdministrationDescription]), String.Empty, "|", "<br/><br/>");
+            int pos = headerAndDescription.IndexOf('|');
+            return headerAndDescription.Substring(0, pos);
           }
 
         case TextIDDescription:
           {
-            string tmp = String.Format(TextResource.GetText(languageID, TEXT_SECTION, TextIDAdministrationDescription, TEXT[TextIDAdministrationDescription]), String.Empty, "|", "<br/><br/>");
-            int pos = tmp.IndexOf('|');
+            string headerAndDescription = String.Format(TextResource.GetText(languageID, TEXT_SECTION, TextIDAdministrationDescription, TEXT[TextIDAdministrationDescription]), String.Empty, "|", "<br/><br/>");
+            int pos = headerAndDescription.IndexOf('|');
             // Returns everything after the first '|'. If there is no '|', pos + 1 is 0 and the
             // whole text is returned.
-            return tmp.Substring(pos + 1);
+            return headerAndDescription.Substring(pos + 1);
           }
 
         default:

@@ -69,16 +69,16 @@ namespace PellaLor.Common.Policy.PolicyAction.Prefix
             // Only two format arguments are supplied here. A localized text that uses {2} or
             // higher throws FormatException. If there is no '|', IndexOf returns -1 and Substring
             // throws.
-            string tmp = String.Format(TextResource.GetText(languageID, TEXT_SECTION, TextIDAdministrationDescription, TEXT[TextIDAdministrationDescription]), String.Empty, "|");
-            int pos = tmp.IndexOf('|');
-            return tmp.Substring(0, pos);
+            string headerAndDescription = String.Format(TextResource.GetText(languageID, TEXT_SECTION, TextIDAdministrationDescription, TEXT[TextIDAdministrationDescription]), String.Empty, "|");
+            int pos = headerAndDescription.IndexOf('|');
+            return headerAndDescription.Substring(0, pos);
           }
 
         case TextIDDescription:
           {
-            string tmp = String.Format(TextResource.GetText(languageID, TEXT_SECTION, TextIDAdministrationDescription, TEXT[TextIDAdministrationDescription]), String.Empty, "|");
-            int pos = tmp.IndexOf('|');
-            return tmp.Substring(pos + 1);
+            string headerAndDescription = String.Format(TextResource.GetText(languageID, TEXT_SECTION, TextIDAdministrationDescription, TEXT[TextIDAdministrationDescription]), String.Empty, "|");
+            int pos = headerAndDescription.IndexOf('|');
+            return headerAndDescription.Substring(pos + 1);
           }
 
         default:
