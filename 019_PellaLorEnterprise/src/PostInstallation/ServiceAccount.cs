@@ -458,11 +458,11 @@ namespace PellaLor.Enterprise.PostInstallation {
 						foreach(string domain in domains) {
 							if(domain != null && domain.Trim().Length > 0) {
 								int cur = _ddlExistingDomains.Items.Add(domain.Trim());
-								string tmp = domain.Trim().ToLower();
+								string normalizedDomain = domain.Trim().ToLower();
 								// A domain is preselected if it matches either the process user's
 								// domain name or the USERDOMAIN variable, compared after trimming
 								// and lower-casing. When several match, the last one wins.
-								if(tmp == userdomains[0] || tmp == userdomains[1]) {
+								if(normalizedDomain == userdomains[0] || normalizedDomain == userdomains[1]) {
 									_ddlExistingDomains.SelectedIndex = cur;
 								}
 							}
@@ -484,8 +484,8 @@ namespace PellaLor.Enterprise.PostInstallation {
 						foreach(string domain in domains) {
 							if(domain != null && domain.Trim().Length > 0) {
 								int cur = _ddlCreateDomains.Items.Add(domain.Trim());
-								string tmp = domain.Trim().ToLower();
-								if(tmp == userdomains[0] || tmp == userdomains[1]) {
+								string normalizedDomain = domain.Trim().ToLower();
+								if(normalizedDomain == userdomains[0] || normalizedDomain == userdomains[1]) {
 									_ddlCreateDomains.SelectedIndex = cur;
 								}
 							}

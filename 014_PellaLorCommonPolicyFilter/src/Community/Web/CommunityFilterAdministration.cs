@@ -106,11 +106,11 @@ namespace PellaLor.Common.Policy.Filter.Community.Web
                 // non-numeric or out-of-Int32 text throws and falls back to 51.
                 try // the textbox's value must be contained by byte
                 {
-                    int tmpSize = Convert.ToInt32(_txtCustom.Text);
+                    int customThreshold = Convert.ToInt32(_txtCustom.Text);
 
-                    if (tmpSize < 0)
+                    if (customThreshold < 0)
                         _txtCustom.Text = "0";
-                    else if (tmpSize > 100)
+                    else if (customThreshold > 100)
                         _txtCustom.Text = "100";
                 }
                 catch(Exception)
