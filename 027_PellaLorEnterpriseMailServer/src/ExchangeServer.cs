@@ -1961,7 +1961,7 @@ namespace PellaLor.Enterprise.MailServer
 								    continue;
 								}
 
-								permanentURL	= ((object) recordset.Fields[FIELD_PERMANENT_URL].Value).ToString();
+								permanentURL	= recordset.Fields[FIELD_PERMANENT_URL].Value.ToString();
 							}
 							catch(Exception ex)
 							{

@@ -333,8 +333,8 @@ namespace PellaLor.Enterprise.Tools.IO
                             else
                             {
                                 // Read returns the block through COM as an object; the cast
-                                // through object yields the byte array.
-                                buffer = (byte[])(object)stream.Read(axBlockSize);
+                                // yields the byte array.
+                                buffer = (byte[])stream.Read(axBlockSize);
                                 Obscurificator.Obscurificate(ref buffer);
                             }
 
