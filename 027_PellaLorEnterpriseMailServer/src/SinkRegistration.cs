@@ -1636,7 +1636,7 @@ namespace PellaLor.Enterprise.MailServer
                                 // Get recordset pointing to matching rows in conn
                                 rs = ADOObjectPool.Current.GetRecordSetObject();
                                 rs.Open(sstr, conn, CursorTypeEnum.adOpenForwardOnly,
-                                    LockTypeEnum.adLockReadOnly, (int)-1);
+                                    LockTypeEnum.adLockReadOnly, -1);
                                 // Iterate through every row returned
                                 while (!rs.EOF)
                                 {
@@ -1696,7 +1696,7 @@ namespace PellaLor.Enterprise.MailServer
                                 rs.Open(sstr, conn,
                                     CursorTypeEnum.adOpenForwardOnly,
                                     LockTypeEnum.adLockReadOnly,
-                                    (int)-1);
+                                    -1);
                                 while (!rs.EOF)
                                 {
                                     // Extract sink properties
@@ -1750,7 +1750,7 @@ namespace PellaLor.Enterprise.MailServer
                     "SELECT \"DAV:displayname\" FROM SCOPE('SHALLOW TRAVERSAL OF \"{0}\"') WHERE \"DAV:displayname\"='{1}'",
                      path, sstr2.Replace("'", "''"));
                 rs = ADOObjectPool.Current.GetRecordSetObject();
-                rs.Open(sstr, conn, CursorTypeEnum.adOpenUnspecified, LockTypeEnum.adLockOptimistic, (int)-1);
+                rs.Open(sstr, conn, CursorTypeEnum.adOpenUnspecified, LockTypeEnum.adLockOptimistic, -1);
                 // Only the first matching row is deleted; any error, including no match, is
                 // ignored and the method returns without a sign.
                 rs.Delete(AffectEnum.adAffectCurrent);
