@@ -6,8 +6,7 @@ namespace PellaLor.Enterprise.Data
 {
   /// <summary>
   /// The Active Directory groups the engine's administration hands the administration site (IAdminInteraction's
-  /// GetActiveDirectoryGroups/SetActiveDirectoryGroups). Its typed tables come from a schema that the line does not hold and no
-  /// class of the line reads them, so it is a plain data set of the tables the engine fills.
+  /// GetActiveDirectoryGroups/SetActiveDirectoryGroups): a data set of the tables the engine fills.
   /// </summary>
   [Serializable]
   public class ADGroupList : DataSet

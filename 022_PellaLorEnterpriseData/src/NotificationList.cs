@@ -6,8 +6,7 @@ namespace PellaLor.Enterprise.Data
 {
   /// <summary>
   /// The notification settings the engine's administration hands the administration site (IAdminInteraction's
-  /// GetNotificationSettings/SetNotificationSettings). Its typed tables come from a schema that the line does not hold and no
-  /// class of the line reads them, so it is a plain data set of the tables the engine fills.
+  /// GetNotificationSettings/SetNotificationSettings): a data set of the tables the engine fills.
   /// </summary>
   [Serializable]
   public class NotificationList : DataSet
