@@ -78,7 +78,7 @@ namespace PellaLor.Enterprise.Filters
 			"The filter for whitelisting and blacklisting of senders.", // 36
 			"Enter the e-mail addresses of senders you want to whitelist or blacklist. Wildcards are supported, for example all senders within a domain can be identified by the wildcards domain.* or just *@domain.com",				// 37
 
-			// the administration controls' buttons, import, notices and errors (SenderFilterAdmin), which the table of notices did not hold
+			// the administration controls' buttons, import, notices and errors (SenderFilterAdmin)
 			"Add",				// 38 ADD
 			"Remove",				// 39 REMOVEB
 			"Import",				// 40 IMPORT
