@@ -169,8 +169,7 @@ namespace PellaLor.Common.Policy.Filter.Community
 		// Inherited from IMailFilterSettings
 		public IMailFilterSettings Clone()
 		{
-			IMailFilterSettings clone = new CommunityFilterSettings(this);
-			return clone;
+			return new CommunityFilterSettings(this);
 		}
 
 		// Inherited from IMailFilterSettings

@@ -38,9 +38,7 @@ namespace PellaLor.Common.Policy.Filter.SPF.Web
 			{
 				// Returns null if the base settings are not a SenderPolicyFrameworkFilterSettings
 				// instance.
-				var instance = base.PluginSettings as SenderPolicyFrameworkFilterSettings;
-
-				return instance;
+				return base.PluginSettings as SenderPolicyFrameworkFilterSettings;
 			}
 			set
 			{

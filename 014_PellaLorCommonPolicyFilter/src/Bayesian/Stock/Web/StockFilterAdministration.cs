@@ -55,8 +55,7 @@ namespace PellaLor.Common.Policy.Filter.Bayesian.Stock.Web
         {
             get
             {
-                StockFilterSettings sfs = base.PluginSettings as StockFilterSettings;                
-                return sfs;
+                return base.PluginSettings as StockFilterSettings;
             }
             set
             {
