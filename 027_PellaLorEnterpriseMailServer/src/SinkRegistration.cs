@@ -139,8 +139,7 @@ namespace PellaLor.Enterprise.MailServer
                 // constructor reaches the caller.
                 try
                 {
-                    StorageInfo si = new StorageInfo(type, name, state, path, guid, domainNames);
-                    return si;
+                    return new StorageInfo(type, name, state, path, guid, domainNames);
                 }
                 catch (StorageInfoException)
                 {
@@ -165,8 +164,7 @@ namespace PellaLor.Enterprise.MailServer
             {
                 try
                 {
-                    StorageInfo si = new StorageInfo(type, name, state, path);
-                    return si;
+                    return new StorageInfo(type, name, state, path);
                 }
                 catch (StorageInfoException)
                 {
