@@ -239,8 +239,8 @@ namespace PellaLor.Common.Policy.Filter.TrustedSender.Outbound
                 // which the add-trust-sender handler must match.
                 foreach (var recipient in transaction.MailTo)
                 {
-                    ObjectEventArgs e2 = new ObjectEventArgs(new object[] { transaction.User.UniqueID, recipient });
-                    SolutionEventPool.Current.FireEvent(SenderFilter.GetEventTagAddTrustSender(PolicyGUID), e2);
+                    ObjectEventArgs eventArgs = new ObjectEventArgs(new object[] { transaction.User.UniqueID, recipient });
+                    SolutionEventPool.Current.FireEvent(SenderFilter.GetEventTagAddTrustSender(PolicyGUID), eventArgs);
                 }
             }
         }
