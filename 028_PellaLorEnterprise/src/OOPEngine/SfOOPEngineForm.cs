@@ -302,9 +302,9 @@ namespace PellaLor.Enterprise.OOPEngine
                info.UseShellExecute = false;
                info.WorkingDirectory = dir;
                info.FileName = filePath;
-               Process p2 = new Process();
-               p2.StartInfo = info;
-               p2.Start();
+               Process process = new Process();
+               process.StartInfo = info;
+               process.Start();
             }
          }
          catch (Exception ex)
