@@ -154,20 +154,20 @@ namespace PellaLor.Enterprise.PostInstallation
 				}
 			}
 			//	Present the logo
-			System.Drawing.Bitmap b = PellaLor.Enterprise.Resources.ResourceExtractor.LoadBitmap("PellaLor.Enterprise.Resources.PostInstallation.aim_55x58.bmp");
+			System.Drawing.Bitmap loadedLogo = PellaLor.Enterprise.Resources.ResourceExtractor.LoadBitmap("PellaLor.Enterprise.Resources.PostInstallation.aim_55x58.bmp");
 			// Makes a bitmap compatible with the screen (a null window handle gives the desktop),
 			// then copies the loaded image into it. MakeTransparent then works on that copy.
 			System.Drawing.Graphics g = System.Drawing.Graphics.FromHwnd(System.IntPtr.Zero);
-			System.Drawing.Bitmap b2 = new System.Drawing.Bitmap(b.Width, b.Height, g);
+			System.Drawing.Bitmap logo = new System.Drawing.Bitmap(loadedLogo.Width, loadedLogo.Height, g);
 			g.Dispose();
-			g = System.Drawing.Graphics.FromImage(b2);
-			g.DrawImage(b, 0, 0, b.Width, b.Height);
+			g = System.Drawing.Graphics.FromImage(logo);
+			g.DrawImage(loadedLogo, 0, 0, loadedLogo.Width, loadedLogo.Height);
 			g.Dispose();
 			// The pixel at (1,1) is taken as the background colour. The logo must be at least 2x2
 			// pixels, and every pixel of that colour becomes see-through.
-			System.Drawing.Color transparentColor = b2.GetPixel(1, 1);
-			b2.MakeTransparent(transparentColor);
-			_picLogo.Image = b2;
+			System.Drawing.Color transparentColor = logo.GetPixel(1, 1);
+			logo.MakeTransparent(transparentColor);
+			_picLogo.Image = logo;
 
 			_btnNext.Text = TextResourceHelper.GetTextResource(TEXT_SECTION, 10, "&Next");
 			_btnBack.Text = TextResourceHelper.GetTextResource(TEXT_SECTION, 11, "&Previous");
