@@ -35,7 +35,7 @@ namespace PellaLor.Enterprise.MailServer
             bool[] flagArray2;
             ConfigurationSection section;
             RegistryKey key;
-            ExchangeServerClass class2;
+            ExchangeServerClass exchangeServer;
             ArrayList list;
             ConfigurationSection section2;
             // Exchange 2007 reads its details through a COM wrapper and never sets _serverType,
@@ -109,19 +109,19 @@ namespace PellaLor.Enterprise.MailServer
                 // Other versions bind a CDOEXM server object to the configured server name. It
                 // opens read-only and fails if the server does not exist, which makes the type
                 // initializer throw and the class unusable.
-                class2 = new ExchangeServerClass();
-                class2.DataSource.Open(PellaLor.Enterprise.Configuration.ExchangeServerName, null, ADODB.ConnectModeEnum.adModeRead, ADODB.RecordCreateOptionsEnum.adFailIfNotExists, ADODB.RecordOpenOptionsEnum.adOpenRecordUnspecified, "", "");
-                _directoryServer = class2.DirectoryServer;
-                _exchangeVersion = class2.ExchangeVersion;
-                _serverName = class2.Name;
-                _serverType = class2.ServerType;
+                exchangeServer = new ExchangeServerClass();
+                exchangeServer.DataSource.Open(PellaLor.Enterprise.Configuration.ExchangeServerName, null, ADODB.ConnectModeEnum.adModeRead, ADODB.RecordCreateOptionsEnum.adFailIfNotExists, ADODB.RecordOpenOptionsEnum.adOpenRecordUnspecified, "", "");
+                _directoryServer = exchangeServer.DirectoryServer;
+                _exchangeVersion = exchangeServer.ExchangeVersion;
+                _serverName = exchangeServer.Name;
+                _serverType = exchangeServer.ServerType;
                 // StorageGroups arrives as a COM array and is copied to a string array through an
                 // ArrayList.
-                list = new ArrayList(class2.StorageGroups as Array);
+                list = new ArrayList(exchangeServer.StorageGroups as Array);
                 _storageGroups = list.ToArray(typeof(string)) as string[];
-                _adsPath = class2.Fields["ADsPath"].Value.ToString();
-                _distinguishedName = class2.Fields["distinguishedName"].Value.ToString();
-                _installPath = class2.Fields["msExchInstallPath"].Value.ToString();
+                _adsPath = exchangeServer.Fields["ADsPath"].Value.ToString();
+                _distinguishedName = exchangeServer.Fields["distinguishedName"].Value.ToString();
+                _installPath = exchangeServer.Fields["msExchInstallPath"].Value.ToString();
                 // Takes the second space-separated token of the version string and drops its dots,
                 // so "Version 6.5 (Build 7638.2)" gives 65. It throws if the string has no space
                 // or the token is not all digits.
