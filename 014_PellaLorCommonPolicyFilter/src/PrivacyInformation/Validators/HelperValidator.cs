@@ -204,8 +204,8 @@ namespace PellaLor.Common.Policy.Filter.PrivacyInformation.Validators
 
 			numbers.Reverse();
 
-			int num1 = 0;
-			int num2 = 0;
+			int plainDigitSum = 0;
+			int doubledDigitSum = 0;
 
 			for (int i = 0, k = numbers.Count; i != k; i++)
 			{
@@ -214,27 +214,27 @@ namespace PellaLor.Common.Policy.Filter.PrivacyInformation.Validators
 				// 14, which adds 1+4 = 5.
 				if ((i + 1) % 2 == 1)
 				{
-					num1 += numbers[i];
+					plainDigitSum += numbers[i];
 				}
 				else
 				{
 					switch (numbers[i])
 					{
 						case 0: break;
-						case 1: num2 += 2; break;
-						case 2: num2 += 4; break;
-						case 3: num2 += 6; break;
-						case 4: num2 += 8; break;
-						case 5: num2 += 1; break;
-						case 6: num2 += 3; break;
-						case 7: num2 += 5; break;
-						case 8: num2 += 7; break;
-						case 9: num2 += 9; break;
+						case 1: doubledDigitSum += 2; break;
+						case 2: doubledDigitSum += 4; break;
+						case 3: doubledDigitSum += 6; break;
+						case 4: doubledDigitSum += 8; break;
+						case 5: doubledDigitSum += 1; break;
+						case 6: doubledDigitSum += 3; break;
+						case 7: doubledDigitSum += 5; break;
+						case 8: doubledDigitSum += 7; break;
+						case 9: doubledDigitSum += 9; break;
 					}
 				}
 			}
 
-			return (((num1 + num2) % 10) == 0);
+			return (((plainDigitSum + doubledDigitSum) % 10) == 0);
 		}
 
 		internal static int GetDigit(char chr)
