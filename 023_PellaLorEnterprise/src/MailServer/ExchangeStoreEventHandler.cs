@@ -127,7 +127,7 @@ namespace PellaLor.Enterprise.MailServer
 
 							ADODB.Field field = null; 
 
-							ADODB.Field field2 = null; 
+							ADODB.Field contentClassField = null; 
 
 							object itemValue = null;
 
@@ -149,9 +149,9 @@ namespace PellaLor.Enterprise.MailServer
 									// so the item is still processed.
 									try
 									{
-										if ((field2 = fields[PR_CONTENT_CLASS_W]) != null)
+										if ((contentClassField = fields[PR_CONTENT_CLASS_W]) != null)
 										{
-											if ((itemValue = field2.Value) != null)
+											if ((itemValue = contentClassField.Value) != null)
 											{
 											
 												isMessage = itemValue.ToString().ToLower().Trim() == IPM_CONTENT_CLASS;
@@ -390,7 +390,7 @@ namespace PellaLor.Enterprise.MailServer
 													{
                                                         _baseEventHandler.EventLogEntry.DebugEntry("ExchangeStoreEventHandler.OnSyncSave", "Appending to PR_TRANSPORT_MESSAGE_HEADERS_W value");
 														string messageHeaders = Convert.ToString(itemValue);
-														StringBuilder messageHeaders2 = new StringBuilder(2048);
+														StringBuilder newMessageHeaders = new StringBuilder(2048);
 														StringBuilder headerLine    = new StringBuilder(256);
 
 														int index = 0;
@@ -427,22 +427,22 @@ namespace PellaLor.Enterprise.MailServer
                                                                 // -1.
                                                                 if (moveToTemporaryFolder && targetPath != null && _baseEventHandler.ExchangeVersion >= 80)
                                                                 {
-                                                                    string rah = headerLine.ToString();
-                                                                    if (rah.StartsWith("X-MS-Exchange-Organization-SCL"))
+                                                                    string headerText = headerLine.ToString();
+                                                                    if (headerText.StartsWith("X-MS-Exchange-Organization-SCL"))
                                                                     {
-                                                                        rah = "X-MS-Exchange-Organization-SCL: -1";
+                                                                        headerText = "X-MS-Exchange-Organization-SCL: -1";
                                                                     }
-                                                                    else if (rah.StartsWith("X-MS-Exchange-Organization-PCL"))
+                                                                    else if (headerText.StartsWith("X-MS-Exchange-Organization-PCL"))
                                                                     {
-                                                                        rah = "X-MS-Exchange-Organization-PCL: -1";
+                                                                        headerText = "X-MS-Exchange-Organization-PCL: -1";
                                                                     }
-                                                                    messageHeaders2.Append(rah);
+                                                                    newMessageHeaders.Append(headerText);
                                                                 }
                                                                 else
                                                                 {
-                                                                    messageHeaders2.Append(headerLine);
+                                                                    newMessageHeaders.Append(headerLine);
                                                                 }
-																messageHeaders2.Append("\r\n");
+																newMessageHeaders.Append("\r\n");
 																headerLine.Length = 0;
 																newline = true;
 															}
@@ -459,7 +459,7 @@ namespace PellaLor.Enterprise.MailServer
 														// blank line. If no blank line was found, index
 														// equals length and Substring returns an empty
 														// string.
-														field.Value = messageHeaders2.ToString() + appendHeaders.ToString() + "\r\n\r\n" + messageHeaders.Substring(index);
+														field.Value = newMessageHeaders.ToString() + appendHeaders.ToString() + "\r\n\r\n" + messageHeaders.Substring(index);
 													}
 												}
 											}
