@@ -501,16 +501,16 @@ namespace PellaLor.Enterprise.MailServer
 
               EngineBase.Current.Security.GetUserAccountCredentials(out proxyDomain, out proxyUsername, out proxyPassword);
 
-              string match0 =
+              string serverDomain =
                 EngineBase.Current.Security.AsymmetricDecryptString(addParams[0]);
 
-              string match1 =
+              string serverUsername =
                 EngineBase.Current.Security.AsymmetricDecryptString(addParams[1]);
 
-              string match2 =
+              string serverPassword =
                 EngineBase.Current.Security.AsymmetricDecryptString(addParams[2]);
 
-              if (match0 != proxyDomain || match1 != proxyUsername || match2 != proxyPassword)
+              if (serverDomain != proxyDomain || serverUsername != proxyUsername || serverPassword != proxyPassword)
               {
                 EngineBase.Current.UpdateEngine.ConfigureCOM();
                 this._state = PROXY_REGISTRATION_STATE.AWAIT_EXTERNAL_EVENT;
