@@ -23,8 +23,7 @@ namespace PellaLor.Common.IO
             if (!string.IsNullOrEmpty(path) && Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 uint dwCreationDisposition = 0;
-                FileMode mode2 = mode;
-                switch (mode2)
+                switch (mode)
                 {
                     case FileMode.Open:
                         // Win32 creation dispositions used here: 1 CREATE_NEW, 2 CREATE_ALWAYS, 3
@@ -54,8 +53,7 @@ namespace PellaLor.Common.IO
                         break;
                 }
                 uint dwDesiredAccess = 0;
-                FileAccess access2 = access;
-                switch (access2)
+                switch (access)
                 {
                     case FileAccess.Read:
                         // GENERIC_READ is 0x80000000, GENERIC_WRITE is 0x40000000, and ReadWrite
@@ -72,8 +70,7 @@ namespace PellaLor.Common.IO
                         break;
                 }
                 uint dwShareMode = 0;
-                FileShare share2 = share;
-                switch (share2)
+                switch (share)
                 {
                     case FileShare.Delete:
                         dwShareMode = 4;
