@@ -31,8 +31,7 @@ namespace PellaLor.Enterprise.MailServer
         static ServerConfiguration()
         {
             COMWrapper wrapper;
-            object[] objArray;
-            bool[] flagArray2;
+            object[] arguments;
             ConfigurationSection section;
             RegistryKey key;
             ExchangeServerClass exchangeServer;
@@ -46,27 +45,25 @@ namespace PellaLor.Enterprise.MailServer
                 wrapper = new COMWrapper("PellaLor.ExchangeServer2007");
                 try
                 {
-                    object[] args = new object[5];
-                    objArray = args;
-                    bool[] flagArray1 = new bool[5];
-                    flagArray1[0] = true;
-                    flagArray1[1] = true;
-                    flagArray1[2] = true;
-                    flagArray1[3] = true;
-                    flagArray1[4] = true;
-                    flagArray2 = flagArray1;
+                    arguments = new object[5];
+                    bool[] byRefArguments = new bool[5];
+                    byRefArguments[0] = true;
+                    byRefArguments[1] = true;
+                    byRefArguments[2] = true;
+                    byRefArguments[3] = true;
+                    byRefArguments[4] = true;
                     // Each of the five arguments is flagged as by-reference, so the wrapper writes
-                    // results back into objArray. The fields are filled only when the call returns
+                    // results back into arguments. The fields are filled only when the call returns
                     // true and stay null otherwise.
-                    if (Convert.ToBoolean(wrapper.callMethod("GetExchangeServer", ref objArray, flagArray2)))
+                    if (Convert.ToBoolean(wrapper.callMethod("GetExchangeServer", ref arguments, byRefArguments)))
                     {
                         // The order here is directory server, version, name, ADs path,
                         // distinguished name, matching the out slots of GetExchangeServer.
-                        _directoryServer = Convert.ToString(objArray[0]);
-                        _exchangeVersion = Convert.ToString(objArray[1]);
-                        _serverName = Convert.ToString(objArray[2]);
-                        _adsPath = Convert.ToString(objArray[3]);
-                        _distinguishedName = Convert.ToString(objArray[4]);
+                        _directoryServer = Convert.ToString(arguments[0]);
+                        _exchangeVersion = Convert.ToString(arguments[1]);
+                        _serverName = Convert.ToString(arguments[2]);
+                        _adsPath = Convert.ToString(arguments[3]);
+                        _distinguishedName = Convert.ToString(arguments[4]);
                     }
                 }
                 finally
