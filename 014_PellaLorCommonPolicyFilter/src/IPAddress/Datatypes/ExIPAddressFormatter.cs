@@ -24,11 +24,11 @@ namespace PellaLor.Common.Policy.Filter.IPAddress.Datatypes
             for (int i = 0; i < 2 << 3; i += 2)
             {
                 if (i != 0) sbResult.Append(':');
-                int num = (bytes[i] << 8) + bytes[i + 1];
-                if (num == 0)
+                int group = (bytes[i] << 8) + bytes[i + 1];
+                if (group == 0)
                     sbResult.Append('0');
                 else
-                    sbResult.AppendFormat("{0:x2}", num);
+                    sbResult.AppendFormat("{0:x2}", group);
             }
             return sbResult.ToString();
         }
