@@ -89,17 +89,17 @@ namespace PellaLor.Common.Policy.Filter.Community.Web
 
                 // handling custom range overrides
                 if (_rdbDisable.Checked)
-                    _txtCustom.Text = Convert.ToString(0, 10);
+                    _txtCustom.Text = Convert.ToString(CommunityFilterSettings.Threshold_Disable, 10);
                 else if (_rdbVeryLow.Checked)
-                    _txtCustom.Text = Convert.ToString(90, 10);
+                    _txtCustom.Text = Convert.ToString(CommunityFilterSettings.Threshold_VeryLow, 10);
                 else if (_rdbLow.Checked)
-                    _txtCustom.Text = Convert.ToString(70, 10);
+                    _txtCustom.Text = Convert.ToString(CommunityFilterSettings.Threshold_Low, 10);
                 else if (_rdbMedium.Checked)
-                    _txtCustom.Text = Convert.ToString(51, 10);
+                    _txtCustom.Text = Convert.ToString(CommunityFilterSettings.Threshold_Medium, 10);
                 else if (_rdbHigh.Checked)
-                    _txtCustom.Text = Convert.ToString(30, 10);
+                    _txtCustom.Text = Convert.ToString(CommunityFilterSettings.Threshold_High, 10);
                 else if (_rdbVeryHigh.Checked)
-                    _txtCustom.Text = Convert.ToString(10, 10);
+                    _txtCustom.Text = Convert.ToString(CommunityFilterSettings.Threshold_VeryHigh, 10);
                 
                 // The value is clamped to 0–100 so that Convert.ToByte further down can't
                 // overflow. For example, "150" becomes "100" and "-5" becomes "0". Empty,
@@ -403,42 +403,42 @@ namespace PellaLor.Common.Policy.Filter.Community.Web
                 _txtCustom.Enabled = false;
                 _lblCustomStart.Enabled = false;
                 _lblCustomEnd.Enabled = false;
-                _txtCustom.Text = Convert.ToString(0, 10);
+                _txtCustom.Text = Convert.ToString(CommunityFilterSettings.Threshold_Disable, 10);
             }
             else if (radioButton == _rdbVeryLow)
             {
                 _txtCustom.Enabled = true;
                 _lblCustomStart.Enabled = true;
                 _lblCustomEnd.Enabled = true;
-                _txtCustom.Text = Convert.ToString(90, 10);
+                _txtCustom.Text = Convert.ToString(CommunityFilterSettings.Threshold_VeryLow, 10);
             }
             else if (radioButton == _rdbLow)
             {
                 _txtCustom.Enabled = true;
                 _lblCustomStart.Enabled = true;
                 _lblCustomEnd.Enabled = true;
-                _txtCustom.Text = Convert.ToString(70, 10);
+                _txtCustom.Text = Convert.ToString(CommunityFilterSettings.Threshold_Low, 10);
             }
             else if (radioButton == _rdbMedium)
             {
                 _txtCustom.Enabled = true;
                 _lblCustomStart.Enabled = true;
                 _lblCustomEnd.Enabled = true;
-                _txtCustom.Text = Convert.ToString(51, 10);
+                _txtCustom.Text = Convert.ToString(CommunityFilterSettings.Threshold_Medium, 10);
             }
             else if (radioButton == _rdbHigh)
             {
                 _txtCustom.Enabled = true;
                 _lblCustomStart.Enabled = true;
                 _lblCustomEnd.Enabled = true;
-                _txtCustom.Text = Convert.ToString(30, 10);
+                _txtCustom.Text = Convert.ToString(CommunityFilterSettings.Threshold_High, 10);
             }
             else if (radioButton == _rdbVeryHigh)
             {
                 _txtCustom.Enabled = true;
                 _lblCustomStart.Enabled = true;
                 _lblCustomEnd.Enabled = true;
-                _txtCustom.Text = Convert.ToString(10, 10);
+                _txtCustom.Text = Convert.ToString(CommunityFilterSettings.Threshold_VeryHigh, 10);
             }
             else if (radioButton == _rdbCustom)
             {
