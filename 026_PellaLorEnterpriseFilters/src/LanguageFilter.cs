@@ -287,7 +287,7 @@ namespace PellaLor.Enterprise.Filters
                                 }
                             }
                         }
-                        if ((int)blocktype == (int)LanguageFilterConfiguration.BLOCKTYPE.BLOCK_ALL_BUT && (weighted_lang != 0) && (pLCIDs.Length > 0))
+                        if (blocktype == LanguageFilterConfiguration.BLOCKTYPE.BLOCK_ALL_BUT && (weighted_lang != 0) && (pLCIDs.Length > 0))
                         {
                             filterResult.SetHeader("X-SEM-LANGUAGE", string.Format("LCID={0}, WEIGHT={1}", Convert.ToString(weighted_lang), Convert.ToString(lang_weight)), false);
                             filterResult.Result = FILTER_RESPONSE.BLOCK;
