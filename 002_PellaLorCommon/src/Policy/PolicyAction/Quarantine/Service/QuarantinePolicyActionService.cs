@@ -275,7 +275,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
                 }
 
                 // (a service stopped before it started, as the engine stops them when its licence login fails, has neither:
-                // their exception left the event pool's lock taken above held for good)
+                // an exception here would leave the event pool's lock taken above held for good)
                 _policyActionSettings?.Clear();
                 _policyActionSettings = null;
                 _dataProvider?.Dispose();
