@@ -3,7 +3,7 @@ using System;
 namespace PellaLor.Common.Policy.PolicyAction
 {
     /// <summary>
-    /// Values shared by the policy actions (those of 002 and the Exchange edition's MoveToFolder).
+    /// Values shared by the policy actions (the common ones and the Exchange edition's MoveToFolder).
     /// </summary>
     public static class PolicyActionCommonConfiguration
     {
