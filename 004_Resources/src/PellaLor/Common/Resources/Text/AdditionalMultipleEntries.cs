@@ -1,7 +1,7 @@
 namespace PellaLor.Common.Resources.Text
 {
     /// <summary>
-    /// The names 010's older diagnostics page gives the texts of <see cref="CommonPhrases"/> it reads as lists.
+    /// The names the Exchange edition's older diagnostics page gives the texts of <see cref="CommonPhrases"/> it reads as lists.
     /// </summary>
     public enum AdditionalMultipleEntries
     {

@@ -1,7 +1,7 @@
 namespace PellaLor.Common.Resources.Text
 {
     /// <summary>
-    /// The partner texts (CommonPartnerPhrases) under the names the SMTP site's (018) add-product-key dialog gives its two
+    /// The partner texts (CommonPartnerPhrases) under the names the SMTP site's add-product-key dialog gives its two
     /// products: the gateway's spam filter and its antivirus.
     /// </summary>
     public static class CommonPartnerPhraseId

@@ -8,7 +8,7 @@ namespace PellaLor.Common.Resources.Text
         public const int TextIDSpamProductName = 1;
         public const int TextIDVirusProductName = 2;
         public const int TextIDSpywareProductName = 3;
-        // the names the Exchange edition's licence test (058) gives the products whose licences it checks: the spam
+        // the names the Exchange edition's licence test gives the products whose licences it checks: the spam
         // filter's (its licence manager type) and the antivirus' (its gateway type)
         public const int TextIDLicenseManagerTypeDisplayName = TextIDSpamProductName;
         public const int TextIDLicenseGatewayTypeDisplayName = TextIDVirusProductName;

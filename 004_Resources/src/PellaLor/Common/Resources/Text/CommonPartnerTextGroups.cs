@@ -1,7 +1,7 @@
 namespace PellaLor.Common.Resources.Text
 {
     /// <summary>
-    /// The partners whose texts (CommonPartnerPhrases) the SMTP site's (018) dialogs show: the add-product-key dialog
+    /// The partners whose texts (CommonPartnerPhrases) the SMTP site's dialogs show: the add-product-key dialog
     /// shows the product's own names (partner 0).
     /// </summary>
     public static class CommonPartnerTextGroups

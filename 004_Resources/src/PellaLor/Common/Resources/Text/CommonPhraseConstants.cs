@@ -1,7 +1,7 @@
 namespace PellaLor.Common.Resources.Text
 {
     /// <summary>
-    /// The names the Exchange edition's toolbar administration (058) gives the phrase numbers of <see cref="CommonPhrases"/>.
+    /// The names the Exchange edition's toolbar administration gives the phrase numbers of <see cref="CommonPhrases"/>.
     /// </summary>
     public static class CommonPhraseConstants
     {

@@ -1,7 +1,7 @@
 namespace PellaLor.Common.Resources.Text
 {
     /// <summary>
-    /// The names 045's legacy product update dialog gives the numbers of <see cref="CommonPhrases"/>.
+    /// The names the enterprise administration's legacy product update dialog gives the numbers of <see cref="CommonPhrases"/>.
     /// </summary>
     public static class CommonPhraseEnum
     {

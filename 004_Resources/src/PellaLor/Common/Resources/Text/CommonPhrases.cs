@@ -151,7 +151,7 @@ namespace PellaLor.Common.Resources.Text
             public const int SearchText = Search;
             public const int SavePhrase = Save;
             public const int CancelPhrase = Cancel;
-            // the name the Exchange edition's catch-all grid (058) gives it
+            // the name the Exchange edition's catch-all grid gives it
             public const int Delete = CommonPhrases.Delete;
         }
 
@@ -531,17 +531,17 @@ namespace PellaLor.Common.Resources.Text
             { 473, "Learn more about greylisting" },
             { 474, "Mails to the recipients are delayed until their sender tries again." },
             { 475, "Header name" },
-            // the texts of the SMTP site's (018) service state and its user group dialog (CommonTextEnum)
+            // the texts of the SMTP site's service state and its user group dialog (CommonTextEnum)
             { 476, "The administration service does not answer" },
             { 477, "The service is not running" },
             { 478, "Global administration" },
-            // the help link of the Enterprise pages' title control (045 ContentTitleControl, CommonPhrase)
+            // the help link of the Enterprise pages' title control (ContentTitleControl, CommonPhrase)
             { 479, "More information" },
             // the warning of the SMTP site's hosted product keys page (CommonPhrasesEnum): company, two breaks, the link to sales
             { 480, "Every product key type licensed to this user group by {0} is used up.{1}{2}Contact {3}{4}{5} sales for more product keys." },
             // the mark of a filter on a trial licence in the SMTP site's filter list (WebPhraseTypeEnum)
             { 481, "Trial" },
-            // the messages of the Exchange edition's toolbar administration (058, CommonPhraseConstants)
+            // the messages of the Exchange edition's toolbar administration (CommonPhraseConstants)
             { 482, "A technical problem occurred" },
             { 483, "This action is not allowed in this context" },
             { 484, "The settings have been saved" }

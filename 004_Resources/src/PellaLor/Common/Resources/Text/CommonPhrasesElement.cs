@@ -1,7 +1,7 @@
 namespace PellaLor.Common.Resources.Text
 {
     /// <summary>
-    /// Phrase numbers of <see cref="CommonPhrases"/> under the names 009's MailGateway advanced page gives them.
+    /// Phrase numbers of <see cref="CommonPhrases"/> under the names the Mail Gateway site's advanced page gives them.
     /// </summary>
     public static class CommonPhrasesElement
     {

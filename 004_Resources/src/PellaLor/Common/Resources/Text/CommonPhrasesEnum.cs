@@ -7,7 +7,7 @@ namespace PellaLor.Common.Resources.Text
     {
         public const int LearnMoreAboutGreyListing = CommonPhrases.LearnMoreAboutGreylisting;
         public const int RecipientListClarification = CommonPhrases.GreylistingRecipientsClarification;
-        // and the SMTP edition's hosted product keys page (018): its update button, its pager's text and the warning
+        // and the SMTP edition's hosted product keys page: its update button, its pager's text and the warning
         // that every product key type of a user group is used up
         public const int ButtonUpdate = CommonPhrases.FindUpdates;
         public const int ButtonsControlPageInfoText = CommonPhrases.PAGE;

@@ -1,7 +1,7 @@
 namespace PellaLor.Common.Resources.Text
 {
     /// <summary>
-    /// The names the Exchange edition's dialogs (058) give the phrase numbers of <see cref="CommonPhrases"/>.
+    /// The names the Exchange edition's dialogs give the phrase numbers of <see cref="CommonPhrases"/>.
     /// </summary>
     public static class CommonPhrasesIdentifier
     {

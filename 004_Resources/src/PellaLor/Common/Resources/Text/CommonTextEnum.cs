@@ -3,7 +3,7 @@ using System;
 namespace PellaLor.Common.Resources.Text
 {
     /// <summary>
-    /// The common phrases (CommonPhrases) under the names the SMTP edition's site (018) gives them: its buttons, the
+    /// The common phrases (CommonPhrases) under the names the SMTP edition's site gives them: its buttons, the
     /// states of the service that its status callback reports, and its user group dialog's tab.
     /// </summary>
     public enum CommonTextEnum

@@ -1,7 +1,7 @@
 namespace PellaLor.Common.Resources.Text
 {
     /// <summary>
-    /// The common phrases (CommonPhrases) under the names the SMTP edition's filter dialog (018) gives them.
+    /// The common phrases (CommonPhrases) under the names the SMTP edition's filter dialog gives them.
     /// </summary>
     public static class CommonTextResources
     {
@@ -12,7 +12,7 @@ namespace PellaLor.Common.Resources.Text
     }
 
     /// <summary>
-    /// The common phrases (CommonPhrases) under the names the SMTP edition's filter list (018) gives them: its change
+    /// The common phrases (CommonPhrases) under the names the SMTP edition's filter list gives them: its change
     /// button and the mark of a filter that runs on a trial licence.
     /// </summary>
     public static class WebPhraseTypeEnum
@@ -22,7 +22,7 @@ namespace PellaLor.Common.Resources.Text
     }
 
     /// <summary>
-    /// The common phrases (CommonPhrases) under the names the SMTP edition's cluster server and contact dialogs (018) give
+    /// The common phrases (CommonPhrases) under the names the SMTP edition's cluster server and contact dialogs give
     /// their buttons.
     /// </summary>
     public static class PhraseId

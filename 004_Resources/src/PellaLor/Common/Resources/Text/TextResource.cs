@@ -201,7 +201,7 @@ namespace PellaLor.Common.Resources.Text
                 Direct = FileResource,
                 Server = FileResource,
                 /// <summary>
-                /// The SMTP edition's text folder (015's SMTPTextResource): a folder under the installation path.
+                /// The SMTP edition's text folder (SMTPTextResource): a folder under the installation path.
                 /// </summary>
                 Directory = FileResource
             }
