@@ -311,7 +311,7 @@ namespace PellaLor.Common.IO
 
         /// <summary>
         /// Reads a file that FileSave wrote into the end of the buffer the caller hands in (the SMTP edition's mail
-        /// templates, 032).
+        /// templates).
         /// </summary>
         public static bool FileLoad(string path, PellaLor.Common.Datatypes.IASCIIStringBuffer data, bool obfuscate)
         {
