@@ -74,7 +74,7 @@ namespace PellaLor.Common.IO
 
         /// <summary>
         /// Attaches the resolver (through the static constructor) before anything needs it, as the SMTP edition's
-        /// engine (032) does before its bootstrappers run.
+        /// engine does before its bootstrappers run.
         /// </summary>
         public static void Attach()
         {
