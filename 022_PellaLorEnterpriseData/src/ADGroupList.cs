@@ -17,7 +17,7 @@ namespace PellaLor.Enterprise.Data
       Tables.Add(new GroupDataTable());
     }
 
-    // the Group table that the older administration site reads (056 SecurePage, 045 AdministrationSecurity):
+    // the Group table that the older administration site reads (the enterprise web controls' SecurePage, AdministrationSecurity):
     // one row per Active Directory group, the groups whose members may administer the installation
     public GroupDataTable Group
     {

@@ -34,7 +34,7 @@ namespace PellaLor.Enterprise.Data
       return table;
     }
 
-    // the typed tables that the older administration site fills and reads (045 DataInterface, BasePage,
+    // the typed tables that the older administration site fills and reads (DataInterface, BasePage,
     // AdministrationDetails/Storage): the installation (the columns in the order DataInterface hands them; the last two
     // it sets to false and 0 and no page reads), its registration and its consultant (partner)
     public InstallationDataTable Installation { get { return (InstallationDataTable)Tables["Installation"]; } }

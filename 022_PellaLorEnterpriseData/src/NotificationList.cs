@@ -17,7 +17,7 @@ namespace PellaLor.Enterprise.Data
       Tables.Add(new NotificationEntityDataTable());
     }
 
-    // the NotificationEntity table that the older administration site's notification grid (045
+    // the NotificationEntity table that the older administration site's notification grid (its
     // DataGridNotifications) shows and hands back: per address of a user group, the notices it receives
     public NotificationEntityDataTable NotificationEntity
     {

@@ -55,7 +55,7 @@ namespace PellaLor.Enterprise.Data
         return Rows.GetEnumerator();
       }
 
-      // the rows that match a filter, as the table's typed rows (045's user group dialog)
+      // the rows that match a filter, as the table's typed rows (the enterprise administration's user group dialog)
       public new UserGroupRow[] Select(string filterExpression)
       {
         DataRow[] rows = base.Select(filterExpression);

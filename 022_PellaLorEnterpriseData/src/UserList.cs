@@ -47,7 +47,7 @@ namespace PellaLor.Enterprise.Data
         Columns.Add("MailboxType", typeof(long));
         Columns.Add("UserGroupID", typeof(long));
         Columns.Add("AccountDisabled", typeof(bool));
-        // the names the site's mailbox grid and user dialogs (045) read the address-list visibility and the
+        // the names the enterprise administration's mailbox grid and user dialogs read the address-list visibility and the
         // mailbox address under
         Columns.Add("IsHidden", typeof(bool), "HideFromAddressList");
         Columns.Add("PrimaryEmail", typeof(string), "Email");
@@ -61,7 +61,7 @@ namespace PellaLor.Enterprise.Data
         return row;
       }
 
-      // the rows that match a filter, as the table's typed rows (045's user group dialog)
+      // the rows that match a filter, as the table's typed rows (the enterprise administration's user group dialog)
       public new UserRow[] Select(string filterExpression)
       {
         DataRow[] rows = base.Select(filterExpression);
