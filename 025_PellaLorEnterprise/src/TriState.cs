@@ -14,17 +14,17 @@ namespace PellaLor.Enterprise
 		Unknown = -1,
 		False   =  0,
 		True    =  1,
-		/// <summary>The name the Active Directory user (034) gives <see cref="Unknown"/>.</summary>
+		/// <summary>The name the Active Directory user gives <see cref="Unknown"/>.</summary>
 		Undefined = Unknown,
-		/// <summary>The name the Exchange connector (027) gives <see cref="True"/>.</summary>
+		/// <summary>The name the Exchange connector gives <see cref="True"/>.</summary>
 		STATE_TRUE = True,
-		/// <summary>The names the Exchange sinks' common logic (053's BaseEventHandler) gives the states.</summary>
+		/// <summary>The names the Exchange sinks' common logic (BaseEventHandler) gives the states.</summary>
 		UNKNOWN = Unknown,
 		TRUE = True,
 		FALSE = False,
-		/// <summary>The name the cluster administration (055) gives <see cref="Unknown"/>: the active node is not known.</summary>
+		/// <summary>The name the cluster administration gives <see cref="Unknown"/>: the active node is not known.</summary>
 		ERROR = Unknown,
-		/// <summary>The name the cluster administration's safe wrapper (055) gives <see cref="Unknown"/>, its answer when a call fails.</summary>
+		/// <summary>The name the cluster administration's safe wrapper gives <see cref="Unknown"/>, its answer when a call fails.</summary>
 		UseDefault = Unknown
 	}
 }

@@ -34,13 +34,13 @@ namespace PellaLor.Enterprise.Diagnostics
 		adNotificationEmail             =  0x1 << 12,
 		adMessageDeleted				=  0x1 << 13,
 		adMessageUserConfiguration      =  0x1 << 14,
-		// The names the activity log (051) gives the settings it reads: no activity, the start, the daily
+		// The names the activity log gives the settings it reads: no activity, the start, the daily
 		// deletion of old log files, and the bit that switches the file log off.
 		adLogNone                       =  adUnspecified,
 		adLogStartup                    =  adStartup,
 		adLogAutoDelete                 =  adAutoDelete,
 		adLogProducts                   =  adDisabled,
-		// The web service activities the runtime log (051) keeps; no class of the line logs them.
+		// The web service activities the runtime log keeps; no class of the line logs them.
 		AT_WEBSERVICE_CLIENT            =  0x1 << 15,
 		AT_OUTSIDE_WEBSERVICE_CLIENTPROXY = 0x1 << 16,
 		AT_WEBSERVICE_SERVER            =  0x1 << 17,

@@ -18,11 +18,11 @@ namespace PellaLor.Enterprise.Diagnostics
 		Medium      = 0x2,
 		Important   = 0x3,
 		Fatal       = 0x4,
-		// The names the scanning cores (008) and the service (037) give the levels.
+		// The names the scanning cores and the service give the levels.
 		ERROR       = Important,
 		Exception   = Important,
 		LOCALFILE   = Fatal,
-		// The names the Exchange connector (027) gives the levels.
+		// The names the Exchange connector gives the levels.
 		DEBUG       = Verbose,
 		PARANOID    = Verbose,
 		INFO        = Verbose,
@@ -38,14 +38,14 @@ namespace PellaLor.Enterprise.Diagnostics
 		CRITICAL    = Fatal,
 		SYSTEM_FAILURE = Fatal,
 		SYSTEM_IS_UNSTABLE = Fatal,
-		// The names the SQLite data provider (049) gives the levels: faults of the system and of a user's data.
+		// The names the SQLite data provider gives the levels: faults of the system and of a user's data.
 		System      = Important,
 		User        = Medium,
-		// The names the filters (021, 033) give the levels.
+		// The names the community and trusted-sender filters give the levels.
 		MoreInfo    = Verbose,
 		USAGE       = Medium,
 		SQL         = Important,
-		// The names the older administration site's logging page (045 administration-logging) gives them.
+		// The names the older administration site's logging page (administration-logging) gives them.
 		ALL         = Any,
 		VERBOSE     = Verbose,
 		MEDIUM      = Medium,

@@ -24,7 +24,7 @@ namespace PellaLor.Enterprise.Diagnostics
         /// Bit 10 is the same value as adAutoDelete in ACTIVITY_TYPE.
         /// </summary>
         adAutoDelete        = 0x1 << 10,
-		// The names the older administration site's logging page (045 administration-logging) gives them.
+		// The names the older administration site's logging page (administration-logging) gives them.
 		NONE                = adUnspecified,
 		DISABLE_ALL         = adDisabled,
 		LOG_TO_WEB          = adWebSend,

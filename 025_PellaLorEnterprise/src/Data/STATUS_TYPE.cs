@@ -23,7 +23,7 @@ namespace PellaLor.Enterprise.Diagnostics
 		/// adUnspecified is 1024, not 0, so a status value of 0 means adOK.
 		/// </summary>
 		adUnspecified                   =  0x1 << 10,
-		// The name the activity log (051) gives every status together (what it logs by default).
+		// The name the activity log gives every status together (what it logs by default).
 		adStatusAll                     =  adOK | adWarning | adError | adInformation | adUnspecified,
     }
 }

@@ -48,11 +48,11 @@ namespace PellaLor.Enterprise.Filters
 		    /// <seealso cref="IFilter"></seealso>
 		    /// </summary>
 		    adUserDelete		 = 128,
-		    // The names the Exchange connector (027) gives the verdicts.
+		    // The names the Exchange connector gives the verdicts.
 		    PASS				 = adIgnore,
 		    BLOCK				 = adBlock,
 		    DELETE				 = adDelete,
-		    // The names the data providers (048, 049) give the verdicts they count; those they tell apart in one
+		    // The names the SQL Server and SQLite data providers give the verdicts they count; those they tell apart in one
 		    // statement have values of their own.
 		    OK					 = adUnspecified,
 		    NOTSPAM			 = adUnspecified,
@@ -63,7 +63,7 @@ namespace PellaLor.Enterprise.Filters
 		    TRUSTED			 = 256,
 		    SUSPECT			 = 512,
 		    SPAM_BY_BLACKLIST	 = 1024,
-		    // The names the filters (021, 024, 026, 030, 033) give their verdicts: no verdict, spam, a sender that must
+		    // The names the filters (community, general, language, sender, trusted sender) give their verdicts: no verdict, spam, a sender that must
 		    // not be taken for spam or that is trusted (the run stops), a user's own choice, the user's setting that ends
 		    // the run without a verdict.
 		    RES_OK				 = adUnspecified,
@@ -78,7 +78,7 @@ namespace PellaLor.Enterprise.Filters
 		    USER_PASS			 = adUserIgnore,
 		    USER_BLOCK			 = adUserBlock,
 		    DONT_CONTINUE		 = 2048,
-		    // The names the antivirus filter (020) gives its verdicts: the mail's infected content replaced (its answer
+		    // The names the antivirus filter gives its verdicts: the mail's infected content replaced (its answer
 		    // takes the mail's place), the mail to be deleted, no verdict.
 		    MODIFIED			 = adBlock,
 		    DELETED			 = adDelete,
