@@ -103,9 +103,6 @@ namespace SBGOST2814789
             fN4 += 0x1010101U;
             if (fN3 < 0x1010104U)
                 fN3++;
-            // fN4 gets the same end-around carry.
-            if (fN4 < 0x1010101U)
-                fN4++;
             GetMetaClass().UInt_To_Buf(fN3, ref fWork_IV, 0);
             GetMetaClass().UInt_To_Buf(fN4, ref fWork_IV, 4);
             // Encrypts the updated counters into fGamma; fWork_IV now holds the counters, not
