@@ -279,6 +279,7 @@ namespace SBCRL
 						if ((i < FullTag.Count) && FullTag.GetField(i).CheckType((byte)0xa1, true))
 						{
 							FAuthorityCertIssuer.LoadFromTag(FullTag.GetField(i) as SBASN1Tree.TElASN1ConstrainedTag, true);
+							FSaveIssuer = true;
 							i++;
 						}
 						if ((i < FullTag.Count) && FullTag.GetField(i).CheckType((byte)0x82, false))
