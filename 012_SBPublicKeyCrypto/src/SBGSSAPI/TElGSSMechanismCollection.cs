@@ -63,7 +63,7 @@ namespace SBGSSAPI
             bool Result = false;
             int LastIndex = FRegisteredMechClasses.Count - 1;
             for (i = 0; i <= LastIndex; i++)
-                Result = Result || (FRegisteredMechClasses[i] as TElGSSBaseMechanism).Initialize();
+                Result = (FRegisteredMechClasses[i] as TElGSSBaseMechanism).Initialize() || Result;
 
             return Result;
         }
