@@ -131,7 +131,8 @@ namespace PellaLor.Enterprise.UserDirectory
 		/// <summary>The store's WebDAV access goes through the service account; the directory keeps no credentials of its own.</summary>
 		public void SetWebDAVCredentials(string domain, string username, string password)
 		{
-			IDataManager.Current.SetUserAccountCredentials(username, password, domain);
+			IDataManager.Current.SetUserAccountCredentials(EngineBase.Current.Security.AsymmetricEncryptString(username),
+				EngineBase.Current.Security.AsymmetricEncryptString(password), EngineBase.Current.Security.AsymmetricEncryptString(domain));
 		}
 
 		/// <summary>The directory lists no public folders (they live in the Exchange store, which is not read here).</summary>
