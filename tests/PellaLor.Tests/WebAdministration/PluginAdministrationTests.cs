@@ -295,6 +295,9 @@ namespace PellaLor.Tests.WebAdministration
 			Assert.Equal(403, status);
 			Assert.True(SiteWorkerRequest.Send(anyone, unlock, "", "POST", "{}", out status, out answer));
 			Assert.Equal(400, status);
+			// nor by the IDs of a mail of another user than the one logged in
+			Assert.True(SiteWorkerRequest.Send(anyone, unlock, "", "POST", "{\"MailID\":\"" + Guid.NewGuid() + "\",\"UserID\":\"" + Guid.NewGuid() + "\"}", out status, out answer));
+			Assert.Equal(401, status);
 		}
 
 		[Fact]

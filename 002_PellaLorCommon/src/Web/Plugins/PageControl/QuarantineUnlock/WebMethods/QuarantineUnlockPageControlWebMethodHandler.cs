@@ -84,6 +84,12 @@ namespace PellaLor.Common.Web.Plugins.PageControl.QuarantineUnlock.WebMethods
 				Guid mailId = new Guid(data.MailID);
 				Guid userId = new Guid(data.UserID);
 
+				// Without a security token only the logged in user unlocks his own mail
+				if (!handlerContext.IsAuthenticated || userId != handlerContext.UniqueUserID)
+				{
+					throw new JSONException("Authentication required", HttpErrorCodeEnum.Unauthorized, false);
+				}
+
 				if (userId != Guid.Empty)
 				{
 					// Perform the unlock and downgrade the score
