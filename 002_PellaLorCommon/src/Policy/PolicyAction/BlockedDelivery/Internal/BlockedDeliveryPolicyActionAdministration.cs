@@ -9,15 +9,11 @@ namespace PellaLor.Common.Policy.PolicyAction.BlockedDelivery.Internal
         public BlockedDeliveryPolicyActionAdministration(ISettings settings) : base(settings) { }
 
         /// <summary>
-        /// Defaults cover both incoming and outgoing mail directions.
+        /// The defaults of the internal mail direction, as the internal action creates them.
         /// </summary>
         protected override ISettings CreateDefaultSettings()
         {
-            // This module is only used for SMTP currently. Otherwise
-            // please call the appropriate CreateDefaultSettings-method in
-            // BlockedDeliveryPolicyActionSettings.
-            return BlockedDeliveryPolicyActionSettings.CreateDefaultSettings(
-                MailDirectionEnum.Incoming | MailDirectionEnum.Outgoing);
+            return BlockedDeliveryPolicyActionSettings.CreateDefaultSettings(MailDirectionEnum.Internal);
         }
     }
 }
