@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using PellaLor.Common;
 using PellaLor.Common.Core.Mail;
@@ -16,6 +17,7 @@ using PellaLor.Common.Policy.PolicyAction.DumpToFile;
 using PellaLor.Common.Policy.PolicyAction.Forward;
 using PellaLor.Common.Policy.PolicyAction.Prefix;
 using PellaLor.Common.Policy.PolicyAction.Quarantine;
+using PellaLor.Common.Policy.PolicyAction.Signature;
 using PellaLor.Common.Policy.Settings;
 using PellaLor.Tests.Engine;
 using Xunit;
@@ -258,6 +260,24 @@ namespace PellaLor.Tests.PolicyAction
 			// the default signature names the product (and its anti-spam/anti-virus parts where the engines are there)
 			Assert.Contains("This e-mail has been scanned by PellaLor Mail Gateway", result.Mail.TextBody);
 			Assert.StartsWith("Buy now.", result.Mail.TextBody);
+		}
+
+		[Fact]
+		public void ASignatureWhoseImageListHoldsAnEmptyImageIsStoredWithThePolicyAndAdded()
+		{
+			SignaturePolicyActionSettings settings = new SignaturePolicyActionSettings();
+			settings.PlainSignature = "\r\n-- Bob, Example Org";
+			settings.Images = new List<SignaturePolicyActionSettings.EmbeddedImageData>
+			{
+				new SignaturePolicyActionSettings.EmbeddedImageData("logo", new byte[] { 1, 2, 3 }, "image/png"),
+				new SignaturePolicyActionSettings.EmbeddedImageData("empty", new byte[0], "image/png")
+			};
+			SetPolicy(PolicyActionTypeEnum.Accept, SIGNATURE, settings);
+
+			EngineHarness.Result result = Send("a@example.net");
+
+			Assert.Equal(PolicyActionApplyActionResultEnum.MainActionApplied, result.ActionResult);
+			Assert.Contains("-- Bob, Example Org", result.Mail.TextBody);
 		}
 	}
 }

@@ -231,9 +231,9 @@ namespace PellaLor.Common.Policy.PolicyAction.Signature
             {
                 EmbeddedImageData imageData = _embeddedImages[i];
                 int imageLength = imageData.ImageData.Length;
+                writer.Write(imageLength);
                 if (imageLength != 0)
                 {
-                    writer.Write(imageLength);
                     writer.Write(imageData.Name);
                     writer.WriteBytesDirect(imageData.ImageData);
                     writer.Write(imageData.ContentType);
