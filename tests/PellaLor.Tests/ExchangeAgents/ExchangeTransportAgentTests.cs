@@ -62,6 +62,27 @@ namespace PellaLor.Tests.ExchangeAgents
 		}
 
 		/// <summary>
+		/// A mail from outside with the subject and the body frame of the toolbar's settings mail, whose data is no toolbar
+		/// command: the resolved message handler does not take it for one, so it goes to the engine as any mail (which
+		/// marks nothing, having no licence) and is not marked processed unasked.
+		/// </summary>
+		[Fact]
+		public void AMailThatLooksLikeAToolbarSettingsMailButDoesNotParseIsFilteredAsAnyMail()
+		{
+			const string toolbarMail = "From: mallory@spam.test\r\nTo: alice@corp.test\r\nSubject: SEM Toolbar configuration e-mail\r\nMessage-ID: <2@spam.test>\r\n\r\n"
+				+ "This e-mail is a system generated e-mail that contains configuration settings for the SEM Toolbar.\r\n\r\nYou should normally not see this e-mail as "
+				+ "it should automatically be deleted by the system after being processed. If this e-mail continues to appear without being deleted please contact your system "
+				+ "administrator which can either fix the problem or disable the SEM Toolbar.\r\n\r\n----- BEGIN DATA -----\r\nAAAA\r\n----- END DATA -----\r\n\r\n[SF221108]\r\n";
+			using (LdapServer directory = new LdapServer(LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")))
+			using (ExchangeInstallation installation = StartService(directory))
+			{
+				string output = RunHost(installation, "--to alice@corp.test", toolbarMail);
+				Assert.Contains("delivered to alice@corp.test", output);
+				Assert.DoesNotContain("X-SEM-PROCESSED", output);
+			}
+		}
+
+		/// <summary>
 		/// The receive agent's checks at RCPT: a recipient of an accepted domain whom the address book does not know is
 		/// put to the engine's extended SMTP filtering (whose state the agent keeps with the mail) when the session is an
 		/// anonymous one from outside; a session that authenticated is not checked.
@@ -198,10 +219,10 @@ namespace PellaLor.Tests.ExchangeAgents
 		}
 
 		/// <summary>Runs the transport host stand-in for the mail from the outside, with the installation's registry; returns what it wrote.</summary>
-		private static string RunHost(ExchangeInstallation installation, string recipients)
+		private static string RunHost(ExchangeInstallation installation, string recipients, string content = MAIL)
 		{
 			string mail = Path.Combine(installation.Root, "mail.eml");
-			File.WriteAllText(mail, MAIL);
+			File.WriteAllText(mail, content);
 			string factory = Path.Combine(installation.Root, "Transport", FACTORY + ".dll");
 			ProcessStartInfo startInfo = new ProcessStartInfo("mono", "ExchangeTransportHost.exe --agent \"" + factory + "\" " + FACTORY + ".Agent.SmtpReceiveAgentFactory --agent \"" + factory + "\" " + FACTORY + ".Agent.RoutingAgentFactory"
 				+ " --mail \"" + mail + "\" --from mallory@spam.test " + recipients + " --accepted-domain corp.test --mailbox alice@corp.test --remote-ip 192.0.2.7 --helo spam.test");

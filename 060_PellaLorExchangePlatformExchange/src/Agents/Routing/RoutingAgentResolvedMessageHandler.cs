@@ -457,7 +457,8 @@ namespace PellaLor.Exchange.Platform.Exchange.Transport.Agents.Routing
         /// <param name="source">Transport source.</param>
         /// <param name="mailItem">Mail item to handle.</param>
         /// <returns>
-        /// true if mail is toolbar configuration mail, otherwise false.
+        /// true if mail is an outbound toolbar configuration mail, which is handled and deleted,
+        /// otherwise false.
         /// </returns>
         private static bool ProcessToolbarMail(ResolvedMessageEventSource source, MailItem mailItem)
         {
@@ -502,13 +503,12 @@ namespace PellaLor.Exchange.Platform.Exchange.Transport.Agents.Routing
                                         sender, recipientList, xmlAttachementList, parsedCommandList, ToolbarSettingsVersionTypeEnum.V4);
                                 }
                                 // An outbound settings mail is consumed here and never delivered;
-                                // other directions are kept but still reported as handled.
+                                // other directions, and mails that fail to parse, are kept and
+                                // handled as ordinary mail.
                                 source.Delete();
+                                return true;
                             }
                         }
-                        // True means the caller stops all filtering for this message, even when
-                        // parsing failed.
-                        return true;
                     }
                     else
                     {
@@ -535,11 +535,9 @@ namespace PellaLor.Exchange.Platform.Exchange.Transport.Agents.Routing
                                         IPCEventSinkClientInteraction>.Current.EventSinkFilterToolbarConfigurationEmail(
                                         sender, recipientList, parsedCommand, ToolbarSettingsVersionTypeEnum.V3);
                                     source.Delete();
+                                    return true;
                                 }
                             }
-                            // Returned whenever the body matches the toolbar format, whether or
-                            // not the command parsed.
-                            return true;
                         }
                     }
 

@@ -224,8 +224,8 @@ namespace PellaLor.Exchange.Platform.Exchange.Sink
                     }
                     else
                     {
-                        // Toolbar messages are handled, and possibly moved or deleted, inside
-                        // IsToolbarMessage and are never filtered here.
+                        // Toolbar messages that IsToolbarMessage handles are deleted there, after
+                        // a possible move, and are never filtered here.
                         isToolbarEmail = IsToolbarMessage(lItemRecord, fields, bstrURLItem);
                         processMessage = !isToolbarEmail;
                     }
@@ -814,7 +814,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Sink
             }
         }
 
-        // Handles toolbar specific emails. Returns a value indicating if the message is toolbar specific
+        // Handles toolbar specific emails. Returns a value indicating if the message was a toolbar command that was handled
         private static bool IsToolbarMessage(ADODB.Record lItemRecord, ADODB.Fields fields, string bstrURLItem)
         {
             string subject = ADOHelper.GetString(fields, ExOleDbMapiPropertyDefinitions.PropMapiSubjectW);
@@ -840,8 +840,8 @@ namespace PellaLor.Exchange.Platform.Exchange.Sink
                                         parsedToolbarCommands))
                         {
                             // Only commands with direction From are forwarded and removed from the
-                            // store. Other toolbar mails are still reported as toolbar mail, so
-                            // they are never filtered but are left in place.
+                            // store. Other toolbar mails, and those that fail to parse, are left in
+                            // place and filtered as ordinary mail.
                             if (parsedToolbarCommands[0].Direction == ToolbarCommandDirectionEnum.From)
                             {
                                 string movedFilePath;
@@ -878,10 +878,9 @@ namespace PellaLor.Exchange.Platform.Exchange.Sink
                                 // service returns a path, the item is first moved there to keep a
                                 // copy.
                                 lItemRecord.DeleteRecord(null, false);
+                                return true;
                             }
                         }
-
-                        return true;
                     }
                     else
                     {
@@ -911,11 +910,9 @@ namespace PellaLor.Exchange.Platform.Exchange.Sink
                                                                MoveRecordOptionsEnum.adMoveOverWrite, false);
                                     }
                                     lItemRecord.DeleteRecord(null, false);
+                                    return true;
                                 }
                             }
-                            // A body-style toolbar mail returns true even when parsing fails, so
-                            // it is still kept out of filtering.
-                            return true;
                         }
                     }
                 }

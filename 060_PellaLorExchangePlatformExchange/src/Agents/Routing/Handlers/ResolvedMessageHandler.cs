@@ -194,10 +194,8 @@ namespace PellaLor.Exchange.Platform.Exchange.Transport.Agents.Routing.Handlers
 
                             //delete the configEmail
                             source.Delete();
+                            return true;
                         }
-                        // True is returned even when parsing fails or the direction is not Client,
-                        // so the caller stops processing, yet the mail is not deleted.
-                        return true;
                     }
                     else
                     {
@@ -223,15 +221,14 @@ namespace PellaLor.Exchange.Platform.Exchange.Transport.Agents.Routing.Handlers
                                 
                                 //delete the configEmail
                                 source.Delete();
+                                return true;
                             }
-                            // True is returned even when parsing fails or the direction is not
-                            // Client, so the caller stops processing, yet the mail is not deleted.
-                            return true;
                         }
                     }
                 }
             }
-            // False lets the caller handle the mail as ordinary mail.
+            // False lets the caller handle the mail as ordinary mail, also a toolbar mail that
+            // fails to parse or whose direction is not Client.
             return false;
         }
     }
