@@ -1283,9 +1283,13 @@ namespace PellaLor.SMTP.UserDirectory
 					_directoryEntry.Dispose();
 					_directoryEntry = null;
 
-					// The account is looked up again through the plugin's own context, and only
-					// its objectGuid is fetched to map to a cached user.
-					_directoryEntry = ActiveDirectoryHelper.GetDefaultSearchRoot(this.ContextInformation);
+					// The account is looked up again in the domain the user name gave, else
+					// through the plugin's own context, and only its objectGuid is fetched to map
+					// to a cached user.
+					if (string.IsNullOrEmpty(domain))
+						_directoryEntry = ActiveDirectoryHelper.GetDefaultSearchRoot(this.ContextInformation);
+					else
+						_directoryEntry = new DirectoryEntry("LDAP://" + domain);
 
 					// The username is escaped so that characters such as '*' or ')' are matched
 					// literally and do not change the filter.

@@ -889,7 +889,8 @@ namespace PellaLor.Common.UserDirectory.LDAP
                                 directoryEntry.Dispose();
                                 directoryEntry = null;
 
-                                directoryEntry = GetDefaultSearchRoot(contextInfo);
+                                // the account is looked up in the domain given, else in the context's own
+                                directoryEntry = string.IsNullOrEmpty(domain) ? GetDefaultSearchRoot(contextInfo) : new DirectoryEntry("LDAP://" + domain);
 
                                 searchResult = ActiveDirectoryHelper.SearchSingleObject(directoryEntry, "(sAMAccountName=" + EscapeLDAPAttribute(username) + ")", new string[] { "objectGuid" });
 
