@@ -72,7 +72,7 @@ namespace PellaLor.Common.Web.Security
 
 				CspParameters cspParameters = new CspParameters();
 				cspParameters.KeyContainerName = WhitelabelConfiguration.Administration_Cryptography_KeyContainerName;
-				_rsa = new RSACryptoServiceProvider(1024, cspParameters);
+				_rsa = new RSACryptoServiceProvider(2048, cspParameters);
 				_rsa.PersistKeyInCsp = true;
 				parameters = _rsa.ExportParameters(true);
 
