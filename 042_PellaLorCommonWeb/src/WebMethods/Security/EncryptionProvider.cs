@@ -48,7 +48,7 @@ namespace PellaLor.Common.Web.WebMethods.Security
 
 				CspParameters csp = new CspParameters {KeyContainerName = WhitelabelConfiguration.Administration_Cryptography_KeyContainerName};
 
-				_rsa = new RSACryptoServiceProvider(1024, csp) {PersistKeyInCsp = true};
+				_rsa = new RSACryptoServiceProvider(2048, csp) {PersistKeyInCsp = true};
 
 				rsaPars = _rsa.ExportParameters(true);
 
