@@ -21,6 +21,9 @@ namespace PellaLor.Enterprise.Administration.Controls
 		private static string _etag = Guid.NewGuid().ToString("D");
 		private static DateTime _lastModified = DateTime.Now.AddDays(-30);
 
+		// The widest image a JPEG can hold, in pixels: a wider menu image could never be sent.
+		private const int MAX_JPEG_WIDTH = 65500;
+
 		#region IHttpHandler Members
 
 		public void ProcessRequest(HttpContext context)
@@ -63,6 +66,9 @@ namespace PellaLor.Enterprise.Administration.Controls
 
 		private void CreateMenuTop(int width, HttpContext context)
 		{		
+			if (width > MAX_JPEG_WIDTH)
+				throw new ArgumentOutOfRangeException("width");
+
 			Bitmap imgNew = new Bitmap(width, 26, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 			Graphics imgGraphic = Graphics.FromImage(imgNew);
 			SolidBrush imgBackground = new SolidBrush(Color.FromArgb(199, 198, 203));

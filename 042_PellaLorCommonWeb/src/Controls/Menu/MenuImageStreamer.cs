@@ -23,6 +23,11 @@ namespace PellaLor.Common.Web.Controls.Menu
 		/// </summary>
 		private const int DEFAULT_CACHE_EXPIRATION_SECONDS = 648000;
 
+		/// <summary>
+		/// The widest image a JPEG can hold, in pixels: a wider menu image could never be sent.
+		/// </summary>
+		private const int MAX_JPEG_WIDTH = 65500;
+
 		private static Bitmap _imgMenuTopLeft = null;
 		private static Bitmap _imgMenuTopRight = null;
 		private static Bitmap _imgMenuTopCenter = null;
@@ -91,6 +96,9 @@ namespace PellaLor.Common.Web.Controls.Menu
 		}
 
 		private static void CreateMenuResource(int width, Bitmap left, Bitmap center, Bitmap right, HttpContext context) {
+			if (width > MAX_JPEG_WIDTH)
+				throw new ArgumentOutOfRangeException("width");
+
 			Bitmap bmp = new Bitmap(width, center.Height, PixelFormat.Format24bppRgb);
 			Graphics g = Graphics.FromImage(bmp);
 			SolidBrush brush = new SolidBrush(Color.FromArgb(199, 198, 203));
