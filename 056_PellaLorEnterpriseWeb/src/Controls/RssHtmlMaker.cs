@@ -1,4 +1,5 @@
 using System;
+using System.Web;
 
 namespace PellaLor.Enterprise.Web.Controls
 {
@@ -37,21 +38,21 @@ namespace PellaLor.Enterprise.Web.Controls
 		public string GetHtmlContents(RssFeed Feed, string Template, string ItemPrefix, string ItemSuffix, DateTime fromDate)
 		{
 			string strHtmlResult=Template;
-			strHtmlResult=strHtmlResult.Replace("%Title%",Feed.Title);
+			strHtmlResult=strHtmlResult.Replace("%Title%",HttpUtility.HtmlEncode(Feed.Title));
 			strHtmlResult=strHtmlResult.Replace("%Description%",Feed.Description);
-			strHtmlResult=strHtmlResult.Replace("%Link%",Feed.Link);
-			strHtmlResult=strHtmlResult.Replace("%Language%",Feed.Language);
-			strHtmlResult=strHtmlResult.Replace("%Copyright%",Feed.Copyright);
-			strHtmlResult=strHtmlResult.Replace("%Webmaster%",Feed.Webmaster);
-			strHtmlResult=strHtmlResult.Replace("%PubDate%",Feed.PubDate);
-			strHtmlResult=strHtmlResult.Replace("%LastBuildDate%",Feed.LastBuildDate);
-			strHtmlResult=strHtmlResult.Replace("%Category%",Feed.Category);
-			strHtmlResult=strHtmlResult.Replace("%Generator%",Feed.Generator);
-			strHtmlResult=strHtmlResult.Replace("%Ttl%",Feed.Ttl);
-			strHtmlResult=strHtmlResult.Replace("%Rating%",Feed.Rating);
-			strHtmlResult=strHtmlResult.Replace("%Skiphours%",Feed.Skiphours);
-			strHtmlResult=strHtmlResult.Replace("%Skipdays%",Feed.Skipdays);
-			strHtmlResult=strHtmlResult.Replace("%ManagingEditor%",Feed.ManagingEditor);
+			strHtmlResult=strHtmlResult.Replace("%Link%",EncodeLink(Feed.Link));
+			strHtmlResult=strHtmlResult.Replace("%Language%",HttpUtility.HtmlEncode(Feed.Language));
+			strHtmlResult=strHtmlResult.Replace("%Copyright%",HttpUtility.HtmlEncode(Feed.Copyright));
+			strHtmlResult=strHtmlResult.Replace("%Webmaster%",HttpUtility.HtmlEncode(Feed.Webmaster));
+			strHtmlResult=strHtmlResult.Replace("%PubDate%",HttpUtility.HtmlEncode(Feed.PubDate));
+			strHtmlResult=strHtmlResult.Replace("%LastBuildDate%",HttpUtility.HtmlEncode(Feed.LastBuildDate));
+			strHtmlResult=strHtmlResult.Replace("%Category%",HttpUtility.HtmlEncode(Feed.Category));
+			strHtmlResult=strHtmlResult.Replace("%Generator%",HttpUtility.HtmlEncode(Feed.Generator));
+			strHtmlResult=strHtmlResult.Replace("%Ttl%",HttpUtility.HtmlEncode(Feed.Ttl));
+			strHtmlResult=strHtmlResult.Replace("%Rating%",HttpUtility.HtmlEncode(Feed.Rating));
+			strHtmlResult=strHtmlResult.Replace("%Skiphours%",HttpUtility.HtmlEncode(Feed.Skiphours));
+			strHtmlResult=strHtmlResult.Replace("%Skipdays%",HttpUtility.HtmlEncode(Feed.Skipdays));
+			strHtmlResult=strHtmlResult.Replace("%ManagingEditor%",HttpUtility.HtmlEncode(Feed.ManagingEditor));
 			string strHtmlItems="";
 			string strItem="";
 			if (this.maxItems == 0 || this.maxItems > Feed.Items.Count)
@@ -65,24 +66,24 @@ namespace PellaLor.Enterprise.Web.Controls
                 if (DateTime.Parse(Item.Pubdate) >= fromDate)
 				{
 					strItem=ItemPrefix;
-					strItem=strItem.Replace("%Title%",Item.Title);
+					strItem=strItem.Replace("%Title%",HttpUtility.HtmlEncode(Item.Title));
 					strItem=strItem.Replace("%Description%",Item.Description);
-					strItem=strItem.Replace("%Link%",Item.Link);
-					strItem=strItem.Replace("%Author%",Item.Author);
-					strItem=strItem.Replace("%Comments%",Item.Comments);
-					strItem=strItem.Replace("%Pubdate%",Item.Pubdate);
-					strItem=strItem.Replace("%Guid%",Item.Guid);
-					strItem=strItem.Replace("%category%",Item.Category);
+					strItem=strItem.Replace("%Link%",EncodeLink(Item.Link));
+					strItem=strItem.Replace("%Author%",HttpUtility.HtmlEncode(Item.Author));
+					strItem=strItem.Replace("%Comments%",HttpUtility.HtmlEncode(Item.Comments));
+					strItem=strItem.Replace("%Pubdate%",HttpUtility.HtmlEncode(Item.Pubdate));
+					strItem=strItem.Replace("%Guid%",HttpUtility.HtmlEncode(Item.Guid));
+					strItem=strItem.Replace("%category%",HttpUtility.HtmlEncode(Item.Category));
 				    strHtmlItems+=strItem;
 					strItem=ItemSuffix;
-					strItem=strItem.Replace("%Title%",Item.Title);
+					strItem=strItem.Replace("%Title%",HttpUtility.HtmlEncode(Item.Title));
 					strItem=strItem.Replace("%Description%",Item.Description);
-					strItem=strItem.Replace("%Link%",Item.Link);
-					strItem=strItem.Replace("%Author%",Item.Author);
-					strItem=strItem.Replace("%Comments%",Item.Comments);
-					strItem=strItem.Replace("%Pubdate%",Item.Pubdate);
-					strItem=strItem.Replace("%Guid%",Item.Guid);
-					strItem=strItem.Replace("%category%",Item.Category);
+					strItem=strItem.Replace("%Link%",EncodeLink(Item.Link));
+					strItem=strItem.Replace("%Author%",HttpUtility.HtmlEncode(Item.Author));
+					strItem=strItem.Replace("%Comments%",HttpUtility.HtmlEncode(Item.Comments));
+					strItem=strItem.Replace("%Pubdate%",HttpUtility.HtmlEncode(Item.Pubdate));
+					strItem=strItem.Replace("%Guid%",HttpUtility.HtmlEncode(Item.Guid));
+					strItem=strItem.Replace("%category%",HttpUtility.HtmlEncode(Item.Category));
 				    strHtmlItems+=strItem;					
 				}
 			}
@@ -103,6 +104,17 @@ namespace PellaLor.Enterprise.Web.Controls
         public string GetHtmlContents(RssFeed Feed, string Template, string ItemPrefix, string ItemSuffix)
         {
             return this.GetHtmlContents(Feed, Template, ItemPrefix, ItemSuffix, DateTime.MinValue);
+        }
+
+        /// <summary>
+        /// Returns the link encoded for an attribute when it is a web address, else an empty string.
+        /// </summary>
+        /// <param name="link">The link of the feed or of an item.</param>
+        /// <returns></returns>
+        private static string EncodeLink(string link)
+        {
+            Uri uri;
+            return Uri.TryCreate(link, UriKind.Absolute, out uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps) ? HttpUtility.HtmlEncode(link) : string.Empty;
         }
         
     }
