@@ -63,7 +63,7 @@ namespace PellaLor.Enterprise.Web.Controls
 			for (int i=0; i < this.maxItems; i++) 
 			{
 				RssItem Item=Feed.Items[i];
-                if (DateTime.Parse(Item.Pubdate) >= fromDate)
+                if (fromDate == DateTime.MinValue || DateTime.Parse(Item.Pubdate) >= fromDate)
 				{
 					strItem=ItemPrefix;
 					strItem=strItem.Replace("%Title%",HttpUtility.HtmlEncode(Item.Title));

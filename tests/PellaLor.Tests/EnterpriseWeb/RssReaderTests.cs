@@ -35,5 +35,14 @@ namespace PellaLor.Tests.EnterpriseWeb
 			Assert.Equal("<div id=\"Release\">[Release] <a href=\"http://www.vendor.example/news?id=1&amp;lang=en\">Mail &lt; 10 MB is scanned faster</a>"
 				+ " Tue, 10 Jun 2003 04:00:00 GMT<div><b>Faster</b> scanning</div></div>", html);
 		}
+
+		[Fact]
+		public void AnItemWithoutAPublicationDateIsShownWithTheOthers()
+		{
+			string html = NewsBox("<item><title>Dated</title><pubDate>Tue, 10 Jun 2003 04:00:00 GMT</pubDate></item><item><title>Undated</title></item>");
+
+			Assert.Contains(">Dated</a>", html);
+			Assert.Contains(">Undated</a>", html);
+		}
 	}
 }
