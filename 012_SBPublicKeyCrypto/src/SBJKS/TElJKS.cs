@@ -1072,8 +1072,8 @@ namespace SBJKS
                 {
                     return 2;
                 }
-                int BufferPos = 0;
-                return LoadCertFromBuffer(Buffer, TempInt, ref BufferPos, ref Cert);
+                Cert.LoadFromBuffer(PKCS8Buffer, 0, CertSize);
+                return 0;
             }
             return 6;
         }
