@@ -55,7 +55,7 @@ namespace SBPublicKeyCrypto
 				throw new EElPublicKeyCryptoError("Bad key material");
 			}
 
-			if (!FKeyMaterial.PublicKey)
+			if (!FKeyMaterial.SecretKey)
 			{
 				throw new EElPublicKeyCryptoError("Bad key material");
 			}
