@@ -399,10 +399,8 @@ namespace SBPublicKeyCrypto
 
 		protected internal override void SignInit(bool Detached)
 		{
-			// Signing needs more than a public key to produce a result, but this check only
-			// demands that a public key be present; the provider decides whether secret material
-			// is available.
-			if (FKeyMaterial == null || (!FKeyMaterial.PublicKey))
+			// Signing needs the secret part of the key; VerifyInit checks for the public part.
+			if (FKeyMaterial == null || (!FKeyMaterial.SecretKey))
 				throw new EElPublicKeyCryptoError("Bad key material");
         	// The spool is emptied first so that output from an earlier operation on this instance
         	// is not prepended to the new signature.
