@@ -2137,7 +2137,7 @@ namespace SBSocket
 									// Example: range 5000-5002 tries 5000, 5001 and 5002, then
 									// rethrows. A To of 0 or less allows ports up to 65535.
 									port++;
-									if (((FListenPortRangeTo <= 0) && (port > 65535)) || (port > FListenPortRangeTo))
+									if (((FListenPortRangeTo <= 0) && (port > 65535)) || ((FListenPortRangeTo > 0) && (port > FListenPortRangeTo)))
 										throw;
 								}
 							}
@@ -2148,7 +2148,7 @@ namespace SBSocket
 								else
 								{
 									port++;
-									if (((FLocalBinding.PortRangeTo <= 0) && (port > 65535)) || (port > FLocalBinding.PortRangeTo))
+									if (((FLocalBinding.PortRangeTo <= 0) && (port > 65535)) || ((FLocalBinding.PortRangeTo > 0) && (port > FLocalBinding.PortRangeTo)))
 										throw;
 								}
 							}
