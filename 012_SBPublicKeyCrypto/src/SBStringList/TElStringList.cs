@@ -282,7 +282,8 @@ namespace SBStringList
 		public override object Clone()
 		{
 			
-			TElStringList result = base.Clone() as TElStringList;
+			TElStringList result = new TElStringList();
+			result.AddRange(this);
 			result.fObjects = fObjects.Clone() as System.Collections.ArrayList;
 
 			return result;
