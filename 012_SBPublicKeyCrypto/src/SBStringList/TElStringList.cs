@@ -531,7 +531,7 @@ namespace SBStringList
 		public override void Reverse()
 		{
 
-			base.Reverse();
+			base.Reverse(0, Count);
 			fObjects.Reverse();
 			TriggerChange();
 		}
