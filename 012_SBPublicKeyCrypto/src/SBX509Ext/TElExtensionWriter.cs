@@ -634,9 +634,9 @@ namespace SBX509Ext
 				{
 					SQ3.Add(SBASN1.__Global.WriteOID(((TBufferTypeConst) __Global.SB_CERT_OID_CPSURI).Data));
 					SQ3.Add(SBASN1.__Global.WriteStringPrimitive((byte)22, P.CPSURI));
+					SQ2.Add(SBASN1.__Global.WriteSequence(SQ3));
 				}
 
-				SQ2.Add(SBASN1.__Global.WriteSequence(SQ3));
 				if (((P.FUserNotice.FOrganization != null) ? P.FUserNotice.FOrganization.Length : 0) > 0 || ((P.FUserNotice.FExplicitText != null) ? P.FUserNotice.FExplicitText.Length : 0) > 0 || ((P.FUserNotice.FNoticeNumbers != null) ? P.FUserNotice.FNoticeNumbers.Length : 0) > 0)
 				{
 					SQ3.Clear();
@@ -665,7 +665,11 @@ namespace SBX509Ext
 					SQ2.Add(SBASN1.__Global.WriteSequence(SQ3));
 				}
 
-				SQ1.Add(SBASN1.__Global.WriteSequence(SQ2));
+				if (SQ2.Count > 0)
+				{
+					SQ1.Add(SBASN1.__Global.WriteSequence(SQ2));
+				}
+
 				return SBASN1.__Global.WriteSequence(SQ1);
 			}
 			finally
