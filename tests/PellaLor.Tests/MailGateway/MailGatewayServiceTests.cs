@@ -52,10 +52,10 @@ namespace PellaLor.Tests.MailGateway
 
 		/// <summary>
 		/// Starts the organisation's server and the gateway with its settings in its database, as the administration saves
-		/// them: the inbound connector, the outbound connectors (port and domains) and the local domain; and the
+		/// them: the inbound connector, the outbound connectors (ports and domains) and the local domain; and the
 		/// configuration file's sections.
 		/// </summary>
-		private void StartGateway(string configurationSections, params KeyValuePair<int, string[]>[] outboundConnectors)
+		private void StartGateway(string configurationSections, params KeyValuePair<int[], string[]>[] outboundConnectors)
 		{
 			File.WriteAllText(Path.Combine(_root, "db", "Configuration", "SharedConfiguration.xml"), "<?xml version=\"1.0\"?><Root>" + Logs + configurationSections + "</Root>");
 
@@ -70,12 +70,15 @@ namespace PellaLor.Tests.MailGateway
 				inbound.Type = RoutingTypeEnum.Inbound;
 				inbound.AddressList.Add(new RoutingEntry.RouteAddressInformation("127.0.0.1", _smtpPort, RoutingStateEnum.Unknown, false));
 				routings.Add(inbound);
-				foreach (KeyValuePair<int, string[]> connector in outboundConnectors)
+				foreach (KeyValuePair<int[], string[]> connector in outboundConnectors)
 				{
 					RoutingEntry outbound = new RoutingEntry(Guid.NewGuid());
-					outbound.Name = "Connector " + connector.Key;
+					outbound.Name = "Connector " + connector.Key[0];
 					outbound.Type = RoutingTypeEnum.Outbound;
-					outbound.AddressList.Add(new RoutingEntry.RouteAddressInformation("127.0.0.1", connector.Key, RoutingStateEnum.Unknown, false));
+					foreach (int port in connector.Key)
+					{
+						outbound.AddressList.Add(new RoutingEntry.RouteAddressInformation("127.0.0.1", port, RoutingStateEnum.Unknown, false));
+					}
 					foreach (string domain in connector.Value)
 					{
 						outbound.Domains.Add(domain);
@@ -108,9 +111,9 @@ namespace PellaLor.Tests.MailGateway
 			_service = Start("mono-service", "--no-daemon \"-l:" + Path.Combine(_root, "service.lock") + "\" SFService.exe Launch SFSMTP.dll", programs);
 		}
 
-		private static KeyValuePair<int, string[]> Connector(int port, params string[] domains)
+		private static KeyValuePair<int[], string[]> Connector(int port, params string[] domains)
 		{
-			return new KeyValuePair<int, string[]>(port, domains);
+			return new KeyValuePair<int[], string[]>(new[] { port }, domains);
 		}
 
 		public void Dispose()
@@ -174,6 +177,16 @@ namespace PellaLor.Tests.MailGateway
 			Assert.NotEmpty(Directory.GetFiles(Path.Combine(_root, "Work", "Queue", "Errors", "Outbound")));
 			string activity = ReadLog(Path.Combine(_root, "Logs", "SMTP", "ActivityLogs"), "moved to");
 			Assert.Contains("Could not process outbound enqueued email", activity);
+		}
+
+		[Fact]
+		public void AMailThatAConnectorsSecondServerTakesWhenItsFirstDoesNotAnswerLeavesTheQueue()
+		{
+			// the organisation's first server does not answer (nothing listens on its port), its second is the SMTP receiver
+			StartGateway(string.Empty, new KeyValuePair<int[], string[]>(new[] { TestEnvironment.FreePort(), _receiverPort }, new[] { LocalDomain }));
+
+			Assert.Contains("Hello through the gateway.", SendMail("user@" + LocalDomain));
+			ReadLog(Path.Combine(_root, "Logs", "SMTP", "ActivityLogs"), "Mail dequeued from outbound queue");
 		}
 
 		/// <summary>

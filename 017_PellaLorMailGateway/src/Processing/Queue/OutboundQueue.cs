@@ -367,6 +367,7 @@ namespace PellaLor.MailGateway.Processing.Queue
                         {
                             foreach (var elem in smtpOutboundRouteInformationList)
                             {
+                                var failedSMTPAttemptsBeforeRoute = failedSMTPAttempts;
                                 foreach (var address in elem.RoutingEntry.AddressList)
                                 {
                                     // Addresses of a route are tried in order. An address that
@@ -395,6 +396,9 @@ namespace PellaLor.MailGateway.Processing.Queue
                                         //determine if its failed
                                         if ((((status & SMTPClientStatusEnum.FAILEDRECIPIENTS) == SMTPClientStatusEnum.FAILEDRECIPIENTS)))
                                         {
+                                            // The addresses of this route that failed before
+                                            // this one took the mail count no more.
+                                            failedSMTPAttempts = failedSMTPAttemptsBeforeRoute;
                                             //remove any success recipients from the list:
                                             foreach (var s in elem.MailTo)
                                             {
@@ -467,8 +471,8 @@ namespace PellaLor.MailGateway.Processing.Queue
                     }
 
 
-                    // Zero failed attempts is the only success condition. One failing address
-                    // counts as a failure even if a later address succeeded.
+                    // Zero failed attempts is the only success condition. A failing address
+                    // counts as a failure unless a later address of its route took the mail.
                     if (failedSMTPAttempts == 0)
                     {
                         //email has successfully been sent
