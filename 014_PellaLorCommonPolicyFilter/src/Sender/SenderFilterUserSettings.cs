@@ -428,7 +428,7 @@ namespace PellaLor.Common.Policy.Filter.Sender {
                 String[] domains = data as String[];
                 if (domains.Length != 0) {
                     switch (actionType) {
-                        case ToolbarCommandTypeEnum.BlockDomainButton: {
+                        case ToolbarCommandTypeEnum.TrustDomainButton: {
                                 Boolean IsChanged = false;
                                 String[] newBlackList = RemoveEntriesThatExistInList(_userBlackListDomains, domains);
                                 // RemoveEntriesThatExistInList only ever drops items, so a shorter
@@ -444,7 +444,7 @@ namespace PellaLor.Common.Policy.Filter.Sender {
                                 }
                                 return IsChanged;
                             }
-                        case ToolbarCommandTypeEnum.BlockSenderButton: {
+                        case ToolbarCommandTypeEnum.TrustSenderButton: {
                                 Boolean IsChanged = false;
                                 String[] newBlackList = RemoveEntriesThatExistInList(_userBlackListEmails, domains);
                                 if (newBlackList.Length != _userBlackListEmails.Length) {
@@ -458,7 +458,7 @@ namespace PellaLor.Common.Policy.Filter.Sender {
                                 }
                                 return IsChanged;
                             }
-                        case ToolbarCommandTypeEnum.TrustDomainButton: {
+                        case ToolbarCommandTypeEnum.BlockDomainButton: {
                                 Boolean IsChanged = false;
                                 String[] newBlackList = RemoveEntriesThatExistInList(_userWhiteListDomains, domains);
                                 if (newBlackList.Length != _userWhiteListDomains.Length) {
@@ -472,7 +472,7 @@ namespace PellaLor.Common.Policy.Filter.Sender {
                                 }
                                 return IsChanged;
                             }
-                        case ToolbarCommandTypeEnum.TrustSenderButton: {
+                        case ToolbarCommandTypeEnum.BlockSenderButton: {
                                 Boolean IsChanged = false;
                                 String[] newBlackList = RemoveEntriesThatExistInList(_userWhiteListEmails, domains);
                                 if (newBlackList.Length != _userWhiteListEmails.Length) {

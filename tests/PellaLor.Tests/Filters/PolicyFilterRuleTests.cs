@@ -6,6 +6,7 @@ using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.Platform;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;
+using PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook;
 using PellaLor.Common.Policy.Filter.IPAddress.Datatypes;
 using PellaLor.Common.Policy.Filter.PrivacyInformation;
 using PellaLor.Common.Policy.Filter.Sender;
@@ -20,7 +21,8 @@ namespace PellaLor.Tests.Filters
 {
 	/// <summary>
 	/// The rules the filter jobs rest on: the card checksum, address ranges, whole-word phrases,
-	/// attachment types recognised by their content, and trusted senders learned from outbound mail.
+	/// attachment types recognised by their content, trusted senders learned from outbound mail and the
+	/// senders a user blocks from the toolbar.
 	/// </summary>
 	[Collection("Process state")]
 	public class PolicyFilterRuleTests
@@ -149,6 +151,20 @@ namespace PellaLor.Tests.Filters
 				Assert.Equal(MailFilterResponseEnum.Deny, transaction.FilterResult.Result);
 				Assert.Equal("Unwanted attachment \"com\" found", transaction.FilterResult.Reason);
 			}
+		}
+
+		[Fact]
+		public void TheToolbarsBlockButtonsPutTheSenderOnTheUsersBlacklist()
+		{
+			SenderFilterUserSettings settings = new SenderFilterUserSettings();
+			settings.UserWhiteListDomains = new[] { "bad.example" };
+
+			Assert.True(settings.FireToolbarEvents(ToolbarCommandTypeEnum.BlockDomainButton, new[] { "bad.example" }));
+			Assert.True(settings.FireToolbarEvents(ToolbarCommandTypeEnum.BlockSenderButton, new[] { "spam@other.example" }));
+			Assert.Equal(new[] { "bad.example" }, settings.UserBlackListDomains);
+			Assert.Empty(settings.UserWhiteListDomains);
+			Assert.Equal(new[] { "spam@other.example" }, settings.UserBlackListEmails);
+			Assert.Empty(settings.UserWhiteListEmails);
 		}
 
 		[Fact]
