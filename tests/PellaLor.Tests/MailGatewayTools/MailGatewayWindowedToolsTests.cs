@@ -51,8 +51,10 @@ namespace PellaLor.Tests.MailGatewayTools
 			}
 		}
 
-		[Fact]
-		public void DecodeQueueReadsAMailOfTheQueueAsTheGatewaysQueueWritesIt()
+		/// <summary>
+		/// A queue folder of the test's installation holding one inbound mail, as the gateway's SMTP server fills it.
+		/// </summary>
+		private string QueueWithAMail()
 		{
 			// the settings the gateway's programs read (its configuration file's name), as the tool loads them
 			Configuration.SetAppSettingsFile(Assembly + ".config");
@@ -68,7 +70,13 @@ namespace PellaLor.Tests.MailGatewayTools
 				transaction.SetContent(new ASCIIStringBuffer("From: someone@sender.test\r\nTo: user@local.test\r\nSubject: queued\r\n\r\nWaiting in the queue.\r\n"));
 				Assert.True(TransactionDataProvider.StoreInboundTransactionData(transaction, queue));
 			}
+			return queue;
+		}
 
+		[Fact]
+		public void DecodeQueueReadsAMailOfTheQueueAsTheGatewaysQueueWritesIt()
+		{
+			string queue = QueueWithAMail();
 			using (WindowedTool tool = WindowedTool.StartFrom(Assembly, "DecodeQueue"))
 			{
 				tool.OnForm(() => tool.Control<TextBox>("_txtQueueDirectory").Text = queue);
@@ -84,6 +92,36 @@ namespace PellaLor.Tests.MailGatewayTools
 				Assert.NotNull(found);
 				object mail = Assert.Single(found);
 				Assert.Equal("<someone@sender.test>", mail.GetType().GetProperty("MailFrom").GetValue(mail, null));
+			}
+		}
+
+		[Fact]
+		public void DecodeQueueShowsTheHeloNameOfAnInboundMail()
+		{
+			string queue = QueueWithAMail();
+			using (WindowedTool tool = WindowedTool.StartFrom(Assembly, "DecodeQueue"))
+			{
+				tool.OnForm(() => tool.Control<TextBox>("_txtQueueDirectory").Text = queue);
+				tool.Click("_btnSearch");
+				DataGridView grid = tool.Control<DataGridView>("_dgTransactionView");
+				object helo = null;
+				for (int attempt = 0; attempt != 100 && helo == null; attempt++)
+				{
+					Thread.Sleep(100);
+					helo = tool.OnForm(() =>
+					{
+						foreach (DataGridViewColumn column in grid.Columns)
+						{
+							if (column.HeaderText == "HELO name" && grid.Rows.Count != 0)
+							{
+								return grid.Rows[0].Cells[column.Index].FormattedValue;
+							}
+						}
+						return null;
+					});
+				}
+
+				Assert.Equal("sender.test", helo);
 			}
 		}
 	}

@@ -704,7 +704,7 @@ namespace PellaLor.MailGateway.Windows.Applications.DecodeQueue
             else if (_dgTransactionView.Columns[e.ColumnIndex].CellTemplate is HeloNameDataGridViewCell)
             {
                 MailFilterSenderData senderData = e.Value as MailFilterSenderData;
-                e.Value = senderData.SenderIPAddress.ToString();
+                e.Value = senderData.HeloName;
                 e.FormattingApplied = true;
                 return;
             }
