@@ -6,6 +6,7 @@ using System.Text;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Plugin.v1.Client.Filter;
+using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Enterprise.Platform.IIS.SMTP.IPC;
 using PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data;
 using PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data.SQLite;
@@ -143,6 +144,21 @@ namespace PellaLor.Tests.Enterprise
 			Assert.Equal(0UL, entry.WildcardAddressCount);
 			Assert.Equal(DateTime.Today.ToUniversalTime(), entry.CreateTimeUTC);
 			Assert.Empty(manager.GetRoutedEmailStatistics(DateTime.Today.AddDays(1), DateTime.MaxValue, "routing-target@example.org"));
+		}
+
+		[Fact]
+		public void GroupingByOriginalRecipientSumsTheRowsAndLeavesTheListAsItWas()
+		{
+			DateTime today = DateTime.Today.ToUniversalTime();
+			ExtendedSMTPFilteringStatisticList<IEnterpriseUser> statistics = new ExtendedSMTPFilteringStatisticList<IEnterpriseUser>();
+			statistics.Add(new ExtendedSMTPFilteringStatisticsEntry { CreateTimeUTC = today, OriginalRecipientAddress = "typo@example.org", RedirectAddress = "routing-target@example.org", IntelligentRoutingCount = 2 });
+			statistics.Add(new ExtendedSMTPFilteringStatisticsEntry { CreateTimeUTC = today.AddDays(1), OriginalRecipientAddress = "typo@example.org", RedirectAddress = "routing-target@example.org", IntelligentRoutingCount = 3 });
+			IPluginMailEnabledEntity target = new PellaLor.Tests.Filters.TestPluginUser(Guid.NewGuid(), "routing-target@example.org");
+
+			Assert.Equal(5UL, Assert.Single(statistics.GroupByOriginalRecipientAddress(today, today.AddDays(2), target)).IntelligentRoutingCount);
+			// grouped again, the rows give the same sum
+			Assert.Equal(5UL, Assert.Single(statistics.GroupByOriginalRecipientAddress(today, today.AddDays(2), target)).IntelligentRoutingCount);
+			Assert.Equal(2UL, statistics[0].IntelligentRoutingCount);
 		}
 
 		[Fact]

@@ -120,10 +120,9 @@ namespace PellaLor.Enterprise.Algorithms.ExtendedSMTPFiltering.Data
 
                 if (find == null)
                 {
-                    // The first row for each original recipient is added by reference, so the sums
-                    // below change that row in this list as well; clone the list first if it must
-                    // stay unchanged.
-                    retList.Add(current);
+                    // A copy of the first row for each original recipient is added, so the sums
+                    // below leave the rows of this list unchanged.
+                    retList.Add(current.Clone());
                 }
                 else
                 {
