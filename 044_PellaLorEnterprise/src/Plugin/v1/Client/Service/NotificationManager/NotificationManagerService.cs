@@ -1385,9 +1385,6 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.NotificationManager {
 
 											try {
 
-												// Get the related usergroup
-												usergroup = ObjectContainer.ResolveSingleton<IUsergroupDirectoryProvider>().Current.Usergroups.GetUsergroup(current.UsergroupID);
-
 												if ((email == null) || (current.UsergroupID != usergroup.UsergroupID)) {
 
 													if (email != null) {
@@ -1395,6 +1392,9 @@ namespace PellaLor.Enterprise.Plugin.v1.Client.Service.NotificationManager {
 														email.Dispose();
 														email = null;
 													}
+
+													// Get the related usergroup
+													usergroup = ObjectContainer.ResolveSingleton<IUsergroupDirectoryProvider>().Current.Usergroups.GetUsergroup(current.UsergroupID);
 
 													// Format email
 													email = emailFormatter.CreateSolutionEmail(newsInfo, false, null);
