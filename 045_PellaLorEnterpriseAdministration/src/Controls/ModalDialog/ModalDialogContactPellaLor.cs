@@ -195,8 +195,8 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
         }
 
         /// <summary>
-        /// Sends only if validation passes. The dialog closes either way, so a form with a blank
-        /// field is discarded without being sent.
+        /// Sends and closes only if validation passes. With a blank field the dialog stays open
+        /// and keeps what was typed.
         /// </summary>
         private void _btnSendMessage_Click(object sender, EventArgs e)
         {
@@ -207,8 +207,8 @@ namespace PellaLor.Enterprise.Administration.Controls.ModalDialog
                 // The recipient comes from ContactType, not from the To label shown to the user.
                 ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current.SendEmail(
                     this.ContactType, fromAddress, subject, body, sendCopy);
+                this.Close();
             }
-            this.Close();
         }
 
         #endregion
