@@ -126,7 +126,7 @@ namespace PellaLor.Enterprise.Administration
 
 				// A temporary image left from an earlier visit is dropped, so a save on this page
 				// never picks up an upload it did not make.
-				sCacheItemKey = "SEMTOOLBAR_IMAGE_TEMPORARY";
+				sCacheItemKey = "SEMTOOLBAR_IMAGE_TEMPORARY" + System.Web.HttpContext.Current.User.Identity.Name;
 				System.Web.HttpContext.Current.Cache.Remove(sCacheItemKey);
 
 				// get text from database
@@ -328,7 +328,7 @@ namespace PellaLor.Enterprise.Administration
 		private void btnSEMToolbarRevertToDefault_Click(object sender, System.EventArgs e)
 		{
 			// prepare to revert back toolbar image to defualt
-			string sCacheItemKey = "SEMTOOLBAR_IMAGE_TEMPORARY";
+			string sCacheItemKey = "SEMTOOLBAR_IMAGE_TEMPORARY" + System.Web.HttpContext.Current.User.Identity.Name;
 			System.Web.HttpContext.Current.Cache.Remove(sCacheItemKey);
 
 			this._txtSEMToolbarLogoUrl.Text = "";
@@ -351,10 +351,10 @@ namespace PellaLor.Enterprise.Administration
 				if (this.ViewState["NewToolbarImage"] != null &&
 					Convert.ToBoolean(this.ViewState["NewToolbarImage"]) == true)
 				{
-					string sCacheItemKey       = "SEMTOOLBAR_IMAGE_TEMPORARY";
-					// The image comes from an application-wide cache entry under a fixed key, not
-					// one per user or customer; if the entry has expired or was never filled,
-					// arrayimage is null and that null is passed on as the image.
+					string sCacheItemKey       = "SEMTOOLBAR_IMAGE_TEMPORARY" + System.Web.HttpContext.Current.User.Identity.Name;
+					// The image comes from the signed-in user's cache entry; if the entry has
+					// expired or was never filled, arrayimage is null and that null is passed on
+					// as the image.
 					byte[] arrayimage          = System.Web.HttpContext.Current.Cache.Get(sCacheItemKey) as byte[];
 					DataInterface.SetToolbarImage(arrayimage, this._currentUserGroupID);
 					// The cache entry and the flag are cleared only after the image is stored; if
@@ -418,7 +418,7 @@ namespace PellaLor.Enterprise.Administration
 				// Switching customers drops any pending upload, so one customer's image cannot be
 				// saved to another.
 				this.ViewState["NewToolbarImage"] = null;
-				string sCacheItemKey = "SEMTOOLBAR_IMAGE_TEMPORARY";
+				string sCacheItemKey = "SEMTOOLBAR_IMAGE_TEMPORARY" + System.Web.HttpContext.Current.User.Identity.Name;
 				System.Web.HttpContext.Current.Cache.Remove(sCacheItemKey);
 				
 				this.BindData();

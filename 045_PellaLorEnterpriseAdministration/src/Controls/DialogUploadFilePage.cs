@@ -146,11 +146,11 @@ namespace PellaLor.Enterprise.Administration.Controls
                             b.Save(m, ImageFormat.Bmp);
 
                             // Add the uploaded file to the cache
-                            string cacheKey = "SEMTOOLBAR_IMAGE_TEMPORARY";
+                            string cacheKey = "SEMTOOLBAR_IMAGE_TEMPORARY" + System.Web.HttpContext.Current.User.Identity.Name;
                             // Removed first because Cache.Add does not replace an existing entry,
                             // so a new upload would otherwise be lost.
                             System.Web.HttpContext.Current.Cache.Remove(cacheKey);
-                            // Stored under one shared key with a ten-minute sliding expiry.
+                            // Stored under the signed-in user's key with a ten-minute sliding expiry.
                             // GetBuffer can include unused bytes past the image length.
                             System.Web.HttpContext.Current.Cache.Add(cacheKey, m.GetBuffer(), null, System.Web.Caching.Cache.NoAbsoluteExpiration, new TimeSpan(0, 10, 0), System.Web.Caching.CacheItemPriority.High, null);
                         }

@@ -27,7 +27,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 
 			try
 			{
-				imageBytes = HttpContext.Current.Cache.Get("SEMTOOLBAR_IMAGE_TEMPORARY") as byte[];
+				imageBytes = HttpContext.Current.Cache.Get("SEMTOOLBAR_IMAGE_TEMPORARY" + context.User.Identity.Name) as byte[];
 				if (imageBytes == null)
 	 				imageBytes = DataInterface.GetSEMToolbarImage(Convert.ToInt32(context.Request.QueryString["usergroupid"]));
 				if ((imageBytes != null) && (imageBytes.Length > 0))

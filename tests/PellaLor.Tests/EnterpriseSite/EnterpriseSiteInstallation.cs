@@ -105,7 +105,8 @@ namespace PellaLor.Tests.EnterpriseSite
 			return Send(pathAndQuery, data.ToArray(), "multipart/form-data; boundary=" + boundary, out body);
 		}
 
-		private readonly CookieContainer _cookies = new CookieContainer();
+		/// <summary>The browser's cookies, its sign-in among them: another container is another browser.</summary>
+		public CookieContainer Cookies = new CookieContainer();
 
 		private HttpStatusCode Send(string pathAndQuery, string form, out string body)
 		{
@@ -117,7 +118,7 @@ namespace PellaLor.Tests.EnterpriseSite
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + WebPort + pathAndQuery);
 			request.AllowAutoRedirect = false;
 			request.Timeout = 180000;
-			request.CookieContainer = _cookies;
+			request.CookieContainer = Cookies;
 			// the product's web server closes a connection after its answer (see GatewaySite.Send): a new one each request
 			request.KeepAlive = false;
 			if (data != null)

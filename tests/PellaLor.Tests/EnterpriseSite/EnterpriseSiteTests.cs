@@ -194,14 +194,17 @@ namespace PellaLor.Tests.EnterpriseSite
 		/// <summary>
 		/// The SEM toolbar's settings of the filter page (FilterToolbar), changed by a signed-in administrator through the
 		/// site, reach the service: its user group's configuration in the database holds the new message, and the logo
-		/// uploaded through the page's dialog (PellaLor.axd), which hands its result back to the page, its image file.
+		/// uploaded through the page's dialog (PellaLor.axd), which hands its result back to the page, its image file, though
+		/// another administrator opens the page meanwhile.
 		/// </summary>
 		[Fact]
 		public void AToolbarSettingChangedThroughTheSiteReachesTheService()
 		{
 			string alice = LdapServer.User(new Guid("61616161-6262-6363-6464-656566666767"), "alice", "Alice", "Smith", "alice@corp.test")
 				.Replace("\n\n", "\nuserPassword: Secret1\n\n");
-			using (LdapServer directory = new LdapServer(alice))
+			string bob = LdapServer.User(new Guid("62626262-6363-6464-6565-666667676868"), "bob", "Bob", "Jones", "bob@corp.test")
+				.Replace("\n\n", "\nuserPassword: Secret2\n\n");
+			using (LdapServer directory = new LdapServer(alice + bob))
 			using (EnterpriseInstallation service = new EnterpriseInstallation(directory.Server))
 			using (EnterpriseSiteInstallation site = new EnterpriseSiteInstallation())
 			{
@@ -238,6 +241,14 @@ namespace PellaLor.Tests.EnterpriseSite
 				byte[] png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
 				Assert.Equal(HttpStatusCode.OK, site.PostFile(dialog, dialogPage, "_btnSave", "_btnUploadFile", "image/png", png, out answer));
 				Assert.Contains("PellaLor_DialogWindow_Close('OK')", answer);
+				// another administrator, in a browser of his own, opens the page before the upload is saved
+				CookieContainer alices = site.Cookies;
+				site.Cookies = new CookieContainer();
+				string other;
+				Assert.Equal(HttpStatusCode.OK, site.Get("/SecurityLogin.aspx?ReturnUrl=%2fFilterToolbar.aspx", out other));
+				Assert.Equal(HttpStatusCode.Found, site.Post("/SecurityLogin.aspx?ReturnUrl=%2fFilterToolbar.aspx", other, "_txtUsername=bob&_txtPassword=Secret2&_txtDomain=corp&_btnLogin=Login", out other));
+				Assert.Equal(HttpStatusCode.OK, site.Get("/FilterToolbar.aspx", out other));
+				site.Cookies = alices;
 				Assert.Equal(HttpStatusCode.OK, site.Post("/FilterToolbar.aspx", page, "__EVENTTARGET=" + Uri.EscapeDataString(open.Groups[2].Value) + "&__EVENTARGUMENT=OK", out page));
 				string content = Uri.EscapeDataString("SFContainer$Master$MasterContent$");
 				Assert.Equal(HttpStatusCode.OK, site.Post("/FilterToolbar.aspx", page, "__EVENTTARGET=" + content + "_btnSEMToolbarSaveSettings&__EVENTARGUMENT=" +
