@@ -5,7 +5,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Statistics.Chart {
 
 	/// <summary>
 	/// Adds the column captions for the mailbox chart data grid. The "NonSpam" key is filled with
-	/// the please-note text.
+	/// the non-spam text (TextIDWord_PleaseNote names TextIDNonSpam).
 	/// </summary>
 	public static class ChartMailboxesDatagridTextManager {
 		public static void AddCustomI18(NameValueCollection i18, Int32 languageID) {
