@@ -70,9 +70,9 @@ namespace PellaLor.Enterprise.Administration.HttpModules {
 
         public String[] UrlRewriteList {
             get {
-                // The two lazy and greedy groups capture the e and s query values passed as the
-                // two parameters above.
-                return new[] { "SolutionAdministrator/\\?e=(.*?)&s=(.*)" };
+                // The two groups capture the e and s query values passed as the two parameters
+                // above; s ends at the next '&', where the optional p value follows.
+                return new[] { "SolutionAdministrator/\\?e=(.*?)&s=([^&]*)" };
             }
         }
     }

@@ -93,7 +93,7 @@ namespace PellaLor.Tests.ExchangeSite
 		/// The site's URL rewrite module (ExchangeUrlRewrite) bootstraps the console with the edition's texts and pages; its
 		/// login page is the edition's, and a page that needs a signed-in user sends the browser to it. The login's web
 		/// method asks the service over its IPC, whose directory refuses a wrong password; the solution administrator's link
-		/// signs in.
+		/// signs in, with the tool's parameters (p) too.
 		/// </summary>
 		[Fact]
 		public void TheLoginAsksTheServiceWhichRefusesAWrongPasswordAndTheSolutionAdministratorSignsIn()
@@ -107,6 +107,11 @@ namespace PellaLor.Tests.ExchangeSite
 			Assert.Equal(HttpStatusCode.Found, browser.Send("GET", "/home", null));
 
 			Assert.Equal(HttpStatusCode.Found, browser.OpenSolutionAdministratorLogin());
+			browser.Get("/home");
+
+			browser = new SiteClient(_site.Installation.SiteUrl, _site.Installation.WebPort);
+			Assert.Equal(HttpStatusCode.Found, browser.Send("GET", new SolutionAdministratorLoginLink().GetUrl(_site.Installation.WebPort)
+				+ "&p=" + Conversion.ConvertStringToHexString("mailboxes"), null));
 			browser.Get("/home");
 		}
 
