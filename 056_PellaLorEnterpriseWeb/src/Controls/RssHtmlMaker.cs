@@ -55,12 +55,13 @@ namespace PellaLor.Enterprise.Web.Controls
 			strHtmlResult=strHtmlResult.Replace("%ManagingEditor%",HttpUtility.HtmlEncode(Feed.ManagingEditor));
 			string strHtmlItems="";
 			string strItem="";
-			if (this.maxItems == 0 || this.maxItems > Feed.Items.Count)
+			int itemCount=this.maxItems;
+			if (itemCount == 0 || itemCount > Feed.Items.Count)
 			{
-				this.maxItems = Feed.Items.Count;
+				itemCount = Feed.Items.Count;
 			}
 			// fill out the items.
-			for (int i=0; i < this.maxItems; i++) 
+			for (int i=0; i < itemCount; i++) 
 			{
 				RssItem Item=Feed.Items[i];
                 if (fromDate == DateTime.MinValue || DateTime.Parse(Item.Pubdate) >= fromDate)

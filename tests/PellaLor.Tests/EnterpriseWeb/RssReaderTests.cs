@@ -44,5 +44,18 @@ namespace PellaLor.Tests.EnterpriseWeb
 			Assert.Contains(">Dated</a>", html);
 			Assert.Contains(">Undated</a>", html);
 		}
+
+		[Fact]
+		public void AMakerUsedAgainShowsEveryItemOfALargerFeed()
+		{
+			RssHtmlMaker maker = new RssHtmlMaker();
+			RssFeed feed = new RssFeed();
+			feed.Items = new RssItems();
+			feed.Items.Add(new RssItem { Title = "First" });
+			maker.GetHtmlContents(feed, "%Items%", "[%Title%]", "");
+			feed.Items.Add(new RssItem { Title = "Second" });
+
+			Assert.Equal("[First][Second]", maker.GetHtmlContents(feed, "%Items%", "[%Title%]", ""));
+		}
 	}
 }
