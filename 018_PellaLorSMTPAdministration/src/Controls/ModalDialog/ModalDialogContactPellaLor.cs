@@ -216,9 +216,8 @@ namespace PellaLor.SMTP.Administration.Controls.ModalDialog
             if (ValidateData(out fromAddress, out subject, out body, out sendCopy))
             {
                 ((ClientAdministrationInterface)SMTPAdministrationFactory.Current).SendEmail(ContactType, fromAddress, subject, body, sendCopy);
+                Close();
             }
-
-            Close();
 
         }
 
