@@ -154,34 +154,40 @@ namespace PellaLor.Enterprise.MailServer
             // out of the timer callback.
             bool block = data.Properties["IsBlock"] != null ? bool.Parse(data.Properties["IsBlock"]) : false;
 
+            // The item is named after the message's subject; the message loaded from it must carry
+            // the queued Message-ID.
+            string item = data.Properties["Subject"] + ".EML";
+            string path;
+
             // when dealing with a public folder set the item path to the one of the spam folder
             if (user.UserType == USER_TYPE.PUBLIC_FOLDER) 
             {
                 if (block)
                 {
                     // post messages to the public spam folder from folder root.
-                    ExchangePathHelper.FormatPublicFolderItemPath(user, ExchangePathHelper.SPAMFOLDER_NAME);
+                    path = ExchangePathHelper.FormatPublicFolderItemPath(user, ExchangePathHelper.SPAMFOLDER_NAME + "/" + item);
                 }
                 else
                 {
-                    ExchangePathHelper.FormatPublicFolderItemPath(user, "");
+                    path = ExchangePathHelper.FormatPublicFolderItemPath(user, item);
                 }
             }
             else
             {
                 if (block)
                 {
-                    ExchangePathHelper.FormatItemPath(user.MailboxUsername, user.MailboxDomainName, ExchangePathHelper.SPAMFOLDER_NAME);
+                    path = ExchangePathHelper.FormatItemPath(user.MailboxUsername, user.MailboxDomainName, ExchangePathHelper.SPAMFOLDER_NAME + "/" + item);
                 }
                 else
                 {
-                    EngineBase.Current.MailServer.GetInboxPath(user);
+                    path = EngineBase.Current.MailServer.GetInboxPath(user) + "/" + item;
                 }
             }
 
             IMailMessage msg = null;
             try 
             {
+                msg = new ExchangeMailMessageEx(user, path, data.Properties["MessageID"]);
                 if (msg != null ) 
                 {
                     msg.SetHeaders(data.Headers.ToArray( typeof(IHeader)) as IHeader[]);
