@@ -22,8 +22,10 @@ namespace PellaLor.SMTP.UserDirectory
 		internal UserDirectoryProvider()
 		{
 			SyncObject = new MonitorReaderWriterLock();
-			// Publishes the tag that SetUserDirectoryType uses when it distributes a type change.
+			// Publishes the tag that SetUserDirectoryType uses when it distributes a type change, and
+			// applies the changes that the other servers distribute under it.
 			DistributedEventPool.Current.Publish(new object[] { EVENTTAG_SETUSERDIRECTORYTYPE });
+			DistributedEventPool.Current.Subscribe(EVENTTAG_SETUSERDIRECTORYTYPE, OnSetUserDirectoryTypeFired);
 		}
 		
 		~UserDirectoryProvider()

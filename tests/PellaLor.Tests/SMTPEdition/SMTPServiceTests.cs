@@ -6,7 +6,11 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Xml;
 using PellaLor.Common;
+using PellaLor.Common.Data.Schemas;
+using PellaLor.Common.Net.Distributed.Messaging.Commands;
+using PellaLor.Common.Net.Distributed.Messaging.Transport;
 using PellaLor.SMTP.Data;
 using PellaLor.SMTP.Net;
 using PellaLor.SMTP.UserDirectory;
@@ -312,6 +316,50 @@ namespace PellaLor.Tests.SMTPEdition
 				foreach (int port in new[] { installation.SmtpPort, installation.IpcPort })
 				{
 					Assert.False(EnterpriseService.EnterpriseInstallation.Listens(port), "something listens on " + port);
+				}
+			}
+		}
+
+		/// <summary>The grid ID of the installation of <see cref="ADirectoryTypeThatAnotherServerOfTheGridDistributesIsAppliedHere"/>.</summary>
+		private static readonly Guid GridMember = new Guid("{6E0B5C1A-2D4F-4A7B-9C3E-81F2D5A0B7C4}");
+
+		/// <summary>
+		/// SYNENOR as the server of its grid, on a loopback port, which another member of the grid tells that the directory
+		/// type was changed to Active Directory: SYNENOR applies the change, and its configuration then holds that type.
+		/// </summary>
+		[Fact]
+		public void ADirectoryTypeThatAnotherServerOfTheGridDistributesIsAppliedHere()
+		{
+			using (SYNENORInstallation installation = new SYNENORInstallation(dataManager => dataManager.SetConfigurationValue("Instance", "clientID", GridMember), false))
+			{
+				Guid other = Guid.NewGuid();
+				DistributedServerConfigurationEx grid = new DistributedServerConfigurationEx();
+				grid.Server.AddServerRow(GridMember, "127.0.0.1", TestEnvironment.FreePort(), typeof(BinaryCommandTransportHandler).ToString(), false, true, "synenor");
+				grid.Client.AddClientRow(GridMember, true, "synenor");
+				grid.Client.AddClientRow(other, true, "other");
+				grid.WriteXml(Path.Combine(installation.Root, "db", "Configuration", "DistributedConfiguration.xml"), System.Data.XmlWriteMode.IgnoreSchema);
+				installation.StartBehindLogin();
+
+				using (DistributedClient client = new DistributedClient(grid, other))
+				{
+					client.Start();
+					Assert.True(client.SendCommand(new DistributedEventCommand("USRDIRSETUSERDIRECTORYTYPE", UserDirectoryTypeEnum.ActiveDirectory, CommandTypeEnum.adServerAndClients)));
+					string type = null;
+					for (DateTime end = DateTime.Now.AddSeconds(30); type == null && DateTime.Now < end; Thread.Sleep(500))
+					{
+						XmlDocument settings = new XmlDocument();
+						try
+						{
+							settings.Load(Path.Combine(installation.Root, "db", "Configuration", "SharedConfiguration.xml"));
+						}
+						catch (XmlException)
+						{
+							continue;
+						}
+						XmlNode node = settings.SelectSingleNode("/Root/UserDirectory/Type");
+						type = node == null ? null : node.InnerText;
+					}
+					Assert.Equal(((byte)UserDirectoryTypeEnum.ActiveDirectory).ToString(), type);
 				}
 			}
 		}
