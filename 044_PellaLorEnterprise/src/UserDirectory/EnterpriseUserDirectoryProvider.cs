@@ -50,9 +50,15 @@ namespace PellaLor.Enterprise.UserDirectory
 		{
 			lock (SyncObject)
 			{
-				// Reads and passes the current setting, so SetUserDirectoryType acts only if its
-				// own comparison finds a difference.
-				SetUserDirectoryType(EnterpriseConfiguration.UserDirectoryType);
+				// The server that changed the type has stored it in the shared configuration and
+				// removed the old directory's users, so here only a directory of another type is
+				// replaced by one of the stored type.
+				if (Current.UserDirectoryType != EnterpriseConfiguration.UserDirectoryType)
+				{
+					TUserDirectory previousUserDirectory = _currentUserDirectory;
+					_currentUserDirectory = CreateEnterpriseDirectory();
+					previousUserDirectory.Dispose();
+				}
 			}
 		}
 		#endregion
