@@ -304,6 +304,7 @@ namespace PellaLor.SMTP.Processing
                             {
                                 foreach (SMTPOutboundRouteInformation opt in routeList)
                                 {
+                                    int recipientsHandledBeforeRoute = recipientsHandled;
                                     //Send to acquired config
                                     foreach (RoutingEntry.RouteAddressInformation routeAddress in opt.RoutingEntry.AddressList)
                                     {
@@ -344,6 +345,9 @@ namespace PellaLor.SMTP.Processing
                                             if ((status & SMTPClientStatusEnum.ConnectionSuccessful) ==
                                                 SMTPClientStatusEnum.ConnectionSuccessful)
                                             {
+                                                // The addresses of this route that failed before
+                                                // this one took the mail count no more.
+                                                recipientsHandled = recipientsHandledBeforeRoute;
                                                 //Check for any failed recipients
                                                 foreach (string rcpt in opt.MailTo)
                                                 {
