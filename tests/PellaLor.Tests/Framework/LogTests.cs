@@ -80,6 +80,42 @@ namespace PellaLor.Tests.Framework
 			}
 		}
 
+		[Fact]
+		public void AFatalErrorIsWrittenWhileTheLogIsOffAndALevelOfFatalWritesNoOtherError()
+		{
+			string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+			Configuration.InstallationPath = root;
+			Configuration.LogPath = Path.Combine(root, "Logs");
+			Configuration.AppSettings = new NameValueCollection { { "ConfigurationFile", "Settings.xml" } };
+			try
+			{
+				Directory.CreateDirectory(Configuration.ConfigurationPath);
+				new ExceptionLogSettings { Enabled = false, LogType = DiagnosticsLogTypeEnum.adFile, LogLevel = ExceptionLevelEnum.Medium }.SaveConfigurationSection();
+				using (ProgramExceptionLog.Create())
+				{
+					ExceptionLog.Publish(new InvalidOperationException("fatal while off"), ExceptionLevelEnum.Fatal, false);
+					ExceptionLog.Publish(new InvalidOperationException("error while off"), ExceptionLevelEnum.Important, false);
+				}
+				new ExceptionLogSettings { Enabled = true, LogType = DiagnosticsLogTypeEnum.adFile, LogLevel = ExceptionLevelEnum.Fatal }.SaveConfigurationSection();
+				using (ProgramExceptionLog.Create())
+				{
+					ExceptionLog.Publish(new InvalidOperationException("below the fatal level"), ExceptionLevelEnum.Important, false);
+				}
+
+				string errors = ReadLogs("ErrorLogs");
+				Assert.Contains("fatal while off", errors);
+				Assert.DoesNotContain("error while off", errors);
+				Assert.DoesNotContain("below the fatal level", errors);
+			}
+			finally
+			{
+				Configuration.AppSettings = null;
+				Configuration.InstallationPath = null;
+				Configuration.LogPath = null;
+				Directory.Delete(root, true);
+			}
+		}
+
 		private static string ReadLogs(string folder)
 		{
 			return string.Concat(Directory.GetFiles(Path.Combine(Configuration.LogPath, folder)).Select(File.ReadAllText));

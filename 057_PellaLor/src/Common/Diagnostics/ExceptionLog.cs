@@ -56,9 +56,9 @@ namespace PellaLor.Common.Diagnostics
 
 		private void PublishInternal(Exception pException, ExceptionLevelEnum logLevel, NameValueCollection additionalInfo, string callingAssembly, bool includeExtendedCallstack)
 		{
-            // A configured level of Fatal bypasses both the disabled flag and the level filter;
+            // A Fatal item bypasses both the disabled flag and the level filter;
             // level 0 is never filtered out.
-            if (_logLevel != ExceptionLevelEnum.Fatal)
+            if (logLevel != ExceptionLevelEnum.Fatal)
             {
                 if ((_logTypes & DiagnosticsLogTypeEnum.adDisabled) == DiagnosticsLogTypeEnum.adDisabled ||
                     (ulong)logLevel < (ulong)_logLevel && (ulong)logLevel != 0)

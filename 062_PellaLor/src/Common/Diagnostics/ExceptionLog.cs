@@ -64,8 +64,8 @@ namespace PellaLor.Common.Diagnostics
 
 
 		/// <summary>
-		/// Defaults include adDisabled, so Publish drops every item until SetSettings is called
-		/// with Enabled set.
+		/// Defaults include adDisabled, so Publish drops every item but a Fatal one until SetSettings
+		/// is called with Enabled set.
 		/// </summary>
 		protected virtual void InitializeDefaultSettings()
 		{
@@ -177,9 +177,9 @@ namespace PellaLor.Common.Diagnostics
 
 		private void PublishInternal(Exception pException, ExceptionLevelEnum logLevel, NameValueCollection additionalInfo, string callingAssembly, bool includeExtendedCallstack)
 		{
-			// A configured level of Fatal skips this filter entirely. Otherwise items are dropped
-			// when adDisabled is set, or when below the configured level unless they are Fatal.
-			if ( _logLevel != ExceptionLevelEnum.Fatal )
+			// A Fatal item skips this filter entirely. Otherwise items are dropped when adDisabled
+			// is set, or when below the configured level.
+			if ( logLevel != ExceptionLevelEnum.Fatal )
 				if ( ( _logTypes & DiagnosticsLogTypeEnum.adDisabled ) == DiagnosticsLogTypeEnum.adDisabled || ( logLevel < _logLevel && logLevel != ExceptionLevelEnum.Fatal ) )
 					return;
 
