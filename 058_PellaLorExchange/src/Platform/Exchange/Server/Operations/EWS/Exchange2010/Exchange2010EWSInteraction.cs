@@ -96,21 +96,32 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2010
 					itemShape.IncludeMimeContentSpecified = true;
 				}
 
+				// The conversation's mails are looked for in the inbox and the junk e-mail folder,
+				// where the mails that the toolbar blocks and unblocks lie.
+				DistinguishedFolderIdType[] folderIds = new DistinguishedFolderIdType[2];
+				folderIds[0] = new DistinguishedFolderIdType();
+				folderIds[0].Id = DistinguishedFolderIdNameType.inbox;
+				folderIds[1] = new DistinguishedFolderIdType();
+				folderIds[1].Id = DistinguishedFolderIdNameType.junkemail;
+
 				FindItemType findItem = new FindItemType();
 				findItem.ItemShape = itemShape;
 				findItem.Restriction = restrictionType;
+				findItem.Traversal = ItemQueryTraversalType.Shallow;
+				findItem.ParentFolderIds = folderIds;
 
 				FindItemResponseType r = _wrappedbinding.Item.FindItem(findItem);
 
-				// Only the first response message is inspected. A failed lookup for one
-				// conversation is skipped, so the remaining ids are still processed.
-				if (r != null &&
-					r.ResponseMessages != null &&
-					r.ResponseMessages.Items != null && r.ResponseMessages.Items.Length > 0 &&
-					r.ResponseMessages.Items[0].ResponseClass == ResponseClassType.Success)
+				// One response message comes for each folder. A failed lookup in one folder or
+				// for one conversation is skipped, so the remaining ones are still processed.
+				if (r == null || r.ResponseMessages == null || r.ResponseMessages.Items == null)
 				{
-					FindItemResponseMessageType responseMessage = r.ResponseMessages.Items[0] as FindItemResponseMessageType;
-					if (responseMessage != null)
+					continue;
+				}
+				foreach (ResponseMessageType message in r.ResponseMessages.Items)
+				{
+					FindItemResponseMessageType responseMessage = message as FindItemResponseMessageType;
+					if (responseMessage != null && responseMessage.ResponseClass == ResponseClassType.Success)
 					{
 						FindItemParentType folder = responseMessage.RootFolder;
 						if (folder != null)
