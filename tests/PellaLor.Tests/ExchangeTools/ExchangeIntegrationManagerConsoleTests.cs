@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Threading;
 using PellaLor.Tests.UserDirectory;
 using Xunit;
 
@@ -23,6 +25,11 @@ namespace PellaLor.Tests.ExchangeTools
 			"objectCategory: msExchExchangeServer\nserverRole: 0\nnetworkAddress: ncacn_ip_tcp:ex1.corp.test\n" +
 			"serialNumber: Version 8.1 (Build 240.6)\nlegacyExchangeDN: /o=Corp/ou=Exchange Administrative Group/cn=Configuration/cn=Servers/cn=EX1\n" +
 			"distinguishedName: CN=EX1,CN=Servers," + Organisation + "\n\n";
+
+		static ExchangeIntegrationManagerConsoleTests()
+		{
+			ExchangeToolsInstallation.FindTheEdition();
+		}
 
 		/// <summary>
 		/// `/addintegration` and `/removeintegration` find this machine's Exchange server (EX1, Exchange 2007) in the directory
@@ -93,6 +100,44 @@ namespace PellaLor.Tests.ExchangeTools
 				Assert.Equal(5, installation.Run("ExchangeIntegrationManagerConsole", out output, "/v3update", Encrypt("svc", password), Encrypt("wrong", password),
 					Encrypt("corp", password), PellaLor.Common.Conversion.ConvertStringToHexString(key)));
 				Assert.Contains("SEM v3 update", installation.Logs("ExchangeIntegrator"));
+			}
+		}
+
+		/// <summary>
+		/// This machine's Exchange server, asked for by several threads at once while the directory's servers are still to
+		/// be read (as the service's threads ask once the list has expired or been cleared): each thread reads the list in
+		/// its turn and gets its answer; none waits for ever on the lock of another.
+		/// </summary>
+		[Fact]
+		public void ThreadsAskingForThisMachinesServerAtOnceAllGetAnAnswer()
+		{
+			using (PellaLor.Exchange.Platform.Exchange.Server.ServerDirectory serverDirectory = new PellaLor.Exchange.Platform.Exchange.Server.ServerDirectory())
+			{
+				Thread[] threads = new Thread[8];
+				Barrier start = new Barrier(threads.Length);
+				for (int i = 0; i != threads.Length; i++)
+				{
+					threads[i] = new Thread(() =>
+					{
+						try
+						{
+							start.SignalAndWait();
+							for (int round = 0; round != 20; round++)
+							{
+								serverDirectory.ClearCache();
+								GC.KeepAlive(serverDirectory.LocalExchangeServer);
+							}
+						}
+						catch (Exception)
+						{
+						}
+					});
+					threads[i].IsBackground = true;
+					threads[i].Start();
+				}
+				DateTime end = DateTime.Now.AddMinutes(1);
+				foreach (Thread thread in threads)
+					Assert.True(thread.Join(end - DateTime.Now > TimeSpan.Zero ? end - DateTime.Now : TimeSpan.Zero), "a thread still waits for the server list");
 			}
 		}
 

@@ -960,7 +960,9 @@ namespace PellaLor.Exchange.Platform.Exchange.Server
             {
                 ReadOnlyCollection<ExchangeServerInstance> serverList;
 
-                using (ReaderWriterLockManager l = new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.Reader))
+                // The writer lock, as a rebuild takes it: two threads holding the reader lock would each wait
+                // for the other to release it.
+                using (ReaderWriterLockManager l = new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.Writer))
                 {
                     if (!UseCachedValues)
                     {
@@ -983,7 +985,9 @@ namespace PellaLor.Exchange.Platform.Exchange.Server
             {
                 ExchangeServerInstance exchangeServerInstance;
 
-                using (ReaderWriterLockManager l = new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.Reader))
+                // The writer lock, as a rebuild takes it: two threads holding the reader lock would each wait
+                // for the other to release it.
+                using (ReaderWriterLockManager l = new ReaderWriterLockManager(SyncObject, ReaderWriterLockTypeEnum.Writer))
                 {
                     if (!UseCachedValues)
                     {
