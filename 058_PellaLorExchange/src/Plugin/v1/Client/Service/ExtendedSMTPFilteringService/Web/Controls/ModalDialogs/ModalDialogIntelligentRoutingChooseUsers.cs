@@ -71,8 +71,8 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
 
         /// <summary>
         /// Selected users stored in view state as "page:guid" pairs joined by ';', e.g.
-        /// "0:&lt;guid&gt;;1:&lt;guid&gt;". The page index lets one page's ticks be replaced
-        /// without touching the others.
+        /// "0:&lt;guid&gt;;1:&lt;guid&gt;". The page index lets a page's ticks be restored when
+        /// it is shown again.
         /// </summary>
         private List<IPair<int, Guid>> ChooseUserList
         {
@@ -239,8 +239,8 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
         }
 
         /// <summary>
-        /// Flattens the stored pairs into a list of IDs in stored order. Duplicates are not removed
-        /// here.
+        /// Flattens the stored pairs into a list of IDs in stored order, followed by the marked
+        /// users of the pages not read since the dialog opened or the last sort.
         /// </summary>
         private List<Guid> CreateUniqueIDList()
         {
@@ -251,31 +251,46 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
             {
                 myList.Add(pair.Second);
             }
+            foreach (Guid mailboxID in IntelligentRoutingMailboxIDs)
+            {
+                if (!myList.Contains(mailboxID))
+                {
+                    myList.Add(mailboxID);
+                }
+            }
             return myList;
         }
 
         /// <summary>
-        /// Replaces the entries for the page shown with the boxes ticked on it now, so unticking a
-        /// box removes it. The loop runs over a separate copy because the list is modified while it
-        /// is walked.
+        /// Replaces the entries of the users on the page shown with the boxes ticked on it now, so
+        /// unticking a box removes it. Entries are matched by user rather than by page, because a
+        /// sort moves users to other pages. The loop runs over a separate copy because the list is
+        /// modified while it is walked.
         /// </summary>
         private void UpdateChooseUserCheckboxList()
         {
             //Get current index of the datagrid
             int currentPage = _dgMultipleMailboxes.CurrentPageIndex;
+            List<Guid> currentPageUserIDs = _dgMultipleMailboxes.UniqueUserIDs;
 
             // load existing choose users
             List<IPair<int, Guid>> userList = ChooseUserList;
 
-            // remove any chooseusers for the current page
+            // remove any chooseusers of the users on the current page
             // because they are going to be updated
             foreach (IPair<int, Guid> pair in new IterationIsolate<IPair<Int32, Guid>>(userList))
             {
-                if (pair.First == currentPage)
+                if (currentPageUserIDs.Contains(pair.Second))
                 {
                     userList.Remove(pair);
                 }
             }
+
+            // the users on the current page are marked by their boxes from now on, no longer by
+            // the list the dialog was opened with
+            List<Guid> mailboxIDs = IntelligentRoutingMailboxIDs;
+            mailboxIDs.RemoveAll(currentPageUserIDs.Contains);
+            IntelligentRoutingMailboxIDs = mailboxIDs;
 
             // read chooseuser checkboxes from the current page
             foreach (string checkedChooseUser in _dgMultipleMailboxes.ChooseUserEnabled)
