@@ -1415,8 +1415,8 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ExtendedSMTPFilteringServic
                     _chkIntelligentRoutingOnlyMarkedMailboxes.Checked = false;
                     _btnIntelligentRoutingMarkRoutingEnabledMailboxes.Enabled = false;
 
-                    // This test cannot pass here: the outer condition already proved one of the
-                    // filter boxes is checked, and "only marked" was cleared just above.
+                    // With only the groups box left, "not required" is checked again: the service
+                    // takes a group only by the user states chosen beside it.
                     if ((!_chkIntelligentRoutingPellaLorEnabled.Checked) &&
                         (!_chkIntelligentRoutingVIRUSfighterEnabled.Checked) &&
                         (!_chkIntelligentRoutingOnlyMarkedMailboxes.Checked))
