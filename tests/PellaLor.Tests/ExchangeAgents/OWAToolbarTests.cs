@@ -2,6 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using PellaLor.Common.IO.Serialization.JSON;
+using PellaLor.Enterprise.Data;
+using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService;
+using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4;
 using PellaLor.Tests.EnterpriseService;
 using PellaLor.Tests.Exchange;
 using PellaLor.Tests.UserDirectory;
@@ -75,6 +79,20 @@ namespace PellaLor.Tests.ExchangeAgents
 					webserver.Dispose();
 				}
 			}
+		}
+
+		/// <summary>
+		/// The configuration the toolbar service sends the Outlook toolbar of a usergroup whose settings (as the site saves them)
+		/// let the user change the synchronization type but not the owner of the settings: each permission goes under its key.
+		/// </summary>
+		[Fact]
+		public void TheToolbarsConfigurationGivesTheOwnerChangePermissionOfTheUsergroupsSettings()
+		{
+			ToolbarServiceUsergroupSettings settings = new ToolbarServiceUsergroupSettings();
+			settings.JsonDeserialize(new JsonReader("{\"ClientSynchronizeTypeChangeAllowed\":true,\"ClientPrimaryOwnerOfSettingsChangeAllowed\":false}"));
+			string configuration = ToolbarServiceSystemSettings.CreateConfigurationForTransfer(null, settings, new ToolbarUserStatisticsContainer(), "");
+			Assert.Contains("::toolbarclientsynctypechangeallowed=1\r\n", configuration);
+			Assert.Contains("::toolbarclientsettingsownertypechangeallowed=0\r\n", configuration);
 		}
 
 		private static void WriteRegistryKey(string key, string values)

@@ -224,6 +224,12 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService
             set { _clientPrimaryOwnerOfSettings = value; }
         }
 
+        internal bool ClientPrimaryOwnerOfSettingsChangeAllowed
+        {
+            get { return _clientPrimaryOwnerOfSettingsChangeAllowed; }
+            set { _clientPrimaryOwnerOfSettingsChangeAllowed = value; }
+        }
+
 
         internal ToolbarClientSynchronizationTypeEnum ClientSynchronizationType
         {

@@ -451,7 +451,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4
                 (int)settings.ClientSynchronizationType,
                 webProxyUrl,
                 (int)settings.ClientPrimaryOwnerOfSettings,
-                (settings.ClientSynchronizeTypeChangeAllowed ? "1" : "0"),
+                (settings.ClientPrimaryOwnerOfSettingsChangeAllowed ? "1" : "0"),
                 Conversion.ConvertVersionNumberToLong("6.3.0.5"));
 
             return configurationBuilder.ToString();
