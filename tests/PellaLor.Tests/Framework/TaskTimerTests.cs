@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading;
+using PellaLor.Common.Datatypes.Collections;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.IO;
 using PellaLor.Common.Threading;
@@ -49,6 +51,18 @@ namespace PellaLor.Tests.Framework
 				}
 			}
 			Assert.DoesNotContain(errors, error => error.Contains("TaskTimer ::"));
+		}
+
+		[Fact]
+		public void AValueSetInATimeoutCacheIsRemovedAndDisposedOnTheTimerWhenItsTimeIsUp()
+		{
+			using (TimeoutDictionaryCache<string, MemoryStream> cache = new TimeoutDictionaryCache<string, MemoryStream>(1))
+			{
+				MemoryStream value = new MemoryStream();
+				cache["settings"] = value;
+				Assert.True(SpinWait.SpinUntil(() => !cache.ContainsKey("settings"), 10000));
+				Assert.False(value.CanRead);
+			}
 		}
 	}
 }

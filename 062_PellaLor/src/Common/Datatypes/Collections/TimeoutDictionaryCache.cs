@@ -79,6 +79,7 @@ namespace PellaLor.Common.Datatypes.Collections
                     // Each set restarts the entry's lifetime from now; reads never extend it.
                     _dictionary[key] = new Pair<long, TValue>(NewTimeout.ToFileTimeUtc(), value);
                 }
+                Start();
             }
         }
 
