@@ -196,10 +196,9 @@ namespace PellaLor.Common
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.Load(fullPath);
 
-                foreach (XmlNode xmlNode in xmlDoc.SelectNodes("/configuration/appSettings/add"))
+                foreach (XmlNode xmlNode in xmlDoc.SelectNodes("/configuration/appSettings/add[@key and @value]"))
                 {
-                    // An add element without key or value throws, and the catch below then
-                    // silently drops that element and every one after it; duplicate keys are
+                    // An add element without key or value is passed over; duplicate keys are
                     // merged into one comma-joined value by NameValueCollection.
                     _appSettings.Add(xmlNode.Attributes["key"].Value, xmlNode.Attributes["value"].Value);
                 }

@@ -64,8 +64,8 @@ namespace PellaLor.Exchange.Platform.Exchange.Transport
         }
 
         /// <summary>
-        /// Any load or parse failure, including an add element without a key or value attribute,
-        /// leaves the settings null so every switch uses its default.
+        /// Any load or parse failure leaves the settings null so every switch uses its default; an
+        /// add element without a key or value attribute is passed over.
         /// </summary>
         public static void SetAppSettingsFile(String fullPath)
         {
@@ -79,7 +79,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Transport
                 xmlDoc.XmlResolver = null;
                 xmlDoc.Load(fullPath);
 
-                foreach (XmlNode node in xmlDoc.SelectNodes("/configuration/appSettings/add"))
+                foreach (XmlNode node in xmlDoc.SelectNodes("/configuration/appSettings/add[@key and @value]"))
                 {
                     // Add keeps duplicate keys, and the indexer then returns their values joined
                     // by commas, which will not convert to a boolean.

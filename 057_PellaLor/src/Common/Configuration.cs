@@ -257,7 +257,7 @@ namespace PellaLor.Common
 				XmlDocument xmlDoc = new XmlDocument();
 				xmlDoc.Load(fullPath);
 
-				foreach (XmlNode xmlNode in xmlDoc.SelectNodes("/configuration/appSettings/add"))
+				foreach (XmlNode xmlNode in xmlDoc.SelectNodes("/configuration/appSettings/add[@key and @value]"))
 				{
 					mAppSettings.Add(xmlNode.Attributes["key"].Value, xmlNode.Attributes["value"].Value);
 				}

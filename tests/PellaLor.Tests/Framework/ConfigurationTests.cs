@@ -53,6 +53,11 @@ namespace PellaLor.Tests.Framework
 				// a missing file leaves no settings behind, not the previous ones
 				Configuration.SetAppSettingsFile(file + ".missing");
 				Assert.Null(Configuration.AppSettings["IpcTcpPort"]);
+
+				// an entry without a value is passed over, and the entries after it are still read
+				File.WriteAllText(file, "<configuration><appSettings><add key=\"IpcTcpAddress\" /><add key=\"IpcTcpPort\" value=\"5101\" /></appSettings></configuration>");
+				Configuration.SetAppSettingsFile(file);
+				Assert.Equal("5101", Configuration.AppSettings["IpcTcpPort"]);
 			}
 			finally
 			{
