@@ -62,9 +62,8 @@ namespace PellaLor.MailGateway.Windows.Applications.InstallAware
                 // file.
                 wXMLDoc.XmlResolver = null;
                 wXMLDoc.Load(wAgentAppPath);
-                // Every add element needs both a key and a value attribute. If one is missing, the
-                // null access throws, the catch stops the loop, and later entries are not read.
-                foreach (XmlNode xNode in wXMLDoc.SelectNodes("/configuration/appSettings/add"))
+                // An add element without a key or a value attribute is passed over.
+                foreach (XmlNode xNode in wXMLDoc.SelectNodes("/configuration/appSettings/add[@key and @value]"))
                 {
                     settings.Add(xNode.Attributes["key"].Value, xNode.Attributes["value"].Value);
                 }

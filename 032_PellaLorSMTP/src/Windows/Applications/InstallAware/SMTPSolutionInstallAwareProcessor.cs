@@ -32,7 +32,7 @@ namespace PellaLor.SMTP.Windows.Applications.InstallAware
 			{
 				XmlDocument xmlDocument = new XmlDocument();
 				xmlDocument.Load(configurationFile);
-				foreach (XmlNode xmlNode in xmlDocument.SelectNodes("/configuration/appSettings/add"))
+				foreach (XmlNode xmlNode in xmlDocument.SelectNodes("/configuration/appSettings/add[@key and @value]"))
 				{
 					appSettings.Add(xmlNode.Attributes["key"].Value, xmlNode.Attributes["value"].Value);
 				}
