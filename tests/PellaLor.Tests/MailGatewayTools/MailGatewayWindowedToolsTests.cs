@@ -124,5 +124,22 @@ namespace PellaLor.Tests.MailGatewayTools
 				Assert.Equal("sender.test", helo);
 			}
 		}
+
+		[Fact]
+		public void ATransactionFileOfTheOlderQueueFormatThatCannotBeWrittenIsNotReportedAsSaved()
+		{
+			Configuration.SetAppSettingsFile(Assembly + ".config");
+			// a queue folder that is gone (the tests run as root, so a write-denied folder would not refuse the file)
+			string path = Path.Combine(_root, "RemovedQueue", Guid.NewGuid().ToString("N") + ".dat");
+			using (InboundTransactionData inbound = new InboundTransactionData(new IPEndPoint(IPAddress.Loopback, 25)))
+			using (OutboundTransactionData outbound = new OutboundTransactionData())
+			{
+				inbound.SenderData.HeloName = "sender.test";
+				inbound.AddMailFrom("someone@sender.test");
+				inbound.AddReceipient("user@local.test");
+				Assert.False(inbound.Legacy_SaveTransactionInfoToStore(path));
+				Assert.False(outbound.Legacy_SaveTransactionInfoToStore(path));
+			}
+		}
 	}
 }

@@ -599,7 +599,7 @@ namespace PellaLor.MailGateway.Processing.Transaction
         /// INTERNAL TEST CODE. USE WITH CARE.
         /// </summary>
         /// <param name="path">path to the target file</param>
-        /// <returns>always true</returns>
+        /// <returns>true when the file was written</returns>
         internal bool Legacy_SaveTransactionInfoToStore(string path)
         {
             StringBuilder builder = new StringBuilder(256);
@@ -639,9 +639,8 @@ namespace PellaLor.MailGateway.Processing.Transaction
                 file.WriteLine(_senderData.SenderIPAddress.ToString());
                 file.WriteLine(_senderData.MailFrom == MailStrategy.EmailAddressData.Empty ? "" : _senderData.MailFrom.EmailAddress);
 
-                FileHelper.FileSave(path, file.ToString(), Obfuscate, StorageEncoding);
+                return FileHelper.FileSave(path, file.ToString(), Obfuscate, StorageEncoding);
             }
-            return true;
         }
         #endregion
 

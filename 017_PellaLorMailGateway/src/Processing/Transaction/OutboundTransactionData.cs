@@ -397,9 +397,8 @@ namespace PellaLor.MailGateway.Processing.Transaction
 				sWriter.WriteLine(Convert.ToString((byte)this._transactionType));
 				sWriter.WriteLine(this._utcCreateTime.ToBinary());
 
-				FileHelper.FileSave(path, sWriter.ToString(), Obfuscate, StorageEncoding);
+				return FileHelper.FileSave(path, sWriter.ToString(), Obfuscate, StorageEncoding);
 			}
-			return true;
 		}
 
 		private void LoadMailFromStore(TransactionReader reader)
