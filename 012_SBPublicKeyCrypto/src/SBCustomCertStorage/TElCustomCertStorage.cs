@@ -360,10 +360,9 @@ namespace SBCustomCertStorage
                     for (iss = 0; iss <= (GetCount() - 1); iss++)
                     {
                         storCert = GetCertificates(iss);
-                        // With CheckCACertDates set, every stored certificate has its dates
-                        // checked, not only the issuer. A single expired unrelated certificate in
-                        // the store makes the result invalid.
-                        if (CheckCACertDates)
+                        // With CheckCACertDates set, the dates of a stored issuer are checked;
+                        // other stored certificates do not affect the result.
+                        if (CheckCACertDates && IsIssuerCertificate(Certificate, storCert))
                         {
                             if (!(storCert.ValidFrom.ToOADate() <= DT))
                             {
