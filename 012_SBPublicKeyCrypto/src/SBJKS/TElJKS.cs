@@ -244,7 +244,7 @@ namespace SBJKS
             {
                 return 2;
             }
-            if (!SBUtils.__Global.CompareMem(PassBuffer, Buffer))
+            if (!FIgnoreBadStorageSignature && !SBUtils.__Global.CompareMem(PassBuffer, Buffer))
             {
                 return 8;
             }
