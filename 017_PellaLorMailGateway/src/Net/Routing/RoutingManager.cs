@@ -488,7 +488,17 @@ namespace PellaLor.MailGateway.Net.Routing
             domain = domain.ToLowerInvariant();
             route = null;
             hasAutoDiscovered = false;
-            SyncObject.AcquireReaderLock();
+            // A lookup that may save a discovered route changes the outbound list and the routes' domains, so it
+            // holds the writer lock from the start; a reader lock held by two lookups could not be raised to it.
+            bool saveDiscovered = (routingSetting & RoutingSettingEnum.SaveAutoDiscoveredRoutings) == RoutingSettingEnum.SaveAutoDiscoveredRoutings;
+            if (saveDiscovered)
+            {
+                SyncObject.AcquireWriterLock();
+            }
+            else
+            {
+                SyncObject.AcquireReaderLock();
+            }
             try
             {
                 try
@@ -544,7 +554,7 @@ namespace PellaLor.MailGateway.Net.Routing
                                                         route.Domains.Add(domain);
                                                         // The updated route is already in the outbound list,
                                                         // so the list is rebuilt and saved. The recursive
-                                                        // call runs while the reader lock is still held, and
+                                                        // call runs while the writer lock is still held, and
                                                         // it reloads the route that was just saved.
                                                         this.SetSettings(GetSettings() as RoutingList, SetSettingsTypeEnum.LocalAndDistribute);
                                                         GetOutboundRouteConfiguration(domain, routingSetting, out route, out reloadDiscovered);
@@ -604,7 +614,14 @@ namespace PellaLor.MailGateway.Net.Routing
             }
             finally
             {
-                SyncObject.ReleaseReaderLock();
+                if (saveDiscovered)
+                {
+                    SyncObject.ReleaseWriterLock();
+                }
+                else
+                {
+                    SyncObject.ReleaseReaderLock();
+                }
             }
 
             return false;
