@@ -5,6 +5,7 @@ using PellaLor.Common.IO.Serialization;
 using System.Collections.Generic;
 using PellaLor.Common.Data;
 using PellaLor.Common.Datatypes;
+using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Security;
 using System.Text;
 
@@ -28,8 +29,8 @@ namespace PellaLor.Common.Web.WebServices
 
             try
             {
-                // Every error while loading, including a missing file or section, is swallowed and
-                // leaves the current settings as they were.
+                // A missing file or section is created empty. Any other error while loading is
+                // logged and leaves the settings as far as they were read.
                 string filePath = Path.Combine(Configuration.ConfigurationPath, Configuration.AppSettings["ConfigurationFile"]);
                 using (ConfigurationFileManager configurationManager = new ConfigurationFileManager(filePath))
                 {
@@ -101,8 +102,13 @@ namespace PellaLor.Common.Web.WebServices
                     }
                 }
             }
-            catch
-            { }
+            catch (Exception exception)
+            {
+                if (ExceptionLog.Enabled)
+                {
+                    ExceptionLog.Publish(exception, ExceptionLevelEnum.Caught);
+                }
+            }
         }
 
         /// <summary>

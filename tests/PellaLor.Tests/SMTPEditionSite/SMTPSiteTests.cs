@@ -8,6 +8,7 @@ using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Policy.Filter.Sender;
 using PellaLor.Common.Policy.Settings;
+using PellaLor.Tests.SMTPEdition;
 using Xunit;
 
 using InboundSenderFilter = PellaLor.Common.Policy.Filter.Sender.Inbound.SenderFilter;
@@ -148,6 +149,28 @@ namespace PellaLor.Tests.SMTPEditionSite
 
 			// 064's generated list of the web services (WebServices/WebServiceList.aspx) names them with their methods
 			Assert.Matches("UserGroupManager.*GetAllUsergroupNameGuidList", SignedIn().Get("/WebServices/WebServiceList.aspx"));
+		}
+
+		[Fact]
+		public void TheWebServiceListsReloadLogsWhySYNENORCouldNotReadTheSecureWord()
+		{
+			// the secure word written into the shared configuration by hand, unencrypted
+			string configuration = Path.Combine(_site.Root, "db", "Configuration", "SharedConfiguration.xml");
+			string saved = File.ReadAllText(configuration);
+			try
+			{
+				File.WriteAllText(configuration, saved.Replace("</WebServiceSecurity>", "<SecureWord>secret</SecureWord></WebServiceSecurity>"));
+				// the list's reload has SYNENOR read the web services' security settings again: its exception log tells why it failed
+				SMTPSiteClient client = SignedIn();
+				string body, location;
+				client.PostBack("/WebServices/WebServiceList.aspx", client.Get("/WebServices/WebServiceList.aspx"), "_btnRefresh", new Dictionary<string, string>(),
+					new Dictionary<string, string>(), out body, out location);
+				SMTPServiceTests.ReadLogs(Path.Combine(_site.Root, "Logs", "SMTP", "ErrorLogs"), "WebServiceSecurityConfigurationFacade.LoadConfigurationSection");
+			}
+			finally
+			{
+				File.WriteAllText(configuration, saved);
+			}
 		}
 
 		[Fact]

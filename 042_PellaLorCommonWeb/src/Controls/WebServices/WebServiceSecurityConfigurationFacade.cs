@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using PellaLor.Common.Data;
 using PellaLor.Common.Datatypes;
+using PellaLor.Common.Diagnostics;
 using PellaLor.Common.IO;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Security;
@@ -210,7 +211,13 @@ namespace PellaLor.Common.Web.Controls.WebServices {
                         }
                     }
                 }
-            } catch { }
+            } catch (Exception exception) {
+                // The settings keep what was read before the failure, so Current stays usable;
+                // the failure goes to the exception log.
+                if (ExceptionLog.Enabled) {
+                    ExceptionLog.Publish(exception, ExceptionLevelEnum.Caught);
+                }
+            }
         }
 
         public void SaveConfigurationSection() {
