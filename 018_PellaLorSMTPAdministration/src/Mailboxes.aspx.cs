@@ -446,12 +446,13 @@ namespace PellaLor.SMTP.Administration
 				_ctrlSearchMailbox.LanguageID = this.LanguageID;
 				_ctrlSearchMailbox.UsergroupID = this.UsergroupID;
 
-				// Set up tabs
+				// Set up tabs, in the order of their tab positions
+				this._tabCtrl.AddTab(MailboxesTextResources.GetText(LanguageID, MailboxesTextResources.TextIDMailboxes));
 				this._tabCtrl.AddTab(MailboxesTextResources.GetText(LanguageID, MailboxesTextResources.MAILBOXES_TAB_DOMAINS));
-				this._tabCtrl.AddTab(MailboxesTextResources.GetText(LanguageID, MailboxesTextResources.MAILBOXES_TAB_SEARCH));
-				this._tabCtrl.AddTab(CommonPhrases.GetText(LanguageID, CommonPhrases.USERGROUPS));
+				this._tabCtrl.AddTab(CommonPhrases.GetText(LanguageID, CommonPhrases.Search));
 				if (SMTPSecurityManager.IsSolutionAdministrator)
 				{
+					this._tabCtrl.AddTab(CommonPhrases.GetText(LanguageID, CommonPhrases.USERGROUPS));
 					this._tabCtrl.AddTab(MailboxesTextResources.GetText(LanguageID, MailboxesTextResources.MAILBOXES_TAB_IMPORT));
 				}
 				

@@ -34,6 +34,7 @@ namespace PellaLor.Tests.SMTPEditionSite
 	{
 		public const string AdministratorName = "administrator";
 		public const string AdministratorPassword = "Secret-4711";
+		public const string UsergroupAdministratorName = "groupadministrator";
 		public const string InboundConnector = "Inbound of the site test";
 		public const string OutboundConnector = "Outbound of the site test";
 		public const string LocalDomain = "local.test";
@@ -96,6 +97,10 @@ namespace PellaLor.Tests.SMTPEditionSite
 					dataManager.SetUserInformation(new DatabaseDirectoryUser(Guid.NewGuid(), AdministratorName, AdministratorName,
 						Hashing.SHA256Hash(AdministratorPassword), "administrator@" + LocalDomain, new string[0], PluginUsergroupConstants.DEFAULT_USERGROUPID,
 						UserStateEnum.FilterEnabled, UserTypeEnum.User, Guid.Empty, Guid.Empty, 2057, SecurityTypeEnum.SolutionAdministration));
+					// the default user group's administrator (not filtered), with the same password
+					dataManager.SetUserInformation(new DatabaseDirectoryUser(Guid.NewGuid(), UsergroupAdministratorName, UsergroupAdministratorName,
+						Hashing.SHA256Hash(AdministratorPassword), UsergroupAdministratorName + "@" + LocalDomain, new string[0], PluginUsergroupConstants.DEFAULT_USERGROUPID,
+						UserStateEnum.None, UserTypeEnum.User, Guid.Empty, Guid.Empty, 2057, SecurityTypeEnum.UsergroupAdministrator));
 					// the local domain, in the default user group, as the mailboxes page saves it
 					dataManager.SetDomainInformation(new Domain(Guid.NewGuid(), LocalDomain, DomainTypeEnum.KnownMailboxes, Guid.Empty, DateTime.MinValue,
 						PluginUsergroupConstants.DEFAULT_USERGROUPID));

@@ -112,6 +112,38 @@ namespace PellaLor.Tests.SMTPEditionSite
 		}
 
 		[Fact]
+		public void TheMailboxesPagesTabsOpenThePanelsTheyName()
+		{
+			// the solution administrator: the page opens on its mailboxes, and the usergroups tab shows the user groups
+			SMTPSiteClient client = SignedIn();
+			string page = client.Get("/Mailboxes.aspx");
+			Assert.Contains("Configuration :: Mailboxes", page);
+			Assert.Contains("id=\"SFContainer_Master_MasterContent__dgMailboxes\"", page);
+			string body, location;
+			client.PostBack("/Mailboxes.aspx", page, "_tabCtrl", new Dictionary<string, string> { { "__EVENTARGUMENT", Tabs(page)["Usergroups"] } },
+				new Dictionary<string, string>(), out body, out location);
+			Assert.Contains("id=\"SFContainer_Master_MasterContent__dgUsergroups\"", body);
+		}
+
+		[Fact]
+		public void TheMailboxesPageOffersAUsergroupAdministratorOnlyTabsThatKeepHimSignedIn()
+		{
+			// the default user group's administrator: the user groups are the solution administrator's alone, and each tab
+			// offered, clicked on the page as it opens, shows its panel
+			SMTPSiteClient client = new SMTPSiteClient(_site);
+			Assert.Equal("/Default.aspx", client.SignIn(SMTPSite.UsergroupAdministratorName, SMTPSite.AdministratorPassword));
+			Dictionary<string, string> tabs = Tabs(client.Get("/Mailboxes.aspx"));
+			Assert.Equal(new[] { "Mailboxes", "Domains", "Search" }, tabs.Keys);
+			foreach (KeyValuePair<string, string> tab in tabs)
+			{
+				string page = client.Get("/Mailboxes.aspx"), body, location;
+				Assert.Equal(HttpStatusCode.OK, client.PostBack("/Mailboxes.aspx", page, "_tabCtrl", new Dictionary<string, string> { { "__EVENTARGUMENT", tab.Value } },
+					new Dictionary<string, string>(), out body, out location));
+				Assert.Contains("Configuration :: " + tab.Key, body);
+			}
+		}
+
+		[Fact]
 		public void TheProductKeysPageShowsNoKeyAndTheLicencePopUpWhenTheLicenceServerRefuses()
 		{
 			// SYNENOR's licence login was refused: no licence data, so no mailbox may be filtered and the pages show the
@@ -368,6 +400,17 @@ namespace PellaLor.Tests.SMTPEditionSite
 			client.PostBack("/AdministrationAdvanced.aspx", client.Get("/AdministrationAdvanced.aspx"), "_btnClearCache", new Dictionary<string, string>(),
 				new Dictionary<string, string>(), out body, out location);
 			return client;
+		}
+
+		/// <summary>The tabs a page's tab control offers: the index each name posts back.</summary>
+		private static Dictionary<string, string> Tabs(string page)
+		{
+			Dictionary<string, string> tabs = new Dictionary<string, string>();
+			foreach (Match tab in Regex.Matches(page, "_tabCtrl&quot;,&quot;(\\d+)&quot;[^>]*>([^<]+)</a>"))
+			{
+				tabs.Add(tab.Groups[2].Value, tab.Groups[1].Value);
+			}
+			return tabs;
 		}
 
 		private SMTPSiteClient SignedIn()

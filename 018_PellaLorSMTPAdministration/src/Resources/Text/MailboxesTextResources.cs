@@ -40,12 +40,11 @@ namespace PellaLor.SMTP.Administration.Resources.Text
 		internal const int TextIDRefresh = 12;
 		internal const int TextIDImportMailboxes = 13;
 		internal const int TextIDDeleteMailboxes = 14;
-		// the names the mailboxes page gives them: its title and description, its tabs (domains, the mailboxes found,
-		// import), its buttons and the section its title names
+		// the names the mailboxes page gives them: its title and description, its tabs (domains, import), its buttons
+		// and the section its title names
 		internal const int MAILBOXES_TITLE = TextIDPageTitle;
 		internal const int MAILBOXES_DESCRIPTION = TextIDPageDescription;
 		internal const int MAILBOXES_TAB_DOMAINS = TextIDDomains;
-		internal const int MAILBOXES_TAB_SEARCH = TextIDMailboxes;
 		internal const int MAILBOXES_TAB_IMPORT = TextIDImportMailboxes;
 		internal const int CREATE_NEW = TextIDCreateNewMailbox;
 		internal const int CREATE_NEW_DOMAIN = TextIDCreateNewDomain;
