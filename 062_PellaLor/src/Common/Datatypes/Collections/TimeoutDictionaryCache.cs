@@ -90,7 +90,6 @@ namespace PellaLor.Common.Datatypes.Collections
         public void Substitute(TKey key, TValue value)
         {
             this[key] = value;
-            Start();
         }
 
         /// <summary>
