@@ -64,7 +64,8 @@ namespace PellaLor.Enterprise.Web.Controls
 			for (int i=0; i < itemCount; i++) 
 			{
 				RssItem Item=Feed.Items[i];
-                if (fromDate == DateTime.MinValue || DateTime.Parse(Item.Pubdate) >= fromDate)
+				DateTime pubDate;
+                if (fromDate == DateTime.MinValue || !DateTime.TryParse(Item.Pubdate, out pubDate) || pubDate >= fromDate)
 				{
 					strItem=ItemPrefix;
 					strItem=strItem.Replace("%Title%",HttpUtility.HtmlEncode(Item.Title));

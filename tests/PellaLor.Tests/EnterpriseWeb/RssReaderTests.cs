@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using PellaLor.Enterprise.Web.Controls;
 using Xunit;
@@ -43,6 +44,18 @@ namespace PellaLor.Tests.EnterpriseWeb
 
 			Assert.Contains(">Dated</a>", html);
 			Assert.Contains(">Undated</a>", html);
+		}
+
+		[Fact]
+		public void ANewsBoxFromADateLeavesOutOlderItemsAndShowsThoseWithoutAPublicationDate()
+		{
+			RssFeed feed = new RssFeed();
+			feed.Items = new RssItems();
+			feed.Items.Add(new RssItem { Title = "Old", Pubdate = "Tue, 10 Jun 2003 04:00:00 GMT" });
+			feed.Items.Add(new RssItem { Title = "Undated" });
+			feed.Items.Add(new RssItem { Title = "New", Pubdate = "Wed, 10 Jun 2026 04:00:00 GMT" });
+
+			Assert.Equal("[Undated][New]", new RssHtmlMaker().GetHtmlContents(feed, "%Items%", "[%Title%]", "", new DateTime(2020, 1, 1)));
 		}
 
 		[Fact]
