@@ -59,7 +59,7 @@ namespace PellaLor.Enterprise.Filters
 		private const int ERROR_COUNT_THRESHOLD = 50;
 		private static CommunityCore _communityCore;
 		private static long _referenceCounter;
-		private readonly object SyncObject = new object();
+		private static readonly object SyncObject = new object();
 		private bool _disposed = false;
 		private const string UNBLOCK_ACTION = "unblock";
 		private const string BLOCK_ACTION = "block";

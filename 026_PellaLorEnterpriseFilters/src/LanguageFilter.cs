@@ -384,6 +384,6 @@ namespace PellaLor.Enterprise.Filters
         private static long _referenceCounter = 0;
         private bool _disposed = false;
         private static LanguageCore _languageCore = null;
-        private readonly object SyncObject = new object();
+        private static readonly object SyncObject = new object();
     }
 }
