@@ -33,11 +33,11 @@ namespace PellaLor.SMTP.Diagnostics
     /// </summary>
     public void Initialize()
     {
+      _stopWatch = new StopWatch();
+      _stopWatch.Start();
+
       if (false)
       {
-        _stopWatch = new StopWatch();
-        _stopWatch.Start();
-
         // create XX performance counters per each mail filter plugin +1 for unknown
         var filters = new System.Collections.Generic.List<IPair<Guid, string>>();
 
