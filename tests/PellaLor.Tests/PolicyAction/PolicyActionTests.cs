@@ -125,6 +125,32 @@ namespace PellaLor.Tests.PolicyAction
 		}
 
 		[Fact]
+		public void AMailWhoseOwnerIsNoLongerKnownStaysInTheQuarantineWhenReleased()
+		{
+			StartQuarantineService();
+			try
+			{
+				QuarantinePolicyActionBase action = Action<PellaLor.Common.Policy.PolicyAction.Quarantine.Inbound.QuarantinePolicyAction>(new QuarantinePolicyActionSettings());
+				using (TestTransaction transaction = Blocked(Mail()))
+				{
+					action.ApplyAction(_user, transaction);
+				}
+				IQuarantineManagerInteraction quarantine = action.GetQuarantineManager();
+				string mailID = Assert.Single(quarantine.GetQuarantinedEmailList(_user.UniqueID, MailDirectionEnum.Inbound)).MailID;
+				_host.Users.Clear();
+
+				quarantine.UnlockQuarantinedEmails(new[] { mailID }, _user.UniqueID, MailDirectionEnum.Inbound);
+
+				Assert.Empty(_host.Sent);
+				Assert.Equal(mailID, Assert.Single(quarantine.GetQuarantinedEmailList(_user.UniqueID, MailDirectionEnum.Inbound)).MailID);
+			}
+			finally
+			{
+				StopQuarantineService();
+			}
+		}
+
+		[Fact]
 		public void TheQuarantineSettingsOfTheUsersPolicyDecideWhetherTheUserMayUnlock()
 		{
 			QuarantinePolicyActionSettings settings = new QuarantinePolicyActionSettings();

@@ -730,6 +730,7 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
                 CompressionTypeEnum compressionType;
                 int originalLength;
                 IPluginUser user = null;
+                List<Guid> deliveredMailIDs = new List<Guid>();
 
                 foreach (Guid mailId in mailIDs)
                 {
@@ -759,14 +760,17 @@ namespace PellaLor.Common.Policy.PolicyAction.Quarantine.Service
                             {
                                 mail.AllHeaders.Add(new MailHeaderItem("X-PellaLor-Quarantine", "Released from quarantine"));
                                 SolutionEventPool.Current.FireEvent("UNBLOCKEMAIL", new ObjectEventArgs(new object[] { user, mail, true}));
-                                PluginHost.SendMail(PluginHostCallbackProcessingTypeEnum.Synchronous, MailStrategy.ConvertToSMTPAddress(usergroup.SystemFromAddress), smtpAddressUserMailbox, mail, this);
+                                if (PluginHost.SendMail(PluginHostCallbackProcessingTypeEnum.Synchronous, MailStrategy.ConvertToSMTPAddress(usergroup.SystemFromAddress), smtpAddressUserMailbox, mail, this))
+                                {
+                                    deliveredMailIDs.Add(mailId);
+                                }
                                 mail.Dispose();
                                 mail = null;
                             }
                         }
                     }
                 }
-                DeleteMails(mailIDs);
+                DeleteMails(deliveredMailIDs.ToArray());
             }
             catch (Exception e)
             {
