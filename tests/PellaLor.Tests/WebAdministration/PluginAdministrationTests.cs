@@ -20,6 +20,7 @@ using PellaLor.Common.Web;
 using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Common.Web.Dialogs;
 using PellaLor.Enterprise.Administration;
+using PellaLor.Enterprise.Administration.Controls;
 using PellaLor.Enterprise.Administration.Pages.Configuration.Policies;
 using PellaLor.Tests.Engine;
 using PellaLor.Tests.Filters;
@@ -147,15 +148,24 @@ namespace PellaLor.Tests.WebAdministration
 			protected override IEnterpriseAdminInteraction RecreateInteractionObjectInternal() { return _interaction; }
 		}
 
-		private PolicyAdministrationStandIn()
+		private readonly Func<IMethodCallMessage, object> _answer;
+
+		private PolicyAdministrationStandIn(Func<IMethodCallMessage, object> answer)
 			: base(typeof(IEnterpriseAdminInteraction))
 		{
+			_answer = answer;
 		}
 
 		/// <summary>Makes the stand-in the administration interface the site's calls go to; disposing it ends that.</summary>
 		public static IDisposable Install()
 		{
-			return new Factory((IEnterpriseAdminInteraction)new PolicyAdministrationStandIn().GetTransparentProxy());
+			return Install(null);
+		}
+
+		/// <summary>As <see cref="Install()"/>, with every call answered by the test instead (a new copy each time, as over IPC).</summary>
+		public static IDisposable Install(Func<IMethodCallMessage, object> answer)
+		{
+			return new Factory((IEnterpriseAdminInteraction)new PolicyAdministrationStandIn(answer).GetTransparentProxy());
 		}
 
 		private static T Remoted<T>(T value)
@@ -172,6 +182,10 @@ namespace PellaLor.Tests.WebAdministration
 		public override IMessage Invoke(IMessage message)
 		{
 			IMethodCallMessage call = (IMethodCallMessage)message;
+			if (_answer != null)
+			{
+				return new ReturnMessage(_answer(call), null, 0, call.LogicalCallContext, call);
+			}
 			IMailFilter filter = PolicyManager.Current.GetPolicy((Guid)call.Args[0]).GetMailFilter((Guid)call.Args[1], (MailDirectionEnum)call.Args[2]);
 			switch (call.MethodName)
 			{
@@ -213,6 +227,25 @@ namespace PellaLor.Tests.WebAdministration
 		{
 			Configuration.InstallationPath = null;
 			Directory.Delete(_root, true);
+		}
+
+		/// <summary>
+		/// The paths of the site's application, as the web server gives them to its requests: the site's cache keeps an
+		/// entry for a time only there. Disposing it takes them back.
+		/// </summary>
+		private sealed class SiteApplication : IDisposable
+		{
+			public SiteApplication(string path)
+			{
+				AppDomain.CurrentDomain.SetData(".appPath", path);
+				AppDomain.CurrentDomain.SetData(".appVPath", "/");
+			}
+
+			public void Dispose()
+			{
+				AppDomain.CurrentDomain.SetData(".appPath", null);
+				AppDomain.CurrentDomain.SetData(".appVPath", null);
+			}
 		}
 
 		/// <summary>A GUID in a query string of the site: its bytes in Base64.</summary>
@@ -321,6 +354,31 @@ namespace PellaLor.Tests.WebAdministration
 				Assert.Equal(HttpErrorCodeEnum.No_Content, SiteWorkerRequest.Handle(policies.ProcessRequest, "wm/filtersettings", query, "PUT", loaded, SecurityTypeEnum.SolutionAdministration, out saved));
 				Assert.Equal(MailFilterResponseEnum.Reject, engine.Process(FilterEngine.TextMail("Hello", "Hi Bob"), senderIP: "192.0.2.77").Response);
 			}
+		}
+
+		[Fact]
+		public void TheAdministratorResetsTheFilterSettingsOfTheUserHeNamesNotHisOwn()
+		{
+			PellaLor.Tests.PolicyAction.TestUser bob = new PellaLor.Tests.PolicyAction.TestUser("bob@example.com", PluginUsergroupConstants.DEFAULT_USERGROUPID);
+			List<IMethodCallMessage> deletes = new List<IMethodCallMessage>();
+			EnterpriseCacheManager.ClearUserList();
+			using (new SiteApplication(_root))
+			using (PolicyAdministrationStandIn.Install(call =>
+			{
+				if (call.MethodName == "GetUserList")
+					return new PluginUserList(new IPluginUser[] { bob });
+				deletes.Add(call);
+				return null;
+			}))
+			{
+				string query = "FilterGuid=" + Base64(InboundSenderFilter.MODULE_GUID) + "&UniqueUserID=" + Base64(bob.UniqueID);
+				string answer;
+				Assert.Equal(HttpErrorCodeEnum.No_Content, SiteWorkerRequest.Handle(new EnterprisePoliciesWebMethodHandler().ProcessRequest, "wm/userfiltersettings", query, "DELETE", null, SecurityTypeEnum.SolutionAdministration, out answer));
+			}
+			EnterpriseCacheManager.ClearUserList();
+			Assert.Equal("DeleteFilterUserSettings", Assert.Single(deletes).MethodName);
+			Assert.Equal(bob.UniqueID, deletes[0].Args[0]);
+			Assert.Equal(InboundSenderFilter.MODULE_GUID, deletes[0].Args[1]);
 		}
 	}
 }

@@ -465,8 +465,27 @@ namespace PellaLor.Enterprise.Administration.Pages.Configuration.Policies
         {
             GetMailFilterSettingsRequestData requestData = WebObjectSerializer.Deserialize<GetMailFilterSettingsRequestData>(handlerContext.Context, true);
 
+            Guid uniqueUserID = requestData.UniqueUserID;
+            if (uniqueUserID == Guid.Empty) uniqueUserID = handlerContext.UniqueUserID;
+
+            IPluginUser user = EnterpriseCacheManager.GetUserList(true).GetUser(uniqueUserID);
+            if (user == null) throw new JSONException("User not found", HttpErrorCodeEnum.Not_Acceptable, false);
+
+            switch (handlerContext.UserSecurityType)
+            {
+                case SecurityTypeEnum.UsergroupAdministration:
+                    if (user.UsergroupID != handlerContext.UserUsergroupID)
+                        return HttpErrorCodeEnum.Unauthorized;
+                    break;
+                case SecurityTypeEnum.SolutionAdministration:
+                    break;
+                default:
+                    uniqueUserID = handlerContext.UniqueUserID;
+                    break;
+            }
+
             IEnterpriseAdminInteraction enterpriseAdminInteraction = ClientAdministrationFactory<IEnterpriseAdminInteraction>.Current;
-            enterpriseAdminInteraction.DeleteFilterUserSettings(handlerContext.UniqueUserID, requestData.FilterGuid);
+            enterpriseAdminInteraction.DeleteFilterUserSettings(uniqueUserID, requestData.FilterGuid);
 
             return HttpErrorCodeEnum.No_Content;
         }
