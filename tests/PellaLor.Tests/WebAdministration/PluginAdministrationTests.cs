@@ -9,6 +9,7 @@ using System.Text;
 using System.Web;
 using System.Web.Hosting;
 using PellaLor.Common;
+using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Net.Http;
 using PellaLor.Common.Platform;
 using PellaLor.Common.Plugin.v1;
@@ -16,12 +17,15 @@ using PellaLor.Common.Plugin.v1.Client.Filter;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.Policy;
 using PellaLor.Common.Policy.Filter.Sender;
+using PellaLor.Common.Update;
 using PellaLor.Common.Web;
 using PellaLor.Common.Web.Administration.Client;
 using PellaLor.Common.Web.Dialogs;
 using PellaLor.Enterprise.Administration;
 using PellaLor.Enterprise.Administration.Controls;
+using PellaLor.Enterprise.Administration.Pages.Administration.Update;
 using PellaLor.Enterprise.Administration.Pages.Configuration.Policies;
+using PellaLor.Enterprise.Plugin.v1.Client.Service.UpdateManager;
 using PellaLor.Tests.Engine;
 using PellaLor.Tests.Filters;
 using PellaLor.Tests.Web;
@@ -202,8 +206,8 @@ namespace PellaLor.Tests.WebAdministration
 
 	/// <summary>
 	/// The web administration of the plug-ins as the MailGateway site joins it: the dialogs it finds in the plug-in
-	/// assemblies by module GUID, the console's web methods that read and store a filter's settings, and the
-	/// plug-ins' own web methods.
+	/// assemblies by module GUID, the console's web methods that read and store a filter's settings (and the update
+	/// settings), and the plug-ins' own web methods.
 	/// </summary>
 	[Collection("Process state")]
 	public class PluginAdministrationTests : IDisposable
@@ -246,6 +250,11 @@ namespace PellaLor.Tests.WebAdministration
 				AppDomain.CurrentDomain.SetData(".appPath", null);
 				AppDomain.CurrentDomain.SetData(".appVPath", null);
 			}
+		}
+
+		/// <summary>The site's error log, which a refused request is published to: off, as its defaults have it.</summary>
+		private sealed class SiteExceptionLog : ExceptionLog
+		{
 		}
 
 		/// <summary>A GUID in a query string of the site: its bytes in Base64.</summary>
@@ -379,6 +388,32 @@ namespace PellaLor.Tests.WebAdministration
 			Assert.Equal("DeleteFilterUserSettings", Assert.Single(deletes).MethodName);
 			Assert.Equal(bob.UniqueID, deletes[0].Args[0]);
 			Assert.Equal(InboundSenderFilter.MODULE_GUID, deletes[0].Args[1]);
+		}
+
+		[Fact]
+		public void UpdateSettingsRefusedByTheirCheckAreNotReadBackAsTheStoredOnes()
+		{
+			UpdateManagerService.UpdateSettings stored = new UpdateManagerService.UpdateSettings(new List<ProductUpdateSetting> { new EnterpriseProductUpdateSetting() });
+			string query = "updateGuid=" + Base64(stored.GetIncludeUpdateSettings()[0].ModuleGUID);
+			EnterpriseUpdateWebMethodHandler update = new EnterpriseUpdateWebMethodHandler();
+			EnterpriseCacheManager.ClearUpdateManagerSettings();
+			using (new SiteApplication(_root))
+			using (new SiteExceptionLog())
+			using (PolicyAdministrationStandIn.Install(call => call.MethodName == "GetUpdateManagerSettings" ? stored.Clone() : null))
+			{
+				string answer;
+				Assert.Equal(HttpErrorCodeEnum.OK, SiteWorkerRequest.Handle(update.ProcessRequest, "wm/updateconfiguration", query, "GET", null, SecurityTypeEnum.SolutionAdministration, out answer));
+				Assert.Contains("\"InitiationType\":1", answer);
+
+				// an initiation type the update manager does not know is refused
+				Assert.Throws<PellaLor.Common.IO.Serialization.JSON.JSONException>(() =>
+					SiteWorkerRequest.Handle(update.ProcessRequest, "wm/updateconfiguration", query, "POST", "{\"InitiationType\":9}", SecurityTypeEnum.SolutionAdministration, out answer));
+
+				// and the page reads the stored settings after it
+				Assert.Equal(HttpErrorCodeEnum.OK, SiteWorkerRequest.Handle(update.ProcessRequest, "wm/updateconfiguration", query, "GET", null, SecurityTypeEnum.SolutionAdministration, out answer));
+				Assert.Contains("\"InitiationType\":1", answer);
+			}
+			EnterpriseCacheManager.ClearUpdateManagerSettings();
 		}
 	}
 }

@@ -122,9 +122,9 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.Update
         }
 
         /// <summary>
-        /// Request JSON is applied onto the cached setting object before validation, so the cache
-        /// entry holds the new values even when validation fails. The settings are saved only when
-        /// validation passes.
+        /// Request JSON is applied onto the cached setting object before validation. The settings
+        /// are saved only when validation passes; when it fails, the cache entry is dropped, so the
+        /// next read fetches the stored settings again.
         /// </summary>
         private static HttpErrorCodeEnum SetUpdateConfiguration(EnterpriseWebMethodContext handlerContext)
         {
@@ -143,6 +143,7 @@ namespace PellaLor.Enterprise.Administration.Pages.Administration.Update
                             EnterpriseCacheManager.SetUpdateManagerSettings(updateManagerSettings);
                             return HttpErrorCodeEnum.No_Content;
                         }
+                        EnterpriseCacheManager.ClearUpdateManagerSettings();
                         throw new JSONException("Failed to validate settings", HttpErrorCodeEnum.Not_Acceptable);
                     }
                 }
