@@ -362,8 +362,8 @@ namespace PellaLor.Enterprise.Administration.Controls
 				s = TextResourceBase.GetText(_langID, Searcher.TEXT_SECTION, 9, Searcher.TEXT[9]);
 				s = TextResourceBase.GetText(_langID, Searcher.TEXT_SECTION, 10, Searcher.TEXT[10]);
 				// The match type comes from the posted list value and is parsed
-				// case-insensitively; an unknown value throws and the whole search is silently
-				// dropped by the catch below.
+				// case-insensitively; an unknown value throws, and the catch below passes the
+				// error on to the caller.
 				SearchType searchMethod = 	(SearchType)System.Enum.Parse(typeof(SearchType), ddlMethod.SelectedValue, true);
 
 				// number of matching items
@@ -426,6 +426,7 @@ namespace PellaLor.Enterprise.Administration.Controls
 			} 
 			catch(Exception)
 			{
+				throw;
 			}
 		}
 
