@@ -265,7 +265,7 @@ namespace SBStringList
 		public override void AddRange(System.Collections.ICollection c)
 		{
 			
-			base.AddRange(c);
+			base.InsertRange(Count, c);
 			for (int i = 0; i <= c.Count - 1; i++)
 				fObjects.Add(null);
 			TriggerChange();
