@@ -465,7 +465,7 @@ namespace SBJKS
                     PKCS8Info = new TElPKCS8EncryptedPrivateKeyInfo();
                     PKCS8Info.EncryptionAlgorithm = SBUtils.__Global.BytesOfString("");
                     PKCS8Info.EncryptionAlgorithmParams = SBUtils.__Global.BytesOfString("\x05\x00");
-                    SBUtils.__Global.Move(FEntries[i - 1].EncodedKey, 0, PKCS8Info.EncryptedData, 0, KeyLen);
+                    PKCS8Info.EncryptedData = FEntries[i - 1].EncodedKey;
                     TempInt2 = KeyLen * 2;
                     SBUtils.__Global.SetLength(ref Buffer, TempInt2);
                     PKCS8Info.SaveToBuffer(Buffer, 0, ref TempInt2);
