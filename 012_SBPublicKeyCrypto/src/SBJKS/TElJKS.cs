@@ -748,7 +748,7 @@ namespace SBJKS
                     PKCS8Info = new TElPKCS8EncryptedPrivateKeyInfo();
                     PKCS8Info.EncryptionAlgorithm = SBUtils.__Global.BytesOfString("");
                     PKCS8Info.EncryptionAlgorithmParams = SBUtils.__Global.BytesOfString("\x05\x00");
-                    SBUtils.__Global.Move(FEntries[m - 1].EncodedKey, 0, PKCS8Info.EncryptedData, 0, KeyLen);
+                    PKCS8Info.EncryptedData = FEntries[m - 1].EncodedKey;
                     PassLen = KeyLen * 2;
                     SBUtils.__Global.SetLength(ref PassBuffer, PassLen);
                     PKCS8Info.SaveToBuffer(PassBuffer, 0, ref PassLen);
