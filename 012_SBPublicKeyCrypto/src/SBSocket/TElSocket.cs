@@ -545,7 +545,7 @@ namespace SBSocket
 				throw new EElSocketError(string.Format(SWrongSocketState, State,"SendTo"), cse_WrongSocketState, 0);
 			}
 
-			if ((FLocalBinding.LocalIntfAddress != null) && (FLocalBinding.LocalIntfAddress.Length > 0))
+			if ((FLocalBinding.LocalIntfAddress != null) && (FLocalBinding.LocalIntfAddress.Length > 0) && FState != cssBound)
 			{
 				// FRemoteAddress is saved and put back after Bind, so whatever Bind does with it
 				// cannot change the configured remote address.
