@@ -36,6 +36,8 @@ attributetype ( TestAD:12 NAME 'networkAddress' EQUALITY caseIgnoreMatch SYNTAX 
 attributetype ( TestAD:13 NAME 'legacyExchangeDN' EQUALITY caseIgnoreMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.15 SINGLE-VALUE )
 objectclass ( TestAD:101 NAME 'container' SUP top STRUCTURAL MUST cn MAY ( objectCategory $ objectGUID ) )
 objectclass ( TestAD:102 NAME 'msExchExchangeServer' SUP top STRUCTURAL MUST cn MAY ( objectCategory $ name $ serverRole $ networkAddress $ serialNumber $ legacyExchangeDN $ distinguishedName ) )
+attributetype ( TestAD:14 NAME 'groupType' EQUALITY integerMatch SYNTAX 1.3.6.1.4.1.1466.115.121.1.27 SINGLE-VALUE )
+objectclass ( TestAD:103 NAME 'group' SUP top STRUCTURAL MUST cn MAY ( name $ objectGUID $ sAMAccountName $ mail $ proxyAddresses $ mailNickname $ groupType $ objectCategory ) )
 ";
 
 		private readonly string _folder = Path.Combine(Path.GetTempPath(), "ldap-" + Guid.NewGuid().ToString("N"));
@@ -102,6 +104,14 @@ objectclass ( TestAD:102 NAME 'msExchExchangeServer' SUP top STRUCTURAL MUST cn 
 			}
 			entry.Append("objectGUID:: ").Append(Convert.ToBase64String(objectGuid.ToByteArray())).Append("\n\n");
 			return entry.ToString();
+		}
+
+		/// <summary>The LDIF of a mail-enabled group of People with the given groupType (bit 0x80000000: security-enabled).</summary>
+		public static string Group(Guid objectGuid, string accountName, string mail, int groupType)
+		{
+			return "dn: cn=" + accountName + ",ou=People," + NamingContext + "\nobjectClass: group\nobjectCategory: group\ncn: " + accountName
+				+ "\nname: " + accountName + "\nsAMAccountName: " + accountName + "\nmail: " + mail + "\nmailNickname: " + accountName + "\nproxyAddresses: SMTP:" + mail
+				+ "\ngroupType: " + groupType + "\nobjectGUID:: " + Convert.ToBase64String(objectGuid.ToByteArray()) + "\n\n";
 		}
 
 		public void Dispose()

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using PellaLor.Common.Data;
 using PellaLor.Common.Plugin.v1.UserDirectory;
 using PellaLor.Common.UserDirectory;
@@ -71,6 +72,42 @@ namespace PellaLor.Tests.UserDirectory
 				Assert.Equal(carol, new Guid((string)stored[0]));
 				Assert.Equal(PluginUsergroupConstants.DEFAULT_USERGROUPID, new Guid((string)stored[1]));
 				Assert.Equal("carol", stored[2]);
+			}
+		}
+
+		/// <summary>
+		/// A mail-enabled group of the directory is a security group when its groupType has the security-enabled bit
+		/// (0x80000000), else a distribution group.
+		/// </summary>
+		[Fact]
+		public void TheActiveDirectoryDirectoryTypesAGroupByTheSecurityBitOfItsGroupType()
+		{
+			using (LdapServer directory = new LdapServer(
+				LdapServer.Group(new Guid("41424344-4546-4748-494a-4b4c4d4e4f50"), "staff", "staff@corp.test", unchecked((int)0x80000002)) +
+				LdapServer.Group(new Guid("51525354-5556-5758-595a-5b5c5d5e5f60"), "newsletter", "newsletter@corp.test", 2)))
+			using (GatewayService gateway = new GatewayService(new string[] { "corp.test" }, "<UserDirectory><Type>2</Type></UserDirectory>", dataManager =>
+			{
+				new DomainDirectory().AddDomain(new Domain(Guid.NewGuid(), "corp.test", DomainTypeEnum.RejectUnknownRecipients, Guid.Empty, DateTime.MinValue, false, false, false, PluginUsergroupConstants.DEFAULT_USERGROUPID));
+				MailGatewayActiveDirectoryUserDirectorySettings settings = new MailGatewayActiveDirectoryUserDirectorySettings();
+				settings.AutoDetectSettings = false;
+				settings.LookupTrustedDomains = false;
+				settings.Server = directory.Server;
+				dataManager.SetConfigurationValue(@"UserDirectory\ActiveDirectory", "Settings", settings);
+			}))
+			{
+				using (SmtpSession smtp = gateway.Connect())
+				{
+					Assert.StartsWith("250", smtp.Command("HELO sender.test"));
+					Assert.StartsWith("250", smtp.Command("MAIL FROM:<someone@sender.test>"));
+					Assert.StartsWith("250", smtp.Command("RCPT TO:<staff@corp.test>"));
+				}
+
+				List<object[]> stored = gateway.Query("SELECT username, userType FROM Users ORDER BY username;");
+				Assert.Equal(2, stored.Count);
+				Assert.Equal("newsletter", stored[0][0]);
+				Assert.Equal((long)UserTypeEnum.DistributionGroup, Convert.ToInt64(stored[0][1]));
+				Assert.Equal("staff", stored[1][0]);
+				Assert.Equal((long)UserTypeEnum.SecurityGroup, Convert.ToInt64(stored[1][1]));
 			}
 		}
 	}

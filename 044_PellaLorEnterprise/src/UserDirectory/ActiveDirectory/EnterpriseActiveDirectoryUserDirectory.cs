@@ -367,10 +367,9 @@ namespace PellaLor.Enterprise.UserDirectory.ActiveDirectory {
           string objectClass = ResultPropertyHelper.GetString(properties, "objectClass", i).ToLowerInvariant();
           if (objectClass.IndexOf("group", StringComparison.Ordinal) != -1) {
             long groupType = ResultPropertyHelper.GetInt64(properties, "groupType");
-            // Bit 0x80000000 of groupType marks a security group, yet here a set bit maps to
-            // UniversalDistributionGroup and a clear bit to SecurityGroup; the mapping is kept as
-            // the code stands.
-            if (((groupType) & 0x80000000) != 0x80000000) {
+            // Bit 0x80000000 of groupType marks a security-enabled group. Without it the group
+            // is a distribution group.
+            if (((groupType) & 0x80000000) == 0x80000000) {
               return UserTypeEnum.SecurityGroup;
             }
             else {
