@@ -151,6 +151,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2007
                T	newItem = (resp.ResponseMessages.Items[0] as ItemInfoResponseMessageType).Items.Items[0] as T;
 
                _item.ItemId = newItem.ItemId;
+               ID = newItem.ItemId.Id;
                _item.ParentFolderId = newItem.ParentFolderId;
             }
          }

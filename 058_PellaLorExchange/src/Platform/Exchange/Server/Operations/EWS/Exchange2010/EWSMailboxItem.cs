@@ -41,6 +41,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2010
         public string ID
         {
             get { return _id; }
+            protected set { _id = value; }
         }
 
         #endregion

@@ -139,6 +139,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2010
                 if (i != null)
                 {
                     _item.ItemId = i.ItemId;
+                    ID = i.ItemId.Id;
                     _item.ParentFolderId = i.ParentFolderId;
                 }
             }

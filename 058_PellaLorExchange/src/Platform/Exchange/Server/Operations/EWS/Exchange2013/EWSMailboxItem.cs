@@ -40,6 +40,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2013
         public string ID
         {
             get { return _id; }
+            protected set { _id = value; }
         }
 
         /// <summary>

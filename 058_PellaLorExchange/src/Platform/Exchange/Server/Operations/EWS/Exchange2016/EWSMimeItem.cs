@@ -147,6 +147,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2016
 				if ( movedItem != null )
 				{
 					_item.ItemId = movedItem.ItemId;
+					ID = movedItem.ItemId.Id;
 					_item.ParentFolderId = movedItem.ParentFolderId;
 				}
 			}

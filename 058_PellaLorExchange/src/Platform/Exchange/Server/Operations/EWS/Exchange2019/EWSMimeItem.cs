@@ -145,6 +145,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Server.Operations.EWS.Exchange2019
                 if (movedItem != null)
                 {
                     Item.ItemId = movedItem.ItemId;
+                    ID = movedItem.ItemId.Id;
                     Item.ParentFolderId = movedItem.ParentFolderId;
                 }
 
