@@ -458,7 +458,7 @@ namespace PellaLor.Enterprise.MailServer
 		/// <summary>
 		/// Saves the raw message stream to a new temporary file under MessageWorkPath and caches it
 		/// by message ID. Nothing happens when the cache already has an entry. Save errors are
-		/// logged and not rethrown, so the cache entry can stay without a saved file.
+		/// logged and not rethrown; the entry is then taken out of the cache and let go again.
 		/// </summary>
 		protected void GetOriginalMessage(ref Record adoRecord)
 		{
@@ -501,6 +501,9 @@ namespace PellaLor.Enterprise.MailServer
 							}
 							extras.Add("LoadFromUri", _permanentUri);
 							ExceptionManager.Publish(e, EXCEPTION_LOG_LEVEL.ATTENTION, extras);
+							EngineBase.Current.MessageInfoCache.RemoveMessageInfo(ref _messageID);
+							_msgInfo.Dispose();
+							_msgInfo = null;
 						}
 						finally
 						{

@@ -1040,7 +1040,8 @@ namespace PellaLor.Enterprise.MailServer
 		/// <summary>
 		/// Writes the raw content to a new temp file under MessageWorkPath and registers it in the
 		/// shared cache while holding the entry's lock, so other threads wait for the save. A
-		/// failed save is only logged, and the cache entry stays in place.
+		/// failed save is logged, and the entry is taken out of the cache and let go again, so
+		/// the content is loaded anew on the next read.
 		/// </summary>
 		private void GetOriginalMessage(ref ADODB.Record adoRecord)
 		{
@@ -1089,6 +1090,10 @@ namespace PellaLor.Enterprise.MailServer
 							metadata.Add("LoadFromUri", this._permanentUri);
 
 							ExceptionManager.Publish(err, EXCEPTION_LOG_LEVEL.SYSTEM_FAILURE, metadata);
+
+							EngineBase.Current.MessageInfoCache.RemoveMessageInfo(ref this._messageID);
+							this._msgInfo.Dispose();
+							this._msgInfo = null;
 						}
 						finally
 						{
